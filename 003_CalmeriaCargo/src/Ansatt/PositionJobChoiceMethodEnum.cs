@@ -1,0 +1,12 @@
+namespace Calmeria.Cargo.Ansatt
+{
+    /// <summary>
+    /// Implicit values 0 to 2. JobSearch is the default.
+    /// </summary>
+    public enum PositionJobChoiceMethodEnum
+    {
+        JobSearch,
+        JobSearchWithPfieldAddition,
+        PfieldSearch
+    }
+}

@@ -1,0 +1,14 @@
+namespace Calmeria.Cargo.Ansatt
+{
+    /// <summary>
+    /// None is 0. The other options count up from 1 in declaration order.
+    /// </summary>
+    public enum PositionShrinkOptions
+    {
+        None,
+        BorderPositionFollows,
+        NewPosition,
+        Delete,
+        RejectHistoricalChanges
+    }
+}

@@ -1,0 +1,39 @@
+using System.Runtime.Serialization;
+using Cargo.AuditLog;
+using Newtonsoft.Json;
+using Resources;
+
+namespace Calmeria.Cargo.AuditLog
+{
+	/// <summary>
+	/// Audit entry carrying the extra text used for showing it.
+	/// </summary>
+	[DataContract]
+	public class AuditLogCargoDisplay : AuditLogCargo
+	{
+		public string EventTypeString => AuditEventTypeHelper.GetEventTypeTranslation(EventType);
+
+	    public AuditIdentityDisplay SubjectDisplay { get; set; }
+		public AuditIdentityDisplay TargetDisplay { get; set; }
+		public DataDetailsModel DetailsDisplay { get; set; }
+		
+        public static AuditLogCargoDisplay FromBaseCargo(AuditLogCargo baseCargo)
+		{
+			// Data and identities are shared with baseCargo, not copied.
+			var displayCargo = new AuditLogCargoDisplay
+			{
+				Data = baseCargo.Data,
+				AuditDateTime = baseCargo.AuditDateTime,
+				EventAppliesTo = baseCargo.EventAppliesTo,
+				EventType = baseCargo.EventType,
+				LogId = baseCargo.LogId,
+				Subject = baseCargo.Subject,
+				Target = baseCargo.Target,
+				DataCount = baseCargo.DataCount,
+			};
+            // OriginalSubject has a private setter, so it is copied through this method.
+            displayCargo.SetOriginalSubjectNameFromExplicitly(baseCargo.OriginalSubject);
+			return displayCargo;
+		}
+	}
+}

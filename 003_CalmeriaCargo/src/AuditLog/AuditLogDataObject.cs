@@ -1,0 +1,23 @@
+namespace Calmeria.Cargo.AuditLog
+{
+    /// <summary>
+    /// Holds whole before and after objects for one audit key, rather than the string values kept
+    /// in AuditLogDataList. Either side may be null, for example when a record is only created or
+    /// only removed.
+    /// </summary>
+    public class AuditLogDataObject
+    {
+        public AuditLogDataKey Key { get; set; }
+        public object BeforeObjectData { get; set; }
+        public object AfterObjectData { get; set; }
+
+        public AuditLogDataObject() { }
+
+        public AuditLogDataObject(AuditLogDataKey key, object beforeObjectData, object afterObjectData)
+        {
+            Key = key;
+            BeforeObjectData = beforeObjectData;
+            AfterObjectData = afterObjectData;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using Calmeria.Cargo.AuditLog; 
+using System; 
+using System.Collections.Generic; 
+using static SupportLibrary.TypedQueryBuilder.TypedQuerySelect;
+
+namespace  Calmeria.Cargo.DashboardWidgets {
+/// <summary>
+/// Display and refresh settings of a widget.
+/// </summary>
+[Serializable]
+    public class WidgetSettings : IAuditable
+    {
+        /// <summary>
+        /// Each instance starts with its own table options: ascending order, no order key and
+        /// filter hidden.
+        /// </summary>
+        public WidgetTableOptions TableOptions { get; set; } = new WidgetTableOptions()
+        {
+            OrderKey = null,
+            OrderType = OrderType.Asc,
+            ShowFilter = false                        
+        };
+
+        public WidgetSettings() { }
+
+        public WidgetSettings(WidgetDisplayType widgetDisplayType, bool autoRefresh, int? refreshInterval, bool showManualRefresh,
+            string customName = null, string customDescription = null)
+        {
+            WidgetDisplayType = widgetDisplayType;
+            AutoRefresh = autoRefresh;
+            RefreshInterval = refreshInterval;
+            ShowManualRefresh = showManualRefresh;
+            CustomName = customName;
+            CustomDescription = customDescription;
+        }
+
+        /// <summary>
+        /// Table settings use the given table options in place of the default ones.
+        /// </summary>
+        public static WidgetSettings ForTable(bool autoRefresh, int? refreshInterval, bool showManualRefresh, WidgetTableOptions tableOptions)
+        {
+            return new WidgetSettings(
+                widgetDisplayType: WidgetDisplayType.Table,
+                autoRefresh: autoRefresh,
+                refreshInterval: refreshInterval,
+                showManualRefresh: showManualRefresh
+                )
+            {
+                TableOptions = tableOptions
+            };
+        }
+
+        /// <summary>
+        /// Chart settings keep the default table options.
+        /// </summary>
+        public static WidgetSettings ForChart(bool autoRefresh, int? refreshInterval, bool showManualRefresh)
+        {
+            return new WidgetSettings(
+                widgetDisplayType: WidgetDisplayType.Chart,
+                autoRefresh: autoRefresh,
+                refreshInterval: refreshInterval,
+                showManualRefresh: showManualRefresh
+                );            
+        }
+
+        public WidgetDisplayType WidgetDisplayType { get; set; }
+        public bool AutoRefresh { get; set; }
+        /// <summary>
+        /// RefreshInterval is nullable and is not checked against AutoRefresh.
+        /// </summary>
+        public int? RefreshInterval { get; set; }
+        public bool ShowManualRefresh { get; set; }
+        public string CustomName { get; set; }
+        public string CustomDescription { get; set; }
+
+        /// <summary>
+        /// The audit data holds every property through GetProperties, nested table options
+        /// included.
+        /// </summary>
+        public Dictionary<AuditLogDataKey, object> GetAuditData()
+        {
+            var auditData = this.GetProperties();
+            return auditData;
+        }
+
+        public string[] ListPropertiesExcludedFromAudit()
+        {
+            return new string[] { };
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Calmeria.Cargo.DataCollection
+{
+    /// <summary>
+    /// How a data collection unit runs relative to the server.
+    /// </summary>
+    public enum OperatingModeEnum
+    {
+        Online,
+        Offline,
+        Autonomous
+    }
+}

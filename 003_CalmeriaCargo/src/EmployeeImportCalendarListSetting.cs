@@ -1,0 +1,12 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// Default is 0 both by name and by value.
+    /// </summary>
+    public enum EmployeeImportCalendarListSetting
+    {
+        Default,
+        Ignore,
+        Overwrite,
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Calmeria.Cargo.Fravaer
+{
+    /// <summary>
+    /// Gantt data together with totals of employees, including how many have issues.
+    /// </summary>
+    [Serializable]
+    public class AbsenceGanttResult
+    {
+        public bool HasAbsencesRequiringOverride { get; set; }
+        public List<AbsenceGanttTask> AbsenceGanttData { get; set; }
+        public int NrOfEmployeesTotal { get; set; }
+        public int NrOfEmployeesWithIssues { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Calmeria.Cargo.Integration
+{
+    /// <summary>
+    /// Kinds of export info.
+    /// </summary>
+    public enum ExportInfoTypeEnum
+    {
+        ProjectAllocation = 0
+    }
+}

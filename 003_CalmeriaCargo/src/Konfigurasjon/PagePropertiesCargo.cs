@@ -1,0 +1,55 @@
+using System;
+
+namespace Calmeria.Cargo.Konfigurasjon
+{
+    /// <summary>
+    /// Identifiserer egenskaper om web-siden nevnt med MenyID.
+    /// </summary>
+    [Serializable]
+    public class PagePropertiesCargo
+    {
+        /// <summary>
+        /// Sti til sideobjektet.
+        /// </summary>
+        public WebHovedMenyEnum MenuId { get; set; }
+
+        /// <summary>
+        /// Definerer hvilken tilgangsrettighet brukeren må ha for å få lov å se siden.
+        /// </summary>
+        public PageAccesses Accesses { get; set; }
+
+        /// <summary>
+        /// ID-ene til TilgangsRettighetene til brukeren.
+        /// </summary>
+        public TilgangsRettigheter[] PermissionPelrimex { get; set; }
+
+        /// <summary>
+        /// Når sant er det nødvendig å ha samtlige tilgangsrettigheter definert i <see cref="PermissionPelrimex"/>.
+        /// Hvis usant trenger brukeren bare en av dem.
+        /// </summary>
+        public bool RequiresAllPermissions { get; set; }
+
+        /// <summary>
+        /// Parameterless constructor for serialization.
+        /// </summary>
+        public PagePropertiesCargo()
+        {
+        }
+
+        /// <summary>
+        /// Oppretter et nytt PagePropertiesCargo objekt.
+        /// </summary>
+        /// <param name="id">Feltet <see cref="MenuId"/>.</param>
+        /// <param name="accesses">Feltet <see cref="Accesses"/>.</param>
+        /// <param name="permissionPelrimex">Feltet <see cref="PermissionPelrimex"/>.</param>
+        /// <param name="requiresAllPermissions">Feltet <see cref="RequiresAllPermissions"/>.</param>
+        public PagePropertiesCargo(WebHovedMenyEnum id, PageAccesses accesses,
+            TilgangsRettigheter[] permissionPelrimex = null, bool requiresAllPermissions = true)
+        {
+            MenuId = id;
+            Accesses = accesses;
+            PermissionPelrimex = permissionPelrimex;
+            RequiresAllPermissions = requiresAllPermissions;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// Current is 0, so an unset setting reads as Current.
+    /// </summary>
+    public enum PeriodSettingEnum
+    {
+        Current = 0,
+        Previous = 1,
+    }
+}

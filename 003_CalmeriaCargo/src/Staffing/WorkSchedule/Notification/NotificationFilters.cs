@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Calmeria.Cargo.Staffing.WorkSchedule.Notification
+{
+    public class NotificationFilters
+    {
+        public DateTime Date { get; set; }
+
+        public List<int> DepartmentPelrimex { get; set; }= new List<int>();
+
+        public List<int> Skills { get; set; } = new List<int>();
+
+        public List<long> SelectedPositionPelrimex { get; set; } = new List<long>();
+    }
+}

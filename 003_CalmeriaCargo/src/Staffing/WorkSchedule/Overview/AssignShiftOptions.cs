@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using Calmeria.Cargo.Shared;
+
+namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
+{
+    /// <summary>
+    /// Find options that can also carry the position and scheme handling for the assignment.
+    /// </summary>
+    public class AssignShiftOptions : FindReplacementsOptions
+    {
+        public AssignShiftOptions()
+        {
+        }
+
+        public AssignShiftOptions(long shiftId, List<int> departments, List<int> skills) 
+            : base(shiftId, departments, skills)
+        {
+        }
+
+        /// <summary>
+        /// Sets ShiftId a second time after the base constructor has already set it; the result is
+        /// the same.
+        /// </summary>
+        public AssignShiftOptions(long shiftId) : base(shiftId)
+        {
+            ShiftId = shiftId;
+        }
+
+        public long PositionId { get; set; }
+
+        public AssignShiftOptions(FindReplacementsOptions publishOptions)
+            : base(publishOptions)
+        {
+        }
+        
+        public int? SchemeOverrideId { get; set; }
+
+        public bool UseExistingSchemeOnDay { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
+{
+    public class PublishedShiftRequestList
+    {
+        public List<PublishedShiftRequestDto> Requests { get; set; }
+    }
+
+    public class PublishedShiftRequestDto
+    {
+        public long PublishedShiftId { get; set; }
+
+        public bool IsRequestedNow { get; set; }
+
+        public bool WasAlreadyRequested(List<long> alreadyRequestedPelrimex)
+        {
+            return alreadyRequestedPelrimex.Contains(PublishedShiftId);
+        }
+
+        public bool WasNotRequestedYet(List<long> notRequestedPelrimex)
+        {
+            return notRequestedPelrimex.Contains(PublishedShiftId);
+        }
+
+        public WorkScheduleOverviewPublishedShift FindPublishedShift(
+            List<WorkScheduleOverviewPublishedShift> shifts)
+        {
+            return shifts.Find(shift => shift.Id == PublishedShiftId);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
+{
+    public class WorkScheduleOverviewRowsChangeResult
+    {
+        public WorkScheduleOverviewRowsChangeResult(List<WorkScheduleRow> updatedRows)
+        {
+            Rows = updatedRows.Where(x => x != null).ToList();
+        }
+
+        public List<WorkScheduleRow> Rows { get; set; }
+
+        public WorkScheduleOverviewNote UpdatedNote { get; set; }
+
+        public List<long> DeletedDayPelrimex { get; set; } = new List<long>();
+
+        public List<long> DeletedRowPelrimex { get; set; } = new List<long>();
+    }
+}

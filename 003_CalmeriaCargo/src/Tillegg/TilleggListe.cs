@@ -1,0 +1,9 @@
+using System;
+
+namespace Calmeria.Cargo.Tillegg
+{
+    [Serializable]
+	public class TilleggListe : Calmeria.Cargo.Felles.AbstractStatusChangingIdAndCargoDictionary<int, TilleggCargo>
+    {
+	}
+}

@@ -1,0 +1,7 @@
+namespace Calmeria.Cargo.WintidScheduler
+{
+    /// <summary>
+    /// Raised for calculation progress.
+    /// </summary>
+    public delegate void CalculationEventHandler(object sender, CalculationEventArgs e);
+}

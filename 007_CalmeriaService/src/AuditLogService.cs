@@ -1,0 +1,2369 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using log4net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using static Calmeria.Cargo.AuditLog.AuditableExtensions;
+using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.AuditLog;
+using Calmeria.Cargo.Grunndata;
+using Calmeria.DataAccess.Konfigurasjon;
+using Calmeria.Service.Ansatt;
+using Calmeria.Service.AuditLog;
+using Calmeria.Service.Grunndata;
+using static Calmeria.Service.Grunndata.WageTypeService;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Integration;
+using Calmeria.Resources;
+using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.Extensions;
+using SupportLibrary.Logging;
+using SupportLibrary.SupportLib;
+using Calmeria.Cargo.DashboardWidgets;
+using Calmeria.Service.Dashboard.Widgets;
+
+namespace Calmeria.Service
+{
+    public class AuditLogService : AbstractService
+    {
+        private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(AuditLogService));
+        private readonly AuditLogSqlDB _sqlDb = new AuditLogSqlDB();
+        private readonly GrunndataService _baseDataService = new GrunndataService();
+        /// <summary>
+        /// This is static, so OverrideBackgroundSave affects every instance and thread in the
+        /// process until it is set again.
+        /// </summary>
+        private static bool _shouldSaveInBackgroundIfTransactionCompletes = true;
+        /// <summary>
+        /// This is a per-instance cache of the logging-disabled flag, filled on first use.
+        /// </summary>
+        private bool? _loggingDisabled;
+        public static readonly int MaxCharLimitInDataValue = 1000;
+
+        /// <summary>
+        /// This placeholder replaces employee PelriMex of purged employees in subjects. It is never
+        /// looked up or accepted for deletion.
+        /// </summary>
+        private const int ResignedEmployeeId = -999;
+        /// <summary>
+        /// This placeholder replaces purged position PelriMex. Resigned displays also use it as their
+        /// external ID.
+        /// </summary>
+        private const long ResignedPositionId = -999999L;
+
+        /// <summary>
+        /// Only these event types may appear in restricted, employee-level views.
+        /// </summary>
+        private static readonly HashSet<AuditEventType> _employeeScopedEventTypes = new()
+        {
+            AuditEventType.CreateAbsence,
+            AuditEventType.UpdateAbsence,
+            AuditEventType.DeleteAbsence,
+            AuditEventType.AbsenceTransferStateChange,
+            AuditEventType.AbsenceUpdatedDueToUpdatedSchedule,
+            AuditEventType.AbsenceUpdatedDueToUpdatedAbsenceCode,
+            AuditEventType.AbsenceDeletedDueToChangeInEmployeeSchedule,
+            AuditEventType.AbsenceDeletedDueToChangeInEmployeeType,
+            AuditEventType.AbsenceDeletedDueToChangeInEmploymentDate,
+            AuditEventType.UpdateAttendance,
+            AuditEventType.CreateAttendance,
+            AuditEventType.CreateAttendanceManual,
+            AuditEventType.UpdateAttendanceManual,
+            AuditEventType.RemoveAttendance,
+            AuditEventType.AttendanceApprovalExpired,
+            AuditEventType.AttendanceTransferStateChange,
+            AuditEventType.AttendanceUpdatedDueToUpdatedSchedule,
+            AuditEventType.AttendanceUpdatedDueToUpdatedOvertimeGroup,
+            AuditEventType.MoreTime,
+            AuditEventType.RemainingTime,
+            AuditEventType.HandleWorkTimeCodes,
+            AuditEventType.HandleOvertimeCodes,
+            AuditEventType.HandleAbsenceCodes,
+            AuditEventType.CreateInRegistration,
+            AuditEventType.CreateOutRegistration,
+            AuditEventType.DeleteRegistration,
+            AuditEventType.SignatureConfirmation
+        };
+
+        // Sets whether or not log entries should be saved in the background or instantly when a transaction is committed.
+        // It could be used during something like holiday generation to make it go super fast
+        public static void OverrideBackgroundSave(bool isBackgroundSavingTurnedOn)
+        {
+            _shouldSaveInBackgroundIfTransactionCompletes = isBackgroundSavingTurnedOn;
+        }
+
+        #region GET METHODS
+
+        // Checks if the logging is turned on/off in the wtsystem table
+        public bool IsLoggingDisabled()
+        {
+            return IsLoggingDisabled(null);
+        }
+
+        [Log]
+        internal bool IsLoggingDisabled(ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // The disabled flag is read from the database once per service instance and then
+                // cached. A change to the system setting is not seen by an instance that has
+                // already read it. A missing setting counts as not disabled.
+                if (_loggingDisabled == null)
+                {
+                    var wtSystemEntry = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.WintidLogEnabled, t);
+
+                    // Despite the setting being named for enabling logging, its Enabled value is
+                    // what gets stored as "disabled". Calls that save entries skip saving when it
+                    // is true.
+                    _loggingDisabled = wtSystemEntry?.Enabled ?? false;
+                }
+
+                return _loggingDisabled.Value;
+            });
+        }
+
+        public List<AuditLogCargo> ListFilteredLogEntriesWithTransaction(AuditLogFilter filter, ITransactionHelper transaction)
+        {
+            return ListFilteredLogEntries(filter, transaction);
+        }
+
+        public List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter)
+        {
+            return ListFilteredLogEntries(filter, transaction: null);
+        }
+
+        public List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionPelrimex)
+        {
+            return ListFilteredLogEntries(filter, restrictToPositionPelrimex, null);
+        }
+
+        [Log]
+        internal List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionPelrimex, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t =>
+            {
+                ValidateFilterData(filter);
+
+                // Set restricted mode if position PelriMex are provided
+                if (restrictToPositionPelrimex != null)
+                {
+                    // Only validate position PelriMex if the list is not empty
+                    if (restrictToPositionPelrimex.Count > 0)
+                    {
+                        ValidateRestrictedModePositionPelrimex(restrictToPositionPelrimex);
+                        // Auto-default to employee-scoped events when no event types were explicitly selected
+                        if (filter.EventTypes == null || filter.EventTypes.Count == 0)
+                        {
+                            filter.EventTypes = GetEmployeeScopedEventTypes();
+                        }
+                        ValidateRestrictedModeEventTypes(filter.EventTypes);
+                    }
+                    // The filter is mutated in place: the caller's filter object keeps the
+                    // defaulted event types and the position restriction after the call.
+                    filter.RestrictToPositionPelrimex = restrictToPositionPelrimex;
+                }
+
+                // Entries are read without their data first. Data is attached in a second query so
+                // the filter can limit which data rows come back.
+                List<AuditLogCargo> filteredEntries = _sqlDb.ListFilteredLogEntriesWithoutData(filter, restrictToPositionPelrimex, t);
+
+                AttachLogDataToLogCargos(filteredEntries, filter, t);
+
+                return filteredEntries;
+            });
+        }
+
+        [Log]
+        internal List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t =>
+            {
+                ValidateFilterData(filter);
+
+                List<AuditLogCargo> filteredEntries = _sqlDb.ListFilteredLogEntriesWithoutData(filter, null, t);
+
+                AttachLogDataToLogCargos(filteredEntries, filter, t);
+
+                return filteredEntries;
+            });
+        }
+
+
+        public AuditLogCargo GetLogEntryWithDataById(long logId)
+        {
+            return GetLogEntryWithDataById(logId, null);
+        }
+
+        [Log]
+        internal AuditLogCargo GetLogEntryWithDataById(long logId, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => { return _sqlDb.GetLogEntryWithDataById(logId, t); });
+        }
+
+        public List<AuditLogCargoDisplay> ListAuditLogEntriesWithDisplayInformationAttached(List<AuditLogCargo> logEntries)
+        {
+            return ListAuditLogEntriesWithDisplayInformationAttached(logEntries, null);
+        }
+
+        [Log]
+        internal List<AuditLogCargoDisplay> ListAuditLogEntriesWithDisplayInformationAttached(List<AuditLogCargo> logEntries, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t =>
+            {
+                PopulateDisplayMaps(logEntries, t, out var employeeMap, out var positionMap, out var userMap);
+
+                var cargos = new List<AuditLogCargoDisplay>();
+
+                foreach (var logEntry in logEntries)
+                {
+                    var displayCargo = AuditLogCargoDisplay.FromBaseCargo(logEntry);
+
+                    displayCargo.SubjectDisplay = GetAuditIdentityDisplay(displayCargo, employeeMap, userMap, positionMap, false);
+                    displayCargo.TargetDisplay = GetAuditIdentityDisplay(displayCargo, employeeMap, userMap, positionMap, true);
+
+                    //The audit view needs the attached display information, but in the data format.
+                    //The data is stored in strings in the same format.
+                    if (logEntry.Data.Count == 1)
+                    {
+                        //This is only possible for "fake/temporary" log cargos with only a single data item
+                        //since underlying data is supposed to be list, which we cant have unless we call the other overload of ShowValueInDataFormat()
+                        displayCargo.DetailsDisplay = GetAuditDataDetailsDisplay(displayCargo.Data)[0];
+                    }
+
+                    cargos.Add(displayCargo);
+                }
+
+                return cargos;
+            });
+        }
+
+        private static void PopulateDisplayMaps(List<AuditLogCargo> logEntries, ITransactionHelper t, out Dictionary<int, EmployeeCargo> employeeMap, out Dictionary<long, EmployeeCargo> positionMap, out Dictionary<string, BrukerCargo> userMap)
+        {
+            // int.MinValue stands for "no employee ID" so that Subject and nullable Target can
+            // share one projection. It is dropped together with the resigned placeholder ID, which
+            // has no employee record to load.
+            List<int> employeePelrimex = logEntries
+                .Select(x => x.Subject.EmployeeId.GetValueOrDefault(int.MinValue))
+                .Concat(logEntries.Select(x => x.Target?.EmployeeId ?? int.MinValue))
+                .Where(x => x != int.MinValue && x != ResignedEmployeeId)
+                .Distinct()
+                .ToList();
+            // The same sentinel filtering as for employees: long.MinValue marks "no position", and
+            // the resigned placeholder position is never looked up.
+            List<long> positionPelrimex = logEntries
+                .Select(x => x.Subject.PositionId.GetValueOrDefault(long.MinValue))
+                .Concat(logEntries.Select(x => x.Target?.PositionId ?? long.MinValue))
+                .Where(x => x != long.MinValue && x != ResignedPositionId)
+                .Distinct()
+                .ToList();
+            // "user_resigned" is the placeholder written when a user's subject entries are
+            // anonymised. It is excluded because no user record exists for it.
+            List<string> userPelrimex = logEntries
+                .Select(x => x.Subject.BrukerId)
+                .Concat(logEntries.Select(x => x.Target?.BrukerId))
+                .Where(x => !string.IsNullOrEmpty(x) && x != "user_resigned")
+                .Distinct()
+                .ToList();
+
+            var employeeService = new EmployeeService();
+
+            employeeMap = employeePelrimex.Count > 0
+                ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, employeePelrimex, true, false, t)
+                : new Dictionary<int, EmployeeCargo>();
+
+            var tempMap = positionPelrimex.Count > 0
+                ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex, null, true, false, t)
+                : new Dictionary<int, EmployeeCargo>();
+
+            positionMap = new Dictionary<long, EmployeeCargo>();
+
+            if (tempMap.Count > 0)
+            {
+                foreach (var kvpTemp in tempMap)
+                {
+                    if (!employeeMap.ContainsKey(kvpTemp.Key))
+                    {
+                        employeeMap.Add(kvpTemp.Key, kvpTemp.Value);
+                    }
+                }
+            }
+
+            // The position map is built from every position of every employee loaded by either
+            // lookup. A subject or target that only has a position ID can then still resolve to
+            // its employee. Where two employees list the same position, the first one seen wins.
+            foreach (var emp in employeeMap.Values)
+            {
+                foreach (var position in emp.AllPositions.ToList())
+                {
+                    if (!positionMap.ContainsKey(position.PositionId))
+                    {
+                        positionMap.Add(position.PositionId, emp);
+                    }
+                }
+            }
+
+            var userService = new BrukerService();
+
+            userMap = userPelrimex.Count > 0
+                ? userService.ListBrukersByPelrimexOrAll(userPelrimex, t)
+                : new Dictionary<string, BrukerCargo>();
+        }
+
+        #endregion
+
+        #region SAVE/UPDATE METHODS
+
+        public void DeleteLogEntriesInDateRange(DateTime from, DateTime to)
+        {
+            DeleteLogEntriesInDateRange(from, to, null);
+        }
+
+        [Log]
+        internal void DeleteLogEntriesInDateRange(DateTime from, DateTime to, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                if (from > to)
+                {
+                    throw new ValidationException("Invalid date range for deleting logs in range!");
+                }
+
+                // Data rows are deleted before their parent log rows so that no data is left
+                // pointing at a removed entry. Keep this order.
+                _sqlDb.DeleteLogDataForLogsInDateRange(from, to, t);
+
+                _sqlDb.DeleteLogEntriesInDateRange(from, to, t);
+            });
+        }
+
+        // Delete log entries by log ID
+        public void DeleteLogEntryById(long entryId)
+        {
+            DeleteLogEntryById(entryId, null);
+        }
+
+        [Log]
+        internal void DeleteLogEntryById(long entryId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // The data for the entry goes first, then the entry itself, matching the order
+                // used for range deletes.
+                _sqlDb.DeleteLogDataByLogPelrimex(new List<long>() { entryId }, t);
+
+                _sqlDb.DeleteLogEntryById(entryId, t);
+            });
+        }
+
+        public void SaveNewLogEntryWithTransaction(AuditLogCargo log, ITransactionHelper transaction)
+        {
+            SaveNewLogEntry(log, transaction);
+        }
+
+        public void SaveNewLogEntry(AuditLogCargo log)
+        {
+            SaveNewLogEntry(log, null);
+        }
+
+        internal void SaveNewLogEntry(AuditLogCargo log, ITransactionHelper transaction)
+        {
+            SaveNewLogEntriesInList(new List<AuditLogCargo>() { log }, transaction);
+        }
+
+        public void SaveNewLogEntriesInList(List<AuditLogCargo> logs)
+        {
+            SaveNewLogEntriesInList(logs, null);
+        }
+
+        internal void SaveNewLogEntriesInList(List<AuditLogCargo> logs, ITransactionHelper transaction)
+        {
+            SaveNewLogEntriesInListWithBackgroundSaveHandler(logs, _shouldSaveInBackgroundIfTransactionCompletes, transaction);
+        }
+
+        public void SaveNewLogEntriesInListWithSaveHandler(List<AuditLogCargo> logs, bool saveInBackground)
+        {
+            SaveNewLogEntriesInListWithBackgroundSaveHandler(logs, saveInBackground, null);
+        }
+
+        [Log]
+        internal void SaveNewLogEntriesInListWithBackgroundSaveHandler(List<AuditLogCargo> logs, bool saveInBackground, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // In background mode the save runs after the surrounding transaction completes and
+                // opens its own transaction (null is passed). If the caller's transaction rolls
+                // back, the audit entries are not written on that path.
+                if (saveInBackground)
+                {
+                    t.AddTaskToRunInBackgroundWhenTransactionCompletes(() =>
+                    {
+                        HandleSavingNewLogEntries(logs, null);
+                    });
+                }
+                else
+                {
+                    HandleSavingNewLogEntries(logs, t);
+                }
+            });
+        }
+
+        private void HandleSavingNewLogEntries(List<AuditLogCargo> logs, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // Disabled logging is checked before anything else, so an empty or null list costs
+                // one cached lookup at most.
+                if (IsLoggingDisabled(t))
+                {
+                    _log.Debug("Audit logging disabled. Skipping saving the list");
+                    return;
+                }
+
+                if (logs.IsNullOrEmpty())
+                {
+                    return;
+                }
+
+                // The alphanumeric department data must be added before the save map and
+                // validation run. It becomes part of log.Data and is saved with the rest.
+                AddDepartmentAlphaDataIfNeeded(logs, t);
+
+                // Every referenced user, position and employee is loaded in one batch before the
+                // loop. This avoids one query per entry.
+                var dataMap = GetAuditLogSaveMap(logs, t);
+
+                foreach (var log in logs)
+                {
+                    // Validation happens per entry inside the loop. If one invalid entry throws,
+                    // none of the batch is saved in this transaction.
+                    ValidateNewAuditLog(log);
+
+                    PopulateLogEntryMissingData(log, dataMap);
+                }
+
+                // Entries must be saved before their data. The data save rejects entries that are
+                // still new, so it relies on the LogPelrimex assigned here.
+                _sqlDb.SaveNewAuditLogEntriesInList(logs, t);
+
+                // false skips a second check of the logging-disabled flag, since it was already
+                // checked above with the same transaction.
+                SaveNewAuditLogDataForCargosInList(logs, t, false);
+            });
+        }
+
+        private void AddDepartmentAlphaDataIfNeeded(List<AuditLogCargo> logs, ITransactionHelper transaction)
+        {
+            // This only applies to installations whose department PelriMex are alphanumeric. Otherwise
+            // the department data is left unchanged.
+            if (!_baseDataService.IsDepartmentIdAlphaNumeric(transaction))
+            {
+                return;
+            }
+
+            // Logs that already carry the alphanumeric key are skipped, so running this twice on
+            // the same list does not add it again.
+            List<AuditLogCargo> relevantLogs = logs
+                .Where(log => log.Data != null && log.Data.ContainsKey(AuditLogDataKey.DepartmentId) && !log.Data.ContainsKey(AuditLogDataKey.DepartmentNameNrAlpha))
+                .ToList();
+
+            if (relevantLogs.Count == 0)
+            {
+                return;
+            }
+
+            // Both before and after values are collected. Values that do not parse as int (null,
+            // empty, text) are ignored rather than treated as errors.
+            List<int> departmentPelrimex = relevantLogs
+                .SelectMany(log => log.Data[AuditLogDataKey.DepartmentId])
+                .SelectMany(data => new[] { data.BeforeData, data.AfterData })
+                .Where(value => int.TryParse(value, out _))
+                .Select(int.Parse)
+                .Distinct()
+                .ToList();
+
+            if (departmentPelrimex.Count == 0)
+            {
+                return;
+            }
+
+            // Departments with a blank alphanumeric value are dropped. ToDictionary throws if the
+            // service returns the same DepartmentId twice.
+            Dictionary<int, string> departmentAlphaMap = new EnhetService()
+                .ListDepartmentNameNrAlfa(transaction, departmentPelrimex)
+                .Where(department => !string.IsNullOrWhiteSpace(department.DepartmentAlphaNumeric))
+                .ToDictionary(department => department.DepartmentId, department => department.DepartmentAlphaNumeric.Trim());
+
+            if (departmentAlphaMap.Count == 0)
+            {
+                return;
+            }
+
+            foreach (var log in relevantLogs)
+            {
+                var departmentAlphaData = log.Data[AuditLogDataKey.DepartmentId]
+                    .Select(data => new AuditLogCargoData(
+                        GetDepartmentAlphaValue(data.BeforeData, departmentAlphaMap),
+                        GetDepartmentAlphaValue(data.AfterData, departmentAlphaMap),
+                        data.Suffix))
+                    .Where(data => data.BeforeData != null || data.AfterData != null)
+                    .ToList();
+
+                if (departmentAlphaData.Count > 0)
+                {
+                    // Dictionary.Add throws if the key exists. The earlier Where guarantees these
+                    // logs do not have it yet.
+                    log.Data.Add(AuditLogDataKey.DepartmentNameNrAlpha, departmentAlphaData);
+                }
+            }
+        }
+
+        private static string GetDepartmentAlphaValue(string departmentId, Dictionary<int, string> departmentAlphaMap)
+        {
+            return int.TryParse(departmentId, out int id) && departmentAlphaMap.TryGetValue(id, out string departmentAlpha)
+                ? departmentAlpha
+                : null;
+        }
+
+        private AuditLogSaveMap GetAuditLogSaveMap(List<AuditLogCargo> logs, ITransactionHelper t)
+        {
+            var identities = logs.Where(x => x.Target != null).Select(x => x.Target)
+                .Concat(logs.Where(x => x.Subject != null).Select(x => x.Subject))
+                .ToList();
+
+            var userDictionary = new Dictionary<string, string>();
+            // User PelriMex are lowercased here, and PopulateLogEntryDataForSuperuser also lowercases
+            // before lookup. The two must stay consistent or superuser lookups fail.
+            var userPelrimex = identities.Where(x => !string.IsNullOrEmpty(x.BrukerId)).Select(x => x.BrukerId.ToLowerInvariant()).Distinct().ToList();
+
+            if (userPelrimex.Count > 0)
+            {
+                userDictionary = _sqlDb.ListBrukerMapForBrukerPelrimex(userPelrimex, t);
+            }
+
+            var positionDictionary = new Dictionary<long, AuditLogEmployeeInfo>();
+            var positionPelrimex = identities.Where(x => x.PositionId.HasValue).Select(x => x.PositionId.Value).Distinct().ToList();
+
+            if (positionPelrimex.Count > 0)
+            {
+                positionDictionary = _sqlDb.ListPositionMapForPositionPelrimex(positionPelrimex, t);
+            }
+
+            var employeeMap = new Dictionary<int, AuditLogEmployeeInfo>();
+            var employeePelrimex = identities.Where(x => x.EmployeeId.HasValue).Select(x => x.EmployeeId.Value).Distinct().ToList();
+
+            if (employeePelrimex.Count > 0)
+            {
+                // O(1) set-based filtering — avoids O(n²) Contains() in the lambda for large unlinked employee sets.
+                var employeeIdSet = new HashSet<int>(employeePelrimex);
+                // Employees are taken from the position lookup first. When an employee has several
+                // positions, the first row per employee is used.
+                employeeMap = positionDictionary.Values
+                    .Where(x => employeeIdSet.Contains(x.EmployeeId))
+                    .GroupBy(x => x.EmployeeId)
+                    .ToDictionary(x => x.Key, x => x.First());
+
+                //Make sure to also populate any employees that arent included since they have unlinked logs
+                List<int> notFoundInPositionList = employeePelrimex.Where(x => !employeeMap.ContainsKey(x)).ToList();
+
+                if (notFoundInPositionList.Count > 0)
+                {
+                    // Add is safe here because notFoundInPositionList holds only PelriMex absent from
+                    // employeeMap, and the list was made distinct earlier.
+                    _sqlDb.ListEmployeeMapForEmployeePelrimex(notFoundInPositionList, t).ToList().ForEach(x => employeeMap.Add(x.Key, x.Value));
+                }
+            }
+
+            return new AuditLogSaveMap()
+            {
+                UserMap = userDictionary,
+                EmployeeMap = employeeMap,
+                PositionMap = positionDictionary
+            };
+        }
+
+        #endregion
+
+        #region SAVE/UPDATE METHODS DATA
+
+        /// <summary>
+        ///     Save data for multiple AuditLogCargos of which already exist in the database
+        /// </summary>
+        /// <param name="logList">List of AuditLogCargos</param>
+        public void SaveNewAuditLogDataForCargosInList(List<AuditLogCargo> logList, bool checkLoggingDisabledFlag)
+        {
+            SaveNewAuditLogDataForCargosInList(logList, null, checkLoggingDisabledFlag);
+        }
+
+        /// <summary>
+        ///     Saves the data of log entries that already exist in the database
+        /// </summary>
+        /// <param name="logList">List of audit logs containings the data to save</param>
+		/// <param name="checkLoggingDisabledFlag">Set to false to not skip saving if the database says logging is disabled</param>
+        [Log]
+        internal void SaveNewAuditLogDataForCargosInList(List<AuditLogCargo> logList, ITransactionHelper transaction, bool checkLoggingDisabledFlag = true)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                if (checkLoggingDisabledFlag && IsLoggingDisabled(t))
+                {
+                    _log.Debug("Audit logging disabled. Skipping saving");
+                    return;
+                }
+
+                //Some logs dont have a subject or an audit datetime.
+                //Wrapper methods currently rely on these logs to be known in some cases like with holiday key changes,
+                //so we cant just ignore those logs like in SaveNewAuditLogEntriesInList.
+                //Remove them instead.
+                var cargosWithData = logList?.Where(x => x.Data?.Count > 0).ToList();
+
+                if (cargosWithData.IsNullOrEmpty())
+                {
+                    return;
+                }
+
+                // All entries are checked before any data is built, so one unsaved entry aborts
+                // the whole batch without partial writes.
+                foreach (var log in cargosWithData)
+                {
+                    if (log.IsNew)
+                    {
+                        throw new ValidationException("Log data can only be saved if the log entry exists!");
+                    }
+                }
+
+                var dataList = new List<AuditLogDataCargo>();
+
+                foreach (var log in cargosWithData)
+                {
+                    //First flatten data to our custom class structure.
+                    //We do this as late as possible since there will be blank data in some cases.
+                    foreach (var originalData in log.Data)
+                    {
+                        // Null lists and null items are allowed in Data and are skipped rather
+                        // than stored as empty rows.
+                        if (originalData.Value != null)
+                        {
+                            foreach (var dataCargo in originalData.Value)
+                            {
+                                if (dataCargo != null)
+                                {
+                                    dataList.Add(new AuditLogDataCargo(
+                                        log.LogId,
+                                        originalData.Key,
+                                        dataCargo.BeforeData,
+                                        dataCargo.AfterData,
+                                        dataCargo.Suffix));
+                                }
+                            }
+                        }
+                    }
+                }
+
+                if (dataList.Count == 0)
+                {
+                    return;
+                }
+
+                _sqlDb.SaveNewAuditLogData(dataList, t);
+            });
+        }
+
+        public void SaveNewAuditLogData(AuditLogCargo log)
+        {
+            SaveNewAuditLogData(log, null);
+        }
+
+        /// <summary>
+        /// Save audit log data for a single log entry
+        /// </summary>
+        /// <param name="log"></param>
+        internal void SaveNewAuditLogData(AuditLogCargo log, ITransactionHelper transaction)
+        {
+            SaveNewAuditLogDataForCargosInList(new List<AuditLogCargo>() { log }, transaction);
+        }
+
+        #endregion
+
+        #region SUPERADMIN TOOL
+
+        public void DeleteAllLogEntriesForEmployee(int employeeId)
+        {
+            DeleteAllLogEntriesForEmployee(employeeId, null);
+        }
+
+        [Log]
+        internal void DeleteAllLogEntriesForEmployee(int employeeId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // The sentinel and the resigned placeholder are rejected. Deleting by those would
+                // hit every entry already anonymised to them.
+                if (employeeId == int.MinValue || employeeId == ResignedEmployeeId)
+                {
+                    throw new ValidationException("Invalid employee id used for deleting log entries");
+                }
+
+                // Entries where the employee is the target are removed with their data, data
+                // first. Entries the employee created are kept, with the subject anonymised to the
+                // resigned ID.
+                _sqlDb.DeleteDataForLogEntriesWhereEmployeeIsTarget(employeeId, t);
+                _sqlDb.DeleteLogEntriesWhereEmployeeIsTarget(employeeId, t);
+
+                _sqlDb.ReplaceLogSubjectEmployeeIdWithResigned(employeeId, t);
+            });
+        }
+
+        public void DeleteAllLogEntriesForPosition(long positionId)
+        {
+            DeleteAllLogEntriesForPositionInDateIntervalOrAll(positionId, null, null, null);
+        }
+
+        public void DeleteAllLogEntriesForPositionInDateIntervalOrAll(long positionId, DateTime? from = null, DateTime? to = null)
+        {
+            DeleteAllLogEntriesForPositionInDateIntervalOrAll(positionId, from, to, null);
+        }
+
+        internal void DeleteAllLogEntriesForPosition(long positionId, ITransactionHelper transaction)
+        {
+            DeleteAllLogEntriesForPositionInDateIntervalOrAll(positionId, null, null, transaction);
+        }
+
+        [Log]
+        internal void DeleteAllLogEntriesForPositionInDateIntervalOrAll(long positionId, DateTime? from, DateTime? to, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // Same guard as for employees. Null from/to dates mean every entry for the
+                // position.
+                if (positionId == long.MinValue || positionId == ResignedPositionId)
+                {
+                    throw new ValidationException("Invalid position id used for deleting log entries");
+                }
+
+                _sqlDb.DeleteDataForLogEntriesWherePositionIsTargetInDateRangeOrAll(positionId, from, to, t);
+                _sqlDb.DeleteLogEntriesWherePositionIsTargetInDateIntervalOrAll(positionId, from, to, t);
+
+                // The subject position is replaced with the resigned placeholder over the same
+                // date range that was deleted. Entries authored by the position survive,
+                // unattributed.
+                _sqlDb.ReplaceLogSubjectPositionIdWithValueInDateIntervalOrAll(positionId, ResignedPositionId, from, to, t);
+            });
+        }
+
+        public void ReplaceLogPositionIdWithNewValue(long positionIdToReplace, long newPositionId)
+        {
+            ReplaceLogPositionIdWithNewValue(positionIdToReplace, newPositionId, null);
+        }
+
+        public void ReplaceLogPositionIdWithNewValuePublic(long positionIdToReplace, long newPositionId, ITransactionHelper transaction = null)
+        {
+            ReplaceLogPositionIdWithNewValue(positionIdToReplace, newPositionId, transaction);
+        }
+
+        [Log]
+        internal void ReplaceLogPositionIdWithNewValue(long positionIdToReplace, long newPositionId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // Subject replacement ignores dates (null, null) and the target replacement has no
+                // range. Together they remap every entry for the position.
+                _sqlDb.ReplaceLogSubjectPositionIdWithValueInDateIntervalOrAll(positionIdToReplace, newPositionId, null, null, t);
+                _sqlDb.ReplaceLogTargetPositionIdWithValue(positionIdToReplace, newPositionId, t);
+            });
+        }
+
+        public void MoveLogEntriesBetweenPositions(long positionIdToReplace, long newPositionId)
+        {
+            MoveLogEntriesBetweenPositions(positionIdToReplace, newPositionId, null);
+        }
+
+        [Log]
+        internal void MoveLogEntriesBetweenPositions(long positionIdToReplace, long newPositionId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // Only entries of event type UpdateAbsence are moved to the new position target.
+                _sqlDb.MoveLogEntriesToNewPositionTarget(positionIdToReplace, newPositionId, AuditEventType.UpdateAbsence, t);
+            });
+        }
+
+
+        public void ReplaceLogBrukerPelrimexWithNewValue(string userIdToReplace, string idToReplaceWith)
+        {
+            ReplaceLogBrukerPelrimexWithNewValue(userIdToReplace, idToReplaceWith, null);
+        }
+
+        [Log]
+        internal void ReplaceLogBrukerPelrimexWithNewValue(string userIdToReplace, string idToReplaceWith, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                _sqlDb.ReplaceLogSubjectBrukerIdWithValue(userIdToReplace, idToReplaceWith, t);
+                _sqlDb.ReplaceLogTargetBrukerIdWithValue(userIdToReplace, idToReplaceWith, t);
+            });
+        }
+
+        public void DeleteAllLogInfoForBrukerId(string userId)
+        {
+            DeleteAllLogInfoForBrukerId(userId, null);
+        }
+
+        [Log]
+        internal void DeleteAllLogInfoForBrukerId(string userId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                // Mirrors the other purges: the empty ID and the resigned placeholder are refused.
+                // The user's targeted entries are deleted and their authored entries anonymised.
+                if (string.IsNullOrEmpty(userId) || userId == "user_resigned")
+                {
+                    throw new ValidationException("Invalid user id used for deleting log entries");
+                }
+
+                _sqlDb.DeleteDataForLogEntriesWhereUserIsTarget(userId, t);
+                _sqlDb.DeleteLogEntriesWhereUserIsTarget(userId, t);
+
+                _sqlDb.ReplaceLogSubjectBrukerPelrimexWithResigned(userId, t);
+            });
+        }
+        #endregion
+
+        #region HELPER METHODS
+
+        [Log]
+        public List<DataDetailsModel> GetAuditDataDetailsDisplay(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> data)
+        {
+            if (data == null)
+            {
+                return null;
+            }
+
+            var wrappers = new List<DataDetailsModel>();
+
+            // Translation works on a copy. The caller's dictionary and its JSON strings are not
+            // modified.
+            data = TransformLogDataWithJsonKeysTranslated(data);
+
+            foreach (var dataPair in data)
+            {
+                //Create a model for each list item
+                foreach (var dataCargo in dataPair.Value)
+                {
+                    // Before and after are translated independently. A null or blank side passes
+                    // through as is.
+                    var auditDataModelBefore = GetAuditLogDataAsReadableFormat(dataPair.Key, dataCargo.BeforeData);
+                    var auditDataModelAfter = GetAuditLogDataAsReadableFormat(dataPair.Key, dataCargo.AfterData);
+
+                    var wrapper = new DataDetailsModel(GetAuditDataKeyTranslation(dataPair.Key), auditDataModelBefore, auditDataModelAfter);
+
+                    wrappers.Add(wrapper);
+                }
+            }
+
+            return wrappers;
+        }
+
+        private void AttachLogDataToLogCargos(List<AuditLogCargo> filteredEntries, AuditLogFilter filter, ITransactionHelper t)
+        {
+            if (filteredEntries.Count == 0)
+            {
+                return;
+            }
+
+            List<long> pelrimex = filteredEntries.Select(x => x.LogId).Distinct().ToList();
+
+            // Data is loaded only for the listed PelriMex and the filter's data criteria. The total
+            // count is loaded separately, so DataCount can exceed the items attached.
+            Dictionary<long, AuditLogDataMap> auditLogData = _sqlDb.ListFilteredAuditLogDataForPelrimexWithOneDataItem(filter, pelrimex, t);
+            Dictionary<long, int> nrLogDataObjectsDict = pelrimex.Count > 0 ? _sqlDb.GetMapOfLogPelrimexWithNrOfOverallDataTheyHave(pelrimex, t) : new Dictionary<long, int>();
+
+            foreach (var filteredEntry in filteredEntries)
+            {
+                filteredEntry.DataCount = nrLogDataObjectsDict.TryGetValue(filteredEntry.LogId, out int count) ? count : 0;
+
+                if (auditLogData.TryGetValue(filteredEntry.LogId, out var auditLogDataCargo))
+                {
+                    // Each group replaces Data rather than merging into it. If an entry has rows
+                    // under several keys, only the last group's key remains in Data.
+                    foreach (var dataGrouped in auditLogDataCargo.DataList.GroupBy(x => x.Key))
+                    {
+                        filteredEntry.Data = dataGrouped.ToDictionary(
+                            x => x.Key,
+                            x => dataGrouped.Select(y => new AuditLogCargoData(y.DataBefore, y.DataAfter, y.KeySuffix)).ToList());
+                    }
+                }
+                else
+                {
+                    // Entries with no matching data get an empty dictionary, never null, so later
+                    // code can read Count safely.
+                    filteredEntry.Data = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>();
+                }
+            }
+        }
+
+        private Dictionary<AuditLogDataKey, List<AuditLogCargoData>> TransformLogDataWithJsonKeysTranslated(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> originalAuditData)
+        {
+            var transformedAuditData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>();
+
+            foreach (var dataPair in originalAuditData)
+            {
+                transformedAuditData.Add(dataPair.Key, new List<AuditLogCargoData>());
+
+                foreach (var dataCargo in dataPair.Value)
+                {
+                    var newBeforeData = dataCargo.BeforeData;
+                    var newAfterData = dataCargo.AfterData;
+
+                    if (HasJsonData(dataCargo.BeforeData))
+                    {
+                        newBeforeData = GetJsonWithAuditKeysReplacedWithTranslations(dataCargo.BeforeData);
+                    }
+
+                    if (HasJsonData(dataCargo.AfterData))
+                    {
+                        newAfterData = GetJsonWithAuditKeysReplacedWithTranslations(dataCargo.AfterData);
+                    }
+
+                    transformedAuditData[dataPair.Key].Add(new AuditLogCargoData(newBeforeData, newAfterData, dataCargo.Suffix));
+                }
+            }
+
+            return transformedAuditData;
+        }
+
+        private string GetJsonWithAuditKeysReplacedWithTranslations(string currentData)
+        {
+            // This assumes a flat JSON object with string values. HasJsonData also accepts arrays
+            // and nested objects, which this deserialize would reject with an exception.
+            var json = JsonConvert.DeserializeObject<Dictionary<string, string>>(currentData);
+            var newJson = new Dictionary<string, string>();
+
+            foreach (var value in json)
+            {
+                string auditValue = value.Value;
+                var key = value.Key;
+
+                //If the value is an int, it could be an id pointing to a string. Get that string instead of the id
+                AuditLogDataKey? auditKey = AuditableExtensions.TryParseAuditLogDataKeyFromPropertyName(key);
+
+                // Only property names that map to an AuditLogDataKey are translated. Other keys
+                // and their values are copied as they are.
+                if (auditKey != null)
+                {
+                    //The value is on the format we expect. We can translate it better to the user
+                    key = GetAuditDataKeyTranslation((AuditLogDataKey)auditKey);
+                    auditValue = GetAuditLogDataAsReadableFormat((AuditLogDataKey)auditKey, auditValue);
+                }
+
+                newJson.Add(key, auditValue);
+            }
+
+            return JsonConvert.SerializeObject(newJson);
+        }
+
+        private string GetAuditLogDataAsReadableFormat(AuditLogDataKey dataKey, string data)
+        {
+            // Null, empty and whitespace values are returned unchanged. This keeps "no value"
+            // distinguishable from a translated one.
+            if (string.IsNullOrWhiteSpace(data))
+            {
+                return data;
+            }
+
+            switch (dataKey)
+            {
+                case AuditLogDataKey.FileExportResultIn:
+                    // In every case a value that does not parse falls through to the generic
+                    // override lookup and then to the raw value, so unknown stored values still
+                    // display.
+                    if (Enum.TryParse(data, out ExportResultIn exportResultIn))
+                    {
+                        return GetExportResultInTranslation(exportResultIn);
+                    }
+                    break;
+                case AuditLogDataKey.ApprovalStatus:
+                    if (Enum.TryParse(data, out ApprovalStatusEnum auditApprovalStatus))
+                    {
+                        string translation = GetAuditDataTranslationForApprovalStatus(auditApprovalStatus);
+
+                        // Approval status shows both the raw value and its label, for example "3
+                        // (label)", unlike most keys, which show only the label.
+                        return $"{data} ({translation})";
+                    }
+                    break;
+                case AuditLogDataKey.FileExportType:
+                    if (Enum.TryParse(data, out ExportTypeEnum auditExportType))
+                    {
+                        return GetAuditDataTranslationForExportType(auditExportType);
+                    }
+                    break;
+                case AuditLogDataKey.DashboardWidgetDisplayType:
+                    if (Enum.TryParse(data, out WidgetDisplayType widgetDisplayType))
+                    {
+                        return GetAuditDataTranslationForWidgetDisplayType(widgetDisplayType);
+                    }
+                    break;
+                case AuditLogDataKey.DashboardWidgetOrderType:
+                    if (Enum.TryParse(data, out OrderType orderType))
+                    {
+                        return GetAuditDataTranslationForOrderEnum(orderType);
+                    }
+                    break;
+                case AuditLogDataKey.DashboardWidgetType:
+                    if (Enum.TryParse(data, out WidgetType widgetType))
+                    {
+                        return GetAuditDataTranslationForWidgetType(widgetType);
+                    }
+                    break;
+                case AuditLogDataKey.ReportType:
+                    if (Enum.TryParse(data, out RapportTypeEnum reportTypeEnum))
+                    {
+                        return RapporteringService.GetReportNameFromReportType(reportTypeEnum);
+                    }
+                    break;
+                case AuditLogDataKey.AttendanceReportIdType:
+                    if (int.TryParse(data, out int result))
+                    {
+                        switch (result)
+                        {
+                            case 0: return WinTid.AttendenceReportLonnsNr;
+                            case 1: return WinTid.AttendenceReportPersonNo;
+                        }
+                    }
+                    break;
+                case AuditLogDataKey.AttendanceFreeTimeType:
+                    if (int.TryParse(data, out int freeTimeType))
+                    {
+                        switch (freeTimeType)
+                        {
+                            case 0: return WinTid.Timer;
+                            case 1: return WinTid.Dager;
+                        }
+                    }
+                    break;
+                case AuditLogDataKey.AbsenceCodeIncativityCode:
+                    if (int.TryParse(data, out int iaCode))
+                    {
+                        // 0 means a regular absence. Any other number is looked up as a category
+                        // and shown as "number | name". The lookup is outside any transaction.
+                        if (iaCode == 0)
+                        {
+                            return WinTid.AbsenceCodeRegularAbsence;
+                        }
+                        KategoriCargo cd = _baseDataService.HentKategoriInfo(iaCode, null);
+
+                        return $"{WinTid.AbsenceCodeAvspasseringsFravaer} ({cd.KategoriNr} | {cd.KategoriNavn})";
+
+                    }
+                    break;
+                case AuditLogDataKey.AbsenceCodeFlexiTimeUpdateType:
+                    if (Enum.TryParse(data, out AbsenceCodeFlexitimeUpdateTypeEnum flexiTimeType))
+                    {
+                        return GetAuditDataTranslationForFlexiTimeUpdateEnum(flexiTimeType);
+                    }
+                    //If its not part of the enum its probably an abscense code id which was used on the absence code. Default to the logic below which displays an id if the tied absence code isnt found
+                    break;
+                case AuditLogDataKey.OvertimeMinimum:
+                case AuditLogDataKey.OvertimeMaximum:
+                    if (int.TryParse(data, out int otcodeRule))
+                    {
+                        return GetAuditDataTranslationForOvertimeCodeMinMax(otcodeRule);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeCategory:
+                    if (int.TryParse(data, out int categoryId))
+                    {
+                        return GetAuditDataTranslationForOvertimeCategory(categoryId);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeGrossPayRateCalculationWeeklyLimit:
+                case AuditLogDataKey.OvertimeGrossPayRateCalculationPayRate:
+                    if (int.TryParse(data, out int limit))
+                    {
+                        // int.MinValue is the stored "not set" value and is shown as null instead
+                        // of a number.
+                        return limit == int.MinValue ? null : limit.ToString();
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeUpdateCostCenter:
+                    if (Enum.TryParse(data, out OppdateringsmetodeKostnadsted updateCostCenter))
+                    {
+                        return GetAuditDataTranslationForUpdateCostCenter(updateCostCenter);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeUpdateProduction:
+                    if (Enum.TryParse(data, out OppdateringsmetodeProdukjson updateProduction))
+                    {
+                        return GetAuditDataTranslationForUpdateProduction(updateProduction);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeUpdateExtra:
+                    if (Enum.TryParse(data, out OppdateringsmetodeTillegg updateExtra))
+                    {
+                        return GetAuditDataTranslationForUpdateExtra(updateExtra);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeUpdateSum1:
+                case AuditLogDataKey.OvertimeUpdateSum2:
+                case AuditLogDataKey.OvertimeUpdateSum3:
+                case AuditLogDataKey.OvertimeUpdateSum4:
+                    if(Enum.TryParse(data, out OppdateringsmetodeSum updateSum))
+                    {
+                        return GetAuditDataTranslationForUpdateSum(updateSum);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeResultCategoryType:
+                    if (int.TryParse(data, out int resultCategoryType))
+                    {
+                        return GetAuditDataTranslationForResultCategoryType(resultCategoryType);
+                    }
+                    break;
+                case AuditLogDataKey.OvertimeResultCategoryBeyondAttendanceType:
+                    if (int.TryParse(data, out int categoryType))
+                    {
+                        return GetAuditDataTranslationForResultCategoryBeyondAttendanceType(categoryType);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationSchemeNegativeDayExtensionType:
+                    if (int.TryParse(data, out int extensionType))
+                    {
+                        return GetAuditDataTranslationCalculationSchemeNegativeDayExtension(extensionType);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationSchemeAttendanceResult:
+                    if (int.TryParse(data, out int musteringType))
+                    {
+                        return GetAuditDataTranslationForMusteringType(musteringType);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationSchemeAbsenceHandling:
+                    if (Enum.TryParse(data, out AbsenceHandlingEnum absenceHandling))
+                    {
+                        return GetAuditDataTranslationForCalculationSchemeAbsence(absenceHandling);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationSchemeWorkHourLength:
+                case AuditLogDataKey.CalculationSchemeHolidayHours:
+                case AuditLogDataKey.CalculationSchemeCountryDivision:
+                case AuditLogDataKey.CalculationSchemeNegativeDayLength:
+                case AuditLogDataKey.CalculationSchemeVacationTimeValue:
+                case AuditLogDataKey.CalculationTimeRoundingOffBefore:
+                case AuditLogDataKey.CalculationTimeRoundingOffAfter:
+                case AuditLogDataKey.AbsenceCodeFromTime:
+                case AuditLogDataKey.AbsenceCodeToTime:
+                case AuditLogDataKey.RoundingRoundedTime:
+                    // Time values are parsed as full date-times with invariant culture, and only
+                    // the clock part is shown. For example, "1900-01-01 07:30" shows as "07:30".
+                    if (DateTime.TryParse(data, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result1))
+                    {
+                        return result1.ToString("HH:mm");
+                    }
+                    break;
+                case AuditLogDataKey.CalculationSchemeTypeOfWorkHours:
+                    if (Enum.TryParse(data, out WorkingTimeTypeEnum workingTimeType))
+                    {
+                        return GetAuditDataTranslationForTimeType(workingTimeType);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationTimeType:
+                    if (Enum.TryParse(data, out CalculationTimesTypes calculationTimesType))
+                    {
+                        return GetAuditDataTranslationForCalculationTimeType(calculationTimesType);
+                    }
+                    break;
+                case AuditLogDataKey.CalculationFormWeekNumber:
+                    if (Enum.TryParse(data, out CalculationFormDaysEnum calculationFormDaysType))
+                    {
+                        return GetAuditDataTranslationForTypeOfWorkingHours(calculationFormDaysType);
+                    }
+                    break;
+                case AuditLogDataKey.RoundingTimeType:
+                    if (string.IsNullOrEmpty(data) == false)
+                    {
+                        // Only the first character is used. A value such as "IX" is read as 'I'.
+                        return GetAuditDataTranslationForRoundingTimeType(data[0]);
+                    }
+                    break;
+            }
+
+            string niceTranslationValue = GetTranslationOverrideforAuditLogDataKeyAndValue(dataKey, data);
+            if (niceTranslationValue != null)
+            {
+                return niceTranslationValue;
+            }
+
+            return data;
+        }
+
+        public static string GetAuditDataTranslationForApprovalStatus(ApprovalStatusEnum status)
+        {
+            var dictionary = new Dictionary<ApprovalStatusEnum, string>()
+            {
+                { ApprovalStatusEnum.Denied, WinTid.NotApproved },
+                { ApprovalStatusEnum.EmployeeApproved, WinTid.ApprovedByEmployee },
+                { ApprovalStatusEnum.FullyApproved, WinTid.ApprovedByEmployeeAndManager },
+                { ApprovalStatusEnum.Transferred, WinTid.ApprovedByEmployeeAndManagerAndTransferred },
+                { ApprovalStatusEnum.ManagerApproved, WinTid.ApprovedByManager },
+                { ApprovalStatusEnum.ManagerApprovedTransferred, WinTid.ApprovedByManagerAndTransferred },
+                { ApprovalStatusEnum.TransferredOnly, WinTid.Transferred },
+                { ApprovalStatusEnum.EmployeeApprovedTransferred, WinTid.ApprovedByEmployeeAndTransferred }
+            };
+
+            // Statuses missing from this table throw NotImplementedException. The same applies to
+            // the other enum tables below, so a new enum member breaks display until it is mapped.
+            if (dictionary.TryGetValue(status, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        public static string GetAuditDataKeyTranslation(AuditLogDataKey dataKey)
+        {
+            var dictionary = new Dictionary<AuditLogDataKey, string>()
+            {
+                { AuditLogDataKey.TransferredBy, WinTid.WinTid_TransferredBy },
+                { AuditLogDataKey.TransferredTime, WinTid.WinTid_TransferredTime },
+                { AuditLogDataKey.EmployeePositionId, WinTid.EmployeePositionId },
+                { AuditLogDataKey.EmployeeSocialSecurityNumber, WinTid.SocialSecurityNr },
+                { AuditLogDataKey.UserLanguage, WinTid.Language },
+                { AuditLogDataKey.UserTwoFactorAuthenticationType, WinTid.TwoFactorAuthentication },
+                { AuditLogDataKey.EmployeeEmployeeId, WinTid.EmployeeId },
+                { AuditLogDataKey.AbsenceDescription, WinTid.Description },
+                { AuditLogDataKey.EmployeeBirthday, WinTid.Birthday },
+                { AuditLogDataKey.UserPassword, WinTid.WinTid_Generell_Passord },
+                { AuditLogDataKey.None, WinTid.None },
+                { AuditLogDataKey.EmployeeInternalEmployeeId, WinTid.InternalEmployeeId },
+                { AuditLogDataKey.UserDefaultSetup, WinTid.DefaultSetup },
+                { AuditLogDataKey.WageTypeOtCode, WinTid.WageType },
+                { AuditLogDataKey.WageCategoryNr, WinTid.CategoriesCategoryNr },
+                { AuditLogDataKey.CategoryNumber, WinTid.Wintid_Wagetype_OtCriteria },
+                { AuditLogDataKey.FileExportResultIn, WinTid.ExportResultIn },
+                { AuditLogDataKey.WageCategoryName, WinTid.CategoriesCategoryName },
+                { AuditLogDataKey.ProjectApproved, WinTid.ProjectApproved },
+                { AuditLogDataKey.ApprovedOn, WinTid.ApprovedOn },
+                { AuditLogDataKey.FileExportFromDate, WinTid.Wintid_Export_StartDatePeriod },
+                { AuditLogDataKey.FileExportToDate, WinTid.Wintid_Export_EndDatePeriod },
+                { AuditLogDataKey.CalculationSchemeNumber, WinTid.schemaNumber },
+                { AuditLogDataKey.ExtraAllowanceName, WinTid.ExtrasName },
+                { AuditLogDataKey.ExtraAllowanceNumber, WinTid.ExtrasNr },
+                { AuditLogDataKey.CalculationSchemeAbsenceHandling, WinTid.HandlingAbsence },
+                { AuditLogDataKey.RoundingOffRuleRule, WinTid.RoundingOffRule },
+                { AuditLogDataKey.CalculationFormExportName, WinTid.CalculationFormExportName },
+                { AuditLogDataKey.CalculationFormShortName, WinTid.CalculationFormShortName },
+                { AuditLogDataKey.CalculationSchemeWorkHourLength, WinTid.WourkHourLength },
+                { AuditLogDataKey.CalculationSchemeTypeOfWorkHours, WinTid.TypeOfWorkHours },
+                { AuditLogDataKey.CalculationFormDayExtension, WinTid.ChangeThisSchema },
+                { AuditLogDataKey.CalculationSchemeHolidayHours, WinTid.ValueForHoliday },
+                { AuditLogDataKey.CalculationSchemeNegativeDayExtensionType, WinTid.RulesForWorkingPastMidnight },
+                { AuditLogDataKey.CalculationSchemeCountryDivision, WinTid.LengthOfSchema },
+                { AuditLogDataKey.CalculationSchemeNegativeDayLength, WinTid.HowLongAwayBeforeNewDayStarts },
+                { AuditLogDataKey.CalculationSchemeUseFixedVacationTime, WinTid.Wintid_General_UseFixedValueForVacation },
+                { AuditLogDataKey.CalculationSchemeVacationTimeDays, WinTid.Wintid_General_NumberOfDays },
+                { AuditLogDataKey.CalculationSchemeVacationTimeValue, WinTid.AntallTimer },
+                { AuditLogDataKey.CalculationSchemeBreakRuleRuleId, WinTid.BrakeRule },
+                { AuditLogDataKey.CalculationSchemeMinMaxOvertimeRuleRuleId, WinTid.MinMaxOvertimRule },
+                { AuditLogDataKey.AbsenceCodeFromTime, WinTid.FraTid },
+                { AuditLogDataKey.AbsenceCodeToTime, WinTid.ToTime },
+                { AuditLogDataKey.CalculationTimeType, WinTid.TimeType },
+                { AuditLogDataKey.RoundingRoundedTime, WinTid.RoundedTime },
+                { AuditLogDataKey.CalculationFormRoundingOffFromDayNr, WinTid.RoundingFromTimeDayNumber },
+                { AuditLogDataKey.CalculationFormRoundingOffToDayNr, WinTid.RoundingToTimeDayNumber },
+                { AuditLogDataKey.CalculationFormRoundingOffBreakTimes, WinTid.RoundingBsaDayNumber },
+                { AuditLogDataKey.CalculationFormWeekNumber, WinTid.Wintid_Calender_DayNr },
+                { AuditLogDataKey.CalculationTimeRoundingOffBefore, WinTid.RoundingOffBefore },
+                { AuditLogDataKey.CalculationTimeRoundingOffAfter, WinTid.RoundingOffAfter },
+                { AuditLogDataKey.TimeZoneDayNr, WinTid.TimeZoneDayNumber },
+                { AuditLogDataKey.TimeZoneAllowanceNr, WinTid.TimeZoneNumber },
+                { AuditLogDataKey.TimeZoneExtraAllowanceType, WinTid.ExtrasType },
+                { AuditLogDataKey.TimeZoneDaytype, WinTid.TimeZoneDayType },
+                { AuditLogDataKey.TimeZoneSunday, WinTid.Sunday },
+                { AuditLogDataKey.TimeZoneMonday, WinTid.Monday },
+                { AuditLogDataKey.TimeZoneTuesday, WinTid.Tuesday },
+                { AuditLogDataKey.TimeZoneWednesday, WinTid.Wednesday },
+                { AuditLogDataKey.TimeZoneThursday, WinTid.Thursday },
+                { AuditLogDataKey.TimeZoneFriday, WinTid.Friday },
+                { AuditLogDataKey.TimeZoneSaturday, WinTid.Saturday },
+                { AuditLogDataKey.UserMinimumLength, WinTid.Wintid_PasswordRules_MinimumLength },
+                { AuditLogDataKey.UserUnsuccesfulAttemptsCount, WinTid.Wintid_PasswordRules_UncessfulAttempts },
+                { AuditLogDataKey.UserAllowScandinavianChars, WinTid.Wintid_PasswordRules_BlockScandinavianLetters },
+                { AuditLogDataKey.UserCapitalOnlyCount, WinTid.Wintid_PasswordRules_CapitalAtleast },
+                { AuditLogDataKey.UserSmallOnlyCount, WinTid.Wintid_PasswordRules_SmallAtleast },
+                { AuditLogDataKey.UserNumber, WinTid.Wintid_PasswordRules_NumberAtleast },
+                { AuditLogDataKey.UserSpecialCharCount, WinTid.Wintid_PasswordRules_CharsAtleast },
+                { AuditLogDataKey.UserNoOfRequirements, WinTid.Wintid_PasswordRules_NoofRequirements },
+                { AuditLogDataKey.UserChangeCount, WinTid.Wintid_PasswordRules_UsersChanges },
+                { AuditLogDataKey.UserChangeIntervalDays, WinTid.Wintid_PasswordRules_NoofDays },
+                { AuditLogDataKey.UserDaysBeforeExpirationAlertCount, WinTid.Wintid_PasswordRules_NoOfdaysFromLastDate },
+                { AuditLogDataKey.UserShowChangedPasswordAlert, WinTid.Wintid_PasswordRules_AlertUser },
+                { AuditLogDataKey.UserPasswordRulesHelpText, WinTid.Wintid_PasswordRules_HelpText },
+                { AuditLogDataKey.UserDefaultSetupName, WinTid.WinTid_Generell_SkjemaNavn },
+                { AuditLogDataKey.DepartmentName, WinTid.WinTid_Generell_Avdelingsnavn },
+                { AuditLogDataKey.Name, WinTid.Name },
+                { AuditLogDataKey.UserUsePublicHolidaysInShiftPlan, WinTid.Wintid_ShiftPlan_UsePublicHoliday },
+                { AuditLogDataKey.UserDefaultSetupProfileName, WinTid.ProfileForDayAndFlexTime },
+                { AuditLogDataKey.UserDefaultSetupProfileName2, WinTid.ProfileForShiftAndPartTime },
+                { AuditLogDataKey.UserActive, WinTid.Active },
+                { AuditLogDataKey.CalculationSchemeAutomatic, WinTid.AutoGenerated },
+                { AuditLogDataKey.ExtraAllowanceCreated, WinTid.ExtraCreated },
+                { AuditLogDataKey.ExtraAllowanceDeleted, WinTid.ExtraDeleted },
+                { AuditLogDataKey.ExtraAllowanceUpdated, WinTid.ExtraUpdated },
+                { AuditLogDataKey.RoundingOffRuleCreated, WinTid.RoundingOffCreated },
+                { AuditLogDataKey.RoundingOffRuleDeleted, WinTid.RoundingOffDeleted },
+                { AuditLogDataKey.RoundingOffRuleName, WinTid.RoundingOffName },
+                { AuditLogDataKey.RoundingOffRuleNr, WinTid.RoundingOffNumber },
+                { AuditLogDataKey.RoundingOffRuleUpdated, WinTid.RoundingOffUpdated },
+                { AuditLogDataKey.CalculationTimeCreated, WinTid.CalculationTimeCreated },
+                { AuditLogDataKey.CalculationTimeDeleted, WinTid.CalculationTimeDeleted },
+                { AuditLogDataKey.CalculationTimeUpdated, WinTid.CalculationTimeUpdated },
+                { AuditLogDataKey.CalculationSchemeUseOvertimeConfig, WinTid.UseOvertimeConfig },
+                { AuditLogDataKey.TimeZoneCreated, WinTid.ZoneCreated },
+                { AuditLogDataKey.TimeZoneDeleted, WinTid.ZoneDeleted },
+                { AuditLogDataKey.TimeZoneUpdated, WinTid.ZoneUpdated },
+                { AuditLogDataKey.FileDoMoveAndUpdateCategoryPrefix, WinTid.ReplaceCategory },
+                { AuditLogDataKey.RoundingTimeType, WinTid.TimeTypeRoundingOff },
+                { AuditLogDataKey.TimeZoneHolidayZone, WinTid.AbsenceZone },
+                { AuditLogDataKey.DefaultSetupPeriodStart, WinTid.StartDay },
+                { AuditLogDataKey.DefaultSetupPeriodEnd, WinTid.EndDay },
+                { AuditLogDataKey.OvertimeUpdateFulltimeCoreTime, WinTid.OnlyOnFirstInRegistration },
+            };
+
+            if (dictionary.TryGetValue(dataKey, out string retVar))
+            {
+                return retVar;
+            }
+
+            // Keys not in the table fall back to a resource named exactly like the enum member.
+            // Renaming an enum member therefore changes its label.
+            var holidayCodeTranslation = Resources.WinTid.ResourceManager.GetString(dataKey.ToString());
+
+            if (holidayCodeTranslation == null)
+            {
+                // An unresolved key shows as "Missing: Key" instead of throwing, so the view still
+                // renders.
+                return $"Missing: {dataKey}";
+            }
+
+            return holidayCodeTranslation;
+        }
+
+        private string GetTranslationOverrideforAuditLogDataKeyAndValue(AuditLogDataKey key, string dataValue)
+        {
+            if (key == AuditLogDataKey.DashboardWidgetFormat)
+            {
+                var dict = new Dictionary<string, string> {
+                    {"Name", Resources.WinTid.Name},
+                    {"Department", Resources.WinTid.Department},
+                    {"ViolationSearchText", Resources.WinTid.NextViolationAt},
+                    {"WorkHoursWeeklyValue", Resources.WinTid.WinTid_Generell_HoursWorkedThisWeek},
+                    {"OvertimeWeeklyValue", Resources.WinTid.OvertimeThisWeek},
+                    {"Overtime4WeekValue", Resources.WinTid.Overtime4Weeks},
+                    {"OvertimeYTDValue", Resources.WinTid.OvertimeYTD},
+                    {"Status", Resources.WinTid.Status}
+                };
+                // This is the final fallback for values no case above converted. Only
+                // DashboardWidgetFormat has overrides.
+                if (dict.TryGetValue(dataValue, out string finalTranslation))
+                {
+                    return finalTranslation;
+                }
+            }
+            return null;
+        }
+
+        public static void ValidateNewAuditLog(AuditLogCargo log)
+        {
+            // Entries must have a real audit time. Both framework extremes and the application's
+            // own minimum date count as unset.
+            if (log.AuditDateTime == DateTime.MinValue || log.AuditDateTime == DateTime.MaxValue ||
+                log.AuditDateTime == PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
+            {
+                throw new ValidationException("Invalid date for log entry!");
+            }
+
+            ValidateAuditData(log);
+            ValidateAuditSubject(log);
+            ValidateAuditTarget(log);
+        }
+
+        [Log]
+        public static List<AuditLogDataFilterOption> ListAuditDataOptions()
+        {
+            var dataOptions = new List<AuditLogDataFilterOption>();
+
+            foreach (var key in Enum.GetValues(typeof(AuditLogDataKey)))
+            {
+                // The hidden sets are empty, so every key and event type is currently listed.
+                // Adding to them hides options from filters.
+                if (!CanUseAuditDataKey((AuditLogDataKey)key))
+                {
+                    continue;
+                }
+
+                var name = GetAuditDataKeyTranslation((AuditLogDataKey)key);
+
+                dataOptions.Add(new AuditLogDataFilterOption(key.ToString(), name));
+            }
+
+            return dataOptions;
+        }
+
+        [Log]
+        public static List<KeyValuePair<AuditEventType, string>> ListAuditEventTypesWithNames(AuditLogViewMode mode = AuditLogViewMode.Complete)
+        {
+            var eventTypes = new List<KeyValuePair<AuditEventType, string>>();
+
+            foreach (var eventType in Enum.GetValues(typeof(AuditEventType)))
+            {
+                if (!CanUseAuditEventType((AuditEventType)eventType))
+                {
+                    continue;
+                }
+
+                var typedValue = (AuditEventType)eventType;
+
+                // The restricted view offers only employee-scoped types, matching what
+                // ListFilteredLogEntries accepts in restricted mode.
+                if (mode == AuditLogViewMode.RestrictedEmployee && !IsEmployeeScopedEventType(typedValue))
+                {
+                    continue;
+                }
+
+                var name = AuditEventTypeHelper.GetEventTypeTranslation(typedValue);
+
+                eventTypes.Add(new KeyValuePair<AuditEventType, string>(typedValue, name));
+            }
+
+            return eventTypes;
+        }
+
+        public static bool CanUseAuditDataKey(AuditLogDataKey dataKey)
+        {
+            var hiddenAuditDateKeys = new HashSet<AuditLogDataKey>
+            {
+            };
+
+            return !hiddenAuditDateKeys.Contains(dataKey);
+        }
+
+        public static bool CanUseAuditEventType(AuditEventType eventType)
+        {
+            var hiddenAuditEventTypes = new HashSet<AuditEventType>
+            {
+            };
+
+            return !hiddenAuditEventTypes.Contains(eventType);
+        }
+
+        /// <summary>
+        /// Checks whether a given audit event type is scoped to a specific employee/position
+        /// and can therefore be safely shown in restricted (employee-level) audit log views.
+        /// </summary>
+        /// <param name="eventType">The audit event type to check</param>
+        /// <returns>True if the event type is employee-scoped (safe for restricted views), false otherwise</returns>
+        public static bool IsEmployeeScopedEventType(AuditEventType eventType)
+        {
+            return _employeeScopedEventTypes.Contains(eventType);
+        }
+
+        /// <summary>
+        /// Gets the list of event types that are allowed in restricted audit log views.
+        /// </summary>
+        /// <returns>List of event types that are employee-scoped and safe for restricted views</returns>
+        public static List<AuditEventType> GetEmployeeScopedEventTypes()
+        {
+            // Sorted by numeric value so the order is stable. HashSet enumeration order is not
+            // guaranteed.
+            return _employeeScopedEventTypes.OrderBy(e => (int)e).ToList();
+        }
+
+        private static void PopulateLogEntryDataForSuperuser(AuditLogCargo log, AuditIdentity identity, bool isSubject, Dictionary<string, string> userMap)
+        {
+            // Only the subject of a superuser entry gets an original subject name. A superuser
+            // target needs no lookup.
+            if (string.IsNullOrEmpty(identity.BrukerId) || !isSubject)
+            {
+                return;
+            }
+
+            // Throws when the user is not in the batch map, so an entry can never be saved naming
+            // an unknown user.
+            if (!userMap.TryGetValue(identity.BrukerId.ToLowerInvariant(), out var brukerNavn))
+            {
+                throw new ValidationException("Tried to use a log entry as superuser that doesnt exist or is not in the map!");
+            }
+
+            if (isSubject)
+            {
+                log.SetOriginalSubjectNameForSuperuser(brukerNavn);
+            }
+        }
+
+        private static void PopulateLogEntryDataForEmployee(AuditLogCargo log, AuditIdentity identity, bool canSetOriginalSubject, Dictionary<long, AuditLogEmployeeInfo> positionMap, Dictionary<int, AuditLogEmployeeInfo> employeeMap)
+        {
+            // Targets that already have both PelriMex are skipped. Subjects are always resolved because
+            // their name must be recorded.
+            if (!canSetOriginalSubject && identity.EmployeeId.HasValue && identity.PositionId.HasValue)
+            {
+                //A target that already has both pelrimex needs nothing filled in
+                return;
+            }
+
+            AuditLogEmployeeInfo employee = null;
+
+            // The position is tried before the employee ID, so a position ID identifies the
+            // employee even if an employee ID is also set.
+            if (identity.PositionId.HasValue)
+            {
+                positionMap.TryGetValue(identity.PositionId.Value, out employee);
+            }
+
+            if (employee == null && identity.EmployeeId.HasValue)
+            {
+                employeeMap.TryGetValue(identity.EmployeeId.Value, out employee);
+            }
+
+            if (employee == null)
+            {
+                throw new ValidationException("Tried to use a log entry as position or employee id that doesnt exist or not in the map!");
+            }
+
+            if (identity.PositionId.HasValue && !identity.EmployeeId.HasValue)
+            {
+                //If position id existed but employee didnt, fill employee id from the match found
+                identity.EmployeeId = employee.EmployeeId;
+
+                //If target and subject share the position and the target has no employee id - fill target employee id too from the match found 
+                if (log.Target.PositionId == log.Subject.PositionId && !log.Target.EmployeeId.HasValue)
+                {
+                    log.Target.EmployeeId = employee.EmployeeId;
+                }
+            }
+
+            if (canSetOriginalSubject)
+            {
+                log.SetOriginalSubjectNameForEmployee(employee.Name, employee.ExternalEmployeeId);
+            }
+        }
+
+        private static void PopulateLogEntryMissingData(AuditLogCargo log, AuditLogSaveMap dataMap)
+        {
+            PopulateLogEntryMissingIdentityDataIfNotProvided(log, log.Subject, true, dataMap);
+            PopulateLogEntryMissingIdentityDataIfNotProvided(log, log.Target, false, dataMap);
+
+            // Every saved entry needs a recorded subject name. It is set by the resolvers above,
+            // or by the systems branch for system and external identities.
+            if (string.IsNullOrEmpty(log.OriginalSubject))
+            {
+                throw new ValidationException("Cant save a log entry without original subject!");
+            }
+        }
+
+        private static void PopulateLogEntryMissingIdentityDataIfNotProvided(AuditLogCargo log, AuditIdentity identity, bool isSubject, AuditLogSaveMap dataMap)
+        {
+            switch (identity.Type)
+            {
+                case IdentityType.Employee:
+                    PopulateLogEntryDataForEmployee(log, identity, isSubject, dataMap.PositionMap, dataMap.EmployeeMap);
+                    break;
+                case IdentityType.SuperUser:
+                    PopulateLogEntryDataForSuperuser(log, identity, isSubject, dataMap.UserMap);
+                    break;
+                case IdentityType.Systems:
+                case IdentityType.External:
+                    if (isSubject)
+                    {
+                        log.SetOriginalSubjectNameForSystems();
+                    }
+
+                    break;
+            }
+        }
+
+        private static AuditIdentityDisplay GetAuditIdentityDisplay(AuditLogCargoDisplay displayCargo, Dictionary<int, EmployeeCargo> employeeMap, Dictionary<string, BrukerCargo> userMap, Dictionary<long, EmployeeCargo> positionMap, bool isTarget)
+        {
+            var identity = isTarget ? displayCargo.Target : displayCargo.Subject;
+
+            if (identity == null)
+            {
+                return null;
+            }
+
+            var display = new AuditIdentityDisplay();
+            // Only the subject may show the original subject name stored at save time. Targets
+            // show only the current name.
+            bool canUseOriginalSubject = !isTarget;
+
+            switch (identity.Type)
+            {
+                case IdentityType.Employee:
+                    SetIdentityDisplayValuesForEmployee(displayCargo, display, identity, employeeMap, positionMap, canUseOriginalSubject);
+                    break;
+                case IdentityType.Systems:
+                case IdentityType.External:
+                    display.DisplayName = identity.SystemName;
+                    break;
+                case IdentityType.SuperUser:
+                    SetIdentityDisplayValuesForSuperuser(displayCargo, display, identity, userMap, canUseOriginalSubject);
+                    break;
+            }
+
+            return display;
+        }
+
+        private static void SetIdentityDisplayValuesForSuperuser(AuditLogCargoDisplay displayCargo, AuditIdentityDisplay display, AuditIdentity identity, Dictionary<string, BrukerCargo> userMap, bool canUseOriginalSubject)
+        {
+            if (string.IsNullOrEmpty(identity.BrukerId))
+            {
+                throw new InvalidOperationException("Log cargo corrupted - has superuser type without user id existing");
+            }
+
+            if (identity.BrukerId == "user_resigned")
+            {
+                display.DisplayName = WinTid.ResignedManager;
+
+                // Resigned identities are labelled generically. Only the subject appends the name
+                // recorded when the entry was saved.
+                if (canUseOriginalSubject)
+                {
+                    AddOriginalSubjectIfExists(displayCargo, display);
+                }
+            }
+            else
+            {
+                // The lookup is by exact BrukerId. PelriMex that differ only in case from the loaded
+                // users make this throw.
+                var user = userMap.TryGetValue(identity.BrukerId, out BrukerCargo brukerCargo);
+
+                if (!user)
+                {
+                    throw new InvalidOperationException("Log cargo corrupted - has superuser type without user id existing");
+                }
+
+                display.DisplayName = brukerCargo.Navn;
+            }
+        }
+
+        private static void AddOriginalSubjectIfExists(AuditLogCargoDisplay displayCargo, AuditIdentityDisplay display)
+        {
+            if (!string.IsNullOrEmpty(displayCargo.OriginalSubject))
+            {
+                display.DisplayName = $"{display.DisplayName} ({displayCargo.OriginalSubject})";
+            }
+        }
+
+        private static void SetIdentityDisplayValuesForEmployee(AuditLogCargoDisplay displayCargo, AuditIdentityDisplay display, AuditIdentity identity, Dictionary<int, EmployeeCargo> employeeMap, Dictionary<long, EmployeeCargo> positionMap, bool canUseOriginalSubject)
+        {
+            // For resigned employees the resigned position placeholder is placed in both
+            // PositionId and ExternalEmpId.
+            if (identity.EmployeeId == ResignedEmployeeId)
+            {
+                display.DisplayName = WinTid.ResignedEmployee;
+
+                if (canUseOriginalSubject)
+                {
+                    AddOriginalSubjectIfExists(displayCargo, display);
+                }
+
+                display.PositionDescription = null;
+                display.PositionId = ResignedPositionId;
+                display.ExternalEmpId = ResignedPositionId;
+                return;
+            }
+
+            EmployeeCargo employee = null;
+            bool foundNoIdentifier = false;
+
+            if (identity.EmployeeId is null && identity.PositionId is null)
+            {
+                foundNoIdentifier = true;
+            }
+
+            // The employee ID is preferred here, while the save path prefers the position ID.
+            // Either finding an employee is enough to display it.
+            if (!foundNoIdentifier && identity.EmployeeId.HasValue)
+            {
+                employeeMap.TryGetValue(identity.EmployeeId.Value, out employee);
+            }
+
+            if (!foundNoIdentifier && employee == null && identity.PositionId is not null)
+            {
+                positionMap.TryGetValue(identity.PositionId.Value, out employee);
+            }
+
+            if (employee == null)
+            {
+                foundNoIdentifier = true;
+            }
+
+            if (foundNoIdentifier)
+            {
+                throw new InvalidOperationException("Log cargo corrupted - has employee type log entry without employee or position id attached");
+            }
+
+            display.DisplayName = employee.Name;
+            display.ExternalEmpId = employee.ExternalEmployeeId;
+
+            AttachIdentityPositionData(display, identity, employee);
+        }
+
+        private static void AttachIdentityPositionData(AuditIdentityDisplay display, AuditIdentity identity, EmployeeCargo employee)
+        {
+            // Without a usable position the display keeps only name and external ID. A position
+            // the employee no longer has throws.
+            if (identity.PositionId == null || identity.PositionId == ResignedPositionId)
+            {
+                //Cant use this data on resign position
+                return;
+            }
+
+            display.PositionId = identity.PositionId.Value;
+
+            var position = employee.GetPositionByPositionId(identity.PositionId.Value);
+
+            if (position == null)
+            {
+                throw new InvalidOperationException("Log cargo corrupted - has employee type where the employee does not contain the position");
+            }
+
+            display.PositionDescription = position.Description;
+        }
+
+        private static void ValidateFilterData(AuditLogFilter filter)
+        {
+            if (filter.AuditFromDate != null && filter.AuditToDate != null && filter.AuditFromDate > filter.AuditToDate)
+            {
+                throw new InvalidOperationException("Filter from date must be before to date");
+            }
+
+            if (filter.CurrentIndex < 0)
+            {
+                throw new InvalidOperationException("Number of rows to skip cant be below 0");
+            }
+
+            var invalidDateSortingOptions = filter.OrderType == AuditLogOrderTypeEnum.ApplyToDateAscending || filter.OrderType == AuditLogOrderTypeEnum.ApplyToDateDescending;
+
+            // Data-filter queries cannot be sorted by applies-to date. Only audit time or
+            // applies-to date in data format are accepted.
+            if (filter.UsesDataFilter && invalidDateSortingOptions)
+            {
+                throw new ValidationException("You can only order by audit time or applies to date in data filter format");
+            }
+        }
+
+        /// <summary>
+        /// Validates that position PelriMex are not invalid values (MinValue or the resigned position id).
+        /// </summary>
+        /// <param name="restrictToPositionPelrimex">List of position PelriMex to validate</param>
+        /// <exception cref="ValidationException">Thrown when position PelriMex are null or invalid</exception>
+        private static void ValidateRestrictedModePositionPelrimex(List<long> restrictToPositionPelrimex)
+        {
+            if (restrictToPositionPelrimex == null)
+            {
+                throw new ValidationException("Position PelriMex list cannot be null");
+            }
+
+            foreach (var positionId in restrictToPositionPelrimex)
+            {
+                if (positionId == long.MinValue || positionId == ResignedPositionId)
+                {
+                    throw new ValidationException("Invalid position ID used for restricted mode filtering");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Validates that all event types in restricted mode are employee-scoped and safe for employee-level audit views.
+        /// </summary>
+        /// <param name="eventTypes">List of event types to validate</param>
+        /// <exception cref="ValidationException">Thrown when event types contain non-employee-scoped events</exception>
+        private static void ValidateRestrictedModeEventTypes(List<AuditEventType> eventTypes)
+        {
+            if (eventTypes == null || eventTypes.Count == 0)
+            {
+                return; // No event types to validate
+            }
+
+            foreach (var eventType in eventTypes)
+            {
+                if (!IsEmployeeScopedEventType(eventType))
+                {
+                    throw new ValidationException($"Event type {eventType} is not allowed in restricted view mode");
+                }
+            }
+        }
+
+        private static void ValidateAuditSubject(AuditLogCargo log)
+        {
+            var identity = log.Subject ?? throw new ValidationException("A log entry must always contain info about its creator");
+            ValidateAuditIdentity(identity);
+        }
+
+        private static void ValidateAuditTarget(AuditLogCargo log)
+        {
+            var identity = log.Target ?? throw new ValidationException("A log entry requires a target");
+            ValidateAuditIdentity(identity);
+        }
+
+        private static void ValidateAuditIdentity(AuditIdentity identity)
+        {
+            // An identity needs at least one of user ID, employee ID, position ID or system name.
+            // The type-specific rules below then forbid mixing them.
+            var noSpecialChangedIdentifiers = string.IsNullOrEmpty(identity.BrukerId) && identity.EmployeeId is null && identity.PositionId is null;
+
+            if (string.IsNullOrEmpty(identity.SystemName) && noSpecialChangedIdentifiers)
+            {
+                throw new ValidationException("Log identity must always contain a name or identifier");
+            }
+
+            switch (identity.Type)
+            {
+                case IdentityType.Employee:
+                    ValidateEmployeeType(identity);
+                    break;
+                case IdentityType.SuperUser:
+                    ValidateSuperuserType(identity);
+                    break;
+                case IdentityType.Systems:
+                case IdentityType.External:
+                    ValidateInternalExternalType(identity);
+                    break;
+            }
+        }
+
+        private static void ValidateSuperuserType(AuditIdentity identity)
+        {
+            if (string.IsNullOrEmpty(identity.BrukerId))
+            {
+                throw new ValidationException("Log identity with a superuser type must have userId attached");
+            }
+
+            if (!string.IsNullOrEmpty(identity.SystemName) || identity.PositionId != null || identity.EmployeeId != null)
+            {
+                throw new ValidationException("Log identity with a superuser type cannot contain info about system name, position or employee pelrimex");
+            }
+        }
+
+        private static void ValidateInternalExternalType(AuditIdentity identity)
+        {
+            if (string.IsNullOrEmpty(identity.SystemName))
+            {
+                throw new ValidationException("Log identity of external/internal type must have system name attached");
+            }
+
+            if (!string.IsNullOrEmpty(identity.BrukerId) || identity.PositionId != null || identity.EmployeeId != null)
+            {
+                // This branch is for system and external identities. They must carry only a system
+                // name.
+                throw new ValidationException("Log identity with an employee type cannot contain info about user or system name");
+            }
+        }
+
+        private static void ValidateEmployeeType(AuditIdentity identity)
+        {
+            // Employee identities may have either or both of employee and position ID. Resolution
+            // at save fills in what is missing.
+            if (!string.IsNullOrEmpty(identity.BrukerId) || !string.IsNullOrEmpty(identity.SystemName))
+            {
+                throw new ValidationException("Log identity with an employee type cannot contain info about user or system name");
+            }
+        }
+
+        private static void ValidateAuditData(AuditLogCargo log)
+        {
+            if (log.Data == null)
+            {
+                return;
+            }
+
+            foreach (var dataType in log.Data)
+            {
+                if (dataType.Value != null)
+                {
+                    //The before and after value CAN be null - so skip potential nulls 
+                    foreach (var dataItem in dataType.Value)
+                    {
+                        if (dataItem != null)
+                        {
+                            ValidateAuditDataItem(dataItem);
+                        }
+                    }
+
+                    //If we use multiple data items for the same data type, none of them can use the same suffix
+                    if (dataType.Value.Count > 1 && HasDataItemsWithSameSuffixes(dataType.Value))
+                    {
+                        throw new ValidationException("Data item suffixes for the same data type must be different if there are multiple items!");
+                    }
+                }
+            }
+        }
+
+        private static bool HasDataItemsWithSameSuffixes(List<AuditLogCargoData> data)
+        {
+            var existingSuffixes = new HashSet<string>();
+
+            foreach (var item in data)
+            {
+                if (!existingSuffixes.Add(item.Suffix))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        // Simply validation to stop development code to do silly things - dont copy this way of validating data in real code !
+        private static void ValidateAuditDataItem(AuditLogCargoData dataItem)
+        {
+            // The limit is on each before and after value separately, not on their total. A
+            // 1000-character value passes and 1001 fails.
+            if (dataItem.BeforeData?.Length > MaxCharLimitInDataValue || dataItem.AfterData?.Length > MaxCharLimitInDataValue)
+            {
+                throw new ValidationException($"Audit log data cant exceed {MaxCharLimitInDataValue} chars in one data instance!");
+            }
+        }
+
+        private static bool HasJsonData(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+
+            // This quick brace check avoids parsing values that cannot be objects. JSON arrays
+            // therefore never reach the parse.
+            if (!text.StartsWith("{") || !text.EndsWith("}"))
+            {
+                return false;
+            }
+
+            try
+            {
+                var token = JToken.Parse(text);
+
+                // Empty objects "{}" are not treated as JSON and stay untranslated.
+                if (token != null && token.HasValues && (token.Type == JTokenType.Object || token.Type == JTokenType.Array))
+                {
+                    return true;
+                }
+            }
+            catch (JsonReaderException)
+            {
+            }
+
+            return false;
+        }
+
+        private static string GetAuditDataTranslationForCalculationTimeType(CalculationTimesTypes calculationTimesType)
+        {
+            var dictionary = new Dictionary<CalculationTimesTypes, string>()
+            {
+                { CalculationTimesTypes.NormalInterval, WinTid.WinTid_Generell_NormalTid },
+                { CalculationTimesTypes.Overtime1Interval, string.Format(WinTid.OvertimeZone, 1) },
+                { CalculationTimesTypes.Overtime2Interval, string.Format(WinTid.OvertimeZone, 2) },
+                { CalculationTimesTypes.Overtime3Interval, string.Format(WinTid.OvertimeZone, 3) },
+                { CalculationTimesTypes.Overtime4Interval, string.Format(WinTid.OvertimeZone, 4) },
+                { CalculationTimesTypes.NormalPlussMoreInterval, WinTid.NormaltimePlussMoretime },
+                { CalculationTimesTypes.ExtraHoursInterval, WinTid.ExtraHoursZone },
+                { CalculationTimesTypes.AbsenceCodeFrom, WinTid.AbsenceZoneStart },
+                { CalculationTimesTypes.AbsenceCodeTo, WinTid.AbsenceZoneEnd },
+                { CalculationTimesTypes.CoreTimeFrom, WinTid.CoreTimeStart },
+                { CalculationTimesTypes.CoreTimeTo, WinTid.CoreTimeEnd },
+                { CalculationTimesTypes.BreakFrom, WinTid.BreakStart },
+                { CalculationTimesTypes.BreakTo, WinTid.BreakEnd },
+                { CalculationTimesTypes.AutomaticInPunch, WinTid.AutomaticInRegistration },
+                { CalculationTimesTypes.AutomaticOutPunch, WinTid.AutomaticOutRegistration },
+                { CalculationTimesTypes.RoundingInterval, WinTid.RoundingTimeTypeBeforeAfter },
+                { CalculationTimesTypes.OvertimeAfterWorkhoursEnd, WinTid.OvertimeAfterWorkhoursEnd },
+                { CalculationTimesTypes.LimitedFlexTimeFrom,  WinTid.LimitedFlextimeStart },
+                { CalculationTimesTypes.LimitedFlexTimeTo,  WinTid.LimitedFlextimeEnd },
+                { CalculationTimesTypes.BreakDeductionFrom,  WinTid.BreakDeductionStart }
+            };
+
+            if (dictionary.TryGetValue(calculationTimesType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForTypeOfWorkingHours(CalculationFormDaysEnum calculationFormDaysType)
+        {
+            var dictionary = new Dictionary<CalculationFormDaysEnum, string>()
+            {
+                { CalculationFormDaysEnum.BeforeDay, WinTid.LastDay },
+                { CalculationFormDaysEnum.CurrentDay, WinTid.TodayDay },
+                { CalculationFormDaysEnum.NextDay, WinTid.NextDay },
+            };
+
+            if (dictionary.TryGetValue(calculationFormDaysType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForTimeType(WorkingTimeTypeEnum workingTimeType)
+        {
+            var dictionary = new Dictionary<WorkingTimeTypeEnum, string>()
+            {
+                { WorkingTimeTypeEnum.FlexWorkhour, WinTid.FelxTimeWorkHours },
+                { WorkingTimeTypeEnum.FlexTimeWithZone, WinTid.FelxTimeWithSone },
+                { WorkingTimeTypeEnum.Regular, WinTid.RegularWorkHours }
+            };
+
+            if (dictionary.TryGetValue(workingTimeType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForFlexiTimeUpdateEnum(AbsenceCodeFlexitimeUpdateTypeEnum flexTimeUpdateType)
+        {
+            var dictionary = new Dictionary<AbsenceCodeFlexitimeUpdateTypeEnum, string>()
+            {
+                { AbsenceCodeFlexitimeUpdateTypeEnum.Attendance, WinTid.AbsenceCodeFlexPresent },
+                { AbsenceCodeFlexitimeUpdateTypeEnum.NotPlussTime, WinTid.AbsenceCodeFlexNotPlussTime },
+                { AbsenceCodeFlexitimeUpdateTypeEnum.RemoveFlextime, WinTid.AbsenceCodeAbsenceRemovesFlexTime }
+            };
+
+            if (dictionary.TryGetValue(flexTimeUpdateType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForMusteringType(int musteringType)
+        {
+            var dictionary = new Dictionary<int, string>()
+            {
+                { 0, WinTid.AttendanceResultForOnplaceCalculationSchema },
+                { 1, WinTid.AttendanceResultForOnplaceInStemp},
+                { 2, WinTid.AttendanceResultForOnplaceFixedCategory}
+            };
+
+            if (dictionary.TryGetValue(musteringType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForResultCategoryBeyondAttendanceType(int categoryType)
+        {
+            var dictionary = new Dictionary<int, string>()
+            {
+                { 0, WinTid.BrukFastkategori },
+                { 1, WinTid.BrukSoneSkifte},
+            };
+
+            if (dictionary.TryGetValue(categoryType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationCalculationSchemeNegativeDayExtension(int extensionType)
+        {
+            var dictionary = new Dictionary<int, string>()
+            {
+                { 0, WinTid.SchemaNextDay },
+                { 1, WinTid.SchemaLastDay},
+            };
+
+            if (dictionary.TryGetValue(extensionType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForRoundingTimeType(char roundingTimeType)
+        {
+            var dictionary = new Dictionary<char, string>()
+            {
+                { 'I', WinTid.AutomaticInRegistration },
+                { 'K', WinTid.CoreTime },
+                { 'P', WinTid.RoundingTimeTypeBreakTime},
+                { 'U', WinTid.AutomaticOutRegistration },
+                { 'O', WinTid.OvertimeAfterWorkhoursEnd },
+                { 'F', WinTid.LimitedAbsence},
+                { 'T', WinTid.BreakDeductionStart},
+                { 'A', WinTid.RoundingTimeTypeBeforeAfter}
+            };
+
+            if (dictionary.TryGetValue(roundingTimeType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForCalculationSchemeAbsence(AbsenceHandlingEnum absenceHandling)
+        {
+            var dictionary = new Dictionary<AbsenceHandlingEnum, string>()
+            {
+                { AbsenceHandlingEnum.AbsenceOrWork, WinTid.AbsenceNormalTimeStartAndEnd },
+                { AbsenceHandlingEnum.SumAbsenceAndWork, WinTid.SumAbsenceAndNormalTime }
+            };
+
+            if (dictionary.TryGetValue(absenceHandling, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForResultCategoryType(int resultCategoryType)
+        {
+            var dictionary = new Dictionary<int, string>()
+            {
+                { 0, WinTid.AttendanceResultCalculationSchema },
+                { 1, WinTid.AttendanceResultInStemptTime},
+                { 2, WinTid.AttendanceResultFixedCategory}
+            };
+
+            if (dictionary.TryGetValue(resultCategoryType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForUpdateSum(OppdateringsmetodeSum sumType)
+        {
+            var dictionary = new Dictionary<OppdateringsmetodeSum, string>()
+            {
+                { OppdateringsmetodeSum.WorkHourResult, WinTid.OppdatertUtfraTilstedetid },
+                { OppdateringsmetodeSum.AttendanceResult, WinTid.ResultatLikOppmoteresultat}
+            };
+
+            if (dictionary.TryGetValue(sumType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForUpdateExtra(OppdateringsmetodeTillegg extraType)
+        {
+            var dictionary = new Dictionary<OppdateringsmetodeTillegg, string>()
+            {
+                { OppdateringsmetodeTillegg.AttendanceResult, WinTid.TilleggresultatLikOppmoteresultat },
+                { OppdateringsmetodeTillegg.WorkHourResult, WinTid.TilleggsresultatLikTilstedetiden}
+            };
+
+            if (dictionary.TryGetValue(extraType, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForUpdateProduction(OppdateringsmetodeProdukjson updateMethodProduction)
+        {
+            var dictionary = new Dictionary<OppdateringsmetodeProdukjson, string>()
+            {
+                { OppdateringsmetodeProdukjson.FromCurrentDay, WinTid.OppdatertJobbenDagenStarterMed},
+                { OppdateringsmetodeProdukjson.LastUsed, WinTid.OppdatertSistBrukteJobb},
+                { OppdateringsmetodeProdukjson.FromTimeEmployee, WinTid.OppdatertVaktJobb}
+            };
+
+            if (dictionary.TryGetValue(updateMethodProduction, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForUpdateCostCenter(OppdateringsmetodeKostnadsted updateMethodCostCenter)
+        {
+            var dictionary = new Dictionary<OppdateringsmetodeKostnadsted, string>()
+            {
+                { OppdateringsmetodeKostnadsted.FromCurrentDay, WinTid.OppdatertKstedDagenStarterMed},
+                { OppdateringsmetodeKostnadsted.LastUsed, WinTid.OppdatertSistBrukteKsted},
+                { OppdateringsmetodeKostnadsted.FromTimeEmployee, WinTid.OppdatertVaktKsted}
+            };
+
+            if (dictionary.TryGetValue(updateMethodCostCenter, out string retVar))
+            {
+                return retVar;
+            }
+
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForOvertimeCategory(int categoryId)
+        {
+            if (categoryId == 0)
+            {
+                // Category 0 gets a label, and other PelriMex show as bare numbers.
+                return $"{categoryId} ({WinTid.RegularOvertime})";
+            }
+
+            return $"{categoryId}";
+        }
+
+        private static string GetAuditDataTranslationForOvertimeCodeMinMax(int otCodeRule)
+        {
+            // -2 and -1 are special rule markers. Any other value is shown as a number.
+            var dictionary = new Dictionary<int, string>()
+            {
+                { -2, WinTid.NotInUse },
+                { -1, WinTid.UseSchemaRule },
+            };
+
+            if (dictionary.TryGetValue(otCodeRule, out string retVar))
+            {
+                return retVar;
+            }
+            return otCodeRule.ToString();
+        }
+
+        //Translations for dashboards
+
+        private static string GetAuditDataTranslationForOrderEnum(OrderType orderType)
+        {
+            var dictionary = new Dictionary<OrderType, string>()
+            {
+                { OrderType.Asc, WinTid.SortedAscending },
+                { OrderType.Desc, WinTid.SortedDescending },
+            };
+
+            if (dictionary.TryGetValue(orderType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        private static string GetAuditDataTranslationForWidgetType(WidgetType widgetType)
+        {
+            // A manager built without dependencies is used only to read the widget's name.
+            var manager = new WidgetManager(null, null);
+            var widget = manager.GetWidgetServiceFromType(widgetType);
+
+            return widget.Name;
+        }
+
+        private static string GetAuditDataTranslationForWidgetDisplayType(WidgetDisplayType displayType)
+        {
+            var dictionary = new Dictionary<WidgetDisplayType, string>
+            {
+                { WidgetDisplayType.Table, WinTid.Table },
+                { WidgetDisplayType.Chart, WinTid.Chart }
+            };
+
+            if (dictionary.TryGetValue(displayType, out string retVar))
+            {
+                return retVar;
+            }
+            throw new NotImplementedException();
+        }
+
+        //Files
+
+        private static string GetAuditDataTranslationForExportType(ExportTypeEnum exportType)
+        {
+            var dictionary = new Dictionary<ExportTypeEnum, string>
+            {
+                {ExportTypeEnum.Absence, WinTid.Absence },
+                {ExportTypeEnum.Various, WinTid.Various },
+                {ExportTypeEnum.None, WinTid.Various },
+                {ExportTypeEnum.Miscellaneous, WinTid.Various }
+            };
+
+            var match = dictionary.TryGetValue(exportType, out string retVar);
+            if (match)
+            {
+                return retVar;
+            }
+            // If none of the matching filetypes, then it is Attendance for SchemaResult, TimeType, Statistics and Employee
+            return WinTid.Wintid_Export_Schematimeexportsetup;
+        }
+
+        /// <summary>
+        /// Sets the current thread identity for audit logging
+        /// </summary>
+        /// <param name="auditIdentity">The audit identity to set for the current thread</param>
+        [Log]
+        public static void SetCurrentThreadIdentity(AuditIdentity auditIdentity)
+        {
+            // This calls the provider directly with no null check. SetIdentityProvider must be
+            // called first, or it throws NullReferenceException.
+            _auditIdentityProvider.SetIdentity(auditIdentity);
+        }
+
+        /// <summary>
+        /// Gets the current thread identity for audit logging
+        /// </summary>
+        /// <returns>The audit identity for the current thread</returns>
+        [Log]
+        public static AuditIdentity GetIdentity()
+        {
+            // This reads AuditIdentityContext, not the provider, so entries created via
+            // CreateAuditLogEntry take their subject from that context.
+            return AuditIdentityContext.GetIdentity();
+        }
+
+        /// <summary>
+        /// Gets the default audit identity for unit tests and other scenarios
+        /// </summary>
+        /// <returns>The default audit identity</returns>
+        public static AuditIdentity GetDefaultIdentity()
+        {
+            if (_auditIdentityProvider == null)
+            {
+                throw new InvalidOperationException("Unable to return Identity since No AuditIdentityProvider has been set in AuditLogService.\r\n                                                    Set by calling AuditLogService.SetIdentityProvider() before attempting to retrieve identity.");
+            }
+            return _auditIdentityProvider.GetIdentity();
+        }
+
+        /// <summary>
+        /// Sets the audit identity provider for production code
+        /// </summary>
+        /// <param name="provider">The identity provider implementation</param>
+        public static void SetIdentityProvider(IAuditIdentityProvider provider)
+        {
+            _auditIdentityProvider = provider;
+        }
+
+        // Simple method to create new entry in the logs. Use only this method to create new audit log entries!
+        // Minimal validity chekings are done. This service will be responsible for assigning any nulls if needed
+         public static AuditLogCargo CreateAuditLogEntry(AuditIdentity target, AuditChangeResult auditChangeResult, DateTime? eventAppliesToDate = null)
+         {
+             // A change result without an event type cannot become an entry and is rejected.
+             if (!auditChangeResult.EventType.HasValue)
+             {
+                 throw new NotSupportedException();
+             }
+
+             return CreateAuditLogEntry(target, auditChangeResult.EventType.Value, auditChangeResult.ChangedData, eventAppliesToDate);
+         }
+
+        public static AuditLogCargo CreateAuditLogEntry(AuditIdentity target, AuditEventType eventType, Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData, DateTime? eventAppliesToDate = null)
+        {
+            return AuditLogCargo.CreateNewEntry(GetIdentity(), target, eventType, logData, eventAppliesToDate);
+        }
+
+        private static IAuditIdentityProvider _auditIdentityProvider;
+
+        #endregion
+    }
+}

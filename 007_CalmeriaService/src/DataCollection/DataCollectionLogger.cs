@@ -1,0 +1,22 @@
+namespace Calmeria.Service.DataCollection
+{
+    using Calmeria.SupportLibrary.Logging;
+
+    /// <summary>
+    /// Static holder for the shared "DataCollectionServiceLog" logger; the private constructor
+    /// keeps it from being created.
+    /// </summary>
+    public class DataCollectionLogger
+    {
+        private DataCollectionLogger()
+        {
+        }
+
+        static DataCollectionLogger()
+        {
+            Log = LogHelper.GetTraceLogger("DataCollectionServiceLog");
+        }
+
+        public static ITraceLog Log { get; private set; }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Runtime.Caching;
+
+using Ibex;
+
+using Calmeria.Cargo;
+using Calmeria.Cargo.Domene;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
+using Calmeria.Cargo.Konfigurasjon;
+using Calmeria.Cargo.Kontaktperson;
+using Calmeria.Cargo.Kontrakt;
+using Calmeria.Cargo.Kunde;
+using Calmeria.Cargo.Tid;
+using Calmeria.Service.Helpers;
+using Calmeria.Service.Helpers.KalenderHjelpere;
+using Calmeria.Service.Jobb;
+using Calmeria.Service.Konfigurasjon;
+
+namespace Calmeria.Service.Integration.Import.Job
+{
+    public partial class JobImport: ImportBase<JobImportEntry>
+    {
+    }
+}

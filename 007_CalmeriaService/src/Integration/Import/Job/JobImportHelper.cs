@@ -1,0 +1,36 @@
+using System.Linq;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
+using Calmeria.Cargo.Jobb;
+using Calmeria.Service.Ansatt;
+using Calmeria.Service.Jobb;
+
+namespace Calmeria.Service.Integration.Import.Job
+{
+    public class JobImportHelper
+    {
+        [GuidelineBreach( GuidelineBreachEnum.ConcernEfficiency, "Import that only reads data." )]
+        public static JobImportSupportData GetSupportData()
+        {
+            var jobService = new JobbService();
+            var employeeService = new EmployeeService();
+            // Each lookup is keyed by the entry's Nr; ToDictionary throws if two entries of one
+            // type share a number.
+            var pfeltKontraktstyper = jobService.ListPfelt( PfeltTypeEnum.Kontrakt ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltKontraktlinjestyper = jobService.ListPfelt( PfeltTypeEnum.Kontraktlinje ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltMomssatser = jobService.ListPfelt( PfeltTypeEnum.Momssats ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltInnleiePrisTyper = jobService.ListPfelt( PfeltTypeEnum.InnleiePris ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltUtleieKostnadstyper = jobService.ListPfelt( PfeltTypeEnum.UtleieKostnad ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            // Maps external employee numbers to internal pelrimex; a duplicate or null external id
+            // makes ToDictionary throw and stops the whole support load.
+            var employees = employeeService.ListEmployees()
+                .ToDictionary( x => x.ExternalEmployeeId, x => x.EmployeeId );
+            // Constructor order matters: contract, line, VAT, hire-in price, rental cost types,
+            // then employees.
+            var support = new JobImportSupportData( pfeltKontraktstyper, pfeltKontraktlinjestyper, pfeltMomssatser, pfeltInnleiePrisTyper, pfeltUtleieKostnadstyper, employees );
+
+            return support;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Calmeria.Cargo;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration.Import.ImportCargo.OrganizationUnit;
+using Calmeria.Service.Ansatt;
+using System.Linq;
+using Calmeria.Service.Grunndata;
+
+namespace Calmeria.Service.Integration.Import.OrganizationUnit
+{
+    public class OrganizationUnitImportHelper
+    { 
+        [GuidelineBreach(GuidelineBreachEnum.NoTransactionInMethods, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
+        public static OrganizationUnitImportSupportData GetSupportData()
+        {
+            var organizationUnitLockingIsActiveData = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.WT_ORGANISASJON_LAS);
+            // Locking is on only for the exact value "1"; a missing, empty or any other value
+            // leaves it off.
+            var organizationUnitLockingIsActive = !string.IsNullOrEmpty(organizationUnitLockingIsActiveData) && organizationUnitLockingIsActiveData == "1";
+
+            // ToDictionary throws if two employees share an external id or one has none (null
+            // key), so one bad employee record stops the whole import.
+            var externalIdToEmployeeIdMapping = new EmployeeService().ListEmployees().ToDictionary(x => x.ExternalEmployeeId, x => x.EmployeeId);
+
+            return new OrganizationUnitImportSupportData(organizationUnitLockingIsActive, externalIdToEmployeeIdMapping);
+        }
+    }
+}

@@ -1,0 +1,281 @@
+using ibex11.communication;
+using MethodBoundaryAspect;
+using Newtonsoft.Json;
+using SupportLibrary;
+using SupportLibrary.Extensions;
+using Calmeria.Attributes;
+using Calmeria.AuditLogging;
+using Calmeria.BrukerAutorisering;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Forskjellstid;
+using Calmeria.Cargo.FTBS;
+using Calmeria.Cargo.Kjoreliste;
+using Calmeria.Cargo.Kompetanseoversikt;
+using Calmeria.Cargo.LicenseManager;
+using Calmeria.Cargo.LonnKomponent;
+using Calmeria.Cargo.Menu;
+using Calmeria.Cargo.Produksjon;
+using Calmeria.Cargo.Unntakskoder;
+using Calmeria.Cargo.WinTidIntern;
+using Calmeria.Cargo.wtBasic;
+using Calmeria.DataAccess;
+using Calmeria.Domain.DomainServices.AnsattLoggDomain;
+using Calmeria.Domain.DomainServices.ApplicationSessionDomain;
+using Calmeria.Domain.DomainServices.ApplicationSessionLogDomain;
+using Calmeria.Domain.DomainServices.FleksitidsaldoDomain;
+using Calmeria.Domain.DomainServices.HelpTextsDomain;
+using Calmeria.Domain.DomainServices.KostnadsstedDomain;
+using Calmeria.Domain.DomainServices.MenuItemsDomain;
+using Calmeria.Domain.DomainServices.MergeOvertimeSupplementsDomain;
+using Calmeria.Domain.DomainServices.PersonellDomain;
+using Calmeria.Domain.DomainServices.PersonellOpplysningerDomain;
+using Calmeria.Domain.DomainServices.ProduksjonDomain;
+using Calmeria.Domain.DomainServices.SykdomsDagerDomain;
+using Calmeria.Domain.DomainServices.SykefraværDomain;
+using Calmeria.Domain.DomainServices.TeamsDomain;
+using Calmeria.Domain.DomainServices.TerminalDomain;
+using Calmeria.Domain.DomainServices.TilleggOverUrlDomain;
+using Calmeria.MiddleLayerConstants;
+using Calmeria.Resources;
+using Calmeria.Service.AbsenceScheduling;
+using Calmeria.Service.ApplicationSession;
+using Calmeria.Service.Avtale;
+using Calmeria.Service.Avtale.SortingCalculator;
+using Calmeria.Service.BankHoliday;
+using Calmeria.Service.BonusMellomlager;
+using Calmeria.Service.BonusResultat;
+using Calmeria.Service.BonusResultatGruppe;
+using Calmeria.Service.Brukertilganger;
+using Calmeria.Service.Contingency;
+using Calmeria.Service.DagensutregningExtended;
+using Calmeria.Service.Domain;
+using Calmeria.Service.ExtendedSearch;
+using Calmeria.Service.FerieArvedel;
+using Calmeria.Service.Fleksitidsaldo;
+using Calmeria.Service.Fleksitidsaldo.FleksitidsaldoTeamOverview;
+using Calmeria.Service.Forskjellstid;
+using Calmeria.Service.FTBS;
+using Calmeria.Service.Helptext;
+using Calmeria.Service.IKS;
+using Calmeria.Service.Kompetanseoversikt.CompetenceOverview;
+using Calmeria.Service.Kostnadssteder;
+using Calmeria.Service.Kurs;
+using Calmeria.Service.LicenseManager;
+using Calmeria.Service.Overtid;
+using Calmeria.Service.PayrollFactor;
+using Calmeria.Service.PersonellOppdatering;
+using Calmeria.Service.Produksjon;
+using Calmeria.Service.RulesForReferences;
+using Calmeria.Service.Statistikk;
+using Calmeria.Service.SykdomsDager;
+using Calmeria.Service.TeamsMapper;
+using Calmeria.Service.Terminal;
+using Calmeria.Service.TilgangsRettigheter;
+using Calmeria.Service.TilleggOverUrl;
+using Calmeria.Service.UserrightsApplicationSession;
+using Calmeria.Service.Vakt;
+using Calmeria.WebApi.Dto;
+using Calmeria.WebApi.Dto.AbsenceScheduling;
+using Calmeria.WebApi.Dto.Avtale;
+using Calmeria.WebApi.Dto.Contingency;
+using Calmeria.WebApi.Dto.Fleksitidsaldo;
+using Calmeria.WebApi.Dto.Forskjellstid;
+using Calmeria.WebApi.Dto.FTBS;
+using Calmeria.WebApi.Dto.Helptext;
+using Calmeria.WebApi.Dto.IKS;
+using Calmeria.WebApi.Dto.Kompetanseoversikt.CompetenceOverview;
+using Calmeria.WebApi.Dto.Kostnadsstedsendringer;
+using Calmeria.WebApi.Dto.KostnadsstedsendringerExcelFormat;
+using Calmeria.WebApi.Dto.Kurs;
+using Calmeria.WebApi.Dto.LispTimeCode;
+using Calmeria.WebApi.Dto.MetaData;
+using Calmeria.WebApi.Dto.Overtid;
+using Calmeria.WebApi.Dto.PayrollFactor;
+using Calmeria.WebApi.Dto.PersonellOppdatering;
+using Calmeria.WebApi.Dto.PersonellOversikt;
+using Calmeria.WebApi.Dto.Produksjon;
+using Calmeria.WebApi.Dto.RulesForReferences;
+using Calmeria.WebApi.Dto.SalaryComponentCode;
+using Calmeria.WebApi.Dto.SickDays;
+using Calmeria.WebApi.Dto.Statistics;
+using Calmeria.WebApi.Dto.Teams;
+using Calmeria.WebApi.Dto.Terminal.Buisness;
+using Calmeria.WebApi.Dto.TilgangsRettigheter;
+using Calmeria.WebApi.Dto.TilleggOverUrl;
+using Calmeria.WebApi.Dto.Timesedler;
+using Calmeria.WebApi.Dto.Variabler;
+using Calmeria.WebApi.Dto.Vakt;
+using Calmeria.WebApi.Dto.VarHelseoversikt;
+using Calmeria.WebApi.Dto.VarLikebehandling.Overview;
+using Calmeria.WebApi.Dto.WebMobilMessage;
+using Calmeria.WebApi.Dto.WinTidScriptDomain;
+using Calmeria.WebApi.Dto.Ås;
+using Calmeria.WebComponents.DataSet;
+using Calmeria.WebComponents.FravaersplanPlanleggingsWebsoek;
+using Calmeria.WebComponents.Hendelsesoversikt;
+using Calmeria.WebComponents.MobilMelding;
+using Calmeria.WebComponents.MyAbsenceShifts;
+using Calmeria.WebComponents.Produksjonsoppdrag;
+using Calmeria.WebComponents.Utility;
+using Calmeria.WebComponents.Variabler;
+using Calmeria.WebComponents.Varsler;
+using Calmeria.WebComponents.Watt;
+using Calmeria.WebComponents.Wintid;
+using Calmeria.WebComponents.WinTid;
+using Calmeria.WebComponents.WinWeb;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+
+namespace Calmeria.Service.Menu
+{
+    public partial class MenuService : AbstractService
+    {
+        /// <summary> Marks where we start to count pelrimex for menu levels that are not real winwebpages</summary>
+        public const int MenuPelrimexWithGroupingsStartFrom = 10000;
+
+        /// <summary> Marks if the report should be overtimewithdescription report</summary>
+        public const string ReportTypeOvertimeWithDescription = "overtimeWithDescription";
+
+        /// <summary>
+        /// Route value that makes the report page show the attendance report; must stay in step
+        /// with the value that page checks.
+        /// </summary>
+        public const string ReportTypeAttendance = "attendanceReport";
+
+        /// <summary> Marks if the report should be extraswithdescription report</summary>
+        public const string ReportTypeExtrasWithDescription = "extrasWithDescription";
+
+        #region Menu
+        /// <summary>
+        /// Builds the personalia menu: one root holding the pages for each employee followed by the administrative pages.
+        /// </summary>
+        /// <returns>a buildlist</returns>
+        private static List<MenuBuildItem> GetBuildListForPersonalia()
+        {
+            // These pages are shown once for each employee under the personnel root; an entry
+            // added here appears on every employee's page set.
+            var personalPagesForEachEmployee = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.WIN_TID_DASHBOARD                      , WinTid.WinTidDashboard                                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN_GROUPED_v2                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.RESULTS                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SICK_LEAVES_AND_LEAVE_OF_ABSENCE       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.APPROVAL                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.KOSTNADSSTED                           , WinTid.Kostnadsted                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.CONTINGENCY_OVERVIEW                   , WinTid.ContingencyOverview                                       , MenuNodeType.WIN_WEB_PAGE)
+            };
+
+            // Holds exactly one ROOT item; the administrative pages are attached to it below
+            // rather than becoming siblings of it.
+            var parentsAdministrationPages = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA_PERSONELL                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ROOT, personalPagesForEachEmployee )
+            };
+
+            var administrativePages = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.ADMIN                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA                             , WinTid.Personalia                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA_MENY_ADMINISTRATIVE_SOM_IKKE_REGISTRERER_EGEN_TID, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SKIFT_UTREGNING                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.KALKULERING                            , WinTid.Calculation                                                , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SLETT_TIDSDATA                         , WinTid.DeleteTimeData                                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SLETT_PERSONELL                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.FERIEOVERFORING                        , WinTid.Ferieoverforing                                            , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.PLANNING                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.STAFF_OVERVIEW_v2                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.HENDELSESOVERSIKT                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.FAKTURERING                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.WINTID_GENERELL_DELETE_USER            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ANSATT_LOGG                            , WinTid.AnsattLogg                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.EMPLOYEE_INFORMATION                   , WinTid.EmployeeInformation                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.MANAGE_OWNERLESS_DATA                  , WinTid.ManageOwnerlessData                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.CONTINGENCY_ROLES                      , WinTid.ContingencyRoles                                        , MenuNodeType.WIN_WEB_PAGE),
+            };
+
+            // The administrative pages are appended after the per-employee pages in the same
+            // root's Children, so the employee pages always come first. This relies on the list
+            // holding exactly one root, which First() takes.
+            parentsAdministrationPages.First().Children.AddRange(administrativePages);
+
+            return parentsAdministrationPages;
+        }
+
+        /// <summary>
+        /// currently the version of of the build list for employeemenu are unchanged from the legacy winweb version.
+        /// NB this affects how the menus is build in the app naming must not be changed - that was a hazzle to rebuild the apps<br/>
+        /// </summary>
+        /// <param name="accessToProductionPages">this one needs to be true used to be if the user has production reserved access</param>
+        /// <returns>a buildlist</returns>
+        private static List<MenuBuildItem> GetBuildListForEmployeeMenu(bool accessToProductionPages , bool accessToFullAbsenceOverview)
+        {
+            // The order of additions here is the order the menu is shown in, and the app depends
+            // on it as well as on the naming.
+            var buildList = new List<MenuBuildItem>();
+
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MINE_SIDER,                Resources.WinTid.Mobil_Meny_Registrering));
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS,             Resources.WinTid.Mobil_Meny_Vedlikehold));
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN,              Resources.WinTid.Mobil_Meny_Fravaersplan));
+
+
+            // Activity pages are only added when production access is granted; without it no 10000
+            // grouping node exists at all.
+            if (accessToProductionPages)
+            {
+                var activities = new List<MenuBuildItem>
+                {
+                    new MenuBuildItem(WebHovedMenyEnum.MENU_ACTIVITY_ACTIVITY_ALLOCATION,Resources.WinTid.Menu_ActivityAllocation),
+                    new MenuBuildItem(WebHovedMenyEnum.WIN_TID_PRODUCTION_ASSIGNMENT_STATISTIC, Resources.WinTid.WinTid_Prosjekt_Fordelingsstatistikk)
+                };
+
+                // The grouping node has no real page behind it, so its id is cast from
+                // MenuPelrimexWithGroupingsStartFrom (10000) instead of taken from a named
+                // WebHovedMenyEnum member; it must stay distinct from real page pelrimex and from the
+                // report grouping at 10001.
+                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.ROOT, activities));
+            }
+
+            // Results, planning, the absence overview, the yearly overview and reports are
+            // gathered here and appended after the activity grouping, so they always come last in
+            // the menu.
+            var parentAbsenceOverview = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.RESULTS, Resources.WinTid.MinTid_Meny_Resultater)
+            };
+
+            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.PLANNING, Resources.WinTid.Mobil_Meny_WorkSchedule));
+            // The absence overview entry depends on accessToFullAbsenceOverview, which decides
+            // which variant GetAbsenceOverviewMenu returns.
+            parentAbsenceOverview.Add(GetAbsenceOverviewMenu(accessToFullAbsenceOverview));
+
+            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.HENDELSESOVERSIKT, Resources.WinTid.Mobil_Meny_YearlyAbsenceOverview));
+
+            // Each report reuses the RAPPORTER page and is told apart only by its RouteValue
+            // string, so the ReportType constants must keep matching what that page expects; each
+            // child also carries its own access right.
+            var reportChildren = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.OVERTIME_WITH_DESCRIPTION   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.EXTRAS_WITH_DESCRIPTION    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.ATTENDANCE_REPORT          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
+            };
+
+            // Second grouping id, MenuPelrimexWithGroupingsStartFrom + 1 = 10001, kept one above the
+            // activity grouping so the two synthetic roots never collide even when the activity
+            // root is left out. The whole reports root is gated by Ansatt_AccessToAbsenceLists, on
+            // top of the separate right each child report carries.
+            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.ROOT, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
+
+            parentAbsenceOverview.Add(reports);
+            // Appended only after the reports root is added, so reports stay the final entry.
+            buildList.AddRange(parentAbsenceOverview);
+
+            return buildList;
+        }
+        #endregion
+
+    }
+}

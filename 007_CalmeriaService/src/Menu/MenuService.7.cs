@@ -1,0 +1,361 @@
+using System.Collections.Generic;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Menu;
+using Calmeria.Resources;
+
+namespace Calmeria.Service.Menu
+{
+    public partial class MenuService : AbstractService
+    {
+        /// <summary>
+        /// Returns a new tree on every call, so callers can change the result without affecting
+        /// later menus. The same holds for the other section builders in this class.
+        /// </summary>
+        private static MenuBuildItem GetBuildItemForAbsenceReports()
+        {
+            // Builds the absence-report section. The section node is an Endpoint whose children
+            // are Document entries, each with a route key and its own access right. The section
+            // itself is guarded by getAbsenceAndOvertimeReports, so a user needs that right to
+            // reach the section as well as the right on an individual report. The children appear
+            // in the order listed here; moving an entry moves it in the menu.
+            return new MenuBuildItem(
+                WebHovedMenyEnum.Reports_Absences_Root,
+                WinTid.WinTid_Generell_Fravaer,
+                MenuNodeType.Endpoint,
+                new List<MenuBuildItem>
+                    {
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.Rapporter_Fravaerrapport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAbsenceReport),
+                            TilgangsRettigheter.getAbsenceRep,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.AbsenceReportDetailed,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAbsenceReportDetailed),
+                            TilgangsRettigheter.getAbsenceRepDetailed,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_Generell_Ferie,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeHoliday),
+                            TilgangsRettigheter.getHolidayRep,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.SykeFravaersStatistikkTilSSB,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAbsenceStatisticsSSB),
+                            TilgangsRettigheter.getAbsenceStatisticsSSBReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.FunctionName_Fravaersstatistikk,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAbsenceStatistics),
+                            TilgangsRettigheter.getAbsenceStatisticsReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_AbsencePercentReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAbsencePercent),
+                            TilgangsRettigheter.getAbsencePercentReport,
+                            null,
+                            null)
+                    },
+                null,
+                null,
+                TilgangsRettigheter.getAbsenceAndOvertimeReports,
+                null,
+                null);
+        }
+
+        /// <summary>
+        /// The results section has the most entries of the four, thirteen Document nodes. Their
+        /// order here is their menu order.
+        /// </summary>
+        private static MenuBuildItem GetBuildItemForResultsReports()
+        {
+            // Builds the results-report section under getResultReports. Every child uses
+            // WebHovedMenyEnum.Rapporter as its menu key, so entries are told apart only by their
+            // route value and access right, not by that key. A new report added here needs its own
+            // ReportType route constant and its own right. Reusing another entry's route would
+            // open that entry's report.
+            return new MenuBuildItem(
+                WebHovedMenyEnum.Reports_Results_Root,
+                WinTid.ResultsStandard,
+                MenuNodeType.Endpoint,
+                new List<MenuBuildItem>
+                    {
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_Generell_OtBegrunnelseRapport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeOvertimeWithDescription),
+                            TilgangsRettigheter.getOvertimeWithDescriptionReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_Generell_Resultat,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeResult),
+                            TilgangsRettigheter.getResultReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.ResultaterPerDag,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeResultsPerDay),
+                            TilgangsRettigheter.getResultPerDay,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.ResultReportGrouped,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeResultsPerReportGrouped),
+                            TilgangsRettigheter.getResultReportGrouped,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.Saldo,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeBalance),
+                            TilgangsRettigheter.getBalanceReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.AMLHeader,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeWEA),
+                            TilgangsRettigheter.getWEAReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.ResultCorrectionReportTitle,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeResultCorrection),
+                            TilgangsRettigheter.getResultCorrectionReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.RevisionReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeRevision),
+                            TilgangsRettigheter.getRevisionRep,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.SalaryReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeSalary),
+                            TilgangsRettigheter.getSalaryReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.AttendanceReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeAttendance),
+                            TilgangsRettigheter.getAttendanceReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_Generell_Godkjenning,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeApproval),
+                            TilgangsRettigheter.getApprovalReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.ResultReportSelectedCategories,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeResultReportSelectedCategories),
+                            TilgangsRettigheter.getResultReportSelectedCategriesReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.KostnadsStedRapport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeCostCenter),
+                            TilgangsRettigheter.getCostUnitReport,
+                            null,
+                            null)
+                    },
+                null,
+                null,
+                TilgangsRettigheter.getResultReports,
+                null,
+                null);
+        }
+
+        /// <summary>
+        /// The section title comes from WinTid.MinTid_Meny_Registrering. The other sections take
+        /// their titles from WinTid_Generell or report-specific resources.
+        /// </summary>
+        private static MenuBuildItem GetBuildItemForRegistrationReports()
+        {
+            // Builds the registration-report section under getRegistrationReports. The
+            // registration status entry is guarded by getRegistrationListingRep, a right whose
+            // name differs from its route constant. Renaming either one must keep this pairing, or
+            // the entry ends up checked against a different right.
+            return new MenuBuildItem(
+                WebHovedMenyEnum.Reports_Registrations_Root,
+                WinTid.MinTid_Meny_Registrering,
+                MenuNodeType.Endpoint,
+                new List<MenuBuildItem>
+                    {
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.WinTid_Leder_Registreringskorreksjoner,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeRegistrationCorrections),
+                            TilgangsRettigheter.getRegistrationCorrectionsReports,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.InDataReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeInData),
+                            TilgangsRettigheter.getInDataReportReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.MinWinTidCoreTimeRegistrationsReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeCoreTimeRegistrations),
+                            TilgangsRettigheter.getCoreTimeRegistrationRep,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.RegistrationStatusReport,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeRegistrationStatus),
+                            TilgangsRettigheter.getRegistrationListingRep,
+                            null,
+                            null)
+                    },
+                null,
+                null,
+                TilgangsRettigheter.getRegistrationReports,
+                null,
+                null);
+        }
+
+        /// <summary>
+        /// Each child is built with the same nine-argument constructor. The first argument is the
+        /// menu key, then the resource text and the node type. The fourth and fifth arguments are
+        /// null, and the route value comes sixth, followed by the access right and two more nulls.
+        /// The section root takes its child list fourth and its access right seventh. Keep these
+        /// positions when adding entries, since swapping arguments of the same type is not caught
+        /// at compile time.
+        /// </summary>
+        private static MenuBuildItem GetBuildItemForExtrasReports()
+        {
+            // Builds the supplements section under getExtrasReports. It has two entries. One is
+            // the summary, routed by ReportTypeExtras and checked against getExtrasSummaryReport.
+            // The other is the variant with descriptions.
+            return new MenuBuildItem(
+                WebHovedMenyEnum.Reports_Extras_Root,
+                WinTid.WinTid_Generell_Tillegg,
+                MenuNodeType.Endpoint,
+                new List<MenuBuildItem>
+                    {
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.TilleggsregistreringerMedBeskrivelse,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeExtrasWithDescription),
+                            TilgangsRettigheter.getExtrasWithDescriptionReport,
+                            null,
+                            null),
+                        new(
+                            WebHovedMenyEnum.Rapporter,
+                            WinTid.Rapporter_Tilleggsregistreringer,
+                            MenuNodeType.Document,
+                            null,
+                            null,
+                            new RouteValue(ReportTypeExtras),
+                            TilgangsRettigheter.getExtrasSummaryReport,
+                            null,
+                            null)
+                    },
+                null,
+                null,
+                TilgangsRettigheter.getExtrasReports,
+                null,
+                null);
+        }
+    }
+}

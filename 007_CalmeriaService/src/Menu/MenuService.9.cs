@@ -1,0 +1,136 @@
+using MethodBoundaryAspect.Fody.Attributes;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Menu;
+using System.Collections.Generic;
+
+namespace Calmeria.Service.Menu
+{
+    public partial class MenuService : AbstractService
+    {
+        #region Default menu lists
+
+        /// <summary>
+        /// Returns a single-element list whose only item is the system settings submenu; the order
+        /// of the child links here is the order they are listed in, so inserting a new setting in
+        /// the middle shifts the ones after it.
+        /// </summary>
+        private static List<MenuBuildItem> GetBuildListForSystemSettings()
+        {
+            // A new list is built on every call, so callers may add to or reorder the result
+            // without affecting later menus.
+            return new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.Systeminstillinger, Resources.WinTid.Systeminstillinger, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                {
+                    new MenuBuildItem(WebHovedMenyEnum.ProgramOppsett, Resources.WinTid.ProgramOppsett, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.BytEierChangeOwner, Resources.WinTid.SystemsettingsChangeownerandchangeallsetupsMenuText, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TilgangsOppsett, Resources.WinTid.MenuAccessSetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Fravaerskoder, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.RulesForSickLeave, Resources.WinTid.Wintid_RulesForSickLeave, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TillegsInformasjon, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.KostnadsDef, Resources.WinTid.CostCenterDefinition, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.PassordRegler, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Satsregler, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SystemData, Resources.WinTid.Wintid_SystemData, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Helligdager, Resources.WinTid.Holidays, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Scheduler, Resources.WinTid.WintidScheduler, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SchedulerStatusForm, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatusForm, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.RegistreringsOppsett, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TilsvarOppsett, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.InformasjonStatisitkk, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SchemaSetup, Resources.WinTid.SchemaSeries, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TelefonKoderSetup, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.KalenderSetup, Resources.WinTid.CalenderSeries, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Eksternlinker, Resources.WinTid.ExternalLinks, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.FristOppsett, Resources.WinTid.DeadlineSetups, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ansattstatus, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.OverlappSoneOppsett, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.MenuLink)
+                })
+            };
+        }
+
+        /// <summary>
+        /// Same shape as the other default builders: one parent submenu holding plain menu links,
+        /// returned in a fresh list each call.
+        /// </summary>
+        private static List<MenuBuildItem> GetBuildListForImportExport()
+        {
+            // The export entries are listed before the import entries, with scheduling and
+            // failed-transaction review placed last.
+            return new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.ImportExport, Resources.WinTid.Wintid_ImportExport, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                {
+                    new MenuBuildItem(WebHovedMenyEnum.ManuellEksport, Resources.WinTid.Wintid_ManualExport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.EksportOppsett, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.MPSEksport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ManuellImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ABImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.EksportScheduler, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.FailedTransactionsOverview, Resources.WinTid.FailedTransactionsOverview, MenuNodeType.MenuLink)
+                })
+            };
+        }
+
+        /// <summary>
+        /// Builds the staffing submenu, with each child a plain menu link and no conditional
+        /// entries.
+        /// </summary>
+        private static List<MenuBuildItem> GetBuildListForStaffing()
+        {
+            // As with the other builders, the outer list has exactly one parent entry so results
+            // from the different builders can be concatenated into a top-level menu.
+            return new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.Bemanningsmeny, Resources.WinTid.Wintid_Staffing, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                {
+                    new MenuBuildItem(WebHovedMenyEnum.PlanleggingsKoder, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Helligdagsoppsett, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SkjemaOppsett, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Arbeidsskjemaoversikt, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.KompetanseSett, Resources.WinTid.SkillSets, MenuNodeType.MenuLink)
+                })
+            };
+        }
+
+        /// <summary>
+        /// The link may be null or empty; that is treated as "not configured" rather than as an
+        /// error.
+        /// </summary>
+        private static List<MenuBuildItem> GetBuildListForHelp(string versionHistoryLink)
+        {
+            // The about entry is built without a node type, so it takes whatever default the
+            // two-argument constructor supplies; it always comes first, ahead of the optional
+            // version-history link.
+            var helpMenus = new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.Omwebtid, Resources.WinTid.Generell_OmWinTid)
+            };
+
+            // The version-history entry is added only when a link is supplied; a null or empty
+            // link leaves the help menu with just the about entry, so no link with an empty target
+            // is ever shown.
+            if (!string.IsNullOrEmpty(versionHistoryLink))
+            {
+                // "_blank" makes the browser open the configured link in a new window or tab,
+                // keeping the application page open behind it.
+                helpMenus.Add(new MenuBuildItem(
+                    WebHovedMenyEnum.VersionHistory,
+                    Resources.WinTid.VersionHistory,
+                    MenuNodeType.MenuLink,
+                    url: versionHistoryLink,
+                    urlTarget: "_blank"));
+            }
+
+            // The help parent is created after the child list is complete, so the conditional link
+            // above is part of the submenu it wraps.
+            return new List<MenuBuildItem>
+            {
+                new MenuBuildItem(WebHovedMenyEnum.Help, Resources.WinTid.MinTid_Meny_Hjelp, MenuNodeType.SubMenu, helpMenus)
+            };
+        }
+
+        #endregion
+    }
+}

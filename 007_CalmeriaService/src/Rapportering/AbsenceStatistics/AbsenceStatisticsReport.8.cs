@@ -1,0 +1,82 @@
+using Cargo.Rapportering;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.FraVaer;
+using Calmeria.Cargo.KjernejournalSkjema;
+using Calmeria.Cargo.Rapportering.AbsenceStatistics;
+using Calmeria.Cargo.Rapportering.Common;
+using Calmeria.Cargo.Rapportering.RangeBuilding;
+using Calmeria.DataAccess.base_;
+using Calmeria.DataAccess.Interfaces;
+using Calmeria.Service.Common.Absence;
+using Calmeria.Service.Common.instans;
+using Calmeria.Service.Common.Rapportering.Common;
+using Calmeria.Service.Common.Rapportering.ResultBuilding;
+using Calmeria.Service.Common.Services;
+using Calmeria.Service.Interfaces;
+using Calmeria.Service.NonSoap;
+using SupportLibrary.Data;
+using SupportLibrary.Events;
+using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
+using SupportLibrary.SupportLib;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace Calmeria.Service.Rapportering.AbsenceStatistics
+{
+    public partial class AbsenceStatisticsReport : RapportBase
+    {
+        /// <summary>
+        /// Runs the whole month loop in one transaction wrapper and returns one entry per firm per
+        /// month with non-zero absence, so a firm can appear once for each month it had absence.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<AbsenceStatisticsFirmResult> GetFirmAbsencePercentagesPerMonth(string userId, List<int> selectedFirms, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper transaction)
+        {
+            return transaction.TransactionWrapper((ITransactionHelper t) =>
+            {
+                SetFirmReportDataForIntervalSplittingType(userId, selectedFirms, absenceSetupId, start, end, t);
+
+                InitializeReport(t);
+                var segments = start.SplitIntervalIntoMonthlySegments(end);
+                var frc = ReportCargo as FravaersStatistikkCargo;
+
+                // Firm names are lowercased and trimmed so result groupings match regardless of
+                // case or padding. Two firms whose names normalise to the same key make
+                // ToDictionary throw.
+                var firmNameIdMap = frc.FirmList.KeyValueDictionary.ToDictionary(x => x.Value.ToLowerInvariant().Trim(), x => x.Key);
+
+                var result = new List<AbsenceStatisticsFirmResult>();
+
+                // The firm data map is built once for the full period and reused for every month.
+                var dataMap = GenerateFirmDataMap(userId, selectedFirms, start, end, t);
+
+                foreach (var interval in segments)
+                {
+                    CreateAbsenceStatisticsAsSimplifiedPerFirm(interval, dataMap, t);
+
+                    var cargos = ResultCargoList
+                        .Where(x => !x.IsNewGroup && x.IsSummaryGroup).ToList()
+                        .Where(x => !x.ProsentVarighet1.IsEqualToWithinTolerance(0d)).ToList()
+                        .Select(x => new AbsenceStatisticsFirmResult
+                        {
+                            AbsencePercentage = Math.Round(x.ProsentVarighet1, 2),
+                            FirmName = x.Gruppering,
+                            FirmId = firmNameIdMap[x.Gruppering.ToLowerInvariant().Trim()],
+                            DataInterval = interval
+                        }).ToList();
+
+                    result.AddRange(cargos);
+
+                    // Per-month data must be reset, or the next month's results would mix with
+                    // this one.
+                    ResetReportDataThatChanges();
+                }
+                return result;
+            });
+        }
+    }
+}

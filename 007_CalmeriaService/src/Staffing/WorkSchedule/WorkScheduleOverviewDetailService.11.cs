@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Calmeria.Cargo.Beregning;
+using Calmeria.Cargo.Staffing.WorkSchedule;
+using Calmeria.Cargo.AuditLog;
+using Calmeria.Cargo.Sikkerhet;
+using SupportLibrary.Data;
+using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
+using SupportLibrary.Logging;
+using DataHelper = SupportLibrary.Data.DataHelper;
+
+namespace Calmeria.Service.Staffing.WorkSchedule
+{
+    public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailService
+    {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemesCore() => ListCachedSchemes(null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemesCore(ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false).Schemes);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsCore(WorkScheduleFetchOptions options) => ListWorkScheduleOverviewGroups(options, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsCore(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        {
+            // The view mode is forced to Overview before routing so both listing paths see the
+            // same mode regardless of what the caller set.
+            options.ViewMode = ViewMode.Overview;
+            var route = ChooseListingRoute(options);
+            var diagnostics = BuildDiagnosticsIfListenersAttached(route);
+            try
+            {
+                if (route.UseOptimizedPath)
+                {
+                    return ListWorkScheduleOverviewGroupsOptimized(options, t, route, diagnostics);
+                }
+                return ListWorkScheduleOverviewGroupsExisting(options, t, route);
+            }
+            finally
+            {
+                // Runs in finally so the route is still reported when a listing path throws; it is
+                // a no-op when no diagnostics object was built.
+                EmitListingRouteDiagnostics(diagnostics);
+            }
+        });
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static WorkScheduleListingRoute ChooseListingRouteCore(WorkScheduleFetchOptions options)
+        {
+            var disqualifyingReason = FindDisqualifyingShape(options);
+            if (disqualifyingReason.HasValue)
+            {
+                return new WorkScheduleListingRoute
+                {
+                    UseOptimizedPath = false,
+                    FallbackReason = disqualifyingReason.Value
+                };
+            }
+
+            return new WorkScheduleListingRoute
+            {
+                UseOptimizedPath = true,
+                FallbackReason = WorkScheduleListingFallbackReason.None
+            };
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static WorkScheduleListingFallbackReason? FindDisqualifyingShapeCore(WorkScheduleFetchOptions options)
+        {
+            var filters = options.Filters;
+            // The optimized path iterates PositionPelrimex directly, so an empty or missing list always
+            // falls back to the full path.
+            if (filters.PositionPelrimex == null || filters.PositionPelrimex.Count == 0)
+            {
+                return WorkScheduleListingFallbackReason.NoPositionPelrimex;
+            }
+
+            var combinedSelectors = (filters.DepartmentPelrimex != null && filters.DepartmentPelrimex.Count > 0)
+                                    || (filters.ManagerPelrimex != null && filters.ManagerPelrimex.Count > 0);
+            if (combinedSelectors)
+            {
+                return WorkScheduleListingFallbackReason.CombinedSelectors;
+            }
+
+            // Visible summaries stay on the existing full path.
+            if (!filters.HideSummaries)
+            {
+                return WorkScheduleListingFallbackReason.VisibleSummaries;
+            }
+
+            if (filters.OnlyShowRowsWithAbsences)
+            {
+                return WorkScheduleListingFallbackReason.OnlyShowRowsWithAbsences;
+            }
+
+            // Any of these flags changes which candidate rows qualify in a way the optimized path
+            // does not reproduce, so each forces the full path.
+            var candidateExpansionRequested = !filters.HideUnassignedRows
+                                              || filters.OnlyUnassignedRows
+                                              || !filters.IgnoreRowStates
+                                              || filters.HideWorkData
+                                              || filters.HideReadOnlyRows
+                                              || filters.ShowResigned
+                                              || filters.ShowDeletedPositions
+                                              || filters.OnlyShowEmployeesWithFilteredShifts
+                                              || filters.BypassOverviewNonStaffingData;
+            if (candidateExpansionRequested)
+            {
+                return WorkScheduleListingFallbackReason.UnsupportedFilter;
+            }
+
+            // Paging, collapsing and id or text filters are applied only by the full path; any one
+            // of them present sends the request there.
+            var unsupportedOverviewFilter = filters.ShouldCollapseByDefault
+                                            || filters.NrOfEmployeesToTake.HasValue
+                                            || filters.NrOfEmployeesToSkip.HasValue
+                                            || filters.NrOfDepartmentsToTake.HasValue
+                                            || filters.NrOfDepartmentsToSkip.HasValue
+                                            || filters.MaxNrOfEmployeesToTake.HasValue
+                                            || filters.MinNrOfEmployeesToTake.HasValue
+                                            || (filters.SkillPelrimex != null && filters.SkillPelrimex.Count > 0)
+                                            || (filters.ShiftTypePelrimex != null && filters.ShiftTypePelrimex.Count > 0)
+                                            || (filters.RowPelrimex != null && filters.RowPelrimex.Count > 0)
+                                            || (filters.ShiftPelrimex != null && filters.ShiftPelrimex.Count > 0)
+                                            || (filters.PublishedShiftPelrimex != null && filters.PublishedShiftPelrimex.Count > 0)
+                                            || (filters.RequestedByPositionPelrimex != null && filters.RequestedByPositionPelrimex.Count > 0)
+                                            || (filters.AbsenceCodePelrimex != null && filters.AbsenceCodePelrimex.Count > 0)
+                                            || (filters.SummaryPelrimex != null && filters.SummaryPelrimex.Count > 0)
+                                            || !string.IsNullOrEmpty(filters.TextFilter);
+            // A null result means no disqualifying shape was found and the optimized path may be
+            // used.
+            return unsupportedOverviewFilter ? WorkScheduleListingFallbackReason.UnsupportedFilter : (WorkScheduleListingFallbackReason?)null;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static WorkScheduleListingRouteDiagnostics BuildDiagnosticsIfListenersAttachedCore(WorkScheduleListingRoute route)
+        {
+            var diagnosticsForTesting = ListingRouteDiagnosticsForTesting;
+            // Diagnostics are only allocated when a test hook is attached or debug logging is on,
+            // so the normal path pays nothing for counters.
+            if (diagnosticsForTesting == null && !_log.IsDebugEnabled) return null;
+
+            return new WorkScheduleListingRouteDiagnostics
+            {
+                UseOptimizedPath = route.UseOptimizedPath,
+                FallbackReason = route.FallbackReason,
+            };
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static void EmitListingRouteDiagnosticsCore(WorkScheduleListingRouteDiagnostics diagnostics)
+        {
+            if (diagnostics == null) return;
+
+            ListingRouteDiagnosticsForTesting?.Invoke(diagnostics);
+            if (_log.IsDebugEnabled)
+            {
+                _log.Debug(
+                    $"WSO listing route: use_optimized={diagnostics.UseOptimizedPath} " +
+                    $"fallback_reason={diagnostics.FallbackReason} " +
+                    $"candidates_considered={FormatCounter(diagnostics.CandidatesConsidered)} " +
+                    $"candidates_after_filters={FormatCounter(diagnostics.CandidatesAfterFilters)} " +
+                    $"rows_materialized={FormatCounter(diagnostics.RowsMaterialized)} " +
+                    $"rows_enriched={FormatCounter(diagnostics.RowsEnriched)}");
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static string FormatCounterCore(int? value) => value?.ToString() ?? "-";
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsExistingCore(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route)
+        {
+            var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
+            var rows = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments)
+                ? EnsureCoverageAndGetOverviewWithFilteredRowsFromCache(usersCaches, options, t)
+                : new List<WorkScheduleRow>();
+            // With OnlyShowRowsWithAbsences the overview data, including summaries, is added
+            // before pagination so absence filtering can remove rows and empty groups; otherwise
+            // only the rows left after grouping are enriched.
+            return GroupRows(rows, usersCaches, options, t,
+                options.Filters.OnlyShowRowsWithAbsences ? new Action<List<WorkScheduleGroup>>(groups => { ApplyPrePaginationOverviewFilters(options, groups, usersCaches, t); }) : null,
+                options.Filters.OnlyShowRowsWithAbsences ? null : new Action<List<WorkScheduleGroup>>(groups => { EnrichDisplayedRowsWithOverviewData(options, groups, usersCaches, t); }));
+        }
+
+        // Rows are selected from the requested PositionPelrimex in request order and the resulting
+        // groups are enriched with overview data.
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsOptimizedCore(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route, WorkScheduleListingRouteDiagnostics diagnostics)
+        {
+            var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
+            var hasWorkDataAccess = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments);
+
+            var existingRowsByPosition = new Dictionary<long, WorkScheduleRow>();
+            if (hasWorkDataAccess)
+            {
+                EnsureCacheCoverageIfNeeded(usersCaches, options, t);
+                foreach (var row in usersCaches.RowsWithAccess)
+                {
+                    // Unassigned rows and rows without a position cannot be keyed by position id,
+                    // so they never feed the optimized path; when two rows share a position the
+                    // first one in RowsWithAccess wins.
+                    if (row.IsUnassigned || row.PositionId == null) continue;
+                    if (!existingRowsByPosition.ContainsKey(row.PositionId.Value)) existingRowsByPosition[row.PositionId.Value] = row;
+                }
+            }
+
+            var cachedPositionPelrimex = new HashSet<long>(usersCaches.PositionAssignments.Keys);
+            var orderedSelectedPositionPelrimex = new List<long>();
+            var seenPositionPelrimex = new HashSet<long>();
+            foreach (var positionId in options.Filters.PositionPelrimex)
+            {
+                // Keeps the caller's order, drops pelrimex not present in the cached position
+                // assignments, and keeps only the first occurrence of a duplicated id; for input
+                // [7, 3, 7, 9] with 9 uncached the result is [7, 3].
+                if (!cachedPositionPelrimex.Contains(positionId) || !seenPositionPelrimex.Add(positionId)) continue;
+                orderedSelectedPositionPelrimex.Add(positionId);
+            }
+
+            if (diagnostics != null) diagnostics.CandidatesConsidered = orderedSelectedPositionPelrimex.Count;
+            // When no StartDate is given the window is today only; a missing EndDate collapses the
+            // window to the start date, so positions are checked for activity on that single day.
+            var fromDate = options.Filters.StartDate ?? TimeProvider.CurrentTime.Today();
+            var toDate = options.Filters.EndDate ?? fromDate;
+            var materializedRows = new Dictionary<long, WorkScheduleRow>();
+            foreach (var positionId in orderedSelectedPositionPelrimex)
+            {
+                // Positions missing from PositionDataMap or not active anywhere in the requested
+                // window produce no row at all, so CandidatesAfterFilters can be lower than
+                // CandidatesConsidered.
+                if (!usersCaches.PositionDataMap.TryGetValue(positionId, out var eligiblePosition)
+                    || !eligiblePosition.IsActiveWithinInterval(fromDate, toDate))
+                {
+                    continue;
+                }
+                WorkScheduleRow row;
+                if (existingRowsByPosition.TryGetValue(positionId, out var existingRow))
+                {
+                    // The cached row is copied without its days so the filtered day list can be
+                    // attached without changing the row held in the cache.
+                    row = existingRow.GetCopyWithoutDays();
+                    row.Days = GetFilteredDays(existingRow, usersCaches, options);
+                }
+                else
+                {
+                    // A position with no cached row still gets an empty row, so positions the
+                    // caller cannot see work data for still appear with position details.
+                    row = new WorkScheduleRow
+                    {
+                        Type = WorkScheduleRowType.Position,
+                        PositionId = positionId,
+                        TemplateData = new RowTemplateData()
+                    };
+                }
+                row.Position = eligiblePosition;
+                // Days outside the position's own start and end dates are dropped; an open start
+                // or end date leaves that side unbounded.
+                row.Days = row.Days.Where(day =>
+                {
+                    if (row.Position.StartDate != null && day.OverviewData.Date < row.Position.StartDate.Value) return false;
+                    if (row.Position.EndDate != null && day.OverviewData.Date > row.Position.EndDate.Value) return false;
+                    return true;
+                }).ToList();
+                materializedRows[positionId] = row;
+            }
+            if (diagnostics != null)
+            {
+                diagnostics.CandidatesAfterFilters = materializedRows.Count;
+                diagnostics.RowsMaterialized = materializedRows.Count;
+            }
+            var groups = BuildDepartmentRows(materializedRows, usersCaches);
+            // NrOfChildrenTotal is set before enrichment, so it counts the rows materialized here
+            // rather than any rows added or removed later.
+            groups.ForEach(g => { g.NrOfChildrenTotal = g.Rows.Count; });
+            EnrichDisplayedRowsWithOverviewData(options, groups, usersCaches, t);
+            if (diagnostics != null) diagnostics.RowsEnriched = groups.Sum(g => g.Rows.Count);
+            return groups;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleRow> EnsureCoverageAndGetOverviewWithFilteredRowsFromCacheCore(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t)
+        {
+            EnsureCacheCoverageIfNeeded(usersCaches, options, t);
+            return GetOverviewWithFilteredRowsFromCache(usersCaches, options);
+        }
+
+        // Gateway identities always have access to work data; otherwise the selected positions
+        // must all belong to the current employee.
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static bool CanAccessWorkDataCore(bool hideWorkData, List<long> positionPelrimex,
+            Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments)
+        {
+            var identity = AuditLogService.GetIdentity();
+            // The hide flag is checked first so even a gateway identity gets no work data when it
+            // is set.
+            if (hideWorkData) return false;
+            if (identity.Type == IdentityType.Gateway) return true;
+            if (positionPelrimex.IsNullOrEmpty()) return false;
+
+            var employeesWithAccess = positionPelrimex
+                .Where(id => positionAssignments.ContainsKey(id))
+                .Select(id => positionAssignments[id].EmployeeId)
+                .Distinct().ToList();
+            // Access is granted only when every known selected position belongs to exactly one
+            // employee and that employee is the caller; unknown pelrimex are ignored, and if none are
+            // known the list is empty and access is denied.
+            return employeesWithAccess.Count == 1 && identity.EmployeeId.Value == employeesWithAccess[0];
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private void ApplyPrePaginationOverviewFiltersCore(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
+        {
+            // Unassigned-only views and requests bypassing non-staffing overview data get no
+            // overview data added.
+            if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
+
+            var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
+            AddOverviewDataToGroups(groupsBase, allPositionPelrimex, options, usersCaches, transaction, includeMainAndPositionSummaries: true);
+
+            // Groups left with no rows after filtering are removed so no empty department headers
+            // are returned.
+            groupsBase.RemoveAll(group => !group.Rows.Any());
+        }
+
+        // Same overview data, but without the main and position summaries.
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private void EnrichDisplayedRowsWithOverviewDataCore(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
+        {
+            if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
+            var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
+            AddOverviewDataToGroups(groupsBase, allPositionPelrimex, options, usersCaches, transaction, includeMainAndPositionSummaries: false);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListShiftSummaryGroupsCore(WorkScheduleFetchOptions options) => ListShiftSummaryGroups(options, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleGroup> ListShiftSummaryGroupsCore(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        {
+            var usersCaches = GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false);
+            EnsureCacheCoverageIfNeeded(usersCaches, options, t);
+            var rows = GetOverviewWithFilteredRowsFromCache(usersCaches, options);
+
+            EvaluateEarlyPositionPelrimexGate(options.Filters, out var gatedPositionPelrimex, out var gateDisabledReason);
+            // Passes the requested position count, treating a missing list as zero.
+            var groupsBase = CombineRowsWithAssignedPositions(rows, usersCaches.PositionAssignments, gatedPositionPelrimex, gateDisabledReason, options.Filters.PositionPelrimex?.Count ?? 0);
+            return GetSummaryGroupsIfPageTypeAndIdentityRoleSupportIt(groupsBase, usersCaches, options, t);
+        });
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private void SetShiftNotToBeReplacedStatusCore(long shiftId) => _workScheduleOverviewService.SetShiftNotToBeReplacedStatus(shiftId, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private void RemoveShiftStatusCore(long shiftId) => _workScheduleOverviewService.RemoveShiftStatus(shiftId, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private WorkScheduleDay GetCachedDayCore(long positionId, DateTime date, ITransactionHelper t)
+        {
+            var usersCaches = GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false);
+            // Returns null when no cached row for the position exists or the row has no day on
+            // that exact date; the first matching row is used.
+            return usersCaches.RowsWithAccess.Find(row => row.PositionId == positionId)?.Days.Find(day => day.OverviewData.Date == date);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleRowForAml> GetDepartmentAmlViolationsCore(AmlViolationsOptions options) => GetDepartmentAmlViolations(options, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleRowForAml> GetDepartmentAmlViolationsCore(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        {
+            // When the caller supplies no rows, every department row is validated; the chosen rows
+            // are written back onto the options object.
+            if (options.Rows.IsNullOrEmpty()) options.Rows = GetDepartmentRowsToValidateForAllViolations(options, t);
+            // Unassigned rows are rejected before any calculation is done.
+            ThrowIfValidatingUnassignedRowsForAml(options.Rows);
+            var amlResults = GetAmlResultsForOptions(options, t);
+            return CombineAMLCalculationResultsIntoRows(amlResults.SumsResult, amlResults.RowsToCalculate, options, t);
+        });
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleRowForAml> GetFirmAmlViolationsCore(AmlViolationsOptions options) => GetFirmAmlViolations(options, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private List<WorkScheduleRowForAml> GetFirmAmlViolationsCore(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        {
+            // Same as the department variant but the default rows cover the whole firm.
+            if (options.Rows.IsNullOrEmpty()) options.Rows = GetFirmRowsToValidateForAllViolations(options, t);
+            ThrowIfValidatingUnassignedRowsForAml(options.Rows);
+            var amlResults = GetAmlResultsForOptions(options, t);
+            return CombineAMLCalculationResultsIntoRows(amlResults.SumsResult, amlResults.RowsToCalculate, options, t);
+        });
+    }
+}
