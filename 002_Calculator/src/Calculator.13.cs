@@ -7,7 +7,6 @@ using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Grunndata;
-using SupportLibrary.Enums;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;

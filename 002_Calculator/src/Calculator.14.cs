@@ -7,10 +7,7 @@ using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Utvalget;
-using Calmeria.Util;
 using Calmeria.Resources;
-using Calmeria.Resources.Beregning;
 
 namespace Calculator
 {

@@ -1,9 +1,7 @@
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.Common;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Implementation;
 using SupportLibrary.Extensions;
 using System;
 using System.Collections.Generic;

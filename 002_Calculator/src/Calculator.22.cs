@@ -8,12 +8,9 @@ using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Beregning;
-using Calculator.Extensions;
-using SupportLibrary.Config;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;
-using Calmeria.Cargo.RegistrationType;
 
 namespace Calculator
 {

@@ -10,7 +10,6 @@ using System.Linq.Dynamic.Core;
 using Resources;
 using SupportLibrary.SupportLib;
 using Calculator;
-using Calmeria.Cargo.Portal;
 
 namespace Calculator
 {

@@ -6,7 +6,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Resources;
 using log4net;
 using SupportLibrary.Extensions;
 using SupportLibrary.SupportLib;

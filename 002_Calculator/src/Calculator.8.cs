@@ -5,7 +5,6 @@ namespace Calculator {
     using System;
     using System.Linq;
     using System.Collections.Generic;
-    using Calmeria.Cargo.Stempling;
     
     public partial class Calculator {
         

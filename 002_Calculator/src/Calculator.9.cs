@@ -6,9 +6,6 @@ using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Logon;
-using Calmeria.Cargo.SoneSkjema;
-using Calmeria.Cargo.Unntak;
 
 namespace Calculator
 {

@@ -6,13 +6,9 @@ using System.Linq;
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.ArskortSide;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Kernefunksjoner;
 using SupportLibrary.Extensions;
-using SupportLibrary.Resources;
-using SupportLibrary.Resources.Database;
 using SupportLibrary.SupportLib;
 using System.Resources;
 

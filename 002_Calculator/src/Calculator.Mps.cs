@@ -1,7 +1,6 @@
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Med.Resources;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

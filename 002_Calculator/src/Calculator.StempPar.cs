@@ -2,7 +2,6 @@ using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.Hente;
 using SupportLibrary.Logging;
 using System;
 using System.Linq;

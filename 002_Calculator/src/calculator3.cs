@@ -6,7 +6,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Beregning;
 using System.Linq.Dynamic.Core;
-using Calmeria.Cargo.GjestConfig;
 using Calmeria.Cargo.Grunndata;
 
 namespace Calculator {

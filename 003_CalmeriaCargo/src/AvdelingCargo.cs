@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using DomainEvent.Validation;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
 using Calmeria.Cargo.Felles;
 

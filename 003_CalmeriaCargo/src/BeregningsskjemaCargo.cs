@@ -1,6 +1,5 @@
 using SupportLibrary.SupportLib;
 using System;
-using SupportLibrary.SupportLib.EnumHelper;
 using System.Collections.Generic;
 using SupportLibrary.Extensions;
 using Calmeria.Cargo.AuditLog;

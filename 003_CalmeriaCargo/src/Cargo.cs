@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.Localization;
-using Calmeria.Cargo.Attributes;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 

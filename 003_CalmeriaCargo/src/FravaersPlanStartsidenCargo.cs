@@ -1,5 +1,4 @@
 using System;
-using Calmeria.Cargo.Validators;
 using Calmeria.Resources;
 using SupportLibrary.SupportLib;
 

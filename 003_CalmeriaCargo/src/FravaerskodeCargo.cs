@@ -1,7 +1,6 @@
 using System;
 using Calmeria.Resources;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
-using Calmeria.Cargo.Validators;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;
 

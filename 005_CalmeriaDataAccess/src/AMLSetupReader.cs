@@ -1,5 +1,4 @@
 using Calmeria.Cargo;
-using SupportLibrary.ExtensionMethods;
 using System;
 using System.Data;
 using SupportLibrary.Data;

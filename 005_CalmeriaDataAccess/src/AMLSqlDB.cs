@@ -7,7 +7,6 @@ using System.Data;
 using Dapper;
 using SupportLibrary.Logging;
 using System.Linq;
-using SupportLibrary.Collections;
 using SupportLibrary.Data;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.AML;

@@ -3,7 +3,6 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Ansatt.HolidayTransfer;
 using Calmeria.DataAccess.Ansatt;
 using Calmeria.DataAccess.Felles;
-using Calmeria.DataAccess.Interface;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;

@@ -11,7 +11,6 @@ using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
-using SupportLibrary.Extensions.LogHelper;
 using SupportLibrary.Logging;
 
 namespace Calmeria.DataAccess

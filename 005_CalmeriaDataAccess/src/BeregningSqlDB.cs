@@ -9,7 +9,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using log4net;
 using System.Diagnostics;
-using SupportLibrary.CultureInfoAbstraction;
 using System.Linq;
 
 namespace Calmeria.DataAccess

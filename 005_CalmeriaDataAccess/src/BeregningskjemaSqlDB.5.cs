@@ -1,31 +1,15 @@
-using Calmeria.Admin.Logic.Cargos;
-using Calmeria.Admin.Logic.Cargos.Agreement;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Admin.Wage;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.Compensation;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Internal;
 using Calmeria.Cargo.Tid;
-using Calmeria.Resources.Language;
-using Calmeria.Resources.Text;
-using Calmeria.Security.KrypteringTjeneste;
-using Calmeria.Support.Felles;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
-using SupportLibrary.Exceptions.Error;
-using SupportLibrary.Exceptions.Warning;
-using SupportLibrary.Global;
 using SupportLibrary.Logging;
-using SupportLibrary.EventHandling;
-using SupportLibrary.Types;
-using SupportLibrary.Exceptions.Error.Calmeria;
 using System;
 using System.Data;
 using System.Linq;
 using System.Collections.Generic;
 using Calmeria.Cargo.Lonn;
-using SupportLibrary.Exceptions.Error.DataAccess;
 using Calmeria.DataAccess.Beregning;
 
 

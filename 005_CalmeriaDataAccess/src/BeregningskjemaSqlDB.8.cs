@@ -1,5 +1,4 @@
 using Calmeria.Cargo;
-using Calmeria.DataAccess.Accessors;
 using Calmeria.DataAccess.Beregning;
 using Calmeria.DataAccess.Felles;
 using SupportLibrary.Data;
@@ -8,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Calmeria.DataAccess.Shared;
-using Calmeria.Preview;
-using SupportLibrary.CultureInfoAbstraction;
 
 namespace Calmeria.DataAccess
 {

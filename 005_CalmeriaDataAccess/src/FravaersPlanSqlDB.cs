@@ -10,7 +10,6 @@ using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
-using SupportLibrary.Resource;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;

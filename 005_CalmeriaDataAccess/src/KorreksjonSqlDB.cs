@@ -7,8 +7,6 @@ using System.Text;
 
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Ferie;
-using Calmeria.Cargo.Planlegging;
 using Calmeria.Cargo.Registrering;
 using Calmeria.DataAccess.Felles;
 using Calmeria.DataAccess.Registrering;

@@ -7,7 +7,6 @@ namespace Calmeria.DataAccess
     using SupportLibrary.Exceptions;
     using SupportLibrary.Logging;
     using SupportLibrary.SupportLib;
-    using SupportLibrary.Util;
     using System;
     using System.Collections.Generic;
     using System.Data;

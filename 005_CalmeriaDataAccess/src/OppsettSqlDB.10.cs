@@ -7,7 +7,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using SupportLibrary;
-using Calmeria.Approval.Integration;
 using Calmeria.Cargo;
 
 namespace Calmeria.DataAccess

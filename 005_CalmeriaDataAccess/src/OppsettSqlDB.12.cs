@@ -5,7 +5,6 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.Varsling;
 using Calmeria.DataAccess.Konfigurasjon;
-using Calmeria.Enums;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;

@@ -8,14 +8,11 @@ using System.Data.Common;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Konfigurasjon;
-using Calmeria.Cargo.Outdated;
 using Calmeria.Cargo.Varsling;
-using Calmeria.DataAccess.Dapper;
 using Calmeria.DataAccess.Shared;
 using Calmeria.Cargo.Ansatt;
 using System.Text;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.DataAccess.Ansatt.Interfaces;
 using Calmeria.DataAccess.Ansatt;
 using Calmeria.DataAccess.Grunndata;
 

@@ -6,7 +6,6 @@ namespace Calmeria.DataAccess {
     using System.Linq;
     using Calmeria.Cargo;
     using Calmeria.Cargo.Konfigurasjon;
-    using Calmeria.Cargo.Rapporter;
     using Calmeria.DataAccess.Konfigurasjon;
     using SupportLibrary.Data;
     using SupportLibrary.Exceptions;

@@ -5,14 +5,11 @@ using System.Data.Common;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.AML;
 using SupportLibrary.Data;
-using Calmeria.Dal.DataSets.OppsettDataSetTableAdapters;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using DataRow = Calmeria.Dal.DataSets.OppsettDataSet.konfigurasjonRow;
 using ResourceHandler = Calmeria.Resources.Language;
-using Calmeria.BusinessLogicLayer.DbSetup;
 using log4net;
-using Calmeria.Dal.DataSets;
 using Calmeria.DataAccess.Shared;
 
 namespace Calmeria.DataAccess

@@ -18,7 +18,6 @@ using SupportLibrary.Extensions;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.Konfigurasjon.DeadlineSetup;
-using Calmeria.Cargo.Konfigurasjon.Statistikk;
 using Calmeria.Cargo.AML;
 using SqlMapper = Dapper.SqlMapper;
 using Calmeria.DataAccess.Felles;

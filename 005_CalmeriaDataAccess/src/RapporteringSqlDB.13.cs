@@ -2,19 +2,14 @@ using SupportLibrary.Data;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Rapportering.Resultat;
 using Dapper;
 using System.Data;
 using Microsoft.Data.SqlClient;
-using Calmeria.Cargo.GenericResult;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.DataAccess.Shared;
-using Calmeria.Cargo.Rapportering.Jobb;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.Cargo.GodkjenningResultatType;
 using static Calmeria.DataAccess.Constant.RapporteringsDBConstants;
 using SupportLibrary.Logging;
-using Calmeria.DataAccess.Shared.Dapper;
 
 namespace Calmeria.DataAccess
 {

@@ -9,7 +9,6 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.OverforingMedMal;
 using Calmeria.Cargo.Rapportering;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess.Felles;

@@ -25,11 +25,9 @@ namespace Calmeria.DataAccess
 	using Cargo.Felles;
 	using Dapper;
 	using Resources;
-	using SupportLibrary.Calendar;
 	using SupportLibrary.Data;
 	using SupportLibrary.Logging;
 	using System.Diagnostics.CodeAnalysis;
-	using Helpers;
     public class  RapporteringSqlDB : AbstractDataAccess
     {
         private static readonly ITraceLog _log = TraceLogManager.GetLog();

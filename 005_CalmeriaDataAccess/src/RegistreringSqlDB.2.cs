@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using SupportLibrary.Data;
 using System.Data;
-using SupportLibrary.Collections;
-using SupportLibrary.Comparison;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
-using SupportLibrary.Extensions.StringExt;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Registrering;
-using Calmeria.Cargo.Ansatserv;
-using Calmeria.Cargo.Forhold;
 using Calmeria.DataAccess.Felles;
 using Calmeria.DataAccess.Shared;
 

@@ -11,7 +11,6 @@ using System.Linq;
 using SupportLibrary.Exceptions;
 using Calmeria.DataAccess.Felles;
 using Calmeria.Cargo.Kalender;
-using Calmeria.Cargo.RfidTerminal;
 using System.Data.Common;
 using SupportLibrary.SupportLib;
 

@@ -6,14 +6,11 @@ using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using SupportLibrary.FuncLib;
 using SupportLibrary.SupportLib;
 using SupportLibrary;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Personal;
 using Calmeria.Cargo.Registrering;
 using Calmeria.DataAccess.Felles;
-using Calmeria.DataAccess.Personal;
 using Calmeria.DataAccess.Registrering;
 using Calmeria.DataAccess.Shared;
 

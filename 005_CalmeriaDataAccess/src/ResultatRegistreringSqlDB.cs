@@ -4,9 +4,7 @@ using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using System.Data.Common;
-using Calmeria.Cargo.Resultat.Arbeidskode;
 using Calmeria.DataAccess.Felles;
-using Calmeria.DataAccess.OppslagEP;
 
 namespace Calmeria.DataAccess
 {

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Globalization;
 using System.Text;
 using Calmeria.Cargo;
-using Calmeria.Cargo.ATIL;
 using Calmeria.Cargo.Tillegg;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;

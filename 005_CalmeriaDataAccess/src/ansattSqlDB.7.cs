@@ -5,7 +5,6 @@ namespace Calmeria.DataAccess
 
 	using Resources;
 	using SupportLibrary.Logging;
-	using SupportLibrary.Utils;
 	using SupportLibrary.Data;
 	using SupportLibrary.Exceptions;
 

@@ -1,7 +1,5 @@
 using MethodBoundaryAspect.Fody.Attributes;
 using Newtonsoft.Json.Linq;
-using SMSOutboundService.Cargo;
-using SMSOutboundService.Cargo.ModelObjects;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.AuditLog.Interface;
@@ -13,25 +11,7 @@ using Calmeria.DataAccess.Gps;
 using Calmeria.DataAccess.Konfigurasjon;
 using Calmeria.DataAccess.Kryss;
 using Calmeria.DataAccess.Lonn;
-using Calmeria.DataAccess.Mote;
 using Calmeria.DataAccess.Sikkerhet;
-using Calmeria.DataAccess.Statistikk;
-using Calmeria.DataAccess.Stillingsbank;
-using Calmeria.DataAccess.Stillingsordning;
-using Calmeria.DataAccess.Video;
-using Calmeria.DataAccess.Vikarportal;
-using Calmeria.DataAccess.Vikarplanlegging;
-using Calmeria.DataAccess.Virksomhet;
-using Calmeria.DataAccess.Ytelser;
-using Calmeria.PluginInterfaces;
-using Calmeria.Service.Utilities.AuditLogFactories.Interface;
-using Calmeria.Service.Utilities.ExternalIntegrations.DFO.Interfaces;
-using Calmeria.Service.Utilities.ExternalIntegrations.Nav;
-using Calmeria.Service.Utilities.SaveAbsencesForPositions.Interface;
-using Calmeria.Service.Utilities.Sickleaves.Interfaces;
-using Calmeria.Service.Utilities.Vakter.Interface;
-using Calmeria.Service.Utilities.Validations;
-using Calmeria.Service.Validations.SickLeaves;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using System;
@@ -41,7 +21,6 @@ using System.Runtime.CompilerServices;
 using static Calmeria.Service.Utilities.AuditDataInterface.IAuditLogCargoDataFactory;
 using static Calmeria.Service.Utilities.GetPeriodsForTreatmentForOrganisation;
 using GetDict = Calmeria.Dictionaries.GetDictionaryEntry;
-using Calmeria.Service.Abstracts;
 
 namespace Calmeria.Service
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Calmeria.Cargo;
 using SupportLibrary.Data;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.FravaerKoder;
 using Calmeria.DataAccess;
 using SupportLibrary.Logging;
 

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Registrering;
-using Calmeria.Cargo.Registrering.Helper;
-using Calmeria.Service.Helper;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

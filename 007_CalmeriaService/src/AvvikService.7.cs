@@ -6,18 +6,12 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 
 using Calmeria.Cargo;
-using Calmeria.Cargo.ApplicationData;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.DataAccess;
 using System.Runtime.CompilerServices;
 using Calmeria.Cargo.Enums;
 using Calmeria.Cargo.Exceptions;
 using Calmeria.Cargo.Ansatt;
-using SupportLibrary.Dates.DateTimePeriods;
-using Calmeria.Calculator.Sykepenger;
-using Calmeria.Cargo.OpprettelsesListe;
-using Calmeria.Cargo.Stillinger;
-using Calmeria.DataAccess.DomainEvent;
 
 namespace Calmeria.Service
 {

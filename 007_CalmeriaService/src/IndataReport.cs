@@ -13,12 +13,9 @@ using ITransactionHelper = SupportLibrary.Data.ITransactionHelper;
 using System.Text;
 using System.Globalization;
 using System.Threading;
-using Calmeria.Cargo.KortSystem;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.StempelKlokkeCargo;
 using System.Linq;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Enums;
 
 namespace Calmeria.Service
 {

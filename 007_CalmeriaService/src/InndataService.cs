@@ -7,7 +7,6 @@ namespace Calmeria.Service
     using Calmeria.Cargo.Registrering;
     using Calmeria.DataAccess;
 
-    using SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger;
     using SupportLibrary.Data;
     using SupportLibrary.Exceptions;
     using SupportLibrary.Logging;

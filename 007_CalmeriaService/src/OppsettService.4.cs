@@ -10,11 +10,9 @@ using Calmeria.Service.ShiftPlan;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.HR;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.AML;
-using Calmeria.Cargo.VernepliktReportData;
 
 namespace Calmeria.Service
 {

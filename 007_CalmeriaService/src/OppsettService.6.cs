@@ -12,7 +12,6 @@ using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.DataAccess;
 using Calmeria.Resources;
 using Calmeria.Service.AML;
-using Calmeria.Service.Windows.AuxillaryTasks;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;

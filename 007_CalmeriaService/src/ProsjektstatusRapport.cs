@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Enums;
 using Calmeria.Cargo.Jobb;
 using Calmeria.DataAccess;
 using Calmeria.Resources;
@@ -11,7 +10,6 @@ using Calmeria.Service.Grunndata;
 using Calmeria.Service.Jobb;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using SupportLibrary.TransactionHandling;
 
 namespace Calmeria.Service
 {

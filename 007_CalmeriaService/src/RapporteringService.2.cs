@@ -8,19 +8,14 @@ using System.Data;
 using System.Globalization;
 using System.Xml;
 
-using SupportLibrary.Convert;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
-using SupportLibrary.Validation;
 using SupportLibrary.Logging;
 using SupportLibrary.Helpers;
 
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.Data;
-using Calmeria.Data.SQL.Sikkerhet;
-using Calmeria.Data.SQL.WinTid;
 
 namespace Calmeria.Service
 {

@@ -7,7 +7,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Andre;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Rapportering;
 using Calmeria.Cargo.Registrering;

@@ -11,7 +11,6 @@ using System.ServiceModel;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
-using SupportLibrary.Types;
 
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;

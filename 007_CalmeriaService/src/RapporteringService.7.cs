@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using Newtonsoft.Json;
-using SupportLibrary.Config;
 using SupportLibrary.Data;
-using SupportLibrary.ExtensionMethods;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
@@ -16,22 +14,12 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.Resultat;
-using Calmeria.Cargo.Rodeliste;
-using Calmeria.Cargo.Samhandling;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.DataAccess.Logg;
-using Calmeria.Helper;
-using Calmeria.Helper.Config;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Godkjenning;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Jobb;
-using Calmeria.Service.Resultater;
 using Calmeria.Service.Sikkerhet;
-using Calmeria.Service.Stempling;
-using Calmeria.Service.Vaktplan;
-using Calmeria.Service.WtConfig;
 
 namespace Calmeria.Service
 {

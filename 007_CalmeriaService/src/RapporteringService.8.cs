@@ -9,7 +9,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
-using SupportLibrary.Provider;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;

@@ -7,17 +7,11 @@ using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Eksport;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Registrering;
-using Calmeria.DAI;
 using Calmeria.DataAccess;
 using Calmeria.Licensing;
-using Calmeria.Logic;
-using Calmeria.Service.CallWebService;
-using Calmeria.Service.LonnsEksport;
 using SupportLibrary.Logging;
-using Calmeria.EgenmeldingUt;
 
 namespace Calmeria.Service
 {

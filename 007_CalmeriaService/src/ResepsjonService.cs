@@ -12,7 +12,6 @@ using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Avvik;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.Fravaer;
 using Calmeria.Service.Grunndata;

@@ -3,12 +3,8 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
-using Calmeria.Calculation;
-using Calmeria.Calculation.Calculators.Allocations;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Schema;
-using Calmeria.Cargo.Timelonn;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -4,14 +4,7 @@ using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Resultat.ResultsCorrection;
 using Calmeria.Cargo.Maintenance;
-using Calmeria.Domain;
-using Calmeria.Cargo.Util;
-using Calmeria.Server.ReportUpdater;
 using SupportLibrary.Data;
-using Calmeria.Cargo.Tid.TidsBank.TidsPeriode;
-using Calmeria.Cargo.Tid.TidsBank.TimeBanks;
-using SupportLibrary.Factory;
-using Calmeria.Service.Tid.TidsbankService;
 
 namespace Calmeria.Service
 {

@@ -8,14 +8,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Oppfolging;
 using Calmeria.Cargo.Resultat.ResultsCorrection;
-using Calmeria.Cargo.Tilstedevaerstabell;
-using Calmeria.DataAccess.DataLayer;
 using Calmeria.Service.Resultat;
-using Calmeria.Service.Service.Abonnement;
-using Calmeria.Service.Service.Abonnement.Events;
-using Calmeria.Service.Service.Module.Brannmur;
 using static Calmeria.Cargo.Resultat.CargoFactory;
 
 namespace Calmeria.Service

@@ -15,16 +15,8 @@ using Calmeria.DataAccess.Ansatt;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Felles;
-using Calmeria.License.API;
-using Calmeria.Cargo.Attest;
-using Calmeria.Cargo.Planlegging;
-using Calmeria.Cargo.Resultat.Attest;
 using Calmeria.Cargo.Resultat.ResultsCorrection;
-using Calmeria.Cargo.Resultat.Register;
-using Calmeria.Cargo.Felles.Regulering;
-using Calmeria.Service.Regulering;
 using Calmeria.Service.Ansatt;
-using Calmeria.Cargo.Laerling;
 using Calmeria.Cargo.Maintenance;
 #pragma warning disable 675
 

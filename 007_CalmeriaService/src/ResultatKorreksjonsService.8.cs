@@ -11,15 +11,10 @@ using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Maintenance;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.Resultat.ResultsCorrection;
-using Calmeria.Data;
-using Calmeria.Domain.Grunndata;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Avdeling;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Koststed;
 using Calmeria.Service.Resultat;
-using Calmeria.ServiceLayer;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -2,7 +2,6 @@ using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Registrering;
 using Calmeria.DataAccess;
 using Calmeria.Service.Ansatt;
-using SupportLibrary.CAOP;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

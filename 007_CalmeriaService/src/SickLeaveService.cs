@@ -12,7 +12,6 @@ using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Service.Fravaer;
-using Calmeria.Service.Tidsregistrering;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.AbsenceCheck;

@@ -3,17 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Itenso.TimePeriod;
 using Newtonsoft.Json;
-using Calmeria.Cargo.AbsAndSick;
-using Calmeria.Cargo.BackgroundJobs;
-using Calmeria.Cargo.Common;
-using Calmeria.Cargo.DomainEventing;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Resources;
-using SupportLibrary.Controllers;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
-using SupportLibrary.Log;
 using SupportLibrary.SupportLib;
 using ValidationException = SupportLibrary.Exceptions.ValidationException;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Calmeria.Cargo.Felles;
 using SupportLibrary.Exceptions;
-using Calmeria.Cargo.Beregning.Zones;
 using Calmeria.Resources;
 using static SupportLibrary.Extensions.ObjectExtensions;
 using static SupportLibrary.Extensions.ListExtensions;

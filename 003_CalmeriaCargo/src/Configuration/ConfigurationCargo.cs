@@ -1,9 +1,7 @@
-using Calmeria.Cargo.Helpers;
 using System;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
-using SupportLibrary.Types;
 using System.Collections.Generic;
 // ReSharper disable InconsistentNaming
 

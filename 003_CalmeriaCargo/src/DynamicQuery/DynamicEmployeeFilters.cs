@@ -1,4 +1,3 @@
-using Calmeria.Cargo.DynamicGridAccess;
 using System;
 
 namespace Calmeria.Cargo.DynamicQuery

@@ -127,7 +127,6 @@ namespace Calmeria.Cargo.Employee
 {
     using System;
     using SupportLibrary.Extensions;
-    using SupportLibrary.Helsetid;
     using SupportLibrary.SupportLib;
 
 

@@ -6,7 +6,6 @@ using Calmeria.Cargo.Felles.Validation;
 using SupportLibrary.SupportLib;
 using System.Linq.Expressions;
 using System.ServiceModel;
-using SupportLibrary.Resources;
 
 namespace Calmeria.Cargo.Rapportering
 {

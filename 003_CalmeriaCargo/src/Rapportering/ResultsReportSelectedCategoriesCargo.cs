@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
-using SupportLibrary.Resources;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Felles.Validation;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Shared.Protobuf.ShiftPlan;
 
 namespace Calmeria.Cargo.ShiftPlan
 {

@@ -1,6 +1,5 @@
 using System;
 using ProtoBuf;
-using Calmeria.Cargo.Shared.Protobuf;
 
 namespace Calmeria.Cargo.ShiftPlan
 {

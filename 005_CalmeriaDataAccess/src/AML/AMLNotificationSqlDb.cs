@@ -1,10 +1,8 @@
 using Dapper;
-using SupportLibrary.AppObjects;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
-using Calmeria.Cargo.WorkAssessment;
 using Calmeria.DataAccess.Felles;
 using Calmeria.DataAccess.Shared;
 using System;

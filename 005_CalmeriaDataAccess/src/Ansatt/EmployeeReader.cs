@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using SupportLibrary.Rapporter;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Personalmappe;
 
 namespace Calmeria.DataAccess.Ansatt {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Data;
-using Calmeria.Cargo.Personalmappe;
 
 namespace Calmeria.DataAccess.Ansatt {
     /// <summary>

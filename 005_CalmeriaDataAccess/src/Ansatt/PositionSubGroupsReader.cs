@@ -1,5 +1,4 @@
 using System.Data;
-using SupportLibrary.Rapporter;
 using Calmeria.Cargo;
 
 namespace Calmeria.DataAccess.Ansatt {

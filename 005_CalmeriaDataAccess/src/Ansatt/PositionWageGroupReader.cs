@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using SupportLibrary.Rapporter;
 using Calmeria.Cargo;
 
 namespace Calmeria.DataAccess.Ansatt {

@@ -7,7 +7,6 @@ using Calmeria.Cargo.Grunndata;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
-using SupportLibrary.WTDate;
 
 namespace Calmeria.DataAccess.Grunndata
 {

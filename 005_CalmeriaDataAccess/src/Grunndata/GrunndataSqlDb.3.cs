@@ -12,7 +12,6 @@ namespace Calmeria.DataAccess.Grunndata
     using Cargo;
     using Cargo.Felles;
     using Cargo.Grunndata;
-    using Calmeria.Cargo.Regperiode;
     using Cargo.Registrering;
 
     public partial class GrunndataSqlDb : AbstractDataAccess

@@ -7,7 +7,6 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using Calmeria.Cargo.UtreguleringRull;
 using Calmeria.DataAccess.Shared;
 using Dapper;
 

@@ -6,7 +6,6 @@ namespace Calmeria.DataAccess.Grunndata
 
 	using Calmeria.Cargo.Felles;
 	using Calmeria.Cargo.Grunndata;
-	using Calmeria.Cargo.Felles.Exceptions;
 	using SupportLibrary.Data;
 	using SupportLibrary.Logging;
 

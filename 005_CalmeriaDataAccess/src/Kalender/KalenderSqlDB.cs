@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using SupportLibrary.Logging;
-using Calmeria.Database.Schema;
 using Calmeria.Cargo;
 using SupportLibrary.Data;
 using Calmeria.DataAccess.Felles;
@@ -10,7 +9,6 @@ using System.Data.Common;
 
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Kalender;
-using Calmeria.Cargo.Kalender.DataReader;
 using SupportLibrary.Exceptions;
 using Calmeria.DataAccess.Shared;
 using System.Linq;

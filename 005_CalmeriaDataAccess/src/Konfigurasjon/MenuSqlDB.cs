@@ -6,7 +6,6 @@ using Calmeria.Cargo.Menu;
 using Calmeria.DataAccess.Felles;
 using System.Text;
 using SupportLibrary.Logging;
-using SupportLibrary.TypeConversion;
 using Calmeria;
 using Debugger = System.Diagnostics.Debugger;
 using Calmeria.Cargo;

@@ -1,7 +1,5 @@
 using SupportLibrary.Data;
 using System.Data;
-using SupportLibrary.TypeConversion;
-using Calmeria.Cargo.ResultReporting;
 
 namespace Calmeria.DataAccess.Konfigurasjon
 {

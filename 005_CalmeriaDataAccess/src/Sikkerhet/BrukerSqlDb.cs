@@ -6,7 +6,6 @@ using System.Linq;
 using Dapper;
 
 using Calmeria.Cargo;
-using Calmeria.Cargo.Administrasjon;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Kalender;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.ProdUke;
 using Calmeria.Cargo.TeamKnytting;
 using log4net;
 using SupportLibrary.Data;

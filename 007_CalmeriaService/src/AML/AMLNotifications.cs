@@ -2,7 +2,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.AML;
-using Calmeria.Cargo.ApplicationSystemNativeLobbyView;
 using Calmeria.Cargo.Shared;
 using Calmeria.DataAccess.AML;
 using Calmeria.DataAccess.Ansatt;
@@ -14,10 +13,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SmsNotifier;
-using SupportLibrary.LanguageHandling;
 using System.Globalization;
 using Calmeria.Cargo;
-using Calmeria.Service.Newsfeed;
 using System.Text;
 
 namespace Calmeria.Service.AML

@@ -3,11 +3,8 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.Infoskriv;
-using SupportLibrary.Date;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Avvik;
-using Calmeria.Cargo.Forskjellige;
 using Calmeria.Resources;
 using FravaersSjekkHandlingEnum = Calmeria.Cargo.FravaersSjekkHandlingEnum;
 

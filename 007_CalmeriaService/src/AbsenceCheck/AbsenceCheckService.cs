@@ -1,4 +1,3 @@
-using SupportLibrary.Service;
 using System;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;

@@ -6,22 +6,16 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Calmeria.Cargo;
-using Calmeria.Cargo.Adgang.Liste;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Ansatt.Kalender;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Oppgjor.Liste;
 using Calmeria.DataAccess;
-using Calmeria.Service.AnsattAvviksListe;
 using Calmeria.Service.DataMonitor;
 
 using SupportLibrary.Data;
-using SupportLibrary.Execuction.Validations;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using SupportLibrary.SupportLib.Interfaces;
 
 using Triple = SupportLibrary.SupportLib.Triple<long, int, System.DateTime>;
 

@@ -23,8 +23,6 @@ using System.Linq;
 using Calmeria.Service.Registrering;
 using Calmeria.Service.Sikkerhet;
 using Calmeria.Service.WebSecurity;
-using SupportLibrary.SupportLib.ExceptionHandler.Exceptions;
-using WebSecurity.Cargo.WebSecurity;
 using Ical.Net.DataTypes;
 using Calmeria.Cargo.Ansatt.Medarbeidersamtale;
 

@@ -11,7 +11,6 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Integration;
-using Calmeria.Cargo.Kryptering;
 using Calmeria.Cargo.Person;
 using Calmeria.DataAccess.Employee;
 using Calmeria.Service.AML;
@@ -22,7 +21,6 @@ using Calmeria.Service.Person;
 using Calmeria.Service.Prosjekt;
 using MethodBoundaryAspect.Fody.Attributes;
 using SupportLibrary;
-using SupportLibrary.Timing;
 
 namespace Calmeria.Service.Ansatt
 {

@@ -6,18 +6,14 @@ using SupportLibrary.Data;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.DataAccess.Employee;
-using Calmeria.DataAccess.WtLog;
 using Calmeria.Service.Grunndata;
 using System.ServiceModel;
 using SupportLibrary.Exceptions;
-using SupportLibrary.Other;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.DataAccess;
 using Calmeria.Service.ShiftPlan;
 using Calmeria.Service;
 using Calmeria.Service.Assignments;
-using Calmeria.Service.Ansatt.Authentication;
-using Calmeria.Service.Extensions;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Integration;
 

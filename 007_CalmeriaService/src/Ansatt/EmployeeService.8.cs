@@ -12,28 +12,17 @@ using Calmeria.DataAccess.Base;
 using Calmeria.DataAccess.Employee;
 using Calmeria.Extensions;
 using Calmeria.Logging;
-using Calmeria.Logging.FullAuditAspect;
-using Calmeria.Service.Base;
 using Calmeria.Service.Employee;
-using Calmeria.Service.Login;
-using SupportLibrary.Common;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Helpers;
-using SupportLibrary.Language;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Employee;
 using Calmeria.Cargo.Lonn;
 using Calmeria.Extensions.EmployeePositionQueryExtensions;
-using Calmeria.Params;
-using Calmeria.Service.Programkontroll;
-using Calmeria.Service.Rates;
-using Calmeria.Service.Util;
 using PasswordState = Calmeria.Service.Login.PasswordState;
-using Calmeria.Service.SaasConfig;
-using Calmeria.Service.XmlConfiguration;
 using SupportLibrary.Extensions;
 
 namespace Calmeria.Service.Ansatt

@@ -7,16 +7,13 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess.Sikkerhet;
 using Calmeria.DataAccess.Prosjekt;
-using Calmeria.DataAccess.Prosjektplan;
 using SupportLibrary.Extensions;
-using Calmeria.DataAccess.Helpers;
 using static Calmeria.Service.Sikkerhet.ApprovalServiceHelper;
 using SupportLibrary.SupportLib;
 using Calmeria.Service.Sikkerhet;
 using System.Transactions;
 using Calmeria.Cargo.Prosjekt;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.AnsattDato;
 namespace Calmeria.Service.Approval
 {
     public class ApprovalAuditLogHelper

@@ -27,7 +27,6 @@ using Calmeria.Service.Varsling;
 using DateTimeHelper = SupportLibrary.Helpers.DateTimeHelper;
 using Calmeria.Cargo.Felles;
 using Calmeria.Resources;
-using Calmeria.Service.Kostnadssteder;
 
 namespace Calmeria.Service.Approval {
     /// <summary>

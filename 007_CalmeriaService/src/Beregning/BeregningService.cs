@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using log4net;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Authorization;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.PositionTimeDataResults;
 using Calmeria.Cargo.Shared;
-using Calmeria.Cargo.TidsData;
 using Calmeria.DataAccess;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Fravaer;
-using Calmeria.Service.Internal;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using SupportLibrary.Timing;
 using TimeSpanCargo = Calmeria.Cargo.Felles.TimeSpanCargo;
 
 namespace Calmeria.Service.Beregning

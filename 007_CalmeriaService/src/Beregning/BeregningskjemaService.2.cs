@@ -5,7 +5,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess;
-using Calmeria.DataAccess.Validation;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;

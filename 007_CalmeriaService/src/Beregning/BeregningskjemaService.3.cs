@@ -12,10 +12,8 @@ using SupportLibrary.SupportLib;
 using Calmeria.DataAccess;
 
 using Calmeria.Cargo.Felles;
-using Calmeria.Service.Calculation;
 using Calmeria.Resources;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.Logic.ValidationRules.Beregningsskjema;
 using Google.Authenticator;
 
 namespace Calmeria.Service.Beregning

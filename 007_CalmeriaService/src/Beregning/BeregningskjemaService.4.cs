@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.Extensions;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess;
 using SupportLibrary.Data;

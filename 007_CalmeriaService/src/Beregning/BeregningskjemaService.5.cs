@@ -4,7 +4,6 @@ using SupportLibrary.Data;
 using Calmeria.Cargo;
 using Calmeria.Service;
 using Calmeria.DataAccess;
-using Calmeria.Cargo.Protokoll;
 using System.Data.SqlClient;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Logging;

@@ -4,13 +4,10 @@ using System.Data;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Liste;
 using Calmeria.DataAccess;
-using Calmeria.Service.Felles;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.Exceptions;
-using SupportLibrary.Security;
 
 namespace Calmeria.Service.Beregning
 {

@@ -6,7 +6,6 @@ using SupportLibrary;
 using SupportLibrary.Data;
 using Calmeria.Cargo;
 using SupportLibrary.Exceptions;
-using Calmeria.Cargo.Attribute;
 
 using Calmeria.Cargo.Beregning;
 using Calmeria.DataAccess;

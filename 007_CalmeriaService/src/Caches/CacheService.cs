@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Caching;
-using Calmeria.Cargo.Feature;
 using Calmeria.Service.Assignments;
 using Calmeria.Service.Caches;
 using Calmeria.Service.Fravaer;

@@ -2,7 +2,6 @@ using System;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
-using Calmeria.Library;
 
 namespace Calmeria.Service.Config
 {

@@ -1,6 +1,5 @@
 using Calmeria.Cargo.Configuration;
 using Calmeria.DataAccess.Configuration;
-using SupportLibrary.Encryption;
 
 namespace Calmeria.Service.Configuration 
 {

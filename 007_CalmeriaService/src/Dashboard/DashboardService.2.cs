@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using Cargo;
 using DataAccess;
-using DataAccess.Sorter;
-using SupportLibrary.Cargo.Messaging.UserMessaging;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Cargo.CalendarActivities;
 using Calmeria.Cargo.DashboardWidgets;
-using Calmeria.Cargo.Service;
-using Calmeria.Cargo.Service.Interface;
-using Calmeria.Cargo.UserConfiguration;
 using Calmeria.DataAccess.Dashboard;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;

@@ -6,7 +6,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
 using Calmeria.DataAccess;
-using Calmeria.DataAccess.Fault;
 using SupportLibrary.Data;
 
 namespace Calmeria.Service.Dashboard

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using SupportLibrary.Data;
-using SupportLibrary.DataObjects;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
-using Calmeria.Cargo.Spørring;
-using Calmeria.Cargo.WinterIdApi;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Dashboard;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using SupportLibrary.Cache;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;

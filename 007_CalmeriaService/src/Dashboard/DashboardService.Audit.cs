@@ -1,6 +1,5 @@
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
-using Calmeria.Service.Dashboard.Interfaces;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;

@@ -1,13 +1,7 @@
-using SupportLibrary.AuditLog;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
-using Calmeria.Cargo.DashboardWidgets.StatisticsGraph;
-using Calmeria.Cargo.DashboardWidgets.WaitingCalls;
-using Calmeria.Cargo.DashboardWidgets.WaitingCalls.WaitingDuration;
-using Calmeria.Cargo.DashboardWidgets.WorkTasks;
-using Calmeria.Cargo.Settings;
 using Calmeria.DataAccess.Dashboard;
 using Calmeria.DataAccess.Dashboard.Widget;
 

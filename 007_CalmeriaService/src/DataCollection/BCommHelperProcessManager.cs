@@ -3,7 +3,6 @@ namespace Calmeria.Service.DataCollection
     using System;
     using System.Diagnostics;
     using System.IO;
-    using Calmeria.SupportLibrary.Logging;
 
     /// <summary>
     /// Runs a java process for the helper, reports readiness when its stdout shows the

@@ -1,6 +1,5 @@
 namespace Calmeria.Service.DataCollection
 {
-    using Calmeria.SupportLibrary.Logging;
 
     /// <summary>
     /// Static holder for the shared "DataCollectionServiceLog" logger; the private constructor

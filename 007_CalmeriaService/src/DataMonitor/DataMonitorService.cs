@@ -7,7 +7,6 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.DataAccess.DataMonitor;
 using Calmeria.Service.AuditLog;
-using Calmeria.Service.Security;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;

@@ -1,5 +1,4 @@
 using log4net;
-using SupportLibrary.Attributes;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Helpers;

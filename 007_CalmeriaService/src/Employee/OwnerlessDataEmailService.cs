@@ -8,7 +8,6 @@ using Calmeria.Service.Ansatt;
 using Calmeria.Service.Email;
 using Calmeria.Service.EmailNotifier;
 using Calmeria.Service.Language;
-using Calmeria.Service.OwnerlessData;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;

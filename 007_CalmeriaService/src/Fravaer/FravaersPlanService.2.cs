@@ -15,8 +15,6 @@ using Calmeria.Kryptering;
 using Calmeria.Resources;
 using Calmeria.Service.Plugins;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Utilities;
-using Calmeria.Cargo.Kompetanse;
 using Calmeria.Cargo.Employee;
 using SupportLibrary;
 #pragma warning disable 1591

@@ -4,7 +4,6 @@ using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Employee;
-using Calmeria.Cargo.Server.Cache;
 using Calmeria.DataAccess;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
@@ -12,9 +11,7 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Fravaer;
 using LogAttribute = SupportLibrary.Logging.LogAttribute;
-using SupportLibrary.SupportLib.DataStructures.DateExclusionList;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Tidskonto;
 using Calmeria.Resources;
 using System.Data;
 

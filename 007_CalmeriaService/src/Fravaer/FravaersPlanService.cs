@@ -21,16 +21,8 @@ using Calmeria.Service.AbsenceCheck;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Assignments;
 using Calmeria.Service.Config;
-using Calmeria.Service.Pdf;
 using Calmeria.Service.Plugins;
-using Calmeria.Service.Registering;
 using Calmeria.Service.Sikkerhet;
-using Calmeria.Service.Tid.ArbeidsTidsAvtale;
-using Calmeria.Service.TimeAccount;
-using Calmeria.Service.VaktplanService;
-using Calmeria.Service.WebsignHashService;
-using Calmeria.Service.WebsignHashService.HashCompares.Fravaer;
-using Calmeria.Service.WebsignHashService.Models;
 
 using System;
 using System.Collections.Generic;

@@ -5,14 +5,10 @@ using System;
 #pragma warning disable 1591
 using System.Collections.Generic;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Profiles;
-using Calmeria.Service.Fastlonn;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Notification;
-using Calmeria.Service.Profiles;
 using SupportLibrary.Caching;
 using SupportLibrary.Data;
-using SupportLibrary.Enums;
 using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Fravaer

@@ -8,11 +8,6 @@ using Calmeria.Cargo.Grunndata;
 using Calmeria.DataAccess.Grunndata;
 using Calmeria.Logging;
 using Calmeria.SupportLibrary.Data;
-using Calmeria.SupportLibrary.Logging;
-using Calmeria.Service.Felles;
-using Calmeria.Helpers;
-using Calmeria.SupportLibrary.SupportLib;
-using Calmeria.Cargo.Filtrering;
 
 namespace Calmeria.Service.Grunndata
 {

@@ -7,18 +7,11 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Forhandler;
 using Calmeria.Cargo.Grunndata;
-using Calmeria.Cargo.Pfelt;
-using Calmeria.Cargo.Personalia;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess.Felles;
-using Calmeria.DataAccess.Forhandler;
 using Calmeria.DataAccess.Grunndata;
-using Calmeria.DataAccess.Personalia;
 using Calmeria.Resources;
-using Calmeria.Service.Forhandler;
-using Calmeria.Service.Personalia;
 using Calmeria.Service.Sikkerhet;
 
 namespace Calmeria.Service.Grunndata

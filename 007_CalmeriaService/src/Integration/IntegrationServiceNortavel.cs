@@ -1,5 +1,4 @@
 using Calmeria.Cargo.Jobb;
-using Calmeria.Cargo.Warehouse;
 using Calmeria.Service.DataCollection;
 using Calmeria.Service.Jobb;
 using SupportLibrary.Data;

@@ -7,7 +7,6 @@ using Cargo = Calmeria.Cargo;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Jobb;
-using Calmeria.Cargo.Query;
 using Calmeria.DataAccess;
 using SupportLibrary.Data;
 using Calmeria.DataAccess.Jobb;

@@ -11,7 +11,6 @@ using Calmeria.DataAccess;
 using Calmeria.Service.Grunndata;
 using SupportLibrary.Configuration;
 using SupportLibrary.Data;
-using SupportLibrary.Data.Cargo;
 using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Jobb

@@ -8,14 +8,12 @@ using log4net;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Jobb;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Oppsett;
 using Calmeria.Cargo.Registrering;
 using Calmeria.Resources;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Oppsett;
 
 namespace Calmeria.Service.Jobb
 {

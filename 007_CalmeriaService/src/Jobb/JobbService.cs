@@ -6,20 +6,17 @@ using System.Linq;
 using System.ServiceModel;
 using System.Text;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Authentication;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Jobb;
 using Calmeria.DataAccess;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Authentication;
 using Calmeria.Service.Grunndata;
 using SupportLibrary.Configuration;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using SupportLibrary.Utils;
 
 namespace Calmeria.Service.Jobb
 {

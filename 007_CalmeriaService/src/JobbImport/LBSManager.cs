@@ -4,7 +4,6 @@ namespace Calmeria.Service.JobbImport
 	using System.Linq;
 	using Calmeria.Cargo;
 	using Calmeria.Cargo.Felles;
-	using Calmeria.Cargo.JobbImport;
 	using Calmeria.Service.Approval;
 	using Calmeria.Service.Registrering;
 	using SupportLibrary.Data;

@@ -1,5 +1,4 @@
 using Calmeria.Cargo;
-using Calmeria.Cargo.Fravar;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Konfigurasjon;

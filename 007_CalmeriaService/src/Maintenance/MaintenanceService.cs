@@ -16,7 +16,6 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Jobb;
-using Calmeria.Cargo.JobStatusExport;
 using Calmeria.Cargo.Korreksjon;
 using Calmeria.Cargo.Maintenance;
 using Calmeria.Cargo.Registrering;

@@ -6,29 +6,21 @@ using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Alle;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Konfigurasjon;
-using Calmeria.Cargo.Konfigurasjon.WTKodesett;
 using Calmeria.Cargo.Menu;
 using Calmeria.Cargo.Person;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Konfigurasjon;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Fravar;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Konfigurasjon.WTKodesett;
 using Calmeria.Service.Person;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calmeria.Cargo.Årssaldo;
-using Calmeria.Service.Årssaldo;
-using Calmeria.Service.Konfigurasjon.Lisens;
 using System.Data;
 using Calmeria.Service;
-using Calmeria.Service.Reports.WinTidReports;
 
 namespace Calmeria.Service.Menu
 {

@@ -6,14 +6,9 @@ using System.Text.RegularExpressions;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.BackupData;
-using Calmeria.Cargo.DataMigration;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.AimHierarchy;
-using Calmeria.Cargo.HolidayElection;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Person;
-using Calmeria.Cargo.Rules;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing;
 using SupportLibrary.Data;
@@ -22,21 +17,14 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Service;
 using Calmeria.Service.AML;
-using Calmeria.Service.DataMigration;
-using Calmeria.Service.Reports;
-using Calmeria.Service.Schedule;
 using Calmeria.Service.Configuration;
 using Calmeria.Resources;
-using Calmeria.Service.HolidayElection;
 using Calmeria.Service.Staffing;
-using Calmeria.Service.Felles;
-using Calmeria.Service.Rules;
 using Calmeria.Service.Assignments;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Sikkerhet;
 using SupportLibrary.Extensions;
-using SupportLibrary.ServiceExtensions;
 
 namespace Calmeria.Service.Person
 {

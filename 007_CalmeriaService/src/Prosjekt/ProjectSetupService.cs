@@ -3,22 +3,17 @@
 using MethodBoundaryAspect.Fody.Attributes;
 using static SupportLibrary.Logging.LogHelper;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Domain;
-using Calmeria.Cargo.Parametre;
 using Calmeria.Cargo.Prosjekt;
 using Calmeria.Cargo.Resultat;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Prosjekt;
 using Calmeria.DataAccess.Resultat;
-using Calmeria.Service.DomainLayer;
-using Calmeria.Service.DomainLayer.Resultat;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
-using SupportLibrary.Utility;
 
 #endregion
 

@@ -5,7 +5,6 @@ using System.Xml;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
-using SupportLibrary.Misc;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Enhet;

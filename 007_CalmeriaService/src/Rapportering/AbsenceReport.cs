@@ -14,13 +14,11 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Xml;
-using SupportLibrary.AttributeExtensions;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.AbsenceCheck;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Sikkerhet;
-using Calmeria.Service.SystemTidDifferences;
 using wtLicenseManager;
 
 namespace Calmeria.Service.Rapportering

@@ -1,5 +1,4 @@
 using log4net;
-using SupportLibrary.Attribute;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;

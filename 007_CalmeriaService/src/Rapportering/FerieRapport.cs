@@ -10,7 +10,6 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.ExtensionMethods;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess;

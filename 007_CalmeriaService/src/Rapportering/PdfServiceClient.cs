@@ -13,8 +13,6 @@ using System.Xml.Xsl;
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.wtLicenseManager;
-using Calmeria.Service.Felles.Base;
 using Calmeria.Service.Grunndata;
 
 namespace Calmeria.Service.Rapportering

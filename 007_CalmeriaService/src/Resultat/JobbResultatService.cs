@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Resultat;
-using Calmeria.Cargo.Timeplan;
 using Calmeria.DataAccess.Resultat;
 
 namespace Calmeria.Service.Resultat

@@ -8,25 +8,21 @@ using System.Threading.Tasks;
 using log4net;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Calmeria.Cargo;
-using Calmeria.Cargo.AMLAnalyzer;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Diverse;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.Shared;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.ShiftPlan;
-using Calmeria.Instrumentation;
 using Calmeria.Resources;
 using Calmeria.Service.AML;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.DataMonitor;
-using Calmeria.Service.Diverse;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.ShiftService;
 using SupportLibrary.Data;
@@ -35,9 +31,6 @@ using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.Wagestatistics;
-using Calmeria.Service.Wagestatistics;
-using Calmeria.Service.WorkTimeBank;
 
 namespace Calmeria.Service.ShiftPlan
 {

@@ -15,12 +15,8 @@ using Calmeria.DataAccess;
 using Calmeria.Resources;
 using Calmeria.DataAccess.ShiftPlan;
 using Calmeria.Service.Beregning;
-using Calmeria.DataAccess.Helpers;
-using Calmeria.Cargo.BusinessEvents;
 using SupportLibrary.Exceptions;
-using Calmeria.Cargo.Basis;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.BusinessEvents;
 
 namespace Calmeria.Service.ShiftService
 {

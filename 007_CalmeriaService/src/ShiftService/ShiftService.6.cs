@@ -5,17 +5,11 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.ShiftPlan;
-using Calmeria.Cargo.StaffingPlan;
 using Calmeria.DataAccess.ShiftPlan;
 using Calmeria.Service.AML;
 using Calmeria.Service.Beregning;
-using Calmeria.Service.DomainEvent;
-using Calmeria.Service.Oppsett;
 using Calmeria.Service.Staffing;
 using Calmeria.Service.Utlaan;
-using Calmeria.Service.Vaktbytte;
-using Calmeria.Service.Vaktplan;
-using Calmeria.Service.ansattAvvik;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -9,20 +9,13 @@ using Calmeria.Service.Approval;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.DataMonitor;
 using Calmeria.Service.Enhet;
-using Calmeria.Service.Rammeplan;
-using Calmeria.Service.Utlønning;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Beregning.Attest;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.Cargo.Enhet;
-using Calmeria.Cargo.Rammeplan;
 using Calmeria.Cargo.ShiftPlan;
-using Calmeria.Cargo.Utlønning;
 using Calmeria.DataAccess.ShiftPlan;
 using Calmeria.Service.Assignments;
-using Calmeria.Service.ShiftSwap;
-using Calmeria.Service.BackOffice;
 using Calmeria.Service.Utlaan;
 using Calmeria.Resources;
 using System;
@@ -30,9 +23,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Rota;
-using Calmeria.Service.Rota.ShiftPlan;
-using Calmeria.Service.Special;
 
 namespace Calmeria.Service.ShiftService
 {

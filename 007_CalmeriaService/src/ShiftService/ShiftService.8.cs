@@ -6,7 +6,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Enhet;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Interfaces;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.ShiftPlan.Availability;
@@ -16,7 +15,6 @@ using Calmeria.Service.Assignments;
 using Calmeria.Service.ShiftPlan;
 using Calmeria.Service.Sikkerhet;
 using SupportLibrary.Data;
-using SupportLibrary.InterfacesAndAbstracts;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 

@@ -12,7 +12,6 @@ using Calmeria.Resources;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.Enhet;
 using Calmeria.Service.Grunndata;
-using SupportLibrary.Cargo;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;

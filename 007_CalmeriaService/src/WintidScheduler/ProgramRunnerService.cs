@@ -8,7 +8,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.ATV;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.DataCollection;
 using Calmeria.Cargo.Felles;

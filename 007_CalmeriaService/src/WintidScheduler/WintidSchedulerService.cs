@@ -1,5 +1,4 @@
 using SupportLibrary.Logging;
-using SupportLibrary.Log.AOPAttributes;
 using System;
 using System.Collections.Generic;
 using SupportLibrary.Data;

@@ -4,7 +4,6 @@ using ProtoBuf;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.DbTypes;
 using Calmeria.Resources;
 
 namespace Calmeria.Cargo.Integration.Export

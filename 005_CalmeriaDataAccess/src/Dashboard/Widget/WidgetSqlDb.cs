@@ -7,7 +7,6 @@ using Calmeria.Cargo.Shared;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using SupportLibrary.Translations;
 
 namespace Calmeria.DataAccess.Dashboard.Widget
 {

@@ -1,6 +1,5 @@
 using Calmeria.Cargo;
 using SupportLibrary.Data;
-using SupportLibrary.ExtensionMethods;
 
 
 namespace DataAccess.Utlaan {

@@ -7,7 +7,6 @@ using Calmeria.DataAccess.Felles;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Staffing.WorkSchedule.ShiftSummary;
-using Calmeria.Cargo.WorkSchedule;
 using Calmeria.Cargo.Staffing;
 using Calmeria.DataAccess.Shared;
 using Calmeria.Cargo;

@@ -3,12 +3,10 @@
 using Dapper;
 using Calmeria.Cargo.Employee;
 using Calmeria.Cargo.Shared;
-using Calmeria.Cargo.Staffing.Shared;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.DataAccess.Felles;
 using Calmeria.DataAccess.Shared;
-using Calmeria.Messaging.Shared;
 using Calmeria.Resources;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;

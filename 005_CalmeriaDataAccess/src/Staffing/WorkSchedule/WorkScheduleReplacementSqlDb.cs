@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dapper;
-using Resources.Enums;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;

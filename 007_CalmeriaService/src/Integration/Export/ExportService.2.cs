@@ -1,12 +1,9 @@
 namespace Calmeria.Service.Integration.Export
 {
-    using Calmeria.Cargo.Diverse;
     using Calmeria.Cargo.Felles;
-    using Calmeria.Cargo.Innstillinger;
     using Calmeria.Cargo.Integration;
     using Calmeria.Cargo.Integration.Export;
     using Calmeria.Cargo.Lonn;
-    using Calmeria.Cargo.Melding;
     using Calmeria.Cargo.Sikkerhet;
     using SupportLibrary.ApplikasjonsInnstillinger;
     using SupportLibrary.Data;

@@ -3,9 +3,6 @@ using System.Globalization;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.Cargo.Felles;
-using Calmeria.Service.Integration.SystemSetting;
-using Calmeria.DomainEvent;
-using Calmeria.Cargo.Moduler.Integrasjon;
 
 namespace Calmeria.Service.Integration.Export
 {

@@ -13,8 +13,6 @@ using SupportLibrary.ApplikasjonsInnstillinger;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using Calmeria.Cargo.Integration.Manuelleøkonomieksporter;
-using SupportLibrary.Cryptography.Support;
 
 namespace Calmeria.Service.Integration.Export
 {

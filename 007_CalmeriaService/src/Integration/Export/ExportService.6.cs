@@ -5,7 +5,6 @@ using SupportLibrary.Configuration;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using SupportLibrary.MessageQueue;
 using SupportLibrary.SupportLib;
 using Calmeria.DataAccess.DataObjectBase;
 using System;

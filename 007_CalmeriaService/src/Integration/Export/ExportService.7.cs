@@ -5,16 +5,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-using Calmeria.Cargo.Email;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
-using Calmeria.DataAccess.Common;
-using Calmeria.Service.Common;
-using Calmeria.Service.Integration.YearNoticeObjects;
-using Calmeria.Service.Lonn;
-using Calmeria.Service.Rapportering.ExcelHandling;
-using Calmeria.Service.RapportGeneration;
 using SupportLibrary.ApplikasjonsInnstillinger;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;

@@ -10,17 +10,7 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
-using Calmeria.Cargo.Integration.Export.TransferData;
 using Calmeria.Cargo.Integration.Import;
-using Calmeria.Cargo.Integration.Import.TransferData;
-using Calmeria.Service.Persistence.Agresso;
-using Calmeria.Service.Persistence.Export;
-using Calmeria.Service.Persistence.Export.Export;
-using Calmeria.Service.Persistence.Export.Service;
-using Calmeria.Service.Persistence.Import;
-using Calmeria.Service.Persistence.Import.ImportLog;
-using Calmeria.Service.Persistence.TimeOff;
-using Calmeria.Service.Persistence.Felles;
 
 namespace Calmeria.Service.Integration.Export
 {

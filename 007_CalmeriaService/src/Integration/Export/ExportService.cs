@@ -14,7 +14,6 @@ using Calmeria.Cargo.Approval;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
-using Calmeria.Cargo.Planning;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Resources;
 using Calmeria.Service.Approval;
@@ -22,7 +21,6 @@ using Calmeria.Service.Assignments;
 using Calmeria.Service.Absence;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Jobb;
-using Calmeria.SupportLibrary.ApplicationCommon;
 
 namespace Calmeria.Service.Integration.Export
 {

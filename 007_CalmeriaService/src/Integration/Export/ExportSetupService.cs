@@ -11,7 +11,6 @@ using SupportLibrary;
 using SupportLibrary.ApplikasjonsInnstillinger;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
-using SupportLibrary.Internationalization;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
@@ -19,14 +18,12 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.Cargo.Jobb;
-using Calmeria.Cargo.Personalsak;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess.Integration;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Config;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Internationalisering;
 using Calmeria.Service.Jobb;
 
 namespace Calmeria.Service.Integration.Export

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calmeria.DataAccess.Extensions;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.DataAccess.Integration;
 using SupportLibrary.Data;
 
-using WinTid.Common;
 
 namespace Calmeria.Service.Integration.Export
 {

@@ -8,8 +8,6 @@ using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.DataAccess.Integration;
-using Calmeria.Service.Common;
-using Calmeria.Service.Trace;
 
 namespace Calmeria.Service.Integration.Export
 {

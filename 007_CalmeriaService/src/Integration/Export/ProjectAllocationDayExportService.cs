@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 
-using SupportLibrary.Compatibility.DateTimeHelper;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

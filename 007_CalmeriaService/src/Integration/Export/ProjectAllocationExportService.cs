@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-using SupportLibrary.Compatibility.DateTimeHelper;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using SupportLibrary.Common;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Text;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Service.Integration.Import.Dal;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 // ReSharper disable StaticMemberInGenericType

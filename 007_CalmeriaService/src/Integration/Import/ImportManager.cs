@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Service.Integration.Import.Dal;
 using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Integration.Import {

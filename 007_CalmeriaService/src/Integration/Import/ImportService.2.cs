@@ -9,7 +9,6 @@ namespace Calmeria.Service.Integration.Import
     using Calmeria.Cargo;
     using Calmeria.Cargo.Felles;
     using Calmeria.Cargo.Jobb;
-    using Calmeria.Data.Integration.Import;
     using Calmeria.Service.Jobb;
 
     /// <summary>

@@ -5,7 +5,6 @@ namespace Calmeria.Service.Integration.Import
     using Jobb;
     using SupportLibrary.Logging;
     using SupportLibrary.SupportLib;
-    using SupportLibrary.SupportLib.Collections;
     using Calmeria.Cargo;
     using Calmeria.Cargo.Felles;
     using Calmeria.Cargo.Jobb;

@@ -13,9 +13,7 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Jobb;
 using Calmeria.Cargo.Registrering;
-using Calmeria.Service.Felles;
 using Calmeria.Service.Jobb;
-using Calmeria.Service.Kodeverk;
 
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;

@@ -5,7 +5,6 @@ using Calmeria.Cargo.Integration;
 using Calmeria.DataAccess.Felles;
 using Calmeria.Resources;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Hjelpetabeller.Code;
 using System;
 using System.Collections.Generic;
 using System.Data;

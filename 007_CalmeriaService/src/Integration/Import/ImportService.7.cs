@@ -10,7 +10,6 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Registrering;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.BMTS;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Integration.Export;
 

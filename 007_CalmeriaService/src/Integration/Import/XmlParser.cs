@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Xml.Linq;
-using SupportLibrary.ExtensionMethods;
 using SupportLibrary.Logging;
 using Pluralize.NET;
 using SupportLibrary.Exceptions;

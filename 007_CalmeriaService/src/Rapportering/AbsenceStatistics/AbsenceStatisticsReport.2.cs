@@ -10,13 +10,8 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess;
 using Calmeria.Resources;
-using Calmeria.Service.FravarModul;
-using Calmeria.Service.Webtid;
-using Calmeria.Service.Webtid.Felles;
-using Calmeria.Service.Webtid.Toil;
 using SupportLibrary.Data;
 using SupportLibrary.SupportLib;
-using SupportLibrary.Settings;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {

@@ -7,23 +7,14 @@ using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.DataAccess;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.LMS;
 using Calmeria.Service.Ansatt;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.SupportLib;
 using System.Resources;
-using Calmeria.Cargo.Avdeling;
-using Calmeria.Cargo.Avdeling.OppsettFjernet;
-using Calmeria.Cargo.Ledelse;
-using Calmeria.Cargo.Ledelse.OppsettFjernet;
-using Calmeria.Cargo.Stilling;
 using Calmeria.Resources;
-using Calmeria.Service.Felles;
 using Calmeria.Service.Fravaer;
 using Calmeria.Service.Rapportering.AbsenceStatistics;
-using Calmeria.Service.Stilling;
-using Calmeria.Service.Utvikling;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {

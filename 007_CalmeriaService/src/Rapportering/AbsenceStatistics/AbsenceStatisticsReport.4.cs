@@ -9,7 +9,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Rapportering.AbsenceStatistics;
-using Calmeria.Cargo.Transport;
 using Calmeria.Resources;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics

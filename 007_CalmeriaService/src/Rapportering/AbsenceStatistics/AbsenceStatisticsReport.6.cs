@@ -11,7 +11,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using SupportLibrary.WfmExceptions;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {

@@ -1,4 +1,3 @@
-using Calmeria.Cargo.Fravaer.AbsenceExceptions;
 using Calmeria.Resources;
 using System;
 using System.Collections.Generic;

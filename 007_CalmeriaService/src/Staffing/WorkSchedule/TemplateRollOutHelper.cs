@@ -2,7 +2,6 @@ using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.HolidaySetup;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Template;
-using Calmeria.Cargo.YearCalendar;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using Calmeria.Service.Assignments;

@@ -6,25 +6,16 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.Registrering;
-using Calmeria.Cargo.RegulativkoderNavn;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.DataAccess.Staffing.DataMappers.Workflow;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.DataAccess.SyncAPI;
-using Calmeria.Service.Staffing.WorkSchedule.DataTransfer;
-using Calmeria.Supportlibrary.Expression;
 using Calmeria.SupportLibrary.Data;
-using Calmeria.SupportLibrary.Extensions;
-using Calmeria.SupportLibrary.Logging;
-using Calmeria.SupportLibrary.SupportLib;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Calmeria.SupportLibrary.Stat.ExecutionTimeMeasuring;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

@@ -1,29 +1,12 @@
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Assignments;
-using Calmeria.Cargo.Basis;
-using Calmeria.Cargo.Bkt.Parts;
 using Calmeria.Cargo.Enhet;
-using Calmeria.Cargo.Postload;
 using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.ShiftType;
-using Calmeria.Cargo.Staffing.ShiftType.ShiftTypeDelegation;
 using Calmeria.Cargo.Staffing.WorkSchedule;
-using Calmeria.Cargo.Staffing.WorkSchedule.DayStatus;
-using Calmeria.Common.Exceptions;
-using Calmeria.Cargo.TempTransaction;
-using Calmeria.Cargo.Wrappers.TelemetryCargo;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.Service.Postload.Handlers;
-using Calmeria.Service.Staffing.AbsenceLimit.Context;
-using Calmeria.Service.Staffing.Deviation;
-using Calmeria.Service.Staffing.ReceivedMessages;
-using Calmeria.Service.Staffing.ShiftChangeNotification;
-using Calmeria.Service.Staffing.SubstituteComment;
-using Calmeria.Service.Staffing.WorkSchedule.Templates;
-using Calmeria.Service.Staffing.WorkSchedule.Overview.OvertimeRow;
 using SupportLibrary.Data;
-using SupportLibrary.Service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,15 +14,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Caching;
 using System.Threading;
-using Calmeria.Service.Staffing.FileHandling.EmployeeMisc;
-using Calmeria.Service.Assignments.ExternalPositionReader;
-using Calmeria.Integration.AuditLogging;
 using Calmeria.Service.Assignments;
-using Calmeria.Cargo.Staffing.FileHandling.EmployeeMisc;
-using Calmeria.Service.Licensing;
-using Calmeria.Nomi.Cache;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Service.Staffing.WorkSchedule.Overview;
 
 
 

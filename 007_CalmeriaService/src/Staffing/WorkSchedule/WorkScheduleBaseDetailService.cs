@@ -7,15 +7,10 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
-using Calmeria.Cargo.ReportGenerator.Models.Salaries;
-using Calmeria.Cargo.SalaryAggregation.SalaryCombination.RulesModels;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing;
 using Calmeria.DataAccess.Utils;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Staffing.Rule;
-using Calmeria.Service.Staffing.Salaries;
-using Calmeria.Service.Utils;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

@@ -5,10 +5,6 @@ using Calmeria.Cargo.AsyncContext;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Service.Staffing.WorkSchedule.Summary;
-using Calmeria.Service.Staffing.WorkSchedule.Xml;
-using Calmeria.SupportLibrary.Extensions;
-using Calmeria.SupportLibrary.Logging;
-using Calmeria.SupportLibrary.SupportLib;
 using Calmeria.SupportLibrary.Data;
 
 namespace Calmeria.Service.Staffing.WorkSchedule

@@ -1,16 +1,13 @@
 using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using SupportLibrary.Data;
-using SupportLibrary.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo.Shared;
 using Calmeria.Service.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.Service.Staffing.Deviation;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Service.Staffing.WorkSchedule.Overview;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

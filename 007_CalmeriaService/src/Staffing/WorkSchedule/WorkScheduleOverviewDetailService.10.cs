@@ -8,15 +8,11 @@ using System.Runtime.CompilerServices;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.WorkSchedule;
-using Calmeria.Cargo.Staffing.WorkSchedule.DayDataMap;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Service.Assignments;
-using Calmeria.Service.Attributes;
-using Calmeria.Service.Staffing.WorkSchedule.RuleValidation;
 
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
-using SupportLibrary.Helpers.Unit.Extensions;
 using static SupportLibrary.Logging.DiagnosticsLog;
 using SupportLibrary.Logging;
 

@@ -11,7 +11,6 @@ using Calmeria.Service.Beregning;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using SupportLibrary.Service;
 using SupportLibrary.SupportLib;
 using System;
 using System.Collections.Concurrent;

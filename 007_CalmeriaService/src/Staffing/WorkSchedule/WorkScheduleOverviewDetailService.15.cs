@@ -5,7 +5,6 @@ using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess;
-using Calmeria.DataAccess.Internal;
 using Calmeria.Service.Fravaer;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.ShiftService;

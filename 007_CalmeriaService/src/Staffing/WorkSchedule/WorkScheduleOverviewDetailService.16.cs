@@ -10,18 +10,14 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.Fravaer.Resultat;
 using Calmeria.Cargo.Registrering;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.Staffing.WorkSchedule;
-using Calmeria.Employees.Cargo;
 using Calmeria.Service.Fravaer;
 using Calmeria.Service.Kalender;
 using Calmeria.Service.Resultat;
 using Calmeria.Service.ShiftPlan;
-using Calmeria.Service.SystemParameters;
-using Calmeria.Service.WorkPeriod;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

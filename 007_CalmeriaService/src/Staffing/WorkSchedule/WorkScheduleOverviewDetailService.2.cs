@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Linq;
 using SupportLibrary.Data;
 using Calmeria.Cargo.Config;
-using Calmeria.Cargo.Helpers;
-using Calmeria.Cargo.KOSH;
 using Calmeria.Cargo.Shared;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.WorkSchedule;

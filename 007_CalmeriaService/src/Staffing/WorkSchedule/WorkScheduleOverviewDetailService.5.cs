@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calmeria.BaseTypes;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.Registrering;
@@ -9,21 +8,10 @@ using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.Staffing;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Staffing.WorkSchedules.Services;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using SupportLibrary.Support;
-using Calmeria.Cargo.Staffing.Entitlements;
-using Calmeria.Cargo.Staffing.WorkSchemes;
-using Calmeria.Staffing.Entitlements.Services;
-using Calmeria.Staffing.ScheduleShiftDesign.Services;
-using Calmeria.Staffing.WorkSchemes.Services;
 using SupportLibrary.SupportLib;
-using SupportLibrary.Types;
 using DataRow = SupportLibrary.Data.DataRow;
-using Calmeria.ExtensionMethods.System;
-using Calmeria.ExtensionMethods.System.Collections.Generic;
-using Calmeria.Service.ScheduleShiftDesign.AgreementRules.Constants;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

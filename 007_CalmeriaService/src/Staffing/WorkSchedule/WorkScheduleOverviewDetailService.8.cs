@@ -7,20 +7,11 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.Listing;
-using Calmeria.Cargo.Planlegging;
 using Calmeria.Cargo.Registrering;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.Staffing;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Data.Dal.Staffing;
-using Calmeria.Data.Dal.Staffing.WorkSchedule;
-using Calmeria.Data.Sql;
-using Calmeria.Service.Staffing.WorkSchedule.Rules;
-using Calmeria.Service.Staffing.WorkSchedule.Wrapper;
-using Calmeria.ServiceAgent.ExternalService.InteractionService;
-using Calmeria.ServiceAgent.ExternalService.StaffingInternalService;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

@@ -3,7 +3,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Staffing.WorkSchedule;
-using Calmeria.Security.Authorization.Authorization;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -6,32 +6,15 @@ using System.Linq;
 using System.Runtime.Caching;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Calmeria.Cargo.Organisation.Employee;
 using Calmeria.Cargo.Shared;
-using Calmeria.Cargo.Staffing.Position;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.Service.Organisation.Employee;
-using Calmeria.Service.Staffing.Position;
-using Calmeria.Shared.AccessControl;
-using SupportLibrary.DomainEvent;
-using SupportLibrary.DomainEvent.Extension;
 using SupportLibrary.Logging;
 using Calmeria.DataAccess.Shared;
 using DataTransactionHelper = Calmeria.DataAccess.Shared.TransactionHelper;
 using SupportLibrary.Data;
-using SupportLibrary.GlobalConstants;
-using SupportLibrary.Clone;
 using SupportLibrary.Caching;
 using System.Resources;
-using Calmeria.Service.Staffing.WorkPattern;
-using Calmeria.Cargo.Shared.Commands;
-using Calmeria.Service.ServiceUtils;
-using Calmeria.Calculator.Calculations;
-using Calmeria.Cargo.Staffing.Task;
-using SupportLibrary.ListHelpers;
-using Calmeria.Protobuff;
-using Calmeria.Service.Staffing.Task;
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
     [Log]

@@ -9,8 +9,6 @@ using Calmeria.Cargo.DataMonitor;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Cargo.Staffing.WorkSchedules;
-using Calmeria.DataAccess.Staffing.WorkSchedule.Overview;
 using Calmeria.Resources;
 using System;
 using System.Collections.Generic;

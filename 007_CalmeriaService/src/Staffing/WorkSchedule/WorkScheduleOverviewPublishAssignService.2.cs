@@ -4,12 +4,8 @@ using System.Linq;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using SupportLibrary.Validation;
-using Calmeria.Cargo.Staffing.Position;
 using Calmeria.Cargo.Staffing.Shift;
-using Calmeria.Cargo.Staffing.Shift.Status;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.DataAccess.Administration;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

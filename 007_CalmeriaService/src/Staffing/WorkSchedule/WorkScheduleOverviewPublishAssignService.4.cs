@@ -1,22 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calmeria.Cargo.Staffing.Employment;
-using Calmeria.Cargo.Staffing.Position;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Notification;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using Calmeria.Data.Staffing.Employment.Employee;
-using Calmeria.Data.Staffing.Employment.WeekScheme;
-using Calmeria.Data.Staffing.Position;
-using Calmeria.Data.Staffing.WorkSchedule;
-using Calmeria.DataAccess.Staffing.Employment.Employee;
-using Calmeria.DataAccess.Staffing.Employment.WeekScheme;
-using Calmeria.DataAccess.Staffing.Position;
-using Calmeria.DataAccess.Staffing.ShiftType;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.Service.Staffing.Employment.WeekScheme;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 

@@ -8,8 +8,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Notification;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Cargo.Staffing.WorkSchedule.Replacement;
-using Calmeria.Service.Shared.GraphQL;
-using Calmeria.Service.Staffing.AbsenceAndExcess;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
-using SupportLibrary.Collections;
-using SupportLibrary.WTTime;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,10 +9,7 @@ using SupportLibrary;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using Calmeria.DataAccess.Database;
-using Calmeria.DataAccess.FileHandling;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.DataAccess.Staffing.WorkSchedule.Mapping;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Service.Ansatt;
 

@@ -8,7 +8,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule.ShiftSummary;
 using Calmeria.Cargo.Staffing.WorkSchedule.Template;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
 using Calmeria.Service.Staffing.WorkSchedule.Summary;
-using Calmeria.Utilities.Interfaces;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
@@ -18,7 +17,6 @@ using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.HolidaySetup;
 using Calmeria.Resources;
 using Calmeria.Service.Assignments;
-using Calmeria.Service.Staffing.WorkSchedule.Overview;
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
     [Log]

@@ -4,7 +4,6 @@ using Calmeria.DataAccess.Felles;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
-using SupportLibrary.Translations;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,7 +1,6 @@
 using Calmeria.Cargo.Widgets.EmployeeHeadcount;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using SupportLibrary.Translations;
 using System.Collections.Generic;
 using System.Data;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dapper;
 using Calmeria.Cargo.DashboardWidgets.WidgetData.VacationBalance;
-using Calmeria.Cargo.User;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;

@@ -4,7 +4,6 @@ using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Cargo.Dashboard;
 using Calmeria.Cargo.DashboardWidgets;
 using Calmeria.Cargo.Enhet;
 using Calmeria.Cargo.Rapportering.AbsenceStatistics;

@@ -5,7 +5,6 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
 using Calmeria.Cargo.Widgets.EmployeeHeadcount;
 using Calmeria.DataAccess.Dashboard.Widget.EmployeeHeadcount;
-using Calmeria.Service.Extensions;
 using Calmeria.Resources;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;

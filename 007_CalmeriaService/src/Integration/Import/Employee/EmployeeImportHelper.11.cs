@@ -6,7 +6,6 @@ using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Kostnadssted;
 using Calmeria.Cargo.Person;
-using Calmeria.Service.Integration.CostCenter;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {

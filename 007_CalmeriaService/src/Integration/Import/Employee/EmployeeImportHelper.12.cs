@@ -13,26 +13,14 @@ using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Lonn.Timelistebehandling;
 using Calmeria.Cargo.Person;
 using Calmeria.Cargo.OffFunksjon;
-using Calmeria.Cargo.PensjonsordningFunksjon;
 using Calmeria.DataAccess;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using SupportLibrary.Exceptions;
 using Calmeria.Cargo.Overtidsbank;
-using Calmeria.Cargo.VaktplanFunksjon;
-using Calmeria.Service.Ansatt.Ferie;
-using Calmeria.Service.Ansatt.Ferie.HForskuddsFerie;
-using Calmeria.Service.DataAccess;
-using Calmeria.Service.Infrastructure;
-using Calmeria.Service.Repository.Ansatt;
-using Calmeria.Service.Repository.Felles;
-using Calmeria.Service.Repository.Import;
-using Calmeria.Service.Utilities;
 using Calmeria.Service.Validation;
-using Calmeria.Tid.Cargo;
 using SupportLibrary;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using wtHierarkiSupportLibrary.Excel;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {

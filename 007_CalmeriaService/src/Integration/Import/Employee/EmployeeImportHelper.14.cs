@@ -6,8 +6,6 @@ using System.Runtime.CompilerServices;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Exceptions;
-using SupportLibrary.SqlHelpers;
-using SupportLibrary.SupportLib.LogginService;
 
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;

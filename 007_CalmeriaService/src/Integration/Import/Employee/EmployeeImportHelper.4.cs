@@ -7,7 +7,6 @@ using Calmeria.Cargo.Integration.Import.ImportCargo;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
-using SupportLibrary.SortableSearchableListCalculator;
 using PlatformConvert = System.Convert;
 
 namespace Calmeria.Service.Integration.Import.Employee

@@ -7,10 +7,7 @@ using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Person;
 using Calmeria.DataAccess;
-using Calmeria.DataAccess.DAO;
-using Calmeria.Service.Util;
 using SupportLibrary.Logging;
-using SupportLibrary.SupportLib.SystemUtils;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {

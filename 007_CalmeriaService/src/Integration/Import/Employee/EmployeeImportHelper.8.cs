@@ -6,7 +6,6 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Cargo.Organisasjon;
 using Calmeria.Cargo.Person;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;

@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calmeria.Service.Integration.Import.Common;
 using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Employee;
-using Calmeria.Cargo.Company;
 using Calmeria.Cargo.Person;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
-using Calmeria.DataAccess.Database;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Integration;
-using Calmeria.IntegrationService.Import.File;
-using Calmeria.Cargo.Customer;
-using Calmeria.Cargo.Address;
 
 namespace Calmeria.Service.Integration.Import.Employee {
     [Log]

@@ -3,29 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Cargo = Calmeria.Cargo;
-using Calmeria.Cargo.Felles.Base;
-using Calmeria.Cargo.Integration.Import.Eldevio;
-using Calmeria.Service.Felles;
-using Calmeria.Service.Db;
-using Calmeria.Cargo.Integration.Eksport;
 using Calmeria.Cargo;
-using Calmeria.Db.Entity;
 using Calmeria.DataAccess;
 using SupportLibrary.Logging;
 using SupportLibrary.Extensions;
 using SupportLibrary.Exceptions;
 using Calmeria.Service.Jobb;
 using Calmeria.Cargo.Integration.Import;
-using Calmeria.Service.Constants;
 using Calmeria.Cargo.Jobb;
-using SupportLibrary.Converting;
-using Calmeria.Service.Import;
-using Calmeria.Service.Integration.Import.Base;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Felles;
-using Calmeria.Service.Felles.Authentication;
-using SupportLibrary.NoddTilJqGrid;
 
 namespace Calmeria.Service.Integration.Import.Job
 {

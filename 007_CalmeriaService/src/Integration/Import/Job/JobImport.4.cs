@@ -4,22 +4,9 @@ using System.Globalization;
 using System.Runtime.Caching;
 using Newtonsoft.Json;
 using Calmeria.Cargo;
-using Calmeria.Cargo.GeneralCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Cargo.Integration.Import.ImportCargo.CaseTree;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
-using Calmeria.Service.CaseService;
-using Calmeria.Service.Caching;
-using Calmeria.Service.Dapper;
 using Calmeria.Service.Integration.Import;
-using Calmeria.Service.Meldingstjeneste;
-using Calmeria.Service.Service;
-using Calmeria.Service.SkissII;
-using Calmeria.Service.SystemService;
-using Calmeria.SupportLibrary.Configuration;
-using Calmeria.SupportLibrary.Extension;
-using Calmeria.SupportLibrary.GeneralExceptions;
-using Calmeria.SupportLibrary.Logging;
 using JobbCargo = Calmeria.Cargo.JobbCargo;
 
 namespace Calmeria.Service.Integration.Import.Job

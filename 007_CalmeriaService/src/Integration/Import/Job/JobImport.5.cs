@@ -1,6 +1,5 @@
 using System.Runtime.Caching;
 
-using Ibex;
 
 using Calmeria.Cargo;
 using Calmeria.Cargo.Domene;
@@ -12,7 +11,6 @@ using Calmeria.Cargo.Kontrakt;
 using Calmeria.Cargo.Kunde;
 using Calmeria.Cargo.Tid;
 using Calmeria.Service.Helpers;
-using Calmeria.Service.Helpers.KalenderHjelpere;
 using Calmeria.Service.Jobb;
 using Calmeria.Service.Konfigurasjon;
 

@@ -1,12 +1,5 @@
-using Calmeria.Cargo.Integration.Export.ExportCargo.Job;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
-using Calmeria.Cargo.Job;
-using Calmeria.Cargo.Job.Handeliser;
-using Calmeria.Cargo.Support;
 using Calmeria.DataAccess.Jobb;
-using Calmeria.Enums.Job;
-using Calmeria.Service.Arkivstruktur;
-using Calmeria.Service.Integration.Import.Enums;
 using Calmeria.Service.Jobb;
 
 namespace Calmeria.Service.Integration.Import.Job

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Person;
-using SupportLibrary.Abstract;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 

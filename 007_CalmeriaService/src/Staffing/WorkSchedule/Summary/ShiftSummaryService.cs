@@ -10,7 +10,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
 
     using Calmeria.Cargo;
     using Calmeria.Cargo.AsyncContext;
-    using Calmeria.Cargo.Extensions;
     using Calmeria.Cargo.Staffing.WorkSchedule.ShiftSummary;
 
     using Calmeria.DataAccess.Staffing.WorkSchedule;
