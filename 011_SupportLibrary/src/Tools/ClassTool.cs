@@ -6,17 +6,15 @@ namespace SupportLibrary.Tools
 	/// <summary>
 	/// Application Block for Class operations.
 	/// </summary>
-	public class ClassTool
+	public static class ClassTool
 	{
-		private ClassTool()
-		{}
 
 
         /// <summary>
         /// Builds through the params overload with no arguments, so a non-singleton needs a
         /// parameterless constructor.
         /// </summary>
-        public static object GetInstanseFromType(Type type)
+        public static object GetInstanseFromType(this Type type)
         {
             return GetInstanceFromType(type, new object[] { });
         }

@@ -5,15 +5,13 @@ namespace SupportLibrary.Tools
 	/// <summary>
 	/// Helper class providing interface querying.
 	/// </summary>
-	public class InterfaceTool
+	public static class InterfaceTool
 	{
-		private InterfaceTool()
-		{}
 
 		/// <summary>
 		/// Determine if the specified class implements the specified interface.
 		/// </summary>
-		public static bool ImplementsInterface(Type classType, Type interfaceType)
+		public static bool ImplementsInterface(this Type classType, Type interfaceType)
 		{
 			// Matches by full name string from ToString, so an interface from another assembly
 			// with the same name also matches; generic names need care.

@@ -1,0 +1,10 @@
+namespace SupportLibrary.Session
+{
+    /// <summary>
+    /// The user a piece of work is done for.
+    /// </summary>
+    public interface IUserContext
+    {
+        string LogonName { get; }
+    }
+}
