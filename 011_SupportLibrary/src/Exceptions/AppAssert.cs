@@ -32,7 +32,7 @@ namespace SupportLibrary.Exceptions
 
 		}
 
-		public static void CheckCondition(bool condition, string errorText, int lineNumber, IUserContext user)
+		public static void CheckCondition(bool condition, string errorText, int lineNumber = LineNumber, IUserContext user = null)
 		{
 			if( !condition )
 			{

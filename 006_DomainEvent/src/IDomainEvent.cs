@@ -1,0 +1,9 @@
+namespace DomainEvent
+{
+    /// <summary>
+    /// Marks a class as an event that DomainEvent.Raise hands to the handlers registered for it.
+    /// </summary>
+    public interface IDomainEvent
+    {
+    }
+}
