@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
@@ -42,6 +43,22 @@ namespace SupportLibrary.Exceptions
 			
 		}
 		#endregion
+
+		/// <summary>
+		/// Name of the resource string that gives the user's message; null when LocalizedMessage
+		/// is used instead.
+		/// </summary>
+		public string ResourceName { get; set; }
+
+		/// <summary>
+		/// A message already in the user's language, used when ResourceName is null.
+		/// </summary>
+		public string LocalizedMessage { get; set; }
+
+		/// <summary>
+		/// Values for the named placeholders of the user's message, e.g. "0" fills {0}.
+		/// </summary>
+		public Dictionary<string, object> ParamDictionary { get; set; } = new Dictionary<string, object>();
 
 	}
 	#endregion

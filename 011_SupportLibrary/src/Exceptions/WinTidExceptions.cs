@@ -23,6 +23,11 @@ namespace SupportLibrary.Exceptions
 
 		protected WinTidApplicationException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{}
+
+		/// <summary>
+		/// A code that tells callers which rule failed.
+		/// </summary>
+		public string ErrorCode { get; set; }
 	}
 
 	/// <summary>

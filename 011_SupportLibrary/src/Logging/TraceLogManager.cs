@@ -118,6 +118,15 @@ namespace SupportLibrary.Logging
       }
     }
 
+    /// <summary>
+    /// The logger of the class whose code calls this, e.g. from a static field initializer.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static ITraceLog GetLog( ) {
+      var callerType = new System.Diagnostics.StackFrame(1, false).GetMethod()?.DeclaringType;
+      return callerType != null ? GetLogger( callerType ) : GetLogger( "TraceLog" );
+    }
+
     public static void ResetConfiguration( ) {
       LogManager.ResetConfiguration( Init( Assembly.GetCallingAssembly() ) );
     }

@@ -1,5 +1,6 @@
 using System;
 using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
 
 namespace SupportLibrary.SupportLib
 {
@@ -73,6 +74,22 @@ namespace SupportLibrary.SupportLib
             // later times on that day.
             return ((dato.CompareTo(_start) >= 0) &&
                     (dato.CompareTo(_end) <= 0));
+        }
+
+        /// <summary>
+        /// The date lies between Start and End, both included.
+        /// </summary>
+        public bool DateExistsInsideIntervalInclusive(DateTime date)
+        {
+            return DateTimeHelper.DateExistsInsideIntervalInclusive(this, date);
+        }
+
+        /// <summary>
+        /// The intervals share at least one moment; intervals that only touch overlap.
+        /// </summary>
+        public bool DateIntervalsHaveOverlapInclusive(DateTimeInterval interval)
+        {
+            return DateTimeHelper.DateIntervalsHaveOverlapInclusive(this, interval);
         }
 
         public bool IsSame(DateTimeInterval interval)
