@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Resources;
 using System.Runtime.Serialization;
 
 
 namespace Calmeria.Cargo
 {
+    using Resources;
+
     [ProtoBuf.ProtoContract]
     [Serializable]
     public abstract class AbstractIdAndValueDictionary<TKey, TValue> : Dictionary<TKey, TValue>

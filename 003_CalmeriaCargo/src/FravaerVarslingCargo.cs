@@ -1,6 +1,6 @@
 using System;
 
-namespace Calmeria.Cargo
+namespace Calmeria.Cargo.Varsling
 {
 	/// <summary>
 	/// Absence-alert record that tracks edits; setters mark IsChanged only when a value differs.

@@ -5,14 +5,11 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using Calmeria.Cargo.Registrering;
-using SupportLibrary.Classes;
 using SupportLibrary.Exceptions;
 using SupportLibrary.SupportLib;
 using ProtoBuf;
 
-using Calmeria.Cargo.Felles.Validation.Validators;
 
 namespace Calmeria.Cargo
 {

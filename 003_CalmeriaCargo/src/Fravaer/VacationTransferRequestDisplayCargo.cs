@@ -1,0 +1,28 @@
+using System;
+
+namespace Calmeria.Cargo.Fravaer
+{
+    /// <summary>
+    /// A pending request shown to a manager, with the employee's name and vacation balance.
+    /// VacationPlanned and VacationRemainingAfterPlanned are filled in by the service.
+    /// </summary>
+    [Serializable]
+    public class VacationTransferRequestDisplayCargo : VacationTransferRequestCargo
+    {
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public bool VacationCountedInDays { get; set; }
+
+        public int VacationAllowanceCurrent { get; set; }
+
+        public int VacationTaken { get; set; }
+
+        public int VacationRemaining { get; set; }
+
+        public double VacationPlanned { get; set; }
+
+        public double VacationRemainingAfterPlanned { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// A stop-job registration with quantity and scrap.
+    /// </summary>
+    public interface IAvbrytJobbRegistrering : IJobbregistreringWithAntallAndVrak
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// A continue-job registration.
+    /// </summary>
+    public interface IFortsettJobbRegistrering : IJobbRegistrering
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// A restart-job registration.
+    /// </summary>
+    public interface IRestartJobbRegistrering : IJobbRegistrering
+    {
+    }
+}

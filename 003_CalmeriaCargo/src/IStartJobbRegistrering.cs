@@ -1,0 +1,9 @@
+namespace Calmeria.Cargo
+{
+    /// <summary>
+    /// A start-job registration.
+    /// </summary>
+    public interface IStartJobbRegistrering : IJobbRegistrering
+    {
+    }
+}
