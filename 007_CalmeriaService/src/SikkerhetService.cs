@@ -1172,65 +1172,65 @@ namespace Calmeria.Service
         private static LisensCargo CreateLicenseCargo(wtLicenseManager.wtLicenseManager licManager, string kunde)
         {
             var baseModuleLicence =
-                    licManager.IsLicensed(LicenseKeys.BaseModule);
+                    licManager.IsLicensed(LicenseKeys.engelsk_versjon, null);
 
             var mainLicence =
-                    licManager.IsLicensed(LicenseKeys.MainLicense);
+                    licManager.IsLicensed(LicenseKeys.grunnmodul, null);
 
             var subLicence =
-                    licManager.IsLicensed(LicenseKeys.SubLicense);
+                    licManager.IsLicensed(LicenseKeys.mintid, null);
 
             var employeeLicence =
-                    licManager.IsLicensed(LicenseKeys.EmployeeLicense);
+                    licManager.IsLicensed(LicenseKeys.prosjektfordeling, null);
 
             var softwareWarranty =
-                    licManager.IsLicensed(LicenseKeys.SoftwareWarranty);
+                    licManager.IsLicensed(LicenseKeys.produksjon, null);
 
             var projectAllocation =
-                    licManager.IsLicensed(LicenseKeys.ProjectAllocation);
+                    licManager.IsLicensed(LicenseKeys.plugin, null);
 
             var totalLicence =
-                    licManager.IsLicensed(LicenseKeys.TotalLicense);
+                    licManager.IsLicensed(LicenseKeys.eksport, null);
 
             var integration =
-                    licManager.IsLicensed(LicenseKeys.Calmeria);
+                    licManager.IsLicensed(LicenseKeys.phoneSwitchBoard, null);
 
             var webDashboard =
-                    licManager.IsLicensed(LicenseKeys.WebDasboard);
+                    licManager.IsLicensed(LicenseKeys.MpsErp, null);
 
             var efamilyIntegration =
-                    licManager.IsLicensed(LicenseKeys.eFamilyIntegration);
+                    licManager.IsLicensed(LicenseKeys.mobileregistration, null);
 
             var intelecomWebPush =
-                    licManager.IsLicensed(LicenseKeys.IntelecomWebPush);
+                    licManager.IsLicensed(LicenseKeys.import, null);
 
             var overtimeApplication =
-                    licManager.IsLicensed(LicenseKeys.OvertimeApplication);
+                    licManager.IsLicensed(LicenseKeys.office, null);
 
             var employeeMobileApp =
-                    licManager.IsLicensed(LicenseKeys.EmployeeMobileApp);
+                    licManager.IsLicensed(LicenseKeys.mintid_mobile, null);
 
             var staffing =
-                licManager.IsLicensed(LicenseKeys.Staffing);
+                licManager.IsLicensed(LicenseKeys.staffing, null);
 
 
             var numberEmployeeBaseModule =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesBaseModule);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_grunnmodul);
 
             var numberEmployeeSubLicence =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesSubLicense);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_mintid);
 
             var numberEmployeeMainLicence =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesMainLicense);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_prosjektfordeling);
 
             var numberEmployeeProjectAllocation =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesProjectAllocation);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_produksjon);
 
             var numberEmployeeEfamilyIntegration =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesEfamilyIntegration);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_office);
 
             var numberEmployeeOvertimeApplication =
-                    licManager.GetNumberOfEmployee(LicenseKeys.EmployeesOvertimeApplication);
+                    licManager.GetNumberOfEmployee(LicenseKeys.antall_ansatte_mintid_mobile);
 
 
 
@@ -1259,7 +1259,7 @@ namespace Calmeria.Service
                                                     numberEmployeeEfamilyIntegration,
                                                     numberEmployeeOvertimeApplication,
                                                     staffing,
-                                                    licManager.GetNumberOfEmployee(LicenseKeys.Ess));
+                                                    licManager.GetNumberOfEmployee(LicenseKeys.number_of_employees_staffing));
 
             return lisensCargo;
         }
@@ -1652,79 +1652,79 @@ namespace Calmeria.Service
             recipient.Value = @"Sample Kunde AS";
             xmlDocument.DocumentElement.Attributes.Append(recipient);
 
-            var node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.BaseModule.ToString(), "");
+            var node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.engelsk_versjon.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.ProjectAllocation.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.plugin.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.MainLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.grunnmodul.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.SubLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.mintid.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeeLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.prosjektfordeling.ToString(), "");
             node.InnerText = options.ProjectAllocation ? bool.TrueString.ToLower() : bool.FalseString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.SoftwareWarranty.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.produksjon.ToString(), "");
             node.InnerText = options.Production ? bool.TrueString.ToLower() : bool.FalseString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.Staffing.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.staffing.ToString(), "");
             node.InnerText = options.Staffing ? bool.TrueString.ToLower() : bool.FalseString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.TotalLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.eksport.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.Calmeria.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.phoneSwitchBoard.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.WebDasboard.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.MpsErp.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.eFamilyIntegration.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.mobileregistration.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.IntelecomWebPush.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.import.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeeMobileApp.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.mintid_mobile.ToString(), "");
             node.InnerText = bool.TrueString.ToLower();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeesBaseModule.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.antall_ansatte_grunnmodul.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeesSubLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.antall_ansatte_mintid.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeesMainLicense.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.antall_ansatte_prosjektfordeling.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeesProjectAllocation.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.antall_ansatte_produksjon.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.EmployeesOvertimeApplication.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.antall_ansatte_mintid_mobile.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 
-            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.Ess.ToString(), "");
+            node = xmlDocument.CreateNode(XmlNodeType.Element, LicenseKeys.number_of_employees_staffing.ToString(), "");
             node.InnerText = options.Employees.ToString();
             xmlDocument.DocumentElement.AppendChild(node);
 

@@ -19,6 +19,9 @@ namespace Calmeria.Kryptering
         {
         }
 
+        // The culture's ANSI code page, as EncryptorProvider takes it (Encoding.Default is not that under Mono).
+        private static Encoding AnsiEncoding => CodePagesEncodingProvider.Instance.GetEncoding(System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ANSICodePage);
+
         public string Krypter(string tekst,
             string nokkel)
         {
@@ -32,12 +35,12 @@ namespace Calmeria.Kryptering
 
                 // convert writer output to byte array
 
-                byte[] byteText = Encoding.Default.GetBytes(tekst);
+                byte[] byteText = AnsiEncoding.GetBytes(tekst);
 
                 // create memory stream
                 var ms = new MemoryStream(byteText, 0, byteText.Length);
                 _cs = new CryptoStream(ms, _transform, CryptoStreamMode.Read);
-                _sr = new StreamReader(_cs, Encoding.Default);
+                _sr = new StreamReader(_cs, AnsiEncoding);
 
                 returDATA = HttpUtility.UrlEncode(_sr.ReadToEnd(), Encoding.UTF8);
             }
@@ -57,7 +60,7 @@ namespace Calmeria.Kryptering
                 _transform = _CRypTo.CreateDecryptor();
 
                 // convert data to byte array
-                byte[] barray = Encoding.Default.GetBytes(encodeddata);
+                byte[] barray = AnsiEncoding.GetBytes(encodeddata);
 
                 // create a memory stream
                 var ms = new MemoryStream(barray, 0, barray.Length);
@@ -67,7 +70,7 @@ namespace Calmeria.Kryptering
 
                 // convert stream to a string
 
-                _sr = new StreamReader(_cs, Encoding.Default);
+                _sr = new StreamReader(_cs, AnsiEncoding);
                 returDATA = _sr.ReadToEnd();
             }
 
@@ -106,14 +109,14 @@ namespace Calmeria.Kryptering
                 }
 
                 // convert key to byte
-                byte[] byteKey = Encoding.Default.GetBytes(keystring);
+                byte[] byteKey = AnsiEncoding.GetBytes(keystring);
                 int intIVSize = 8;
                 byte[] byteIVfromKey = null;
 
                 intIVSize = 8;
                 if ((_CRypTo.KeySize/8) < intIVSize)
                 {
-                    byteIVfromKey = Encoding.Default.GetBytes(keystring.PadRight(intIVSize));
+                    byteIVfromKey = AnsiEncoding.GetBytes(keystring.PadRight(intIVSize));
                 }
                 else
                 {

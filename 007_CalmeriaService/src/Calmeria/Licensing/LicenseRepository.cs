@@ -1,0 +1,46 @@
+using Calmeria.Cargo;
+using Calmeria.DataAccess;
+using Calmeria.Service.Grunndata;
+using SupportLibrary.Data;
+using wtLicenseManager;
+
+namespace Calmeria.Licensing
+{
+    /// <summary>
+    /// Answers licence questions within one transaction: reads the stored licence string and the
+    /// licensed customer, as SikkerhetService does, and asks wtLicenseManager. A licence that does
+    /// not validate licenses nothing.
+    /// </summary>
+    public class LicenseRepository
+    {
+        private readonly ITransactionHelper _transaction;
+
+        public LicenseRepository(ITransactionHelper transaction)
+        {
+            _transaction = transaction;
+        }
+
+        /// <summary>
+        /// JobEntryProduction is the production module.
+        /// </summary>
+        public bool HasLicense(LicenseFeature feature)
+        {
+            return IsLicensed(LicenseKeys.produksjon);
+        }
+
+        /// <summary>
+        /// Changing a day's production definition comes with the production module.
+        /// </summary>
+        public bool HasLicense(ImplementedFeature feature)
+        {
+            return IsLicensed(LicenseKeys.produksjon);
+        }
+
+        private bool IsLicensed(LicenseKeys key)
+        {
+            var licenseString = new TilgangskontrollSqlDB().GetLicenceString(_transaction);
+            var kunde = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.TECHNICAL_LICENSCUSTOMER, _transaction);
+            return new wtLicenseManager.wtLicenseManager(kunde, licenseString).IsLicensed(key, null);
+        }
+    }
+}
