@@ -3,6 +3,7 @@ using System;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Linq;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 namespace SmsNotifier
 {
@@ -31,6 +32,17 @@ namespace SmsNotifier
         /// </summary>
         public const string UrlShorteningAllowedKey = "SMSUrlShorteningEnabled";
 
+        /// <summary>
+        /// Key to the address of the gateway's SendSM service.
+        /// </summary>
+        public const string GatewayUrlConfigKey = "SmsGatewayUrl";
+
+        /// <summary>
+        /// The gateway address used when no address is set.
+        /// </summary>
+        public const string DefaultGatewayUrl = "https://smsalert.no/systorsmsvarious/systorsmsvarious.asmx/SendSM";
+
+        public string GatewayUrl { get; set; } = DefaultGatewayUrl;
         public string Originator { get; set; }
         public string Username { get; set; }
         public string Password { get; set; }
@@ -72,6 +84,7 @@ namespace SmsNotifier
             
             SmsNotifierConfiguration smsAppConfig = new SmsNotifierConfiguration
             {
+                GatewayUrl = appSettings.Get(GatewayUrlConfigKey) ?? DefaultGatewayUrl,
                 Originator = appSettings.Get(OriginatorConfigKey),
                 Username = appSettings.Get(UsernameConfigKey),
                 Password = appSettings.Get(PasswordConfigKey),
@@ -108,6 +121,7 @@ namespace SmsNotifier
 
             SmsNotifierConfiguration config = new SmsNotifierConfiguration
             {
+                GatewayUrl = section[GatewayUrlConfigKey] ?? DefaultGatewayUrl,
                 Originator = section[OriginatorConfigKey],
                 Username = section[UsernameConfigKey],
                 Password = section[PasswordConfigKey],

@@ -34,7 +34,7 @@ namespace SmsNotifier
             Log.TraceEntry(phoneNumber, message);
             // The same foreign id is sent with every message, so it cannot tell messages apart.
             const int smsSendingForeignId = -1;
-            var client = new RestClient("https://smsalert.no/systorsmsvarious/systorsmsvarious.asmx/SendSM");
+            var client = new RestClient(_configuration.GatewayUrl);
             var request = new RestRequest("", Method.Post);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("sMSISDN", phoneNumber);
