@@ -63,16 +63,16 @@ namespace SmsNotifier
             // is none.
             switch (notification.Type)
             {
-                case ShiftSmsNotification.Normal:
+                case ShiftSmsNotification.AvailableShift:
                     message += String.Format(WinTid.WinTid_ShiftPlan_NotificationSmsMessage, day, notification.AcceptUrl, notification.DeclineUrl);
                     break;
-                case ShiftSmsNotification.OptInAvailableShift:
+                case ShiftSmsNotification.OptIn:
                     message += String.Format(WinTid.WinTid_ShiftPlan_NotificationSmsMessageOptIn, day, notification.AcceptUrl);
                     break;
-                case ShiftSmsNotification.AssignedShift:
+                case ShiftSmsNotification.Assigned:
                     message += String.Format(WinTid.WinTid_ShiftPlan_YouHaveBeenAssigned, day);
                     break;
-                case ShiftSmsNotification.RemovedShift:
+                case ShiftSmsNotification.Removed:
                     message += String.Format(WinTid.WinTid_ShiftPlan_YouHaveBeenRemoved, day);
                     break;
                 case ShiftSmsNotification.AvailableShiftsInInterval:
