@@ -464,20 +464,20 @@ namespace Calmeria.Cargo {
         /// <summary>
         /// Turns a status enum value, passed as int, into the stored code through the FastJobb
         /// setter, so IsChanged is raised if the code changes. Unknown values fall back to 3. For
-        /// example, Midlertidig gives 0.
+        /// example, FastJobb gives 0.
         /// </summary>
         public void UpdateFastJobFromFastJobStatus(int fastJobb) {
             switch (fastJobb) {
-                case (int)AnsattFastJobbStatusEnum.Faststilling:
+                case (int)AnsattFastJobbStatusEnum.ForrigeJobb:
                     FastJobb = Fastogforrigejobb;
                     break;
-                case (int)AnsattFastJobbStatusEnum.Midlertidig:
+                case (int)AnsattFastJobbStatusEnum.FastJobb:
                     FastJobb = Fastogforrigejobb;
                     break;
                 case (int)AnsattFastJobbStatusEnum.IngenProduksjonsBeregning:
                     FastJobb = Ingenprosduksjonsberegning;
                     break;
-                case (int)AnsattFastJobbStatusEnum.IngenBeregningForStempling:
+                case (int)AnsattFastJobbStatusEnum.IngenProdBeregningForStempling:
                     FastJobb = Ingenbergeningforstempling;
                     break;
                 default:
@@ -487,21 +487,21 @@ namespace Calmeria.Cargo {
         }
 
         /// <summary>
-        /// The reverse mapping. For example, code 0 with all Pfelt empty gives Faststilling, and
-        /// code 0 with Pfelt1 set gives Midlertidig. Any code other than 0 or 1 gives
+        /// The reverse mapping. For example, code 0 with all Pfelt empty gives ForrigeJobb, and
+        /// code 0 with Pfelt1 set gives FastJobb. Any code other than 0 or 1 gives
         /// IngenProduksjonsBeregning.
         /// </summary>
         public void UpdateFastJobStatusValuesFromDB() {
             switch (FastJobb) {
                 case Fastogforrigejobb:
-                    // Midlertidig is saved as 0 as well, so reading it back gives Faststilling
+                    // FastJobb is saved as 0 as well, so reading it back gives ForrigeJobb
                     // unless at least one Pfelt is non-empty.
-                    AnsattFastJobStatus = NoPfelt() ? AnsattFastJobbStatusEnum.Faststilling : AnsattFastJobbStatusEnum.Midlertidig;
+                    AnsattFastJobStatus = NoPfelt() ? AnsattFastJobbStatusEnum.ForrigeJobb : AnsattFastJobbStatusEnum.FastJobb;
                     break;
                 case Ingenbergeningforstempling:
-                    // With a Pfelt set, code 1 reads back as Midlertidig. Writing Midlertidig back
+                    // With a Pfelt set, code 1 reads back as FastJobb. Writing FastJobb back
                     // then stores 0, not 1.
-                    AnsattFastJobStatus = NoPfelt() ? AnsattFastJobbStatusEnum.IngenBeregningForStempling : AnsattFastJobbStatusEnum.Midlertidig;
+                    AnsattFastJobStatus = NoPfelt() ? AnsattFastJobbStatusEnum.IngenProdBeregningForStempling : AnsattFastJobbStatusEnum.FastJobb;
                     break;
                 default:
                     AnsattFastJobStatus = AnsattFastJobbStatusEnum.IngenProduksjonsBeregning;

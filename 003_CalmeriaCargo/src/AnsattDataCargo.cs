@@ -191,9 +191,9 @@ namespace Calmeria.Cargo {
 		{
 			get
 			{
-				// The stored days are hidden unless SyktBarnType is WorkHours, so other types
+				// The stored days are hidden unless SyktBarnType is SyktBarnITimer, so other types
 				// always read null here.
-				return SyktBarnType == (int) SyktbarnTypeEnum.WorkHours ? _sickChildDays : null;
+				return SyktBarnType == (int) SyktBarnTypeEnum.SyktBarnITimer ? _sickChildDays : null;
 			}
 			set {
 				if(_sickChildDays != value) IsChanged = true;
@@ -202,12 +202,12 @@ namespace Calmeria.Cargo {
 		}
 
 		/// <summary>
-		/// Zero unless the type is WorkHours. With AdvancedWorkHours 7.5, 10 days and adjustment 2
+		/// Zero unless the type is SyktBarnITimer. With AdvancedWorkHours 7.5, 10 days and adjustment 2
 		/// this gives 77; with AdvancedWorkHours at or below 0 it gives 12, counting days directly.
 		/// </summary>
 		public double SickChildTotal {
 			get {
-				if (SyktBarnType != (int) SyktbarnTypeEnum.WorkHours) return 0;
+				if (SyktBarnType != (int) SyktBarnTypeEnum.SyktBarnITimer) return 0;
 				
 				if (AdvancedWorkHours > 0)
 					return ((SickChildDays ?? 0) * AdvancedWorkHours) + (SickChildAdjustment ?? 0);

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Calmeria.Cargo.Konfigurasjon;
 using SupportLibrary;
+using SupportLib = SupportLibrary.SupportLib;
 
 namespace Calmeria.Cargo
 {

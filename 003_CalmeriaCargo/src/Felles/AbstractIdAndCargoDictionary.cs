@@ -29,6 +29,12 @@ namespace Calmeria.Cargo.Felles
             }
         }
 
+        /// <summary>
+        /// Set by the owner when the list has changed; the status-changing list also sets it on
+        /// every add, replace and remove.
+        /// </summary>
+        public bool IsChanged { get; set; }
+
         public virtual TValue this[TKey key]
         {
             get { return _dictionary[key]; }

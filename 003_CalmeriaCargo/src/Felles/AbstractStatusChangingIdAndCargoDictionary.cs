@@ -22,8 +22,6 @@ namespace Calmeria.Cargo.Felles
         {
         }
 
-        public bool IsChanged { get; set; }
-
         public override TValue this[TKey key]
         {
             get { return base[key]; }

@@ -1,0 +1,51 @@
+using System;
+using Calmeria.Cargo.Ansatt;
+using Calmeria.Resources;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
+using Xunit;
+
+namespace Backend.Tests.Cargo
+{
+    public class CargoValidationTests
+    {
+        private static AnsattTilleggCargo ValidTillegg()
+        {
+            return new AnsattTilleggCargo
+            {
+                Prosentverdi = 50,
+                FraDato = new DateTime(2024, 1, 1),
+                TilDato = new DateTime(2024, 12, 31)
+            };
+        }
+
+        [Fact]
+        public void ValidCargoPasses()
+        {
+            Assert.True(Validation.Validate(ValidTillegg()).IsValid);
+        }
+
+        [Fact]
+        public void ValueOutsideItsRangeFailsWithTheAttributesMessage()
+        {
+            var tillegg = ValidTillegg();
+            tillegg.Prosentverdi = 150;
+
+            var failure = Assert.Single(Validation.Validate(tillegg));
+
+            Assert.Equal("Prosentverdi", failure.Key);
+            Assert.Equal(WinTid.Validation_FieldValueMustBeBetween, failure.Message);
+        }
+
+        [Fact]
+        public void SelfValidationMethodIsRun()
+        {
+            var tillegg = ValidTillegg();
+            tillegg.TilDato = new DateTime(2023, 12, 31);
+
+            var failure = Assert.Single(Validation.Validate(tillegg));
+
+            Assert.Equal("TilDato", failure.Key);
+            Assert.Equal(WinTid.Validation_FieldFromDateLessThanToDate, failure.Message);
+        }
+    }
+}
