@@ -273,6 +273,17 @@ namespace Calmeria.Cargo
 			}
 		}
 		/// <summary>
+		/// Vedlikehold codes.
+		/// </summary>
+		public static class FullAccess
+		{
+			/// <summary>
+			/// No maintenance access; the only code under which AutoAvdTildelt counts.
+			/// </summary>
+			public const int Nei = 0;
+		}
+
+		/// <summary>
 		/// Only 0, 1 and 2 are valid, matching the codes used by TildelingAvAnsatteType.
 		/// </summary>
 		[RangeValidator(0, RangeBoundaryType.Inclusive, 2, RangeBoundaryType.Inclusive, MessageTemplateResourceName = "Validation_FieldValueMustBeBetween", MessageTemplateResourceType = typeof(WinTid))]

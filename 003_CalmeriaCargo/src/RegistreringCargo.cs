@@ -63,6 +63,70 @@ namespace Calmeria.Cargo
 		private int _skjemaNr;
 		private int _kalenderNr;
 
+		/// <summary>
+		/// A registration not saved yet: the sequence number is SequenceNrDefaultValue, so IsNew is
+		/// true, and schema and calendar are -1 (unknown).
+		/// </summary>
+		public RegistreringCargo()
+		{
+			_sekvensnummer = SequenceNrDefaultValue;
+			_skjemaNr = -1;
+			_kalenderNr = -1;
+		}
+
+		/// <summary>
+		/// A registration read from storage, one argument per column. The fields are written
+		/// directly, so IsChanged stays false.
+		/// </summary>
+		public RegistreringCargo(long sekvensnummer, long ansattNr, DateTime dato, DateTime tid, long stempVersjon, int flagg, int stemplingErrorKode,
+			string bpaMode, string stemplingType, string bpaCi, string brukerId, DateTime opprettet, int stempKode,
+			string stempPfelt1, string stempPfelt2, string stempPfelt3, string stempPfelt4, string stempPfelt5,
+			int stempSkiftNr, string stempDelNr, double stempDelAntall, double stempAntall, double stempVrak, string terminal,
+			int stempFravaerskode, int stempOtKode, DateTime stempReturDato, DateTime stempReturTid, int kjaerneTid,
+			DateTime stempletDato, DateTime stempTidRegnesSom, long stempJobbNr, string alarmIdentifikasjon,
+			DateTime stempDatoRegnesSom, long stempKstedNr, DateTime stempDatoTid, DateTime datoRegnesSom, string stemplingBegrunnelse)
+			: this()
+		{
+			_sekvensnummer = sekvensnummer;
+			_ansattNr = ansattNr;
+			_dato = dato;
+			_tid = tid;
+			_stempVersjon = stempVersjon;
+			_flagg = flagg;
+			_stemplingErrorKode = stemplingErrorKode;
+			_bpaMode = bpaMode;
+			_stemplingType = stemplingType;
+			_bpaCi = bpaCi;
+			_brukerId = brukerId;
+			_opprettet = opprettet;
+			_stempKode = stempKode;
+			_stempPfelt1 = stempPfelt1;
+			_stempPfelt2 = stempPfelt2;
+			_stempPfelt3 = stempPfelt3;
+			_stempPfelt4 = stempPfelt4;
+			_stempPfelt5 = stempPfelt5;
+			_stempSkiftNr = stempSkiftNr;
+			_stempDelNr = stempDelNr;
+			_stempDelAntall = stempDelAntall;
+			_stempAntall = stempAntall;
+			_stempVrak = stempVrak;
+			_terminal = terminal;
+			_stempFravaerskode = stempFravaerskode;
+			_stempOtKode = stempOtKode;
+			_stempReturDato = stempReturDato;
+			_stempReturTid = stempReturTid;
+			_kjaerneTid = kjaerneTid;
+			_stempletDato = stempletDato;
+			_stempTidRegnesSom = stempTidRegnesSom;
+			_stempJobbNr = stempJobbNr;
+			_alarmIdentifikasjon = alarmIdentifikasjon;
+			_stempDatoRegnesSom = stempDatoRegnesSom;
+			_stempKstedNr = stempKstedNr;
+			_stempDatoTid = stempDatoTid;
+			_datoRegnesSom = datoRegnesSom;
+			_stemplingBegrunnelse = stemplingBegrunnelse;
+		}
+
 		public string CostCenterLevel1 { get; set; }
 
 		public string CostCenterLevel2 { get; set; }
