@@ -4,7 +4,6 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Employee;
 using Calmeria.Cargo.Felles;
 using Calmeria.Resources;
-using Calmeria.Utils;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;

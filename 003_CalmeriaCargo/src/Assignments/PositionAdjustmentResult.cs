@@ -14,9 +14,9 @@ namespace Calmeria.Cargo.Assignments
         public List<long> PositionsToRemoveFromVisibleAssignments { get; set; }
         public List<PositionReadOnlyModel> PositionsToChangeReadOnlyOn { get; set; }
         /// <summary>
-        /// Adjusted assignments apply for every adjustment type except RowsAdded.
+        /// Adjusted assignments apply for every adjustment type except AddViewNodes.
         /// </summary>
-        public bool UseAdjustedAssignments => AdjustmentType != PositionAdjustmentType.RowsAdded;
+        public bool UseAdjustedAssignments => AdjustmentType != PositionAdjustmentType.AddViewNodes;
 
         /// <summary>
         /// Every list starts empty instead of null, so PositionAssignmentResult can read Count

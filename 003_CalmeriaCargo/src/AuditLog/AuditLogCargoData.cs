@@ -73,17 +73,17 @@ namespace Calmeria.Cargo.AuditLog
 
 		private readonly List<AuditLogDataObject> _list;
 
-		public AuditLogCargoDataRaw(AuditLogDataObject logDataObject, int? suffix) : this(suffix) {
+		public AuditLogCargoDataRaw(AuditLogDataObject logDataObject, int? suffixId) : this(suffixId) {
 			_list.Add(logDataObject);
 		}
 
-		public AuditLogCargoDataRaw(IEnumerable<AuditLogDataObject> data, int? suffix) : this(suffix) {
+		public AuditLogCargoDataRaw(IEnumerable<AuditLogDataObject> data, int? suffixId) : this(suffixId) {
 			_list.AddRange(data);
 		}
 
-		public AuditLogCargoDataRaw(int? suffix = null)
+		public AuditLogCargoDataRaw(int? suffixId = null)
 		{
-			var suffixString = suffix?.ToString();
+			var suffixString = suffixId?.ToString();
 			Suffix = string.IsNullOrEmpty(suffixString) ? AuditLogCargo.DataKeySuffixSeparator.ToString() : suffixString;
 			_list = new List<AuditLogDataObject>();
 		}

@@ -1,10 +1,10 @@
 using System.Runtime.Serialization;
-using Cargo.AuditLog;
 using Newtonsoft.Json;
-using Resources;
 
 namespace Calmeria.Cargo.AuditLog
 {
+	using Cargo.AuditLog;
+	using Resources;
 	/// <summary>
 	/// Audit entry carrying the extra text used for showing it.
 	/// </summary>

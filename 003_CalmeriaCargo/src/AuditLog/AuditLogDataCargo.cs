@@ -1,8 +1,8 @@
-using Cargo.AuditLog;
 using System.Runtime.Serialization;
 
 namespace Calmeria.Cargo.AuditLog
 {
+	using Cargo.AuditLog;
 	/// <summary>
 	/// Stored form of one data item of an entry, keyed by log id, key and suffix.
 	/// </summary>

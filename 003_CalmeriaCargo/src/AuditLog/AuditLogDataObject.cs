@@ -13,11 +13,11 @@ namespace Calmeria.Cargo.AuditLog
 
         public AuditLogDataObject() { }
 
-        public AuditLogDataObject(AuditLogDataKey key, object beforeObjectData, object afterObjectData)
+        public AuditLogDataObject(AuditLogDataKey key, object original, object current)
         {
             Key = key;
-            BeforeObjectData = beforeObjectData;
-            AfterObjectData = afterObjectData;
+            BeforeObjectData = original;
+            AfterObjectData = current;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Calmeria.Cargo.Felles;
 using SupportLibrary.SupportLib;
+using SupportLib = SupportLibrary.SupportLib;
 using log4net.Repository.Hierarchy;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;

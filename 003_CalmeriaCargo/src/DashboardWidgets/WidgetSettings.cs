@@ -1,7 +1,6 @@
 using Calmeria.Cargo.AuditLog; 
 using System; 
 using System.Collections.Generic; 
-using static SupportLibrary.TypedQueryBuilder.TypedQuerySelect;
 
 namespace  Calmeria.Cargo.DashboardWidgets {
 /// <summary>

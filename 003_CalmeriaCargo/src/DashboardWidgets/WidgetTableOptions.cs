@@ -1,6 +1,5 @@
 using Calmeria.Cargo.AuditLog; 
 using System.Collections.Generic; 
-using static SupportLibrary.TypedQueryBuilder.TypedQuerySelect;
 
 namespace  Calmeria.Cargo.DashboardWidgets {
 /// <summary>
