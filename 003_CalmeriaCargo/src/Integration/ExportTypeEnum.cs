@@ -18,5 +18,6 @@ namespace Calmeria.Cargo.Integration
         A, // Myster
         S, // Schema
         H, // Høgia
+        Default,
     }
 }

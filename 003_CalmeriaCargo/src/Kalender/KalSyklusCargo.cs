@@ -162,7 +162,7 @@ namespace Calmeria.Cargo.Kalender
 
         public Dictionary<AuditLogDataKey, object> GetAuditData()
         {
-            return AuditableExtensions.GetProperties<KalSyklusCargo>(this);
+            return AuditableExtensions.GetProperties(this);
         }
 
         /// <summary>

@@ -46,13 +46,13 @@ namespace Calmeria.Cargo.Konfigurasjon
                 AccessToAllEmployeesInStatus = managerSetupCargo.AccessToAllEmployeesInStatus,
                 IncludeManagerFunctionality = managerSetupCargo.IncludeManagerFunctionality,
                 EmailNotificationOnSaveAbsence = managerSetupCargo.EmailNotificationOnSaveAbsence,
-                ShowAbsenceWarningNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.Fravaerskolliderer)?.Enabled ?? false,
-                ShowCategoryWarningNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.Varsel)?.Enabled ?? false,
-                ShowBirthdayNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.Bursdag)?.Enabled ?? false,
-                ShowApprovalDeadlineNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.Godkjenningsfrist)?.Enabled ?? false,
-                SendApprovalDeadlineEmails = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.GodkjenningsfristMail)?.Enabled ?? false,
-                ShowAbsencePlanNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.FravaersplanFeilmelding)?.Enabled ?? false,
-                SendWeaWarningEmail = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == ApplikasjonOppsettNotifTypeEnum.VarselFraFravaerskalkulator)?.Enabled ?? false,
+                ShowAbsenceWarningNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.AbsenceWarning)?.Enabled ?? false,
+                ShowCategoryWarningNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.CategoryWarning)?.Enabled ?? false,
+                ShowBirthdayNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.Birthday)?.Enabled ?? false,
+                ShowApprovalDeadlineNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.ManagerDeadlineNotifReminder)?.Enabled ?? false,
+                SendApprovalDeadlineEmails = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.ManagerDeadlineEmailReminder)?.Enabled ?? false,
+                ShowAbsencePlanNotifications = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.RequestedPlannedAbsence)?.Enabled ?? false,
+                SendWeaWarningEmail = setupCargo.Notifications.FirstOrDefault(x => x.NotificationType == (short)NotificationTypeEnum.AMLSMSWarning)?.Enabled ?? false,
             };
 
             return model;

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.AttachmentPointBasic;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Language;
 using Calmeria.Cargo.Registrering;

@@ -11,6 +11,7 @@ using Calmeria.Resources;
 
 namespace Calmeria.Cargo.Person
 {
+    using Validation = Microsoft.Practices.EnterpriseLibrary.Validation.Validation;
     [Serializable]
     [HasSelfValidation]
     public class PersonCargoNew : IPersistable

@@ -1,6 +1,5 @@
 using SupportLibrary.Exceptions;
 using Calmeria.Resources;
-using Calmeria.Resources.WinTid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +47,7 @@ namespace Calmeria.Cargo.Prosjekt
         /// once in the list.
         /// </summary>
         public PFeltInactivatedOnProjectException(List<(long Prosjectnr, DateTime[] Datoene)> invalidProsjektDatoListe)
-            : base(MinTidBM_Prosjekt.ProjectHasInactivatedPfields)
+            : base(WinTid.MinTidBM_Prosjekt_ProjectHasInactivatedPfields)
         {
             _invalidProsjektDatoListe = invalidProsjektDatoListe;
             // Must run after the field is assigned, because InvalidPfieldsOnProjectDays reads it.

@@ -18,12 +18,12 @@ namespace Calmeria.Cargo.Rapportering
 		/// Int fields that could be unset start at the shared int minimum constant instead of 0,
 		/// because 0 can be a real value.
 		/// </summary>
-		private int _dagligResultatResultatMin = Constants.MIN_VALUE_FOR_INT32;
+		private int _dagligResultatResultatMin = PublicConstants.INT_MINVALUE_FOR_WINTID;
 		private double _dagligResultatResultat;
 		private double _korrigertResultatDager;
 		private double _dagligResultatDager;
-		private int _ansattDatoPskjema = Constants.MIN_VALUE_FOR_INT32;
-		private int _ansattDatoSisteOtKode = Constants.MIN_VALUE_FOR_INT32;
+		private int _ansattDatoPskjema = PublicConstants.INT_MINVALUE_FOR_WINTID;
+		private int _ansattDatoSisteOtKode = PublicConstants.INT_MINVALUE_FOR_WINTID;
 		private string _kategoriNavn;
 		/// <summary>
 		/// KategoriDager decides which value is summed. At 0, DagligResultatResultat is used;

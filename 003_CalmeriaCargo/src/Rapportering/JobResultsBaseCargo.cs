@@ -28,7 +28,7 @@ namespace Calmeria.Cargo.Rapportering
 		protected long _externalEmployeeId;
 		protected long _jobbNr;
 		protected DateTime _dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-		protected int _kategoriNr = Constants.MIN_VALUE_FOR_INT32;
+		protected int _kategoriNr = PublicConstants.INT_MINVALUE_FOR_WINTID;
 		protected JobResultCargoEnum _resultatType;
 
 		/// <summary>

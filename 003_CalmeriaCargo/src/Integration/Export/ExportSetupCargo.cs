@@ -479,11 +479,11 @@ namespace Calmeria.Cargo.Integration.Export
         /// Not a ProtoMember, so it is not kept through protobuf serialization.
         /// </summary>
         public EmployeeAssignmentCargoDictionaryList AssignedEmployees { get; set; }
-        public bool IsFixedFormat { get { return this.Format == (int)ExportSetupFormatEnum.FixLng; } }
+        public bool IsFixedFormat { get { return this.Format == (int)ExportSetupFormatEnum.FixedLength; } }
         /// <summary>
-        /// Only the Tab format counts as separated here.
+        /// Only the Separated format counts as separated here.
         /// </summary>
-        public bool IsSeparatedFormat { get { return this.Format == (int)ExportSetupFormatEnum.Tab; } }
+        public bool IsSeparatedFormat { get { return this.Format == (int)ExportSetupFormatEnum.Separated; } }
         public bool IsVariousExport
         {
             // Returns false for a null or empty SetupType, which avoids the exception Enum.Parse
@@ -499,7 +499,7 @@ namespace Calmeria.Cargo.Integration.Export
         public static bool IsAbsenceExportType(ExportTypeEnum exportType) { return exportType == ExportTypeEnum.F; }
         public bool IsSchemaTimeExport { get { return !string.IsNullOrEmpty(this.SetupType) && this.SetupTypeEnum == ExportTypeEnum.A; } }
         public bool IsAbsenceExport { get { return !string.IsNullOrEmpty(this.SetupType) && IsAbsenceExportType(this.SetupTypeEnum); } }
-        public bool IsXmlFormat { get { return this.Format == (int)ExportSetupFormatEnum.Xml; } }
+        public bool IsXmlFormat { get { return this.Format == (int)ExportSetupFormatEnum.XML; } }
         public bool IsJsonFormat { get { return Format == (int)ExportSetupFormatEnum.Json; } }
 
         public bool IsTableExport

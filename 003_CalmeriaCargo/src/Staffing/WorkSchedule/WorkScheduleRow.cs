@@ -39,7 +39,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         /// </summary>
         public WorkScheduleRow ()
         {
-            Type = PositionId.HasValue ? WorkScheduleRowType.Position : WorkScheduleRowType.Unassigned;
+            Type = PositionId.HasValue ? WorkScheduleRowType.Employee : WorkScheduleRowType.Unassigned;
         }
 
         public WorkScheduleRow GetCopyWithoutDays()

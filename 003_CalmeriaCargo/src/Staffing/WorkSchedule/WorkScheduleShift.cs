@@ -85,7 +85,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         public void ValidatedShiftCanBeChanged()
         {
             if(this.OverviewData?.PublishedShift != null &&
-               this.OverviewData.PublishedShift.Status != WorkScheduleOverviewPublishedShiftStatus.Unpublished)
+               this.OverviewData.PublishedShift.Status != WorkScheduleOverviewPublishedShiftStatus.NotPublished)
             {
                 throw new ValidationException(WinTid.CantChangePublishedShift);
             }
