@@ -12,6 +12,7 @@ namespace Calmeria.Cargo.Integration
         Separated = 1,
         XML = 2,
         Table = 3,
-        Json = 4
+        Json = 4,
+        Preview = 5
     }
 }

@@ -6,6 +6,7 @@ namespace Calmeria.Cargo.Integration
     public enum ExportSetupTransfer
     {
         FileArea = 0,
-        API = 1
+        API = 1,
+        None = 2
     }
 }

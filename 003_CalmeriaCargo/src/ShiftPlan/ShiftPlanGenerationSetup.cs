@@ -17,7 +17,8 @@ namespace Calmeria.Cargo.ShiftPlan
         public enum GenerationDurationType
         {
             Year, // Remove cargo info for all shiftschemas, overwrite with new data
-            Complete // ignore year, remove cargo info for all shiftschemas, overwrite with new data
+            Complete, // ignore year, remove cargo info for all shiftschemas, overwrite with new data
+            FromCurrentTime
         }
 
         public enum GenerationFilterType
