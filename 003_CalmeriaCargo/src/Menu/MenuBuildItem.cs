@@ -14,8 +14,8 @@ namespace Calmeria.Cargo.Menu
                              MenuNodeType nodeType = MenuNodeType.FirstLevelChild, 
                              List<MenuBuildItem> children = null,
                              WebHovedMenyEnum? controller = null,
-                             RouteValue routeValue = null,
-                             TilgangsRettigheter? additionalPermission = null,
+                             RouteValue routeValues = null,
+                             TilgangsRettigheter? requiredPrivilege = null,
                              string link = null,
                              string target = null)
         {
@@ -25,8 +25,8 @@ namespace Calmeria.Cargo.Menu
             Children = children;
             Controller = controller;
             // A null route value gives an empty list, never a null one.
-            RouteValues = routeValue != null ? new List<RouteValue>{routeValue} : new List<RouteValue>();
-            AdditionalPermission = additionalPermission;
+            RouteValues = routeValues != null ? new List<RouteValue>{routeValues} : new List<RouteValue>();
+            AdditionalPermission = requiredPrivilege;
             Link = link;
             Target = target;
 

@@ -47,7 +47,7 @@ namespace Calmeria.Cargo.Sikkerhet
         /// <summary>
         /// Fullstendiginformasjon om innlogget bruker.
         /// </summary>
-        public BrukerInformasjon( long ansattNr, string ansattNavn, string[] roller, string ansattLogginnNavn, string passord, int ansattOppsettid, BrukerCargo cargo, string epostAdresse, IdOgStrengListe tilgangsListe) {
+        public BrukerInformasjon( long ansattNr, string ansattNavn, string[] roller, string ansattLogginnNavn, string passord, int ansattOppsettid, BrukerCargo cargo, string epostAdresse, IdOgStrengListe tilgangsListe = null) {
             _ansattNr = ansattNr;
             _ansattNavn = ansattNavn;
             _roller = roller;

@@ -15,6 +15,11 @@ namespace Calmeria.Cargo.WintidScheduler
 		public long ErrorCount;
 		public long TotalCount;
 
+		public CalculationInfoEventArgs(string message)
+		{
+			Message = message;
+		}
+
 		public CalculationInfoEventArgs(string message, ProgressEventType eventType)
 		{
 			Message = message;
