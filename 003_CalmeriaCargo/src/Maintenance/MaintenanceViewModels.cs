@@ -481,7 +481,7 @@ namespace Calmeria.Cargo.Maintenance
 
         public VisningsModusEnum DisplayMode { get; set; }
 
-        public ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
+        public Resultat.ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
     }
 
     public class ResultCorrectionsPreviewData
@@ -539,7 +539,7 @@ namespace Calmeria.Cargo.Maintenance
 
         public VisningsModusEnum DisplayMode { get; set; }
 
-        public ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
+        public Resultat.ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
     }
 
     public class SchemeData

@@ -1,8 +1,6 @@
 using System;
-using protobuf = Calmeria.ProtoBuff;
 using validation = Microsoft.Practices.EnterpriseLibrary.Validation;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using SupportLibrary.SupportLib;
 using System.Linq.Expressions;
 using System.ServiceModel;

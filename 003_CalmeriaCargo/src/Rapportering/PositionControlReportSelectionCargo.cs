@@ -1,7 +1,5 @@
-using protobuf = Calmeria.ProtoBuff;
 using validation = Microsoft.Practices.EnterpriseLibrary.Validation;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using SupportLibrary.SupportLib;
 using System.Linq.Expressions;
 using System.ServiceModel;

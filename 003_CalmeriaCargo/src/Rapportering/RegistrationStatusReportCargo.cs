@@ -1,6 +1,5 @@
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using System;
 
 namespace Calmeria.Cargo.Rapportering

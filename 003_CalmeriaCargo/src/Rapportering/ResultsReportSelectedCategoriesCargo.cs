@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using Calmeria.Cargo.Grunndata;
 
 namespace Calmeria.Cargo.Rapportering

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlTypes;
 using Calmeria.Cargo.Felles;
 
-using protobuf = Calmeria.Cargo.Shared.Protobuf.ShiftPlan;
 using ProtoBuf;
 
 namespace Calmeria.Cargo.ShiftPlan

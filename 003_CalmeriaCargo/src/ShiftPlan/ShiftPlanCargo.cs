@@ -36,7 +36,7 @@ namespace Calmeria.Cargo.ShiftPlan
         /// <summary>
         /// Rows in this shift plan cached
         /// </summary>
-        private List<Calmeria.Cargo.Shared.Protobuf.ShiftPlan.CycleDay> _shiftPlanRowList = new List<Calmeria.Cargo.Shared.Protobuf.ShiftPlan.CycleDay>();
+        private List<CycleDay> _shiftPlanRowList = new List<CycleDay>();
 
         /// <summary>
         /// An AmlSetup may or may not be assigned to a shift plan
@@ -181,7 +181,7 @@ namespace Calmeria.Cargo.ShiftPlan
         /// <summary>
         /// Rows in the plan must be loaded explicitly in a separate operation...
         /// </summary>
-        public List<Calmeria.Cargo.Shared.Protobuf.ShiftPlan.CycleDay> ShiftPlanRows
+        public List<CycleDay> ShiftPlanRows
         {
             get { return _shiftPlanRowList; }
             // Replacing the rows does not mark the plan as changed. Assigning null is allowed and

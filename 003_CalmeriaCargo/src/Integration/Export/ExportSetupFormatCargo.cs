@@ -6,7 +6,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
 
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.Validation;
 using Calmeria.Resources;
 
 namespace Calmeria.Cargo.Integration.Export
