@@ -5,9 +5,9 @@ namespace Calmeria.Cargo.AML
     /// </summary>
     public enum AMLViolationTypeEnum
     {
-        WeeksAverage26,
+        Average26WeeksOvertime,
 
-        WeeksAverage52,
+        Average52WeeksOvertime,
         Overtime1Week,
 
         Overtime26Weeks,

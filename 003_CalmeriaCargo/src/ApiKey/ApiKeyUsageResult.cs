@@ -1,17 +1,17 @@
 namespace Calmeria.Cargo.ApiKey
 {
     /// <summary>
-    /// Results start at 1. default(ApiKeyUsageResult) is 0, which is not Ok.
+    /// Results start at 1. default(ApiKeyUsageResult) is 0, which is not OK.
     /// </summary>
     public enum ApiKeyUsageResult
     {
-        Ok = 1,
+        OK = 1,
 
-        KeyExpired = 2,
+        EXPIRED = 2,
 
-        KeyHasNoAccess = 3,
+        NO_ROLE = 3,
 
-        KeyInvalid = 4,
+        INVALID = 4,
 
         NoKeyProvided = 5,
 

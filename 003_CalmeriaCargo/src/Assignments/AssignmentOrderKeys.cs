@@ -1,15 +1,16 @@
 namespace Calmeria.Cargo.Assignments
 {
     /// <summary>
-    /// Implicit values 0 to 5. EmpNo is the default sort key.
+    /// Implicit values 0 to 6. NationalId is the default sort key.
     /// </summary>
     public enum AssignmentOrderKeys
     {
-        EmpNo,
-        Name,
+        NationalId,
+        FirstName,
         Department,
         Description,
         AssignmentType,
-        ReadOnly
+        ReadOnly,
+        LastName
     }
 }

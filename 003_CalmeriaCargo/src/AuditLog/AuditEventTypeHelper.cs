@@ -11,9 +11,9 @@ namespace Calmeria.Cargo.AuditLog
         {
             switch (eventType)
             {
-                case AuditEventType.EmployeeCalendarAssignment:
+                case AuditEventType.UpdatePositionCalendar:
                     return WinTid.EmployeeCalendar;
-                case AuditEventType.EmployeeWagegroupAssignment:
+                case AuditEventType.UpdatePositionWageGroup:
                     return WinTid.EmployeeWageGroup;
             }
             

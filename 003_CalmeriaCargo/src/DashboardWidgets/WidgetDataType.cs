@@ -9,6 +9,8 @@ namespace Calmeria.Cargo.DashboardWidgets
         String,
         Date,
         DateAndTime,
-        Slot
+        Slot,
+        YearMonth,
+        MilestoneType
     }
 }

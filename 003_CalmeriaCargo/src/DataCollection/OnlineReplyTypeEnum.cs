@@ -17,7 +17,7 @@ namespace Calmeria.Cargo.DataCollection
 		/// <summary>
 		/// GID MA 1100 TI 0
 		/// </summary>
-		EmployeeNameAndBalance = 2,
+		EmployeeNameAndOvertimeCategory = 2,
 		/// <summary>
 		/// GID MA 0000 TI 0
 		/// </summary>
@@ -25,7 +25,7 @@ namespace Calmeria.Cargo.DataCollection
 		/// <summary>
 		/// DayRegStatus MA 1100 NA 0
 		/// </summary>
-		OnlineCalculation = 4,
+		ResultFromCalculation = 4,
 		/// <summary>
 		/// Value 5 is held as a placeholder so the members after it keep their codes.
 		/// </summary>
@@ -45,31 +45,31 @@ namespace Calmeria.Cargo.DataCollection
         /// <summary>
         /// JobName
         /// </summary>
-        JobName = 9,
+        Jobname = 9,
         /// <summary>
         /// Project field 1
         /// </summary>
-        Pfield1 = 10,
+        Pfelt1Nr = 10,
         /// <summary>
         /// Project field 2
         /// </summary>
-        Pfield2 = 11,
+        Pfelt2Nr = 11,
         /// <summary>
         /// Project field 3
         /// </summary>
-        Pfield3 = 12,
+        Pfelt3Nr = 12,
         /// <summary>
         /// Project field 4
         /// </summary>
-        Pfield4 = 13,
+        Pfelt4Nr = 13,
         /// <summary>
         /// Project field 5
         /// </summary>
-        Pfield5 = 14,
+        Pfelt5Nr = 14,
         /// <summary>
         /// Employee name and Salary Group balance
         /// </summary>
-        EmployeeNameAndBalanceForCategoryInSalaryGroup = 15,
+        EmployeeNameAndResultForCategoryInLonnsgruppeCargo = 15,
         /// <summary>
         /// Job Cost Center Name
         /// </summary>

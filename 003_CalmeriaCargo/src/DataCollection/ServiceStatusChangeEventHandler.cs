@@ -11,6 +11,8 @@ namespace Calmeria.Cargo.DataCollection
         Running,
         Paused,
         Stopping,
-        Stopped
+        Stopped,
+        Started,
+        NoAccess
     }
 }

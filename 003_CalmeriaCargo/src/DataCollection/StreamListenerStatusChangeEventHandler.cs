@@ -1,15 +1,17 @@
 namespace Calmeria.Cargo.DataCollection
 {
     /// <summary>
-    /// Raised when a stream listener changes state; ConnectionLost differs from a deliberate Stop.
+    /// Raised when a stream listener changes state; Disconnected differs from a deliberate Stop.
     /// </summary>
     public delegate void StreamListenerStatusChangeEventHandler(object sender, StreamListenerStatusChangeEventArgs e);
 
     public enum StreamListenerStatus
     {
-        WaitingForConnection,
+        Connecting,
         Connected,
         Stopped,
-        ConnectionLost
+        Disconnected,
+        Started,
+        Stopping
     }
 }

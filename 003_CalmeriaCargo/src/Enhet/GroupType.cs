@@ -6,6 +6,7 @@ namespace Calmeria.Cargo.Enhet
     public enum GroupType
     {
         Reports,
-        All
+        AlleFriGrupper,
+        VacationPlaning
     }
 }

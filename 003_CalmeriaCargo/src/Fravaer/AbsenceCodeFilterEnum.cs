@@ -9,6 +9,7 @@ namespace Calmeria.Cargo.Fravaer
         Maintenance = 2,
         Absence = 3,
         SickLeave = 4,
-        AbsenceOverlaps = 5
+        AbsenceOverlaps = 5,
+        MaintenanceSelectable = 6
     }
 }
