@@ -24,6 +24,12 @@ namespace Calmeria.Cargo.AuditLog
 		public AuditLogCargoData(string before, string after) : this(before, after, (string)null) {
 		}
 
+		/// <summary>
+		/// Only the value after the event; the before value stays null.
+		/// </summary>
+		public AuditLogCargoData(string newValue) : this(null, newValue) {
+		}
+
 		public AuditLogCargoData(string before, string after, int? suffix) : this(before, after, suffix?.ToString()) {
 		}
 

@@ -31,6 +31,15 @@ namespace Calmeria
 		}
 	
 		public XmlDocumentSerializable() : base(){}
+
+		/// <summary>
+		/// Takes a copy of the given document, loaded the same way as in the deserializing constructor.
+		/// </summary>
+		public XmlDocumentSerializable(XmlDocument document) : base()
+		{
+			XmlResolver = null;
+			LoadXml(document.OuterXml);
+		}
 		
 		#endregion
 		

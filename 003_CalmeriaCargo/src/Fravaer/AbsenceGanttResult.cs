@@ -9,6 +9,17 @@ namespace Calmeria.Cargo.Fravaer
     [Serializable]
     public class AbsenceGanttResult
     {
+        public AbsenceGanttResult() { }
+
+        /// <summary>
+        /// One page of Gantt data; the total counts all rows, not only those on the page.
+        /// </summary>
+        public AbsenceGanttResult(List<AbsenceGanttTask> absenceGanttData, int nrOfEmployeesTotal)
+        {
+            AbsenceGanttData = absenceGanttData;
+            NrOfEmployeesTotal = nrOfEmployeesTotal;
+        }
+
         public bool HasAbsencesRequiringOverride { get; set; }
         public List<AbsenceGanttTask> AbsenceGanttData { get; set; }
         public int NrOfEmployeesTotal { get; set; }

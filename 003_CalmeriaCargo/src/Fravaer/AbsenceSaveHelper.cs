@@ -55,6 +55,11 @@ namespace Calmeria.Cargo.Fravaer
         public bool OverrideRules { get; set; }
 
         /// <summary>
+        /// Whether the absence rules are switched on for the customer.
+        /// </summary>
+        public bool IsFollowingRules { get; set; }
+
+        /// <summary>
         /// Whether or not the user is handling one of his/her many positions. The IdentityEmployee is neither the ActivePosition nor account holder
         /// </summary>
         public bool HandlingMultiplePositions { get; set; }
