@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.AttachmentPointBasic;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Language;
 using Calmeria.Cargo.Registrering;
@@ -482,7 +481,7 @@ namespace Calmeria.Cargo.Maintenance
 
         public VisningsModusEnum DisplayMode { get; set; }
 
-        public ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
+        public Resultat.ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
     }
 
     public class ResultCorrectionsPreviewData
@@ -540,7 +539,7 @@ namespace Calmeria.Cargo.Maintenance
 
         public VisningsModusEnum DisplayMode { get; set; }
 
-        public ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
+        public Resultat.ResultsCorrection.CorrectionTypeNrEnum CorrectionTypeNr { get; set; }
     }
 
     public class SchemeData
