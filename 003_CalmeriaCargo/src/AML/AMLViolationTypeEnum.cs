@@ -5,9 +5,9 @@ namespace Calmeria.Cargo.AML
     /// </summary>
     public enum AMLViolationTypeEnum
     {
-        Average26WeeksOvertime,
+        WeeksAverage26,
 
-        Average52WeeksOvertime,
+        WeeksAverage52,
         Overtime1Week,
 
         Overtime26Weeks,

@@ -1,17 +1,17 @@
 namespace Calmeria.Cargo.ApiKey
 {
     /// <summary>
-    /// Results start at 1. default(ApiKeyUsageResult) is 0, which is not OK.
+    /// Results start at 1. default(ApiKeyUsageResult) is 0, which is not Ok.
     /// </summary>
     public enum ApiKeyUsageResult
     {
-        OK = 1,
+        Ok = 1,
 
-        EXPIRED = 2,
+        KeyExpired = 2,
 
-        NO_ROLE = 3,
+        KeyHasNoAccess = 3,
 
-        INVALID = 4,
+        KeyInvalid = 4,
 
         NoKeyProvided = 5,
 

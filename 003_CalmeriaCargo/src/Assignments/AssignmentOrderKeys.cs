@@ -1,16 +1,15 @@
 namespace Calmeria.Cargo.Assignments
 {
     /// <summary>
-    /// Implicit values 0 to 6. NationalId is the default sort key.
+    /// Implicit values 0 to 5. EmpNo is the default sort key.
     /// </summary>
     public enum AssignmentOrderKeys
     {
-        NationalId,
-        FirstName,
+        EmpNo,
+        Name,
         Department,
         Description,
         AssignmentType,
-        ReadOnly,
-        LastName
+        ReadOnly
     }
 }

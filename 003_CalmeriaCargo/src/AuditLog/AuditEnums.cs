@@ -10,54 +10,54 @@ namespace Calmeria.Cargo.AuditLog
     public enum AuditEventType
     {
         [Description("Projektuke godkjent")]
-        ProjectApproved = 1,
+        Approval = 1,
         [Description("Projektuke godkjenning fjernet")]
-        ProjectUnapproved = 2,
+        Unapproval = 2,
 
         [Description("Utregningsregel opprettet")]
-        PostCreate = 3,
+        CalculationSchemeCreated = 3,
         [Description("Utregningsregel endret")]
-        PostUpdate = 4,
+        CalculationSchemeUpdated = 4,
         [Description("Utregningsregel slettet")]
-        PostDelete = 5,
+        CalculationSchemeDeleted = 5,
 
         [Description("Ansatt opprettet")]
-        NewEmployee = 6,
+        EmployeeCreated = 6,
         [Description("Ansatt endret")]
-        UpdateEmployee = 7,
+        EmployeeChanged = 7,
         [Description("Ansatt slettet")]
         EmployeeDeleted = 8,
         [Description("Ansatt kalender endret")]
-        UpdatePositionCalendar = 9,
+        EmployeeCalendarAssignment = 9,
         [Description("Ansatt lønnsgruppe endret")]
-        UpdatePositionWageGroup = 10,
+        EmployeeWagegroupAssignment = 10,
 
         [Description("Bruker opprettet")]
-        SluttetAnsattNy = 11,
+        UserCreated = 11,
         [Description("Bruker endret")]
-        SluttetAnsattEndret = 12,
+        UserChanged = 12,
         [Description("Bruker slettet")]
-        SluttetAnsattSlettet = 13,
+        UserDeleted = 13,
         [Description("Bruker hjelpemeny endret")]
-        MenygruppeRelasjonEndret = 14,
+        UserMenuAccess = 14,
         [Description("Bruker ansatt knytning endret")]
-        assignmentListChange = 15,
+        UserEmployeeAssignment = 15,
         [Description("Bruker sperret ansatt knytning endret")]
-        unwantedAssignment = 16,
+        UserUnwantedEmployeeAssignment = 16,
         [Description("Bruker avdeling knytning endret")]
-        assignedDepartmentsChange = 17,
+        UserDepartmentAssignment = 17,
 
         [Description("Datoplan opprettet")]
-        AddedToPosition = 18,
+        EmployeeShiftPlanCreated = 18,
         [Description("Datoplan endret")]
-        UpdatedOnPosition = 19,
+        EmployeeShiftPlanUpdated = 19,
         [Description("Datoplan slettet")]
-        DeletedFromPosition = 20,
+        EmployeeShiftPlanDeleted = 20,
 
         [Description("Stilling opprettet")]
         PositionCreated = 21,
         [Description("Stilling endret")]
-        PositionUpdated = 22,
+        PositionChanged = 22,
         [Description("Stilling slettet")]
         PositionDeleted = 23,
         [Description("Stillingsdata flyttet")]
@@ -89,7 +89,7 @@ namespace Calmeria.Cargo.AuditLog
         [Description("Dashboard oppsett opprettet")]
         DashboardSetupCreated = 35,
         [Description("Dashboard oppsett endret")]
-        DashboardSetupModified = 36,
+        DashboardSetupChanged = 36,
         [Description("Dashboard oppsett slettet")]
         DashboardSetupDeleted = 37,
         [Description("Widget opprettet")]
@@ -126,30 +126,30 @@ namespace Calmeria.Cargo.AuditLog
         Report = 50,
 
         [Description("AMZ barn endret")]
-        EmployeeChildrenMaintained = 51,
+        EmployeeChildrenChanged = 51,
 
         [Description("Lønnsarttabell opprettet")]
-        LONNSART_CHANGE_CREATE = 52,
+        WageTypeTableCreated = 52,
         [Description("Lønnsarttabell endret")]
         WageTypeTableChanged = 53,
         [Description("Lønnsarttabell slettet")]
-        LONNSART_CHANGE_DELETE = 54,
+        WageTypeTableDeleted = 54,
 
         [Description("Leder oppsett opprettet")]
-        ManagerSettingsAdd = 55,
+        ManagerSetupCreated = 55,
         [Description("Ansatt oppsett opprettet")]
-        EmployeeSettingsAdd = 56,
+        EmployeeSetupCreated = 56,
         [Description("Leder oppsett endret")]
-        ChangeManagerSettings = 57,
+        ManagerSetupChanged = 57,
         [Description("Ansatt oppsett endret")]
-        ChangeEmployeeSettings = 58,
+        EmployeeSetupChanged = 58,
         [Description("Leder oppsett slettet")]
         ManagerSetupDeleted = 59,
         [Description("Ansatt oppsett slettet")]
         EmployeeSetupDeleted = 60,
 
         [Description("Ansatt kompetanse knytning endret")]
-        StaffingSkillAssingnmentChanged = 61,
+        EmployeeSkillAssignment = 61,
 
         [Description("Kompetansegruppe slettet")]
         SkillSetDeleted = 62,
@@ -182,9 +182,9 @@ namespace Calmeria.Cargo.AuditLog
         [Description("Kalender endret")]
         CalendarChanged = 74,
         [Description("Kalender opprettet")]
-        CalendarAdded = 75,
+        CalendarCreated = 75,
         [Description("Kalender slettet")]
-        CalendarRemoved = 76,
+        CalendarDeleted = 76,
 
         [Description("Uke godkjent")]
         ProjectWeekApproval = 77,
@@ -203,148 +203,51 @@ namespace Calmeria.Cargo.AuditLog
         PasswordRulesUpdated = 83,
         
         [Description("Skifttype opprettet")]
-        NewShiftType = 84,
+        ShiftTypeCreated = 84,
         [Description("Skifttype slettet")]
-        DeletedShiftType = 85,
+        ShiftTypeDeleted = 85,
         [Description("Skifttype endret")]
-        UpdatedShiftType = 86,
+        ShiftTypeChanged = 86,
 
         [Description("Skiftplan opprettet")]
-        ShiftPlanRowsAdded = 87,
+        ShiftPlanCreated = 87,
         [Description("Skiftplan endret")]
-        ShiftPlanRowsUpdated = 88,
+        ShiftPlanChanged = 88,
         [Description("Skiftplan slettet")]
-        ShiftPlanRowsDeleted = 89,
+        ShiftPlanDeleted = 89,
 
         [Description("Lokasjon endret")]
-        EnhetModified = 90,
+        LocationChanged = 90,
         [Description("Lokasjon opprettet")]
-        EnhetCreated = 91,
+        LocationCreated = 91,
         [Description("Lokasjon slettet")]
-        EnhetDeleted = 92,
+        LocationDeleted = 92,
         [Description("Vaktransfer forespørsel endret")]
-        RequestForVacationTransfer = 93,
+        VacationTransferRequest = 93,
         [Description("Vaktransfer forespørsel godkjent")]
-        ApprovedVacationTransferRequest = 94,
+        VacationTransferRequestApproved = 94,
         
 
         [Description("Skift i arbeidsplanoversikten publisert")]
-        WorkScheduleShiftPublishedForReplacement = 95,
+        WorkScheduleOverviewShiftPublished = 95,
         [Description("Skift i arbeidsplanoversikten avpublisert")]
-        WorkScheduleShiftUnPublished = 96,
+        WorkScheduleOverviewShiftUnpublished = 96,
         [Description("Publisert skift i arbeidsplanoversikten bemannet")]
-        WorkScheduleShiftAssigned = 97,
+        WorkScheduleOverviewPublishedShiftAssigned = 97,
         [Description("Publisert skift i arbeidsplanoversikten avbemannet")]
         WorkScheduleOverviewPublishedShiftUnassigned = 98,
         [Description("Skift i arbeidsplanoversikten publisert og bemannet")]
         WorkScheduleOverviewShiftPublishedAndAssigned = 99,
         [Description("Skift i arbeidsplanoversikten bemannet")]
-        AssignScheduleShift = 100,
+        WorkScheduleOverviewShiftAssigned = 100,
         [Description("Skift i arbeidsplanoversikten avbemannet")]
         WorkScheduleOverviewShiftUnassigned = 101,
         [Description("Skift i arbeidsplanoversikten endret")]
-        ScheduleDayUpsertChanged = 102,        
+        WorkScheduleOverviewShiftChanged = 102,        
         [Description("Skift i arbeidsplanoversikten flyttet fra")]
-        ScheduleDayMovedOut = 103,
+        WorkScheduleOverviewShiftMovedFrom = 103,
         [Description("Skift i arbeidsplanoversikten flyttet til")]
-        ScheduleDayMovedIn = 104,
-
-        [Description("Fravær opprettet")]
-        CreateAbsence = 105,
-        [Description("Fravær endret")]
-        UpdateAbsence = 106,
-        [Description("Fravær slettet")]
-        DeleteAbsence = 107,
-        [Description("Fravær overføringsstatus endret")]
-        AbsenceTransferStateChange = 108,
-        [Description("Fravær endret etter endret skjema")]
-        AbsenceUpdatedDueToUpdatedSchedule = 109,
-        [Description("Fravær endret etter endret fraværskode")]
-        AbsenceUpdatedDueToUpdatedAbsenceCode = 110,
-        [Description("Fravær slettet etter endret skjema for ansatt")]
-        AbsenceDeletedDueToChangeInEmployeeSchedule = 111,
-        [Description("Fravær slettet etter endret ansatttype")]
-        AbsenceDeletedDueToChangeInEmployeeType = 112,
-        [Description("Fravær slettet etter endret ansettelsesdato")]
-        AbsenceDeletedDueToChangeInEmploymentDate = 113,
-        [Description("Tilstedeværelse endret")]
-        UpdateAttendance = 114,
-        [Description("Tilstedeværelse opprettet")]
-        CreateAttendance = 115,
-        [Description("Tilstedeværelse opprettet manuelt")]
-        CreateAttendanceManual = 116,
-        [Description("Tilstedeværelse endret manuelt")]
-        UpdateAttendanceManual = 117,
-        [Description("Tilstedeværelse slettet")]
-        RemoveAttendance = 118,
-        [Description("Godkjenning av tilstedeværelse utløpt")]
-        AttendanceApprovalExpired = 119,
-        [Description("Tilstedeværelse overføringsstatus endret")]
-        AttendanceTransferStateChange = 120,
-        [Description("Tilstedeværelse endret etter endret skjema")]
-        AttendanceUpdatedDueToUpdatedSchedule = 121,
-        [Description("Tilstedeværelse endret etter endret overtidsgruppe")]
-        AttendanceUpdatedDueToUpdatedOvertimeGroup = 122,
-        [Description("Mertid")]
-        MoreTime = 123,
-        [Description("Resttid")]
-        RemainingTime = 124,
-        [Description("Arbeidstidskoder behandlet")]
-        HandleWorkTimeCodes = 125,
-        [Description("Tilleggskoder behandlet")]
-        HandleOvertimeCodes = 126,
-        [Description("Fraværskoder behandlet")]
-        HandleAbsenceCodes = 127,
-        [Description("Innstempling opprettet")]
-        CreateInRegistration = 128,
-        [Description("Utstempling opprettet")]
-        CreateOutRegistration = 129,
-        [Description("Stempling slettet")]
-        DeleteRegistration = 130,
-        [Description("Signatur bekreftet")]
-        SignatureConfirmation = 131,
-        [Description("Prosjektdag godkjent")]
-        ProjectAssignedApproved = 132,
-        [Description("Prosjektdag godkjenning fjernet")]
-        ProjectAssignedUnapproved = 133,
-        [Description("Stilling sluttdato satt")]
-        SetPositionEndDate = 134,
-        [Description("GDPR eksport")]
-        ExportGdpr = 135,
-        [Description("Bruker programfunksjon")]
-        UserProgramFunction = 136,
-        [Description("Bruker passord endret")]
-        ChangedPasswordUser = 137,
-        [Description("Leder oppsett felt endret")]
-        ManagerSettingsField = 138,
-        [Description("Ansatt oppsett felt endret")]
-        EmployeeSettingsField = 139,
-        [Description("Skift publisert automatisk")]
-        ShiftAutomaticallyPublished = 140,
-        [Description("Dag i arbeidsplanoversikten lagt til")]
-        ScheduleDayUpsertAdded = 141,
-        [Description("Dag i arbeidsplanoversikten slettet")]
-        ScheduleDayUpsertDeleted = 142,
-        [Description("Dashboard endret")]
-        DashboardChange = 143,
-        [Description("Dashboard oppsett navn endret")]
-        DashboardChange_DashboardSetup = 144,
-        [Description("Dashboard applikasjon endret")]
-        DashboardChange_Application = 145,
-        [Description("Dashboard standard oppsett endret")]
-        DashboardChange_DefaultSetup = 146,
-        [Description("Widget innstillinger endret")]
-        DashboardChange_WidgetSettingsChanged = 147,
-        [Description("Widget størrelse endret")]
-        DashboardChange_WidgetSizeChanged = 148,
-        [Description("Widget rekkefølge endret")]
-        DashboardChange_WidgetOrderChanged = 149,
-        [Description("Widget lagt til")]
-        DashboardChange_WidgetAdded = 150,
-        [Description("Dashboard oppsett satt som standard")]
-        MarkedDashboardSetupAsDefault = 151,
-        [Description("Flere widgeter flyttet i oppsettet")]
-        MoreThanOneWidgetMovedWithinTheSetup = 152
+        WorkScheduleOverviewShiftMovedTo = 104
     }
     
     /// <summary>
@@ -403,7 +306,7 @@ namespace Calmeria.Cargo.AuditLog
         CostCenterLevel3 = 43,
         CostCenterLevel4 = 44,
         CostCenterLevel5 = 45,
-        CostCenterAffected = 46,
+        CostCentersAffected = 46,
         CostCenterType = 47,
         CreatedDate = 48,
         CreatedTime = 49,
@@ -828,10 +731,10 @@ namespace Calmeria.Cargo.AuditLog
         CalculationSchemeAutoGenerated = 437,
         CalculationSchemeBreak = 438,
         CalculationSchemeDayExtension = 439,
-        ExtraAllowanceCreated = 440,
-        ExtraAllowanceDeleted = 441,
+        CalculationSchemeExtraCreated = 440,
+        CalculationSchemeExtraDeleted = 441,
         CalculationSchemeExtraNr = 442,
-        ExtraAllowanceUpdated = 443,
+        CalculationSchemeExtraUpdated = 443,
         CalculationSchemeFlex = 444,
         CalculationSchemeHolidayValue = 445,
         CalculationSchemeId = 446,
@@ -841,23 +744,23 @@ namespace Calmeria.Cargo.AuditLog
         CalculationSchemeNumberOfDays = 450,
         CalculationSchemeNumberOfVacationHours = 451,
         CalculationSchemeRounding = 452,
-        RoundingOffRuleCreated = 453,
-        RoundingOffRuleDeleted = 454,
-        RoundingOffRuleName = 455,
-        RoundingOffRuleNr = 456,
-        RoundingOffRuleUpdated = 457,
+        CalculationSchemeRoundingCreated = 453,
+        CalculationSchemeRoundingDeleted = 454,
+        CalculationSchemeRoundingName = 455,
+        CalculationSchemeRoundingNr = 456,
+        CalculationSchemeRoundingUpdated = 457,
         CalculationSchemeShallChange = 458,
         CalculationSchemeShortName = 459,
-        CalculationTimeCreated = 460,
-        CalculationTimeDeleted = 461,
-        CalculationTimeUpdated = 462,
+        CalculationSchemeTimesCreated = 460,
+        CalculationSchemeTimesDeleted = 461,
+        CalculationSchemeTimesUpdated = 462,
         CalculationSchemeTypeCode = 463,
         CalculationSchemeUseFixedValueForVacation = 464,
         CalculationSchemeUseOvertimeConfig = 465,
         CalculationSchemeWorkHourLength = 466,
-        TimeZoneCreated = 467,
-        TimeZoneDeleted = 468,
-        TimeZoneUpdated = 469,
+        CalculationSchemeZonesCreated = 467,
+        CalculationSchemeZonesDeleted = 468,
+        CalculationSchemeZonesUpdated = 469,
         CalculationTimeDayNumber = 470,
 
         TimeTypeNr = 471,
@@ -910,244 +813,7 @@ namespace Calmeria.Cargo.AuditLog
         SchemeOverrideId = 511,
         PublishRecipientMode = 512,
         FromPositionId = 513,
-        ToPositionId = 514,
-
-        AbsenceCodeFlexiTimeUpdateType = 515,
-        AbsenceCodeFromTime = 516,
-        AbsenceCodeIncativityCode = 517,
-        AbsenceCodeToTime = 518,
-        AbsenceDescription = 519,
-        AmountOfDaysToTransfer = 520,
-        ApprovedOn = 521,
-        AttendanceFreeTimeType = 522,
-        AttendanceReportIdType = 523,
-        Avrunding = 524,
-        AvrundingLagtTil = 525,
-        AvrundingSlettet = 526,
-        Beregningsskjema = 527,
-        BeregningsskjemaTilleggId = 528,
-        BeregnskjemaBeskrivelse = 529,
-        BrukerGruppe_BrukerGruppeID = 530,
-        BrukerGruppe_navn = 531,
-        Bruker_BrukerID = 532,
-        BruksermarkeIdAudit = 533,
-        CalculationFormDayExtension = 534,
-        CalculationFormExportName = 535,
-        CalculationFormRoundingOffBreakTimes = 536,
-        CalculationFormRoundingOffFromDayNr = 537,
-        CalculationFormRoundingOffToDayNr = 538,
-        CalculationFormShortName = 539,
-        CalculationFormWeekNumber = 540,
-        CalculationSchemeAbsenceHandling = 541,
-        CalculationSchemeAttendanceResult = 542,
-        CalculationSchemeAutomatic = 543,
-        CalculationSchemeBreakRuleRuleId = 544,
-        CalculationSchemeCountryDivision = 545,
-        CalculationSchemeHolidayHours = 546,
-        CalculationSchemeMinMaxOvertimeRuleRuleId = 547,
-        CalculationSchemeNegativeDayExtensionType = 548,
-        CalculationSchemeNegativeDayLength = 549,
-        CalculationSchemeNumber = 550,
-        CalculationSchemeTypeOfWorkHours = 551,
-        CalculationSchemeUseFixedVacationTime = 552,
-        CalculationSchemeVacationTimeDays = 553,
-        CalculationSchemeVacationTimeValue = 554,
-        CalculationTimeRoundingOffAfter = 555,
-        CalculationTimeRoundingOffBefore = 556,
-        CalculationTimeType = 557,
-        CalendarCycleDate = 558,
-        CalendarCycleDay = 559,
-        CalendarCycleSymbol = 560,
-        CalendarCycleTime = 561,
-        CalendarCycleWorkhours = 562,
-        CalendarSummerCycleDate = 563,
-        CalendarSummerCycleSymbol = 564,
-        CalendarSummerCycleWorkhours = 565,
-        CategoryNumber = 566,
-        CompetenceScheme = 567,
-        ContractConnectionsConnectionType = 568,
-        ContractConnectionsValidUntil = 569,
-        DashboardIdNewDefaultSetup = 570,
-        DashboardIdOldDefaultSetup = 571,
-        DashboardSetupId = 572,
-        DashboardSetupName = 573,
-        DashboardWidgetDisplayType = 574,
-        DashboardWidgetFormat = 575,
-        DashboardWidgetOrderType = 576,
-        DashboardWidgetType = 577,
-        Dato = 578,
-        DefaultSetupPeriodEnd = 579,
-        DefaultSetupPeriodStart = 580,
-        DepartmentNameNrAlpha = 581,
-        EMPLOYEE_FIRST_NAME = 582,
-        EMPLOYEE_IDENTITY_NUMBER = 583,
-        EMPLOYEE_LASTNAME = 584,
-        EmployeeBirthday = 585,
-        EmployeeEmployeeId = 586,
-        EmployeeFullName = 587,
-        EmployeeInternalEmployeeId = 588,
-        EmployeePositionId = 589,
-        EmployeeSkillIdInUse = 590,
-        EmployeeSocialSecurityNumber = 591,
-        EntityId = 592,
-        ExportSetupType = 593,
-        ExternalIdentifier = 594,
-        ExternalSystemEmployeeNumber = 595,
-        ExtraAllowanceName = 596,
-        ExtraAllowanceNumber = 597,
-        FileDoMoveAndUpdateCategoryPrefix = 598,
-        FileExportFromDate = 599,
-        FileExportResultIn = 600,
-        FileExportToDate = 601,
-        FileExportType = 602,
-        HasPublicHolidayEnabled = 603,
-        LONNART_BRUKER_ID = 604,
-        LONNART_OVE_ID = 605,
-        LONNART_SIGN_ID = 606,
-        LONNSART_LONNART_ADD = 607,
-        LONNSART_LONNART_LOENNSART_VERDI = 608,
-        LONNSART_LONNART_NR = 609,
-        LONNSART_LONNART_REMOVE = 610,
-        LONNSART_NAVN = 611,
-        LONNSART_TABELL_LONNART_NR = 612,
-        LocationName = 613,
-        ManualSchemeOverride = 614,
-        NewPositionId = 615,
-        NoRelation = 616,
-        OLD_PASSWORD_ITERATIONS = 617,
-        OldCalendarId = 618,
-        OldPositionId = 619,
-        OldWageGroupId = 620,
-        OppsettId = 621,
-        OvertidsKodeNavn = 622,
-        OvertidsKodeNr = 623,
-        OvertimeCategory = 624,
-        OvertimeGrossPayRateCalculationPayRate = 625,
-        OvertimeGrossPayRateCalculationWeeklyLimit = 626,
-        OvertimeMaximum = 627,
-        OvertimeMinimum = 628,
-        OvertimeResultCategoryBeyondAttendanceType = 629,
-        OvertimeResultCategoryType = 630,
-        OvertimeUpdateCostCenter = 631,
-        OvertimeUpdateExtra = 632,
-        OvertimeUpdateFulltimeCoreTime = 633,
-        OvertimeUpdateProduction = 634,
-        OvertimeUpdateSum1 = 635,
-        OvertimeUpdateSum2 = 636,
-        OvertimeUpdateSum3 = 637,
-        OvertimeUpdateSum4 = 638,
-        PositionCalendar = 639,
-        PositionDateResult = 640,
-        ProjectApprovalUser = 641,
-        ProjectApprovalUserId = 642,
-        ProjectApprovalUserName = 643,
-        ProjectApprovedDates = 644,
-        REPORT_GENERATED_FILE_PATH = 645,
-        REPORT_GENERATED_FILE_TEMP_PATH = 646,
-        RecordCount = 647,
-        Report = 648,
-        RoundingOffRuleRule = 649,
-        RoundingRoundedTime = 650,
-        RoundingTimeType = 651,
-        ScheduleDate = 652,
-        ScheduleLocationName = 653,
-        ScheduleRow = 654,
-        ScheduleSchemeId = 655,
-        ScheduleShiftId = 656,
-        ScheduleShiftTypeId = 657,
-        ScheduleShiftTypeName = 658,
-        ShiftId = 659,
-        ShiftName = 660,
-        ShiftPlanName = 661,
-        ShiftPlanRowDayNr = 662,
-        ShiftPlanRowMusteringScheme = 663,
-        ShiftPlanRowProductionScheme = 664,
-        ShiftPlanRowWeekNr = 665,
-        ShiftType = 666,
-        ShiftTypeDepartmentsToPublishToUpdated = 667,
-        ShiftTypeSkillAddedToShiftType = 668,
-        ShiftTypeSkillRemovedFromShiftType = 669,
-        SkillEndDate = 670,
-        Sone = 671,
-        SoneLagtTil = 672,
-        SoneSlettet = 673,
-        StColor = 674,
-        StName = 675,
-        StatusBeginDate = 676,
-        StatusLastDate = 677,
-        Tillegg = 678,
-        TilleggLagtTil = 679,
-        TilleggSlettet = 680,
-        TilleggUkedagBitmap = 681,
-        TimeZoneAllowanceNr = 682,
-        TimeZoneDayNr = 683,
-        TimeZoneDaytype = 684,
-        TimeZoneExtraAllowanceType = 685,
-        TimeZoneFriday = 686,
-        TimeZoneHolidayZone = 687,
-        TimeZoneMonday = 688,
-        TimeZoneSaturday = 689,
-        TimeZoneSunday = 690,
-        TimeZoneThursday = 691,
-        TimeZoneTuesday = 692,
-        TimeZoneWednesday = 693,
-        TransferredTime = 694,
-        Type = 695,
-        Unknown = 696,
-        UserActive = 697,
-        UserAllowScandinavianChars = 698,
-        UserCapitalOnlyCount = 699,
-        UserChangeCount = 700,
-        UserChangeIntervalDays = 701,
-        UserDaysBeforeExpirationAlertCount = 702,
-        UserDefaultSetup = 703,
-        UserDefaultSetupName = 704,
-        UserDefaultSetupProfileName = 705,
-        UserDefaultSetupProfileName2 = 706,
-        UserLanguage = 707,
-        UserMinimumLength = 708,
-        UserNoOfRequirements = 709,
-        UserNumber = 710,
-        UserPassword = 711,
-        UserPasswordRulesHelpText = 712,
-        UserShowChangedPasswordAlert = 713,
-        UserSmallOnlyCount = 714,
-        UserSpecialCharCount = 715,
-        UserTwoFactorAuthenticationType = 716,
-        UserUnsuccesfulAttemptsCount = 717,
-        UserUsePublicHolidaysInShiftPlan = 718,
-        User_deleted = 719,
-        Verdi = 720,
-        VerdiLagtTil = 721,
-        VerdiSlettet = 722,
-        WageCategoryName = 723,
-        WageCategoryNr = 724,
-        WageGroup = 725,
-        WageTypeOtCode = 726,
-        WidgetDataKeyForDashboardSetupId = 727,
-        WidgetDataKeyForDepartmentId = 728,
-        WidgetDataKeyForFilters = 729,
-        WidgetDataKeyForFirm = 730,
-        WidgetDataKeyForMilestoneType = 731,
-        WidgetDataKeyForNrOfMonthsBackToFetchData = 732,
-        WidgetDataKeyForRadioButtons = 733,
-        WidgetDataKeyForWithinDays = 734,
-        WorkPublishShiftPelrimex = 735,
-        WorkScheduleLocaction = 736,
-        WorkSchedulePositionId = 737,
-        WorkScheduleShiftPelrimex = 738,
-        WorkScheduleShiftTypeId = 739,
-        WorkScheduleShiftTypeName = 740,
-        WorkScheduleWorkDate = 741,
-        assignedpositionsCargo = 742,
-        department = 743,
-        departmentNameCargo = 744,
-        departmentNo = 745,
-        employeeNumber = 746,
-        notifyIfAssignmentIsMissingForEmployee = 747,
-        positionPelrimexCargo = 748,
-        userHasReadOnlyAssignment = 749,
-        userType = 750
+        ToPositionId = 514
     }
 
     /// <summary>
@@ -1155,7 +821,7 @@ namespace Calmeria.Cargo.AuditLog
     /// </summary>
     public enum ExternalSystemEnum
     {
-        WinTidOgFravarsApi = 0
+        ExternalApi = 0
     }
 
     /// <summary>
@@ -1176,13 +842,13 @@ namespace Calmeria.Cargo.AuditLog
     }
 
     /// <summary>
-    /// Complete shows every audit entry; the other mode limits the view to the employees assigned to
+    /// Full shows every audit entry; the other mode limits the view to the employees assigned to
     /// the viewer.
     /// </summary>
     public enum AuditLogViewMode
     {
-        Complete,
-        RestrictedEmployee
+        Full,
+        RestrictedToAssignedEmployees
     }
 
     /// <summary>
@@ -1190,7 +856,7 @@ namespace Calmeria.Cargo.AuditLog
     /// </summary>
     public enum AuditLogFilterType
     {
-        Wildcard,
+        ExactMatch,
         StartsWith,
         Contains
     }
@@ -1198,11 +864,9 @@ namespace Calmeria.Cargo.AuditLog
     public enum AuditLogOrderTypeEnum
     {
         AuditDate,
-        EventAppliesToDate,
+        AppliesToDate,
         SubjectName,
         TargetName,
-        EventTypeTranslation,
-        ApplyToDateAscending,
-        ApplyToDateDescending
+        EventType
     }
 }

@@ -11,9 +11,9 @@ namespace Calmeria.Cargo.AuditLog
         {
             switch (eventType)
             {
-                case AuditEventType.UpdatePositionCalendar:
+                case AuditEventType.EmployeeCalendarAssignment:
                     return WinTid.EmployeeCalendar;
-                case AuditEventType.UpdatePositionWageGroup:
+                case AuditEventType.EmployeeWagegroupAssignment:
                     return WinTid.EmployeeWageGroup;
             }
             

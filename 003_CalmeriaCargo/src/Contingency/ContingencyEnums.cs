@@ -5,8 +5,8 @@ namespace Calmeria.Cargo.Contingency
     /// </summary>
     public enum AreaManagerStatus
     {
-        ClockedOutOfWork,
-        ClockedInAtWork
+        NotAvailable,
+        Available
     }
 
     /// <summary>

@@ -9,8 +9,6 @@ namespace Calmeria.Cargo.DashboardWidgets
         String,
         Date,
         DateAndTime,
-        Slot,
-        YearMonth,
-        MilestoneType
+        Slot
     }
 }

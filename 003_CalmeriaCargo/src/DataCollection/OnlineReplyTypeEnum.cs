@@ -17,7 +17,7 @@ namespace Calmeria.Cargo.DataCollection
 		/// <summary>
 		/// GID MA 1100 TI 0
 		/// </summary>
-		EmployeeNameAndOvertimeCategory = 2,
+		EmployeeNameAndBalance = 2,
 		/// <summary>
 		/// GID MA 0000 TI 0
 		/// </summary>
@@ -25,7 +25,7 @@ namespace Calmeria.Cargo.DataCollection
 		/// <summary>
 		/// DayRegStatus MA 1100 NA 0
 		/// </summary>
-		ResultFromCalculation = 4,
+		OnlineCalculation = 4,
 		/// <summary>
 		/// Value 5 is held as a placeholder so the members after it keep their codes.
 		/// </summary>
@@ -45,31 +45,31 @@ namespace Calmeria.Cargo.DataCollection
         /// <summary>
         /// JobName
         /// </summary>
-        Jobname = 9,
+        JobName = 9,
         /// <summary>
         /// Project field 1
         /// </summary>
-        Pfelt1Nr = 10,
+        Pfield1 = 10,
         /// <summary>
         /// Project field 2
         /// </summary>
-        Pfelt2Nr = 11,
+        Pfield2 = 11,
         /// <summary>
         /// Project field 3
         /// </summary>
-        Pfelt3Nr = 12,
+        Pfield3 = 12,
         /// <summary>
         /// Project field 4
         /// </summary>
-        Pfelt4Nr = 13,
+        Pfield4 = 13,
         /// <summary>
         /// Project field 5
         /// </summary>
-        Pfelt5Nr = 14,
+        Pfield5 = 14,
         /// <summary>
         /// Employee name and Salary Group balance
         /// </summary>
-        EmployeeNameAndResultForCategoryInLonnsgruppeCargo = 15,
+        EmployeeNameAndBalanceForCategoryInSalaryGroup = 15,
         /// <summary>
         /// Job Cost Center Name
         /// </summary>

@@ -7,7 +7,6 @@ namespace Calmeria.Cargo.DataCollection
     {
         Online,
         Offline,
-        Autonomous,
-        Unknown
+        Autonomous
     }
 }

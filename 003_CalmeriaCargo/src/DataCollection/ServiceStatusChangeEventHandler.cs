@@ -11,8 +11,6 @@ namespace Calmeria.Cargo.DataCollection
         Running,
         Paused,
         Stopping,
-        Stopped,
-        Started,
-        NoAccess
+        Stopped
     }
 }

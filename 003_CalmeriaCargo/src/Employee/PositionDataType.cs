@@ -12,11 +12,11 @@ namespace Calmeria.Cargo.Employee
         /// <summary>
         /// Ansatt dato og ansattperiode (maskindata)
         /// </summary>
-        Dato = 2,
+        AnsattDato = 2,
         /// <summary>
         /// Jobb ansatt dato og ansattperiode (maskindata)
         /// </summary>
-        DatoJobb = 3,
+        AnsattDatoJobb = 3,
         /// <summary>
         /// Alle dagsberegninger
         /// </summary>
@@ -28,12 +28,12 @@ namespace Calmeria.Cargo.Employee
         /// <summary>
         /// Values 6 to 18 are stored codes; keep their numbers when adding members.
         /// </summary>
-        VariableExtra = 6,
-        ResultsCorrection = 7,
+        VariableExtras = 6,
+        ResultsCorrections = 7,
         /// <summary>
         /// Avvik (planlagte fravær).
         /// </summary>
-        DeviationCalendar = 8,
+        DeviationsCalendars = 8,
         SickLeave = 9,
         CalculatedAbsence = 10,
         /// <summary>
@@ -52,7 +52,7 @@ namespace Calmeria.Cargo.Employee
         ExternalProjectAllocationLog = 15,
         ExternalProjectAllocation = 16,
         PlannedAbsence = 17,
-        DeviationCalendarHistory = 18,
+        DeviationsCalendarsHistory = 18,
         /// <summary>
         /// Work Schedule Overview filtered with Planned Days only.
         /// </summary>

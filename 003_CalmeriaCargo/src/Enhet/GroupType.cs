@@ -6,7 +6,6 @@ namespace Calmeria.Cargo.Enhet
     public enum GroupType
     {
         Reports,
-        AlleFriGrupper,
-        VacationPlaning
+        All
     }
 }

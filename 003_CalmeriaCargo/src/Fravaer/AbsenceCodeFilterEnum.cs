@@ -9,7 +9,6 @@ namespace Calmeria.Cargo.Fravaer
         Maintenance = 2,
         Absence = 3,
         SickLeave = 4,
-        AbsenceOverlaps = 5,
-        MaintenanceSelectable = 6
+        AbsenceOverlaps = 5
     }
 }

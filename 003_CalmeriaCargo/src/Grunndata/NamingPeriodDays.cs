@@ -8,10 +8,10 @@ namespace Calmeria.Cargo.Grunndata
         /// <summary>
         /// Show YEAR+WEEK for first and last day in the period.
         /// </summary>
-        WeekNumber,
+        YearWeek,
         /// <summary>
         /// Show Period no. (n of N), date for first and last day in the period.
         /// </summary>
-        PeriodFromTo
+        PeriodNrDates
     }
 }

@@ -11,12 +11,12 @@ namespace Calmeria.Cargo.Grunndata
         YearMonthJanuary,
         /// <summary>
         /// Month naming variant; the enum has no explicit numbers, so adding a member shifts
-        /// PeriodFromTo.
+        /// PeriodNrDates.
         /// </summary>
-        NextMonthName,
+        YearMonthFebruary,
         /// <summary>
         /// Show Period no. (n of N), date for first and last day in the period.
         /// </summary>
-        PeriodFromTo
+        PeriodNrDates
     }
 }

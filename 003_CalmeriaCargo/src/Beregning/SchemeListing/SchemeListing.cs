@@ -58,7 +58,7 @@ namespace Calmeria.Cargo.Beregning.SchemeListing
                     orderBy = CalculationSchemeTableColumns.EndDay + " " + ascOrDesc + ", " + CalculationSchemeTableColumns.EndTime + " " + ascOrDesc + ",\r\n                        " + CalculationSchemeTableColumns.StartDay + " " + ascOrDesc + ", " + CalculationSchemeTableColumns.StartTime;
                     break;
 
-                case SchemeOrderType.OrderByOrdered:
+                case SchemeOrderType.Selected:
                     // Puts schemes matched through the pelrimex alias first. The query must join that
                     // alias for this order to work.
                     orderBy = @"CASE WHEN pelrimex.Id IS NOT NULL THEN 0 ELSE 1 END";
