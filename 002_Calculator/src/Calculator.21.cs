@@ -877,7 +877,7 @@ namespace Calculator
                 return 0;
             }
             long? job = 0;
-            if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJob)
+            if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJobb)
             {
                 job = _positionData.FastJobb;
             }

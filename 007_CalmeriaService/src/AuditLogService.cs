@@ -466,7 +466,7 @@ namespace Calmeria.Service
             // Logs that already carry the alphanumeric key are skipped, so running this twice on
             // the same list does not add it again.
             List<AuditLogCargo> relevantLogs = logs
-                .Where(log => log.Data != null && log.Data.ContainsKey(AuditLogDataKey.DepartmentId) && !log.Data.ContainsKey(AuditLogDataKey.DepartmentNameNrAlpha))
+                .Where(log => log.Data != null && log.Data.ContainsKey(AuditLogDataKey.DepartmentId) && !log.Data.ContainsKey(AuditLogDataKey.DepartmentIdAlphanumeric))
                 .ToList();
 
             if (relevantLogs.Count == 0)
@@ -515,7 +515,7 @@ namespace Calmeria.Service
                 {
                     // Dictionary.Add throws if the key exists. The earlier Where guarantees these
                     // logs do not have it yet.
-                    log.Data.Add(AuditLogDataKey.DepartmentNameNrAlpha, departmentAlphaData);
+                    log.Data.Add(AuditLogDataKey.DepartmentIdAlphanumeric, departmentAlphaData);
                 }
             }
         }
@@ -975,7 +975,7 @@ namespace Calmeria.Service
 
             switch (dataKey)
             {
-                case AuditLogDataKey.FileExportResultIn:
+                case AuditLogDataKey.ExportResultOption:
                     // In every case a value that does not parse falls through to the generic
                     // override lookup and then to the raw value, so unknown stored values still
                     // display.
@@ -994,25 +994,25 @@ namespace Calmeria.Service
                         return $"{data} ({translation})";
                     }
                     break;
-                case AuditLogDataKey.FileExportType:
+                case AuditLogDataKey.ExportType:
                     if (Enum.TryParse(data, out ExportTypeEnum auditExportType))
                     {
                         return GetAuditDataTranslationForExportType(auditExportType);
                     }
                     break;
-                case AuditLogDataKey.DashboardWidgetDisplayType:
+                case AuditLogDataKey.WidgetDisplayType:
                     if (Enum.TryParse(data, out WidgetDisplayType widgetDisplayType))
                     {
                         return GetAuditDataTranslationForWidgetDisplayType(widgetDisplayType);
                     }
                     break;
-                case AuditLogDataKey.DashboardWidgetOrderType:
+                case AuditLogDataKey.OrderType:
                     if (Enum.TryParse(data, out OrderType orderType))
                     {
                         return GetAuditDataTranslationForOrderEnum(orderType);
                     }
                     break;
-                case AuditLogDataKey.DashboardWidgetType:
+                case AuditLogDataKey.WidgetType:
                     if (Enum.TryParse(data, out WidgetType widgetType))
                     {
                         return GetAuditDataTranslationForWidgetType(widgetType);
@@ -1059,21 +1059,21 @@ namespace Calmeria.Service
 
                     }
                     break;
-                case AuditLogDataKey.AbsenceCodeFlexiTimeUpdateType:
+                case AuditLogDataKey.UpdateFlexitime:
                     if (Enum.TryParse(data, out AbsenceCodeFlexitimeUpdateTypeEnum flexiTimeType))
                     {
                         return GetAuditDataTranslationForFlexiTimeUpdateEnum(flexiTimeType);
                     }
                     //If its not part of the enum its probably an abscense code id which was used on the absence code. Default to the logic below which displays an id if the tied absence code isnt found
                     break;
-                case AuditLogDataKey.OvertimeMinimum:
-                case AuditLogDataKey.OvertimeMaximum:
+                case AuditLogDataKey.OvertimeCodesMinimumRule:
+                case AuditLogDataKey.OvertimeCodesMaximumRule:
                     if (int.TryParse(data, out int otcodeRule))
                     {
                         return GetAuditDataTranslationForOvertimeCodeMinMax(otcodeRule);
                     }
                     break;
-                case AuditLogDataKey.OvertimeCategory:
+                case AuditLogDataKey.OvertimeCodesOvertimeCategory:
                     if (int.TryParse(data, out int categoryId))
                     {
                         return GetAuditDataTranslationForOvertimeCategory(categoryId);
@@ -1088,46 +1088,46 @@ namespace Calmeria.Service
                         return limit == int.MinValue ? null : limit.ToString();
                     }
                     break;
-                case AuditLogDataKey.OvertimeUpdateCostCenter:
+                case AuditLogDataKey.AttendanceUpdateCostcenter:
                     if (Enum.TryParse(data, out OppdateringsmetodeKostnadsted updateCostCenter))
                     {
                         return GetAuditDataTranslationForUpdateCostCenter(updateCostCenter);
                     }
                     break;
-                case AuditLogDataKey.OvertimeUpdateProduction:
+                case AuditLogDataKey.AttendanceUpdateProduction:
                     if (Enum.TryParse(data, out OppdateringsmetodeProdukjson updateProduction))
                     {
                         return GetAuditDataTranslationForUpdateProduction(updateProduction);
                     }
                     break;
-                case AuditLogDataKey.OvertimeUpdateExtra:
+                case AuditLogDataKey.AttendanceUpdateExtras:
                     if (Enum.TryParse(data, out OppdateringsmetodeTillegg updateExtra))
                     {
                         return GetAuditDataTranslationForUpdateExtra(updateExtra);
                     }
                     break;
-                case AuditLogDataKey.OvertimeUpdateSum1:
-                case AuditLogDataKey.OvertimeUpdateSum2:
-                case AuditLogDataKey.OvertimeUpdateSum3:
-                case AuditLogDataKey.OvertimeUpdateSum4:
+                case AuditLogDataKey.AttendanceUpdateSumtime:
+                case AuditLogDataKey.AttendanceUpdateSumtimereal:
+                case AuditLogDataKey.AttendanceUpdateSumOvertime:
+                case AuditLogDataKey.AttendanceUpdateSumOvertimereal:
                     if(Enum.TryParse(data, out OppdateringsmetodeSum updateSum))
                     {
                         return GetAuditDataTranslationForUpdateSum(updateSum);
                     }
                     break;
-                case AuditLogDataKey.OvertimeResultCategoryType:
+                case AuditLogDataKey.AttendanceCategoryresultForAttendance:
                     if (int.TryParse(data, out int resultCategoryType))
                     {
                         return GetAuditDataTranslationForResultCategoryType(resultCategoryType);
                     }
                     break;
-                case AuditLogDataKey.OvertimeResultCategoryBeyondAttendanceType:
+                case AuditLogDataKey.AttendanceCategoryresultOverAttendance:
                     if (int.TryParse(data, out int categoryType))
                     {
                         return GetAuditDataTranslationForResultCategoryBeyondAttendanceType(categoryType);
                     }
                     break;
-                case AuditLogDataKey.CalculationSchemeNegativeDayExtensionType:
+                case AuditLogDataKey.CalculationSchemeNegativeDayExtension:
                     if (int.TryParse(data, out int extensionType))
                     {
                         return GetAuditDataTranslationCalculationSchemeNegativeDayExtension(extensionType);
@@ -1139,22 +1139,22 @@ namespace Calmeria.Service
                         return GetAuditDataTranslationForMusteringType(musteringType);
                     }
                     break;
-                case AuditLogDataKey.CalculationSchemeAbsenceHandling:
+                case AuditLogDataKey.CalculationSchemeAbsence:
                     if (Enum.TryParse(data, out AbsenceHandlingEnum absenceHandling))
                     {
                         return GetAuditDataTranslationForCalculationSchemeAbsence(absenceHandling);
                     }
                     break;
                 case AuditLogDataKey.CalculationSchemeWorkHourLength:
-                case AuditLogDataKey.CalculationSchemeHolidayHours:
+                case AuditLogDataKey.CalculationSchemeHolidayValue:
                 case AuditLogDataKey.CalculationSchemeCountryDivision:
-                case AuditLogDataKey.CalculationSchemeNegativeDayLength:
-                case AuditLogDataKey.CalculationSchemeVacationTimeValue:
-                case AuditLogDataKey.CalculationTimeRoundingOffBefore:
-                case AuditLogDataKey.CalculationTimeRoundingOffAfter:
-                case AuditLogDataKey.AbsenceCodeFromTime:
-                case AuditLogDataKey.AbsenceCodeToTime:
-                case AuditLogDataKey.RoundingRoundedTime:
+                case AuditLogDataKey.CalculationSchemeNewDayAfter:
+                case AuditLogDataKey.CalculationSchemeNumberOfVacationHours:
+                case AuditLogDataKey.CalculationRoundingBefore:
+                case AuditLogDataKey.CalculationRoundingAfter:
+                case AuditLogDataKey.FraTid:
+                case AuditLogDataKey.TilTid:
+                case AuditLogDataKey.AvrundetTid:
                     // Time values are parsed as full date-times with invariant culture, and only
                     // the clock part is shown. For example, "1900-01-01 07:30" shows as "07:30".
                     if (DateTime.TryParse(data, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result1))
@@ -1162,25 +1162,25 @@ namespace Calmeria.Service
                         return result1.ToString("HH:mm");
                     }
                     break;
-                case AuditLogDataKey.CalculationSchemeTypeOfWorkHours:
+                case AuditLogDataKey.CalculationSchemeTypeCode:
                     if (Enum.TryParse(data, out WorkingTimeTypeEnum workingTimeType))
                     {
                         return GetAuditDataTranslationForTimeType(workingTimeType);
                     }
                     break;
-                case AuditLogDataKey.CalculationTimeType:
+                case AuditLogDataKey.TimeTypeNr:
                     if (Enum.TryParse(data, out CalculationTimesTypes calculationTimesType))
                     {
                         return GetAuditDataTranslationForCalculationTimeType(calculationTimesType);
                     }
                     break;
-                case AuditLogDataKey.CalculationFormWeekNumber:
+                case AuditLogDataKey.CalculationTimeDayNumber:
                     if (Enum.TryParse(data, out CalculationFormDaysEnum calculationFormDaysType))
                     {
                         return GetAuditDataTranslationForTypeOfWorkingHours(calculationFormDaysType);
                     }
                     break;
-                case AuditLogDataKey.RoundingTimeType:
+                case AuditLogDataKey.TimeTypeRounding:
                     if (string.IsNullOrEmpty(data) == false)
                     {
                         // Only the first character is used. A value such as "IX" is read as 'I'.
@@ -1226,108 +1226,108 @@ namespace Calmeria.Service
             var dictionary = new Dictionary<AuditLogDataKey, string>()
             {
                 { AuditLogDataKey.TransferredBy, WinTid.WinTid_TransferredBy },
-                { AuditLogDataKey.TransferredTime, WinTid.WinTid_TransferredTime },
-                { AuditLogDataKey.EmployeePositionId, WinTid.EmployeePositionId },
-                { AuditLogDataKey.EmployeeSocialSecurityNumber, WinTid.SocialSecurityNr },
-                { AuditLogDataKey.UserLanguage, WinTid.Language },
+                { AuditLogDataKey.TransferredDate, WinTid.WinTid_TransferredTime },
+                { AuditLogDataKey.PositionId, WinTid.EmployeePositionId },
+                { AuditLogDataKey.SocialSecurityNumber, WinTid.SocialSecurityNr },
+                { AuditLogDataKey.LanguageCode, WinTid.Language },
                 { AuditLogDataKey.UserTwoFactorAuthenticationType, WinTid.TwoFactorAuthentication },
-                { AuditLogDataKey.EmployeeEmployeeId, WinTid.EmployeeId },
+                { AuditLogDataKey.EmployeeId, WinTid.EmployeeId },
                 { AuditLogDataKey.AbsenceDescription, WinTid.Description },
-                { AuditLogDataKey.EmployeeBirthday, WinTid.Birthday },
-                { AuditLogDataKey.UserPassword, WinTid.WinTid_Generell_Passord },
-                { AuditLogDataKey.None, WinTid.None },
+                { AuditLogDataKey.BirthDate, WinTid.Birthday },
+                { AuditLogDataKey.Password, WinTid.WinTid_Generell_Passord },
+                { AuditLogDataKey.NONE, WinTid.None },
                 { AuditLogDataKey.EmployeeInternalEmployeeId, WinTid.InternalEmployeeId },
                 { AuditLogDataKey.UserDefaultSetup, WinTid.DefaultSetup },
-                { AuditLogDataKey.WageTypeOtCode, WinTid.WageType },
-                { AuditLogDataKey.WageCategoryNr, WinTid.CategoriesCategoryNr },
-                { AuditLogDataKey.CategoryNumber, WinTid.Wintid_Wagetype_OtCriteria },
-                { AuditLogDataKey.FileExportResultIn, WinTid.ExportResultIn },
-                { AuditLogDataKey.WageCategoryName, WinTid.CategoriesCategoryName },
+                { AuditLogDataKey.Lonnart, WinTid.WageType },
+                { AuditLogDataKey.KategoriNr, WinTid.CategoriesCategoryNr },
+                { AuditLogDataKey.OtCriteria, WinTid.Wintid_Wagetype_OtCriteria },
+                { AuditLogDataKey.ExportResultOption, WinTid.ExportResultIn },
+                { AuditLogDataKey.CategoryName, WinTid.CategoriesCategoryName },
                 { AuditLogDataKey.ProjectApproved, WinTid.ProjectApproved },
-                { AuditLogDataKey.ApprovedOn, WinTid.ApprovedOn },
-                { AuditLogDataKey.FileExportFromDate, WinTid.Wintid_Export_StartDatePeriod },
-                { AuditLogDataKey.FileExportToDate, WinTid.Wintid_Export_EndDatePeriod },
-                { AuditLogDataKey.CalculationSchemeNumber, WinTid.schemaNumber },
-                { AuditLogDataKey.ExtraAllowanceName, WinTid.ExtrasName },
-                { AuditLogDataKey.ExtraAllowanceNumber, WinTid.ExtrasNr },
-                { AuditLogDataKey.CalculationSchemeAbsenceHandling, WinTid.HandlingAbsence },
-                { AuditLogDataKey.RoundingOffRuleRule, WinTid.RoundingOffRule },
+                { AuditLogDataKey.DateApproved, WinTid.ApprovedOn },
+                { AuditLogDataKey.StartDate, WinTid.Wintid_Export_StartDatePeriod },
+                { AuditLogDataKey.EndDate, WinTid.Wintid_Export_EndDatePeriod },
+                { AuditLogDataKey.CalculationSchemeId, WinTid.schemaNumber },
+                { AuditLogDataKey.BerTillNavn, WinTid.ExtrasName },
+                { AuditLogDataKey.CalculationSchemeExtraNr, WinTid.ExtrasNr },
+                { AuditLogDataKey.CalculationSchemeAbsence, WinTid.HandlingAbsence },
+                { AuditLogDataKey.CalculationSchemeRounding, WinTid.RoundingOffRule },
                 { AuditLogDataKey.CalculationFormExportName, WinTid.CalculationFormExportName },
-                { AuditLogDataKey.CalculationFormShortName, WinTid.CalculationFormShortName },
+                { AuditLogDataKey.CalculationSchemeShortName, WinTid.CalculationFormShortName },
                 { AuditLogDataKey.CalculationSchemeWorkHourLength, WinTid.WourkHourLength },
-                { AuditLogDataKey.CalculationSchemeTypeOfWorkHours, WinTid.TypeOfWorkHours },
-                { AuditLogDataKey.CalculationFormDayExtension, WinTid.ChangeThisSchema },
-                { AuditLogDataKey.CalculationSchemeHolidayHours, WinTid.ValueForHoliday },
-                { AuditLogDataKey.CalculationSchemeNegativeDayExtensionType, WinTid.RulesForWorkingPastMidnight },
+                { AuditLogDataKey.CalculationSchemeTypeCode, WinTid.TypeOfWorkHours },
+                { AuditLogDataKey.CalculationSchemeDayExtension, WinTid.ChangeThisSchema },
+                { AuditLogDataKey.CalculationSchemeHolidayValue, WinTid.ValueForHoliday },
+                { AuditLogDataKey.CalculationSchemeNegativeDayExtension, WinTid.RulesForWorkingPastMidnight },
                 { AuditLogDataKey.CalculationSchemeCountryDivision, WinTid.LengthOfSchema },
-                { AuditLogDataKey.CalculationSchemeNegativeDayLength, WinTid.HowLongAwayBeforeNewDayStarts },
-                { AuditLogDataKey.CalculationSchemeUseFixedVacationTime, WinTid.Wintid_General_UseFixedValueForVacation },
-                { AuditLogDataKey.CalculationSchemeVacationTimeDays, WinTid.Wintid_General_NumberOfDays },
-                { AuditLogDataKey.CalculationSchemeVacationTimeValue, WinTid.AntallTimer },
-                { AuditLogDataKey.CalculationSchemeBreakRuleRuleId, WinTid.BrakeRule },
-                { AuditLogDataKey.CalculationSchemeMinMaxOvertimeRuleRuleId, WinTid.MinMaxOvertimRule },
-                { AuditLogDataKey.AbsenceCodeFromTime, WinTid.FraTid },
-                { AuditLogDataKey.AbsenceCodeToTime, WinTid.ToTime },
-                { AuditLogDataKey.CalculationTimeType, WinTid.TimeType },
-                { AuditLogDataKey.RoundingRoundedTime, WinTid.RoundedTime },
-                { AuditLogDataKey.CalculationFormRoundingOffFromDayNr, WinTid.RoundingFromTimeDayNumber },
-                { AuditLogDataKey.CalculationFormRoundingOffToDayNr, WinTid.RoundingToTimeDayNumber },
-                { AuditLogDataKey.CalculationFormRoundingOffBreakTimes, WinTid.RoundingBsaDayNumber },
-                { AuditLogDataKey.CalculationFormWeekNumber, WinTid.Wintid_Calender_DayNr },
-                { AuditLogDataKey.CalculationTimeRoundingOffBefore, WinTid.RoundingOffBefore },
-                { AuditLogDataKey.CalculationTimeRoundingOffAfter, WinTid.RoundingOffAfter },
-                { AuditLogDataKey.TimeZoneDayNr, WinTid.TimeZoneDayNumber },
-                { AuditLogDataKey.TimeZoneAllowanceNr, WinTid.TimeZoneNumber },
-                { AuditLogDataKey.TimeZoneExtraAllowanceType, WinTid.ExtrasType },
-                { AuditLogDataKey.TimeZoneDaytype, WinTid.TimeZoneDayType },
-                { AuditLogDataKey.TimeZoneSunday, WinTid.Sunday },
-                { AuditLogDataKey.TimeZoneMonday, WinTid.Monday },
-                { AuditLogDataKey.TimeZoneTuesday, WinTid.Tuesday },
-                { AuditLogDataKey.TimeZoneWednesday, WinTid.Wednesday },
-                { AuditLogDataKey.TimeZoneThursday, WinTid.Thursday },
-                { AuditLogDataKey.TimeZoneFriday, WinTid.Friday },
-                { AuditLogDataKey.TimeZoneSaturday, WinTid.Saturday },
-                { AuditLogDataKey.UserMinimumLength, WinTid.Wintid_PasswordRules_MinimumLength },
-                { AuditLogDataKey.UserUnsuccesfulAttemptsCount, WinTid.Wintid_PasswordRules_UncessfulAttempts },
-                { AuditLogDataKey.UserAllowScandinavianChars, WinTid.Wintid_PasswordRules_BlockScandinavianLetters },
-                { AuditLogDataKey.UserCapitalOnlyCount, WinTid.Wintid_PasswordRules_CapitalAtleast },
-                { AuditLogDataKey.UserSmallOnlyCount, WinTid.Wintid_PasswordRules_SmallAtleast },
-                { AuditLogDataKey.UserNumber, WinTid.Wintid_PasswordRules_NumberAtleast },
-                { AuditLogDataKey.UserSpecialCharCount, WinTid.Wintid_PasswordRules_CharsAtleast },
-                { AuditLogDataKey.UserNoOfRequirements, WinTid.Wintid_PasswordRules_NoofRequirements },
-                { AuditLogDataKey.UserChangeCount, WinTid.Wintid_PasswordRules_UsersChanges },
-                { AuditLogDataKey.UserChangeIntervalDays, WinTid.Wintid_PasswordRules_NoofDays },
-                { AuditLogDataKey.UserDaysBeforeExpirationAlertCount, WinTid.Wintid_PasswordRules_NoOfdaysFromLastDate },
+                { AuditLogDataKey.CalculationSchemeNewDayAfter, WinTid.HowLongAwayBeforeNewDayStarts },
+                { AuditLogDataKey.CalculationSchemeUseFixedValueForVacation, WinTid.Wintid_General_UseFixedValueForVacation },
+                { AuditLogDataKey.CalculationSchemeNumberOfDays, WinTid.Wintid_General_NumberOfDays },
+                { AuditLogDataKey.CalculationSchemeNumberOfVacationHours, WinTid.AntallTimer },
+                { AuditLogDataKey.CalculationSchemeBreak, WinTid.BrakeRule },
+                { AuditLogDataKey.CalculationSchemeMinMax, WinTid.MinMaxOvertimRule },
+                { AuditLogDataKey.FraTid, WinTid.FraTid },
+                { AuditLogDataKey.TilTid, WinTid.ToTime },
+                { AuditLogDataKey.TimeTypeNr, WinTid.TimeType },
+                { AuditLogDataKey.AvrundetTid, WinTid.RoundedTime },
+                { AuditLogDataKey.FratidDagnr, WinTid.RoundingFromTimeDayNumber },
+                { AuditLogDataKey.TiltidDagnr, WinTid.RoundingToTimeDayNumber },
+                { AuditLogDataKey.BsaDayNumber, WinTid.RoundingBsaDayNumber },
+                { AuditLogDataKey.CalculationTimeDayNumber, WinTid.Wintid_Calender_DayNr },
+                { AuditLogDataKey.CalculationRoundingBefore, WinTid.RoundingOffBefore },
+                { AuditLogDataKey.CalculationRoundingAfter, WinTid.RoundingOffAfter },
+                { AuditLogDataKey.SkDagNr, WinTid.TimeZoneDayNumber },
+                { AuditLogDataKey.SkTidssoneNr, WinTid.TimeZoneNumber },
+                { AuditLogDataKey.SkTillTypeNr, WinTid.ExtrasType },
+                { AuditLogDataKey.SkDagtype, WinTid.TimeZoneDayType },
+                { AuditLogDataKey.SkSondag, WinTid.Sunday },
+                { AuditLogDataKey.SkMandag, WinTid.Monday },
+                { AuditLogDataKey.SkTirsdag, WinTid.Tuesday },
+                { AuditLogDataKey.SkOnsdag, WinTid.Wednesday },
+                { AuditLogDataKey.SkTorsdag, WinTid.Thursday },
+                { AuditLogDataKey.SkFredag, WinTid.Friday },
+                { AuditLogDataKey.SkLordag, WinTid.Saturday },
+                { AuditLogDataKey.MinimumPasswordLength, WinTid.Wintid_PasswordRules_MinimumLength },
+                { AuditLogDataKey.UnsuccessfulAttemptsLimit, WinTid.Wintid_PasswordRules_UncessfulAttempts },
+                { AuditLogDataKey.BlockScandinavianLetters, WinTid.Wintid_PasswordRules_BlockScandinavianLetters },
+                { AuditLogDataKey.OneCapitalLetter, WinTid.Wintid_PasswordRules_CapitalAtleast },
+                { AuditLogDataKey.OneSmallLetter, WinTid.Wintid_PasswordRules_SmallAtleast },
+                { AuditLogDataKey.OneNumber, WinTid.Wintid_PasswordRules_NumberAtleast },
+                { AuditLogDataKey.SpecialCharacters, WinTid.Wintid_PasswordRules_CharsAtleast },
+                { AuditLogDataKey.OmitRequirements, WinTid.Wintid_PasswordRules_NoofRequirements },
+                { AuditLogDataKey.ChangePassword, WinTid.Wintid_PasswordRules_UsersChanges },
+                { AuditLogDataKey.DaysToChangePassword, WinTid.Wintid_PasswordRules_NoofDays },
+                { AuditLogDataKey.DaysAlertToChangePassword, WinTid.Wintid_PasswordRules_NoOfdaysFromLastDate },
                 { AuditLogDataKey.UserShowChangedPasswordAlert, WinTid.Wintid_PasswordRules_AlertUser },
-                { AuditLogDataKey.UserPasswordRulesHelpText, WinTid.Wintid_PasswordRules_HelpText },
+                { AuditLogDataKey.HelpText, WinTid.Wintid_PasswordRules_HelpText },
                 { AuditLogDataKey.UserDefaultSetupName, WinTid.WinTid_Generell_SkjemaNavn },
                 { AuditLogDataKey.DepartmentName, WinTid.WinTid_Generell_Avdelingsnavn },
                 { AuditLogDataKey.Name, WinTid.Name },
                 { AuditLogDataKey.UserUsePublicHolidaysInShiftPlan, WinTid.Wintid_ShiftPlan_UsePublicHoliday },
-                { AuditLogDataKey.UserDefaultSetupProfileName, WinTid.ProfileForDayAndFlexTime },
-                { AuditLogDataKey.UserDefaultSetupProfileName2, WinTid.ProfileForShiftAndPartTime },
+                { AuditLogDataKey.ProfileForDayAndFlexTime, WinTid.ProfileForDayAndFlexTime },
+                { AuditLogDataKey.ProfileForShiftAndPartTime, WinTid.ProfileForShiftAndPartTime },
                 { AuditLogDataKey.UserActive, WinTid.Active },
-                { AuditLogDataKey.CalculationSchemeAutomatic, WinTid.AutoGenerated },
-                { AuditLogDataKey.ExtraAllowanceCreated, WinTid.ExtraCreated },
-                { AuditLogDataKey.ExtraAllowanceDeleted, WinTid.ExtraDeleted },
-                { AuditLogDataKey.ExtraAllowanceUpdated, WinTid.ExtraUpdated },
-                { AuditLogDataKey.RoundingOffRuleCreated, WinTid.RoundingOffCreated },
-                { AuditLogDataKey.RoundingOffRuleDeleted, WinTid.RoundingOffDeleted },
-                { AuditLogDataKey.RoundingOffRuleName, WinTid.RoundingOffName },
-                { AuditLogDataKey.RoundingOffRuleNr, WinTid.RoundingOffNumber },
-                { AuditLogDataKey.RoundingOffRuleUpdated, WinTid.RoundingOffUpdated },
-                { AuditLogDataKey.CalculationTimeCreated, WinTid.CalculationTimeCreated },
-                { AuditLogDataKey.CalculationTimeDeleted, WinTid.CalculationTimeDeleted },
-                { AuditLogDataKey.CalculationTimeUpdated, WinTid.CalculationTimeUpdated },
+                { AuditLogDataKey.CalculationSchemeAutoGenerated, WinTid.AutoGenerated },
+                { AuditLogDataKey.CalculationSchemeExtraCreated, WinTid.ExtraCreated },
+                { AuditLogDataKey.CalculationSchemeExtraDeleted, WinTid.ExtraDeleted },
+                { AuditLogDataKey.CalculationSchemeExtraUpdated, WinTid.ExtraUpdated },
+                { AuditLogDataKey.CalculationSchemeRoundingCreated, WinTid.RoundingOffCreated },
+                { AuditLogDataKey.CalculationSchemeRoundingDeleted, WinTid.RoundingOffDeleted },
+                { AuditLogDataKey.CalculationSchemeRoundingName, WinTid.RoundingOffName },
+                { AuditLogDataKey.CalculationSchemeRoundingNr, WinTid.RoundingOffNumber },
+                { AuditLogDataKey.CalculationSchemeRoundingUpdated, WinTid.RoundingOffUpdated },
+                { AuditLogDataKey.CalculationSchemeTimesCreated, WinTid.CalculationTimeCreated },
+                { AuditLogDataKey.CalculationSchemeTimesDeleted, WinTid.CalculationTimeDeleted },
+                { AuditLogDataKey.CalculationSchemeTimesUpdated, WinTid.CalculationTimeUpdated },
                 { AuditLogDataKey.CalculationSchemeUseOvertimeConfig, WinTid.UseOvertimeConfig },
-                { AuditLogDataKey.TimeZoneCreated, WinTid.ZoneCreated },
-                { AuditLogDataKey.TimeZoneDeleted, WinTid.ZoneDeleted },
-                { AuditLogDataKey.TimeZoneUpdated, WinTid.ZoneUpdated },
+                { AuditLogDataKey.CalculationSchemeZonesCreated, WinTid.ZoneCreated },
+                { AuditLogDataKey.CalculationSchemeZonesDeleted, WinTid.ZoneDeleted },
+                { AuditLogDataKey.CalculationSchemeZonesUpdated, WinTid.ZoneUpdated },
                 { AuditLogDataKey.FileDoMoveAndUpdateCategoryPrefix, WinTid.ReplaceCategory },
-                { AuditLogDataKey.RoundingTimeType, WinTid.TimeTypeRoundingOff },
-                { AuditLogDataKey.TimeZoneHolidayZone, WinTid.AbsenceZone },
-                { AuditLogDataKey.DefaultSetupPeriodStart, WinTid.StartDay },
-                { AuditLogDataKey.DefaultSetupPeriodEnd, WinTid.EndDay },
+                { AuditLogDataKey.TimeTypeRounding, WinTid.TimeTypeRoundingOff },
+                { AuditLogDataKey.FravaerSone, WinTid.AbsenceZone },
+                { AuditLogDataKey.StartDag, WinTid.StartDay },
+                { AuditLogDataKey.SluttDag, WinTid.EndDay },
                 { AuditLogDataKey.OvertimeUpdateFulltimeCoreTime, WinTid.OnlyOnFirstInRegistration },
             };
 
@@ -1412,7 +1412,7 @@ namespace Calmeria.Service
         }
 
         [Log]
-        public static List<KeyValuePair<AuditEventType, string>> ListAuditEventTypesWithNames(AuditLogViewMode mode = AuditLogViewMode.Complete)
+        public static List<KeyValuePair<AuditEventType, string>> ListAuditEventTypesWithNames(AuditLogViewMode mode = AuditLogViewMode.Full)
         {
             var eventTypes = new List<KeyValuePair<AuditEventType, string>>();
 
@@ -1427,7 +1427,7 @@ namespace Calmeria.Service
 
                 // The restricted view offers only employee-scoped types, matching what
                 // ListFilteredLogEntries accepts in restricted mode.
-                if (mode == AuditLogViewMode.RestrictedEmployee && !IsEmployeeScopedEventType(typedValue))
+                if (mode == AuditLogViewMode.RestrictedToAssignedEmployees && !IsEmployeeScopedEventType(typedValue))
                 {
                     continue;
                 }
@@ -1569,10 +1569,10 @@ namespace Calmeria.Service
                 case IdentityType.Employee:
                     PopulateLogEntryDataForEmployee(log, identity, isSubject, dataMap.PositionMap, dataMap.EmployeeMap);
                     break;
-                case IdentityType.SuperUser:
+                case IdentityType.Superuser:
                     PopulateLogEntryDataForSuperuser(log, identity, isSubject, dataMap.UserMap);
                     break;
-                case IdentityType.Systems:
+                case IdentityType.Internal:
                 case IdentityType.External:
                     if (isSubject)
                     {
@@ -1602,11 +1602,11 @@ namespace Calmeria.Service
                 case IdentityType.Employee:
                     SetIdentityDisplayValuesForEmployee(displayCargo, display, identity, employeeMap, positionMap, canUseOriginalSubject);
                     break;
-                case IdentityType.Systems:
+                case IdentityType.Internal:
                 case IdentityType.External:
                     display.DisplayName = identity.SystemName;
                     break;
-                case IdentityType.SuperUser:
+                case IdentityType.Superuser:
                     SetIdentityDisplayValuesForSuperuser(displayCargo, display, identity, userMap, canUseOriginalSubject);
                     break;
             }
@@ -1824,10 +1824,10 @@ namespace Calmeria.Service
                 case IdentityType.Employee:
                     ValidateEmployeeType(identity);
                     break;
-                case IdentityType.SuperUser:
+                case IdentityType.Superuser:
                     ValidateSuperuserType(identity);
                     break;
-                case IdentityType.Systems:
+                case IdentityType.Internal:
                 case IdentityType.External:
                     ValidateInternalExternalType(identity);
                     break;

@@ -276,7 +276,7 @@ namespace Calmeria.Service
                 }
                 // The data change is flagged only when at least one delete succeeded.
                 if (result.IntervalGuidKvp.Count > 0)
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Fravaer, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Absence, t);
 
                 // The audit log is written for the whole list. The success intervals in result
                 // decide which entries are logged.
@@ -388,7 +388,7 @@ namespace Calmeria.Service
                 // As with deletes, the data change is flagged only when at least one sick leave
                 // was created.
                 if (saveResult.IntervalGuidKvp.Count > 0)
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Fravaer, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Absence, t);
 
                 return saveResult;
             }

@@ -188,7 +188,7 @@ namespace Calmeria.Service
                 // Data-change monitoring is flagged only when at least one interval was saved.
                 if (sickLeaveSaveResult.IntervalGuidKvp.Count > 0)
                 {
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.FRAVAER, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Absence, t);
                 }
                 
                 return sickLeaveSaveResult;

@@ -930,15 +930,15 @@ namespace Calmeria.Service {
 					var dictionary = brukerDb.ListBrukerGruppe(transactionObject).KeyValueDictionary;
 					var changesInMenuGroup = liste.GetAuditChanges(
 						AuditLogDataKey.Bruker_BrukerID,
-						AuditLogDataKey.None,
-						AuditLogDataKey.BrukerGruppe_BrukerGruppeID,
+						AuditLogDataKey.NONE,
+						AuditLogDataKey.FunctionId,
 						oldRelationList,
 						dictionary,
 						new Pair<AuditLogDataKey, Func<string, object>>(AuditLogDataKey.BrukerGruppe_navn, (s) => s)
 					);
 					// A group change is logged only when the group set actually differed.
 					if (changesInMenuGroup.Any()) {
-						var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(user.BrukerId), AuditEventType.MenygruppeRelasjonEndret, changesInMenuGroup);
+						var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(user.BrukerId), AuditEventType.UserMenuAccess, changesInMenuGroup);
 						var grunndataService = new GrunndataService();
 						var auditLogService = new AuditLogService();
 						auditLogService.SaveNewLogEntry(logCargo, transactionObject);

@@ -677,7 +677,7 @@ namespace Calmeria.Service
 
                 // Flags calendar and work-order data as changed, so dependent data can be
                 // refreshed.
-                DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.CalendarAndWorkOrder, t);
+                DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Calendar, t);
 
                 Log.TraceExit();
             }
@@ -752,16 +752,16 @@ namespace Calmeria.Service
         /// </summary>
         private void SaveCalendarAuditLogChanges(CalendarCargoAuditable originalCalendar, CalendarCargoAuditable updatedCalendar, ITransactionHelper t)
         {
-            var mainCycleOptions = new AuditListChangeOptions(AuditLogDataKey.CalendarCycleSymbol,
-                AuditLogDataKey.CalendarCycleWorkhours, AuditLogDataKey.CalendarCycleDay)
+            var mainCycleOptions = new AuditListChangeOptions(AuditLogDataKey.CycleDayUpdated,
+                AuditLogDataKey.CycleDayCreated, AuditLogDataKey.CycleDayDeleted)
             {
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.CalendarCycleDate, AuditLogDataKey.CalendarCycleTime }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.CycleDayNumber, AuditLogDataKey.Time }
             };
 
-            var summerCycleOptions = new AuditListChangeOptions(AuditLogDataKey.CalendarSummerCycleSymbol,
-                AuditLogDataKey.CalendarSummerCycleWorkhours, AuditLogDataKey.CalendarSummerCycleDate)
+            var summerCycleOptions = new AuditListChangeOptions(AuditLogDataKey.SummerCycleDayUpdated,
+                AuditLogDataKey.SummerCycleDayCreated, AuditLogDataKey.SummerCycleDayDeleted)
             {
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.CalendarCycleDate, AuditLogDataKey.CalendarCycleTime }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.CycleDayNumber, AuditLogDataKey.Time }
             };
 
             var originalCycle = originalCalendar?.CalendarCycle
@@ -780,7 +780,7 @@ namespace Calmeria.Service
             var summerCycleAuditChanges = originalSummerCycle.GetAuditChangesForList(updatedSummerCycle, summerCycleOptions);
 
             var changeOptions = new AuditObjectChangeOptions(AuditEventType.CalendarChanged,
-                AuditEventType.CalendarAdded, AuditEventType.CalendarRemoved)
+                AuditEventType.CalendarCreated, AuditEventType.CalendarDeleted)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>>()
                     {cycleAuditChanges, summerCycleAuditChanges},

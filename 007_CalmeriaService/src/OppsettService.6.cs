@@ -379,9 +379,9 @@ namespace Calmeria.Service
                     updated = newCargo != null ? EmployeeSetupAuditable.FromEmployeeSetup(newCargo) : null;
                 }
 
-                var dataType = isManagerSetup ? AuditEventType.ChangeManagerSettings : AuditEventType.ChangeEmployeeSettings;
+                var dataType = isManagerSetup ? AuditEventType.ManagerSetupChanged : AuditEventType.EmployeeSetupChanged;
                 var logType = isManagerSetup ? AuditEventType.ManagerSettingsField : AuditEventType.EmployeeSettingsField;
-                var logTypeAdd = isManagerSetup ? AuditEventType.ManagerSettingsAdd : AuditEventType.EmployeeSettingsAdd;
+                var logTypeAdd = isManagerSetup ? AuditEventType.ManagerSetupCreated : AuditEventType.EmployeeSetupCreated;
                 // Changes to the related result setups are worked out on their own and added to
                 // the same audit entry as extra data.
                 var setupRelations = GetTotalSetupsDataForAuditLog(originalCargo?.ResultatOppsettListe, newCargo?.ResultatOppsettListe);
@@ -389,7 +389,7 @@ namespace Calmeria.Service
                 var options = new AuditObjectChangeOptions(logType, dataType, logTypeAdd)
                 {
                     AuditKeysToAlwaysInclude =
-                        new List<AuditLogDataKey>() { AuditLogDataKey.OppsettId, AuditLogDataKey.Type },
+                        new List<AuditLogDataKey>() { AuditLogDataKey.SetupId, AuditLogDataKey.Type },
                     DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> { setupRelations }
                 };
 
@@ -400,7 +400,7 @@ namespace Calmeria.Service
                 {
                     // The entry is recorded under an internal system identity rather than the user
                     // who made the change.
-                    var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Wintid), result);
+                    var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid), result);
                     _auditLogService.SaveNewLogEntry(cargo, t);
                 }
             }
@@ -415,7 +415,7 @@ namespace Calmeria.Service
 
             // List items are matched on type, setup id and date when working out what was added,
             // removed or changed.
-            var oldDictionary = original.GetAuditChangesForList(updated, new AuditListChangeOptions(AuditLogDataKey.Type, AuditLogDataKey.OppsettId, AuditLogDataKey.Dato));
+            var oldDictionary = original.GetAuditChangesForList(updated, new AuditListChangeOptions(AuditLogDataKey.Type, AuditLogDataKey.SetupId, AuditLogDataKey.Date));
 
             return oldDictionary;
         }

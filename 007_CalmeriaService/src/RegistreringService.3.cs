@@ -660,7 +660,7 @@ namespace Calmeria.Service
         /// <param name="status">New status</param>
         /// <param name="sequenceNumber">Identifai the indata item to update</param>
         /// <param name="readOk">Was the read ok</param>
-        [Calmeria.Cargo.Felles.GuidelineBreach(Calmeria.Cargo.Felles.GuidelineBreachEnum.MosTransactionScopeInCargo, "This method should update the status - typically when the rest of the transaction FAILS. So it runs in its own transaction")]
+        [Calmeria.Cargo.Felles.GuidelineBreach(Calmeria.Cargo.Felles.GuidelineBreachEnum.TransactionNotPassed, "This method should update the status - typically when the rest of the transaction FAILS. So it runs in its own transaction")]
         static void UpdateIndataStatusAndReadOk(int status, int readOk, long sequenceNumber)
         {
             // No transaction is passed, so this update stands even if the caller's transaction is

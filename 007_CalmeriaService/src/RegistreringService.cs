@@ -573,7 +573,7 @@ namespace Calmeria.Service
             return onlineReplyMessage;
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.Transactions, "Should always commit - so runs in a separate transaction")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Should always commit - so runs in a separate transaction")]
         private static long SaveInInData(InDataCargo inDataCargo)
         {
             var inndataService = new InndataService();

@@ -19,7 +19,7 @@ using System.Xml;
 // ReSharper disable once CheckNamespace
 namespace Calmeria.Service
 {
-    [Serializable, GuidelineBreach(GuidelineBreachEnum.I01, "Report - not sure if it needs transactions")]
+    [Serializable, GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if it needs transactions")]
     internal class ResultReportGrouped : RapportBase
     {
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(ResultReportGrouped));

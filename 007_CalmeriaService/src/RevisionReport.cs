@@ -14,7 +14,7 @@ using SupportLibrary.SupportLib;
 
 namespace Calmeria.Service
 {
-    [GuidelineBreach(GuidelineBreachEnum.I01, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     internal class RevisionReport : RapportBase
     {
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(RevisionReport));

@@ -483,7 +483,7 @@ namespace Calmeria.Service
                     new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
                     {
                         {
-                            AuditLogDataKey.OLD_PASSWORD_ITERATIONS, new List<AuditLogCargoData>()
+                            AuditLogDataKey.HashIterations, new List<AuditLogCargoData>()
                             {
                                 new(iterationCountInPasswordHash.ToString(), iterationCount.ToString())
                             }
@@ -1008,7 +1008,7 @@ namespace Calmeria.Service
 
                     if (auditDataDictionary.Any())
                     {
-                        var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromEmployee(employeeId), AuditEventType.Updated, auditDataDictionary);
+                        var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromEmployee(employeeId), AuditEventType.EmployeeChanged, auditDataDictionary);
                         _auditLogService.SaveNewLogEntry(auditLogCargo, t);
                     }
                 }

@@ -7,6 +7,8 @@ namespace Calmeria.Cargo.Ansatt
     {
         JobSearch,
         JobSearchWithPfieldAddition,
-        PfieldSearch
+        PfieldSearch,
+        None,
+        Disabled
     }
 }

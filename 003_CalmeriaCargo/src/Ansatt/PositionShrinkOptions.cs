@@ -9,6 +9,12 @@ namespace Calmeria.Cargo.Ansatt
         BorderPositionFollows,
         NewPosition,
         Delete,
-        RejectHistoricalChanges
+        RejectHistoricalChanges,
+        DelEnkeltdager,
+        Keep,
+        UpdateExistingOrAddNew,
+        // The two ShrinkAccordingTo options are combined with | by callers, so they take bits of their own.
+        ShrinkAccordingToDepartment = 8,
+        ShrinkAccordingToFirm = 16
     }
 }

@@ -16,5 +16,6 @@ namespace Calmeria.Cargo.Approval
         MissingInAndOutReg,
         PartiallyApproved,
         MissingApprovalPrivileges,
+        DayFailedApprovalMissingInOrOutRegistration
     }
 }

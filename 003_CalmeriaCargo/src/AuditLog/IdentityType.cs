@@ -9,6 +9,17 @@ namespace Calmeria.Cargo.AuditLog
         Internal,
         External,
         Employee,
-        Superuser
+        Superuser,
+        Admin,
+        ApplicationUser,
+        Developer,
+        Gateway,
+        Manager,
+        PayrollsystemSoap,
+        PositionAndRoleSelector,
+        SelfService,
+        Support,
+        Systempool,
+        ApiKey
     }
 }

@@ -6,6 +6,7 @@ namespace Calmeria.Cargo.DashboardWidgets
     public enum WidgetChartType
     {
         Bar,
-        Line
+        Line,
+        Stacked
     }
 }

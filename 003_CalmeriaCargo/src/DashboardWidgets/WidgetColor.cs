@@ -14,5 +14,6 @@ namespace Calmeria.Cargo.DashboardWidgets
 
         Green = 20,
         LightGreen,
+        Primary = 30
     }
 }

@@ -9,6 +9,10 @@ namespace Calmeria.Cargo.DashboardWidgets
         String,
         Date,
         DateAndTime,
-        Slot
+        Slot,
+        Int,
+        Decimal,
+        MilestoneType,
+        YearMonth
     }
 }

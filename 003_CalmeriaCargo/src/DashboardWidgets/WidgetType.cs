@@ -12,6 +12,13 @@ namespace Calmeria.Cargo.DashboardWidgets
         AmlDayViolation,
         AmlWeekOverview,
         Milestones,
-        VacationBalance
+        VacationBalance,
+        Chart,
+        Table,
+        Custom,
+        OvertimeGraph,
+        SaldoGraph,
+        TeamDistributionGraph,
+        TimeDistributionGraph
     }
 }

@@ -7,6 +7,7 @@ namespace Calmeria.Cargo.DataCollection
     {
         Online,
         Offline,
-        Autonomous
+        Autonomous,
+        Unknown
     }
 }

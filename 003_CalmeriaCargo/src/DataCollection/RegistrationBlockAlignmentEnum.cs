@@ -6,6 +6,7 @@ namespace Calmeria.Cargo.DataCollection
     public enum RegistrationBlockAlignmentEnum
     {
         Left = 0,
-        Right = 1
+        Right = 1,
+        AlignCenter = 2
     }
 }

@@ -11,6 +11,7 @@ namespace Calmeria.Cargo.DataCollection
         Running,
         Paused,
         Stopping,
-        Stopped
+        Stopped,
+        NoAccess
     }
 }

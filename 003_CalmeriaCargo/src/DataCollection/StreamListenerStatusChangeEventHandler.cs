@@ -10,6 +10,7 @@ namespace Calmeria.Cargo.DataCollection
         WaitingForConnection,
         Connected,
         Stopped,
-        ConnectionLost
+        ConnectionLost,
+        Stopping
     }
 }

@@ -7,6 +7,8 @@ namespace Calmeria.Cargo.Felles
     {
         TransactionNotPassed = 0,
         InstantiatesServiceClassWithNoDbAccess = 1,
-        DataReaderClosedByParent = 2
+        DataReaderClosedByParent = 2,
+        HarBruddOpp = 3,
+        BESTpractice = 4
     }
 }

@@ -9,6 +9,7 @@ namespace Calmeria.Cargo.Felles
         None = 0,
         WebPush = 1,
         Sms = 2,
-        Email = 3
+        Email = 3,
+        Default = 4
     }
 }

@@ -173,7 +173,7 @@ namespace Calmeria.DataAccess.Beregning
 			var orderDirection = options.OrderAscending ? "ASC" : "DESC";
 			// Ordering by the selected list with no pelrimex yields an empty order, which the fallback
 			// below fills with the scheme id.
-			if (options.SchemeOrder != SchemeOrderType.OrderByOrdered)
+			if (options.SchemeOrder != SchemeOrderType.Selected)
 			{
 				orderSql = options.GetOrderFromSchemeOrderType(orderDirection);
 			}

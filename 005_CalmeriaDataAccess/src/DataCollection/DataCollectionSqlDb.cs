@@ -739,10 +739,10 @@ public class DataCollectionSqlDb : AbstractDataAccess
             // EmptyString2Null then stores as NULL.
             switch (block.Alignment)
             {
-                case RegistrationBlockAlignmentEnum.Vertical:
+                case RegistrationBlockAlignmentEnum.Left:
                     alignment = "V";
                     break;
-                case RegistrationBlockAlignmentEnum.Horizontal:
+                case RegistrationBlockAlignmentEnum.AlignCenter:
                     alignment = "H";
                     break;
                 default:

@@ -548,10 +548,10 @@ namespace Calmeria.DataAccess.Employee
                     case PositionDataType.Registrations:
                         queryParts.Add(GetRegistrationsPart());
                         break;
-                    case PositionDataType.Dato:
+                    case PositionDataType.AnsattDato:
                         queryParts.Add(GetAnsattDatoPart());
                         break;
-                    case PositionDataType.DatoJobb:
+                    case PositionDataType.AnsattDatoJobb:
                         queryParts.Add(GetAnsattDatoJobbPart());
                         break;
                     case PositionDataType.DailyResults:
@@ -560,16 +560,16 @@ namespace Calmeria.DataAccess.Employee
                     case PositionDataType.PublishedShift:
                         queryParts.Add(GetPublishedShiftsPart());
                         break;
-                    case PositionDataType.VariableExtra:
+                    case PositionDataType.VariableExtras:
                         queryParts.Add(GetVariableExtrasPart());
                         break;
-                    case PositionDataType.ResultsCorrection:
+                    case PositionDataType.ResultsCorrections:
                         queryParts.Add(GetResultsCorrectionsPart());
                         break;
-                    case PositionDataType.DeviationCalendar:
+                    case PositionDataType.DeviationsCalendars:
                         queryParts.Add(GetDeviationsCalendarsPart());
                         break;
-                    case PositionDataType.DeviationCalendarHistory:
+                    case PositionDataType.DeviationsCalendarsHistory:
                         queryParts.Add(GetDeviationsCalendarsHistoryPart());
                         break;
                     case PositionDataType.SickLeave:
@@ -722,22 +722,22 @@ namespace Calmeria.DataAccess.Employee
 
         private string GetDeviationsCalendarsHistoryPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationCalendarHistory, "ansatt_avvik_kalender_history");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationsCalendarsHistory, "ansatt_avvik_kalender_history");
         }
 
         private string GetDeviationsCalendarsPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationCalendar, "ansatt_avvik_kalender");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationsCalendars, "ansatt_avvik_kalender");
         }
 
         private string GetResultsCorrectionsPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.ResultsCorrection, "resultat_korreksjon");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.ResultsCorrections, "resultat_korreksjon");
         }
 
         private string GetVariableExtrasPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.VariableExtra, "deler_uttak");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.VariableExtras, "deler_uttak");
         }
 
         private string GetShiftReservePart()
@@ -766,12 +766,12 @@ namespace Calmeria.DataAccess.Employee
 
         private string GetAnsattDatoJobbPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DatoJobb, "ansatt_dato_jobb");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.AnsattDatoJobb, "ansatt_dato_jobb");
         }
 
         private string GetAnsattDatoPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.Dato, "ansatt_dato");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.AnsattDato, "ansatt_dato");
         }
 
         private string GetPlannedAbsencePart()

@@ -828,7 +828,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentUtlaan(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -858,7 +858,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentSykeFravaer(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -888,7 +888,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentPlanlagtFravaer(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -918,7 +918,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Transaction</param>
         /// <returns>DB reader</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HelperGetApprovDates(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -945,7 +945,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Transaction</param>
         /// <returns>DB reader</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private (IDataReader, SqlInPartHelper) GetPositionsSchemesOnDatesReader(List<long> positionPelrimex, DateTime startDate, DateTime endDate, ITransactionHelper t)
         {
             // A reversed range is rejected before any temp-table or IN-part work starts.

@@ -303,7 +303,7 @@ namespace Calmeria.Service.AML
                 new Dictionary<int, List<AnsattKalenderCargo>>(), new Dictionary<int, List<Cargo.ShiftPlan.EmployeeShiftPlanCargo>>(), setupDictionary.Values.FirstOrDefault());
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.TestChange, "Transaction not passed as parallel requests aren't possible with it")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Transaction not passed as parallel requests aren't possible with it")]
         private AMLCalculationGlobals GetCalculationGlobals()
         {
             var timeDataOldest = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();

@@ -162,10 +162,10 @@ namespace Calmeria.Service.AML
                     case AMLViolationTypeEnum.Overtime26Weeks:
                         existing.ViolationOvertime26Weeks = true;
                         break;
-                    case AMLViolationTypeEnum.Average26WeeksOvertime:
+                    case AMLViolationTypeEnum.WeeksAverage26:
                         existing.Violation26WeeksAverage = true;
                         break;
-                    case AMLViolationTypeEnum.Average52WeeksOvertime:
+                    case AMLViolationTypeEnum.WeeksAverage52:
                         existing.Violation52WeeksAverage = true;
                         break;
                     case AMLViolationTypeEnum.Overtime4Weeks:
@@ -199,10 +199,10 @@ namespace Calmeria.Service.AML
                     case AMLViolationTypeEnum.Overtime26Weeks:
                         newViolation.ViolationOvertime26Weeks = true;
                         break;
-                    case AMLViolationTypeEnum.Average26WeeksOvertime:
+                    case AMLViolationTypeEnum.WeeksAverage26:
                         newViolation.Violation26WeeksAverage = true;
                         break;
-                    case AMLViolationTypeEnum.Average52WeeksOvertime:
+                    case AMLViolationTypeEnum.WeeksAverage52:
                         newViolation.Violation52WeeksAverage = true;
                         break;
                     case AMLViolationTypeEnum.Overtime4Weeks:
@@ -260,11 +260,11 @@ namespace Calmeria.Service.AML
 
             if (!latestViolation.HandledDateTime.HasValue)
             {
-                AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.Average26WeeksOvertime : AMLViolationTypeEnum.Average52WeeksOvertime);
+                AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.WeeksAverage26 : AMLViolationTypeEnum.WeeksAverage52);
             }
             else if (!includeResolved)
             {
-                AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.Average26WeeksOvertime : AMLViolationTypeEnum.Average52WeeksOvertime);
+                AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.WeeksAverage26 : AMLViolationTypeEnum.WeeksAverage52);
             }
         }
 

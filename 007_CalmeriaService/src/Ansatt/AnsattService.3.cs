@@ -838,14 +838,14 @@ namespace Calmeria.Service.Ansatt
           // Compares liste with the rows read before the delete. Old and new calendar pelrimex go under
           // separate keys.
           var auditLogData =
-            liste.GetAuditChanges(AuditLogDataKey.PositionCalendar, AuditLogDataKey.PositionId, 
+            liste.GetAuditChanges(AuditLogDataKey.CalendarAssignment, AuditLogDataKey.PositionId, 
                                   AuditLogDataKey.OldCalendarId, AuditLogDataKey.CalendarId, initialAttachmentList);
 
           // Unchanged saves produce no audit entry and no data-update notice.
           if(auditLogData.Any())
           {
             AuditLogCargo cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromPosition(liste.ID, employeeId),
-                                                                      AuditEventType.UpdatePositionCalendar, 
+                                                                      AuditEventType.EmployeeCalendarAssignment, 
                                                                       auditLogData);
             var auditLogService = new AuditLogService();
             auditLogService.SaveNewLogEntry(cargo, t);
@@ -948,14 +948,14 @@ namespace Calmeria.Service.Ansatt
           // Diffing an empty list against the previous rows reports each previous wage group as
           // removed.
           var auditLogData =
-            new RelationValueList<long, int, DateTime>().GetAuditChanges(AuditLogDataKey.WageGroup, AuditLogDataKey.PositionId,
-                                                                         AuditLogDataKey.OldWageGroupId, AuditLogDataKey.WageGroupId,
+            new RelationValueList<long, int, DateTime>().GetAuditChanges(AuditLogDataKey.WagegroupAssignment, AuditLogDataKey.PositionId,
+                                                                         AuditLogDataKey.OldWageGroupId, AuditLogDataKey.WagegroupId,
                                                                          initialAttachmentList);
 
           // Unlike LagreAnsattLonnsgruppe, the entry is saved even when auditLogData has no
           // changes.
           AuditLogCargo cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromPosition(positionId, employeeId),
-                                                                    AuditEventType.UpdatePositionWageGroup,
+                                                                    AuditEventType.EmployeeWagegroupAssignment,
                                                                     auditLogData);
           var auditLogService = new AuditLogService();
           auditLogService.SaveNewLogEntry(cargo, t);          
@@ -1009,14 +1009,14 @@ namespace Calmeria.Service.Ansatt
           }
 
           var auditLogData =
-            liste.GetAuditChanges(AuditLogDataKey.WageGroup, AuditLogDataKey.PositionId, AuditLogDataKey.OldWageGroupId,
-                                  AuditLogDataKey.WageGroupId, initialAttachmentList);
+            liste.GetAuditChanges(AuditLogDataKey.WagegroupAssignment, AuditLogDataKey.PositionId, AuditLogDataKey.OldWageGroupId,
+                                  AuditLogDataKey.WagegroupId, initialAttachmentList);
 
           // The audit entry is written only when the diff found changes.
           if(auditLogData.Any())
           {
             AuditLogCargo cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromPosition(liste.ID, employeeId),
-                                                                      AuditEventType.UpdatePositionWageGroup, auditLogData);
+                                                                      AuditEventType.EmployeeWagegroupAssignment, auditLogData);
             var auditLogService = new AuditLogService();
             auditLogService.SaveNewLogEntry(cargo, t);
           }

@@ -836,7 +836,7 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         /// <param name="employeeId"></param>
         /// <param name="list"></param>
-        [GuidelineBreach(GuidelineBreachEnum.TransactionIsCreatedInThisMethod, "Recalculating AML must be done outside of an existing transaction. " +
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Recalculating AML must be done outside of an existing transaction. " +
             "This might need to be revisited in the future.")]
         public void SaveEmployeeAmlSetupsAndRecalculate(int employeeId, RelationCargoList<EmployeeAMLSetupCargo> list, ITaskHandler taskWrapper = null)
         {

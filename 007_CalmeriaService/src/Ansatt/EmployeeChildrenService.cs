@@ -286,15 +286,15 @@ public class EmployeeChildrenService : AbstractService
         // The three child fields are compared. The employee's name and identity number are always
         // added so each entry identifies whose children changed.
         var options = new AuditListChangeOptions(
-            AuditLogDataKey.CHANGED_CHILD_BIRTH_YEAR,
-            AuditLogDataKey.CHANGED_CHILD_CHRONIC_ILLNESS,
-            AuditLogDataKey.CHANGED_CHILD_NAME)
+            AuditLogDataKey.EmployeeChildUpdated,
+            AuditLogDataKey.EmployeeChildCreated,
+            AuditLogDataKey.EmployeeChildDeleted)
         {
             AuditKeysToAlwaysInclude =
             [
-                AuditLogDataKey.EMPLOYEE_FIRST_NAME,
-                AuditLogDataKey.EMPLOYEE_LASTNAME,
-                AuditLogDataKey.EMPLOYEE_IDENTITY_NUMBER
+                AuditLogDataKey.FirstName,
+                AuditLogDataKey.LastName,
+                AuditLogDataKey.SocialSecurityNumber
             ]
         };
         var changedData = originalList.GetAuditChangesForList(currentList, options);
@@ -302,7 +302,7 @@ public class EmployeeChildrenService : AbstractService
         var alService = new AuditLogService();
         var auditLogCargo =
             AuditLogService.CreateAuditLogEntry(AuditIdentity.FromEmployee(employeeId),
-                AuditEventType.EmployeeChildrenMaintained,
+                AuditEventType.EmployeeChildrenChanged,
                 changedData);
 
         alService.SaveNewLogEntry(auditLogCargo, t);

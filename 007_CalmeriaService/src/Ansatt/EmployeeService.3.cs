@@ -132,7 +132,7 @@ namespace Calmeria.Service.Ansatt
 					_db.SaveEmployeePosition(positionCargo, t);
 					positionId = positionCargo.PositionId;
 					logChangeData = positionCargo.AuditLogDataChanges(originalPosition.GetAuditData());
-					auditEventType = AuditEventType.PositionUpdated;
+					auditEventType = AuditEventType.PositionChanged;
 				}
 
 				// Logg changes
@@ -437,7 +437,7 @@ namespace Calmeria.Service.Ansatt
 
 			var logCargo = AuditLogService.CreateAuditLogEntry(
 				AuditIdentity.FromPosition(changedPosition.PositionId, changedPosition.EmployeeId),
-				AuditEventType.PositionUpdated,
+				AuditEventType.PositionChanged,
 				changes);
 			svc.SaveNewLogEntry(logCargo, t);
 		}

@@ -355,7 +355,7 @@ public partial class EmployeeService : AbstractService
                 var auditData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
                 {
                     {
-                        AuditLogDataKey.ExternalIdentifier, new List<AuditLogCargoData>
+                        AuditLogDataKey.ExternalEmployeeId, new List<AuditLogCargoData>
                         {
                             AuditLogCargoDataRaw.FromObject(empCargo.ExternalEmployeeId)
                         }

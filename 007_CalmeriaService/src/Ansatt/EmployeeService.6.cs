@@ -227,7 +227,7 @@ namespace Calmeria.Service.Ansatt
             // At a start boundary the absence ends the day before the boundary, inclusive.
             // Example: boundary 10 March gives last date 9 March, included. At an end boundary the
             // cut is the day after, exclusive: boundary 20 March gives 21 March, not included.
-            if (action.Location == PositionLocation.StartBoundary)
+            if (action.Location == PositionLocation.PositionStart)
             {
                 includeLastDate = true;
                 lastDateForAbsence = action.PositionBoundary.AddDays(-1);

@@ -230,7 +230,7 @@ namespace Calmeria.Service.Ansatt
 
 
                 // Audit log of marking position deleted
-                AuditEventType action = AuditEventType.EmployeePositionSaved;
+                AuditEventType action = AuditEventType.PositionChanged;
                 var changes = position.AuditLogDataChanges(oldData);
 
                 // An audit entry is written only when something actually changed, so marking an
@@ -467,7 +467,7 @@ namespace Calmeria.Service.Ansatt
                         position.PositionId = positionId;
 
                         dataChanges = position.GetChangesForNew();
-                        act = AuditEventType.EmployeePositionCreated;
+                        act = AuditEventType.PositionCreated;
 
                     }
                     catch (Exception e)
@@ -493,7 +493,7 @@ namespace Calmeria.Service.Ansatt
                             // employee when there is one, otherwise against the position itself,
                             // which gives no changes.
                             dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
-                            act = AuditEventType.EmployeePositionSaved;
+                            act = AuditEventType.PositionChanged;
                         }
                         else
                         {
@@ -508,7 +508,7 @@ namespace Calmeria.Service.Ansatt
 
 
                     dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
-                    act = AuditEventType.EmployeePositionSaved;
+                    act = AuditEventType.PositionChanged;
                 }
 
 
@@ -519,7 +519,7 @@ namespace Calmeria.Service.Ansatt
                 positionId = position.PositionId;
 
                 dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
-                act = AuditEventType.EmployeePositionSaved;
+                act = AuditEventType.PositionChanged;
             }
 
 

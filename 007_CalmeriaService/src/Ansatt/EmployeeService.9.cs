@@ -64,7 +64,7 @@ namespace Calmeria.Service.Ansatt
                                 new RelationList<string, long>(),
                                 positionEmployeeMapForAuditLog,
                                 new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.Name, s => s.Name),
-                                new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.ExternalSystemEmployeeNumber, s => s.ExternalEmployeeId)
+                                new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.ExternalEmployeeId, s => s.ExternalEmployeeId)
                             );
             }
             catch (Exception exception)

@@ -580,7 +580,7 @@ namespace Calmeria.Service.Ansatt
 				// The audit diff runs for new and updated employees alike and inside the same
 				// transaction as the write. An audit failure therefore aborts the save when this
 				// method owns the transaction.
-				var employeeChange = originalEmployeeCargo.GetAuditChanges(employee, AuditObjectChangeOptions.ForNewOrUpdated(AuditEventType.NewEmployee, AuditEventType.UpdateEmployee));
+				var employeeChange = originalEmployeeCargo.GetAuditChanges(employee, AuditObjectChangeOptions.ForNewOrUpdated(AuditEventType.EmployeeCreated, AuditEventType.EmployeeChanged));
 
 				if (employeeChange.HasChanges)
 				{

@@ -126,7 +126,7 @@ namespace Calmeria.Service.ApiKey
 				catch (FormatException e)
 				{
 					Log.Debug("Error retrieving Apikey from bearer token. Probably invalid format.", e);
-					LogApiKeyUsage(ApiKeyUsageResult.INVALID, null, endpoint, method, ipAddress, t);
+					LogApiKeyUsage(ApiKeyUsageResult.KeyInvalid, null, endpoint, method, ipAddress, t);
 					return (false, "Bearer token is not a valid Base-64 string.", null);
 				}
 
@@ -134,7 +134,7 @@ namespace Calmeria.Service.ApiKey
 				{
 					if (apiKey == null)
 					{
-						LogApiKeyUsage(ApiKeyUsageResult.INVALID, null, endpoint, method, ipAddress, t);
+						LogApiKeyUsage(ApiKeyUsageResult.KeyInvalid, null, endpoint, method, ipAddress, t);
 						return (false, "Invalid key", null);
 					}
 
@@ -142,13 +142,13 @@ namespace Calmeria.Service.ApiKey
 					// expires.
 					if (apiKey.IsExpired(DateTime.Now))
 					{
-						LogApiKeyUsage(ApiKeyUsageResult.EXPIRED, apiKey, endpoint, method, ipAddress, t);
+						LogApiKeyUsage(ApiKeyUsageResult.KeyExpired, apiKey, endpoint, method, ipAddress, t);
 						return (false, "Key expired.", null);
 					}
 
 					if (!apiKey.RoleId.HasValue)
 					{
-						LogApiKeyUsage(ApiKeyUsageResult.NO_ROLE, apiKey, endpoint, method, ipAddress, t);
+						LogApiKeyUsage(ApiKeyUsageResult.KeyHasNoAccess, apiKey, endpoint, method, ipAddress, t);
 						// Unlike the other failures, this one returns the key alongside the
 						// rejection.
 						return (false, "Key has no access.", apiKey);
@@ -161,14 +161,14 @@ namespace Calmeria.Service.ApiKey
 					// a rejection.
 					if (!RoleAllowsEndpoint(endpoints, endpoint))
 					{
-						LogApiKeyUsage(ApiKeyUsageResult.NO_ROLE, apiKey, endpoint, method, ipAddress, t);
+						LogApiKeyUsage(ApiKeyUsageResult.KeyHasNoAccess, apiKey, endpoint, method, ipAddress, t);
 						return (false, "Access denied", null);
 					}
 
 					// Log successful authentication
 					if (!fromCache)
 					{
-						LogApiKeyUsage(ApiKeyUsageResult.OK, apiKey, endpoint, method, ipAddress, t);
+						LogApiKeyUsage(ApiKeyUsageResult.Ok, apiKey, endpoint, method, ipAddress, t);
 					}
 
 					return (true, string.Empty, apiKey);
@@ -192,7 +192,7 @@ namespace Calmeria.Service.ApiKey
 			var cutIpAddress = ipAddress.Truncate(MaxCacheEntries);
 			// Successful uses bypass the failure cache; the caller logs them only when the key
 			// came from the database, so a cached key logs success about once per five minutes.
-			if (result == ApiKeyUsageResult.OK)
+			if (result == ApiKeyUsageResult.Ok)
 			{
 				_apiKeyService.AddApiKeyLogEntry(ApiKeyLogCargo.CreateNew(DateTime.Now, key.Id, result, cutIpAddress, method, endpoint), transaction);
 				return;

@@ -51,7 +51,7 @@ namespace Calmeria.Service.Approval
                     GetProjectApprovedDatesLogData(auditData);
                     // Any approval level other than NotApproved is logged as an approval.
                     var logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromPosition(posId), ApprovalDataMap.ApprovalLevelToUse == ApprovalStatusEnum.NotApproved
-                        ? AuditEventType.ProjectUnapproved : AuditEventType.ProjectApproved, auditData, null);
+                        ? AuditEventType.Unapproval : AuditEventType.Approval, auditData, null);
                     returnList.Add(logEntry);
                 }
             }
@@ -98,7 +98,7 @@ namespace Calmeria.Service.Approval
                 // KeyNotFoundException.
                 var name = costCenterMap[costcenter];
                 var cargoDataKP = new AuditLogCargoData(null, string.Format("{0}: {1}", costcenter, name), index.ToString());
-                logData.AddToList(AuditLogDataKey.CostCenterAffected, cargoDataKP);
+                logData.AddToList(AuditLogDataKey.CostCentersAffected, cargoDataKP);
                 index++;
 
             }
@@ -163,7 +163,7 @@ namespace Calmeria.Service.Approval
 
             if (currentRelations.GetAuditChanges<JobCargoShort>(
                     AuditLogDataKey.ProjectApprovalUser,
-                    AuditLogDataKey.NoRelation,
+                    AuditLogDataKey.NONE,
                     AuditLogDataKey.ProjectApprovalUserId,
                     new RelationList<string, long>(),
                     jobCargoList,

@@ -657,7 +657,7 @@ namespace Calmeria.Service.Approval {
         private DayApprovalStatus GetDayApprovalStatusFromApprovalStatus(ApprovalStatusEnum status) {
             switch (status) {
                 case ApprovalStatusEnum.Unapproved:
-                    return DayApprovalStatus.DayNotYetApproved;
+                    return DayApprovalStatus.NotApproved;
                 case ApprovalStatusEnum.MgrApproved:
                 case ApprovalStatusEnum.MgrApprovedAfterEmployee:
                 case ApprovalStatusEnum.StatistTransferred:
@@ -665,7 +665,7 @@ namespace Calmeria.Service.Approval {
                 case ApprovalStatusEnum.MgrStatistResidualTransfered:
                 case ApprovalStatusEnum.Transfererad:
                 case ApprovalStatusEnum.TransferedSkipsManager:
-                    return DayApprovalStatus.DayAlreadyApproved;
+                    return DayApprovalStatus.Approved;
                 default:
                     // Statuses not listed here throw. The callers' per-day catch turns that into a
                     // failed day.
@@ -1213,7 +1213,7 @@ namespace Calmeria.Service.Approval {
                 PersistCollectedAuditLogCargos(allAuditLogCargos, t);
             }
 
-            DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.MarkApprove, t);
+            DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Approval, t);
         }
 
         private void PersistCollectedAuditLogCargos(List<AuditLogCargo> allAuditLogCargos, ITransactionHelper t) {
@@ -1315,7 +1315,7 @@ namespace Calmeria.Service.Approval {
         /// other exception keeps the status UnknownApprovalResult.
         /// </summary>
         private DayApprovalResult GetPositionDayApprovalResult(ApprovalCargo approvalCargo, bool approve, ApprovalHelperMap dataMap, Dictionary<long, PositionApprovalResults> positionsApprovalResults, bool dayCanBeUncalculated) {
-            var approvalResult = PositionDayApprovalResult.ForDate(approvalCargo.Date, DayApprovalStatus.UnknownApprovalResult, ApprovalStatusEnum.Unapproved);
+            var approvalResult = PositionDayApprovalResult.ForDate(approvalCargo.Date, DayApprovalStatus.Unhandled, ApprovalStatusEnum.Unapproved);
             approvalResult.DayNotChanged = true;
 
             DayApprovalResult res = null;
@@ -1331,21 +1331,21 @@ namespace Calmeria.Service.Approval {
                 res = CreateDayApprovalResult(originalApprovalLevel, dateCargo, approvalCargo, dataMap);
                 if (res != null) {
                     approvalResult.DayNotChanged = false;
-                    approvalResult.DayApprovalStatus = approve ? DayApprovalStatus.DayAlreadyApproved : DayApprovalStatus.DayNotYetApproved;
+                    approvalResult.DayApprovalStatus = approve ? DayApprovalStatus.Approved : DayApprovalStatus.NotApproved;
                     approvalResult.ApprovalStatus = dateCargo.ApprovalStatus;
                 }
             }
             catch (InvalidApprovalOrderException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedApprovalInvalidOrder;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.InvalidApprovalOrder;
             }
             catch (DayNotCalculatedException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedApprovalNotCalculated;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.DayNotCalculated;
             }
             catch (DayNotProjectAllocatedException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedApprovalNotProjectAllocated;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.DayNotProjectAllocated;
             }
             catch (MissingInOrOutRegistrationException e) {
                 approvalResult.Exception = e;
@@ -1353,11 +1353,11 @@ namespace Calmeria.Service.Approval {
             }
             catch (PartiallyApprovedException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedPartiallyApproved;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.PartiallyApproved;
             }
             catch (MissingApprovalPrivilegesException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedApprovalPrivileges;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.MissingApprovalPrivileges;
             }
             catch (Exception ex) {
                 approvalResult.Exception = ex;

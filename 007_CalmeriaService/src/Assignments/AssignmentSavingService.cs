@@ -366,7 +366,7 @@ namespace Calmeria.Service.Assignments
             // Only explicit assignments count as added positions to persist; implicit and
             // authorization rows are derived and are not stored as a selection.
             var positionsAdded = assignmentsThatMustBeAdded
-                .Where(x => x.Type == PositionAssignmentType.Explicit)
+                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment)
                 .Select(x => new PositionReadOnlyModel(x.PositionId, x.ReadOnly))
                 .ToList();
 
@@ -402,7 +402,7 @@ namespace Calmeria.Service.Assignments
             var allOriginalPositionPelrimexMinusPositionPelrimexRemovedFromRecalculatedAssignments = allAssignmentsOriginal
                 .Where(x => !recalculatedAssignmentsPositionPelrimex.Contains(x.PositionId) ||
                             positionPelrimexDeleted.Contains(x.PositionId) &&
-                            x.Type == PositionAssignmentType.Explicit)
+                            x.Type == PositionAssignmentType.ExplicitAssignment)
                 .ToList()
                 .Select(x => x.PositionId)
                 .Union(positionPelrimexDeleted)
@@ -471,7 +471,7 @@ namespace Calmeria.Service.Assignments
             return allRecalculatedAssignments.Where(x =>
                 !assignmentsThatMustBeAdjustedPositionIdMap.Contains(x.PositionId) &&
                 (!allAssignmentsOriginalMap.TryGetValue(x.PositionId, out var a) ||
-                 a.Type != PositionAssignmentType.Explicit)).ToList();
+                 a.Type != PositionAssignmentType.ExplicitAssignment)).ToList();
         }
 
 
@@ -694,7 +694,7 @@ namespace Calmeria.Service.Assignments
             if (!deleteOnePosition)
             {
                 return filteredPositions
-                    .Where(x => !x.Disabled && x.Type == PositionAssignmentType.Explicit)
+                    .Where(x => !x.Disabled && x.Type == PositionAssignmentType.ExplicitAssignment)
                     .ToList();
             }
 
@@ -720,9 +720,9 @@ namespace Calmeria.Service.Assignments
                 .Where(x => !x.ReadOnlyDisabled && !x.Disabled && x.ReadOnly != setReadOnlyTo))
             {
                 position.ReadOnly = setReadOnlyTo;
-                if (position.Type != PositionAssignmentType.Explicit)
+                if (position.Type != PositionAssignmentType.ExplicitAssignment)
                 {
-                    position.Type = PositionAssignmentType.Explicit;
+                    position.Type = PositionAssignmentType.ExplicitAssignment;
                     positionsToChangeReadOnly.Add(new PositionReadOnlyModel(position.PositionId, position.ReadOnly));
                     assignmentsChanged.Add(position);
                 }
@@ -753,12 +753,12 @@ namespace Calmeria.Service.Assignments
             }
 
             var allDirectAssigmentsAfterDelete = allRemainingPositions
-                .Where(x => x.Type == PositionAssignmentType.Explicit && !positionPelrimexDeleted.Contains(x.PositionId));
+                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !positionPelrimexDeleted.Contains(x.PositionId));
             var remainingEmployeePelrimex = new HashSet<int>(
                 allDirectAssigmentsAfterDelete.Select(x => x.EmpId).Distinct());
 
             var directAssignmentsToDelete = positionsToDelete
-                .Where(x => x.Type == PositionAssignmentType.Explicit && !remainingEmployeePelrimex.Contains(x.EmpId))
+                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !remainingEmployeePelrimex.Contains(x.EmpId))
                 .ToList();
 
             if (directAssignmentsToDelete.Count == 0)
@@ -832,7 +832,7 @@ namespace Calmeria.Service.Assignments
             {
                 // Sorting by last name first sorts full access before read-only, then by full
                 // name.
-                case AssignmentOrderKeys.LastName:
+                case AssignmentOrderKeys.ReadOnly:
                     orderedList = orderedList
                         .OrderBy(x => x.ReadOnly)
                         .ThenBy(x => x.FullName)
@@ -845,12 +845,12 @@ namespace Calmeria.Service.Assignments
                         .ThenBy(x => x.Description)
                         .ToList();
                     break;
-                case AssignmentOrderKeys.NationalId:
+                case AssignmentOrderKeys.EmpNo:
                     orderedList = orderedList.OrderBy(x => x.ExtEmpId)
                         .ThenBy(x => x.FullName)
                         .ThenBy(x => x.Description).ToList();
                     break;
-                case AssignmentOrderKeys.FirstName:
+                case AssignmentOrderKeys.Name:
                     orderedList = orderedList
                         .OrderBy(x => x.FullName)
                         .ThenBy(x => x.Description).ToList();
@@ -1027,7 +1027,7 @@ namespace Calmeria.Service.Assignments
                 var positionAssignment =
                     new PositionAssignmentModel(employee.ExternalEmployeeId, employee.EmployeeId, position.PositionId,
                         employee.FirstName, employee.LastName, departmentName, positionDescription, false,
-                        position.DepartmentId, readOnly, PositionAssignmentType.Explicit, false);
+                        position.DepartmentId, readOnly, PositionAssignmentType.ExplicitAssignment, false);
 
                 assignmentsToReturn.Add(positionAssignment);
             }
@@ -1106,7 +1106,7 @@ namespace Calmeria.Service.Assignments
                 return new PositionAssignmentModel(employee.ExternalEmployeeId, employee.EmployeeId,
                     employeePositionCargo.PositionId,
                     employee.FirstName, employee.LastName, departmentName, positionDescription, false,
-                    employeePositionCargo.DepartmentId, x.ReadOnly, PositionAssignmentType.Explicit, false);
+                    employeePositionCargo.DepartmentId, x.ReadOnly, PositionAssignmentType.ExplicitAssignment, false);
             }).Where(x => x != null).ToList()!;
         }
 
@@ -1150,18 +1150,18 @@ namespace Calmeria.Service.Assignments
                 // type of one of those rows, preferring explicit, and is marked as elevated from
                 // an authorization.
                 var shouldSetAssignmentAsAuthorization =
-                    positionWithHighestAccess.Type == PositionAssignmentType.Authorization &&
+                    positionWithHighestAccess.Type == PositionAssignmentType.FromAuth &&
                     groupByPosition.Count() > 1;
                 var shouldSetReadOnlyFromSelfAccess =
                     !shouldSetAssignmentAsAuthorization &&
-                    positionWithHighestAccess.Type != PositionAssignmentType.Authorization &&
+                    positionWithHighestAccess.Type != PositionAssignmentType.FromAuth &&
                     options.ActiveUserEmployeeId == positionWithHighestAccess.EmpId;
 
                 if (shouldSetAssignmentAsAuthorization)
                 {
                     var explicitAssignment = groupByPosition
                         .Where(x => !ReferenceEquals(x, positionWithHighestAccess))
-                        .OrderByDescending(x => x.Type == PositionAssignmentType.Explicit)
+                        .OrderByDescending(x => x.Type == PositionAssignmentType.ExplicitAssignment)
                         .First();
 
                     positionWithHighestAccess.Type = explicitAssignment.Type;
@@ -1204,7 +1204,7 @@ namespace Calmeria.Service.Assignments
                 return false;
             }
 
-            return position.Type != PositionAssignmentType.Implicit ||
+            return position.Type != PositionAssignmentType.FromAccessToEmployee ||
                    !explicitAssignmentsForLoggedInUser.Values.Any(x =>
                        x.EmployeeId == position.EmpId && x.IsActiveOn(DateTime.Today));
         }
@@ -1226,7 +1226,7 @@ namespace Calmeria.Service.Assignments
                 return;
             }
 
-            if (positionWithHighestAccess.Type != PositionAssignmentType.Explicit)
+            if (positionWithHighestAccess.Type != PositionAssignmentType.ExplicitAssignment)
             {
                 return;
             }
@@ -1312,7 +1312,7 @@ namespace Calmeria.Service.Assignments
                         positionCargo.PositionId,
                         positionCargo.FirstName, positionCargo.LastName, departmentName,
                         positionDescription, false, positionCargo.Department, positionCargo.ReadOnly,
-                        PositionAssignmentType.Authorization, false);
+                        PositionAssignmentType.FromAuth, false);
                 }).ToList();
         }
 
@@ -1430,7 +1430,7 @@ namespace Calmeria.Service.Assignments
                 var positionAssignment =
                     new PositionAssignmentModel(employee.ExternalEmployeeId, employee.EmployeeId, otherPositionId,
                         employee.FirstName, employee.LastName, departmentName, positionDescription, false,
-                        otherPosition.DepartmentId, true, PositionAssignmentType.Implicit, false);
+                        otherPosition.DepartmentId, true, PositionAssignmentType.FromAccessToEmployee, false);
 
                 positionPelrimexAdded.Add(otherPositionId);
                 positionAssignments.Add(positionAssignment);

@@ -281,14 +281,14 @@ namespace Calmeria.Service.Assignments
 
             var employeeCargoLookupList = GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(union, t);
 
-            var changes = updatedPositionsList.GetAuditChanges(AuditLogDataKey.positionPelrimexCargo, AuditLogDataKey.Unknown, AuditLogDataKey.userType,
+            var changes = updatedPositionsList.GetAuditChanges(AuditLogDataKey.EmployeeUnwantedAssignment, AuditLogDataKey.NONE, AuditLogDataKey.PositionId,
                                                                         originalPositionsList, employeeCargoLookupList,
-                                                                        new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.employee, s => s.Name),
-                                                                        new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.employeeNumber, s => s.ExternalEmployeeId));
+                                                                        new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.Employee, s => s.Name),
+                                                                        new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.ExternalEmployeeId, s => s.ExternalEmployeeId));
 
             if (changes.Any())
             {
-                AuditLogCargo newLogEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.unwantedAssignment, changes);
+                AuditLogCargo newLogEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.UserUnwantedEmployeeAssignment, changes);
 
                 AuditLogService auditLogService = new AuditLogService();
                 auditLogService.SaveNewLogEntry(newLogEntry, t);
@@ -471,18 +471,18 @@ namespace Calmeria.Service.Assignments
             List<EmployeeAssignmentCargoMini> originalCargoes = originalAssignments?.Values.ToList() ?? new List<EmployeeAssignmentCargoMini>();
             List<EmployeeAssignmentCargoMini> updatedCargoes = newAssignments?.Values.ToList() ?? new List<EmployeeAssignmentCargoMini>();
 
-            var auditCargoListKeyOptions = new AuditListChangeOptions(AuditLogDataKey.assignedpositionsCargo, AuditLogDataKey.notifyIfAssignmentIsMissingForEmployee,
-                        AuditLogDataKey.userHasReadOnlyAssignment);
+            var auditCargoListKeyOptions = new AuditListChangeOptions(AuditLogDataKey.EmployeeAssignmentChanged, AuditLogDataKey.EmployeeAssignmentCreated,
+                        AuditLogDataKey.EmployeeAssignmentDeleted);
 
             // These keys are written on every changed entry, even when their value did not change,
             // so each log line can be identified on its own.
-            auditCargoListKeyOptions.AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.userType, AuditLogDataKey.employee, AuditLogDataKey.employeeNumber, AuditLogDataKey.Id };
+            auditCargoListKeyOptions.AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.PositionId, AuditLogDataKey.Employee, AuditLogDataKey.ExternalEmployeeId, AuditLogDataKey.Id };
 
             var changes = originalCargoes.GetAuditChangesForList(updatedCargoes, auditCargoListKeyOptions);
 
             if (changes.Any())
             {
-                AuditLogCargo newLogEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.assignmentListChange, changes);
+                AuditLogCargo newLogEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.UserEmployeeAssignment, changes);
 
                 AuditLogService auditLogService = new AuditLogService();
                 auditLogService.SaveNewLogEntry(newLogEntry, t);
@@ -657,7 +657,7 @@ namespace Calmeria.Service.Assignments
         /// through another instance or directly in the database can stay unseen until then, unless
         /// emptyCache is true or the entry is cleared.
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.UseOfCache, "Wrapper method for ListUserAssignedPositions")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Wrapper method for ListUserAssignedPositions")]
         public virtual EmployeeAssignmentCargoDictionaryList ListUserAssignedPositionsWithCaching(string userId, int? departmentId = null, bool emptyCache = false)
         {
             Log.TraceEntry(userId, departmentId, emptyCache);
@@ -1590,7 +1590,7 @@ namespace Calmeria.Service.Assignments
             // Build audit configuration
             List<Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>> dataFunctionList = new List<Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>>()
             {
-                new Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>(AuditLogDataKey.employee, department => department.DepartmentName)
+                new Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>(AuditLogDataKey.Employee, department => department.DepartmentName)
             };
 
             var grunndataService = new GrunndataService();
@@ -1598,15 +1598,15 @@ namespace Calmeria.Service.Assignments
             // configured as alphanumeric.
             if (grunndataService.IsDepartmentIdAlphaNumeric(t))
             {
-                dataFunctionList.Add(new Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>(AuditLogDataKey.departmentNo, department => department.DepartmentAlphaNumeric));
+                dataFunctionList.Add(new Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>(AuditLogDataKey.DepartmentIdAlphanumeric, department => department.DepartmentAlphaNumeric));
             }
 
             var changes = new RelationList<string, int>(departmentPelrimex.Select(x => new Pair<string, int>(userId, x)))
-                .GetAuditChanges(AuditLogDataKey.departmentNameCargo, AuditLogDataKey.Unknown, AuditLogDataKey.department, original, departmentCargoMap, dataFunctionList.ToArray());
+                .GetAuditChanges(AuditLogDataKey.DepartmentAssignment, AuditLogDataKey.NONE, AuditLogDataKey.DepartmentId, original, departmentCargoMap, dataFunctionList.ToArray());
 
             if (changes.Any())
             {
-                var logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.assignedDepartmentsChange, changes);
+                var logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(userId), AuditEventType.UserDepartmentAssignment, changes);
 
                 AuditLogService auditLogService = new AuditLogService();
                 auditLogService.SaveNewLogEntry(logEntry, t);

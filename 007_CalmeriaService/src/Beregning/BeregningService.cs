@@ -395,7 +395,7 @@ namespace Calmeria.Service.Beregning
         /// Must run outside any open transaction. Absence calculation here runs in its own
         /// connection and would block on locks held by a surrounding calculation transaction.
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.None, "When combining PB code (e.g. swedish absence calculation) with other calculation code, this method CAN NOT be a part of an existing transaction - if so the PB code will be blocked by the open transaction of the calculation code.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "When combining PB code (e.g. swedish absence calculation) with other calculation code, this method CAN NOT be a part of an existing transaction - if so the PB code will be blocked by the open transaction of the calculation code.")]
         public string CalculatePosition(long positionId, DateTime requestedFromDate)
         {
             Log.TraceEntry(new object[] { positionId, requestedFromDate });

@@ -25,9 +25,9 @@ namespace Calmeria.Service.Beregning
 
             // The scheme extra id and weekday bitmap are always logged for an extra, even when
             // unchanged, so each changed entry can be identified.
-            var listOptions = new AuditListChangeOptions(AuditLogDataKey.Tillegg, AuditLogDataKey.TilleggSlettet, AuditLogDataKey.TilleggLagtTil)
+            var listOptions = new AuditListChangeOptions(AuditLogDataKey.CalculationSchemeExtraUpdated, AuditLogDataKey.CalculationSchemeExtraDeleted, AuditLogDataKey.CalculationSchemeExtraCreated)
             {
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.BeregningsskjemaTilleggId, AuditLogDataKey.TilleggUkedagBitmap }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.CalculationSchemeExtraNr, AuditLogDataKey.TilleggUkedagBitmap }
             };
 
             return originalList.GetAuditChangesForList(modifiedList, listOptions);
@@ -44,7 +44,7 @@ namespace Calmeria.Service.Beregning
             var originalList = originalCargo?.CalculationTimesList ?? new RelationCargoList<CalculationTimesCargo>();
             var modifiedList = modifiedCargo?.CalculationTimesList ?? new RelationCargoList<CalculationTimesCargo>();
 
-            var listOptions = new AuditListChangeOptions(AuditLogDataKey.Verdi, AuditLogDataKey.VerdiSlettet, AuditLogDataKey.VerdiLagtTil);
+            var listOptions = new AuditListChangeOptions(AuditLogDataKey.CalculationSchemeTimesUpdated, AuditLogDataKey.CalculationSchemeTimesDeleted, AuditLogDataKey.CalculationSchemeTimesCreated);
 
             return originalList.GetAuditChangesForList(modifiedList, listOptions);
         }
@@ -60,7 +60,7 @@ namespace Calmeria.Service.Beregning
             var originalList = originalCargo?.CalculationZonesList ?? new RelationCargoList<CalculationZoneCargo>();
             var modifiedList = modifiedCargo?.CalculationZonesList ?? new RelationCargoList<CalculationZoneCargo>();
 
-            var listOptions = new AuditListChangeOptions(AuditLogDataKey.Sone, AuditLogDataKey.SoneSlettet, AuditLogDataKey.SoneLagtTil);
+            var listOptions = new AuditListChangeOptions(AuditLogDataKey.CalculationSchemeZonesUpdated, AuditLogDataKey.CalculationSchemeZonesDeleted, AuditLogDataKey.CalculationSchemeZonesCreated);
 
             return originalList.GetAuditChangesForList(modifiedList, listOptions);
         }
@@ -76,7 +76,7 @@ namespace Calmeria.Service.Beregning
             var originalList = originalCargo?.CalculationRoundingList ?? new RelationCargoList<CalculationRoundingCargo>();
             var modifiedList = modifiedCargo?.CalculationRoundingList ?? new RelationCargoList<CalculationRoundingCargo>();
 
-            var listOptions = new AuditListChangeOptions(AuditLogDataKey.Avrunding, AuditLogDataKey.AvrundingSlettet, AuditLogDataKey.AvrundingLagtTil);
+            var listOptions = new AuditListChangeOptions(AuditLogDataKey.CalculationSchemeRoundingUpdated, AuditLogDataKey.CalculationSchemeRoundingDeleted, AuditLogDataKey.CalculationSchemeRoundingCreated);
 
             return originalList.GetAuditChangesForList(modifiedList, listOptions);
         }
@@ -100,10 +100,10 @@ namespace Calmeria.Service.Beregning
 
             // The three event types are picked by whether the scheme is updated, created or
             // deleted; the list diffs are merged into the same entry.
-            var options = new AuditObjectChangeOptions(AuditEventType.PostUpdate, AuditEventType.PostCreate, AuditEventType.PostDelete)
+            var options = new AuditObjectChangeOptions(AuditEventType.CalculationSchemeUpdated, AuditEventType.CalculationSchemeCreated, AuditEventType.CalculationSchemeDeleted)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> { originalExtraList, originalRoundingsList, originalTimesList, originalZonesList },
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.Beregningsskjema, AuditLogDataKey.BeregnskjemaBeskrivelse }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.CalculationSchemeId, AuditLogDataKey.SchemeName }
             };
 
             // Passing null as the target records the change as a deletion of the original scheme.

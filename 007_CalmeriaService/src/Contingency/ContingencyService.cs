@@ -186,7 +186,7 @@ namespace Calmeria.Service.Contingency
                 newZoneAuditable.AuditLogDataChanges(originalZoneAuditable.GetAuditData());
             var auditLogCargo =
                 AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
-                    AuditEventType.ContingencyZoneUpdated, changes);
+                    AuditEventType.ContingencyZoneChanged, changes);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
 
             return zone.Id;
@@ -587,7 +587,7 @@ namespace Calmeria.Service.Contingency
             var data = AuditLogDataForFirm(firmId, t);
             var auditLogCargo =
                 AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
-                    AuditEventType.ContingencyStart, data);
+                    AuditEventType.ContingencyIncidentStarted, data);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
 
@@ -595,7 +595,7 @@ namespace Calmeria.Service.Contingency
         {
             var auditLogCargo =
                 AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
-                    AuditEventType.ContingencyEnd, AuditLogDataForFirm(firmId, t));
+                    AuditEventType.ContingencyIncidentEnded, AuditLogDataForFirm(firmId, t));
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
 
@@ -712,7 +712,7 @@ namespace Calmeria.Service.Contingency
             };
             var auditLogCargo =
                 AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
-                    AuditEventType.ContingencyRoleUpdated, data);
+                    AuditEventType.ContingencyRoleChanged, data);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
 
@@ -745,7 +745,7 @@ namespace Calmeria.Service.Contingency
                             originalEntryEmployee != null ? priority : null,
                             newEntryEmployee != null ? priority : null)
                     };
-                    changeData.Add(new AuditLogDataObject(AuditLogDataKey.EmployeeFullName,
+                    changeData.Add(new AuditLogDataObject(AuditLogDataKey.Name,
                         originalEntryEmployee?.FullName, newEntryEmployee?.FullName));
 
                     return new AuditLogCargoDataRaw(changeData, priority);

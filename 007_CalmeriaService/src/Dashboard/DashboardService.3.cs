@@ -170,12 +170,12 @@ namespace Calmeria.Service.Dashboard
             // Add and remove logs are written after the merged modify entries, each through the
             // same transaction.
             var (widgetSetupAddAuditLogs, changesOnSetupWidgets) = ListAlteredWidgetChangesAuditData(setup, originalSetup, targetIdentity);
-            ListSetupAuditData(setup, originalSetup, AuditEventType.ModifyWidgetSetup,
+            ListSetupAuditData(setup, originalSetup, AuditEventType.DashboardSetupChanged,
                 changesOnSetupWidgets).ToList()
                 .ForEach(kvp =>
                 {
                     var (key, data) = (kvp.Key, kvp.Value);
-                    _audit.CreateAuditLog(key, AuditEventType.ModifyWidget, targetIdentity, data, null, t: t);
+                    _audit.CreateAuditLog(key, AuditEventType.WidgetChanged, targetIdentity, data, null, t: t);
                 });
             widgetSetupAddAuditLogs.ForEach(auditLog => _audit.CreateAuditLog(auditLog, t: t));
         }
@@ -311,7 +311,7 @@ namespace Calmeria.Service.Dashboard
             {
                 var widgetAuditLogs = newData
                     .Select(w => ToAuditCargo(w, AuditPropertyUpdate.Create))
-                    .Select(cargoData => (cargoData.ToAuditLogCargo(AuditEventType.AddWidget2Setup, targetIdentity), cargoData))
+                    .Select(cargoData => (cargoData.ToAuditLogCargo(AuditEventType.WidgetCreated, targetIdentity), cargoData))
                     .ToList();
 
                 // All add logs are folded into one cargo through Union. With no new widgets, the
@@ -330,7 +330,7 @@ namespace Calmeria.Service.Dashboard
             {
                 var widgetAuditLogs = old
                     .Select(w => ToAuditCargo(w, AuditPropertyUpdate.Delete))
-                    .Select(cargoData => cargoData.ToAuditLogCargo(AuditEventType.RemoveWidgetFromSetup, targetIdentity))
+                    .Select(cargoData => cargoData.ToAuditLogCargo(AuditEventType.WidgetDeleted, targetIdentity))
                     .ToList();
 
                 // Same fold for removals. The second value is taken from the folded cargo rather
@@ -380,13 +380,13 @@ namespace Calmeria.Service.Dashboard
             var totalAuditLogsCreatedEvents =
                     addedList
                         .Select(w => ToAuditCargo(w, AuditPropertyUpdate.Create))
-                        .Select(data => data.ToAuditLogCargo(AuditEventType.AddWidget2Setup, targetIdentity))
+                        .Select(data => data.ToAuditLogCargo(AuditEventType.WidgetCreated, targetIdentity))
                         .ToList();
 
             var totalAuditLogsDeletedEvents =
                 deletedList
                         .Select(w => ToAuditCargo(w, AuditPropertyUpdate.Delete))
-                        .Select(data => data.ToAuditLogCargo(AuditEventType.RemoveWidgetFromSetup, targetIdentity))
+                        .Select(data => data.ToAuditLogCargo(AuditEventType.WidgetDeleted, targetIdentity))
                         .ToList();
 
             var resultTotalAuditLogs = totalAuditLogsCreatedEvents

@@ -195,10 +195,10 @@ namespace Calmeria.Service.Dashboard
                 Message = "DashboardChange_WidgetAdded",
                 RelatedReferenceId = setup.SetupId.ToString(),
                 RelatedReferenceType = AuditLogRelatedReference.DashboardSetup,
-                EventType = AuditEventType.DashboardChange
+                EventType = AuditEventType.DashboardSetupChanged
             }, new AuditLogCargoData
             {
-                DataKey = AuditLogDataKey.DashboardWidgetType,
+                DataKey = AuditLogDataKey.WidgetType,
                 DataValue = orgWidget.WidgetTypeName,
             });
         }
@@ -392,7 +392,7 @@ namespace Calmeria.Service.Dashboard
             {
                 // When no tracked property or widget flag changed, the general DashboardChange
                 // type is used.
-                auditEventType = AuditEventType.DashboardChange;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
 
             return auditEventType;

@@ -101,7 +101,7 @@ namespace Calmeria.Service.Dashboard
                 AuditLogCargo auditLog = AuditLogCargo.CreateNewEntry(
                     _identity,
                     targetIdentity,
-                    AuditEventType.AddWidgetToSetup,
+                    AuditEventType.WidgetCreated,
                     combinedAuditData);
 
                 // Setup id and name are added to every entry so each widget log can be traced to
@@ -162,12 +162,12 @@ namespace Calmeria.Service.Dashboard
         private static AuditEventType GetSetupAuditEventType(DashboardSetup setup, DashboardSetup originalSetup)
         {
             if (setup == null && originalSetup != null)
-                return AuditEventType.DeleteSetup;
+                return AuditEventType.DashboardSetupDeleted;
 
             if (setup != null && originalSetup == null)
-                return AuditEventType.CreateNewSetup;
+                return AuditEventType.DashboardSetupCreated;
 
-            return AuditEventType.UpdateSetup;
+            return AuditEventType.DashboardSetupChanged;
         }
     }
 }

@@ -48,7 +48,7 @@ public partial class DashboardService : AbstractService
         // fields that differ between the two setups.
         Dictionary<AuditLogDataKey, List<AuditLogCargoData>> auditDataChanges = evtType switch
         {
-            AuditEventType.DashboardSetupAdded => setup.GetChangesForNew(),
+            AuditEventType.DashboardSetupCreated => setup.GetChangesForNew(),
             AuditEventType.DashboardSetupDeleted => originalSetup.GetChangesForDeleted(),
             _ => setup.AuditLogDataChanges(originalSetup.GetAuditData())
         };
@@ -75,20 +75,20 @@ public partial class DashboardService : AbstractService
         }
         // Both flags are true when the key is absent, so they mean "still needs adding" rather
         // than "already present".
-        bool containsDashSetupIdChanges = !auditDataChanges.ContainsKey(AuditLogDataKey.DashboardSetupId);
-        bool containsSetupNameChanges = !auditDataChanges.ContainsKey(AuditLogDataKey.DashboardSetupName);
-        bool isUpdateEvtType = evtType == AuditEventType.DashboardSetupUpdated;
+        bool containsDashSetupIdChanges = !auditDataChanges.ContainsKey(AuditLogDataKey.SetupId);
+        bool containsSetupNameChanges = !auditDataChanges.ContainsKey(AuditLogDataKey.SetupName);
+        bool isUpdateEvtType = evtType == AuditEventType.DashboardSetupChanged;
         // An update counts as both delete and add, so its id and name entries carry the same value
         // before and after. For example, setup id 5 on update gives ("5", "5"), on delete ("5",
         // null) and on add (null, "5").
         bool isDeleteEvtType = evtType == AuditEventType.DashboardSetupDeleted || isUpdateEvtType;
-        bool isAddEvtType = evtType == AuditEventType.DashboardSetupAdded || isUpdateEvtType;
+        bool isAddEvtType = evtType == AuditEventType.DashboardSetupCreated || isUpdateEvtType;
         if (containsDashSetupIdChanges)
         {
             string dashSetupIdBeforeData = isDeleteEvtType ? setup.SetupId.ToString() : null;
             string dashSetupIdAfterData = isAddEvtType ? setup.SetupId.ToString() : null;
             AuditLogCargoData dashSetupData = new(dashSetupIdBeforeData, dashSetupIdAfterData);
-            auditDataChanges.Add(AuditLogDataKey.DashboardSetupId, [dashSetupData]);
+            auditDataChanges.Add(AuditLogDataKey.SetupId, [dashSetupData]);
         }
         if (!containsSetupNameChanges)
         {
@@ -97,7 +97,7 @@ public partial class DashboardService : AbstractService
         string setupNameBeforeData = isDeleteEvtType ? setup.SetupName : null;
         string setupNameAfterData = isAddEvtType ? setup.SetupName : null;
         AuditLogCargoData setupNameData = new(setupNameBeforeData, setupNameAfterData);
-        auditDataChanges.Add(AuditLogDataKey.DashboardSetupName, [setupNameData]);
+        auditDataChanges.Add(AuditLogDataKey.SetupName, [setupNameData]);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -124,17 +124,17 @@ public partial class DashboardService : AbstractService
         if (addedSetupData.Count > 0)
         {
             List<AuditLogCargoData> auditLogCargoDataAdd = ListCargoDataWithSufficesIfMany(addedSetupData);
-            widgetSetupChanges.Add(AuditLogDataKey.WidgetSetupAdded, auditLogCargoDataAdd);
+            widgetSetupChanges.Add(AuditLogDataKey.WidgetAdded, auditLogCargoDataAdd);
         }
         if (deletedSetupData.Count > 0)
         {
             List<AuditLogCargoData> auditLogCargoDataDeleted = ListCargoDataWithSufficesIfMany(deletedSetupData);
-            widgetSetupChanges.Add(AuditLogDataKey.WidgetSetupDeleted, auditLogCargoDataDeleted);
+            widgetSetupChanges.Add(AuditLogDataKey.WidgetRemoved, auditLogCargoDataDeleted);
         }
         if (changedSetupData.Count > 0)
         {
             List<AuditLogCargoData> auditLogCargoDataChanged = ListCargoDataWithSufficesIfMany(changedSetupData);
-            widgetSetupChanges.Add(AuditLogDataKey.WidgetSetupUpdated, auditLogCargoDataChanged);
+            widgetSetupChanges.Add(AuditLogDataKey.WidgetChanged, auditLogCargoDataChanged);
         }
 
         return widgetSetupChanges;
@@ -212,11 +212,11 @@ public partial class DashboardService : AbstractService
             return (null, null);
         }
 
-        AuditLogCargo auditLogEntry = AuditLogCargo.CreateNewEntry(_identity, targetIdentity, AuditEventType.WidgetUpdated, auditDataChanges);
+        AuditLogCargo auditLogEntry = AuditLogCargo.CreateNewEntry(_identity, targetIdentity, AuditEventType.WidgetChanged, auditDataChanges);
         // Before and after are equal because the widget changed, not the setup it belongs to. The
         // id and name are added only for context.
-        auditLogEntry.AddData(AuditLogDataKey.DashboardSetupId, setup.SetupId.ToString(), setup.SetupId.ToString());
-        auditLogEntry.AddData(AuditLogDataKey.DashboardSetupName, setup.SetupName, setup.SetupName);
+        auditLogEntry.AddData(AuditLogDataKey.SetupId, setup.SetupId.ToString(), setup.SetupId.ToString());
+        auditLogEntry.AddData(AuditLogDataKey.SetupName, setup.SetupName, setup.SetupName);
         // The widget id appears on both sides to mark it as updated within the setup.
         AuditLogCargoData setupEntryData = new(changedWidget.Id.ToString(), changedWidget.Id.ToString());
         return (auditLogEntry, setupEntryData);
@@ -259,8 +259,8 @@ public partial class DashboardService : AbstractService
                 null);
             AuditLogCargo auditLogEntry = AuditLogCargo.CreateNewEntry(_identity, targetIdentity, AuditEventType.WidgetDeleted, auditDataChanges);
             // The after side is null because the widget no longer belongs to this setup.
-            auditLogEntry.AddData(AuditLogDataKey.DashboardSetupId, setup.SetupId.ToString(), null);
-            auditLogEntry.AddData(AuditLogDataKey.DashboardSetupName, setup.SetupName, null);
+            auditLogEntry.AddData(AuditLogDataKey.SetupId, setup.SetupId.ToString(), null);
+            auditLogEntry.AddData(AuditLogDataKey.SetupName, setup.SetupName, null);
             auditLogEntries.Add(auditLogEntry);
             // The widget id moves from before to nothing, which records its removal from the
             // setup.

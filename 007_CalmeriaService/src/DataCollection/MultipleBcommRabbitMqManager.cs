@@ -498,7 +498,7 @@ public class MultipleBcommRabbitMqManager : ITerminalManager, IBCommManager, IDi
                 QueryRequested?.Invoke(this, brea);
                 break;
 
-            case BCommRegistrationStringCargoType.Notification:
+            case BCommRegistrationStringCargoType.Status:
                 Log.Debug("Status received.");
                 StatusNotificationReceived?.Invoke(this, brea);
                 break;

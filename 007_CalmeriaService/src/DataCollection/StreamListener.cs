@@ -48,7 +48,7 @@ namespace Calmeria.Service.DataCollection
             // take a full socket buffer.
             this._buffer = new byte[client.ReceiveBufferSize];
             this._string = new StringBuilder();
-            this.Status = StreamListenerStatus.Connecting;
+            this.Status = StreamListenerStatus.WaitingForConnection;
         }
         protected StreamListener()
         { }
@@ -60,7 +60,7 @@ namespace Calmeria.Service.DataCollection
         {
             Log.TraceEntry();
 
-            if (this.Status == StreamListenerStatus.Connecting)
+            if (this.Status == StreamListenerStatus.WaitingForConnection)
             {
                 Log.Debug("Streamlistener started. Waiting for connection from BCOMM.");
                 try
@@ -70,12 +70,12 @@ namespace Calmeria.Service.DataCollection
                 catch (IOException exception)
                 {
                     Log.Debug("IOException while reading from stream. Stream or BCOMM is " + "probably offline.", exception);
-                    this.OnStatusChanged(StreamListenerStatus.Disconnected);
+                    this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
                 }
                 catch (ObjectDisposedException exception)
                 {
                     Log.Debug("ObjectDisposedException while reading from stream. " + "Stream or BCOMM is probably offline.", exception);
-                    this.Status = StreamListenerStatus.Disconnected;
+                    this.Status = StreamListenerStatus.ConnectionLost;
                 }
             }
             else
@@ -174,7 +174,7 @@ namespace Calmeria.Service.DataCollection
                 catch (IOException exception)
                 {
                     Log.Debug("IOException while writing to stream. Stream or BCOMM is " + "probably offline.", exception);
-                    this.OnStatusChanged(StreamListenerStatus.Disconnected);
+                    this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
                     // After a failed write no reply can arrive, so the wait below is skipped and
                     // the method returns true.
                     expectResponse = false;
@@ -182,7 +182,7 @@ namespace Calmeria.Service.DataCollection
                 catch (ObjectDisposedException exception)
                 {
                     Log.Debug("ObjectDisposedException while writing to stream. Stream or " + "BCOMM is probably offline.", exception);
-                    this.Status = StreamListenerStatus.Disconnected;
+                    this.Status = StreamListenerStatus.ConnectionLost;
                     expectResponse = false;
                 }
 
@@ -246,7 +246,7 @@ namespace Calmeria.Service.DataCollection
             catch (IOException)
             {
                 Log.Debug("Connection lost.");
-                this.OnStatusChanged(StreamListenerStatus.Disconnected);
+                this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
             }
 
             if (count != 0)
@@ -279,7 +279,7 @@ namespace Calmeria.Service.DataCollection
 
                 // The next read is started only while Connecting or Connected, so after a logout
                 // (Stopping) this connection is not read again.
-                if (this.Status == StreamListenerStatus.Connecting || this.Status == StreamListenerStatus.Connected)
+                if (this.Status == StreamListenerStatus.WaitingForConnection || this.Status == StreamListenerStatus.Connected)
                 {
                     try
                     {
@@ -289,12 +289,12 @@ namespace Calmeria.Service.DataCollection
                     catch (IOException exception)
                     {
                         Log.Debug("IOException while reading from stream. Stream or BCOMM is " + "probably offline.", exception);
-                        this.OnStatusChanged(StreamListenerStatus.Disconnected);
+                        this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
                     }
                     catch (ObjectDisposedException exception)
                     {
                         Log.Debug("ObjectDisposedException while reading from stream. " + "Stream or BCOMM is probably offline.", exception);
-                        this.OnStatusChanged(StreamListenerStatus.Disconnected);
+                        this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
                     }
                 }
             }
@@ -321,7 +321,7 @@ namespace Calmeria.Service.DataCollection
 
             switch (this.Status)
             {
-                case StreamListenerStatus.Connecting:
+                case StreamListenerStatus.WaitingForConnection:
                     // The expected log-on line looks like "<-c NAME -s STREAM>". The client name
                     // lies between "-c " and the space before "-s ", and the stream name runs from
                     // after "-s " up to the first ">".
@@ -393,10 +393,10 @@ namespace Calmeria.Service.DataCollection
                                 {
                                     switch (cargo.Type)
                                     {
-                                        case BCommRegistrationStringCargoType.Registration:
+                                        case BCommRegistrationStringCargoType.Booking:
                                             this.OnRegistrationReceived(cargo);
                                             break;
-                                        case BCommRegistrationStringCargoType.StatusNotification:
+                                        case BCommRegistrationStringCargoType.Status:
                                             this.OnStatusNotificationReceived(cargo);
                                             break;
                                         case BCommRegistrationStringCargoType.Query:

@@ -89,7 +89,7 @@ namespace Calmeria.Service.DataCollection
                 throw;
             }
 
-            OnStatusChange(ServiceStatusEnum.Started);
+            OnStatusChange(ServiceStatusEnum.Running);
             Log.TraceExit();
         }
 
@@ -228,10 +228,10 @@ namespace Calmeria.Service.DataCollection
             Log.Debug($"Stream {streamListener.StreamName} changed status to {e.NewStatus}.");
             switch (e.NewStatus)
             {
-                case StreamListenerStatus.Started:
+                case StreamListenerStatus.Connected:
                     OnStreamStatusChanged(this, new StreamStatusChangedEventArgs(streamListener.StreamName, true));
                     break;
-                case StreamListenerStatus.Disconnected:
+                case StreamListenerStatus.ConnectionLost:
                 case StreamListenerStatus.Stopped:
                     Log.Debug($"Stream {streamListener.StreamName} shut down ({e.NewStatus}). Removing it.");
                     // Both Disconnected and Stopped drop the stream, so it can no longer be

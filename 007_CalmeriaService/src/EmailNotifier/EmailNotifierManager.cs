@@ -60,7 +60,7 @@ namespace Calmeria.Service.EmailNotifier
             _emailService = new EmailService(transaction);
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.SystemTransaction, "This class was bypassing the guidelines by explicitly passing in nulls. Now changed it and added this comment. This method will likely fail if used inside an existing transaction")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "This class was bypassing the guidelines by explicitly passing in nulls. Now changed it and added this comment. This method will likely fail if used inside an existing transaction")]
         public void SendOutEmailNotificationsForSickLeaveIncidentCheckpoints()
         {
             // Any failure stops the remaining incidents for this run and is only logged. A single

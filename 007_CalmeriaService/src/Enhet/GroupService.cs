@@ -48,7 +48,7 @@ namespace Calmeria.Service.Enhet
         /// </summary>
         /// <param name="groupType">Which type of groups are listable</param>
         /// <returns>A list of GroupData containing all groups in the database</returns>
-        public List<GroupCargo> ListGroups(GroupType groupType = GroupType.AlleFriGrupper)
+        public List<GroupCargo> ListGroups(GroupType groupType = GroupType.All)
         {
             return ListGroups(groupType, null);
         }

@@ -146,9 +146,9 @@ namespace Calmeria.Service.Enhet
         private void SaveLocationAuditLogChanges(LocationCargo original, LocationCargo modified, ITransactionHelper transaction)
         {
             // Define audit events
-            var auditObjectChangeOptions = new AuditObjectChangeOptions(AuditEventType.EnhetCreated,
-                                                                        AuditEventType.EnhetModified,
-                                                                        AuditEventType.EnhetDeleted);
+            var auditObjectChangeOptions = new AuditObjectChangeOptions(AuditEventType.LocationCreated,
+                                                                        AuditEventType.LocationChanged,
+                                                                        AuditEventType.LocationDeleted);
             // Get changes
             var auditChangeResult = original.GetAuditChanges(modified, auditObjectChangeOptions);
             // Skip writing an audit entry when nothing changed. An update with identical values

@@ -326,16 +326,16 @@ namespace Calmeria.Service.ExternalProjectsIntegration
                 // Both deletes run before any insert so the period is replaced, not merged:
                 // running the save twice with the same list leaves one copy of each row. Only
                 // these two statuses are cleared; rows in any other status for the period survive.
-                _externalProjectsIntegrationSqlDb.DeleteProjectAllocationsForPeriod(ProjectAllocationStatus.Normal, positionId, fromDate, toDate, localTransaction);
+                _externalProjectsIntegrationSqlDb.DeleteProjectAllocationsForPeriod(ProjectAllocationStatus.NotApproved, positionId, fromDate, toDate, localTransaction);
 
-                _externalProjectsIntegrationSqlDb.DeleteProjectAllocationsForPeriod(ProjectAllocationStatus.ApprovedByEmployee, positionId, fromDate, toDate, localTransaction);
+                _externalProjectsIntegrationSqlDb.DeleteProjectAllocationsForPeriod(ProjectAllocationStatus.EmployeeApproved, positionId, fromDate, toDate, localTransaction);
 
                 // Only rows with non-zero hours and a status of Normal or ApprovedByEmployee are
                 // written back, so a zero-hour entry acts as a removal. Entries with any other
                 // status are neither deleted above nor re-inserted here, so they stay as stored.
                 var allocationsToUpdateInDatabase = allocations
                     .Where(alloc => alloc.AllocatedHours != 0)
-                    .Where(alloc => alloc.Status == ProjectAllocationStatus.Normal || alloc.Status == ProjectAllocationStatus.ApprovedByEmployee);
+                    .Where(alloc => alloc.Status == ProjectAllocationStatus.NotApproved || alloc.Status == ProjectAllocationStatus.EmployeeApproved);
                 
                 foreach (var allocation in allocationsToUpdateInDatabase)
                 {

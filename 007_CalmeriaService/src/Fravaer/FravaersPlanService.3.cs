@@ -129,7 +129,7 @@ namespace Calmeria.Service.Fravaer
                 // that failed.
                 if (result.IntervalGuidKvp.Any())
                 {
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Fravær, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Absence, t);
 
                     var employeeId = EmployeeService.GetEmployeeByPositionId(positionId, t).EmployeeId;
 

@@ -552,7 +552,7 @@ namespace Calmeria.Service.Fravaer
 		{
 			AuditIdentity Identity = AuditLogService.GetIdentity();
 
-			if ( Identity.Type != IdentityType.Ansatt ) return;
+			if ( Identity.Type != IdentityType.Employee ) return;
 
 			if ( absence.IsHistorical )
 			{
@@ -566,7 +566,7 @@ namespace Calmeria.Service.Fravaer
 		{
 			AuditIdentity Identity = AuditLogService.GetIdentity();
 
-			if ( Identity.Type != IdentityType.Ansatt ) return;
+			if ( Identity.Type != IdentityType.Employee ) return;
 
 			if ( originalAbsence.IsNotApproved && updatedAbsence.IsApproved )
 			{
@@ -580,7 +580,7 @@ namespace Calmeria.Service.Fravaer
 		{
 			AuditIdentity Identity = AuditLogService.GetIdentity();
 
-			if ( Identity.Type != IdentityType.Ansatt ) return;
+			if ( Identity.Type != IdentityType.Employee ) return;
 
 			if ( absence.IsApproved )
 			{
@@ -721,7 +721,7 @@ namespace Calmeria.Service.Fravaer
 				{
 					
 					// The data change is recorded only when at least one interval was saved.
-					DataMonitorService.SaveDataUpdateForIdentity( WinTidDataType.Fravaer, t );
+					DataMonitorService.SaveDataUpdateForIdentity( WinTidDataType.Absence, t );
 					
 				}
 

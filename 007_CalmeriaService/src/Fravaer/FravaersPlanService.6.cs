@@ -294,7 +294,7 @@ namespace Calmeria.Service.Fravaer
                 // where every absence failed leaves no change marker.
                 if (absenceResult.IntervalGuidKvp.Any())
                 {
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Fravaer, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Absence, t);
                 }
 
                 Log.TraceExit(absenceResult);

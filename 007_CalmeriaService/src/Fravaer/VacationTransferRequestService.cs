@@ -119,7 +119,7 @@ namespace Calmeria.Service.Fravaer
 						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
 					}
 				},
-				{ AuditLogDataKey.AmountOfDaysToTransfer, new List<AuditLogCargoData>()
+				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
 						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
 					}
@@ -128,7 +128,7 @@ namespace Calmeria.Service.Fravaer
 
 			var auditCargo = AuditLogService.CreateAuditLogEntry(
 				AuditIdentity.FromEmployee(request.EmployeeId),
-				AuditEventType.RequestForVacationTransfer,
+				AuditEventType.VacationTransferRequest,
 				data,
 				TimeProvider.CurrentTime.Today());
 
@@ -148,7 +148,7 @@ namespace Calmeria.Service.Fravaer
 						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
 					}
 				},
-				{ AuditLogDataKey.AmountOfDaysToTransfer, new List<AuditLogCargoData>()
+				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
 						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
 					}
@@ -157,7 +157,7 @@ namespace Calmeria.Service.Fravaer
 
 			var auditCargo = AuditLogService.CreateAuditLogEntry(
 				AuditIdentity.FromEmployee(request.EmployeeId),
-				AuditEventType.ApprovedVacationTransferRequest,
+				AuditEventType.VacationTransferRequestApproved,
 				data,
 				TimeProvider.CurrentTime.Today());
 

@@ -809,7 +809,7 @@ namespace Calmeria.Service.Grunndata
             {
                 AuditKeysToAlwaysInclude = new System.Collections.Generic.List<AuditLogDataKey>()
                 {
-                    AuditLogDataKey.AbsenceCodeNo,
+                    AuditLogDataKey.AbsenceCodeNr,
                     AuditLogDataKey.AbsenceCodeName
                 }
             };
@@ -846,8 +846,8 @@ namespace Calmeria.Service.Grunndata
             {
                 AuditKeysToAlwaysInclude = new System.Collections.Generic.List<AuditLogDataKey>()
                 {
-                    AuditLogDataKey.OvertidsKodeNr,
-                    AuditLogDataKey.OvertidsKodeNavn
+                    AuditLogDataKey.OvertimeCodeId,
+                    AuditLogDataKey.OvertimeCodesName
                 }
             };
 
@@ -877,7 +877,7 @@ namespace Calmeria.Service.Grunndata
             {
                 AuditKeysToAlwaysInclude = new System.Collections.Generic.List<AuditLogDataKey>()
                 {
-                    AuditLogDataKey.AttendanceCodeNo,
+                    AuditLogDataKey.AttendanceCodeNr,
                     AuditLogDataKey.AttendanceCodeName
                 }
             };

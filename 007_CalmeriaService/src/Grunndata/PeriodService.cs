@@ -390,7 +390,7 @@ namespace Calmeria.Service.Grunndata
 
 			if (periodSettingCargo.PeriodeType == PeriodeType.Monthly)
 			{
-				if (periodSettingCargo.NamingPeriodMonth == NamingPeriodMonth.NextMonthName)
+				if (periodSettingCargo.NamingPeriodMonth == NamingPeriodMonth.YearMonthFebruary)
 				{
 					m = 2;
 				}
@@ -445,7 +445,7 @@ namespace Calmeria.Service.Grunndata
 						// subLength is 0 and month 10 gives 202510, while month 1 gives 20251.
 						var newId = Convert.ToInt32(curYearStr + monthStr);
 						string nameToSet;
-						if (periodSettingCargo.NamingPeriodMonth == NamingPeriodMonth.PeriodFromTo)
+						if (periodSettingCargo.NamingPeriodMonth == NamingPeriodMonth.PeriodNrDates)
 						{
 							nameToSet = curYearStr + " " + monthStr + " " + dates.Start.ToString(WebApplikasjonsInnstillinger.GetInstance().DatoFormat) + "/" + dates.End.ToString(WebApplikasjonsInnstillinger.GetInstance().DatoFormat);
 						}
@@ -482,7 +482,7 @@ namespace Calmeria.Service.Grunndata
 					var endOfWeek = periodSettingCargo.FromDate.AddDays(-1);
 					var endOfWeekYear = periodSettingCargo.FromDate.Year.ToString(CultureInfo.InvariantCulture);
 
-					if (periodSettingCargo.NamingPeriodDays == NamingPeriodDays.WeekNumber)
+					if (periodSettingCargo.NamingPeriodDays == NamingPeriodDays.YearWeek)
 					{
 						var ci = new CultureInfo(WebApplikasjonsInnstillinger.GetInstance().Spraak);
 						// Week numbers use the configured language's calendar, with Monday as the
@@ -497,7 +497,7 @@ namespace Calmeria.Service.Grunndata
 						nr = string.Format("{0} {1} {2}/{3}", fromDate.Year, WinTid.WinTid_Generell_Uke, weekStart,
 							weekEnd);
 					}
-					else if (periodSettingCargo.NamingPeriodDays == NamingPeriodDays.PeriodFromTo)
+					else if (periodSettingCargo.NamingPeriodDays == NamingPeriodDays.PeriodNrDates)
 					{
 						name = startOfWeekYear + nrPart +
 						       n.ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');

@@ -436,14 +436,14 @@ namespace Calmeria.Service.Grunndata
             // Each wage type is matched on LONNSART_TABELL_LONNART_NR, and entries found on only
             // one side are logged as added or removed. The keys in AuditKeysToAlwaysInclude are
             // written even when unchanged, so each entry can be identified.
-            var listChange = cargoList.GetAuditChangesForList(newCargoList, /* Switching excluded */ new AuditListChangeOptions(AuditLogDataKey.LONNSART_TABELL_LONNART_NR, AuditLogDataKey.LONNSART_LONNART_ADD, AuditLogDataKey.LONNSART_LONNART_REMOVE) {AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){AuditLogDataKey.LONNSART_LONNART_LOENNSART_VERDI, AuditLogDataKey.LONNART_BRUKER_ID, AuditLogDataKey.LONNART_OVE_ID, AuditLogDataKey.LONNART_SIGN_ID }});
+            var listChange = cargoList.GetAuditChangesForList(newCargoList, /* Switching excluded */ new AuditListChangeOptions(AuditLogDataKey.WageTypeUpdated, AuditLogDataKey.WageTypeCreated, AuditLogDataKey.WageTypeDeleted) {AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){AuditLogDataKey.Lonnart, AuditLogDataKey.LONNART_BRUKER_ID, AuditLogDataKey.LONNART_OVE_ID, AuditLogDataKey.LONNART_SIGN_ID }});
             // The create, delete and change event types are passed together; the one recorded
             // depends on which side is null. The wage-type list changes go into the same entry.
-            var dto = originalCargo.GetAuditChanges(newCargo, new AuditObjectChangeOptions(AuditEventType.LONNSART_CHANGE_CREATE, AuditEventType.LONNSART_CHANGE_DELETE, (AuditEventType)AuditEventTypeCustomer.LONNSART_CHANGE)
+            var dto = originalCargo.GetAuditChanges(newCargo, new AuditObjectChangeOptions(AuditEventType.WageTypeTableCreated, AuditEventType.WageTypeTableDeleted, (AuditEventType)AuditEventTypeCustomer.LONNSART_CHANGE)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>>{listChange},
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){
-                        AuditLogDataKey.LONNSART_LONNART_NR ,AuditLogDataKey.LONNSART_NAVN,
+                        AuditLogDataKey.LonnsartTabellNr ,AuditLogDataKey.LonnsartTabellNavn,
                     }
             });
             // Nothing is written when neither the table nor its wage types changed.
@@ -452,7 +452,7 @@ namespace Calmeria.Service.Grunndata
                 return;
             }
             AuditLogService auditLogService = new AuditLogService();
-            AuditLogCargo auditLog = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WIN_WEBSERVICE), dto);
+            AuditLogCargo auditLog = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidAPI), dto);
             // The entry is saved in the same transaction, so it is rolled back along with the data
             // if the save fails.
             auditLogService.SaveNewLogEntry(auditLog, t);

@@ -636,12 +636,12 @@ namespace Calmeria.Service.Jobb {
 						break;
 					case 1:
 					case 5:
-						returnValue.SelectionType = PositionJobChoiceMethodEnum.Job;
+						returnValue.SelectionType = PositionJobChoiceMethodEnum.JobSearch;
 						break;
 					case 2:
 						returnValue.PfieldSelectionSettings.LevelsWithNames = GetPfieldLevelsWithNames(t);
 						returnValue.PfieldSelectionSettings.MandatoryPFieldCount = projectSetup.MandatoryPFieldCount;
-						returnValue.SelectionType = PositionJobChoiceMethodEnum.Pfield;
+						returnValue.SelectionType = PositionJobChoiceMethodEnum.PfieldSearch;
 						break;
 					default:
 						// An unmapped selection mode throws from inside the wrapper, so no
@@ -667,12 +667,12 @@ namespace Calmeria.Service.Jobb {
 						break;
 					case 1:
 					case 5:
-						returnValue.SelectionType = PositionJobChoiceMethodEnum.Job;
+						returnValue.SelectionType = PositionJobChoiceMethodEnum.JobSearch;
 						break;
 					case 2:
 						returnValue.PfieldSelectionSettings.LevelsWithNames = GetPfieldLevelsWithNames(t);
 						returnValue.PfieldSelectionSettings.MandatoryPFieldCount = projectSetup.MandatoryPFieldCount;
-						returnValue.SelectionType = PositionJobChoiceMethodEnum.Pfield;
+						returnValue.SelectionType = PositionJobChoiceMethodEnum.PfieldSearch;
 						break;
 					default:
 						throw new NotImplementedException("Unknown project selection mode");

@@ -29,21 +29,21 @@ namespace Calmeria.Service.Jobb
                 var positionCargos = _employeeService.ListPositionsByPositionPelrimexOrAll(positionPelrimexList, t, false);
                 // Project-field selection applies only when every position uses ProjectSetup; an
                 // empty list, or any mix of methods, falls through to Disabled below.
-                var isPfieldSetup = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.ProjectSetup);
-                var isSearch = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.SearchJob);
+                var isPfieldSetup = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.PfieldSearch);
+                var isSearch = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.JobSearch);
                 jobSelectionSettings.JobAdditionSettings = GetJobAdditionSettings(positionCargos, t);
 
                 // Search wins over project fields, but the two cannot both be true because each
                 // needs every position to share one method.
                 if (isSearch)
-                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.SearchJob;
+                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.JobSearch;
                 else if (isPfieldSetup)
                 {
                     jobSelectionSettings.PfieldSelectionSettings.LevelsWithNames = GetPfieldLevelsWithNames(t);
                     // Exactly one project field level must be filled when jobs are picked by
                     // project fields.
                     jobSelectionSettings.PfieldSelectionSettings.MandatoryPFieldCount = 1;
-                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.ProjectSetup;
+                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.PfieldSearch;
                 }
                 else
                     jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.Disabled;
@@ -77,11 +77,11 @@ namespace Calmeria.Service.Jobb
             {
                 // Mixed means at least one position searches for jobs and at least one does not;
                 // such a set cannot share one addition rule.
-                var isMixOfSelectionTypesInPositions = positionCargos.Any(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.SearchJob) &&
-                    positionCargos.Any(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.SearchJob);
+                var isMixOfSelectionTypesInPositions = positionCargos.Any(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.JobSearch) &&
+                    positionCargos.Any(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.JobSearch);
                 // Job addition is kept only when every position uses search; no positions, or none
                 // that search, disable it as not in use.
-                if (positionCargos.IsNullOrEmpty() || positionCargos.TrueForAll(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.SearchJob))
+                if (positionCargos.IsNullOrEmpty() || positionCargos.TrueForAll(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.JobSearch))
                     jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.NotInUse);
                 else if (isMixOfSelectionTypesInPositions)
                     jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.PositionsHaveDifferentJobChoiceMethods);

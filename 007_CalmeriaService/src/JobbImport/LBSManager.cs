@@ -11,7 +11,7 @@ namespace Calmeria.Service.JobbImport
 	using SupportLibrary.Logging;
 
 
-    [GuidelineBreach(GuidelineBreachEnum.DBTransaksjonEnhetErIkkeErklaert, "This is a 'client application' that does not create transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "This is a 'client application' that does not create transactions")]
 	public class LBSManager
 	{
 		private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(LBSManager));

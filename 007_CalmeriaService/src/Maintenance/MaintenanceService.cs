@@ -263,7 +263,7 @@ namespace Calmeria.Service.Maintenance
 		/// <summary>
         /// Returns null if exports not enabled or no jobs to export, a string describing error if error.
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.TransactionScope, "Export does not use a transaction")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Export does not use a transaction")]
         private string DoJobStatusExportingIfNeededAndGetResultMessage(int employeeId, string userId, DateTime date, 
             List<long> jobsThatNeedStatusExport)
         {
@@ -908,7 +908,7 @@ namespace Calmeria.Service.Maintenance
             foreach (var reg in regsWithAbsenceCode)
             {
                 _korreksjonService.ValidateAbsenceCodeUsageInPage(reg.RegistrationAbsenceCode,
-                    AbsenceCodeFilterEnum.MaintenanceSelectable, Thread.CurrentThread.CurrentUICulture,
+                    AbsenceCodeFilterEnum.Maintenance, Thread.CurrentThread.CurrentUICulture,
                     t, registeredAbsenceCodes.Values.ToList());
             }
         }
@@ -1226,7 +1226,7 @@ namespace Calmeria.Service.Maintenance
 
                 if (licens.Produksjon && position != null)
                 {
-                    if (position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.Siste_jobb)
+                    if (position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.ForrigeJobb)
                     {
                         var miniJobs = _registreringService.GetPreviousJobForEmployees(new List<long> { position.PositionId }, date, t);
                         var miniJob = miniJobs.FirstOrDefault();
@@ -1237,7 +1237,7 @@ namespace Calmeria.Service.Maintenance
                         }
                     }
 
-                    if (position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.Fast_jobb)
+                    if (position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJobb)
                     {
                         var fastJobb = position.GetPfeltList();
                         var job = _jobbService.ListJobberMedPfeltListe(fastJobb, true, t).LastOrDefault();

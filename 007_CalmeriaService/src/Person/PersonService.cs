@@ -990,7 +990,7 @@ namespace Calmeria.Service.Person
 
         private void ValidateEmployeePhoneNumber(PersonCargoNew person, ITransactionHelper t)
         {
-            if (_employeeService.GetPushNotificationTypeForEmployee(person.EmployeeId, t) == PushNotificationType.SMS)
+            if (_employeeService.GetPushNotificationTypeForEmployee(person.EmployeeId, t) == PushNotificationType.Sms)
                 {
                     // The phone must be non-empty, with an optional leading plus followed by
                     // digits only. Example: "+4712345678" passes, while "12 34" and "" fail.

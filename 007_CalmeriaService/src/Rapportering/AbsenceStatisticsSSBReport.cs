@@ -24,7 +24,7 @@ namespace Calmeria.Service.Rapportering {
     /// one to three days.
     /// </summary>
     [Serializable]
-    [GuidelineBreach(GuidelineBreachEnum.G76, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public class AbsenceStatisticsSSBReport : RapportBase {
         /// <summary>
         /// One shared logger for all instances of the report.

@@ -19,7 +19,7 @@ using WieCalculator = AMLCalculator.WeaCalculatorHelper;
 
 namespace Calmeria.Service.Rapportering
 {
-    [GuidelineBreach(GuidelineBreachEnum.NA, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public class AmlRapport : RapportBase
     {
         private readonly AmlRapportCargo _reportCargo;

@@ -15,7 +15,7 @@ using SupportLibrary.Logging;
 namespace Calmeria.Service.Rapportering
 {
     [Serializable]
-    [GuidelineBreach(GuidelineBreachEnum.Ok, comment: "Report - unsure if transactions are necessary.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, reason: "Report - unsure if transactions are necessary.")]
     internal class AssignedDepartmentsReport : RapportBase
     {
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(AssignedDepartmentsReport));

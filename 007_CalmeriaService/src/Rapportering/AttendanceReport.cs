@@ -26,7 +26,7 @@ using Calmeria.Service.Grunndata;
 namespace Calmeria.Service.Rapportering
 {
     [Serializable]
-    [GuidelineBreach(GuidelineBreachEnum.SecurityReportCargo,"Report - not sure if transactions are needed.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed,"Report - not sure if transactions are needed.")]
     public class AttendanceReport : RapportBase
     {
         private readonly RapporteringSqlDB _sqlDb;

@@ -26,7 +26,7 @@ namespace Calmeria.Service.Rapportering
     /// <summary>
 	/// Klassen beskriver rapporttypen Feriesaldo som rapporteres i Calmeria lønnsprogram.
 	/// </summary>
-	[GuidelineBreach(GuidelineBreachEnum.DataAccessShouldNotCallOtherDataAccess, "Report - not sure if we need transactions")]
+	[GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     [Log]
 	[Serializable]
 	public class FerieRapport : RapportBase

@@ -20,7 +20,7 @@ using Calmeria.Resources;
 namespace Calmeria.Service.Rapportering
 {
     [Serializable]
-    [GuidelineBreach(GuidelineBreachEnum.TransactionSupportMissing, @"Report - we probably don't need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, @"Report - we probably don't need transactions")]
     public class KostnadstedRapport : RapportBase
     {
         #region private variables

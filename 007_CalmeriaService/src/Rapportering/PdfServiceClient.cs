@@ -70,7 +70,7 @@ namespace Calmeria.Service.Rapportering
             _httpClient.DefaultRequestHeaders.TransferEncodingChunked = true; // Enable chunked encoding for streams
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.BadPractice, "Static call made from reports that don't pass in a transactino. Should be safe to call HentWtSystemVerdi")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Static call made from reports that don't pass in a transactino. Should be safe to call HentWtSystemVerdi")]
         private static string GetClientInstance()
         {
             // Double-checked lock. The value is looked up at most once, and a failed lookup still

@@ -26,7 +26,7 @@ using Calmeria.Cargo.AuditLog;
 
 namespace Calmeria.Service.Rapportering
 {
-    [GuidelineBreach(GuidelineBreachEnum.MustHaveBeenInTransaction, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public class RapportGenerator
     {
         private static readonly SupportLibrary.Logging.ITraceLog Log = LogHelper.GetTraceLogger(typeof(RapportGenerator));

@@ -22,7 +22,7 @@ using Calmeria.Service.Grunndata;
 
 namespace Calmeria.Service.Rapportering
 {
-    [GuidelineBreach(GuidelineBreachEnum.TransactionNotNecessary, "Report - Unsure if transactions are necessary")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - Unsure if transactions are necessary")]
     internal class RegistrationStatusReport : RapportBase
     {
         private readonly RapporteringSqlDB _reportSqlDb;

@@ -162,7 +162,7 @@ namespace Calmeria.Service.Rapportering
             return rapporter;
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.Low, "Transaction only needed for setting retrieval. Maybe the setting retrieval should be outside of this method")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Transaction only needed for setting retrieval. Maybe the setting retrieval should be outside of this method")]
         private XmlDocumentSerializable GenerateSelectedCategoriesReportXml()
         {
             Log.TraceEntry();

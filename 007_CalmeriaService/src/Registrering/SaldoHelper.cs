@@ -198,14 +198,14 @@ namespace Calmeria.Service.Registrering
 			// Any reply type other than the job name or a Pfelt number leaves both slots null.
 			switch (onLineReplycargo.RegistrationReplyType)
 			{
-				case (int) OnlineReplyTypeEnum.Jobname:
+				case (int) OnlineReplyTypeEnum.JobName:
 					messageFromOnlineCargo[0] = GetJobName(registreringCargo);
 					break;
-				case (int)OnlineReplyTypeEnum.Pfelt1Nr:
-				case (int)OnlineReplyTypeEnum.Pfelt2Nr:
-				case (int)OnlineReplyTypeEnum.Pfelt3Nr:
-				case (int)OnlineReplyTypeEnum.Pfelt4Nr:
-				case (int)OnlineReplyTypeEnum.Pfelt5Nr:
+				case (int)OnlineReplyTypeEnum.Pfield1:
+				case (int)OnlineReplyTypeEnum.Pfield2:
+				case (int)OnlineReplyTypeEnum.Pfield3:
+				case (int)OnlineReplyTypeEnum.Pfield4:
+				case (int)OnlineReplyTypeEnum.Pfield5:
 					messageFromOnlineCargo[0] = GetPfeltValue(onLineReplycargo.RegistrationReplyType, registreringCargo);
 					break;
 			}
@@ -222,19 +222,19 @@ namespace Calmeria.Service.Registrering
 			// GetJobRegistrationAnswer only passes Pfelt types. Any other value returns "".
 			switch (onlineReplyTypeEnum)
 			{
-				case (int)OnlineReplyTypeEnum.Pfelt1Nr :
+				case (int)OnlineReplyTypeEnum.Pfield1 :
 					pfeltValue = jobbCargo.Pfelt1Nr;
 					break;
-				case (int)OnlineReplyTypeEnum.Pfelt2Nr :
+				case (int)OnlineReplyTypeEnum.Pfield2 :
 					pfeltValue = jobbCargo.Pfelt2Nr;
 					break;
-				case (int)OnlineReplyTypeEnum.Pfelt3Nr :
+				case (int)OnlineReplyTypeEnum.Pfield3 :
 					pfeltValue = jobbCargo.Pfelt3Nr;
 					break;
-				case (int)OnlineReplyTypeEnum.Pfelt4Nr :
+				case (int)OnlineReplyTypeEnum.Pfield4 :
 					pfeltValue = jobbCargo.Pfelt4Nr;
 					break;
-				case (int)OnlineReplyTypeEnum.Pfelt5Nr :
+				case (int)OnlineReplyTypeEnum.Pfield5 :
 					pfeltValue = jobbCargo.Pfelt5Nr;
 					break;
 			}
@@ -253,7 +253,7 @@ namespace Calmeria.Service.Registrering
 			// For an int-based enum, GetHashCode returns the underlying value, so this is the same
 			// as comparing to the cast value. The reply types are distinct, so at most one of
 			// these blocks writes slot 0.
-			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.ResultFromCalculation.GetHashCode())
+			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.OnlineCalculation.GetHashCode())
 			{
 				// The calculation is run here, during the reply, so the out-registration shows a
 				// result that already includes it.
@@ -301,13 +301,13 @@ namespace Calmeria.Service.Registrering
 			{
 				messageFromOnlineCargo[0] = this.GetEmployeeName(cargo.PositionId);
 			}
-			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.EmployeeNameAndOvertimeCategory.GetHashCode())
+			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.EmployeeNameAndBalance.GetHashCode())
 			{
 				messageFromOnlineCargo[0] = this.GetEmployeeName(cargo.PositionId);
 				// The category comes from the reply settings, not from the salary group.
 				messageFromOnlineCargo[1] = this.GetSaldoForCategory(cargo.PositionId, onlineReplyCargo.CategoryID, true);
 			}
-			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.EmployeeNameAndResultForCategoryInLonnsgruppeCargo.GetHashCode())
+			if (onlineReplyCargo.RegistrationReplyType == OnlineReplyTypeEnum.EmployeeNameAndBalanceForCategoryInSalaryGroup.GetHashCode())
 			{
 				messageFromOnlineCargo[0] = this.GetEmployeeName(cargo.PositionId);
 				// The category is taken from KategoriSaldo1 of the employee's current salary

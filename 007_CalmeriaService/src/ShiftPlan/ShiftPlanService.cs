@@ -384,11 +384,11 @@ namespace Calmeria.Service.ShiftPlan
         private void SaveAuditLogChanges(ShiftplanCargoAuditable originalShiftplan, ShiftplanCargoAuditable updatedShiftplan, ITransactionHelper t)
         {
             var auditListChangeOptions = new AuditListChangeOptions(
-                AuditLogDataKey.ShiftPlanRowDayNr,
-                AuditLogDataKey.ShiftPlanRowMusteringScheme,
-                AuditLogDataKey.ShiftPlanRowProductionScheme)
+                AuditLogDataKey.CycleDayUpdated,
+                AuditLogDataKey.CycleDayCreated,
+                AuditLogDataKey.CycleDayDeleted)
             {
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> {AuditLogDataKey.ShiftPlanRowWeekNr, AuditLogDataKey.NumberOfWeeks}
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> {AuditLogDataKey.WeekNr, AuditLogDataKey.NumberOfWeeks}
             };
 
             // Rows are matched by day number, and changes to the mustering or production scheme
@@ -398,10 +398,10 @@ namespace Calmeria.Service.ShiftPlan
                                                              updatedShiftplan?.ShiftPlanRows ?? new List<CycleDay>(), auditListChangeOptions);
 
             var changeOptions = new AuditObjectChangeOptions(
-                AuditEventType.ShiftPlanRowsAdded, AuditEventType.ShiftPlanRowsUpdated, AuditEventType.ShiftPlanRowsDeleted)
+                AuditEventType.ShiftPlanCreated, AuditEventType.ShiftPlanChanged, AuditEventType.ShiftPlanDeleted)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> { changesForList },
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.ShiftPlanName, AuditLogDataKey.HasPublicHolidayEnabled }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey>() { AuditLogDataKey.Name, AuditLogDataKey.IsPublicHolidayAllowed }
             };
 
             var auditChangeResult = AuditChangeExtensions.GetAuditChanges(originalShiftplan, updatedShiftplan, changeOptions);
@@ -411,7 +411,7 @@ namespace Calmeria.Service.ShiftPlan
 
             var auditLogService = new AuditLogService();
 
-            var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.wintid), auditChangeResult);
+            var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid), auditChangeResult);
 
             auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
@@ -1567,11 +1567,11 @@ namespace Calmeria.Service.ShiftPlan
                         changedData = cargo.AuditLogDataChanges(originalShiftPlan.GetAuditData());
 
                         // since the shift plan shift number is not auditable, we use this for determining the shiftplan which has been updated
-                        if (!changedData.ContainsKey(AuditLogDataKey.ShiftPlanName))
-                            changedData.Add(AuditLogDataKey.ShiftPlanName, new List<AuditLogCargoData>{new AuditLogCargoData(cargo.ShiftPlanNr.ToString(), cargo.ShiftPlanNr.ToString())});
+                        if (!changedData.ContainsKey(AuditLogDataKey.Name))
+                            changedData.Add(AuditLogDataKey.Name, new List<AuditLogCargoData>{new AuditLogCargoData(cargo.ShiftPlanNr.ToString(), cargo.ShiftPlanNr.ToString())});
                     }
 
-                    SaveAuditLog(AuditIdentity.FromPosition(positionId), (isNew ? AuditEventType.AddedToPosition : AuditEventType.UpdatedOnPosition), changedData, t);
+                    SaveAuditLog(AuditIdentity.FromPosition(positionId), (isNew ? AuditEventType.EmployeeShiftPlanCreated : AuditEventType.EmployeeShiftPlanUpdated), changedData, t);
                 }
 
                 // Recalc deviationcalendar
@@ -1719,7 +1719,7 @@ namespace Calmeria.Service.ShiftPlan
                     _shiftPlanSql.DeleteEmployeeShiftPlan(cargo.EmployeeShiftPlanNr, t);
 
                     var changedData = cargo.GetChangesForDeleted();
-                    SaveAuditLog(AuditIdentity.FromPosition(cargo.AnsattNr), AuditEventType.DeletedFromPosition, changedData, t);
+                    SaveAuditLog(AuditIdentity.FromPosition(cargo.AnsattNr), AuditEventType.EmployeeShiftPlanDeleted, changedData, t);
 
                     DeleteEmployeeShiftPlanRelatedDataInInterval(cargo.AnsattNr, cargo.StartDate, endTime, t, DeletionMode.Delete);
                 }

@@ -354,13 +354,13 @@ namespace Calmeria.Service.Staffing
 
             // Name and colour are always written with the entry so it can be identified even when
             // they did not change.
-            var objectChangeOptions = new AuditObjectChangeOptions(AuditEventType.NewShiftType, AuditEventType.UpdatedShiftType, AuditEventType.DeletedShiftType)
+            var objectChangeOptions = new AuditObjectChangeOptions(AuditEventType.ShiftTypeCreated, AuditEventType.ShiftTypeChanged, AuditEventType.ShiftTypeDeleted)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> { shiftTypeSkillChangesData, departmentsToPublishChangesData },
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>
                 {
-                    AuditLogDataKey.StName,
-                    AuditLogDataKey.StColor
+                    AuditLogDataKey.Name,
+                    AuditLogDataKey.Color
                 }
             };
 
@@ -387,7 +387,7 @@ namespace Calmeria.Service.Staffing
             var originalSkills = original?.Skills ?? new List<ShiftTypeSkillCargo>();
             var modifiedSkills = modified?.Skills ?? new List<ShiftTypeSkillCargo>();
 
-            var listChangeOptions = new AuditListChangeOptions(AuditLogDataKey.ShiftType, AuditLogDataKey.ShiftTypeSkillAddedToShiftType, AuditLogDataKey.ShiftTypeSkillRemovedFromShiftType);
+            var listChangeOptions = new AuditListChangeOptions(AuditLogDataKey.SkillUpdated, AuditLogDataKey.SkillAdded, AuditLogDataKey.SkillDeleted);
             return originalSkills.GetAuditChangesForList(modifiedSkills, listChangeOptions);
         }
 
@@ -415,7 +415,7 @@ namespace Calmeria.Service.Staffing
                 modifiedDepartmentsOutput = modifiedDepartments.Select(depId => depId.ToString()).ToList();
             }
 
-            return originalDepartmentsOutput.GetAuditChanges(AuditLogDataKey.ShiftTypeDepartmentsToPublishToUpdated, modifiedDepartmentsOutput);
+            return originalDepartmentsOutput.GetAuditChanges(AuditLogDataKey.DepartmentToPublishToChanged, modifiedDepartmentsOutput);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

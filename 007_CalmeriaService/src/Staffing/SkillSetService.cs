@@ -252,29 +252,29 @@ namespace Calmeria.Service.Staffing
             // The keys passed in here appear to tell the list diff how to match and compare
             // skills. SkillSetsName is always included, so each skill line can name its set.
             var skillsAuditOptions = new AuditListChangeOptions(
-                AuditLogDataKey.EmployeeSkillIdInUse,
+                AuditLogDataKey.SkillUpdated,
                 AuditLogDataKey.SkillSetId,
-                AuditLogDataKey.SkillEndDate
+                AuditLogDataKey.SkillDeleted
             )
             {
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>
                 {
-                    AuditLogDataKey.SkillSetsName
+                    AuditLogDataKey.SkillSetName
                 },
             };
 
             var skillChanges = originalSkills.GetAuditChangesForList(updatedSkills, skillsAuditOptions);
 
             var auditResult = AuditLogExtensions.GetAuditChanges(original, updated, new AuditObjectChangeOptions(
-                AuditEventType.StaffingSkillSetChanged,
-                AuditEventType.StaffingSkillSetAdded,
-                AuditEventType.StaffingSkillSetDeleted
+                AuditEventType.SkillSetUpdated,
+                AuditEventType.SkillSetCreated,
+                AuditEventType.SkillSetDeleted
             )
             {
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>
                 {
-                    AuditLogDataKey.SkillSetsName,
-                    AuditLogDataKey.SkillsName
+                    AuditLogDataKey.SkillSetName,
+                    AuditLogDataKey.SkillName
                 },
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>>
                 {
@@ -373,15 +373,15 @@ namespace Calmeria.Service.Staffing
             var updatedSkillsAsAuditable = GetSkillAssignmentsAsAuditable(updated, skillMap);
 
             var auditListChanges = new AuditListChangeOptions(
-                AuditLogDataKey.ContractConnectionsConnectionType,
-                AuditLogDataKey.ContractConnectionsConnectionType,
-                AuditLogDataKey.ContractConnectionsValidUntil
+                AuditLogDataKey.SkillAssignmentAdded,
+                AuditLogDataKey.SkillAssignmentAdded,
+                AuditLogDataKey.SkillAssignmentDeleted
             )
             {
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>
                 {
-                    AuditLogDataKey.SkillSetsName,
-                    AuditLogDataKey.SkillsName,
+                    AuditLogDataKey.SkillSetName,
+                    AuditLogDataKey.SkillName,
                 }
             };
 
@@ -389,7 +389,7 @@ namespace Calmeria.Service.Staffing
 
             var auditLog = AuditLogService.CreateAuditLogEntry(
                 AuditIdentity.FromEmployee(employeeId),
-                AuditEventType.StaffingSkillAssingnmentChanged,
+                AuditEventType.EmployeeSkillAssignment,
                 dataMaps
             );
 

@@ -115,7 +115,7 @@ namespace Calmeria.Service.Utlaan
 				{
 					oversikt.Add(innlaantAnsatt.PositionId, new AnsattOversiktCargo(innlaantAnsatt.EmployeeId,
 						innlaantAnsatt.PositionId, innlaantAnsatt.Department,
-						AnsattOversiktCargo.AnsattTypeEnum.AnsattViManÆrLederFor));
+						AnsattOversiktCargo.AnsattTypeEnum.Innleid));
 				}
 			}
 		}
@@ -142,7 +142,7 @@ namespace Calmeria.Service.Utlaan
 					// Dictionary.Add throws on a duplicate key, so two assignments with the same
 					// PositionId make the whole overview fail.
 					resultat.Add(tildeltAnsatt.PositionId, new AnsattOversiktCargo(tildeltAnsatt.EmployeeId, tildeltAnsatt.PositionId, tildeltAnsatt.Department,
-						AnsattOversiktCargo.AnsattTypeEnum.Tildelt, tildeltAnsatt.DefaultJob));
+						AnsattOversiktCargo.AnsattTypeEnum.Egen, tildeltAnsatt.DefaultJob));
 				}
 			}
 

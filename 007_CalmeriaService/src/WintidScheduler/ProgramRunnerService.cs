@@ -44,7 +44,7 @@ using System.Threading;
 
 #endregion
 namespace Calmeria.Service.WintidScheduler;
-[GuidelineBreach(Cargo.Felles.GuidelineBreachEnum.Transactions, "This is a 'client application' that does not create transactions.")]
+[GuidelineBreach(Cargo.Felles.GuidelineBreachEnum.TransactionNotPassed, "This is a 'client application' that does not create transactions.")]
 public class ProgramRunnerService : AbstractService
 {
 	private static readonly SupportLibrary.Logging.ITraceLog Log = SupportLibrary.Logging.LogHelper.GetTraceLogger(typeof(WintidSchedulerService));
@@ -57,7 +57,7 @@ public class ProgramRunnerService : AbstractService
 
 	private DateTime _startTime;
 
-	[GuidelineBreach(Cargo.Felles.GuidelineBreachEnum.Transactions, "This is a 'client program', so it doesn't pass any transactions.")]
+	[GuidelineBreach(Cargo.Felles.GuidelineBreachEnum.TransactionNotPassed, "This is a 'client program', so it doesn't pass any transactions.")]
 	public void Run(ProgramCargo programCargo, DateTime runtime)
 	{
 		Log.TraceEntry(programCargo, runtime);

@@ -12,6 +12,7 @@ namespace Calmeria.Cargo.Beregning.SchemeListing
         WorkHours,
         StartTime,
         EndTime,
-        Selected
+        Selected,
+        None
     }
 }

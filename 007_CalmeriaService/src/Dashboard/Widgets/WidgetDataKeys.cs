@@ -23,19 +23,19 @@ namespace Calmeria.Service.Dashboard.Widgets
             switch (dataId)
             {
                 case DataKeyDepartmentId:
-                    return AuditLogDataKey.WidgetDataKeyForDepartmentId;
+                    return AuditLogDataKey.DepartmentId;
                 case DataKeySetupId:
-                    return AuditLogDataKey.WidgetDataKeyForDashboardSetupId;
+                    return AuditLogDataKey.SetupId;
                 case DataKeyNrOfMonthsBackToFetchData:
-                    return AuditLogDataKey.WidgetDataKeyForNrOfMonthsBackToFetchData;
+                    return AuditLogDataKey.NoOfMonths;
                 case DataKeyFilters:
-                    return AuditLogDataKey.WidgetDataKeyForFilters;
+                    return AuditLogDataKey.Filters;
                 case DataKeyFirmId:
-                    return AuditLogDataKey.WidgetDataKeyForFirm;
+                    return AuditLogDataKey.FirmId;
                 case DataKeyRadioButton:
-                    return AuditLogDataKey.WidgetDataKeyForRadioButtons;
+                    return AuditLogDataKey.RadioButton;
                 case DataKeyMilestoneType:
-                    return AuditLogDataKey.WidgetDataKeyForMilestoneType;
+                    return AuditLogDataKey.MilestoneType;
                 case DataKeyWithinDays:
                     return AuditLogDataKey.WidgetDataKeyForWithinDays;
                 default:

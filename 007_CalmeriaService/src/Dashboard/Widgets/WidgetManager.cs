@@ -90,7 +90,7 @@ public class WidgetManager : AbstractService
         // handler. Unmapped values throw NotImplementedException.
         return widgetType switch
         {
-            WidgetType.DepartmentOvertime => new OvertimeStatisticsWidgetService(_identity),
+            WidgetType.OvertimeStatistics => new OvertimeStatisticsWidgetService(_identity),
             WidgetType.EmployeeHeadcount => new EmployeeHeadcountWidgetService(_identity),
             WidgetType.AbsenceStatistics => new AbsenceStatisticsWidgetService(_identity),
             WidgetType.AmlDayViolation => new AmlDayViolationWidgetService(_identity, _taskHandler),

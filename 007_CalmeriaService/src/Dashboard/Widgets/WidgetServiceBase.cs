@@ -230,11 +230,11 @@ namespace Calmeria.Service.Dashboard.Widgets
             {
                 case MilestoneWidgetType.Birthday:
                     return WinTid.Birthdays;
-                case MilestoneWidgetType.SeniorityDate:
+                case MilestoneWidgetType.WorkAnniversary:
                     return WinTid.SeniorityDates;
-                case MilestoneWidgetType.NewHire:
+                case MilestoneWidgetType.NewHires:
                     return WinTid.NewHires;
-                case MilestoneWidgetType.Resignation:
+                case MilestoneWidgetType.Resignations:
                     return WinTid.Resignations;
                 default:
                     throw new NotImplementedException();

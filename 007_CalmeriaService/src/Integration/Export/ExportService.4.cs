@@ -318,7 +318,7 @@ namespace Calmeria.Service.Integration.Export
             // For user and support identities the assigned-only flag is switched off on the setup
             // object itself. This lasts beyond this call and makes the selection come from the
             // database.
-            if (identityType == IdentityType.User || identityType == IdentityType.Support) esc.AssignedEmployeesOnly = false;
+            if (identityType == IdentityType.Superuser || identityType == IdentityType.Support) esc.AssignedEmployeesOnly = false;
             try
             {
                 List<EmployeeAssignmentCargo> eacEsc = new List<EmployeeAssignmentCargo>();

@@ -24,7 +24,7 @@ using Calmeria.Service.Jobb;
 
 namespace Calmeria.Service.Integration.Export
 {
-    [GuidelineBreach(GuidelineBreachEnum.Reviewed, "TODO - code review. Does a bit of storing data. Potential transaction issue.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "TODO - code review. Does a bit of storing data. Potential transaction issue.")]
     public partial class ExportService : IntegrationBase
     {
         #region Export_Related_Methods

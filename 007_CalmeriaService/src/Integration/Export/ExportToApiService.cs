@@ -217,7 +217,7 @@ namespace Calmeria.Service.Integration.Export
 
                 // The archive audit entry is written on the same transaction as the inserted rows,
                 // so both are committed together or neither is.
-                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.WinTidApiSettlementArchived, t);
+                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.ExportToApiExportToTables, t);
 
                 Log.TraceExit();
             }
@@ -246,7 +246,7 @@ namespace Calmeria.Service.Integration.Export
                                     new List<AuditLogCargoData> {new AuditLogCargoData(null, exportSetup.SetupName)}
                                 },
                                 {
-                                    AuditLogDataKey.ExportSetupType,
+                                    AuditLogDataKey.ExportType,
                                     new List<AuditLogCargoData> {new AuditLogCargoData(null, exportSetup.SetupTypeEnum.ToString())}
                                 }
             };
@@ -546,7 +546,7 @@ namespace Calmeria.Service.Integration.Export
                 // Passing null makes the audit entry run in its own transaction, apart from the
                 // per-batch transactions above. The count is the total number of rows found, not
                 // the number actually sent.
-                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.WinTidApiSettlementExport, null);
+                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.ExportToApiNewRowsSent, null);
                 Log.TraceExit();
             }
             catch (Exception ex)
@@ -628,7 +628,7 @@ namespace Calmeria.Service.Integration.Export
 
                 // A resend is logged with its own event type, once per setup, after all of that
                 // setup's batches have been sent.
-                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.WinTidApiSettlementResends, null);
+                CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.ExportToApiRejectedRowsReSent, null);
             }
             Log.TraceExit();
         }
@@ -888,7 +888,7 @@ namespace Calmeria.Service.Integration.Export
 
             // Passing null saves the audit entries in their own transaction, outside the dismissal
             // transaction.
-            CreateAndSaveAuditLogEntriesMultiple(auditlogEntries, AuditEventType.WinTidApiSettlementDismissed, null);
+            CreateAndSaveAuditLogEntriesMultiple(auditlogEntries, AuditEventType.ExportToApiRejectedRowsDismissed, null);
         }
 
         /// <summary>
@@ -1051,7 +1051,7 @@ namespace Calmeria.Service.Integration.Export
             }
             var auditLogData = GetAuditLogDataForExport(exportSetup, grouping.Count());
 
-            CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.WinTidApiSettlementResendsUnconfirmed, transaction);
+            CreateAndSaveAuditLogEntry(auditLogData, AuditEventType.ExportToApiUnconfirmedTransactionsReSent, transaction);
         }
     }
 }

@@ -118,7 +118,7 @@ namespace Calmeria.Service.Integration.Export
             _employeeService = new Ansatt.EmployeeService();
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.MethodCallDeepCallChain, "This method makes calls to auditlogservice without passing a transaction, as it is called from top level.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "This method makes calls to auditlogservice without passing a transaction, as it is called from top level.")]
         public void CreateGdprReport(string employeeId, string outFolder)
         {
             Log.TraceEntry(employeeId, outFolder);

@@ -310,7 +310,7 @@ namespace Calmeria.Service.Integration.Export
         /// Two steps: records are added to the api_export table first, then new records are sent to
         /// the external API.
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.ExternalServiceCall, "Is expected to be executed outside of any existing transactions. Will add rows to api_export tables.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Is expected to be executed outside of any existing transactions. Will add rows to api_export tables.")]
         private void ConsolidateJsonDataExportToApi(string fileName, IEnumerable<IExportCargo> sorted,
             ManualExportCargo mec, ExportSetupCargo esc, ExportService exportService)
         {

@@ -45,7 +45,7 @@ namespace Calmeria.Service.Integration.Import
     /// 4. Import of project results.
     /// The imports read XML and CSV files.
     /// </summary>
-    [GuidelineBreach(GuidelineBreachEnum.NoTestsNeeded, "TODO - code review. Does a bit of storing data. Potential transaction issue.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "TODO - code review. Does a bit of storing data. Potential transaction issue.")]
     public partial class ImportService : IntegrationBase
     {
         private IdOgStrengListe _firmList;
@@ -71,7 +71,7 @@ namespace Calmeria.Service.Integration.Import
         ///<summary>
         /// This retrieves required lists for lookup from the WinTid domain.
         ///</summary>
-        [GuidelineBreach(GuidelineBreachEnum.NoTestsNeeded, "This method only retrieves lists, and early on in DoImport. Probably OK")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "This method only retrieves lists, and early on in DoImport. Probably OK")]
         private void GetLists()
         {
             Log.TraceEntry();

@@ -17,7 +17,7 @@ using Calmeria.Resources;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {
-    [GuidelineBreach(GuidelineBreachEnum.Transactions, "Report - not sure if it needs to use transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if it needs to use transactions")]
     public partial class AbsenceStatisticsReport : RapportBase
     {
         #region Constants

@@ -189,12 +189,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 //support and system both are system user
                 case IdentityType.Support:
-                case IdentityType.System:
+                case IdentityType.Internal:
                     return auditIdentity.SystemName;
                 case IdentityType.Employee:
                     // Employee identities must carry an EmployeeId, or this throws.
                     return $"Employee_id_{auditIdentity.EmployeeId!.Value}";
-                case IdentityType.LocalUser:
+                case IdentityType.Superuser:
                     return auditIdentity.BrukerId;
                 default:
                     // Any other identity type has no cache key and fails here.
@@ -424,7 +424,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         static bool CanSeeAmlCalculation()
         {
             // Local users always see calculations. Everyone else sees them only on the admin page.
-            if (AuditLogService.GetIdentity().Type == IdentityType.LocalUser)
+            if (AuditLogService.GetIdentity().Type == IdentityType.Superuser)
                 return true;
 
             var context = AsyncContextHelper.GetPageTypeFromContext();

@@ -208,22 +208,22 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                 Dictionary<AuditLogDataKey, List<AuditLogCargoData>> auditLogData = new() {
                     {
-                        AuditLogDataKey.ScheduleRow,
+                        AuditLogDataKey.WorkScheduleShiftId,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, assignShiftOptions.ShiftId.ToString())}
                     }, {
-                        AuditLogDataKey.ScheduleShiftId,
+                        AuditLogDataKey.PublishedShiftId,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, publishedShift.Id.ToString())}
                     }, {
-                        AuditLogDataKey.ScheduleDate,
+                        AuditLogDataKey.Date,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, workScheduleDay.OverviewData.Date.ToString("yyyy-MM-dd"))}
                     }, {
-                        AuditLogDataKey.ScheduleShiftTypeId,
+                        AuditLogDataKey.ShiftTypeId,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, shiftTypeId.ToString())}
                     }, {
-                        AuditLogDataKey.ScheduleShiftTypeName,
+                        AuditLogDataKey.ShiftTypeName,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, shiftTypeName)}
                     }, {
-                        AuditLogDataKey.EmployeePositionId,
+                        AuditLogDataKey.PositionId,
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, assignShiftOptions.PositionId.ToString())}
                     }
                 };
@@ -238,14 +238,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // day. If neither is set, no scheme is logged.
                 if (assignShiftOptions.SchemeOverrideId.HasValue)
                 {
-                    auditLogData[AuditLogDataKey.ScheduleSchemeId] =
+                    auditLogData[AuditLogDataKey.SchemeOverrideId] =
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, assignShiftOptions.SchemeOverrideId.Value.ToString()) };
                 }
                 else if (assignShiftOptions.UseExistingSchemeOnDay)
                 {
                     // This assumes the shift type was found; a missing shift type combined with
                     // UseExistingSchemeOnDay would throw here.
-                    auditLogData[AuditLogDataKey.ScheduleSchemeId] =
+                    auditLogData[AuditLogDataKey.SchemeOverrideId] =
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, shiftTypeCargo!.SchemeId.ToString()) };
                 }
 
@@ -253,13 +253,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 string locationName = GetLocationName(shiftTypeCargo, t);
                 if (!string.IsNullOrEmpty(locationName))
                 {
-                    auditLogData[AuditLogDataKey.ScheduleLocationName] =
+                    auditLogData[AuditLogDataKey.Location] =
                         new List<AuditLogCargoData> { new AuditLogCargoData(null, locationName) };
                 }
 
                 AuditLogCargo auditLog = AuditLogService.CreateAuditLogEntry(
                     AuditIdentity.FromPosition(assignShiftOptions.PositionId, employeeId),
-                    AuditEventType.AssignScheduleShift,
+                    AuditEventType.WorkScheduleOverviewPublishedShiftAssigned,
                     auditLogData,
                     workScheduleDay.OverviewData.Date);
 

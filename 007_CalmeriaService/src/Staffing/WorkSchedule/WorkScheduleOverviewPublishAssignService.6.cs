@@ -255,13 +255,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						{
 							// An EmployeeId of zero or less is logged as no employee.
 							AuditIdentity auditIdentity = AuditIdentity.FromPosition(item.PositionId, (item.EmployeeId > 0) ? item.EmployeeId : ((int?)null));
-							list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity, AuditEventType.WorkScheduleShiftPublishedForReplacement, logData, date));
+							list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 						}
 					}
 					else
 					{
 						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP);
-						list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleShiftPublishedForReplacement, logData, date));
+						list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 					}
 
 					_auditLogService.SaveNewLogEntriesInList(list2, t);
@@ -327,14 +327,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				Dictionary<AuditLogDataKey, List<AuditLogCargoData>> argsDict = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
 				{
 					{
-						AuditLogDataKey.Published_ShiftId,
+						AuditLogDataKey.PublishedShiftId,
 						new List<AuditLogCargoData>
 						{
 							new AuditLogCargoData(publishedShiftId.ToString())
 						}
 					},
 					{
-						AuditLogDataKey.ShiftId,
+						AuditLogDataKey.WorkScheduleShiftId,
 						new List<AuditLogCargoData>
 						{
 							new AuditLogCargoData(value.ToString())
@@ -367,12 +367,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				// The location is added to the audit data only when a name exists.
 				if (!string.IsNullOrEmpty(locationName))
 				{
-					argsDict[AuditLogDataKey.LocationName] = new List<AuditLogCargoData>
+					argsDict[AuditLogDataKey.Location] = new List<AuditLogCargoData>
 					{
 						new AuditLogCargoData(locationName)
 					};
 				}
-				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP), AuditEventType.WorkScheduleShiftUnPublished, argsDict, date);
+				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
 				_auditLogService.SaveNewLogEntry(logEntry, t);
 				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
 				return workScheduleOverviewRowsChangeResult;

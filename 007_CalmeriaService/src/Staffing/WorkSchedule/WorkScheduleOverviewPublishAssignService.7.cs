@@ -76,17 +76,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var unpublishData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
                 {
                     { AuditLogDataKey.WorkScheduleShiftId, new List<AuditLogCargoData> { new AuditLogCargoData(publishedShiftId.ToString(), null) } },
-                    { AuditLogDataKey.WorkScheduleWorkDate, new List<AuditLogCargoData> { new AuditLogCargoData(date.ToString("yyyy-MM-dd"), null) } },
-                    { AuditLogDataKey.WorkScheduleShiftTypeId, new List<AuditLogCargoData> { new AuditLogCargoData(shiftTypeIdToUnpublish.ToString(), null) } },
-                    { AuditLogDataKey.WorkScheduleShiftTypeName, new List<AuditLogCargoData> { new AuditLogCargoData(shiftTypeNameForUnpublish, null) } },
-                    { AuditLogDataKey.WorkSchedulePositionId, new List<AuditLogCargoData> { new AuditLogCargoData(positionId.ToString(), null) } }
+                    { AuditLogDataKey.Date, new List<AuditLogCargoData> { new AuditLogCargoData(date.ToString("yyyy-MM-dd"), null) } },
+                    { AuditLogDataKey.ShiftTypeId, new List<AuditLogCargoData> { new AuditLogCargoData(shiftTypeIdToUnpublish.ToString(), null) } },
+                    { AuditLogDataKey.ShiftTypeName, new List<AuditLogCargoData> { new AuditLogCargoData(shiftTypeNameForUnpublish, null) } },
+                    { AuditLogDataKey.PositionId, new List<AuditLogCargoData> { new AuditLogCargoData(positionId.ToString(), null) } }
                 };
                 var locationNameForUnpublish = GetLocationName(shiftTypeCargoForUnpublish, t);
                 // The location is logged only when a name is found. Empty and null names are both
                 // skipped.
                 if (!string.IsNullOrEmpty(locationNameForUnpublish))
                 {
-                    unpublishData[AuditLogDataKey.WorkScheduleLocaction] = new List<AuditLogCargoData> { new AuditLogCargoData(locationNameForUnpublish, null) };
+                    unpublishData[AuditLogDataKey.Location] = new List<AuditLogCargoData> { new AuditLogCargoData(locationNameForUnpublish, null) };
                 }
                 if (employeeIdForUnpublish.HasValue)
                 {
@@ -94,7 +94,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 }
                 var auditLogEntry = AuditLogService.CreateAuditLogEntry(
                     AuditIdentity.FromPosition(positionId, employeeIdForUnpublish),
-                    AuditEventType.WorkScheduleShiftUnPublished,
+                    AuditEventType.WorkScheduleOverviewShiftUnpublished,
                     unpublishData,
                     date
                 );
@@ -163,10 +163,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     var assignData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
                     {
                         { AuditLogDataKey.WorkScheduleShiftId, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: assignShiftOptions.ShiftId.ToString()) } },
-                        { AuditLogDataKey.WorkScheduleWorkDate, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: date.ToString("yyyy-MM-dd")) } },
-                        { AuditLogDataKey.WorkScheduleShiftTypeId, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: shiftTypeId.ToString()) } },
-                        { AuditLogDataKey.WorkScheduleShiftTypeName, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: shiftTypeName) } },
-                        { AuditLogDataKey.WorkSchedulePositionId, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: assignShiftOptions.PositionId.ToString()) } }
+                        { AuditLogDataKey.Date, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: date.ToString("yyyy-MM-dd")) } },
+                        { AuditLogDataKey.ShiftTypeId, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: shiftTypeId.ToString()) } },
+                        { AuditLogDataKey.ShiftTypeName, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: shiftTypeName) } },
+                        { AuditLogDataKey.PositionId, new List<AuditLogCargoData> { new AuditLogCargoData(newValue: assignShiftOptions.PositionId.ToString()) } }
                     };
                     if (employeeId.HasValue)
                     {
@@ -175,16 +175,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // The scheme key is logged only when a scheme is in effect for the assignment.
                     if (assignShiftOptions.SchemeOverrideId != null)
                     {
-                        assignData[AuditLogDataKey.CompetenceScheme] = new List<AuditLogCargoData> { new AuditLogCargoData(newValue: assignShiftOptions.SchemeOverrideId.Value.ToString()) };
+                        assignData[AuditLogDataKey.SchemeOverrideId] = new List<AuditLogCargoData> { new AuditLogCargoData(newValue: assignShiftOptions.SchemeOverrideId.Value.ToString()) };
                     }
                     var locationName = GetLocationName(shiftTypeCargo, t);
                     if (!string.IsNullOrEmpty(locationName))
                     {
-                        assignData[AuditLogDataKey.WorkScheduleLocaction] = new List<AuditLogCargoData> { new AuditLogCargoData(newValue: locationName) };
+                        assignData[AuditLogDataKey.Location] = new List<AuditLogCargoData> { new AuditLogCargoData(newValue: locationName) };
                     }
                     var auditLogEntry = AuditLogService.CreateAuditLogEntry(
                         AuditIdentity.FromPosition(assignShiftOptions.PositionId, employeeId),
-                        AuditEventType.WorkScheduleShiftAssigned,
+                        AuditEventType.WorkScheduleOverviewPublishedShiftAssigned,
                         assignData,
                         date
                     );

@@ -175,7 +175,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     new WorkScheduleOverviewRowsChangeResult(_workScheduleOverviewService.ListWorkScheduleOverviews(
                         filters, t));
 
-                CallChangeListenerAndSaveDataMonitor(rowsAffectedFromPublish, t, WinTidDataType.Shift);
+                CallChangeListenerAndSaveDataMonitor(rowsAffectedFromPublish, t, WinTidDataType.StaffingShift);
             });
         }
 
@@ -313,9 +313,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // "2024-03-05", and true gives "true" in lower case.
             var data = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
             {
-                [AuditLogDataKey.WorkScheduleShiftPelrimex] = new()
+                [AuditLogDataKey.WorkScheduleShiftId] = new()
                     { new AuditLogCargoData(null, workScheduleShiftId.ToString()) },
-                [AuditLogDataKey.WorkPublishShiftPelrimex] = new()
+                [AuditLogDataKey.PublishedShiftId] = new()
                     { new AuditLogCargoData(null, publishedShiftId.ToString()) },
                 [AuditLogDataKey.Date] = new() { new AuditLogCargoData(null, shiftDate.ToString("yyyy-MM-dd")) },
                 [AuditLogDataKey.ShiftTypeId] = new()
@@ -330,7 +330,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 data[AuditLogDataKey.PublishRecipientMode] = new List<AuditLogCargoData>
                     { new AuditLogCargoData(null, publishRecipientMode) };
             if (!string.IsNullOrEmpty(locationName))
-                data[AuditLogDataKey.LocationName] = new List<AuditLogCargoData>
+                data[AuditLogDataKey.Location] = new List<AuditLogCargoData>
                     { new AuditLogCargoData(null, locationName) };
             return data;
         }

@@ -246,7 +246,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				this.LogSchedulingAuditEvents(schemeInfo, t);
 				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = new WorkScheduleOverviewRowsChangeResult(rowsToSave);
 				// Listeners are told the change is of type Scheme.
-				this.CallChangeListenerAndSaveDataMonitor(scheduleOverviewRowsChangeResult, t, WinTidDataType.Scheme);
+				this.CallChangeListenerAndSaveDataMonitor(scheduleOverviewRowsChangeResult, t, WinTidDataType.DayScheme);
 				return scheduleOverviewRowsChangeResult;
 			}));
 		}

@@ -91,7 +91,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var identity = AuditLogService.GetIdentity();
             // Only user identities are checked against the edit permission; other identity types
             // pass without a check.
-            if(identity.Type == IdentityType.User && !_setupService.IsUserAllowedToEditSchemes(identity.BrukerId, t))
+            if(identity.Type == IdentityType.Superuser && !_setupService.IsUserAllowedToEditSchemes(identity.BrukerId, t))
             {
                 // ResourceName lets the caller pick the localized validation message.
                 var errorException = new ValidationException("User is not allowed to edit schemes")

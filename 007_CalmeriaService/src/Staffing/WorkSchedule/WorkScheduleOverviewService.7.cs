@@ -147,21 +147,21 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				var beforeData = CreateSchedulingAuditData(move.BeforeChange, shiftTypeName, isBeforeData: true);
 				// Each side of a move carries the other position's id, so either entry can be
 				// followed to its counterpart.
-				beforeData[AuditLogDataKey.NewPositionId] = [new AuditLogCargoData(null, move.AdditionPositionId.ToString())];
+				beforeData[AuditLogDataKey.ToPositionId] = [new AuditLogCargoData(null, move.AdditionPositionId.ToString())];
 				var deletionAuditEntry = AuditIdentity.FromPosition(move.DeletionPositionId, deletionEmployeeId);
 				allAuditLogs.Add(AuditLogService.CreateAuditLogEntry(
 					deletionAuditEntry,
-					AuditEventType.ScheduleDayMovedOut,
+					AuditEventType.WorkScheduleOverviewShiftMovedFrom,
 					beforeData,
 					move.BeforeChange.Date));
 
 				// Audit log entry on addition side: record that employee was shifted FROM the deletion position
 				var afterData = CreateSchedulingAuditData(move.AfterChange, shiftTypeName, isBeforeData: false);
-				afterData[AuditLogDataKey.OldPositionId] = [new AuditLogCargoData(null, move.DeletionPositionId.ToString())];
+				afterData[AuditLogDataKey.FromPositionId] = [new AuditLogCargoData(null, move.DeletionPositionId.ToString())];
 				var additionAuditEntry = AuditIdentity.FromPosition(move.AdditionPositionId, additionEmployeeId);
 				allAuditLogs.Add(AuditLogService.CreateAuditLogEntry(
 					additionAuditEntry,
-					AuditEventType.ScheduleDayMovedIn,
+					AuditEventType.WorkScheduleOverviewShiftMovedTo,
 					afterData,
 					move.AfterChange.Date));
 			}
@@ -193,7 +193,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					var auditEntry = AuditIdentity.FromPosition(positionId, employeeId);
 					allAuditLogs.Add(AuditLogService.CreateAuditLogEntry(
 						auditEntry,
-						AuditEventType.ScheduleDayUpsertAdded,
+						AuditEventType.WorkScheduleOverviewShiftAssigned,
 						auditLogData,
 						added.Date));
 				}
@@ -215,7 +215,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					var auditEntry = AuditIdentity.FromPosition(positionId, employeeId);
 					allAuditLogs.Add(AuditLogService.CreateAuditLogEntry(
 						auditEntry,
-						AuditEventType.ScheduleDayUpsertDeleted,
+						AuditEventType.WorkScheduleOverviewShiftUnassigned,
 						auditLogData,
 						deleted.Date));
 				}
@@ -240,7 +240,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					var auditEntry = AuditIdentity.FromPosition(positionId, employeeId);
 					allAuditLogs.Add(AuditLogService.CreateAuditLogEntry(
 						auditEntry,
-						AuditEventType.ScheduleDayUpsertChanged,
+						AuditEventType.WorkScheduleOverviewShiftChanged,
 						auditLogData,
 						updated.Date));
 				}
@@ -273,12 +273,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			if (change.ShiftTypeId.HasValue)
 			{
 				string shiftId = change.ShiftTypeId.Value.ToString();
-				auditData[AuditLogDataKey.ShiftId] = [isBeforeData ? new AuditLogCargoData(shiftId, null) : new AuditLogCargoData(null, shiftId)];
+				auditData[AuditLogDataKey.ShiftTypeId] = [isBeforeData ? new AuditLogCargoData(shiftId, null) : new AuditLogCargoData(null, shiftId)];
 			}
 
 			if (shiftTypeName != null)
 			{
-				auditData[AuditLogDataKey.ShiftName] = [isBeforeData ? new AuditLogCargoData(shiftTypeName, null) : new AuditLogCargoData(null, shiftTypeName)];
+				auditData[AuditLogDataKey.ShiftTypeName] = [isBeforeData ? new AuditLogCargoData(shiftTypeName, null) : new AuditLogCargoData(null, shiftTypeName)];
 			}
 
 			if (change.MusteringScheme.HasValue)
@@ -296,7 +296,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			if (change.ManualSchemeOverride.HasValue)
 			{
 				string manual = change.ManualSchemeOverride.Value.ToString();
-				auditData[AuditLogDataKey.ManualSchemeOverride] = [isBeforeData ? new AuditLogCargoData(manual, null) : new AuditLogCargoData(null, manual)];
+				auditData[AuditLogDataKey.SchemeOverrideId] = [isBeforeData ? new AuditLogCargoData(manual, null) : new AuditLogCargoData(null, manual)];
 			}
 
 			return auditData;
@@ -319,12 +319,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// cleared from an existing day still shows up. The missing side stays null.
 			if (change.BeforeShiftTypeId.HasValue || change.ShiftTypeId.HasValue)
 			{
-				auditData[AuditLogDataKey.ShiftId] = [new AuditLogCargoData(change.BeforeShiftTypeId?.ToString(), change.ShiftTypeId?.ToString())];
+				auditData[AuditLogDataKey.ShiftTypeId] = [new AuditLogCargoData(change.BeforeShiftTypeId?.ToString(), change.ShiftTypeId?.ToString())];
 			}
 
 			if (beforeShiftTypeName != null || afterShiftTypeName != null)
 			{
-				auditData[AuditLogDataKey.ShiftName] = [new AuditLogCargoData(beforeShiftTypeName, afterShiftTypeName)];
+				auditData[AuditLogDataKey.ShiftTypeName] = [new AuditLogCargoData(beforeShiftTypeName, afterShiftTypeName)];
 			}
 
 			if (change.MusteringScheme.HasValue)
@@ -339,7 +339,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 			if (change.ManualSchemeOverride.HasValue)
 			{
-				auditData[AuditLogDataKey.ManualSchemeOverride] = [new AuditLogCargoData(null, change.ManualSchemeOverride.Value.ToString())];
+				auditData[AuditLogDataKey.SchemeOverrideId] = [new AuditLogCargoData(null, change.ManualSchemeOverride.Value.ToString())];
 			}
 
 			return auditData;

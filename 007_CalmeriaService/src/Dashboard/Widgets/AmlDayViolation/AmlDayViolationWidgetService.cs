@@ -308,7 +308,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
             var tableOptions = new WidgetTableOptions
             {
                 ShowFilter = true,
-                OrderType = OrderType.Descending,
+                OrderType = OrderType.Desc,
                 OrderKey = "ViolationSearchText",
                 RowUniqueProp = "PositionId"
             };
@@ -332,11 +332,11 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
             // The breach column is bound to the same key the table sorts on, so header sorting and
             // the default order use the same field.
             displayFormats.Add(new WidgetDisplayFormat(tableOptions.OrderKey, WinTid.NextViolationAt,
-                WidgetDataType.DateTime));
+                WidgetDataType.DateAndTime));
             // The phone column has sorting turned off because it holds contact actions and not a
             // sortable value.
             displayFormats.Add(new WidgetDisplayFormat(nameof(EmployeeAmlDayViolationsResult.Phone), WinTid.Actions,
-                WidgetDataType.DateTime)
+                WidgetDataType.DateAndTime)
             {
                 DisableOrdering = true
             });

@@ -178,7 +178,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
                 DefaultSettings = WidgetSettings.ForChart(showLegend: true, maxDisplayCount: 10, showChartDataLabels: true),
                 DisplayFormats = new List<WidgetDisplayFormat>
                 {
-                    new WidgetDisplayFormat(dateDomain, WinTid.Month, WidgetDataType.DateTime)
+                    new WidgetDisplayFormat(dateDomain, WinTid.Month, WidgetDataType.DateAndTime)
                 },
                 Options = new WidgetChartOptions
                 {

@@ -92,7 +92,7 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
                 DefaultSettings = WidgetSettings.ForChart(showCaption: true, captionFontSize: 60, showLegend: true),
                 DisplayFormats = new List<WidgetDisplayFormat>
                 {
-                    new (xAxisData, null, WidgetDataType.DateTime)
+                    new (xAxisData, null, WidgetDataType.DateAndTime)
                 },
                 Options = new WidgetChartOptions()
                 {

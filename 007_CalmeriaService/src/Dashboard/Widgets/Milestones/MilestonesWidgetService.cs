@@ -124,10 +124,10 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
                     case MilestoneWidgetType.WorkAnniversary:
                         data.AddRange(ListUserWorkAnniversariesData(users, inDays, transaction));
                         break;
-                    case MilestoneWidgetType.NewHire:
+                    case MilestoneWidgetType.NewHires:
                         data.AddRange(ListUserNewHiresData(users, inDays, transaction));
                         break;
-                    case MilestoneWidgetType.Resignation:
+                    case MilestoneWidgetType.Resignations:
                         data.AddRange(ListUserNewResignationsData(users, inDays, transaction));
                         break;
                 }
@@ -269,7 +269,7 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
             var tableOptions = new WidgetTableOptions
             {
                 ShowFilter = true,
-                OrderType = OrderType.DESC,
+                OrderType = OrderType.Desc,
                 OrderKey = "Date",
                 RowUniqueProp = "EmployeeId"
             };

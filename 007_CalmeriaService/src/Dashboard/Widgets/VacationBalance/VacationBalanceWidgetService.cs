@@ -142,7 +142,7 @@ public class VacationBalanceWidgetService : WidgetServiceBase, IWidgetService
         var tableOptions = new WidgetTableOptions()
         {
             ShowFilter = true,
-            OrderType = OrderType.Descending,
+            OrderType = OrderType.Desc,
             OrderKey = "RemainingVacation",
             RowUniqueProp = "EmployeeId"
         };

@@ -121,7 +121,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             }
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.GuidelineOne, "Import that only reads data.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data.")]
         protected override EmployeeImportEntry InternalConvertToCargo(ImportEntry importEntry)
         {
             var existingEmployees = GetExistingEmployees(importEntry).ToList();

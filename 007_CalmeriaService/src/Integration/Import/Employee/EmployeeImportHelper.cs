@@ -64,7 +64,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
         /// <summary>
         /// Merk at metoden har read-only tilgang til databasen, og er kun der for resouceøkonomiens skyld.
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.BrokenInheritance,"Import that only reads data.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed,"Import that only reads data.")]
         public static ImportCargo.EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null) {
             // Read-only
 

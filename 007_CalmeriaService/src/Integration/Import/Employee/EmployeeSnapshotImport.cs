@@ -27,7 +27,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     /// The annotation's stated reason is only that this import reads data, so it must not be read
     /// as saying anything else about the class.
     /// </summary>
-    [GuidelineBreach(GuidelineBreachEnum.LsccAnnotationCouldNotBeSolved,"Import that only reads data.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed,"Import that only reads data.")]
     public class EmployeeSnapshotImport : ImportBase<EmployeeAndPositionImportEntry>
     {
         private static readonly ITraceLog Log = TraceLogManager.GetLogger(typeof(EmployeeSnapshotImport));
@@ -202,7 +202,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             get { return _internalFieldMap; }
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.LsccAnnotationCouldNotBeSolved, "Import that only reads data.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data.")]
         protected override EmployeeAndPositionImportEntry InternalConvertToCargo(ImportEntry importEntry)
         {
             // The list holds zero or one employee. GetExistingEmployees never returns more, so the

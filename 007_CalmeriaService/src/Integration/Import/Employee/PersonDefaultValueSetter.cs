@@ -17,7 +17,7 @@ using System.Dynamic;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {
-  [GuidelineBreach(GuidelineBreachEnum.OnePublicTypeInEachFile, "Import that only reads data.")]
+  [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data.")]
   public class PersonDefaultValueSetter : ImportBase<PersonDefaultValueEntry>
   {
     private static readonly ITraceLog Log = TraceLogManager.GetLogger(typeof(EmployeeImport));
@@ -247,7 +247,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     /// <summary>
     /// Convert the entry into whaterver you are making an import for.
     /// </summary>
-    [GuidelineBreach(GuidelineBreachEnum.OnePublicTypeInEachFile, "Import that only reads data.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data.")]
     protected override PersonDefaultValueEntry InternalConvertToCargo(ImportCargo.ImportEntry importEntry)
     {
       Log.TraceEntry(importEntry);

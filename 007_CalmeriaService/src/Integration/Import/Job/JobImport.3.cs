@@ -143,7 +143,7 @@ namespace Calmeria.Service.Integration.Import.Job
         /// <summary>
         /// Lar concrete (Job)import klasser sette alle properties fra <paramref name="importEntry"/> på en JobbCargo
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.APOS, "Import that only reads data.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data.")]
         protected override JobImportEntry InternalConvertToCargo(ImportEntry importEntry)
         {
             #region Get relevant job reference from db or create a new ref
@@ -229,7 +229,7 @@ namespace Calmeria.Service.Integration.Import.Job
         /// <summary>
         /// Legger <paramref name="jobImportEntry"/> i listen over jobber som lagres når importen avsluttes
         /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.APOS, "Transaction managed by PersonService.SavePerson. - persisting a single employee is a single transaction.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Transaction managed by PersonService.SavePerson. - persisting a single employee is a single transaction.")]
         protected override bool InternalPersist(JobImportEntry jobImportEntry)
         {
             var job = jobImportEntry.Job;

@@ -10,7 +10,7 @@ namespace Calmeria.Service.Integration.Import.Job
 {
     public class JobImportHelper
     {
-        [GuidelineBreach( GuidelineBreachEnum.ConcernEfficiency, "Import that only reads data." )]
+        [GuidelineBreach( GuidelineBreachEnum.TransactionNotPassed, "Import that only reads data." )]
         public static JobImportSupportData GetSupportData()
         {
             var jobService = new JobbService();

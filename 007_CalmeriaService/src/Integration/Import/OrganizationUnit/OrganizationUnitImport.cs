@@ -46,7 +46,7 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
         /// * The caller can pre-fetch existing records instead of us hitting the DB once for every import or 
         /// * Import callers can supply the data when data is not only available from School. Such as Department Takeover.
         /// </param>
-        [GuidelineBreach(GuidelineBreachEnum.ContainsNoneAutoDbOperation, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
         public OrganizationUnitImport(EnhetService enhetService, OrganizationUnitImportSupportData supportData, RelationCargoList<AvdelingCargo> existingData = null)
         {
             this._enhetService = enhetService;
@@ -171,7 +171,7 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
         /// Convert an individual ImportEntry to AvdelingCargo.
         /// </summary>
         /// <exception cref="InvalidOperationException"></exception>
-        [GuidelineBreach(GuidelineBreachEnum.ContainsNoneAutoDbOperation, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
         protected override AvdelingCargo InternalConvertToCargo(ImportEntry importEntry)
         {
             // Find equivalent DTO if possible.
@@ -235,7 +235,7 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
             return departmentCargo;
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.ContainsNoneAutoDbOperation, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
         protected override bool InternalPersist(AvdelingCargo importEntry)
         {
             this._enhetService.SaveDepartment(importEntry);

@@ -9,7 +9,7 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
 {
     public class OrganizationUnitImportHelper
     { 
-        [GuidelineBreach(GuidelineBreachEnum.NoTransactionInMethods, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
         public static OrganizationUnitImportSupportData GetSupportData()
         {
             var organizationUnitLockingIsActiveData = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.WT_ORGANISASJON_LAS);
