@@ -8,7 +8,7 @@ namespace Calmeria.Cargo.Varsling
 	/// A List of FravaerVarslingCargo
 	/// </summary>
 	[Serializable]
-    public class FravaerVarslingListe : Calmeria.Cargo.Felles.AbstractIdAndCargoDictionary < int, Calmeria.Cargo.Varsling.FravaerVarslingCargo >
+    public class FravaerVarslingListe : Calmeria.Cargo.Felles.AbstractStatusChangingIdAndCargoDictionary < int, Calmeria.Cargo.Varsling.FravaerVarslingCargo >
     { 
         #region Public methods
 
