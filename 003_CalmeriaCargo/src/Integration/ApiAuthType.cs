@@ -6,6 +6,8 @@ namespace Calmeria.Cargo.Integration
     public enum ApiAuthType
     {
         Http,
-        JwtBearer
+        JwtBearer,
+        // The names below are the ones the callers use for the members above.
+        HTTP = Http,
     }
 }

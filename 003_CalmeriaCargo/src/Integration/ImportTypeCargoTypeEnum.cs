@@ -24,6 +24,8 @@ namespace Calmeria.Cargo.Integration
         /// Job import
         /// </summary>
         Job = 5,
-        OrganizationUnit = 6
+        OrganizationUnit = 6,
+        // The names below are the ones the callers use for the members above.
+        PField = Pfield,
     }
 }

@@ -10,6 +10,10 @@ namespace Calmeria.Cargo.Konfigurasjon
         /// </summary>
         Employee,
         Manager,
-        All
+        All,
+        // The names below are the ones the callers use for the members above.
+        RegistrationOrApprovalFilter = Employee,
+        ManagerFilter = Manager,
+        Regular = All,
     }
 }

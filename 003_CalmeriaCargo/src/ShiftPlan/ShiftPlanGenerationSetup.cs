@@ -27,7 +27,9 @@ namespace Calmeria.Cargo.ShiftPlan
             /// ById generates only ShiftPlanId; All generates every plan.
             /// </summary>
             ById,
-            All
+            All,
+            // The names below are the ones the callers use for the members above.
+            SpecifiedShiftplanId = ById,
         }
 
         public GenerationFilterType FilterType

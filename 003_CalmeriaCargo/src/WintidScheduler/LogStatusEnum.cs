@@ -17,6 +17,8 @@ namespace Calmeria.Cargo.WintidScheduler
         /// <summary>
         /// There were serious errors which interrupted the calculation.
         /// </summary>
-        Error = 2
+        Error = 2,
+        // The names below are the ones the callers use for the members above.
+        Succes = Ok,
     }
 }
