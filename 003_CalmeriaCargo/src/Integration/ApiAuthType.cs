@@ -6,8 +6,6 @@ namespace Calmeria.Cargo.Integration
     public enum ApiAuthType
     {
         Http,
-        JwtBearer,
-        // The names below are the ones the callers use for the members above.
-        HTTP = Http,
+        JwtBearer
     }
 }

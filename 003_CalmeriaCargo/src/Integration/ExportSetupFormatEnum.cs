@@ -13,10 +13,6 @@ namespace Calmeria.Cargo.Integration
         XML = 2,
         Table = 3,
         Json = 4,
-        Preview = 5,
-        // The names below are the ones the callers use for the members above.
-        Delimited = Separated,
-        JSON = Json,
-        Xml = XML,
+        Preview = 5
     }
 }

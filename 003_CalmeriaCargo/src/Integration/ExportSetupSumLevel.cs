@@ -7,8 +7,5 @@ namespace Calmeria.Cargo.Integration
     {
         PerPeriod = 0,
         PerDay = 1,
-        // The names below are the ones the callers use for the members above.
-        Period = PerPeriod,
-        Date = PerDay,
     }
 }

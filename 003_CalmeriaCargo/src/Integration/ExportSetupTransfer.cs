@@ -7,9 +7,6 @@ namespace Calmeria.Cargo.Integration
     {
         FileArea = 0,
         API = 1,
-        None = 2,
-        // The names below are the ones the callers use for the members above.
-        File = FileArea,
-        Api = API,
+        None = 2
     }
 }

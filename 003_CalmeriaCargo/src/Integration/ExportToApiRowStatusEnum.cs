@@ -11,11 +11,6 @@ namespace Calmeria.Cargo.Integration
         SendingFailed = 2,
         RejectedByExternalSystem = 3,
         AcceptedByExternalSystem = 4,
-        DismissedByUser = 5,
-        // The names below are the ones the callers use for the members above.
-        Waiting = New,
-        Rejected = RejectedByExternalSystem,
-        Accepted = AcceptedByExternalSystem,
-        Dismissed = DismissedByUser,
+        DismissedByUser = 5
     }
 }

@@ -15,12 +15,5 @@ namespace Calmeria.Cargo.Integration
         SlutDag = 3,
         SlutTid = 4,
         Langd = 5,
-        // The names below are the ones the callers use for the members above.
-        EmployeeId = AnstalldNr,
-        StartDate = StartDag,
-        StartTime = StartTid,
-        EndDate = SlutDag,
-        EndTime = SlutTid,
-        ArbLength = Langd,
     }
 }

@@ -24,8 +24,6 @@ namespace Calmeria.Cargo.Integration
         /// Job import
         /// </summary>
         Job = 5,
-        OrganizationUnit = 6,
-        // The names below are the ones the callers use for the members above.
-        PField = Pfield,
+        OrganizationUnit = 6
     }
 }

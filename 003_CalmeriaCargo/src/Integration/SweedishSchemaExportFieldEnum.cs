@@ -18,9 +18,5 @@ namespace Calmeria.Cargo.Integration
         EndDate = 6,
         WorkHours = 7,
         RowNumber = 8,
-        // The names below are the ones the callers use for the members above.
-        FirmId = FirmID,
-        EmployeeWageNumber = EmployeeID,
-        Fillcharacter = Filler,
     }
 }

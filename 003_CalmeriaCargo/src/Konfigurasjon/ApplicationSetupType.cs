@@ -10,10 +10,6 @@ namespace Calmeria.Cargo.Konfigurasjon
         /// </summary>
         Employee,
         Manager,
-        All,
-        // The names below are the ones the callers use for the members above.
-        RegistrationOrApprovalFilter = Employee,
-        ManagerFilter = Manager,
-        Regular = All,
+        All
     }
 }

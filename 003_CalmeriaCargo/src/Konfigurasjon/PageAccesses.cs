@@ -14,9 +14,6 @@ namespace Calmeria.Cargo.Konfigurasjon
         None = 0,
         Employee = 1,
         Manager = 2,
-        All = 3,
-        // The names below are the ones the callers use for the members above.
-        AsEmployee = Employee,
-        AsManager = Manager,
+        All = 3
     }
 }

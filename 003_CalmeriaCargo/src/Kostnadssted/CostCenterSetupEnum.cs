@@ -11,9 +11,5 @@ namespace Calmeria.Cargo.Kostnadssted
         Setup = 0,
         Level = 1,
         Data    = 2,
-        // The names below are the ones the callers use for the members above.
-        DeleteSetup = Setup,
-        DeleteLevel = Level,
-        DeleteLevelData = Data,
     }
 }

@@ -27,9 +27,7 @@ namespace Calmeria.Cargo.ShiftPlan
             /// ById generates only ShiftPlanId; All generates every plan.
             /// </summary>
             ById,
-            All,
-            // The names below are the ones the callers use for the members above.
-            SpecifiedShiftplanId = ById,
+            All
         }
 
         public GenerationFilterType FilterType

@@ -24,8 +24,5 @@ namespace Calmeria.Cargo.ShiftPlan
         /// Type of 1. Ekstravakt. Anses som ikke-primær vakt.
         /// </summary>
         AdditionalShift = 1,
-        // The names below are the ones the callers use for the members above.
-        Primary = PrimaryShift,
-        Additional = AdditionalShift,
     }
 }

@@ -17,8 +17,6 @@ namespace Calmeria.Cargo.WintidScheduler
         /// <summary>
         /// There were serious errors which interrupted the calculation.
         /// </summary>
-        Error = 2,
-        // The names below are the ones the callers use for the members above.
-        Succes = Ok,
+        Error = 2
     }
 }

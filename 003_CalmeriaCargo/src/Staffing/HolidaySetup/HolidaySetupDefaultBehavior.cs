@@ -7,10 +7,6 @@ namespace Calmeria.Cargo.Staffing.HolidaySetup
     {
         None = 0,
         NoShiftTypeOnDay = 1,
-        AlwaysUseShiftType = 2,
-        // The names below are the ones the callers use for the members above.
-        NoDefault = None,
-        NoShift = NoShiftTypeOnDay,
-        AlwaysShiftType = AlwaysUseShiftType,
+        AlwaysUseShiftType = 2
     }
 }

@@ -8,8 +8,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         Employee = 0,
         Unassigned = 1,
         SummaryShift = 2,
-        SummaryTotals = 3,
-        // The names below are the ones the callers use for the members above.
-        Position = Employee,
+        SummaryTotals = 3
+
     }
 }

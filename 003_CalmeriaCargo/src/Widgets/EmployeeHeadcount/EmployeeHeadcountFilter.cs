@@ -17,7 +17,5 @@ namespace Calmeria.Cargo.Widgets.EmployeeHeadcount
         /// To show all team/person
         /// </summary>
         ShowTotal,
-        // The names below are the ones the callers use for the members above.
-        ShowNrOfEmployees = ShowTotal,
     }
 }

@@ -6,8 +6,6 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
     public enum DayChangeType
     {
         ShiftType = 0,             // Changed the shift type for day on an existing published shift
-        Scheme = 1,                // Changed the scheme/day scheme for a day on an existing published shift
-        // The names below are the ones the callers use for the members above.
-        ShiftTypeChange = ShiftType,
+        Scheme = 1                 // Changed the scheme/day scheme for a day on an existing published shift
     }
 }

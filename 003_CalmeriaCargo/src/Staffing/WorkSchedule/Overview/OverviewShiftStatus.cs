@@ -6,8 +6,6 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
         /// <summary>
         /// Set for a shift with the reserve list on whose length is at most the full day length.
         /// </summary>
-        WontBeReplaced = 1,         // Shift won't be replaced anyway (Shift has reservelist activated and the shift length is equal or less than the full day length)
-        // The names below are the ones the callers use for the members above.
-        NotToBeReplaced = WontBeReplaced,
+        WontBeReplaced = 1          // Shift won't be replaced anyway (Shift has reservelist activated and the shift length is equal or less than the full day length)
     }
 }

@@ -7,8 +7,6 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
         /// </summary>
         NotPublished = 0,
         Published = 1,
-        Assigned = 2,
-        // The names below are the ones the callers use for the members above.
-        ASSIGNED = Assigned,
+        Assigned = 2
     }
 }
