@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Calmeria.Cargo.Felles;
 using Calmeria.Resources;
 using SupportLibrary.Extensions;

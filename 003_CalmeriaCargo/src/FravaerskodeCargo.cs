@@ -1,5 +1,6 @@
 using System;
 using Calmeria.Resources;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Microsoft.Practices.EnterpriseLibrary.Validation.Validators;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;

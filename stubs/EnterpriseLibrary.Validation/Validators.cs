@@ -267,7 +267,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation.Validators
         }
     }
 
-    /// <summary>A text the pattern matches. A null text fails.</summary>
+    /// <summary>A text the pattern matches; any other value is checked by its invariant string form. A null value fails.</summary>
     internal sealed class RegexCheck : Validator
     {
         private readonly Regex _regex;
@@ -279,8 +279,8 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation.Validators
 
         internal override void DoValidate(object value, object target, string key, ValidationContext context, ValidationResults results)
         {
-            var text = value as string;
-            if (text == null || !_regex.IsMatch(text))
+            var text = value as string ?? Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (value == null || !_regex.IsMatch(text))
                 LogFailure(results, value, target, key, new object[] { _regex.ToString() });
         }
     }

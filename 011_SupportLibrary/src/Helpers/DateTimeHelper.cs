@@ -222,6 +222,15 @@ namespace SupportLibrary.Helpers
             return (dayNumber - 1) / 7 + 1;
         }
 
+        /// <summary>
+        /// Reads a date written in the invariant form, such as DateTimeExtensions.ToStandardDateTimeString
+        /// gives ("2024-03-10T08:30:00"); a time with an offset or "Z" keeps its kind.
+        /// </summary>
+        public static DateTime ParseDateTimeFromPosixString(string value)
+        {
+            return DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.RoundtripKind);
+        }
+
         public static string GetTimeSpentString(double seconds)
         {
             return " Time spent: " + FormatSeconds(seconds) + ".";

@@ -122,6 +122,7 @@ namespace SupportLibrary.Helpers
             get => currentTimeProvider ??= new CurrentTimeProvider();
             set => currentTimeProvider = value;
         }
+        public static DateTime Now => CurrentTime.Now();
         public static void SetCurrentDateTime(DateTime newValue)
         {
             CurrentTime = new CurrentTimeProviderFake(newValue);
