@@ -13,6 +13,7 @@ namespace Calmeria.Cargo
     public enum IdentityRole
     {
         Manager,
-        Employee
+        Employee,
+        Superuser
     }
 }

@@ -1562,7 +1562,7 @@ namespace Calmeria.Service
 
             try
             {
-                var pi = ai.Roles.HasRole(IdentityRole.Administrator)
+                var pi = ai.Roles.HasRole(IdentityRole.Superuser)
                         ? HentPassordInfo(ai.Brukernavn, t)
                         : HentPassordInfo(ai.EmployeeId, t);
 
