@@ -102,7 +102,7 @@ namespace Calculator
                 bool frsInnom = false;
                 if (_hasNegativeDayExtension == false)
                 {
-                    KeyValuePair<DateTime, List<RegistreringCargo>> skindl = _positionData.Registreringer.FirstOrDefault(x => x.Value.Any(y => y.EmploymentNo == _results.AnstNr && y.StempelurNr == Constants.TimeClock_Undantagsstämpel));
+                    KeyValuePair<DateTime, List<RegistreringCargo>> skindl = _positionData.Registreringer.FirstOrDefault(x => x.Value.Any(y => y.EmploymentNo == _results.PositionId && y.StempelurNr == Constants.TimeClock_Undantagsstämpel));
                     List<RegistreringCargo> normalToIn = skindl.Value;
                     if (!normalToIn.IsNullOrEmpty() && (normalToIn[0].RegistrationType == "B4") && (uof_erIFravaerSonen(normalToIn[0].RegistrationDateAndTime) == true))
                         frsInnom = true;

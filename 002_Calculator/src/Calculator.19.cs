@@ -510,7 +510,7 @@ namespace Calculator
                     int tilTidDagNr = CalculationRoundingCargo.TiltidDagnr;
                     // Rows are matched on day numbers and on starting before the 'P' line ends.
                     // Rows that start before the line's start time are marked as well.
-                    foreach (BerBeregningCargo rad in list.Where(l => l.FraTid <= tilTid && l.FraDagNr == dagNr && l.TilDagNr == tilTidDagNr))
+                    foreach (BerBeregningCargo rad in list.Where(l => l.FraKlokke <= tilTid && l.StartDag == dagNr && l.SluttDag == tilTidDagNr))
                     {
                         rad.Kjernetid = value;
                     }

@@ -24,7 +24,7 @@ namespace Calmeria.Cargo.AbsenceCheck
         }
 
         public AbsenceWarningOutputCargo(int employeeId, long externalEmployeeId, int absenceCode, DateTime absenceFromDate,
-            string employeeName, string errorMessage, DateTime errorDate, int processed)
+            string employeeName, string errorMessage, DateTime errorDate, int processed = 0)
         {
             EmployeeId = employeeId;
             ExternalEmployeeId = externalEmployeeId;

@@ -866,6 +866,15 @@ namespace Calmeria.Cargo.Ansatt
             return AllPositions.Where(x => x.CorrelationId == position.CorrelationId);
         }
 
+        /// <summary>
+        /// Pelrimex of the positions in the same chain as the given position that start on or before
+        /// the date; absence plans are approved across all of them.
+        /// </summary>
+        public List<long> GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(long positionId, DateTime date)
+        {
+            return ListChainedPositionsByPositionId(positionId).Where(x => x.StartDate <= date).Select(x => x.PositionId).ToList();
+        }
+
         public EmployeePositionCargo GetPositionByPositionId(long positionId)
         {
             return _allPositions.Find(x => x.PositionId == positionId);

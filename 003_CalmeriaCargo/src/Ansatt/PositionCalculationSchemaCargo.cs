@@ -93,6 +93,11 @@ namespace Calmeria.Cargo.Ansatt
             }
         }
 
+        /// <summary>
+        /// Day of the week of Dato counted from Monday: Monday is 1 and Sunday is 7.
+        /// </summary>
+        public int Weekday => _dato.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)_dato.DayOfWeek;
+
         public string SchemaShortName
         {
             get { return _schemaShortName; }

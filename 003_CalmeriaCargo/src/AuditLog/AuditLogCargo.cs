@@ -78,6 +78,13 @@ namespace Calmeria.Cargo.AuditLog
 			return new AuditLogCargo(-1, DateTime.Now, eventAppliesTo, subject, target, eventType, data);
 		}
 
+		/// <summary>
+		/// A new entry without data yet; the data map starts empty so AddData can fill it.
+		/// </summary>
+		public static AuditLogCargo CreateNewEntry(AuditIdentity subject, AuditIdentity target, AuditEventType eventType) {
+			return CreateNewEntry(subject, target, eventType, new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>());
+		}
+
 		public void AddDataForList(AuditLogDataKey key, int suffix, string beforeData, string afterData) {
 			AddDataForList(key, suffix.ToString(), beforeData, afterData);
 		}

@@ -136,6 +136,12 @@ namespace Calmeria.Cargo.Beregning
         public int NormOverTil { get; set; }
 
         /// <summary>
+        /// 1 when the zone lies in normal working time; the calculator takes the last such zone as
+        /// the end of normal time.
+        /// </summary>
+        public int NormaltidSone { get; set; }
+
+        /// <summary>
         /// Acts as a 0/1 factor. Any StempKode of 0 or below zeroes SumTid, Tid and Till.
         /// </summary>
         private int Regne

@@ -70,6 +70,21 @@ namespace Calmeria.Cargo.Beregning
             }
         }
 
+        /// <summary>
+        /// 1 when the reduction applies on day 1 or 3 (paired with the extra type in Rtypenr).
+        /// </summary>
+        public int Dag1or3 { get; set; }
+
+        /// <summary>
+        /// 1 when the reduction applies on day 2 or 4.
+        /// </summary>
+        public int Dag2or4 { get; set; }
+
+        /// <summary>
+        /// The extra type the day 1/3 reduction is paired with.
+        /// </summary>
+        public int Rtypenr { get; set; }
+
         #region IPersistable Members
 
         public bool IsChanged { get; set; }

@@ -12,12 +12,13 @@ public class WidgetChartAxisOptions
         {
         }
 
-        public WidgetChartAxisOptions(string label, long? min = null, long? max = null, bool stack = false)
+        public WidgetChartAxisOptions(string label, long? min = null, long? max = null, bool stack = false, bool logarithmic = false)
         {
             Label = label;
             Min = min;
             Max = max;
             Stack = stack;
+            Logarithmic = logarithmic;
         }
 
         /// <summary>
@@ -36,6 +37,11 @@ public class WidgetChartAxisOptions
         public long? Max { get; set; }
 
         public bool Stack { get; set; }
+
+        /// <summary>
+        /// True for a logarithmic scale; the default is linear.
+        /// </summary>
+        public bool Logarithmic { get; set; }
 
         public string LabelId { get; set; } = null;
 

@@ -8,7 +8,7 @@ public class WidgetDisplayFormat
         {
         }
 
-        public WidgetDisplayFormat(string key, string text, WidgetDataType dataType)
+        public WidgetDisplayFormat(string key, string text, WidgetDataType dataType = WidgetDataType.String)
         {
             Key = key;
             Text = text;

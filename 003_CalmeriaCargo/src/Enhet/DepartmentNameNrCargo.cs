@@ -18,6 +18,12 @@ namespace Calmeria.Cargo.Enhet
         public int DepartmentId { get; set; }
         public string DepartmentName { get; set; }
         public string DepartmentAlphaNumeric { get; set; }
+
+        /// <summary>
+        /// True for a department whose rows take part in the AML (working-hours) calculation of
+        /// the work schedule.
+        /// </summary>
+        public bool IsPayrollDepartment { get; set; }
         /// <summary>
         /// Falls back to the number when the alphanumeric id is blank. For example, ("Sales", 7, "
         /// ") shows "7" even in alphanumeric mode.

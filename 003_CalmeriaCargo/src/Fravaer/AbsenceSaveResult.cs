@@ -61,6 +61,20 @@ namespace Calmeria.Cargo.Fravaer
         }
 
         public string OverrideMsg { get; set; }
+
+        /// <summary>
+        /// Days saved (or reversed) by a batch save of sick leaves.
+        /// </summary>
+        public int SavedDayCount { get; set; }
+
+        public double SavedHourCount { get; set; }
+
+        /// <summary>
+        /// The absence the batch stopped on, or null when none failed.
+        /// </summary>
+        public AnsattAvvikCargo FailedAbsence { get; set; }
+
+        public bool NoSavedAbsences { get; set; }
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo.Felles;
 using SupportLibrary.SupportLib;
@@ -71,6 +72,22 @@ namespace Calmeria.Cargo.Fravaer
         /// Appends after the current last key; with 3 entries here and 2 in list, the new keys are
         /// 4 and 5.
         /// </summary>
+        /// <summary>
+        /// Adds the absence under the next free position, as AddRange does.
+        /// </summary>
+        public void Add(AnsattAvvikCargo cargo)
+        {
+            Add(Count + 1, cargo);
+        }
+
+        public void AddRange(IEnumerable<AnsattAvvikCargo> list)
+        {
+            foreach (var cargo in list)
+            {
+                Add(cargo);
+            }
+        }
+
         public void AddRange(AnsattAvvikListe list)
         {
             var count = Count;

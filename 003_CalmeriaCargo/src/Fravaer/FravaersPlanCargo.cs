@@ -170,6 +170,16 @@ namespace Calmeria.Cargo.Fravaer
             }
         }
 
+        /// <summary>
+        /// Start as one point in time: the date FraDato at the clock time of FraKl.
+        /// </summary>
+        public DateTime FraTid => FraDato.Date.Add(FraKl.TimeOfDay);
+
+        /// <summary>
+        /// End as one point in time: the date TilDato at the clock time of TilKl.
+        /// </summary>
+        public DateTime TilTid => TilDato.Date.Add(TilKl.TimeOfDay);
+
         public int Godkjent
         {
             get => _godkjent;

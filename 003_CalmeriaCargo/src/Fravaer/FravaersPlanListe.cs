@@ -12,6 +12,11 @@ namespace Calmeria.Cargo.Fravaer
     public class FravaersPlanListe : AbstractStatusChangingIdAndCargoDictionary<int, FravaersPlanCargo>
     {
         /// <summary>
+        /// The plans in the order they were added.
+        /// </summary>
+        public List<FravaersPlanCargo> List => _dictionary.Values.ToList();
+
+        /// <summary>
         /// Returns a new list ordered by start date; the dictionary itself is not reordered.
         /// </summary>
         public List<FravaersPlanCargo> SortedListOnStartDateOfFravaersPlanCargos()

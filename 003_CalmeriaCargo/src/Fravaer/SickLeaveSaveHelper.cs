@@ -49,5 +49,20 @@ namespace Calmeria.Cargo.Fravaer
         }
         public List<RegistreringCargo> RegistrationsList { get; set; }
         public List<PositionSickLeaveUpdateModel> SickLeavesToUpdate { get; set; }
+
+        /// <summary>
+        /// Result of deleting the sick leaves that are saved again.
+        /// </summary>
+        public AbsenceSaveResult DeleteResult { get; set; }
+
+        /// <summary>
+        /// Entries for which a sick leave already exists at their start.
+        /// </summary>
+        public AnsattAvvikListe FoundSickLeaves { get; set; }
+
+        /// <summary>
+        /// Entries picked to be saved as new sick leaves.
+        /// </summary>
+        public AnsattAvvikListe SelectedList { get; set; }
     }
 }

@@ -34,7 +34,7 @@ namespace Calmeria.Cargo.Grunndata
         public PeriodeCargo() { }
 
         public PeriodeCargo(int periodenr, int periodetype, string navn, DateTime periodefradato, DateTime periodetildato,
-            bool overfort, bool godkjent)
+            bool overfort = false, bool godkjent = false)
         {
             _periodenr = periodenr;
             _periodetype = periodetype;

@@ -119,7 +119,7 @@ namespace Calmeria.Service.Dashboard
 
 			// Id is read from the incoming setup, so an Id of 0 is logged as a creation and any
 			// other Id as a modification.
-			var eventType = setup.Id == 0 ? AuditEventType.DashboardSetupCreated : AuditEventType.DashboardSetupChanged;
+			var eventType = setup.SetupId == 0 ? AuditEventType.DashboardSetupCreated : AuditEventType.DashboardSetupChanged;
 			// The audit entry joins the same transaction as the save, so both are committed
 			// together or not at all.
 			_auditLogService.Log(eventType, _identity, $"DashboardSetup={setupId}", transaction);

@@ -227,7 +227,7 @@ namespace Calmeria.Service.Fravaer
             // loaded list are changed in place, not copied.
             return new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction).List.Select(
                 x => { 
-                    x.ApprovalStatusEnum = AbsenceApprovalStatus.NotRegistered;
+                    x.ApprovalStatus = AbsenceApprovalStatus.NotRegistered;
                     return x;
                 }
                 ).ToList();

@@ -116,12 +116,12 @@ namespace Calmeria.Service.Fravaer
 			{
 				{ AuditLogDataKey.Year, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
+						new AuditLogCargoData(newValue: request.RequestedYear.ToString())
 					}
 				},
 				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
+						new AuditLogCargoData(newValue: request.RequestedVacationAmount.ToString())
 					}
 				}
 			};
@@ -145,12 +145,12 @@ namespace Calmeria.Service.Fravaer
 			{
 				{ AuditLogDataKey.Year, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
+						new AuditLogCargoData(newValue: request.RequestedYear.ToString())
 					}
 				},
 				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
+						new AuditLogCargoData(newValue: request.RequestedVacationAmount.ToString())
 					}
 				}
 			};

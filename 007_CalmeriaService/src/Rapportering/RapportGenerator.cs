@@ -395,11 +395,11 @@ namespace Calmeria.Service.Rapportering
                 // The same external identity is used both as the actor and as the one acted for.
                 // PDF entries are therefore not tied to the requesting user.
                 AuditLogCargo auditEntry = AuditLogCargo.CreateNewEntry(
-                    identity: userIdentity,
-                    onBehalfOfIdentity: userIdentity,
+                    subject: userIdentity,
+                    target: userIdentity,
                     eventType: AuditEventType.ReportGeneratePdf,
-                    _auditLogData: auditLogData,
-                    timestamp: DateTime.Now
+                    data: auditLogData,
+                    eventAppliesTo: DateTime.Now
                 );
 
                 _auditLogService.SaveNewLogEntriesInListWithSaveHandler(new List<AuditLogCargo> { auditEntry }, true);

@@ -330,7 +330,7 @@ namespace Calmeria.Service.Reminders
 
             foreach (var type in typesWithPeriodSetting)
             {
-                var periodDataForType = allPeriodData.Where(x => x.Type == type.PeriodType).ToList();
+                var periodDataForType = allPeriodData.Where(x => x.PeriodeType == type.PeriodType).ToList();
 
                 foreach (var periodData in periodDataForType)
                 {

@@ -90,7 +90,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             // Need to invalidate before returning so that user id is correct
-            usersCaches.InvalidateCacheBeforeReturningForUser(AuditLogService.GetIdentity().UserId);
+            usersCaches.InvalidateCacheBeforeReturningForUser(AuditLogService.GetIdentity().BrukerId);
 
             return usersCaches;
         }

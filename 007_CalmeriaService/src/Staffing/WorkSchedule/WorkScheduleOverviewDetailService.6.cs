@@ -296,10 +296,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // Stipulated sums win over calculated sums for the same position, and that
                 // position gets no violations. Positions without stipulated sums keep the
                 // calculated row as is.
-                if (sumsStipulatedFromShiftTypes.ValueByKey(row.EmployeeAssignmentId).AmlAccumulatedSumsCargo.Any())
+                if (sumsStipulatedFromShiftTypes.ValueByKey(row.PositionId).AmlAccumulatedSumsCargo.Any())
                 {
-                    ret.Add(row.EmployeeAssignmentId,
-                        sumsStipulatedFromShiftTypes.ValueByKey(row.EmployeeAssignmentId).AmlAccumulatedSumsCargo,
+                    ret.Add(row.PositionId,
+                        sumsStipulatedFromShiftTypes.ValueByKey(row.PositionId).AmlAccumulatedSumsCargo,
                         new List<AmlViolationCargo>());
                 }
                 else

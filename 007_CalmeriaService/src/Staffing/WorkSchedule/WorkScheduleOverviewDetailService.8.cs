@@ -245,7 +245,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 AbsenceItemType = OverviewAbsenceItemType.PlannedAbsence,
                 AbsenceName = absenceName,
-                PositionId = plannedAbsence.StillingId,
+                PositionId = plannedAbsence.AnsattNr,
                 PlannedFrom = new DateTime(plannedAbsenceFromTime.Year, plannedAbsenceFromTime.Month,
                     plannedAbsenceFromTime.Day, plannedAbsenceFromTime.Hour, plannedAbsenceFromTime.Minute,
                     plannedAbsenceFromTime.Second),
@@ -267,7 +267,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // The stored time is turned into local time before the full-day check, so the midnight
             // test and the rounding use the local clock and not the stored zone.
             var plannedAbsenceFromTime = plannedAbsence.FraTid.ToLocalTime();
-            if (plannedAbsence.Heldag)
+            if (plannedAbsence.IsAllDayAbsence)
             {
                  // For a full-day plan, a start with a time part is moved to the next midnight, so
                  // the day it falls in is not counted. Example: 2024-03-04 14:00 becomes
@@ -290,7 +290,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         public static DateTime GetSanitizedPlannedAbsenceToDateTime(FravaersPlanCargo plannedAbsence)
         {
             var plannedAbsenceToTime = plannedAbsence.TilTid.ToLocalTime();
-            if (plannedAbsence.Heldag)
+            if (plannedAbsence.IsAllDayAbsence)
             {
                 // The end is rounded the same way as the start: a full-day end with a time part
                 // moves to the next midnight, so the day it falls in is counted. Example:

@@ -188,7 +188,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
                         chartGroup
                     },
                     XAxis = WidgetChartAxisOptions.ForDateLimits(dateInterval.Start, dateInterval.End),
-                    YAxis = new WidgetChartAxisOptions(WinTid.OvertimeInHours, minDomainValue: null, maxDomainValue: null, logarithmic: false),
+                    YAxis = new WidgetChartAxisOptions(WinTid.OvertimeInHours, min: null, max: null, logarithmic: false),
                     Datasets = datasets
                 },
                 CustomOptions = customOptions,
