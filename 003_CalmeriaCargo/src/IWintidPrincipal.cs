@@ -13,6 +13,8 @@ namespace Calmeria.Cargo
     public enum IdentityRole
     {
         Manager,
-        Employee
+        Employee,
+        Superuser,
+        Administrator
     }
 }
