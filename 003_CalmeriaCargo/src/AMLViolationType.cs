@@ -8,7 +8,12 @@ namespace Calmeria.Cargo
         None = 0,
         WorkHours = 1,
         Overtime = 2,
-        RestingTime = 3
+        RestingTime = 3,
+        Rest = RestingTime,
+        RestTimeViolation = RestingTime,
+        Workhours = WorkHours,
+        DayLimitViolation = 4,
+        IntervalLimitViolation = 5,
     }
     
 }

@@ -18,7 +18,15 @@ namespace Calmeria.Cargo
         /// <summary>
         /// Absence has been Declined
         /// </summary>
-        Declined = 2
+        Declined = 2,
+        Denied = Declined,
+        IsApproved = Approved,
+        IsDeclined = Declined,
+        IsUnapproved = NotApproved,
+        MgrApproved = Approved,
+        Unanswered = NotApproved,
+        Unapproved = NotApproved,
+        NotRegistered = 3,
     }
 
     /// <summary>
@@ -29,7 +37,18 @@ namespace Calmeria.Cargo
     {
         Passed = 0,             //Absence IS approved
         PassedWithMessage = 1,  //Absence IS approved - warning is send to user.
-        Denied = 2              //Absence is NOT approved AbsenceCheckException is throwm
+        Denied = 2,              //Absence is NOT approved AbsenceCheckException is throwm
+        Failure = Denied,
+        Ok = Passed,
+        Advarsel = 3,
+        AskUserIfSaveAnyway = 4,
+        ERROR = 5,
+        Info = 6,
+        ManagerAndEmployeeDecline = 7,
+        ManagerMessage = 8,
+        RedirectAndContinueAnyway = 9,
+        RestrictSantity = 10,
+        WarningSantity = 11,
     }
 
     public enum AbsenceCodeFlexitimeUpdateTypeEnum
@@ -37,6 +56,9 @@ namespace Calmeria.Cargo
         FlexPresent = 0,
         FlexNotPlussTime = 1,
         AbsenceRemovesFlexTime = 2,
+        Attendance = FlexPresent,
+        NotPlussTime = FlexNotPlussTime,
+        RemoveFlextime = AbsenceRemovesFlexTime,
     }
 
     public enum AbsenceCheckTypeEnum
@@ -46,7 +68,16 @@ namespace Calmeria.Cargo
         CheckSelfDeclared = 2,
         CheckDoctor = 3,
         CheckVacation = 4,
-        CheckVacationWithoutPay = 5
+        CheckVacationWithoutPay = 5,
+        SELFDECLARED = CheckSelfDeclared,
+        SICKCHILD = CheckSickChild,
+        SICKLEAVE = CheckDoctor,
+        VACATION = CheckVacation,
+        VACATIONWITHOUTPAY = CheckVacationWithoutPay,
+        Days = 6,
+        Ferieoverforingsgrense = 7,
+        OTHER = 8,
+        Procent = 9,
     }
 
     /// <summary>

@@ -7,6 +7,11 @@ namespace Calmeria.Cargo
     {
         Employee,
         Company,
-        System
+        System,
+        CompanyLevel = Company,
+        EmployeeLevel = Employee,
+        Firma = Company,
+        AbsenceType = 3,
+        Ad = 4,
     }
 }

@@ -7,6 +7,18 @@ namespace Calmeria.Cargo
     {
         Interval,
         Recurrence,
-        IndividualDays
+        IndividualDays,
+        DateInterval = Interval,
+        IntervalBased = Interval,
+        MultipleIndividualDates = IndividualDays,
+        Recurring = Recurrence,
+        Sporadic = IndividualDays,
+        Calendar = 3,
+        Date = 4,
+        Days = 5,
+        EntirePeriod = 6,
+        Normal = 7,
+        PartialRangeFromStartLimitDate = 8,
+        Period = 9,
     }
 }

@@ -9,5 +9,8 @@ namespace Calmeria.Cargo
         ApprovedDay,
         DayWithRegistrations,
         GeneralIssues,
+        DayApproved = ApprovedDay,
+        RegistrationExists = DayWithRegistrations,
+        ValidationIssue = 4,
     }
 }

@@ -6,6 +6,10 @@ namespace Calmeria.Cargo
     public enum AbsenceHandlingEnum
     {
         AbsenceLimitsByNormaltime = 1001,
-        SumOfAbsenceAndNormaltimeLimit = 1002
+        SumOfAbsenceAndNormaltimeLimit = 1002,
+        AbsenceOrWork = AbsenceLimitsByNormaltime,
+        SumAbsenceAndWork = SumOfAbsenceAndNormaltimeLimit,
+        Halvdag = 1003,
+        Heldag = 1004,
     }
 }

@@ -9,5 +9,6 @@ namespace Calmeria.Cargo
         Detail,
         DepartmentSummary,
         TotalSummary,
+        Total = TotalSummary,
     }
 }

@@ -10,6 +10,21 @@ namespace Calmeria.Cargo
         SickByDoctor,
         SickChild,
         Vacation,
-        VacationWithoutPay
+        VacationWithoutPay,
+        Egenmelding = SelfDeclared,
+        PERMISJON = AbsenceCheckLeave,
+        SELVMELDTEGENMELDING = SelfDeclared,
+        SelfDeclaration = SelfDeclared,
+        SickLeave = SickByDoctor,
+        SickLeaveCertificate = SickByDoctor,
+        Sykemelding = SickByDoctor,
+        AllowedAbsenceCheckReasons = 6,
+        FRAVCODE = 7,
+        IgnoreSelfDeclaredSicknessAbsenceCheck = 8,
+        IgnoreSickleaveAbsenceCheck = 9,
+        Sick = 10,
+        SyURedAvvikEtterfolger = 11,
+        SyURedAvvikFravaer = 12,
+        SyURedAvvikFravaerMedDok = 13,
     }
 }

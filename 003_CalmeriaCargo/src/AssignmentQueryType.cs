@@ -7,6 +7,19 @@ namespace Calmeria.Cargo
     {
         CalculatedAssignments = 0,
         ExplicitAssignments,
-        AuthorizedAssignments
+        AuthorizedAssignments,
+        Authorization = AuthorizedAssignments,
+        Calculated = CalculatedAssignments,
+        ASSIGNMENTS = 3,
+        AssignmentsOnly = 4,
+        Default = 5,
+        Everyday = 6,
+        ExplicitSetupForEditingUnwantedAssignments = 7,
+        FoundByPermissionCheck = 8,
+        PositionAssignmentOfWinTidUser = 9,
+        PositionAuthorizationOfWinTidUser = 10,
+        ShiftPlanning = 11,
+        ShiftPublish = 12,
+        Simple = 13,
     }
 }

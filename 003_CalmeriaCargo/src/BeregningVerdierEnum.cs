@@ -8,5 +8,6 @@ namespace Calmeria.Cargo
         IkkeBeregnet = 0,
         DagBeregnet = 1,
         BeregningAvbryt = 9,
+        Defaultbeskjed = 10,
     }
 }

@@ -7,6 +7,9 @@ namespace Calmeria.Cargo
     {
         ForrigeDag = -1,
         DenneDag = 0,
-        NesteDag = 1
+        NesteDag = 1,
+        Dagen_Etter = NesteDag,
+        Dagen_For = ForrigeDag,
+        Hel = 2,
     }
 }

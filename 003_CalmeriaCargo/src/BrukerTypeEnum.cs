@@ -7,5 +7,6 @@ namespace Calmeria.Cargo
     {
         Bruker = 1,  // BrukerId
         Ansatt = 2,  // PositionId
+        Admin = 3,
     }
 }

@@ -26,7 +26,27 @@ namespace Calmeria.Cargo
         OvertimeAfterWorkingtimeEnd = 140,
         LimitedFlextimeStart = 150,
         LimitedFlextimeEnd = 151,
-        BreakDeductionStart = 160
+        BreakDeductionStart = 160,
+        AbsenceCodeFrom = AbsenceStart,
+        AbsenceCodeTo = AbsenceEnd,
+        AutomaticInPunch = AutomaticInStemp,
+        AutomaticOutPunch = AutomaticOutStemp,
+        BreakDeductionFrom = BreakDeductionStart,
+        BreakFrom = BreakStart,
+        BreakTo = BreakEnd,
+        CoreTimeFrom = CoretimeStart,
+        CoreTimeTo = CoretimeEnd,
+        ExtraHoursInterval = MoretimeZone,
+        LimitedFlexTimeFrom = LimitedFlextimeStart,
+        LimitedFlexTimeTo = LimitedFlextimeEnd,
+        NormalInterval = Normaltime,
+        NormalPlussMoreInterval = NormaltimePlussMoretime,
+        Overtime1Interval = OvertimeZone1,
+        Overtime2Interval = OvertimeZone2,
+        Overtime3Interval = OvertimeZone3,
+        Overtime4Interval = OvertimeZone4,
+        OvertimeAfterWorkhoursEnd = OvertimeAfterWorkingtimeEnd,
+        RoundingInterval = RoundingBeforeAfter,
     }
 
     /// <summary>

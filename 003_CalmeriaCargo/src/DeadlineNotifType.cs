@@ -8,5 +8,17 @@ namespace Calmeria.Cargo
         DaysBeforeDeadline = 1,
         DaysAfterDeadline = 2,
         DaysAfterDeadlineRepeating = 3,
+        After = DaysAfterDeadline,
+        AfterDeadline = DaysAfterDeadline,
+        Before = DaysBeforeDeadline,
+        BeforeDeadline = DaysBeforeDeadline,
+        Repeat = DaysAfterDeadlineRepeating,
+        Repeating = DaysAfterDeadlineRepeating,
+        Information = 4,
+        RelativtTilAntMinutterEtterGodkjenningsperiode = 5,
+        RelativtTilDeadlineDatoen = 6,
+        RelativtTilGodkjenningsperiode = 7,
+        Reminder = 8,
+        Warning = 9,
     }
 }

@@ -8,5 +8,8 @@ namespace Calmeria.Cargo
         All = 1,
         Notification = 2,
         Email = 3,
+        Notif = Notification,
+        Combination = 4,
+        Reminder = 5,
     }
 }

@@ -7,5 +7,14 @@ namespace Calmeria.Cargo
     {
         EmployeeApproval = 1,
         ManagerApproval = 2,
+        Correction = 3,
+        CorrectionConfirmation = 4,
+        EmployeeReminder = 5,
+        Godkjenningsfrist = 6,
+        Lønnskjøring = 7,
+        Management = 8,
+        Safias = 9,
+        SainDeadlineSetStatus = 10,
+        Økonomi = 11,
     }
 }

@@ -8,6 +8,20 @@ namespace Calmeria.Cargo
         IkkeSpesifisert = 0,
         Standard = 1,
         InkluderendeArbeidsliv = 2,
-        Svensk = 3
+        Svensk = 3,
+        IA = InkluderendeArbeidsliv,
+        IaAvtale = InkluderendeArbeidsliv,
+        Iaavtale = InkluderendeArbeidsliv,
+        Egenerklaering = 4,
+        Egenmelding = 5,
+        EigenMeldingTolvTrettenDøgn = 6,
+        Employeer = 7,
+        Full = 8,
+        INGEN_REGEL = 9,
+        MASTER = 10,
+        SickChild = 11,
+        Syk = 12,
+        Sykdom = 13,
+        TARIFF = 14,
     }
 }

@@ -8,5 +8,8 @@ namespace Calmeria.Cargo
         ASCII = 0,
         Database = 1,
         XML = 2,
+        AscII = ASCII,
+        Xml = XML,
+        File = 3,
     }
 }

@@ -8,5 +8,16 @@ namespace Calmeria.Cargo
         Default,
         Ignore,
         Overwrite,
+        IgnoreConflict = Ignore,
+        Replace = Overwrite,
+        Correct = 3,
+        Delete = 4,
+        ImportSettingColumnFalse = 5,
+        ImportSettingColumnTure = 6,
+        MoveEndDateToDayBeforeNewStartdate = 7,
+        NewOrderOverwritesOldOrRestartsAnytimeBetweenDates = 8,
+        RejectConflict = 9,
+        ThrowIfOverlaps = 10,
+        UpdateIfConflict = 11,
     }
 }

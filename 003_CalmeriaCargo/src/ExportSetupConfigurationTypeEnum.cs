@@ -7,6 +7,8 @@ namespace Calmeria.Cargo
     {
         VariousExport = 0,
         AbsenceExport = 1,
-        SchemaTimeExport = 2
+        SchemaTimeExport = 2,
+        Various = VariousExport,
+        SicknessPayment = 3,
     }
 }

@@ -7,5 +7,6 @@ namespace Calmeria.Cargo
     {
         Default = 0,
         Reports = 1,
+        Faner = 2,
     }
 }

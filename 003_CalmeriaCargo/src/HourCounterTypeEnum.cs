@@ -6,6 +6,9 @@ namespace Calmeria.Cargo
     public enum HourCounterTypeEnum
     {
         CalendarHours = 1,
-        ShiftplanHours = 2
+        ShiftplanHours = 2,
+        CalendarWeekCounter = CalendarHours,
+        Kalender = CalendarHours,
+        ShiftPlanCounter = ShiftplanHours,
     }
 }

@@ -11,6 +11,9 @@ namespace Calmeria.Cargo
         IngenProdBeregning = 3,
         ForrigeProsjekt = 4,
         ForslagTilProsjekt = 5,
-        IngenForslagTilProsjekt = 6
+        IngenForslagTilProsjekt = 6,
+        Job = 7,
+        Job_eller_produktgruppe = 8,
+        Jobb_og_produktform = 9,
     }
 }

@@ -10,6 +10,18 @@ namespace Calmeria.Cargo
         EndretRegistrering = 2,
         SlettetRegistrering = 3,
         EndretMonstringSkjema = 4,
-        EndretProdSkjema = 5
+        EndretProdSkjema = 5,
+        BytteMonstringSkjemaRunding = EndretMonstringSkjema,
+        BytteProduksjonSkjemaRunding = EndretProdSkjema,
+        Endring = EndretRegistrering,
+        Ny = NyRegistrering,
+        Sletting = SlettetRegistrering,
+        endretRegistrering = EndretRegistrering,
+        nyRegistrering = NyRegistrering,
+        slettRegistrering = SlettetRegistrering,
+        EndretSkiftKode = 6,
+        EndretVaktKode = 7,
+        endretKorrigertTileKorToSluttid = 8,
+        endretTilKorToSluttid = 9,
     }
 }

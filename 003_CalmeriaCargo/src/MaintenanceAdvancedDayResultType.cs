@@ -8,6 +8,9 @@ namespace Calmeria.Cargo
         CostCenterResult = 0,
         NormalResults = 1,
         ProjectJobResult = 2,
-        NoResult = 3
+        NoResult = 3,
+        Job = ProjectJobResult,
+        Kostnadssted = CostCenterResult,
+        Monstring = NormalResults,
     }
 }

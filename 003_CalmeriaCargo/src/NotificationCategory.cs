@@ -9,5 +9,6 @@ namespace Calmeria.Cargo
         Warning = 1,
         Error = 2,
         Success = 3,
+        Medium = 4,
     }
 }

@@ -28,6 +28,13 @@ namespace Calmeria.Cargo
         UserDefinedNotification,  //User defined notifications in the notification archive
         ShiftUnassigned,
         ShiftAssigned,
-        ShiftPublished
+        ShiftPublished,
+        AbsenceApprovalRemoved = PlannedAbsenceApprovalRemoved,
+        AbsenceApproved = PlannedAbsenceApproved,
+        AbsenceDeclined = PlannedAbsenceDeclined,
+        PublishedShift = ShiftPublished,
+        ShiftAssignment = ShiftAssigned,
+        ShiftRemoved = ShiftUnassigned,
+        VacationTransferRequests = 22,
     }
 }

@@ -7,5 +7,9 @@ namespace Calmeria.Cargo
     {
         Current = 0,
         Previous = 1,
+        CurrentPeriod = Current,
+        Last = Previous,
+        Bakover = 2,
+        NextPeriod = 3,
     }
 }

@@ -9,6 +9,14 @@ namespace Calmeria.Cargo
     public enum PfeltSearchOptionEnum
     {
         nr = 0x0001,
-        navn = 0x0002
+        navn = 0x0002,
+        Name = navn,
+        Number = nr,
+        ADD_NAME = 4,
+        ADD_NR = 8,
+        Inneholder = 16,
+        NO_SEARCH = 0,
+        Sisteord = 32,
+        Unknown = 64,
     }
 }

@@ -10,6 +10,17 @@ namespace Calmeria.Cargo
         FinishedCompletely,
         FailedCompletely,
         FailedOnePart,
-        InternalInfo
+        InternalInfo,
+        ErrorProcessingEmployee = FailedOnePart,
+        Failed = FailedCompletely,
+        FatalError = FailedCompletely,
+        Finished = FinishedCompletely,
+        Message = Info,
+        Success = FinishedCompletely,
+        EmployeeListResult = 6,
+        Error = 7,
+        ProcessEmployees = 8,
+        Progress = 9,
+        Running = 10,
     }
 }

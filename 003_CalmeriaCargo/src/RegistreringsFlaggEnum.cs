@@ -16,5 +16,7 @@ namespace Calmeria.Cargo
         JustertRegistreringPgaOTkode8 = 8, 
         JustertRegistreringPgaDøgnOvergang = 9,
         InnlagtAutomatiskInn = 10, 
+        LocalRegistration = 11,
+        OppdatertAutomatiskAvslutningKjerneTidSluttTid = 12,
     }
 }

@@ -7,5 +7,6 @@ namespace Calmeria.Cargo
     {
         ResultatFraBeregning = int.MinValue,
         ResultatFraProsjektFordelingEllerTillegg = 1,
+        Manuell = 2,
     }
 }

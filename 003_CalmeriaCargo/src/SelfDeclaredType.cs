@@ -7,6 +7,7 @@ namespace Calmeria.Cargo
     {
         Calculated,
         Historical,
-        None
+        None,
+        EmployerDeclaration = 3,
     }
 }

@@ -9,6 +9,8 @@ namespace Calmeria.Cargo
         OptIn,
         Assigned,
         Removed,
-        AvailableShiftsInInterval
+        AvailableShiftsInInterval,
+        AmUmeldt = 5,
+        OmToDagerUmeldt = 6,
     }
 }

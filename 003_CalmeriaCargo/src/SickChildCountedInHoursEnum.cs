@@ -6,6 +6,22 @@ namespace Calmeria.Cargo
     /// </summary>
     public enum SickChildCountedInHoursEnum
     {
-        Unspecified, CountedIndays, CountedInHours, Calculated
+        Unspecified, CountedIndays, CountedInHours, Calculated,
+        Beregnet = Calculated,
+        Dager = CountedIndays,
+        DaysCounted = CountedIndays,
+        HoursCounted = CountedInHours,
+        Timer = CountedInHours,
+        ARSSKIFTE = 4,
+        All = 5,
+        ChildData = 6,
+        CountChildren = 7,
+        DaysOnEmployee = 8,
+        Employee = 9,
+        Employeegroup = 10,
+        ExplicitDays = 11,
+        FraFirma = 12,
+        Never = 13,
+        SickChildHoursNotCounted = 14,
     }
 }

@@ -8,7 +8,8 @@ namespace Calmeria.Cargo
     {
         StorreEnn = 0,
         MindreEnn = 1,
-        MindreEnnEllerStorreEnn = 2
+        MindreEnnEllerStorreEnn = 2,
 
+        Utenfor = MindreEnnEllerStorreEnn,
     }
 }

@@ -7,6 +7,8 @@ namespace Calmeria.Cargo
     public enum SkjemaTypeEnum
     {
         Monstring = 0,
-        Produksjon = 1
+        Produksjon = 1,
+        Attendance = Monstring,
+        Production = Produksjon,
     }
 }

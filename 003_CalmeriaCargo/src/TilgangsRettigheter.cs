@@ -1103,7 +1103,143 @@ namespace Calmeria.Cargo
         HolidaySetup = 10070,
 
         [EnumMember]
-        VersionHistory = 10071
+        VersionHistory = 10071,
 
+        [EnumMember]
+        AbsenceApproval = 10072,
+        [EnumMember]
+        AbsenceOnShareMonthlyReport = 10073,
+        [EnumMember]
+        Ansatt_AccessToAbsenceLists = 10074,
+        [EnumMember]
+        Ansatt_AccessToAttendanceReport = 10075,
+        [EnumMember]
+        Ansatt_AccessToExtrasWithDescriptionReport = 10076,
+        [EnumMember]
+        Ansatt_AccessToOvertimeWithDescriptionReport = 10077,
+        [EnumMember]
+        ApprovalForProjectManager = 10078,
+        [EnumMember]
+        ArbeidsforholdOgArbeidsgivere_MappeForMeldingStempling = 10079,
+        [EnumMember]
+        BasedataReports = 10080,
+        [EnumMember]
+        BasedataReportsAnsattDataRapport = 10081,
+        [EnumMember]
+        BasedataReportsBrukerkontroll = 10082,
+        [EnumMember]
+        FirmabevisningOsloNorge = 10083,
+        [EnumMember]
+        FirmabevisningOsloNorge_Konfigurering = 10084,
+        [EnumMember]
+        Generell_AppRapporter = 10085,
+        [EnumMember]
+        Generell_EgneProduksjonsKoder = 10086,
+        [EnumMember]
+        Generell_EgneRapporter = 10087,
+        [EnumMember]
+        Generell_EksporterPosterOgUtlikninger = 10088,
+        [EnumMember]
+        Generell_EpostRapport = 10089,
+        [EnumMember]
+        Generell_FagbrevEllerLedsager = 10090,
+        [EnumMember]
+        Generell_Historikk = 10091,
+        [EnumMember]
+        Generell_ImporterPosterOgUtlikninger = 10092,
+        [EnumMember]
+        Generell_LeveringsStatus = 10093,
+        [EnumMember]
+        Generell_Maskinist_Naeringslivsregisteret_M_Intern_ETL = 10094,
+        [EnumMember]
+        Generell_OppgaveKategorykoder = 10095,
+        [EnumMember]
+        Generell_Poster = 10096,
+        [EnumMember]
+        Generell_Produksjon = 10097,
+        [EnumMember]
+        Generell_Prosjekt = 10098,
+        [EnumMember]
+        Generell_SkiftIGang = 10099,
+        [EnumMember]
+        Generell_Stillingsbeskrivelse_AMA = 10100,
+        [EnumMember]
+        Generell_TaktingskodeKonvertering = 10101,
+        [EnumMember]
+        Generell_Taktingskoder = 10102,
+        [EnumMember]
+        Generell_TilknyttBruker = 10103,
+        [EnumMember]
+        Generell_UtfoerelsesperiodeKoder = 10104,
+        [EnumMember]
+        Generell_VisEksportLogg = 10105,
+        [EnumMember]
+        Generell_VisLogg = 10106,
+        [EnumMember]
+        Generell_WebTjenester = 10107,
+        [EnumMember]
+        GotAccessToAnalyzeEmployeeData = 10108,
+        [EnumMember]
+        InformasjonAnsvarligDeltagerehandling = 10109,
+        [EnumMember]
+        InformasjonAnsvarligDeltagerehandling_Konfigurerer = 10110,
+        [EnumMember]
+        ListBOE = 10111,
+        [EnumMember]
+        OpprettRedigerJobb = 10112,
+        [EnumMember]
+        ProsjektJobbCustomerView = 10113,
+        [EnumMember]
+        ProsjektJobbReports = 10114,
+        [EnumMember]
+        ProsjektJobbReportsRead = 10115,
+        [EnumMember]
+        ReceiveData = 10116,
+        [EnumMember]
+        Registrering_Lederavstemming = 10117,
+        [EnumMember]
+        Registrering_Oppgaveliste = 10118,
+        [EnumMember]
+        Registrering_Produksjonsliste = 10119,
+        [EnumMember]
+        Registrering_Sjekkliste = 10120,
+        [EnumMember]
+        Registrering_Skiftliste = 10121,
+        [EnumMember]
+        ReportTypeMenuReadExternal = 10122,
+        [EnumMember]
+        ReportTypeMenuReadGdpr = 10123,
+        [EnumMember]
+        RevisorControl = 10124,
+        [EnumMember]
+        Staffing_Arbeidsstyrkesegmenter = 10125,
+        [EnumMember]
+        Staffing_Dekningsgrad = 10126,
+        [EnumMember]
+        Staffing_Hendelsestyper = 10127,
+        [EnumMember]
+        Staffing_Kalender = 10128,
+        [EnumMember]
+        Staffing_Resurskabler = 10129,
+        [EnumMember]
+        Staffing_Resurstyper = 10130,
+        [EnumMember]
+        Staffing_WinTidConnect = 10131,
+        [EnumMember]
+        TilgangAlleLederrapporter = 10132,
+        [EnumMember]
+        WageSupport = 10133,
+        [EnumMember]
+        WtWebshoppBlanketter = 10134,
+        [EnumMember]
+        getAbsenceAndOvertimeReports = 10135,
+        [EnumMember]
+        getExtrasSummaryReport = 10136,
+        [EnumMember]
+        getRegistrationListingRep = 10137,
+        [EnumMember]
+        getRegistrationReports = 10138,
+        [EnumMember]
+        getResultReports = 10139,
     }
 }

@@ -6,6 +6,7 @@ namespace Calmeria.Cargo
     public enum TilleggMerkEnum
     {
         FraTerminal = 0,
-        Manuelt = 1
+        Manuelt = 1,
+        Std = 2,
     }
 }

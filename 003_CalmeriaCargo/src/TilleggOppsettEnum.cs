@@ -10,6 +10,12 @@ namespace Calmeria.Cargo
         Kosnadssted = 1,
         Produksjon = 2,
         KostnadsstedOgMonstring = 3,
-        JobbOgMonstring = 4
+        JobbOgMonstring = 4,
+        Jobb = Produksjon,
+        Kostnadssted = Kosnadssted,
+        ArvFraFirma = 5,
+        Begge = 6,
+        Jobb_Variabler = 7,
+        Variabler = 8,
     }
 }

@@ -13,6 +13,13 @@ namespace Calmeria.Cargo
         GlemtUt,
         GlemtUtInn,
         Kategori,
-        Godkjenning
+        Godkjenning,
+        GlemtUtEllerInn = GlemtUt,
+        KategoriVarsel = Kategori,
+        KategoriVarsling = Kategori,
+        Korreksjon = Korreksjoner,
+        UtInnGlemt = GlemtUtInn,
+        Fravaer = 8,
+        IkkeGodkjent = 9,
     }
 }

@@ -7,6 +7,22 @@ namespace Calmeria.Cargo
     {
         Hours = 0,
         Days = 1,
-        Number = 2
+        Number = 2,
+        ANTALL_DAGER = Days,
+        ANTALL_TIMER = Hours,
+        DAGER = Days,
+        Dager = Days,
+        TIMER = Hours,
+        Timer = Hours,
+        VisDataSomDager = Days,
+        VisDataSomTimer = Hours,
+        VisPerTimer = Hours,
+        DageligTid = 3,
+        Desimal = 4,
+        DetaljertDagsvisning = 5,
+        Penger = 6,
+        Registrert = 7,
+        Tilsstedeordninger = 8,
+        TimerOgDager = 9,
     }
 }

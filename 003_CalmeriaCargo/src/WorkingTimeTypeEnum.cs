@@ -7,6 +7,13 @@ namespace Calmeria.Cargo
     {
         FlexiTimeWorkingtimeLength = 1001,
         FlexiTimeWithZones,
-        FixedWorkingtime
+        FixedWorkingtime,
+        FixedTimeSheet = FixedWorkingtime,
+        FlexTimeWithZone = FlexiTimeWithZones,
+        FlexWorkhour = FlexiTimeWorkingtimeLength,
+        Regular = FixedWorkingtime,
+        Fleksitid = 1004,
+        Flekstimer = 1005,
+        Kjernetid = 1006,
     }
 }

@@ -25,5 +25,13 @@ namespace Calmeria.Cargo
 
         AbsencePercentReport = 9,
 
+        AMLHvile = 10,
+        ANSATT = 11,
+        ApplikasjonOppsettSimpel = 12,
+        FravaersData = 13,
+        FravearRapportOppsett = 14,
+        Helseoppsett = 15,
+        KonfigurasjonSystem = 16,
+        Resultat = 17,
     }
 }
