@@ -63,6 +63,24 @@ namespace Calmeria.Cargo
         public DagligResultatTabellCargo() { }
 
         /// <summary>
+        /// A calculated row: the figures of the loading constructor up to DagligResultatDagerUt, with
+        /// no correction type or origin (int.MinValue), no invoice text, not locked and not OK-marked.
+        /// </summary>
+        public DagligResultatTabellCargo(Int64 ansattNr, DateTime dato, Int64 jobbNr,
+                                    int kategoriNr, double dagligResultatInn, double dagligResultatResultat,
+                                    double dagligResultatKorreksjon, double dagligResultatUt, int dagligResultatMin,
+                                    double dagligResultatDager, int dagligResultatGodkjent, int dagligResultatOverfort,
+                                    double korrigertResultat, double korrigertResultatMin,
+                                    double korrigertResultatDager, double dagligResultatDagerInn,
+                                    double dagligResultatDagerUt)
+            : this(ansattNr, dato, jobbNr, kategoriNr, dagligResultatInn, dagligResultatResultat, dagligResultatKorreksjon,
+                   dagligResultatUt, dagligResultatMin, dagligResultatDager, dagligResultatGodkjent, dagligResultatOverfort,
+                   korrigertResultat, korrigertResultatMin, korrigertResultatDager, dagligResultatDagerInn, dagligResultatDagerUt,
+                   Int32.MinValue, Int32.MinValue, null, false, null, null, false)
+        {
+        }
+
+        /// <summary>
         /// Loading constructor: values come from storage, so IsNew and IsChanged are both cleared
         /// and BypassLock always starts false.
         /// </summary>

@@ -118,6 +118,11 @@ namespace Calmeria.Cargo {
             get { return (Int32)(_stempParUttid.Subtract(_dato).TotalMinutes); }
         }
 
+        /// <summary>
+        /// The kind of pair the pairing gave it, e.g. "MN" for a mustering pair; null when not set.
+        /// </summary>
+        public string RecordType { get; set; }
+
         #endregion
 
         #region Konstruktører

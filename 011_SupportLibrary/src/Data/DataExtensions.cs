@@ -6,11 +6,52 @@ using SupportLibrary.SupportLib;
 namespace SupportLibrary.Data
 {
     /// <summary>
-    /// Extension forms of the value conversions used around data access: the double sentinel,
-    /// hours from a time of day, UTC marking of times and the null-safe list test.
+    /// Extension forms of the value conversions used around data access: DataHelper's conversions
+    /// of column values and parameters, hours from a time of day, UTC marking of times and the
+    /// null-safe list test.
     /// </summary>
     public static class DataExtensions
     {
+        public static int Null2IntMin(this object data) => DataHelper.Null2IntMin(data);
+
+        public static long Null2LongMin(this object data) => DataHelper.Null2LongMin(data);
+
+        public static double Null2doubleMin(this object data) => DataHelper.Null2doubleMin(data);
+
+        public static string Null2EmptyString(this object data) => DataHelper.Null2EmptyString(data);
+
+        public static string Null2NullString(this object data) => DataHelper.Null2NullString(data);
+
+        public static DateTime Null2EmptyDateTime(this object data) => DataHelper.Null2EmptyDateTime(data);
+
+        public static DateTime? Null2NullableDateTime(this object data) => DataHelper.Null2NullableDateTime(data);
+
+        public static bool Int2bool(this object data) => DataHelper.Int2bool(data);
+
+        public static int? Object2NullableInt(this object data) => DataHelper.Object2NullableInt(data);
+
+        public static long? Object2NullableLong(this object data) => DataHelper.Object2NullableLong(data);
+
+        public static DateTime? Object2NullableDateTime(this object data) => DataHelper.Object2NullableDateTime(data);
+
+        public static T? NullableFieldToValueWithConversion<T>(this object obj) where T : struct => DataHelper.NullableFieldToValueWithConversion<T>(obj);
+
+        public static object EmptyString2Null(this string data) => DataHelper.EmptyString2Null(data);
+
+        public static object EmptyDateTime2Null(this DateTime data) => DataHelper.EmptyDateTime2Null(data);
+
+        public static object NullableInt2Null(this int? data) => DataHelper.NullableInt2Null(data);
+
+        public static string ConvertToShortDateString(this DateTime date) => DataHelper.ConvertToShortDateString(date);
+
+        public static string ConvertToShortTimeString(this DateTime time) => DataHelper.ConvertToShortTimeString(time);
+
+        public static double ConvertTimePartFromDateToNumberOfHoursIn100s(this DateTime hours) => DataHelper.ConvertTimePartFromDateToNumberOfHoursIn100s(hours);
+
+        public static string Konverter100Til60deler(this double tall) => DataHelper.Konverter100Til60deler(tall);
+
+        public static double KonverterTidString2Double100Deler(this string tid, string separator = ":") => DataHelper.KonverterTidString2Double100Deler(tid, separator);
+
         /// <summary>
         /// double.MinValue (the "no value" sentinel) becomes 0; any other value is kept.
         /// </summary>

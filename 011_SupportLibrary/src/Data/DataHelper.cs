@@ -1174,7 +1174,7 @@ namespace SupportLibrary.Data
 		/// <param name="tid"></param>
 		/// <param name="separator"></param>
 		/// <returns></returns>
-		public static double KonverterTidString2Double100Deler(string tid, string separator)
+		public static double KonverterTidString2Double100Deler(string tid, string separator = ":")
 		{
             string hh;
             string mm;

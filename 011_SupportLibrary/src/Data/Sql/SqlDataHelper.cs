@@ -354,11 +354,16 @@ namespace SupportLibrary.Data.Sql
 
         private static SqlDbType ConvertDbType(GeneralDbType type)
         {
-            // Integer is the one name that differs, because SqlDbType calls this type Int, so it
-            // is mapped explicitly before the name lookup.
-            if (type == GeneralDbType.Integer)
+            // Integer and Int32 are named differently from SqlDbType, which calls this type Int, and
+            // Int64 is its BigInt, so they are mapped explicitly before the name lookup.
+            if (type == GeneralDbType.Integer || type == GeneralDbType.Int32)
             {
                 return SqlDbType.Int;
+            }
+
+            if (type == GeneralDbType.Int64)
+            {
+                return SqlDbType.BigInt;
             }
 
             // GeneralDbType is mapped to SqlDbType by member name. Any GeneralDbType member
