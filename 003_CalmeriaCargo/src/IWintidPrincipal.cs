@@ -14,7 +14,6 @@ namespace Calmeria.Cargo
     {
         Manager,
         Employee,
-        Superuser,
-        Administrator
+        Superuser
     }
 }
