@@ -640,12 +640,12 @@ namespace AMLCalculator
                     // Only the Hours and Minutes parts go into the conversion, so gaps of a day or
                     // more lose their Days part.
                     var ts = inTime.Value - currentDateTime;
-                    var t = DataHelper.KonverterTidString2Double100Deler($"{ts.Hours}:{ts.Minutes}");
+                    var t = DataHelper.KonverterTidString2Double100Deler($"{ts.Hours}:{ts.Minutes}", ":");
 
                     if (t < setup.RestBetweenDays)
                     {
                         firstWorkhoursViolationDateTime = tomorrow;
-                        firstViolationType = AMLViolationType.Rest;
+                        firstViolationType = AMLViolationType.RestingTime;
                     }
                 }
             }
@@ -660,7 +660,7 @@ namespace AMLCalculator
                 {
                     if (ss.ViolationRestWeek)
                     {
-                        firstViolationType = AMLViolationType.Rest;
+                        firstViolationType = AMLViolationType.RestingTime;
                     }
                 }
             }
@@ -1499,7 +1499,7 @@ namespace AMLCalculator
             if (calculatedSums.TryGetValue(date, out var sumCargo))
             {
                 if (sumCargo.ViolationWorkhoursToday)
-                    return AMLViolationType.Workhours;
+                    return AMLViolationType.WorkHours;
 
                 DateTime startOfPeriod = WeaCalculatorHelper.GetStartOfCurrentWeek(setup, date);
                 // Week and period flags come from the stored sums, not the freshly calculated
@@ -1507,7 +1507,7 @@ namespace AMLCalculator
                 // rest. The first match wins.
                 if (this._employeeData.LastCalculatedSums.Where(x => x.Key.IsBetween(startOfPeriod, date))
                     .Any(x => x.Value.ViolationWorkhoursWeek || x.Value.ViolationWorkhoursWeekStipulated))
-                    return AMLViolationType.Workhours;
+                    return AMLViolationType.WorkHours;
 
                 if (this._employeeData.LastCalculatedSums.Where(x => x.Key.IsBetween(startOfPeriod, date))
                     .Any(x => x.Value.ViolationOvertime1Week))
@@ -1526,7 +1526,7 @@ namespace AMLCalculator
 
                 if (sumCargo.ViolationRestDay || sumCargo.ViolationRestWeek)
                 {
-                    return AMLViolationType.Rest;
+                    return AMLViolationType.RestingTime;
                 }
             }
 
@@ -1737,7 +1737,7 @@ namespace AMLCalculator
                 if (daySum.ViolationWorkhoursToday)
                 {
                     firstWorkhoursViolationDateTime = currentDate;
-                    firstViolationType = AMLViolationType.Workhours;
+                    firstViolationType = AMLViolationType.WorkHours;
                 }
             }
 
@@ -1763,14 +1763,14 @@ namespace AMLCalculator
                         : overtimeViolationDaySumDateTimeFuture.Key;
                     firstViolationType = workHoursViolationDaySumDateTimeFuture.Key <
                                          overtimeViolationDaySumDateTimeFuture.Key
-                        ? AMLViolationType.Workhours
+                        ? AMLViolationType.WorkHours
                         : AMLViolationType.Overtime;
                 }
                 else
                 {
                     if (hasWorkhourWeekViolation)
                     {
-                        firstViolationType = AMLViolationType.Workhours;
+                        firstViolationType = AMLViolationType.WorkHours;
                     }
 
                     if (hasOvertimeWeekViolation)
