@@ -318,13 +318,13 @@ namespace Calculator
 			if (timeInterval != null)
 			{
 				DateTime actualDate = dateForSchema;
-				// Neste and Forrige shift the start one day forward or back; the end is always
+				// Tomorrow and Yesterday shift the start one day forward or back; the end is always
 				// placed on the given date.
-				if (timeInterval.StartDay == CalculationFormDaysEnum.Neste)
+				if (timeInterval.StartDay == CalculationFormDaysEnum.Tomorrow)
 				{
 					actualDate = dateForSchema.AddDays(1);
 				}
-				if (timeInterval.StartDay == CalculationFormDaysEnum.Forrige)
+				if (timeInterval.StartDay == CalculationFormDaysEnum.Yesterday)
 				{
 					actualDate = dateForSchema.AddDays(-1);
 				}
@@ -422,7 +422,7 @@ namespace Calculator
 		/// <param name="pauseSone"></param>
 		/// <param name="tilleggDagType"></param>
 		/// <returns>0 if nothing was added, otherwise 1</returns>
-		private int uof_SumStempPar(long jobbNr, DateTime innTid, int innDag, int antMinutter, int berTidsType, int tilleggsType, int kategoriNr, int fleksGrunnlag, double antall, double vrak, DateTime tilDatotid, int fravSoneType, int fleksSone, int soneNr, int mertidSone, int normOverTil, int pauseSone, int tilleggDagType)
+		private int uof_SumStempPar(long jobbNr, DateTime innTid, int innDag, int antMinutter, int berTidsType, int tilleggsType, int kategoriNr, int fleksGrunnlag, double antall, double vrak, DateTime tilDatotid, int fravSoneType, int fleksSone, int soneNr, int mertidSone, int normOverTil, int pauseSone, int tilleggDagType = int.MinValue)
 		{
 			// Zero minutes are skipped unless quantity and defects are still to be assigned under
 			// MPS, so a pair carrying only counts is still recorded.
@@ -654,6 +654,8 @@ namespace Calculator
 							sluttDagType = 1;
 						}
 						StempParCargo stempParCargo = new StempParCargo(PositionId, BerDato, stempParJobbNr, registrations[index].StemplingsData.RegistrationTimeCountedAs, startDagType, 0, registrations[index + 1].StemplingsData.RegistrationTimeCountedAs, 0, sluttDagType, 0.0, 0.0);
+						// Mode 0 pairs are the mustering pairs that ue_stemp_par_res_monst selects.
+						if (jobType == 0) stempParCargo.RecordType = "MN";
 						if (registrations[index].StemplingsData.RegistrationType != "FH")
 						{
 							if (registrations[index].StemplingsData.RegistrationQuantity > 0)

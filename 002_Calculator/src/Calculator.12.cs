@@ -93,13 +93,13 @@ namespace Calculator
                 // Get absence code
                 _lastUsedAbsenceCode = _globalData.FravaerskodeListe.Values.FirstOrDefault(x => x.FravaerskodeNr == plannedAbsenceEntry.FravaerskodeId);
 
-                // These start as false and are overwritten by the out parameters of the call
+                // These start as false and may be set through the ref parameters of the call
                 // below.
                 var allRegistrationsAreOutsideOfAbsenceZone = false;
                 var registrationsAddedForPlannedAbsence = false;
-                // The return value and both out values are copied into the info, so callers read
+                // The return value and both ref values are copied into the info, so callers read
                 // them all from one object.
-                plannedAbsenceCalculationInfo.EndPlannedAbsence = EndPlannedAbsenceIfAllRegistrationsAreNotOutsideAbsenceZone(out allRegistrationsAreOutsideOfAbsenceZone, out registrationsAddedForPlannedAbsence);
+                plannedAbsenceCalculationInfo.EndPlannedAbsence = EndPlannedAbsenceIfAllRegistrationsAreNotOutsideAbsenceZone(ref allRegistrationsAreOutsideOfAbsenceZone, ref registrationsAddedForPlannedAbsence);
                 plannedAbsenceCalculationInfo.AllRegistrationsAreOutsideOfAbsenceZone = allRegistrationsAreOutsideOfAbsenceZone;
                 plannedAbsenceCalculationInfo.RegistrationsAddedForPlannedAbsence = registrationsAddedForPlannedAbsence;
             }

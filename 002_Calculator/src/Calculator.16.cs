@@ -21,7 +21,7 @@ namespace Calculator
         /// </summary>
         private int uof_justerStempDato()
         {
-            CalculationRoundingCargo klSjalv = _calculationRoundingList.FirstOrDefault(x => x.TypeTid == Constants.CalculationRoundingTypeTime_Automatic);
+            CalculationRoundingCargo klSjalv = _calculationRoundingList.FirstOrDefault(x => x.TypeTid == CalculatorConstants.CalculationRoundingTypeTime_Automatic);
 
             bool autInnFravFortsett = false;
 
@@ -102,7 +102,7 @@ namespace Calculator
                 bool frsInnom = false;
                 if (_hasNegativeDayExtension == false)
                 {
-                    KeyValuePair<DateTime, List<RegistreringCargo>> skindl = _positionData.Registreringer.FirstOrDefault(x => x.Value.Any(y => y.EmploymentNo == _results.AnstNr && y.StempelurNr == Constants.TimeClock_Undantagsstämpel));
+                    KeyValuePair<DateTime, List<RegistreringCargo>> skindl = _positionData.Registreringer.FirstOrDefault(x => x.Value.Any(y => y.PositionId == _results.PositionId && y.Terminal == CalculatorConstants.TerminalId));
                     List<RegistreringCargo> normalToIn = skindl.Value;
                     if (!normalToIn.IsNullOrEmpty() && (normalToIn[0].RegistrationType == "B4") && (uof_erIFravaerSonen(normalToIn[0].RegistrationDateAndTime) == true))
                         frsInnom = true;

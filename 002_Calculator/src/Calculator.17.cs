@@ -345,12 +345,11 @@ namespace Calculator
             otEtter = false;
             otkodeRadFor = null;
             otkodeRadEtter = null;
-            Int64 fravsoneStart = this.HentFravsoneStart(false);
-            Int64 fravsoneSlutt = this.HentFravsoneSlutt(false);
+            this.GetAbsenceZone(false, out DateTime fravsoneStart, out DateTime fravsoneSlutt);
 
-            if (fravsoneStart != null && fravsoneSlutt != null)
+            if (fravsoneStart != DateTime.MinValue && fravsoneSlutt != DateTime.MinValue)
             {
-                foreach (BerStemplingerRad rad in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.FraSone <= fravsoneStart && x.StemplingsData.TilSone <= fravsoneStart))
+                foreach (BerStemplingerRad rad in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.RegistrationDateAndTime <= fravsoneStart))
                 {
                     Int32 frasokkel = rad.StemplingsData.RegistrationOvertimeCode;
                     if (_globalData.OvertidskodeListe[frasokkel].TypeKode == 0)
@@ -360,7 +359,7 @@ namespace Calculator
                     }
                         
                 }
-                foreach (BerStemplingerRad rad in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.FraSone >= fravsoneSlutt && x.StemplingsData.TilSone >= fravsoneSlutt))
+                foreach (BerStemplingerRad rad in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.RegistrationDateAndTime >= fravsoneSlutt))
                 {
                     Int32 frasokkel = rad.StemplingsData.RegistrationOvertimeCode;
                     if (_globalData.OvertidskodeListe[frasokkel].TypeKode == 0)

@@ -26,7 +26,7 @@ namespace Calculator {
             int breakLengthToSubtract = pauselengde;
 
             long costCenterNumber = 0;
-            if (_usesCostCenter && _positionData.Position.CostCenterType == (int)PositionCostCenterType.EmployeeCostCenter) {
+            if (_usesCostCenter && _positionData.Position.CostCenterType == (int)KostnadsstedTypeEnum.FastKostnadsted) {
                 var pos = _positionData.Position.AnsattKostnadsStedList.FirstOrDefault(x => x.KstedType == (int)KostnadStyper.Arbeidssted && x.KstedFraDato <= BerDato
                     && (x.KstedTilDato >= BerDato || x.KstedTilDato == PublicConstants.DATETIME_MINVALUE_FOR_WINTID()));
                 if (pos?.KstedNr != null) { costCenterNumber = (long)pos.KstedNr; }
@@ -51,8 +51,8 @@ namespace Calculator {
                             }
                         }
 
-                        uof_TrekkPause(pauselengde, prodberegning, trekkstart, absenceRegistered, stemplingsKodePause, handleBreakHandledAsActiveTime: false,
-                            breakOverMinutesInOtherOne: false, handleBreakTooEarly: false, notEnoughTimeInPos2, raderForPausesonen);
+                        uof_TrekkPause(pauselengde, prodberegning, trekkstart, absenceRegistered, stemplingsKodePause, ikkefraskoft: false,
+                            pausestemplet: false, trekkfrainnetid: false, notEnoughTimeInPos2, raderForPausesonen);
                         return;
                     }
                 } else {
@@ -65,8 +65,8 @@ namespace Calculator {
                         // A break that is shorter than the legal minimum is first deducted up to
                         // that minimum. The check below then sees at least the minimum.
                         if (breakRegistrationMinutes < minutesAfterWhichBreakIsLegal && sumarbeidet >= minutesAfterWhichBreakHasToBe) {
-                            uof_TrekkPause((minutesAfterWhichBreakIsLegal - breakRegistrationMinutes), prodberegning, trekkstart, haveAbsence: false, stemplingsKodePause,
-                                handleBreakHandledAsActiveTime: true, breakOverMinutesInOtherOne: true, handleBreakTooEarly: false, notEnoughTimeInPos2, raderForPausesonen);
+                            uof_TrekkPause((minutesAfterWhichBreakIsLegal - breakRegistrationMinutes), prodberegning, trekkstart, trekkfleks: false, stemplingsKodePause,
+                                ikkefraskoft: true, pausestemplet: true, trekkfrainnetid: false, notEnoughTimeInPos2, raderForPausesonen);
                             //Save minutes subtracted from break early as increased break
                             breakTakenIntoTheFirstTwoHours = minutesAfterWhichBreakIsLegal - breakRegistrationMinutes;
                             // The early-break remainder is now booked as already deducted, so the
@@ -110,16 +110,16 @@ namespace Calculator {
                         //Need to subtract from to pauselengde so it doesn't count the registrations made by the employee
                         if (inFromAbsenceRegistration) {
                             if (breakRegistrationMinutes < breakLengthToSubtract) {
-                                uof_TrekkPause((breakRegistrationMinutes - breakTakenIntoTheFirstTwoHours), prodberegning, trekkstart, haveAbsence: false, stemplingsKodePause,
-                                    handleBreakHandledAsActiveTime: false,
-                                    breakOverMinutesInOtherOne: true, handleBreakTooEarly: false, notEnoughTimeInPos2, raderForPausesonen);
+                                uof_TrekkPause((breakRegistrationMinutes - breakTakenIntoTheFirstTwoHours), prodberegning, trekkstart, trekkfleks: false, stemplingsKodePause,
+                                    ikkefraskoft: false,
+                                    pausestemplet: true, trekkfrainnetid: false, notEnoughTimeInPos2, raderForPausesonen);
                             } else if (minutesAfterWhichBreakIsLegal == breakLengthToSubtract && breakTakenIntoTheFirstTwoHours > 0) {
-                                uof_TrekkPause((breakLengthToSubtract - breakTakenIntoTheFirstTwoHours), prodberegning, trekkstart, haveAbsence: false, stemplingsKodePause,
-                                    handleBreakHandledAsActiveTime: false,
-                                    breakOverMinutesInOtherOne: true, handleBreakTooEarly: false, notEnoughTimeInPos2, raderForPausesonen);
+                                uof_TrekkPause((breakLengthToSubtract - breakTakenIntoTheFirstTwoHours), prodberegning, trekkstart, trekkfleks: false, stemplingsKodePause,
+                                    ikkefraskoft: false,
+                                    pausestemplet: true, trekkfrainnetid: false, notEnoughTimeInPos2, raderForPausesonen);
                             } else {
-                                uof_TrekkPause(breakLengthToSubtract, prodberegning, trekkstart, haveAbsence: false, stemplingsKodePause, handleBreakHandledAsActiveTime: false,
-                                    breakOverMinutesInOtherOne: true, handleBreakTooEarly: false, notEnoughTimeInPos2, raderForPausesonen);
+                                uof_TrekkPause(breakLengthToSubtract, prodberegning, trekkstart, trekkfleks: false, stemplingsKodePause, ikkefraskoft: false,
+                                    pausestemplet: true, trekkfrainnetid: false, notEnoughTimeInPos2, raderForPausesonen);
                             }
                             return;
                         }

@@ -510,7 +510,7 @@ namespace Calculator
                     int tilTidDagNr = CalculationRoundingCargo.TiltidDagnr;
                     // Rows are matched on day numbers and on starting before the 'P' line ends.
                     // Rows that start before the line's start time are marked as well.
-                    foreach (BerBeregningCargo rad in list.Where(l => l.FraTid <= tilTid && l.FraDagNr == dagNr && l.TilDagNr == tilTidDagNr))
+                    foreach (BerBeregningCargo rad in list.Where(l => l.FraKlokke <= tilTid && l.StartDag == dagNr && l.SluttDag == tilTidDagNr))
                     {
                         rad.Kjernetid = value;
                     }
@@ -746,21 +746,21 @@ namespace Calculator
 
                         // The employee's cost-centre type decides which cost centre transport rows
                         // get.
-                        switch (((EmployeeCostCenterType)_positionData.Position.CostCenterType))
+                        switch (((KostnadsstedTypeEnum)_positionData.Position.CostCenterType))
                         {
-                            case EmployeeCostCenterType.Care_Centre_Constant:
+                            case KostnadsstedTypeEnum.BrukerIkkeKostnadssted:
 
                                 _usesCostCenter = false;
                                 return;//nincs dolga az ilyen emberkének
 
-                            case EmployeeCostCenterType.Choose_Constant:
+                            case KostnadsstedTypeEnum.FastKostnadsted:
 
-                                // Looks up the employee cost centre of the Care_Centre_Constant
+                                // Looks up the employee cost centre of the Arbeidssted
                                 // type that is valid on the calculation date.
-                                costCenter = GetCostCenterIdForCostCenterType((int)EmployeeCostCenterType.Care_Centre_Constant);
+                                costCenter = GetCostCenterIdForCostCenterType((int)KostnadStyper.Arbeidssted);
                                 break;
 
-                            case EmployeeCostCenterType.Remember_Constant:
+                            case KostnadsstedTypeEnum.ForrigeKostnadsted:
 
                                 costCenter = _lastUsedCostCenter;
                                 break;

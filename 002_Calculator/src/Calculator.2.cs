@@ -447,7 +447,7 @@ namespace Calculator
                 // A present person gets a temporary out-registration at currentTime so that the
                 // open attendance is counted up to now. It stays in _positionData after the call,
                 // so a second call on the same data adds another one.
-                _positionData.Registreringer[currentTime.Date].Add(RegistreringCargo.CreateUtRegistrering(PositionId, currentTime, "XX", null, true));
+                _positionData.Registreringer[currentTime.Date].Add((RegistreringCargo)RegistreringCargo.CreateUtRegistrering(PositionId, currentTime, "XX", null, true));
             }
 
             CalculationResults calculationResults = CalculateDay(dateToCalculate);
@@ -547,7 +547,7 @@ namespace Calculator
             if (mskjemaNr != int.MinValue)
             {
                 _globalData.BeregningsskjemaListe.TryGetValue(mskjemaNr, out var yesterdayForm);
-                if (yesterdayForm?.StrechsOver == CalculationFormStrechsEnum.Forrige)
+                if (yesterdayForm?.StrechsOver == CalculationFormStrechsEnum.OverNextDay)
                 {
                     var strechsOver = yesterdayForm.StrechsLength;                    
                     // With yesterday stretching into today by 06:00, a call at 05:30 is calculated
@@ -575,7 +575,7 @@ namespace Calculator
             _globalData.BeregningsskjemaListe.TryGetValue(mskjemaNr, out var schemaForDay);
             if (schemaForDay == null) return dateToCalculate;
 
-            if (schemaForDay.StrechsOver != CalculationFormStrechsEnum.Følgende) return dateToCalculate;
+            if (schemaForDay.StrechsOver != CalculationFormStrechsEnum.OverLastDay) return dateToCalculate;
 
             var strechEnd = schemaForDay.StrechsLength;
             // 1440 is minutes per day. If tomorrow's scheme starts 120 minutes early, anything
@@ -607,7 +607,7 @@ namespace Calculator
 
             var attendanceResults = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x =>
                 x.StemplingsData.RegistrationType == "B6" &&
-                x.OtKodeInfo.TypeKode == (int) EnumRegnartType.Attendance);
+                x.OtKodeInfo.TypeKode == (int) OvertidskodeTypeEnum.Oppmote);
 
             if (!attendanceResults.Any()) return;
             foreach (var registrationWithOvertimeAndAbsenceInfo in attendanceResults)

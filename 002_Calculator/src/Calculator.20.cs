@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo;
+using Calmeria.Cargo.Beregning;
 using log4net;
 using System.Linq.Dynamic.Core;
 using Calmeria.Cargo.Ansatt;
@@ -450,7 +451,7 @@ namespace Calculator
 							// previous extra's result reach the clock threshold.
 							if (aqb.Sum(x => x.SumTid) + extraCutByClock >= cutByClockMinutes)
 							{
-								foreach (Calmeria.Cargo.BerBeregningCargo row in aqb)
+								foreach (Calmeria.Cargo.Beregning.BerBeregningCargo row in aqb)
 								{
 									if (row.Skoft != 1)
 									{

@@ -109,29 +109,24 @@ namespace Calculator
                             //Hent inn aktuelt tillegg
                             if (extraDayCode == -1)
                             {
-                                // TilleggDagtype -1 selects the extra by its day-1 number, and any
-                                // other value selects it by its day-2 number.
-                                calculationExtra = calculationExtras.FirstOrDefault(x => x.Dag1Nr == row.TilleggsType);
+                                // The row carries the extra's type number; TilleggDagtype -1 marks
+                                // an extra for all days, any other value the extra's day type.
+                                calculationExtra = calculationExtras.FirstOrDefault(x => x.BerTillTyperNr == row.TilleggsType && x.BerTillAlle == 1);
                             }
                             else
                             {
-                                calculationExtra = calculationExtras.FirstOrDefault(x => x.Dag2Nr == row.TilleggsType);
+                                calculationExtra = calculationExtras.FirstOrDefault(x => x.BerTillTyperNr == row.TilleggsType && x.BerTillDagtype == extraDayCode);
                             }
                             if (calculationExtra != null)
                             {
                                 long bkJobNumber = row.JobbNr;
                                 long bkSoneNr = row.SoneNr;
-                                int bkBerTillNavn = calculationExtra.BerTillNavn;
+                                string bkBerTillNavn = calculationExtra.BerTillNavn;
 
-                                // A reduction entry applies when it is flagged for day 2/4 and
-                                // names this extra type directly. It also applies when it is
-                                // flagged for day 1/3 and pairs this extra's name with the row's
-                                // extra type. Several entries can match, and each one subtracts
-                                // again.
+                                // A reduction entry applies when it names this extra. Several
+                                // entries can match, and each one subtracts again.
                                 foreach (ReducedExtraCargo reducedExtra in _reducedExtraList
-                                    .Where(x =>
-                                        (x.Dag2or4 == 1 && x.BerTillNavn == row.TilleggsType) ||
-                                        (x.Dag1or3 == 1 && x.BerTillNavn == bkBerTillNavn && x.Rtypenr == row.TilleggsType)))
+                                    .Where(x => x.BerTillNavn == bkBerTillNavn))
                                 {
                                     //Reduser tillegg med type gitt i register reduks
                                     int reduceCategory = reducedExtra.Reduksjonskategori;
@@ -578,7 +573,7 @@ namespace Calculator
                     bkCategory = category;
                     bkJobNumber = jobNumber;
 
-                    CalculationExtraCargo calculatedExtra = _calculationExtraList.FirstOrDefault(x => x.Dag1Nr == extraNumber);
+                    CalculationExtraCargo calculatedExtra = _calculationExtraList.FirstOrDefault(x => x.BerTillTyperNr == extraNumber);
 
                     double parameterValues;
                     if (calculatedExtra != null)
@@ -699,7 +694,7 @@ namespace Calculator
                             {
                                 for (int i = 11; i < 15; i++)
                                 {
-                                    var xrow = rowlist.FirstOrDefault(x => x.JobbNr == calculatedExtra.AdTillgrp1Nr && x.KategoriNr == category && x.TilleggsType == i && x.TilleggDagtype == extraDayCode);
+                                    var xrow = rowlist.FirstOrDefault(x => x.JobbNr == jobNumber && x.KategoriNr == category && x.TilleggsType == i && x.TilleggDagtype == extraDayCode);
                                     if (xrow != null)
                                     {
                                         xrow.Resultat = 0;
@@ -877,7 +872,7 @@ namespace Calculator
                 return 0;
             }
             long? job = 0;
-            if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJob)
+            if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJobb)
             {
                 job = _positionData.FastJobb;
             }

@@ -250,7 +250,7 @@ namespace Calculator
             // Falls back to 16 days only when no absence checks are loaded; otherwise the sickness
             // entry must exist, or the dictionary lookup throws. The result is cached in
             // _employerPeriod, so a stored value of 0 or less is looked up again on every call.
-            _employerPeriod = absenceChecks.Count > 0 ? absenceChecks[EgenmeldingsTypeEnum.Sykdom].EmployerPeriod : 16;
+            _employerPeriod = absenceChecks.Count > 0 ? absenceChecks[EgenmeldingsTypeEnum.Standard].EmployerPeriod : 16;
             return _employerPeriod;
         }
 

@@ -112,6 +112,11 @@ namespace Calculator
 		public const int TreatmentDayPeriod = 12;
 		
 		public const string TerminalId = "XX";
+		
+		/// <summary>
+		/// TypeTid of the rounding row that marks an automatic in-registration.
+		/// </summary>
+		public const char CalculationRoundingTypeTime_Automatic = 'I';
 
 		public const int IsAbsenceZone = 1;
 		public const int CostCenterTypeFixed = 0;

@@ -7,7 +7,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Linq.Dynamic.Core;
-using Resources;
 using SupportLibrary.SupportLib;
 using Calculator;
 

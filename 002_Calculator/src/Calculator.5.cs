@@ -193,13 +193,13 @@ namespace Calculator
                             // A zone placed before every row gets zone number -10, which is not
                             // greater than 0, so following rows are not renumbered and no extras
                             // are split for it.
-                            CalculationStaticCargo rad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
+                            CalculationStaticCargo nyRad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
                                 sone.BerTidsTypeNr,
                                 radEtter.FraKlokke, -10, 0, ruleZoneDayNr,
                                 radEtter.StartDag,
                                 sone.KategoriNr, ruleZoneDayNr, 0, sone.KategoriNr);
 
-                            _calculationStaticList.Insert(0, rad);
+                            _calculationStaticList.Insert(0, nyRad);
                         }
                         else
                         {
@@ -222,7 +222,7 @@ namespace Calculator
                             {
                                 if (prevsBerTidsTypeNr != sone.BerTidsTypeNr)
                                 {
-                                    var rad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
+                                    var nyRad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
                                             sone.BerTidsTypeNr, fraKlokkeEtter, dennesSoneNr, 0, ruleZoneDayNr,
                                             startDagEtter, sone.KategoriNr, ruleZoneDayNr, 0, sone.KategoriNr);
 
@@ -231,7 +231,7 @@ namespace Calculator
                                     if (sone.BerTidsTypeNr == 25)
                                     {
                                         if (berTidsTypeEtter == 1 || berTidsTypeEtter == 20)
-                                            rad.KaregoriNr = prevsKategoriNr;
+                                            nyRad.KaregoriNr = prevsKategoriNr;
                                     }
 
                                     // Juster siste rad.
@@ -239,7 +239,7 @@ namespace Calculator
                                     // The previous row now ends where the new zone starts, so the
                                     // rows stay back to back.
                                     _calculationStaticList[sonePrev].TilKlokke = sone.FraKlokke;
-                                    _calculationStaticList.Insert(soneEtter, rad);
+                                    _calculationStaticList.Insert(soneEtter, nyRad);
 
                                     if (dennesSoneNr > 0)
                                     {
@@ -258,14 +258,14 @@ namespace Calculator
                             }
                             else
                             {
-                                var rad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr,
+                                var nyRad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr,
                                     sone.FraKlokke, prevsBerTidsTypeNr, fraKlokkeEtter, dennesSoneNr, sistesFry, ruleZoneDayNr,
                                     startDagEtter, prevsKategoriNr, ruleZoneDayNr, 0, sone.KategoriNr);
 
                                 // Juster siste rad.
                                 _calculationStaticList[sonePrev].SluttDag = ruleZoneDayNr;
                                 _calculationStaticList[sonePrev].TilKlokke = sone.FraKlokke;
-                                _calculationStaticList.Insert(soneEtter, rad);
+                                _calculationStaticList.Insert(soneEtter, nyRad);
 
                                 if (dennesSoneNr > 0)
                                 {
@@ -287,14 +287,14 @@ namespace Calculator
 
                         // A zone appended last ends at the minimum time constant with end day 99,
                         // which SetDateAccordingToDayNumber dates three days after BerDato.
-                        CalculationStaticCargo rad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
+                        CalculationStaticCargo nyRad = new CalculationStaticCargo(_calculationSchemeContentMusteringScheme.Nr, sone.FraKlokke,
                             sone.BerTidsTypeNr, PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), radSiste.SoneNr,
                             0, ruleZoneDayNr, 99, sone.KategoriNr, ruleZoneDayNr, 0,
                             sone.KategoriNr);
 
                         radSiste.SluttDag = ruleZoneDayNr;
                         radSiste.TilKlokke = sone.FraKlokke;
-                        _calculationStaticList.Add(rad);
+                        _calculationStaticList.Add(nyRad);
                     }
 
                     #endregion Oppretter ny sone inn først eller i midte på statikk

@@ -34,9 +34,9 @@ namespace Calculator
 
         private static void UpdateExistingExtraResult(double result, int totalResult, DagligResultatTabellCargo dailyResultRow, int categoryDayType)
         {
-            // Only rows with Good approval are incremented. Rows at other approval levels stay
+            // Only rows not yet approved are incremented. Rows at other approval levels stay
             // unchanged.
-            if (dailyResultRow.ApprovalLevel == ApprovalStatusEnum.Good)
+            if (dailyResultRow.ApprovalLevel == ApprovalStatusEnum.NotApproved)
             {
                 if (categoryDayType == 0)
                 {
@@ -789,7 +789,7 @@ namespace Calculator
                 for (int i = 0; i < count; i++)
                 {
                     int avvikNr = this._statutoryLeaveList[i].AvvikNr;
-                    if (this._usesTemporaryFlex && Calculator.IsSickleaveCode(avvikNr))
+                    if (this._usesTemporaryFlex && IsSickleaveCode(avvikNr))
                     {
                         this._flexCategory = 65;
                     }

@@ -7,7 +7,6 @@ using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Grunndata;
-using LinqExtensions = SupportLibrary.Extensions.LinqExtensions;
 
 namespace Calculator
 {

@@ -36,7 +36,7 @@ namespace Calculator {
             bool res = false;
             // Only registrations at or after the zone end that carry overtime code info are
             // checked. The first one with TypeKode 0 ends the search with true.
-            foreach (BerStemplingerRad ber in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.Registrering.RegistrationDateAndTime >= soneSlutt && x.OtKodeInfo != null))
+            foreach (BerStemplingerRad ber in _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.RegistrationDateAndTime >= soneSlutt && x.OtKodeInfo != null))
             {
                 // type 0 = "overtid eller 30%", type 1 = "15%"
                 if (ber.OtKodeInfo.TypeKode == 0)

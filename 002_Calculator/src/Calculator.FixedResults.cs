@@ -599,7 +599,7 @@ namespace Calculator
 			_usesFixedValueForVacation = _calculationSchemeContentMusteringScheme.CalculationForm.UseFixedValueForVacation;
 
 			//Sjekk om denne er til produksjon eller kostsenter
-			if (_positionData.Position.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.DoNotAssign)
+			if (_positionData.Position.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.IngenProduksjonsBeregning)
 			{
 				_usesProduction = true;
 

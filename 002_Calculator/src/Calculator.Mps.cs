@@ -921,7 +921,7 @@ namespace Calculator
                                 // stemppar cannot be empty here: a total of 0 with a positive
                                 // limit still lands in this branch only when rows exist, because
                                 // the zone was checked as non-empty above.
-                                int arbeidsplassNr = stemppar.First().JobbNr;
+                                long arbeidsplassNr = stemppar.First().JobbNr;
                                 PelrimexStempParTempRad newR = stemppar.First().Copy();
                                 newR.KategoriNr = iMinOtOverType;
                                 newR.Resultat = totMinOt / 60.0;

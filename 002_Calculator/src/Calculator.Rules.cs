@@ -3,6 +3,7 @@ namespace Calculator
     using Calmeria.Cargo;
     using Calmeria.Cargo.Grunndata;
     using SupportLibrary.Exceptions;
+    using SupportLibrary.Extensions;
     using System;
     using System.Data;
     using System.Linq;
@@ -17,7 +18,7 @@ namespace Calculator
         /// </summary>
         private bool GetNextDayWorkhoursStart(out DateTime workHoursStartNextDay)
         {
-            CalculationSchemas tillDato = GetSchemas(BerDato.AddDays(1), DateTime.MinValue);
+            SkjemaNrCargo tillDato = GetSchemas(BerDato.AddDays(1), DateTime.MinValue);
 
             if (tillDato.MSkjemaNr != int.MinValue)  //Get schedule id
             {
@@ -216,7 +217,7 @@ namespace Calculator
 
             // A next day scheme flagged with DognUtvidelseMinus == 1 reaches back into this day by
             // its DognUtvidelse minutes.
-            CalculationSchemas skjemaSokPara = GetSchemas(BerDato.AddDays(1), DateTime.MinValue);  //kolla om Nästa dag har neg förlängning.
+            SkjemaNrCargo skjemaSokPara = GetSchemas(BerDato.AddDays(1), DateTime.MinValue);  //kolla om Nästa dag har neg förlängning.
             int nextDayScheme = skjemaSokPara.MSkjemaNr;
 
             _globalData.BeregningsskjemaListe.TryGetValue(nextDayScheme, out CalculationFormWithRelationsCargo rad);
