@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using Calmeria.Cargo;
+using Calmeria.Cargo.AML;
+using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Beregning;
+using Calmeria.Cargo.Felles;
+using Xunit;
+
+namespace Backend.Tests.AMLCalculator
+{
+    public class AMLCalculatorTests
+    {
+        private const int EmployeeId = 7;
+        private const long PositionId = 70;
+        // A Monday; the setup's weeks start on Monday.
+        private static readonly DateTime Monday = new DateTime(2024, 3, 4);
+
+        private static AMLSetupCargo Setup()
+        {
+            return new AMLSetupCargo
+            {
+                SetupId = 1,
+                DefaultSetup = true,
+                WeekStarts = DayOfWeek.Monday,
+                YearStartDate = new DateTime(2024, 1, 1),
+                RestBetweenDays = 11,
+                RestBetweenWeeks = 35,
+                HoursBeforeOvertimeDaily = 9,
+                HoursBeforeOvertime8WeekAverage = 40,
+                HoursBeforeOvertime1WeekMax = 40,
+                MaxHoursDaily = 13,
+                MaxHours8WeekAverage = 48,
+                MaxHours1Week = 48,
+                OvertimeWeekly = 10,
+                Overtime4WeekWindow = 25,
+                Overtime26Weeks = 200,
+                PauseHours = 0.5
+            };
+        }
+
+        /// <summary>Runs the calculator over the given days; each day is (in, out) on its date.</summary>
+        private static Dictionary<DateTime, AmlAccumulatedSumsCargo> Calculate(params (DateTime In, DateTime Out)[] days)
+        {
+            var setup = Setup();
+            var globals = new AMLCalculationGlobals(
+                new Dictionary<int, AMLSetupCargo> { { setup.SetupId, setup } },
+                new GeneriskIdOgCargoListe<int, CalculationFormWithRelationsCargo>(),
+                new Dictionary<int, List<CalculationTimesCargo>>(),
+                Monday.AddYears(-1),
+                new Dictionary<int, DateTime>(),
+                new Dictionary<int, AmlAccumulatedSumsCargo>(),
+                new Dictionary<int, List<EmployeeAMLSetupCargo>>(),
+                new Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>>(),
+                0, false, 0,
+                new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(),
+                new Dictionary<int, List<AnsattKalenderCargo>>(),
+                new Dictionary<int, List<Calmeria.Cargo.ShiftPlan.EmployeeShiftPlanCargo>>());
+
+            var position = new EmployeePositionCargo { PositionId = PositionId, EmployeeId = EmployeeId, StartDate = Monday.AddYears(-1), WorkingPercentage = 100 };
+            var employee = new EmployeeCargo { EmployeeId = EmployeeId };
+            employee.AllPositions.Add(position);
+
+            var registrations = new Dictionary<DateTime, List<RegistreringCargo>>();
+            var results = new Dictionary<DateTime, List<AnsattDatoResultaterCargo>>();
+            foreach (var day in days)
+            {
+                registrations[day.In.Date] = new List<RegistreringCargo>
+                {
+                    (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(PositionId, day.In, "T1", null),
+                    (RegistreringCargo)RegistreringCargo.CreateUtRegistrering(PositionId, day.Out, "T1", null)
+                };
+                results[day.In.Date] = new List<AnsattDatoResultaterCargo>
+                {
+                    new AnsattDatoResultaterCargo(PositionId, day.In.Date, (day.Out - day.In).TotalMinutes)
+                };
+            }
+
+            var employeeData = new EmployeeData(employee, new Dictionary<DateTime, AmlAccumulatedSumsCargo>(), registrations,
+                new Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>>(),
+                new List<EmployeeAMLSetupCargo> { new EmployeeAMLSetupCargo(EmployeeId, setup.SetupId, Monday.AddYears(-1)) },
+                results);
+
+            var start = days[0].In.Date;
+            var end = days[days.Length - 1].In.Date;
+            var calculator = new global::AMLCalculator.AMLCalculator(globals, employeeData, start, end, end.AddDays(30));
+            return calculator.CalculateDays(start, end);
+        }
+
+        private static (DateTime, DateTime) Day(int dayOffset, int inHour, int outHour)
+        {
+            var date = Monday.AddDays(dayOffset);
+            return (date.AddHours(inHour), date.AddHours(outHour));
+        }
+
+        [Fact]
+        public void WeekOverTheWeeklyLimitGivesTheWeekViolation()
+        {
+            // Five days of 10 hours: 50 hours, over the weekly maximum of 48, reached on Friday.
+            var sums = Calculate(Day(0, 7, 17), Day(1, 7, 17), Day(2, 7, 17), Day(3, 7, 17), Day(4, 7, 17));
+
+            Assert.False(sums[Monday.AddDays(3)].ViolationWorkhoursWeek);
+            var friday = sums[Monday.AddDays(4)];
+            Assert.Equal(50, friday.WorkhoursCurrentWeek, 3);
+            Assert.True(friday.ViolationWorkhoursWeek);
+            Assert.False(friday.ViolationWorkhoursToday);
+        }
+
+        [Fact]
+        public void ShortRestBetweenTwoDaysGivesTheRestViolation()
+        {
+            // Out at 22:00, in again at 06:00: 8 hours of rest where 11 are required.
+            var sums = Calculate(Day(0, 14, 22), Day(1, 6, 14));
+
+            var tuesday = sums[Monday.AddDays(1)];
+            Assert.True(tuesday.ViolationRestDay);
+            Assert.Equal(3, tuesday.ViolationRestDayHours, 3);
+        }
+
+        [Fact]
+        public void DayWithinTheLimitsGivesNoViolation()
+        {
+            var sums = Calculate(Day(0, 8, 16), Day(1, 8, 16));
+
+            var tuesday = sums[Monday.AddDays(1)];
+            Assert.Equal(8, tuesday.WorkhoursToday, 3);
+            Assert.Equal(16, tuesday.NumberOfHoursBetweenOutAndInRegistration, 3);
+            Assert.False(tuesday.ViolationRestDay || tuesday.ViolationRestWeek || tuesday.ViolationWorkhoursToday
+                || tuesday.ViolationWorkhoursWeek || tuesday.ViolationOvertime1Week || tuesday.ViolationOvertime4Weeks
+                || tuesday.ViolationWorkhours8WeeksAverage || tuesday.Violation26WeeksAverage);
+        }
+    }
+}
