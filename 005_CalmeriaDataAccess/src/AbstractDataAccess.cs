@@ -107,6 +107,22 @@ namespace Calmeria.DataAccess
         }
 
         /// <summary>
+        /// As above, with as many rows per batch as one statement takes: at most 1000 rows in a VALUES list and
+        /// fewer than 2100 parameters, counted from the values the first item gives.
+        /// </summary>
+        [Obsolete("Use BatchInsert with BatchInsertOptions instead")]
+        public int BatchInsert<T>(string sqlInsert, IEnumerable<T> items, Func<T, List<object>> bindFunc, ITransactionHelper transaction)
+        {
+            if (!items.Any())
+            {
+                return 0;
+            }
+
+            int valuesPerRow = Math.Max(1, bindFunc.Invoke(items.First()).Count);
+            return BatchInsert(sqlInsert, items, bindFunc, Math.Min(1000, 2099 / valuesPerRow), transaction);
+        }
+
+        /// <summary>
         /// Tar en hel del items, og oppretter en liste med dem i chunskts for å unngå å utnytte 2100 paramtergrensen til sql server.
         /// </summary>
         /// <typeparam name="ItemType">Typen på en liste som skal inn i databasen. </typeparam>
