@@ -138,7 +138,7 @@ namespace Calmeria.DataAccess
 
                     DataHelper.GetParameter("DagsverkAntallTimer", DataHelper.DoubleMinToDBNull(foCargo.DagsverkAntallTimer)),
                     DataHelper.GetParameter("LastModifiedBy", DataHelper.EmptyString2Null(foCargo.LastModifiedBy)),
-                    DataHelper.GetParameter("Seq", GeneralDbType.Int32, 8, ParameterDirection.InputOutput, false, 0, 0, "FravaerOppsett_Seq.currval", DataRowVersion.Current, -1)
+                    DataHelper.GetParameter("Seq", GeneralDbType.Int, 8, ParameterDirection.InputOutput, false, 0, 0, "FravaerOppsett_Seq.currval", DataRowVersion.Current, -1)
                 };
 
                 // The insert and the SELECT that assigns SCOPE_IDENTITY() run as one batch, so the
@@ -210,7 +210,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("Now", DataHelper.DateTime2dbDateTimeFormat(DateTime.Now)),
                     DataHelper.GetParameter("KanBrukesAvAndre", DataHelper.Bool2Int(rroCargo.KanBrukesAvAndre)),
                     DataHelper.GetParameter("LastModifiedBy", DataHelper.EmptyString2Null(rroCargo.LastModifiedBy)),
-                    DataHelper.GetParameter("Seq", GeneralDbType.Int32, 8, ParameterDirection.InputOutput, false, 0, 0, "ResultatRapportOppsett_Seq.currval", DataRowVersion.Current, -1)
+                    DataHelper.GetParameter("Seq", GeneralDbType.Int, 8, ParameterDirection.InputOutput, false, 0, 0, "ResultatRapportOppsett_Seq.currval", DataRowVersion.Current, -1)
                 };
 
                 // The batch is run through ExecuteScalar, but the scalar result is ignored; the

@@ -13,7 +13,7 @@ namespace Calmeria.DataAccess
 	/// <summary>
 	/// Datatilgang mot database.
 	/// </summary>
-	public class OppsettSqlDB : AbstractDataAccess
+	public partial class OppsettSqlDB : AbstractDataAccess
 	{
 		private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(OppsettSqlDB));
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dapper;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
@@ -21,9 +22,8 @@ namespace Calmeria.DataAccess
     /// <summary>
     /// Data tilgang for OppsettSql
     /// </summary>
-    public class OppsettSqlDB : AbstractDataAccess
+    public partial class OppsettSqlDB : AbstractDataAccess
     {
-        private static readonly ITraceLog Log = TraceLogFactory.GetLogger();
 
         #region MenyOppsett
 

@@ -445,11 +445,11 @@ namespace Calmeria.DataAccess
 
             // Any other ApplicationSetupType adds no IsManagerSetup condition, so both manager and
             // non-manager setups are returned.
-            if (type == ApplicationSetupType.RegistrationOrApprovalFilter)
+            if (type == ApplicationSetupType.Employee)
             {
                 sql += " AND IsManagerSetup = 0";
             }
-            else if (type == ApplicationSetupType.ManagerFilter)
+            else if (type == ApplicationSetupType.Manager)
             {
                 sql += " AND IsManagerSetup = 1";
             }
@@ -795,7 +795,7 @@ namespace Calmeria.DataAccess
                     {
                         DataHelper.GetParameter("StatusName", 
                             DataHelper.Null2EmptyString(cargo.StatusName)),
-                        DataHelper.GetParameter("Seq", SupportLibrary.Data.GeneralDbType.Int64, 8, 
+                        DataHelper.GetParameter("Seq", SupportLibrary.Data.GeneralDbType.BigInt, 8, 
                             ParameterDirection.InputOutput, false, 0, 0, "status_setup_Seq.currval", 
                             DataRowVersion.Current, -1)
                     };

@@ -470,7 +470,7 @@ namespace Calmeria.DataAccess {
                         DataHelper.GetParameter("SetupId", DataHelper.IntMin2inull(cargo.SetupId)),
                         DataHelper.GetParameter("NotificationType", DataHelper.ShortMin2inull(cargo.NotificationType)),
                         DataHelper.GetParameter("Enabled", DataHelper.Bool2Int(cargo.Enabled)),
-                        DataHelper.GetParameter("Seq", GeneralDbType.Int64, 8, ParameterDirection.InputOutput, false, 0, 0, "ApplikasjonOppsett_Notif_Seq.currval", DataRowVersion.Current, -1)
+                        DataHelper.GetParameter("Seq", GeneralDbType.BigInt, 8, ParameterDirection.InputOutput, false, 0, 0, "ApplikasjonOppsett_Notif_Seq.currval", DataRowVersion.Current, -1)
                     };
                 if (transaction == null)
                     dataHelper.ExecuteScalar(CommandType.Text, sqlstring, parameters);

@@ -7,8 +7,6 @@ using Calmeria.Cargo.AML;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
-using DataRow = Calmeria.Dal.DataSets.OppsettDataSet.konfigurasjonRow;
-using ResourceHandler = Calmeria.Resources.Language;
 using log4net;
 using Calmeria.DataAccess.Shared;
 
@@ -285,7 +283,7 @@ namespace Calmeria.DataAccess
                   DataHelper.GetParameter("1", DataHelper.DoubleMinToDBNull(setupCargo.Overtime52Weeks.GetValueOrDefault(double.MinValue))),
                   DataHelper.GetParameter("ShiftType", (int)setupCargo.ShiftType),
                   DataHelper.GetParameter("2", DataHelper.DoubleMinToDBNull(setupCargo.MaxHoursWeekTariff.GetValueOrDefault(double.MinValue))),
-                  DataHelper.GetParameter("Seq", SupportLibrary.Data.GeneralDbType.Int32, 8, ParameterDirection.InputOutput, false, 0, 0, "AMLOppsett_Seq.currval", DataRowVersion.Current, -1)
+                  DataHelper.GetParameter("Seq", SupportLibrary.Data.GeneralDbType.Int, 8, ParameterDirection.InputOutput, false, 0, 0, "AMLOppsett_Seq.currval", DataRowVersion.Current, -1)
             };
 
         if (transaction == null)

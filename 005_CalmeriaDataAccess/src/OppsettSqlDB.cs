@@ -380,7 +380,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] param = new IDataParameter[]
                 {
                     DataHelper.GetParameter("SetupName", setup.SetupName),
-                    DataHelper.GetParameter("Seq", GeneralDbType.Int64, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_seq.currval", DataRowVersion.Current, -1)
+                    DataHelper.GetParameter("Seq", GeneralDbType.BigInt, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_seq.currval", DataRowVersion.Current, -1)
                 };
                 String usedSql = sqlInsert;
                 if (transaction == null)
@@ -438,7 +438,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("TypeId", cargo.TypeId), 
                     DataHelper.GetParameter("MessageType", (int)cargo.MessageType), 
                     DataHelper.GetParameter("Message", cargo.Message),
-                    DataHelper.GetParameter("Seq", GeneralDbType.Int64, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_type_msgs_seq.currval", DataRowVersion.Current, -1)
+                    DataHelper.GetParameter("Seq", GeneralDbType.BigInt, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_type_msgs_seq.currval", DataRowVersion.Current, -1)
                 };
                 String usedSql = sqlInsert;
                 if (transaction == null)
@@ -499,7 +499,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("PeriodType", (int) cargo.PeriodType),
                     DataHelper.GetParameter("PeriodSetting", (int) cargo.PeriodSetting),
                     DataHelper.GetParameter("PeriodSetupId", DataHelper.NullableInt2Null(cargo.PeriodSetupId)),
-                    DataHelper.GetParameter("Seq", GeneralDbType.Int64, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_type_seq.currval", DataRowVersion.Current, -1)
+                    DataHelper.GetParameter("Seq", GeneralDbType.BigInt, 8, System.Data.ParameterDirection.InputOutput, false, 0, 0, "deadline_setups_type_seq.currval", DataRowVersion.Current, -1)
                     
                 };
                 String usedSql = sqlInsert;

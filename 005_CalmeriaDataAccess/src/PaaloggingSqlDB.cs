@@ -151,7 +151,7 @@ namespace Calmeria.DataAccess
 			IDataReader reader = null;
 			IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 			bool passordKryptering = Convert.ToBoolean(
-				int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.PassordKryptering, transaction)));
+				int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction)));
 
 			string logonSql =
 				"SELECT Ansatt_nr,ansatt_fornavn +  ' ' + ansatt_etternavn as ansatt_navn,logginn_brukernavn,logginn_passord,ansatt_oppsettID, epostadresse, prosjektoppsett_id, employee_id FROM ansatt WHERE lower(logginn_brukernavn) = lower(" +
@@ -272,7 +272,7 @@ namespace Calmeria.DataAccess
 			IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 
 			bool passordKryptering = Convert.ToBoolean(
-				int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.PassordKryptering, transaction)));
+				int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction)));
 
 			string logonSql =
 				"SELECT Ansatt_nr, ansatt_fornavn +   ' ' +  ansatt_etternavn as ansatt_navn, coalesce(logginn_brukernavn, bruker_id) as logginn_brukernavn, logginn_passord, ansatt_oppsettID, ansatt.epostadresse, prosjektoppsett_id, ansatt.employee_id FROM bruker left join ansatt on bruker.bruker_ansatt_nr = ansatt.employee_id WHERE lower(coalesce(logginn_brukernavn, bruker_id)) = lower(" + DataHelper.GetParameterName("BrukerNavn") + @")	AND (logginn_passord = " +

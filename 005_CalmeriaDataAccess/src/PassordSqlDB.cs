@@ -299,12 +299,12 @@ namespace Calmeria.DataAccess
 
         public void LagrePassordInfo(PassordInfoCargo cargo, BrukerTypeEnum brukerType, ITransactionHelper transaction)
         {
-            // Admin goes to the bruker_id-keyed methods and Ansatt to the ansatt_nr-keyed ones.
+            // Bruker goes to the bruker_id-keyed methods and Ansatt to the ansatt_nr-keyed ones.
             // cargo.IsNew picks between insert and update. Any other enum value falls through and
             // does nothing, without an error.
             switch (brukerType)
             {
-                case BrukerTypeEnum.Admin:
+                case BrukerTypeEnum.Bruker:
                     if (cargo.IsNew)
                         LagreNyBrukerPassordInfo(cargo, transaction);
                     else

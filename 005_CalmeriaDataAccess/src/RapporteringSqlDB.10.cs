@@ -27,10 +27,8 @@ namespace Calmeria.DataAccess
     /// <summary>
     /// DataAccess for the report module.
     /// </summary>
-    public class RapporteringSqlDB : AbstractDataAccess
+    public partial class RapporteringSqlDB : AbstractDataAccess
     {
-        private static readonly ITraceLog _log = TraceLogFactory.GetTraceLog(
-            System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
  /// <summary>
  /// Lists jobs whose name and selected pfelt names match the given patterns, as job number and job
@@ -552,13 +550,13 @@ namespace Calmeria.DataAccess
             var orderPart = string.Empty;
             switch (cargo.Sortering)
             {
-                case SorteringTypeEnum.Navn:
+                case SorteringTypeEnum.Ansatt:
                     orderPart = " ORDER BY e.last_name, e.first_name, PositionId, fravaer.fravaerskode_nr, fravaer.fravaer_fra_dato";
                     break;
-                case SorteringTypeEnum.Avd:
+                case SorteringTypeEnum.Avdeling:
                     orderPart = " ORDER BY avdeling.avdeling_navn, e.last_name, e.first_name, PositionId, fravaer.fravaerskode_nr, fravaer.fravaer_fra_dato";
                     break;
-                case SorteringTypeEnum.AnsattNr:
+                case SorteringTypeEnum.ExternalEmployeeId:
                     orderPart = " ORDER BY ExternalEmployeeId, PositionId, fravaer.fravaerskode_nr, fravaer.fravaer_fra_dato";
                     break;
                 default:
@@ -580,7 +578,7 @@ namespace Calmeria.DataAccess
             // {0} is replaced with the employee IN condition. The join keeps only planned absences
             // that match a registered absence by employee, code and start date. Only rows with a
             // reason are returned.
-            const string AbsencePlanQuery = @"
+            string AbsencePlanQuery = @"
                 SELECT  planlagt_fravaer.fravaerskode_nr as FravaerskodeId,planlagt_fravaer.ansatt_nr,planlagt_fravaer_fra_dato as FraDato,planlagt_fravaer_fra_tid as FraKl,
                         planlagt_fravaer_til_dato as TilDato,planlagt_fravaer_til_tid as TilKl,planlagt_frav_r_godkjent as ApprovalStatus,godkjent_av as ApprovedBy,godkjent_dato as ApprovedDate,approval_change_reason,
                         fravaeraarsak,unikid, planlagt_fravaer.is_all_day_absence, external_id,request_time , grouping_id as GroupingGuid, date_type

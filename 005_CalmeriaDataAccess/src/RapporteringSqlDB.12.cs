@@ -1,5 +1,4 @@
 using Dapper;
-using Kryptering;
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Fravaer;
@@ -19,6 +18,7 @@ using System.Linq;
 
 namespace Calmeria.DataAccess
 {
+    using Kryptering;
     public partial class RapporteringSqlDB : AbstractDataAccess
     {
         /// <summary>
@@ -36,7 +36,7 @@ namespace Calmeria.DataAccess
             // {0} takes the position filter built by the part helper and {1} the ORDER BY clause.
             // BETWEEN includes both ends, so registrations on dates.Start and dates.End are both
             // returned.
-            const string query = @"SELECT employee.employee_id AS EmployeeId,employee_position.position_id AS PositionId,employee.external_employee_id AS ExternalEmployeeId,
+            string query = @"SELECT employee.employee_id AS EmployeeId,employee_position.position_id AS PositionId,employee.external_employee_id AS ExternalEmployeeId,
                             employee.first_name AS FirstName,employee.last_name AS LastName,avdeling.avdeling_nr AS DepartmentId,avdeling.avdeling_nr_alfa AS DepartmentIdAlpha,
                             avdeling.avdeling_navn AS DepartmentName,stemplinger.stemp_dato_tid AS RegistrationDate,stemplinger.stempling_type AS RegistrationType
                             FROM stemplinger JOIN employee_position ON position_id=stemplinger.ansatt_nr JOIN employee ON employee.employee_id=employee_position.employee_id
@@ -54,13 +54,13 @@ namespace Calmeria.DataAccess
                 // the rows then come back in whatever order the database chooses.
                 switch (sortingMethod)
                 {
-                    case SorteringTypeEnum.AVDELING_NAVN:
+                    case SorteringTypeEnum.Avdeling:
                         orderByString = "ORDER BY DepartmentName,LastName,FirstName,RegistrationDate";
                         break;
-                    case SorteringTypeEnum.EXTERNAL_EMPLOYEE_ID:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderByString = "ORDER BY ExternalEmployeeId,PositionId,RegistrationDate";
                         break;
-                    case SorteringTypeEnum.NAVN:
+                    case SorteringTypeEnum.Ansatt:
                         orderByString = "ORDER BY LastName,FirstName,RegistrationDate";
                         break;
                 }
@@ -126,7 +126,7 @@ namespace Calmeria.DataAccess
             // position whose latest registration is not one of the requested types is therefore
             // left out entirely; it is not shown with an older registration that does match. Two
             // registrations with the same latest timestamp both appear.
-            const string query = @"
+            string query = @"
         SELECT employee_position.position_id AS PositionId, employee.external_employee_id AS ExternalEmployeeId,
             employee.first_name AS FirstName,employee.last_name AS LastName, employee_position.department_id AS DepartmentId,
             avdeling.avdeling_nr_alfa AS DepartmentIdAlpha, avdeling.avdeling_navn AS DepartmentName,
@@ -150,13 +150,13 @@ namespace Calmeria.DataAccess
                 var orderByString = string.Empty;
                 switch (sortingMethod)
                 {
-                    case SorteringTypeEnum.AVDELING_NAVN:
+                    case SorteringTypeEnum.Avdeling:
                         orderByString = "ORDER BY DepartmentName,LastName,FirstName,ExternalEmployeeId";
                         break;
-                    case SorteringTypeEnum.EXTERNAL_EMPLOYEE_ID:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderByString = "ORDER BY ExternalEmployeeId,PositionId";
                         break;
-                    case SorteringTypeEnum.NAVN:
+                    case SorteringTypeEnum.Ansatt:
                         orderByString = "ORDER BY LastName,FirstName,ExternalEmployeeId";
                         break;
                 }
@@ -217,7 +217,7 @@ namespace Calmeria.DataAccess
             // Planned absences and deviation periods are combined into one list of
             // FravaersPlanCargo. Rows are kept when they start on or before the date and either
             // end on or after it or have no end date.
-            const string query = @"
+            string query = @"
                 SELECT fravaerskode_nr,ansatt_nr,planlagt_fravaer_fra_dato,planlagt_fravaer_fra_tid,planlagt_fravaer_til_dato,
                         planlagt_fravaer_til_tid,planlagt_frav_r_godkjent,godkjent_av,godkjent_dato,approval_change_reason,FravaerAarsak, unikid,
                         is_all_day_absence, external_id,request_time, grouping_id, date_type
@@ -270,7 +270,7 @@ namespace Calmeria.DataAccess
             var results = new List<DagligResultatTabellCargo>();
             // SELECT * means DagligResultatTabellReader reads the columns by name. A renamed
             // column in daglig_resultat affects this read.
-            const string query = @"SELECT * FROM daglig_resultat WHERE ({0}) AND kategori_nr In({1}) AND dato BETWEEN " + DataHelper.GetParameterName("Start") + " AND " + DataHelper.GetParameterName("End") + " AND jobb_nr=0 AND (korrigert_resultat<>0 OR korrigert_resultat_dager<>0)";
+            string query = @"SELECT * FROM daglig_resultat WHERE ({0}) AND kategori_nr In({1}) AND dato BETWEEN " + DataHelper.GetParameterName("Start") + " AND " + DataHelper.GetParameterName("End") + " AND jobb_nr=0 AND (korrigert_resultat<>0 OR korrigert_resultat_dager<>0)";
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "GetResultsForPositionsAndDates"))
             {
@@ -389,13 +389,13 @@ namespace Calmeria.DataAccess
                 // unspecified.
                 switch (sortingMethod)
                 {
-                    case SorteringTypeEnum.AVDELING_NAVN:
+                    case SorteringTypeEnum.Avdeling:
                         orderByString = "ORDER BY DepartmentName,LastName,FirstName,CalculatedDate";
                         break;
-                    case SorteringTypeEnum.EXTERNAL_EMPLOYEE_ID:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderByString = "ORDER BY ExternalEmployeeId,CalculatedDate";
                         break;
-                    case SorteringTypeEnum.NAVN:
+                    case SorteringTypeEnum.Ansatt:
                         orderByString = "ORDER BY LastName,FirstName,CalculatedDate";
                         break;
                 }

@@ -8,7 +8,6 @@ using Microsoft.Data.SqlClient;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.DataAccess.Shared;
 using Calmeria.Cargo.Sikkerhet;
-using static Calmeria.DataAccess.Constant.RapporteringsDBConstants;
 using SupportLibrary.Logging;
 
 namespace Calmeria.DataAccess
@@ -34,7 +33,7 @@ namespace Calmeria.DataAccess
 
             // Every selection type other than Kalender falls through to the shiftplan tables, so a
             // new enum value would silently query shiftplan.
-            if (selectionType == HourCounterTypeEnum.Kalender)
+            if (selectionType == HourCounterTypeEnum.CalendarHours)
             {
                 scheduleIdFieldName = "kalender_nr";
                 scheduleCycleTableName = "calendar_cycle_hours";

@@ -455,7 +455,7 @@ namespace Calmeria.DataAccess
                         DataHelper.GetParameter("KAT_TILLEGG_FAST_FRA", 100),
                         DataHelper.GetParameter("KAT_TILLEGG_FAST_TIL", 200),
                         DataHelper.GetParameter("KAT_FRAVAER_TIL", 1999),
-                        DataHelper.GetParameter("tillegg", KategoriTypeEnum.Tillegg)};
+                        DataHelper.GetParameter("tillegg", KategoriTypeEnum.tillegg)};
                     reader = transaction == null ?
                         helper.ExecuteReader(CommandType.Text, sql, sqlParms) :
                         helper.ExecuteReader(transaction, CommandType.Text, sql, sqlParms);

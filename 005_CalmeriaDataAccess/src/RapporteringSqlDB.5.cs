@@ -64,10 +64,10 @@ namespace Calmeria.DataAccess
                 // with no ORDER BY.
                 switch (reportCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Aktnavn:
+                    case SorteringTypeEnum.Ansatt:
                         orderString = "ORDER BY EmployeeName, PositionId, CalendarDate";
                         break;
-                    case SorteringTypeEnum.Ansattnr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderString = "ORDER BY ExternalEmployeeId, PositionId, CalendarDate";
                         break;
                     case SorteringTypeEnum.Avdeling:
@@ -434,13 +434,13 @@ namespace Calmeria.DataAccess
                 string orderString = string.Empty;
                 switch (reportCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Aktnavn:
+                    case SorteringTypeEnum.Ansatt:
                         orderString = "ORDER BY Navn";
                         break;
                     case SorteringTypeEnum.Avdeling:
                         orderString = "ORDER BY avdeling.avdeling_navn, Navn";
                         break;
-                    case SorteringTypeEnum.Ansattnr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderString = "ORDER BY ansatt.external_employee_id, Id";
                         break;
                 }

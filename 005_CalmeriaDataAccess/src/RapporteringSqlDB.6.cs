@@ -36,7 +36,7 @@ namespace Calmeria.DataAccess
 
             // The helper is disposed when the using block ends, after the reader is closed in the
             // finally block below.
-            using (var inPartHelper = new SqlInPartHelper(t, "ResultsForCategories"))
+            using (var inPartHelper = new SqlInPartHelper(t, callingMethodName: "ResultsForCategories"))
             {
                 IDataReader idr = null;
                 try
@@ -113,7 +113,7 @@ namespace Calmeria.DataAccess
                     sum_frav_minutter,sum_frav_tid,frav_jobb_nr,fravaer_godkjent,fravaer_overfort,til_sykedag,fravaer_behandlet,absence_percentage,is_initial_sick_absence FROM fravaer
                     WHERE ({0}) and fravaerskode_nr in({1}) AND (fravaer_til_dato >= " + DataHelper.GetParameterName("Start") + " AND fravaer_fra_dato <= " + DataHelper.GetParameterName("End") + ")";
             //Hente inn fravær som kommer delvis i perioden inkludert. Vi må sjekke det etterpå med Datoer
-            using (var inPartHelper = new SqlInPartHelper(transaction, "AbsenceForSSBReport"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "AbsenceForSSBReport"))
             {
                 // The IN clause is built before the emptiness check, so it is produced even when
                 // the method returns an empty list.
@@ -207,7 +207,7 @@ namespace Calmeria.DataAccess
 
             string restOfQuery = @") AND stempling_type=" + DataHelper.GetParameterName("REGTYPE_OVERTID") + @" and dato between " + DataHelper.GetParameterName("FraDato") + " and " + DataHelper.GetParameterName("TilDato") + @" order by dato,ansatt_nr";
 
-            using (var inPartHelper = new SqlInPartHelper(transaction, "ListOvertidMedBegrunnelseRapport"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListOvertidMedBegrunnelseRapport"))
             {
                 string inPart = inPartHelper.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "position_id");
                 //apend in part for employees list
@@ -283,7 +283,7 @@ namespace Calmeria.DataAccess
             string restOfQuery = @") AND jobb_nr=" + DataHelper.GetParameterName("jobbNr") + " AND dato between " + DataHelper.GetParameterName("FraDato") + " AND " + DataHelper.GetParameterName("TilDato") + @" AND kategori.kategori_vis=1 AND (korrigert_resultat <> 0 OR korrigert_resultat_dager <> 0)
                      GROUP BY daglig_resultat.ansatt_nr,dato,daglig_resultat.kategori_nr,kategori_navn,korrigert_resultat_dager,korrigert_resultat ORDER BY daglig_resultat.kategori_nr";
 
-            using (var inPartHelper = new SqlInPartHelper(transaction, "ListResultsToOvertimeWithReasonReport"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListResultsToOvertimeWithReasonReport"))
             {
                 string inPart = inPartHelper.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "position_id");
                 sqlStr.Append(inPart);
@@ -362,7 +362,7 @@ namespace Calmeria.DataAccess
             // {0} is either empty or "(...) AND", so the WHERE clause stays valid in both cases.
             // Registrations of the overtime type are excluded.
             string queryTemplate = @"SELECT * FROM stemplinger WHERE {0} dato BETWEEN " + DataHelper.GetParameterName("from") + @" AND " + DataHelper.GetParameterName("to") + @" AND stemp_jobb_nr=0 AND stempling_type <> " + DataHelper.GetParameterName("REGTYPE_OVERTID") + @" ORDER BY sekvensnummer";
-            using (var inPartHelper = new SqlInPartHelper(transaction, "ListAttendanceReportRegistrationsForEmployeesInDateInterval"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListAttendanceReportRegistrationsForEmployeesInDateInterval"))
             {
                 try
                 {
@@ -497,7 +497,7 @@ namespace Calmeria.DataAccess
             string queryTemplate = @"
         SELECT * FROM daglig_resultat,kategori WHERE ({0}) AND daglig_resultat.dato BETWEEN " + DataHelper.GetParameterName("from") + " AND " + DataHelper.GetParameterName("to") + @" AND daglig_resultat.kategori_nr = kategori.kategori_nr
             AND kategori.kategori_vis = 1 AND daglig_resultat.jobb_nr=0";
-            using (var inPartHelper = new SqlInPartHelper(transaction, "ListAttendanceReportDayResultsForEmployeesInDateInterval"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListAttendanceReportDayResultsForEmployeesInDateInterval"))
             {
                 try
                 {
@@ -599,7 +599,7 @@ namespace Calmeria.DataAccess
             string queryTemplate = @"SELECT * FROM resultat_korreksjon,kategori WHERE resultat_korreksjon.kategori_nr=kategori.kategori_nr AND ({0})
                   AND resultat_korreksjon.dato BETWEEN " + DataHelper.GetParameterName("from") + " AND " + DataHelper.GetParameterName("to") + @" AND resultat_korreksjon.jobb_nr=0 AND resultat_korreksjon.korreksjon_type_nr>0
                   AND kategori.kategori_vis=1 AND kategori.kategori_nr NOT IN(0,95,96,97) ";
-            using (var inPartHelper = new SqlInPartHelper(transaction, "ListAttendanceReportCorrectionsForEmployeesInDateInterval"))
+            using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListAttendanceReportCorrectionsForEmployeesInDateInterval"))
             {
                 try
                 {

@@ -375,7 +375,7 @@ namespace Calmeria.DataAccess
                     orderByForJobb += ", jobb.jobb_nr";
                 }
 
-                if (cargo.RapportType == RapportTypeEnum.KostnadsstedReport)
+                if (cargo.RapportType == RapportTypeEnum.KostnadstedRapport)
                 {
                     var jobreportCargo = (KostnadStedRapportCargo)cargo;
                     inPart = sqlInPartHelper.GetInPart<long>(jobreportCargo.EmployeeList.Values.Select(x => x.PositionId), "resultat_korreksjon.ansatt_nr");
@@ -478,7 +478,7 @@ namespace Calmeria.DataAccess
                     orderByForJobb = orderBy + ",daglig_resultat.dato,jobb.jobb_nr";
                 }
 
-                if (cargo.RapportType == RapportTypeEnum.KostnadsstedReport)
+                if (cargo.RapportType == RapportTypeEnum.KostnadstedRapport)
                 {
                     var jobreportCargo = (KostnadStedRapportCargo)cargo;
                     inPart = sqlInPartHelper.GetInPart<long>(jobreportCargo.EmployeeList.Values.Select(x => x.PositionId), "ansatt.ansatt_nr");

@@ -13,14 +13,8 @@ namespace Calmeria.DataAccess
 	using DbTypeCommon = System.Data.DbType;
 	using FileAccess = System.IO.FileAccess;
 	using log4net;
-	using Cargo.Ansatt3;
-    using Cargo.Feriesystem;
     using Cargo.Grunndata;
-	using Cargo.Lonnsart;
-    using Cargo.SagaLonn;
 	using Cargo.Sikkerhet;
-	using Cargo.Systemstotte;
-	using Cargo.Arbeidsplan;
 	using Cargo.Resultat;
 	using Cargo.Felles;
 	using Dapper;
@@ -28,9 +22,8 @@ namespace Calmeria.DataAccess
 	using SupportLibrary.Data;
 	using SupportLibrary.Logging;
 	using System.Diagnostics.CodeAnalysis;
-    public class  RapporteringSqlDB : AbstractDataAccess
+    public partial class  RapporteringSqlDB : AbstractDataAccess
     {
-        private static readonly ITraceLog _log = TraceLogManager.GetLog();
         /// <summary>
         /// Load a list of sum events in a date interval. Used by the reports.
         /// </summary>
@@ -312,13 +305,13 @@ namespace Calmeria.DataAccess
                 string sortOrder = string.Empty;
                 switch (reportCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Person:
+                    case SorteringTypeEnum.Ansatt:
                         sortOrder = "ORDER BY EmployeeName, DepartmentName";
                         break;
-                    case SorteringTypeEnum.Avdeling_Person:
+                    case SorteringTypeEnum.Avdeling:
                         sortOrder = "ORDER BY DepartmentName, EmployeeName";
                         break;
-                    case SorteringTypeEnum.Avdeling_PersonnNr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         sortOrder = "ORDER BY emp.external_employee_id";
                         break;
                 }
@@ -407,13 +400,13 @@ namespace Calmeria.DataAccess
                 string sortOrder = string.Empty;
                 switch (reportCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Person:
+                    case SorteringTypeEnum.Ansatt:
                         sortOrder = "ORDER BY EmployeeName";
                         break;
-                    case SorteringTypeEnum.Avdeling_Person:
+                    case SorteringTypeEnum.Avdeling:
                         sortOrder = "ORDER BY DepartmentName, EmployeeName";
                         break;
-                    case SorteringTypeEnum.Avdeling_PersonnNr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         sortOrder = "ORDER BY employee.external_employee_id, ep.position_id";
                         break;
                 }
@@ -484,13 +477,13 @@ namespace Calmeria.DataAccess
                 string orderSql = string.Empty;
                 switch (reportSelectionCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Person:
+                    case SorteringTypeEnum.Ansatt:
                         orderSql = " ORDER BY EmployeeName";
                         break;
-                    case SorteringTypeEnum.Avdeling_Person:
+                    case SorteringTypeEnum.Avdeling:
                         orderSql = " ORDER BY DepartmentName, EmployeeName";
                         break;
-                    case SorteringTypeEnum.Avdeling_PersonnNr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         orderSql = " ORDER BY EmployeeNo, PositionId";
                         break;
                 }

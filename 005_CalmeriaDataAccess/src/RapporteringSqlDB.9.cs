@@ -43,7 +43,7 @@ namespace Calmeria.DataAccess
 
             // The query is built and run inside this using block, so whatever GetInPart prepares
             // for the transaction is still alive when the statement executes.
-            using (var sqlInPartHelper = new SqlInPartHelper(transaction, maxRowsPerGroup: 200, timeoutInSeconds: 1000, name: "RevisionReport"))
+            using (var sqlInPartHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "RevisionReport"))
             {
                 // With no employees no SQL is sent and the caller gets the empty DataSet created
                 // above.
@@ -65,13 +65,13 @@ namespace Calmeria.DataAccess
                     string sortOrder = string.Empty;
                     switch (reportCargo.Sortering)
                     {
-                        case SorteringTypeEnum.Navn:
+                        case SorteringTypeEnum.Ansatt:
                             sortOrder = " ORDER BY EmployeeName, EmployeeNo, PositionId, ApprovedDate";
                             break;
                         case SorteringTypeEnum.Avdeling:
                             sortOrder = " ORDER BY Department, PositionId, EmployeeName, ApprovedDate";
                             break;
-                        case SorteringTypeEnum.Ansattnr:
+                        case SorteringTypeEnum.ExternalEmployeeId:
                             sortOrder = " ORDER BY EmployeeNo, PositionId";
                             break;
                     }
@@ -130,7 +130,7 @@ namespace Calmeria.DataAccess
             if (reportCargo.EmployeeList.Count > 0)
             {
                 var dataHelper = DataHelper.GetDataHelperObject();
-                using (var sqlInPartHelper = new SqlInPartHelper(transaction, maxRowsPerGroup: 200, timeoutInSeconds: 1000, name: "FerieRapport"))
+                using (var sqlInPartHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "FerieRapport"))
                 {
                     var sqlIn = sqlInPartHelper.GetInPart(reportCargo.EmployeeList.Values.Select(x => x.PositionId), "ep.position_id");
                     var sql = string.Format(ds, sqlIn);
@@ -144,13 +144,13 @@ namespace Calmeria.DataAccess
                     string sortOrder = string.Empty;
                     switch (reportCargo.Sortering)
                     {
-                        case SorteringTypeEnum.Navn:
+                        case SorteringTypeEnum.Ansatt:
                             sortOrder = " ORDER BY Ansatt, EmployeeId, e.employee_start_date";
                             break;
                         case SorteringTypeEnum.Avdeling:
                             sortOrder = " ORDER BY Avdeling, Ansatt, EmployeeId, e.employee_start_date";
                             break;
-                        case SorteringTypeEnum.Ansattnr:
+                        case SorteringTypeEnum.ExternalEmployeeId:
                             sortOrder = " ORDER BY ExternalEmployeeId, PositionId";
                             break;
                     }
@@ -210,7 +210,7 @@ namespace Calmeria.DataAccess
             // is closed at the start of the date condition.
             sql.Append(" where daglig_resultat.jobb_nr > 0 AND empp.deleted = 0 AND (");
 
-            using (var sqlInPartHelper = new SqlInPartHelper(transaction, maxRowsPerGroup: 200, timeoutInSeconds: 1000, name: "AnsattProsjektTimerRapport"))
+            using (var sqlInPartHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "AnsattProsjektTimerRapport"))
             {
                 var sqlIn = sqlInPartHelper.GetInPart(reportCargo.EmployeeList.Values.Select(x => x.PositionId), "empp.position_id");
                 sql.Append(sqlIn);
@@ -249,13 +249,13 @@ namespace Calmeria.DataAccess
                 string sortOrder = string.Empty;
                 switch (reportCargo.Sortering)
                 {
-                    case SorteringTypeEnum.Navn:
+                    case SorteringTypeEnum.Ansatt:
                         sortOrder = " ORDER BY Ansatt, avdeling, jobb_navn";
                         break;
                     case SorteringTypeEnum.Avdeling:
                         sortOrder = " ORDER BY avdeling, Ansatt, jobb_navn";
                         break;
-                    case SorteringTypeEnum.Ansattnr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         sortOrder = " ORDER BY AnsattNr, jobb_navn";
                         break;
                 }
@@ -378,19 +378,19 @@ namespace Calmeria.DataAccess
                     // only widens this pfelt's condition.
                     switch (pfeltListe.PfeltType)
                     {
-                        case PfeltTypeEnum.Pfelt1:
+                        case PfeltTypeEnum.pfelt1:
                             if (rapportCargo.NullValuesPfield1) sql.Append(" OR jobb.pfelt1_nr IS NULL");
                             break;
-                        case PfeltTypeEnum.Pfelt2:
+                        case PfeltTypeEnum.pfelt2:
                             if (rapportCargo.NullValuesPfield2) sql.Append(" OR jobb.pfelt2_nr IS NULL");
                             break;
-                        case PfeltTypeEnum.Pfelt3:
+                        case PfeltTypeEnum.pfelt3:
                             if (rapportCargo.NullValuesPfield3) sql.Append(" OR jobb.pfelt3_nr IS NULL");
                             break;
-                        case PfeltTypeEnum.Pfelt4:
+                        case PfeltTypeEnum.pfelt4:
                             if (rapportCargo.NullValuesPfield4) sql.Append(" OR jobb.pfelt4_nr IS NULL");
                             break;
-                        case PfeltTypeEnum.Pfelt5:
+                        case PfeltTypeEnum.pfelt5:
                             if (rapportCargo.NullValuesPfield5) sql.Append(" OR jobb.pfelt5_nr IS NULL");
                             break;
                     }
@@ -419,13 +419,13 @@ namespace Calmeria.DataAccess
                 {
                     switch (rapportCargo.Sortering)
                     {
-                        case SorteringTypeEnum.Navn:
+                        case SorteringTypeEnum.Ansatt:
                             sortOrder = " ORDER BY jobb_navn, Employee, Department";
                             break;
                         case SorteringTypeEnum.Avdeling:
                             sortOrder = " ORDER BY jobb_navn, Department, Employee";
                             break;
-                        case SorteringTypeEnum.Ansattnr:
+                        case SorteringTypeEnum.ExternalEmployeeId:
                             sortOrder = " ORDER BY jobb_navn, EmployeeId";
                             break;
                     }
@@ -434,13 +434,13 @@ namespace Calmeria.DataAccess
                 {
                     switch (rapportCargo.Sortering)
                     {
-                        case SorteringTypeEnum.Navn:
+                        case SorteringTypeEnum.Ansatt:
                             sortOrder = " ORDER BY Employee, Department, jobb_navn";
                             break;
                         case SorteringTypeEnum.Avdeling:
                             sortOrder = " ORDER BY Department, Employee, jobb_navn";
                             break;
-                        case SorteringTypeEnum.Ansattnr:
+                        case SorteringTypeEnum.ExternalEmployeeId:
                             sortOrder = " ORDER BY EmployeeId, jobb_navn";
                             break;
                         case SorteringTypeEnum.JobbNr:

@@ -115,7 +115,7 @@ namespace Calmeria.DataAccess
 				DataHelper.GetParameter("CoreTime", DataHelper.IntMin2inull(rc.CoreTime)),
 				DataHelper.GetParameter("RegistrationDateCountedAs", DataHelper.EmptyDateTime2Null(rc.RegistrationDateCountedAs)),
 				DataHelper.GetParameter("RegistrationReason", DataHelper.EmptyString2Null(rc.RegistrationReason)),
-                DataHelper.GetParameter("output", GeneralDbType.Int64, 18, ParameterDirection.Output) };
+                DataHelper.GetParameter("output", GeneralDbType.BigInt, 18, ParameterDirection.Output) };
 
                 // Every method in this class follows the same rule: a null transaction runs the
                 // command on its own, and otherwise it runs the command in the caller's

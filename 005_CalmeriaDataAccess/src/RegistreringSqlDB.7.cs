@@ -39,7 +39,7 @@ namespace Calmeria.DataAccess
             {
                 IDataParameter[] parameters = new IDataParameter[3];
 
-                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int32);
+                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int);
                 parameters[1] = DataHelper.GetParameter("fromDate",
                                                  DataHelper.DateTime2dbDateTimeFormat(fromDate));
                 parameters[2] = DataHelper.GetParameter("toDate",
@@ -131,7 +131,7 @@ namespace Calmeria.DataAccess
             {
                 IDataParameter[] parameters = new IDataParameter[3];
 
-                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int32);
+                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int);
                 parameters[1] = DataHelper.GetParameter("fromDate",
                                                  DataHelper.DateTime2dbDateTimeFormat(fromDate));
                 parameters[2] = DataHelper.GetParameter("toDate",
@@ -216,7 +216,7 @@ namespace Calmeria.DataAccess
             {
                 IDataParameter[] parameters = new IDataParameter[3];
 
-                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int32);
+                parameters[0] = DataHelper.GetParameter("BigInt", GeneralDbType.Int);
                 parameters[1] = DataHelper.GetParameter("fromDate",
                                                  DataHelper.DateTime2dbDateTimeFormat(fromDate));
                 parameters[2] = DataHelper.GetParameter("toDate",

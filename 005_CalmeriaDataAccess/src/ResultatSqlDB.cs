@@ -408,7 +408,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] dataParams =
                 {
                     DataHelper.GetParameter("date", date),
-                    DataHelper.GetParameter("tillegg", (int)KategoriTypeEnum.Ekstrafridager) 
+                    DataHelper.GetParameter("tillegg", (int)KategoriTypeEnum.tillegg) 
                 };
 
                 reader = transaction == null
@@ -426,7 +426,7 @@ namespace Calmeria.DataAccess
                         // Hours mode converts hours and correction from hundredths to sixtieths.
                         // Day counts are written with the invariant culture so the decimal point
                         // does not depend on the server locale.
-                        case (int) VisningsModusEnum.Timer:
+                        case (int) VisningsModusEnum.Hours:
                             cargo = new ResultatCargo(dataReader.TypeName,
                                 dataReader.JobbNr,
                                 dataReader.KategoriNr, 
@@ -447,7 +447,7 @@ namespace Calmeria.DataAccess
                             break;
                         // Days mode drops a row when hours, days and correction are all zero, and
                         // keeps the correction as a plain number instead of converting it.
-                        case (int) VisningsModusEnum.Dager:
+                        case (int) VisningsModusEnum.Days:
                             if (dataReader.ResultatUtTimer != 0 || dataReader.ResultatUtDager != 0 || dataReader.Korreksjon != 0)
                             {
                                 cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr,
@@ -597,7 +597,7 @@ namespace Calmeria.DataAccess
                         // GetDayResultsListsForPositionsWithCategories.
                         if (category.KategoriNr == dataReader.KategoriNr)
                         {
-                            if (category.VisningsModus == (int)VisningsModusEnum.Timer)
+                            if (category.VisningsModus == (int)VisningsModusEnum.Hours)
                             {
                                 cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr, dataReader.KategoriNr, category.Kategori,
                                     DataHelper.Konverter100Til60deler(dataReader.ResultatUtTimer),
@@ -609,7 +609,7 @@ namespace Calmeria.DataAccess
                                     dataReader.DagligResultatInnDager, dataReader.Godkjent,
                                     category.KategoriVis);
                             }
-                            else if (category.VisningsModus == (int)VisningsModusEnum.Dager)
+                            else if (category.VisningsModus == (int)VisningsModusEnum.Days)
                             {
                                 if (dataReader.ResultatUtTimer != 0 || dataReader.ResultatUtDager != 0 || dataReader.Korreksjon != 0)
                                 {
@@ -759,7 +759,7 @@ namespace Calmeria.DataAccess
         string ForgottenOutExistsQuery()
         {
             return $@"SELECT CAST(COUNT(1) AS BIT) AS forgotten_out_exists, flagg, stemp_versjon, dato, ansatt_nr
-                      FROM stemplinger WHERE flagg = {(int)StemplingType.Ut}
+                      FROM stemplinger WHERE flagg = {(int)RegistreringsFlaggEnum.InnlagtUtPgaGlemtUtRegistrering}
                       AND stemp_versjon = 0 GROUP BY dato, ansatt_nr, flagg, stemp_versjon";
         }
 
@@ -867,7 +867,7 @@ namespace Calmeria.DataAccess
                     // The display mode is stored as an int and cast to the enum. Only Dager mode
                     // filters rows.
                     var visningsModus = (VisningsModusEnum)dataReader.CategoryDisplayMode;
-                    if (visningsModus == VisningsModusEnum.Dager)
+                    if (visningsModus == VisningsModusEnum.Days)
                     {
                         addResult = dataReader.Result != 0 || dataReader.Amount != 0 || dataReader.Correction != 0;
                     }
@@ -994,7 +994,7 @@ namespace Calmeria.DataAccess
                 {
                     DataHelper.GetParameter("positionId", positionId),
                     DataHelper.GetParameter("date", date),
-                    DataHelper.GetParameter("GetHashCode", KategoriTypeEnum.Ekstrafridager.GetHashCode())
+                    DataHelper.GetParameter("GetHashCode", KategoriTypeEnum.tillegg.GetHashCode())
                 };
                 IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
                 if (transaction == null)
@@ -1029,7 +1029,7 @@ namespace Calmeria.DataAccess
 
                         if (category.KategoriNr == dataReader.KategoriNr)
                         {
-                            if (category.VisningsModus == (int)VisningsModusEnum.Timer)
+                            if (category.VisningsModus == (int)VisningsModusEnum.Hours)
                             {
                                 cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr, dataReader.KategoriNr, category.Kategori,
                                     DataHelper.Konverter100Til60deler(dataReader.ResultatUtTimer),
@@ -1039,7 +1039,7 @@ namespace Calmeria.DataAccess
                                     dataReader.Godkjent,
                                     category.KategoriVis);
                             }
-                            else if (category.VisningsModus == (int)VisningsModusEnum.Dager)
+                            else if (category.VisningsModus == (int)VisningsModusEnum.Days)
                             {
                                 if (dataReader.ResultatUtTimer != 0 || dataReader.ResultatUtDager != 0 || dataReader.Korreksjon != 0)
                                 {
@@ -1092,7 +1092,7 @@ namespace Calmeria.DataAccess
         {
             var result = new DagligResultatTabellListe();
             //Dagens Resultat = 4 i EmployeeCategoryType
-            var categoryType = (int)KategoriTypeEnum.Dagens_resultat;
+            var categoryType = (int)KategoriTypeEnum.fravaer;
 
             IDataReader reader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
@@ -1206,7 +1206,7 @@ namespace Calmeria.DataAccess
                         DataHelper.GetParameter("positionId", positionId),
                         DataHelper.GetParameter("FraDato", periodecargo.FraDato),
                         DataHelper.GetParameter("TilDato", periodecargo.TilDato),
-                        DataHelper.GetParameter("KAT_NORMALTID_VED_DELVIS_SYK", (int)AbsenceCategoryCodeEnum.Delvis_syk),
+                        DataHelper.GetParameter("KAT_NORMALTID_VED_DELVIS_SYK", (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK),
                     };
                 StringBuilder appendString = new StringBuilder();
                 if (useDynamicCategories)
@@ -1238,22 +1238,22 @@ namespace Calmeria.DataAccess
                 {
                     appendString.Append("OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_NORMALTID") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_FLEKSITOTAL") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_IKKEOT") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_OVERTID") + " ");
 
-                    parameters.Add(DataHelper.GetParameter("KAT_NORMALTID", (int)VisningskolonneEnum.Normaltid));
-                    parameters.Add(DataHelper.GetParameter("KAT_FLEKSITOTAL", (int)VisningskolonneEnum.Fleks));
-                    parameters.Add(DataHelper.GetParameter("KAT_IKKEOT", (int)VisningskolonneEnum.OvertidTotal));
-                    parameters.Add(DataHelper.GetParameter("KAT_OVERTID", (int)VisningskolonneEnum.Overtid));
+                    parameters.Add(DataHelper.GetParameter("KAT_NORMALTID", (int)ResultatKonstanter.KAT_NORMALTID));
+                    parameters.Add(DataHelper.GetParameter("KAT_FLEKSITOTAL", (int)ResultatKonstanter.KAT_FLEKSITOTAL));
+                    parameters.Add(DataHelper.GetParameter("KAT_IKKEOT", (int)ResultatKonstanter.KAT_IKKEOT));
+                    parameters.Add(DataHelper.GetParameter("KAT_OVERTID", (int)ResultatKonstanter.KAT_OVERTID));
 
                 }
                 // The UNION's second part needs its own parameter names (positionId1, FraDato1 and
                 // so on), because each name can be bound only once.
                 parameters.AddRange(new[]
                 {
-                    DataHelper.GetParameter("KAT_OVERTID1", (int)VisningskolonneEnum.Overtid),
-                    DataHelper.GetParameter("tillegg", (int)KategoriTypeEnum.Ekstrafridager),
+                    DataHelper.GetParameter("KAT_OVERTID1", (int)ResultatKonstanter.KAT_OVERTID),
+                    DataHelper.GetParameter("tillegg", (int)KategoriTypeEnum.tillegg),
                     DataHelper.GetParameter("positionId1", positionId),
                     DataHelper.GetParameter("FraDato1", periodecargo.FraDato),
                     DataHelper.GetParameter("TilDato1", periodecargo.TilDato),
-                    DataHelper.GetParameter("tillegg1", (int)KategoriTypeEnum.Ekstrafridager)
+                    DataHelper.GetParameter("tillegg1", (int)KategoriTypeEnum.tillegg)
                 });
 
                 sql1 = string.Format(sql1, appendString);
@@ -1302,8 +1302,8 @@ namespace Calmeria.DataAccess
                     {
                         // Partial sickness normal time counts as normal time in both modes. In
                         // dynamic mode, overview category 2 is treated as normal time.
-                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (dataReader2.KategoriNr == oppsett.OverviewCategory2 || dataReader2.KategoriNr == (int)AbsenceCategoryCodeEnum.Delvis_syk);
-                        var isUsingStaticNormalTimeCategory = (dataReader2.KategoriNr == (int)AbsenceCategoryCodeEnum.Normaltid || dataReader2.KategoriNr == (int)AbsenceCategoryCodeEnum.Delvis_syk);
+                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (dataReader2.KategoriNr == oppsett.OverviewCategory2 || dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
+                        var isUsingStaticNormalTimeCategory = (dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID || dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
 
                         if (useDynamicCategories ? isUsingDynamicNormalTimeCategory : isUsingStaticNormalTimeCategory)
                         {
@@ -1314,7 +1314,7 @@ namespace Calmeria.DataAccess
 
                             NormaltidSum = NormaltidSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : (int)VisningskolonneEnum.Fleks))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : (int)ResultatKonstanter.KAT_FLEKSITOTAL))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
@@ -1322,7 +1322,7 @@ namespace Calmeria.DataAccess
                             }
                             FleksSum = FleksSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : (int)VisningskolonneEnum.Overtid))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : (int)ResultatKonstanter.KAT_OVERTID))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
@@ -1330,7 +1330,7 @@ namespace Calmeria.DataAccess
                             }
                             OvertidSum = OvertidSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : (int)VisningskolonneEnum.OvertidTotal))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : (int)ResultatKonstanter.KAT_IKKEOT))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
@@ -1350,31 +1350,31 @@ namespace Calmeria.DataAccess
                             }
                             SkoftSum = SkoftSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr >= DataConstants.KATEGORI_TILLEGG_FAST_FOR_ORDINAER_ARBEIDSTID_MINVALUE &&
-                        dataReader2.KategoriNr <= DataConstants.KATEGORI_TILLEGG_FAST_FOR_ORDINAER_ARBEIDSTID_MAXVALUE && dataReader2.KategoriVis == 1)
+                        else if (dataReader2.KategoriNr >= ResultatKonstanter.KAT_TILLEGG_FAST_FRA &&
+                        dataReader2.KategoriNr <= ResultatKonstanter.KAT_TILLEGG_FAST_TIL && dataReader2.KategoriVis == 1)
                         {
                             // With exclude0Extras set, an extra marks the day only if hours or
                             // days are at least 0.01 in absolute value. For example, 0.004 hours
                             // with 0 days is ignored.
                             if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || dataReader2.KategoriResultat <= -0.01 || dataReader2.KategoriResultat >= 0.01 || dataReader2.KategoriResultatDager <= -0.01 || dataReader2.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
                         }
-                        else if (dataReader2.KategoriNr >= DataConstants.POSITION_ABSENCENAME_BEGIN &&
-                        dataReader2.KategoriNr <= DataConstants.POSITION_ABSENCENAME_END)
+                        else if (dataReader2.KategoriNr >= ResultatKonstanter.KAT_FRAVAER_FRA &&
+                        dataReader2.KategoriNr <= ResultatKonstanter.KAT_FRAVAER_TIL)
                         {
                             Fravaer = Fravaer + dataReader2.KategoriResultat;
                             FravaerSum = FravaerSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr > DataConstants.POSITION_ABSENCENAME_END)
+                        else if (dataReader2.KategoriNr > ResultatKonstanter.KAT_FRAVAER_TIL)
                         {
-                            // Above the absence range, only categories of type Dagens_resultat add
+                            // Above the absence range, only categories of type fravaer add
                             // to absence, and only visible extra-day categories set the extras
                             // flag.
-                            if (dataReader2.KategoriType == (int)KategoriTypeEnum.Dagens_resultat)
+                            if (dataReader2.KategoriType == (int)KategoriTypeEnum.fravaer)
                             {
                                 Fravaer = Fravaer + dataReader2.KategoriResultat;
                                 FravaerSum = FravaerSum + dataReader2.KategoriResultat;
                             }
-                            else if (dataReader2.KategoriType == (int)KategoriTypeEnum.Ekstrafridager && dataReader2.KategoriVis == 1)
+                            else if (dataReader2.KategoriType == (int)KategoriTypeEnum.tillegg && dataReader2.KategoriVis == 1)
                             {
                                 if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || dataReader2.KategoriResultat <= -0.01 || dataReader2.KategoriResultat >= 0.01 || dataReader2.KategoriResultatDager <= -0.01 || dataReader2.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
                             }
@@ -1451,10 +1451,10 @@ namespace Calmeria.DataAccess
                             DataHelper.GetParameter("positionId", positionId),
                             DataHelper.GetParameter("Start", dates.Start),
                             DataHelper.GetParameter("End", dates.End),
-                            DataHelper.GetParameter("KAT_TILLEGG_FAST_FRA", DataConstants.KATEGORI_TILLEGG_FAST_FOR_ORDINAER_ARBEIDSTID_MINVALUE),
-                            DataHelper.GetParameter("KAT_TILLEGG_FAST_TIL", DataConstants.KATEGORI_TILLEGG_FAST_FOR_ORDINAER_ARBEIDSTID_MAXVALUE),
-                            DataHelper.GetParameter("KAT_FRAVAER_TIL", DataConstants.POSITION_ABSENCENAME_END),
-                            DataHelper.GetParameter("tillegg", KategoriTypeEnum.Ekstrafridager)
+                            DataHelper.GetParameter("KAT_TILLEGG_FAST_FRA", ResultatKonstanter.KAT_TILLEGG_FAST_FRA),
+                            DataHelper.GetParameter("KAT_TILLEGG_FAST_TIL", ResultatKonstanter.KAT_TILLEGG_FAST_TIL),
+                            DataHelper.GetParameter("KAT_FRAVAER_TIL", ResultatKonstanter.KAT_FRAVAER_TIL),
+                            DataHelper.GetParameter("tillegg", KategoriTypeEnum.tillegg)
                         };
                     dataReader = transaction == null
                                      ? dataHelperObject.ExecuteReader(CommandType.Text, sql, param)
@@ -1675,19 +1675,19 @@ namespace Calmeria.DataAccess
             try
             {
                 var approvalClause = string.Empty;
-                // Each stage accepts its own set of ansatt_dato_godkjent values. Initital adds no
+                // Each stage accepts its own set of ansatt_dato_godkjent values. NotApproved adds no
                 // approval filter.
                 switch ((int)godkjenningsnivaa)
                 {
-                    case (int)ApprovalLevelEnum.Initital:
+                    case (int)ApprovalLevelEnum.NotApproved:
                         break;
-                    case (int)ApprovalLevelEnum.Stage1:
+                    case (int)ApprovalLevelEnum.Employee:
                         approvalClause = " AND ad.ansatt_dato_godkjent in (1,2,3,7)";
                         break;
-                    case (int)ApprovalLevelEnum.Stage2:
+                    case (int)ApprovalLevelEnum.Manager:
                         approvalClause = " AND ad.ansatt_dato_godkjent in (2,3,4,5)";
                         break;
-                    case (int)ApprovalLevelEnum.Stage3:
+                    case (int)ApprovalLevelEnum.TransferSystem:
                         approvalClause = " AND ad.ansatt_dato_godkjent in (3,5,6,7)";
                         break;
                 }
@@ -1744,7 +1744,7 @@ namespace Calmeria.DataAccess
             DagligResultatAkkumulertCargo cargo;
             IDataReader dataReader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
-            var inn = EmployeeRegistrationType.Inn;
+            var inn = RegistrationTypes.IN;
 
             string sql = "select distinct(dato), min(tid) as stempling from stemplinger where ansatt_nr = " + DataHelper.GetParameterName("positionId") +
                         " and dato between " + DataHelper.GetParameterName("fromDate") + 
@@ -1758,7 +1758,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("fromDate", fromDate),
                     DataHelper.GetParameter("toDate", toDate),
                     DataHelper.GetParameter("REGTYPE_INN", inn),
-                    DataHelper.GetParameter("REGTYPE_FRAVAER_INN", EmployeeRegistrationType.FraværInn)
+                    DataHelper.GetParameter("REGTYPE_FRAVAER_INN", RegistrationTypes.IN_ABSENCE)
                 };
 
                 if (transaction == null)
@@ -1810,7 +1810,7 @@ namespace Calmeria.DataAccess
             DagligResultatAkkumulertCargo cargo;
             IDataReader dataReader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
-            var ut = EmployeeRegistrationType.Ut;
+            var ut = RegistrationTypes.OUT;
             string sql = "select distinct(dato), max(tid) as stempling from stemplinger where ansatt_nr = " + DataHelper.GetParameterName("positionId") + 
                         " and dato between " + DataHelper.GetParameterName("fromDate") + 
                         " and " + DataHelper.GetParameterName("toDate") + 
@@ -1824,7 +1824,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("fromDate", fromDate),
                     DataHelper.GetParameter("toDate", toDate),
                     DataHelper.GetParameter("REGTYPE_UT", ut),
-                    DataHelper.GetParameter("REGTYPE_FRAVAER_UT", EmployeeRegistrationType.FraværUt)
+                    DataHelper.GetParameter("REGTYPE_FRAVAER_UT", RegistrationTypes.OUT_ABSENCE)
                 };
 
                 if (transaction == null)
@@ -2581,7 +2581,7 @@ namespace Calmeria.DataAccess
                 while (reader.Read())
                 {
                     var cargo = new OppfoelgingsResultatCargo(dataReader.JobbNr, dataReader.JobbNavn, dataReader.AnsattNr, dataReader.AnsattNavn,
-                        dataReader.AvdelingNR, dataReader.SumTimer, dataReader.SumOvertidTimer, ResultatAnsattType.Ansatt, dataReader.AvdelingNavn);
+                        dataReader.AvdelingNR, dataReader.SumTimer, dataReader.SumOvertidTimer, ResultatAnsattType.Egen, dataReader.AvdelingNavn);
                     listeResultatCargo.Add(cargo);
                 }
             }
@@ -2628,7 +2628,7 @@ namespace Calmeria.DataAccess
                 if (includeAllInRegistrations)
                 {
                     jobPelrimexIncludeFilter = "AND ((" + jobPelrimexIncludeFilter + ") OR st.stempling_type = " + DataHelper.GetParameterName("REGTYPE_INN") + ")";
-                    parameters.Add(DataHelper.GetParameter("REGTYPE_INN", EmployeeRegistrationType.Inn));
+                    parameters.Add(DataHelper.GetParameter("REGTYPE_INN", RegistrationTypes.IN));
                 }
                 else
                 {
@@ -2696,7 +2696,7 @@ namespace Calmeria.DataAccess
                 if (includeAllInRegistrations)
                 {
                     sql = sql + " AND (stemp_jobb_nr > 0 OR stempling_type = " + DataHelper.GetParameterName("REGTYPE_INN") + ")";
-                    parameters.Add(DataHelper.GetParameter("REGTYPE_INN", EmployeeRegistrationType.Inn));
+                    parameters.Add(DataHelper.GetParameter("REGTYPE_INN", RegistrationTypes.IN));
                 }
                 else
                 {
@@ -2782,7 +2782,7 @@ namespace Calmeria.DataAccess
                     {
                         var cargo = new OppfoelgingsResultatCargo(dataReader.JobbNr, dataReader.JobbNavn, dataReader.AnsattNr,
                             dataReader.AnsattNavn, dataReader.AvdelingNR, dataReader.SumTimer, dataReader.SumOvertidTimer,
-                            ResultatAnsattType.Ansatt, dataReader.AvdelingNavn);
+                            ResultatAnsattType.Egen, dataReader.AvdelingNavn);
                         listeResultatCargo.Add(cargo);
                     }
                 }
@@ -2825,7 +2825,7 @@ namespace Calmeria.DataAccess
                 param = new[]
                 {
                     DataHelper.GetParameter("dato", dato), 
-                    DataHelper.GetParameter("skoft_kode", wtSystemNokkelEnum.Registrertant_skoftekode.ToString())
+                    DataHelper.GetParameter("skoft_kode", wtSystemNokkelEnum.skoft_kode.ToString())
                 };
 
                 retVal = transaction == null
@@ -2857,7 +2857,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] param =
                 {
                     DataHelper.GetParameter("dato", dato), 
-                    DataHelper.GetParameter("skoft_kode", wtSystemNokkelEnum.Registrertant_skoftekode.ToString())
+                    DataHelper.GetParameter("skoft_kode", wtSystemNokkelEnum.skoft_kode.ToString())
                 };
                 retVal = transaction == null
                     ? DataHelper.Null2doubleZero(dataHelperObject.ExecuteScalar(CommandType.Text, sql, param))

@@ -122,7 +122,7 @@ namespace Calmeria.DataAccess
             DataHelper.GetParameter("FristDato", DataHelper.EmptyDateTime2Null(cargo.FristDato)), 
             DataHelper.GetParameter("HandtertDato", DataHelper.EmptyDateTime2Null(cargo.HandtertDato)),
             DataHelper.GetParameter("HandtertAv", DataHelper.EmptyString2Null(cargo.HandtertAv)),
-            DataHelper.GetParameter("output", GeneralDbType.Int32, 6, ParameterDirection.Output)};
+            DataHelper.GetParameter("output", GeneralDbType.Int, 6, ParameterDirection.Output)};
 
 if(transaction == null)
     dataHelper.ExecuteNonQuery(CommandType.Text, sql, parameters);
@@ -884,7 +884,7 @@ else
                 IDataParameter[] parameters = { DataHelper.GetParameter("EmployeeId", DataHelper.LongMin2null(cargo.EmployeeId)),
                                                 DataHelper.GetParameter("Date", DataHelper.EmptyDateTime2Null(cargo.StartDato.Date)) ,
                                                 DataHelper.GetParameter("Date1", DataHelper.EmptyDateTime2Null(cargo.SluttDato.Date)),
-                                                DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)};
+                                                DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)};
 
                 if (transaction != null)
                      dataHelper.ExecuteNonQuery(transaction, CommandType.Text, sql, parameters);
@@ -952,7 +952,7 @@ else
                         DataHelper.GetParameter("Informasjonsside", DataHelper.EmptyString2Null(cargo.Informasjonsside)),
                         DataHelper.GetParameter("AlertDayNumber", DataHelper.IntMin2inull(cargo.AlertDayNumber)),
                         DataHelper.GetParameter("NotificationsEnabled", DataHelper.Bool2Int(cargo.NotificationsEnabled)),
-                        DataHelper.GetParameter("output", GeneralDbType.Int32, 6, ParameterDirection.Output)
+                        DataHelper.GetParameter("output", GeneralDbType.Int, 6, ParameterDirection.Output)
                         };
                 if (transaction == null)
                     dataHelper.ExecuteNonQuery(CommandType.Text, sql, parameters);
@@ -1256,8 +1256,8 @@ else
                 // The parameters are created with type only, and their values are assigned below.
                 // The same employee id is bound twice because the text names two placeholders.
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
-                                                  DataHelper.GetParameter("ansattNr2", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
+                                                  DataHelper.GetParameter("ansattNr2", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("Date", startDate.Date)
                                               };
                 parameters[0].Value = employeeId; 
@@ -1299,7 +1299,7 @@ else
             try
             {
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("Date", startDate.Date)
                                               };
                 parameters[0].Value = employeeNo;
@@ -1339,7 +1339,7 @@ else
             try
             {
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("Date", startDate.Date)
                                               };
                 parameters[0].Value
@@ -1382,7 +1382,7 @@ else
             try
             {
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("dato", dato),
                                                   DataHelper.GetParameter("dato1", dato)
                                               };
@@ -1424,7 +1424,7 @@ else
             try
             {
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("startDate", startDate),
                                                   DataHelper.GetParameter("endDate", endDate)
                                               };
@@ -1464,7 +1464,7 @@ else
             try
             {
                 IDataParameter[] parameters = {
-                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.Int64),
+                                                  DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt),
                                                   DataHelper.GetParameter("dato", dato)
                                               };
                 parameters[0].Value
