@@ -19,5 +19,8 @@ namespace Calmeria.Cargo.Integration
         S, // Schema
         H, // Høgia
         Default,
+        Payment,
+        Piecework,
+        UtilizeTime,
     }
 }

@@ -113,13 +113,13 @@ namespace Calmeria.DataAccess.Employee
             // caller set them.
             switch (employee.SickChildCountedInHours)
             {
-                case SickChildCountedInHoursEnum.Never:
+                case SickChildCountedInHoursEnum.Unspecified:
                     // Never counts nothing, so both limits go back to their unset sentinels and
                     // are written to the database as NULL by IntMin2inull and DoubleMinToDBNull.
                     employee.SickChildMaxDays = int.MinValue;
                     employee.SickChildMaxHours = double.MinValue;
                     break;
-                case SickChildCountedInHoursEnum.DaysCounted:
+                case SickChildCountedInHoursEnum.CountedIndays:
                     // An unset day limit becomes 0. Under day counting the column is then stored
                     // as a number rather than NULL.
                     if (employee.SickChildMaxDays == int.MinValue)
@@ -128,7 +128,7 @@ namespace Calmeria.DataAccess.Employee
                     }
                     employee.SickChildMaxHours = double.MinValue;
                     break;
-                case SickChildCountedInHoursEnum.HoursCounted:
+                case SickChildCountedInHoursEnum.CountedInHours:
                     // Both double.MinValue and int.MinValue widened to double count as unset here.
                     // With either value the hour limit becomes 0 instead of being stored as a huge
                     // negative number.
@@ -719,7 +719,7 @@ namespace Calmeria.DataAccess.Employee
             NormalizeSickChildValuesForSave(newEmployee);
             // An Int32 output parameter that receives the new identity. The cast to int on return
             // requires a 32-bit employee_id.
-            var output = DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output);
+            var output = DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output);
 
             var parameters = new IDataParameter[]{
                 DataHelper.GetParameter("ExternalEmployeeId", newEmployee.ExternalEmployeeId),
@@ -977,10 +977,10 @@ namespace Calmeria.DataAccess.Employee
 
             // Output parameters: the number of insert attempts, and whether the ceiling guard skipped
             // the sequence advance.
-            var allocationAttempts = DataHelper.GetParameter("AllocationAttempts", GeneralDbType.Int32, 4, ParameterDirection.Output);
+            var allocationAttempts = DataHelper.GetParameter("AllocationAttempts", GeneralDbType.Int, 4, ParameterDirection.Output);
             // The batch sets this to 0 first, so the value is 1 only when an explicit id lies
             // above the ceiling and is not the marker itself.
-            var ceilingSkipped = DataHelper.GetParameter("CeilingSkipped", GeneralDbType.Int32, 4, ParameterDirection.Output);
+            var ceilingSkipped = DataHelper.GetParameter("CeilingSkipped", GeneralDbType.Int, 4, ParameterDirection.Output);
 
             // The order of this array does not matter to the SQL, which refers to every parameter
             // by name. Both output parameters are read after execution.
@@ -1937,9 +1937,9 @@ namespace Calmeria.DataAccess.Employee
             }
             // WriteMethod keeps every default_job_selection except 3, and any other method keeps
             // only 3. AllMethods adds no filter.
-            if (registrationMethod != RegistrationMethodEnum.AllMethods)
+            if (registrationMethod != RegistrationMethodEnum.All)
             {
-                filters.Append(registrationMethod == RegistrationMethodEnum.WriteMethod
+                filters.Append(registrationMethod == RegistrationMethodEnum.Production
                     ? " AND default_job_selection != 3 "
                     : " AND default_job_selection = 3 ");
             }

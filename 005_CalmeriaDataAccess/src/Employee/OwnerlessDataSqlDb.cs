@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Calmeria.Cargo.Employee;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
@@ -37,7 +38,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    UpdatePublishedShiftRemoveSubstitutionsForPositionInIntervals(positionId, intervalChunk, transaction);
+                    UpdatePublishedShiftRemoveSubstitutionsForPositionInIntervals(positionId, intervalChunk.ToList(), transaction);
                 }
                 return;
             }
@@ -84,7 +85,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    RunDeletePositionDataActionForTable(tableName, positionId, intervalChunk, transaction, positionColumn, dateColumn, toDateColumn);
+                    RunDeletePositionDataActionForTable(tableName, positionId, intervalChunk.ToList(), transaction, positionColumn, dateColumn, toDateColumn);
                 }
                 return;
             }
@@ -240,7 +241,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    RunChangePositionActionForTable(tableName, originalPosition, targetPosition, intervalChunk, transaction, positionColumn, dateColumn, additionalWhere, beforeWhere);
+                    RunChangePositionActionForTable(tableName, originalPosition, targetPosition, intervalChunk.ToList(), transaction, positionColumn, dateColumn, additionalWhere, beforeWhere);
                 }
                 return;
             }
@@ -548,10 +549,10 @@ namespace Calmeria.DataAccess.Employee
                     case PositionDataType.Registrations:
                         queryParts.Add(GetRegistrationsPart());
                         break;
-                    case PositionDataType.Dato:
+                    case PositionDataType.AnsattDato:
                         queryParts.Add(GetAnsattDatoPart());
                         break;
-                    case PositionDataType.DatoJobb:
+                    case PositionDataType.AnsattDatoJobb:
                         queryParts.Add(GetAnsattDatoJobbPart());
                         break;
                     case PositionDataType.DailyResults:
@@ -560,16 +561,16 @@ namespace Calmeria.DataAccess.Employee
                     case PositionDataType.PublishedShift:
                         queryParts.Add(GetPublishedShiftsPart());
                         break;
-                    case PositionDataType.VariableExtra:
+                    case PositionDataType.VariableExtras:
                         queryParts.Add(GetVariableExtrasPart());
                         break;
-                    case PositionDataType.ResultsCorrection:
+                    case PositionDataType.ResultsCorrections:
                         queryParts.Add(GetResultsCorrectionsPart());
                         break;
-                    case PositionDataType.DeviationCalendar:
+                    case PositionDataType.DeviationsCalendars:
                         queryParts.Add(GetDeviationsCalendarsPart());
                         break;
-                    case PositionDataType.DeviationCalendarHistory:
+                    case PositionDataType.DeviationsCalendarsHistory:
                         queryParts.Add(GetDeviationsCalendarsHistoryPart());
                         break;
                     case PositionDataType.SickLeave:
@@ -722,22 +723,22 @@ namespace Calmeria.DataAccess.Employee
 
         private string GetDeviationsCalendarsHistoryPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationCalendarHistory, "ansatt_avvik_kalender_history");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationsCalendarsHistory, "ansatt_avvik_kalender_history");
         }
 
         private string GetDeviationsCalendarsPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationCalendar, "ansatt_avvik_kalender");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DeviationsCalendars, "ansatt_avvik_kalender");
         }
 
         private string GetResultsCorrectionsPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.ResultsCorrection, "resultat_korreksjon");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.ResultsCorrections, "resultat_korreksjon");
         }
 
         private string GetVariableExtrasPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.VariableExtra, "deler_uttak");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.VariableExtras, "deler_uttak");
         }
 
         private string GetShiftReservePart()
@@ -766,12 +767,12 @@ namespace Calmeria.DataAccess.Employee
 
         private string GetAnsattDatoJobbPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.DatoJobb, "ansatt_dato_jobb");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.AnsattDatoJobb, "ansatt_dato_jobb");
         }
 
         private string GetAnsattDatoPart()
         {
-            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.Dato, "ansatt_dato");
+            return GetOwnerlessDataQueryListAnsattNrDato(PositionDataType.AnsattDato, "ansatt_dato");
         }
 
         private string GetPlannedAbsencePart()

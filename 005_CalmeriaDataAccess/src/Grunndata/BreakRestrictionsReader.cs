@@ -3,7 +3,6 @@ namespace Calmeria.DataAccess.Grunndata
 	using System;
 	using System.Data;
 	using log4net;
-	using Calmeria.Logging;
 	using SupportLibrary.Data;
 
 	///<summary>

@@ -1,7 +1,6 @@
 namespace Calmeria.DataAccess.Grunndata
 {
 	using log4net;
-	using Calmeria.Logging;
 	using SupportLibrary.Data;
 
 	using System.Data;

@@ -2,7 +2,6 @@ namespace Calmeria.DataAccess.Grunndata
 {
 	using System;
 	using log4net;
-	using Calmeria.Logging;
 	using SupportLibrary.Data;
 
 	using System.Data;

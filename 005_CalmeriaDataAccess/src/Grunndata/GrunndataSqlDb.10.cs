@@ -267,7 +267,7 @@ namespace Calmeria.DataAccess.Grunndata
                                                       DataHelper.GetParameter("Lordag", DataHelper.Bool2Int(cargo.Lordag)),
                                                       DataHelper.GetParameter("Sondag", DataHelper.Bool2Int(cargo.Sondag)),
                                                       DataHelper.GetParameter("MinMaksRegelNr", DataHelper.IntMin2inull(cargo.MinMaksRegelNr)),
-                                                      DataHelper.GetParameter("output", GeneralDbType.Int32, 4, System.Data.ParameterDirection.Output),
+                                                      DataHelper.GetParameter("output", GeneralDbType.Int, 4, System.Data.ParameterDirection.Output),
                                                   };
 
             // The SELECT after the INSERT runs in the same batch and scope. SCOPE_IDENTITY then
@@ -291,7 +291,7 @@ namespace Calmeria.DataAccess.Grunndata
             
 
             // The (int) cast needs an Int32 output value. The parameter is declared as
-            // GeneralDbType.Int32, size 4, to match.
+            // GeneralDbType.Int, size 4, to match.
             var returnValue = (int)parameters[9].Value;
 
             Log.TraceExit(returnValue);
@@ -392,7 +392,7 @@ namespace Calmeria.DataAccess.Grunndata
                                                       DataHelper.GetParameter("HellType", cargo.HellType),
                                                       DataHelper.GetParameter("OtDagtypeNavn", cargo.OtDagtypeNavn),
                                                       
-                                                      DataHelper.GetParameter("output", GeneralDbType.Int32, 4, System.Data.ParameterDirection.Output),
+                                                      DataHelper.GetParameter("output", GeneralDbType.Int, 4, System.Data.ParameterDirection.Output),
                                                   };
 
                 string query = "insert into ot_dagtype(ot_regel_nr,hell_type,ot_dagtype_navn) values (" +
@@ -512,7 +512,7 @@ namespace Calmeria.DataAccess.Grunndata
                                                       DataHelper.GetParameter("BerTidsTypeNr", DataHelper.IntMin2inull(cargo.BerTidsTypeNr)),
                                                       DataHelper.GetParameter("KategoriNr", DataHelper.IntMin2inull(cargo.KategoriNr)),
                                                       
-                                                      DataHelper.GetParameter("output", GeneralDbType.Int32, 4, System.Data.ParameterDirection.Output),
+                                                      DataHelper.GetParameter("output", GeneralDbType.Int, 4, System.Data.ParameterDirection.Output),
                                                   };
 
                 string query = "insert into ot_regel_soner(ot_dagtype_id,fra_klokke,dag_nr,ber_tids_type_nr,kategori_nr) values (" +

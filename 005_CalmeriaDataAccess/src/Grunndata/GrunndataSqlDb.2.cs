@@ -99,11 +99,11 @@ namespace Calmeria.DataAccess.Grunndata {
                 QueryWithParameters queryWithParameters = SQLHelper.ExpandInClauseAndParameterList<string>(
                             "wt_system_nokkel IN ({0})",
                             new List<string>(){
-                                wtSystemNokkelEnum.Pfelt1.ToString(),
-                                wtSystemNokkelEnum.Pfelt2.ToString(),
-                                wtSystemNokkelEnum.Pfelt3.ToString(),
-                                wtSystemNokkelEnum.Pfelt4.ToString(),
-                                wtSystemNokkelEnum.Pfelt5.ToString()
+                                wtSystemNokkelEnum.pfelt1.ToString(),
+                                wtSystemNokkelEnum.pfelt2.ToString(),
+                                wtSystemNokkelEnum.pfelt3.ToString(),
+                                wtSystemNokkelEnum.pfelt4.ToString(),
+                                wtSystemNokkelEnum.pfelt5.ToString()
                             }
                         );
                 // The IN clause from the helper replaces {0} inside the parentheses, keeping the
@@ -593,11 +593,11 @@ namespace Calmeria.DataAccess.Grunndata {
             QueryWithParameters queryWithParameters = SQLHelper.ExpandInClauseAndParameterList<string>(
                         "fritekst_id IN ({0})",
                         new List<string>(){
-                            wtSystemNokkelEnum.Pfelt1.ToString(),
-                            wtSystemNokkelEnum.Pfelt2.ToString(),
-                            wtSystemNokkelEnum.Pfelt3.ToString(),
-                            wtSystemNokkelEnum.Pfelt4.ToString(),
-                            wtSystemNokkelEnum.Pfelt5.ToString()
+                            wtSystemNokkelEnum.pfelt1.ToString(),
+                            wtSystemNokkelEnum.pfelt2.ToString(),
+                            wtSystemNokkelEnum.pfelt3.ToString(),
+                            wtSystemNokkelEnum.pfelt4.ToString(),
+                            wtSystemNokkelEnum.pfelt5.ToString()
                         }
                     );
             // Only fritekst rows whose id equals one of the five Pfelt enum names are returned.
@@ -646,11 +646,11 @@ namespace Calmeria.DataAccess.Grunndata {
             QueryWithParameters queryWithParameters = SQLHelper.ExpandNotInClauseAndParameterList(
                         "fritekst_id NOT IN ({0})",
                         new List<string>(){
-                            wtSystemNokkelEnum.Pfelt1.ToString(),
-                            wtSystemNokkelEnum.Pfelt2.ToString(),
-                            wtSystemNokkelEnum.Pfelt3.ToString(),
-                            wtSystemNokkelEnum.Pfelt4.ToString(),
-                            wtSystemNokkelEnum.Pfelt5.ToString()
+                            wtSystemNokkelEnum.pfelt1.ToString(),
+                            wtSystemNokkelEnum.pfelt2.ToString(),
+                            wtSystemNokkelEnum.pfelt3.ToString(),
+                            wtSystemNokkelEnum.pfelt4.ToString(),
+                            wtSystemNokkelEnum.pfelt5.ToString()
                         }
                     );
             string strSql = string.Format(

@@ -92,7 +92,7 @@ namespace Calmeria.DataAccess.Grunndata
 			int retVal;
 
 			//sql spørringen, parametrisert
-			const string sql = "Delete from kal_hell where hell_profil_nr =" + DataHelper.GetParameterName("hellidagsProfilNr");
+			string sql = "Delete from kal_hell where hell_profil_nr =" + DataHelper.GetParameterName("hellidagsProfilNr");
 
 			//prøver å kontakte sql tjeneren
 			try
@@ -137,7 +137,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataReader dr = null;
 
 			//Sql spørringen, parametrisert
-			const string sql = "Insert Into kal_hell (kal_hell_tid,hell_profil_nr,hell_typer_type,skjema_nr,skjema_nr_prod,sjekk_bytte) " +
+			string sql = "Insert Into kal_hell (kal_hell_tid,hell_profil_nr,hell_typer_type,skjema_nr,skjema_nr_prod,sjekk_bytte) " +
 				"Values(" + DataHelper.GetParameterName("KalHellTid") + ","
 					  + DataHelper.GetParameterName("HellProfilNr") + ","
 					  + DataHelper.GetParameterName("HellTyperType") + ","
@@ -189,7 +189,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataParameter[] sqlParameters = { DataHelper.GetParameter("hellidagsprofilId", hellidagsprofilId) };
 
 			//Sql spørringen
-			const string sql = "SELECT COUNT(*) FROM kalender WHERE hell_profil_nr = " + DataHelper.GetParameterName("hellidagsprofilId");
+			string sql = "SELECT COUNT(*) FROM kalender WHERE hell_profil_nr = " + DataHelper.GetParameterName("hellidagsprofilId");
 
 			//preparer et bool svar på om noden er i bruk, utfører spørrings på kalender i databasen med hjelp av datahelper.
 			bool retVal = Convert.ToInt32(transaction == null ? dh.ExecuteScalar(CommandType.Text, sql, sqlParameters) : dh.ExecuteScalar(transaction, CommandType.Text, sql, sqlParameters)) != 0;
@@ -216,7 +216,7 @@ namespace Calmeria.DataAccess.Grunndata
 			int retVal;
 
 			//sql spørringen, parametrisert
-			const string sql = "Delete from hell_profil where hell_profil_nr =" + DataHelper.GetParameterName("hellidagsprofilId");
+			string sql = "Delete from hell_profil where hell_profil_nr =" + DataHelper.GetParameterName("hellidagsprofilId");
 
 			//prøver å kontakte sql tjeneren
 			try
@@ -264,7 +264,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataParameter[] sqlParameters = { DataHelper.GetParameter("hellidagsProfilSkiftNavn", hellidagsProfilSkiftNavn), DataHelper.GetParameter("hellidagsProfilSkiftNr", hellidagsProfilSkiftNr) };
 
 			//sql spørringen
-			const string sql = "SELECT COUNT(*) FROM hell_profil_skift WHERE hell_profil_skift_navn =" + DataHelper.GetParameterName("hellidagsProfilSkiftNavn") + " and hell_profil_skift_nr<>" + DataHelper.GetParameterName("hellidagsProfilSkiftNr");
+			string sql = "SELECT COUNT(*) FROM hell_profil_skift WHERE hell_profil_skift_navn =" + DataHelper.GetParameterName("hellidagsProfilSkiftNavn") + " and hell_profil_skift_nr<>" + DataHelper.GetParameterName("hellidagsProfilSkiftNr");
 
 			//sjekker om transaction er null og sender sql spørring med forhåndeskodet datahelper til databasen
 			bool retVal = Convert.ToInt32(transaction == null ? dh.ExecuteScalar(CommandType.Text, sql, sqlParameters) : dh.ExecuteScalar(transaction, CommandType.Text, sql, sqlParameters)) != 0;
@@ -344,7 +344,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataReader dr = null;
 
 			//SQL spørringen, parametrisert
-			const string sql = "Insert Into hell_profil_skift (hell_profil_skift_nr,hell_profil_skift_navn) " +
+			string sql = "Insert Into hell_profil_skift (hell_profil_skift_nr,hell_profil_skift_navn) " +
 				"Values(" + DataHelper.GetParameterName("HellProfilSkiftNr") + "," + DataHelper.GetParameterName("HellProfilSkiftNavn") + ")";
 
 			//prøver å sende sql spørringen til databasen
@@ -387,7 +387,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataReader dr = null;
 
 			//Sql spørringen, parametrisert
-			const string sql = "Update hell_profil_skift set hell_profil_skift_navn=" + DataHelper.GetParameterName("HellProfilSkiftNavn") + " where" +
+			string sql = "Update hell_profil_skift set hell_profil_skift_navn=" + DataHelper.GetParameterName("HellProfilSkiftNavn") + " where" +
 			" hell_profil_skift_nr=" + DataHelper.GetParameterName("HellProfilSkiftNr");
 			//prøver å utføre spørringen
 			try
@@ -428,7 +428,7 @@ namespace Calmeria.DataAccess.Grunndata
 			int retVal;
 
 			//sql spørringen, parametrisert
-			const string sql = "Delete from kal_hell_skift where hell_profil_skift_nr =" + DataHelper.GetParameterName("hellidagsprofilSkiftNr");
+			string sql = "Delete from kal_hell_skift where hell_profil_skift_nr =" + DataHelper.GetParameterName("hellidagsprofilSkiftNr");
 
 			//prøver å kontakte sql tjeneren
 			try
@@ -473,7 +473,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataReader dr = null;
 
 			//Sql spørringen, parametrisert
-			const string sql = "Insert Into kal_hell_skift (hell_profil_skift_nr,hell_typer_type,fra_skjema_nr,til_skjema_nr) " +
+			string sql = "Insert Into kal_hell_skift (hell_profil_skift_nr,hell_typer_type,fra_skjema_nr,til_skjema_nr) " +
 				"Values(" + DataHelper.GetParameterName("HellProfilSkiftNr") + ","
 					  + DataHelper.GetParameterName("HellTyperType") + ","
 					  + DataHelper.GetParameterName("FraSkjemaNr") + ","
@@ -520,7 +520,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataParameter[] sqlParameters = { DataHelper.GetParameter("hellidagsprofilSkiftId", hellidagsprofilSkiftId) };
 
 			//Sql spørringen
-			const string sql = "SELECT COUNT(*) FROM kalender WHERE hell_profil_skift_nr = " + DataHelper.GetParameterName("hellidagsprofilSkiftId");
+			string sql = "SELECT COUNT(*) FROM kalender WHERE hell_profil_skift_nr = " + DataHelper.GetParameterName("hellidagsprofilSkiftId");
 
 			//preparer et bool svar på om noden er i bruk, utfører spørrings på kalender i databasen med hjelp av datahelper.
 			bool retVal = Convert.ToInt32(transaction == null ? dh.ExecuteScalar(CommandType.Text, sql, sqlParameters) : dh.ExecuteScalar(transaction, CommandType.Text, sql, sqlParameters)) != 0;
@@ -548,7 +548,7 @@ namespace Calmeria.DataAccess.Grunndata
 			int retVal;
 
 			//sql spørringen, parametrisert
-			const string sql = "Delete from hell_profil_skift where hell_profil_skift_nr =" + DataHelper.GetParameterName("hellidagsprofilSkiftId");
+			string sql = "Delete from hell_profil_skift where hell_profil_skift_nr =" + DataHelper.GetParameterName("hellidagsprofilSkiftId");
 
 			//prøver å kontakte sql tjeneren
 			try
@@ -593,7 +593,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataParameter[] sqlParameters = { DataHelper.GetParameter("registrationConstant", registrationConstant) };
 
 			//sql spørringen
-			const string sql = "SELECT osvar_svar_type FROM online_svar WHERE osvar_sttype = " + DataHelper.GetParameterName("registrationConstant");
+			string sql = "SELECT osvar_svar_type FROM online_svar WHERE osvar_sttype = " + DataHelper.GetParameterName("registrationConstant");
 
 			//sjekker om transaksjonen er tom og henter svartypen fra databasen
 			int retVal = Convert.ToInt32(transaction == null ? dh.ExecuteScalar(CommandType.Text, sql, sqlParameters) : dh.ExecuteScalar(transaction, CommandType.Text, sql, sqlParameters));
@@ -615,7 +615,7 @@ namespace Calmeria.DataAccess.Grunndata
 			Dictionary<long, OtRuleZoneCargo> indexedTable = new Dictionary<long, OtRuleZoneCargo>();
 			// The rows are sorted by day and then by start time, so zones come out in that order,
 			// as far as the dictionary keeps insertion order.
-			const string sql = "SELECT * FROM ot_regel_soner WHERE ot_dagtype_id=" + DataHelper.GetParameterName("dayTypeId") + " ORDER BY " +
+			string sql = "SELECT * FROM ot_regel_soner WHERE ot_dagtype_id=" + DataHelper.GetParameterName("dayTypeId") + " ORDER BY " +
 							   "dag_nr, fra_klokke ASC";
 			try
 			{
@@ -825,7 +825,7 @@ namespace Calmeria.DataAccess.Grunndata
 			IDataParameter[] sqlParameters = { DataHelper.GetParameter("ruleNr", ruleNr) };
 			// The subquery picks the day types that belong to the given rule, and the join keeps
 			// only the general rule rows for those day types.
-			const string sql = "SELECT org.* FROM ot_regel_generell org JOIN (SELECT ot_dagtype_id FROM ot_dagtype WHERE ot_regel_nr=" +
+			string sql = "SELECT org.* FROM ot_regel_generell org JOIN (SELECT ot_dagtype_id FROM ot_dagtype WHERE ot_regel_nr=" +
 							   DataHelper.GetParameterName("ruleNr") +
 							   ") od ON od.ot_dagtype_id = org.ot_dagtype_id " +
 							   "ORDER BY ot_regel_generell_id ASC";

@@ -103,7 +103,7 @@ namespace Calmeria.DataAccess.Integration
                 query.AppendLine(" AND " + FrameMandatoryConditionQuery(false));
 
                 // With AllEmployees selected, no company or department condition is added.
-                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.AllEmployees)
+                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.NoSelection)
                 {
                     string selectionCondition = FrameSelectionConditionQuery(ansattNr, exportSetupCargo, manualExportCargo, transaction);
                     query.AppendLine(selectionCondition);
@@ -236,7 +236,7 @@ namespace Calmeria.DataAccess.Integration
                 query.AppendLine(" AND " + FrameMandatoryConditionQuery(true));
                 query.AppendLine(" AND ep.deleted = 0");
 
-                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.AllEmployees)
+                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.NoSelection)
                 {
                     string selectionCondition = FrameSelectionConditionQuery(ansattNr, exportSetupCargo, manualExportCargo, transaction);
                     query.AppendLine(selectionCondition);
@@ -317,7 +317,7 @@ namespace Calmeria.DataAccess.Integration
                 // with AND.
                 query.AppendLine(" WHERE ep.deleted = 0");
 
-                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.AllEmployees)
+                if (exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.NoSelection)
                 {
                     string selectionCondition = FrameSelectionConditionQuery(ansattNr, exportSetupCargo, manualExportCargo, transaction);
                     query.AppendLine(selectionCondition);

@@ -1,6 +1,7 @@
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Integration.Import;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.DataAccess.Felles;
 using System;
 using System.Collections.Generic;
@@ -224,7 +225,7 @@ namespace Calmeria.DataAccess.Integration
             // Builds one parameter per id inside the IN list, with the same 1000-element limit as
             // the status filter.
             var parametersDesc = SQLHelper.ExpandInClauseAndParameterList("external_id in ({0})", externalIdList,
-                maximum_elements: maximumElements);
+                maxItemsInClause: maximumElements);
 
             string query = string.Format(@"SELECT external_id, external_employee_id, start_date, end_date, absence_percentage, approval_status,
             external_absencecode, created_date, came_from, import_status, import_system, status_date, status_message, correlation_id

@@ -180,7 +180,7 @@ namespace Calmeria.DataAccess.Integration
                     DataHelper.GetParameter("KopiFil", DataHelper.EmptyString2Null(backupOldExportCargo.KopiFil)),
                     DataHelper.GetParameter("PeriodeFraDato", DataHelper.DateTime2dbDateTimeFormat(backupOldExportCargo.PeriodeFraDato)),
                     DataHelper.GetParameter("PeriodeTilDato", DataHelper.DateTime2dbDateTimeFormat(backupOldExportCargo.PeriodeTilDato)),
-                    DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)
+                    DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)
                  };
                 if (transaction == null)
                 {

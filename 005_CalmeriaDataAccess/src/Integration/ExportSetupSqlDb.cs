@@ -396,7 +396,7 @@ namespace Calmeria.DataAccess.Integration
             {
                 // Output parameter that receives the new setupID. It is declared as a 4-byte
                 // integer, which matches the int cast below.
-                IDataParameter outputparam = DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output);
+                IDataParameter outputparam = DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output);
 
                 // Values are normalised before saving. Bool2Int stores flags as integers.
                 // IntMin2inull stores an unset integer as NULL, and EmptyString2Null stores an

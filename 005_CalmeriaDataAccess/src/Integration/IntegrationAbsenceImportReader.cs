@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Calmeria.Cargo.Integration.Import;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 using SupportLibrary.Data;
 
 namespace Calmeria.DataAccess.Integration

@@ -901,12 +901,12 @@ namespace Calmeria.DataAccess.Integration
                     var selectSql = FrameSelectionConditionQuery(ansattNr, exportSetupCargo, manualExportCargo, transaction);
                     sqlQuery.AppendLine(selectSql);
                 }
-                if (exportSetupCargo.SetupTypeEnum == ExportTypeEnum.Production && exportSetupCargo.RegistrationMethod != RegistrationMethodEnum.BothWays)
+                if (exportSetupCargo.SetupTypeEnum == ExportTypeEnum.P && exportSetupCargo.RegistrationMethod != RegistrationMethodEnum.All)
                 {
                     // When registration method is JobOnly, positions with default_job_selection 3
                     // are excluded. Any other method except BothWays keeps only those positions.
                     // BothWays adds no filter.
-                    sqlQuery.AppendLine(exportSetupCargo.RegistrationMethod == RegistrationMethodEnum.JobOnly ? " AND ep.default_job_selection <> 3" : " AND ep.default_job_selection = 3");
+                    sqlQuery.AppendLine(exportSetupCargo.RegistrationMethod == RegistrationMethodEnum.Production ? " AND ep.default_job_selection <> 3" : " AND ep.default_job_selection = 3");
                 }
                 sqlQuery.AppendLine(FrameApprovalLevelConditionQuery(exportSetupCargo));
                 if (exportSetupCargo.WageType.HasValue)
@@ -1131,9 +1131,9 @@ namespace Calmeria.DataAccess.Integration
                     var selectSql = FrameSelectionConditionQuery(ansattNr, exportSetupCargo, manualExportCargo, transaction);
                     sqlQuery.AppendLine(selectSql);
                 }
-                if (exportSetupCargo.SetupTypeEnum == ExportTypeEnum.Production && exportSetupCargo.RegistrationMethod != RegistrationMethodEnum.BothWays)
+                if (exportSetupCargo.SetupTypeEnum == ExportTypeEnum.P && exportSetupCargo.RegistrationMethod != RegistrationMethodEnum.All)
                 {
-                    sqlQuery.AppendLine(exportSetupCargo.RegistrationMethod == RegistrationMethodEnum.JobOnly ? " AND ep.default_job_selection <> 3" : " AND ep.default_job_selection = 3");
+                    sqlQuery.AppendLine(exportSetupCargo.RegistrationMethod == RegistrationMethodEnum.Production ? " AND ep.default_job_selection <> 3" : " AND ep.default_job_selection = 3");
                 }
                 sqlQuery.AppendLine(FrameApprovalLevelConditionQuery(exportSetupCargo));
                 if (exportSetupCargo.WageType.HasValue)
@@ -1443,18 +1443,18 @@ namespace Calmeria.DataAccess.Integration
         {
             switch ((ExportSetupSelectionEnum)exportSetupCargo.Selection)
             {
-                case ExportSetupSelectionEnum.OnlyForSelectedCompanies:
+                case ExportSetupSelectionEnum.Firm:
                     // Each selected id is parsed with int.Parse, so a non-numeric id throws
                     // FormatException before the query runs.
                     return AndWrapped(@" ep.company_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
 
-                case ExportSetupSelectionEnum.OnlyForSelectedDepartments:
+                case ExportSetupSelectionEnum.Department:
                 // The holiday transfer marking selection filters the same way as selected
                 // departments.
                 case ExportSetupSelectionEnum.AccordingToDepartmentsHolidayTransferMarking:
                     return AndWrapped(@" ep.department_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
 
-                case ExportSetupSelectionEnum.All:
+                case ExportSetupSelectionEnum.NoSelection:
                 // All, and any value not handled above, adds no condition.
                 default:
                     return string.Empty;
@@ -1476,34 +1476,34 @@ namespace Calmeria.DataAccess.Integration
              * Approved and TransferableToSalaryProduction ===> ApprovalLevel = '1'
              * Approved, TransferableToSalaryProduction and NotApproved ===> ApprovalLevel = '2'
              */
-            if (exportSetupCargo.SetupType == ExportTypeEnum.Production.ToString()) // Salary Production Export
+            if (exportSetupCargo.SetupType == ExportTypeEnum.P.ToString()) // Salary Production Export
             {
                 // GetHashCode on an enum returns its underlying integer value, so this compares
                 // ApprovalLevel with the enum's number.
-                if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllApprovedEntries.GetHashCode())
+                if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllResults.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent >=0 AND (ansatt_dato.prod_overfort=0 OR ansatt_dato.prod_overfort IS NULL)) ");
                 }
-                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.SubmittedAndLevels.GetHashCode())
+                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.ApprovedByManager.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent in (2,3,4,5) AND (ansatt_dato.prod_overfort=0 OR ansatt_dato.prod_overfort IS NULL)) ");
                 }
-                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllLevels.GetHashCode())
+                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.ApprovedByEmployee.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent in (1,2,3,4,5,7) AND (ansatt_dato.prod_overfort=0 OR ansatt_dato.prod_overfort IS NULL)) ");
                 }
             }
             else // Salary Export
             {
-                if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllApprovedEntries.GetHashCode())
+                if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllResults.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent >=0 AND (ansatt_dato.lonn_overfort=0 OR ansatt_dato.lonn_overfort IS NULL)) ");
                 }
-                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.SubmittedAndLevels.GetHashCode())
+                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.ApprovedByManager.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent in (2,3,4,5) AND (ansatt_dato.lonn_overfort=0 OR ansatt_dato.lonn_overfort IS NULL)) ");
                 }
-                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.AllLevels.GetHashCode())
+                else if (exportSetupCargo.ApprovalLevel == ExportSetupApprovalLevel.ApprovedByEmployee.GetHashCode())
                 {
                     conditionQuery.AppendLine(@" AND (ansatt_dato.ansatt_dato_godkjent in (1,2,3,4,5,7) AND (ansatt_dato.lonn_overfort=0 OR ansatt_dato.lonn_overfort IS NULL)) ");
                 }
@@ -1524,7 +1524,7 @@ namespace Calmeria.DataAccess.Integration
             // (detail only), wage type, cost center id and level. The cost center reading loops
             // rely on this order to keep each group together.
             var orderByClause = " Order by daglig_resultat.ansatt_nr";
-            if (exportSetupCargo.SetupType == ExportTypeEnum.Salary.ToString())
+            if (exportSetupCargo.SetupType == ExportTypeEnum.L.ToString())
             {
                 if (exportSetupCargo.SumLevel == 1) // Detalj
                 {
@@ -1560,7 +1560,7 @@ namespace Calmeria.DataAccess.Integration
                 query = " INNER JOIN (values (" + DataHelper.GetParameterName("ansattNr") + @")) pl (positionId) on pl.positionId = daglig_resultat.ansatt_nr ";
             }
             //Only process the export for assigned employees if main employee is not selected.
-            else if (exportSetupCargo.AssignedEmployeesOnly && exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.All)
+            else if (exportSetupCargo.AssignedEmployeesOnly && exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.NoSelection)
             {
                 // The position pelrimex are written into the VALUES list as literals, one row per
                 // assigned employee. Example: pelrimex 5 and 9 give "values (5), (9)".

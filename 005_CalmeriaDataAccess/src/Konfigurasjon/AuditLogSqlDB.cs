@@ -696,7 +696,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
         {
             // Only the EventTypeTranslation order needs the computed column. Otherwise {3} stays
             // empty and ORDER BY must not refer to event_type_translation.
-            if (filter.OrderType != AuditLogOrderTypeEnum.EventTypeTranslation)
+            if (filter.OrderType != AuditLogOrderTypeEnum.EventType)
             {
                 // empty
                 return "";
@@ -716,7 +716,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 // The same translation is also emitted for the literal stored value
                 // 'UserProgramFunction', so rows saved under that name sort alongside this enum
                 // value.
-                if (val == AuditEventType.UserProgramFunction) // special case
+                if (val == AuditEventType.UserMenuAccess) // special case
                 {
                     stmt += " WHEN al.event_type = 'UserProgramFunction' THEN '" + valTranslation + "'";
                 }
@@ -845,7 +845,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 switch (type)
                 {
                     // Contains wraps the value as "%value%", and StartsWith appends a trailing
-                    // "%". The Wildcard type, despite its name, produces an exact equality match.
+                    // "%". ExactMatch produces an exact equality match.
                     // '%' and '_' typed by the user are not escaped, so inside LIKE they still act
                     // as patterns.
                     case AuditLogFilterType.Contains:
@@ -863,7 +863,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                         string startsWithPart = tableFieldName + " LIKE " + DataHelper.GetParameterName(string.Format("startsWithFilter_{0}_{1}", uniqueSearchId, i));
                         retval.Add(startsWithPart);
                         break;
-                    case AuditLogFilterType.Wildcard:
+                    case AuditLogFilterType.ExactMatch:
                         parameters.Add(DataHelper.GetParameter(string.Format("search_{0}_{1}", uniqueSearchId, i), searchValue));
 
                         string searchPart = tableFieldName + " = " + DataHelper.GetParameterName(string.Format("search_{0}_{1}", uniqueSearchId, i));
@@ -1152,7 +1152,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             string alwaysAdd = @", al.audit_date_time DESC, al.log_id";
             switch (filter.OrderType)
             {
-                case AuditLogOrderTypeEnum.EventAppliesToDate:
+                case AuditLogOrderTypeEnum.AppliesToDate:
                     return "al.event_applies_to_date " + orderType + " " + alwaysAdd;
                 case AuditLogOrderTypeEnum.AuditDate:
                     // AuditDate orders on the audit time and then the applies-to date, both
@@ -1165,7 +1165,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     return "target_name " + orderType + ", e_target.external_employee_id " + orderType + ", al.target_position_id " + orderType + " " + alwaysAdd;
                 case AuditLogOrderTypeEnum.SubjectName:
                     return "subject_name " + orderType + ", e_subject.external_employee_id " + orderType + ", al.subject_position_id " + orderType + " " + alwaysAdd;
-                case AuditLogOrderTypeEnum.EventTypeTranslation:
+                case AuditLogOrderTypeEnum.EventType:
                     return "event_type_translation " + orderType + " " + alwaysAdd;
                 default:
                     // Any new order type has to be added here as well, or every listing using it

@@ -182,7 +182,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                          + ", " + DataHelper.GetParameterName("CreatedBy") + ") SELECT " + DataHelper.GetParameterName("output") + " = @@IDENTITY";
             try
             {
-                var outputParameter = DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output);
+                var outputParameter = DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output);
                 var parameters = new[]{
                     DataHelper.GetParameter("Name", externalLink.Name),
                     DataHelper.GetParameter("Link", externalLink.Link),

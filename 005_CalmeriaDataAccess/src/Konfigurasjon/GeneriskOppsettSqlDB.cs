@@ -400,7 +400,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
 											SupportLibrary.Data.DataHelper.GetParameter("KanBrukesAvAndre", SupportLibrary.Data.DataHelper.Bool2Int(oppsett.KanBrukesAvAndre)),
 											SupportLibrary.Data.DataHelper.GetParameter("Now", SupportLibrary.Data.DataHelper.DateTime2dbDateTimeFormat(DateTime.Now)),
 											SupportLibrary.Data.DataHelper.GetParameter("LastModifiedBy", SupportLibrary.Data.DataHelper.EmptyString2Null(oppsett.LastModifiedBy)),
-											SupportLibrary.Data.DataHelper.GetParameter("output", SupportLibrary.Data.GeneralDbType.Int32, 4, System.Data.ParameterDirection.Output)};
+											SupportLibrary.Data.DataHelper.GetParameter("output", SupportLibrary.Data.GeneralDbType.Int, 4, System.Data.ParameterDirection.Output)};
 
             // SCOPE_IDENTITY in the same batch returns the id made by this insert only, not one
             // made by triggers or other sessions.
@@ -521,7 +521,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
 											SupportLibrary.Data.DataHelper.GetParameter("oppsettId", oppsettId),
 											SupportLibrary.Data.DataHelper.GetParameter("Noekkel", verdi.Noekkel),
 											SupportLibrary.Data.DataHelper.GetParameter("Verdi", verdi.Verdi),
-											SupportLibrary.Data.DataHelper.GetParameter("output", SupportLibrary.Data.GeneralDbType.Int32, 4, System.Data.ParameterDirection.Output)};
+											SupportLibrary.Data.DataHelper.GetParameter("output", SupportLibrary.Data.GeneralDbType.Int, 4, System.Data.ParameterDirection.Output)};
 
             string sql = "INSERT INTO GeneriskOppsettVerdier (OppsettId, noekkel, verdi) values (" +
                           SupportLibrary.Data.DataHelper.GetParameterName("oppsettId") + "," +

@@ -416,7 +416,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                             assignmentCargoReader.ReadOnly, 
                             assignmentCargoReader.WorkingPercentage,
                             assignmentCargoReader.IsPrimaryPosition,
-                            updateStateOnly: true);
+                            assignedToUser: true);
                         // Entries are keyed by position id.
                         employeeAssignmentCargoList.Add(cargo.PositionId, cargo);
                     }
@@ -2321,7 +2321,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     assignmentCargoReader.ReadOnly,
                     assignmentCargoReader.WorkingPercentage,
                     assignmentCargoReader.IsPrimaryPosition,
-                    updateStateOnly: true);
+                    assignedToUser: true);
                     // Add is keyed by position id.
                     employeeAssignmentCargoList.Add(cargo.PositionId, cargo);
                 }

@@ -316,7 +316,7 @@ namespace Calmeria.DataAccess.Integration.Export
             // various table. Any other export type throws ArgumentException before any SQL runs.
             return exportType switch
             {
-                ExportTypeEnum.Absence => AbsenceTableName,
+                ExportTypeEnum.F => AbsenceTableName,
                 ExportTypeEnum.Payment or ExportTypeEnum.Piecework or ExportTypeEnum.UtilizeTime => VariousTableName,
                 _ => throw new ArgumentException($"Invalid export type - can not export to api for export type {exportType}"),
             };
@@ -348,7 +348,7 @@ namespace Calmeria.DataAccess.Integration.Export
 
             try
             {
-                var acceptedStatus = (int)ExportToApiRowStatusEnum.Accepted;
+                var acceptedStatus = (int)ExportToApiRowStatusEnum.AcceptedByExternalSystem;
                 var inClause = SQLHelper.ExpandInClause("export_row_sending_id IN ({0})", rowSendingPelrimex);
                 // The accepted status is written into the SQL as an integer literal rather than
                 // passed as a parameter. The return value is the number of rows updated.
@@ -384,7 +384,7 @@ namespace Calmeria.DataAccess.Integration.Export
 
             try
             {
-                var dismissedStatus = (int)ExportToApiRowStatusEnum.Dismissed;
+                var dismissedStatus = (int)ExportToApiRowStatusEnum.DismissedByUser;
 
                 var rowInClause = SQLHelper.ExpandInClause("export_row_id IN ({0})", rowPelrimex);
                 // Dismissed rows are matched on export_row_id, whereas the accepted update matches
@@ -699,13 +699,13 @@ namespace Calmeria.DataAccess.Integration.Export
 
         /// <summary>
         /// Updates the export setting for the row to the specified status. 
-        /// If the new status is <c>ExportToApiRowStatusEnum.Waiting</c>, old error codes and messages will be cleared.
+        /// If the new status is <c>ExportToApiRowStatusEnum.New</c>, old error codes and messages will be cleared.
         /// </summary>
         /// <param name="record">
         /// The export record for the row to update, which can be <c>ApiExportAbsenceRecord</c> or <c>ApiExportVariousRecord</c>.
         /// </param>
         /// <param name="status">
-        /// The new status to set for the specified row. If the status is <c>ExportToApiRowStatusEnum.Waiting</c>, 
+        /// The new status to set for the specified row. If the status is <c>ExportToApiRowStatusEnum.New</c>, 
         /// error codes and messages will be cleared.
         /// </param>
         /// <param name="transaction">
@@ -721,7 +721,7 @@ namespace Calmeria.DataAccess.Integration.Export
             // Moving a row back to Waiting also clears external_error_code and
             // external_error_message, so that a resent row no longer carries the old rejection.
             // Any other status leaves those two columns as they are.
-            string query = string.Format($"UPDATE {GetApiExportTableNameByExportType(record.ExportType)} SET status = {DataHelper.GetParameterName("status")} {(status == ExportToApiRowStatusEnum.Waiting ? ", external_error_code = NULL, external_error_message = NULL" : "")} WHERE export_row_id = {DataHelper.GetParameterName("RowId")}");
+            string query = string.Format($"UPDATE {GetApiExportTableNameByExportType(record.ExportType)} SET status = {DataHelper.GetParameterName("status")} {(status == ExportToApiRowStatusEnum.New ? ", external_error_code = NULL, external_error_message = NULL" : "")} WHERE export_row_id = {DataHelper.GetParameterName("RowId")}");
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
             var parameters = new IDataParameter[]
             {
