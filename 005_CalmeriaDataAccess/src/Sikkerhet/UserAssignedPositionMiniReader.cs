@@ -1,6 +1,7 @@
 namespace Calmeria.DataAccess.Sikkerhet
 {
     using SupportLibrary.Data;
+    using static SupportLibrary.Data.DataHelper;
     using System;
     using System.Data;
 
