@@ -109,7 +109,7 @@ namespace Calmeria.DataAccess.AML
 			LEFT JOIN user_settings usBruker ON b.bruker_id = usBruker.manager_id
             WHERE({inClause})
             AND ep.deleted = 0
-        ", t: t).AsList();
+        ", transaction: t).AsList();
             return result;
         }
     }

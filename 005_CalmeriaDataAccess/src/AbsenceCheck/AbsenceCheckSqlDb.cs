@@ -2,6 +2,7 @@ using Dapper;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
+using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.DataAccess.Felles;

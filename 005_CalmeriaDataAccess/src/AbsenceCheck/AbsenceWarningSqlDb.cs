@@ -24,7 +24,7 @@ namespace Calmeria.DataAccess.AbsenceCheck
             var queryCategories = SQLHelper.ExpandInClause("fravaer.fravaerskode_nr IN({0}) ", categories);
             // Position pelrimex are split into sub-lists of at most 1000 items each. The category list
             // is expanded without that limit.
-            var queryPositions = SQLHelper.ExpandInClause("employee_position.position_id IN({0}) ", positionsList, maxItemsInSubList: 1000);
+            var queryPositions = SQLHelper.ExpandInClause("employee_position.position_id IN({0}) ", positionsList, maxItemsInClause: 1000);
 
             // The join on firma uses employee_position.company_id, so an employee with positions
             // in several companies gets one set of rows per position, each with that company's
@@ -67,7 +67,7 @@ namespace Calmeria.DataAccess.AbsenceCheck
         {
             // Position pelrimex are split into sub-lists of at most 1000 items, as in
             // GetAbsenceWarningDataList.
-            var queryPositions = SQLHelper.ExpandInClause("ansatt_nr IN ({0}) ", positionsIdList, maxItemsInSubList: 1000);
+            var queryPositions = SQLHelper.ExpandInClause("ansatt_nr IN ({0}) ", positionsIdList, maxItemsInClause: 1000);
             var queryCategories = SQLHelper.ExpandInClause("kategori_nr IN ({0}) ", absenceCodes);
 
             return DapperHelper.Query<DagligResultatTabellCargo>($"SELECT * FROM daglig_resultat WHERE ({queryPositions}) " +

@@ -387,7 +387,7 @@ namespace Calmeria.DataAccess.Assignments
                 // The plain tables hold rows for all users, so a user filter and the position_id
                 // exclusion are added here. The calc function is already scoped to userId0, so 1=1
                 // keeps the WHERE syntax valid and the later " AND p.deleted = 0" appends cleanly.
-                if (queryType != AssignmentQueryType.Default)
+                if (queryType != AssignmentQueryType.CalculatedAssignments)
                 {
                     // This uses the lower-case name "userid0", while the parameter is added as
                     // "userId0". The match therefore depends on the provider treating parameter
@@ -1585,9 +1585,9 @@ namespace Calmeria.DataAccess.Assignments
         {
             switch (queryType)
             {
-                case AssignmentQueryType.Default: return $"position_assignments_calc({DataHelper.GetParameterName("userId0")})";
-                case AssignmentQueryType.Simple: return "position_assignments";
-                case AssignmentQueryType.Authorization: return "position_assignments_auth";
+                case AssignmentQueryType.CalculatedAssignments: return $"position_assignments_calc({DataHelper.GetParameterName("userId0")})";
+                case AssignmentQueryType.ExplicitAssignments: return "position_assignments";
+                case AssignmentQueryType.AuthorizedAssignments: return "position_assignments_auth";
                 default: throw new ArgumentOutOfRangeException(nameof(queryType));
             }
         }

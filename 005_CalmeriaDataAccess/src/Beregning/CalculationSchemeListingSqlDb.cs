@@ -173,17 +173,17 @@ namespace Calmeria.DataAccess.Beregning
 			var orderDirection = options.OrderAscending ? "ASC" : "DESC";
 			// Ordering by the selected list with no pelrimex yields an empty order, which the fallback
 			// below fills with the scheme id.
-			if (options.SchemeOrder != SchemeOrderType.OrderByOrdered)
+			if (options.SchemeOrder != SchemeOrderType.Selected)
 			{
 				orderSql = options.GetOrderFromSchemeOrderType(orderDirection);
 			}
 			else if (options.SelectedSchemePelrimex?.Any() == true)
 			{
-				using (var inPartHelper = new SqlInPartHelper())
+				using (var inPartHelper = new SqlInPartHelper(null))
 				{
 					(orderJoinQuery, orderJoinJoinQuery) = inPartHelper.GetJoinPelrimexWithListPart(
 						options.SelectedSchemePelrimex,
-						CalculationSchemeTableColumns.SchemeId);
+						CalculationSchemeTableColumns.SchemeId, shouldAddLeft: true);
 				}
 
 				orderSql = options.GetOrderFromSchemeOrderType(orderDirection);

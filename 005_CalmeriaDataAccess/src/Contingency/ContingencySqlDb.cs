@@ -132,8 +132,8 @@ namespace Calmeria.DataAccess.Contingency {
             return $@"
                 (CASE
                 WHEN cemac.employee_id IS NOT NULL
-                    THEN {(int)EmployeeStatus.CheckedIn}
-                ELSE {(int)EmployeeStatus.NotCheckedIn}
+                    THEN {(int)EmployeeStatus.CheckedInAtMeetingPoint}
+                ELSE {(int)EmployeeStatus.In}
                 END) status";
         }
 
@@ -216,7 +216,7 @@ namespace Calmeria.DataAccess.Contingency {
         private string GetFieldStatusForResonsibleNth(int n) {
             return $@"
                 (CASE WHEN ansatt_status{n}.status_stemp_kode = 1
-                THEN {(int)AreaManagerStatus.ClockedInAtWork} ELSE {(int)AreaManagerStatus.ClockedOutOfWork} END) status_responsible_{n}";
+                THEN {(int)AreaManagerStatus.Available} ELSE {(int)AreaManagerStatus.NotAvailable} END) status_responsible_{n}";
         }
 
         public List<ContingencyRole> ListContingencyRoles(int firmId, ITransactionHelper t) {
@@ -299,7 +299,7 @@ namespace Calmeria.DataAccess.Contingency {
                 JOIN employee e ON e.employee_Id = role.employee_id
                 OUTER APPLY (SELECT TOP 1
 				    (CASE WHEN ans.status_stemp_kode = 1
-                    THEN {(int)AreaManagerStatus.ClockedInAtWork} ELSE {(int)AreaManagerStatus.ClockedOutOfWork} END) status
+                    THEN {(int)AreaManagerStatus.Available} ELSE {(int)AreaManagerStatus.NotAvailable} END) status
 				    FROM ansatt_status ans
 			        WHERE ans.ansatt_nr IN (
                         SELECT position_id FROM employee_position p

@@ -49,11 +49,11 @@ namespace Calmeria.DataAccess.DataCollection
 				switch(DataHelper.Null2EmptyString(dataReader[indexArray[(int)ReaderEnum.st_blokker_type]]))
 				{
 					case "A":
-						return RegistrationBlockDataTypeEnum.Alpha;
+						return RegistrationBlockDataTypeEnum.Alphanumeric;
 					case "D":
 						return RegistrationBlockDataTypeEnum.Date;
 					case "N":
-						return RegistrationBlockDataTypeEnum.Numeric;
+						return RegistrationBlockDataTypeEnum.Number;
 					case "T":
 						return RegistrationBlockDataTypeEnum.Time;
 					default:
@@ -80,13 +80,13 @@ namespace Calmeria.DataAccess.DataCollection
 				switch(DataHelper.Null2EmptyString(dataReader[indexArray[(int)ReaderEnum.st_blokker_justering]]))
 				{
 					case "V":
-						return RegistrationBlockAlignmentEnum.AlignLeft;
+						return RegistrationBlockAlignmentEnum.Left;
 					// NULL is turned into "" before the switch, so a missing alignment falls into
-					// the center case together with "A" and "H".
+					// the right-aligned case together with "A" and "H".
 					case "":
 					case "A":	//null -> default -> center
 					case "H":
-						return RegistrationBlockAlignmentEnum.AlignCenter;
+						return RegistrationBlockAlignmentEnum.Right;
 					default:
 						throw new NotSupportedException("Unexpected Alignmentype in the DB - " + DataHelper.Null2EmptyString(dataReader[indexArray[(int)ReaderEnum.st_blokker_justering]]));
 				}

@@ -641,7 +641,7 @@ public class DataCollectionSqlDb : AbstractDataAccess
             DataHelper.GetParameter ("TerminalAddress", DataHelper.EmptyString2Null (command.TerminalAddress)),
             DataHelper.GetParameter("Now", DateTime.Now),
             DataHelper.GetParameter("Data", DataHelper.EmptyString2Null (command.Data)),
-            DataHelper.GetParameter ("output", GeneralDbType.Int32, 4, ParameterDirection.Output)
+            DataHelper.GetParameter ("output", GeneralDbType.Int, 4, ParameterDirection.Output)
         };
         // The direction is set again explicitly so the identity can be read back after the command
         // has run.
@@ -735,14 +735,14 @@ public class DataCollectionSqlDb : AbstractDataAccess
             //Get needed values
             string alignment = string.Empty;
             string datatype = string.Empty;
-            // An alignment that is neither Vertical nor Horizontal leaves an empty string, which
+            // An alignment that is neither Left nor Right leaves an empty string, which
             // EmptyString2Null then stores as NULL.
             switch (block.Alignment)
             {
-                case RegistrationBlockAlignmentEnum.Vertical:
+                case RegistrationBlockAlignmentEnum.Left:
                     alignment = "V";
                     break;
-                case RegistrationBlockAlignmentEnum.Horizontal:
+                case RegistrationBlockAlignmentEnum.Right:
                     alignment = "H";
                     break;
                 default:

@@ -33,7 +33,7 @@ namespace Calmeria.DataAccess.Enhet
             // Vacation planning lists only the groups that are flagged for reports; every other
             // group type lists all rows, in no set order.
             string statement = "SELECT frigruppe_id, frigruppe_navn, frigruppe_editeringsmaske, frigruppe_justering, frigruppe_side_nr, frigruppe_linje_nr, include_in_reports FROM frigruppe";
-            if (groupType == GroupType.VacationPlaning)
+            if (groupType == GroupType.Reports)
                 statement += " WHERE include_in_reports = 1";
 
             IDataReader reader = null;

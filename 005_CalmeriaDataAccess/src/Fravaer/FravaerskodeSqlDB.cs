@@ -414,10 +414,10 @@ namespace Calmeria.DataAccess.Fravaer
                 case AbsenceCodeFilterEnum.Absence:
                     pageName = "absence";
                     break;
-                case AbsenceCodeFilterEnum.Sickleave:
+                case AbsenceCodeFilterEnum.SickLeave:
                     pageName = "sickleave";
                     break;
-                case AbsenceCodeFilterEnum.AbsenceOverlap:
+                case AbsenceCodeFilterEnum.AbsenceOverlaps:
                     pageName = "absence_overlaps";
                     break;
                 // An enum value without a mapping throws instead of building SQL against a column

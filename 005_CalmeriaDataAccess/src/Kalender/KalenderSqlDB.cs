@@ -851,7 +851,7 @@ namespace Calmeria.DataAccess.Kalender
                            cycle.KalSyklusSommertid,
                            DataHelper.IntMin2inull(cycle.SkjemaNr),
                            DataHelper.IntMin2inull(cycle.SkjemaNrProd)
-                       }, transaction);
+                       }, 8, transaction);
 
 
                 Log.TraceExit();
@@ -1266,7 +1266,7 @@ namespace Calmeria.DataAccess.Kalender
                 parameters[2] = DataHelper.GetParameter("Description", cargo.Description);
                 // This is an Int64 output parameter of size 8 that receives the new
                 // calenderSeriesID once the batch has run.
-                parameters[3] = DataHelper.GetParameter("output", GeneralDbType.Int64, 8, ParameterDirection.Output);
+                parameters[3] = DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output);
 
                 if (transaction == null)
                 {
@@ -1733,7 +1733,7 @@ namespace Calmeria.DataAccess.Kalender
             // Only live positions count: the join to employee_position keeps rows whose position
             // is not flagged deleted, and the join to kalender drops assignments whose calendar
             // row no longer exists. Position id -999999 is always left out of the result.
-            List<long> positionPelrimex = Shared.DapperHelper.Query<long>(
+            IEnumerable<long> positionPelrimex = Shared.DapperHelper.Query<long>(
 $@"SELECT DISTINCT ad.ansatt_nr FROM ansatt_kalender ad
             JOIN kalender kd ON ad.kalender_nr = kd.kalender_nr
             JOIN employee_position ep ON ep.position_id = ad.ansatt_nr

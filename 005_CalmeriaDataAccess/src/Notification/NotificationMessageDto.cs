@@ -42,16 +42,16 @@ namespace Calmeria.DataAccess.Notification
             NotificationSender sender = null;
             switch (SenderType)
             {
-                case NotificationSenderType.CalmeriaEmployee:
+                case NotificationSenderType.Employee:
                     sender = NotificationSender.CreateEmployeeSender(SenderEmployeeId);
                     break;
-                case NotificationSenderType.CalmeriaSuperUser:
+                case NotificationSenderType.SuperUser:
                     sender = NotificationSender.CreateSuperUserSender(SenderBrukerId);
                     break;
-                case NotificationSenderType.CalmeriaSystem:
+                case NotificationSenderType.WinTidInternal:
                     sender = NotificationSender.CreateWinTidSystemSender(SenderSystemName);
                     break;
-                case NotificationSenderType.ExternalSystem:
+                case NotificationSenderType.External:
                     sender = NotificationSender.CreateExternalSender(SenderSystemName);
                     break;
                 default:

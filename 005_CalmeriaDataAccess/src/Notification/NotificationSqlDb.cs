@@ -180,7 +180,7 @@ namespace Calmeria.DataAccess.Notification
             // database.
             var sql = @$"SELECT TOP {maxCount} {NotificationSelectPart}
                 FROM notification_inbox WHERE deleted=0 AND push_status = {DataHelper.GetParameterName("pushStatus")} AND (no_push_after IS null OR no_push_after >= {DataHelper.GetParameterName("currentDate")} )";
-            var queryParameters = new { pushStatus = NotificationPushStatus.Pending.ToString(), currentDate = TimeProvider.CurrentTime.Now() };
+            var queryParameters = new { pushStatus = NotificationPushStatus.ShouldPush.ToString(), currentDate = TimeProvider.CurrentTime.Now() };
             var dtos = DapperHelper.Query<NotificationMessageDto>(sql, queryParameters, transaction);
             return dtos.Select(x => x.ToNotificationMessage());
         }
@@ -247,10 +247,10 @@ namespace Calmeria.DataAccess.Notification
             if (filter.ShouldBePushedOnly)
             {
                 // This repeats the selection rules of ListNotificationsThatShouldBePushed: the
-                // status is Pending, no_push_after is null or not yet passed, and the row is not
+                // status is ShouldPush, no_push_after is null or not yet passed, and the row is not
                 // deleted. Keep the two methods in step.
                 queryConditions.Append($" AND push_status = {DataHelper.GetParameterName("shouldBePushedOnlyPushStatus")} AND (no_push_after IS NULL OR no_push_after >= {DataHelper.GetParameterName("shouldBePushedOnlyNow")}) AND deleted = 0");
-                parameterList.Add("shouldBePushedOnlyPushStatus", NotificationPushStatus.Pending.ToString());
+                parameterList.Add("shouldBePushedOnlyPushStatus", NotificationPushStatus.ShouldPush.ToString());
                 parameterList.Add("shouldBePushedOnlyNow", TimeProvider.CurrentTime.Now());
             }
 

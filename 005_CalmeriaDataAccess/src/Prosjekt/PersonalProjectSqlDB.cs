@@ -478,7 +478,7 @@ namespace Calmeria.DataAccess.Prosjekt
             // The project numbers are written into the SQL text as a CSV list, not bound as
             // parameters. An empty list gives "in ()", which the database rejects.
             string sql = $"UPDATE PersonligProsjekt set Valgt = 1 where AnsattNr = " + DataHelper.GetParameterName("ansattNr") +
-                $" and ProsjektNr in ({prosjektNrList.ReturnerListeSomCSV()})";
+                $" and ProsjektNr in ({Hjelper.ReturnerListeSomCSV(prosjektNrList)})";
             int retVal;
 
             try

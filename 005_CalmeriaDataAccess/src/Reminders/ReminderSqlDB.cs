@@ -51,7 +51,7 @@ public class ReminderSqlDB : AbstractDataAccess
             List<IDataParameter> parameters = new List<IDataParameter>()
             {
                 DataHelper.GetParameter("LOCATIONCODE_English", "en-gb"),
-                DataHelper.GetParameter("ManagerDeadlineEmailReminder", (short)DeadlineType.CorrectionConfirmation),
+                DataHelper.GetParameter("ManagerDeadlineEmailReminder", (short)NotificationTypeEnum.ManagerDeadlineEmailReminder),
             };
             reader = transaction == null
                 ? dataHelper.ExecuteReader(CommandType.Text, stmt, parameters.ToArray())
@@ -113,7 +113,7 @@ public class ReminderSqlDB : AbstractDataAccess
                 DataHelper.GetParameter("LOCATIONCODE_English", "en-gb"),
                 DataHelper.GetParameter("intervalEnd", DataHelper.DateTime2dbDateTimeFormat(intervalEnd)),
                 DataHelper.GetParameter("intervalStart", DataHelper.DateTime2dbDateTimeFormat(intervalStart)),
-                DataHelper.GetParameter("EmployeeDeadlineEmailReminder", (short)DeadlineType.Correction),
+                DataHelper.GetParameter("EmployeeDeadlineEmailReminder", (short)NotificationTypeEnum.EmployeeDeadlineEmailReminder),
             };
             reader = transaction == null
                 ? dataHelper.ExecuteReader(CommandType.Text, stmt, parameters.ToArray())
@@ -181,9 +181,9 @@ public class ReminderSqlDB : AbstractDataAccess
                 {
                     items.Add(setupId, new List<KeyValuePair<string?, SupportLibrary.SupportLib.DateTimeInterval>>());
                 }
-                // Intervals are built with allDay false, so the stored start and end times are
+                // Intervals are built with isOpenEnded false, so the stored start and end times are
                 // kept as they are.
-                items[setupId].Add(new KeyValuePair<string?, SupportLibrary.SupportLib.DateTimeInterval>(periodName, new SupportLibrary.SupportLib.DateTimeInterval(startDate, endDate, allDay: false)));
+                items[setupId].Add(new KeyValuePair<string?, SupportLibrary.SupportLib.DateTimeInterval>(periodName, new SupportLibrary.SupportLib.DateTimeInterval(startDate, endDate, isOpenEnded: false)));
             }
 
             Log.TraceExit(items);

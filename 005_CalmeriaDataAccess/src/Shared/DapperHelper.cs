@@ -71,7 +71,7 @@ namespace Calmeria.DataAccess.Shared
             return transaction.Connection.Query<T>(commandDefinition);
         }
 
-        public static IEnumerable<object> Query(string sql, object parameters, ITransactionHelper t)
+        public static IEnumerable<dynamic> Query(string sql, object parameters, ITransactionHelper t)
         {
             return Query<object>(sql, parameters, t);
         }
@@ -92,7 +92,7 @@ namespace Calmeria.DataAccess.Shared
         /// </summary>
         public static void AddNullableDateTimeParameter(this DynamicParameters parameters, string paramName, DateTime paramValue)
         {
-            parameters.Add(paramName, value: paramValue.EmptyDateTime2Null(), dbType: DbType.DateTime);
+            parameters.Add(paramName, value: DataHelper.EmptyDateTime2Null(paramValue), dbType: DbType.DateTime);
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Calmeria.DataAccess.Shared
             var joinStatement = new QueryWithParameters { Query = $"{(shouldAddLeft ? "LEFT" : "")} JOIN @Pelrimex pelrimex ON {columnName} = pelrimex.Id" };
             if (distinctPelrimex.Count <= _inlineParameterThreshold && typeof(T) != typeof(string)) // Parsing a lot of strings into a VALUES statement is crazy slow
             {
-                var pelrimexString = distinctPelrimex.ExpandValuesList();
+                var pelrimexString = SQLHelper.ExpandValuesList(distinctPelrimex);
                 var joinTableType = GetColumnType<T>();
                 declarePelrimex = new QueryWithParameters
                 {
@@ -286,9 +286,9 @@ namespace Calmeria.DataAccess.Shared
             {
                 // EFFICIENT INSERT (WITH (TABLOCKX) is needed for temp tables to avoid multiple lock checks against tempDB that lead to temp table lock contention)
                 BatchInsert(
-                    insertCommand: $"INSERT INTO [tempdb].[dbo].[{tempTableName}] WITH (TABLOCKX) ({TempTableColumnName})",
-                    values: items,
-                    valueMapper: item => new List<object> { item },
+                    sqlInsert: $"INSERT INTO [tempdb].[dbo].[{tempTableName}] WITH (TABLOCKX) ({TempTableColumnName})",
+                    items: items,
+                    bindFunc: item => new List<object> { item },
                     _batchSize,
                     _transaction);
             }

@@ -3,6 +3,7 @@ namespace Calmeria.DataAccess.ShiftPlan
     using System;
     using System.Data;
     using SupportLibrary.Data;
+    using static SupportLibrary.Data.DataHelper;
 
     /// <summary>
     /// One (position, date) pair per row, for positions that have approved shifts on the requested

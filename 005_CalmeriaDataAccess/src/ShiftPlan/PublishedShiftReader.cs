@@ -3,6 +3,7 @@ namespace Calmeria.DataAccess.ShiftPlan
     using System;
     using System.Data;
     using SupportLibrary.Data;
+    using static SupportLibrary.Data.DataHelper;
 
     /// <summary>
     /// Unlike the other readers, most columns here go through Convert, so a DBNull in shift_id,

@@ -78,7 +78,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                     DataHelper.GetParameter("Created", DataHelper.EmptyDateTime2Null(shift.Created)),
                     DataHelper.GetParameter("HasValue", shift.SubstitutionFor.HasValue ? (object)shift.SubstitutionFor.Value : DBNull.Value),
                     DataHelper.GetParameter("Type", DataHelper.IntMin2inull((Int32)shift.Type)),
-                    DataHelper.GetParameter("output", GeneralDbType.Int64, 8, ParameterDirection.Output)
+                    DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output)
                 };
 
             String sql = @"
@@ -438,9 +438,9 @@ namespace Calmeria.DataAccess.ShiftPlan
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataParameter[] parameters =
                 {
-                    DataHelper.GetParameter("ShiftRequestCancelled", ShiftStatus.Cancelled),
-                    DataHelper.GetParameter("ShiftRequestNotified", ShiftStatus.Notified),
-                    DataHelper.GetParameter("ShiftRequestPending", ShiftStatus.Pending),
+                    DataHelper.GetParameter("ShiftRequestCancelled", ShiftConstants.ShiftRequestCancelled),
+                    DataHelper.GetParameter("ShiftRequestNotified", ShiftConstants.ShiftRequestNotified),
+                    DataHelper.GetParameter("ShiftRequestPending", ShiftConstants.ShiftRequestPending),
                     DataHelper.GetParameter("positionId", positionId),
                     DataHelper.GetParameter("Date", date.Date),
                     DataHelper.GetParameter("shiftTypeToDelete", DataHelper.IntMin2inull((int) shiftTypeToDelete)),
@@ -701,7 +701,7 @@ namespace Calmeria.DataAccess.ShiftPlan
 
         private void AddSkillsToPublishedShifts(PublishedShiftReader psr, Dictionary<long, PublishedShiftCargo> publishedShifts)
         {
-            var newShiftCompetenceCargo = new ShiftCompetenceCargo(psr.ShiftId, (Int64) psr.SkillSetId, (Int64) psr.SkillId);
+            var newShiftCompetenceCargo = new ShiftCompetenceCargo(psr.ShiftId, (Int32) psr.SkillSetId, (Int32) psr.SkillId);
 
             // check that competence was not already added (avoid duplicates)
             PublishedShiftCargo publishedShiftCargo = publishedShifts[psr.ShiftId];
@@ -753,7 +753,7 @@ namespace Calmeria.DataAccess.ShiftPlan
 
             try
             {
-                const string statusApprovedValue = ShiftStatus.Approved;
+                const string statusApprovedValue = ShiftConstants.ShiftRequestApproved;
                 var parameters = new[]
                 {
                     DataHelper.GetParameter("statusApprovedValue", statusApprovedValue),
@@ -907,7 +907,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         [Log]
         public Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<Int64> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper t)
         {
-            using (var inPartHelper = new SqlInPartHelper(transaction: t, defaultBatchSize: 200, defaultMaxSetSize: 1000, defaultName: "ListShiftReserveDatesForPositionsInListOrAll"))
+            using (var inPartHelper = new SqlInPartHelper(transaction: t, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "ListShiftReserveDatesForPositionsInListOrAll"))
             {
                 // A null or empty position list means no position filter at all: every reserve
                 // date in the interval is returned.

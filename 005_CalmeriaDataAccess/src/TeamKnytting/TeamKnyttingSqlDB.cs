@@ -175,7 +175,7 @@ namespace Calmeria.DataAccess.TeamKnytting
                                     DataHelper.GetParameter("TeamNr", cargo.TeamNr),
                                     DataHelper.GetParameter("ProssesNr", cargo.ProssesNr),
                                     DataHelper.GetParameter("TeamLeaderAnsattNr", cargo.TeamLeaderAnsattNr),
-                                    DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)
+                                    DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)
                                 };
                 if (transaction == null)
                 {
@@ -231,7 +231,7 @@ namespace Calmeria.DataAccess.TeamKnytting
                                     DataHelper.GetParameter("TilKl", cargo.TilKl),
                                     DataHelper.GetParameter("SkiftBeskrivelse", cargo.SkiftBeskrivelse),
                                     DataHelper.GetParameter("TilDag", cargo.TilDag),
-                                    DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)
+                                    DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)
                                 };
                 if (transaction == null)
                 {

@@ -659,7 +659,7 @@ namespace Calmeria.DataAccess.Utlaan
             " and ((utlaan_til_dato >= " + DataHelper.GetParameterName("fraDato") + ") OR (utlaan_til_dato IS NULL))";
             // The helper builds the IN part, up to 200 query parts with 1000 pelrimex each, and is
             // disposed after the reader is closed.
-            using (var sqlPartsHelper = new SqlInPartHelper(transaction, maxQueryParts: 200, maxListSize: 1000, loggingContext: nameof(ListUtlaanteAnsatte)))
+            using (var sqlPartsHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: nameof(ListUtlaanteAnsatte)))
             {
 
                 try
@@ -828,7 +828,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentUtlaan(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -858,7 +858,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentSykeFravaer(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -888,7 +888,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objekt</param>
         /// <returns>Aktuelt data eller null</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HjelperHentPlanlagtFravaer(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -918,7 +918,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Transaction</param>
         /// <returns>DB reader</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private IDataReader HelperGetApprovDates(List<long> ansatteIdListe, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -945,18 +945,18 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Transaction</param>
         /// <returns>DB reader</returns>
         [Log]
-        [GuidelineBreach(GuidelineBreachEnum.major, "Parent IS properly disposing of the datareader returned from here.")]
+        [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
         private (IDataReader, SqlInPartHelper) GetPositionsSchemesOnDatesReader(List<long> positionPelrimex, DateTime startDate, DateTime endDate, ITransactionHelper t)
         {
             // A reversed range is rejected before any temp-table or IN-part work starts.
             if (startDate > endDate)
                 throw new InvalidOperationException("The from date cant be after to date");
 
-            // maxListSize 0 is passed to the helper. The helper decides whether pelrimex go through an
+            // An inline threshold of 0 is passed to the helper. The helper decides whether pelrimex go through an
             // insert-based join or a where part.
-            var helper = new SqlInPartHelper(t, maxQueryParts: 200, maxListSize: 0, "GetPositionsSchemesOnDatesReader");
+            var helper = new SqlInPartHelper(t, batchSize: 200, inlineParameterThreshold: 0, "GetPositionsSchemesOnDatesReader");
 
-            var (usingInsertQuery, usingWhereQuery) = helper.GetJoinPelrimexWithListPart(positionPelrimex, "position_id", closeIgnore: false);
+            var (usingInsertQuery, usingWhereQuery) = helper.GetJoinPelrimexWithListPart(positionPelrimex, "position_id", shouldAddLeft: false);
             string query;
             // When the helper returns an insert query, the pelrimex are joined through its prepared
             // query. Otherwise the filtered view rows are materialized into a temp table first,

@@ -82,11 +82,11 @@ namespace Calmeria.DataAccess.Dashboard.Widget
                                 "show_manual_refresh, refresh_interval, custom_name, custom_description, row_unique_prop)",
                                     settings, widget => new List<object>
                                     {
-                                        widget.WidgetId, widget.TableOptions?.ShowFilter ?? false, widget.TableOptions?.OrderKey, widget.TableOptions?.OrderType == OrderType.desc ? 1 : 0,
+                                        widget.WidgetId, widget.TableOptions?.ShowFilter ?? false, widget.TableOptions?.OrderKey, widget.TableOptions?.OrderType == OrderType.Desc ? 1 : 0,
                                         widget.WidgetDisplayType.ToString(), widget.AutoRefresh, widget.ShowManualRefresh,
-                                        widget.RefreshInterval.NullableInt2Null(),
-                                        widget.CustomName?.Trim().EmptyString2Null(), widget.CustomDescription?.Trim().EmptyString2Null(),
-                                        widget.TableOptions?.RowUniqueProp.EmptyString2Null()
+                                        DataHelper.NullableInt2Null(widget.RefreshInterval),
+                                        DataHelper.EmptyString2Null(widget.CustomName?.Trim()), DataHelper.EmptyString2Null(widget.CustomDescription?.Trim()),
+                                        DataHelper.EmptyString2Null(widget.TableOptions?.RowUniqueProp)
                                     },
                                     2, transaction);
         }

@@ -74,7 +74,7 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
             LEFT JOIN employee e_subsituted_by ON e_subsituted_by.employee_id = ep_substituted_by.employee_id
         ";
 
-    public virtual (string TemplatesTable, string TemplatesOverviewTable, string ActualsTable, string ActualsOverviewTable) TableNames { get; set; }
+    public virtual (string RowTable, string DayTable, string ShiftTable, string NoteTable) TableNames { get; set; }
 
     protected void Delete(string condition, long? parameterValue, string tableName,
         ITransactionHelper t, DynamicParameters additionalParameters = null)

@@ -24,7 +24,7 @@ public class WorkScheduleDetailSqlDb : AbstractDataAccess
     /// </summary>
     public Dictionary<long, WorkSchedulePosition> ListPositionDataMap(IEnumerable<long> positionPelrimex, string userId, ITransactionHelper t)
     {
-        using var inPartHelper = new SqlInPartHelper(t, globalMaxElementCount: 200, 1000, nameof(ListPositionDataMap));
+        using var inPartHelper = new SqlInPartHelper(t, batchSize: 200, 1000, nameof(ListPositionDataMap));
         string inPart = "";
 
         if (positionPelrimex != null)

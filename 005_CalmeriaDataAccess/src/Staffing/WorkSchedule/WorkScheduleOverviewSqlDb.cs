@@ -22,7 +22,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
     /// </summary>
     public List<WorkScheduleRow> ListOverviewRowsWithRelationsForUserAndFilters(WorkScheduleFilters filters, ITransactionHelper t)
     {
-       var filtersQuery = FiltersQuery.FromFilters(filters);
+       var filtersQuery = FiltersQuery.FromFilters(filters, null);
 
        string dayRowJoinPart = GetDayRowJoinPartForFiltersQuery(filtersQuery);
 
@@ -339,7 +339,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
             ("work_schedule_overview_published_shift", "id")
         };
 
-        using var helper = new SqlInPartHelper(t, maxSize: 200, querySizeLimit: 1000, identifier: "DeletePublishedShiftsWithRelations");
+        using var helper = new SqlInPartHelper(t, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "DeletePublishedShiftsWithRelations");
 
         foreach (var (tableName, inPartTableKey) in deleteStatements)
         {
@@ -598,7 +598,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
                 ";
     }
 
-    public override (string RowTableName, string DayTableName, string ShiftTableName, string TaskTableName) TableNames
+    public override (string RowTable, string DayTable, string ShiftTable, string NoteTable) TableNames
     {
         get
         {
@@ -855,7 +855,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
     {
         // The shift status is stored as the enum's integer value, unlike the published shift
         // status, which is stored by name.
-        int notToBeReplacedStatusIndex = ((int)OverviewShiftStatus.NotToBeReplaced);
+        int notToBeReplacedStatusIndex = ((int)OverviewShiftStatus.WontBeReplaced);
 
         DapperHelper.Execute(@"INSERT INTO dbo.work_schedule_overview_shift_status(shift_id, status) VALUES(@shiftId, @status); ",
              new { shiftId = shiftId, status = notToBeReplacedStatusIndex }, transaction);

@@ -519,8 +519,8 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
                                                                                         AND skill_employee_assignment.employee_id = employee.employee_id
                         WHERE (published_shift_department.department_id IS NULL OR position.department_id = published_shift_department.department_id)
                         AND (
-                            (published_shift_listing_status.status = '{EmployeeListingStatus.CanSeeShiftIfWorkingWithSameScheme}' AND {PositionWorkingViaSchemeCondition})
-                            OR (published_shift_listing_status.status = '{EmployeeListingStatus.CanSeeShiftIfWorkingWithSameShiftType}' AND {PositionWorkingViaShiftTypeCondition})
+                            (published_shift_listing_status.status = '{EmployeeListingStatus.WorkingSameDayViaScheme}' AND {PositionWorkingViaSchemeCondition})
+                            OR (published_shift_listing_status.status = '{EmployeeListingStatus.WorkingSameDayViaShiftType}' AND {PositionWorkingViaShiftTypeCondition})
                             OR pos_working.position_id IS NULL
                         )
                         AND published_shift.id = pub_shift.id

@@ -132,7 +132,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
             var idInList = SQLHelper.ExpandInClause("id IN ({0})", rowStatePelrimex);
             var sqlWhere = $"({idInList})";
 
-            Delete(sqlWhere, tableName: RowStateTableName, t: t);
+            Delete(sqlWhere, parameterValue: null, tableName: RowStateTableName, t: t);
         }
 
         public void UpdateRowState(WorkScheduleRowState rowState, ITransactionHelper t)

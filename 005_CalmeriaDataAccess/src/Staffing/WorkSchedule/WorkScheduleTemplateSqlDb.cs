@@ -237,28 +237,28 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         public void DeleteActiveTemplateShiftSummaries(long templateId, ITransactionHelper t)
         {
-            var filterPart = $"template_id = {DataHelper.GetParameterName()}";
+            var filterPart = $"template_id = {DataHelper.GetParameterName("Value")}";
 
             Delete(filterPart, templateId, "shift_summary_active", t);
         }
 
         public void DeleteShiftSummaryTemplateCustomTargets(long templateId, ITransactionHelper t)
         {
-            var filterPart = $"template_id = {DataHelper.GetParameterName()}";
+            var filterPart = $"template_id = {DataHelper.GetParameterName("Value")}";
 
             Delete(filterPart, templateId, "shift_summary_target_custom_template", t);
         }
 
         public void DeleteTemplate(long templateId, ITransactionHelper t)
         {
-            var filterPart = $"id = {DataHelper.GetParameterName()}";
+            var filterPart = $"id = {DataHelper.GetParameterName("Value")}";
 
             Delete(filterPart, templateId, "work_schedule_template", t);
         }
 
         public void DeleteTemplateRows(long templateId, ITransactionHelper t)
         {
-            var filterPart = $"template_id = {DataHelper.GetParameterName()}";
+            var filterPart = $"template_id = {DataHelper.GetParameterName("Value")}";
 
             Delete(filterPart, templateId, "work_schedule_template_row", t);
         }
@@ -337,7 +337,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         {
             return $@"
                     SELECT id FROM work_schedule_template_row
-                          WHERE template_id = {DataHelper.GetParameterName()}
+                          WHERE template_id = {DataHelper.GetParameterName("Value")}
                 ";
         }
 
@@ -401,7 +401,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         /// </summary>
         public void DeleteTemplateRowsForPosition(long positionId, ITransactionHelper t)
         {
-            var filterPart = $"position_id = {DataHelper.GetParameterName()}";
+            var filterPart = $"position_id = {DataHelper.GetParameterName("Value")}";
 
             Delete(filterPart, positionId, "work_schedule_template_row", t);
         }
@@ -427,7 +427,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         {
             return $@"
                     SELECT id FROM work_schedule_template_row
-                          WHERE position_id = {DataHelper.GetParameterName()}
+                          WHERE position_id = {DataHelper.GetParameterName("Value")}
                 ";
         }
 
@@ -537,7 +537,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         /// <summary>
         /// Template data has no unavailability table, so that slot is null for the base class.
         /// </summary>
-        public override (string RowTable, string DayTable, string ShiftTable, string UnavailabilityTable) TableNames =>(BatchOptionsRowBase.TableName, BatchOptionsDaysBase.TableName, BatchOptionsShiftsBase.TableName, null);
+        public override (string RowTable, string DayTable, string ShiftTable, string NoteTable) TableNames =>(BatchOptionsRowBase.TableName, BatchOptionsDaysBase.TableName, BatchOptionsShiftsBase.TableName, null);
 
         /// <summary>
         /// A new options object is built on every access, so callers never share a changed
