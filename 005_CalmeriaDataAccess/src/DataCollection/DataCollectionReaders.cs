@@ -82,11 +82,11 @@ namespace Calmeria.DataAccess.DataCollection
 					case "V":
 						return RegistrationBlockAlignmentEnum.Left;
 					// NULL is turned into "" before the switch, so a missing alignment falls into
-					// the center case together with "A" and "H".
+					// the right-aligned case together with "A" and "H".
 					case "":
 					case "A":	//null -> default -> center
 					case "H":
-						return RegistrationBlockAlignmentEnum.AlignCenter;
+						return RegistrationBlockAlignmentEnum.Right;
 					default:
 						throw new NotSupportedException("Unexpected Alignmentype in the DB - " + DataHelper.Null2EmptyString(dataReader[indexArray[(int)ReaderEnum.st_blokker_justering]]));
 				}

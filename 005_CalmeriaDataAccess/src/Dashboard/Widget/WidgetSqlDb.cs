@@ -84,9 +84,9 @@ namespace Calmeria.DataAccess.Dashboard.Widget
                                     {
                                         widget.WidgetId, widget.TableOptions?.ShowFilter ?? false, widget.TableOptions?.OrderKey, widget.TableOptions?.OrderType == OrderType.Desc ? 1 : 0,
                                         widget.WidgetDisplayType.ToString(), widget.AutoRefresh, widget.ShowManualRefresh,
-                                        widget.RefreshInterval.NullableInt2Null(),
-                                        widget.CustomName?.Trim().EmptyString2Null(), widget.CustomDescription?.Trim().EmptyString2Null(),
-                                        widget.TableOptions?.RowUniqueProp.EmptyString2Null()
+                                        DataHelper.NullableInt2Null(widget.RefreshInterval),
+                                        DataHelper.EmptyString2Null(widget.CustomName?.Trim()), DataHelper.EmptyString2Null(widget.CustomDescription?.Trim()),
+                                        DataHelper.EmptyString2Null(widget.TableOptions?.RowUniqueProp)
                                     },
                                     2, transaction);
         }
