@@ -6,7 +6,6 @@ namespace Calmeria.Cargo.DataCollection
     public enum RegistrationBlockAlignmentEnum
     {
         Left = 0,
-        Right = 1,
-        AlignCenter = 2
+        Right = 1
     }
 }
