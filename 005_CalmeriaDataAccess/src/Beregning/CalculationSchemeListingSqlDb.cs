@@ -179,11 +179,11 @@ namespace Calmeria.DataAccess.Beregning
 			}
 			else if (options.SelectedSchemePelrimex?.Any() == true)
 			{
-				using (var inPartHelper = new SqlInPartHelper())
+				using (var inPartHelper = new SqlInPartHelper(null))
 				{
 					(orderJoinQuery, orderJoinJoinQuery) = inPartHelper.GetJoinPelrimexWithListPart(
 						options.SelectedSchemePelrimex,
-						CalculationSchemeTableColumns.SchemeId);
+						CalculationSchemeTableColumns.SchemeId, shouldAddLeft: true);
 				}
 
 				orderSql = options.GetOrderFromSchemeOrderType(orderDirection);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Calmeria.Cargo.Employee;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Data;
@@ -37,7 +38,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    UpdatePublishedShiftRemoveSubstitutionsForPositionInIntervals(positionId, intervalChunk, transaction);
+                    UpdatePublishedShiftRemoveSubstitutionsForPositionInIntervals(positionId, intervalChunk.ToList(), transaction);
                 }
                 return;
             }
@@ -84,7 +85,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    RunDeletePositionDataActionForTable(tableName, positionId, intervalChunk, transaction, positionColumn, dateColumn, toDateColumn);
+                    RunDeletePositionDataActionForTable(tableName, positionId, intervalChunk.ToList(), transaction, positionColumn, dateColumn, toDateColumn);
                 }
                 return;
             }
@@ -240,7 +241,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 foreach (var intervalChunk in intervals.Batch(1000))
                 {
-                    RunChangePositionActionForTable(tableName, originalPosition, targetPosition, intervalChunk, transaction, positionColumn, dateColumn, additionalWhere, beforeWhere);
+                    RunChangePositionActionForTable(tableName, originalPosition, targetPosition, intervalChunk.ToList(), transaction, positionColumn, dateColumn, additionalWhere, beforeWhere);
                 }
                 return;
             }

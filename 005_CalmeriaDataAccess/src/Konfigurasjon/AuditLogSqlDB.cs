@@ -845,7 +845,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 switch (type)
                 {
                     // Contains wraps the value as "%value%", and StartsWith appends a trailing
-                    // "%". The Wildcard type, despite its name, produces an exact equality match.
+                    // "%". ExactMatch produces an exact equality match.
                     // '%' and '_' typed by the user are not escaped, so inside LIKE they still act
                     // as patterns.
                     case AuditLogFilterType.Contains:
