@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Cargo;
 using DataAccess;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
@@ -10,6 +9,7 @@ using wtLicenseManager;
 
 namespace Calmeria.Service.Dashboard
 {
+    using Cargo;
     public partial class DashboardService : AbstractService
     {
         #region GetDashboardSetup

@@ -1,15 +1,8 @@
-using ibex11.communication;
 using MethodBoundaryAspect;
 using Newtonsoft.Json;
 using SupportLibrary;
 using SupportLibrary.Extensions;
-using Calmeria.Attributes;
-using Calmeria.AuditLogging;
-using Calmeria.BrukerAutorisering;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Forskjellstid;
-using Calmeria.Cargo.FTBS;
-using Calmeria.Cargo.Kjoreliste;
 using Calmeria.Cargo.Menu;
 using Calmeria.DataAccess;
 using Calmeria.Resources;

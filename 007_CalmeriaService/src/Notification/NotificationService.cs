@@ -189,7 +189,7 @@ namespace Calmeria.Service.Notification
 				// Defaults to empty so a missing system value yields "" rather than null, which
 				// callers treat as no base URL.
 				var minWinTidBaseUrl = string.Empty;
-				var minWinTidBaseUrlValue = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.MinWinTIDBaseURL, t);
+				var minWinTidBaseUrlValue = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.minwintid_base_url, t);
 				if (minWinTidBaseUrlValue != null)
 				{
 					minWinTidBaseUrl = minWinTidBaseUrlValue.Value;

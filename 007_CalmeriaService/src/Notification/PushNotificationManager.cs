@@ -225,7 +225,7 @@ namespace Calmeria.Service.Notification
                 foreach (var messageId in MessageQueue.GetConsumingEnumerable(cancellationToken))
                 {
                     SetProcessingStatus(true);
-                    CallBackAndLog(LoggingLevelsEnum.Debug, $"Received a notification to push with id {messageId}");
+                    CallBackAndLog(LoggingLevelsEnum.DEBUG, $"Received a notification to push with id {messageId}");
 
                     try
                     {
@@ -238,7 +238,7 @@ namespace Calmeria.Service.Notification
                         Log.TraceCatch(e);
 
                         // Intentionally not rethrowing this exception, continue with the message queue instead
-                        CallBackAndLog(LoggingLevelsEnum.Error, $"Error occurred while processing message id {messageId}. Ignoring error, processing any other messages in the queue.", e);
+                        CallBackAndLog(LoggingLevelsEnum.ERROR, $"Error occurred while processing message id {messageId}. Ignoring error, processing any other messages in the queue.", e);
                     }
 
                     // Cancellation is also checked between messages, so a request made while
@@ -246,7 +246,7 @@ namespace Calmeria.Service.Notification
                     // the next one.
                     if (cancellationToken.IsCancellationRequested)
                     {
-                        CallBackAndLog(LoggingLevelsEnum.Info, $"{nameof(PushNotificationManager)}.ProcessNotification received request to cancel listening for notifications to push. Will no longer process push notifications until app/service is restarted.");
+                        CallBackAndLog(LoggingLevelsEnum.INFO, $"{nameof(PushNotificationManager)}.ProcessNotification received request to cancel listening for notifications to push. Will no longer process push notifications until app/service is restarted.");
                         SetProcessingStatus(false);
                         break;
                     }
@@ -257,11 +257,11 @@ namespace Calmeria.Service.Notification
             catch (OperationCanceledException e)
             {
                 Log.TraceCatch(e);
-                CallBackAndLog(LoggingLevelsEnum.Info, $"{nameof(PushNotificationManager)}.ProcessNotification received OperationCancelledException. Will no longer process push notifications until app/service is restarted.");
+                CallBackAndLog(LoggingLevelsEnum.INFO, $"{nameof(PushNotificationManager)}.ProcessNotification received OperationCancelledException. Will no longer process push notifications until app/service is restarted.");
             }
             catch (Exception e)
             {
-                CallBackAndLog(LoggingLevelsEnum.Error, $"Error occurred while handling push notifications. Will no longer process push notifications until app/service is restarted", e);
+                CallBackAndLog(LoggingLevelsEnum.ERROR, $"Error occurred while handling push notifications. Will no longer process push notifications until app/service is restarted", e);
                 // Any other failure ends the worker for good; rethrowing leaves the task faulted,
                 // which StopWorker checks for.
                 throw;
@@ -338,13 +338,13 @@ namespace Calmeria.Service.Notification
                 notification = _notificationService.GetNotificationMessage(messageId, t);
                 if (notification == null)
                 {
-                    CallBackAndLog(LoggingLevelsEnum.Debug, $"Received notification with id {messageId} was not found in the DB. Ignoring message.");
+                    CallBackAndLog(LoggingLevelsEnum.DEBUG, $"Received notification with id {messageId} was not found in the DB. Ignoring message.");
                     return (false, null);
                 }
 
                 if (!notification.ShouldBePushed)
                 {
-                    CallBackAndLog(LoggingLevelsEnum.Debug, $"Notification with id {notification.NotificationId} was found in the DB, but should not be pushed. " + $"Ignoring message: {notification}");
+                    CallBackAndLog(LoggingLevelsEnum.DEBUG, $"Notification with id {notification.NotificationId} was found in the DB, but should not be pushed. " + $"Ignoring message: {notification}");
                     return (false, null);
                 }
 
@@ -359,7 +359,7 @@ namespace Calmeria.Service.Notification
 
                 if (preferredNotificationType == PushNotificationType.None)
                 {
-                    CallBackAndLog(LoggingLevelsEnum.Debug, $"Notification recipient {recipient} prefers NOT to get notifications, setting message to NoPush: {notification}");
+                    CallBackAndLog(LoggingLevelsEnum.DEBUG, $"Notification recipient {recipient} prefers NOT to get notifications, setting message to NoPush: {notification}");
                     // These NoPush updates get no transaction argument, unlike the Pushed update
                     // below, so they are not part of the surrounding transaction.
                     _notificationService.SetNotificationsPushStatus(NotificationPushStatus.NoPush, new List<int> { notification.NotificationId });
@@ -370,7 +370,7 @@ namespace Calmeria.Service.Notification
 
                 if (chosenNotificationMethod == PushNotificationType.None)
                 {
-                    CallBackAndLog(LoggingLevelsEnum.Debug, $"Unable to find any usable/available push notification method. Message set to NoPush: {notification}");
+                    CallBackAndLog(LoggingLevelsEnum.DEBUG, $"Unable to find any usable/available push notification method. Message set to NoPush: {notification}");
                     _notificationService.SetNotificationsPushStatus(NotificationPushStatus.NoPush, new List<int> { notification.NotificationId });
                     return (false, chosenNotificationMethod);
                 }
@@ -457,7 +457,7 @@ namespace Calmeria.Service.Notification
 
             try
             {
-                CallBackAndLog(LoggingLevelsEnum.Debug, "Sending Email notification...");
+                CallBackAndLog(LoggingLevelsEnum.DEBUG, "Sending Email notification...");
 
                 // The inbox link is appended to the body so the recipient can open the full
                 // notification.
@@ -469,7 +469,7 @@ namespace Calmeria.Service.Notification
             catch (Exception e)
             {
                 sent = false;
-                CallBackAndLog(LoggingLevelsEnum.Fatal, $"Error sending Email notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
+                CallBackAndLog(LoggingLevelsEnum.FATAL, $"Error sending Email notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
             }
 
             return sent;
@@ -481,7 +481,7 @@ namespace Calmeria.Service.Notification
             bool sent;
             try
             {
-                CallBackAndLog(LoggingLevelsEnum.Debug, "Sending SMS notification...");
+                CallBackAndLog(LoggingLevelsEnum.DEBUG, "Sending SMS notification...");
                 // Only the content goes by SMS, without the title, followed by the inbox link.
                 SmsSender.SendSms(recipient.Employee.Phone, notification.Content.Content + Environment.NewLine + _notificationService.GetUrlToNotificationInbox(notification.NotificationId));
                 sent = true;
@@ -489,7 +489,7 @@ namespace Calmeria.Service.Notification
             catch (Exception e)
             {
                 sent = false;
-                CallBackAndLog(LoggingLevelsEnum.Fatal, $"Error sending SMS notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
+                CallBackAndLog(LoggingLevelsEnum.FATAL, $"Error sending SMS notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
             }
 
             return sent;
@@ -501,7 +501,7 @@ namespace Calmeria.Service.Notification
             bool sent;
             try
             {
-                CallBackAndLog(LoggingLevelsEnum.Debug, "Sending Web Push Notification");
+                CallBackAndLog(LoggingLevelsEnum.DEBUG, "Sending Web Push Notification");
 
                 // The sender's own boolean is returned, so a web push can report failure without
                 // throwing.
@@ -511,7 +511,7 @@ namespace Calmeria.Service.Notification
             catch (Exception e)
             {
                 sent = false;
-                CallBackAndLog(LoggingLevelsEnum.Fatal, $"Error sending WebPush notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
+                CallBackAndLog(LoggingLevelsEnum.FATAL, $"Error sending WebPush notification from {notification.Sender} to {notification.Recipient}: {notification}", e);
             }
 
             return sent;
@@ -785,20 +785,20 @@ namespace Calmeria.Service.Notification
 
             switch (logLevel)
             {
-                case LoggingLevelsEnum.Error:
+                case LoggingLevelsEnum.ERROR:
 #pragma warning disable CRR0026
                     Log.Error(message, e);
                     break;
-                case LoggingLevelsEnum.Warn:
+                case LoggingLevelsEnum.WARN:
                     Log.Warn(message, e);
                     break;
-                case LoggingLevelsEnum.Info:
+                case LoggingLevelsEnum.INFO:
                     Log.Info(message, e);
                     break;
-                case LoggingLevelsEnum.Debug:
+                case LoggingLevelsEnum.DEBUG:
                     Log.Debug(message, e);
                     break;
-                case LoggingLevelsEnum.Fatal:
+                case LoggingLevelsEnum.FATAL:
                     // Fatal is written through TraceCatch rather than a separate fatal level.
                     Log.TraceCatch(message, e);
                     break;

@@ -10,11 +10,6 @@ using WebPush;
 
 namespace Calmeria.Service.Notification;
 
-public interface IWebPushClientWrapper
-{
-    void SendNotification(PushSubscription subscription, string payload, VapidDetails vapidDetails);
-}
-
 /// <summary>
 /// Sends to all active browser registrations of an employee; registrations the push service rejects
 /// are removed after the loop.
@@ -35,7 +30,7 @@ public class WebPushSender : IWebPushSender
         // Web push must be enabled in wintid
         if (!_webPushService.IsWebPushEnabled(null))
         {
-            throw new NotSupportedException($"Web push must be enabled in wt_system to use WebPushSender class. (wt_system {wtSystemNokkelEnum.Nokkel_WebPushEnabled} = 1 ");
+            throw new NotSupportedException($"Web push must be enabled in wt_system to use WebPushSender class. (wt_system {wtSystemNokkelEnum.web_push_enabled} = 1 ");
         }
         try
         {

@@ -29,8 +29,8 @@ namespace Calmeria.Service.Notification
 		/// </summary>
 		internal VapidDetails EnsureVapidKeysExist(ITransactionHelper transaction)
 		{
-			var publicKey = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.VapidPublicKey, transaction);
-			var privateKey = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.VapidPrivateKey, transaction);
+			var publicKey = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.vapid_publickey, transaction);
+			var privateKey = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.vapid_privatekey, transaction);
 			VapidDetails vapidDetails;
 			// Both keys must be present; if either is missing the pair is discarded, since a lone
 			// half cannot sign anything.
@@ -131,16 +131,16 @@ namespace Calmeria.Service.Notification
 			DeleteVapidKeysFromWtSystem(transaction);
 			var vapidDetails = VapidHelper.GenerateVapidKeys();
 			vapidDetails.Subject = Subject;
-			_grunndataService.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.VapidPublicKey, vapidDetails.PublicKey), transaction);
-			_grunndataService.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.VapidPrivateKey, vapidDetails.PrivateKey), transaction);
+			_grunndataService.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.vapid_publickey, vapidDetails.PublicKey), transaction);
+			_grunndataService.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.vapid_privatekey, vapidDetails.PrivateKey), transaction);
 			Log.Info("VAPID keys for Web Push generated and stored in wt_system.");
 			return vapidDetails;
 		}
 
 		private void DeleteVapidKeysFromWtSystem(ITransactionHelper transaction)
 		{
-			GrunndataService.DeleteWtSystemValue(wtSystemNokkelEnum.VapidPublicKey, transaction);
-			GrunndataService.DeleteWtSystemValue(wtSystemNokkelEnum.VapidPrivateKey, transaction);
+			GrunndataService.DeleteWtSystemValue(wtSystemNokkelEnum.vapid_publickey, transaction);
+			GrunndataService.DeleteWtSystemValue(wtSystemNokkelEnum.vapid_privatekey, transaction);
 
 		}
 
@@ -177,7 +177,7 @@ namespace Calmeria.Service.Notification
 		{
 			return DataHelper.TransactionWrapper(transaction, t =>
 			{
-				var webPushEnabledSetting = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.UseWebPush, t);
+				var webPushEnabledSetting = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.web_push_enabled, t);
 				// A missing setting row means push is off rather than an error.
 				return webPushEnabledSetting != null && webPushEnabledSetting.Enabled;
 			});

@@ -1114,7 +1114,7 @@ namespace Calmeria.Service.Person
             var extId = _employeeService.GetEmployeeExternalIdByUsername(username, t);
 
             var exception = new WinTidApplicationException(string.Format(WinTid.UserNameInUseByEmployeeNumber, extId.Value)){ResourceName = "UserNameInUseByEmployeeNumber"};
-            exception.ParamDictionary.Add(new KeyValuePair<string, object>("0", extId.Value));
+            exception.ParamDictionary.Add("0", extId.Value);
 
             throw exception;
         }

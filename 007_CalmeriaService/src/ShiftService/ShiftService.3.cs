@@ -7,7 +7,6 @@ using MethodBoundaryAspect;
 using SupportLibrary;
 using SupportLibrary.Extensions;
 using SupportLibrary.SupportLib;
-using MethodBoundaryAspect.Logging;
 using SupportLibrary.Data;
 using Calmeria.Cargo;
 using Calmeria.Cargo.ShiftPlan;

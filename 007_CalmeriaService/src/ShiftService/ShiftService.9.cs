@@ -18,7 +18,7 @@ using Calmeria.Service.Beregning;
 using Calmeria.Service.DataMonitor;
 using Calmeria.Service.Staffing;
 using Calmeria.Service.Utlaan;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using Calmeria.Service.Approval;
 using DomainEvent;
 

@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Assignments;
-using Calmeria.Cargo.Constants;
-using Calmeria.Cargo.Enheter;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.Cargo.Utlaan;
 using Calmeria.DataAccess.ShiftPlan;
 using Calmeria.Resources;
-using Calmeria.Service.Helpers;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.Ansatt;
-using Calmeria.Cargo.Beregningskjema;
-using Calmeria.Cargo.Calendar;
 using Calmeria.Cargo.Staffing;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.Staffing;
@@ -27,10 +22,7 @@ using Calmeria.Service.Approval;
 using Calmeria.Service.Assignments;
 using Calmeria.Service.ShiftPlan;
 using System.Data;
-using Td = Calmeria.Service.Helpers.TransactionDirectives;
 using Newtonsoft.Json;
-using Calmeria.Cargo.PublishedShiftEventHandler;
-using Calmeria.Cargo.Calculations;
 
 namespace Calmeria.Service.ShiftService
 {

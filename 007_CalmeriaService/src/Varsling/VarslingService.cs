@@ -195,7 +195,7 @@ namespace Calmeria.Service.Varsling
 				}
 
 				var oppsettService = new OppsettService();
-				var followUpSetupCargo = (OppfolgingOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.OppfolgingOppsett, oppsettId, transactionHelper);
+				var followUpSetupCargo = (OppfolgingOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Oppfolging, oppsettId, transactionHelper);
 
 				// Under Alle, each check runs only if the setup enables it. A single named type
 				// runs its check regardless of the setup flag, except KategoriVarsel, which still

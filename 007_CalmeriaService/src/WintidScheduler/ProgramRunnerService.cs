@@ -397,7 +397,7 @@ public class ProgramRunnerService : AbstractService
 		LogGenericProgramExecutionProgressUpdate(list.Count, list.Count);
 		foreach (EmployeeCargo employee in list)
 		{
-			KeyValueCargo<double, VisningsModusEnum> sickChildResult = new ResultatService().GetSickChildResult(employee);
+			KeyValueCargo<double, VisningsModusEnum> sickChildResult = new ResultatService().GetSickChildResult(employee, null);
 			// A history row is written for every employee for the year held in ProgramParameter1.
 			// Any failure here aborts the whole job, because this loop has no per-employee catch.
 			EmployeeHistoryCargo employeeHistory = new EmployeeHistoryCargo(employee.EmployeeId, calendarYear, (int)sickChildResult.Value, sickChildResult.Key);
@@ -807,7 +807,7 @@ public class ProgramRunnerService : AbstractService
 			// failed, while num counts only the successful deletes.
 			List<long> employeeExtPelrimex = list.Select((EmployeeCargo emp) => emp.ExternalEmployeeId).ToList();
 			string text = string.Format(Resources.WinTid.WinTid_Scheduler_EmployeesDeleted, num, string.Join(", ", employeeExtPelrimex));
-			WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Succes, text);
+			WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
 			_wintidSchedulerService.SaveLogEntry(entryCargo);
 			WintidSchedulerLogger.Log.Info(text);
 		}
@@ -882,7 +882,7 @@ public class ProgramRunnerService : AbstractService
 	{
 		AnsattService ansattService = new AnsattService();
 		EmployeeService employeeService = new EmployeeService();
-		List<EmployeePositionCargo> list = employeeService.ListAllPositions(includePositionsWithoutTimeData: true);
+		List<EmployeePositionCargo> list = employeeService.ListAllPositions(includeDeleted: true);
 		int num = 0;
 		CalculationEventArgs e = new CalculationEventArgs(list.Count, list.Count);
 		ProgressUpdate(e);
@@ -892,7 +892,7 @@ public class ProgramRunnerService : AbstractService
 			{
 				// Each position's data is deleted from DateTime.MinValue to the cutoff. A failure
 				// is counted and the loop moves on to the next position.
-				ansattService.SlettPeriodeTidsdataForAnsatt(item.PositionId, DateTime.MinValue, deleteToDate, slettAuto153undata: true, null);
+				ansattService.SlettPeriodeTidsdataForAnsatt(item.PositionId, DateTime.MinValue, deleteToDate, deleteEmployeeData: true, null);
 			}
 			catch (Exception ex)
 			{
@@ -1110,7 +1110,7 @@ public class ProgramRunnerService : AbstractService
 		ExportToApiService exportToApiService = new ExportToApiService();
 		exportToApiService.SendEmailsToManagersOfTransactionsWithStatuses(new List<ExportToApiRowStatusEnum>
 		{
-			ExportToApiRowStatusEnum.NotConfirmed
+			ExportToApiRowStatusEnum.Sent
 		});
 	}
 
@@ -1209,7 +1209,7 @@ public class ProgramRunnerService : AbstractService
 		if (_errorCount == 0)
 		{
 			lastAction = $"{_programCargo.DisplayName} Completed. Run time {timeSpan.Hours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00}";
-			statusEnum = LogStatusEnum.Succes;
+			statusEnum = LogStatusEnum.Ok;
 		}
 		else
 		{
@@ -1282,7 +1282,7 @@ public class ProgramRunnerService : AbstractService
 			text = text3.Substring(0, 3978) + " [See log for details]";
 		}
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, pcLastAction);
-		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Succes, text);
+		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
 	}
 
@@ -1313,7 +1313,7 @@ public class ProgramRunnerService : AbstractService
 	private void LogProgramExecutionStart()
 	{
 		string text = _programCargo.DisplayName + " Started.";
-		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Succes, text);
+		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
 		WintidSchedulerLogger.Log.Info(text);

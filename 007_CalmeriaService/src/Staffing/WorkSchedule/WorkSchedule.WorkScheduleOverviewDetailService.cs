@@ -10,7 +10,7 @@ using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

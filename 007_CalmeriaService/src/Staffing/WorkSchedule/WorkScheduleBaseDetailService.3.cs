@@ -5,7 +5,7 @@ using Calmeria.DataAccess;
 using Calmeria.DataAccess.Staffing;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
 using Calmeria.Service.Sikkerhet;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

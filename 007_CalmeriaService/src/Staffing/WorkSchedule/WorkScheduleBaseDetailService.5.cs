@@ -10,7 +10,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Resources;
@@ -19,7 +18,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using static Calmeria.Cargo.StampingCorrection.WorkScheduleCorrectionReasonForcedReason;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

@@ -2,7 +2,6 @@ using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Assignments;
 using Calmeria.Cargo.Enhet;
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing.WorkSchedule;

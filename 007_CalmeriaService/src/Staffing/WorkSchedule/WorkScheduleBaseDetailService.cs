@@ -9,7 +9,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing;
-using Calmeria.DataAccess.Utils;
 using Calmeria.Service.Grunndata;
 
 namespace Calmeria.Service.Staffing.WorkSchedule

@@ -5,7 +5,7 @@ using Calmeria.Cargo.AsyncContext;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Service.Staffing.WorkSchedule.Summary;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

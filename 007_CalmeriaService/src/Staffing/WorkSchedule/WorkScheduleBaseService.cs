@@ -1,4 +1,3 @@
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using SupportLibrary.Data;
 using System;

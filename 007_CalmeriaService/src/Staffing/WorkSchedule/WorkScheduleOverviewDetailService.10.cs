@@ -13,7 +13,6 @@ using Calmeria.Service.Assignments;
 
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
-using static SupportLibrary.Logging.DiagnosticsLog;
 using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Staffing.WorkSchedule

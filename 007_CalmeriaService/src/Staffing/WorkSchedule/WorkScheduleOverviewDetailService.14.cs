@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Caching;
 using System.Runtime.CompilerServices;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Constants;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing.WorkSchedule;

@@ -1,16 +1,11 @@
-using Cargo.helpers;
-using Service.Staffing.WorkSchedule;
 using SupportLibrary.Logging;
-using Calmeria.Cargo.ScheduleScaling;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Cargo.ShiftPlan;
 using Dapper;
 using Newtonsoft.Json;
-using SupportLibrary.Serialization;
 using SupportLibrary.Extensions;
-using Database;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,6 +17,7 @@ using Calmeria.Cargo;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
+    using Service.Staffing.WorkSchedule;
     public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailService
     {
         /// <summary>

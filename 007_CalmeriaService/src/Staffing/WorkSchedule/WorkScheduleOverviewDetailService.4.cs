@@ -1,14 +1,8 @@
 using Ical.Net.DataTypes;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Account.User;
-using Calmeria.Cargo.Compliance.LocalRules.LocalRulesConsolidated;
-using Calmeria.Cargo.Constants;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.Message;
-using Calmeria.Cargo.Qualifications;
 using Calmeria.Cargo.Staffing;
 using Calmeria.Cargo.Staffing.WorkSchedule;
-using Calmeria.Dal.Account.User;
 using Calmeria.Service.Fravaer;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;

@@ -11,7 +11,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using DataRow = SupportLibrary.Data.DataRow;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

@@ -11,7 +11,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Staffing.WorkSchedule;
 using SupportLibrary.Logging;
 using Calmeria.DataAccess.Shared;
-using DataTransactionHelper = Calmeria.DataAccess.Shared.TransactionHelper;
 using SupportLibrary.Data;
 using SupportLibrary.Caching;
 using System.Resources;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Cargo.AuditLog.Interface;
 using Calmeria.Cargo.Staffing.WorkSchedule.Notification;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Cargo.Staffing.WorkSchedule.Replacement;

@@ -1,8 +1,6 @@
 using System.Linq;
-using Calmeria.Cargo.Security;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.DataAccess.Shared;
-using Calmeria.Service.Validation;
 using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Staffing.WorkSchedule

@@ -4,7 +4,6 @@ using System.Linq;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 
 namespace Calmeria.Service.Staffing.WorkSchedule

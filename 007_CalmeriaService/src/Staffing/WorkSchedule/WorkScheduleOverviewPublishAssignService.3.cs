@@ -1,23 +1,18 @@
-using Cargo;
-using Cargo.Agreement;
-using Cargo.AuditLog;
-using Cargo.Notification;
-using Cargo.Staffing.Grading;
-using Cargo.Staffing.Position;
-using Cargo.Staffing.WorkSchedule;
-using Cargo.Staffing.WorkSchedule.Notification;
-using Cargo.Staffing.WorkSchedule.Overview;
 using SupportLibrary.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using wtLogging = Cargo.Log.Logging;
-using wtLogType = Cargo.Log.LogType;
 using SupportLibrary.Data;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
+    using Cargo;
+    using Cargo.AuditLog;
+    using Cargo.Notification;
+    using Cargo.Staffing.WorkSchedule;
+    using Cargo.Staffing.WorkSchedule.Notification;
+    using Cargo.Staffing.WorkSchedule.Overview;
     public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOverviewListService
     {
         /// <summary>

@@ -1,10 +1,8 @@
 using MethodBoundaryAspect.Fody.Attributes;
 using Newtonsoft.Json;
-using Service;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Staffing;
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Licensing;
@@ -14,17 +12,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SupportLibrary;
-using Calmeria.AutoText;
 using Calmeria.Cargo.Employee;
 using Calmeria.Cargo.Staffing.ShiftType;
-using Calmeria.Infrastructure.AuditLog.Queries;
-using Calmeria.Licensing.Model.Database.Employee;
-using Calmeria.Licensing.Model.Database.ShiftType;
 using Calmeria.Service.Staffing.WorkSchedule;
-using CargoAssignType = Calmeria.Cargo.Staffing.EmployeeAssignType.EmployeeAssignTypeCargo;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
+    using Service;
    public partial class WorkScheduleOverviewService : WorkScheduleOverviewListService
    {
       private void HandleDeletedDaysAndResetShifts(long positionId, PositionOverviewDayChangeMap positionInfo, Dictionary<int, ShiftTypeCargo> shiftTypesMap, ITransactionHelper t)

@@ -12,7 +12,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
-using SupportLibrary.Serialization;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {

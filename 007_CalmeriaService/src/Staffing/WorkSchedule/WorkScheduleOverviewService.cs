@@ -9,7 +9,6 @@ using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
-using Calmeria.Cargo.Staffing.Shift;
 using Calmeria.Service.Notification;
 using Calmeria.Service.Sikkerhet;
 using Calmeria.Service.Staffing.WorkSchedule;

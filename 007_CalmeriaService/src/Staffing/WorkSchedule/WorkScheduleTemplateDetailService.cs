@@ -1,5 +1,4 @@
 using Calmeria.Cargo.AML;
-using Calmeria.Cargo.Security;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Cargo.Staffing.WorkSchedule.Template;

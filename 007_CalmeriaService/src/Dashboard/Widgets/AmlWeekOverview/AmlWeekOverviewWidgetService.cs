@@ -7,7 +7,6 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
 using Calmeria.Cargo.DashboardWidgets.WidgetData.AmlWeekOverview;
 using Calmeria.Cargo.Enhet;
-using Calmeria.Cargo.Security;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Resources;
