@@ -51,5 +51,36 @@ namespace Calmeria.Cargo.Konfigurasjon
             PermissionPelrimex = permissionPelrimex;
             RequiresAllPermissions = requiresAllPermissions;
         }
+
+        /// <summary>
+        /// The menu node this page sits under in the menu tree.
+        /// </summary>
+        public WebHovedMenyEnum? ParentId { get; set; }
+
+        /// <summary>
+        /// The page's own display text, where it differs from the menu item's.
+        /// </summary>
+        public string Text { get; set; }
+
+        /// <summary>
+        /// A page placed under a parent node, open to employees and managers alike, with an optional
+        /// display text.
+        /// </summary>
+        public PagePropertiesCargo(WebHovedMenyEnum parentId, string text = null)
+        {
+            Accesses = PageAccesses.All;
+            RequiresAllPermissions = true;
+            ParentId = parentId;
+            Text = text;
+        }
+
+        /// <summary>
+        /// A page placed under a parent node that needs the given access right.
+        /// </summary>
+        public PagePropertiesCargo(WebHovedMenyEnum parentId, TilgangsRettigheter permission, string text)
+            : this(parentId, text)
+        {
+            PermissionPelrimex = new[] { permission };
+        }
     }
 }

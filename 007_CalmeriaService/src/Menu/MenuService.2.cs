@@ -101,7 +101,7 @@ namespace Calmeria.Service.Menu
                 {
                     //Check if the user has permission for messages on the "Reports" page
                     //We use it instead of the page itself because it well never change otherwise the menu item will disappear
-                    hasAccess = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.access_Managers, WebHovedMenyEnum.RapportNy);
+                    hasAccess = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.RapportNy);
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace Calmeria.Service.Menu
             var filteredMenu = new List<MenuElement>();
             // For employees, "all reports" means manager access to the Reports page. The manager
             // filter uses a dedicated function right instead.
-            var accessToAllReports = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.access_Managers, WebHovedMenyEnum.RapportNy);
+            var accessToAllReports = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.RapportNy);
 
             foreach (var menuItem in menu.Menu)
             {
@@ -159,7 +159,7 @@ namespace Calmeria.Service.Menu
                 }
                 else
                 {
-                    hasPermission = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.access_Managers, menuItem.Id);
+                    hasPermission = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, menuItem.Id);
                 }
 
                 if (hasPermission)
@@ -204,7 +204,7 @@ namespace Calmeria.Service.Menu
                     {
                         // Every page under the report menu is shown or hidden together, based on
                         // access to the Reports page.
-                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Site_ManagerSite_Menu, WebHovedMenyEnum.RapportSiden);
+                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.RapportSiden);
                     }
                     else if (menuItem.Id == WebHovedMenyEnum.RapportNy) //Info & announcements page
                     {
@@ -214,7 +214,7 @@ namespace Calmeria.Service.Menu
                     }
                     else
                     {
-                        hasPermission = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Site_ManagerSite_Menu, menuItem.Id); //Normal case
+                        hasPermission = accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, menuItem.Id); //Normal case
                     }
                 }
 

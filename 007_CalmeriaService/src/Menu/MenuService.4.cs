@@ -44,7 +44,7 @@ namespace Calmeria.Service.Menu
                 // children found in the full menu.
                 if (deleteChildren && IsGroupedTypeMenuId(menuItemToDelete))
                 {
-                    var deleteAllFavourites = menuItemToDelete == WebHovedMenyEnum.Favoritter;
+                    var deleteAllFavourites = menuItemToDelete == WebHovedMenyEnum.GroupFavourites;
                     // For Favoritter the candidate list is existingFavourites itself. Every id is
                     // then filtered out and pelrimexToKeep ends up empty.
                     var childrenPelrimexToDelete = deleteAllFavourites ? existingFavourites : ListMenuPelrimexThatAreChildrenOfId(menuItemToDelete, fullMenu);

@@ -15,21 +15,6 @@ namespace Calmeria.Service.Menu
 {
     public partial class MenuService : AbstractService
     {
-        /// <summary> Marks where we start to count pelrimex for menu levels that are not real winwebpages</summary>
-        public const int MenuPelrimexWithGroupingsStartFrom = 10000;
-
-        /// <summary> Marks if the report should be overtimewithdescription report</summary>
-        public const string ReportTypeOvertimeWithDescription = "overtimeWithDescription";
-
-        /// <summary>
-        /// Route value that makes the report page show the attendance report; must stay in step
-        /// with the value that page checks.
-        /// </summary>
-        public const string ReportTypeAttendance = "attendanceReport";
-
-        /// <summary> Marks if the report should be extraswithdescription report</summary>
-        public const string ReportTypeExtrasWithDescription = "extrasWithDescription";
-
         #region Menu
         /// <summary>
         /// Builds the personalia menu: one root holding the pages for each employee followed by the administrative pages.
@@ -42,42 +27,42 @@ namespace Calmeria.Service.Menu
             var personalPagesForEachEmployee = new List<MenuBuildItem>
             {
                 new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.WIN_TID_DASHBOARD                      , WinTid.WinTidDashboard                                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Dashboard                      , WinTid.WinTidDashboard                                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.FravaersPlan                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN_GROUPED_v2                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.RESULTS                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.SICK_LEAVES_AND_LEAVE_OF_ABSENCE       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.APPROVAL                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.KOSTNADSSTED                           , WinTid.Kostnadsted                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.CONTINGENCY_OVERVIEW                   , WinTid.ContingencyOverview                                       , MenuNodeType.WIN_WEB_PAGE)
+                new MenuBuildItem(WebHovedMenyEnum.ContingencyOverview                   , WinTid.ContingencyOverview                                       , MenuNodeType.WIN_WEB_PAGE)
             };
 
             // Holds exactly one ROOT item; the administrative pages are attached to it below
             // rather than becoming siblings of it.
             var parentsAdministrationPages = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA_PERSONELL                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ROOT, personalPagesForEachEmployee )
+                new MenuBuildItem(WebHovedMenyEnum.Personnel                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ROOT, personalPagesForEachEmployee )
             };
 
             var administrativePages = new List<MenuBuildItem>
             {
                 new MenuBuildItem(WebHovedMenyEnum.ADMIN                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA                             , WinTid.Personalia                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.PERSONALIA_MENY_ADMINISTRATIVE_SOM_IKKE_REGISTRERER_EGEN_TID, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.GroupPersonalia                             , WinTid.Personalia                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.AdministrativesNotRegisteringTime, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.SKIFT_UTREGNING                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.KALKULERING                            , WinTid.Calculation                                                , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SLETT_TIDSDATA                         , WinTid.DeleteTimeData                                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SLETT_PERSONELL                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.FERIEOVERFORING                        , WinTid.Ferieoverforing                                            , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Calculation                            , WinTid.Calculation                                                , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteRegistrationData                         , WinTid.DeleteTimeData                                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteResignedPersonnel                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.HolidayTransfer                        , WinTid.Ferieoverforing                                            , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.PLANNING                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.STAFF_OVERVIEW_v2                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.HENDELSESOVERSIKT                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.FAKTURERING                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.WINTID_GENERELL_DELETE_USER            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ANSATT_LOGG                            , WinTid.AnsattLogg                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.EMPLOYEE_INFORMATION                   , WinTid.EmployeeInformation                                        , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.MANAGE_OWNERLESS_DATA                  , WinTid.ManageOwnerlessData                                        , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.CONTINGENCY_ROLES                      , WinTid.ContingencyRoles                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteUser            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.EmployeeLog                            , WinTid.AnsattLogg                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.EmployeeInformation                   , WinTid.EmployeeInformation                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ManageOwnerlessData                  , WinTid.ManageOwnerlessData                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ContingencyRoles                      , WinTid.ContingencyRoles                                        , MenuNodeType.WIN_WEB_PAGE),
             };
 
             // The administrative pages are appended after the per-employee pages in the same
@@ -100,9 +85,9 @@ namespace Calmeria.Service.Menu
             // on it as well as on the naming.
             var buildList = new List<MenuBuildItem>();
 
-            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MINE_SIDER,                Resources.WinTid.Mobil_Meny_Registrering));
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MyPage,                Resources.WinTid.Mobil_Meny_Registrering));
             buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS,             Resources.WinTid.Mobil_Meny_Vedlikehold));
-            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN,              Resources.WinTid.Mobil_Meny_Fravaersplan));
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.FravaersPlan,              Resources.WinTid.Mobil_Meny_Fravaersplan));
 
 
             // Activity pages are only added when production access is granted; without it no 10000
@@ -111,7 +96,7 @@ namespace Calmeria.Service.Menu
             {
                 var activities = new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.MENU_ACTIVITY_ACTIVITY_ALLOCATION,Resources.WinTid.Menu_ActivityAllocation),
+                    new MenuBuildItem(WebHovedMenyEnum.ActivityAllocation,Resources.WinTid.Menu_ActivityAllocation),
                     new MenuBuildItem(WebHovedMenyEnum.WIN_TID_PRODUCTION_ASSIGNMENT_STATISTIC, Resources.WinTid.WinTid_Prosjekt_Fordelingsstatistikk)
                 };
 
@@ -142,9 +127,9 @@ namespace Calmeria.Service.Menu
             // child also carries its own access right.
             var reportChildren = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.OVERTIME_WITH_DESCRIPTION   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.EXTRAS_WITH_DESCRIPTION    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.ATTENDANCE_REPORT          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.RAPPORTER, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
+                new MenuBuildItem(WebHovedMenyEnum.OvertimeWithDescriptionReport   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.ExtrasWithDescriptionReport    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
             };
 
             // Second grouping id, MenuPelrimexWithGroupingsStartFrom + 1 = 10001, kept one above the

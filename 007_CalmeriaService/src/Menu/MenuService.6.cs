@@ -13,28 +13,28 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForOrganization() {
         return new() {
-            new(WebHovedMenyEnum.Organisasjon, WinTid.FirmaFormOrganisasjon, MenuNodeType.Parent, new() {
-                new(WebHovedMenyEnum.Firma,
+            new(WebHovedMenyEnum.GroupOrganisation, WinTid.FirmaFormOrganisasjon, MenuNodeType.Parent, new() {
+                new(WebHovedMenyEnum.Firm,
                     WinTid.Firma,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Avdeling,
+                new(WebHovedMenyEnum.Department,
                     WinTid.PersonaliaAvdeling,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.LonnsGruppe,
+                new(WebHovedMenyEnum.WageGroup,
                     WinTid.Lonsgruppe,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.StillingsType,
+                new(WebHovedMenyEnum.PositionType,
                     WinTid.StillingsType,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Grupper,
+                new(WebHovedMenyEnum.Groups,
                     WinTid.Groups,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Lokasjon,
+                new(WebHovedMenyEnum.Locations,
                     WinTid.Locations,
                     MenuNodeType.Child
                 ),
@@ -48,7 +48,7 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForFollowUp() {
         return new() {
-            new(WebHovedMenyEnum.Oppfolging, WinTid.WinTid_Leder_Oppfolging, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.GroupFollowUp, WinTid.WinTid_Leder_Oppfolging, MenuNodeType.Parent, new() {
                 new(WebHovedMenyEnum.DagOversikt,
                     WinTid.DagOversikt,
                     MenuNodeType.Child
@@ -65,11 +65,11 @@ public partial class MenuService : AbstractService {
                     WinTid.Wintid_General_CategoryAndAbsenceWarnings,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.StatusOversikt,
+                new(WebHovedMenyEnum.StatusOverview,
                     WinTid.StatusOverview,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.AmlOversikt,
+                new(WebHovedMenyEnum.AMLOverview,
                     WinTid.AMLOverview,
                     MenuNodeType.Child
                 ),
@@ -77,7 +77,7 @@ public partial class MenuService : AbstractService {
                     WinTid.AuditLog,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.OverfoeringsForespoersler,
+                new(WebHovedMenyEnum.VacationTransferRequests,
                     WinTid.VacationTransferRequests,
                     MenuNodeType.Child
                 ),
@@ -91,8 +91,8 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForWorkingHourRegulations() {
         return new() {
-            new(WebHovedMenyEnum.Arbeidstidsregler, WinTid.Arbeidstidregler, MenuNodeType.Parent, new() {
-                new(WebHovedMenyEnum.Avrunding,
+            new(WebHovedMenyEnum.GroupWorkingHoursRegulations, WinTid.Arbeidstidregler, MenuNodeType.Parent, new() {
+                new(WebHovedMenyEnum.RoundingRules,
                     WinTid.Avrunding,
                     MenuNodeType.Child
                 ),
@@ -100,7 +100,7 @@ public partial class MenuService : AbstractService {
                     WinTid.MinMaxOvertimeRules,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Pauser,
+                new(WebHovedMenyEnum.BreakRules,
                     WinTid.BreakRules,
                     MenuNodeType.Child
                 ),
@@ -108,15 +108,15 @@ public partial class MenuService : AbstractService {
                     WinTid.WinTid_Generell_Tillegg,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.OvertidsRegler,
+                new(WebHovedMenyEnum.OvertimeRule,
                     WinTid.OvertimeRule,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Beregningsskjema,
+                new(WebHovedMenyEnum.CalculationScheme,
                     WinTid.WinTid_Generell_Beregningsskjema,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.HelligdagsProfil,
+                new(WebHovedMenyEnum.HolidayProfiles,
                     WinTid.Helligdagsprofiler,
                     MenuNodeType.Child
                 ),
@@ -151,16 +151,16 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForRegisterOfCodes() {
         return new() {
-            new(WebHovedMenyEnum.Koderegistre, WinTid.Koderegistre, MenuNodeType.Parent, new() {
-                new(WebHovedMenyEnum.Fravaerkoder,
+            new(WebHovedMenyEnum.GroupRegisterCodes, WinTid.Koderegistre, MenuNodeType.Parent, new() {
+                new(WebHovedMenyEnum.AbsenceCode,
                     WinTid.AbsenceCodes,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.OvertidKoder,
+                new(WebHovedMenyEnum.OvertimeCode,
                     WinTid.OvertimeCodes,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Oppmoteaarsak,
+                new(WebHovedMenyEnum.AttendanceCode,
                     WinTid.AttendanceCodes,
                     MenuNodeType.Child
                 ),
@@ -168,7 +168,7 @@ public partial class MenuService : AbstractService {
                     WinTid.Extras,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Kategorier, WinTid.WinTid_Generell_Kategorier, MenuNodeType.Child),
+                new(WebHovedMenyEnum.CategoryCode, WinTid.WinTid_Generell_Kategorier, MenuNodeType.Child),
                 new(WebHovedMenyEnum.TimeCodes, WinTid.Wintid_Wagetype, MenuNodeType.Child),
                 new(WebHovedMenyEnum.CountryCodes, WinTid.CountryCodes, MenuNodeType.Child),
             }),
@@ -182,28 +182,28 @@ public partial class MenuService : AbstractService {
     /// it has eleven.
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForActivityProduction(bool accessToProjectApproval) {
-        var parent = new MenuBuildItem(WebHovedMenyEnum.Aktivitetsproduksjon, WinTid.ActivityProduction, MenuNodeType.Parent, new() {
-            new(WebHovedMenyEnum.Jobbvedlikehold,
+        var parent = new MenuBuildItem(WebHovedMenyEnum.GroupActivityProduction, WinTid.ActivityProduction, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.JobMaintenance,
                 WinTid.JobMaintenance,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.Menu_ActivityAllocation,
+            new(WebHovedMenyEnum.ActivityAllocation,
                 WinTid.Menu_ActivityAllocation,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.ProdOppfolging,
+            new(WebHovedMenyEnum.ProductionFollowUp,
                 WinTid.Produksjonsoppfolging,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.Produksjonsdefinisjon,
+            new(WebHovedMenyEnum.ProductionDefinition,
                 WinTid.Wintid_ProductionDefinition,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.Jobbsletting,
+            new(WebHovedMenyEnum.DeleteJob,
                 WinTid.Wintid_DeleteJobs,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.Jobbflytting,
+            new(WebHovedMenyEnum.MoveJob,
                 WinTid.Wintid_MoveJobs,
                 MenuNodeType.Child
             ),
@@ -211,7 +211,7 @@ public partial class MenuService : AbstractService {
                 WinTid.ProjectAllocationsMaintenance,
                 MenuNodeType.Child
             ),
-            new(WebHovedMenyEnum.FordelingsStatistikk,
+            new(WebHovedMenyEnum.ActivityStatistics,
                 WinTid.WinTid_Prosjekt_Fordelingsstatistikk,
                 MenuNodeType.Child
             ),
@@ -227,11 +227,11 @@ public partial class MenuService : AbstractService {
         }
         // The two team entries are appended after the conditional one, so they always come last,
         // and their positions shift by one depending on whether project approval is present.
-        parent.Children.Add(new(WebHovedMenyEnum.TeamKnytningSkiftOppsett,
+        parent.Children.Add(new(WebHovedMenyEnum.TeamConnectionSetups,
             WinTid.TeamKnytningSkiftOppsett,
             MenuNodeType.Child
         ));
-        parent.Children.Add(new(WebHovedMenyEnum.TeamKnytning,
+        parent.Children.Add(new(WebHovedMenyEnum.TeamConnection,
             WinTid.TeamConnection,
             MenuNodeType.Child
         ));

@@ -20,30 +20,30 @@ namespace Calmeria.Service.Menu
             // without affecting later menus.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Systeminstillinger, Resources.WinTid.Systeminstillinger, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupSystemSettings, Resources.WinTid.Systeminstillinger, MenuNodeType.SubMenu, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.ProgramOppsett, Resources.WinTid.ProgramOppsett, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.BytEierChangeOwner, Resources.WinTid.SystemsettingsChangeownerandchangeallsetupsMenuText, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TilgangsOppsett, Resources.WinTid.MenuAccessSetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Fravaerskoder, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ProgramSetup, Resources.WinTid.ProgramOppsett, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ChangeOwnerAndAllSetups, Resources.WinTid.SystemsettingsChangeownerandchangeallsetupsMenuText, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.MenuAccessSetup, Resources.WinTid.MenuAccessSetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.AbsenceCodeSettings, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.RulesForSickLeave, Resources.WinTid.Wintid_RulesForSickLeave, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.TillegsInformasjon, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.KostnadsDef, Resources.WinTid.CostCenterDefinition, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.PassordRegler, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.CostCenterDefinition, Resources.WinTid.CostCenterDefinition, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.PasswordRules, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.Satsregler, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.SystemData, Resources.WinTid.Wintid_SystemData, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Helligdager, Resources.WinTid.Holidays, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.Holidays, Resources.WinTid.Holidays, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.Scheduler, Resources.WinTid.WintidScheduler, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SchedulerStatusForm, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatusForm, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerStatus, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatus, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.RegistreringsOppsett, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TilsvarOppsett, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.OnlineReplyDefinition, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.InformasjonStatisitkk, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.SchemaSetup, Resources.WinTid.SchemaSeries, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TelefonKoderSetup, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TelephoneCodesDefinition, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.KalenderSetup, Resources.WinTid.CalenderSeries, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Eksternlinker, Resources.WinTid.ExternalLinks, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.FristOppsett, Resources.WinTid.DeadlineSetups, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ExternalLinks, Resources.WinTid.ExternalLinks, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.DeadlineSetups, Resources.WinTid.DeadlineSetups, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.ansattstatus, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.OverlappSoneOppsett, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.MenuLink)
                 })
@@ -60,12 +60,12 @@ namespace Calmeria.Service.Menu
             // failed-transaction review placed last.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.ImportExport, Resources.WinTid.Wintid_ImportExport, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupImportExport, Resources.WinTid.Wintid_ImportExport, MenuNodeType.SubMenu, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.ManuellEksport, Resources.WinTid.Wintid_ManualExport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.EksportOppsett, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.MPSEksport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ManuellImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ManualExport, Resources.WinTid.Wintid_ManualExport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ExportConfiguration, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.MPSExport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ManualImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.ABImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.EksportScheduler, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.FailedTransactionsOverview, Resources.WinTid.FailedTransactionsOverview, MenuNodeType.MenuLink)
@@ -83,13 +83,13 @@ namespace Calmeria.Service.Menu
             // from the different builders can be concatenated into a top-level menu.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Bemanningsmeny, Resources.WinTid.Wintid_Staffing, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupStaffing, Resources.WinTid.Wintid_Staffing, MenuNodeType.SubMenu, new List<MenuBuildItem>
                 {
                     new MenuBuildItem(WebHovedMenyEnum.PlanleggingsKoder, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Helligdagsoppsett, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.HolidaySetup, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.SkjemaOppsett, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Arbeidsskjemaoversikt, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.KompetanseSett, Resources.WinTid.SkillSets, MenuNodeType.MenuLink)
+                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleOverview, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SkillSets, Resources.WinTid.SkillSets, MenuNodeType.MenuLink)
                 })
             };
         }
@@ -105,7 +105,7 @@ namespace Calmeria.Service.Menu
             // version-history link.
             var helpMenus = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Omwebtid, Resources.WinTid.Generell_OmWinTid)
+                new MenuBuildItem(WebHovedMenyEnum.AboutWinTid, Resources.WinTid.Generell_OmWinTid)
             };
 
             // The version-history entry is added only when a link is supplied; a null or empty
@@ -119,8 +119,8 @@ namespace Calmeria.Service.Menu
                     WebHovedMenyEnum.VersionHistory,
                     Resources.WinTid.VersionHistory,
                     MenuNodeType.MenuLink,
-                    url: versionHistoryLink,
-                    urlTarget: "_blank"));
+                    link: versionHistoryLink,
+                    target: "_blank"));
             }
 
             // The help parent is created after the child list is complete, so the conditional link

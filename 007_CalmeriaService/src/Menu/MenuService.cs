@@ -21,7 +21,7 @@ namespace Calmeria.Service.Menu
 {
     public partial class MenuService : AbstractService
     {
-        private static readonly ITraceLog Log = TraceLogger.GetLogger();
+        private static readonly ITraceLog Log = TraceLogManager.GetLog();
         private static readonly MenuSqlDB MenuSqlDB = new MenuSqlDB();
         private static readonly ExternalLinkService ExternalLinkService = new ExternalLinkService();
         private static readonly GrunndataService GrunndataService = new GrunndataService();
@@ -167,7 +167,7 @@ namespace Calmeria.Service.Menu
                 },
                 {
                     WebHovedMenyEnum.Report_Position_Control, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node,
-                        TilgangsRettigheter.PositionControlReports,
+                        TilgangsRettigheter.PositionControlReport,
                         Resources.WinTid.MinTid_Menu_Report_Position_Control)
                 }
             };
@@ -283,7 +283,7 @@ namespace Calmeria.Service.Menu
                     ReportTypeWEA, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
                 },
                 {
-                    ReportTypePositionControl, TilgangsRettigheter.PositionControlReports
+                    ReportTypePositionControl, TilgangsRettigheter.PositionControlReport
                 },
                 {
                     ReportTypeAbsenceStatistics,
@@ -425,7 +425,7 @@ namespace Calmeria.Service.Menu
         {
             // Only employees get this check; it stays false for managers.
             var hasTilgangTilKonfigurasjonssjekken = false;
-            var accessType = item.IsEmployee ? PageAccesses.AsEmployee : PageAccesses.AsManager;
+            var accessType = item.IsEmployee ? PageAccesses.Employee : PageAccesses.Manager;
             if (item.IsManager)
             {
                 // Manager links under the "reports" category are fetched only when the caller
@@ -588,7 +588,7 @@ namespace Calmeria.Service.Menu
                         .Select(x => x.Id)
                         .ToList();
                     var itemsYouDontHaveAccessTo =
-                        GetMenuPelrimexYouDontHaveAccessTo(menuPelrimex, usersMenuAccess, PageAccesses.AsEmployee);
+                        GetMenuPelrimexYouDontHaveAccessTo(menuPelrimex, usersMenuAccess, PageAccesses.Employee);
                     menuPelrimex = menuPelrimex.Where(x => !itemsYouDontHaveAccessTo.Contains(x)).ToList();
                     if (!menuPelrimex.IsNullOrEmpty())
                     {
@@ -650,33 +650,33 @@ namespace Calmeria.Service.Menu
             switch (reportType)
             {
                 case ReportTypeBalance:
-                    return RapportTypeEnum.BalanceReport;
+                    return RapportTypeEnum.SaldoRapport;
                 case ReportTypeAbsenceReport:
-                    return RapportTypeEnum.AbsenceReport;
+                    return RapportTypeEnum.FravaerRapport;
                 case ReportTypeAbsenceReportDetailed:
                     return RapportTypeEnum.AbsenceReportDetailed;
                 case ReportTypeHoliday:
-                    return RapportTypeEnum.Holiday;
+                    return RapportTypeEnum.FerieRapport;
                 case ReportTypeOvertimeWithDescription:
                     return RapportTypeEnum.OvertimeReport;
                 case ReportTypeResult:
-                    return RapportTypeEnum.ResultReport;
+                    return RapportTypeEnum.ResultatRapport;
                 case ReportTypeResultsPerDay:
                     return RapportTypeEnum.ResultFlex;
                 case ReportTypeResultsPerReportGrouped:
-                    return RapportTypeEnum.ResultReportGrouped;
+                    return RapportTypeEnum.ResultReportGroups;
                 case ReportTypeResultCorrection:
-                    return RapportTypeEnum.ResultCorrection;
+                    return RapportTypeEnum.ResultCorrectionsReport;
                 case ReportTypeInData:
-                    return RapportTypeEnum.InData;
+                    return RapportTypeEnum.IndataReport;
                 case ReportTypeRevision:
                     return RapportTypeEnum.RevisionControl;
                 case ReportTypeSalary:
-                    return RapportTypeEnum.Salary;
+                    return RapportTypeEnum.SalaryReport;
                 case ReportTypeAttendance:
-                    return RapportTypeEnum.Attendance;
+                    return RapportTypeEnum.AttendanceReport;
                 case ReportTypeApproval:
-                    return RapportTypeEnum.Approval;
+                    return RapportTypeEnum.GodkjenningsRapport;
                 case ReportTypeRegistrationCorrections:
                     return RapportTypeEnum.Registrations;
                 case ReportTypeExtrasWithDescription:
@@ -684,27 +684,27 @@ namespace Calmeria.Service.Menu
                 case ReportTypeExtras:
                     return RapportTypeEnum.ExtrasReportWithoutDetails;
                 case ReportTypeEmployeeTimePerProject:
-                    return RapportTypeEnum.EmployeeTimePerProject;
+                    return RapportTypeEnum.AnsattProsjektTimerRapport;
                 case ReportTypeHoursPerProject:
-                    return RapportTypeEnum.HoursPerProject;
+                    return RapportTypeEnum.ProsjektTimerRapport;
                 case ReportTypeAbsencePercent:
                     return RapportTypeEnum.AbsencePercentReport;
                 case ReportTypeCoreTimeRegistrations:
-                    return RapportTypeEnum.CoreTimeRegistrations;
+                    return RapportTypeEnum.CoreTimeRegistrationReport;
                 case ReportTypeRegistrationStatus:
-                    return RapportTypeEnum.RegistrationStatus;
+                    return RapportTypeEnum.RegistrationStatusReport;
                 case ReportTypeResultReportSelectedCategories:
                     return RapportTypeEnum.ResultReportSelectedCategories;
                 case ReportTypeAuthorization:
-                    return RapportTypeEnum.Authorization;
+                    return RapportTypeEnum.AuthorizationReport;
                 case ReportTypeDepartmentsWithAssignedUsers:
-                    return RapportTypeEnum.DepartmentsWithAssignedUsers;
+                    return RapportTypeEnum.DepartmentsWithAssignedUsersReport;
                 case ReportTypeEmployeeInformation:
-                    return RapportTypeEnum.EmployeeInformation;
+                    return RapportTypeEnum.EmployeeInformationReport;
                 case ReportTypeWEA:
                     return RapportTypeEnum.WEAReport;
                 case ReportTypePositionControl:
-                    return RapportTypeEnum.PositionControl;
+                    return RapportTypeEnum.PositionControlReport;
                 case ReportTypeAbsenceStatistics:
                     return RapportTypeEnum.AbsenceStatisticsReport;
                 case ReportTypeAbsenceStatisticsSSB:
@@ -712,13 +712,13 @@ namespace Calmeria.Service.Menu
                 case ReportTypeJob:
                     return RapportTypeEnum.JobReport;
                 case ReportTypeProjectStatus:
-                    return RapportTypeEnum.ProjectStatus;
+                    return RapportTypeEnum.ProsjektStatusrapport;
                 case ReportTypeCostCenter:
-                    return RapportTypeEnum.CostCenterReport;
+                    return RapportTypeEnum.KostnadstedRapport;
                 case ReportTypeGDPR:
-                    return RapportTypeEnum.GdprReport;
+                    return RapportTypeEnum.GDPRReport;
                 case ReportTypeEmployeeSickChildRuleOverview:
-                    return RapportTypeEnum.EmployeeSickChildRuleOverview;
+                    return RapportTypeEnum.EmployeeSickChildRuleOverviewReport;
                 default:
                     throw new ValidationException("Report type does not exist");
             }
@@ -759,7 +759,7 @@ namespace Calmeria.Service.Menu
                     throw new ValidationException("Report type does not exist");
                 }
 
-                var hasAccess = accessType == PageAccesses.AsManager
+                var hasAccess = accessType == PageAccesses.Manager
                     ? ManagerHasAccessToReportType(reportAccessor, menuAccess, menu)
                     : EmployeeHasAccessToReportType(reportAccessor, menuAccess, menu);
 
@@ -786,7 +786,7 @@ namespace Calmeria.Service.Menu
             // Access to the additional data page alone opens every report that passed the check
             // above.
             var hasAccessToAdditionalData = menuAccess.HasAccessToPageAnyAs(
-                PageAccesses.AsEmployee,
+                PageAccesses.Employee,
                 WebHovedMenyEnum.Report_AdditionalData);
 
             var hasAccessToParentMenuItem = HasAccessToParentMenuItemAsEmployee(reportAccessor, menuAccess, menu);
@@ -799,7 +799,7 @@ namespace Calmeria.Service.Menu
             if (menuElement != null)
             {
                 hasAccessToMenuItem = menuAccess.HasAccessToPageAnyAs(
-                    PageAccesses.AsEmployee,
+                    PageAccesses.Employee,
                     menuElement.Id);
             }
 
@@ -838,7 +838,7 @@ namespace Calmeria.Service.Menu
             if (parentMenuElement != null)
             {
                 hasAccessToMenuItem = menuAccess.HasAccessToPageAnyAs(
-                    PageAccesses.AsEmployee,
+                    PageAccesses.Employee,
                     parentMenuElement.Id);
             }
 
