@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using Calmeria.Cargo;
+using Calmeria.Cargo.AbsenceCheck;
+using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Beregning;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Fravaer;
+using Calmeria.Cargo.Grunndata;
+using Calmeria.Cargo.Kalender;
+using Calmeria.Cargo.Mps;
+using Calmeria.Cargo.Registrering;
+using SupportLibrary.SupportLib;
+using Xunit;
+
+namespace Backend.Tests.Calculator
+{
+    public class CalculatorTests
+    {
+        private const long PositionId = 50;
+        private const int SchemeNr = 1;
+        private const int WageGroupNr = 1;
+        private static readonly DateTime Day = new DateTime(2024, 3, 5);
+        private static readonly DateTime Zero = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+
+        private static CalculationGantTimeCargo Zone(int timeType, int category, int fromHour, int toHour)
+        {
+            return new CalculationGantTimeCargo("zone " + timeType, new CalculationTimeTypesCargo(timeType, "type " + timeType, false, category), category,
+                Zero.AddHours(fromHour), Zero.AddHours(toHour), CalculationFormDaysEnum.Today, CalculationFormDaysEnum.Today, Zero, Zero, Zero);
+        }
+
+        /// <summary>A scheme of 8 hours: normal time 08-16, overtime (category 11) 16-24, the work day 08-16.</summary>
+        private static CalculationFormWithRelationsCargo Scheme()
+        {
+            var form = new BeregningsskjemaCargo(SchemeNr, "Day", 0, 0, 0, Zero.AddHours(8), Zero, Zero, 0, 0, false, Zero, false, "D", 0, false, Zero, 0, "A");
+            var scheme = new CalculationFormWithRelationsCargo(form, true);
+            scheme.CalculationTimes.Add(Zone(11, 11, 0, 8));
+            scheme.CalculationTimes.Add(Zone(20, 1, 8, 16));
+            scheme.CalculationTimes.Add(Zone(11, 11, 16, 24));
+            scheme.CalculationTimes.Add(Zone(100, 0, 8, 16));
+            return scheme;
+        }
+
+        /// <summary>The scheme's rules are numbered 0: one default rule of each kind.</summary>
+        private static GeneriskIdOgCargoListe<int, T> Single<T>(T rule) where T : IPersistable
+        {
+            return new GeneriskIdOgCargoListe<int, T>(new Dictionary<int, T> { { 0, rule } }, true);
+        }
+
+        private static KategoriListe Categories()
+        {
+            var categories = new KategoriListe();
+            foreach (var nr in new[] { 1, 2, 11, 12, 67 })
+            {
+                categories.Add(nr, new KategoriCargo(nr, "category " + nr, 0, true, 0, true, "K" + nr, false, ""));
+            }
+            return categories;
+        }
+
+        private static CalculationGlobals Globals()
+        {
+            var overtimeCodes = new Dictionary<int, OvertidsKodeCargo> { { -1, new OvertidsKodeCargo { OvertidskodeNr = -1 } } };
+            var absenceCodes = new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(new Dictionary<int, FravaerskodeCargo> { { 0, new FravaerskodeCargo { FravaerskodeNr = 0 } }, { 1, new FravaerskodeCargo { FravaerskodeNr = 1, OppdaterNormaltid = 1, OppdaterOvertid = 1, OppdaterFleks = 1, OppdaterTillegg = 1 } } }, true);
+            var wageGroups = new GeneriskIdOgCargoListe<int, LonnsgruppeCargo>(new Dictionary<int, LonnsgruppeCargo> { { WageGroupNr, new LonnsgruppeCargo { LonnsgruppeNr = WageGroupNr } } }, true);
+            return new CalculationGlobals(Day.AddDays(-10), new ConcurrentDictionary<string, double>(),
+                new Dictionary<int, CalculationFormWithRelationsCargo> { { SchemeNr, Scheme() } },
+                Single(new BreakRestrictionsCargo()),
+                new Dictionary<int, AbsenceCalculationCargo> { { 0, new AbsenceCalculationCargo() } },
+                absenceCodes,
+                Categories(),
+                new Dictionary<int, KalenderCargo>(),
+                new Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>>(),
+                new Dictionary<DateTime, YearCalendarCargo>(),
+                overtimeCodes,
+                new Dictionary<wtSystemNokkelEnum, WtSystemCargo>(),
+                wageGroups,
+                Single(new MinMaksCargo()),
+                Single(new RoundingOffCargo()),
+                Single(new FlextimeCalculationCargo()),
+                new Dictionary<int, AbsenceCalculationCargo> { { 0, new AbsenceCalculationCargo() } },
+                new GeneriskIdOgCargoListe<string, DelerCargo>(),
+                new GeneriskIdOgCargoListe<int, OtRuleCargo>(),
+                new List<OtGeneralRuleCargo>(),
+                new GeneriskIdOgCargoListe<long, OtDayTypeCargo>(),
+                new GeneriskIdOgCargoListe<long, OtRuleZoneCargo>(),
+                new Dictionary<int, List<SumKategoriCargo>>(),
+                new Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo>(),
+                new Dictionary<int, List<ReducedExtraCargo>>(),
+                new List<PeriodeCargo>(),
+                new List<DivergingCycleCargo>(),
+                new Dictionary<int, List<BalanceRoundingOffCargo>>(),
+                new GeneriskIdOgCargoListe<int, FirmaCargo>(),
+                new List<int>(), new List<int>());
+        }
+
+        private static PositionData Position(bool withScheme, params (int Hour, int Minute, bool In)[] stamps)
+        {
+            var position = new EmployeePositionCargoWithRelations { PositionId = PositionId, EmployeeId = 5, StartDate = Day.AddYears(-1) };
+            position.DefaultJobSelectionStatus = AnsattFastJobbStatusEnum.IngenProduksjonsBeregning;
+            position.AnsattLonnsgruppeList.Add(new Triple<long, int, DateTime>(PositionId, WageGroupNr, Day.AddYears(-1)));
+
+            var registrations = new List<RegistreringCargo>();
+            foreach (var stamp in stamps)
+            {
+                var time = Day.AddHours(stamp.Hour).AddMinutes(stamp.Minute);
+                registrations.Add(stamp.In
+                    ? (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(PositionId, time, "T1", null, isOnlineRegistration: false)
+                    : (RegistreringCargo)RegistreringCargo.CreateUtRegistrering(PositionId, time, "T1", null, false));
+                registrations[registrations.Count - 1].RegistrationOvertimeCode = -1;
+            }
+
+            var days = new Dictionary<DateTime, AnsattDatoCargo>();
+            if (withScheme)
+            {
+                days.Add(Day, new AnsattDatoCargo { AnsattNr = PositionId, Dato = Day, MSkjema = SchemeNr, PSkjema = SchemeNr });
+            }
+
+            var employee = new EmployeeCargo { EmployeeId = 5 };
+            employee.AllPositions.Add(position);
+            return new PositionData(position,
+                new Dictionary<DateTime, List<RegistreringCargo>> { { Day, registrations } },
+                new Dictionary<long, List<RegistrationJobCargo>>(),
+                new FravaersPlanListe(),
+                days,
+                new Dictionary<DateTime, List<DagligResultatTabellCargo>>(),
+                new Dictionary<DateTime, List<AnsattDatoJobbCargo>>(),
+                new List<AnsattAvvikCargo>(),
+                new Dictionary<DateTime, AnsattAvvikKalenderCargo>(),
+                new Dictionary<DateTime, List<TilleggCargo>>(),
+                new Dictionary<DateTime, List<ResultatkorreksjonCargo>>(),
+                new List<AnsattTilleggCargo>(),
+                new List<BeregnetFravaerCargo>(),
+                new List<MpsCargo>(),
+                new List<StempParCargo>(),
+                new List<StempParResultatCargo>(),
+                null, employee, new AnsattDataCargo(), false);
+        }
+
+        private static int Minutes(CalculationResults results, int category)
+        {
+            return results.DagligResultat.Where(x => x.JobbNr == 0 && x.KategoriNr == category).Sum(x => x.DagligResultatResultatMin);
+        }
+
+        [Fact]
+        public void DayWithInAndOutGivesNormalTimeAndOvertimeBeyondTheDayLength()
+        {
+            var results = new global::Calculator.Calculator(Globals(), Position(true, (8, 0, true), (17, 30, false)), Day).CalculateDay(Day);
+
+            Assert.False(results.AbortedDueToMissingScheme);
+            Assert.Equal(8 * 60, Minutes(results, 1));
+            Assert.Equal(90, Minutes(results, 11));
+        }
+
+        [Fact]
+        public void DayWithoutSchemeIsAbortedDueToMissingScheme()
+        {
+            var results = new global::Calculator.Calculator(Globals(), Position(false, (8, 0, true), (16, 0, false)), Day).CalculateDay(Day);
+
+            Assert.True(results.AbortedDueToMissingScheme);
+            Assert.Empty(results.DagligResultat);
+        }
+    }
+}
