@@ -640,7 +640,7 @@ namespace AMLCalculator
                     // Only the Hours and Minutes parts go into the conversion, so gaps of a day or
                     // more lose their Days part.
                     var ts = inTime.Value - currentDateTime;
-                    var t = DataHelper.KonverterTidString2Double100Deler($"{ts.Hours}:{ts.Minutes}");
+                    var t = DataHelper.KonverterTidString2Double100Deler($"{ts.Hours}:{ts.Minutes:00}");
 
                     if (t < setup.RestBetweenDays)
                     {

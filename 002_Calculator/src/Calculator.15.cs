@@ -135,9 +135,7 @@ namespace Calculator
 
                                     int sum1 = 0;
 
-                                    // This filter compares against the core start zone, not the
-                                    // core end zone, so rows inside core time also feed sum1.
-                                    foreach (var bresSoner in allRowsForJobType0.Where(x => x.SoneNr > kjernetidStartSone.SoneNr && x.FleksSoneLor == 1))
+                                    foreach (var bresSoner in allRowsForJobType0.Where(x => x.SoneNr > kjernetidSluttSone.SoneNr && x.FleksSoneLor == 1))
                                     {
                                         int resMin = bresSoner.FleksGrunnlag;
 
