@@ -9,9 +9,6 @@ namespace Calmeria.Cargo
         WorkHours = 1,
         Overtime = 2,
         RestingTime = 3,
-        Rest = RestingTime,
-        RestTimeViolation = RestingTime,
-        Workhours = WorkHours,
         DayLimitViolation = 4,
         IntervalLimitViolation = 5,
     }

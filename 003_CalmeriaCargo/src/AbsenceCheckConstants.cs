@@ -19,13 +19,6 @@ namespace Calmeria.Cargo
         /// Absence has been Declined
         /// </summary>
         Declined = 2,
-        Denied = Declined,
-        IsApproved = Approved,
-        IsDeclined = Declined,
-        IsUnapproved = NotApproved,
-        MgrApproved = Approved,
-        Unanswered = NotApproved,
-        Unapproved = NotApproved,
         NotRegistered = 3,
     }
 
@@ -38,8 +31,6 @@ namespace Calmeria.Cargo
         Passed = 0,             //Absence IS approved
         PassedWithMessage = 1,  //Absence IS approved - warning is send to user.
         Denied = 2,              //Absence is NOT approved AbsenceCheckException is throwm
-        Failure = Denied,
-        Ok = Passed,
         Advarsel = 3,
         AskUserIfSaveAnyway = 4,
         ERROR = 5,
@@ -56,9 +47,6 @@ namespace Calmeria.Cargo
         FlexPresent = 0,
         FlexNotPlussTime = 1,
         AbsenceRemovesFlexTime = 2,
-        Attendance = FlexPresent,
-        NotPlussTime = FlexNotPlussTime,
-        RemoveFlextime = AbsenceRemovesFlexTime,
     }
 
     public enum AbsenceCheckTypeEnum
@@ -69,11 +57,6 @@ namespace Calmeria.Cargo
         CheckDoctor = 3,
         CheckVacation = 4,
         CheckVacationWithoutPay = 5,
-        SELFDECLARED = CheckSelfDeclared,
-        SICKCHILD = CheckSickChild,
-        SICKLEAVE = CheckDoctor,
-        VACATION = CheckVacation,
-        VACATIONWITHOUTPAY = CheckVacationWithoutPay,
         Days = 6,
         Ferieoverforingsgrense = 7,
         OTHER = 8,

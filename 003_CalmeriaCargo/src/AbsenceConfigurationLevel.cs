@@ -8,9 +8,6 @@ namespace Calmeria.Cargo
         Employee,
         Company,
         System,
-        CompanyLevel = Company,
-        EmployeeLevel = Employee,
-        Firma = Company,
         AbsenceType = 3,
         Ad = 4,
     }

@@ -9,8 +9,6 @@ namespace Calmeria.Cargo
         ApprovedDay,
         DayWithRegistrations,
         GeneralIssues,
-        DayApproved = ApprovedDay,
-        RegistrationExists = DayWithRegistrations,
         ValidationIssue = 4,
     }
 }

@@ -7,8 +7,6 @@ namespace Calmeria.Cargo
     {
         AbsenceLimitsByNormaltime = 1001,
         SumOfAbsenceAndNormaltimeLimit = 1002,
-        AbsenceOrWork = AbsenceLimitsByNormaltime,
-        SumAbsenceAndWork = SumOfAbsenceAndNormaltimeLimit,
         Halvdag = 1003,
         Heldag = 1004,
     }

@@ -9,9 +9,6 @@ namespace Calmeria.Cargo
         ByDepartmentGender = 2,
         ByDepartmentWorkPercent = 3,
         ByDepartmentPositionCategory = 4,
-        Department = ByDepartment,
-        PositionCategory = ByDepartmentPositionCategory,
-        WorkPercent = ByDepartmentWorkPercent,
         Employee = 5,
     }
 }

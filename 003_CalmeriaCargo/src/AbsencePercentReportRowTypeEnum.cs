@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         Detail,
         DepartmentSummary,
         TotalSummary,
-        Total = TotalSummary,
     }
 }

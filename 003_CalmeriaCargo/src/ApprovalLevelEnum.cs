@@ -9,15 +9,6 @@ namespace Calmeria.Cargo
         Employee = 0,
         Manager = 1,
         TransferSystem = 2,
-        FirstApproval = Employee,
-        Initital = NotApproved,
-        MgrApproved = Manager,
-        None = NotApproved,
-        Stage1 = Employee,
-        Stage2 = Manager,
-        Stage3 = TransferSystem,
-        Transfererad = TransferSystem,
-        Unapproved = NotApproved,
         Amendment = 3,
     }
 }

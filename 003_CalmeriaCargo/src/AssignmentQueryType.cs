@@ -8,8 +8,6 @@ namespace Calmeria.Cargo
         CalculatedAssignments = 0,
         ExplicitAssignments,
         AuthorizedAssignments,
-        Authorization = AuthorizedAssignments,
-        Calculated = CalculatedAssignments,
         ASSIGNMENTS = 3,
         AssignmentsOnly = 4,
         Default = 5,

@@ -14,7 +14,6 @@ namespace Calmeria.Cargo
         OvertidEtterArbeidstidenSlutt = 79,  // OvertimeAfterWorkTimeExt
         BegrensetFleksiTid = 70,  // FlexTimeStartEnd
         PauseTrekkStart = 84,  // BreakDeductionExt
-        Kjernetid = KjerneTid,
         Dagkjøring = 86,
         UtstemplingsPeriode = 87,
     }

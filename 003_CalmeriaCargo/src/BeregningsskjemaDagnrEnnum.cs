@@ -8,8 +8,6 @@ namespace Calmeria.Cargo
         ForrigeDag = -1,
         DenneDag = 0,
         NesteDag = 1,
-        Dagen_Etter = NesteDag,
-        Dagen_For = ForrigeDag,
         Hel = 2,
     }
 }

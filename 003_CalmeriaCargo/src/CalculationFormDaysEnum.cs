@@ -8,11 +8,6 @@ namespace Calmeria.Cargo
         Yesterday = 0,  // Previous day
         Today = 1,  // Current day
         Tomorrow = 2,  // Next day
-        BeforeDay = Yesterday,
-        CurrentDay = Today,
-        Forrige = Yesterday,
-        Neste = Tomorrow,
-        NextDay = Tomorrow,
         BeginningDayNotDefined = 3,
         Friday = 4,
     }

@@ -9,13 +9,6 @@ namespace Calmeria.Cargo
         ApprovalPeriod = 2,
         DeadlineType = 3,
         ApprovalPeriodType = 4,
-        DATO = DeadlineDate,
-        Deadline_ApprovalPeriodOfDeadline = ApprovalPeriod,
-        Deadline_DateOfTheDeadline = DeadlineDate,
-        Deadline_DeadlineType = DeadlineType,
-        FRIST_TYPE = DeadlineType,
-        PERIODE = ApprovalPeriod,
-        PERIODE_TYPE = ApprovalPeriodType,
         Deadline_NameOfPeriodThatIsApproved = 5,
     }
 }

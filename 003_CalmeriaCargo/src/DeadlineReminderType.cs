@@ -8,7 +8,6 @@ namespace Calmeria.Cargo
         All = 1,
         Notification = 2,
         Email = 3,
-        Notif = Notification,
         Combination = 4,
         Reminder = 5,
     }

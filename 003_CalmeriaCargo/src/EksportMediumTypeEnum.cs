@@ -8,8 +8,6 @@ namespace Calmeria.Cargo
         ASCII = 0,
         Database = 1,
         XML = 2,
-        AscII = ASCII,
-        Xml = XML,
         File = 3,
     }
 }

@@ -8,8 +8,6 @@ namespace Calmeria.Cargo
         Default,
         Ignore,
         Overwrite,
-        IgnoreConflict = Ignore,
-        Replace = Overwrite,
         Correct = 3,
         Delete = 4,
         ImportSettingColumnFalse = 5,

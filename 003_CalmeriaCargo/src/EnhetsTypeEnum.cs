@@ -7,11 +7,6 @@ namespace Calmeria.Cargo
     {
         Avdeling = 0,
         Firma = 1,
-        AVDELING = Avdeling,
-        Avdelinger = Avdeling,
-        COMPANY = Firma,
-        DEPARTMENT = Avdeling,
-        FORETAK = Firma,
         Area = 2,
         Hovedenheter = 3,
         Unknown = 4,

@@ -8,7 +8,6 @@ namespace Calmeria.Cargo
         VariousExport = 0,
         AbsenceExport = 1,
         SchemaTimeExport = 2,
-        Various = VariousExport,
         SicknessPayment = 3,
     }
 }

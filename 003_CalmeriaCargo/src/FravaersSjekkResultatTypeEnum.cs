@@ -8,7 +8,6 @@ namespace Calmeria.Cargo
         Alle = -1,
         Ubehandlet = 0,
         Behandlet = 1,
-        IkkeBehandlet = Ubehandlet,
         UtenAngittBehandlingsstatus = 2,
     }
 }

@@ -9,15 +9,6 @@ namespace Calmeria.Cargo
         Male = 1,
         Female = 2,
         Other = 3,
-        Diverse = Other,
-        Kvinne = Female,
-        Man = Male,
-        Mann = Male,
-        Unspecified = NotSpecified,
-        Woman = Female,
-        female = Female,
-        male = Male,
-        other = Other,
         Indeterminate = 4,
     }
 }

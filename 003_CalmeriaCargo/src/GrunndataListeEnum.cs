@@ -29,16 +29,6 @@ namespace Calmeria.Cargo
         KategoriListeFravaer = 20,
         AvdelingListeAlfa = 21,
         ShiftPlanList = 22,
-        Bruker = BrukerListe,
-        Fravaerskodeliste = Fravaerkodeliste,
-        Fravaerskoder = Fravaerkodeliste,
-        Kategori = KategoriListe,
-        Kostnadssteder = Kostnadsstedliste,
-        Overtidkodeliste = Overtidskodeliste,
-        Overtidskoder = Overtidskodeliste,
-        Registreringstyper = Registreringstypeliste,
-        VariabeltTilleggDefinisjonliste = VariabeltTilleggliste,
-        VariableTillegg = VariabeltTilleggliste,
         KategoriPluss = 23,
     }
 }

@@ -7,8 +7,5 @@ namespace Calmeria.Cargo
     {
         CalendarHours = 1,
         ShiftplanHours = 2,
-        CalendarWeekCounter = CalendarHours,
-        Kalender = CalendarHours,
-        ShiftPlanCounter = ShiftplanHours,
     }
 }

@@ -8,12 +8,6 @@ namespace Calmeria.Cargo
         Fravaerskode = 0,
         Overtidskode = 1,
         OvertidsKoderUtenOppmoteEllerFastVerdi = 2,
-        Absence = Fravaerskode,
-        FRAVAR = Fravaerskode,
-        Fravaer = Fravaerskode,
-        Fravarskode = Fravaerskode,
-        OVERTID = Overtidskode,
-        Overtid = Overtidskode,
         Override = 3,
     }
 }

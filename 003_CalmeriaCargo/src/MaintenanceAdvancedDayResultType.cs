@@ -9,8 +9,5 @@ namespace Calmeria.Cargo
         NormalResults = 1,
         ProjectJobResult = 2,
         NoResult = 3,
-        Job = ProjectJobResult,
-        Kostnadssted = CostCenterResult,
-        Monstring = NormalResults,
     }
 }

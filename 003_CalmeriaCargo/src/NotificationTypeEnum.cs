@@ -29,12 +29,6 @@ namespace Calmeria.Cargo
         ShiftUnassigned,
         ShiftAssigned,
         ShiftPublished,
-        AbsenceApprovalRemoved = PlannedAbsenceApprovalRemoved,
-        AbsenceApproved = PlannedAbsenceApproved,
-        AbsenceDeclined = PlannedAbsenceDeclined,
-        PublishedShift = ShiftPublished,
-        ShiftAssignment = ShiftAssigned,
-        ShiftRemoved = ShiftUnassigned,
         VacationTransferRequests = 22,
     }
 }

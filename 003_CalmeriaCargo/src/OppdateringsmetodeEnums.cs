@@ -8,12 +8,6 @@ namespace Calmeria.Cargo
         OppdatertKstedDagenStarterMed = 1,
         OppdatertVaktKsted = 2,
         OppdatertSistBrukteKsted = 3,
-        DagenStarterMed = OppdatertKstedDagenStarterMed,
-        FromCurrentDay = OppdatertKstedDagenStarterMed,
-        FromTimeEmployee = OppdatertVaktKsted,
-        LastUsed = OppdatertSistBrukteKsted,
-        SistBrukte = OppdatertSistBrukteKsted,
-        Vakt = OppdatertVaktKsted,
     }
 
     public enum OppdateringsmetodeProdukjson
@@ -21,31 +15,17 @@ namespace Calmeria.Cargo
         OppdatertJobbenDagenStarterMed = 1,
         OppdatertVaktJobb = 2,
         OppdatertSistBrukteJobb = 3,
-        DagenStarterMed = OppdatertJobbenDagenStarterMed,
-        FromCurrentDay = OppdatertJobbenDagenStarterMed,
-        FromTimeEmployee = OppdatertVaktJobb,
-        LastUsed = OppdatertSistBrukteJobb,
-        SistBrukte = OppdatertSistBrukteJobb,
-        Vakt = OppdatertVaktJobb,
     }
 
     public enum OppdateringsmetodeSum
     {
         OppdaterUtFraTilstedeTid = 1,
         ResultatLikOppmoteresultat = 2,
-        AttendanceResult = ResultatLikOppmoteresultat,
-        LikOppmoteresultat = ResultatLikOppmoteresultat,
-        UtfraTilstedetid = OppdaterUtFraTilstedeTid,
-        WorkHourResult = OppdaterUtFraTilstedeTid,
     }
 
     public enum OppdateringsmetodeTillegg
     {
         TilleggsresultatLikTilstedetiden = 1,
         TilleggresultatLikOppmoteresultat = 2,
-        AttendanceResult = TilleggresultatLikOppmoteresultat,
-        LikOppmoteresultat = TilleggresultatLikOppmoteresultat,
-        LikTilstedetiden = TilleggsresultatLikTilstedetiden,
-        WorkHourResult = TilleggsresultatLikTilstedetiden,
     }
 }

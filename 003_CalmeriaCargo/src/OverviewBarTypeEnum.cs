@@ -11,7 +11,6 @@ namespace Calmeria.Cargo
         RegistrationBar = 4, 
         DescriptionBar = 5,
         MilestoneBar = 6,
-        Registration = RegistrationBar,
         PositionShift = 7,
         Schema = 8,
         UnassignedShift = 9,

@@ -7,8 +7,6 @@ namespace Calmeria.Cargo
     {
         Current = 0,
         Previous = 1,
-        CurrentPeriod = Current,
-        Last = Previous,
         Bakover = 2,
         NextPeriod = 3,
     }

@@ -8,11 +8,6 @@ namespace Calmeria.Cargo
         Period = 0,
         Month = 1,
         Week = 2,
-        Anvendelsesperioden = Period,
-        Monthly = Month,
-        Månedlig = Month,
-        OrdinaryPeriod = Period,
-        Ukentlig = Week,
         Tidsramme = 3,
     }
 }

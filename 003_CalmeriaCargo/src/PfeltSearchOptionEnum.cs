@@ -10,8 +10,6 @@ namespace Calmeria.Cargo
     {
         nr = 0x0001,
         navn = 0x0002,
-        Name = navn,
-        Number = nr,
         ADD_NAME = 4,
         ADD_NR = 8,
         Inneholder = 16,

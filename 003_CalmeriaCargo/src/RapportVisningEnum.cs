@@ -12,7 +12,6 @@ namespace Calmeria.Cargo
         ExcelGraphical = 4,
         Email = 5,
         None = 6,
-        Xlsx = Excel,
         AmlForDE = 7,
         AmlForQA = 8,
         Csv = 9,

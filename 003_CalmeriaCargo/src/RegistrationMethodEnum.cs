@@ -8,7 +8,6 @@ namespace Calmeria.Cargo
         All = 0,
         Production = 1,
         ProjectAllocation = 2,
-        AllMethods = All,
         And = 3,
         BothWays = 4,
         EventIn = 5,

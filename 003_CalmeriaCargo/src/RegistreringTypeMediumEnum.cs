@@ -13,11 +13,6 @@ namespace Calmeria.Cargo
         OnlineOppmoeteKorreksjon = 5,  //OO = Korreksjon frå online terminal av registrering, utført av WTKorreksjoner.exe 
         EksterntSystem = 6,  //ES = Stempling kommer frå eksterne system
         Mobile = 7,  //MO = Mobile device stemplings
-        Ext = EksterntSystem,
-        Nettleser = WebOnline,
-        Web = WebOnline,
-        korreksjon = Korreksjon,
-        terminal = Terminal,
         Auto = 8,
         Beregning = 9,
         Lbs = 10,

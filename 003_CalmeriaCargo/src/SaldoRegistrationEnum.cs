@@ -14,13 +14,6 @@ namespace Calmeria.Cargo
         SaldoValue3 = 5,
         SaldoValue4 = 6,
         ErrorMessage = 7,
-        SaldoAntaall = Count,
-        SaldoBeskjed = ErrorMessage,
-        SaldoJobbnavn = JobName,
-        SaldoKategori1 = SaldoValue1,
-        SaldoKategori2 = SaldoValue2,
-        SaldoKategori3 = SaldoValue3,
-        SaldoKategori4 = SaldoValue4,
         SaldoVaste = 8,
     }
 }

@@ -7,11 +7,6 @@ namespace Calmeria.Cargo
     public enum SickChildCountedInHoursEnum
     {
         Unspecified, CountedIndays, CountedInHours, Calculated,
-        Beregnet = Calculated,
-        Dager = CountedIndays,
-        DaysCounted = CountedIndays,
-        HoursCounted = CountedInHours,
-        Timer = CountedInHours,
         ARSSKIFTE = 4,
         All = 5,
         ChildData = 6,

@@ -10,6 +10,5 @@ namespace Calmeria.Cargo
         MindreEnn = 1,
         MindreEnnEllerStorreEnn = 2,
 
-        Utenfor = MindreEnnEllerStorreEnn,
     }
 }

@@ -8,7 +8,5 @@ namespace Calmeria.Cargo
     {
         Monstring = 0,
         Produksjon = 1,
-        Attendance = Monstring,
-        Production = Produksjon,
     }
 }

@@ -11,8 +11,6 @@ namespace Calmeria.Cargo
         Produksjon = 2,
         KostnadsstedOgMonstring = 3,
         JobbOgMonstring = 4,
-        Jobb = Produksjon,
-        Kostnadssted = Kosnadssted,
         ArvFraFirma = 5,
         Begge = 6,
         Jobb_Variabler = 7,

@@ -8,15 +8,6 @@ namespace Calmeria.Cargo
         AddNew = 0,
         UpdateExisting = 1,
         DeleteExisting = 2,
-        Added = AddNew,
-        Create = AddNew,
-        DELETE = DeleteExisting,
-        Delete = DeleteExisting,
-        EDIT = UpdateExisting,
-        New = AddNew,
-        Removed = DeleteExisting,
-        Update = UpdateExisting,
-        Updated = UpdateExisting,
         Approval = 3,
     }
 }

@@ -14,11 +14,6 @@ namespace Calmeria.Cargo
         GlemtUtInn,
         Kategori,
         Godkjenning,
-        GlemtUtEllerInn = GlemtUt,
-        KategoriVarsel = Kategori,
-        KategoriVarsling = Kategori,
-        Korreksjon = Korreksjoner,
-        UtInnGlemt = GlemtUtInn,
         Fravaer = 8,
         IkkeGodkjent = 9,
     }

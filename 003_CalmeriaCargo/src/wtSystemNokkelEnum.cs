@@ -368,8 +368,6 @@ namespace Calmeria.Cargo
     {
         Nei = 0,
         Ja = 1,
-        JA = Ja,
-        NEI = Nei,
         Aktivert = 2,
         IKKENOEN = 3,
         NOEN = 4,
