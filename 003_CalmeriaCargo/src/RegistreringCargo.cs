@@ -199,14 +199,6 @@ namespace Calmeria.Cargo
 			}
 		}
 
-		/// <summary>
-		/// The employment (position) the registration belongs to; the same number as PositionId.
-		/// </summary>
-		public long EmploymentNo
-		{
-			get { return PositionId; }
-		}
-
 		public DateTime Dato
 		{
 			get
@@ -577,14 +569,6 @@ namespace Calmeria.Cargo
 
 				_terminal = value;
 			}
-		}
-
-		/// <summary>
-		/// The time clock (terminal) the registration was made on; the same value as Terminal.
-		/// </summary>
-		public string StempelurNr
-		{
-			get { return Terminal; }
 		}
 
 		public int RegistrationAbsenceCode

@@ -36,12 +36,6 @@ namespace SupportLibrary.Data
 
         public static T? NullableFieldToValueWithConversion<T>(this object obj) where T : struct => DataHelper.NullableFieldToValueWithConversion<T>(obj);
 
-        public static object EmptyString2Null(this string data) => DataHelper.EmptyString2Null(data);
-
-        public static object EmptyDateTime2Null(this DateTime data) => DataHelper.EmptyDateTime2Null(data);
-
-        public static object NullableInt2Null(this int? data) => DataHelper.NullableInt2Null(data);
-
         public static string ConvertToShortDateString(this DateTime date) => DataHelper.ConvertToShortDateString(date);
 
         public static string ConvertToShortTimeString(this DateTime time) => DataHelper.ConvertToShortTimeString(time);

@@ -2,8 +2,8 @@ namespace SupportLibrary.Data
 {
     /// <summary>
     /// Parameter types named independently of the database provider. The SQL Server helper maps a
-    /// member to the SqlDbType of the same name (Integer and Int32 to Int, Int64 to BigInt); a member
-    /// that SqlDbType lacks cannot be used with it.
+    /// member to the SqlDbType of the same name (Integer to Int); a member that SqlDbType lacks
+    /// cannot be used with it.
     /// </summary>
     public enum GeneralDbType
     {
@@ -14,8 +14,6 @@ namespace SupportLibrary.Data
         Long,
         LongText,
         SeqNr,
-        UInt64,
-        Int32,
-        Int64
+        UInt64
     }
 }

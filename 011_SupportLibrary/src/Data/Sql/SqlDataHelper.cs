@@ -354,16 +354,11 @@ namespace SupportLibrary.Data.Sql
 
         private static SqlDbType ConvertDbType(GeneralDbType type)
         {
-            // Integer and Int32 are named differently from SqlDbType, which calls this type Int, and
-            // Int64 is its BigInt, so they are mapped explicitly before the name lookup.
-            if (type == GeneralDbType.Integer || type == GeneralDbType.Int32)
+            // Integer is the one name that differs, because SqlDbType calls this type Int, so it
+            // is mapped explicitly before the name lookup.
+            if (type == GeneralDbType.Integer)
             {
                 return SqlDbType.Int;
-            }
-
-            if (type == GeneralDbType.Int64)
-            {
-                return SqlDbType.BigInt;
             }
 
             // GeneralDbType is mapped to SqlDbType by member name. Any GeneralDbType member
