@@ -22,7 +22,6 @@ namespace Calmeria.Cargo
         EnntattGodkjent = 26,
         ForklaringOverfort = 27,
         ForklaringUnderkjent = 28,
-        Good = 29,
         Ikke = 30,
         LederAvvist = 31,
         LederLonn = 32,

@@ -10,7 +10,6 @@ namespace Calmeria.Cargo
         AuthorizedAssignments,
         ASSIGNMENTS = 3,
         AssignmentsOnly = 4,
-        Default = 5,
         Everyday = 6,
         ExplicitSetupForEditingUnwantedAssignments = 7,
         FoundByPermissionCheck = 8,
@@ -18,6 +17,5 @@ namespace Calmeria.Cargo
         PositionAuthorizationOfWinTidUser = 10,
         ShiftPlanning = 11,
         ShiftPublish = 12,
-        Simple = 13,
     }
 }

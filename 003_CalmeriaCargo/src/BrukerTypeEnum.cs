@@ -7,6 +7,5 @@ namespace Calmeria.Cargo
     {
         Bruker = 1,  // BrukerId
         Ansatt = 2,  // PositionId
-        Admin = 3,
     }
 }

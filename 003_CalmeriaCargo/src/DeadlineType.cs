@@ -7,8 +7,6 @@ namespace Calmeria.Cargo
     {
         EmployeeApproval = 1,
         ManagerApproval = 2,
-        Correction = 3,
-        CorrectionConfirmation = 4,
         EmployeeReminder = 5,
         Godkjenningsfrist = 6,
         Lønnskjøring = 7,

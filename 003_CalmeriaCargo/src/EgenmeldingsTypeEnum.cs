@@ -18,7 +18,6 @@ namespace Calmeria.Cargo
         MASTER = 10,
         SickChild = 11,
         Syk = 12,
-        Sykdom = 13,
         TARIFF = 14,
     }
 }

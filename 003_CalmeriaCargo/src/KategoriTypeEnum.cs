@@ -15,8 +15,6 @@ namespace Calmeria.Cargo
         UtenFravaer = 5,
         AbsenceRegistrationCategories = 6,
         CustomAllowanceCategories = 7,
-        Dagens_resultat = 8,
-        Ekstrafridager = 9,
         Lonn = 10,
         Lønnart = 11,
         None = 12,

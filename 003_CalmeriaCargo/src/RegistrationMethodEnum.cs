@@ -9,15 +9,12 @@ namespace Calmeria.Cargo
         Production = 1,
         ProjectAllocation = 2,
         And = 3,
-        BothWays = 4,
         EventIn = 5,
-        JobOnly = 6,
         LMS = 7,
         ManualRegistration = 8,
         NoPassword = 9,
         PasswordKeyboard = 10,
         SelfRegistrationOnApp = 11,
         Undefined = 12,
-        WriteMethod = 13,
     }
 }

@@ -16,7 +16,6 @@ namespace Calmeria.Cargo
         Employeegroup = 10,
         ExplicitDays = 11,
         FraFirma = 12,
-        Never = 13,
         SickChildHoursNotCounted = 14,
     }
 }
