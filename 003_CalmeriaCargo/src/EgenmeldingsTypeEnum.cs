@@ -9,9 +9,6 @@ namespace Calmeria.Cargo
         Standard = 1,
         InkluderendeArbeidsliv = 2,
         Svensk = 3,
-        IA = InkluderendeArbeidsliv,
-        IaAvtale = InkluderendeArbeidsliv,
-        Iaavtale = InkluderendeArbeidsliv,
         Egenerklaering = 4,
         Egenmelding = 5,
         EigenMeldingTolvTrettenDøgn = 6,
@@ -21,7 +18,6 @@ namespace Calmeria.Cargo
         MASTER = 10,
         SickChild = 11,
         Syk = 12,
-        Sykdom = 13,
         TARIFF = 14,
     }
 }
