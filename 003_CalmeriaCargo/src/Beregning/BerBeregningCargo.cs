@@ -136,10 +136,10 @@ namespace Calmeria.Cargo.Beregning
         public int NormOverTil { get; set; }
 
         /// <summary>
-        /// 1 when the zone lies in normal working time; the calculator takes the last such zone as
-        /// the end of normal time.
+        /// 1 when the zone lies in normal working time (time types 1 and 20, as ReelNorm counts
+        /// them); the calculator takes the last such zone as the end of normal time.
         /// </summary>
-        public int NormaltidSone { get; set; }
+        public int NormaltidSone => BerTidsTypeNr == 1 || BerTidsTypeNr == 20 ? 1 : 0;
 
         /// <summary>
         /// Acts as a 0/1 factor. Any StempKode of 0 or below zeroes SumTid, Tid and Till.
