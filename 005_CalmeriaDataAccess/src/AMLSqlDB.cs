@@ -240,7 +240,7 @@ namespace Calmeria.DataAccess
             var results = new List<Cargo.AML.EmployeeAMLSetupCargo>();
             // Splits the position pelrimex into IN parts of up to 1000 pelrimex each, with up to 200 parts,
             // so large lists stay inside the parameter limits.
-            using (var sqlINPartHelper = new SqlInPartHelper(transaction, nrOfInPartQueries: 200, inPartSize: 1000, keys: "GetCurrentAmlSetupsForEmployees"))
+            using (var sqlINPartHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "GetCurrentAmlSetupsForEmployees"))
             {
                 var inExpression = sqlINPartHelper.GetInPart(positionPelrimex, "ep.position_id");
 

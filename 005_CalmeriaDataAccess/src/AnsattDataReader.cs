@@ -1,5 +1,5 @@
 using System.Data;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using System;
 
 

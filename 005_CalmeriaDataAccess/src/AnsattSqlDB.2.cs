@@ -93,7 +93,7 @@ namespace Calmeria.DataAccess
             try
             {
                 var passord = string.Empty;
-                var krypter = Convert.ToBoolean(int.Parse(grunndataDBinstans.HentWtSystemVerdi(wtSystemNokkelEnum.Passordkryptering, transaction)));
+                var krypter = Convert.ToBoolean(int.Parse(grunndataDBinstans.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction)));
                 if (krypter)
                 {
                     var krypterer = new Kryptering.Krypterer();

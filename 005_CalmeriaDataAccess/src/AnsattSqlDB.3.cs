@@ -27,7 +27,7 @@ namespace Calmeria.DataAccess {
             IDataHelper dh = DataHelper.GetDataHelperObject();
 
             string krypertPassord;
-            if(Convert.ToBoolean(int.Parse(grunndataDb.HentWtSystemVerdi(wtSystemNokkelEnum.ENCRYPT_PASSWORD,transaction))))
+            if(Convert.ToBoolean(int.Parse(grunndataDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn,transaction))))
             {
                krypertPassord = new Krypterer().Krypter(cargo.LoggInnPassord, PasswordEncryptionKey);
             }

@@ -11,11 +11,11 @@ using Calmeria.Cargo.Varsling;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Kalender;
 using Calmeria.DataAccess.Ansatt;
-using Resources;
 using Calmeria.DataAccess.Kalender;
 
 namespace Calmeria.DataAccess
 {
+    using Resources;
     public partial class AnsattSqlDB : AbstractDataAccess
     {
         public RelationValueList<int, string, string> ListAnsattFritekst(int employeeId, ITransactionHelper transaction)

@@ -978,14 +978,14 @@ namespace Calmeria.DataAccess
                     // legg til intet
                     break;
 
-                case RegistrationMethodEnum.NoPassword:
+                case RegistrationMethodEnum.Production:
                     //ansatt skal ikke melde med passord eller koder, dvs alle som er tatt ut til å kunne melde ut
                     sql += " AND ep.default_job_selection <> 3";
                     break;
 
-                // Any registration method other than All or NoPassword falls into this branch and
+                // Any registration method other than All or Production falls into this branch and
                 // keeps only rows with default_job_selection 3.
-                case RegistrationMethodEnum.PasswordKeyboard:
+                case RegistrationMethodEnum.ProjectAllocation:
                 default:
                     //ansatt må melde med passord eller koder, dvs alle som kan taes ut til å melde om på jobb 
                     // kun ansatte som kan melde på jobb

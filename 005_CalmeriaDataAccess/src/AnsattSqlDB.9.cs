@@ -100,7 +100,7 @@ namespace Calmeria.DataAccess
             // The system value is stored as text holding an integer; "0" turns encryption off and
             // any other integer turns it on. A missing or non-numeric value makes int.Parse throw
             // before the employee is queried.
-            bool brukerKryptering = Convert.ToBoolean(int.Parse(gdDb.HentWtSystemVerdi(wtSystemNokkelEnum.SentralPassordKrypteringBruk, transaction)));
+            bool brukerKryptering = Convert.ToBoolean(int.Parse(gdDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction)));
 
             String sqlString = "SELECT * FROM ansatt WHERE employee_id = " + DataHelper.GetParameterName("employeeId");
 

@@ -235,14 +235,14 @@ namespace Calmeria.DataAccess
             // The Krypter_Passord setting is read before the employee query. It must parse as an
             // integer: int.Parse throws on other text, and any non-zero value counts as true.
             // Failures here are not wrapped in CouldNotFetchDataException.
-            bool Krypter_Passord = Convert.ToBoolean(int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.Krypter_Passord, transaction)));
+            bool Krypter_Passord = Convert.ToBoolean(int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction)));
             string sql = @"SELECT * FROM ansatt WHERE ansatt_nr= " + DataHelper.GetParameterName("ansattNr");
             try
             {
                 // The parameter is created with an explicit Int64 type and its value is set after,
                 // so the long employee number keeps that type.
                 IDataParameter[] parameters = new IDataParameter[] {
-                    DataHelper.GetParameter("ansattNr", GeneralDbType.Int64)
+                    DataHelper.GetParameter("ansattNr", GeneralDbType.BigInt)
                     };
                 parameters[0].Value = ansattNr;
                 if (transaction == null)
@@ -440,7 +440,7 @@ namespace Calmeria.DataAccess
 
                 // Unlike HentAnsatt, the encryption setting is read only after a row is found,
                 // inside this try. A parse failure here propagates as is.
-                if (Convert.ToBoolean(int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.Krypter_Passord, transaction))))
+                if (Convert.ToBoolean(int.Parse(grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction))))
                 {
                     var krypterer = new Krypterer();
                     strPassword = krypterer.Dekrypter(ansattViewReader.Password, PasswordEncryptionKey);

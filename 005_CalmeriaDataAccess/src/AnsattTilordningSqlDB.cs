@@ -1144,7 +1144,7 @@ namespace Calmeria.DataAccess
                 // afterwards.
                 IDataParameter[] parameters =
                     {
-                        DataHelper.GetParameter("BigInt", GeneralDbType.Int64),
+                        DataHelper.GetParameter("BigInt", GeneralDbType.BigInt),
                         DataHelper.GetParameter("fraDato", DataHelper.DateTime2dbDateTimeFormat(fraDato)),
                         DataHelper.GetParameter("tilDato", DataHelper.DateTime2dbDateTimeFormat(tilDato))
                     };
@@ -1188,7 +1188,7 @@ namespace Calmeria.DataAccess
                 var parameters =
                     new[]
                         {
-                            DataHelper.GetParameter("BigInt", GeneralDbType.Int64)
+                            DataHelper.GetParameter("BigInt", GeneralDbType.BigInt)
                         };
                 parameters[0].Value = positionId;
                 if (transaction == null)

@@ -114,8 +114,8 @@ namespace Calmeria.DataAccess
         [Log]
         public void UpdateAnsattDatoOnProjectDecline(long positionId, long jobNr, DateTime startDate, DateTime endDate, ITransactionHelper t)
         {
-            var notApprovedStatus = ApprovalStatusEnum.NOTAPPROVED;
-            var approvedByEmployee = ApprovalStatusEnum.APPROVEDBYEMPLOYEE;
+            var notApprovedStatus = ApprovalStatusEnum.NotApproved;
+            var approvedByEmployee = ApprovalStatusEnum.Employee;
             // Days already transferred to production keep their status, as in
             // SetProjectWeekApprovalLevelForEmployee.
             var sqlpart = "AND prod_overfort = 0"; // Fjern bare godkjenningsstatus hvis det ikke er overført
@@ -438,13 +438,13 @@ namespace Calmeria.DataAccess
             // Counts ansatt_dato rows above NOTAPPROVED for any listed position on any of its
             // listed dates; one such row is enough to return true. An empty positionDates gives an
             // empty OR expression, so callers must pass at least one entry.
-            using (var inPartHelper = new SqlInPartHelper(t, partCountInIteration: 200, sqlSafePartCountLimit: 1000, debugName: "DoPositionsOnDatesHaveApprovedData"))
+            using (var inPartHelper = new SqlInPartHelper(t, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "DoPositionsOnDatesHaveApprovedData"))
             {
                 var unionParts = new List<string>();
 
                 const string approvalLevel = "approvalLevel";
                 var whereParams = new QueryWithParameters(null, new DynamicParameters());
-                whereParams.DynamicParameters.Add(approvalLevel, ApprovalStatusEnum.NOTAPPROVED);
+                whereParams.DynamicParameters.Add(approvalLevel, ApprovalStatusEnum.NotApproved);
 
                 for (int i = 0; i < positionDates.Count; i++)
                 {

@@ -241,7 +241,7 @@ namespace Calmeria.DataAccess
                 query = string.Format(query, dateClause?.Query, positionIdClause, absenceCodeClause);
                 // Only the date clause has parameters. When no date clause is built, param is
                 // null.
-                return DapperHelper.Query<AnsattAvvikCargo>(query: query, param: dateClause?.DynamicParameters, transaction: transaction).AsList();
+                return DapperHelper.Query<AnsattAvvikCargo>(sql: query, parameters: dateClause?.DynamicParameters, transaction: transaction).AsList();
             }
         }
         /// <summary>

@@ -218,7 +218,7 @@ namespace Calmeria.DataAccess
                 // parameterised.
                 string selectSqlToExecute = string.Format(selectSql, inPositionClause);
 
-                var timeDataOldestEnumValue = wtSystemNokkelEnum.TidsdataHistorikkdato.ToString();
+                var timeDataOldestEnumValue = wtSystemNokkelEnum.time_data_oldest.ToString();
                 var deletingTimeData = "Sletting av tidsdata";
                 var parameters = new List<IDataParameter>()
                 {

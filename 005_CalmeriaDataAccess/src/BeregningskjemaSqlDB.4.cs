@@ -523,7 +523,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("SkjemaNr", cargo.SkjemaNr),
                     DataHelper.GetParameter("BerTillNavn", cargo.BerTillNavn),
                     DataHelper.GetParameter("Reduksjonskategori",cargo.Reduksjonskategori),
-                    DataHelper.GetParameter("output",GeneralDbType.Int32,4,ParameterDirection.Output)
+                    DataHelper.GetParameter("output",GeneralDbType.Int,4,ParameterDirection.Output)
                     };
             // The insert and the SELECT run as one batch in the same scope. SCOPE_IDENTITY()
             // therefore returns the id of this insert, not one made by a trigger.

@@ -1,7 +1,6 @@
 using Calmeria.Cargo;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Tid;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
@@ -9,7 +8,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Collections.Generic;
-using Calmeria.Cargo.Lonn;
 using Calmeria.DataAccess.Beregning;
 
 

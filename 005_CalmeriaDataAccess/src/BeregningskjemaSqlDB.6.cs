@@ -60,7 +60,7 @@ namespace Calmeria.DataAccess
 				DataHelper.GetParameter("CalculationExtraSunday", DataHelper.IntMin2inull(cargo.CalculationExtraSunday)),
 				DataHelper.GetParameter("ReplacedCategoryNr", DataHelper.IntMin2inull(cargo.ReplacedCategoryNr)),
                 DataHelper.GetParameter("CalculationExtraParam5", DataHelper.DoubleMinToDBNull(cargo.CalculationExtraParam5)),
-				DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)
+				DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)
 			};
 
 			// The column list and the values list must stay in the same order, because SQL pairs
@@ -231,7 +231,7 @@ namespace Calmeria.DataAccess
             {
                 DataHelper.GetParameter("CalculationExtrasID", DataHelper.IntMin2inull(cargo.CalculationExtrasID)),
                 DataHelper.GetParameter("CategoryNr", DataHelper.IntMin2inull(cargo.CategoryNr)),
-                DataHelper.GetParameter("output", GeneralDbType.Int32, 4, ParameterDirection.Output)				
+                DataHelper.GetParameter("output", GeneralDbType.Int, 4, ParameterDirection.Output)				
             };
 
 			// SCOPE_IDENTITY returns the identity created in this statement's scope, so triggers

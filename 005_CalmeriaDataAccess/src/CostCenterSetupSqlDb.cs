@@ -143,7 +143,7 @@ namespace Calmeria.DataAccess
 			{
 				// The WHERE terms and the parameter array are built in the same branch, because
 				// every placeholder in the final text must have a parameter of the same name.
-				if (type == (Int32)CostCenterSetupEnum.DeleteLevelData)
+				if (type == (Int32)CostCenterSetupEnum.Data)
 				{
 					sqlText.Append(" and ks_v_nivaa_nr=" + DataHelper.GetParameterName("levelID") + "  and ks_v_data_nr =" + DataHelper.GetParameterName("dataNr") + " ");
 					sqlParams = new IDataParameter[] {					
@@ -158,7 +158,7 @@ namespace Calmeria.DataAccess
 						dataNr)
 				};
 				}
-				else if (type == (Int32)CostCenterSetupEnum.DeleteSetup)
+				else if (type == (Int32)CostCenterSetupEnum.Setup)
 				{
 					sqlParams = new IDataParameter[] {					
 					DataHelper.GetParameter(
@@ -920,7 +920,7 @@ namespace Calmeria.DataAccess
 				IDataParameter[] sqlParams;
 				// Only DeleteLevel adds the level filter. Otherwise the statement keeps just the
 				// setup condition and binds only setupID.
-				if (type == (Int32)CostCenterSetupEnum.DeleteLevel)
+				if (type == (Int32)CostCenterSetupEnum.Level)
 				{
 					sqlText.Append(" and ks_n_nivaa_nr=" + DataHelper.GetParameterName("costCenterLevelID") + " ");
 					 sqlParams = new IDataParameter[] {					
@@ -970,7 +970,7 @@ namespace Calmeria.DataAccess
 				// Only DeleteLevelData narrows the delete to one level and one data number. The
 				// extra parameters are added together with the extra WHERE terms so names and
 				// placeholders stay paired.
-				if (type == (Int32)CostCenterSetupEnum.DeleteLevelData)
+				if (type == (Int32)CostCenterSetupEnum.Data)
 				{
 					sqlText.Append(" and ks_d_nivaa_nr=" + DataHelper.GetParameterName("costCenterLevelID") + "  and ks_d_data_nr =" +
 						DataHelper.GetParameterName("dataNr") + " ");

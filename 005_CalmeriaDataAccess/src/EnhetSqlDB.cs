@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Dapper;
-using Kryptering;
 using log4net;
 using SupportLibrary;
 using SupportLibrary.Data;
@@ -18,6 +17,7 @@ using Calmeria.DataAccess.Shared;
 
 namespace Calmeria.DataAccess
 {
+    using Kryptering;
     public class EnhetSqlDB : AbstractDataAccess
     {
         public EnhetSqlDB()

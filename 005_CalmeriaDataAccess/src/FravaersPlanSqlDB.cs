@@ -153,7 +153,7 @@ namespace Calmeria.DataAccess
                 JOIN ansatt ON ansatt.ansatt_nr=planlagt_fravaer.ansatt_nr
                 JOIN position_assignments_calc({0}) pac ON pac.position_id = ansatt.ansatt_nr
                 WHERE 1=1 {{0}} {{1}} AND planlagt_fravaer.planlagt_frav_r_godkjent = {1}
-                ORDER BY planlagt_fravaer.planlagt_fravaer_fra_dato", DataHelper.GetParameterName("userId0"), (int)AbsenceApprovalStatus.Unapproved);
+                ORDER BY planlagt_fravaer.planlagt_fravaer_fra_dato", DataHelper.GetParameterName("userId0"), (int)AbsenceApprovalStatus.NotApproved);
 
             var userIdParam = DataHelper.GetUserIdParam("userId0", userId);
 
@@ -247,7 +247,7 @@ namespace Calmeria.DataAccess
             string additionalWhereConditionsFromDate = "AND planlagt_fravaer_fra_dato >= @fromDate";
             // Arguments are positional: no absence codes, no interval, the extra conditions with
             // their parameters, an empty order, and a status filter of only Unapproved.
-            return ListPlannedAbsences(positionPelrimex,null,null, additionalWhereConditionsApproved + " " + additionalWhereConditionsFromDate,new DynamicParameters(new { approved = AbsenceApprovalStatus.Approved, fromDate }),"", new List<AbsenceApprovalStatus>{AbsenceApprovalStatus.Unapproved},transaction).Values.ToList();
+            return ListPlannedAbsences(positionPelrimex,null,null, additionalWhereConditionsApproved + " " + additionalWhereConditionsFromDate,new DynamicParameters(new { approved = AbsenceApprovalStatus.Approved, fromDate }),"", new List<AbsenceApprovalStatus>{AbsenceApprovalStatus.NotApproved},transaction).Values.ToList();
         }
 
         public static List<PlannedAbsenceApprovalStatusChange> ListPlannedAbsenceApprovalStatusChanges(Guid plannedAbsenceId, ITransactionHelper transaction)
@@ -751,7 +751,7 @@ namespace Calmeria.DataAccess
             }
             return new List<AbsenceApprovalStatus>
                    {
-                       AbsenceApprovalStatus.Unapproved,
+                       AbsenceApprovalStatus.NotApproved,
                        AbsenceApprovalStatus.Approved
                    };
         }

@@ -129,10 +129,10 @@ namespace Calmeria.DataAccess
 			// transaction. The order and duplicates in absenceCodes are passed through as they
 			// stand.
 			BatchInsert<int>(
-				sqlBase: $"INSERT INTO {tableName} (absence_code)",
+				sqlInsert: $"INSERT INTO {tableName} (absence_code)",
 				items: absenceCodes,
-				getValues: (codes) => new List<object> { codes },
-				rowsPerBatch: 5,
+				bindFunc: (codes) => new List<object> { codes },
+				chunkSize: 5,
 				transaction: t
 			);
 

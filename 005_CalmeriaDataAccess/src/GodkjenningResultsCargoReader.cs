@@ -1,6 +1,5 @@
 using SupportLibrary.Data;
 using System.Data;
-using static Calmeria.DataAccess.Constant.RapporteringsDBConstants;
 
 namespace Calmeria.DataAccess
 {

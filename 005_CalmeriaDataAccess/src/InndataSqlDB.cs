@@ -88,7 +88,7 @@ namespace Calmeria.DataAccess
                         , DataHelper.GetParameter("RegistrationString", cargo.RegistrationString)
                         , DataHelper.GetParameter("ReadOk", DataHelper.IntMin2inull(cargo.ReadOk))
                           ,DataHelper.GetParameter("DateAndTime", DataHelper.DateTime2dbDateTimeFormat(cargo.DateAndTime))
-                        , DataHelper.GetParameter("output", GeneralDbType.Int64, 8, ParameterDirection.Output)
+                        , DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output)
                     };
                 if (transaction == null)
                 {

@@ -104,10 +104,10 @@ namespace Calmeria.DataAccess
           appendAnd = true;
         }
 
-        // Finished jobs are those with status at or above Avsluttet, so only statuses below it are
+        // Finished jobs are those with status at or above Ferdig, so only statuses below it are
         // kept.
         if (excludeFinished)
-          sql.Append(" and jobb_status < " + ((int)JobbStatusEnum.Avsluttet).ToString());
+          sql.Append(" and jobb_status < " + ((int)JobbStatusEnum.Ferdig).ToString());
 
         string localSql = sql.ToString();
         dataReader = transaction == null ? dataHelper.ExecuteReader(CommandType.Text,
@@ -571,7 +571,7 @@ namespace Calmeria.DataAccess
 
         string columnNames = "jobb_nr,jobb.pfelt1_nr,jobb.pfelt2_nr,jobb.pfelt3_nr,jobb.pfelt4_nr,jobb.pfelt5_nr,jobb_navn,jobb_startet,jobb_sluttet,jobb_kort_utskrevet,jobb.avsluttet,jobb.godkjent,jobb.overfort,jobb_budsjett,jobb_ferdig,jobb_plan_start,jobb_plan_slutt,responsible_employee_id,jobb_status,jobb_prod_antall,jobb_antall";
 
-        pfieldLevels = new WtSystemCargo[] { grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt1_new, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt2_new, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt3_new, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt4_new, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt5_new, transaction) };
+        pfieldLevels = new WtSystemCargo[] { grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt1, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt2, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt3, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt4, transaction), grunndataDB.GetWtSystemValue(wtSystemNokkelEnum.pfelt5, transaction) };
         bool[] nameArr = new bool[] { pfelt1NavnSearch, pfelt2NavnSearch, pfelt3NavnSearch, pfelt4NavnSearch, pfelt5NavnSearch };
         bool[] nummberArr = new bool[] { pfelt1NrSearch, pfelt2NrSearch, pfelt3NrSearch, pfelt4NrSearch, pfelt5NrSearch };
 
@@ -746,7 +746,7 @@ namespace Calmeria.DataAccess
         }
 
         if (excludeFinished)
-          secondFromPartOfSql.Append(" AND jobb_status < " + ((int)JobbStatusEnum.Avsluttet).ToString());
+          secondFromPartOfSql.Append(" AND jobb_status < " + ((int)JobbStatusEnum.Ferdig).ToString());
 
         selectJobsSql.Replace("{1}", secondFromPartOfSql.ToString());
 
@@ -902,7 +902,7 @@ namespace Calmeria.DataAccess
         string sql = "SELECT jobb_nr,jobb_navn FROM jobb WHERE jobb_nr > 0";
 
         if (excludeFinished)
-          sql += " AND jobb_status < " + ((int)JobbStatusEnum.Avsluttet).ToString();
+          sql += " AND jobb_status < " + ((int)JobbStatusEnum.Ferdig).ToString();
 
         if (transaction == null)
         {
@@ -1983,7 +1983,7 @@ namespace Calmeria.DataAccess
       }
 
       if (excludeFinished)
-        sql.Append(" AND jobb_status < " + ((int)JobbStatusEnum.Avsluttet).ToString());
+        sql.Append(" AND jobb_status < " + ((int)JobbStatusEnum.Ferdig).ToString());
 
       sql.Append(" order by jobb_navn");
 
@@ -2236,7 +2236,7 @@ namespace Calmeria.DataAccess
         parameters.Add(DataHelper.GetParameter("AktivtTilDato", DataHelper.EmptyNullableDateTime2DbNull(pfield.AktivtTilDato)));
       });
 
-      string sql = $"INSERT INTO {pfieldType.ConvertToString()} ({pfieldType.ConvertToString()}_nr, {pfieldType.ConvertToString()}_navn, avsluttet, godkjent, overfort, aktivt, AktivtFraDato, AktivtTilDato) " +
+      string sql = $"INSERT INTO {pfieldType.ToString()} ({pfieldType.ToString()}_nr, {pfieldType.ToString()}_navn, avsluttet, godkjent, overfort, aktivt, AktivtFraDato, AktivtTilDato) " +
                    $"SELECT * FROM (VALUES {valueString}) SUB(pfelt1_nr, pfelt1_navn, avsluttet, godkjent, overfort, aktivt, AktivtFraDato, AktivtTilDato)";
 
       try
@@ -3222,13 +3222,13 @@ namespace Calmeria.DataAccess
           where += " AND ";
           where += "(";
         var orNeeded = false;
-        if ((searchType & PfeltSearchOptionEnum.Number) != 0)
+        if ((searchType & PfeltSearchOptionEnum.nr) != 0)
         {
           where += string.Format("Pfelt{0}_nr like {1}", (int)type, (DataHelper.GetParameterName(string.Format("search_nr_{0}", i))));
             parameters.Add(DataHelper.GetParameter(string.Format("search_nr_{0}", i), searchValue));
           orNeeded = true;
         }
-        if ((searchType & PfeltSearchOptionEnum.Name) != 0)
+        if ((searchType & PfeltSearchOptionEnum.navn) != 0)
         {
           if (orNeeded)
             where += " OR ";
@@ -3551,7 +3551,7 @@ namespace Calmeria.DataAccess
       }
 
       if (excludeFinished)
-        sql.Append(" and jobb_status < " + ((int)JobbStatusEnum.Avsluttet).ToString());
+        sql.Append(" and jobb_status < " + ((int)JobbStatusEnum.Ferdig).ToString());
 
       int nr = t == null ? Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql.ToString(), para.ToArray())) : Convert.ToInt32(dh.ExecuteScalar(t, CommandType.Text, sql.ToString(), para.ToArray()));
 
@@ -3615,7 +3615,7 @@ namespace Calmeria.DataAccess
                 INNER JOIN jobb ON dr.jobb_nr=jobb.jobb_nr
                 WHERE
                 jobb.jobb_nr > 0 AND responsible_employee_id = @employeeIdResponsible
-                AND dr.daglig_resultat_kommer_fra = {(int)DagligResultatKommerFraEnum.Stemplingsregistrering}
+                AND dr.daglig_resultat_kommer_fra = {(int)ResultatRegistreringKommerFraEnum.ResultatFraProsjektFordelingEllerTillegg}
                 AND dr.dato >= @startDate AND dr.dato <= @endDate AND ad.ansatt_dato_fordelt_ferdig = 1
                 AND p.deleted = 0";
       return t.Connection.Query<JobNrAndName>(sql, new {employeeIdResponsible, startDate, endDate }, t.Transaction).AsList();

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using Calmeria.Cargo;
 
 

@@ -361,7 +361,7 @@ namespace Calmeria.DataAccess.Ansatt
                     SupportLibrary.Data.DataHelper.GetParameter("notificationType", notificationType),
                     SupportLibrary.Data.DataHelper.GetParameter("numberOfDaysForMsg", Convert.ToInt32(numberOfDaysForMsg)),
                     SupportLibrary.Data.DataHelper.GetParameter("sendNotifsOnWorkDays", SupportLibrary.Data.DataHelper.Bool2Int(sendNotifsOnWorkDays)),
-                    SupportLibrary.Data.DataHelper.GetParameter("Seq", GeneralDbType.Int64, 8, ParameterDirection.InputOutput, false,
+                    SupportLibrary.Data.DataHelper.GetParameter("Seq", GeneralDbType.BigInt, 8, ParameterDirection.InputOutput, false,
                     0, 0, "employee_notif_Seq.currval", DataRowVersion.Current, -1)
                 };
                 if (transaction == null)

@@ -1,6 +1,7 @@
 namespace Calmeria.DataAccess.ShiftPlan
 {
     using SupportLibrary.Data;
+    using static SupportLibrary.Data.DataHelper;
     using System.Data;
 
     /// <summary>
