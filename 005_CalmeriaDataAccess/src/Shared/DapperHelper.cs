@@ -71,7 +71,7 @@ namespace Calmeria.DataAccess.Shared
             return transaction.Connection.Query<T>(commandDefinition);
         }
 
-        public static IEnumerable<object> Query(string sql, object parameters, ITransactionHelper t)
+        public static IEnumerable<dynamic> Query(string sql, object parameters, ITransactionHelper t)
         {
             return Query<object>(sql, parameters, t);
         }
