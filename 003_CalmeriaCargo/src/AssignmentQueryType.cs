@@ -8,11 +8,8 @@ namespace Calmeria.Cargo
         CalculatedAssignments = 0,
         ExplicitAssignments,
         AuthorizedAssignments,
-        Authorization = AuthorizedAssignments,
-        Calculated = CalculatedAssignments,
         ASSIGNMENTS = 3,
         AssignmentsOnly = 4,
-        Default = 5,
         Everyday = 6,
         ExplicitSetupForEditingUnwantedAssignments = 7,
         FoundByPermissionCheck = 8,
@@ -20,6 +17,5 @@ namespace Calmeria.Cargo
         PositionAuthorizationOfWinTidUser = 10,
         ShiftPlanning = 11,
         ShiftPublish = 12,
-        Simple = 13,
     }
 }
