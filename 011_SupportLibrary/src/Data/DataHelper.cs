@@ -86,7 +86,7 @@ namespace SupportLibrary.Data
 		/// <param name="parameterName"></param>
 		/// <param name="parameterValue"></param>
 		/// <returns></returns>
-		public static IDataParameter GetParameter(string parameterName, object parameterValue)
+		public static IDataParameter GetParameter(string parameterName, object parameterValue = null)
 		{
 			return DataHelper.GetDataHelperObject().GetParameter(parameterName, parameterValue);
 		}
