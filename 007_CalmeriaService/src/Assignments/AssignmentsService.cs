@@ -699,7 +699,7 @@ namespace Calmeria.Service.Assignments
         /// "assignmentsBase_ListUserAssignedPositions_calculated_forDepartmentId12". An unknown
         /// enum value throws, so such a value never produces a key that another value shares.
         /// </summary>
-        private string GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum itemType, int? departmentId = null, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        private string GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum itemType, int? departmentId = null, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             var sb = new List<string> { "assignmentsBase" };
 
@@ -719,7 +719,7 @@ namespace Calmeria.Service.Assignments
 
             switch (queryType)
             {
-                case AssignmentQueryType.Calculated:
+                case AssignmentQueryType.CalculatedAssignments:
                     sb.Add("calculated");
                     break;
 
@@ -744,11 +744,11 @@ namespace Calmeria.Service.Assignments
         }
 
         public virtual Dictionary<long, EmployeeAssignmentCargoMini> ListAndCacheAllUserAssignedPositionsAsMiniCargos(string userId, bool emptyCache, 
-                                                                                                    AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+                                                                                                    AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         { return ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, emptyCache, null, queryType); }
 
         internal virtual Dictionary<long, EmployeeAssignmentCargoMini> ListAndCacheAllUserAssignedPositionsAsMiniCargos(string userId, bool emptyCache, 
-                                                                                                      ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+                                                                                                      ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             Log.TraceEntry(userId, emptyCache, transaction, queryType);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
@@ -830,10 +830,10 @@ namespace Calmeria.Service.Assignments
             return cachedResultsForUser;
         }
 
-        public Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        public Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         { return ListAllUserAssignedPositionsAsMiniCargos(userId, null, queryType); }
 
-        internal Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        internal Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             Log.TraceEntry(userId, transaction, queryType);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);

@@ -20,7 +20,7 @@ public partial class DashboardService : AbstractService
         AuditIdentity targetIdentity = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.SaveEntity);
         (List<AuditLogCargo> settingsAuditLogEntries, Dictionary<AuditLogDataKey, List<AuditLogCargoData>> widgetBasedChangesOnSetup) = ListAlteredWidgetChangesAuditData(setup, originalSetup, targetIdentity);
         settingsAlteredWidgetsAudit.AddRange(settingsAuditLogEntries);
-        AuditEventType auditEvtType = GetAuditEventTypeForDashboardSetup(setup, originalSetup);
+        AuditEventType auditEvtType = GetSetupAuditEventType(setup, originalSetup);
         Dictionary<AuditLogDataKey, List<AuditLogCargoData>> setupChangedAudit = ListSetupAuditData(setup, originalSetup, auditEvtType, widgetBasedChangesOnSetup);
         // A setup entry is created only when the setup or its widgets changed. The id and name
         // alone never trigger one.

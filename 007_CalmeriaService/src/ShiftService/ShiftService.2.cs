@@ -311,7 +311,7 @@ namespace Calmeria.Service.ShiftService
 			// Only Extra shifts whose start date falls within the seven days of the shift's week
 			// are counted; each contributes the working length of its original scheme, or zero if
 			// that scheme is unknown or not a working scheme.
-			var shiftsInShiftsWeek = publishedShiftsInInterval.Where(x => DateTimeHelper.DateExistsInsideIntervalInclusive(week, x.FromTime.Date) && x.Type == ShiftTypeEnum.Extra).ToList();
+			var shiftsInShiftsWeek = publishedShiftsInInterval.Where(x => DateTimeHelper.DateExistsInsideIntervalInclusive(week, x.FromTime.Date) && x.Type == ShiftTypeEnum.AdditionalShift).ToList();
 
 			double totalHoursWorkedFromAdditionalShifts = 0;
 			foreach (PublishedShiftCargo extraShift in shiftsInShiftsWeek)
@@ -352,7 +352,7 @@ namespace Calmeria.Service.ShiftService
 					publishedShiftCargo.OriginalMskjema,
 					workSchemaZonesCargoMap,
 					workSchemaCargoMap,
-					publishedShiftCargo.Type == ShiftTypeEnum.Normal,
+					publishedShiftCargo.Type == ShiftTypeEnum.PrimaryShift,
 					publishedShiftCargo.Type);
 			}
 

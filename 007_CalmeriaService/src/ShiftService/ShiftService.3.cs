@@ -89,7 +89,7 @@ namespace Calmeria.Service.ShiftService
                 if (shiftType != null)
                 {
                     // Any shift type other than NormalShift gets the additional-shift description.
-                    hourPairModel.Description = shiftType == ShiftTypeEnum.NormalShift ? WinTid.WinTid_ShiftPlan_StandardShift : WinTid.WinTid_ShiftPlan_AdditionalShift;
+                    hourPairModel.Description = shiftType == ShiftTypeEnum.PrimaryShift ? WinTid.WinTid_ShiftPlan_StandardShift : WinTid.WinTid_ShiftPlan_AdditionalShift;
                 }
                 workDayModel.WorkHourPairList.Add(
                     hourPairModel                    
@@ -498,7 +498,7 @@ namespace Calmeria.Service.ShiftService
                     }
                     // For normal shifts, a position already assigned to another normal shift in
                     // the same time span cannot request this one.
-                    if (shift.Type == ShiftTypeEnum.NormalShift && CheckIfPositionAssignedToShiftsOnDate(positionId, shift.FromTime, shift.ToTime, t, ShiftTypeEnum.NormalShift, true) != null)
+                    if (shift.Type == ShiftTypeEnum.PrimaryShift && CheckIfPositionAssignedToShiftsOnDate(positionId, shift.FromTime, shift.ToTime, t, ShiftTypeEnum.PrimaryShift, true) != null)
                     {
                         throw new UnauthorizedAccessException(WinTid.WinTid_ShiftPlan_PositionAlreadyAssignedToShift);
                     }

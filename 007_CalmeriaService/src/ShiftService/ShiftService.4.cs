@@ -40,7 +40,7 @@ namespace Calmeria.Service.ShiftService
         /// <param name="allowEmptyShiftRequest">Set this flag to true when no shift request is expected, otherwise set it to false</param>
         /// <param name="newShiftType">The new shift type of the shift</param>
         public void SaveApprovedShiftRequest(long positionId, PublishedShiftCargo shift, ShiftSchemaModel originalSchema, ShiftSchemaModel selectedSchema,
-            ShiftNotificationCargo notification, bool allowEmptyShiftRequest, ShiftTypeEnum newShiftType = ShiftTypeEnum.InitialShift)
+            ShiftNotificationCargo notification, bool allowEmptyShiftRequest, ShiftTypeEnum newShiftType = ShiftTypeEnum.PrimaryShift)
         {
             SaveApprovedShiftRequest(positionId, shift, originalSchema, selectedSchema, notification, allowEmptyShiftRequest, null, newShiftType);
         }
@@ -60,7 +60,7 @@ namespace Calmeria.Service.ShiftService
         /// <param name="newShiftType">The new shift type of the shift</param>
         /// <param name="bypassNormalValidationAndUpdate">If set evnodexizes the shift, allowing bpassing normal validation rules</param>
         internal void SaveApprovedShiftRequest(long positionId, PublishedShiftCargo shift, ShiftSchemaModel originalSchema, ShiftSchemaModel selectedSchema,
-            ShiftNotificationCargo notification, bool allowEmptyShiftRequest, ITransactionHelper transaction, ShiftTypeEnum newShiftType = ShiftTypeEnum.InitialShift, bool bypassNormalValidationAndUpdate = false)
+            ShiftNotificationCargo notification, bool allowEmptyShiftRequest, ITransactionHelper transaction, ShiftTypeEnum newShiftType = ShiftTypeEnum.PrimaryShift, bool bypassNormalValidationAndUpdate = false)
         {
             Log.TraceEntry(positionId, shift, originalSchema, selectedSchema, notification, allowEmptyShiftRequest, newShiftType, bypassNormalValidationAndUpdate, transaction);
             var trans = DataHelper.GetTransactionObject(transaction);
@@ -123,7 +123,7 @@ namespace Calmeria.Service.ShiftService
                 }
 
                 // We are allowing calculation schema change only if its an initial shift (no additional or subsitution shifts)
-                var alreadyAssignedToInitial = ListPublishedShiftsInIntervalContainingPositionsInList(shift.Date, shift.Date, new List<long>() { positionId }, trans).FirstOrDefault(x => x.IsApprovedFor(positionId) && x.Type == ShiftTypeEnum.InitialShift);
+                var alreadyAssignedToInitial = ListPublishedShiftsInIntervalContainingPositionsInList(shift.Date, shift.Date, new List<long>() { positionId }, trans).FirstOrDefault(x => x.IsApprovedFor(positionId) && x.Type == ShiftTypeEnum.PrimaryShift);
 
                 BeregningsskjemaCargo originalCalculationSchema = null;
                 var targetedPositionInformation = _utlaanService.ListPositionCalculationSchemaDates(new List<long> { positionId }, shift.Date, shift.Date, trans).FirstOrDefault();
@@ -188,7 +188,7 @@ namespace Calmeria.Service.ShiftService
 
                 // A position may hold only one approved initial shift per date. Additional shifts
                 // may sit next to it.
-                if (alreadyAssignedToInitial != null && shift.Type == ShiftTypeEnum.InitialShift)
+                if (alreadyAssignedToInitial != null && shift.Type == ShiftTypeEnum.PrimaryShift)
                 {
                     ThrowForShiftAlreadyAssigned(true);
                 }
@@ -295,7 +295,7 @@ namespace Calmeria.Service.ShiftService
 
                 // Only initial shifts write a calendar deviation and cancel the position's other
                 // same-day requests. Additional shifts keep those requests open.
-                if (shift.Type == ShiftTypeEnum.InitialShift)
+                if (shift.Type == ShiftTypeEnum.PrimaryShift)
                 {
                     // Save Calendar Deviation
                     SaveCalendarDeviation(positionId, shift.ShiftId, shift.Date, shift.Mskjema, shift.Pskjema, trans);
@@ -383,7 +383,7 @@ namespace Calmeria.Service.ShiftService
         /// Checks if a position has shifts in date interval
         /// use a new transaction
         /// </summary>
-        public PublishedShiftCargo CheckIfPositionAssignedToShiftsOnDate(long positionId, DateTime fromDate, DateTime toDate, ShiftTypeEnum shiftType = ShiftTypeEnum.InitialShift, bool checkShiftType = true)
+        public PublishedShiftCargo CheckIfPositionAssignedToShiftsOnDate(long positionId, DateTime fromDate, DateTime toDate, ShiftTypeEnum shiftType = ShiftTypeEnum.PrimaryShift, bool checkShiftType = true)
         {
             return CheckIfPositionAssignedToShiftsOnDate(positionId, fromDate, toDate, null, shiftType, checkShiftType);
         }
@@ -392,7 +392,7 @@ namespace Calmeria.Service.ShiftService
         /// Checks if a position has shifts in date interval
         /// Uses an externally provided transaction
         /// </summary>
-        internal PublishedShiftCargo CheckIfPositionAssignedToShiftsOnDate(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction, ShiftTypeEnum shiftType = ShiftTypeEnum.InitialShift, bool checkShiftType = true)
+        internal PublishedShiftCargo CheckIfPositionAssignedToShiftsOnDate(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction, ShiftTypeEnum shiftType = ShiftTypeEnum.PrimaryShift, bool checkShiftType = true)
         {
             Log.TraceEntry(positionId, fromDate, toDate, transaction, shiftType, checkShiftType);
             var trans = DataHelper.GetTransactionObject(transaction);
@@ -427,7 +427,7 @@ namespace Calmeria.Service.ShiftService
         /// Checks if positions have shifts in date interval
         /// uses a new transaction
         /// </summary>
-        public List<KeyValuePair<long, DateTime>> CheckIfPositionsAreAssignedToShiftsOnDate(List<long> positionIdList, DateTime fromDate, DateTime toDate, ShiftTypeEnum shiftType = ShiftTypeEnum.InitialShift)
+        public List<KeyValuePair<long, DateTime>> CheckIfPositionsAreAssignedToShiftsOnDate(List<long> positionIdList, DateTime fromDate, DateTime toDate, ShiftTypeEnum shiftType = ShiftTypeEnum.PrimaryShift)
         {
             return CheckIfPositionsAreAssignedToShiftsOnDate(positionIdList, fromDate, toDate, null, shiftType);
         }
@@ -437,7 +437,7 @@ namespace Calmeria.Service.ShiftService
         /// Uses an externally provided transaction
         /// Returns position Id
         /// </summary>
-        internal List<KeyValuePair<long, DateTime>> CheckIfPositionsAreAssignedToShiftsOnDate(List<long> positionIdList, DateTime fromDate, DateTime toDate,  ITransactionHelper transaction, ShiftTypeEnum shiftType = ShiftTypeEnum.InitialShift)
+        internal List<KeyValuePair<long, DateTime>> CheckIfPositionsAreAssignedToShiftsOnDate(List<long> positionIdList, DateTime fromDate, DateTime toDate,  ITransactionHelper transaction, ShiftTypeEnum shiftType = ShiftTypeEnum.PrimaryShift)
         {
             Log.TraceEntry(positionIdList, fromDate, toDate, transaction, shiftType);
             var trans = DataHelper.GetTransactionObject(transaction);
@@ -568,7 +568,7 @@ namespace Calmeria.Service.ShiftService
                     updatedPositionId = requestCargo.PositionId;
                     DeleteShiftRequest(requestCargo.PositionId, shiftId, trans);
 
-                    if (shift.Type == ShiftTypeEnum.InitialShift)
+                    if (shift.Type == ShiftTypeEnum.PrimaryShift)
                     {
                         _ansattService.DeleteEmployeeDeviationCalendarDataInInterval(updatedPositionId.Value, shift.Date, shift.Date, trans);
                     }

@@ -67,7 +67,7 @@ namespace Calmeria.Service.ShiftService {
             // An approved primary shift the position already has on the same date. It blocks a
             // second primary shift and may supply the working-schema check.
             PublishedShiftCargo overlappedShift = this.ListPublishedShiftsInIntervalContainingPositionsInList(shift.Date, shift.Date, new List<long>(new long[] {
-                                positionId}), t).FirstOrDefault(x => (x.IsApprovedFor(positionId) && (x.Type == ShiftTypeEnum.Primary)));
+                                positionId}), t).FirstOrDefault(x => (x.IsApprovedFor(positionId) && (x.Type == ShiftTypeEnum.PrimaryShift)));
             BeregningsskjemaCargo ansattCalculationSchemaCargo = null;
             // The position's calculation schema for the date comes from its schema dates first,
             // and from the calendar assignments only when those give nothing.
@@ -97,18 +97,18 @@ namespace Calmeria.Service.ShiftService {
             }
 
             // Additional shifts are only allowed on days the position is working.
-            if (shift.Type == ShiftTypeEnum.Additional && !isWorkingSchema) {
+            if (shift.Type == ShiftTypeEnum.AdditionalShift && !isWorkingSchema) {
                 var assignAdditionalShiftWhenWorkday = new SupportLibrary.Exceptions.ValidationException("Assigning an additional shift requires the position to have a work schema on the day");
                 assignAdditionalShiftWhenWorkday.ResourceName = "WinTid_ShiftPlan_AssigningAdditionalShiftWorkDayError";
                 throw assignAdditionalShiftWhenWorkday;
             }
 
-            if (overlappedShift != null && shift.Type == ShiftTypeEnum.Primary) {
+            if (overlappedShift != null && shift.Type == ShiftTypeEnum.PrimaryShift) {
                 ThrowForShiftAlreadyAssigned(true);
             }
 
             // If my selected day extension is smaller than my current shifts day extension, throw
-            if (!selectedSchema.HasWorkHours && shift.Type != ShiftTypeEnum.Additional) {
+            if (!selectedSchema.HasWorkHours && shift.Type != ShiftTypeEnum.AdditionalShift) {
                 // Hours the original schema's zone extends past midnight, e.g. 20:00 to 02:30 on
                 // the next day gives 2.5; a zone within one date gives 0, so any selected
                 // extension passes.
@@ -127,7 +127,7 @@ namespace Calmeria.Service.ShiftService {
                 }
             }
             // if I have a work schema for the day, and I am adding an additional shift, and the shift ends after my day extension => throw
-            else if (shift.Type == ShiftTypeEnum.Additional & isWorkingSchema) {
+            else if (shift.Type == ShiftTypeEnum.AdditionalShift & isWorkingSchema) {
              
                 // Hours past midnight that the chosen (or else original) schema's absence zone
                 // runs into the next day, e.g. a zone of 22:00 to 03:00 gives 3.0; a zone ending
@@ -208,7 +208,7 @@ namespace Calmeria.Service.ShiftService {
             try {
                 // The shift is saved as primary before the calendar is touched, so a failure in
                 // the calendar update rolls back both only when one transaction covers them.
-                shift.Type = ShiftTypeEnum.Primary;
+                shift.Type = ShiftTypeEnum.PrimaryShift;
                 this._shiftSqlDb.UpdatePublishedShift(shift, t);
                 // long.MinValue skips the calendar update. RemoveApprovedShiftRequest uses it for
                 // an additional shift whose calendar entry must stay unchanged.
@@ -274,11 +274,11 @@ namespace Calmeria.Service.ShiftService {
                     // When a primary shift is removed, the position's earliest approved additional
                     // shift on the same date takes its place in the calendar. With none, the
                     // calendar deviation reverts to history or is deleted.
-                    if (publishedShift.Type == ShiftTypeEnum.Primary) {
+                    if (publishedShift.Type == ShiftTypeEnum.PrimaryShift) {
                         var nextAdditional = this.ListPublishedShiftsInIntervalContainingPositionsInList(
                                 publishedShift.Date, publishedShift.Date, new List<long>(new long[] { positionId }), t)
                             .Where(
-                                x => x.Type == ShiftTypeEnum.Additional && x.IsApprovedFor(positionId)).ToList();
+                                x => x.Type == ShiftTypeEnum.AdditionalShift && x.IsApprovedFor(positionId)).ToList();
 
                         if (nextAdditional.Count > 0) {
                             // All candidates share the shift's date, so this ordering keeps the
@@ -295,7 +295,7 @@ namespace Calmeria.Service.ShiftService {
                     
                     // The removed shift itself is also marked primary; the calendar is not touched
                     // because the position is long.MinValue.
-                    if (publishedShift.Type == ShiftTypeEnum.Additional) {
+                    if (publishedShift.Type == ShiftTypeEnum.AdditionalShift) {
                         this.UpgradeAdditionalShiftToPrimaryShift(long.MinValue, publishedShift, t);
                     }
                    

@@ -117,7 +117,7 @@ namespace Calmeria.Service.ShiftService
             }
             if (shift != null)
             {
-                string shiftType = shift.Type == ShiftTypeEnum.StandardShift ? WinTid.WinTid_ShiftPlan_StandardShift : WinTid.WinTid_ShiftPlan_AdditionalShift;
+                string shiftType = shift.Type == ShiftTypeEnum.PrimaryShift ? WinTid.WinTid_ShiftPlan_StandardShift : WinTid.WinTid_ShiftPlan_AdditionalShift;
                 string department = "";
                 if (!string.IsNullOrEmpty(departmentName))
                 {

@@ -207,7 +207,7 @@ namespace Calmeria.Service.Varsling
 						// each one creating the position's entry or extending an existing one.
 						if (followUpSetupCargo.FravaerVarsling)
 						{
-							summaryListe = HentFravaerNatt(summaryListe, positions, FravaersSjekkResultatTypeEnum.IkkeBehandlet, transactionHelper);
+							summaryListe = HentFravaerNatt(summaryListe, positions, FravaersSjekkResultatTypeEnum.Ubehandlet, transactionHelper);
 						}
 						if (followUpSetupCargo.GlemtUt)
 						{
@@ -232,25 +232,25 @@ namespace Calmeria.Service.Varsling
 						break;
 
 					case VarslingTypeEnum.Fravaer:
-						summaryListe = HentFravaerNatt(summaryListe, positions, FravaersSjekkResultatTypeEnum.IkkeBehandlet, transactionHelper);
+						summaryListe = HentFravaerNatt(summaryListe, positions, FravaersSjekkResultatTypeEnum.Ubehandlet, transactionHelper);
 						break;
 
-					case VarslingTypeEnum.GlemtUtEllerInn:
+					case VarslingTypeEnum.GlemtUt:
 						summaryListe = HentGlemtUt(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						break;
 
-					case VarslingTypeEnum.UtInnGlemt:
+					case VarslingTypeEnum.GlemtUtInn:
 						summaryListe = HentGlemtUtInn(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						break;
 
-					case VarslingTypeEnum.KategoriVarsel:
+					case VarslingTypeEnum.Kategori:
 						if (followUpSetupCargo.KategoriVarslingDefinisjonListe.Count > 0)
 						{
 							summaryListe = HentKategoriVarsling(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						}
 						break;
 
-					case VarslingTypeEnum.Korreksjon:
+					case VarslingTypeEnum.Korreksjoner:
 						summaryListe = HentKorreksjoner(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						break;
 
@@ -697,7 +697,7 @@ namespace Calmeria.Service.Varsling
 						case SjekkVerdiTypeEnum.StorreEnn:
 							varsle = (resultat.DagligResultatUt > max);
 							break;
-						case SjekkVerdiTypeEnum.Utenfor:
+						case SjekkVerdiTypeEnum.MindreEnnEllerStorreEnn:
 							if (resultat.DagligResultatUt < min || resultat.DagligResultatUt > max)
 							{
 								varsle = true;

@@ -358,7 +358,7 @@ public class ProgramRunnerService : AbstractService
 			LogGenericProgramExecutionProgressUpdate(args.TotalCount, args.TotalCount - args.ProcessedCount);
 			return;
 		}
-		if (args.EventType == ProgressEventType.ErrorProcessingEmployee || args.EventType == ProgressEventType.FatalError)
+		if (args.EventType == ProgressEventType.FailedOnePart || args.EventType == ProgressEventType.FailedCompletely)
 		{
 			LogProgramExecutionError(args.Message);
 			return;

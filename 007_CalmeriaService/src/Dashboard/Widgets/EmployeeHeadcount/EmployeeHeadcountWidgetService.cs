@@ -121,7 +121,7 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
             {
                 new KeyValuePair<EmployeeHeadcountFilter, string>(EmployeeHeadcountFilter.ShowJoined, WinTid.ShowJoinedEmployees),
                 new KeyValuePair<EmployeeHeadcountFilter, string>(EmployeeHeadcountFilter.ShowResigned, WinTid.ShowResignedEmployees),
-                new KeyValuePair<EmployeeHeadcountFilter, string>(EmployeeHeadcountFilter.ShowNrOfEmployees, WinTid.ShowNrOfAllEmployees)
+                new KeyValuePair<EmployeeHeadcountFilter, string>(EmployeeHeadcountFilter.ShowTotal, WinTid.ShowNrOfAllEmployees)
             };
             // Option values are read back in ListWidgetDataFromEmployeeWorkInfo as ints and
             // compared with the EmployeeHeadcountFilter values, so the enum values and the
@@ -194,7 +194,7 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
             // series stay zero.
             bool showAllJoinedEmployees = isCustomOptionsEmpty || customSettings.Any(x => x.GetValueInt() == (int)EmployeeHeadcountFilter.ShowJoined);
             bool showAllLeftEmployees = isCustomOptionsEmpty || customSettings.Any(x => x.GetValueInt() == (int)EmployeeHeadcountFilter.ShowResigned);
-            bool showNrOfEmployees = isCustomOptionsEmpty || customSettings.Any(x => x.GetValueInt() == (int)EmployeeHeadcountFilter.ShowNrOfEmployees);
+            bool showNrOfEmployees = isCustomOptionsEmpty || customSettings.Any(x => x.GetValueInt() == (int)EmployeeHeadcountFilter.ShowTotal);
 
             // Every month item is returned, even when all its counts are zero, so the chart has an
             // entry for every month in the range.
