@@ -493,9 +493,9 @@ namespace Calmeria.Service.Assignments
         {
             var employeeService = new EmployeeService();
 
-            // flaggedAsDeleted is true so that positions of deleted employees can still be named
+            // includeDeletedPositions is true so that positions of deleted employees can still be named
             // in the audit entry. The service is skipped when the list is empty.
-            var employees = positionPelrimex.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, flaggedAsDeleted: true, false, t) :
+            var employees = positionPelrimex.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, includeDeletedPositions: true, false, t) :
                 new Dictionary<int, EmployeeCargo>();
 
             var map = new Dictionary<long, EmployeeCargo>();

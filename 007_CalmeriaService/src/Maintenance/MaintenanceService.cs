@@ -85,36 +85,36 @@ namespace Calmeria.Service.Maintenance
 
                 switch (regCargo.RegistrationType)
                 {
-                    case RegistreringCargo.B6:
+                    case RegistrationTypes.OVERTIME:
                         returnText = overtimeCodesMap?.ContainsKey(regCargo.RegistrationOvertimeCode) == true
                             ? overtimeCodesMap[regCargo.RegistrationOvertimeCode]
                             : regCargo.RegistrationOvertimeCode.ToString();
                         break;
-                    case RegistreringCargo.B4:
-                    case RegistreringCargo.B5:
+                    case RegistrationTypes.IN_ABSENCE:
+                    case RegistrationTypes.OUT_ABSENCE:
                         returnText = absenceCodesMap?.ContainsKey(regCargo.RegistrationAbsenceCode) == true
                             ? absenceCodesMap[regCargo.RegistrationAbsenceCode]
                             : regCargo.RegistrationAbsenceCode.ToString();
                         break;
-                    case RegistreringCargo.KS:
+                    case RegistrationTypes.CHANGE_COST_CENTER:
                         returnText = costCenterCodesMap?.ContainsKey(regCargo.RegistrationCostCenterId) == true
                             ? costCenterCodesMap[regCargo.RegistrationCostCenterId]
                             : regCargo.RegistrationCostCenterId.ToString();
                         break;
-                    case RegistreringCargo.CA:
+                    case RegistrationTypes.EXTRA_IN_JOB_PRODUCTION:
                         var jobCA = _jobbService.HentJobb(regCargo.RegistrationJobId, localtransaction);
                         returnText = $"{regCargo.StempDelNr} - {regCargo.RegistrationExtraQuantity} - {jobCA.Navn}";
                         break;
-                    case RegistreringCargo.CB:
+                    case RegistrationTypes.EXTRA_IN_MUSTERING:
                         returnText = $"{regCargo.StempDelNr} - {regCargo.RegistrationExtraQuantity}";
                         break;
-                    case RegistreringCargo.FA:
-                    case RegistreringCargo.FB:
-                    case RegistreringCargo.FC:
-                    case RegistreringCargo.FD:
-                    case RegistreringCargo.FE:
-                    case RegistreringCargo.FG:
-                    case RegistreringCargo.FH:
+                    case RegistrationTypes.START_JOB:
+                    case RegistrationTypes.END_JOB:
+                    case RegistrationTypes.RESTART_JOB:
+                    case RegistrationTypes.STOP_JOB:
+                    case RegistrationTypes.CHANGE_JOB:
+                    case RegistrationTypes.STOP_JOB_END:
+                    case RegistrationTypes.CONTINUE_JOB:
                         if (regCargo.RegistrationJobId == long.MinValue)
                         {
                             returnText = WinTid.Mobil_Meny_ByttJobb;
@@ -488,46 +488,46 @@ namespace Calmeria.Service.Maintenance
             IRegistrering newReg;
             switch (fromUi.Regtype)
             {
-                case RegistreringCargo.B1:
+                case RegistrationTypes.IN:
                     newReg = RegistreringCargo.CreateInnRegistrering(positionId, newDate, origTime, terminalNr, userId, NewRegistration,
                         NewRegistration, true, flag);
                     break;
-                case RegistreringCargo.B2:
+                case RegistrationTypes.OUT:
                     newReg = RegistreringCargo.CreateUtRegistrering(positionId, newDate, origTime, terminalNr, userId, true);
                     break;
-                case RegistreringCargo.B6:
+                case RegistrationTypes.OVERTIME:
                     var overtimeModel = (OvertimeRegistrationViewModel)fromUi;
                     newReg = RegistreringCargo.CreateOvertidRegistrering(positionId, newDate, origTime, terminalNr, userId, overtimeModel.Nr, overtimeModel.Comment, true);
                     break;
-                case RegistreringCargo.B4:
+                case RegistrationTypes.IN_ABSENCE:
                     var absenceInModel = (AbsenceRegistrationViewModel)fromUi;
                     newReg = RegistreringCargo.CreateFravaerInnRegistrering(positionId, newDate, origTime, terminalNr, userId, absenceInModel.Nr, absenceInModel.Comment ?? "", true);
                     break;
-                case RegistreringCargo.B5:
+                case RegistrationTypes.OUT_ABSENCE:
                     var absenceOutMode = (AbsenceRegistrationViewModel)fromUi;
                     newReg = RegistreringCargo.CreateFravaerUtRegistrering(positionId, newDate, origTime, terminalNr, userId, absenceOutMode.Nr, absenceOutMode.Comment ?? "", true, flag);
                     break;
-                case RegistreringCargo.B3:
+                case RegistrationTypes.ABSENCE:
                     var absenceFullday = (AbsenceRegistrationViewModel)fromUi;
                     newReg = RegistreringCargo.CreateFravaerHeldagRegistrering(positionId, newDate, terminalNr, userId, absenceFullday.Nr, absenceFullday.Comment ?? "", true);
                     break;
-                case RegistreringCargo.CB:
+                case RegistrationTypes.EXTRA_IN_MUSTERING:
                     newReg = RegistreringCargo.CreateTilleggMotMoenstringRegistrering(positionId, newDate, terminalNr, userId, extraQuantity, stampdel, true);
                     break;
-                case RegistreringCargo.CA:
+                case RegistrationTypes.EXTRA_IN_JOB_PRODUCTION:
                     var jobChangeJobIdCA = Convert.ToInt64(((JobRegistrationViewModel)fromUi).Nr);
                     newReg = RegistreringCargo.CreateTilleggMotJobbProduksjonRegistrering(positionId, newDate, terminalNr, userId, jobChangeJobIdCA, extraQuantity, stampdel, true);
                     break;
-                case RegistreringCargo.FB:
-                case RegistreringCargo.FA:
-                case RegistreringCargo.FC:
-                case RegistreringCargo.FD:
-                case RegistreringCargo.FE:
-                case RegistreringCargo.FG:
-                case RegistreringCargo.FH:
+                case RegistrationTypes.END_JOB:
+                case RegistrationTypes.START_JOB:
+                case RegistrationTypes.RESTART_JOB:
+                case RegistrationTypes.STOP_JOB:
+                case RegistrationTypes.CHANGE_JOB:
+                case RegistrationTypes.STOP_JOB_END:
+                case RegistrationTypes.CONTINUE_JOB:
                     newReg = BaseRegVmToJobRegistreringCargo(fromUi, positionId, newDate, origTime, userId);
                     break;
-                case RegistreringCargo.KS:
+                case RegistrationTypes.CHANGE_COST_CENTER:
                     var costCenterId = Convert.ToInt64(((CostCenterRegistrationViewModel)fromUi).Nr);
                     newReg = RegistreringCargo.CreateByttKostnadsstedRegistrering(positionId, newDate, terminalNr, userId, costCenterId, true);
                     break;
@@ -553,35 +553,35 @@ namespace Calmeria.Service.Maintenance
                 jobReg.Wrecked.Value : 0;
             switch (baseReg.Regtype)
             {
-                case RegistreringCargo.FA: // Start job
+                case RegistrationTypes.START_JOB: // Start job
                     jobbRegistreringCargo = RegistreringCargo.CreateStartJobbregistrering(positionId, datoTid, terminalnr, userId, jobbNr, true);
                     break;
-                case RegistreringCargo.FB: // End job
+                case RegistrationTypes.END_JOB: // End job
                     jobbRegistreringCargo = RegistreringCargo.CreateAvsluttJobbregistrering(positionId, datoTid, terminalnr, 
                         userId, jobbNr, quantity, wrecked, null, true, null);
                     break;
 
-                case RegistreringCargo.FC: // Restart job
+                case RegistrationTypes.RESTART_JOB: // Restart job
                     jobbRegistreringCargo = RegistreringCargo.CreateRestartJobbregistrering(positionId, datoTid, terminalnr, userId, jobbNr, true);
                     break;
 
-                case RegistreringCargo.FD: // Cancel job
+                case RegistrationTypes.STOP_JOB: // Cancel job
                     jobbRegistreringCargo = RegistreringCargo.CreateAvbrytJobbregistrering(positionId, datoTid, registrationDateAndTime,
                         terminalnr, userId, jobbNr, quantity, wrecked, null, true);
                     break;
 
-                case RegistreringCargo.FE: // Change job
+                case RegistrationTypes.CHANGE_JOB: // Change job
                     var jobStatus = jobReg.JobStatus;
                     jobbRegistreringCargo = RegistreringCargo.CreateByttJobbregistrering(positionId, datoTid, registrationDateAndTime,
                         terminalnr, userId, jobbNr, quantity, wrecked, jobStatus, true, null);
                     break;
 
-                case RegistreringCargo.FG: // Change + End job
+                case RegistrationTypes.STOP_JOB_END: // Change + End job
                     // FG passes the two time arguments in the reverse order from FD and FE.
                     jobbRegistreringCargo = RegistreringCargo.CreateByttAvsluttJobbregistrering(positionId, registrationDateAndTime, datoTid, terminalnr, userId, jobbNr, quantity, wrecked, null, true);
                     break;
 
-                case RegistreringCargo.FH: // Continue job
+                case RegistrationTypes.CONTINUE_JOB: // Continue job
                     jobbRegistreringCargo = RegistreringCargo.CreateFortsettJobbRegistrering(positionId, datoTid, terminalnr, userId, jobbNr, true);
                     break;
             }
@@ -613,7 +613,7 @@ namespace Calmeria.Service.Maintenance
             // Only the last new overtime row is used. A stored overtime at the same time, or
             // exactly 59 seconds later, counts as its duplicate, and only the first match is
             // deleted.
-            foreach (var item in registrations.Where(item => item.SequenceNr == -1 && item.Regtype == Cargo.RegistreringCargo.B6))
+            foreach (var item in registrations.Where(item => item.SequenceNr == -1 && item.Regtype == Cargo.RegistrationTypes.OVERTIME))
             {
                 regFromUi = item;
             }
@@ -648,7 +648,7 @@ namespace Calmeria.Service.Maintenance
         {
             // Overtime is pulled inside the in/out span only when the day has overtime: after the
             // earliest in and before the latest out.
-            var ovKoder = original.Where(x => x.RegistrationType == RegistreringCargo.B6).ToList();
+            var ovKoder = original.Where(x => x.RegistrationType == RegistrationTypes.OVERTIME).ToList();
             if (!ovKoder.Any())
             {
                 return;
@@ -669,7 +669,7 @@ namespace Calmeria.Service.Maintenance
             // Key registrering to find its id
             var maxUtReg = registrations.Where(x => x.IsOutTypeOfRegistration).Select(x => x.DateTime).Max();
 
-            var ovKoder = original.RegistreringslisteOriginal.Values.Where(x => x.RegistrationType == Cargo.RegistreringCargo.B6
+            var ovKoder = original.RegistreringslisteOriginal.Values.Where(x => x.RegistrationType == Cargo.RegistrationTypes.OVERTIME
                                                                                 && x.RegistrationDateAndTime >= maxUtReg).ToList();
 
             for (int i = 0; i < ovKoder.Count; i++)
@@ -692,7 +692,7 @@ namespace Calmeria.Service.Maintenance
 
             // Key registrering to find its id
             var ovKoder = original.RegistreringslisteOriginal.Values.Where(
-                x => x.RegistrationType == Cargo.RegistreringCargo.B6
+                x => x.RegistrationType == Cargo.RegistrationTypes.OVERTIME
                      && ((normalStart.TimeOfDay.TotalSeconds > 0 && x.RegistrationDateAndTime < normalStart.AddSeconds(3)) || 
                          (x.RegistrationDateAndTime <= minInReg))).ToList();
 
@@ -753,52 +753,52 @@ namespace Calmeria.Service.Maintenance
                 updatedReg.RegistrationTimeCountedAs = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().ReplaceTime(fromUi.DateTime);
                 switch (fromUi.Regtype)
                 {
-                    case RegistreringCargo.B1:
-                    case RegistreringCargo.B2:
-                    case RegistreringCargo.CB:
-                    case RegistreringCargo.CA:
+                    case RegistrationTypes.IN:
+                    case RegistrationTypes.OUT:
+                    case RegistrationTypes.EXTRA_IN_MUSTERING:
+                    case RegistrationTypes.EXTRA_IN_JOB_PRODUCTION:
                         break;
                                     
-                    case RegistreringCargo.B6:
+                    case RegistrationTypes.OVERTIME:
                         var obReg = (IOvertimeRegistration) updatedReg;
                         var overtimeFromUi = (OvertimeRegistrationViewModel) fromUi;
                         obReg.OvertimeCode = overtimeFromUi.Nr;
                         obReg.OvertimeReason = overtimeFromUi.Comment;
                         break;
                     
-                    case RegistreringCargo.B4:
+                    case RegistrationTypes.IN_ABSENCE:
                         var absenceRegistration = (IAbsenceRegistration) (IAbsenceInRegistration) updatedReg;
                         var absenceInFromUi = (AbsenceRegistrationViewModel)fromUi;
                         absenceRegistration.AbsenceCode = absenceInFromUi.Nr;
                         absenceRegistration.AbsenceReason = absenceInFromUi.Comment;
                         break;
                     
-                    case RegistreringCargo.B5:
+                    case RegistrationTypes.OUT_ABSENCE:
                         var outAbsenceRegistration = (IAbsenceOutRegistration) updatedReg;
                         var absenceOutFromUi = (AbsenceRegistrationViewModel)fromUi;
                         outAbsenceRegistration.AbsenceCode = absenceOutFromUi.Nr;
                         outAbsenceRegistration.AbsenceReason = absenceOutFromUi.Comment;
                         break;
                     
-                    case RegistreringCargo.B3:
+                    case RegistrationTypes.ABSENCE:
                         var absenceFullDayReg = (IFulldayAbsenceRegistration) updatedReg;
                         var absenceFullDayFromUi = (AbsenceRegistrationViewModel)fromUi;
                         absenceFullDayReg.AbsenceCode = absenceFullDayFromUi.Nr;
                         absenceFullDayReg.AbsenceReason = absenceFullDayFromUi.Comment;
                         break;
                     
-                    case RegistreringCargo.FA: // Start job
-                    case RegistreringCargo.FC: // Restart job
-                    case RegistreringCargo.FH:
+                    case RegistrationTypes.START_JOB: // Start job
+                    case RegistrationTypes.RESTART_JOB: // Restart job
+                    case RegistrationTypes.CONTINUE_JOB:
                         var otherJobReg = (IJobbRegistrering) updatedReg;
                         var otherJobModel = (JobRegistrationViewModel)fromUi;
                         otherJobReg.JobbNr = Convert.ToInt64(otherJobModel.Nr);
                         break;
                     
-                    case RegistreringCargo.FB: // End job
-                    case RegistreringCargo.FD: // Cancel job
-                    case RegistreringCargo.FE: // Change job
-                    case RegistreringCargo.FG: // Change end job
+                    case RegistrationTypes.END_JOB: // End job
+                    case RegistrationTypes.STOP_JOB: // Cancel job
+                    case RegistrationTypes.CHANGE_JOB: // Change job
+                    case RegistrationTypes.STOP_JOB_END: // Change end job
                         //Skip multiple jobs, can't currently edit those in page...
                         if (!update.HasMultipleJobsSupport)
                         {
@@ -820,7 +820,7 @@ namespace Calmeria.Service.Maintenance
                         }
                         break;
 
-                    case RegistreringCargo.KS:
+                    case RegistrationTypes.CHANGE_COST_CENTER:
                         var ksReg = (IChangeCostCenterRegistration)updatedReg;
                         var ksFromUi = (CostCenterRegistrationViewModel)fromUi;
                         ksReg.CostCenterId = Convert.ToInt64(ksFromUi.Nr);
@@ -840,7 +840,7 @@ namespace Calmeria.Service.Maintenance
             {
                 var reg = registrationsFromUi.VisDag[i];
                 var nextReg = (i + 1 != registrationsFromUi.VisDag.Count) ? registrationsFromUi.VisDag[i + 1] : null;
-                if (reg.Regtype == Cargo.RegistreringCargo.B6 && nextReg != null && nextReg.Regtype == Cargo.RegistreringCargo.B2)
+                if (reg.Regtype == Cargo.RegistrationTypes.OVERTIME && nextReg != null && nextReg.Regtype == Cargo.RegistrationTypes.OUT)
                 {
                     // An overtime right before an out is moved to one second before the out when
                     // it is later than the out or sits at :59:59. An out at 16:00:00 gives
@@ -944,7 +944,7 @@ namespace Calmeria.Service.Maintenance
                 throw new ValidationException($"The user doesn't have access to the scheme: {newSchemeNr}!");
             }
             
-            _ansattTilordningService.BytterSkjemaProdOgMonstring(positionId, newSchemeNr, date, SkjemaTypeEnum.Attendance, oldSchemeNr, userId, true, t);
+            _ansattTilordningService.BytterSkjemaProdOgMonstring(positionId, newSchemeNr, date, SkjemaTypeEnum.Monstring, oldSchemeNr, userId, true, t);
         }
 
         private void SaveProductionSchemeChange(bool productionAllowedForPosition, int newSchemeNr, int oldSchemeNr, long positionId,
@@ -963,7 +963,7 @@ namespace Calmeria.Service.Maintenance
                 throw new ValidationException($"The user doesn't have access to the scheme: {newSchemeNr}!");
             }
             
-            _ansattTilordningService.BytterSkjemaProdOgMonstring(positionId, newSchemeNr, date, SkjemaTypeEnum.Production, oldSchemeNr, userId, true, t);
+            _ansattTilordningService.BytterSkjemaProdOgMonstring(positionId, newSchemeNr, date, SkjemaTypeEnum.Produksjon, oldSchemeNr, userId, true, t);
         }
 
         private bool IsInManagerModeAndDoesNotHaveAccessToSchemeSeries(ApplikasjonOppsettCargo authUserAppSetup,

@@ -686,7 +686,7 @@ namespace Calmeria.Service.ShiftPlan
                 var sw = new Stopwatch();
                 sw.Start();
 
-                var initializeDateEvent = new ShiftPlanGenerationEvent(WinTid.InitializingData, ProgressEventType.Message);
+                var initializeDateEvent = new ShiftPlanGenerationEvent(WinTid.InitializingData, ProgressEventType.Info);
                 EmitShiftPlanGenerationEvent(initializeDateEvent);
 
                 var filteredShiftPlans = GetFilteredShiftPlansToGenerate(setup, t);
@@ -706,7 +706,7 @@ namespace Calmeria.Service.ShiftPlan
                 // from the yearly calendar.
                 ValidateShiftPlanGenerationSetup(setup, mapping);
 
-                var preparingDataEvent = new ShiftPlanGenerationEvent(WinTid.PreparingData, ProgressEventType.Message);
+                var preparingDataEvent = new ShiftPlanGenerationEvent(WinTid.PreparingData, ProgressEventType.Info);
                 EmitShiftPlanGenerationEvent(preparingDataEvent);
 
                 //Prepare lists for insert and update
@@ -725,7 +725,7 @@ namespace Calmeria.Service.ShiftPlan
                     return;
                 }
 
-                var startedSavingEvent = new ShiftPlanGenerationEvent(WinTid.StartedSavingData, ProgressEventType.Message);
+                var startedSavingEvent = new ShiftPlanGenerationEvent(WinTid.StartedSavingData, ProgressEventType.Info);
                 EmitShiftPlanGenerationEvent(startedSavingEvent);
 
                 //Used to calculate time rest of process
@@ -747,7 +747,7 @@ namespace Calmeria.Service.ShiftPlan
             }
             catch (Exception exc)
             {
-                EmitShiftPlanGenerationEvent(new ShiftPlanGenerationEvent(WinTid.GeneratingShiftPlansFailed, ProgressEventType.Failed));
+                EmitShiftPlanGenerationEvent(new ShiftPlanGenerationEvent(WinTid.GeneratingShiftPlansFailed, ProgressEventType.FailedCompletely));
                 _log.TraceCatch("Failure generating shift plan assignmnent data", exc);
 
                 if (transaction == null)
@@ -767,7 +767,7 @@ namespace Calmeria.Service.ShiftPlan
 
         private void EmitNoShiftPlansFoundToGenerateEvent()
         {
-            EmitShiftPlanGenerationEvent(new ShiftPlanGenerationEvent(WinTid.NoShiftPlansFoundForGenerating, ProgressEventType.Success));
+            EmitShiftPlanGenerationEvent(new ShiftPlanGenerationEvent(WinTid.NoShiftPlansFoundForGenerating, ProgressEventType.FinishedCompletely));
         }
 
         private void PregenerateShiftPlanGenerationDataForSaving(
@@ -904,7 +904,7 @@ namespace Calmeria.Service.ShiftPlan
         private void EmitShiftPlanGenerationFinishedEvent(long okCount, long errorCount, long totalCount, Stopwatch stopwatch)
         {
             var completedMessage = GetShiftPlanGeneratedProgressMessage(okCount, errorCount, totalCount) + DateTimeHelper.GetTimeSpentString(stopwatch.Elapsed.TotalSeconds);
-            var completedEvent = new ShiftPlanGenerationEvent(completedMessage, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.Success);
+            var completedEvent = new ShiftPlanGenerationEvent(completedMessage, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.FinishedCompletely);
             EmitShiftPlanGenerationEvent(completedEvent);
         }
 
@@ -946,7 +946,7 @@ namespace Calmeria.Service.ShiftPlan
 
         private List<EmployeeShiftPlanCargo> GetFilteredShiftPlansToGenerate(ShiftPlanGenerationSetup setup, ITransactionHelper t)
         {
-            var shiftPlanPelrimex = setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.SpecifiedShiftplanId
+            var shiftPlanPelrimex = setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.ById
                                    ? new List<int> { setup.ShiftPlanId }
                                    : null;
 
@@ -1107,7 +1107,7 @@ namespace Calmeria.Service.ShiftPlan
         private Dictionary<int, ShiftPlanCargo> GetShiftPlansMapFromSetup(ShiftPlanGenerationSetup setup, ITransactionHelper t)
         {
             Dictionary<int, ShiftPlanCargo> shiftPlansMap;
-            if (setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.SpecifiedShiftplanId)
+            if (setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.ById)
             {
                 var retVal = GetShiftPlanWithCycleHours(setup.ShiftPlanId, t);
                 retVal.ShiftPlanRows = GetShiftPlanRows(setup.ShiftPlanId, t);
@@ -1200,7 +1200,7 @@ namespace Calmeria.Service.ShiftPlan
             // day numbering. A Monday start in week 1 gives 1, and a Wednesday start in week 2
             // gives 3 + 7 = 10. Sunday counts as 7 rather than 0, so day numbers run 1..7 within a
             // week.
-            var weekNrAdjusting = (int)(shiftPlanAssignment.StartDate.DayOfWeek == DayOfWeek.Sunday ? 7 : shiftPlanAssignment.StartDate.DayOfWeek)  // 1-7 constant number
+            var weekNrAdjusting = (int)(shiftPlanAssignment.StartDate.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)shiftPlanAssignment.StartDate.DayOfWeek)  // 1-7 constant number
                                         + (shiftPlanAssignment.WeekNr - 1) * 7; // 1 ->7, 2 -> 14, 3 ->21 etc
             // Whole days from the assignment start to the requested date. A start date later than
             // the date makes this negative, and the loop below does not fold negative values.
@@ -1275,7 +1275,7 @@ namespace Calmeria.Service.ShiftPlan
                 }
                 // The schemes from the cycle day are written first. Holiday profiles below may
                 // then override them, so this order matters.
-                deviationCargo.ComingFrom = ComingFromTypeEnum.shiftPlan;
+                deviationCargo.ComingFrom = ComingFromTypeEnum.ShiftPlan;
                 deviationCargo.MSkjemaNr = currentCycleDay.MusteringScheme;
                 deviationCargo.PSkjemaNr = currentCycleDay.ProductionScheme;
 
@@ -1315,7 +1315,7 @@ namespace Calmeria.Service.ShiftPlan
         private bool FoundManualCorrectionOrShiftAssignment(AnsattAvvikKalenderCargo deviationCargo, ShiftPlanGenerationMap mapping, DateTime currentDate, long positionId)
         {
             //updated/correctly-fetched from database, comingfrom is not shiftplan, skip generation
-            var correctedExists = !deviationCargo.IsNew && (deviationCargo.ComingFrom != ComingFromTypeEnum.shiftPlan);
+            var correctedExists = !deviationCargo.IsNew && (deviationCargo.ComingFrom != ComingFromTypeEnum.ShiftPlan);
 
             //There exists shiftassignment and of the set date, skip generation
             var existingApprovedShiftExists = mapping.ApprovedShiftsMap.ContainsKey(currentDate) && mapping.ApprovedShiftsMap[currentDate].Contains(positionId);
@@ -1754,16 +1754,16 @@ namespace Calmeria.Service.ShiftPlan
                 //Nullify comingfromtype from all remaining data in future that came from shifplan (leaves corrections intact)
                 if (startDate.Date < DateTime.Today.Date) //if in future, no reason to do this - is performance driving query
                 {
-                    _ansattSqlDb.SetAnsattDatoCorrectedSchemasToNullInIntervalForComingFrom(positionId, startDate, endDate, ComingFromTypeEnum.shiftPlan, t);
+                    _ansattSqlDb.SetAnsattDatoCorrectedSchemasToNullInIntervalForComingFrom(positionId, startDate, endDate, ComingFromTypeEnum.ShiftPlan, t);
                 }
 
                 //Delete all remaining data in range that came from shiftplan, optionally only affecting future (as opposed to the corrected schemas, which only leaves data in the future), as all else is managed by the shiftplan!
-                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, startDate, endDate, t, true, ComingFromTypeEnum.shiftPlan);
+                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, startDate, endDate, t, true, ComingFromTypeEnum.ShiftPlan);
                 
                 // Only a full delete also clears the history rows. An edit keeps them.
                 if (mode == DeletionMode.Delete)
                 {
-                    _ansattSqlDb.DeleteEmployeeTimeDataFromEmployeeDeviationCalendarHistory(startDate, endDate, t, positionId, ComingFromTypeEnum.shiftPlan);
+                    _ansattSqlDb.DeleteEmployeeTimeDataFromEmployeeDeviationCalendarHistory(startDate, endDate, t, positionId, ComingFromTypeEnum.ShiftPlan);
                 }
             }
             catch (Exception exc)
@@ -1825,7 +1825,7 @@ namespace Calmeria.Service.ShiftPlan
                 var positionIdList = new List<long> { positionId };
 
                 EmployeeService employeeService = new EmployeeService();
-                var employeeMap = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionIdList, transaction: t);
+                var employeeMap = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionIdList, null, transaction: t);
 
                 var positionCargoMap = employeeMap.Values
                     .SelectMany(x => x.AllPositions)
