@@ -19,6 +19,10 @@ using Calmeria.Service.DataMonitor;
 using Calmeria.Service.Staffing;
 using Calmeria.Service.Utlaan;
 using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
+using SupportLibrary.Logging;
 using Calmeria.Service.Approval;
 using DomainEvent;
 
