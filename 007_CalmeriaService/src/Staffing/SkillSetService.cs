@@ -142,7 +142,7 @@ namespace Calmeria.Service.Staffing
             return DataHelper.TransactionWrapper(transaction, t =>
             {
                 var skillSets = ListSkillSetsWithoutSkills(t);
-                _sqlDb.ListSkills(transaction: t).GroupBy(x => x.SkillSetId).ToList().ForEach(x => {
+                _sqlDb.ListSkills(null, t).GroupBy(x => x.SkillSetId).ToList().ForEach(x => {
                     // Find returns null for a group whose SkillSetId matches no listed skill set,
                     // and setting Skills on it then throws a NullReferenceException. Skill sets
                     // with no skills keep whatever Skills value the data layer gave them.
@@ -169,7 +169,7 @@ namespace Calmeria.Service.Staffing
                 ValidateSkillSetIsntInUse(skillSetId, checkForSkillsInUseBeforeDeletion, t);
 
                 // 2. Delete all the skills 
-                _sqlDb.DeleteSkillsForSkillSetId(skillSetId, transaction: t);
+                _sqlDb.DeleteSkillsForSkillSetId(skillSetId, null, t);
 
                 // Get the current skill set before changes for easier audit logging later
                 var original = ListSkillSetsWithoutSkills(t, new List<int>{skillSetId}).First();
@@ -265,7 +265,7 @@ namespace Calmeria.Service.Staffing
 
             var skillChanges = originalSkills.GetAuditChangesForList(updatedSkills, skillsAuditOptions);
 
-            var auditResult = AuditLogExtensions.GetAuditChanges(original, updated, new AuditObjectChangeOptions(
+            var auditResult = AuditChangeExtensions.GetAuditChanges(original, updated, new AuditObjectChangeOptions(
                 AuditEventType.SkillSetUpdated,
                 AuditEventType.SkillSetCreated,
                 AuditEventType.SkillSetDeleted

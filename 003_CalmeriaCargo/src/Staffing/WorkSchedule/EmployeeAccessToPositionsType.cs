@@ -7,6 +7,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
     {
         FullView = 0,
         OwnDepartment,
-        Self
+        Self,
+        NotSet
     }
 }

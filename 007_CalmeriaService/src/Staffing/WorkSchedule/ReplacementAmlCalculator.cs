@@ -40,7 +40,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             var overviewListingOptions = new WorkScheduleFetchOptions
             {
-                ViewMode = ViewMode.Overview,
+                ViewMode = ViewMode.Date,
                 Filters = new WorkScheduleFilters
                 {
                     PositionPelrimex = substitutions.Select(x => x.PositionId).ToList(),

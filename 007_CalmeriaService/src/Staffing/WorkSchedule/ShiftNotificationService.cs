@@ -361,7 +361,7 @@ public class ShiftNotificationService
 
         NotificationMessageContent content = CreatePublishedShiftNotificationTitleAndContent(shiftDate, zoneCargo, cultureInfo, customNotificationContent);
 
-        return CreateNotification(shiftDate, employeeId, content.Title, content.Content, shiftId, NotificationTypeEnum.PublishedShift);
+        return CreateNotification(shiftDate, employeeId, content.Title, content.Content, shiftId, NotificationTypeEnum.ShiftPublished);
     }
 
     private NotificationMessage CreateShiftAssignmentNotificationMessage(string languageCode, DateTime shiftDate, BeregningSkjemaSonerCargo zoneCargo, int employeeId, long shiftId)
@@ -370,7 +370,7 @@ public class ShiftNotificationService
 
         (string notificationTitle, string notificationContent) = CreateShiftAssignedNotificationTitleAndContent(shiftDate, zoneCargo, cultureInfo);
 
-        return CreateNotification(shiftDate, employeeId, notificationTitle, notificationContent, shiftId, NotificationTypeEnum.ShiftAssignment);
+        return CreateNotification(shiftDate, employeeId, notificationTitle, notificationContent, shiftId, NotificationTypeEnum.ShiftAssigned);
     }
 
     private NotificationMessage CreateShiftUnassignedNotificationMessage(string languageCode, DateTime shiftDate, BeregningSkjemaSonerCargo zoneCargo, int employeeId)
@@ -379,7 +379,7 @@ public class ShiftNotificationService
 
         (string notificationTitle, string notificationContent) = CreateShiftUnassignedNotificationTitleAndContent(shiftDate, zoneCargo, cultureInfo);
 
-        return CreateNotification(shiftDate, employeeId, notificationTitle, notificationContent, null, NotificationTypeEnum.ShiftRemoved);
+        return CreateNotification(shiftDate, employeeId, notificationTitle, notificationContent, null, NotificationTypeEnum.ShiftUnassigned);
     }
 
     private static NotificationMessage CreateNotification(DateTime shiftDate, int employeeId, string title, string messageContent, long? shiftId, NotificationTypeEnum notificationType)
@@ -395,8 +395,8 @@ public class ShiftNotificationService
         // shiftId may be null for removed shifts. The link is then built from the date alone.
         var url = ShiftNotificationUrlHelper.GetRelativeUrl(shiftDate, shiftId);
 
-        var notification = NotificationMessage.CreateNew(sender, recipient, notificationContent, notificationType, InboxActionType.Url, url,
-            entityId: shiftId?.ToString());
+        var notification = NotificationMessage.CreateNew(sender, recipient, notificationContent, notificationType, InboxActionType.OpenPage, url,
+            metadata: shiftId?.ToString());
 
         return notification;
     }

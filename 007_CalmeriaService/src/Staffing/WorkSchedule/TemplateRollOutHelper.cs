@@ -52,7 +52,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Assignments must be loaded before GetUsablePositionPelrimex runs, because that method
             // filters this dictionary.
             Assignments = _assignmentsService
-                .ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, doNotUseCache: false, t);
+                .ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, emptyCache: false, t);
 
             // This relies on StartDate and EndDate already being set, since the activity check
             // uses them.
@@ -77,7 +77,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 .ToDictionary(x => x.Dato, x => x.HellType);
 
             HolidaySetup = _holidaySetupService
-                .GetSetup(templateWithRelations.LocationId, transaction: t);
+                .GetSetup(templateWithRelations.LocationId, null, transaction: t);
         }
 
         public HolidaySetup HolidaySetup { get; private set; }

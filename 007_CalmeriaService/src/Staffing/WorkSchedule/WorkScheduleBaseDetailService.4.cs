@@ -16,7 +16,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule;
 public partial class WorkScheduleBaseDetailService
 {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private Dictionary<int, SchemeWithDetailedWorkHours> ListSchemesWithDetailedWorkHours(ITransactionHelper transaction)
+    internal Dictionary<int, SchemeWithDetailedWorkHours> ListSchemesForWorkSchedule(ITransactionHelper transaction)
     {
         return transaction.TransactionWrapper(t =>
         {
@@ -92,15 +92,15 @@ public partial class WorkScheduleBaseDetailService
 
         // Filters run in sequence, each narrowing the list left by the one before; the shift-type
         // step also needs the rows to find each position's row.
-        var readOnlyFilteredPositions = FilterPositionsByReadOnlyState(options, positionsInRows);
-        var usablePositionsDuringInterval = FilterPositionsByWhoAreActiveWithinOptionsInterval(options, readOnlyFilteredPositions);
-        var usablePositionsBySkills = FilterPositionsBySkill(options, usersCaches, usablePositionsDuringInterval, t);
+        var readOnlyFilteredPositions = FilterWorkScheduleForHideReadOnlyRows(options, positionsInRows);
+        var usablePositionsDuringInterval = FilterPositionsWithinIntervals(options, readOnlyFilteredPositions);
+        var usablePositionsBySkills = FilterWorkScheduleFiltersBySkillFilters(options, usersCaches, usablePositionsDuringInterval, t);
         var usablePositionsByParamFilter =
-            FilterPositionsByPositionOrDepartmentOrManagerFilters(options, usablePositionsBySkills, usersCaches, t);
+            FilterWorkScheduleFiltersByIdFilters(options, usablePositionsBySkills, usersCaches, t);
         var usablePositionsByFilteredShiftTypes =
             FilterPositionsByFilteredShiftTypes(combinedRows, usablePositionsByParamFilter, options, usersCaches);
         var usablePositionsByTextFilter =
-            FilterPositionsBySearchText(options, usablePositionsByFilteredShiftTypes, usersCaches);
+            FilterWithUsersCargoAndWorkScheduleFilters(options, usablePositionsByFilteredShiftTypes, usersCaches);
         var usablePositionPelrimex = usablePositionsByTextFilter.Select(x => x.Id).ToHashSet();
 
         var usableRows = combinedRows.Where(x => usablePositionPelrimex.Contains(x.PositionId.Value));
@@ -109,9 +109,9 @@ public partial class WorkScheduleBaseDetailService
         // PositionDataMap or the lookup throws.
         usableRows = AddPositionsToRows(usersCaches, usableRows);
 
-        // Only week view trims days outside a position's start and end dates.
-        if (options.ViewMode == ViewMode.Week)
-            usableRows = FilterDaysByPositionStartAndEndDate(usableRows);
+        // Only week view drops the days that have no shifts.
+        if (options.PeriodSelectionType == PeriodSelectionType.Week)
+            usableRows = RemoveDaysWithoutShifts(usableRows);
 
         // ToDictionary throws if two rows share a PositionId, so at most one row per position is
         // allowed.
@@ -349,7 +349,7 @@ public partial class WorkScheduleBaseDetailService
 
     // Used only as a performance optimization. NEVER validation of staffing access rights.
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private static void GetEarlyGatePositionPelrimex(WorkScheduleFilters filters, out List<long> earlyGatePositionPelrimex,
+    protected static void EvaluateEarlyPositionPelrimexGate(WorkScheduleFilters filters, out List<long> earlyGatePositionPelrimex,
         out WorkScheduleEarlyPositionPelrimexGateDisabledReason disabledReason)
     {
         // With no position pelrimex there is nothing to gate on.

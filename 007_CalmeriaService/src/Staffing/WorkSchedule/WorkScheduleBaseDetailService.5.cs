@@ -24,7 +24,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     public partial class WorkScheduleBaseDetailService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter, WorkScheduleEarlyPositionPelrimexGateDisabledReason gateDisabledReason, int positionPelrimexFilterCountForDiagnostics)
+        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter, WorkScheduleEarlyPositionPelrimexGateDisabledReason gateDisabledReason, int positionPelrimexFilterCountForDiagnostics)
         {
             // A filter that is present but empty counts as unscoped, so every assignment can then
             // produce a synthetic row.
@@ -64,7 +64,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     {
                         var row = new WorkScheduleRow()
                         {
-                            Type = WorkScheduleRowType.Position,
+                            Type = WorkScheduleRowType.Employee,
                             PositionId = x.Key,
                             TemplateData = new RowTemplateData()
                         };
@@ -88,7 +88,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     {
                         var row = new WorkScheduleRow()
                         {
-                            Type = WorkScheduleRowType.Position,
+                            Type = WorkScheduleRowType.Employee,
                             PositionId = x.Key,
                             TemplateData = new RowTemplateData()
                         };
@@ -116,12 +116,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter = null)
+        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter = null)
         {
             // WSO direct callers without explicit gate-disabled reason: scoped greater than 0 vs unscoped; count from filter when scoped.
             var disabled = (positionPelrimexFilter != null && positionPelrimexFilter.Count > 0)
-                ? WorkScheduleEarlyPositionPelrimexGateDisabledReason.NotApplicable
-                : WorkScheduleEarlyPositionPelrimexGateDisabledReason.UnscopedQuery;
+                ? WorkScheduleEarlyPositionPelrimexGateDisabledReason.NotDisabled
+                : WorkScheduleEarlyPositionPelrimexGateDisabledReason.NoPositionPelrimex;
             var filterCount = positionPelrimexFilter?.Count ?? 0;
             return CombineRowsWithAssignedPositions(rows, positionAssignments, positionPelrimexFilter, disabled, filterCount);
         }
@@ -363,7 +363,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> CreateDepartmentGroupsWithPositions(Dictionary<long, WorkScheduleRow> positionRows, UsersWorkScheduleCaches usersCaches)
+        protected List<WorkScheduleGroup> BuildDepartmentRows(Dictionary<long, WorkScheduleRow> positionRows, UsersWorkScheduleCaches usersCaches)
         {
             // need to group and sort based on org name since we can sort departments manually, and want it to match the tree view sorting
             var rowsInDepartmentsForOverview = positionRows.Values
@@ -408,7 +408,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<int> GetUniqueEmployeePelrimexFromRows(IEnumerable<WorkScheduleRowForAml> rows)
+        protected List<int> ListDistinctEmployeePelrimex(IEnumerable<WorkScheduleRowForAml> rows)
         {
             // Duplicates are removed, so each employee appears once for the rule checks, in
             // first-seen order.
@@ -416,7 +416,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<int> GetUniqueSchemePelrimexFromRows(IEnumerable<WorkScheduleRowForAml> rows, UsersWorkScheduleCaches usersCache)
+        protected List<int> ListAllSchemePelrimexUsedByRows(IEnumerable<WorkScheduleRowForAml> rows, UsersWorkScheduleCaches usersCache)
         {
             // top levels
             var uniqueSchemePelrimex = new HashSet<int>();

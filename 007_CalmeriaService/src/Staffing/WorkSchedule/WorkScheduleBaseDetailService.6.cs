@@ -44,7 +44,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// here, before the factory runs, so the build uses the caller's user id.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-         private UsersWorkScheduleCaches GetUsersBaseCache(bool emptyCache, string cacheNameForUser,
+         protected UsersWorkScheduleCaches GetUsersListingCacheOrAdd(bool emptyCache, string cacheNameForUser,
      ITransactionHelper t)
         {
             string userId = AuditLogService.GetIdentity().BrukerId;
@@ -55,11 +55,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 _memoryCache.Remove(cacheNameForUser);
             }
 
-            return GetOrCreateToCache(cacheNameForUser, () => BuildUsersBaseCache(userId, t));
+            return GetOrCreateToCache(cacheNameForUser, () => CreateUsersBaseCache(userId, t));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> MapRowsForAml(Dictionary<long, WorkSchedulePosition> positionDataMap, List<WorkScheduleRowForAml> rows, Dictionary<int, Calmeria.Cargo.Enhet.DepartmentNameNrCargo> departmentMap)
+        protected List<WorkScheduleRowForAml> GetRowsToCalculateForAml(Dictionary<long, WorkSchedulePosition> positionDataMap, List<WorkScheduleRowForAml> rows, Dictionary<int, Calmeria.Cargo.Enhet.DepartmentNameNrCargo> departmentMap)
         {
             // Rows whose position is not in positionDataMap are dropped rather than mapped with
             // empty fields. The output can therefore be shorter than the input.
@@ -109,7 +109,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private T GetOrAddToCache<T>(string key, Func<T> createItem)
+        protected T GetOrCreateToCache<T>(string key, Func<T> createItem)
         {
             // Fast path without the lock. An entry that expires between Contains and Get yields
             // null or default.
@@ -163,7 +163,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static string BuildListingCacheName(string listingCachePrefix, string userId)
+        protected static string GetListingCacheNameForUser(string listingCachePrefix, string userId)
         {
             // Example: prefix "list" and user "u1" give "list_u1", one entry per user per listing.
             return listingCachePrefix + "_" + userId;

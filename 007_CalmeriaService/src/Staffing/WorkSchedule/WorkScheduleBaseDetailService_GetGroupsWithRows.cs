@@ -6,6 +6,9 @@ using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Staffing.WorkSchedule;
 using Calmeria.Service.Staffing.WorkSchedule.Summary;
 using SupportLibrary.Data;
+using SupportLibrary.Extensions;
+using SupportLibrary.Logging;
+using SupportLibrary.SupportLib;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
@@ -13,148 +16,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     {
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(WorkScheduleBaseDetailService));
 
-        private static Action<WorkScheduleEarlyPositionPelrimexGateDiagnostics> EarlyPositionPelrimexGateDiagnosticsCallback
-        {
-            get { return eih; }
-            set { eih = value; }
-        }
-
-        private static void ValidateNoUnassignedRowsForAml(IEnumerable<WorkScheduleRowForAml> rows)
+        protected static void ThrowIfValidatingUnassignedRowsForAml(IEnumerable<WorkScheduleRowForAml> rows)
         {
             // Negative PositionId marks an unassigned row; one such row rejects the whole set.
             if (rows.Any(x => x.PositionId < 0))
                 throw new InvalidOperationException(DontSupportAMLForUnassignedRows);
         }
 
-        protected List<int> ListDistinctEmployeePelrimex(IEnumerable<WorkScheduleRowForAml> rows)
-        {
-            return rows.Where(x => x.EmployeeId.HasValue).Select(x => x.EmployeeId.Value).Distinct().ToList();
-        }
-
-        protected List<int> ListAllSchemePelrimexUsedByRows(IEnumerable<WorkScheduleRowForAml> rows, UsersWorkScheduleCaches usersCache)
-        {
-            List<int> listOfSchemePelrimex = new List<int>();
-
-            // Scheme pelrimex can repeat across rows, so they are de-duplicated below.
-            listOfSchemePelrimex = rows.SelectMany(x => GetSchemePelrimex(x, usersCache)).ToList();
-
-            return listOfSchemePelrimex.Distinct().ToList();
-        }
-
-        protected void UpdateUsersCachePositionDataMapForUnassignedPositions(
-            IEnumerable<WorkScheduleRow> rows,
-            UsersWorkScheduleCaches usersCaches,
-            ITransactionHelper t)
-        {
-            WorkSchedulePositionService workSchedulePositionService = new WorkSchedulePositionService();
-
-            // Position lists are fetched once per PositionId and stored in PositionCompleteMap, so
-            // later calls read from the cache. Null or empty lists are dropped.
-            var unassignedPositions = rows.Where(x => x.IsUnassigned).Select(x => usersCaches.PositionCompleteMap.GetOrAdd(x.PositionId, () => workSchedulePositionService.GetWorkSchedulePositionById(x.PositionId, t).ToList())).Where(x => !x.IsNull() && !x.IsEmpty())
-                .SelectMany(x => x).ToList();
-
-            unassignedPositions.ForEach(position =>
-            {
-                // Existing entries are kept; only positions missing from the map are added.
-                if (!usersCaches.PositionDataMap.ContainsKey(position.Id))
-                {
-                    usersCaches.PositionDataMap.Add(position.Id, position);
-                }
-            });
-        }
-
-        protected UsersWorkScheduleCaches GetUsersListingCacheOrAdd(bool emptyCache, string cacheNameForUser, ITransactionHelper t)
-        {
-            UsersWorkScheduleCaches usersCaches;
-            // Both branches end in GetOrAdd. With emptyCache the old entry is removed first, which
-            // forces a rebuild from the database.
-            if (emptyCache)
-            {
-                // Remove cache if it exist, then create a new cache
-                LocalMemoryCache.RemoveCache(cacheNameForUser);
-
-                // Get or add the cached base data
-                usersCaches = LocalMemoryCache.GetOrAdd(cacheNameForUser, () =>
-                {
-                    // The cache is built with a null userId, so the identity inside it must be set
-                    // per call afterwards.
-                    return BuildUsersBaseCache(null, t);
-                });
-            }
-            else
-            {
-                usersCaches = LocalMemoryCache.GetOrAdd(cacheNameForUser, () =>
-                {
-                    return BuildUsersBaseCache(null, t);
-                });
-            }
-
-            // Need to invalidate before returning so that user id is correct
-            usersCaches.InvalidateCacheBeforeReturningForUser(AuditLogService.GetIdentity().BrukerId);
-
-            return usersCaches;
-        }
-
-        protected List<WorkScheduleRowForAml> GetRowsToCalculateForAml(
-            Dictionary<long, WorkSchedulePosition> positionDataMap,
-            List<WorkScheduleRowForAml> rows,
-            Dictionary<int, Cargo.Enhet.DepartmentNameNrCargo> departmentMap)
-        {
-            List<WorkScheduleRowForAml> rowsForAml = new List<WorkScheduleRowForAml>();
-            foreach(var row in rows)
-            {
-                WorkSchedulePosition position;
-                if (positionDataMap.TryGetValue(row.PositionId, out position))
-                    row.DepartmentId = position.Department.Id;
-
-                // Throws KeyNotFoundException when the row's DepartmentId is not in departmentMap.
-                // A row whose position is in positionDataMap is checked against that position's
-                // department, overwriting the DepartmentId it came with.
-                var department = departmentMap[row.DepartmentId];
-                if (department != null && department.IsPayrollDepartment)
-                {
-                    rowsForAml.Add(row);
-                }
-            }
-
-            return rowsForAml;
-        }
-
-        private UsersWorkScheduleCaches BuildUsersBaseCache(string userId, ITransactionHelper t)
-        {
-            UsersWorkScheduleCaches usersCache = new UsersWorkScheduleCaches();
-            usersCache.ShiftTypeMap = ListMeetingTimeCodesMap().ToDictionary(x => x.Id);
-            usersCache.EmployeeDepartmentPositionIdMap = ListEmployeeDepartmentPositionIdMap(t);
-            usersCache.DepartmentPositionsMap = ListAllDepartmentPositionsMap();
-            usersCache.PositionDataMap = ListAllPositionsMap(t);
-            // Uses a second ListAllPositionsMap call, so this map holds different objects from
-            // PositionDataMap.
-            usersCache.PositionCompleteMap = ListAllPositionsMap(t).Select(x => x.Value).ToList().ToCompleteMap();
-            usersCache.PositionSchemeMap = ListAllPositionSchemesMap();
-            usersCache.PositionRoleMap = ListAllPositionRolesMap();
-            usersCache.DepartmentMap = ListAllDepartmentMap(t);
-            usersCache.DepartmentSchemeMap = ListAllDepartmentSchemesMap();
-            usersCache.DepartmentRoleMap = ListAllDepartmentRolesMap();
-            usersCache.SchemeDepartmentMap = ListAllSchemeDepartmentsMap();
-            usersCache.RoleMap = ListAllRolesMap();
-            usersCache.PositionAssignments = ListAllAssignments(t);
-            usersCache.SchemeCache = ListSchemesForWorkSchedule(t);
-            usersCache.IdentityCache = GetUserIdentity(userId);
-
-            // Sort groups by name
-            usersCache.DepartmentPositionsMap = usersCache.DepartmentPositionsMap.ToDictionary(x => x.Key,
-                x => x.Value.OrderByNaturalSort(g => g.Department.Number_Name).ToList());
-            return usersCache;
-        }
-
-        protected static string GetListingCacheNameForUser(string listingCachePrefix, string userId)
-        {
-            // Example: prefix "ws" and user "u1" give "ws-u1"; each user gets a separate cache
-            // entry.
-            return $"{listingCachePrefix}-{userId}";
-        }
-
-        private List<WorkScheduleGroup> GetGroups(IEnumerable<WorkScheduleRow> rows, UsersWorkScheduleCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t, Action<List<WorkScheduleGroup>> prePaginationFilter = null, Action<List<WorkScheduleGroup>> postPaginationEnrichment = null)
+        protected List<WorkScheduleGroup> GroupRows(IEnumerable<WorkScheduleRow> rows, UsersWorkScheduleCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t, Action<List<WorkScheduleGroup>> prePaginationFilter = null, Action<List<WorkScheduleGroup>> postPaginationEnrichment = null)
         {
             // With IgnoreRowStates set, no row states are loaded and groups keep whatever RowState
             // they already had.
@@ -201,7 +70,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Paging happens only after the unassigned and department groups are combined and
             // filtered, so offsets apply across all of them together.
-            var result = FilterGroupsAndRowsByOffset(groups, options);
+            var result = FilterDepartmentGroups(groups, options);
 
             postPaginationEnrichment?.Invoke(result);
 
@@ -229,7 +98,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             WorkScheduleFetchOptions options,
             ITransactionHelper t)
         {
-            var employeeRows = FilterEmployeeRows(combinedRows, usersCaches, options, t);
+            var employeeRows = GetUsableRowsByPositionId(combinedRows, usersCaches, options, t);
             var departmentGroups = BuildDepartmentRows(employeeRows, usersCaches);
 
             var groups = unassignedGroups.Concat(departmentGroups).ToList();
@@ -263,7 +132,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
         }
 
-        private static List<WorkScheduleGroup> GetSummaryGroupsIfPageTypeAndIdentityRoleSupportIt(
+        protected static List<WorkScheduleGroup> GetSummaryGroupsIfPageTypeAndIdentityRoleSupportIt(
             IEnumerable<WorkScheduleRow> combinedRows,
             UsersWorkScheduleCaches usersCaches,
             WorkScheduleFetchOptions options,
@@ -279,9 +148,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             if (pageTypeEnum == null)
                 return summaryGroups;
 
-            // Summary groups are only built for these two page types.
-            if (pageTypeEnum != Cargo.WebHovedMenyEnum.Sjukarov &&
-                pageTypeEnum != Cargo.WebHovedMenyEnum.Overikt)
+            // Summary groups are only built for the two page types that summaries are listed for.
+            if (pageTypeEnum != Cargo.WebHovedMenyEnum.PlanverktøysysteRutegenerering &&
+                pageTypeEnum != Cargo.WebHovedMenyEnum.NyPlanlegging)
                 return summaryGroups;
 
             SummaryGroupsBuilder builder = new SummaryGroupsBuilder(usersCaches.ShiftTypeMap, options, combinedRows, transactionHelper);
@@ -300,7 +169,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var unassignedWorkScheduleRows = rows.Where(x => x.IsUnassigned).ToList();
 
             var unassignedRows = FilterUnassignedRows(unassignedWorkScheduleRows.ToList(), options, usersCache);
-            var unassignedGroup = GetUnassignedGroupWithRows(unassignedRows, options);
+            var unassignedGroup = CreateUnassignedGroupIfNeeded(unassignedRows, options);
 
             // A null group means there is nothing to show, so the list stays empty.
             if (unassignedGroup != null)
@@ -309,7 +178,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             return unassignedWorkScheduleGroups;
         }
 
-        private DateTimeInterval? GetSchemeFromTo(DateTime date, SchemeWithDetailedWorkHours scheme)
+        protected DateTimeInterval? GetNormalWorkHoursForScheme(DateTime date, SchemeWithDetailedWorkHours scheme)
         {
             // Without both times no interval can be built. Because of this check, the null
             // fallbacks further down never take effect.

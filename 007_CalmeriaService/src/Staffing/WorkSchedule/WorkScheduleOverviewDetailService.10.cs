@@ -21,22 +21,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     {
         #region State / DI / Events
 
-        private static Action<WorkScheduleListingRouteDiagnostics> OverviewDiagnosticsCollected
-        {
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => dpb;
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            set => dpb = value;
-        }
-
-        private static Action<List<long>> RowsWithAccessBootstrapCompleted
-        {
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => dpc;
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            set => dpc = value;
-        }
-
         #endregion
 
         #region Cache Merge / Sanitize Logic (Staffing-Critical)
@@ -383,7 +367,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void OnOverviewRowsChanged(WorkScheduleOverviewRowsChangeResult changes)
+        public static void OverviewServiceChangeListener(WorkScheduleOverviewRowsChangeResult changes)
         {
             UpdateRowsInCacheForAllUsers(changes);
         }
@@ -393,7 +377,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         #region Cache Initialization / Hydration
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void FillRowsWithAccessAndPositionDataCache(UsersOverviewCaches usersCaches, ITransactionHelper t)
+        private void InitializePositionDataMapForIdentity(UsersOverviewCaches usersCaches, ITransactionHelper t)
         {
             // Position pelrimex from visible assigned rows that are not yet in PositionAssignments are
             // collected, then unioned with the assignment keys, so the data map covers both.
@@ -435,12 +419,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 switch (employeeAccessToPositionsType)
                 {
-                    case EmployeeAccessToPositionsType.OnlyOwn:
+                    case EmployeeAccessToPositionsType.Self:
                         return ListEmployeesByPelrimex([identity.PositionId!.Value], t);
-                    case EmployeeAccessToPositionsType.AllEmployees:
-                        // A null id list is passed here for the AllEmployees case.
+                    case EmployeeAccessToPositionsType.FullView:
+                        // A null id list is passed here for the FullView case.
                         return ListEmployeesByPelrimex(null, t);
-                    case EmployeeAccessToPositionsType.AllEmployeesInDepartment:
+                    case EmployeeAccessToPositionsType.OwnDepartment:
                         var departmentId = _employeeService.GetEmployeePositionCargo(identity.PositionId!.Value, t).DepartmentId;
                         var employeePelrimexWithUserAsResponsible = _unitService.ListAllEmployeesInDepartments([departmentId], t);
                         return ListEmployeesByPelrimex(employeePelrimexWithUserAsResponsible, t);

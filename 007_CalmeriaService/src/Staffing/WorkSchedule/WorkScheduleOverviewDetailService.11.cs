@@ -17,17 +17,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemesCore() => ListCachedSchemes(null);
+        public Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemes() => ListCachedSchemes(null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemesCore(ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false).Schemes);
+        internal Dictionary<int, SchemeWithDetailedWorkHours> ListCachedSchemes(ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false).Schemes);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsCore(WorkScheduleFetchOptions options) => ListWorkScheduleOverviewGroups(options, null);
+        public List<WorkScheduleGroup> ListWorkScheduleOverviewGroups(WorkScheduleFetchOptions options) => ListWorkScheduleOverviewGroups(options, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsCore(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<WorkScheduleGroup> ListWorkScheduleOverviewGroups(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
-            // The view mode is forced to Overview before routing so both listing paths see the
+            // The view mode is forced to Date before routing so both listing paths see the
             // same mode regardless of what the caller set.
-            options.ViewMode = ViewMode.Overview;
+            options.ViewMode = ViewMode.Date;
             var route = ChooseListingRoute(options);
             var diagnostics = BuildDiagnosticsIfListenersAttached(route);
             try
@@ -47,7 +47,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static WorkScheduleListingRoute ChooseListingRouteCore(WorkScheduleFetchOptions options)
+        private static WorkScheduleListingRoute ChooseListingRoute(WorkScheduleFetchOptions options)
         {
             var disqualifyingReason = FindDisqualifyingShape(options);
             if (disqualifyingReason.HasValue)
@@ -67,7 +67,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static WorkScheduleListingFallbackReason? FindDisqualifyingShapeCore(WorkScheduleFetchOptions options)
+        private static WorkScheduleListingFallbackReason? FindDisqualifyingShape(WorkScheduleFetchOptions options)
         {
             var filters = options.Filters;
             // The optimized path iterates PositionPelrimex directly, so an empty or missing list always
@@ -135,7 +135,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static WorkScheduleListingRouteDiagnostics BuildDiagnosticsIfListenersAttachedCore(WorkScheduleListingRoute route)
+        private static WorkScheduleListingRouteDiagnostics BuildDiagnosticsIfListenersAttached(WorkScheduleListingRoute route)
         {
             var diagnosticsForTesting = ListingRouteDiagnosticsForTesting;
             // Diagnostics are only allocated when a test hook is attached or debug logging is on,
@@ -150,7 +150,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void EmitListingRouteDiagnosticsCore(WorkScheduleListingRouteDiagnostics diagnostics)
+        private static void EmitListingRouteDiagnostics(WorkScheduleListingRouteDiagnostics diagnostics)
         {
             if (diagnostics == null) return;
 
@@ -168,15 +168,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static string FormatCounterCore(int? value) => value?.ToString() ?? "-";
+        private static string FormatCounter(int? value) => value?.ToString() ?? "-";
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsExistingCore(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route)
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsExisting(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route)
         {
             var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
             var rows = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments)
                 ? EnsureCoverageAndGetOverviewWithFilteredRowsFromCache(usersCaches, options, t)
                 : new List<WorkScheduleRow>();
-            // With OnlyShowRowsWithAbsences the overview data, including summaries, is added
+            // With OnlyShowRowsWithAbsences the overview data is added
             // before pagination so absence filtering can remove rows and empty groups; otherwise
             // only the rows left after grouping are enriched.
             return GroupRows(rows, usersCaches, options, t,
@@ -187,7 +187,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         // Rows are selected from the requested PositionPelrimex in request order and the resulting
         // groups are enriched with overview data.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsOptimizedCore(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route, WorkScheduleListingRouteDiagnostics diagnostics)
+        private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsOptimized(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route, WorkScheduleListingRouteDiagnostics diagnostics)
         {
             var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
             var hasWorkDataAccess = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments);
@@ -248,7 +248,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // caller cannot see work data for still appear with position details.
                     row = new WorkScheduleRow
                     {
-                        Type = WorkScheduleRowType.Position,
+                        Type = WorkScheduleRowType.Employee,
                         PositionId = positionId,
                         TemplateData = new RowTemplateData()
                     };
@@ -279,7 +279,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRow> EnsureCoverageAndGetOverviewWithFilteredRowsFromCacheCore(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t)
+        private List<WorkScheduleRow> EnsureCoverageAndGetOverviewWithFilteredRowsFromCache(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t)
         {
             EnsureCacheCoverageIfNeeded(usersCaches, options, t);
             return GetOverviewWithFilteredRowsFromCache(usersCaches, options);
@@ -288,7 +288,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         // Gateway identities always have access to work data; otherwise the selected positions
         // must all belong to the current employee.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static bool CanAccessWorkDataCore(bool hideWorkData, List<long> positionPelrimex,
+        private static bool CanAccessWorkData(bool hideWorkData, List<long> positionPelrimex,
             Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments)
         {
             var identity = AuditLogService.GetIdentity();
@@ -309,33 +309,33 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ApplyPrePaginationOverviewFiltersCore(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
+        private void ApplyPrePaginationOverviewFilters(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
         {
             // Unassigned-only views and requests bypassing non-staffing overview data get no
             // overview data added.
             if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
 
             var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
-            AddOverviewDataToGroups(groupsBase, allPositionPelrimex, options, usersCaches, transaction, includeMainAndPositionSummaries: true);
+            PopulateRowOverviewData(groupsBase, allPositionPelrimex, options, usersCaches, transaction, removeRowsWithoutAbsences: true);
 
             // Groups left with no rows after filtering are removed so no empty department headers
             // are returned.
             groupsBase.RemoveAll(group => !group.Rows.Any());
         }
 
-        // Same overview data, but without the main and position summaries.
+        // Same overview data, but rows without absences are kept.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void EnrichDisplayedRowsWithOverviewDataCore(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
+        private void EnrichDisplayedRowsWithOverviewData(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
         {
             if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
             var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
-            AddOverviewDataToGroups(groupsBase, allPositionPelrimex, options, usersCaches, transaction, includeMainAndPositionSummaries: false);
+            PopulateRowOverviewData(groupsBase, allPositionPelrimex, options, usersCaches, transaction, removeRowsWithoutAbsences: false);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListShiftSummaryGroupsCore(WorkScheduleFetchOptions options) => ListShiftSummaryGroups(options, null);
+        public List<WorkScheduleGroup> ListShiftSummaryGroups(WorkScheduleFetchOptions options) => ListShiftSummaryGroups(options, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleGroup> ListShiftSummaryGroupsCore(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<WorkScheduleGroup> ListShiftSummaryGroups(WorkScheduleFetchOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             var usersCaches = GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false);
             EnsureCacheCoverageIfNeeded(usersCaches, options, t);
@@ -348,11 +348,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SetShiftNotToBeReplacedStatusCore(long shiftId) => _workScheduleOverviewService.SetShiftNotToBeReplacedStatus(shiftId, null);
+        public void SetShiftNotToBeReplacedStatus(long shiftId) => _workScheduleOverviewService.SetShiftNotToBeReplacedStatus(shiftId, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void RemoveShiftStatusCore(long shiftId) => _workScheduleOverviewService.RemoveShiftStatus(shiftId, null);
+        public void RemoveShiftStatus(long shiftId) => _workScheduleOverviewService.RemoveShiftStatus(shiftId, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private WorkScheduleDay GetCachedDayCore(long positionId, DateTime date, ITransactionHelper t)
+        private WorkScheduleDay GetWorkScheduleDayFromCache(long positionId, DateTime date, ITransactionHelper t)
         {
             var usersCaches = GetUsersCacheOrAdd(emptyCache: false, t, EmployeeAccessToPositionsType.NotSet, hideWorkData: false);
             // Returns null when no cached row for the position exists or the row has no day on
@@ -361,13 +361,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> GetDepartmentAmlViolationsCore(AmlViolationsOptions options) => GetDepartmentAmlViolations(options, null);
+        public List<WorkScheduleRowForAml> GetDepartmentAmlViolations(AmlViolationsOptions options) => GetDepartmentAmlViolations(options, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> GetDepartmentAmlViolationsCore(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<WorkScheduleRowForAml> GetDepartmentAmlViolations(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             // When the caller supplies no rows, every department row is validated; the chosen rows
             // are written back onto the options object.
-            if (options.Rows.IsNullOrEmpty()) options.Rows = GetDepartmentRowsToValidateForAllViolations(options, t);
+            if (options.Rows.IsNullOrEmpty()) options.Rows = GetPositionRowsForAml(options, t);
             // Unassigned rows are rejected before any calculation is done.
             ThrowIfValidatingUnassignedRowsForAml(options.Rows);
             var amlResults = GetAmlResultsForOptions(options, t);
@@ -375,12 +375,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> GetFirmAmlViolationsCore(AmlViolationsOptions options) => GetFirmAmlViolations(options, null);
+        public List<WorkScheduleRowForAml> GetFirmAmlViolations(AmlViolationsOptions options) => GetFirmAmlViolations(options, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> GetFirmAmlViolationsCore(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<WorkScheduleRowForAml> GetFirmAmlViolations(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             // Same as the department variant but the default rows cover the whole firm.
-            if (options.Rows.IsNullOrEmpty()) options.Rows = GetFirmRowsToValidateForAllViolations(options, t);
+            if (options.Rows.IsNullOrEmpty()) options.Rows = GetPositionRowsForAmlFirms(options, t);
             ThrowIfValidatingUnassignedRowsForAml(options.Rows);
             var amlResults = GetAmlResultsForOptions(options, t);
             return CombineAMLCalculationResultsIntoRows(amlResults.SumsResult, amlResults.RowsToCalculate, options, t);

@@ -29,9 +29,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     [Log]
     public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailService
     {
-        [MethodImpl(MethodImplOptions.AggressiveInlining)] private (List<FravaersPlanCargo>, bool) ListPlannedAbsencesOnDateForPositionCore(long positionId, DateTime date) => ListPlannedAbsencesOnDateForPosition(positionId, date, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)] public (List<FravaersPlanCargo>, bool) ListPlannedAbsencesOnDateForPosition(long positionId, DateTime date) => ListPlannedAbsencesOnDateForPosition(positionId, date, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private (List<FravaersPlanCargo>, bool) ListPlannedAbsencesOnDateForPositionCore(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal (List<FravaersPlanCargo>, bool) ListPlannedAbsencesOnDateForPosition(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             // The flag is true when the assignment is not read-only. ValidatePositionIsAssigned
             // throws a ValidationException if the position is not in the users cache, so nothing
@@ -46,12 +46,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             );
         });
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining)] private List<OverviewAbsence> ListAbsencesOnCurrentOrPastDateForPositionCore(long positionId, DateTime date) => ListAbsencesOnCurrentOrPastDateForPosition(positionId, date, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)] public List<OverviewAbsence> ListAbsencesOnCurrentOrPastDateForPosition(long positionId, DateTime date) => ListAbsencesOnCurrentOrPastDateForPosition(positionId, date, null);
         /// <summary>
         /// Used on a position that has been left. Only presents absence recorded from db.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<OverviewAbsence> ListAbsencesOnCurrentOrPastDateForPositionCore(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<OverviewAbsence> ListAbsencesOnCurrentOrPastDateForPosition(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             var result = new List<OverviewAbsence>();
             var absenceResult = ListAbsenceResultsOnDate(positionId, date, t);
@@ -75,15 +75,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<long, RegistreringsListe> ListAbsenceRegistrationsOnDateCore(long positionId, DateTime date, ITransactionHelper t) => _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(
+        private Dictionary<long, RegistreringsListe> ListAbsenceRegistrationsOnDate(long positionId, DateTime date, ITransactionHelper t) => _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(
             new List<long> { positionId }, null, date, date, ["B3", "B4", "B5"], true, t);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<long, List<DailyResultCargoMini>> ListAbsenceResultsOnDateCore(long positionId, DateTime date, ITransactionHelper t) => _resultatService.GetAbsenceResultsForPositionsInList(
+        private Dictionary<long, List<DailyResultCargoMini>> ListAbsenceResultsOnDate(long positionId, DateTime date, ITransactionHelper t) => _resultatService.GetAbsenceResultsForPositionsInList(
                     new List<long> { positionId }, null, date, date, t) ?? new Dictionary<long, List<DailyResultCargoMini>>();
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private int? GetSchemeIdForPositionOnDateCore(long positionId, DateTime date, ITransactionHelper t)
+        private int? GetSchemeOnDayFromCacheOrFetch(long positionId, DateTime date, ITransactionHelper t)
         {
             // A day already in the cache supplies the scheme id without a database call; otherwise
             // the scheme is looked up for the single date and null is returned if the position has
@@ -99,12 +99,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// Used for displaying person on current position that is sick. Shows both planned and current
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListSickLeavesOnDateForPositionCore(long positionId, DateTime date) => ListSickLeavesOnDateForPosition(positionId, date, null);
+        public List<AnsattAvvikCargo> ListSickLeavesOnDateForPosition(long positionId, DateTime date) => ListSickLeavesOnDateForPosition(positionId, date, null);
         /// <summary>
         /// Used for displaying person on current position that is sick. Shows both planned and current
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListSickLeavesOnDateForPositionCore(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal List<AnsattAvvikCargo> ListSickLeavesOnDateForPosition(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             // Called only for its check; it throws when the position is not accessible, before any
             // sick leave is read.
@@ -114,13 +114,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         });
 
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining)] private AmlSumsWithRowsToCalculate GetAmlResultsForOptionsCore(AmlViolationsOptions options) => GetAmlResultsForOptions(options, null);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)] public AmlSumsWithRowsToCalculate GetAmlResultsForOptions(AmlViolationsOptions options) => GetAmlResultsForOptions(options, null);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AmlSumsWithRowsToCalculate GetAmlResultsForOptionsCore(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
+        internal AmlSumsWithRowsToCalculate GetAmlResultsForOptions(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
             var allowedPositionPelrimex = options.Rows.Select(r => r.PositionId);
-            var allPositionData = GetUsersListingCacheOrAdd(forceRefresh: false, t,
-                EmployeeAccessToPositionsType.Position, useCacheAtAllOnlyForTesting: false);
+            var allPositionData = GetUsersCacheOrAdd(emptyCache: false, t,
+                EmployeeAccessToPositionsType.Self, hideWorkData: false);
 
             // Positions requested in the options but absent from the cached listing are added, so
             // every requested row can be resolved.
@@ -130,13 +130,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // works on each row's days.
             AttachRowDayDataFromSchemes(rowsToCalculate, options, t);
 
-            var sumsResult = GetAmlResults(rowsToCalculate, allPositionData, options, t);
+            var sumsResult = GetAmlSumsAndErrorsForRows(rowsToCalculate, allPositionData, options, t);
 
             return new AmlSumsWithRowsToCalculate { RowsToCalculate = rowsToCalculate, SumsResult = sumsResult };
         });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void AttachRowDayDataFromSchemesCore(List<WorkScheduleRowForAml> rowsToCalculate, AmlViolationsOptions options, ITransactionHelper t)
+        private void AttachRowDayDataFromSchemes(List<WorkScheduleRowForAml> rowsToCalculate, AmlViolationsOptions options, ITransactionHelper t)
         {
             // An empty list skips the overview fetch, which would otherwise run with no position
             // pelrimex.
@@ -149,7 +149,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // days outside the shown period.
             var fetchDateIntervalWithBuffer = GetDateIntervalWithBuffer(options);
             var comparisonData = ListWorkScheduleOverviewGroups(new WorkScheduleFetchOptions {
-                ViewMode = ViewMode.Position,
+                ViewMode = ViewMode.Date,
                 Filters = new WorkScheduleFilters {
                     HideSummaries = true,
                     StartDate = fetchDateIntervalWithBuffer.Start,
@@ -183,7 +183,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static DateTimeInterval GetDateIntervalWithBufferCore(AmlViolationsOptions options)
+        private static DateTimeInterval GetDateIntervalWithBuffer(AmlViolationsOptions options)
         {
             var today = GetToday();
             var period = new DateTimeInterval(options.OverviewOptions.StartDate, options.OverviewOptions.EndDate, false);
@@ -223,12 +223,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleRowForAml> FilterRowsByAmlResultsCore(AmlSumsAndErrorsResult amlResults, List<WorkScheduleRowForAml> rowsToCalculate,
+        private List<WorkScheduleRowForAml> CombineAMLCalculationResultsIntoRows(AmlSumsAndErrorsResult amlResults, List<WorkScheduleRowForAml> rowsToCalculate,
             AmlViolationsOptions options, ITransactionHelper t)
         {
             var filteredRows = new List<WorkScheduleRowForAml>();
 
-            var usersCache = GetUsersCacheOrAdd(false, t, EmployeeAccessToPositionsType.Position, false);
+            var usersCache = GetUsersCacheOrAdd(false, t, EmployeeAccessToPositionsType.Self, false);
 
             // With KeepResultsWithoutViolations unset or false, only sums with a violation are
             // kept, so rows without any violation end up with null days and are skipped.
@@ -271,7 +271,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleDayForAml>? ParseAmlDaysForPositionCore(Dictionary<long, List<AmlAccumulatedSumsCargo>> sumsForPositions,
+        private List<WorkScheduleDayForAml>? ParseAmlDaysForPosition(Dictionary<long, List<AmlAccumulatedSumsCargo>> sumsForPositions,
             WorkScheduleRowForAml rowToCalculate, UsersOverviewCaches usersCache)
         {
             List<WorkScheduleDayForAml>? daysOutput = null;
@@ -313,11 +313,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private EmployeeAssignmentCargoMini ValidatePositionIsAssignedCore(long positionId, ITransactionHelper t)
+        private EmployeeAssignmentCargoMini ValidatePositionIsAssigned(long positionId, ITransactionHelper t)
         {
             // The users cache is read without forcing a refresh, so a position assigned after the
             // cache was built is reported as not accessible.
-            if (!GetUsersCacheOrAdd(false, t, EmployeeAccessToPositionsType.Position, false).PositionAssignments.TryGetValue(
+            if (!GetUsersCacheOrAdd(false, t, EmployeeAccessToPositionsType.Self, false).PositionAssignments.TryGetValue(
                     positionId, out var position))
             {
                 throw new ValidationException(WinTid.ErrorPositionNotAccessible);
@@ -327,7 +327,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AmlSumsAndErrorsResult CalculateAmlResultsForRowsCore(List<WorkScheduleRowForAml> rows, UsersOverviewCaches usersCache, DateTime startDate, DateTime endDate)
+        private AmlSumsAndErrorsResult GetAmlWithSchemeChangesFromShiftTypesOrSchemes(List<WorkScheduleRowForAml> rows, UsersOverviewCaches usersCache, DateTime startDate, DateTime endDate)
         {
             var amlSumsAndErrorsResult = new AmlSumsAndErrorsResult();
             var today = GetToday();
@@ -363,13 +363,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return amlSumsAndErrorsResult;
             }
 
-            amlSumsAndErrorsResult = CalculateAmlChangesForWorkSchemes(today, usersCache, rowWithDatesToCalculate, calculatedStartDate, endDate);
+            amlSumsAndErrorsResult = GetCalculatedSumsFromSchemeChanges(today, usersCache, rowWithDatesToCalculate, calculatedStartDate, endDate);
 
             return amlSumsAndErrorsResult;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static List<WorkScheduleDayForAml> FilterDaysMatchingDateRangeWithSchemeCore(EmployeeAssignmentCargoMini position, List<WorkScheduleDayForAml> allDays,
+        private static List<WorkScheduleDayForAml> FilterDaysMatchingDateRangeWithScheme(EmployeeAssignmentCargoMini position, List<WorkScheduleDayForAml> allDays,
             DateTime calculatedStartDate, DateTime endDate)
         {
             // Both bounds are inclusive.

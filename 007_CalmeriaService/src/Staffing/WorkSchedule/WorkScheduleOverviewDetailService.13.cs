@@ -165,7 +165,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// means must filter the positions by employee or by available positions for API call
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        UsersOverviewCaches GetCaches(bool emptyCache, ITransactionHelper t, EmployeeAccessToPositionsType employeeAccessToPositionsType = EmployeeAccessToPositionsType.OnlyEmployeePositions, bool hideWorkData = false)
+        UsersOverviewCaches GetUsersCacheOrAdd(bool emptyCache, ITransactionHelper t, EmployeeAccessToPositionsType employeeAccessToPositionsType = EmployeeAccessToPositionsType.Self, bool hideWorkData = false)
         {
             var userId = GetUserIdFromIdentity();
             string cacheName = GetListingCacheNameForUser(CacheName, userId);
@@ -175,7 +175,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 RemoveListingMemoryCacheForUser(userId);
 
             // The builder runs only when no cache entry exists under this user's name.
-            return GetOrCreateToCache(cacheName, () => BuildUsersWorkScheduleCache(userId, t, employeeAccessToPositionsType, hideWorkData));
+            return GetOrCreateToCache(cacheName, () => BuildUsersOverviewCaches(userId, t, employeeAccessToPositionsType, hideWorkData));
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// Filter by rows only
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static List<WorkScheduleRow> GetFilteredDepartmentGroups(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options)
+        static List<WorkScheduleRow> GetOverviewWithFilteredRowsFromCache(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options)
         {
             var rows = usersCaches.RowsWithAccess;
             var newRowsList = new List<WorkScheduleRow>();
@@ -445,7 +445,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 day = new WorkScheduleDay { OverviewData = new DayOverviewData { Date = currentDate }, RowId = row.Id };
 
             // Add in staffing metadata
-            var updatedDay = GetDayWithNonStaffingData(day, row.PositionId!.Value, nonStaffingDataMaps, usersCaches, canAccessWorkData, options, today);
+            var updatedDay = BuildWorkScheduleDay(day, row.PositionId!.Value, nonStaffingDataMaps, usersCaches, canAccessWorkData, options, today);
             // A null result leaves this date out of the row entirely.
             if (updatedDay == null)
                 return;

@@ -152,25 +152,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     var emptyRow = new WorkScheduleRow()
                     {
                         PositionId = kvPair.Key,
-                        Type = WorkScheduleRowType.Position
+                        Type = WorkScheduleRowType.Employee
                     };
                     positionRowsWithoutOverviewData.Add(emptyRow);
                 }
             }
 
             return positionRowsWithoutOverviewData;
-        }
-
-        /// <summary>
-        /// Forwards the call to GetUsersListingCacheOrAdd with the same arguments.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private UsersOverviewCaches GetUsersListingCacheOrAddCreatePositionAssignments(
-            bool emptyCache, ITransactionHelper t,
-            EmployeeAccessToPositionsType employeeAccessToPositionsType = EmployeeAccessToPositionsType.OwnerAndInherited,
-            bool hideWorkData = false)
-        {
-            return GetUsersListingCacheOrAdd(emptyCache, t, employeeAccessToPositionsType, hideWorkData);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -44,15 +44,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // With no positions nothing is loaded, and every map stays empty rather than null,
                 // so lookups on the overview return no data instead of failing.
                 if (positionIdList.Count == 0) return;
-                _empPlannedAbsences = InitializePlannedAbsences(positionIdList, startDate, endDate, options, t);
+                _empPlannedAbsences = BuildPlannedAbsenceMap(positionIdList, startDate, endDate, options, t);
                 // The absence code filter from the options is passed on as given; the service name
                 // suggests all codes when no pelrimex are given.
                 AbsenceCodesList = _absenceCodeService.ListAbsenceCodesInListOrAll(options.Filters.AbsenceCodePelrimex, t);
                 //To avoid extra calls to db later on, get all planned holidays initialized here
                 _publicHolidays = GrunndataService.ListPlannedHolidaysCargo(startDate, endDate, t).ToDictionary(x => x.HellDato, x => x);
 
-                _sickLeaves = InitializeSickLeaves(positionIdList, startDate, endDate, options, t);
-                (_employeeAbsenceResults, _employeeAbsenceRegistrations) = InitializeAbsenceRegistrationsAndResults(positionIdList, options.Filters.AbsenceCodePelrimex, startDate, endDate, t);
+                _sickLeaves = BuildSickLeaveMap(positionIdList, startDate, endDate, options, t);
+                (_employeeAbsenceResults, _employeeAbsenceRegistrations) = BuildAssumedAbsencesAndRegistrations(positionIdList, options.Filters.AbsenceCodePelrimex, startDate, endDate, t);
 
                 // When work data is hidden, reserve dates and calculation schemes are never
                 // fetched and their maps stay empty.

@@ -34,22 +34,22 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             [LogAttribute]
             public List<DailyResultCargoMini> GetAbsenceResultsForPositionOnDate(long positionId, DateTime date)
             {
-                return dtl(positionId, date);
+                return GetAbsenceResults(positionId, date);
             }
             [LogAttribute]
             public AnsattAvvikKalenderCargo GetCalculationSchemeForPositionOnDate(long positionId, DateTime date)
             {
-                return dtm(positionId, date);
+                return GetCalculationScheme(positionId, date);
             }
             [LogAttribute]
             public ResultInfo GetDateResultForPositionOnDate(long positionId, DateTime date)
             {
-                return dtn(positionId, date);
+                return GetResultInfo(positionId, date);
             }
             [LogAttribute]
             public ShiftReserve GetReserveInfoForDate(long positionId, DateTime date)
             {
-                return dto(positionId, date);
+                return GetReserve(positionId, date);
             }
             #endregion
 
@@ -57,13 +57,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             private Dictionary<int, FravaerskodeCargo> GetAbsenceCodeMap()
             {
-                return dtb;
+                return _absenceCodeMap;
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             private void SetAbsenceCodeMap(Dictionary<int, FravaerskodeCargo> value)
             {
-                dtb = value;
+                _absenceCodeMap = value;
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -180,7 +180,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            private IEnumerable<AnsattAvvikCargo> GetSickLeavesForPositionOnDate(long positionId, DateTime date)
+            public IEnumerable<AnsattAvvikCargo> GetSickLeavesForPositionOnDate(long positionId, DateTime date)
             {
                 // Null when no data was loaded at all, and also when the position or date has no
                 // entry, so callers must handle null rather than an empty sequence.
@@ -200,7 +200,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            private IEnumerable<FravaersPlanCargo> GetPlannedAbsencesForPositionOnDate(long positionId, DateTime date)
+            public IEnumerable<FravaersPlanCargo> GetPlannedAbsencesForPositionOnDate(long positionId, DateTime date)
             {
                 if (_empPlannedAbsences.IsNullOrEmpty())
                 {

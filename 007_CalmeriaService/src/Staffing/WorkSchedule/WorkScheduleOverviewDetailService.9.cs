@@ -21,77 +21,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private static readonly System.Collections.Generic.SynchronizedCollection<string> _memoryCacheKeys = new();
         private static readonly SemaphoreSlim _rowCacheUpdateSemaphore = new SemaphoreSlim(1, 1);
 
-        [Log]
-        private static List<WorkScheduleRowForAml> GetFilteredRowsOfDepartmentsFromAmlOptions(List<WorkScheduleRow> existingRows, List<WorkScheduleRow> positionRowsWithoutOverviewData, AmlViolationsOptions options, UsersOverviewCaches usersCache)
-        {
-            // A department with id 0 in the map is what marks departments as alphanumeric for the
-            // wrapped rows.
-            bool isAlphanumeric = options.DepartmentMap.TryGetValue(0, out var _);
-            var rowsForAml = existingRows.Select(x => new WorkScheduleRowForAml(x, isAlphanumeric)).ToList();
-            foreach (var posRow in positionRowsWithoutOverviewData)
-            {
-                var posRowForAml = new WorkScheduleRowForAml(posRow, isAlphanumeric);
-                rowsForAml.Add(posRowForAml);
-            }
-            var candidatePosPelrimex = options.RelevantRowsPositionPelrimex;
-            // Keeps only rows of relevant positions; rows with an equal HashID collapse to the
-            // first one seen.
-            var candidateRows = rowsForAml.Where(x => candidatePosPelrimex.Contains(x.OverviewPosition.PositionId)).DistinctBy(x => x.HashID).ToList();
-            return candidateRows;
-        }
-
-        [Log]
-        private static List<WorkScheduleRowForAml> GetFilteredRowsOfFirmsFromAmlOptions(List<WorkScheduleRow> existingRows, List<WorkScheduleRow> positionRowsWithoutOverviewData, AmlViolationsOptions options, UsersOverviewCaches usersCache)
-        {
-            bool isAlphanumeric = options.DepartmentMap.TryGetValue(0, out var _);
-            var rowsForAml = existingRows.Select(x => new WorkScheduleRowForAml(x, isAlphanumeric)).ToList();
-            foreach (var posRow in positionRowsWithoutOverviewData)
-            {
-                var posRowForAml = new WorkScheduleRowForAml(posRow, isAlphanumeric);
-                rowsForAml.Add(posRowForAml);
-            }
-            var candidatePosPelrimex = options.RelevantRowsPositionPelrimex;
-            var candidateRows = rowsForAml.Where(x => candidatePosPelrimex.Contains(x.OverviewPosition.PositionId)).DistinctBy(x => x.HashID).ToList();
-            return candidateRows;
-        }
-
-        [Log]
-        private static List<WorkScheduleRow> GetAssignedPositionRowWithoutData(UsersOverviewCaches usersCache, AmlViolationsOptions options, List<WorkScheduleRow> existingRows)
-        {
-            var allRelevantPosPelrimexForUser = options.RelevantRowsPositionPelrimex;
-            var assignedRows = new List<WorkScheduleRow>(allRelevantPosPelrimexForUser.Count);
-            foreach (var posId in allRelevantPosPelrimexForUser)
-            {
-                // Positions that already have a row are skipped, so only positions missing from
-                // existingRows get a placeholder.
-                if (existingRows.Any(x => x.OverviewPosition.PositionId == posId))
-                    continue;
-                // Uses the first cached row of the position as a template; positions with no
-                // cached row get nothing.
-                var row = usersCache.AllRows.FirstOrDefault(x => x.OverviewPosition.PositionId == posId);
-                if (row is null)
-                    continue;
-                //create empty row
-                var newRow = row.GetCopyWithoutDays();
-                assignedRows.Add(newRow);
-            }
-            return assignedRows;
-        }
-
-
-        [Log]
-        private UsersOverviewCaches GetUsersCacheOrAdd(bool emptyCache, ITransactionHelper t, EmployeeAccessToPositionsType employeeAccessToPositionsType = EmployeeAccessToPositionsType.AssignedLocationsAndPosition, bool hideWorkData = false)
-        {
-            var userId = SecurityHelper.Current.GetUserId();
-            // The key joins the user id with the access type name, so each access type gets its
-            // own entry for the same user.
-            var userKey = userId + Enum.GetName(typeof(EmployeeAccessToPositionsType), employeeAccessToPositionsType);
-            // The builder runs only when no entry exists for the key; emptyCache is not read here.
-            return MemoryCache.AddOrElseGetExisting(userKey, () =>
-            {
-                return BuildUsersOverviewCaches(userId, t, employeeAccessToPositionsType, hideWorkData);
-            });
-        }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private UsersOverviewCaches BuildUsersOverviewCaches(string userId, ITransactionHelper t, EmployeeAccessToPositionsType employeeAccessToPositionsType, bool hideWorkData)
@@ -184,7 +113,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void EnsureDateRangeCoverage(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t)
+        private void EnsureCacheCoverageIfNeeded(UsersOverviewCaches usersCaches, WorkScheduleFetchOptions options, ITransactionHelper t)
         {
             // An unbounded cache was loaded without date filters, so there is never a range to
             // add.
@@ -233,7 +162,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // Falls back to a fetch under the lock when no preload covers the range or the
                     // cache changed meanwhile.
                     rowsForRange ??= ListRowsInDateRange(missingRange.FromDate, missingRange.ToDate, t);
-                    if (MergeRowsIntoCacheRangeWithLazyRowClone(mergedRows, rowsForRange, missingRange.FromDate, missingRange.ToDate, rowPerDayTouchTracker))
+                    if (MergeRowsIntoCacheRange(mergedRows, rowsForRange, missingRange.FromDate, missingRange.ToDate, rowPerDayTouchTracker))
                         rangesMerged.Add(missingRange);
                 }
 

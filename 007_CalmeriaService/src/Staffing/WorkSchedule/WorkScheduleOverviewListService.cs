@@ -33,7 +33,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private readonly ApprovalService _approvalService = new ApprovalService();
         protected readonly AnsattService _ansattSvc = new AnsattService();
      
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected WorkScheduleOverviewSqlDb _workScheduleOverviewSqlDb => _sqlDb as WorkScheduleOverviewSqlDb;
         
         public WorkScheduleOverviewListService(Action<WorkScheduleOverviewRowsChangeResult> changeListenerInput)
@@ -84,7 +83,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             var user = AuditLogService.GetIdentity();
-            var assignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(user.BrukerId, qt: AssignmentQueryType.ShiftPlanning, t: t);
+            var assignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(user.BrukerId, false, transaction: t, queryType: AssignmentQueryType.ShiftPlanning);
 
             foreach (var row in rowsWithPosition)
             {

@@ -73,7 +73,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // GetLocationName uses the same transaction as the inserts above.
                 var locationName = GetLocationName(shiftType, t);
 
-                var auditData = CreatePublishAuditData(
+                var auditData = BuildPublishAuditData(
                     shiftId: shiftWithDate.Shift.Id,
                     publishShiftId: publishedShift.Id,
                     shiftDate: shiftDate,
@@ -299,12 +299,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private void ValidateNoShiftIsAssigned(List<WorkScheduleOverviewPublishedShift> publishedShifts)
+        private void ThrowIfAnyShiftIsAlreadyAssigned(List<WorkScheduleOverviewPublishedShift> publishedShifts)
         {
             // One assigned shift anywhere in the list rejects the whole request, so none of the
             // shifts are requested.
             if (publishedShifts.Exists(publishedShift =>
-                    publishedShift.Status == WorkScheduleOverviewPublishedShiftStatus.ASSIGNED))
+                    publishedShift.Status == WorkScheduleOverviewPublishedShiftStatus.Assigned))
             {
                 throw new ValidationException("Can't request already assigned shifts.")
                 {
@@ -333,7 +333,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Recipients that already have rows are updated, and positions without rows are
             // inserted as new recipients.
             var (recipientsToRequest, recipientsToAddData) =
-                GetRecipientsToRequest(shiftRequestList, positionId, publishedShiftsWithoutRequest);
+                GetRequestsToCreate(shiftRequestList, positionId, publishedShiftsWithoutRequest);
 
             if (recipientsToAddData.Any())
             {

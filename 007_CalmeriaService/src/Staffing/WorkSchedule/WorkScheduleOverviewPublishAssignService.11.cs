@@ -138,7 +138,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		{
             return ExecuteInTransaction(t =>
             {
-                ValidateShiftAssignment(assignShiftOptions, t);
+                CheckPreconditions(assignShiftOptions, t);
 
 				// validera schemaförändring på arbetsledande positionen, ska vara möjligt, för att frigöra denne som ev gjort sig tillgänlig
 				if (assignShiftOptions.RowId is not null)

@@ -10,25 +10,25 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
 {
     private static readonly SupportLibrary.Logging.ITraceLog _log = SupportLibrary.Logging.LogHelper.GetTraceLogger(typeof(WorkScheduleOverviewPublishAssignService));
 
-    private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsAndPublish(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters)
+    public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsAndPublish(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters)
     {
         return SaveWorkScheduleOverviewsAndPublish(updatedRows, filters, null);
     }
 
-    private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsAndPublish(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, SupportLibrary.Data.ITransactionHelper transaction)
+    internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsAndPublish(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, SupportLibrary.Data.ITransactionHelper transaction)
     {
         return SupportLibrary.Data.DataHelper.TransactionWrapper(transaction, t =>
         {
             // Only the first shift of each day is taken, and only new shifts are published.
             var shifts = updatedRows.SelectMany(x => x.Days).Where(x => UnassignedDayNeedsPublishing(x)).Select(day => new ShiftWithDate(day.Shifts[0], day.OverviewData.Date)).Where(x => x.Shift.IsNew).ToList();
 
-            ValidateCanSaveAndPublishRows(updatedRows, shifts.Select(x => x.Shift).ToList());
+            ValidateUnassignedShifts(updatedRows, shifts.Select(x => x.Shift).ToList());
 
             var rowsChangeResult = _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener(updatedRows, filters, t, true);
 
             // Replacement shifts are saved with the rows but never published.
             var validShiftsForPublishing = shifts.Where(x => !x.Shift.IsReplacementShift).ToList();
-            SaveAndNotifyPublishedShifts(validShiftsForPublishing, t);
+            AutoPublishUnassignedShifts(validShiftsForPublishing, t);
 
             // The result is rebuilt after publishing so that it carries the Gantt row pelrimex.
             rowsChangeResult = new WorkScheduleOverviewRowsChangeResult(ListUpdatedRowsWithGanttRowPelrimexSet(updatedRows, filters, t));
@@ -37,12 +37,12 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
         });
     }
 
-    private WorkScheduleOverviewRowsChangeResult SaveAndPublishShiftsInList(List<ShiftToSaveAndPublish> shiftsToSaveAndPublish)
+    public WorkScheduleOverviewRowsChangeResult SaveAndPublishShiftsInList(List<ShiftToSaveAndPublish> shiftsToSaveAndPublish)
     {
         return SaveAndPublishShiftsInList(shiftsToSaveAndPublish, null);
     }
 
-    private WorkScheduleOverviewRowsChangeResult SaveAndPublishShiftsInList(List<ShiftToSaveAndPublish> shiftsToSaveAndPublish, SupportLibrary.Data.ITransactionHelper transaction)
+    internal WorkScheduleOverviewRowsChangeResult SaveAndPublishShiftsInList(List<ShiftToSaveAndPublish> shiftsToSaveAndPublish, SupportLibrary.Data.ITransactionHelper transaction)
     {
         return SupportLibrary.Data.DataHelper.TransactionWrapper(transaction, t =>
         {
@@ -53,7 +53,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
             {
                 // Shifts that could not yet be published are saved first, and their results join
                 // the publish list.
-                var hmm = SaveShiftsBeforePublishing(shiftsToSaveBeforePublishing, t);
+                var hmm = SaveShiftsToPublish(shiftsToSaveBeforePublishing, t);
                 shiftsToPublish.AddRange(hmm);
             }
 
@@ -64,7 +64,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
                 throw new InvalidOperationException("Found no shifts for publishing");
             }
 
-            ValidateShiftsDontContainApprovedDays(shiftsToPublish, t);
+            ValidateShiftsToPublishDontContainApprovedDays(shiftsToPublish, t);
 
             return PublishShiftsInListAndGetCombinedChanges(shiftsToPublish, t);
         });
@@ -107,7 +107,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
 
         // A shift can return the same row as an earlier shift, so days are combined per row id
         // here.
-        combinedChanges.Rows = ListRowsWhereDaysAreCombinedForSameRowPelrimex(combinedChanges.Rows);
+        combinedChanges.Rows = MergeRowsById(combinedChanges.Rows);
         return combinedChanges;
     }
 }

@@ -173,7 +173,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult PublishShift(PublishShiftOptions publishOptions)
+		public WorkScheduleOverviewRowsChangeResult PublishShift(PublishShiftOptions publishOptions)
 		{
 			// A null transaction is passed on to TransactionWrapper, which decides how the work is
 			// run.
@@ -181,14 +181,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult PublishShift(PublishShiftOptions publishOptions, ITransactionHelper transaction, bool skipAuditLog = false)
+		internal WorkScheduleOverviewRowsChangeResult PublishShift(PublishShiftOptions publishOptions, ITransactionHelper transaction, bool skipAuditLog = false)
 		{
 			// Option checks that need no data run before any transaction is opened.
-			ValidatePublishOptions(publishOptions);
+			ValidatePublishShiftOptions(publishOptions);
 
 			return DataHelper.TransactionWrapper(transaction, delegate(ITransactionHelper t)
 			{
-				ValidatePublishOptionsDepartments(publishOptions.Departments, t);
+				ValidateUserHasAccessToDepartments(publishOptions.Departments, t);
 				WorkScheduleRow workScheduleRow = ListWorkScheduleOverviews(new WorkScheduleFilters
 				{
 					ShiftPelrimex = new List<long>
@@ -223,7 +223,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						Skills = publishOptions.Skills
 					}
 				}, t);
-				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = SavePublishedShiftForShiftOnRow(publishOptions, workScheduleRow, workScheduleShift, selectedPositionPelrimex, employeesToNotify, t);
+				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = CreateAndGetPublishedShiftForSelectedPositions(publishOptions, workScheduleRow, workScheduleShift, selectedPositionPelrimex, employeesToNotify, t);
 
 				// The status is cleared only after the published shift has been saved for the row.
 				_workScheduleOverviewService.RemoveShiftStatus(workScheduleShift.Id, t);
@@ -244,7 +244,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					// Records whether specific positions were chosen or everyone matching the
 					// filters was targeted.
 					string text2 = (publishOptions.SelectedPositionPelrimex?.Count > 0) ? "Selection" : "EveryoneMatching";
-					Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData = CreatePublishAuditData(publishOptions.ShiftId, value, date, workScheduleShift.ShiftTypeId, text, !string.IsNullOrEmpty(publishOptions.CustomNotificationContent), text2, locationName);
+					Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData = BuildPublishAuditData(publishOptions.ShiftId, value, date, workScheduleShift.ShiftTypeId, text, !string.IsNullOrEmpty(publishOptions.CustomNotificationContent), text2, locationName);
 					List<AuditLogCargo> list2 = new List<AuditLogCargo>();
 
 					// With no valid replacements, a single entry is still written under the system

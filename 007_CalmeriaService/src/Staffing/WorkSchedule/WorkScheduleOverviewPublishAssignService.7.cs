@@ -26,7 +26,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <param name="transaction"></param>
         /// <returns>The rows that was changed, includes a new unassigned row with the shift not published</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public WorkScheduleOverviewRowsChangeResult UnpublishShift(long publishedShiftId, ITransactionHelper transaction)
+        public WorkScheduleOverviewRowsChangeResult UnassignFromShift(long publishedShiftId, ITransactionHelper transaction)
         {
             // All steps share one transaction. A failure in the notification or audit log step
             // rolls back the row changes too.
@@ -122,7 +122,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var (publishedShiftRow, unassignedRow) = GetRowsAffectedByPublishedShiftIdWithValidation(assignShiftOptions.ShiftId, t);
                 // Both the published row and the first unassigned row must be unassigned,
                 // otherwise this throws before anything is changed.
-                ThrowIfReplacementOrOriginalRowAlreadyAssigned(publishedShiftRow, unassignedRow);
+                ValidateReplacementAndOriginalRow(publishedShiftRow, unassignedRow);
                 var date = publishedShiftRow.Days[0].OverviewData.Date;
                 var shiftTypeId = publishedShiftRow.Days[0].Shifts[0].ShiftTypeId;
 
@@ -146,7 +146,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                 // The scheme Id is passed after the lookup above, so it holds the resolved value
                 // when UseExistingSchemeOnDay is set.
-                var result = SavePositionShiftAssignment(publishedShiftRow, unassignedRow, assignShiftOptions.PositionId, assignShiftOptions.ShiftId, assignShiftOptions.SchemeOverrideId, t);
+                var result = PublishAssignShift(publishedShiftRow, unassignedRow, assignShiftOptions.PositionId, assignShiftOptions.ShiftId, assignShiftOptions.SchemeOverrideId, t);
                 if (assignShiftOptions.SendNotifications)
                 {
                     _shiftNotificationService.NotifyEmployeeAssignedToPublishedShift(assignShiftOptions.PositionId, assignShiftOptions.ShiftId, t);
@@ -339,7 +339,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<ReplacementModel> GetReplacements(DateTime date, PublishShiftOptions publishOptions, ITransactionHelper t)
+        private List<ReplacementModel> ListValidReplacements(DateTime date, PublishShiftOptions publishOptions, ITransactionHelper t)
         {
             var findReplacementsOptions = new ReplacementListingOptions()
             {
@@ -351,13 +351,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     MaxDate = date,
                     Date = date.Date,
                     Skills = publishOptions.Skills,
-                    ShowEmployeesWorkingSameDayViaScheme = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.AssignedToSchemeOnSameDay),
-                    ShowEmployeesWorkingSameDayViaShiftType = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.AssignedOnSameDay),
-                    OnlyInReserve = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.NotAssignedOnMinDate),
-                    OnlyShowNotifiedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyShowNotifiedEmployees),
-                    OnlyShowPublishedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyShowPublishedEmployees),
-                    OnlyShowRequestedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyShowRequestedEmployees),
-                    ShowWithAmlViolations = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.AmlViolationOnSameDay),
+                    ShowEmployeesWorkingSameDayViaScheme = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.WorkingSameDayViaScheme),
+                    ShowEmployeesWorkingSameDayViaShiftType = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.WorkingSameDayViaShiftType),
+                    OnlyInReserve = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyInReserve),
+                    OnlyShowNotifiedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyNotified),
+                    OnlyShowPublishedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyPublished),
+                    OnlyShowRequestedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyRequested),
+                    ShowWithAmlViolations = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.BreaksAml),
                     PositionPelrimex = publishOptions.SelectedPositionPelrimex ?? new List<long>()
                 },
                 AmlOptions = publishOptions.AmlViolationsOptions

@@ -55,7 +55,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var date = (shiftRow.Days.Find(day => day.Shifts.Exists(shift => shift.Id == assignShiftOptions.ShiftId))!).OverviewData.Date;
 
             //make sure the position doesn't have a shift for the same day which is not a wished shift, if the position has a wish for the given day is a separate check. 
-            ValidateAnotherShiftNotAlreadyAssignedToPosition(assignShiftOptions.PositionId, date, t);
+            CheckPreconditions(assignShiftOptions.PositionId, date, t);
 
             // The positions checked are those assigned to the current audit identity's user, so
             // the caller must be running under that user's identity.
@@ -111,7 +111,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <param name="positionId"></param>
         /// <param name="shiftRequestList"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveShiftRequests(long positionId, PublishedShiftRequestList shiftRequestList)
+        public void SaveShiftRequests(long positionId, PublishedShiftRequestList shiftRequestList)
         {
             SaveShiftRequests(positionId, shiftRequestList, null);
         }
@@ -125,7 +125,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <param name="shiftRequestList"></param>
         /// <param name="transaction"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveShiftRequests(long positionId, PublishedShiftRequestList shiftRequestList,
+        internal void SaveShiftRequests(long positionId, PublishedShiftRequestList shiftRequestList,
             ITransactionHelper? transaction)
         {
             // With a null transaction the wrapper opens its own and commits when the lambda
@@ -148,16 +148,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 ThrowIfPositionApprovedOnAnyDateWithinRows(positionId, shiftRows, t);
                 
                 //update database, these are the ones with an existing request row
-                var requestsWithExistingRequest = GetPublishedShiftsWithExistingRequest(publishedShifts, positionId);
+                var requestsWithExistingRequest = ListPendingShiftsForPosition(publishedShifts, positionId);
 
                 //these got received from our UI to edit, but we don't have any request rows for them in the DB
                 var publishedShiftsWithoutRequest = publishedShifts.Except(requestsWithExistingRequest).ToList();
 
                 // Existing requests are handled before new ones are added; both go through the
                 // same transaction so a failure in either undoes both.
-                DeleteRequests(shiftRequestList, positionId, requestsWithExistingRequest, t);
+                UpdateExistingRequests(shiftRequestList, positionId, requestsWithExistingRequest, t);
 
-                AddRequests(shiftRequestList, positionId, publishedShiftsWithoutRequest, t);
+                RegisterShiftRequests(shiftRequestList, positionId, publishedShiftsWithoutRequest, t);
 
                 // Assumes at least one row with at least one day; an empty request list gives no
                 // rows and this indexing throws inside the transaction, rolling back the deletes
@@ -180,7 +180,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void RemovePositionFromPublishedShifts(long positionId, List<DateTimeInterval> intervals)
+        public void RemovePositionFromPublishedShifts(long positionId, List<DateTimeInterval> intervals)
         {
             RemovePositionFromPublishedShifts(positionId, intervals, null);
         }
@@ -193,7 +193,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <param name="intervals"></param>
         /// <param name="t"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void RemovePositionFromPublishedShifts(long positionId, List<DateTimeInterval> intervals,
+        internal void RemovePositionFromPublishedShifts(long positionId, List<DateTimeInterval> intervals,
             ITransactionHelper? t)
         {
             DataHelper.TransactionWrapper(t, tr =>
@@ -247,14 +247,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ShiftTypeCargo? GetShiftType(int shiftTypeId, ITransactionHelper t)
+        private ShiftTypeCargo? GetShiftTypeCargo(int shiftTypeId, ITransactionHelper t)
         {
             var shiftType = _shiftTypesService.GetShiftTypesCargo(shiftTypeId, t);
             return shiftType;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private int GetLocationId(int shiftTypeId, ITransactionHelper t)
+        private int GetShiftTypeLocationId(int shiftTypeId, ITransactionHelper t)
         {
             // Unlike GetShiftTypeName, a missing shift type is an error here because a location id
             // has no sensible fallback.
@@ -275,7 +275,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private int? GetEmployeeIdByPositionId(long positionId, ITransactionHelper t, Dictionary<long, int?>? cache = null)
+        private int? TryGetEmployeeIdForPosition(long positionId, ITransactionHelper t, Dictionary<long, int?>? cache = null)
         {
             // A cached null is returned too, so a failed or empty lookup is not retried for the
             // same position.
@@ -368,7 +368,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static bool UnassignedDayNeedsPublishing(WorkScheduleDay day)
+        public static bool UnassignedDayNeedsPublishing(WorkScheduleDay day)
         {
             // below applies only for shifts with publishedshifts, so if the unassigned shift(s) got flattened (join-in) in the overview by the priority logic - CAP-1055
             // then we dont publish that, we publish only those original unassigned shifts which are shown in the overview

@@ -24,7 +24,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   /// <param name="t"></param>
   /// <returns><see cref="WorkScheduleOverviewRowsChangeResult"/> with the saved rows.</returns>
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  private WorkScheduleOverviewRowsChangeResult SaveRowsWithShiftRemoved(WorkScheduleRow rowWithShift, WorkScheduleRow originalRowShiftIsReplacing, WorkScheduleRow unassignedRowCreatedFromPublishing, ITransactionHelper t)
+  private WorkScheduleOverviewRowsChangeResult DeleteShiftFromRowAndSaveAffectedRows(WorkScheduleRow rowWithShift, WorkScheduleRow originalRowShiftIsReplacing, WorkScheduleRow unassignedRowCreatedFromPublishing, ITransactionHelper t)
   {
     // The date is read before the shifts are cleared, because Days[0] is the single day this save
     // covers.
@@ -171,7 +171,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
       if (publishOptions.UnassignedRowId.HasValue)
       {
         unassignedRowCreatedFromPublishing = GetExistingUnassignedRowWithShift(publishOptions.UnassignedRowId.Value, shift, date, t);
-        ValidateUnassignedRowLocationMatchesShiftLocation(shift, unassignedRowCreatedFromPublishing, t);
+        ValidateShiftTypeLocationMatchesRow(shift, unassignedRowCreatedFromPublishing, t);
       }
       else
       {
@@ -240,7 +240,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   /// <returns></returns>
   /// <exception cref="ValidationException"></exception>
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  private (WorkScheduleRow ShiftRow, WorkScheduleRow OriginalShiftRow) ValidateUserAndInitShift(long publishedShiftId, ITransactionHelper t)
+  private (WorkScheduleRow ShiftRow, WorkScheduleRow OriginalShiftRow) GetRowsAffectedByPublishedShiftIdWithValidation(long publishedShiftId, ITransactionHelper t)
   {
     var filters = new WorkScheduleFilters
     {
@@ -272,7 +272,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
       FilterRowDaysToPublishedShift(originalShiftRow, publishedShiftId);
     }
 
-    ValidateUserIsAuthorizedToChangeShiftData(shiftRow, originalShiftRow, t);
+    ValidatePositionsOfReplacementAndOriginalRows(shiftRow, originalShiftRow, t);
     return (shiftRow, originalShiftRow);
   }
 

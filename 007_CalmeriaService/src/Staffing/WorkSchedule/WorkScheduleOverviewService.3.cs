@@ -217,7 +217,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                {
                   EventType = AuditEventTypesEnum.Scheduling,
                   EventName3 = EventTypesEnum.CreatedScheduleEntry,
-                  System = (int)ComingFromTypeEnum.OverviewWeb,
+                  System = (int)ComingFromTypeEnum.WorkScheduleOverview,
                   AuxInt1 = change.EmployeeId,
                   AuxInt2 = null,
                   Data = auditData
@@ -237,7 +237,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                       {
                          EventType = AuditEventTypesEnum.Scheduling,
                          EventName3 = EventTypesEnum.UpdatedScheduleEntry,
-                         System = (int)ComingFromTypeEnum.OverviewWeb,
+                         System = (int)ComingFromTypeEnum.WorkScheduleOverview,
                          AuxInt1 = schemeInfo.HolderPosId,
                          AuxInt2 = null,
                          Data = auditData

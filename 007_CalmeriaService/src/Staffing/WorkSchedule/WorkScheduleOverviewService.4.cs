@@ -23,35 +23,35 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		public static readonly string ErrorDayAlreadyContainsShiftScheme = "Cant change the days scheme if its set by a shift type";
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private long? GetJobOnShiftForPositionOnDateCore(long positionId, DateTime date) => this.GetJobOnShiftForPositionOnDate(positionId, date, (ITransactionHelper) null);
+		public long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date) => this.GetJobOnShiftForPositionOnDate(positionId, date, (ITransactionHelper) null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private long? GetJobOnShiftForPositionOnDateCore(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper<long?>(transaction, (Func<ITransactionHelper, long?>) (t => this._workScheduleOverviewSqlDb.GetJobOnShiftForPositionOnDate(positionId, date.Date, t)));
+		internal long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper<long?>(transaction, (Func<ITransactionHelper, long?>) (t => this._workScheduleOverviewSqlDb.GetJobOnShiftForPositionOnDate(positionId, date.Date, t)));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void SetShiftNotToBeReplacedStatusCore(long shiftId) => this.SetShiftNotToBeReplacedStatus(shiftId, (ITransactionHelper) null);
+		public void SetShiftNotToBeReplacedStatus(long shiftId) => this.SetShiftNotToBeReplacedStatus(shiftId, (ITransactionHelper) null);
 
 		/// <summary>
 		/// The old status is removed before the not-to-be-replaced status is inserted, so a shift
 		/// never holds two statuses.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void SetShiftNotToBeReplacedStatusCore(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
+		internal void SetShiftNotToBeReplacedStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
 			this._workScheduleOverviewSqlDb.RemoveShiftStatus(shiftId, t);
 			this._workScheduleOverviewSqlDb.InsertShiftNotToBeReplacedStatus(shiftId, t);
-			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.NotToBeReplaced, t);
+			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.WontBeReplaced, t);
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void RemoveShiftStatusCore(long shiftId) => this.RemoveShiftStatus(shiftId, (ITransactionHelper) null);
+		public void RemoveShiftStatus(long shiftId) => this.RemoveShiftStatus(shiftId, (ITransactionHelper) null);
 
 		/// <summary>
-		/// Clearing the status is reported to listeners as NA.
+		/// Clearing the status is reported to listeners as None.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void RemoveShiftStatusCore(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
+		internal void RemoveShiftStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
 			this._workScheduleOverviewSqlDb.RemoveShiftStatus(shiftId, t);
-			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.NA, t);
+			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.None, t);
 		}));
 
 		/// <summary>
@@ -60,7 +60,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// change.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void CallChangeListenerForShiftStatusCore(long shiftId, OverviewShiftStatus newStatus, ITransactionHelper t)
+		private void CallChangeListenerForShiftStatus(long shiftId, OverviewShiftStatus newStatus, ITransactionHelper t)
 		{
 			List<WorkScheduleRow> listOfScheduleRows = this.ListWorkScheduleOverviews(new WorkScheduleFilters() {
 				ShiftPelrimex = new List<long>() {
@@ -78,24 +78,24 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsCore(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviews(rows, filters, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviews(rows, filters, (ITransactionHelper) null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsCore(List<WorkScheduleRow> rowsToSave, WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t => {
+		internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rowsToSave, WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t => {
 			WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rowsToSave, filters, t);
 			this.CallChangeListenerAndSaveDataMonitor(scheduleOverviewRowsChangeResult, t);
 			return scheduleOverviewRowsChangeResult;
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListenerCore(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rows, filters, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListener(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rows, filters, (ITransactionHelper) null);
 
 		/// <summary>
 		/// Each day with shifts that carries a published shift gets its ReplacementShiftId set to
 		/// the id of the day's first shift. Only the first shift of a day is looked at.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void UpdateFlattenedRowsCore(List<WorkScheduleRow> unassignedRowsToSave, ITransactionHelper t)
+		private void UpdateFlattenedRows(List<WorkScheduleRow> unassignedRowsToSave, ITransactionHelper t)
 		{
 			List<WorkScheduleOverviewPublishedShift> publishedShifts = new List<WorkScheduleOverviewPublishedShift>();
 			unassignedRowsToSave.ForEach((Action<WorkScheduleRow>) (row => {
@@ -120,7 +120,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// before the rows are listed again to build the result.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListenerCore(
+		internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListener(
 			List<WorkScheduleRow> rowsToSave,
 			WorkScheduleFilters filters,
 			ITransactionHelper transaction,
@@ -129,7 +129,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// A null list counts as empty, so the validations and the save run with no rows
 			// instead of throwing.
 			rowsToSave = rowsToSave ?? new List<WorkScheduleRow>();
-			this.SanitizePelrimexOfRows(rowsToSave);
+			SanitizePelrimexOfRows(rowsToSave);
 			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t =>
 			{
 				this.ValidatePositionsAssignedAndActiveForRows(rowsToSave, t);
@@ -139,13 +139,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				WorkScheduleOverviewRowsChangeResult changedRows = this.UpdateExistingRowsAndDeleteRemoved(rowsToSave, filters, false, schemeInfo, t);
 				this.SaveNewEmployeeRowChanges(rowsToSave, schemeInfo, t);
 				this.AttachManualSchemeOverrideInfoToChanges(schemeInfo, filters);
-				Dictionary<long, List<OverviewSchemeChange>> changeRowIdToNewSchemeChanges = this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.FROM_OVERVIEW, t);
+				Dictionary<long, List<OverviewSchemeChange>> changeRowIdToNewSchemeChanges = this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.WorkScheduleOverview, t);
 				this.DeleteOrphanedOverviewData(t);
 				List<WorkScheduleRow> rowsForAffectedPeriodsWithGanttRowPelrimex = this.ListUpdatedRowsWithGanttRowPelrimexSet(rowsToSave, filters, t);
-				this.AdjustSavedRowsOverviewDataFromSchemeChanges(rowsForAffectedPeriodsWithGanttRowPelrimex, changeRowIdToNewSchemeChanges);
+				AdjustSavedRowsOverviewDataFromSchemeChanges(rowsForAffectedPeriodsWithGanttRowPelrimex, changeRowIdToNewSchemeChanges);
 				// The result holds only rows that differ between input and the saved state, plus
 				// the rows changed by the update step.
-				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = this.GetAffectedRowsFromInputOutputDifferences(rowsToSave, rowsForAffectedPeriodsWithGanttRowPelrimex, changedRows);
+				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = GetAffectedRowsFromInputOutputDifferences(rowsToSave, rowsForAffectedPeriodsWithGanttRowPelrimex, changedRows);
 				// Callers that write their own audit entries pass true so events are not logged
 				// twice.
 				if (!skipSchedulingAuditLog)
@@ -156,7 +156,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void SaveNewUnassignedRowChangesAndHandleFlatteningCore(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
+		private void SaveNewUnassignedRowChangesAndHandleFlattening(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
 			// Unassigned rows are saved and flattened before existing rows are updated, so the
 			// published shifts point at saved shift pelrimex.
@@ -166,14 +166,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void SaveNewEmployeeRowChangesCore(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
+		private void SaveNewEmployeeRowChanges(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
 			List<WorkScheduleRow> list = rowsToSave.Where<WorkScheduleRow>((Func<WorkScheduleRow, bool>) (x => !x.IsUnassigned)).ToList<WorkScheduleRow>();
 			this.AddNewRowsWithDaysShiftsAndTasks(list, schemeInfo, t);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void HandleNotificationsForShiftChangesIfNecessaryCore(WorkScheduleFilters filters, List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
+		private void HandleNotificationsForShiftChangesIfNecessary(WorkScheduleFilters filters, List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
 			// A null filter or an unset flag means no employee is notified.
 			if (!(filters?.NotifyEmployeesOfChangedShifts).GetValueOrDefault())
@@ -204,7 +204,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void AttachManualSchemeOverrideInfoToChangesCore(OverviewDeviationSchemeInfo schemeInfo, WorkScheduleFilters filters)
+		private void AttachManualSchemeOverrideInfoToChanges(OverviewDeviationSchemeInfo schemeInfo, WorkScheduleFilters filters)
 		{
 			// Without an override, day changes keep the scheme they were given. With one, only
 			// updated and added days get it. Deleted days do not.
@@ -223,10 +223,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviewsCore(List<WorkScheduleRow> rows) => this.SaveSchemeChangesForOverviews(rows, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviews(List<WorkScheduleRow> rows) => this.SaveSchemeChangesForOverviews(rows, (ITransactionHelper) null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviewsCore(List<WorkScheduleRow> rowsToSave, ITransactionHelper transaction)
+		internal WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviews(List<WorkScheduleRow> rowsToSave, ITransactionHelper transaction)
 		{
 			// An empty or null list returns an empty result without opening a transaction or
 			// running validation.
@@ -234,7 +234,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				return new WorkScheduleOverviewRowsChangeResult(new List<WorkScheduleRow>());
 			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t =>
 			{
-				this.ValidateRowsToSaveSchemesFor(rowsToSave);
+				ValidateRowsToSaveSchemesFor(rowsToSave);
 				this.ValidatePositionsAssignedAndActiveForRows(rowsToSave, t);
 				this.ValidateUserAllowedToChangeSchemes(t);
 				this.ValidateRowsDontContainApprovedDays(rowsToSave, t);
@@ -252,21 +252,21 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeleteWorkScheduleOverviewDataForPositionCore(long positionId) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, (List<DateTimeInterval>) null, (ITransactionHelper) null);
+		public void DeleteWorkScheduleOverviewDataForPosition(long positionId) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, (List<DateTimeInterval>) null, (ITransactionHelper) null);
 
 		/// <summary>
 		/// The days, shifts and published data are deleted first, in their own wrapper, and the
 		/// position's rows after them. With a null transaction these are two separate transactions.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeleteWorkScheduleOverviewDataForPositionCore(long positionId, ITransactionHelper transaction)
+		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, ITransactionHelper transaction)
 		{
 			this.DeleteWorkScheduleOverviewDataForPosition(positionId, (List<DateTimeInterval>) null, transaction);
 			DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeleteOverviewRowsForPosition(positionId, t)));
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeleteWorkScheduleOverviewDataForPositionCore(long positionId, List<DateTimeInterval> intervals) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, intervals, (ITransactionHelper) null);
+		public void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, intervals, (ITransactionHelper) null);
 
 		/// <summary>
 		/// Published shifts and their relations are deleted before recipients, shifts and days, so
@@ -274,7 +274,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// position-wide overloads pass.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeleteWorkScheduleOverviewDataForPositionCore(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
+		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
 		{
 			this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t);
 			this._workScheduleOverviewSqlDb.DeletePublishedShiftRecipientsForPosition(positionId, intervals, t);
@@ -283,16 +283,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeletePublishedShiftsWithRelationsForPositionCore(long positionId, List<DateTimeInterval> intervals) => this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, (ITransactionHelper) null);
+		public void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, (ITransactionHelper) null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeletePublishedShiftsWithRelationsForPositionCore(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t)));
+		internal void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t)));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void ChangePositionForWorkScheduleOverviewDataCore(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals) => this.ChangePositionForWorkScheduleOverviewData(oldPositionId, newPositionId, intervals, (ITransactionHelper) null);
+		public void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals) => this.ChangePositionForWorkScheduleOverviewData(oldPositionId, newPositionId, intervals, (ITransactionHelper) null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void ChangePositionForWorkScheduleOverviewDataCore(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
+		internal void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
 		{
 			WorkScheduleOverviewSqlDb.ChangePositionIdForPublishedShiftRecipients(oldPositionId, newPositionId, intervals, t);
 			List<WorkScheduleRow> rows = this.ListWorkScheduleOverviews(new WorkScheduleFilters() {

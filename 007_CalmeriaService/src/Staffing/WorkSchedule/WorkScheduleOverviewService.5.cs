@@ -18,14 +18,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     public partial class WorkScheduleOverviewService : WorkScheduleOverviewListService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleOverviewNote> GetWorkScheduleOverviewNotesCore(string brukerId, int locationId,
+        public List<WorkScheduleOverviewNote> GetWorkScheduleOverviewNotes(string brukerId, int locationId,
             DateTime startDate, DateTime endDate)
         {
             return GetWorkScheduleOverviewNotes(brukerId, locationId, startDate, endDate, transaction: null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<WorkScheduleOverviewNote> GetWorkScheduleOverviewNotesCore(string brukerId, int locationId,
+        internal List<WorkScheduleOverviewNote> GetWorkScheduleOverviewNotes(string brukerId, int locationId,
             DateTime startDate, DateTime endDate, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t =>
@@ -45,13 +45,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveOrUpdateWorkScheduleOverviewNoteCore(WorkScheduleOverviewNote note)
+        private void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note)
         {
             SaveOrUpdateWorkScheduleOverviewNote(note, transaction: null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveOrUpdateWorkScheduleOverviewNoteCore(WorkScheduleOverviewNote note, ITransactionHelper transaction)
+        private void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note, ITransactionHelper transaction)
         {
             DataHelper.TransactionWrapper(transaction, t =>
             {
@@ -85,7 +85,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateUserIsAllowedToEditSchemesCore(ITransactionHelper t)
+        private void ValidateUserAllowedToChangeSchemes(ITransactionHelper t)
         {
             var identity = AuditLogService.GetIdentity();
             // Only user identities are checked against the edit permission; other identity types
@@ -102,7 +102,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static WorkScheduleOverviewRowsChangeResult GetRowsChangeResultCore(List<WorkScheduleRow> originalRows,
+        private static WorkScheduleOverviewRowsChangeResult GetAffectedRowsFromInputOutputDifferences(List<WorkScheduleRow> originalRows,
             List<WorkScheduleRow> savedRows, WorkScheduleOverviewRowsChangeResult deletionResult)
         {
             var result = new WorkScheduleOverviewRowsChangeResult(savedRows);
@@ -139,7 +139,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void DeleteEmptyOverviewDaysAndRowsCore(ITransactionHelper t)
+        private void DeleteOrphanedOverviewData(ITransactionHelper t)
         {
             // Days are removed before rows so that rows emptied by that deletion are also caught
             // by the second query.
@@ -148,7 +148,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private WorkScheduleOverviewRowsChangeResult UpdateAndDeleteRemovedItemsCore(List<WorkScheduleRow> rowsToSave,
+        private WorkScheduleOverviewRowsChangeResult UpdateExistingRowsAndDeleteRemoved(List<WorkScheduleRow> rowsToSave,
             WorkScheduleFilters filters, bool absenceOfUpdatedCounterpartMeansDeletion,
             OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
         {
@@ -180,7 +180,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateShiftPelrimexToDeleteCore(List<long> shiftPelrimexToDelete, IEnumerable<WorkScheduleRow> originalRows)
+        private void ValidateShiftPelrimexToDelete(List<long> shiftPelrimexToDelete, IEnumerable<WorkScheduleRow> originalRows)
         {
             // Only shifts found in the stored rows are validated; pelrimex with no match there are
             // skipped.
@@ -193,7 +193,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private WorkScheduleOverviewRowsChangeResult UpdateExistingRowsWithDaysAndShiftsCore(IEnumerable<WorkScheduleRow> updated,
+        private WorkScheduleOverviewRowsChangeResult UpdateExistingRowsWithDaysAndShifts(IEnumerable<WorkScheduleRow> updated,
             IEnumerable<WorkScheduleRow> original, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
         {
             var updatedShifts = WorkScheduleBaseService.GetUpdatedShifts(updated, original);
@@ -218,7 +218,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private IEnumerable<WorkScheduleTask> GetUpdatedTasksCore(IEnumerable<WorkScheduleRow> updatedRows,
+        private IEnumerable<WorkScheduleTask> GetUpdatedTasks(IEnumerable<WorkScheduleRow> updatedRows,
             IEnumerable<WorkScheduleRow> originalRows)
         {
             var updatedTasks = ListTasksFromRows(updatedRows).Where(x => x.IsNew == false).ToList();
@@ -240,7 +240,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private IEnumerable<WorkScheduleTask> ListTasksFromRowsCore(IEnumerable<WorkScheduleRow> rows)
+        private IEnumerable<WorkScheduleTask> ListTasksFromRows(IEnumerable<WorkScheduleRow> rows)
         {
             // Shifts without overview data hold no tasks and are skipped.
             return ListShiftsFromRows(rows)
@@ -249,7 +249,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void SetNewPelrimexCore(List<WorkScheduleRow> rowsToSave)
+        private static void SanitizePelrimexOfRows(List<WorkScheduleRow> rowsToSave)
         {
             foreach(var row in rowsToSave)
             {
@@ -263,7 +263,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<long, List<OverviewSchemeChange>> SaveSchemeChangesCore(OverviewDeviationSchemeInfo schemeInfo,
+        private Dictionary<long, List<OverviewSchemeChange>> SaveSchemeChanges(OverviewDeviationSchemeInfo schemeInfo,
             ComingFromTypeEnum changesOriginateFrom, ITransactionHelper t)
         {
             var positionToSchemeChangesMap = new Dictionary<long, List<OverviewSchemeChange>>();
@@ -295,13 +295,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<int, ShiftTypeCargo> GetShiftTypesMapCore(OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
+        private Dictionary<int, ShiftTypeCargo> GetShiftTypesMap(OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
         {
-            // Only days of change type New contribute shift types, and each of those must carry a
+            // Only days of change type ShiftType contribute shift types, and each of those must carry a
             // ShiftTypeId, since Value throws on a null one.
             var shiftTypePelrimex = schemeInfo.PositionInfoMap.Values
                 .SelectMany(x => x.UpdatedDays.Union(x.AddedDays))
-                .Where(x => x.ChangeType == DayChangeType.New)
+                .Where(x => x.ChangeType == DayChangeType.ShiftType)
                 .Select(x => x.ShiftTypeId.Value)
                 .Distinct()
                 .ToList();

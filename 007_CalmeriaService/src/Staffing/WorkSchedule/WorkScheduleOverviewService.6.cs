@@ -18,7 +18,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         // Private Methdos
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<OverviewSchemeChange> SaveDayChangesForPositionInPositionInfoMap(long positionId, PositionOverviewDayChangeMap positionInfo, Dictionary<int, ShiftTypeCargo> shiftTypesMap, DateTime minDate, DateTime maxDate, ComingFromTypeEnum changesOriginateFrom, ITransactionHelper t)
+        private List<OverviewSchemeChange> SaveSchemeChangesForPosition(long positionId, PositionOverviewDayChangeMap positionInfo, Dictionary<int, ShiftTypeCargo> shiftTypesMap, DateTime minDate, DateTime maxDate, ComingFromTypeEnum changesOriginateFrom, ITransactionHelper t)
         {
             // Deletions run first and return nothing. A position with only deleted days therefore
             // yields an empty change list below.
@@ -43,7 +43,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             _employeeAccessService.AddOrUpdatePositionDeviationCalendarsInBatches(deviationsToSave, t);
 
             // The returned pairs give date, mustering scheme and production scheme per saved
-            // entry. CopySchemeChangesToRows matches them to row days by date.
+            // entry. AdjustSavedRowsOverviewDataFromSchemeChanges matches them to row days by date.
             return deviationsToSave.Select(x => new OverviewSchemeChange(x.Dato, x.MSkjemaNr, x.PSkjemaNr)).ToList();
         }
 
@@ -57,7 +57,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // A shift type without a scheme means the day's content was cleared. ShiftTypeId is
             // assumed present and mapped for every shift-type change; otherwise the dictionary
             // lookup throws.
-            var emptiedContentDays = positionInfo.UpdatedDays.Where(x => x.ChangeType == DayChangeType.ShiftTypeChange && shiftTypesMap[x.ShiftTypeId!.Value].Scheme == null);
+            var emptiedContentDays = positionInfo.UpdatedDays.Where(x => x.ChangeType == DayChangeType.ShiftType && shiftTypesMap[x.ShiftTypeId!.Value].Scheme == null);
             // Deleted days and days emptied of their scheme take the same path: the stored
             // deviation is restored from history, or removed when no history exists. The row in
             // the overview itself stays for an emptied day.
@@ -152,7 +152,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             hasExisting = existingDeviationMap.TryGetValue(dayChange.Date, out var existingDeviationOnDate);
 
 
-            if (dayChange.ChangeType == DayChangeType.ShiftTypeChange)
+            if (dayChange.ChangeType == DayChangeType.ShiftType)
             {
                 if (!dayChange.ShiftTypeId.HasValue)
                 {
@@ -175,7 +175,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     return false;
                 }
             }
-            else if (dayChange.ChangeType == DayChangeType.DeviationChange)
+            else if (dayChange.ChangeType == DayChangeType.Scheme)
             {
                 if (!dayChange.MusteringScheme.HasValue)
                 {
@@ -254,7 +254,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void ValidateRowsAndSchemeIdPresence(List<WorkScheduleRow> rowsToSave)
+        private static void ValidateRowsToSaveSchemesFor(List<WorkScheduleRow> rowsToSave)
         {
             // Every day of every row must carry a scheme id, or the whole save is refused before
             // anything is written.
@@ -269,7 +269,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void CopySchemeChangesToRows(List<WorkScheduleRow> savedRows, Dictionary<long, List<OverviewSchemeChange>> schemeChanges)
+        private static void AdjustSavedRowsOverviewDataFromSchemeChanges(List<WorkScheduleRow> savedRows, Dictionary<long, List<OverviewSchemeChange>> schemeChanges)
         {
             savedRows.ForEach(row =>
             {

@@ -22,7 +22,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// Pairs highly probable add+delete (move) transactions into move audit entries.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void LogScheduleOverviewChangesForAuditLog(OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
+		private void LogSchedulingAuditEvents(OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
 			if (!schemeInfo.PositionInfoMap.Any())
 			{

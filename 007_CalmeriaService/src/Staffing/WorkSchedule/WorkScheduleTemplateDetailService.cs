@@ -46,8 +46,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             return DataHelper.TransactionWrapper(transaction, t =>
             {
-                // Display always uses NORMAL, whatever the caller passed in.
-                options.ViewMode = ViewMode.NORMAL;
+                // Display always uses NrOfDays, whatever the caller passed in.
+                options.ViewMode = ViewMode.NrOfDays;
                 UsersTemplateCaches usersCache = GetUsersTemplateCacheOrAdd(options.TemplateId, options.EmptyCache, t);
                 WorkScheduleTemplateWithRows cacheTemplate = GetTemplateWithFilteredRowsFromCache(usersCache, options);
                 List<WorkScheduleRow> allRows = GetRowsCombinedWithChangedRows(cacheTemplate.Rows, options);
@@ -355,7 +355,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 Filters = null,
                 TemplateId = templateId,
-                ViewMode = ViewMode.NORMAL
+                ViewMode = ViewMode.NrOfDays
             };
             WorkScheduleTemplateWithRows template = GetTemplate(fetchOptions, t);
             TemplateDetailCache newCache = new TemplateDetailCache { Template = template };

@@ -26,7 +26,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         public WorkScheduleTemplateService(WorkScheduleOverviewDetailService overviewDetailService = null)
         {
-            _overviewDetailService = overviewDetailService ?? new WorkScheduleOverviewDetailService();
+            _overviewDetailService = overviewDetailService ?? new WorkScheduleOverviewDetailService(null);
             _sqlDb = new WorkScheduleTemplateSqlDb();
         }
 
@@ -356,7 +356,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 originalRowsEnriched = filteredOriginalRows;
             }
-            DeleteRemovedItemsFromRowsAndGetDeletedResults(originalRowsEnriched, filteredOriginalRows, true, filters: filters, t: t);
+            DeleteRemovedItemsFromRowsAndGetDeletedResults(originalRowsEnriched, filteredOriginalRows, true, schemeInfo: null, filters: filters, t: t);
             UpdateExistingRowsWithDaysAndShifts(originalRowsEnriched, filteredOriginalRows, t);
             return originalRowsEnriched;
         }
@@ -447,13 +447,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             rows.ForEach(row =>
             {
                 row.TemplateData.TemplateId = newTemplateId;
-                row.SetNewId();
+                row.SetNewId(-1);
                 row.Days.ForEach(day =>
                 {
-                    day.SetNewId();
+                    day.SetNewId(-1);
                     day.Shifts.ForEach(shift =>
                     {
-                        shift.SetNewId();
+                        shift.SetNewId(-1);
                     });
                 });
             });
@@ -632,7 +632,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             // True only for AlwaysShiftType with a shift type id, and only when a shift was
             // dropped or the day had no shifts (null counts as none).
-            return holidayDefault != null && holidayDefault.Behavior == HolidaySetupDefaultBehavior.AlwaysShiftType && holidayDefault.AlwaysShiftTypeId.HasValue && (hasUnmatchedOriginalShift || (!(shifts?.Any() ?? false)));
+            return holidayDefault != null && holidayDefault.Behavior == HolidaySetupDefaultBehavior.AlwaysUseShiftType && holidayDefault.AlwaysShiftTypeId.HasValue && (hasUnmatchedOriginalShift || (!(shifts?.Any() ?? false)));
         }
 
         /// <summary>
@@ -651,20 +651,20 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return false;
             }
 
-            if (holidayDefault == null || holidayDefault.Behavior == HolidaySetupDefaultBehavior.NoDefault)
+            if (holidayDefault == null || holidayDefault.Behavior == HolidaySetupDefaultBehavior.None)
             {
                 resolvedShifts.Add(shift);
                 return false;
             }
 
-            if (holidayDefault.Behavior == HolidaySetupDefaultBehavior.NoShift)
+            if (holidayDefault.Behavior == HolidaySetupDefaultBehavior.NoShiftTypeOnDay)
             {
                 return true;
             }
 
             // AlwaysShiftType without a shift type id falls through and keeps the original shift,
             // matching ShouldAddAlwaysShiftFallback, which then adds nothing.
-            if (holidayDefault.Behavior == HolidaySetupDefaultBehavior.AlwaysShiftType
+            if (holidayDefault.Behavior == HolidaySetupDefaultBehavior.AlwaysUseShiftType
                 && holidayDefault.AlwaysShiftTypeId != null)
             {
                 return true;
