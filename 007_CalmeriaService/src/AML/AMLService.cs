@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Calmeria.Cargo;
+using Calmeria.Cargo.AML;
+using Calmeria.DataAccess;
+using SupportLibrary.Data;
+using SupportLibrary.Logging;
+using SupportLibrary.SupportLib;
+
+namespace Calmeria.Service.AML
+{
+    /// <summary>
+    /// The stored data of the working-hours (AML) calculation: accumulated sums per employee and
+    /// day, the employees' AML setups, and the days and registrations the calculation reads. Each
+    /// call runs in the caller's transaction, or in one of its own when none is given.
+    /// </summary>
+    public class AMLService : AbstractService
+    {
+        private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(AMLService));
+
+        /// <summary>
+        /// SaveNewAmlAccumulatedSums takes at most this many rows per call.
+        /// </summary>
+        private const int MaxSumsPerInsert = 1000;
+
+        private readonly AMLSqlDB _amlSqlDb = new AMLSqlDB();
+
+        public Dictionary<int, DateTime> FindFirstDayNotAmlCalculatedForEachEmployeeInList(List<int> employeePelrimex)
+        {
+            return DataHelper.TransactionWrapper(null, t => _amlSqlDb.FindFirstDayNotAmlCalculatedForEachEmployeeInList(employeePelrimex, t));
+        }
+
+        internal DateTime FindFirstDayNotAmlCalculated(ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.FindFirstDayNotAmlCalculated(t));
+        }
+
+        public Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeePelrimex(List<int> employeePelrimex)
+        {
+            return ListAmlSetupAssignmentsForEmployeePelrimex(employeePelrimex, null);
+        }
+
+        internal Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.ListAmlSetupAssignmentsForEmployeePelrimex(employeePelrimex, t));
+        }
+
+        public Dictionary<int, AmlAccumulatedSumsCargo> GetLatestCalculatedAmlResultsForEmployees(List<int> employeeIdList)
+        {
+            return DataHelper.TransactionWrapper(null, t => _amlSqlDb.GetLatestCalculatedAmlResultsForEmployees(employeeIdList, t));
+        }
+
+        internal Dictionary<DateTime, AmlAccumulatedSumsCargo> GetAmlAccumulatedSumsForEmployeesBetweenDates(int employeeId, DateTimeInterval dates, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetAmlAccumulatedSumsForEmployeesBetweenDates(employeeId, dates, t));
+        }
+
+        internal Dictionary<DateTime, AmlAccumulatedSumsCargo> GetAmlAccumulatedSumsForEmployeesBetweenDatesForSetup(int employeeId, int setupId, DateTime startDate, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetAmlAccumulatedSumsForEmployeesBetweenDatesForSetup(employeeId, setupId, startDate, t));
+        }
+
+        internal Dictionary<DateTime, Dictionary<int, AmlAccumulatedSumsCargo>> GetAmlAccumulatedSumsForEmployeesInListOnDates(List<int> employeeIdList, List<DateTime> dateList, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetAmlAccumulatedSumsForEmployeesInListOnDates(employeeIdList, dateList, t));
+        }
+
+        /// <summary>
+        /// The stored sums of the employees on every day from fromDate to toDate, both included,
+        /// keyed by date and then by employee.
+        /// </summary>
+        internal Dictionary<DateTime, Dictionary<int, AmlAccumulatedSumsCargo>> GetAmlAccumulatedSumsForEmployeesInListBetweenDates(List<int> employeeIdList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        {
+            var dates = new List<DateTime>();
+            for (var date = fromDate.Date; date <= toDate.Date; date = date.AddDays(1))
+            {
+                dates.Add(date);
+            }
+            return GetAmlAccumulatedSumsForEmployeesInListOnDates(employeeIdList, dates, transaction);
+        }
+
+        internal List<AnsattDatoResultaterCargo> ListResultsForPositions(List<long> positionsList, DateTimeInterval dates, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.ListAmlResultsForPositions(positionsList, dates, t));
+        }
+
+        internal List<RegistreringCargo> ListInAndOutRegistrationsBetweenDates(List<long> positionsList, DateTimeInterval dates, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.ListInAndOutRegistrationsBetweenDates(positionsList, dates, t));
+        }
+
+        internal EmployeeAMLSetupCargo GetCurrentEmployeeAmlSetup(int employeeId, DateTime date, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetCurrentEmployeeAmlSetup(employeeId, date, t));
+        }
+
+        internal Dictionary<int, List<EmployeeAMLSetupCargo>> GetCurrentAmlSetupsForEmployees(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetCurrentAmlSetupsForEmployees(positionPelrimex, date, t));
+        }
+
+        /// <summary>
+        /// Stores a new calculation of the employee: the stored sums from the first calculated day
+        /// on are replaced by the new ones, and the days are marked as AML calculated.
+        /// </summary>
+        internal void SaveAMLSumsForEmployee(int employeeId, List<AmlAccumulatedSumsCargo> amlResults, ITransactionHelper transaction)
+        {
+            Log.TraceEntry(employeeId, transaction);
+            if (amlResults == null || amlResults.Count == 0)
+            {
+                return;
+            }
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                var firstDate = amlResults.Min(sums => sums.CalculatedDate);
+                _amlSqlDb.DeleteAmlCalculatedSums(employeeId, firstDate, t);
+                for (var index = 0; index < amlResults.Count; index += MaxSumsPerInsert)
+                {
+                    _amlSqlDb.SaveNewAmlAccumulatedSums(amlResults.Skip(index).Take(MaxSumsPerInsert).ToList(), t);
+                }
+                foreach (var positionSums in amlResults.GroupBy(sums => sums.PositionId))
+                {
+                    _amlSqlDb.SetAmlIsCalculated(new List<long> { positionSums.Key }, positionSums.Min(sums => sums.CalculatedDate), positionSums.Max(sums => sums.CalculatedDate), t);
+                }
+            });
+        }
+
+        public void DeleteAmlCalculatedSums(int employeeId, DateTime date)
+        {
+            DeleteAmlCalculatedSums(employeeId, date, null);
+        }
+
+        internal void DeleteAmlCalculatedSums(int employeeId, DateTime date, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlCalculatedSums(employeeId, date, t));
+        }
+
+        internal void DeleteAmlCalculatedSumsByPositionId(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlCalculatedSumsByPositionId(positionId, fromDate, toDate, t));
+        }
+
+        internal void DeleteAllAmlCalculatedSums(int employeeId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAllAmlCalculatedSums(employeeId, t));
+        }
+
+        internal void DeleteAmlSumsBySetupId(int setupId, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlSumsBySetupId(setupId, t));
+        }
+
+        internal void UpdatePositionIdOnCalculatedSums(long oldPositionId, long newPositionId, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.UpdatePositionIdOnCalculatedSums(oldPositionId, newPositionId, startDate, endDate, t));
+        }
+    }
+}
