@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Sikkerhet;

@@ -361,7 +361,7 @@ namespace Calmeria.Service
                 if (cargo.RegistrationType == "FB"
                     || cargo.RegistrationType == "FG")
                 {
-                    adjc.Avsluttet = (int) JobbAvsluttetEnum.TotaltAvsluttet;
+                    adjc.Avsluttet = (int) JobbStatusEnum.TotaltFerdige;
                     LagreAnsattDatoJobb(adjc, transaction);
                 }
             }
@@ -450,17 +450,17 @@ namespace Calmeria.Service
 
         private static bool BaadeProduksjonOgMonstring(int varableTilleggValue)
         {
-            return varableTilleggValue == (int) VariabeltDefaultEnum.BaadeProduksjonMonstring;
+            return varableTilleggValue == (int) TilleggOppsettEnum.JobbOgMonstring;
         }
 
         private static bool BareProduksjon(int varableTilleggValue)
         {
-            return varableTilleggValue == (int) VariabeltDefaultEnum.Produksjon;
+            return varableTilleggValue == (int) TilleggOppsettEnum.Produksjon;
         }
 
         private static bool BareMonstring(int varableTilleggValue)
         {
-            return varableTilleggValue == (int) VariabeltDefaultEnum.Monstring;
+            return varableTilleggValue == (int) TilleggOppsettEnum.Monstring;
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace Calmeria.Service
                     new EmployeeService().GetEmployeePositionCargo(positionId, transaction);
                 // Arv takes the company default. If the company is not found, the employee's own
                 // value (Arv) goes to GetOppSettValue and ends as 0.
-                if (positionCargo.VariableExtrasDefaultType == (int) VariabeltDefaultEnum.Arv)
+                if (positionCargo.VariableExtrasDefaultType == (int) TilleggOppsettEnum.BrukDefault)
                 {
                     FirmaService fs = new FirmaService();
                     FirmaCargo firmaCargo = fs.HentFirma(positionCargo.CompanyId, transaction);
@@ -535,15 +535,15 @@ namespace Calmeria.Service
         {
             switch (oppsettValue)
             {
-                case (int) VariabeltDefaultEnum.Monstring:
-                case (int) VariabeltDefaultEnum.IngensVariabeltTillegg:
-                case (int) VariabeltDefaultEnum.Udefinert:
+                case (int) TilleggOppsettEnum.Monstring:
+                case (int) TilleggOppsettEnum.IngensVariabeltTillegg:
+                case (int) TilleggOppsettEnum.Udefinert:
                     return 0;
 
-                case (int) VariabeltDefaultEnum.Produksjon:
+                case (int) TilleggOppsettEnum.Produksjon:
                     return 2;
 
-                case (int) VariabeltDefaultEnum.BaadeProduksjonMonstring:
+                case (int) TilleggOppsettEnum.JobbOgMonstring:
                     return 4;
             }
             // Kommer ikke inn her, ligger her for sikkerhets skyld
@@ -711,7 +711,7 @@ namespace Calmeria.Service
                         AnsattNr = cargo.PositionId,
                         Dato = cargo.Dato,
                         AmlIsCalculated = false,
-                        BerKode = (int) BeregningskodeEnum.Skrivbar,
+                        BerKode = (int) BeregningVerdierEnum.IkkeBeregnet,
                         BerFra = true
                     };
                     LagreAnsattDato(ansattDato, transaction);
@@ -745,7 +745,7 @@ namespace Calmeria.Service
             // a clock-in. This includes the case where there is no earlier registration.
             if (lastRegistrationCargo != null)
             {
-                if (lastRegistrationCargo.StempKode != (int) RegistreringStempelKodeEnum.Inn)
+                if (lastRegistrationCargo.StempKode != (int) StempKoder.Present)
                 {
                     AutoGenerateInRegistration(cargo, transaction);
                 }

@@ -90,6 +90,21 @@ namespace Calmeria.Service
         }
 
         /// <summary>
+        /// Stops one job of the registration: the employee's status on the job and the job's own
+        /// status become Stoppet, unless the setting that prevents lowering a job status stops it.
+        /// </summary>
+        private void StopJobg(AnsattService ansattService, JobbService js, IJobbRegistrering registration, long jobNr, ITransactionHelper transaction)
+        {
+            var jobCargo = js.HentJobb(jobNr, transaction);
+            PreventChangingOfJobStatusToLowerStatus((int)JobbStatusEnum.Stoppet, jobCargo, transaction);
+            if (ansattService.GetEmployeeJobStateCargo(registration.PositionId, jobNr, transaction) != null)
+                ansattService.UpdateEmpoyeeJobStatus(registration.PositionId, jobNr, JobbStatusEnum.Stoppet, transaction);
+            else
+                ansattService.SaveJobbEmployee(new JobEmployeeCargo(jobNr, registration.PositionId, (int)JobbStatusEnum.Stoppet), transaction);
+            js.UpdateJobStatus(jobNr, JobbStatusEnum.Stoppet, transaction);
+        }
+
+        /// <summary>
         /// Handles an external system registration
         /// </summary>
         RegistreringCargo HandleEksternSystemRegistrering(RegistreringCargo cargo, ITransactionHelper t,
@@ -660,7 +675,7 @@ namespace Calmeria.Service
         /// <param name="status">New status</param>
         /// <param name="sequenceNumber">Identifai the indata item to update</param>
         /// <param name="readOk">Was the read ok</param>
-        [Calmeria.Cargo.Felles.GuidelineBreach(Calmeria.Cargo.Felles.GuidelineBreachEnum.MosTransactionScopeInCargo, "This method should update the status - typically when the rest of the transaction FAILS. So it runs in its own transaction")]
+        [Calmeria.Cargo.Felles.GuidelineBreach(Calmeria.Cargo.Felles.GuidelineBreachEnum.TransactionNotPassed, "This method should update the status - typically when the rest of the transaction FAILS. So it runs in its own transaction")]
         static void UpdateIndataStatusAndReadOk(int status, int readOk, long sequenceNumber)
         {
             // No transaction is passed, so this update stands even if the caller's transaction is

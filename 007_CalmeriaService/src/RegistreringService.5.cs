@@ -27,7 +27,7 @@ namespace Calmeria.Service
         /// </summary>
         internal void SletteRegistrering(RegistreringCargo cargo, ITransactionHelper transaction)
         {
-            ITraceLog log = TraceLog.GetLog(typeof(RegistreringService));
+            ITraceLog log = LogHelper.GetTraceLogger(typeof(RegistreringService));
             log.TraceEntry(new object[]
             {
                 cargo, transaction
@@ -131,7 +131,7 @@ namespace Calmeria.Service
         /// </summary>
         internal void DeleteRegistrationsForPositionRegistrationFlag(long positionId, DateTime fromDate, DateTime toDate, List<int> flags, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[] { positionId, fromDate, toDate, flags, transaction });
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[] { positionId, fromDate, toDate, flags, transaction });
 
             var tr = DataHelper.GetTransactionObject(transaction);
             try
@@ -143,7 +143,7 @@ namespace Calmeria.Service
             }
             catch (Exception e)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(e);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(e);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -152,7 +152,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace Calmeria.Service
         /// <param name="transaction">Transaksjonsobjekt som benyttes.</param>
         internal void LagreAnsattDatoJobb(AnsattDatoJobbCargo cargo, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 cargo, transaction
             });
@@ -211,7 +211,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(
                     "En feil oppsto ved lagring av ansattdatojobb-statusen til ansatt. Ansattnr: " + cargo.AnsattNr,
                     generalWinTidException);
                 if (transaction == null) tr.Abort();
@@ -222,7 +222,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace Calmeria.Service
         internal AnsattDatoJobbCargo HentAnsattDatoJobb(long ansattNr, DateTime dato, long jobbNr,
                                                         ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 ansattNr, dato, jobbNr, transaction
             });
@@ -274,7 +274,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit(ansattDatoJobbCargo);
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(ansattDatoJobbCargo);
             return ansattDatoJobbCargo;
         }
 
@@ -288,7 +288,7 @@ namespace Calmeria.Service
 
         internal Dictionary<long, List<AnsattDatoJobbCargo>> ListAnsattDatoJobbForPositionsInInterval(List<long> positions, DateTimeInterval dti, List<long> jobNrs, ITransactionHelper transaction)
         {
-            ITraceLog log = TraceLog.GetLog(typeof(RegistreringService));
+            ITraceLog log = LogHelper.GetTraceLogger(typeof(RegistreringService));
             log.TraceEntry(new object[]
             {
                 positions, dti, jobNrs, transaction
@@ -330,7 +330,7 @@ namespace Calmeria.Service
         internal AnsattDatoJobbListe ListAnsattDatoJobb(long ansattNr, long jobbNr, DateTime fraDato, DateTime tilDato,
                                                         ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 ansattNr, jobbNr, fraDato, tilDato, transaction
             });
@@ -344,7 +344,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch("En feil oppsto ved henting av ansattdatojobb liste", generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch("En feil oppsto ved henting av ansattdatojobb liste", generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -353,7 +353,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit(ansattDatoJobbListe);
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(ansattDatoJobbListe);
             return ansattDatoJobbListe;
         }
 
@@ -364,7 +364,7 @@ namespace Calmeria.Service
 
         internal void SlettAnsattDatoJobbJobber(long ansattNr, DateTime dato, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 ansattNr, dato, transaction
             });
@@ -376,7 +376,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(
                     "En feil oppsto ved sletting av ansattdatojobb-jobber for ansatt: " + ansattNr + " på dato: " + dato.ToLongDateString(),
                     generalWinTidException);
                 if (transaction == null) tr.Abort();
@@ -387,7 +387,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         public AnsattDatoCargo HentAnsattDato(long ansattNr, DateTime dato)
@@ -411,7 +411,7 @@ namespace Calmeria.Service
         internal void SettDagTilUberegnet(long ansattNr, DateTime dato, ITransactionHelper transaction, bool insertAnsattDato = true, AnsattDatoCargo ansattDatoCargo = null)
         {
             // The logged entry holds null in place of insertAnsattDato and ansattDatoCargo.
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 ansattNr, dato, transaction, null
             });
@@ -469,7 +469,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch("An error occurred when setting the day to uncalculated. Employee no: " + ansattNr,
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch("An error occurred when setting the day to uncalculated. Employee no: " + ansattNr,
                                                   generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
@@ -479,7 +479,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         public void SaveAnsattDatoJobbCargosInList(List<AnsattDatoJobbCargo> dateJobCargoList)
@@ -505,7 +505,7 @@ namespace Calmeria.Service
         /// </summary>
         internal void SaveAnsattDatoJobbCargosInList(List<AnsattDatoJobbCargo> dateJobCargoList, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 dateJobCargoList, transaction
             });
@@ -515,11 +515,11 @@ namespace Calmeria.Service
             {
                 _registreringSqlDb.SaveAnsattDatoJobbCargosInList(dateJobCargoList, tr);
                 // Exit is traced inside the try, so a failure logs only the catch.
-                TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -552,7 +552,7 @@ namespace Calmeria.Service
         /// </summary>
         internal void SaveAnsattDatoCargosInList(IEnumerable<AnsattDatoCargo> datoCargoList, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 datoCargoList, transaction
             });
@@ -561,11 +561,11 @@ namespace Calmeria.Service
             try
             {
                 _registreringSqlDb.SaveAnsattDatoCargosInList(datoCargoList, tr);
-                TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -588,7 +588,7 @@ namespace Calmeria.Service
         /// </summary>
         internal void SetDaysUncalculatedForUnapprovedPositionDatesOrAll(List<KeyValuePair<DateTime, long>> datePositionsList, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 datePositionsList, transaction
             });
@@ -605,11 +605,11 @@ namespace Calmeria.Service
                 }
 
                 _registreringSqlDb.SetDaysUncalculatedForUnapprovedPositionDatesOrAll(datePositionsList, tr);
-                TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -627,7 +627,7 @@ namespace Calmeria.Service
         internal void ForceDayToBeCalculated(long positionId, DateTime date, ITransactionHelper transaction)
         {
             // The parameters are logged as one anonymous object instead of separate entries.
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 new {positionId, date, transaction}
             });
@@ -647,7 +647,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -655,7 +655,7 @@ namespace Calmeria.Service
             {
                 if (transaction == null) tr.FinalizeTransaction();
             }
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         /// <summary>
@@ -664,7 +664,7 @@ namespace Calmeria.Service
         /// <param name="cargo">AnsattDatoCargo med ansattnr og dato. cargo.ansattnr og cargo.dato må være ulik 0 eller null.</param>
         internal void LagreAnsattDato(AnsattDatoCargo cargo, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 cargo, transaction
             });
@@ -676,7 +676,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(
                     "En feil oppsto ved lagring av ansattdato-statusen til ansatt. Ansattnr: " + cargo.AnsattNr,
                     generalWinTidException);
                 if (transaction == null) tr.Abort();
@@ -687,7 +687,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         /// <summary>
@@ -706,7 +706,7 @@ namespace Calmeria.Service
         /// <param name="transaction">ITransactionHelper objekt dersom angitt metode skal kjøres som en del av en transaksjon.</param>
         internal void RedigerAnsattDato(AnsattDatoCargo cargo, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 cargo, transaction
             });
@@ -718,7 +718,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(
                     "En feil oppsto ved lagring av ansattdato-statusen til ansatt. Ansattnr: " + cargo.AnsattNr,
                     generalWinTidException);
                 if (transaction == null) tr.Abort();
@@ -729,7 +729,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit();
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit();
         }
 
         /// <summary>
@@ -741,7 +741,7 @@ namespace Calmeria.Service
         /// <returns>Ansattdatocargoen som forespørres.</returns>
         internal AnsattDatoCargo HentAnsattDato(long ansattNr, DateTime dato, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 ansattNr, dato, transaction
             });
@@ -757,7 +757,7 @@ namespace Calmeria.Service
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch(
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch(
                     "En feil oppsto ved henting av ansattdato-status til ansatt. Ansattnr: " + ansattNr,
                     generalWinTidException);
                 if (transaction == null) tr.Abort();
@@ -768,7 +768,7 @@ namespace Calmeria.Service
                 if (transaction == null) tr.FinalizeTransaction();
             }
 
-            TraceLog.GetLog(typeof(RegistreringService)).TraceExit(ansattDatoCargo);
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(ansattDatoCargo);
             return ansattDatoCargo;
         }
 
@@ -789,7 +789,7 @@ namespace Calmeria.Service
         /// <param name="selectedDates">List of dates to check for and retrieve positions dates in</param>
         internal List<AnsattDatoCargo> ListAnsattDatoCargosForPositionOnDatesInList(long positionId, List<DateTime> selectedDates, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 positionId, selectedDates, transaction
             });
@@ -799,12 +799,12 @@ namespace Calmeria.Service
             try
             {
                 var result = _registreringSqlDb.ListAnsattDatoCargosForPositionOnDatesInList(positionId, selectedDates, tr);
-                TraceLog.GetLog(typeof(RegistreringService)).TraceExit(result);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(result);
                 return result;
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch("Failure listing ansatt dato cargos for position on dates in list", generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch("Failure listing ansatt dato cargos for position on dates in list", generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }
@@ -822,7 +822,7 @@ namespace Calmeria.Service
 
         internal Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ListAnsattDatoCargosInDateIntervalForPositionsOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            TraceLog.GetLog(typeof(RegistreringService)).TraceEntry(new object[]
+            LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
                 positionPelrimex, fromDate, toDate, transaction
             });
@@ -832,12 +832,12 @@ namespace Calmeria.Service
             try
             {
                 var result = _registreringSqlDb.ListAnsattDatoForPositionsInInterval(positionPelrimex, fromDate, toDate, tr);
-                TraceLog.GetLog(typeof(RegistreringService)).TraceExit(result);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(result);
                 return result;
             }
             catch (Exception generalWinTidException)
             {
-                TraceLog.GetLog(typeof(RegistreringService)).TraceCatch("Failure listing ansatt dato cargos for position on dates in list", generalWinTidException);
+                LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceCatch("Failure listing ansatt dato cargos for position on dates in list", generalWinTidException);
                 if (transaction == null) tr.Abort();
                 throw;
             }

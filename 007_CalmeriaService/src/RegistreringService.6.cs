@@ -129,7 +129,7 @@ namespace Calmeria.Service
         [SupportLibrary.Logging.Log]
         public RegistreringsListe ListRegistreringerMedHensynPaaDognUtvidelse(long ansattNr, DateTime dato, bool includePastMidnight, ITransactionHelper transaction)
         {
-            return Body(ansattNr, dato, includePastMidnight, transaction);
+            return ListRegistrationsOnDateForPositionExpandingWithDognplassering(ansattNr, dato, includePastMidnight, transaction);
         }
 
         public RegistreringsListe ListRegistreringerMedHensynPaaDognUtvidelse(long ansattNr, DateTime dato, AnsattBeregningSkjemaCargo ansattBeregningSkjema, bool includePastMidnight, ITransactionHelper transaction)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Registrering;
 using Calmeria.DataAccess;
@@ -661,7 +660,7 @@ namespace Calmeria.Service
                 absenceTime.Hours == 0 &&
                 absenceTime.Minutes == 0 &&
                 absenceTime.Days == 0 &&
-                absenceCodesConfigurationList[absenceOut.RegistrationAbsenceCode].OppdaterNormaltid == (int)AbsenceUpdatesRegularTimeEnum.Ja)
+                absenceCodesConfigurationList[absenceOut.RegistrationAbsenceCode].OppdaterNormaltid == (int)wtSystemSvar.Ja)
             {
                 return true;
             }

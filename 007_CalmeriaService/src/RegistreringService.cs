@@ -19,7 +19,9 @@ using Calmeria.Service.Jobb;
 using Calmeria.Service.Kalender;
 using Calmeria.Service.Notification;
 using Calmeria.Service.Registrering;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.ApplikasjonsInnstillinger;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
 
@@ -492,10 +494,10 @@ namespace Calmeria.Service
             try
             {
                 //save the onlinestring first in own transaction
-                indataId = SaveInInData(GetInDataCargo((int)WTBatchStatus.Created, DateTime.Now, terminalString, 0, cargo.RegistrationDateAndTime));
+                indataId = SaveInInData(GetInDataCargo((int)InDataStatusEnum.NotOk, DateTime.Now, terminalString, 0, cargo.RegistrationDateAndTime));
 
                 LagreRegistrering(cargo, false, RegistreringTypeMediumEnum.Terminal, false, true, t);
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.Ok, (int)WTRegisteredReceived.ReceivedProcessedSuccessfully, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Ok, (int)InDataStatusEnum.Ok, indataId);
 
                 // When this method owns the transaction, it is finalized here, before the balance
                 // is calculated. The finally block finalizes it a second time.
@@ -525,7 +527,7 @@ namespace Calmeria.Service
             {
                 // Known rejections mark the input row as awaiting a decision on whether to process
                 // it. The terminal gets an error text instead of an exception.
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = WinTid.CanNotRegistredInCoreTimeRegistrationRejected;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -535,7 +537,7 @@ namespace Calmeria.Service
             }
             catch (RegistrationException e)
             {
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = e.Message;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -545,7 +547,7 @@ namespace Calmeria.Service
             }
             catch (InvalidOvertimeCodeException e)
             {
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = e.Message;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -556,7 +558,7 @@ namespace Calmeria.Service
             catch (Exception e)
             {
                 //Log this, but ALSO Trigger top level exception handling to log a support email if necessary.
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 Log.TraceCatch("Error occured when saving registration for employeenr: " + cargo.PositionId, e);
 
                 if (transaction == null)
@@ -573,7 +575,7 @@ namespace Calmeria.Service
             return onlineReplyMessage;
         }
 
-        [GuidelineBreach(GuidelineBreachEnum.Transactions, "Should always commit - so runs in a separate transaction")]
+        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Should always commit - so runs in a separate transaction")]
         private static long SaveInInData(InDataCargo inDataCargo)
         {
             var inndataService = new InndataService();

@@ -1,4 +1,3 @@
-using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Registrering;
 using Calmeria.DataAccess;
 using Calmeria.Service.Ansatt;
