@@ -51,7 +51,7 @@ namespace Calmeria.Service
             // The setting is parsed as an integer. Any value above zero shows department numbers
             // as text, while null, empty, zero or negative leaves them as digits. A non-numeric
             // value makes int.Parse throw before the report is fetched.
-            var avdelingNrAlfa = grunndata.HentWTSystemVerdi(wtSystemNokkelEnum.AVDELING_NR_ALFA, transaction);
+            var avdelingNrAlfa = grunndata.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             if (!String.IsNullOrEmpty(avdelingNrAlfa))
             {
                 if (int.Parse(avdelingNrAlfa)>0)

@@ -66,7 +66,7 @@ namespace Calmeria.Service
             {
                 // Throws FormatException if the system value is not an integer; the same count
                 // drives both the query and the card number substring.
-                var kortnummerAntall = int.Parse(nobber.HentWTSystemVerdi(wtSystemNokkelEnum.KortnummerAntall, transaction));
+                var kortnummerAntall = int.Parse(nobber.HentWTSystemVerdi(wtSystemNokkelEnum.lengde_kort_nr, transaction));
                 var rutineData = rprSql.ListIndataReport(irCargo, kortnummerAntall, transaction);
                 foreach (var irb in rutineData)
                 {

@@ -789,7 +789,7 @@ namespace Calmeria.Service
                 // callers can iterate the result without a check.
                 switch (setupType)
                 {
-                    case oppsettCargoTypeEnum.ResultatRapportoppsett:
+                    case oppsettCargoTypeEnum.ResultatRapport:
                         rapportOppsettKategoriListe = _setupSqlDb.ListSelectedResultReportCategories(oppsettId, kolonneNr, transactionObject);
                         break;
 

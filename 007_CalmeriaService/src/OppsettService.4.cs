@@ -33,16 +33,16 @@ namespace Calmeria.Service
             {
                 switch (oppsettType)
                 {
-                    case oppsettCargoTypeEnum.ApplikasjonOppsett:
+                    case oppsettCargoTypeEnum.Application:
                         returnValue = GetApplicationSetupWithRelationsCargo(oppsettId, t);
                         break;
-                    case oppsettCargoTypeEnum.GodkjenningOppsett:
+                    case oppsettCargoTypeEnum.Godkjenning:
                         returnValue = _setupSqlDb.HentGodkjenningOppsettData(oppsettId, t);
                         break;
-                    case oppsettCargoTypeEnum.OppfolgingOppsett:
+                    case oppsettCargoTypeEnum.Oppfolging:
                         returnValue = _setupSqlDb.HentOppfolgingOppsettData(oppsettId, t);
                         break;
-                    case oppsettCargoTypeEnum.ProsjektOppsett:
+                    case oppsettCargoTypeEnum.Prosjekt:
                         ProsjektOppsettCargo setupCargo = GetProjectSetupById(oppsettId, t);
                         // A missing project setup throws here, but the other types return whatever
                         // the data layer gives for an unknown id.
@@ -60,19 +60,19 @@ namespace Calmeria.Service
                         }
                         returnValue = setupCargo;
                         break;
-                    case oppsettCargoTypeEnum.AmlOppsett:
+                    case oppsettCargoTypeEnum.AML:
                         returnValue = GetAmlSetupById(oppsettId, t);
                         break;
-                    case oppsettCargoTypeEnum.FravaerOppsett:
+                    case oppsettCargoTypeEnum.Fravaer:
                         returnValue = _setupSqlDb.HentFravaerOppsettData(oppsettId, t);
                         break;
-                    case oppsettCargoTypeEnum.ResultatRapportOppsett:
+                    case oppsettCargoTypeEnum.ResultatRapport:
                         returnValue = _setupSqlDb.HentResultatRapportOppsettData(oppsettId, t);
                         break;
                     // ApplikasjonOppsett returns the setup with its relations, and
                     // ApplikasjonOppsettMedRelasjoner returns the plain setup data. The names do
                     // not match what each case loads, so check before changing either one.
-                    case oppsettCargoTypeEnum.ApplikasjonOppsettMedRelasjoner:
+                    case oppsettCargoTypeEnum.ApplicationSettingsWithRelations:
                         returnValue = _setupSqlDb.HentApplikasjonOppsettData(oppsettId, t);
                         break;
                     case oppsettCargoTypeEnum.AbsencePercentReport:
@@ -114,10 +114,10 @@ namespace Calmeria.Service
             {
                 switch (oppsettType)
                 {
-                    case oppsettCargoTypeEnum.ApplikasjonOppsettMedRelasjoner:
+                    case oppsettCargoTypeEnum.ApplicationSettingsWithRelations:
                         // The delete is refused while any employee or user still points at this
                         // setup, and nothing is removed in that case.
-                        if (ErOppsettIBruk(oppsettCargoTypeEnum.ApplikasjonOppsettMedRelasjoner, oppsettId, t) == true)
+                        if (ErOppsettIBruk(oppsettCargoTypeEnum.ApplicationSettingsWithRelations, oppsettId, t) == true)
                         {
                             throw new CouldNotDeleteDataException("Klarte ikke slette ApplikasjonOppsett fordi det er i bruk. OppsettId = " + oppsettId.ToString());
                         }
@@ -142,8 +142,8 @@ namespace Calmeria.Service
                         // from the copy loaded before the delete.
                         SaveApplicationSettingsWithRelationsAuditLogChanges(applicationSetupCargo, null, applicationSetupCargo.ApplikasjonOppsettCargoUtenRelasjoner.IsManagerSetup, transaction);
                         break;
-                    case oppsettCargoTypeEnum.ApplikasjonOppsett:
-                        if (ErOppsettIBruk(oppsettCargoTypeEnum.ApplikasjonOppsett, oppsettId, t) == true)
+                    case oppsettCargoTypeEnum.Application:
+                        if (ErOppsettIBruk(oppsettCargoTypeEnum.Application, oppsettId, t) == true)
                         {
                             throw new CouldNotDeleteDataException("Klarte ikke slette ApplikasjonOppsett fordi det er i bruk. OppsettId = " + oppsettId.ToString());
                         }
@@ -162,8 +162,8 @@ namespace Calmeria.Service
                         SaveApplicationSettingsWithRelationsAuditLogChanges(applicationSetupWithRelations, null, applicationSetupWithRelations.ApplikasjonOppsettCargoUtenRelasjoner.IsManagerSetup, transaction);
 
                         break;
-                    case oppsettCargoTypeEnum.GodkjenningOppsett:
-                        if (ErOppsettIBruk(oppsettCargoTypeEnum.GodkjenningOppsett, oppsettId, t) == true)
+                    case oppsettCargoTypeEnum.Godkjenning:
+                        if (ErOppsettIBruk(oppsettCargoTypeEnum.Godkjenning, oppsettId, t) == true)
                         {
                             throw new CouldNotDeleteDataException("Klarte ikke slette GodkjenningOppsett fordi det er i bruk. OppsettId = " + oppsettId.ToString());
                         }
@@ -171,8 +171,8 @@ namespace Calmeria.Service
                         _setupSqlDb.SlettGodkjenningOppsett(oppsettId, t);
 
                         break;
-                    case oppsettCargoTypeEnum.OppfolgingOppsett:
-                        if (ErOppsettIBruk(oppsettCargoTypeEnum.OppfolgingOppsett, oppsettId, t) == true)
+                    case oppsettCargoTypeEnum.Oppfolging:
+                        if (ErOppsettIBruk(oppsettCargoTypeEnum.Oppfolging, oppsettId, t) == true)
                         {
                             throw new CouldNotDeleteDataException("Klarte ikke slette OppfølgingOppsett fordi det er i bruk. OppsettId = " + oppsettId.ToString());
                         }
@@ -180,8 +180,8 @@ namespace Calmeria.Service
                         _setupSqlDb.SlettOppfolgingOppsett(oppsettId, t);
 
                         break;
-                    case oppsettCargoTypeEnum.ProsjektOppsett:
-                        if (ErOppsettIBruk(oppsettCargoTypeEnum.ProsjektOppsett, oppsettId, t) == true)
+                    case oppsettCargoTypeEnum.Prosjekt:
+                        if (ErOppsettIBruk(oppsettCargoTypeEnum.Prosjekt, oppsettId, t) == true)
                         {
                             throw new CouldNotDeleteDataException("Klarte ikke slette prosjektoppsett fordi det er i bruk. OppsettId = " + oppsettId.ToString());
                         }
@@ -189,7 +189,7 @@ namespace Calmeria.Service
                         _setupSqlDb.SlettProsjektOppsett(oppsettId, t);
 
                         break;
-                    case oppsettCargoTypeEnum.AmlOppsett:
+                    case oppsettCargoTypeEnum.AML:
                         // The AML check is not done by ErOppsettIBruk, which throws for this type.
                         // DeleteAmlSetup runs its own in-use checks inside the same transaction.
                         DeleteAmlSetup(oppsettId, t);
@@ -197,7 +197,7 @@ namespace Calmeria.Service
                         break;
                     // Absence, result-report and absence-percent setups have no in-use check here
                     // and are deleted without one.
-                    case oppsettCargoTypeEnum.FravaerOppsett:
+                    case oppsettCargoTypeEnum.Fravaer:
                         // Category type 1 and type 2 are the two selection lists held by an
                         // absence setup. The save method clears them with the same numbers, so
                         // both must go before the setup row.
@@ -206,7 +206,7 @@ namespace Calmeria.Service
                         _setupSqlDb.SlettFravaerOppsett(oppsettId, t);
 
                         break;
-                    case oppsettCargoTypeEnum.ResultatRapportOppsett:
+                    case oppsettCargoTypeEnum.ResultatRapport:
                         // Selected categories and column headers are cleared before the report row
                         // they belong to.
                         _setupSqlDb.DeleteAllResultReportSelectedCategories(oppsettId, t);
@@ -569,8 +569,8 @@ namespace Calmeria.Service
             bool returnValue = false;
             switch (oppsettType)
             {
-                case oppsettCargoTypeEnum.ApplikasjonOppsett:
-                case oppsettCargoTypeEnum.ApplikasjonOppsettMedRelasjoner:
+                case oppsettCargoTypeEnum.Application:
+                case oppsettCargoTypeEnum.ApplicationSettingsWithRelations:
                     if (_setupSqlDb.FinnAntallAnsatteMedAngittApplikasjonOppsett(oppsettId, transaction) > 0)
                     {
                         returnValue = true;
@@ -585,19 +585,19 @@ namespace Calmeria.Service
                         }
                     }
                     break;
-                case oppsettCargoTypeEnum.GodkjenningOppsett:
+                case oppsettCargoTypeEnum.Godkjenning:
                     if (_setupSqlDb.FinnAntallBrukereMedAngittGodkjenningOppsett(oppsettId, transaction) > 0)
                     {
                         returnValue = true;
                     }
                     break;
-                case oppsettCargoTypeEnum.OppfolgingOppsett:
+                case oppsettCargoTypeEnum.Oppfolging:
                     if (_setupSqlDb.FinnAntallBrukereMedAngittOppfolgingOppsett(oppsettId, transaction) > 0)
                     {
                         returnValue = true;
                     }
                     break;
-                case oppsettCargoTypeEnum.ProsjektOppsett:
+                case oppsettCargoTypeEnum.Prosjekt:
                     if (_setupSqlDb.FinnAntallAnsatteMedAngittProsjektOppsett(oppsettId, transaction) > 0)
                     {
                         returnValue = true;

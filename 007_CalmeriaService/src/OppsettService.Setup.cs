@@ -431,31 +431,31 @@ public partial class OppsettService : AbstractService
         {
             switch (oppsettType)
             {
-                case oppsettCargoTypeEnum.ApplikasjonOppsett:
+                case oppsettCargoTypeEnum.Application:
                     toReturn = SaveApplicationSettingsWithRelations((ApplikasjonOppsettMedRelasjonerCargo)oppsettCargo, t);
                     break;
                 case oppsettCargoTypeEnum.ApplikasjonOppsettSimpel:
                     toReturn = LagreApplikasjonOppsett((ApplikasjonOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.GodkjenningOppsett:
+                case oppsettCargoTypeEnum.Godkjenning:
                     toReturn = LagreGodkjenningOppsett((GodkjenningOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.OppfolgingOppsett:
+                case oppsettCargoTypeEnum.Oppfolging:
                     toReturn = LagreOppfolgingOppsett((OppfolgingOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.ProsjektOppsett:
+                case oppsettCargoTypeEnum.Prosjekt:
                     toReturn = LagreProsjektOppsett((ProsjektOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.AMLSetup:
+                case oppsettCargoTypeEnum.AML:
                     toReturn = SaveAMLSetup((AMLSetupCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.FravaerOppsett:
+                case oppsettCargoTypeEnum.Fravaer:
                     toReturn = LagreFravaerOppsett((FravaerOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.ResultatRapportOppsett:
+                case oppsettCargoTypeEnum.ResultatRapport:
                     toReturn = LagreResultatRapportOppsett((ResultatRapportOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.AbsencePercentReportOppsett:
+                case oppsettCargoTypeEnum.AbsencePercentReport:
                     toReturn = SaveAbsencePercentReportSetup((AbsencePercentReportSetupCargo)oppsettCargo, t);
                     break;
             }

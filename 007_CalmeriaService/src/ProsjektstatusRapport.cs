@@ -18,7 +18,7 @@ namespace Calmeria.Service
 	/// user's or employee's project field setup.
 	/// </summary>
 	[Serializable]
-	[GuidelineBreach(GuidelineBreachEnum.OpensTransactions, "Report - unsure if transactions are necessary.")]
+	[GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - unsure if transactions are necessary.")]
 	public class ProsjektstatusRapport : RapportBase
 	{
 		private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(ProsjektstatusRapport));

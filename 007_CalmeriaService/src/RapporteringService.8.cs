@@ -19,7 +19,7 @@ using Calmeria.Resources;
 
 namespace Calmeria.Service
 {
-    [GuidelineBreach(GuidelineBreachEnum.NotApplicable, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public partial class RapporteringService : AbstractService
     {
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(RapporteringService));

@@ -15,7 +15,7 @@ namespace Calmeria.Service {
     /// <summary>
     /// Tilbyr tjeneste for å hente ut enkle rapporter
     /// </summary>
-    [GuidelineBreach(GuidelineBreachEnum.Transaction, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public partial class RapporteringService : AbstractService
     {
 

@@ -19,7 +19,7 @@ using System.Xml;
 // ReSharper disable once CheckNamespace
 namespace Calmeria.Service
 {
-    [Serializable, GuidelineBreach(GuidelineBreachEnum.I01, "Report - not sure if it needs transactions")]
+    [Serializable, GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if it needs transactions")]
     internal class ResultReportGrouped : RapportBase
     {
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(ResultReportGrouped));
@@ -128,7 +128,7 @@ namespace Calmeria.Service
 
             // Any non-empty value other than "0" switches the department-number column to the
             // alphanumeric code.
-            var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.wt_System_AvdelingNrAlfa, transaction);
+            var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             if (!string.IsNullOrEmpty(strAvdelingNrAlfa) && strAvdelingNrAlfa != "0")
             {
                 _avdelingNrAlfa = true;
@@ -136,7 +136,7 @@ namespace Calmeria.Service
 
             var oppSrv = new OppsettService();
             var rptCargo = RapportAssembler.CreateResultReportGroupedCargo(this);
-            _oppsettCargo = (ResultatRapportOppsettCargo)oppSrv.HentOppsett(oppsettCargoTypeEnum.ResultatrapportOppsett, rptCargo.OppsettId);
+            _oppsettCargo = (ResultatRapportOppsettCargo)oppSrv.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, rptCargo.OppsettId);
 
             _kategoriListe = grSrv.ListKategorier(KategoriTypeEnum.SMART);
 

@@ -296,7 +296,7 @@ namespace Calmeria.Service
             var allWtSystemGrunndata = grunndataService.ListWtSystemValuesByKeysOrAll(
                 new List<wtSystemNokkelEnum>
                 {
-                    wtSystemNokkelEnum.FerieKode,
+                    wtSystemNokkelEnum.ferie_kode,
                     wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2,
                     wtSystemNokkelEnum.SykebarnsdagFullLoennKode,
                     wtSystemNokkelEnum.SykepengerKode
@@ -311,7 +311,7 @@ namespace Calmeria.Service
                 Employee = new EmployeeService().GetEmployeeByPositionId(positionId, t, false),
                 AllCategories = grunndataService.ListKategorier((KategoriTypeEnum.Lonn | KategoriTypeEnum.Tid), t),
 
-                VacationAbsenceCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.FerieKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.FerieKode]?.Value : null,
+                VacationAbsenceCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.ferie_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.ferie_kode]?.Value : null,
                 VacationWithoutPayCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2) ? allWtSystemGrunndata[wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2]?.Value : null,
                 SickChildCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykebarnsdagFullLoennKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykebarnsdagFullLoennKode]?.Value : null,
                 SickChildCaretakerCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykepengerKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykepengerKode]?.Value : null,

@@ -678,7 +678,7 @@ namespace Calmeria.Service
                 var ansattInfo = ansattService.GetEmployeeCargoWithPositionsFromPositionId(positionId, false, ct);
 
                 //Henter feriekode oppsettet i grunndata
-                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FerieKode, ct);
+                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, ct);
                 if (ferieSetting != null)
                 {
                     ferieKategoriNr = 1000 + Int32.Parse(ferieSetting);
@@ -919,7 +919,7 @@ namespace Calmeria.Service
                 // category shows up in the result.
                 KonfigurereListeMedKategorier(ref retObj, rkListe);
 
-                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FerieKode, cmp);
+                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, cmp);
                 foreach (var kvp in retObj)
                 {
                     var lonnsgruppeSaldoCargo = kvp.Value;
@@ -1069,7 +1069,7 @@ namespace Calmeria.Service
                 var positionsToGetResultsBy = PositionsToGetResultsBy(employee, selectedPosition);
 
                 //Henter feriekode oppsettet i grunndata
-                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FerieKode, cmp);
+                var ferieSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, cmp);
                 if (ferieSetting != null)
                 {
                     // Each configured code becomes a category by adding 1000. An unset code stays
@@ -1077,7 +1077,7 @@ namespace Calmeria.Service
                     ferieKategoriNr = 1000 + Int32.Parse(ferieSetting);
                 }
 
-                var vacationWithoutPaySetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SyktBarnKode, cmp);
+                var vacationWithoutPaySetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.barn_syk_kode, cmp);
                 if (vacationWithoutPaySetting != null)
                 {
                     vacationWithoutPayCategoryId = 1000 + Int32.Parse(vacationWithoutPaySetting);
@@ -1291,7 +1291,7 @@ namespace Calmeria.Service
             var dataTx = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var godkjenningsOppsett = (GodkjenningOppsettCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.GodkjenningOppsett, godkjenningOppsettId, dataTx);
+                var godkjenningsOppsett = (GodkjenningOppsettCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.Godkjenning, godkjenningOppsettId, dataTx);
 
                 foreach (var employee in ansattliste.Values)
                 {
@@ -1401,7 +1401,7 @@ namespace Calmeria.Service
             try
             {
                 // Get oppsettId for approval in the user characteristics
-                var godkjenningsOppsett = (GodkjenningOppsettCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.GodkjenningOppsett, manager.GodkjenningsOppsettId, dataTx);
+                var godkjenningsOppsett = (GodkjenningOppsettCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.Godkjenning, manager.GodkjenningsOppsettId, dataTx);
 
                 // Get assigned positions, both immediate assignments, and future assignments for both employement and charge responsibilities
                 var positionAssignedToManager = _assignmentsService.ListUserAssignedPositions(manager.BrukerId, departmentNr, dataTx);

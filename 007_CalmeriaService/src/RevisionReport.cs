@@ -14,7 +14,7 @@ using SupportLibrary.SupportLib;
 
 namespace Calmeria.Service
 {
-    [GuidelineBreach(GuidelineBreachEnum.I01, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     internal class RevisionReport : RapportBase
     {
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(RevisionReport));
@@ -61,7 +61,7 @@ namespace Calmeria.Service
 
             try
             {
-                var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.wt_System_AvdelingNrAlfa);
+                var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa);
                 if (!string.IsNullOrEmpty(strAvdelingNrAlfa) && strAvdelingNrAlfa != "0")
                 {
                     _avdelingNrAlfa = true;

@@ -25,7 +25,7 @@ namespace Calmeria.Service
     /// Helglørrapport.
     /// </summary>
     [Serializable]
-    [GuidelineBreach(GuidelineBreachEnum.AvoidExceptionDueToTransactionsMightBeLost, "Report - unsure if transactions are necessary.")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - unsure if transactions are necessary.")]
     public class SalaryReport : RapportBase
     {
         /// <summary>

@@ -12,7 +12,6 @@ using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Grunndata;
-using Calmeria.Domain.WorkflowDomain;
 using Calmeria.Kryptering;
 using Calmeria.Service.Configuration;
 using Calmeria.Service.Grunndata;
@@ -553,6 +552,15 @@ namespace Calmeria.Service
             return (isGoodDataEncrypted ? krypterer.Krypter(passwordToTry, "LEGACY_PASSWORD_KEY_PLACEHOLDER") : passwordToTry) == goodData;
         }
 
+        /// <summary>
+        /// True when the text holds one of the Norwegian, Danish or Swedish letters æ, ø, å, ä or ö,
+        /// in either case.
+        /// </summary>
+        private static bool ContainsAtLeastOneScandinavianCharacter(string text)
+        {
+            return text != null && text.IndexOfAny("æøåäöÆØÅÄÖ".ToCharArray()) >= 0;
+        }
+
         public string CreatePasswordHash(string password)
         {
             return CreatePasswordHash(password, null);
@@ -596,7 +604,7 @@ namespace Calmeria.Service
         {
             var service = new GrunndataService();
             var passwordHashIterations = service
-                .HentWTSystemVerdi(wtSystemNokkelEnum.PASSWORD_HASH_ITERATIONS, t);
+                .HentWTSystemVerdi(wtSystemNokkelEnum.password_hash_iterations, t);
 
             if (!string.IsNullOrEmpty(passwordHashIterations))
             {
@@ -1943,7 +1951,7 @@ namespace Calmeria.Service
             {
                 Log.TraceEvent("No licence for minWinTid found.");
 
-                throw new LicenseException(typeof(Exception), this, WinTid.Mobil_Generell_LicenseException);
+                throw new Sikkerhet.LicenseException(typeof(Exception), this, WinTid.Mobil_Generell_LicenseException);
             }
         }
     }
