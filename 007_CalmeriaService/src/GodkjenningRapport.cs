@@ -10,7 +10,6 @@ using Calmeria.Service.Grunndata;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Resources = Calmeria.Resources;
-using Logging = Calmeria.Service.Logging;
 using SupportLibrary.Exceptions;
 
 namespace Calmeria.Service

@@ -11,6 +11,7 @@ namespace Calmeria.Service
     using SupportLibrary.Exceptions;
     using SupportLibrary.Logging;
     using SupportLibrary.SupportLib;
+    using SupportLibrary.ApplikasjonsInnstillinger;
 
     /// <summary>
     /// Service for handling InData

@@ -242,7 +242,7 @@ namespace Calmeria.Service
 						Log.Debug("Noe har blitt fjernet, men registreringsrekkefølgen er nå ikke lenger OK mot den forrige registreringen i basen. Legger en advarsel i KorreksjonReturCargo.");
 					}
 
-					KorreksjonReturCargo korrigeringsreturcargo = new KorreksjonReturCargo(KorreksjonReturAarsakEnum.UgyldigRegistreringsrekkefølge);
+					KorreksjonReturCargo korrigeringsreturcargo = new KorreksjonReturCargo(KorreksjonReturAarsakEnum.UgyldigRegistreringRekkefoelgeForrige);
 					korrigeringsliste.Add(korrigeringsreturcargo);
 
 					return korrigeringsliste;
@@ -386,7 +386,7 @@ namespace Calmeria.Service
 							if (resultCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Failure)
 							{
 								KorreksjonReturCargo returnCargo = new KorreksjonReturCargo(
-									KorreksjonReturAarsakEnum.BrukAvFravaerskodeIkkeTillatt, resultCargo);
+									KorreksjonReturAarsakEnum.UgyldigFravaersregistrering, resultCargo);
 								korrigeringsliste.Add(returnCargo);
 							}
 						}
@@ -677,7 +677,7 @@ namespace Calmeria.Service
 				if (absenceCodeMap == null)
 				{
 					List<int> absenceCodeList = new List<int>() { absenceCode };
-					Dictionary<int, FravaerskodeCargo> absenceCodes = service.ListAbsenceCodes(absenceCodeList, t);
+					var absenceCodes = service.ListAbsenceCodes(absenceCodeList, t);
 
 					// When no code map is given, it is built from a single lookup of this one
 					// code. First() throws if the code is not found.

@@ -6,7 +6,6 @@ using Calmeria.Cargo.Konfigurasjon.DeadlineSetup;
 using Calmeria.Resources;
 using Calmeria.Service.Configuration;
 using Calmeria.Service.Grunndata;
-using Calmeria.Service.Helpers;
 using Calmeria.Service.Reminders;
 using SupportLibrary;
 using SupportLibrary.Data;

@@ -615,7 +615,7 @@ namespace Calmeria.Service
                         // A row is copied only when its category also exists in the first setup,
                         // the second setup marks it as a sum, and its secondary limit is positive;
                         // a limit of zero or less leaves the first setup's values as they are.
-                        if (oppsettListe.Values.Any(x => x.KategoriNr == secSetup.KategoriNr) && secSetup.SumType == ResultatOppsettEnum.Sum &&
+                        if (oppsettListe.Values.Any(x => x.KategoriNr == secSetup.KategoriNr) && secSetup.SumType == (int)SumTypeEnum.Sum &&
                             secSetup.LimitForTotalsOfClassSecondary > 0)
                         {
                             // Only the sum type and the secondary limit move across; every other

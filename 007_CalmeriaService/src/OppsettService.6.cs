@@ -463,10 +463,5 @@ namespace Calmeria.Service
             updatedSetup.IsNew = false;
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool IsUserAllowedToEditSchemes(string userId, ITransactionHelper transaction)
-        {
-            return DataHelper.TransactionWrapper(transaction, t => _setupSqlDb.IsUserAllowedToEditSchemes(userId, t));
-        }
     }
 }

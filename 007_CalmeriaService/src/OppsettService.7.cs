@@ -42,7 +42,7 @@ namespace Calmeria.Service
 
         public LongIdOgStrengListe ListKostnadssted()
         {
-            return ListKostnadssted(null);
+            return ListKostnadssted((ITransactionHelper)null);
         }
 
         public LongIdOgStrengListe ListKostnadssted(int firmaNr)

@@ -27,7 +27,7 @@ public partial class OppsettService : AbstractService
         // and 200, all inside the same transaction.
         foreach (var batch in data.Batch(500))
         {
-            _setupSqlDb.SaveDeadlineSetupNotificationsInList(batch, t);
+            _setupSqlDb.SaveDeadlineSetupNotificationsInList(batch.ToList(), t);
         }
     }
     private void SaveDeadlineDataCargosForSetup(DeadlineSetupCargo setup, ITransactionHelper t, ReminderService ReminderService)
@@ -45,7 +45,7 @@ public partial class OppsettService : AbstractService
         // notification DataId is set.
         foreach (var batch in dataItems.Batch(500))
         {
-            _setupSqlDb.SaveDeadlineSetupDataInList(batch, t);
+            _setupSqlDb.SaveDeadlineSetupDataInList(batch.ToList(), t);
         }
 
         dataItems.ForEach(data =>

@@ -2,14 +2,12 @@ using SupportLibrary.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Calmeria.Cargo.Konfigurasjon.ProsjektOppsettCargo;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Konfigurasjon;
-using Calmeria.Cargo.Lonn;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Konfigurasjon;
 using Calmeria.Service.AML;
@@ -17,7 +15,6 @@ using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.ShiftPlan;
 using SupportLibrary.Extensions;
-using SupportLibrary.Extensions.ListExtensions;
 using Calmeria.Cargo.Jobb;
 using Calmeria.Resources;
 using SupportLibrary.Exceptions;
@@ -616,7 +613,7 @@ namespace Calmeria.Service
         /// <param name="brukerId"></param>
         /// <param name="type"></param>
         /// <returns>Liste med applikasjonsoppsett</returns>
-        public ApplikasjonOppsettListe ListApplikasjonOppsett(string brukerId, ApplicationSetupType type = ApplicationSetupType.Regular)
+        public ApplikasjonOppsettListe ListApplikasjonOppsett(string brukerId, ApplicationSetupType type = ApplicationSetupType.All)
         {
             return ListApplikasjonOppsett(brukerId, type, null);
         }
@@ -627,7 +624,7 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="type"></param>
         /// <returns>Liste med applikasjonsoppsett</returns>
-        public ApplikasjonOppsettListe ListApplikasjonOppsett(ApplicationSetupType type = ApplicationSetupType.Regular)
+        public ApplikasjonOppsettListe ListApplikasjonOppsett(ApplicationSetupType type = ApplicationSetupType.All)
         {
             return ListApplikasjonOppsett(null, type, null);
         }
