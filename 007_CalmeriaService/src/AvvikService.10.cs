@@ -9,10 +9,10 @@ namespace Calmeria.Service
     using Cargo.Employee;
     using Cargo.Fravaer;
     using Cargo.Plugins;
+    using Cargo.Validation;
     using DataAccess;
     using Fravaer;
     using Resources;
-    using SagaHandlers;
     using SupportLibrary.Annotations;
     using SupportLibrary.Data;
     using SupportLibrary.Exceptions;
@@ -24,7 +24,7 @@ namespace Calmeria.Service
     public partial class AvvikService : AbstractService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveSickLeave(AnsattAvvikCargo sickLeave, bool newSickLeave, SickLeaveSaveHelper helper, AnsattAvvikCargo oldSickLeave = null)
+        private void ValidateSickLeaveCargo(AnsattAvvikCargo sickLeave, bool newSickLeave, SickLeaveSaveHelper helper, AnsattAvvikCargo oldSickLeave = null)
         {
             // Zero means no absence code was chosen.
             if (sickLeave.AvvikNr == 0)
@@ -125,7 +125,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult CreateSickLeavesOnList(List<AnsattAvvikCargo> sickLeavesToCreate, SickLeaveSaveHelper helper, ITransactionHelper t)
+        private AbsenceSaveResult CreateSickLeavesForModelsInList(List<AnsattAvvikCargo> sickLeavesToCreate, SickLeaveSaveHelper helper, ITransactionHelper t)
         {
             AbsenceSaveResult result = new AbsenceSaveResult
             {
@@ -243,7 +243,7 @@ namespace Calmeria.Service
                     return WinTid.WinTidFM_SykFastFravaer_StemplingerFinnesException;
                 case ValidationException validationException:
                     return WinTid.WinTidBM_FravaerSjekkDateNotWithinPositionTimeFrame;
-                case Cargo.Fravaer.AbsenceExceptions.MissingEncryptionKeyException missingEncryptionKeyException:
+                case MissingEncryptionKeyException missingEncryptionKeyException:
                     return WinTid.WinTid_Generell_EncryptionKeyMissing;
                 case TreatmentDayTooManyDaysException treatmentDayTooManyDaysException:
                     return WinTid.WinTid_TreatmentDays_MustBeOnlyOneDay;
@@ -257,7 +257,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> CreateSickLeaveCargosOnPositionBoundaries(List<DateTimeInterval> intervals, AnsattAvvikCargo sickLeave, SickLeaveSaveHelper helper, long positionId, out List<AbsenceDateIntervalResult> failedSickLeaves)
+        private List<AnsattAvvikCargo> ValidateAndSplitPotentialSickLeavesByPositionState(List<DateTimeInterval> intervals, AnsattAvvikCargo sickLeave, SickLeaveSaveHelper helper, long positionId, out List<AbsenceDateIntervalResult> failedSickLeaves)
         {
             // Create a sick leave cargo on each interval
             var sickLeaveCargosDatesSplitByDays = intervals.Select(dateInterval =>
@@ -382,18 +382,18 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ReturCargoFravaerSjekk ValiderAnsattAvvik(AnsattAvvikCargo nyCargo, AnsattAvvikCargo gmlCargo, bool sletteOperasjon, int firmaNr)
+        public ReturCargoFravaerSjekk ValiderAnsattAvvik(AnsattAvvikCargo nyCargo, AnsattAvvikCargo gmlCargo, bool sletteOperasjon, int firmaNr)
         {
             return this.ValiderAnsattAvvik(nyCargo, gmlCargo, sletteOperasjon, firmaNr, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool IsSick(long ansattNr, DateTime dato)
+        public bool IsSick(long ansattNr, DateTime dato)
         {
             return this.IsSick(ansattNr, dato, null);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikListe ListRegisterAnsattAvvik(AnsattAvvikCargo cargo, ITransactionHelper transaction)
+        internal AnsattAvvikListe LagreAvvik(AnsattAvvikCargo cargo, ITransactionHelper transaction)
         {
             // A transaction is made here only when the caller passes none, and only then is it
             // aborted or finalized below; a transaction passed in stays with its caller.
@@ -430,13 +430,13 @@ namespace Calmeria.Service
             }
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper)
+        public void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper)
         {
             this.DeleteSickLeave(cargo, helper, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper, ITransactionHelper transaction)
+        internal void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper, ITransactionHelper transaction)
         {
             var commonTransaction = DataHelper.GetTransactionObject(transaction);
 
@@ -487,7 +487,7 @@ namespace Calmeria.Service
             }
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool IsSick(long ansattNr, DateTime dato, ITransactionHelper transaction)
+        internal bool IsSick(long ansattNr, DateTime dato, ITransactionHelper transaction)
         {
             var commonTransaction = DataHelper.GetTransactionObject(transaction);
             bool erSyk = false;

@@ -300,7 +300,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<string, AnsattAvvikCargo> ListAvvikByExternalIdListCore(IEnumerable<string> externalIdList, ITransactionHelper transaction) {
+        internal Dictionary<string, AnsattAvvikCargo> ListAvvikByExternalIdList(IEnumerable<string> externalIdList, ITransactionHelper transaction) {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             try
             {
@@ -320,13 +320,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo HentAvvikCore(List<long> positionsIdList, DateTime startDato)
+        public AnsattAvvikCargo HentAvvik(List<long> positionsIdList, DateTime startDato)
         {
             return HentAvvik(positionsIdList, startDato, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo HentAvvikCore(List<long> positionsIdList, DateTime startDato, ITransactionHelper transaction)
+        internal AnsattAvvikCargo HentAvvik(List<long> positionsIdList, DateTime startDato, ITransactionHelper transaction)
         {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             try
@@ -348,13 +348,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DateTime FindDateOfNewestSykemeldingInPeriodCore(List<long> positionsIdList,DateTime fromDate, DateTime toDate)
+        public DateTime FindDateOfNewestSykemeldingInPeriod(List<long> positionsIdList,DateTime fromDate, DateTime toDate)
         {
             return FindDateOfNewestSykemeldingInPeriod(positionsIdList, fromDate, toDate, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DateTime FindDateOfNewestSykemeldingInPeriodCore(List<long> positionsIdList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal DateTime FindDateOfNewestSykemeldingInPeriod(List<long> positionsIdList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             var sickLeaveService = new SickLeaveService();
@@ -379,13 +379,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DateTime FindDateOfOldestSykemeldingInPeriodCore(List<long> positionsIdList, DateTime fromDate, DateTime toDate)
+        public DateTime FindDateOfOldestSykemeldingInPeriod(List<long> positionsIdList, DateTime fromDate, DateTime toDate)
         {
             return FindDateOfOldestSykemeldingInPeriod(positionsIdList, fromDate, toDate, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DateTime FindDateOfOldestSykemeldingInPeriodCore(List<long> positionsIdList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal DateTime FindDateOfOldestSykemeldingInPeriod(List<long> positionsIdList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             var sickLeaveService = new SickLeaveService();
@@ -410,7 +410,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SjekkRegistreringerIPeriodeCore(long ansattNr, DateTime gmlDato, DateTime nyDato, ITransactionHelper transaction)
+        private void SjekkForStemplinger(long ansattNr, DateTime gmlDato, DateTime nyDato, ITransactionHelper transaction)
         {
             var registreringService = new RegistreringService();
             var transactionObject = DataHelper.GetTransactionObject(transaction);
@@ -443,7 +443,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void CheckModifiedDateAgainstApprovalCore(AnsattDatoListe adl, DateTime changeFromDate, DateTime changeToDate, bool isToDate = false)
+        private void CheckModifiedDateAgainstApproval(AnsattDatoListe adl, DateTime changeFromDate, DateTime changeToDate, bool isToDate = false)
         {
             //Forbyr at brukeren endrer fra og med datoen på et fraværsavvik, hvis datoen allerede er godkjent
             if (CheckIfDateIsApproved(adl, changeFromDate) && !isToDate)
@@ -477,7 +477,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool CheckIfNewToDateInterferesApprovalsCore(IEnumerable<AnsattDatoCargo> datoCargoList, DateTime newToDate)
+        public bool CheckIfNewToDateInterferesApprovals(IEnumerable<AnsattDatoCargo> datoCargoList, DateTime newToDate)
         {
             List<DateTime> datesWithApproval = new List<DateTime>();
             foreach (var item in datoCargoList.Where(item => item.Godkjent != 0))
@@ -499,7 +499,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool CheckIfDaysInTheListAreApprovedCore(AnsattDatoListe adl)
+        private bool CheckIfDaysInTheListAreApproved(AnsattDatoListe adl)
         {
             var result = false;
             var listSize = adl.Count;
@@ -517,13 +517,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool CheckIfDaysInTheListAreApprovedCore(List<AnsattDatoCargo> datoList)
+        private bool HasApprovedDaysInList(List<AnsattDatoCargo> datoList)
         {
             return datoList.Any(x => x.Godkjent != 0);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private bool CheckIfDateIsApprovedCore(AnsattDatoListe adl, DateTime dato)
+        private bool CheckIfDateIsApproved(AnsattDatoListe adl, DateTime dato)
         {
             var isFound = false;
             var result = false;
@@ -553,13 +553,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo FindSickAbsenceOnDateCore(long positionId, DateTime date)
+        public AnsattAvvikCargo FindSickAbsenceOnDate(long positionId, DateTime date)
         {
             return FindSickAbsenceOnDate(positionId, date, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo FindSickAbsenceOnDateCore(long positionId, DateTime date, ITransactionHelper transaction)
+        internal AnsattAvvikCargo FindSickAbsenceOnDate(long positionId, DateTime date, ITransactionHelper transaction)
         {
             var sickOrLeave = GetSickOrLeaveOfAbsenceOnDate(positionId, date, transaction);
             // Only type "F" counts as sick absence; a leave of absence found on the same date
@@ -573,13 +573,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo GetSickOrLeaveOfAbsenceOnDateCore(long positionId, DateTime date)
+        public AnsattAvvikCargo GetSickOrLeaveOfAbsenceOnDate(long positionId, DateTime date)
         {
             return GetSickOrLeaveOfAbsenceOnDate(positionId, date, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikCargo GetSickOrLeaveOfAbsenceOnDateCore(long positionId, DateTime date, ITransactionHelper transaction)
+        internal AnsattAvvikCargo GetSickOrLeaveOfAbsenceOnDate(long positionId, DateTime date, ITransactionHelper transaction)
         {
             AnsattAvvikCargo absence;
             return DataHelper.TransactionWrapper(transaction, t =>
@@ -591,13 +591,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SetSickLeaveEndDateCore(long positionId, DateTime employeeToDate)
+        public void SetSickLeaveEndDate(long positionId, DateTime employeeToDate)
         {
             SetSickLeaveEndDate(positionId, employeeToDate, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SetSickLeaveEndDateCore(long positionId, DateTime employeeToDate, ITransactionHelper transaction)
+        internal void SetSickLeaveEndDate(long positionId, DateTime employeeToDate, ITransactionHelper transaction)
         {
             // An empty end date means the sick leave continues indefinitely. The maximum date lets
             // the lookup and the comparison below treat it as a real date.

@@ -27,7 +27,7 @@ namespace Calmeria.Service
 		/// <param name="originalCargo">Is null when creating new incidents, is not null when editing existing incidents</param>
 		/// <exception cref="OverlappingSickLeavesException">If the edited sick leave overlaps with another existing sick leave</exception>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void ValidateNoExistingSickleaveOverlaps(AnsattAvvikCargo editedCargo, SickLeaveSaveHelper helper, AnsattAvvikCargo originalCargo = null)
+		private void CheckSickLeaveCargoOverlap(AnsattAvvikCargo editedCargo, SickLeaveSaveHelper helper, AnsattAvvikCargo originalCargo = null)
 		{
 			// Create a DateTimeInterval for the incident being saved
 			var editedTilDato = editedCargo.HasEndDate() ? editedCargo.TilDato : PublicConstants.DATETIME_MAXVALUE_FOR_WINTID();
@@ -202,7 +202,7 @@ namespace Calmeria.Service
 		/// </summary>
 		/// <returns>true / false depending on if country is norway or not</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private bool UseIntextualAbsenceForTilleggsfravaer(ITransactionHelper transaction, WtSystemCargo landCargo = null)
+		private bool IsSickLeaveFollowUpEnabled(ITransactionHelper transaction, WtSystemCargo landCargo = null)
 		{
 			var tilleggsfravaerBoolean = false;
 			var transactionObject = transaction.GetTransactionObject();
@@ -231,13 +231,13 @@ namespace Calmeria.Service
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void SjekkOverlappendeAnsattAvvik(AnsattAvvikCargo aac, AnsattAvvikCargo aacGammelt)
+		public void SjekkOverlappendeAnsattAvvik(AnsattAvvikCargo aac, AnsattAvvikCargo aacGammelt)
 		{
 			SjekkOverlappendeAnsattAvvik(aac, aacGammelt, null);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private DateTime FindDateOfOldestSykemeldingFollowingKarens(List<long> positionsIdList, DateTime startDato, 
+		public DateTime FindDateOfOldestSykemeldingFollowingKarens(List<long> positionsIdList, DateTime startDato, 
 			int arbeidsgiverPeriode, List<int> fravaersKoder)
 		{
 			return FindDateOfOldestSykemeldingFollowingKarens(positionsIdList, startDato, arbeidsgiverPeriode, fravaersKoder, null);
@@ -249,7 +249,7 @@ namespace Calmeria.Service
 		/// If no sick leave is found within the arbeidsgiverperiode, the oldest open sick leave starting before the start date is used.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private DateTime FindDateOfOldestSykemeldingFollowingKarens(List<long> positionsIdList, 
+		internal DateTime FindDateOfOldestSykemeldingFollowingKarens(List<long> positionsIdList, 
 																	DateTime startDato, 
 																	int arbeidsgiverperiode, 
 																	List<int> sickLeaveCodes, 
@@ -292,7 +292,7 @@ namespace Calmeria.Service
 		/// Finds all incidents on all positions between startDate and endDate
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private AnsattAvvikListe ListAvvikBetweenDates(DateTime startDate, DateTime endDate)
+		public AnsattAvvikListe ListAvvikBetweenDates(DateTime startDate, DateTime endDate)
 		{
 			return ListAvvikBetweenDates(startDate, endDate, null);
 		}
@@ -301,7 +301,7 @@ namespace Calmeria.Service
 		/// Finds all incidents on all positions between startDate and endDate
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private AnsattAvvikListe ListAvvikBetweenDates(DateTime startDate, DateTime endDate, ITransactionHelper transaction)
+		internal AnsattAvvikListe ListAvvikBetweenDates(DateTime startDate, DateTime endDate, ITransactionHelper transaction)
 		{
 			var dtObject = transaction.GetTransactionObject();
 			try
@@ -323,13 +323,13 @@ namespace Calmeria.Service
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeletePositionDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(long positionId, List<DateTime> dateList)
+		public void DeleteOnePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(long positionId, List<DateTime> dateList)
 		{
 			DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(new List<long> { positionId }, dateList, null);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(List<long> positionsList, List<DateTime> dateList)
+		public void DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(List<long> positionsList, List<DateTime> dateList)
 		{
 			DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(positionsList, dateList, null);
 		}
@@ -340,7 +340,7 @@ namespace Calmeria.Service
 		/// of all the employees that were affected by the markondager table updates. Unlogged changes: overfort
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(List<long> positionsList, List<DateTime> dateList,
+		internal void DeletePositionsDeviationCalendarEntriesAndSaveToHistoricalForDatesInList(List<long> positionsList, List<DateTime> dateList,
 			ITransactionHelper transaction)
 		{
 			var dtObject = transaction.GetTransactionObject();
@@ -451,7 +451,7 @@ namespace Calmeria.Service
 		/// Finds all incidents on start and end date (inclusive,inclusive)
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private AnsattAvvikListe ListAvvikForPositionBetweenDates(DateTime startDate, DateTime endDate, long positionId)
+		public AnsattAvvikListe ListAvvikForPositionBetweenDates(DateTime startDate, DateTime endDate, long positionId)
 		{
 			return ListAvvikForPositionBetweenDates(startDate, endDate, positionId, null);
 		}
@@ -460,7 +460,7 @@ namespace Calmeria.Service
 		/// Finds all incidents on start and end date (inclusive,inclusive)
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private AnsattAvvikListe ListAvvikForPositionBetweenDates(DateTime startDate, DateTime endDate, long positionId, ITransactionHelper transaction)
+		internal AnsattAvvikListe ListAvvikForPositionBetweenDates(DateTime startDate, DateTime endDate, long positionId, ITransactionHelper transaction)
 		{
 			var dtObject = transaction.GetTransactionObject();
 			try
@@ -487,7 +487,7 @@ namespace Calmeria.Service
 		/// <param name="point">The point of merge due to the removal of the old position</param>
 		/// <param name="moveFromStart">Are we moving everything from the start (ignoring the point), or are we moving everything from and including the point?</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndMoveSickLeaveToNewPosition(long oldPositionId, long newPositionId, DateTime point, bool moveFromStart)
+		public void EndAndMoveSickLeaveToNewPosition(long oldPositionId, long newPositionId, DateTime point, bool moveFromStart)
 		{
 			EndAndMoveSickLeaveToNewPosition(oldPositionId, newPositionId, point, moveFromStart, null);
 		}
@@ -498,7 +498,7 @@ namespace Calmeria.Service
 		/// <param name="point">The point of merge due to the removal of the old position</param>
 		/// <param name="moveFromStart">Are we moving everything from the start (ignoring the point), or are we moving everything from and including the point?</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndMoveSickLeaveToNewPosition(long oldPositionId, long newPositionId, DateTime point, bool moveFromStart, ITransactionHelper transaction)
+		internal void EndAndMoveSickLeaveToNewPosition(long oldPositionId, long newPositionId, DateTime point, bool moveFromStart, ITransactionHelper transaction)
 		{
 			var transactionObject = transaction.GetTransactionObject();
 			try
@@ -596,7 +596,7 @@ namespace Calmeria.Service
 		/// the end date are split: the part up to the end date is saved on the new position, the rest stays on the old position.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndMoveSickLeaveToNewPositionEnd(long oldPositionId, long newPositionId, DateTime newPositionEndDate)
+		public void EndAndMoveSickLeaveToNewPositionEnd(long oldPositionId, long newPositionId, DateTime newPositionEndDate)
 		{
 			EndAndMoveSickLeaveToNewPositionEnd(oldPositionId, newPositionId, newPositionEndDate, null);
 		}
@@ -606,7 +606,7 @@ namespace Calmeria.Service
 		/// the end date are split: the part up to the end date is saved on the new position, the rest stays on the old position.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndMoveSickLeaveToNewPositionEnd(long oldPositionId, long newPositionId, DateTime newPositionEndDate, ITransactionHelper transaction)
+		internal void EndAndMoveSickLeaveToNewPositionEnd(long oldPositionId, long newPositionId, DateTime newPositionEndDate, ITransactionHelper transaction)
 		{
 			var transactionObject = transaction.GetTransactionObject();
 			try
@@ -668,7 +668,7 @@ namespace Calmeria.Service
 		/// </summary>
 		/// <param name="deleteFromStart">are we deleting everything from the start (ignoring the point), or are we deleting everything from and including the point?</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndDeleteSickLeavesOnOrAfterDate(long positionId, DateTime point, bool deleteFromStart)
+		public void EndAndDeleteSickLeavesOnOrAfterDate(long positionId, DateTime point, bool deleteFromStart)
 		{
 			// The transaction argument comes before deleteFromStart here, unlike in the other
 			// overloads.
@@ -680,7 +680,7 @@ namespace Calmeria.Service
 		/// </summary>
 		/// <param name="deleteFromStart">are we deleting everything from the start (ignoring the point), or are we deleting everything from and including the point?</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void EndAndDeleteSickLeavesOnOrAfterDate(long positionId, DateTime point, ITransactionHelper transaction, bool deleteFromStart)
+		internal void EndAndDeleteSickLeavesOnOrAfterDate(long positionId, DateTime point, ITransactionHelper transaction, bool deleteFromStart)
 		{
 			var transactionObject = transaction.GetTransactionObject();
 			try
@@ -733,14 +733,6 @@ namespace Calmeria.Service
 			}
 		}
 
-		/// <summary>
-		/// Deletes all absence entries in a period of deviation codes on a employee and position to clock into
-		/// </summary>
-		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void DeleteExistingAbsenceRegistrationsInPeriod(long positionId, DateTime fromDate, DateTime toDate, List<int> absenceCodesToDelete)
-		{
-			DeleteExistingAbsenceRegistrationsInPeriod(positionId, fromDate, toDate, absenceCodesToDelete, null);
-		}
 		#endregion
 	}
 }

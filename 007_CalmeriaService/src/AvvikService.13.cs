@@ -19,7 +19,7 @@ namespace Calmeria.Service
         /// Delete absence registrations and INN registrations for given absence codes within date interval.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void DeleteAbsenceRegistrationsAndINNregistrations(long positionId, DateTime fromDate, DateTime toDate, List<int> absenceCodesToDelete, ITransactionHelper transaction)
+        internal void DeleteExistingAbsenceRegistrationsInPeriod(long positionId, DateTime fromDate, DateTime toDate, List<int> absenceCodesToDelete, ITransactionHelper transaction)
         {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
 
@@ -81,14 +81,14 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAnsattAvvikForPositionInDateRange(long positionId, DateTime startDate, DateTime endDate)
+        public List<AnsattAvvikCargo> ListAnsattAvvikForPositionInDateRange(long positionId, DateTime startDate, DateTime endDate)
         {
             // Opens and finalizes its own transaction because none is passed.
             return ListAnsattAvvikForPositionInDateRange(positionId, startDate, endDate, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAnsattAvvikForPositionInDateRange(long positionId, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
+        internal List<AnsattAvvikCargo> ListAnsattAvvikForPositionInDateRange(long positionId, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
         {
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             try
@@ -114,7 +114,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateSickLeaveWithinAnyPositionTimespan(EmployeeCargo employee, AnsattAvvikCargo sickleave)
+        private void ValidateSickleaveDatesForPositions(EmployeeCargo employee, AnsattAvvikCargo sickleave)
         {
             // The sick leave's AnsattNr is passed as the position id to find the chained
             // positions.

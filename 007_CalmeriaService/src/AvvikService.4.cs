@@ -11,37 +11,6 @@ namespace  Calmeria.Service
     [Log]
     public partial class AvvikService : AbstractService
     {
-        /// <summary>
-        /// Internal overloads that take an ITransactionHelper let a caller already holding a
-        /// transaction run this work inside it; the public overloads without one are the entry
-        /// points for outside callers.
-        /// </summary>
-        internal AnsattAvvikListe LagreAvvik(AnsattAvvikCargo cargo, ITransactionHelper transaction)
-        {
-            return ExecuteLagreAvvik(cargo, transaction);
-        }
-
-        /// <summary>
-        /// Gives whether the employee is sick on the given date, inside the caller's transaction.
-        /// </summary>
-        internal bool IsSick(long ansattNr, DateTime dato, ITransactionHelper transaction)
-        {
-            return ExecuteIsSick(ansattNr, dato, transaction);
-        }
-
-        /// <summary>
-        /// Public overload without a transaction; the internal overload below takes the caller's
-        /// transaction instead.
-        /// </summary>
-        public void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper)
-        {
-            ExecuteDeleteSickLeave(cargo, helper);
-        }
-
-        internal void DeleteSickLeave(AnsattAvvikCargo cargo, SickLeaveSaveHelper helper, ITransactionHelper transaction)
-        {
-            ExecuteDeleteSickLeave(cargo, helper, transaction);
-        }
 
 
         /// <summary>
@@ -51,12 +20,12 @@ namespace  Calmeria.Service
         {
             // sletteOperasjon marks a delete, so gmlCargo carries the record being removed and
             // nyCargo the new or changed one.
-            return ExecuteValiderAnsattAvvik(nyCargo, gmlCargo, sletteOperasjon, firmaNr, transaction);
+            return ValiderAvvikCore(nyCargo, gmlCargo, sletteOperasjon, firmaNr, transaction);
         }
 
         public List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCode)
         {
-            return ExecuteListAvvikByPositionAndAbsenceCode(positionsIdList, absenceCode);
+            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCode);
         }
 
         /// <summary>
@@ -66,7 +35,7 @@ namespace  Calmeria.Service
         [Log]
         internal List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> ansattNrListe, List<int> absenceCode, ITransactionHelper transaction)
         {
-            return ExecuteListAvvikByPositionAndAbsenceCode(ansattNrListe, absenceCode, transaction);
+            return ListAvvikByPositionAndAbsenceCodeCore(ansattNrListe, absenceCode, transaction);
         }
 
         /// <summary>
@@ -74,23 +43,23 @@ namespace  Calmeria.Service
         /// </summary>
         public List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate)
         {
-            return ExecuteListAvvikByPositionAndAbsenceCode(positionsIdList, absenceCodePelrimex, fromDate, toDate);
+            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodePelrimex, fromDate, toDate);
         }
 
         [Log]
         internal List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
         {
-            return ExecuteListAvvikByPositionAndAbsenceCode(positionsIdList, absenceCodePelrimex, fromDate, toDate, transaction);
+            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodePelrimex, fromDate, toDate, transaction);
         }
 
         public List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionPelrimex, DateTime date)
         {
-            return ExecuteListAvviksForPositions(positionPelrimex, date);
+            return ListAvviksForPositionsCore(positionPelrimex, date);
         }
 
         internal List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
         {
-            return ExecuteListAvviksForPositions(positionPelrimex, date, transaction);
+            return ListAvviksForPositionsCore(positionPelrimex, date, transaction);
         }
 
         /// <summary>
@@ -98,7 +67,7 @@ namespace  Calmeria.Service
         /// </summary>
         public Dictionary<string, AnsattAvvikCargo> ListAvvikByExternalIdList(string[] externalIdList)
         {
-            return ExecuteListAvvikByExternalIdList(externalIdList);
+            return ListAvvikByExternalIdListCore(externalIdList);
         }
     }
 }

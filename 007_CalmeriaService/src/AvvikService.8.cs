@@ -1,13 +1,8 @@
 using Calmeria.Cargo;
-using Calmeria.Cargo.ANG;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Cargo.BIV;
-using Calmeria.Cargo.Bonus;
-using Calmeria.Cargo.Calendar;
-using Calmeria.Cargo.Configurations;
-using Calmeria.Cargo.Configurations.OptionModels.MonthMeeting;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.Cargo.Fravaer;
+using Calmeria.Cargo.Validation;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.Ansatt;
@@ -44,7 +39,7 @@ namespace Calmeria.Service
         /// <param name="originalList">The entire list of avvik retreived for this employee</param>
         /// <returns>List of AnsattAvvikCargo objects, where every group is merged into one read only avvik</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> MergeGroupedAbsences(AnsattAvvikListe originalList)
+        public List<AnsattAvvikCargo> GroupAbsences(AnsattAvvikListe originalList)
         {
             IEnumerable<IGrouping<Guid, KeyValuePair<int, AnsattAvvikCargo>>> avvikGrouping = originalList.GroupBy(e => e.Value.GroupingGuid);
             List<AnsattAvvikCargo> returnList = new List<AnsattAvvikCargo>();
@@ -91,7 +86,7 @@ namespace Calmeria.Service
         /// <param name="cargo">The cargo to save</param>
         /// <returns>List of AnsattAvvikCargo</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AnsattAvvikListe SaveAbsenceWithoutTransaction(AnsattAvvikCargo cargo)
+        public AnsattAvvikListe LagreAvvik(AnsattAvvikCargo cargo)
         {
             return this.LagreAvvik(cargo, null);
         }
@@ -102,7 +97,7 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="cargo">A cargo containing the data of the sick leaves to be deleted, selected by the user.</param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void DeleteSingleSickLeave(AnsattAvvikCargo cargo)
+        public void SlettAvvik(AnsattAvvikCargo cargo)
         {
             // The transaction is null, so the delete runs in a transaction of its own and commits
             // even when some entries fail. Only the first failure is then thrown.
@@ -120,7 +115,7 @@ namespace Calmeria.Service
         /// <param name="sickLeaves">The sick leaves which is to e saved</param>
         /// <returns>A completely instantiated <see cref="SickLeaveSaveHelper"/></returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private SickLeaveSaveHelper CreateInitializedSickLeaveHelper(List<AnsattAvvikCargo> sickLeaves, ITransactionHelper t)
+        private SickLeaveSaveHelper GetInitializedSickLeaveHelper(List<AnsattAvvikCargo> sickLeaves, ITransactionHelper t)
         {
             EmployeeService service = new EmployeeService();
 
@@ -180,7 +175,7 @@ namespace Calmeria.Service
         /// <param name="sickLeaves"></param>
         /// <returns>A filled <see cref="AbsenceSaveResult"/> object of the transaction, which also has a list of exceptions occured if any</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult DeleteSickLeavesInListCore(List<AnsattAvvikCargo> sickLeaves)
+        public AbsenceSaveResult DeleteSickLeavesInList(List<AnsattAvvikCargo> sickLeaves)
         {
             return DeleteSickLeavesInList(sickLeaves, null);
         }
@@ -191,7 +186,7 @@ namespace Calmeria.Service
         /// <param name="sickLeaves"></param>
         /// <returns>A filled <see cref="AbsenceSaveResult"/> object of the transaction, which also has a list of exceptions occured if any</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult DeleteSickLeavesInListCore(List<AnsattAvvikCargo> sickLeaves, ITransactionHelper transaction)
+        internal AbsenceSaveResult DeleteSickLeavesInList(List<AnsattAvvikCargo> sickLeaves, ITransactionHelper transaction)
         {
             // When no transaction is passed in, this method owns the transaction: it aborts it on
             // failure and finalizes it in finally. A transaction passed in by the caller is left
@@ -304,7 +299,7 @@ namespace Calmeria.Service
         /// <param name="selectedDates">The dates where to create sick leaves</param>
         /// <returns>Tje result of the transaction</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult CreateSickLeavesForDatesInListCore(AnsattAvvikCargo sickLeave, List<DateTime> selectedDates)
+        public AbsenceSaveResult CreateSickLeavesForDatesInList(AnsattAvvikCargo sickLeave, List<DateTime> selectedDates)
         {
             return CreateSickLeavesForDatesInList(sickLeave, selectedDates, null);
         }
@@ -316,7 +311,7 @@ namespace Calmeria.Service
         /// <param name="selectedDates">The dates where to create sick leaves</param>
         /// <returns>Tje result of the transaction</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult CreateSickLeavesForDatesInListCore(AnsattAvvikCargo sickLeave, List<DateTime> selectedDates, ITransactionHelper transaction)
+        internal AbsenceSaveResult CreateSickLeavesForDatesInList(AnsattAvvikCargo sickLeave, List<DateTime> selectedDates, ITransactionHelper transaction)
         {
             var t = DataHelper.GetTransactionObject(transaction);
             try
@@ -406,7 +401,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<AuditLogDataKey, List<AuditLogCargoData>> GetAuditLogChangesForAbsence(AnsattAvvikCargo absence, TypeOfChange typeOfChange, AnsattAvvikCargo updatedAbsence = null)
+        private Dictionary<AuditLogDataKey, List<AuditLogCargoData>> GetAuditLogDataMapForAbsence(AnsattAvvikCargo absence, TypeOfChange typeOfChange, AnsattAvvikCargo updatedAbsence = null)
         {
             switch (typeOfChange)
             {
@@ -424,7 +419,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AuditEventType GetAuditEventTypeForChange(TypeOfChange typeOfChange)
+        private AuditEventType GetAuditEventTypeFromTypeOfAbsenceChange(TypeOfChange typeOfChange)
         {
             switch (typeOfChange)
             {
@@ -440,7 +435,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<PositionSickLeaveUpdateModel> FilterAbsencesForAuditing(List<PositionSickLeaveUpdateModel> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange)
+        private List<PositionSickLeaveUpdateModel> ListFilteredAbsencesForAuditing(List<PositionSickLeaveUpdateModel> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange)
         {
             // An absence is audited only if a successful interval matches its position and its
             // exact FraDato and TilDato. For updates the updated values are compared, and
@@ -456,7 +451,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveAuditLogEntriesForAddedOrDeletedAbsences(List<AnsattAvvikCargo> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange, ITransactionHelper t)
+        private void SaveAuditLogEntriesForAbsencesOnAddOrDelete(List<AnsattAvvikCargo> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange, ITransactionHelper t)
         {
             // Creates and deletes have no updated state, so each absence is wrapped as the
             // original with Updated set to null.
@@ -465,7 +460,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveAuditLogEntriesForChangedAbsences(List<PositionSickLeaveUpdateModel> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange, ITransactionHelper t)
+        private void SaveAuditLogEntriesForAbsences(List<PositionSickLeaveUpdateModel> absences, AbsenceSaveResult saveResult, TypeOfChange typeOfChange, ITransactionHelper t)
         {
             var filteredAbsences = this.ListFilteredAbsencesForAuditing(absences, saveResult, typeOfChange);
 

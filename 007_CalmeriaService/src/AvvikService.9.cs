@@ -25,7 +25,7 @@ namespace Calmeria.Service
     public partial class AvvikService : AbstractService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AuditLogCargo> GetAuditLogEntriesForAbsences(List<PositionSickLeaveUpdateModel> filteredAbsences,
+        private List<AuditLogCargo> CreateAuditLogsFromFilteredAbsences(List<PositionSickLeaveUpdateModel> filteredAbsences,
             TypeOfChange typeOfChange)
         {
             var auditLogList = new List<AuditLogCargo>();
@@ -59,7 +59,7 @@ namespace Calmeria.Service
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private string GetWarningMessageForEditedAbsence(List<AbsenceDateIntervalResult> intervalGuidKvp)
+        private string GetInfoMessageForAbsenceSaveResult(List<AbsenceDateIntervalResult> intervalGuidKvp)
         {
             // A warning is given only when the saved parts belong to more than one position.
             // Otherwise null means there is nothing to warn about.
@@ -108,13 +108,13 @@ namespace Calmeria.Service
         
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult UpdateSickLeavesInListForPosition(List<PositionSickLeaveUpdateModel> sickLeavesToUpdate)
+        public AbsenceSaveResult UpdateSickLeavesInListForPosition(List<PositionSickLeaveUpdateModel> sickLeavesToUpdate)
         {
             return UpdateSickLeavesInListForPosition(sickLeavesToUpdate, null);
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private AbsenceSaveResult UpdateSickLeavesInListForPosition(List<PositionSickLeaveUpdateModel> sickLeavesToUpdate, ITransactionHelper transaction)
+        internal AbsenceSaveResult UpdateSickLeavesInListForPosition(List<PositionSickLeaveUpdateModel> sickLeavesToUpdate, ITransactionHelper transaction)
         {
             var t = DataHelper.GetTransactionObject(transaction);
             
@@ -301,13 +301,13 @@ namespace Calmeria.Service
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveNewSickLeaveWithoutValidation(AnsattAvvikCargo cargo)
+        public void SaveNewSickLeaveWithoutValidation(AnsattAvvikCargo cargo)
         {
             SaveNewSickLeaveWithoutValidation(cargo, null);
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveNewSickLeaveWithoutValidation(AnsattAvvikCargo cargo, ITransactionHelper transaction)
+        internal void SaveNewSickLeaveWithoutValidation(AnsattAvvikCargo cargo, ITransactionHelper transaction)
         {
             var t = DataHelper.GetTransactionObject(transaction);
             try
@@ -328,7 +328,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DateTime GetFirstChangedDay(AnsattAvvikCargo editedSickLeave, AnsattAvvikCargo originalSickLeave)
+        public DateTime GetFirstChangedDay(AnsattAvvikCargo editedSickLeave, AnsattAvvikCargo originalSickLeave)
         {
             var editedFraDato = editedSickLeave.FraDato;
             var editedTilDato = editedSickLeave.TilDato;
@@ -445,7 +445,7 @@ namespace Calmeria.Service
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateSickLeave(AnsattAvvikCargo editedCargo, TypeOfChange editType, SickLeaveSaveHelper helper, List<AnsattAvvikCargo> sickLeavesToCreate, AnsattAvvikCargo originalCargo = null)
+        public void ValidateSickLeave(AnsattAvvikCargo editedCargo, TypeOfChange editType, SickLeaveSaveHelper helper, List<AnsattAvvikCargo> sickLeavesToCreate, AnsattAvvikCargo originalCargo = null)
         {
             if (editedCargo.AvvikNr == 0)
             {
