@@ -8,7 +8,9 @@ namespace Calmeria.Cargo
         None = 0,
         WorkHours = 1,
         Overtime = 2,
-        RestingTime = 3
+        RestingTime = 3,
+        DayLimitViolation = 4,
+        IntervalLimitViolation = 5,
     }
     
 }

@@ -18,7 +18,8 @@ namespace Calmeria.Cargo
         /// <summary>
         /// Absence has been Declined
         /// </summary>
-        Declined = 2
+        Declined = 2,
+        NotRegistered = 3,
     }
 
     /// <summary>
@@ -29,7 +30,16 @@ namespace Calmeria.Cargo
     {
         Passed = 0,             //Absence IS approved
         PassedWithMessage = 1,  //Absence IS approved - warning is send to user.
-        Denied = 2              //Absence is NOT approved AbsenceCheckException is throwm
+        Denied = 2,              //Absence is NOT approved AbsenceCheckException is throwm
+        Advarsel = 3,
+        AskUserIfSaveAnyway = 4,
+        ERROR = 5,
+        Info = 6,
+        ManagerAndEmployeeDecline = 7,
+        ManagerMessage = 8,
+        RedirectAndContinueAnyway = 9,
+        RestrictSantity = 10,
+        WarningSantity = 11,
     }
 
     public enum AbsenceCodeFlexitimeUpdateTypeEnum
@@ -46,7 +56,11 @@ namespace Calmeria.Cargo
         CheckSelfDeclared = 2,
         CheckDoctor = 3,
         CheckVacation = 4,
-        CheckVacationWithoutPay = 5
+        CheckVacationWithoutPay = 5,
+        Days = 6,
+        Ferieoverforingsgrense = 7,
+        OTHER = 8,
+        Procent = 9,
     }
 
     /// <summary>

@@ -7,6 +7,8 @@ namespace Calmeria.Cargo
     {
         Employee,
         Company,
-        System
+        System,
+        AbsenceType = 3,
+        Ad = 4,
     }
 }

@@ -7,6 +7,13 @@ namespace Calmeria.Cargo
     {
         Interval,
         Recurrence,
-        IndividualDays
+        IndividualDays,
+        Calendar = 3,
+        Date = 4,
+        Days = 5,
+        EntirePeriod = 6,
+        Normal = 7,
+        PartialRangeFromStartLimitDate = 8,
+        Period = 9,
     }
 }

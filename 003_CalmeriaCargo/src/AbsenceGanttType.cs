@@ -9,5 +9,6 @@ namespace Calmeria.Cargo
         ApprovedDay,
         DayWithRegistrations,
         GeneralIssues,
+        ValidationIssue = 4,
     }
 }

@@ -10,6 +10,14 @@ namespace Calmeria.Cargo
         SickByDoctor,
         SickChild,
         Vacation,
-        VacationWithoutPay
+        VacationWithoutPay,
+        AllowedAbsenceCheckReasons = 6,
+        FRAVCODE = 7,
+        IgnoreSelfDeclaredSicknessAbsenceCheck = 8,
+        IgnoreSickleaveAbsenceCheck = 9,
+        Sick = 10,
+        SyURedAvvikEtterfolger = 11,
+        SyURedAvvikFravaer = 12,
+        SyURedAvvikFravaerMedDok = 13,
     }
 }

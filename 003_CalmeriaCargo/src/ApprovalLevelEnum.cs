@@ -8,6 +8,7 @@ namespace Calmeria.Cargo
         NotApproved = -1,
         Employee = 0,
         Manager = 1,
-        TransferSystem = 2
+        TransferSystem = 2,
+        Amendment = 3,
     }
 }

@@ -7,6 +7,7 @@ namespace Calmeria.Cargo
     {
         ForrigeDag = -1,
         DenneDag = 0,
-        NesteDag = 1
+        NesteDag = 1,
+        Hel = 2,
     }
 }

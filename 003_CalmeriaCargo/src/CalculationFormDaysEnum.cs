@@ -8,5 +8,7 @@ namespace Calmeria.Cargo
         Yesterday = 0,  // Previous day
         Today = 1,  // Current day
         Tomorrow = 2,  // Next day
+        BeginningDayNotDefined = 3,
+        Friday = 4,
     }
 }

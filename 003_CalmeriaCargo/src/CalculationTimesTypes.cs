@@ -26,7 +26,7 @@ namespace Calmeria.Cargo
         OvertimeAfterWorkingtimeEnd = 140,
         LimitedFlextimeStart = 150,
         LimitedFlextimeEnd = 151,
-        BreakDeductionStart = 160
+        BreakDeductionStart = 160,
     }
 
     /// <summary>

@@ -8,5 +8,7 @@ namespace Calmeria.Cargo
         All = 1,
         Notification = 2,
         Email = 3,
+        Combination = 4,
+        Reminder = 5,
     }
 }

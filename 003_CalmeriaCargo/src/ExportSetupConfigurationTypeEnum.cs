@@ -7,6 +7,7 @@ namespace Calmeria.Cargo
     {
         VariousExport = 0,
         AbsenceExport = 1,
-        SchemaTimeExport = 2
+        SchemaTimeExport = 2,
+        SicknessPayment = 3,
     }
 }

@@ -9,5 +9,6 @@ namespace Calmeria.Cargo
         Male = 1,
         Female = 2,
         Other = 3,
+        Indeterminate = 4,
     }
 }

@@ -29,5 +29,6 @@ namespace Calmeria.Cargo
         KategoriListeFravaer = 20,
         AvdelingListeAlfa = 21,
         ShiftPlanList = 22,
+        KategoriPluss = 23,
     }
 }

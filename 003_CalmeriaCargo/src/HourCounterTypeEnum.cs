@@ -6,6 +6,6 @@ namespace Calmeria.Cargo
     public enum HourCounterTypeEnum
     {
         CalendarHours = 1,
-        ShiftplanHours = 2
+        ShiftplanHours = 2,
     }
 }

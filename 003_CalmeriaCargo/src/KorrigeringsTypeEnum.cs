@@ -10,6 +10,10 @@ namespace Calmeria.Cargo
         EndretRegistrering = 2,
         SlettetRegistrering = 3,
         EndretMonstringSkjema = 4,
-        EndretProdSkjema = 5
+        EndretProdSkjema = 5,
+        EndretSkiftKode = 6,
+        EndretVaktKode = 7,
+        endretKorrigertTileKorToSluttid = 8,
+        endretTilKorToSluttid = 9,
     }
 }

@@ -8,6 +8,6 @@ namespace Calmeria.Cargo
         CostCenterResult = 0,
         NormalResults = 1,
         ProjectJobResult = 2,
-        NoResult = 3
+        NoResult = 3,
     }
 }

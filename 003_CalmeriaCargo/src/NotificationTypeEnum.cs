@@ -28,6 +28,7 @@ namespace Calmeria.Cargo
         UserDefinedNotification,  //User defined notifications in the notification archive
         ShiftUnassigned,
         ShiftAssigned,
-        ShiftPublished
+        ShiftPublished,
+        VacationTransferRequests = 22,
     }
 }

@@ -7,25 +7,25 @@ namespace Calmeria.Cargo
     {
         OppdatertKstedDagenStarterMed = 1,
         OppdatertVaktKsted = 2,
-        OppdatertSistBrukteKsted = 3
+        OppdatertSistBrukteKsted = 3,
     }
 
     public enum OppdateringsmetodeProdukjson
     {
         OppdatertJobbenDagenStarterMed = 1,
         OppdatertVaktJobb = 2,
-        OppdatertSistBrukteJobb = 3
+        OppdatertSistBrukteJobb = 3,
     }
 
     public enum OppdateringsmetodeSum
     {
         OppdaterUtFraTilstedeTid = 1,
-        ResultatLikOppmoteresultat = 2
+        ResultatLikOppmoteresultat = 2,
     }
 
     public enum OppdateringsmetodeTillegg
     {
         TilleggsresultatLikTilstedetiden = 1,
-        TilleggresultatLikOppmoteresultat = 2
+        TilleggresultatLikOppmoteresultat = 2,
     }
 }

@@ -11,5 +11,8 @@ namespace Calmeria.Cargo
         RegistrationBar = 4, 
         DescriptionBar = 5,
         MilestoneBar = 6,
+        PositionShift = 7,
+        Schema = 8,
+        UnassignedShift = 9,
     }
 }

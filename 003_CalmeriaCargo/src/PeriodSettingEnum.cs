@@ -7,5 +7,7 @@ namespace Calmeria.Cargo
     {
         Current = 0,
         Previous = 1,
+        Bakover = 2,
+        NextPeriod = 3,
     }
 }

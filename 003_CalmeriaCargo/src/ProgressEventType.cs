@@ -10,6 +10,11 @@ namespace Calmeria.Cargo
         FinishedCompletely,
         FailedCompletely,
         FailedOnePart,
-        InternalInfo
+        InternalInfo,
+        EmployeeListResult = 6,
+        Error = 7,
+        ProcessEmployees = 8,
+        Progress = 9,
+        Running = 10,
     }
 }

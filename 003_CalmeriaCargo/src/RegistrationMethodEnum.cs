@@ -7,6 +7,14 @@ namespace Calmeria.Cargo
     {
         All = 0,
         Production = 1,
-        ProjectAllocation = 2
+        ProjectAllocation = 2,
+        And = 3,
+        EventIn = 5,
+        LMS = 7,
+        ManualRegistration = 8,
+        NoPassword = 9,
+        PasswordKeyboard = 10,
+        SelfRegistrationOnApp = 11,
+        Undefined = 12,
     }
 }

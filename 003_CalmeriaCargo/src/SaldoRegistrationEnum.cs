@@ -13,6 +13,7 @@ namespace Calmeria.Cargo
         SaldoValue2 = 4,
         SaldoValue3 = 5,
         SaldoValue4 = 6,
-        ErrorMessage = 7
+        ErrorMessage = 7,
+        SaldoVaste = 8,
     }
 }

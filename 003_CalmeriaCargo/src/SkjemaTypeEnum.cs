@@ -7,6 +7,6 @@ namespace Calmeria.Cargo
     public enum SkjemaTypeEnum
     {
         Monstring = 0,
-        Produksjon = 1
+        Produksjon = 1,
     }
 }

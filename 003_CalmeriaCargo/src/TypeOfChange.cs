@@ -7,6 +7,7 @@ namespace Calmeria.Cargo
     {
         AddNew = 0,
         UpdateExisting = 1,
-        DeleteExisting = 2
+        DeleteExisting = 2,
+        Approval = 3,
     }
 }

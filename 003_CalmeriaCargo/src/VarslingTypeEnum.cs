@@ -13,6 +13,8 @@ namespace Calmeria.Cargo
         GlemtUt,
         GlemtUtInn,
         Kategori,
-        Godkjenning
+        Godkjenning,
+        Fravaer = 8,
+        IkkeGodkjent = 9,
     }
 }

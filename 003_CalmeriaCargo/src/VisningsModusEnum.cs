@@ -7,6 +7,13 @@ namespace Calmeria.Cargo
     {
         Hours = 0,
         Days = 1,
-        Number = 2
+        Number = 2,
+        DageligTid = 3,
+        Desimal = 4,
+        DetaljertDagsvisning = 5,
+        Penger = 6,
+        Registrert = 7,
+        Tilsstedeordninger = 8,
+        TimerOgDager = 9,
     }
 }

@@ -7,6 +7,9 @@ namespace Calmeria.Cargo
     {
         FlexiTimeWorkingtimeLength = 1001,
         FlexiTimeWithZones,
-        FixedWorkingtime
+        FixedWorkingtime,
+        Fleksitid = 1004,
+        Flekstimer = 1005,
+        Kjernetid = 1006,
     }
 }

@@ -116,19 +116,19 @@ namespace Calmeria.Service.Fravaer
 			{
 				{ AuditLogDataKey.Year, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
+						new AuditLogCargoData(newValue: request.RequestedYear.ToString())
 					}
 				},
-				{ AuditLogDataKey.AmountOfDaysToTransfer, new List<AuditLogCargoData>()
+				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
+						new AuditLogCargoData(newValue: request.RequestedVacationAmount.ToString())
 					}
 				}
 			};
 
 			var auditCargo = AuditLogService.CreateAuditLogEntry(
 				AuditIdentity.FromEmployee(request.EmployeeId),
-				AuditEventType.RequestForVacationTransfer,
+				AuditEventType.VacationTransferRequest,
 				data,
 				TimeProvider.CurrentTime.Today());
 
@@ -145,19 +145,19 @@ namespace Calmeria.Service.Fravaer
 			{
 				{ AuditLogDataKey.Year, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(requestedVacationYear: request.RequestedYear.ToString())
+						new AuditLogCargoData(newValue: request.RequestedYear.ToString())
 					}
 				},
-				{ AuditLogDataKey.AmountOfDaysToTransfer, new List<AuditLogCargoData>()
+				{ AuditLogDataKey.Amount, new List<AuditLogCargoData>()
 					{
-						new AuditLogCargoData(amountOfDaysToTransfer: request.RequestedVacationAmount.ToString())
+						new AuditLogCargoData(newValue: request.RequestedVacationAmount.ToString())
 					}
 				}
 			};
 
 			var auditCargo = AuditLogService.CreateAuditLogEntry(
 				AuditIdentity.FromEmployee(request.EmployeeId),
-				AuditEventType.ApprovedVacationTransferRequest,
+				AuditEventType.VacationTransferRequestApproved,
 				data,
 				TimeProvider.CurrentTime.Today());
 

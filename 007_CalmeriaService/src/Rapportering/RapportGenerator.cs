@@ -26,7 +26,7 @@ using Calmeria.Cargo.AuditLog;
 
 namespace Calmeria.Service.Rapportering
 {
-    [GuidelineBreach(GuidelineBreachEnum.MustHaveBeenInTransaction, "Report - not sure if we need transactions")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public class RapportGenerator
     {
         private static readonly SupportLibrary.Logging.ITraceLog Log = LogHelper.GetTraceLogger(typeof(RapportGenerator));
@@ -395,11 +395,11 @@ namespace Calmeria.Service.Rapportering
                 // The same external identity is used both as the actor and as the one acted for.
                 // PDF entries are therefore not tied to the requesting user.
                 AuditLogCargo auditEntry = AuditLogCargo.CreateNewEntry(
-                    identity: userIdentity,
-                    onBehalfOfIdentity: userIdentity,
+                    subject: userIdentity,
+                    target: userIdentity,
                     eventType: AuditEventType.ReportGeneratePdf,
-                    _auditLogData: auditLogData,
-                    timestamp: DateTime.Now
+                    data: auditLogData,
+                    eventAppliesTo: DateTime.Now
                 );
 
                 _auditLogService.SaveNewLogEntriesInListWithSaveHandler(new List<AuditLogCargo> { auditEntry }, true);
