@@ -654,7 +654,7 @@ namespace Calmeria.Service
 								// Categories shown in hours keep their sums in hundredths and are
 								// converted back to hours:minutes for display. Other categories
 								// are shown as plain numbers.
-								if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Timer.GetHashCode())
+								if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Hours.GetHashCode())
 								{
 									rapportNode.InnerText = DataHelper.Konverter100Til60deler(avdTotaler[temp - 1]);
 								}
@@ -729,7 +729,7 @@ namespace Calmeria.Service
 							boldAttr = resultaterTilGodkjenning.CreateAttribute("numeric");
 							boldAttr.Value = "1";
 							columnNode.Attributes.Append(boldAttr);
-							if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Timer.GetHashCode())
+							if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Hours.GetHashCode())
 							{
 								rapportNode.InnerText = "00:00";
 							}
@@ -743,7 +743,7 @@ namespace Calmeria.Service
 								var kategoriResCargo = kategoriResKV.Value;
 								if (kategoriResCargo.KategoriNr == kategoriCargo.KategoriNr)
 								{
-									if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Timer.GetHashCode())
+									if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Hours.GetHashCode())
 									{
 										rapportNode.InnerText = kategoriResCargo.ResultatTimer;
 										// The time text is turned into a decimal number of hours
@@ -816,7 +816,7 @@ namespace Calmeria.Service
 						boldAttr = resultaterTilGodkjenning.CreateAttribute("numeric");
 						boldAttr.Value = "1";
 						columnNode.Attributes.Append(boldAttr);
-						if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Timer.GetHashCode())
+						if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Hours.GetHashCode())
 						{
 							rapportNode.InnerText = DataHelper.Konverter100Til60deler(avdTotaler[temp - 1]);
 						}
@@ -872,7 +872,7 @@ namespace Calmeria.Service
 					boldAttr = resultaterTilGodkjenning.CreateAttribute("numeric");
 					boldAttr.Value = "1";
 					columnNode.Attributes.Append(boldAttr);
-					if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Timer.GetHashCode())
+					if (kategoriCargo.KategoriDager == Cargo.VisningsModusEnum.Hours.GetHashCode())
 					{
 						rapportNode.InnerText = DataHelper.Konverter100Til60deler(kategoriTotaler[temp - 1]);
 					}

@@ -53,7 +53,7 @@ public partial class ResultatKorreksjonsService : AbstractService
             // The inner HentDagligResultat method does the real lookup inside the caller's
             // transaction. Only its exceptions reach OnException; a failure in OnEntry propagates
             // without being logged as an error.
-            result = this.HentDagligResultat_original(ansattNr, dato, jobbNr, kategoriNr, transaction);
+            result = this.HentDagligResultatInternal(ansattNr, dato, jobbNr, kategoriNr, transaction);
         }
         catch (Exception ex)
         {
@@ -110,7 +110,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         {
             // This public overload takes no transaction, so the inner method must handle its own
             // transaction scope.
-            this.DeleteDagligResultatForAnsattPaaDatoMedJobbNrOgKategoriNr_original(ansattNr, date, jobbNr, kategoriNr);
+            this.DeleteDagligResultatForAnsattPaaDatoMedJobbNrOgKategoriNrInternal(ansattNr, date, jobbNr, kategoriNr);
         }
         catch (Exception ex)
         {
@@ -155,7 +155,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         {
             // An exception here leaves the commit or rollback decision to whoever owns the
             // transaction.
-            this.DeleteDagligResultatForAnsattPaaDatoMedJobbNrOgKategoriNr_original(ansattNr, date, jobbNr, kategoriNr, transaction);
+            this.DeleteDagligResultatForAnsattPaaDatoMedJobbNrOgKategoriNrInternal(ansattNr, date, jobbNr, kategoriNr, transaction);
         }
         catch (Exception ex)
         {
@@ -198,7 +198,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         {
             // The copy runs inside the given transaction, so a failure partway through can be
             // rolled back by the caller.
-            this.CopyCalculatedResultsToNewPosition_original(oldPositionId, newPositionId, point, copyFromStart, transaction);
+            this.CopyResultCorrectionsToNewPositionInternal(oldPositionId, newPositionId, point, copyFromStart, transaction);
         }
         catch (Exception ex)
         {
@@ -242,7 +242,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         {
             // If this call fails, nothing here rolls anything back; the inner method has to leave
             // the data consistent.
-            this.MoveResultCorrectionsToNewPosition_original(oldPositionId, newPositionId, point, moveFromStart);
+            this.MoveResultCorrectionsToNewPositionInternal(oldPositionId, newPositionId, point, moveFromStart);
         }
         catch (Exception ex)
         {
@@ -285,7 +285,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         {
             // The inner method receives the transaction unchanged, and this wrapper never commits
             // or disposes it.
-            this.MoveResultCorrectionsToNewPosition_original(oldPositionId, newPositionId, point, moveFromStart, transaction);
+            this.MoveResultCorrectionsToNewPositionInternal(oldPositionId, newPositionId, point, moveFromStart, transaction);
         }
         catch (Exception ex)
         {
@@ -328,7 +328,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         try
         {
             // Whether endDate is inclusive and which days get keys is decided by the inner method.
-            result = this.ListDagligResultaterByDay_original(positionId, startDate, endDate);
+            result = this.ListDagligResultaterByDayInternal(positionId, startDate, endDate);
         }
         catch (Exception ex)
         {
@@ -372,7 +372,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         Dictionary<DateTime, List<DagligResultatTabellCargo>> result;
         try
         {
-            result = this.ListDagligResultaterByDay_original(positionId, startDate, endDate, transaction);
+            result = this.ListDagligResultaterByDayInternal(positionId, startDate, endDate, transaction);
         }
         catch (Exception ex)
         {
@@ -417,7 +417,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         try
         {
             // Only the creation of the sequence is covered by this try block, not its enumeration.
-            result = this.ListResultatKorreksjonForPosition_original(positionId, fromDate, toDate);
+            result = this.ListResultatKorreksjonForPositionInternal(positionId, fromDate, toDate);
         }
         catch (Exception ex)
         {
@@ -461,7 +461,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         IEnumerable<ResultatkorreksjonCargo> result;
         try
         {
-            result = this.ListResultatKorreksjonForPosition_original(positionId, fromDate, toDate, transaction);
+            result = this.ListResultatKorreksjonForPositionInternal(positionId, fromDate, toDate, transaction);
         }
         catch (Exception ex)
         {
@@ -506,7 +506,7 @@ public partial class ResultatKorreksjonsService : AbstractService
         List<ResultCorrectionsCategoryModel> result;
         try
         {
-            result = this.ListResultCorrectionCategories_original(dataMap, t);
+            result = this.GetInitialResultCorrectionsCategoryModels(dataMap, t);
         }
         catch (Exception ex)
         {

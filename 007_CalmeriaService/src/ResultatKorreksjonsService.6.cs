@@ -24,29 +24,15 @@ namespace Calmeria.Service
 {
     public partial class ResultatKorreksjonsService : AbstractService
     {
-        public List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId)
-        {
-            return ListInResultOnPositionsCore(positionId);
-        }
-
-        internal List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId, ITransactionHelper transaction)
-        {
-            return ListInResultOnPositionsCore(positionId, transaction);
-        }
-
-        internal List<ResultatkorreksjonCargo> ListInResultOnPositions(List<long> positionIdList, ITransactionHelper transaction)
-        {
-            return ListInResultOnPositionsCore(positionIdList, transaction);
-        }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultCorrectionsInitialDataModel GetInitialDataForResultsCorrectionsCore(long positionId)
+        public ResultCorrectionsInitialDataModel GetInitialDataForResultsCorrections(long positionId)
         {
             return GetInitialDataForResultsCorrections(positionId, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultCorrectionsInitialDataModel GetInitialDataForResultsCorrectionsCore(long positionId, ITransactionHelper transaction)
+        internal ResultCorrectionsInitialDataModel GetInitialDataForResultsCorrections(long positionId, ITransactionHelper transaction)
         {
             // When no transaction is passed in, this method opens its own. It aborts it on any
             // exception and always finalizes it. A caller's transaction is left for the caller to
@@ -108,13 +94,13 @@ namespace Calmeria.Service
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultCorrectionsDataModel GetResultsCorrectionsStateForPositionOnDateCore(long positionId, DateTime date, ResultCorrectionsSaveModel data, string userId)
+        public ResultCorrectionsDataModel GetResultsCorrectionsStateForPositionOnDate(long positionId, DateTime date, ResultCorrectionsSaveModel data, string userId)
         {
             return GetResultsCorrectionsStateForPositionOnDate(positionId, date, data, userId, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultCorrectionsDataModel GetResultsCorrectionsStateForPositionOnDateCore(long positionId, DateTime date, ResultCorrectionsSaveModel data, string userId, ITransactionHelper transaction)
+        internal ResultCorrectionsDataModel GetResultsCorrectionsStateForPositionOnDate(long positionId, DateTime date, ResultCorrectionsSaveModel data, string userId, ITransactionHelper transaction)
         {
             ResultCorrectionsDataModel returnList = new ResultCorrectionsDataModel();
 
@@ -180,7 +166,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private int GetExistingCorrectionIndexCore(List<ResultatkorreksjonCargo> existingResultCorrections, ResultCorrectionsSaveModel data)
+        private int GetExistingCorrectionIndex(List<ResultatkorreksjonCargo> existingResultCorrections, ResultCorrectionsSaveModel data)
         {
             if (existingResultCorrections == null)
             {
@@ -194,32 +180,32 @@ namespace Calmeria.Service
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(ResultatKorreksjonsService));
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void LagreResultatKorreksjonCore(ResultatKorreksjonListe liste, long ansattNr, DateTime dato)
+        public void SaveResultCorrection(ResultatKorreksjonListe liste, long ansattNr, DateTime dato)
         {
             LagreResultatKorreksjon(liste, ansattNr, dato, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultatKorreksjonListe ListResultCorrectionsCore(long ansattNr, DateTime dato)
+        public ResultatKorreksjonListe ListResultCorrections(long ansattNr, DateTime dato)
         {
             return ListResultCorrections(ansattNr, dato, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DagligResultatTabellListe ListDagligResultaterCore(long ansattNr, DateTime dato)
+        public DagligResultatTabellListe ListDagligResultater(long ansattNr, DateTime dato)
         {
             return ListDagligResultater(ansattNr, dato, null);
         }
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void LagreDagligResultaterCore(DagligResultatTabellListe liste)
+        public void LagreDagligResultater(DagligResultatTabellListe liste)
         {
             LagreDagligResultater(liste, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private float GetAbsenceTotalDateToDateCore(List<long> ansattNrList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        public float GetAbsenceTotalDateToDate(List<long> ansattNrList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             ResultatKorreksjonSqlDb dbService = new ResultatKorreksjonSqlDb();
 
@@ -248,7 +234,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private float GetAttendanceTotalHistoricCore(List<long> ansattNrList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        public float GetAttendanceTotalHistoric(List<long> ansattNrList, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             ResultatKorreksjonSqlDb dbService = new ResultatKorreksjonSqlDb();
 
@@ -276,7 +262,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DagligResultatTabellListe ListDagligResultaterCore(long ansattNr, DateTime dato, ITransactionHelper transaction)
+        internal DagligResultatTabellListe ListDagligResultater(long ansattNr, DateTime dato, ITransactionHelper transaction)
         {
             ResultatKorreksjonSqlDb dbService = new ResultatKorreksjonSqlDb();
 
@@ -304,13 +290,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DagligResultatTabellListe ListCalculatedDailyResultsCore(long ansattNr, DateTime fromDate, DateTime toDate)
+        public DagligResultatTabellListe ListCalculatedDailyResults(long ansattNr, DateTime fromDate, DateTime toDate)
         {
             return ListCalculatedDailyResults(ansattNr, fromDate, toDate, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DagligResultatTabellListe ListCalculatedDailyResultsCore(long ansattNr, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal DagligResultatTabellListe ListCalculatedDailyResults(long ansattNr, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             ResultatKorreksjonSqlDb dbService = new ResultatKorreksjonSqlDb();
 
@@ -338,7 +324,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<long, Dictionary<DateTime, PositionCalculationSchemaCargo>> ListPositionCalculationSchemasByDateCore(DagligResultatTabellListe resultsList,
+        private Dictionary<long, Dictionary<DateTime, PositionCalculationSchemaCargo>> GetPositionDateSchemeMap(DagligResultatTabellListe resultsList,
             ITransactionHelper t)
         {
             var returnDictionary = new Dictionary<long, Dictionary<DateTime, PositionCalculationSchemaCargo>>();

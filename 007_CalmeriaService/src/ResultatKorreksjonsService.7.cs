@@ -10,7 +10,6 @@ using Calmeria.Cargo.Resultat;
 using Calmeria.DataAccess.Resultat;
 using Calmeria.DataAccess;
 using Calmeria.DataAccess.Ansatt;
-using Calmeria.DataAccess.Base;
 using Calmeria.DataAccess.Beregning;
 using Calmeria.DataAccess.Jobb;
 using Calmeria.DataAccess.Prosjekt;
@@ -34,7 +33,7 @@ namespace Calmeria.Service
         /// <param name="liste">Resultater som skal lagres.</param>
         /// <param name="transaction"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void LagreDagligResultaterInternal(
+        internal void LagreDagligResultater(
                         DagligResultatTabellListe liste,
                         ITransactionHelper transaction)
         {
@@ -161,7 +160,7 @@ namespace Calmeria.Service
         /// <param name="dailyResult"></param>
         /// <param name="transaction"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveDailyResultInternal(
+        internal void SaveDailyResult(
             DagligResultatTabellCargo dailyResult, 
             ITransactionHelper transaction)
         {
@@ -191,7 +190,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultatKorreksjonListe ListResultCorrectionsInternal(
+        internal ResultatKorreksjonListe ListResultCorrections(
                         Int64 ansattNr,
                         DateTime dato,
                         ITransactionHelper transaction)
@@ -224,7 +223,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void LagreResultatKorreksjonerInternal(
+        internal void LagreResultatKorreksjon(
             ResultatKorreksjonListe liste,
             Int64 ansattNr,
             DateTime date,
@@ -277,7 +276,7 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="resultCorrectionList"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void UpdatePositionInResultCorrectionInternal(ResultatKorreksjonListe resultCorrectionList)
+        public void UpdatePositionInResultCorrection(ResultatKorreksjonListe resultCorrectionList)
         {
             // The null transaction makes the overload below create and finalize its own
             // transaction.
@@ -290,7 +289,7 @@ namespace Calmeria.Service
         /// <param name="resultatKorreksjonListe"></param>
         /// <param name="transaction"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void UpdatePositionInResultCorrectionInternal(
+        internal void UpdatePositionInResultCorrection(
             ResultatKorreksjonListe resultatKorreksjonListe, ITransactionHelper transaction)
         {
             ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
@@ -328,7 +327,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateResultCorrectionsInternal(ResultatKorreksjonListe liste)
+        private void ValidateResultCorrections(ResultatKorreksjonListe liste)
         {
             foreach (var item in liste.Values)
             {
@@ -349,7 +348,7 @@ namespace Calmeria.Service
         /// <param name="jobbNr"></param>
         /// <param name="kategoriNr"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean CheckIfActivityAllocationIsLockedInternal(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr)
+        public Boolean CheckIfActivityAllocationIsLocked(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr)
         {
             // A null transaction makes the overload below open and finalize its own transaction
             // for this single lookup.
@@ -365,7 +364,7 @@ namespace Calmeria.Service
         /// <param name="kategoriNr"></param>
         /// <param name="transaction"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Boolean CheckIfActivityAllocationIsLockedInternal(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr, ITransactionHelper transaction)
+        internal Boolean CheckIfActivityAllocationIsLocked(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr, ITransactionHelper transaction)
         {
             ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
             try
@@ -390,13 +389,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void NyDagligResultatInternal(DagligResultatTabellCargo cargo)
+        public void NyDagligResultat(DagligResultatTabellCargo cargo)
         {
             NyDagligResultat(cargo, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void NyDagligResultatInternal(DagligResultatTabellCargo cargo, ITransactionHelper transaction)
+        internal void NyDagligResultat(DagligResultatTabellCargo cargo, ITransactionHelper transaction)
         {
             ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
             var resultatKorreksjonsSqlDb = new ResultatKorreksjonSqlDb();
@@ -422,13 +421,13 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void CalculationInsertDagligResultatBatchInternal(List<DagligResultatTabellCargo> results)
+        public void CalculationInsertDagligResultatBatch(List<DagligResultatTabellCargo> results)
         {
             CalculationInsertDagligResultatBatch(results, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void CalculationInsertDagligResultatBatchInternal(List<DagligResultatTabellCargo> results, ITransactionHelper transaction)
+        internal void CalculationInsertDagligResultatBatch(List<DagligResultatTabellCargo> results, ITransactionHelper transaction)
         {
             ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
             try
@@ -455,7 +454,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private DagligResultatTabellCargo HentDagligResultatInternal(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr)
+        public DagligResultatTabellCargo HentDagligResultat(Int64 ansattNr, DateTime dato, Int64 jobbNr, Int32 kategoriNr)
         {
             return HentDagligResultat(ansattNr, dato, jobbNr, kategoriNr, null);
         }

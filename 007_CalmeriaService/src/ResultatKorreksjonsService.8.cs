@@ -62,23 +62,23 @@ namespace Calmeria.Service
         /// Setter jobb/kostnadsstedstypen for forhåndsvisningen av dagsresultatene.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SetPreviewDataType(DagligResultatTabellCargo cargo, ResultCorrectionsPreviewData previewData, ResultCorrectionsDataMap dataMap)
+        private void SetPreviewDataType_original(DagligResultatTabellCargo cargo, ResultCorrectionsPreviewData previewData, ResultCorrectionsDataMap dataMap)
         {
             // Job number 0 marks attendance, a positive number marks a job and a negative number
             // marks a cost centre.
             if (cargo.JobbNr == 0)
             {
-                previewData.ResultType = MaintenanceAdvancedDayResultType.Monstring;
+                previewData.ResultType = MaintenanceAdvancedDayResultType.NormalResults;
                 previewData.Type = WinTid.WinTid_Generell_Monstring;
             }
             else if (cargo.JobbNr > 0)
             {
-                previewData.ResultType = MaintenanceAdvancedDayResultType.Job;
+                previewData.ResultType = MaintenanceAdvancedDayResultType.ProjectJobResult;
                 previewData.Type = dataMap.JobsMap.ContainsKey(cargo.JobbNr) ? dataMap.JobsMap[cargo.JobbNr] : cargo.JobbNr.ToString();
             }
             else
             {
-                previewData.ResultType = MaintenanceAdvancedDayResultType.Kostnadssted;
+                previewData.ResultType = MaintenanceAdvancedDayResultType.CostCenterResult;
                 // A negative job number refers to a cost centre, so -12 is looked up as cost
                 // centre 12.
                 var costCentreId = (-1 * cargo.JobbNr);
@@ -91,7 +91,7 @@ namespace Calmeria.Service
         /// Dersom visningsmodus ikke er timer brukes dagsverdiene.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SetPreviewDataDisplayModeWithCorrectionAndTodaysTotal(DagligResultatTabellCargo cargo, ResultCorrectionsPreviewData previewData, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
+        private void SetPreviewDataDisplayModeWithCorrectionAndTodaysTotal_original(DagligResultatTabellCargo cargo, ResultCorrectionsPreviewData previewData, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
         {
             var displayMode = GetDisplayModeForEmployeeWithCategoryFromMap(cargo.KategoriNr, dataMap.PositionId, ref dataMap, t);
             previewData.DisplayMode = displayMode;
@@ -116,7 +116,7 @@ namespace Calmeria.Service
         /// Konverterer fra cargoobjektet til preview-dataene som vises i korreksjonsskjermen.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<ResultCorrectionsPreviewData> ConvertResultCorrectionsPreviewDataFromCargoToViewModel(List<DagligResultatTabellCargo> previewDataList, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
+        private List<ResultCorrectionsPreviewData> CreatePreviewDataFromCargos(List<DagligResultatTabellCargo> previewDataList, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
         {
             var previewDataModelsList = new List<ResultCorrectionsPreviewData>();
 
@@ -152,7 +152,7 @@ namespace Calmeria.Service
         /// Konverterer korreksjoncargo til korreksjonsdataene som modellen skal inneholde.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<ResultCorrectionsCorrectionData> ConvertResultCorrectionsCorrectionDataFromCargoToViewModel(List<ResultatkorreksjonCargo> corrections, long positionId, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
+        private List<ResultCorrectionsCorrectionData> GetCorrectionsDataFromCargos(List<ResultatkorreksjonCargo> corrections, long positionId, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
         {
             // The job and cost centre maps must be filled before conversion, because the names of
             // types are looked up in them.
@@ -218,19 +218,19 @@ namespace Calmeria.Service
             // marks a cost centre.
             if (cargo.JobbNr == 0)
             {
-                correctionData.ResultType = MaintenanceAdvancedDayResultType.Monstring;
+                correctionData.ResultType = MaintenanceAdvancedDayResultType.NormalResults;
                 correctionData.Type = WinTid.WinTid_Generell_Monstring;
                 correctionData.JobNr = "0";
             }
             else if (cargo.JobbNr > 0)
             {
-                correctionData.ResultType = MaintenanceAdvancedDayResultType.Job;
+                correctionData.ResultType = MaintenanceAdvancedDayResultType.ProjectJobResult;
                 correctionData.JobNr = cargo.JobbNr.ToString();
                 correctionData.Type = jobsMap.ContainsKey(cargo.JobbNr) ? jobsMap[cargo.JobbNr] : cargo.JobbNr.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
-                correctionData.ResultType = MaintenanceAdvancedDayResultType.Kostnadssted;
+                correctionData.ResultType = MaintenanceAdvancedDayResultType.CostCenterResult;
                 // A negative job number refers to a cost centre, so -12 is shown as cost centre
                 // 12.
                 var costCentreId = (-1 * cargo.JobbNr);
@@ -334,7 +334,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private ResultsCorrectionsData HandleCreatingNewResultCorrectionFromClientSaveCall(
+        private ResultsCorrectionsData AddResultToCorrections(
 
             long positionId, DateTime date, ResultCorrectionsSaveModel data, string userId,
             ResultsCorrectionsData lists, double initialValue, ref ResultCorrectionsDataMap dataMap, ITransactionHelper t)
@@ -386,7 +386,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<DagligResultatTabellCargo> ZeroOutResultInTodaysTotalForClientsNewCorrection(ResultCorrectionsSaveModel saveModel, List<DagligResultatTabellCargo> previewData)
+        private List<DagligResultatTabellCargo> RemoveResultFromPreview(ResultCorrectionsSaveModel saveModel, List<DagligResultatTabellCargo> previewData)
         {
             //Den lagrede verdien fra tidligere skal nulles ut, og resultat mot korrigert skal settes til rett verdi.
             var resultMatch = previewData
@@ -510,7 +510,7 @@ namespace Calmeria.Service
         /// <param name="allCorrections"></param>
         /// <param name="t"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void StoreResultCorrectionForSpecificDateInArrayFromCorrectionCargo(long positionId, DateTime date, List<ResultatkorreksjonCargo> allCorrections, ITransactionHelper t)
+        private void SaveCorrections(long positionId, DateTime date, List<ResultatkorreksjonCargo> allCorrections, ITransactionHelper t)
         {
             var correctionDictionary = new ResultatKorreksjonListe();
             int counter = 0;
@@ -522,7 +522,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void AttachFormValuesToExistingCorrectionCargo(ResultatkorreksjonCargo cargo, ResultatkorreksjonCargo existingCorrectionCargo)
+        private void HandleAdjustingExistingCorrectionFromCargo(ResultatkorreksjonCargo cargo, ResultatkorreksjonCargo existingCorrectionCargo)
         {
             // Only the value, reason and correction type are copied over. Category, job number,
             // date and user stay as they were on the existing correction.

@@ -27,7 +27,7 @@ public partial class ResultatKorreksjonsService : AbstractService
                 // 3=Opptjent, som blir utregnet fra Forventet ved endring av dagsverk.
                 if (cargo.KorreksjonsTypeNr == 3)
                 {
-                    if (displayMode == VisningsModusEnum.Timer)
+                    if (displayMode == VisningsModusEnum.Hours)
                     {
                         // In hours mode the correction is the hour value and days are rebuilt from
                         // incoming days. Example: correction 7.5, incoming days 2, result 1 gives
@@ -55,7 +55,7 @@ public partial class ResultatKorreksjonsService : AbstractService
                     // For other types the correction is added on top of incoming plus result, but
                     // only in the unit matching the display mode; the other unit ignores it.
                     // Example: hours mode, Inn 10, result 2, correction 1.5 gives Ut 13.5.
-                    if (displayMode == VisningsModusEnum.Timer)
+                    if (displayMode == VisningsModusEnum.Hours)
                     {
                         existingPreviewCargo.DagligResultatUt = Convert.ToDouble(
                                                                     DataHelper.DoubleMin2Zero(
@@ -118,7 +118,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private List<DagligResultatTabellCargo>
-        UpdatePreviewData(ResultatkorreksjonCargo cargo,
+        HandleCorrectionCargoInPreviewList(ResultatkorreksjonCargo cargo,
             List<DagligResultatTabellCargo> previewData,
             double previousCorrectionValue,
             VisningsModusEnum displayMode)
@@ -143,7 +143,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    private Calmeria.Cargo.VisningsModusEnum
+    public Calmeria.Cargo.VisningsModusEnum
         GetDisplayMode(
             System.Int32 category,
                 Calmeria.Cargo.Grunndata.KategoriListe
@@ -163,7 +163,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    private VisningsModusEnum
+    internal VisningsModusEnum
         GetDisplayMode(System.Int32 category,
             Calmeria.Cargo.Grunndata.KategoriListe
                 categoryList,
@@ -196,15 +196,15 @@ public partial class ResultatKorreksjonsService : AbstractService
                 // Feriekode eller omsorgspengekode
                 category == vacationCode || category == leaveCode
                     ? vacationCountedInDays
-                        ? VisningsModusEnum.Dager
-                        : VisningsModusEnum.Timer
+                        ? VisningsModusEnum.Days
+                        : VisningsModusEnum.Hours
                     // Barn sykedager eller barnepass sykedager
                     : category == sickChildCode || category == sickChildCaretakerCode
                         ? new FravaerService().GetSickChildCountedInHoursOrDays(employeeId, firmNr,
                             cloned, employeeCargo)
                         : categoryList[category].KategoriDager == 0
-                            ? VisningsModusEnum.Timer
-                            : VisningsModusEnum.Dager);
+                            ? VisningsModusEnum.Hours
+                            : VisningsModusEnum.Days);
             return result;
         }
         catch (Exception)
@@ -221,7 +221,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    private void CopyOutResultsToNewPosition(long oldpositionId, long newPositionId, DateTime transitionDate, KategoriListe categoryList)
+    public void CopyOutResultsToNewPosition(long oldpositionId, long newPositionId, DateTime transitionDate, KategoriListe categoryList)
     {
         CopyOutResultsToNewPosition(oldpositionId, newPositionId, transitionDate, categoryList, null);
     }
@@ -229,7 +229,7 @@ public partial class ResultatKorreksjonsService : AbstractService
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining
     )]
-    private
+    internal
         void
         CopyOutResultsToNewPosition(long oldpositionId,
             long newPositionId,
@@ -275,7 +275,7 @@ public partial class ResultatKorreksjonsService : AbstractService
     
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    private void DeleteInResultsFromPositions(System.Collections.Generic.IEnumerable<long> positionIdList)
+    public void DeleteInResultsFromPositions(System.Collections.Generic.IEnumerable<long> positionIdList)
     {
                 // The overloads without a transaction pass null, so the work commits or aborts on
                 // its own.
@@ -284,7 +284,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    private void DeleteInResultsFromPositions(long positionId)
+    public void DeleteInResultsFromPositions(long positionId)
     {
                 DeleteInResultsFromPositions(new List<long>() { positionId }, null);
     }
@@ -292,14 +292,14 @@ public partial class ResultatKorreksjonsService : AbstractService
     [System.Runtime.CompilerServices.MethodImpl(
         System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining
     )]
-    private
+    internal
         void DeleteInResultsFromPositions(long positionId, SupportLibrary.Data.ITransactionHelper transaction)
     {
                 DeleteInResultsFromPositions(new List<long>() { positionId }, transaction);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private void DeleteInResultsFromPositions(IEnumerable<long> positionIdList,
+    internal void DeleteInResultsFromPositions(IEnumerable<long> positionIdList,
         ITransactionHelper transaction)
     {
         // The sequence is materialized once before the database call.
@@ -334,19 +334,19 @@ public partial class ResultatKorreksjonsService : AbstractService
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId)
+    public List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId)
     {
         return ListInResultOnPositions(new List<long>() { positionId }, null);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId, ITransactionHelper transaction)
+    internal List<ResultatkorreksjonCargo> ListInResultOnPositions(long positionId, ITransactionHelper transaction)
     {
         return ListInResultOnPositions(new List<long>() { positionId }, transaction);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private List<ResultatkorreksjonCargo> ListInResultOnPositions(List<long> positionIdList, ITransactionHelper transaction)
+    internal List<ResultatkorreksjonCargo> ListInResultOnPositions(List<long> positionIdList, ITransactionHelper transaction)
     {
         var cloned = DataHelper.GetTransactionObject(transaction);
         try
