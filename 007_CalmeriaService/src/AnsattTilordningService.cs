@@ -732,14 +732,14 @@ public class AnsattTilordningService : AbstractService
 									adc.KorrMskjema = gammeltSkjemaNr;
 									adc.MSkjema = skjemaNr;
 									aavikc.MSkjemaNr = skjemaNr;
-									koid = KorrigeringsTypeEnum.BytteMonstringSkjemaRunding;
+									koid = KorrigeringsTypeEnum.EndretMonstringSkjema;
 							}
 							else
 							{
 									adc.KorrPskjema = gammeltSkjemaNr;
 									adc.PSkjema = skjemaNr;
 									aavikc.PSkjemaNr = skjemaNr;
-									koid = KorrigeringsTypeEnum.BytteProduksjonSkjemaRunding;
+									koid = KorrigeringsTypeEnum.EndretProdSkjema;
 							}
 
 							if (create)

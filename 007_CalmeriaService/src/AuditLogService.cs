@@ -1202,14 +1202,14 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<ApprovalStatusEnum, string>()
             {
-                { ApprovalStatusEnum.Denied, WinTid.NotApproved },
-                { ApprovalStatusEnum.EmployeeApproved, WinTid.ApprovedByEmployee },
-                { ApprovalStatusEnum.FullyApproved, WinTid.ApprovedByEmployeeAndManager },
-                { ApprovalStatusEnum.Transferred, WinTid.ApprovedByEmployeeAndManagerAndTransferred },
-                { ApprovalStatusEnum.ManagerApproved, WinTid.ApprovedByManager },
-                { ApprovalStatusEnum.ManagerApprovedTransferred, WinTid.ApprovedByManagerAndTransferred },
-                { ApprovalStatusEnum.TransferredOnly, WinTid.Transferred },
-                { ApprovalStatusEnum.EmployeeApprovedTransferred, WinTid.ApprovedByEmployeeAndTransferred }
+                { ApprovalStatusEnum.NotApproved, WinTid.NotApproved },
+                { ApprovalStatusEnum.Employee, WinTid.ApprovedByEmployee },
+                { ApprovalStatusEnum.EmployeeAndManager, WinTid.ApprovedByEmployeeAndManager },
+                { ApprovalStatusEnum.EmployeeAndManagerTransferred, WinTid.ApprovedByEmployeeAndManagerAndTransferred },
+                { ApprovalStatusEnum.Manager, WinTid.ApprovedByManager },
+                { ApprovalStatusEnum.ManagerAndTransferred, WinTid.ApprovedByManagerAndTransferred },
+                { ApprovalStatusEnum.Transferred, WinTid.Transferred },
+                { ApprovalStatusEnum.EmployeeAndTransferred, WinTid.ApprovedByEmployeeAndTransferred }
             };
 
             // Statuses missing from this table throw NotImplementedException. The same applies to
@@ -1962,26 +1962,26 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<CalculationTimesTypes, string>()
             {
-                { CalculationTimesTypes.NormalInterval, WinTid.WinTid_Generell_NormalTid },
-                { CalculationTimesTypes.Overtime1Interval, string.Format(WinTid.OvertimeZone, 1) },
-                { CalculationTimesTypes.Overtime2Interval, string.Format(WinTid.OvertimeZone, 2) },
-                { CalculationTimesTypes.Overtime3Interval, string.Format(WinTid.OvertimeZone, 3) },
-                { CalculationTimesTypes.Overtime4Interval, string.Format(WinTid.OvertimeZone, 4) },
-                { CalculationTimesTypes.NormalPlussMoreInterval, WinTid.NormaltimePlussMoretime },
-                { CalculationTimesTypes.ExtraHoursInterval, WinTid.ExtraHoursZone },
-                { CalculationTimesTypes.AbsenceCodeFrom, WinTid.AbsenceZoneStart },
-                { CalculationTimesTypes.AbsenceCodeTo, WinTid.AbsenceZoneEnd },
-                { CalculationTimesTypes.CoreTimeFrom, WinTid.CoreTimeStart },
-                { CalculationTimesTypes.CoreTimeTo, WinTid.CoreTimeEnd },
-                { CalculationTimesTypes.BreakFrom, WinTid.BreakStart },
-                { CalculationTimesTypes.BreakTo, WinTid.BreakEnd },
-                { CalculationTimesTypes.AutomaticInPunch, WinTid.AutomaticInRegistration },
-                { CalculationTimesTypes.AutomaticOutPunch, WinTid.AutomaticOutRegistration },
-                { CalculationTimesTypes.RoundingInterval, WinTid.RoundingTimeTypeBeforeAfter },
-                { CalculationTimesTypes.OvertimeAfterWorkhoursEnd, WinTid.OvertimeAfterWorkhoursEnd },
-                { CalculationTimesTypes.LimitedFlexTimeFrom,  WinTid.LimitedFlextimeStart },
-                { CalculationTimesTypes.LimitedFlexTimeTo,  WinTid.LimitedFlextimeEnd },
-                { CalculationTimesTypes.BreakDeductionFrom,  WinTid.BreakDeductionStart }
+                { CalculationTimesTypes.Normaltime, WinTid.WinTid_Generell_NormalTid },
+                { CalculationTimesTypes.OvertimeZone1, string.Format(WinTid.OvertimeZone, 1) },
+                { CalculationTimesTypes.OvertimeZone2, string.Format(WinTid.OvertimeZone, 2) },
+                { CalculationTimesTypes.OvertimeZone3, string.Format(WinTid.OvertimeZone, 3) },
+                { CalculationTimesTypes.OvertimeZone4, string.Format(WinTid.OvertimeZone, 4) },
+                { CalculationTimesTypes.NormaltimePlussMoretime, WinTid.NormaltimePlussMoretime },
+                { CalculationTimesTypes.MoretimeZone, WinTid.ExtraHoursZone },
+                { CalculationTimesTypes.AbsenceStart, WinTid.AbsenceZoneStart },
+                { CalculationTimesTypes.AbsenceEnd, WinTid.AbsenceZoneEnd },
+                { CalculationTimesTypes.CoretimeStart, WinTid.CoreTimeStart },
+                { CalculationTimesTypes.CoretimeEnd, WinTid.CoreTimeEnd },
+                { CalculationTimesTypes.BreakStart, WinTid.BreakStart },
+                { CalculationTimesTypes.BreakEnd, WinTid.BreakEnd },
+                { CalculationTimesTypes.AutomaticInStemp, WinTid.AutomaticInRegistration },
+                { CalculationTimesTypes.AutomaticOutStemp, WinTid.AutomaticOutRegistration },
+                { CalculationTimesTypes.RoundingBeforeAfter, WinTid.RoundingTimeTypeBeforeAfter },
+                { CalculationTimesTypes.OvertimeAfterWorkingtimeEnd, WinTid.OvertimeAfterWorkhoursEnd },
+                { CalculationTimesTypes.LimitedFlextimeStart,  WinTid.LimitedFlextimeStart },
+                { CalculationTimesTypes.LimitedFlextimeEnd,  WinTid.LimitedFlextimeEnd },
+                { CalculationTimesTypes.BreakDeductionStart,  WinTid.BreakDeductionStart }
             };
 
             if (dictionary.TryGetValue(calculationTimesType, out string retVar))
@@ -1995,9 +1995,9 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<CalculationFormDaysEnum, string>()
             {
-                { CalculationFormDaysEnum.BeforeDay, WinTid.LastDay },
-                { CalculationFormDaysEnum.CurrentDay, WinTid.TodayDay },
-                { CalculationFormDaysEnum.NextDay, WinTid.NextDay },
+                { CalculationFormDaysEnum.Yesterday, WinTid.LastDay },
+                { CalculationFormDaysEnum.Today, WinTid.TodayDay },
+                { CalculationFormDaysEnum.Tomorrow, WinTid.NextDay },
             };
 
             if (dictionary.TryGetValue(calculationFormDaysType, out string retVar))
@@ -2011,9 +2011,9 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<WorkingTimeTypeEnum, string>()
             {
-                { WorkingTimeTypeEnum.FlexWorkhour, WinTid.FelxTimeWorkHours },
-                { WorkingTimeTypeEnum.FlexTimeWithZone, WinTid.FelxTimeWithSone },
-                { WorkingTimeTypeEnum.Regular, WinTid.RegularWorkHours }
+                { WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength, WinTid.FelxTimeWorkHours },
+                { WorkingTimeTypeEnum.FlexiTimeWithZones, WinTid.FelxTimeWithSone },
+                { WorkingTimeTypeEnum.FixedWorkingtime, WinTid.RegularWorkHours }
             };
 
             if (dictionary.TryGetValue(workingTimeType, out string retVar))
@@ -2027,9 +2027,9 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<AbsenceCodeFlexitimeUpdateTypeEnum, string>()
             {
-                { AbsenceCodeFlexitimeUpdateTypeEnum.Attendance, WinTid.AbsenceCodeFlexPresent },
-                { AbsenceCodeFlexitimeUpdateTypeEnum.NotPlussTime, WinTid.AbsenceCodeFlexNotPlussTime },
-                { AbsenceCodeFlexitimeUpdateTypeEnum.RemoveFlextime, WinTid.AbsenceCodeAbsenceRemovesFlexTime }
+                { AbsenceCodeFlexitimeUpdateTypeEnum.FlexPresent, WinTid.AbsenceCodeFlexPresent },
+                { AbsenceCodeFlexitimeUpdateTypeEnum.FlexNotPlussTime, WinTid.AbsenceCodeFlexNotPlussTime },
+                { AbsenceCodeFlexitimeUpdateTypeEnum.AbsenceRemovesFlexTime, WinTid.AbsenceCodeAbsenceRemovesFlexTime }
             };
 
             if (dictionary.TryGetValue(flexTimeUpdateType, out string retVar))
@@ -2114,8 +2114,8 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<AbsenceHandlingEnum, string>()
             {
-                { AbsenceHandlingEnum.AbsenceOrWork, WinTid.AbsenceNormalTimeStartAndEnd },
-                { AbsenceHandlingEnum.SumAbsenceAndWork, WinTid.SumAbsenceAndNormalTime }
+                { AbsenceHandlingEnum.AbsenceLimitsByNormaltime, WinTid.AbsenceNormalTimeStartAndEnd },
+                { AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit, WinTid.SumAbsenceAndNormalTime }
             };
 
             if (dictionary.TryGetValue(absenceHandling, out string retVar))
@@ -2147,8 +2147,8 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<OppdateringsmetodeSum, string>()
             {
-                { OppdateringsmetodeSum.WorkHourResult, WinTid.OppdatertUtfraTilstedetid },
-                { OppdateringsmetodeSum.AttendanceResult, WinTid.ResultatLikOppmoteresultat}
+                { OppdateringsmetodeSum.OppdaterUtFraTilstedeTid, WinTid.OppdatertUtfraTilstedetid },
+                { OppdateringsmetodeSum.ResultatLikOppmoteresultat, WinTid.ResultatLikOppmoteresultat}
             };
 
             if (dictionary.TryGetValue(sumType, out string retVar))
@@ -2163,8 +2163,8 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<OppdateringsmetodeTillegg, string>()
             {
-                { OppdateringsmetodeTillegg.AttendanceResult, WinTid.TilleggresultatLikOppmoteresultat },
-                { OppdateringsmetodeTillegg.WorkHourResult, WinTid.TilleggsresultatLikTilstedetiden}
+                { OppdateringsmetodeTillegg.TilleggresultatLikOppmoteresultat, WinTid.TilleggresultatLikOppmoteresultat },
+                { OppdateringsmetodeTillegg.TilleggsresultatLikTilstedetiden, WinTid.TilleggsresultatLikTilstedetiden}
             };
 
             if (dictionary.TryGetValue(extraType, out string retVar))
@@ -2179,9 +2179,9 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<OppdateringsmetodeProdukjson, string>()
             {
-                { OppdateringsmetodeProdukjson.FromCurrentDay, WinTid.OppdatertJobbenDagenStarterMed},
-                { OppdateringsmetodeProdukjson.LastUsed, WinTid.OppdatertSistBrukteJobb},
-                { OppdateringsmetodeProdukjson.FromTimeEmployee, WinTid.OppdatertVaktJobb}
+                { OppdateringsmetodeProdukjson.OppdatertJobbenDagenStarterMed, WinTid.OppdatertJobbenDagenStarterMed},
+                { OppdateringsmetodeProdukjson.OppdatertSistBrukteJobb, WinTid.OppdatertSistBrukteJobb},
+                { OppdateringsmetodeProdukjson.OppdatertVaktJobb, WinTid.OppdatertVaktJobb}
             };
 
             if (dictionary.TryGetValue(updateMethodProduction, out string retVar))
@@ -2196,9 +2196,9 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<OppdateringsmetodeKostnadsted, string>()
             {
-                { OppdateringsmetodeKostnadsted.FromCurrentDay, WinTid.OppdatertKstedDagenStarterMed},
-                { OppdateringsmetodeKostnadsted.LastUsed, WinTid.OppdatertSistBrukteKsted},
-                { OppdateringsmetodeKostnadsted.FromTimeEmployee, WinTid.OppdatertVaktKsted}
+                { OppdateringsmetodeKostnadsted.OppdatertKstedDagenStarterMed, WinTid.OppdatertKstedDagenStarterMed},
+                { OppdateringsmetodeKostnadsted.OppdatertSistBrukteKsted, WinTid.OppdatertSistBrukteKsted},
+                { OppdateringsmetodeKostnadsted.OppdatertVaktKsted, WinTid.OppdatertVaktKsted}
             };
 
             if (dictionary.TryGetValue(updateMethodCostCenter, out string retVar))

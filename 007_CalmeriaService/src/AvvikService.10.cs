@@ -143,7 +143,7 @@ namespace Calmeria.Service
                 {
                     // Validation sees the full list being created, so entries in the same batch
                     // are checked against each other.
-                    ValidateSickLeaveEntry(sickLeave, TypeOfChange.New, helper, sickLeavesToCreate, t);
+                    ValidateSickLeaveEntry(sickLeave, TypeOfChange.AddNew, helper, sickLeavesToCreate, t);
                     _avvikSqlDb.SaveNewSickLeave(sickLeave, t);
 
                     // Vil fjerne uberegnede dager etterpå og forsikre at alt er dobbeltsjekket med tanke på samtidighet

@@ -215,7 +215,7 @@ namespace Calmeria.Service
                     // the others.
                     try
                     {
-                        ValidateSickLeaveEntry(sickLeave, TypeOfChange.Delete, saveHelper, sickLeaves, t);
+                        ValidateSickLeaveEntry(sickLeave, TypeOfChange.DeleteExisting, saveHelper, sickLeaves, t);
                         DeleteSickLeave(sickLeave, saveHelper, t);
 
                         if (PluginManager.PluginsEnabled())
@@ -275,7 +275,7 @@ namespace Calmeria.Service
 
                 // The audit log is written for the whole list. The success intervals in result
                 // decide which entries are logged.
-                SaveAuditLogEntriesForAbsencesOnAddOrDelete(sickLeaves, result, TypeOfChange.Delete, t);
+                SaveAuditLogEntriesForAbsencesOnAddOrDelete(sickLeaves, result, TypeOfChange.DeleteExisting, t);
 
                 return result;
             }
@@ -378,7 +378,7 @@ namespace Calmeria.Service
                 saveResult.IntervalsSavingFailedOn.AddRange(invalidIntervals);
 
                 saveResult.InfoMessage = GetInfoMessageForAbsenceSaveResult(saveResult.IntervalGuidKvp);
-                SaveAuditLogEntriesForAbsencesOnAddOrDelete(validSickLeaves, saveResult, TypeOfChange.Create, t);
+                SaveAuditLogEntriesForAbsencesOnAddOrDelete(validSickLeaves, saveResult, TypeOfChange.AddNew, t);
 
                 // As with deletes, the data change is flagged only when at least one sick leave
                 // was created.
@@ -405,11 +405,11 @@ namespace Calmeria.Service
         {
             switch (typeOfChange)
             {
-                case TypeOfChange.Delete:
+                case TypeOfChange.DeleteExisting:
                     return absence.GetChangesForDeleted();
-                case TypeOfChange.Create:
+                case TypeOfChange.AddNew:
                     return absence.GetChangesForNew();
-                case TypeOfChange.Update:
+                case TypeOfChange.UpdateExisting:
                     // For an update, updatedAbsence is required; it is compared against the audit
                     // data of the original.
                     return updatedAbsence.AuditLogDataChanges(absence.GetAuditData(), null);
@@ -423,11 +423,11 @@ namespace Calmeria.Service
         {
             switch (typeOfChange)
             {
-                case TypeOfChange.Delete:
+                case TypeOfChange.DeleteExisting:
                     return AuditEventType.SickLeaveDeleted;
-                case TypeOfChange.Create:
+                case TypeOfChange.AddNew:
                     return AuditEventType.SickLeaveCreated;
-                case TypeOfChange.Update:
+                case TypeOfChange.UpdateExisting:
                     return AuditEventType.SickLeaveChanged;
                 default:
                     throw new NotImplementedException();
@@ -442,7 +442,7 @@ namespace Calmeria.Service
             // otherwise the original values.
             return absences.Where(x => saveResult.IntervalGuidKvp.Any(y =>
                                                                 {
-                                                                    var absence = typeOfChange == TypeOfChange.Update ? x.Updated : x.Original;
+                                                                    var absence = typeOfChange == TypeOfChange.UpdateExisting ? x.Updated : x.Original;
 
                                                                     return y.PositionId == absence.AnsattNr
                                                                            && y.DateInterval.Start == absence.FraDato

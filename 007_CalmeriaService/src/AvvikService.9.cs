@@ -42,7 +42,7 @@ namespace Calmeria.Service
 
                     // On edit, the audit target is the position of the updated leave, since it may
                     // have moved. Otherwise it is the position of the original.
-                    AuditIdentity objectIdentity = AuditIdentity.FromPosition(typeOfChange == TypeOfChange.EDIT
+                    AuditIdentity objectIdentity = AuditIdentity.FromPosition(typeOfChange == TypeOfChange.UpdateExisting
                             ? absence.Updated.AnsattNr
                             : absence.Original.AnsattNr);
                     
@@ -157,7 +157,7 @@ namespace Calmeria.Service
                     // same transaction.
                     try
                     {
-                        ValidateSickLeaveEntry(update.Updated, TypeOfChange.EDIT, helper, sickLeavesToCreate, t, update.Original);
+                        ValidateSickLeaveEntry(update.Updated, TypeOfChange.UpdateExisting, helper, sickLeavesToCreate, t, update.Original);
 
                         UpdateSingleSickLeave(update.Updated, update.Original, helper, t);
                         
@@ -183,7 +183,7 @@ namespace Calmeria.Service
 
                 // Audit entries are written after the loop, for the updates passed in, using the
                 // result to tell which ones succeeded.
-                SaveAuditLogEntriesForAbsences(sickLeavesToUpdate, sickLeaveSaveResult, TypeOfChange.EDIT, t);
+                SaveAuditLogEntriesForAbsences(sickLeavesToUpdate, sickLeaveSaveResult, TypeOfChange.UpdateExisting, t);
 
                 // Data-change monitoring is flagged only when at least one interval was saved.
                 if (sickLeaveSaveResult.IntervalGuidKvp.Count > 0)
@@ -381,7 +381,7 @@ namespace Calmeria.Service
         {
             List<AnsattDatoCargo> approvedDays;
 
-            if (editType == TypeOfChange.EDIT)
+            if (editType == TypeOfChange.UpdateExisting)
             {
                 // On edit the search covers the union of the old and new periods, from the earlier
                 // start to the later end. An open end counts as the system's maximum date, so the
@@ -431,7 +431,7 @@ namespace Calmeria.Service
         {
             ValidateSickLeave(editedCargo, editType, helper, sickLeavesToCreate, originalCargo);
 
-            if (editType != TypeOfChange.DELETE && WebApplikasjonsInnstillinger.GetInstance().FravaersjekkNOR)
+            if (editType != TypeOfChange.DeleteExisting && WebApplikasjonsInnstillinger.GetInstance().FravaersjekkNOR)
             {
                 var absenceCheck = new FravaersSjekkService();
 
@@ -471,7 +471,7 @@ namespace Calmeria.Service
 
             CheckIfSickLeaveHasApprovedDaysInInterval(editedCargo, originalCargo, editType, helper);
 
-            if (editType != TypeOfChange.DELETE)
+            if (editType != TypeOfChange.DeleteExisting)
             {
                 // A missing system key gives code 0. Absence code 0 is already rejected above, so
                 // no leave matches a missing key.
@@ -512,7 +512,7 @@ namespace Calmeria.Service
                     CheckIfMoreThanOneTreatmentDayWithinTheWeek(editedCargo, sickLeavesToCreate, treatmentDayCode, helper);
                 }
 
-                if (editType == TypeOfChange.EDIT)
+                if (editType == TypeOfChange.UpdateExisting)
                 {
                     // The approval checks on moved dates apply only when the old or the new start
                     // lies in the past.

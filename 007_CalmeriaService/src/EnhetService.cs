@@ -242,11 +242,11 @@ namespace Calmeria.Service
                 // error.
                 switch (en)
                 {
-                    case EnhetsTypeEnum.DEPARTMENT:
+                    case EnhetsTypeEnum.Avdeling:
                         retListe = _enhetSqlDb.ListAvdeling(t);
                         break;
 
-                    case EnhetsTypeEnum.COMPANY:
+                    case EnhetsTypeEnum.Firma:
                         retListe = _enhetSqlDb.ListFirma(t);
                         break;
                 }

@@ -225,7 +225,7 @@ namespace Calmeria.Service
 
                 switch(medium)
                     {
-                    case EksportMediumTypeEnum.AscII:
+                    case EksportMediumTypeEnum.ASCII:
                         StringBuilder linjeBuilder = new StringBuilder();                       
                         for(int i = 0; i < ANTALL_FELTER_I_EKSPORTFORMAT; i++)
                             {                          
@@ -242,7 +242,7 @@ namespace Calmeria.Service
                         // Lines are appended to the day's file, one registration per call.
                         FileWriter.SkrivTilFil(linje, datoForFilnavn, WebApplikasjonsInnstillinger.GetInstance().FilbaneInndataLogg, FileWriter.FileAppenderType.Add);
                         break;
-                    case EksportMediumTypeEnum.Xml:
+                    case EksportMediumTypeEnum.XML:
                     case EksportMediumTypeEnum.Database:
                         WinTidApplicationException notImplementedException = new WinTidApplicationException("Valgt eksport medium er ikke implementert.");
                         _log.TraceCatch(notImplementedException);

@@ -383,7 +383,7 @@ namespace Calmeria.Service
 						AbsenceCheckResultsCargo resultCargo = service.PerformAbsenceCheck(
 							cargo.PositionId, cargo.RegistrationAbsenceCode, cargo.RegistrationDate, t);
 
-							if (resultCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Failure)
+							if (resultCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Denied)
 							{
 								KorreksjonReturCargo returnCargo = new KorreksjonReturCargo(
 									KorreksjonReturAarsakEnum.UgyldigFravaersregistrering, resultCargo);
@@ -618,18 +618,18 @@ namespace Calmeria.Service
 				foreach (RegistreringCargo cargo in dagsregistrering.ListNye())
 				{
 					cargo.UserId = personId;
-					LagreKorreksjon(cargo, null, KorrigeringsTypeEnum.Ny, aarsaksTekst, true, t);
+					LagreKorreksjon(cargo, null, KorrigeringsTypeEnum.NyRegistrering, aarsaksTekst, true, t);
 				}
 				foreach (RegistreringCargo cargo in dagsregistrering.ListEndrede())
 				{
 					RegistreringCargo original = dagsregistrering.FinnOriginalBasertPaaEndret(cargo);
 					cargo.UserId = personId;
-					LagreKorreksjon(cargo, original, KorrigeringsTypeEnum.Endring, aarsaksTekst, true, t);
+					LagreKorreksjon(cargo, original, KorrigeringsTypeEnum.EndretRegistrering, aarsaksTekst, true, t);
 				}
 				foreach (RegistreringCargo cargo in dagsregistrering.ListSlettede())
 				{
 					cargo.UserId = personId;
-					LagreKorreksjon(null, cargo, KorrigeringsTypeEnum.Sletting, aarsaksTekst, true, t);
+					LagreKorreksjon(null, cargo, KorrigeringsTypeEnum.SlettetRegistrering, aarsaksTekst, true, t);
 				}
 				// The scheduler data-update marker is written last, so it is only stored once
 				// every correction above has succeeded.
@@ -1360,7 +1360,7 @@ namespace Calmeria.Service
 			{
 				switch (korrigeringsType)
 				{
-					case KorrigeringsTypeEnum.Ny:
+					case KorrigeringsTypeEnum.NyRegistrering:
 						//Nye registreringer skal alltid kunne kebygges og her blir Byggnyregistreringsciargo kalt
 						rcNy = ByggNyRegistreringsCargo(rcNy);
 						KorreksjonCargo nyKorreksjonCargo = ByggKorreksjonsCargo(rcNy, rcOriginal, aarsaksTekst, korrigeringsType);
@@ -1372,7 +1372,7 @@ namespace Calmeria.Service
 						rcNy.StempVersjon = stempVersjon;
 						if (justerForOppmote)
 						{
-							rcNy = oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcNy, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.Ny, t);
+							rcNy = oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcNy, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.NyRegistrering, t);
 						}
 
 						registreringService.LagreRegistrering(rcNy, false, RegistreringTypeMediumEnum.Korreksjon, false, true, t);
@@ -1382,7 +1382,7 @@ namespace Calmeria.Service
 						SykeOppfoelgingNyKorreksjon(rcNy, t);
 
 						break;
-					case KorrigeringsTypeEnum.Endring:
+					case KorrigeringsTypeEnum.EndretRegistrering:
 						//Tidligere sjekkete man på om det gjeldene registreringene var produksjon. Nå tillates alle type endringer.
 						//Endringer av lukkede registreringene skal tillates i alle avlønningsinnstillinger.
 						//Eksempelvis endring av fraværskode og tid for Sykefravær med barnets 1 sykedag mindre enn 8.timer som blir løftet til 8 timer skal være tillatt.
@@ -1403,7 +1403,7 @@ namespace Calmeria.Service
 
 						rcNy.StempVersjon = stempVersjon;
 						if (justerForOppmote)
-							rcNy = oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcNy, rcOriginal, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.Endring, t);
+							rcNy = oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcNy, rcOriginal, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.EndretRegistrering, t);
 						registreringService.LagreRegistrering(rcNy, false, RegistreringTypeMediumEnum.Korreksjon, false, true, t);
 						ChangeJobStatus(rcNy, rcOriginal, t);
 						AvMerkProduksjonOverfort(rcNy.PositionId, rcNy.Dato, t);
@@ -1411,14 +1411,14 @@ namespace Calmeria.Service
 						SykeOppfoelgingEndretKorreksjon(rcNy, rcOriginal, t);
 
 						break;
-					case KorrigeringsTypeEnum.Sletting:
+					case KorrigeringsTypeEnum.SlettetRegistrering:
 						nyKorreksjonCargo = ByggKorreksjonsCargo(rcNy, rcOriginal, aarsaksTekst, korrigeringsType);
 						if (rcOriginal.StempVersjon > 0)
 							nyKorreksjonCargo.ForrigeSekvensnummer = rcOriginal.StempVersjon;
 						korreksjonSqlDB.LagreKorreksjon(nyKorreksjonCargo, t);
 
 						if (justerForOppmote)
-							oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcOriginal, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.Sletting, t);
+							oppmoeteService.JusterRegistreringerPgaBrukAvOppmoeteKoder(rcOriginal, RegistreringTypeMediumEnum.Korreksjon, KorrigeringsTypeEnum.SlettetRegistrering, t);
 						// On deletion the history row is written before the registration is
 						// deleted, while the original's data is still available.
 						registreringService.SletteRegistrering(rcOriginal, t);
@@ -1662,15 +1662,15 @@ namespace Calmeria.Service
 				// (no), and the day is then left untouched.
 				string sattDatoSettesTilIkkeProd = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SettDatoIkkeOverfortProd, t);
 				if (sattDatoSettesTilIkkeProd == null)
-					sattDatoSettesTilIkkeProd = Convert.ToInt32(wtSystemSvar.NEI).ToString(CultureInfo.CurrentCulture);
-				if (sattDatoSettesTilIkkeProd == Convert.ToInt32(wtSystemSvar.JA).ToString(CultureInfo.CurrentCulture))
+					sattDatoSettesTilIkkeProd = Convert.ToInt32(wtSystemSvar.Nei).ToString(CultureInfo.CurrentCulture);
+				if (sattDatoSettesTilIkkeProd == Convert.ToInt32(wtSystemSvar.Ja).ToString(CultureInfo.CurrentCulture))
 				{
 					AnsattDatoCargo _ansattDatoCargo = registreringService.HentAnsattDato(ansattNr, dato, t);
 					if (_ansattDatoCargo == null)
 					{
 						ansattDatoFinnes = false;
 					}
-					else if (_ansattDatoCargo.Godkjent > Convert.ToInt32(ApprovalStatusEnum.UGODKJENT))
+					else if (_ansattDatoCargo.Godkjent > Convert.ToInt32(ApprovalStatusEnum.NotApproved))
 					{
 						throw new ValidationException("En feil oppsto ved setting av dag til uberegnet. Det ble prøvd å sette en dag til uberegnet som var godkjent. " +
 							"Ansattnr: " + ansattNr.ToString() + " " +
@@ -1734,7 +1734,7 @@ namespace Calmeria.Service
 			KorreksjonCargo nyKorreksjonCargo = new KorreksjonCargo() { KorreksjonOpprettet = DataHelper.DateTime2dbDateTimeFormat(DateTime.Now) };
 
 			// Ved sletting hentes opplysningene fra den opprinnelige registreringen
-			if (korrigeringsType == KorrigeringsTypeEnum.Sletting)
+			if (korrigeringsType == KorrigeringsTypeEnum.SlettetRegistrering)
 			{
 				nyKorreksjonCargo.Aarsak = DataHelper.Null2EmptyString(aarsaksTekst);
 				nyKorreksjonCargo.AnsattNr = rcOriginal.PositionId;
@@ -1754,7 +1754,7 @@ namespace Calmeria.Service
 			// Original ("Gm") fields are filled for every type except new, and new ("Ny") fields
 			// for every type except deletion. This means rcOriginal may be null only for Ny, and
 			// rcNy may be null only for Sletting.
-			if (korrigeringsType != KorrigeringsTypeEnum.Ny)
+			if (korrigeringsType != KorrigeringsTypeEnum.NyRegistrering)
 			{
 				nyKorreksjonCargo.GmStempAntall = rcOriginal.RegistrationQuantity;
 				nyKorreksjonCargo.GmStempFravaerskode = rcOriginal.RegistrationAbsenceCode;
@@ -1775,7 +1775,7 @@ namespace Calmeria.Service
 				nyKorreksjonCargo.GmVarTillegg = rcOriginal.StempDelNr;
 				nyKorreksjonCargo.GmVarTilleggAntall = rcOriginal.RegistrationExtraQuantity;
 			}
-			if (korrigeringsType != KorrigeringsTypeEnum.Sletting)
+			if (korrigeringsType != KorrigeringsTypeEnum.SlettetRegistrering)
 			{
 				nyKorreksjonCargo.NyStempAntall = rcNy.RegistrationQuantity;
 				nyKorreksjonCargo.NyStempFravaerskode = rcNy.RegistrationAbsenceCode;

@@ -83,7 +83,7 @@ namespace Calmeria.Service
                 switch (registreringsMedium)
                 {
                     case RegistreringTypeMediumEnum.manbox:
-                    case RegistreringTypeMediumEnum.terminal:
+                    case RegistreringTypeMediumEnum.Terminal:
                     case RegistreringTypeMediumEnum.wtvdotnet:
                     case RegistreringTypeMediumEnum.wtwebdotnet:
                         // B1 and B4 clock entries are skipped on live media, so such an entry gets
@@ -121,18 +121,18 @@ namespace Calmeria.Service
                         }
 
                         break;
-                    case RegistreringTypeMediumEnum.korreksjon:
+                    case RegistreringTypeMediumEnum.Korreksjon:
                         switch (korrigeringsType)
                         {
-                            case KorrigeringsTypeEnum.nyRegistrering:
+                            case KorrigeringsTypeEnum.NyRegistrering:
                                 cargo = OppmoteKorreksjonTypeNyRegistrering(cargo, registreringsMedium, false, thisTransaction);
                                 break;
-                            case KorrigeringsTypeEnum.endretRegistrering:
+                            case KorrigeringsTypeEnum.EndretRegistrering:
                                 // gammelCargo must be set for this correction type; it is
                                 // dereferenced without a null check in the delete step.
                                 cargo = OppmoteKorreksjonTypeEndretRegistrering(cargo, gammelCargo, registreringsMedium, thisTransaction);
                                 break;
-                            case KorrigeringsTypeEnum.slettRegistrering:
+                            case KorrigeringsTypeEnum.SlettetRegistrering:
                                 OppmoteKorreksjonTypeSlettRegistrering(cargo, thisTransaction);
                                 break;
                             // These two correction types always throw, so callers must not send
@@ -618,7 +618,7 @@ namespace Calmeria.Service
                             //Kalle pa med fast false, false, true da dette er en innstempling av oppmoete/fravaer som kun skal benyttes innenfor aktivt tidsbruk
                             registreringsService.LagreRegistrering(tempCargo, false, RegistreringTypeMediumEnum.klokkeknapp, false, true, transaction);
                         }
-                        else if (registreringsMedium == RegistreringTypeMediumEnum.terminal)
+                        else if (registreringsMedium == RegistreringTypeMediumEnum.Terminal)
                         {
                             tempCargo.Terminal = "XS";
                             tempCargo.UserId = "wtTerminal";
@@ -631,7 +631,7 @@ namespace Calmeria.Service
                             korreksjonsService.LagreKorreksjon(
                                 tempCargo,
                                 nyCargo,
-                                KorrigeringsTypeEnum.endretRegistrering,
+                                KorrigeringsTypeEnum.EndretRegistrering,
                                 // Attendance/absence has also created this correction
                                 Resources.WinTid.WinTid_AttendanceCreatedCorrection,
                                 false,
@@ -664,7 +664,7 @@ namespace Calmeria.Service
                     korreksjonsService.LagreKorreksjon(
                         tempCargo,
                         nyCargo,
-                        KorrigeringsTypeEnum.endretRegistrering,
+                        KorrigeringsTypeEnum.EndretRegistrering,
                         // Attendance/absence has also created this correction
                         Resources.WinTid.WinTid_AttendanceCreatedCorrection,
                         false,

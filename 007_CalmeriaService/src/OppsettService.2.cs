@@ -113,14 +113,14 @@ namespace Calmeria.Service
             if (notif.NrOfDays > 30)
                 throw new ValidationException(string.Format(WinTid.DeadlineReminderMaxDayNr, 30));
             // Only repeating reminders may carry a start offset.
-            if (notif.StartsAfterDays.HasValue && notif.NotificationType != DeadlineNotifType.Repeating)
+            if (notif.StartsAfterDays.HasValue && notif.NotificationType != DeadlineNotifType.DaysAfterDeadlineRepeating)
                 throw new ValidationException(WinTid.OnlyRepeatingRemindersUseStartsAfter);
             // A reminder type and day count pair must be unique within one date's reminders.
             if (dataCargo.NotificationsOnDay.Count(x => x.NotificationType == notif.NotificationType && x.NrOfDays == notif.NrOfDays) > 1)
                 throw new ValidationException(WinTid.OneOrMoreDaysHaveIssuesTheseMustBeResolvedBeforeSaving);
             switch (notif.NotificationType)
             {
-                case DeadlineNotifType.Repeating:
+                case DeadlineNotifType.DaysAfterDeadlineRepeating:
                     // Repeating reminders need a start offset of 0 to 30 days and a day count of
                     // at least 1.
                     if (!notif.StartsAfterDays.HasValue)
@@ -130,12 +130,12 @@ namespace Calmeria.Service
                     if (notif.NrOfDays < 1)
                         throw new ValidationException(WinTid.DeadlineSetupRepeatingFromFirstDay);
                     break;
-                case DeadlineNotifType.BeforeDeadline:
+                case DeadlineNotifType.DaysBeforeDeadline:
                     // Before and after reminders accept a day count of 0 to 30. Zero is allowed.
                     if (notif.NrOfDays < 0)
                         throw new ValidationException(WinTid.DeadlineSetupReminderBeforeDeadline);
                     break;
-                case DeadlineNotifType.AfterDeadline:
+                case DeadlineNotifType.DaysAfterDeadline:
                     if (notif.NrOfDays < 0)
                         throw new ValidationException(WinTid.DeadlineSetupReminderAfterDeadline);
                     break;

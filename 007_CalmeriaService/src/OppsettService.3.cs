@@ -349,7 +349,7 @@ namespace Calmeria.Service
                     erVariabler = true;
                     erJobber = false;
                 }
-                else if (variableExtrasSetupType == TilleggOppsettEnum.Kostnadssted.GetHashCode())
+                else if (variableExtrasSetupType == TilleggOppsettEnum.Kosnadssted.GetHashCode())
                 {
                     erKostnadssted = true;
                     erVariabler = false;

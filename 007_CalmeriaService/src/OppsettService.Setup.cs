@@ -61,7 +61,7 @@ public partial class OppsettService : AbstractService
         if (type.Data.IsNullOrEmpty()) return;
         // Year periods are loaded only for OrdinaryPeriod types, and then PeriodSetupId must have
         // a value, or .Value throws. For every other period type the calculation receives null.
-        var yearPeriods = type.PeriodType == PeriodTypeEnum.OrdinaryPeriod ? _periodService.GetPeriodForPeriodType(type.PeriodSetupId.Value, t).Values.Select(x => new DateTimeInterval(x.FraDato, x.TilDato, false)).ToList() : null;
+        var yearPeriods = type.PeriodType == PeriodTypeEnum.Period ? _periodService.GetPeriodForPeriodType(type.PeriodSetupId.Value, t).Values.Select(x => new DateTimeInterval(x.FraDato, x.TilDato, false)).ToList() : null;
         foreach(var data in type.Data)
         {
             data.TypeId = type.TypeId;

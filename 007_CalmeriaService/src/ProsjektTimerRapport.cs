@@ -61,15 +61,15 @@ namespace Calmeria.Service
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction));
                             pfeltNavn2.Add("Pfelt2");
                             break;
-                        case PfeltTypeEnum.Pfelt3:
+                        case PfeltTypeEnum.pfelt3:
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode3, transaction));
                             pfeltNavn2.Add("Pfelt3");
                             break;
-                        case PfeltTypeEnum.Pfelt4:
+                        case PfeltTypeEnum.pfelt4:
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode4, transaction));
                             pfeltNavn2.Add("Pfelt4");
                             break;
-                        case PfeltTypeEnum.Pfelt5:
+                        case PfeltTypeEnum.pfelt5:
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode5, transaction));
                             pfeltNavn2.Add("Pfelt5");
                             break;

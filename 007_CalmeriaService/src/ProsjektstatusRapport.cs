@@ -26,7 +26,7 @@ namespace Calmeria.Service
 		public ProsjektstatusRapport()
 		{
 			_log.TraceEntry();
-			_rapportType = RapportTypeEnum.ProsjektStatus;
+			_rapportType = RapportTypeEnum.ProsjektStatusrapport;
 			_log.TraceExit();
 		}
 
@@ -110,13 +110,13 @@ namespace Calmeria.Service
 				case PfeltTypeEnum.Jobb:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction);
 					break;
-				case PfeltTypeEnum.Pfelt3:
+				case PfeltTypeEnum.pfelt3:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode3, transaction);
 					break;
-				case PfeltTypeEnum.Pfelt4:
+				case PfeltTypeEnum.pfelt4:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode4, transaction);
 					break;
-				case PfeltTypeEnum.Pfelt5:
+				case PfeltTypeEnum.pfelt5:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode5, transaction);
 					break;
 			}

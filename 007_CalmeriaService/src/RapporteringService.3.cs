@@ -65,7 +65,7 @@ namespace Calmeria.Service
                     case SorteringTypeEnum.EtterNavn:
                         ansattListe.SortByLastNameFirstName();
                         break;
-                    case SorteringTypeEnum.EtterAvdeling:
+                    case SorteringTypeEnum.Avdeling:
                         ansattListe.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
                     case SorteringTypeEnum.EtterBedriftsLonnsnummerAnsattnummer:
@@ -74,7 +74,7 @@ namespace Calmeria.Service
                 }
 
                 var head = doc.CreateElement("header");
-                if (cargo.RapportType == RapportTypeEnum.Tilleggsregistreringer)
+                if (cargo.RapportType == RapportTypeEnum.TilleggRegistreringerRapport)
                 {
                     head.InnerText = WinTid.Rapporter_Tilleggsregistreringer;
                 }

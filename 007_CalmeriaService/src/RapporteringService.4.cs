@@ -39,7 +39,7 @@ namespace Calmeria.Service
 
             try
             {
-                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Avdelinger, transaction);
+                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
 
                 EmployeeAssignmentCargoDictionaryList ansatte = cargo.AnsattListe;
 
@@ -61,7 +61,7 @@ namespace Calmeria.Service
                     case SorteringTypeEnum.Avdeling:
                         ansatte.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
-                    case SorteringTypeEnum.EksternAnsattnr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         ansatte.SortByExternalEmployeeIdPositionId();
                         break;
                 }

@@ -56,7 +56,7 @@ namespace Calmeria.Service {
             // inserts end up on top. The final order is Tabell, periode, generert, header.
             xmldoc.LoadXml("<Rapport></Rapport>");
             try {
-                _departmentList = enhetsservice.ListEnhet(EnhetsTypeEnum.FORETAK, transaction);
+                _departmentList = enhetsservice.ListEnhet(EnhetsTypeEnum.Firma, transaction);
                 EmployeeAssignmentCargoDictionaryList ansListe = cargo.AnsattListe;
                 EmployeeService employeeService = new EmployeeService();
                 // Maps each position id to the external employee number shown in the third column.
@@ -70,7 +70,7 @@ namespace Calmeria.Service {
                         ansListe.SortByLastNameFirstName();
                         doEmpSort = true;
                         break;
-                    case SorteringTypeEnum.AVDELING:
+                    case SorteringTypeEnum.Avdeling:
                         ansListe.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
                     case SorteringTypeEnum.ANSATTNR:

@@ -542,34 +542,34 @@ namespace Calmeria.Service
             {
                 switch (typeListe)
                 {
-                    case GrunndataListeEnum.Overtidskoder:
-                        returnValue = gs.ListKoder(KodeTypeEnum.Overtid, transaction);
+                    case GrunndataListeEnum.Overtidskodeliste:
+                        returnValue = gs.ListKoder(KodeTypeEnum.Overtidskode, transaction);
                         break;
 
-                    case GrunndataListeEnum.Fravaerskoder:
-                        returnValue = gs.ListKoder(KodeTypeEnum.Fravaer, transaction);
+                    case GrunndataListeEnum.Fravaerkodeliste:
+                        returnValue = gs.ListKoder(KodeTypeEnum.Fravaerskode, transaction);
                         break;
 
                     case GrunndataListeEnum.Jobbliste:
                         returnValue = js.ListJobber(JobbStatusEnum.Alle, transaction, false);
                         break;
 
-                    case GrunndataListeEnum.Kostnadssteder:
+                    case GrunndataListeEnum.Kostnadsstedliste:
                         returnValue = kostnadsstedService.ListKostnadssted(transaction);
                         break;
 
-                    case GrunndataListeEnum.Registreringstyper:
+                    case GrunndataListeEnum.Registreringstypeliste:
                         // This is the only list fetched without the transaction.
                         returnValue = gs.ListRegistrationTypes();
                         break;
-                    case GrunndataListeEnum.VariableTillegg:
+                    case GrunndataListeEnum.VariabeltTilleggliste:
                         returnValue = gs.ListVariableTillegg(transaction);
                         break;
 
-                    case GrunndataListeEnum.Kategori:
+                    case GrunndataListeEnum.KategoriListe:
                         returnValue = gs.ListKategorier(KategoriTypeEnum.Alle, transaction);
                         break;
-                    case GrunndataListeEnum.Bruker:
+                    case GrunndataListeEnum.BrukerListe:
                         returnValue = bs.ListBrukere(transaction);
                         break;
                     case GrunndataListeEnum.KategoriPluss:
@@ -678,7 +678,7 @@ namespace Calmeria.Service
         private static KategoriListe KategoriListeGrunndata(ITransactionHelper transaction)
         {
             return _kategoriListeGrunndata ??
-                   (_kategoriListeGrunndata = (KategoriListe)HentGrunndataListe(GrunndataListeEnum.Kategori, transaction));
+                   (_kategoriListeGrunndata = (KategoriListe)HentGrunndataListe(GrunndataListeEnum.KategoriListe, transaction));
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace Calmeria.Service
         {
             return _registreringsTypeListeGrunndata ??
                    (_registreringsTypeListeGrunndata =
-                    (StringIdOgStringListe)HentGrunndataListe(GrunndataListeEnum.Registreringstyper, transaction));
+                    (StringIdOgStringListe)HentGrunndataListe(GrunndataListeEnum.Registreringstypeliste, transaction));
         }
 
         #endregion

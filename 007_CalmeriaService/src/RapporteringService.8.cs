@@ -19,7 +19,6 @@ using Calmeria.Resources;
 
 namespace Calmeria.Service
 {
-    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Report - not sure if we need transactions")]
     public partial class RapporteringService : AbstractService
     {
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(RapporteringService));
@@ -31,9 +30,9 @@ namespace Calmeria.Service
         /// later changes to the data are not seen. Nothing here guards against two threads loading
         /// at the same time.
         /// </summary>
-        private static StringIdOgStringListe VariabeltTillegglisteGrunndata(ITransactionHelper transaction) => _variabeltTilleggListeGrunndata ?? (_variabeltTilleggListeGrunndata = (StringIdOgStringListe)(HentGrunndataListe(GrunndataListeEnum.VariabeltTilleggDefinisjonliste, transaction)));
-        private static IdOgStrengListe OvertidkodelisteGrunndata(ITransactionHelper transaction) => _otKodelisteGrunndata ?? (_otKodelisteGrunndata = (IdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Overtidkodeliste, transaction)));
-        private static IdOgStrengListe FravaerskodelisteGrunndata(ITransactionHelper transaction) => _fravaerkodelisteGrunndata ?? (_fravaerkodelisteGrunndata = (IdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Fravaerskodeliste, transaction)));
+        private static StringIdOgStringListe VariabeltTillegglisteGrunndata(ITransactionHelper transaction) => _variabeltTilleggListeGrunndata ?? (_variabeltTilleggListeGrunndata = (StringIdOgStringListe)(HentGrunndataListe(GrunndataListeEnum.VariabeltTilleggliste, transaction)));
+        private static IdOgStrengListe OvertidkodelisteGrunndata(ITransactionHelper transaction) => _otKodelisteGrunndata ?? (_otKodelisteGrunndata = (IdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Overtidskodeliste, transaction)));
+        private static IdOgStrengListe FravaerskodelisteGrunndata(ITransactionHelper transaction) => _fravaerkodelisteGrunndata ?? (_fravaerkodelisteGrunndata = (IdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Fravaerkodeliste, transaction)));
         private static LongIdOgStrengListe JobblisteGrunndata(ITransactionHelper transaction) => _jobbListeGrunndata ?? (_jobbListeGrunndata = (LongIdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Jobbliste, transaction)));
         private static LongIdOgStrengListe KostnadsstedlisteGrunndata(ITransactionHelper transaction) => _kstedListeGrunndata ?? (_kstedListeGrunndata = (LongIdOgStrengListe)(HentGrunndataListe(GrunndataListeEnum.Kostnadsstedliste, transaction)));
 
@@ -65,25 +64,6 @@ namespace Calmeria.Service
         public List<AbsenceCodesEmployeeCargo> GetAbsenceCodesEmployee(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo)
         {
             return GetAbsenceCodesEmployee(cargo, absenceReportCargo, null);
-        }
-
-        [Log]
-        internal List<AbsenceCodesEmployeeCargo> GetAbsenceCodesEmployee(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo, ITransactionHelper transaction)
-        {
-            var funnetCargoListe = new List<AbsenceCodesEmployeeCargo>();
-            var resultList = new List<AbsenceCodesEmployeeCargo>();
-
-            var employees = new Dictionary<long, AbsenceCodesEmployeeCargo>();
-            var employeeAssignmentList = cargo.EmployeeList;
-
-            var avdelingsliste = VistHelper.AvdelingslisteGrunndata();
-
-            var absences = absenceReportCargo.AbsenceData;
-            var aaretsFravaersList = RapportFravaerGetSimpleAbsenceCodes(absences);
-            AddValuesToList(absenceReportCargo, aaretsFravaersList, employees, avdelingsliste, resultList);
-
-            funnetCargoListe = resultList;
-            return funnetCargoListe;
         }
 
         /// <summary>
@@ -127,47 +107,47 @@ namespace Calmeria.Service
         {
             switch (reportTypeEnum)
             {
-                case RapportTypeEnum.Fravaer:
+                case RapportTypeEnum.FravaerRapport:
                     return WinTid.Rapporter_Fravaerrapport;
                 case RapportTypeEnum.AbsenceReportDetailed:
                     return WinTid.AbsenceReportDetailed;
-                case RapportTypeEnum.Ferie:
+                case RapportTypeEnum.FerieRapport:
                     return WinTid.WinTid_Generell_Ferie;
-                case RapportTypeEnum.OTRapport:
+                case RapportTypeEnum.OvertidMedBegrunnelseRapport:
                     return WinTid.WinTid_Generell_OtBegrunnelseRapport;
-                case RapportTypeEnum.Resultat:
+                case RapportTypeEnum.ResultatRapport:
                     return WinTid.WinTid_Generell_Resultat;
-                case RapportTypeEnum.ResultaterPerDag:
+                case RapportTypeEnum.ResultatPrDatoRapport:
                     return WinTid.ResultaterPerDag;
-                case RapportTypeEnum.ResultReportGrouped:
+                case RapportTypeEnum.ResultReportGroups:
                     return WinTid.ResultReportGrouped;
-                case RapportTypeEnum.Saldo:
+                case RapportTypeEnum.SaldoRapport:
                     return WinTid.Saldo;
-                case RapportTypeEnum.ResultatKorreksjonsrapport:
+                case RapportTypeEnum.ResultCorrectionsReport:
                     return WinTid.ResultCorrectionReportTitle;
-                case RapportTypeEnum.InDataReport:
+                case RapportTypeEnum.IndataReport:
                     return WinTid.InDataReport;
                 case RapportTypeEnum.RegistreringKorreksjonRapport:
                     return WinTid.RevisionReport;
-                case RapportTypeEnum.LonnsRapport:
+                case RapportTypeEnum.SalaryReport:
                     return WinTid.SalaryReport;
                 case RapportTypeEnum.AttendanceReport:
                     return WinTid.AttendanceReport;
-                case RapportTypeEnum.Godkjenning:
+                case RapportTypeEnum.GodkjenningsRapport:
                     return WinTid.WinTid_Generell_Godkjenning;
-                case RapportTypeEnum.TilleggsregistreringerRapport:
+                case RapportTypeEnum.TilleggRegistreringerRapport:
                     return WinTid.WinTid_Leder_Registreringskorreksjoner;
-                case RapportTypeEnum.TilleggsregistreringerMedBeskrivelseRapport:
+                case RapportTypeEnum.TilleggRegistreringerMedBeskrivelseRapport:
                     return WinTid.TilleggsregistreringerMedBeskrivelse;
                 case RapportTypeEnum.TilleggsregistreringMedProsjektnummerRapport:
                     return WinTid.Tilleggsregistreringer;
-                case RapportTypeEnum.TimerPerProsjektEtterAnsattRapport:
+                case RapportTypeEnum.AnsattProsjektTimerRapport:
                     return WinTid.AnsattesTimerPerProsjekt;
-                case RapportTypeEnum.TimerPerProsjektMedAnsattsXmlRapport:
+                case RapportTypeEnum.ProsjektTimerRapport:
                     return WinTid.TimerPerProsjekt;
                 case RapportTypeEnum.AbsencePercentReport:
                     return WinTid.WinTid_AbsencePercentReport;
-                case RapportTypeEnum.MinWinTidCoreTimeRegistrationsReport:
+                case RapportTypeEnum.CoreTimeRegistrationReport:
                     return WinTid.MinWinTidCoreTimeRegistrationsReport;
                 case RapportTypeEnum.RegistrationStatusReport:
                     return WinTid.RegistrationStatusReport;
@@ -178,21 +158,21 @@ namespace Calmeria.Service
                 case RapportTypeEnum.ResultatSjekkListe :
                 case  RapportTypeEnum.Result:
                     return WinTid.DepartmentsAssignedToUsers;
-                case RapportTypeEnum.AnsattDataReport:
+                case RapportTypeEnum.EmployeeInformationReport:
                     return WinTid.AnsattData;
-                case RapportTypeEnum.AMLBasepayReport:
+                case RapportTypeEnum.AmlRapport:
                     return WinTid.AML;
-                case RapportTypeEnum.JobbReport:
+                case RapportTypeEnum.JobReport:
                     return WinTid.JobReportMenuText;
                 case RapportTypeEnum.AbsenceStatisticsReport:
                     return WinTid.AbsenceStatistics;
-                case RapportTypeEnum.ProjektStatusReport:
+                case RapportTypeEnum.ProsjektStatusrapport:
                     return WinTid.Prosjektstatus;
-                case RapportTypeEnum.KostnadsstedReport:
+                case RapportTypeEnum.KostnadstedRapport:
                     return WinTid.KostnadsStedRapport;
-                case RapportTypeEnum.SsbReport:
+                case RapportTypeEnum.AbsenceStatisticsSSBReport:
                     return WinTid.SykeFravaersStatistikkTilSSB;
-                case RapportTypeEnum.GdprReport:
+                case RapportTypeEnum.GDPRReport:
                     return WinTid.WinTid_Reports_GdprReport;
                 case RapportTypeEnum.PositionControlReport:
                     return WinTid.PositionControlReport;
@@ -303,7 +283,7 @@ namespace Calmeria.Service
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)] 
-        private XmlDocumentSerializable BuildAbsenceReport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentFravaerRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             var doc = new XmlDocumentSerializable();
 
@@ -460,7 +440,7 @@ namespace Calmeria.Service
         
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)] 
-        private XmlDocumentSerializable BuildRegistrationCorrectionReport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentRegistreringKorreksjonRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             XmlDocumentSerializable doc;
             ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
@@ -494,7 +474,7 @@ namespace Calmeria.Service
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)] 
-        private XmlDocumentSerializable BuildSupplementRegistrationsReport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentTilleggRegistreringerRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             // This builds the supplement-registrations report. cargo.Liste must be a
             // StringIdOgStringListe of the supplement pelrimex to include.

@@ -28,7 +28,7 @@ namespace Calmeria.Service
     {
         /// <summary> Lager Xml til rapporten som viser alle ansattes resultater. </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private XmlDocumentSerializable LagResultatRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentResultatRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             // Obtains a transaction object; when the caller passes null, this method owns it and
             // must abort on failure and finalize it in the finally block below.
@@ -98,7 +98,7 @@ namespace Calmeria.Service
 
         /// <summary> Vil opprette Xml til behandling av rapporten RegistreringKorreksjon(Rapport)</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private XmlDocumentSerializable LagRegistreringKorreksjonRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentResultatPrDatoRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             var transactionHandled = DataHelper.GetTransactionObject(transaction);
             XmlDocumentSerializable resultCorrectionRapport;
@@ -160,7 +160,7 @@ namespace Calmeria.Service
 
         /// <summary> Vil opprette Xml til behandling av rapporten OvertidMedBegrunnelse(Rapport)</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private static XmlDocumentSerializable LagOvertidMedBegrunnelseRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private static XmlDocumentSerializable HentOvertidMedBegrunnelseRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             XmlDocumentSerializable overtimeWithReasonRapport;
             var kategoriListe = new IdOgStrengListe();
@@ -212,7 +212,7 @@ namespace Calmeria.Service
         #region Absence Report
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private List<AbsenceCodesEmployeeCargo> HentFravaerForAnsatte(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo, ITransactionHelper transaction)
+        internal List<AbsenceCodesEmployeeCargo> GetAbsenceCodesEmployee(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo, ITransactionHelper transaction)
         {
             var transactionHandled = DataHelper.GetTransactionObject(transaction);
 

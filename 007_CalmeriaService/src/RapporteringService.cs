@@ -74,37 +74,37 @@ namespace Calmeria.Service {
             // caller.
             switch (reportCargo.RapportType)
             {
-                case RapportTypeEnum.AnsattProsjektTimer:
+                case RapportTypeEnum.AnsattProsjektTimerRapport:
                     rapport = RapportAssembler.LagAnsattProsjektTimerRapport((AnsattProsjektTimerRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Prosjektstatus:
+                case RapportTypeEnum.ProsjektStatusrapport:
                     rapport = RapportAssembler.LagProsjektstatusRapport((ProsjektstatusRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.ProsjektTimer:
+                case RapportTypeEnum.ProsjektTimerRapport:
                     rapport = RapportAssembler.LagProsjektTimerRapport((ProsjektTimerRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Saldo:
+                case RapportTypeEnum.SaldoRapport:
                     rapport = RapportAssembler.LagSaldoRapport((SaldoRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Ferie:
+                case RapportTypeEnum.FerieRapport:
                     rapport = RapportAssembler.LagFerieRapport((FerieRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.AmlLog:
+                case RapportTypeEnum.AmlRapport:
                     rapport = new AmlRapport((AmlRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.AbsenceCodesSSB:
+                case RapportTypeEnum.AbsenceStatisticsSSBReport:
                     rapport = RapportAssembler.CreateAbsenceCodesSSBReport((AbsenceStatisticsSSBReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Revision:
+                case RapportTypeEnum.RevisionReport:
                     rapport = RapportAssembler.CreateRevisionReport((RevisionReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.ResultCorrectionReport:
+                case RapportTypeEnum.ResultCorrectionsReport:
                     rapport = RapportAssembler.CreateResultCorrectionReport((ResultCorrectionReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.AbsenceReport:
+                case RapportTypeEnum.AbsenceReportDetailed:
                     rapport = RapportAssembler.CreateAbsenceReport((AbsenceReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.EmployeeInfoReport:
+                case RapportTypeEnum.EmployeeInformationReport:
                     rapport = RapportAssembler.CreateEmployeeInfoReport((EmployeeInfoReportCargo)reportCargo);
                     break;
                 case RapportTypeEnum.JobReport:
@@ -119,13 +119,13 @@ namespace Calmeria.Service {
                 case RapportTypeEnum.AbsenceStatisticsReport:
                     rapport = RapportAssembler.CreateAbsenceStatisticsReport((FravaersStatistikkCargo)reportCargo);
                     break;
-                case RapportTypeEnum.ResultReportGrouped:
+                case RapportTypeEnum.ResultReportGroups:
                     rapport = RapportAssembler.CreateResultReportGrouped((ResultReportGroupedCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Godkjenning:
+                case RapportTypeEnum.GodkjenningsRapport:
                     rapport = RapportAssembler.LagGodkjenningsRapport((GodkjenningRapportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.Kostnadssted:
+                case RapportTypeEnum.KostnadstedRapport:
                     rapport = RapportAssembler.LagKostnadstedRapport((KostnadStedRapportCargo)reportCargo);
                     break;
                 case RapportTypeEnum.SalaryReport:
@@ -134,33 +134,33 @@ namespace Calmeria.Service {
                 case RapportTypeEnum.AbsencePercentReport:
                     rapport = RapportAssembler.CreateAbsencePercentReport((AbsencePercentReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.CoreTimeRegistration:
+                case RapportTypeEnum.CoreTimeRegistrationReport:
                     rapport = RapportAssembler.CreateCoreTimeRegistrationReport((CoreTimeRegistrationReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.RegistrationStatus:
+                case RapportTypeEnum.RegistrationStatusReport:
                     rapport = RapportAssembler.CreateRegistrationStatusReport((RegistrationStatusReportCargo)reportCargo);
                     break;
-                case RapportTypeEnum.ResultSelectedCategories:
+                case RapportTypeEnum.ResultReportSelectedCategories:
                     rapport = RapportAssembler.CreateResultSelectedCategoriesReport((ResultReportSelectedCategoriesCargo)reportCargo);
                     break;
-                case RapportTypeEnum.UserRights:
+                case RapportTypeEnum.AuthorizationReport:
                     rapport = RapportAssembler.CreateAuthorizationReport((AuthorizationReportSelectionCargo)reportCargo);
                     break;
-                case RapportTypeEnum.AssignedDepartments:
+                case RapportTypeEnum.AssignedDepartmentsReport:
                     rapport = RapportAssembler.CreateAssignedDepartmentsReport((AssignedDepartmentsReportSelectionCargo)reportCargo);
                     break;
-                case RapportTypeEnum.DepartmentsAssignedToUsers:
+                case RapportTypeEnum.DepartmentsWithAssignedUsersReport:
                     rapport = RapportAssembler.CreateDepartmentsWithAssignedUsersReport((DepartmentsWithAssignedUsersReportSelectionCargo)reportCargo);
                     break;
-                case RapportTypeEnum.PositionControl:
+                case RapportTypeEnum.PositionControlReport:
                     rapport = RapportAssembler.CreatePositionControlReport((PositionControlReportSelectionCargo)reportCargo);
                     break;
-                case RapportTypeEnum.sickChildrenRule:
+                case RapportTypeEnum.EmployeeSickChildRuleOverviewReport:
                     rapport = RapportAssembler.CreateEmployeeSickChildRuleOverviewReport((EmployeeSickChildRuleOverviewReportSelectionCargo)reportCargo);
                     break;
             }
 
-            ITransactionHelper transaction = DataHelper.GetTransactionObject();
+            ITransactionHelper transaction = DataHelper.GetTransactionObject(null);
             try
             {
                 // Any exception from building the report, including the null reference thrown when
@@ -213,28 +213,28 @@ namespace Calmeria.Service {
 
                                                                       switch (cargo.RapportType)
                                                                       {
-                                                                          case RapportTypeEnum.Fravær:
+                                                                          case RapportTypeEnum.FravaerRapport:
                                                                               dokument = HentFravaerRapport(cargo, t);
                                                                               break;
-                                                                          case RapportTypeEnum.RegistreringKorreksjon:
+                                                                          case RapportTypeEnum.RegistreringKorreksjonRapport:
                                                                               dokument = HentRegistreringKorreksjonRapport(cargo, t);
                                                                               break;
-                                                                          case RapportTypeEnum.Resultat:
+                                                                          case RapportTypeEnum.ResultatRapport:
                                                                               dokument = HentResultatRapport(cargo, t);
                                                                               break;
-                                                                          case RapportTypeEnum.TilleggsRegistreringer:
+                                                                          case RapportTypeEnum.TilleggRegistreringerRapport:
                                                                               dokument = HentTilleggRegistreringerRapport(cargo, t);
                                                                               break;
                                                                           // ResultatPrDato and AvklarteDagerPrDato share one
                                                                           // builder; any difference between them must come
                                                                           // from values carried in the cargo.
-                                                                          case RapportTypeEnum.ResultatPrDato:
+                                                                          case RapportTypeEnum.ResultatPrDatoRapport:
                                                                               dokument = HentResultatPrDatoRapport(cargo, (ITransactionHelper)t);
                                                                               break;
                                                                           case RapportTypeEnum.AvklarteDagerPrDato:
                                                                               dokument = HentResultatPrDatoRapport(cargo, (ITransactionHelper)t);
                                                                               break;
-                                                                          case RapportTypeEnum.OvertidMedBegrunnelse:
+                                                                          case RapportTypeEnum.OvertidMedBegrunnelseRapport:
                                                                               dokument = HentOvertidMedBegrunnelseRapport(cargo, t);
                                                                               break;
                                                                       }
@@ -374,132 +374,7 @@ namespace Calmeria.Service {
         }
 
         #region Hent rapport
-        [Log]
-        private XmlDocumentSerializable HentFravaerRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            FravaerrapportSamleCargo samleCargo = RapportLib.HentPersonalFravaerRapport(cargo, (ITransactionHelper)transaction);
 
-            byte[] arkivByte = null;
-            // The extra byte payload is built only when the archive format is XML with GIF and the
-            // file format is Excel; in every other combination arkivByte stays null when passed
-            // on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det e mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentPersonalFravaerRapportVaerdt(samleCargo);
-            }
-            // The table and the optional byte payload are combined into the final document using
-            // the same transaction as the data fetch.
-            XmlDocument dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-
-            return new XmlDocumentSerializable(dokument);
-        }
-
-        [Log]
-        private XmlDocumentSerializable HentRegistreringKorreksjonRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            RegistreringKorreksjonrapportSamleCargo samleCargo = RapportLib.HentRegistreringKorreksjonRapport(cargo, transaction);
-
-            byte[] arkivByte = null;
-            // Same format check as the absence report: the byte payload is produced only for XML
-            // with GIF archived as Excel, otherwise null is passed on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det e mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentRegistreringKorreksjonRapportVaerdt(samleCargo);
-            }
-            XmlDocument dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-
-            return new XmlDocumentSerializable(dokument);
-        }
-
-        [Log]
-        protected XmlDocumentSerializable HentTilleggRegistreringerRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            TilleggRegistreringerrapportSamleCargo samleCargo = RapportLib.HentTilleggRegistreringerRapport(cargo, transaction);
-
-            byte[] arkivByte = null;
-            // Same format check as the other reports: the byte payload is produced only for XML
-            // with GIF archived as Excel, otherwise null is passed on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det er mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentTilleggRegistreringerRapportVaerdt(samleCargo);
-            }
-            var dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-            return new XmlDocumentSerializable(dokument);
-        }
-        [Log]
-        private XmlDocumentSerializable HentResultatRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            ResultrapportSamleCargo samleCargo = RapportLib.HentResultatRapport(cargo, (ITransactionHelper)transaction);
-
-            byte[] arkivByte = null;
-            // Same format check as the other reports: the byte payload is produced only for XML
-            // with GIF archived as Excel, otherwise null is passed on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det e mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentResultatrapportVaerdt(samleCargo);
-            }
-            XmlDocument dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-
-            return new XmlDocumentSerializable(dokument);
-        }
-
-        [Log]
-        private XmlDocumentSerializable HentResultatPrDatoRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            ResultatPrDatoRapportSamleCargo samleCargo = RapportLib.HentResultatPrDatoRapport(cargo, (ITransactionHelper)transaction);
-
-            byte[] arkivByte = null;
-            // Same format check as the other reports: the byte payload is produced only for XML
-            // with GIF archived as Excel, otherwise null is passed on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det e mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentResultatPrDatoRapportVaerdt(samleCargo);
-            }
-            XmlDocument dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-
-            return new XmlDocumentSerializable(dokument);
-        }
-
-        [Log]
-        private static XmlDocumentSerializable HentOvertidMedBegrunnelseRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
-        {
-            OvertidMedBegrunnelseRapportSamleCargo samleCargo = RapportLib.HentOvertidMedBegrunnelseRapport(cargo, (ITransactionHelper)transaction);
-
-            byte[] arkivByte = null;
-            // Same format check as the other reports: the byte payload is produced only for XML
-            // with GIF archived as Excel, otherwise null is passed on.
-            if ((IdGenerator.GetIdFromFormattedId(cargo.Arkivformat) == (int)Filarkivkode.XmlInneholderGif)
-                && (IdGenerator.GetIdFromFormattedId(cargo.Filformat) == (int)Filformat.Excel))
-            {
-                //Det e mulig å laste opp en tabell i excel med eller uten bilde. For alle andre
-                //rapporter er bilde lagt til ved transformasjon, men for fravarsrapporten ble det
-                //tatt høyde for at vaerdt skulle legges inn og ut av rapporten.
-                arkivByte = RapportLib.HentOvertidMedBegrunnelseRapportVaerdt(samleCargo);
-            }
-            XmlDocument dokument = RapportLib.HentDokument(cargo, samleCargo.Tabell, transaction, arkivByte);
-
-            return new XmlDocumentSerializable(dokument);
-        }
         #endregion
     }
 }

@@ -146,7 +146,7 @@ namespace Calmeria.Service
 
             // Attendance codes are applied before saving, so the adjusted cargo is the one that is
             // stored and exported.
-            cargo = osrv.JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, RegistreringTypeMediumEnum.Ext, 0, t);
+            cargo = osrv.JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, RegistreringTypeMediumEnum.EksterntSystem, 0, t);
             _registreringSqlDb.LagreRegistrering(cargo, t);
             isr.EksporterInndata(cargo, EksportMediumTypeEnum.File);
 

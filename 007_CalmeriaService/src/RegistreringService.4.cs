@@ -125,13 +125,13 @@ namespace Calmeria.Service
 				case RegistrationOrderValidationFailureReasonEnum.TJ3IncomingRegistration:
 					returnElement = WinTid.OutWhileNotIn;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.OvertimeNoPriorRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.OvertimeWithNoPriorRegistration:
 					returnElement = WinTid.OvertimeWithNoPriorRegistration;
 					break;
                 case RegistrationOrderValidationFailureReasonEnum.CanNotExceptRegistrationYouAreNotIn:
                     returnElement = WinTid.CanNotExceptRegistrationYouAreNotIn;
                     break;
-			    case RegistrationOrderValidationFailureReasonEnum.AFNotValidAbsenceKode:
+			    case RegistrationOrderValidationFailureReasonEnum.AbsenceCodeNotValid:
 			        returnElement = WinTid.NotValidAbsenceKode;
 			        break;
 			    case RegistrationOrderValidationFailureReasonEnum.SkjemaFantesikke:
@@ -140,13 +140,13 @@ namespace Calmeria.Service
                 case RegistrationOrderValidationFailureReasonEnum.SjemaFantesikkeForKalender:
                     returnElement = WinTid.RegistrationErrorSjemaFantesikkeForKalender;
                     break;           
-                case RegistrationOrderValidationFailureReasonEnum.FantikkeFastJobb:
+                case RegistrationOrderValidationFailureReasonEnum.CouldNotFindFixedJob:
                     returnElement = WinTid.FantikkeFastJobb;
                     break;           
-                case RegistrationOrderValidationFailureReasonEnum.FantikkeJobbVedForrigeJobbstempling:
+                case RegistrationOrderValidationFailureReasonEnum.CouldNotFindLastRegistredJob:
                     returnElement = WinTid.FantikkeJobbVedForrigeJobbstempling;
                     break;
-                case RegistrationOrderValidationFailureReasonEnum.FantikkeAngittKalender:
+                case RegistrationOrderValidationFailureReasonEnum.CouldNotFindCalendar:
                     returnElement = WinTid.FantikkeAngittKalender;
                     break;
 
@@ -209,7 +209,7 @@ namespace Calmeria.Service
 		}
             else
             {
-                throw new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.AFNotValidAbsenceKode));
+                throw new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.AbsenceCodeNotValid));
             }
 		}
 
@@ -260,7 +260,7 @@ namespace Calmeria.Service
 			var returnElement = "";
 			switch (registreringsMedium)
 			{
-				case RegistreringTypeMediumEnum.Web:
+				case RegistreringTypeMediumEnum.WebOnline:
 					returnElement = "wtweb";
 					break;
 				case RegistreringTypeMediumEnum.Terminal:
@@ -330,7 +330,7 @@ namespace Calmeria.Service
 			//Henter ot-koden til den som skal registreres - hentet fra OT-tabellen
 			var otkodeType = _grunndataService.HentOvertidskode(stempOtKode, transaction);
 			//tester om ot-koden til den som skal registreres er av typen oppmøtekode
-			return otkodeType == (int)OvertidskodeTypeEnum.Oppmotekode;
+			return otkodeType == (int)OvertidskodeTypeEnum.Oppmote;
 		}
 
         private long GetLastJobbNumber(RegistreringCargo cargo, EmployeePositionCargo positionCargo, ITransactionHelper t)
@@ -402,7 +402,7 @@ namespace Calmeria.Service
                 jobId = jobList.LastOrDefault().Key;
                 if (jobId == long.MinValue)
                 {
-                    var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.FantikkeFastJobb));
+                    var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.CouldNotFindFixedJob));
                     Log.TraceCatch(exception);
                     throw exception;
                 }
@@ -434,16 +434,16 @@ namespace Calmeria.Service
                     }
                     else
                     {
-                        var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.FantikkeJobbVedForrigeJobbstempling)) { LocalizedMessage = GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.FantikkeJobbVedForrigeJobbstempling) };
+                        var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.CouldNotFindLastRegistredJob)) { LocalizedMessage = GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.CouldNotFindLastRegistredJob) };
                         Log.TraceCatch(exception);
                         throw exception;
                     }
                 }
                 else
                 {
-                    var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.FantikkeJobbVedForrigeJobbstempling))
+                    var exception = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.CouldNotFindLastRegistredJob))
                     {
-                        LocalizedMessage = GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.FantikkeJobbVedForrigeJobbstempling)
+                        LocalizedMessage = GetRegistrationOrderValidationFailureReasonText(RegistrationOrderValidationFailureReasonEnum.CouldNotFindLastRegistredJob)
                     };
                     Log.TraceCatch(exception);
                     throw exception;
@@ -551,7 +551,7 @@ namespace Calmeria.Service
 			var returnString = "";
 			switch (registreringTypeMediumEnum)
 			{
-				case RegistreringTypeMediumEnum.Web:
+				case RegistreringTypeMediumEnum.WebOnline:
 					returnString = "XW";
 					break;
 				case RegistreringTypeMediumEnum.Terminal:

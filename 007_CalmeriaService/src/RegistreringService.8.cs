@@ -49,7 +49,7 @@ namespace Calmeria.Service
 
             try
             {
-                List<int> absenceCodesForEgenmeldingTooList = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.Egenmelding,
+                List<int> absenceCodesForEgenmeldingTooList = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared,
                                                                                                             transactionToBeUsed);
 
                 result = regDb.FindDateOfNewestEgenmeldingInPeriod(positionsIdList, absenceCodesForEgenmeldingTooList, fromDate, toDate, transactionToBeUsed);

@@ -273,7 +273,7 @@ namespace Calmeria.Service
                 stemplingsDato.Minute,
                 stemplingsDato.Second);
             var beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato, true, t);
-            var beregningsSkjemaAvrundingCargo = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+            var beregningsSkjemaAvrundingCargo = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
             var beregningsSkjemaAvrundingCargos = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
             // Both bounds of the core-time window are exclusive, so a stamp exactly at its start
             // or end is allowed. The check is skipped entirely when the schedule has no core-time
@@ -318,13 +318,13 @@ namespace Calmeria.Service
             if (pc.StartDate.Date != registreringsDato.Date && acc != null)
             {
                 beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(-1), true, t);
-                var beregningsSkjemaAvrundingCargoA= beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+                var beregningsSkjemaAvrundingCargoA= beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
                 var beregningsSkjemaAvrundingCargoB = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
                 // This covers a core time that starts on the previous day and ends on the
                 // registration day. The stamp is rejected only if its time of day is before that
                 // core time's end.
                 if(beregningsSkjemaAvrundingCargoA != null)
-                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Dagen_Etter))
+                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.NesteDag))
                 {
                     if (beregningsSkjemaAvrundingCargoA.TilTid.CompareTo(stemplet) > 0)
                     {
@@ -355,11 +355,11 @@ namespace Calmeria.Service
             // core time defined as starting the day before and ending on the next day. The stamp
             // is rejected when its time of day is after that core time's start.
             beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(1), true, t);
-            var beregningsSkjemaAvrundingCargo1C = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+            var beregningsSkjemaAvrundingCargo1C = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
             var beregningsSkjemaAvrundingCargo2C = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
 
             if (beregningsSkjemaAvrundingCargo1C != null)
-                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Dagen_For) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel))
+                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.ForrigeDag) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel))
                 {
                     if (beregningsSkjemaAvrundingCargo1C.FraTid.CompareTo(stemplet) < 0)
                     {
@@ -622,7 +622,7 @@ namespace Calmeria.Service
 
                 switch (registreringsMedium)
                 {
-                    case RegistreringTypeMediumEnum.Nettleser:
+                    case RegistreringTypeMediumEnum.WebOnline:
                     case RegistreringTypeMediumEnum.Terminalbruker:
                         HandleJobRegistrations(cargo, pc, t);
 

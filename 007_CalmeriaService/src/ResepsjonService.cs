@@ -771,7 +771,7 @@ namespace Calmeria.Service
 
             if (setBarTypeToReg)
             {
-                registrationBar.BarType = OverviewBarTypeEnum.Registration;
+                registrationBar.BarType = OverviewBarTypeEnum.RegistrationBar;
             }
         }
 
@@ -800,7 +800,7 @@ namespace Calmeria.Service
                     Start = registration.RegistrationDateAndTime,
                     OriginalRegistrationType = registration.RegistrationType,
                     Laas = false,
-                    BarType = OverviewBarTypeEnum.Registration
+                    BarType = OverviewBarTypeEnum.RegistrationBar
                 };
                 switch (registration.RegistrationType)
                 {
@@ -1533,7 +1533,7 @@ namespace Calmeria.Service
                         AssignedToUser = true,
                         TillatVedlikehold = false,
                         Status = "",
-                        AnsattType = DagligAnsattOversiktCargo.AnsattTypeEnum.Position,
+                        AnsattType = DagligAnsattOversiktCargo.AnsattTypeEnum.Egen,
                         Skjema = extraShiftBarCargo,
                         StemplingBarListe = new List<DagligStemplingBarCargo>(),
                         DagligResultat = new DagligResultatCargo(),
@@ -1745,13 +1745,13 @@ namespace Calmeria.Service
             {
                 switch (ansattType)
                 {
-                    case DagligAnsattOversiktCargo.AnsattTypeEnum.Position:
+                    case DagligAnsattOversiktCargo.AnsattTypeEnum.Egen:
                         employeeAssignmentCargo = _assignmentsService.ListUserAssignedPositions(brukerInfo.Bruker.BrukerId, null, t).GetCargoByPositionId(ansattNr);
                         break;
-                    case DagligAnsattOversiktCargo.AnsattTypeEnum.Employee:
+                    case DagligAnsattOversiktCargo.AnsattTypeEnum.Innleid:
                         employeeAssignmentCargo = _utlaanService.ListInnlaanteAnsatte(brukerInfo.Bruker.BrukerId, dato, null, t).HentAnsatt(ansattNr);
                         break;
-                    case DagligAnsattOversiktCargo.AnsattTypeEnum.External:
+                    case DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent:
                         List<long> positionPelrimex = new List<long> { ansattNr };
                         employeeAssignmentCargo = bs.ListAnsatte(positionPelrimex, t).GetCargoByPositionId(ansattNr);
                         break;
@@ -2111,7 +2111,7 @@ namespace Calmeria.Service
                                                                                        Convert.ToInt64(x
                                                                                            .StempletKode)));
             bool unknownIsReallyUnknown =
-                cargo.AssignedToUser == false && cargo.AnsattType != DagligAnsattOversiktCargo.AnsattTypeEnum.Employee
+                cargo.AssignedToUser == false && cargo.AnsattType != DagligAnsattOversiktCargo.AnsattTypeEnum.Innleid
                 && noActiveJobNr && noPrevJobNr && noChangeJobRegistrations
                 && (cargo.PublishedShift == null || (cargo.PublishedShift.IsExtraShift == false)) && cargo.SubstitutedShift == null;
 
@@ -2211,15 +2211,15 @@ namespace Calmeria.Service
                 employee.Value.AssignedToUser = pelrimexOfAssignedPositions.Contains(employee.Key);
                 if (pelrimexOfAssignedPositions.Contains(employee.Key))
                 {
-                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Position;
+                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Egen;
                 }
                 else if (pelrimexOfLoanedInList.Contains(employee.Key))
                 {
-                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Employee;
+                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Innleid;
                 }
                 else
                 {
-                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.External;
+                    employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent;
                 }
             }
 
@@ -2317,8 +2317,8 @@ namespace Calmeria.Service
                 foreach (var posCargo in listToAdd)
                 {
                     posCargo.Value.EmployeeType = pelrimexOfUserAssignedPositions.Any(x => x == posCargo.Key)
-                        ? DagligAnsattOversiktCargo.AnsattTypeEnum.Position
-                        : DagligAnsattOversiktCargo.AnsattTypeEnum.External;
+                        ? DagligAnsattOversiktCargo.AnsattTypeEnum.Egen
+                        : DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent;
                 }
 
                 // Positions already on the list keep their existing entry, because Union and
@@ -2342,12 +2342,12 @@ namespace Calmeria.Service
             {
                 if (getStaffingRelatedInfo)
                 {
-                    if (cargo.AnsattType != DagligAnsattOversiktCargo.AnsattTypeEnum.Position)
+                    if (cargo.AnsattType != DagligAnsattOversiktCargo.AnsattTypeEnum.Egen)
                     {
                         cargo.TillatVedlikehold = allowMaintenance;
                     }
                 }
-                else if (cargo.AnsattType == DagligAnsattOversiktCargo.AnsattTypeEnum.External)
+                else if (cargo.AnsattType == DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent)
                 {
                     cargo.TillatVedlikehold = allowMaintenance;
                 }

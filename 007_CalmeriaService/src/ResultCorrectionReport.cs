@@ -24,7 +24,7 @@ namespace Calmeria.Service
         public ResultCorrectionReport()
         {
             Log.TraceEntry();
-            base._rapportType = RapportTypeEnum.RegistreringKorreksjon;
+            base._rapportType = RapportTypeEnum.RegistreringKorreksjonRapport;
             Log.TraceExit();
         }
 

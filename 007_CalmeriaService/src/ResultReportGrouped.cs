@@ -179,7 +179,7 @@ namespace Calmeria.Service
             {
                 _resultList = _resultList.OrderBy(x => x.AnsattNavn).ToList();
             }
-            else if (Sortering == SorteringTypeEnum.EksternAnsattNr && VisDetaljer)
+            else if (Sortering == SorteringTypeEnum.ExternalEmployeeId && VisDetaljer)
             {
                 _resultList = _resultList.OrderBy(x => x.ExternalEmployeeId).ThenBy(x => x.AnsattNr).ToList();
             }

@@ -1084,7 +1084,7 @@ namespace Calmeria.Service
                 }
 
                 //Henter egenmeldingskoder
-                var selfDeclaredSickChildCategoryPelrimex = new FravaersSjekkService().ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclaration, cmp);
+                var selfDeclaredSickChildCategoryPelrimex = new FravaersSjekkService().ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, cmp);
 
                 //Henter egenmeldingskoder fra konfigurasjon
                 selfDeclaredSickChildCategories = selfDeclaredSickChildCategoryPelrimex.Select(x => x + 1000).ToList();
@@ -1525,7 +1525,7 @@ namespace Calmeria.Service
                 var ansatteResultater = r.ListResultaterPerAnsattPerJobb(ansatteLM, dato, cmp);
                 foreach (OppfoelgingsResultatCargo resultatCargo in ansatteResultater)
                 {
-                    resultatCargo.AnsattType = ResultatAnsattType.AnsattITildelingListe;
+                    resultatCargo.AnsattType = ResultatAnsattType.Egen;
                 }
 
                 var innlaanteAnsatte = us.ListInnlaanteAnsatte(brukerInfo.Bruker.BrukerId, dato.Date, dato.Date.AddDays(1).AddSeconds(-1), null, cmp);
@@ -1540,7 +1540,7 @@ namespace Calmeria.Service
                     utlaantAnsatteResultater = r.ListResultaterPerAnsattPerJobb(innlaanteAnsatte, dato, cmp);
                     foreach (OppfoelgingsResultatCargo resultatCargo in utlaantAnsatteResultater)
                     {
-                        resultatCargo.AnsattType = ResultatAnsattType.UtlaantInnAnsatt;
+                        resultatCargo.AnsattType = ResultatAnsattType.Innlaant;
                     }
                 }
 
@@ -1585,7 +1585,7 @@ namespace Calmeria.Service
                     ukjenteMedStempling = r.ListResultaterPerJobb(jobber, postMatchendeRegistreringer, dato, cmp);
                     foreach (OppfoelgingsResultatCargo resultatCargo in ukjenteMedStempling)
                     {
-                        resultatCargo.AnsattType = ResultatAnsattType.UkjentMedStemplingJobber;
+                        resultatCargo.AnsattType = ResultatAnsattType.Ukjent;
                     }
                 }
 

@@ -23,7 +23,7 @@ namespace Calmeria.Service
         public RevisionReport()
         {
             _log.TraceEntry();
-            _rapportType = RapportTypeEnum.RevisionRapport;
+            _rapportType = RapportTypeEnum.RevisionReport;
             _log.TraceExit();
         }
 

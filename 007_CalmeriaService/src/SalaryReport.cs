@@ -164,7 +164,7 @@ namespace Calmeria.Service
         private static VisningsModusEnum MapDisplayModus(ExportResultIn exportResultsIn, VisningsModusEnum categoryDisplayMode)
         {
             VisningsModusEnum displayModus;
-            if (exportResultsIn == ExportResultIn.DefaultValue)
+            if (exportResultsIn == ExportResultIn.UseCategorySetting)
             {
                 displayModus = categoryDisplayMode;
             }
@@ -220,7 +220,7 @@ namespace Calmeria.Service
             xmlDocument.LoadXml("<Rapport></Rapport>");
             try
             {
-                if (reportCargo.Sortering == SorteringTypeEnum.Departement)
+                if (reportCargo.Sortering == SorteringTypeEnum.Avdeling)
                 {
                     sorted = true;
                 }

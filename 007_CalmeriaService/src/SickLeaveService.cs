@@ -2121,7 +2121,7 @@ namespace Calmeria.Service
             try
             {
                 List<int> sickleaveAbsenceCodes = SickLeaveCodes(t);
-                List<int> selfDeclaredAbsenceCodes = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.Egenmelding, t);
+                List<int> selfDeclaredAbsenceCodes = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, t);
 
                 // Concat keeps duplicates. A code present in both tables appears twice.
                 return sickleaveAbsenceCodes.Concat(selfDeclaredAbsenceCodes).ToList();
@@ -2560,7 +2560,7 @@ namespace Calmeria.Service
 
             try
             {
-                retValue = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickLeave, t);
+                retValue = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, t);
 
                 WtSystemCargo avvikSykeCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.AvvikApErkSykRap, t);
                 // The extra code comes from the system value table. An absent entry or a value of
@@ -2600,7 +2600,7 @@ namespace Calmeria.Service
 
             try
             {
-                List<int> retValue = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.Egenmelding, t);
+                List<int> retValue = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, t);
 
                 Log.TraceExit(retValue);
 
