@@ -241,7 +241,7 @@ namespace Calmeria.Service {
 				shiftSummaryService.DeleteUsersSummaryData(userId, transactionObject);
 
 				var rowStateService = new WorkScheduleRowStateService();
-				rowStateService.DeleteRowStatesForUser(userId, transaction: transactionObject);
+				rowStateService.DeleteRowStatesForUser(userId, null, transaction: transactionObject);
 
 				var configurationDbService = new ConfigurationDBService();
 				configurationDbService.DeleteAllSettingsForUsername(userId, transactionObject);

@@ -945,7 +945,7 @@ namespace Calmeria.Service
                 {
                     var itemsToUnassign = employeeService.ListPositionsInDepartment(updatedDepartment.AvdelingNr, t).Select(x => x.PositionId);
                     RemoveDepartmentFromManager(manager, updatedDepartment.AvdelingNr, itemsToUnassign);
-                    personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                    personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
                 }
             }
 
@@ -970,7 +970,7 @@ namespace Calmeria.Service
                 }
 
                 AddDepartmentToManager(manager, updatedDepartment.AvdelingNr, itemsToAssign);
-                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
             }
         }
 
@@ -1060,7 +1060,7 @@ namespace Calmeria.Service
                 }
                 
                 AddDepartmentToManager(manager, newDepartment.AvdelingNr);
-                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
             }
         }
 
@@ -1079,7 +1079,7 @@ namespace Calmeria.Service
                 // link check in email turned off.
                 manager.DontCheckLinkingInEmail = true;
                 personService.SavePersonSnapshot(manager, null,
-                    EmployeePositionImportTypeEnum.WinTid, false, transaction);
+                    EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, transaction);
                 return true;
             }
 

@@ -1074,7 +1074,7 @@ namespace Calmeria.Service
 
                     foreach (var allTransactions in calendarDataBatches)
                     {
-                        sql.SaveNewCalendarData(allTransactions, t);
+                        sql.SaveNewCalendarData(allTransactions.ToList(), t);
                     }
                 }
 

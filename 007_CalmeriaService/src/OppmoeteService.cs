@@ -211,7 +211,7 @@ namespace Calmeria.Service
             RegistreringService registreringsService = new RegistreringService();
 
             int forrigeStempelKode;
-            int sekvensnummer;
+            long sekvensnummer;
             int index;
             bool fantStempelkode;
             RegistreringsListe registreringsListe1;

@@ -331,7 +331,7 @@ namespace Calmeria.Service
                     erVariabler = true;
                     erJobber = false;
                 }
-                else if (variableExtrasSetupType == TilleggOppsettEnum.Jobb.GetHashCode())
+                else if (variableExtrasSetupType == TilleggOppsettEnum.Produksjon.GetHashCode())
                 {
                     erKostnadssted = false;
                     erVariabler = false;

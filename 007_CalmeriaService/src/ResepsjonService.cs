@@ -764,7 +764,7 @@ namespace Calmeria.Service
 
                 // The bar type comes from the shift type but is overwritten by the registration
                 // type below unless setBarTypeToReg is false. Only the schedule bar passes false.
-                registrationBar.BarType = shift.Type == ShiftTypeEnum.Position
+                registrationBar.BarType = shift.Type == ShiftTypeEnum.PrimaryShift
                     ? OverviewBarTypeEnum.PositionShift
                     : OverviewBarTypeEnum.UnassignedShift;
             }
@@ -1154,7 +1154,7 @@ namespace Calmeria.Service
             foreach (PublishedShiftCargo shift in publishedShiftsOnDate.Where(x => x.IsApproved))
             {
                 // With no department selection, approved unassigned shifts are left out.
-                if (noSelectedDepartments && shift.Type == ShiftTypeEnum.Unassigned)
+                if (noSelectedDepartments && shift.Type == ShiftTypeEnum.AdditionalShift)
                     continue;
 
                 // First throws if an approved shift has no approved request, and IsApproved on the
@@ -1306,8 +1306,8 @@ namespace Calmeria.Service
                     var extraShiftToUse = true;
                     // relevantShift is a position shift substituting for this position;
                     // substitutedShift is a position shift this position is approved to work.
-                    var relevantShift = allRelevantUnassignedShifts.FirstOrDefault(shift => shift.SubstitutionFor == cargo.PositionId && shift.Type == ShiftTypeEnum.Position);
-                    PublishedShiftCargo substitutedShift = allRelevantUnassignedShifts.FirstOrDefault(shift => shift.IsApprovedFor(cargo.PositionId) && shift.Type == ShiftTypeEnum.Position);
+                    var relevantShift = allRelevantUnassignedShifts.FirstOrDefault(shift => shift.SubstitutionFor == cargo.PositionId && shift.Type == ShiftTypeEnum.PrimaryShift);
+                    PublishedShiftCargo substitutedShift = allRelevantUnassignedShifts.FirstOrDefault(shift => shift.IsApprovedFor(cargo.PositionId) && shift.Type == ShiftTypeEnum.PrimaryShift);
 
                     ResultatDagListe tempResultateList = all_resultatMap.FirstOrDefault(x =>
                         x.Key == cargo.PositionId).Value ?? new ResultatDagListe();
@@ -1455,7 +1455,7 @@ namespace Calmeria.Service
                         AddStatusBarsIfNoRegistrationsAreFound(dailyOverviewCargo, allStatuses, allAbsencePlans, allAnsattAvviks, all_ansattDatoesFromPrevToNext,
                             workSchemaZone, extraShiftToUse, dailyOverviewCargo.Skjema.Start, dailyOverviewCargo.Skjema.Slutt, departmentsMap);
 
-                        foreach (var publishedShift in allRelevantUnassignedShifts.Where(shift => shift.IsApprovedFor(cargo.PositionId) && shift.Type == ShiftTypeEnum.Unassigned).ToList())
+                        foreach (var publishedShift in allRelevantUnassignedShifts.Where(shift => shift.IsApprovedFor(cargo.PositionId) && shift.Type == ShiftTypeEnum.AdditionalShift).ToList())
                         {
                             AddStatusBarsIfNoRegistrationsAreFound(dailyOverviewCargo, allStatuses, allAbsencePlans, allAnsattAvviks, all_ansattDatoesFromPrevToNext,
                                 workSchemaZone, extraShiftToUse, publishedShift.FromTime, publishedShift.ToTime, departmentsMap, publishedShift);

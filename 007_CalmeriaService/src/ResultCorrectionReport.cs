@@ -84,11 +84,11 @@ namespace Calmeria.Service
 
                 // Branch becomes "+" and Set becomes "=", compared against the enum's integer
                 // written as a string; any other value is left unchanged.
-                if(typeNode.InnerText.Equals(((int) ReportCorrectionsTypeEnum.Branch).ToString()))
+                if(typeNode.InnerText.Equals(((int) KorreksjonTypeEnum.LeggTilVerdiPaaResultater).ToString()))
                 {
                     typeNode.InnerText = "+";
                 }
-                else if(typeNode.InnerText.Equals(((int) ReportCorrectionsTypeEnum.Set).ToString()))
+                else if(typeNode.InnerText.Equals(((int) KorreksjonTypeEnum.SettResultaterTilVerdi).ToString()))
                 {
                     typeNode.InnerText = "=";
                 }

@@ -286,7 +286,7 @@ namespace Calmeria.Service
                 // create column headers
                 foreach (var gruppe in _oppsettCargo.SelectedValuesList)
                 {
-                    xnDocColumn = LagKolonne(resultXmlStreng, gruppe.ColumnHeader);
+                    xnDocColumn = LagKolonne(resultXmlStreng, gruppe.ColumnHeader, false);
                     xnRow.AppendChild(xnDocColumn);
                 }
 
@@ -324,7 +324,7 @@ namespace Calmeria.Service
                         foreach (var spesialgruppe in rrgrCargo.ResultColumn)
                         {
                             verdi = string.Format("{0:0.00}", spesialgruppe);
-                            xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                            xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                             xnRow.AppendChild(xnDocColumn);
                         }
                     }
@@ -372,7 +372,7 @@ namespace Calmeria.Service
                         {
                             var sum = avdeling.Sum(avd => avd.ResultColumn[i]);
                             verdi = string.Format("{0:0.00}", sum);
-                            xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                            xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                             xnRow.AppendChild(xnDocColumn);
                         }
                     }
@@ -405,7 +405,7 @@ namespace Calmeria.Service
                 {
                     var sum = _resultList.Sum(avd => avd.ResultColumn[i]);
                     verdi = string.Format("{0:0.00}", sum);
-                    xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                    xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                     xnRow.AppendChild(xnDocColumn);
                 }
             }

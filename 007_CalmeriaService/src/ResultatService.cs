@@ -1194,7 +1194,7 @@ namespace Calmeria.Service
                                             var newPcargo = pcargo.DeepCopy();
                                             newPcargo.FraDato = new DateTime(pcargo.FraDato.Year, 1, 1);
                                             akkumulerteResultat = HentFravaerAnnetAkkumulert(positionsToGetResultsBy, oppsettcargo, newPcargo, cmp);
-                                            akkumulerteResultat.ResultatTotal = oppsettcargo.LimitForTotalsOfClassSecondary;
+                                            akkumulerteResultat.ResultatTotal = (double)oppsettcargo.LimitForTotalsOfClassSecondary;
                                             akkumulerteResultat.SumType = 1;
                                         }
                                         else

@@ -113,7 +113,7 @@ namespace Calmeria.Service
                 // and the method returns null.
                 if (lListe.Count > 0)
                 {
-                    foreach (var employee in rapporteringSql.ListLonnsarttabellForValgteAnsatte(lonnsarttabellNr, reportCargo, null))
+                    foreach (KeyValuePair<long, string> employee in rapporteringSql.ListLonnsarttabellForValgteAnsatte(lonnsarttabellNr, reportCargo, null))
                     {
                         // The query result is keyed by position id. That id is used to find the
                         // employee among the report's selected employees.
@@ -283,13 +283,14 @@ namespace Calmeria.Service
                 KategoriCargo kategoriGrunndataCargo;
                 // One numeric header column per pay type, in lListe order. The row cells and
                 // totals below repeat this order.
+                XmlAttribute numericAttribute;
                 for (int i = 0; i < count; i++)
                 {
                     kategoriCargo = lListe[i];
                     headerCol = xmlDocument.CreateNode(XmlNodeType.Element, "Columns", "");
                     header = xmlDocument.CreateElement("verdi");
                     
-                    XmlAttribute numericAttribute = xmlDocument.CreateAttribute("numeric");
+                    numericAttribute = xmlDocument.CreateAttribute("numeric");
                     numericAttribute.Value = "1";
                     headerCol.Attributes.Append(numericAttribute);
                   

@@ -350,7 +350,7 @@ namespace Calmeria.Service
 
             try
             {
-                List<SyketilfelleFristCargo> frister = _sickLeaveSqlDb.ListSykeTilfelleFristerOnOpenSyketilfelleBySjekkpunktId(cargo.CheckPointId, t);
+                var frister = _sickLeaveSqlDb.ListSykeTilfelleFristerOnOpenSyketilfelleBySjekkpunktId(cargo.CheckPointId, t);
                 foreach (SyketilfelleFristCargo f in frister)
                 {
                     // The deadline is moved by the difference in days, not recomputed from the
@@ -390,7 +390,7 @@ namespace Calmeria.Service
 
             try
             {
-                List<SyketilfelleCargo> syketilfeller = _sickLeaveSqlDb.ListOpenSykeTilfellerMissingFrist(sjekkpunkt.CheckPointId, t);
+                var syketilfeller = _sickLeaveSqlDb.ListOpenSykeTilfellerMissingFrist(sjekkpunkt.CheckPointId, t);
                 foreach (SyketilfelleCargo syketilfelleCargo in syketilfeller)
                 {
                     // The deadline for an existing open incident uses the same rule as new

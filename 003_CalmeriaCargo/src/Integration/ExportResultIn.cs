@@ -9,6 +9,7 @@ namespace Calmeria.Cargo.Integration
         Hours = 1,
         Days = 2,
         LeaveResultEmpty = 3,
-        ExportHoursEmptyIf100PercentAbsence = 4
+        ExportHoursEmptyIf100PercentAbsence = 4,
+        DayAndHour = 5
     }
 }
