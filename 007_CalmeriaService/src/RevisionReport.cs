@@ -23,7 +23,7 @@ namespace Calmeria.Service
         public RevisionReport()
         {
             _log.TraceEntry();
-            _rapportType = RapportTypeEnum.RevisionRapport;
+            _rapportType = RapportTypeEnum.RevisionReport;
             _log.TraceExit();
         }
 
@@ -61,7 +61,7 @@ namespace Calmeria.Service
 
             try
             {
-                var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.wt_System_AvdelingNrAlfa);
+                var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa);
                 if (!string.IsNullOrEmpty(strAvdelingNrAlfa) && strAvdelingNrAlfa != "0")
                 {
                     _avdelingNrAlfa = true;
