@@ -19,10 +19,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 {
     public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailService
     {
-        #region State / DI / Events
-
-        #endregion
-
         #region Cache Merge / Sanitize Logic (Staffing-Critical)
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -74,13 +74,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var locationName = GetLocationName(shiftType, t);
 
                 var auditData = BuildPublishAuditData(
-                    shiftId: shiftWithDate.Shift.Id,
-                    publishShiftId: publishedShift.Id,
+                    workScheduleShiftId: shiftWithDate.Shift.Id,
+                    publishedShiftId: publishedShift.Id,
                     shiftDate: shiftDate,
                     shiftTypeId: shiftWithDate.Shift.ShiftTypeId,
                     shiftTypeName: shiftTypeName,
-                    isManual: false,
-                    target: "EveryoneMatching",
+                    hasCustomNotificationContent: false,
+                    publishRecipientMode: "EveryoneMatching",
                     locationName: locationName);
 
                 // Create individual audit log for each position that received notifications

@@ -354,13 +354,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             var dates = rows.SelectMany(x => x.Days).Select(x => x.OverviewData.Date).Distinct().ToList();
 
-            // A synthetic standard row carries just the distinct dates so the existing row
+            // A synthetic employee row carries just the distinct dates so the existing row
             // validator can be reused; for example three shifts on two dates give a row with two
             // days.
             var placeholder = new WorkScheduleRow
             {
                 PositionId        = positionId,
-                Type              = WorkScheduleRowType.Standard,
+                Type              = WorkScheduleRowType.Employee,
                 Days              = dates.Select(date => new WorkScheduleDay { OverviewData = new DayOverviewData { Date = date } }).ToList()
             };
 

@@ -220,7 +220,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     {
       // A selected position is flagged for notification only when it also appears in
       // positionsToNotify.
-      shiftToPublish.Recipients = validSelectedPositionPelrimex.Select(positionId => new WorkScheduleOverviewPublishedShiftRecipient(shiftToPublish.Id, positionId, positionsToNotify.Find(position => positionId == position.PositionId) != null)).ToList();
+      shiftToPublish.Recipients = validSelectedPositionPelrimex.Select(positionId => new WorkScheduleOverviewPublishedShiftRecipient(shiftToPublish.Id, positionId, positionsToNotify.Find(position => positionId == position.PositionId) != null, false)).ToList();
     }
     else
     {
@@ -404,7 +404,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
       var newDay = GetNewWorkScheduleDayForShift(shift, date);
       positionsRow.Days.Add(newDay);
     }
-    _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener([positionsRow], filters, t,skipNotificationService:true);
+    _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener([positionsRow], filters, t,skipSchedulingAuditLog:true);
     return positionsRow;
   }
 
@@ -430,7 +430,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     shiftOnDate.OverviewData.Tasks = shift.OverviewData.Tasks.Select(task =>
       {
         var orderDataTask = task.Copy();
-        orderDataTask.SetNewId();
+        orderDataTask.SetNewId(-1);
         orderDataTask.ShiftId = shiftOnDate.Id;
         return orderDataTask;
       })

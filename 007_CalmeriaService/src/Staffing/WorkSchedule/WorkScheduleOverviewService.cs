@@ -48,20 +48,5 @@ namespace Calmeria.Service.Staffing.WorkSchedule {
 		{
 			_shiftNotificationService = new ShiftNotificationService(pushNotificationManager);
 		}
-		#region PublicMethods
-
-		#region WorkScheduleOverviews
-
-		#endregion
-
-		#region NewUnassignedRowChanges
-
-		#endregion
-
-		#region NewEmployeeRowChanges
-
-		#endregion
-
-		#endregion
 	}
 }
