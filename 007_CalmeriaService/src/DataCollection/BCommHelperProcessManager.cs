@@ -1,6 +1,7 @@
 namespace Calmeria.Service.DataCollection
 {
     using System;
+    using SupportLibrary.Logging;
     using System.Diagnostics;
     using System.IO;
 

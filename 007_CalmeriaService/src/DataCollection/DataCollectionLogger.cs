@@ -1,3 +1,5 @@
+using SupportLibrary.Logging;
+
 namespace Calmeria.Service.DataCollection
 {
 

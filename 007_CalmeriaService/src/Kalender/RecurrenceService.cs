@@ -9,7 +9,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Kalender;
 using System;
 using SupportLibrary.Logging;
-using Calmeria.DataAccess.Weekplan;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;
 
@@ -44,7 +43,7 @@ namespace Calmeria.Service.Kalender
                 {
                     Start = new CalDateTime(configStart),
                     DtStamp = new CalDateTime(DateTime.Now),
-                    Sequence = Convert.ToInt32(Math.Floor((DateTime.Now - PublicConstants.DATETIME_MINVALUE_FOR_WINTID()).TotalSeconds)),
+                    Sequence = Convert.ToInt32(Math.Floor((DateTime.Now - PublicConstants.DATETIME_MINVALUE_FOR_WINTID()).TotalMinutes)),
                     IsAllDay = true,
                     End = new CalDateTime(configEnd)
                 };
@@ -152,7 +151,7 @@ namespace Calmeria.Service.Kalender
             // This is true only when the weekday occurs exactly once; only then is the date
             // checked against the start week.
             var both = dowResults.Count == 1;
-            var startDtWeekOfYear = startDt.WeekOfYear2(CalendarWeekRule.FirstFourDayWeek);
+            var startDtWeekOfYear = startDt.WeekOfYear();
             var weeks = interval * 7;
             foreach (var result in dowResults)
             {
@@ -170,7 +169,7 @@ namespace Calmeria.Service.Kalender
                 {
                     var pdiff = result - startDt;
                     var days = pdiff.TotalDays;
-                    if (result.WeekOfYear2(CalendarWeekRule.FirstFourDayWeek) != startDtWeekOfYear && days < 7)
+                    if (result.WeekOfYear() != startDtWeekOfYear && days < 7)
                     {
                         return result;
                     }

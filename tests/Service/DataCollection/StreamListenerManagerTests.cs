@@ -1,0 +1,77 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Calmeria.Cargo.DataCollection;
+using Calmeria.Service.DataCollection;
+using Xunit;
+
+namespace Backend.Tests.Service.DataCollection
+{
+    public class StreamListenerManagerTests
+    {
+        private static void WriteLine(NetworkStream stream, string line)
+        {
+            var bytes = Encoding.BigEndianUnicode.GetBytes(line + "\r\n");
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        private static string ReadLines(NetworkStream stream, int count)
+        {
+            var text = new StringBuilder();
+            var buffer = new byte[1024];
+            while (text.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None).Length <= count)
+            {
+                int read = stream.Read(buffer, 0, buffer.Length);
+                Assert.True(read > 0, "the connection closed early: " + text);
+                text.Append(Encoding.BigEndianUnicode.GetString(buffer, 0, read));
+            }
+            return text.ToString();
+        }
+
+        [Fact]
+        public void RegistrationFromATerminalIsRaisedWithItsBlocksAndAnsweredWithAckAndTheOnlineReply()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            var manager = new StreamListenerManager(port);
+            BCommRegistrationStringCargo received = null;
+            object sender = null;
+            var raised = new ManualResetEventSlim();
+            manager.RegistrationReceived += (s, e) =>
+            {
+                sender = s;
+                received = e.Registration;
+                e.IsHandled = true;
+                e.OnlineResponse = "T4 Inn 07:30";
+                raised.Set();
+            };
+            manager.Start();
+
+            using (var client = new TcpClient("127.0.0.1", port))
+            {
+                client.ReceiveTimeout = 10000;
+                var stream = client.GetStream();
+                WriteLine(stream, "<-c wintid -s BCLAN01>");
+                Assert.Equal("<ACK>\r\n", ReadLines(stream, 1));
+
+                // Address @A, booking B1 (in) on 2025-03-14 at 07:30 with card 12345.
+                WriteLine(stream, "@A B10250314073000000000012345");
+
+                Assert.True(raised.Wait(10000));
+                Assert.Equal("BCLAN01", ((StreamListener)sender).StreamName);
+                Assert.Equal(BCommRegistrationStringCargoType.Booking, received.Type);
+                Assert.Equal(BCommRegistrationTypeEnum.B1, received.RegistrationType);
+                Assert.Equal("@A", received.Blokker["adresse"]);
+                Assert.Equal("250314", received.Blokker["dato"]);
+                Assert.Equal("0730", received.Blokker["tid"]);
+                Assert.Equal("0000000012345", received.Blokker["kort"]);
+                Assert.Equal("<ACK>\r\n@A T4 Inn 07:30\r\n", ReadLines(stream, 2));
+            }
+        }
+    }
+}
