@@ -368,9 +368,9 @@ namespace Calmeria.Service.AML
                     {
                         wtSystemListe = _grunndataService.ListAllWtSystemCargos();
 
-                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.TidsdataEldsteDato))
+                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.time_data_oldest))
                         {
-                            var timeDataOldestCargo = wtSystemListe[wtSystemNokkelEnum.TidsdataEldsteDato];
+                            var timeDataOldestCargo = wtSystemListe[wtSystemNokkelEnum.time_data_oldest];
                             // The oldest time-data date must be stored as yyyy-MM-dd, and
                             // ParseExact throws otherwise. The other settings fall back through
                             // TryParse: days to 0, notifications only when the value is exactly 1,
@@ -1175,7 +1175,7 @@ namespace Calmeria.Service.AML
 
                 infoEventArgs = new CalculationInfoEventArgs(
                     string.Format(WinTid.CalculatedXOutOfYEmployeesInProgress, okCount, _employeeIdList.Count, errorCount),
-                    (int) okCount, (int) errorCount, _employeeIdList.Count, ProgressEventType.Finished);
+                    (int) okCount, (int) errorCount, _employeeIdList.Count, ProgressEventType.FinishedCompletely);
                 OnInfo(infoEventArgs);
                 Log.TraceExit((completedList, exceptionList));
                 return (completedList, exceptionList);

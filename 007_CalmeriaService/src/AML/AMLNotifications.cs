@@ -408,7 +408,7 @@ namespace Calmeria.Service.AML
 								toNotifyDictionary.Remove(employeeNotifications.Key);
 							}
 							break;
-						case AMLViolationType.RestTimeViolation:
+						case AMLViolationType.RestingTime:
 							if (employeeResult.RestingTimeLimitHit != null && employeeResult.EarliestViolationTime == employeeResult.RestingTimeLimitHit)
 							{
 								toNotifyDictionary.Remove(employeeNotifications.Key);
@@ -456,7 +456,7 @@ namespace Calmeria.Service.AML
 
 						if (recipient.ShouldSendToEmployee)
 						{
-							var employeeBody = notification.ViolationType == AMLViolationType.RestTimeViolation ?
+							var employeeBody = notification.ViolationType == AMLViolationType.RestingTime ?
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningRestingtimeEmployeeSMS", new CultureInfo(recipient.EmployeeLanguage)) :
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningWorkingtimeEmployeeSMS", new CultureInfo(recipient.EmployeeLanguage));
 							// The SMS template takes the violation time as its only argument; the
@@ -473,13 +473,13 @@ namespace Calmeria.Service.AML
 						if (recipient.ShouldSendToManager)
 						{
 							//Two different types of messages. One for employees, one for their manager.
-							var subject = notification.ViolationType == AMLViolationType.RestTimeViolation ?
+							var subject = notification.ViolationType == AMLViolationType.RestingTime ?
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningRestingtimeManagerEmailSubject", new CultureInfo(recipient.ManagerLanguage)) :
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningWorkingtimeManagerEmailSubject", new CultureInfo(recipient.ManagerLanguage));
 
 							var name = $"{recipient.FirstName} {recipient.LastName}";
 
-							var managerBody = notification.ViolationType == AMLViolationType.RestTimeViolation ?
+							var managerBody = notification.ViolationType == AMLViolationType.RestingTime ?
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningRestingtimeManagerEmailBody", new CultureInfo(recipient.ManagerLanguage)) :
 								Resources.WinTid.ResourceManager.GetString("AMLNotificationWarningWorkingtimeManagerEmailBody", new CultureInfo(recipient.ManagerLanguage));
 							managerBody = string.Format(managerBody, name, notification.ViolationTimeStamp);
@@ -585,7 +585,7 @@ namespace Calmeria.Service.AML
 				NotificationTimestamp = notificationTimeStamp,
 				PositionId = result.StateOfCurrentDay.PositionId,
 				ViolationDate = result.DateForPotentialNextRestTimeViolation ?? PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
-				ViolationType = AMLViolationType.RestTimeViolation,
+				ViolationType = AMLViolationType.RestingTime,
 				ViolationTimeStamp = result.RestingTimeLimitHit ?? PublicConstants.DATETIME_MINVALUE_FOR_WINTID()
 			};
 		}

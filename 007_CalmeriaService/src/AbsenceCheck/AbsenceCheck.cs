@@ -4,9 +4,7 @@ using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Fravaer;
 using SupportLibrary.Logging;
-using Calmeria.Cargo.Avvik;
 using Calmeria.Resources;
-using FravaersSjekkHandlingEnum = Calmeria.Cargo.FravaersSjekkHandlingEnum;
 
 namespace Calmeria.Service.AbsenceCheck
 {

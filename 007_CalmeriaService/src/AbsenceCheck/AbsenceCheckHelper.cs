@@ -496,7 +496,7 @@ namespace Calmeria.Service.AbsenceCheck
 
             switch (GetConfigurationLevelSelfDeclared(warningCargo))
             {
-                case AbsenceConfigurationLevel.EmployeeLevel:
+                case AbsenceConfigurationLevel.Employee:
                     limitFromDate = warningCargo.AdEmRegelFraDato;
                     // If the employee has no from-date, the company's from-date is used.
                     if (limitFromDate == PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
@@ -532,7 +532,7 @@ namespace Calmeria.Service.AbsenceCheck
 
                     break;
 
-                case AbsenceConfigurationLevel.CompanyLevel:
+                case AbsenceConfigurationLevel.Company:
                     limitFromDate = warningCargo.FirmaEmRegelFraDato;
                     rule = warningCargo.FirmaEmRegel;
                     if (rule == 1)
@@ -618,9 +618,9 @@ namespace Calmeria.Service.AbsenceCheck
 
         internal static AbsenceConfigurationLevel GetConfigurationLevelSelfDeclared(AbsenceWarningDataCargo awdCargo)
         {
-            var configurationLevel = AbsenceConfigurationLevel.CompanyLevel;
+            var configurationLevel = AbsenceConfigurationLevel.Company;
             if (awdCargo.AdEmRegel != 0)
-                configurationLevel = AbsenceConfigurationLevel.EmployeeLevel;
+                configurationLevel = AbsenceConfigurationLevel.Employee;
 
             return configurationLevel;
         }
@@ -743,10 +743,10 @@ namespace Calmeria.Service.AbsenceCheck
             var configurationLevel = AbsenceConfigurationLevel.AbsenceType;
             // Employee settings take priority over company settings, and company settings over the
             // absence type. A value of 0 means not set.
-            if (awdCargo.AdSbSjekkType != 0) configurationLevel = AbsenceConfigurationLevel.EmployeeLevel;
-            if (configurationLevel != AbsenceConfigurationLevel.EmployeeLevel)
+            if (awdCargo.AdSbSjekkType != 0) configurationLevel = AbsenceConfigurationLevel.Employee;
+            if (configurationLevel != AbsenceConfigurationLevel.Employee)
             {
-                if (awdCargo.FirmaSbSjekkType != 0) configurationLevel = AbsenceConfigurationLevel.CompanyLevel;
+                if (awdCargo.FirmaSbSjekkType != 0) configurationLevel = AbsenceConfigurationLevel.Company;
             }
 
             return configurationLevel;
@@ -758,10 +758,10 @@ namespace Calmeria.Service.AbsenceCheck
             var sickChildCheckType = systemConfiguration;
             switch (level)
             {
-                case AbsenceConfigurationLevel.EmployeeLevel:
+                case AbsenceConfigurationLevel.Employee:
                     sickChildCheckType = awdCargo.AdSbSjekkType;
                     break;
-                case AbsenceConfigurationLevel.CompanyLevel:
+                case AbsenceConfigurationLevel.Company:
                     sickChildCheckType = awdCargo.FirmaSbSjekkType;
                     break;
             }
@@ -913,7 +913,7 @@ namespace Calmeria.Service.AbsenceCheck
 
 
             var cargoDictionary =
-                cargoList.ToDictionary(v => v.FsId == 1 ? EgenmeldingsTypeEnum.Employeer : EgenmeldingsTypeEnum.Iaavtale);
+                cargoList.ToDictionary(v => v.FsId == 1 ? EgenmeldingsTypeEnum.Employeer : EgenmeldingsTypeEnum.InkluderendeArbeidsliv);
             Log.TraceExit(cargoDictionary);
             return cargoDictionary;
         }

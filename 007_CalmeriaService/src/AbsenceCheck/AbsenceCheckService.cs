@@ -59,7 +59,7 @@ namespace Calmeria.Service.AbsenceCheck
         {
             AbsenceCheckTypeEnum checkType = GetAbsenceCodeCheckType(absenceCodeId, absenceSaveHelper);
 
-            return (checkType == AbsenceCheckTypeEnum.VACATION || checkType == AbsenceCheckTypeEnum.VACATIONWITHOUTPAY);
+            return (checkType == AbsenceCheckTypeEnum.CheckVacation || checkType == AbsenceCheckTypeEnum.CheckVacationWithoutPay);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Calmeria.Service.AbsenceCheck
                     var cargoValueVirkSyktBarn = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FRAVAER_VIRK_SYKT_BARN);
                     if (cargoValueVirkSyktBarn != null && DataHelper.Int2bool(cargoValueVirkSyktBarn.Value))
                     {
-                        return AbsenceCheckTypeEnum.VACATION;
+                        return AbsenceCheckTypeEnum.CheckVacation;
                     }
                 }
                 else if (cargo.Key == wtSystemNokkelEnum.FRAVAERSDATA_FRAVARENOTORMALLONNCODES.ToString())
@@ -92,7 +92,7 @@ namespace Calmeria.Service.AbsenceCheck
                     var cargoValueVirkEgenmelding = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FRAVAER_VIRK_EGENMELDING);
                     if (cargoValueVirkEgenmelding != null && DataHelper.Int2bool(cargoValueVirkEgenmelding.Value))
                     {
-                        return AbsenceCheckTypeEnum.VACATIONWITHOUTPAY;
+                        return AbsenceCheckTypeEnum.CheckVacationWithoutPay;
                     }
                 }
             }
@@ -235,7 +235,7 @@ namespace Calmeria.Service.AbsenceCheck
                             ? _employeeService.GetEmployeeByPositionId(positionId, dbLink, false)
                             : employeeCargoMap.First(x => x.Value.HasPositionWithId(positionId)).Value;
 
-                        var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SELVMELDTEGENMELDING, dbLink);
+                        var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, dbLink);
                         var sickLeaveCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.FRAVCODE, dbLink);
                         var checkType = FindAbsenceCheckType(absenceCode, absenceCodeMappings, absenceCheckCargoList, selfDeclaredCodes, sickLeaveCodes);
 
@@ -305,7 +305,7 @@ namespace Calmeria.Service.AbsenceCheck
                 var checkData = AbsenceCheckHelper.GetSelfDeclaredSickCheckInterval(acCargo, employeeCargo, toDate, checkFromDate);
 
                 var allAbsenceCodesList = _absenceCodeService.ListAbsenceCode(dbLink);
-                var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SELVMELDTEGENMELDING, dbLink);
+                var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, dbLink);
                 var calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionPelrimex, checkData, dbLink);
                 var historicalSelfDeclaredSickAbsences = _absenceService.ListHistoricalSelfDeclaredAbsences(position.EmployeeId, dbLink);
                 var absenceList = ListCalculatedAbsence(employeeCargo.AllPositionPelrimex, checkData, selfDeclaredCodes, dbLink);
@@ -378,27 +378,27 @@ namespace Calmeria.Service.AbsenceCheck
                     // vacation. Only the first match is used.
                     if (AbsenceCheckHelper.GetSickChildAbsenceCodes(mappingList).Contains(absenceCode))
                     {
-                        checkType = AbsenceCheckTypeEnum.SICKCHILD;
+                        checkType = AbsenceCheckTypeEnum.CheckSickChild;
                     }
 
                     if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetAllSickLeaveCodes(mappingList, sickLeaveCodes).Contains(absenceCode))
                     {
-                        checkType = AbsenceCheckTypeEnum.SICKLEAVE;
+                        checkType = AbsenceCheckTypeEnum.CheckDoctor;
                     }
 
                     if (checkType == AbsenceCheckTypeEnum.OTHER && selfDeclaredCodes.Contains(absenceCode))
                     {
-                        checkType = AbsenceCheckTypeEnum.SELFDECLARED;
+                        checkType = AbsenceCheckTypeEnum.CheckSelfDeclared;
                     }
 
                     if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetVacationCodes(mappingList).Contains(absenceCode))
                     {
-                        checkType = AbsenceCheckTypeEnum.VACATION;
+                        checkType = AbsenceCheckTypeEnum.CheckVacation;
                     }
 
                     if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetVacationWithoutPayCodes(mappingList).Contains(absenceCode))
                     {
-                        checkType = AbsenceCheckTypeEnum.VACATIONWITHOUTPAY;
+                        checkType = AbsenceCheckTypeEnum.CheckVacationWithoutPay;
                     }
                 }
                 catch (Exception ex)
@@ -427,8 +427,8 @@ namespace Calmeria.Service.AbsenceCheck
             AbsenceCheck gac = null;
             try
             {
-                if (checkType == AbsenceCheckTypeEnum.VACATION ||
-                    checkType == AbsenceCheckTypeEnum.VACATIONWITHOUTPAY)
+                if (checkType == AbsenceCheckTypeEnum.CheckVacation ||
+                    checkType == AbsenceCheckTypeEnum.CheckVacationWithoutPay)
                 {
                     WtSystemCargo wtc = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FERIEAAR);
                     DateTimeInterval vacationYearDatePeriod = AbsenceCheckHelper.GetDateIntervalForVacationYear(absenceSaveHelper.FirstDateForRemainingVacationYear, wtc);
@@ -452,7 +452,7 @@ namespace Calmeria.Service.AbsenceCheck
 
                     double numberOfVacationDaysPlanned;
                     // Vacation is counted in days or hours according to the employee's setting.
-                    var daysOrHours = absenceSaveHelper.EmployeeCargo.VacationCountedInDays ? VisningsModusEnum.ANTALL_DAGER : VisningsModusEnum.ANTALL_TIMER;
+                    var daysOrHours = absenceSaveHelper.EmployeeCargo.VacationCountedInDays ? VisningsModusEnum.Days : VisningsModusEnum.Hours;
 
                     numberOfVacationDaysPlanned = PlannedVacationForEmployee(fpeList, fpNewCargoList, fpOriginalCargoList, vacationYearDatePeriod, absenceSaveHelper, daysOrHours, checkType);
 
@@ -496,14 +496,14 @@ namespace Calmeria.Service.AbsenceCheck
                 // GetAbsenceCheckContextPlanned.
                 switch (checkType)
                 {
-                    case AbsenceCheckTypeEnum.SICKLEAVE:
+                    case AbsenceCheckTypeEnum.CheckDoctor:
                         gac = new CheckSickLeave(employeeCargo, absenceDate, defaultAgreementTypeCargo);
                         break;
-                    case AbsenceCheckTypeEnum.SELFDECLARED:
+                    case AbsenceCheckTypeEnum.CheckSelfDeclared:
                         gac = CreateSelfDeclaredAbsenceCheck(acCargoList, wtSystemCargoList, employeeCargo, absenceDate,
                             selfDeclaredSickCodes, dbLink);
                         break;
-                    case AbsenceCheckTypeEnum.SICKCHILD:
+                    case AbsenceCheckTypeEnum.CheckSickChild:
                         gac = CreateSickChildAbsenceCheck(positionId, defaultAgreementTypeCargo, wtSystemCargoList, employeeCargo, absenceDate, dbLink);
                         break;
                 }
@@ -780,7 +780,7 @@ namespace Calmeria.Service.AbsenceCheck
             {
                 var position = employeeCargo.GetPositionByPositionId(positionId);
                 var sickChildResult = _resultatService.GetSickChildResult(employeeCargo, position, dbLink);
-                if (sickChildResult.Value == VisningsModusEnum.ANTALL_TIMER)
+                if (sickChildResult.Value == VisningsModusEnum.Hours)
                 {
                     // The sick-child limit on the shared settings object is rewritten here, and
                     // only one of hours or days is kept, chosen by what the result is counted in.
@@ -846,7 +846,7 @@ namespace Calmeria.Service.AbsenceCheck
             {
                 if (acCargo.MinWeeksAfterLeaveSickChild > 0)
                 {
-                    var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.PERMISJON, dbLink);
+                    var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.AbsenceCheckLeave, dbLink);
                     beregnetFravaerCargo = GetLatestLeaveHavingLongestDuration(positionsIdList, absenceDate, absenceCodes, dbLink);
                 }
             }
@@ -891,7 +891,7 @@ namespace Calmeria.Service.AbsenceCheck
             {
                 if (acCargo.MinWeeksAfterLeaveBeforeSelfdeclared > 0)
                 {
-                    var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.PERMISJON, dbLink);
+                    var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.AbsenceCheckLeave, dbLink);
                     beregnetFravaerCargo = GetLatestLeaveHavingLongestDuration(positionsIdList, absenceDate, absenceCodes, dbLink);
                 }
             }
@@ -1140,7 +1140,7 @@ namespace Calmeria.Service.AbsenceCheck
             var modifiedVacations = newOrModifiedPlans.Intersect(originalPlans, new UpdatedAbsenceComparer()).ToList();
 
             // If we decrease number of days we don't pass into the function PlannedVacationDaysForEmployee(), since mixup can be made in PlannedVacationDaysForEmployee(). This case could happen when we modify a new vacation (isNew = true)
-            double numberOfVacationDaysPlanned = daysOrHours == VisningsModusEnum.ANTALL_DAGER ?
+            double numberOfVacationDaysPlanned = daysOrHours == VisningsModusEnum.Days ?
                         PlannedVacationDaysForEmployee(plannedVacations, remainingVacationYear, absenceSaveHelper.AbsenceCodeCargo, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap) :
                         PlannedVacationHoursForEmployee(plannedVacations, remainingVacationYear, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap);
 
@@ -1156,7 +1156,7 @@ namespace Calmeria.Service.AbsenceCheck
             var today = TimeProvider.CurrentTime.Today();
             // Start from the stored balance on the employee: vacation taken for VACATION, or the
             // unpaid vacation balance for the other check type.
-            double pastVacationDays = checkType == AbsenceCheckTypeEnum.VACATION
+            double pastVacationDays = checkType == AbsenceCheckTypeEnum.CheckVacation
                 ? absenceSaveHelper.EmployeeCargo.VacationTaken : absenceSaveHelper.EmployeeCargo.VacationWithoutPayBalance;
 
             // When the vacation year starts today, no part of it has passed, so the stored balance
@@ -1170,15 +1170,15 @@ namespace Calmeria.Service.AbsenceCheck
             // inclusive.
             DateTimeInterval vacationYearUntilNow = new DateTimeInterval(vacationYear.Start, today.AddDays(-1));
 
-            double days = daysOrHours == VisningsModusEnum.ANTALL_DAGER ?
+            double days = daysOrHours == VisningsModusEnum.Days ?
                PlannedVacationDaysForEmployee(newPlans, vacationYearUntilNow, absenceSaveHelper.AbsenceCodeCargo, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap) :
                 PlannedVacationHoursForEmployee(newPlans, vacationYearUntilNow, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap);
 
-            double originalDays = daysOrHours == VisningsModusEnum.ANTALL_DAGER ?
+            double originalDays = daysOrHours == VisningsModusEnum.Days ?
                 PlannedVacationDaysForEmployee(originalPlans, vacationYearUntilNow, absenceSaveHelper.AbsenceCodeCargo, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap) :
                  PlannedVacationHoursForEmployee(originalPlans, vacationYearUntilNow, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap);
 
-            double modifiedDays = daysOrHours == VisningsModusEnum.ANTALL_DAGER ?
+            double modifiedDays = daysOrHours == VisningsModusEnum.Days ?
              PlannedVacationDaysForEmployee(modifiedPlans, vacationYearUntilNow, absenceSaveHelper.AbsenceCodeCargo, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap) :
                  PlannedVacationHoursForEmployee(modifiedPlans, vacationYearUntilNow, absenceSaveHelper.DeviationsMapAcrossPositions, absenceSaveHelper.CalculationSchemasMap);
 

@@ -8,7 +8,6 @@ using SupportLibrary.SupportLib;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess.AbsenceCheck;
@@ -245,7 +244,7 @@ namespace Calmeria.Service.AbsenceCheck
                         WorkdaysInPeriod = workdaysInPeriod,
                         StandardAgreement = absenceCheckSettingCargos[EgenmeldingsTypeEnum.Standard],
                         IaAgreement = absenceCheckSettingCargos.Count > 1
-                            ? absenceCheckSettingCargos[EgenmeldingsTypeEnum.IaAvtale]
+                            ? absenceCheckSettingCargos[EgenmeldingsTypeEnum.InkluderendeArbeidsliv]
                             : null,
                         SelfDeclaredSickCodes = sicknessAbsences,
                         HistoricalSelfDeclaredSickAbsences = selfDeclaredSickHistoricalAbsences,

@@ -86,34 +86,34 @@ namespace Calmeria.Service.AbsenceCheck
       CheckEmployeeStart(acrCargo);
       // The minimum date for this system stands for "no lock", so the suspension check is skipped
       // entirely when no lock is set.
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok && 
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed && 
         EmployeeCargo.SelfDeclaredSickLeaveLock != SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
       {
         CheckAgainstSuspendedDate(acrCargo);
       }
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
       {
         CheckSelfDeclaredAfterLeave(acrCargo);
       }
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
       {
         CheckSelfDeclaredInPeriodWithSickLeave(acrCargo);
       }
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
       {
         CheckAgainstPreviousSickLeave(acrCargo);
       }
       // The period limit is only checked when the agreement turns on this warning.
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok && 
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed && 
         DataHelper.Int2bool(this.AbsenceCheckCargo.WarningWhenTooMany))
       {
         CheckNumberOfAbsencesWithinPeriodLimit(acrCargo);
       }
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
       {
         // An IA agreement counts days, and every other agreement type counts separate periods. See
         // GetSelfDeclaredSickBalance.
-        if (AgreementType == EgenmeldingsTypeEnum.IA)
+        if (AgreementType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv)
         {
           CheckLimitsReachedIaAgreement(acrCargo);
         }
@@ -122,7 +122,7 @@ namespace Calmeria.Service.AbsenceCheck
           CheckLimitsReachedStandardAgreement(acrCargo);
         }
       }
-      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+      if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
       {
         CheckAgainstTreatmentDays(acrCargo);
       }
@@ -274,7 +274,7 @@ namespace Calmeria.Service.AbsenceCheck
       // produced.
       if (this.AbsenceList.Count > 0 || this.HistoricalSelfDeclaredSickAbsences.Count > 0)
       {
-        int sickBalance = GetSelfDeclaredSickBalance(EgenmeldingsTypeEnum.IA, this.AbsenceDate);
+        int sickBalance = GetSelfDeclaredSickBalance(EgenmeldingsTypeEnum.InkluderendeArbeidsliv, this.AbsenceDate);
         LimitsReachedMessage(acrCargo, sickBalance);
       }
     }
@@ -312,7 +312,7 @@ namespace Calmeria.Service.AbsenceCheck
         AbsenceCheckHelper.ListAbsencePeriodsWithinLimits(
           AbsenceCheckHelper.CombineHistoricalAndCalculatedSelfDeclaredSick(HistoricalSelfDeclaredSickAbsences, periodsWithoutWork),
           new DateTimeInterval(this.StartDateForCheck, absenceDate));
-      if (agreementType == EgenmeldingsTypeEnum.IA)
+      if (agreementType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv)
       {
         // For IA, 2 two-day periods give 4. For standard, the same gives 2.
         return periodsWithinEmploymentPeriod.Sum(x => x.DurationDaysIncludingStartAndEnd);

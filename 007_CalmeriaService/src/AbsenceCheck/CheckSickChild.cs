@@ -40,11 +40,11 @@ namespace Calmeria.Service.AbsenceCheck
             // A fresh result is assumed to start as Ok; the later checks run only while it still
             // is, so an earlier restriction is never overwritten.
             CheckEmployeeStart(returnCargo);
-            if (returnCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+            if (returnCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
             {
                 CheckSickChildAfterLeave(returnCargo);
             }
-            if (returnCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok)
+            if (returnCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed)
             {
                 CheckTooManySickChild(returnCargo);
             }
@@ -168,14 +168,14 @@ namespace Calmeria.Service.AbsenceCheck
                 }
 
                 //Is it ok? Has it been used max?
-                if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok && Math.Abs(totalSumSickChildUsed - sickChildAllowed) < 0.00001)
+                if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed && Math.Abs(totalSumSickChildUsed - sickChildAllowed) < 0.00001)
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTooManyHours;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTooManyHours;
                     acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
                 }
                 //Is it the last hour?
-                if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Ok && Math.Abs(totalSumSickChildUsed - (sickChildAllowed - 1)) < 0.00001)
+                if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed && Math.Abs(totalSumSickChildUsed - (sickChildAllowed - 1)) < 0.00001)
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTheLastHour;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTheLastHour;

@@ -153,7 +153,7 @@ namespace Calmeria.Service.AbsenceCheck
                                 checkType == (int)AbsenceCheckTypeEnum.Procent ? groupedList.First<AbsenceWarningDataCargo>().SickChildTotal :
                                 groupedList.First<AbsenceWarningDataCargo>().AdSbMaksTimer;
                         break;
-                    case AbsenceConfigurationLevel.Firma:
+                    case AbsenceConfigurationLevel.Company:
                         limit = checkType == (int)AbsenceCheckTypeEnum.Days ? groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksDager : groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksTimer;
                         break;
                     default:
@@ -202,7 +202,7 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     double totalAccumulated = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(
                         res,
-                        VisningsModusEnum.VisPerTimer
+                        VisningsModusEnum.Hours
                     );
 
                     // The day the limit is passed comes from the result rows, not from the absence

@@ -1,7 +1,6 @@
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Lonn;
 using Calmeria.Cargo.ShiftPlan;
 using Calmeria.DataAccess;
 using Calmeria.Service.AML;
@@ -17,8 +16,6 @@ using Calmeria.Service.Varsling;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using static Calmeria.Service.Ansatt.AnsattOppslag;
-using static Calmeria.Service.Ansatt.AnsattUtvalgPersonalinformasjonOppslag;
 namespace Calmeria.Service.Ansatt
 {
     public partial class AnsattService : AbstractService

@@ -15,10 +15,8 @@ using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using Pluralize.NET;
 using Calmeria.Cargo.Ansatt.HolidayTransfer;
-using Calmeria.Cargo.Lonn;
 using Calmeria.Cargo.ShiftPlan;
 using SupportLibrary.Logging;
-using IRegistreringService = Calmeria.Service.TidService.IRegistreringService;
 
 namespace Calmeria.Service.Ansatt
 {

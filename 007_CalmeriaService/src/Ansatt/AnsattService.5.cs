@@ -4,13 +4,9 @@ using Calmeria.Cargo.Ansatt.HolidayTransfer;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Prosjekt;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.Cargo.Calmeria.Service.Ansatt;
 using Calmeria.DataAccess;
-using Calmeria.Service.Alder;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Prosjekt;
-using Calmeria.Service.Resource;
-using Calmeria.Service.Personalkostnader;
 using SupportLibrary.Data;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
@@ -22,9 +18,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Calmeria.Service.Registrering;
 using Calmeria.Service.Sikkerhet;
-using Calmeria.Service.WebSecurity;
 using Ical.Net.DataTypes;
-using Calmeria.Cargo.Ansatt.Medarbeidersamtale;
 
 namespace Calmeria.Service.Ansatt
 {
@@ -185,7 +179,7 @@ namespace Calmeria.Service.Ansatt
                     remainingVacationDays: int.MinValue,
                     remainingVacationHours: int.MinValue,
                     adjustment: int.MinValue,
-                    displayMode: source.VacationCountedInDays ? VisningsModusEnum.DAGER : VisningsModusEnum.TIMER,
+                    displayMode: source.VacationCountedInDays ? VisningsModusEnum.Days : VisningsModusEnum.Hours,
                     externalEmployeeId: source.ExternalEmployeeId,
                     positionStartDate: source.PositionStartDate);
             }

@@ -14,7 +14,6 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Felles;
 using Calmeria.DataAccess.Ansatt;
-using Calmeria.Service.Absence;
 using Calmeria.Service.AuditLog;
 using static Calmeria.Cargo.AuditLog.AuditChangeExtensions;
 

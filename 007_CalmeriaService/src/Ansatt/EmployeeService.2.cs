@@ -5,7 +5,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Jobb;
-using Calmeria.Cargo.Lonn;
 using Calmeria.DataAccess.Ansatt;
 using Calmeria.DataAccess.Employee;
 using Calmeria.Service.Jobb;

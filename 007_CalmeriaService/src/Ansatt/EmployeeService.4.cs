@@ -24,7 +24,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;
-using static Calmeria.Service.StatusHistory.StatusHistoryHelp;
 using System.ServiceModel;
 
 namespace Calmeria.Service.Ansatt

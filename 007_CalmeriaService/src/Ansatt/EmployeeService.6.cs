@@ -12,11 +12,8 @@ using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;
-using Calmeria.Cargo.SpecialEvents;
-using Calmeria.DataAccess.SpecialEvents;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
-using SupportLibrary.ExtensionsAndHelpers;
 using static Calmeria.Cargo.Ansatt.EmployeePositionHelper;
 
 namespace Calmeria.Service.Ansatt

@@ -7,11 +7,7 @@ using System.Linq.Dynamic.Core;
 using System.Reflection;
 using Itenso.TimePeriod;
 using Calmeria.Cargo;
-using Calmeria.Common.SharedUtilities;
-using Calmeria.DataAccess.Base;
 using Calmeria.DataAccess.Employee;
-using Calmeria.Extensions;
-using Calmeria.Logging;
 using Calmeria.Service.Employee;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
@@ -20,9 +16,6 @@ using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Employee;
-using Calmeria.Cargo.Lonn;
-using Calmeria.Extensions.EmployeePositionQueryExtensions;
-using PasswordState = Calmeria.Service.Login.PasswordState;
 using SupportLibrary.Extensions;
 
 namespace Calmeria.Service.Ansatt

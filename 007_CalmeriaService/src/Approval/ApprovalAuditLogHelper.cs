@@ -8,7 +8,6 @@ using Calmeria.Cargo.Sikkerhet;
 using Calmeria.DataAccess.Sikkerhet;
 using Calmeria.DataAccess.Prosjekt;
 using SupportLibrary.Extensions;
-using static Calmeria.Service.Sikkerhet.ApprovalServiceHelper;
 using SupportLibrary.SupportLib;
 using Calmeria.Service.Sikkerhet;
 using System.Transactions;

@@ -130,23 +130,23 @@ namespace Calmeria.Service.Approval {
             var numberOfUnapproved = 0;
             var numberOfManagerApproved = 0;
             var numberOfTransferApproved = 0;
-            var res = ApprovalLevelEnum.None;
+            var res = ApprovalLevelEnum.NotApproved;
 
             foreach (var status in approvalStatuses) {
                 switch (status) {
                     // The MgrApproved status counts only as the lowest level, Unapproved. A plain
                     // Unapproved status matches no case, so a period containing it yields None.
-                    case ApprovalStatusEnum.MgrApproved:
+                    case ApprovalStatusEnum.Manager:
                         numberOfUnapproved++;
                         break;
-                    case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                    case ApprovalStatusEnum.EmployeeAndManager:
                     case ApprovalStatusEnum.MgrStatistAprroved:
                         numberOfManagerApproved++;
                         numberOfUnapproved++;
                         break;
                     case ApprovalStatusEnum.MgrStatistResidualTransfered:
                     case ApprovalStatusEnum.StatistTransferred:
-                    case ApprovalStatusEnum.Transfererad:
+                    case ApprovalStatusEnum.Transferred:
                     case ApprovalStatusEnum.TransferedSkipsManager:
                         numberOfTransferApproved++;
                         numberOfManagerApproved++;
@@ -159,16 +159,16 @@ namespace Calmeria.Service.Approval {
             // level.
             if (approvalStatuses.Length > 0) {
                 if (numberOfTransferApproved == approvalStatuses.Length) {
-                    res = ApprovalLevelEnum.Transfererad;
+                    res = ApprovalLevelEnum.TransferSystem;
                 }
                 else if (numberOfManagerApproved == approvalStatuses.Length) {
-                    res = ApprovalLevelEnum.MgrApproved;
+                    res = ApprovalLevelEnum.Manager;
                 }
                 else if (numberOfUnapproved == approvalStatuses.Length) {
-                    res = ApprovalLevelEnum.Unapproved;
+                    res = ApprovalLevelEnum.NotApproved;
                 }
                 else {
-                    res = ApprovalLevelEnum.None;
+                    res = ApprovalLevelEnum.NotApproved;
                 }
             }
 
@@ -224,7 +224,7 @@ namespace Calmeria.Service.Approval {
             Log.TraceEntry(new object[]{positionPelrimex, fromDate, toDate, exportApprovalLevel, approversUserId, transaction});
             
             var options = GetApprovalOptionsForExportMarkTransferred(exportApprovalLevel);
-            var res = SetApprovalInIntervalForPositionsInList(positionPelrimex, new DateTimeInterval(fromDate, toDate), true, ApprovalLevelEnum.Transfererad, approversUserId, options, transaction);
+            var res = SetApprovalInIntervalForPositionsInList(positionPelrimex, new DateTimeInterval(fromDate, toDate), true, ApprovalLevelEnum.TransferSystem, approversUserId, options, transaction);
 
             return res;
         }
@@ -247,9 +247,9 @@ namespace Calmeria.Service.Approval {
             switch (whichLevelsToApprove) {
                 case ExportSetupApprovalLevel.Employee:
                     switch (currentApprovalStatus) {
-                        case ApprovalStatusEnum.Unapproved:
-                        case ApprovalStatusEnum.MgrApproved:
-                        case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                        case ApprovalStatusEnum.NotApproved:
+                        case ApprovalStatusEnum.Manager:
+                        case ApprovalStatusEnum.EmployeeAndManager:
                         case ApprovalStatusEnum.MgrStatistAprroved:
                             return true;
                         default:
@@ -257,8 +257,8 @@ namespace Calmeria.Service.Approval {
                     }
                 case ExportSetupApprovalLevel.Transferred:
                     switch (currentApprovalStatus) {
-                        case ApprovalStatusEnum.MgrApproved:
-                        case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                        case ApprovalStatusEnum.Manager:
+                        case ApprovalStatusEnum.EmployeeAndManager:
                         case ApprovalStatusEnum.MgrStatistAprroved:
                             return true;
                         default:
@@ -266,7 +266,7 @@ namespace Calmeria.Service.Approval {
                     }
                 case ExportSetupApprovalLevel.Manager:
                     switch (currentApprovalStatus) {
-                        case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                        case ApprovalStatusEnum.EmployeeAndManager:
                         case ApprovalStatusEnum.MgrStatistAprroved:
                             return true;
                         default:
@@ -280,7 +280,7 @@ namespace Calmeria.Service.Approval {
         }
 
         private bool IdentityLevelRequiresManagerInformation(ApprovalLevelEnum identityLevel) {
-            return identityLevel == ApprovalLevelEnum.MgrApproved || identityLevel == ApprovalLevelEnum.Transfererad;
+            return identityLevel == ApprovalLevelEnum.Manager || identityLevel == ApprovalLevelEnum.TransferSystem;
         }
 
         private BrukerCargo ValidateApprovalRequestAndReturnUserCargoForManager(List<long> positionPelrimex, DateTimeInterval dates, ApprovalLevelEnum approversIdentityLevel,
@@ -464,7 +464,7 @@ namespace Calmeria.Service.Approval {
             var projectSetupPelrimex = positionMap.Values.Select(x => x.ProjectSetupId).Where(x => x != int.MinValue).Distinct().ToList();
             var prosjektOppsettMap = projectSetupPelrimex.Count > 0 ? _setupService.ListProjectSetupsById(projectSetupPelrimex, t) : new Dictionary<int, ProsjektOppsettCargo>();
 
-            var dateRangeForPlannedAbsence = approversIdentityLevel == ApprovalLevelEnum.MgrApproved ? new FravaersPlanService().GetAbsencePlansForPositionsInPeriod(positionPelrimex, approvalInterval, yesterday, false, t) : new List<FravaersPlanCargo>();
+            var dateRangeForPlannedAbsence = approversIdentityLevel == ApprovalLevelEnum.Manager ? new FravaersPlanService().GetAbsencePlansForPositionsInPeriod(positionPelrimex, approvalInterval, yesterday, false, t) : new List<FravaersPlanCargo>();
 
             var dateIntervalForDailyResults = GetDateIntervalForDailyResults(dateRangeForPlannedAbsence, approvalInterval);
             var datoResultaterDateRowMap = new ResultatService().ListDayResultsForPositionsInInterval(positionPelrimex, dateIntervalForDailyResults.Start, dateIntervalForDailyResults.End, null, t);
@@ -482,11 +482,11 @@ namespace Calmeria.Service.Approval {
 
             // Project approval and cost centre handling are only on when the system value exists
             // and is enabled. A missing key means off.
-            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.OpererMedProskjet, wtSystemNokkelEnum.BrukKostnadssteder, wtSystemNokkelEnum.FravaersKategoriNr }, t);
+            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.OpererMedProskjet, wtSystemNokkelEnum.bruke_ksted, wtSystemNokkelEnum.FravaersKategoriNr }, t);
             
             var absenteismCategoryCode = GetAbsenteismCategoryCodeFromMap(wtSystemSettings);            
             var useSpecialProjectApproval = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.OpererMedProskjet) && wtSystemSettings[wtSystemNokkelEnum.OpererMedProskjet].Enabled;            
-            var useCostCenters = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.BrukKostnadssteder) && wtSystemSettings[wtSystemNokkelEnum.BrukKostnadssteder].Enabled;
+            var useCostCenters = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.bruke_ksted) && wtSystemSettings[wtSystemNokkelEnum.bruke_ksted].Enabled;
 
             var costCenterMap = _costCenterService.ListKostnadssted(t).ToDictionary(x => x.Key, x => x.Value);
             var stempelInnMap = _registrationService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(positionPelrimex, approvalInterval.Start, approvalInterval.End, t, false, false);
@@ -542,7 +542,7 @@ namespace Calmeria.Service.Approval {
         private Dictionary<long, ApprovalLevelEnum> ListApprovalIdentityOverrideInfo(ApprovalLevelEnum approvalIdentityLevel, BrukerCargo bruker, bool managerIsSkipped, Dictionary<long, EmployeePositionCargo> positionsMap) {
             var res = new Dictionary<long, ApprovalLevelEnum>();
             
-            if (approvalIdentityLevel != ApprovalLevelEnum.MgrApproved || managerIsSkipped) {
+            if (approvalIdentityLevel != ApprovalLevelEnum.Manager || managerIsSkipped) {
                 //If this is not a manager approval or direct manager identity access checking is skipped, no checks are needed.
                 return res;
             }
@@ -559,7 +559,7 @@ namespace Calmeria.Service.Approval {
                 return res;
             }
 
-            res = managerPositions.ToDictionary(x => x.PositionId, x => ApprovalLevelEnum.Unapproved);
+            res = managerPositions.ToDictionary(x => x.PositionId, x => ApprovalLevelEnum.NotApproved);
             return res;
         }
 
@@ -578,7 +578,7 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private ApprovalStatusEnum ValidateUserCanSetPositionOnDateUnapprovedAndReturnNewApprovalLevel(ApprovalStatusEnum oldApprovalLevel, BrukerCargo userCargo) {
             var mgrStatistTypes = new List<ApprovalStatusEnum> {
-                ApprovalStatusEnum.Transfererad,
+                ApprovalStatusEnum.Transferred,
                 ApprovalStatusEnum.MgrStatistResidualTransfered,
                 ApprovalStatusEnum.TransferedSkipsManager,
                 ApprovalStatusEnum.StatistTransferred
@@ -590,7 +590,7 @@ namespace Calmeria.Service.Approval {
                 }
             }
 
-            return ApprovalStatusEnum.Unapproved;
+            return ApprovalStatusEnum.NotApproved;
         }
 
         /// <summary>
@@ -638,16 +638,16 @@ namespace Calmeria.Service.Approval {
         /// result for it are Unapproved.
         /// </summary>
         private bool PositionDoesNotHaveApprovedDataOnDate(long positionId, DateTime date, List<DateApprovalItem> dateApprovalDataInAdjustedInterval, List<DateApprovalItem> dateJobApprovalDataInAdjustedInterval, ApprovalHelperMap dataMap) {
-            if (dateApprovalDataInAdjustedInterval.Any(x => x.Date == date && x.ApprovalStatus != ApprovalStatusEnum.Unapproved)) {
+            if (dateApprovalDataInAdjustedInterval.Any(x => x.Date == date && x.ApprovalStatus != ApprovalStatusEnum.NotApproved)) {
                 return false;
             }
 
-            if (dateJobApprovalDataInAdjustedInterval.Any(x => x.Date == date && x.ApprovalStatus != ApprovalStatusEnum.Unapproved)) {
+            if (dateJobApprovalDataInAdjustedInterval.Any(x => x.Date == date && x.ApprovalStatus != ApprovalStatusEnum.NotApproved)) {
                 return false;
             }
 
             var resultsOnDate = dataMap.ListDateResultsForPositionOnDate(positionId, date);
-            if (resultsOnDate.Any(x => x.ApprovalLevel != ApprovalStatusEnum.Unapproved)) {
+            if (resultsOnDate.Any(x => x.ApprovalLevel != ApprovalStatusEnum.NotApproved)) {
                 return false;
             }
 
@@ -656,14 +656,14 @@ namespace Calmeria.Service.Approval {
 
         private DayApprovalStatus GetDayApprovalStatusFromApprovalStatus(ApprovalStatusEnum status) {
             switch (status) {
-                case ApprovalStatusEnum.Unapproved:
+                case ApprovalStatusEnum.NotApproved:
                     return DayApprovalStatus.NotApproved;
-                case ApprovalStatusEnum.MgrApproved:
-                case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                case ApprovalStatusEnum.Manager:
+                case ApprovalStatusEnum.EmployeeAndManager:
                 case ApprovalStatusEnum.StatistTransferred:
                 case ApprovalStatusEnum.MgrStatistAprroved:
                 case ApprovalStatusEnum.MgrStatistResidualTransfered:
-                case ApprovalStatusEnum.Transfererad:
+                case ApprovalStatusEnum.Transferred:
                 case ApprovalStatusEnum.TransferedSkipsManager:
                     return DayApprovalStatus.Approved;
                 default:
@@ -683,7 +683,7 @@ namespace Calmeria.Service.Approval {
             var res = new List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem>();
             // Employee approval always targets MgrApproved. Note that it iterates only the date
             // rows, even when a cost centre is set.
-            var newApprovalStatus = ApprovalStatusEnum.MgrApproved;            
+            var newApprovalStatus = ApprovalStatusEnum.Manager;            
             foreach (var dayDetails in dateApprovalDataInAdjustedInterval) {
                 var dayCurrentStatus = dayDetails.ApprovalStatus;
                 if (options.SkipResultsWhereApprovalDoesntChange && dayCurrentStatus == newApprovalStatus) {
@@ -803,19 +803,19 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private ApprovalStatusEnum GetNewApprovalLevelForManager(ApprovalStatusEnum currentApprovalLevel) {
             switch (currentApprovalLevel) {
-                case ApprovalStatusEnum.Unapproved:
+                case ApprovalStatusEnum.NotApproved:
                     return ApprovalStatusEnum.MgrStatistAprroved;
-                case ApprovalStatusEnum.MgrApproved:
-                    return ApprovalStatusEnum.MgrApprovedAfterEmployee;
-                case ApprovalStatusEnum.MgrApprovedAfterEmployee:
-                    return ApprovalStatusEnum.MgrApprovedAfterEmployee;
+                case ApprovalStatusEnum.Manager:
+                    return ApprovalStatusEnum.EmployeeAndManager;
+                case ApprovalStatusEnum.EmployeeAndManager:
+                    return ApprovalStatusEnum.EmployeeAndManager;
                 case ApprovalStatusEnum.MgrStatistResidualTransfered:
                     return ApprovalStatusEnum.MgrStatistResidualTransfered;
                 case ApprovalStatusEnum.MgrStatistAprroved:
                     return ApprovalStatusEnum.MgrStatistAprroved;
                 case ApprovalStatusEnum.StatistTransferred:
                     return ApprovalStatusEnum.StatistTransferred;
-                case ApprovalStatusEnum.Transfererad:
+                case ApprovalStatusEnum.Transferred:
                     return ApprovalStatusEnum.StatistTransferred;
                 case ApprovalStatusEnum.TransferedSkipsManager:
                     return ApprovalStatusEnum.MgrStatistResidualTransfered;
@@ -878,15 +878,15 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private ApprovalStatusEnum GetNewTransferApprovalLevelFromExistingApproval(ApprovalStatusEnum existingLevel, bool throwExceptions) {
             switch (existingLevel) {
-                case ApprovalStatusEnum.Unapproved:
-                    return ApprovalStatusEnum.Transfererad;
-                case ApprovalStatusEnum.MgrApproved:
+                case ApprovalStatusEnum.NotApproved:
+                    return ApprovalStatusEnum.Transferred;
+                case ApprovalStatusEnum.Manager:
                     return ApprovalStatusEnum.TransferedSkipsManager;
                 case ApprovalStatusEnum.MgrStatistAprroved:
                     return ApprovalStatusEnum.StatistTransferred;
-                case ApprovalStatusEnum.MgrApprovedAfterEmployee:
+                case ApprovalStatusEnum.EmployeeAndManager:
                     return ApprovalStatusEnum.MgrStatistResidualTransfered;
-                case ApprovalStatusEnum.Transfererad: 
+                case ApprovalStatusEnum.Transferred: 
                 case ApprovalStatusEnum.TransferedSkipsManager: 
                 case ApprovalStatusEnum.MgrStatistResidualTransfered: 
                 case ApprovalStatusEnum.StatistTransferred:
@@ -947,13 +947,13 @@ namespace Calmeria.Service.Approval {
 
             List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem> res;
             switch (approversIdentityLevel) {
-                case ApprovalLevelEnum.Unapproved:
+                case ApprovalLevelEnum.NotApproved:
                     res = HandleSettingEmployeeApproval(userCargo, positionId, approve, positionApprovalsMap, dateApprovalDataInAdjustedInterval, dateJobApprovalDataInAdjustedInterval, options, dataMap);
                     break;
-                case ApprovalLevelEnum.MgrApproved:
+                case ApprovalLevelEnum.Manager:
                     res = HandleSettingManagerApproval(positionId, approve, userCargo, positionApprovalsMap, dateApprovalDataInAdjustedInterval, dateJobApprovalDataInAdjustedInterval, options, dataMap);
                     break;
-                case ApprovalLevelEnum.Transfererad:
+                case ApprovalLevelEnum.TransferSystem:
                     res = HandleSettingTransferredApproval(positionId, approve, options, dateApprovalDataInAdjustedInterval, positionApprovalsMap, dataMap);
                     break;
                 default:
@@ -1097,7 +1097,7 @@ namespace Calmeria.Service.Approval {
                 var approvalsToPersist = ListApprovalsForPositionsInListReadyForPersisting(approvalsToSaveDictionary, approve, positionApprovalResults, options, dataMap);
                 PersistCollectedApprovalResults(approvalsToPersist, t);
 
-                var isManagerApproving = approversIdentityLevel == ApprovalLevelEnum.MgrApproved;
+                var isManagerApproving = approversIdentityLevel == ApprovalLevelEnum.Manager;
                 // Planned absences are only approved after the day data has been written, and only
                 // for manager approvals.
                 if (isManagerApproving && approve) {
@@ -1122,7 +1122,7 @@ namespace Calmeria.Service.Approval {
         private void PersistApprovedPlannedAbsences(List<long> positionPelrimex, string approvingUserId, DateTimeInterval approvalInterval, ApprovalHelperMap dataMap, ITransactionHelper transaction) {            
             var plannedAbsencesToApprove = ListPlannedAbsencesReadyForPersisting(positionPelrimex, approvalInterval, dataMap, transaction);
             if (plannedAbsencesToApprove.Any()) {
-                _approvalSqlDB.UpdatePlannedAbsencesWithApprovalLevel(plannedAbsencesToApprove, approvingUserId, AbsenceApprovalStatus.MgrApproved, transaction);
+                _approvalSqlDB.UpdatePlannedAbsencesWithApprovalLevel(plannedAbsencesToApprove, approvingUserId, AbsenceApprovalStatus.Approved, transaction);
             }
         }
 
@@ -1169,14 +1169,14 @@ namespace Calmeria.Service.Approval {
             var absenceCategory = plannedAbsence.FravaerskodeId + 1000;
             var resultsWithAbsenceResult = results.Where(x => x.KategoriNr == absenceCategory).ToList();
 
-            if (resultsWithAbsenceResult.Exists(x => x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrApprovedAfterEmployee
+            if (resultsWithAbsenceResult.Exists(x => x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.EmployeeAndManager
                 && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.StatistTransferred && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrStatistResidualTransfered))
             {
                 return false;
             }
 
             var ansattDatosMissingCorrespondingDagligResultatEntry = ansattDatos.Where(x => !resultsWithAbsenceResult.Exists(y => y.Dato == x.Dato)).ToList();
-            if (ansattDatosMissingCorrespondingDagligResultatEntry.Exists(x => x.Godkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.Godkjent != (int)ApprovalStatusEnum.MgrApprovedAfterEmployee
+            if (ansattDatosMissingCorrespondingDagligResultatEntry.Exists(x => x.Godkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.Godkjent != (int)ApprovalStatusEnum.EmployeeAndManager
                 && x.Godkjent != (int)ApprovalStatusEnum.StatistTransferred && x.Godkjent != (int)ApprovalStatusEnum.MgrStatistResidualTransfered)) 
             {
                 return false;
@@ -1315,7 +1315,7 @@ namespace Calmeria.Service.Approval {
         /// other exception keeps the status UnknownApprovalResult.
         /// </summary>
         private DayApprovalResult GetPositionDayApprovalResult(ApprovalCargo approvalCargo, bool approve, ApprovalHelperMap dataMap, Dictionary<long, PositionApprovalResults> positionsApprovalResults, bool dayCanBeUncalculated) {
-            var approvalResult = PositionDayApprovalResult.ForDate(approvalCargo.Date, DayApprovalStatus.Unhandled, ApprovalStatusEnum.Unapproved);
+            var approvalResult = PositionDayApprovalResult.ForDate(approvalCargo.Date, DayApprovalStatus.Unhandled, ApprovalStatusEnum.NotApproved);
             approvalResult.DayNotChanged = true;
 
             DayApprovalResult res = null;
@@ -1568,7 +1568,7 @@ namespace Calmeria.Service.Approval {
                 dateCargo.GodkjentDato = DataHelper.DateTime2dbDateTimeFormat(_currentTime);
 
                 // Returning to Unapproved also clears the transfer stamp.
-                if (dateCargo.ApprovalStatus == ApprovalStatusEnum.Unapproved) {
+                if (dateCargo.ApprovalStatus == ApprovalStatusEnum.NotApproved) {
                     dateCargo.OverfortDato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
                     dateCargo.OverfortAv = null;
                 }
@@ -1591,13 +1591,13 @@ namespace Calmeria.Service.Approval {
                 manyCostCenterResults = costCenterResults.Count;
                 // This comparison relies on the numeric order of ApprovalStatusEnum. "Approved"
                 // here means any value above MgrApproved.
-                manyApprovedCostCenterResults = costCenterResults.Count(x => x.ApprovalLevel > ApprovalStatusEnum.MgrApproved);
+                manyApprovedCostCenterResults = costCenterResults.Count(x => x.ApprovalLevel > ApprovalStatusEnum.Manager);
             }
 
             // This flag is true when there are no cost centre results at all, despite its name. In
             // that case the date row is always approved.
             var anyCostCenters = manyCostCenterResults == 0;
-            var approvalNotMgrLevel = newApprovalStatus <= ApprovalStatusEnum.MgrApproved;
+            var approvalNotMgrLevel = newApprovalStatus <= ApprovalStatusEnum.Manager;
             var allCostCentersApproved = manyCostCenterResults == manyApprovedCostCenterResults;
 
             // The date row is updated if any of three things holds: there are no cost centre
@@ -1665,13 +1665,13 @@ namespace Calmeria.Service.Approval {
             var logData = new AuditLogDataList();
             DayApprovalResult result;
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.Unapproved:
+                case ApprovalLevelEnum.NotApproved:
                     result = HandleDataChangesOnEmployeeApproval(cargo, dateCargo, dataMap, logData);
                     break;
-                case ApprovalLevelEnum.MgrApproved:                    
+                case ApprovalLevelEnum.Manager:                    
                     result = HandleDataChangesOnManagerApproval(cargo, dateCargo, dataMap, logData);
                     break;
-                case ApprovalLevelEnum.Transfererad:
+                case ApprovalLevelEnum.TransferSystem:
                     result = HandleDataChangesOnTransferApproval(cargo, dateCargo, dataMap, logData);                    
                     break;
                 default:
@@ -1694,7 +1694,7 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private void ValidateUncalculatedDay(AnsattDatoCargo adc, bool canDayBeUncalculated) {
             var dayNotCalculated = adc.BerKode != 1;
-            var dayUnapproved = adc.ApprovalStatus == ApprovalStatusEnum.Unapproved;
+            var dayUnapproved = adc.ApprovalStatus == ApprovalStatusEnum.NotApproved;
             if (!canDayBeUncalculated && dayNotCalculated && dayUnapproved) {
                 throw new DayNotCalculatedException(WinTid.CantApproveDayBecauseNotCalculated);
             }
@@ -1802,10 +1802,10 @@ namespace Calmeria.Service.Approval {
         }
 
         private void ValidateAccessToApprovalFromSetup(ApprovalLevelEnum approvalLevel, long positionId, ApprovalHelperMap dataMap) {
-            if (approvalLevel == ApprovalLevelEnum.Unapproved) {
+            if (approvalLevel == ApprovalLevelEnum.NotApproved) {
                 ValidateEmployeeApprovalSetupPermitsApproval(positionId, dataMap);
             }
-            else if (approvalLevel == ApprovalLevelEnum.MgrApproved) {
+            else if (approvalLevel == ApprovalLevelEnum.Manager) {
                 ValidateManagerApprovalSetupPermitsApproval(dataMap);
             }
         }
@@ -1819,17 +1819,17 @@ namespace Calmeria.Service.Approval {
             ValidateUncalculatedDay(adc, canDayBeUncalculated);
 
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.Unapproved:
+                case ApprovalLevelEnum.NotApproved:
                     // The detailed employee checks run only on days that have not been approved
                     // yet. Higher statuses are caught by the order check below.
-                    if (adc.ApprovalStatus == ApprovalStatusEnum.Unapproved) {
+                    if (adc.ApprovalStatus == ApprovalStatusEnum.NotApproved) {
                         ValidateEmployeeDay(positionId, date, dayIsProjectAllocated, dataMap);
                     }
 
                     break;
-                case ApprovalLevelEnum.MgrApproved:
+                case ApprovalLevelEnum.Manager:
                     // Manager day checks run only on days still at employee level or below.
-                    if (adc.ApprovalStatus == ApprovalStatusEnum.Unapproved || adc.ApprovalStatus == ApprovalStatusEnum.MgrApproved) {
+                    if (adc.ApprovalStatus == ApprovalStatusEnum.NotApproved || adc.ApprovalStatus == ApprovalStatusEnum.Manager) {
                         ValidateManagerDay(cargo, isApproving, dayIsProjectAllocated, dataMap);
                     }
 
@@ -1843,14 +1843,14 @@ namespace Calmeria.Service.Approval {
             // Employees cannot touch days above MgrApproved, and cannot set a day above it. With
             // cost centres in use, a day whose cost centre results are already manager approved is
             // reported as partially approved.
-            if (currentApprovalStatus > ApprovalStatusEnum.MgrApproved || newApprovalStatus > ApprovalStatusEnum.MgrApproved) {
+            if (currentApprovalStatus > ApprovalStatusEnum.Manager || newApprovalStatus > ApprovalStatusEnum.Manager) {
                 throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_DaysApprovedTransfered);
             }
 
             if (!dataMap.UseCostCenters) {
                 return;
             }
-            ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(positionId, date, dataMap, ApprovalStatusEnum.MgrApproved);
+            ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(positionId, date, dataMap, ApprovalStatusEnum.Manager);
         }
 
         private void ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(long positionId, DateTime date, ApprovalHelperMap dataMap, ApprovalStatusEnum approvalLevelToCheck) {
@@ -1866,7 +1866,7 @@ namespace Calmeria.Service.Approval {
         /// may never set a transferred status.
         /// </summary>
         private void ValidateManagerApprovingManagerLevel(bool canUnapproveProjectAllocatedResults, ApprovalStatusEnum currentApprovalStatus, ApprovalStatusEnum newApprovalStatus) {
-            var hasTransferType = currentApprovalStatus == ApprovalStatusEnum.Transfererad
+            var hasTransferType = currentApprovalStatus == ApprovalStatusEnum.Transferred
                 || currentApprovalStatus == ApprovalStatusEnum.StatistTransferred
                 || currentApprovalStatus == ApprovalStatusEnum.MgrStatistResidualTransfered
                 || currentApprovalStatus == ApprovalStatusEnum.TransferedSkipsManager;
@@ -1875,7 +1875,7 @@ namespace Calmeria.Service.Approval {
                 throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
             }
 
-            var newLevelHasTransferType = newApprovalStatus == ApprovalStatusEnum.Transfererad
+            var newLevelHasTransferType = newApprovalStatus == ApprovalStatusEnum.Transferred
                 || newApprovalStatus == ApprovalStatusEnum.StatistTransferred
                 || newApprovalStatus == ApprovalStatusEnum.MgrStatistResidualTransfered
                 || newApprovalStatus == ApprovalStatusEnum.TransferedSkipsManager;
@@ -1900,7 +1900,7 @@ namespace Calmeria.Service.Approval {
                     throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
                 }
 
-                if (currentApprovalStatus <= ApprovalStatusEnum.MgrApprovedAfterEmployee || currentApprovalStatus == ApprovalStatusEnum.MgrStatistAprroved) {
+                if (currentApprovalStatus <= ApprovalStatusEnum.EmployeeAndManager || currentApprovalStatus == ApprovalStatusEnum.MgrStatistAprroved) {
                     throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
                 }
             }
@@ -1912,13 +1912,13 @@ namespace Calmeria.Service.Approval {
         private void ValidateApprovalLevelValidity(ApprovalCargo cargo, ApprovalStatusEnum currentApprovalStatus, ApprovalHelperMap dataMap) {
             var newApprovalStatus = cargo.ApprovalStatus;
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.Unapproved:
+                case ApprovalLevelEnum.NotApproved:
                     ValidateApprovingEmployeeLevel(cargo.PositionId, cargo.Date, dataMap, currentApprovalStatus, newApprovalStatus);
                     break;
-                case ApprovalLevelEnum.MgrApproved:
+                case ApprovalLevelEnum.Manager:
                     ValidateManagerApprovingManagerLevel(cargo.CanUnapproveProjectTransferredResults, currentApprovalStatus, newApprovalStatus);
                     break;
-                case ApprovalLevelEnum.Transfererad:
+                case ApprovalLevelEnum.TransferSystem:
                     ValidateManagerApprovingTransferLevel(cargo.CanUnapproveProjectTransferredResults, currentApprovalStatus, newApprovalStatus);
                     break;
                 default:
@@ -2021,24 +2021,24 @@ namespace Calmeria.Service.Approval {
             switch (setupApprovalLevel)
             {
                 case ExportSetupApprovalLevel.Employee:
-                    res.Add(ApprovalStatusEnum.Unapproved);
-                    res.Add(ApprovalStatusEnum.MgrApproved);
-                    res.Add(ApprovalStatusEnum.MgrApprovedAfterEmployee);
+                    res.Add(ApprovalStatusEnum.NotApproved);
+                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManager);
                     res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
                     res.Add(ApprovalStatusEnum.TransferedSkipsManager);
                     res.Add(ApprovalStatusEnum.MgrStatistAprroved);
                     res.Add(ApprovalStatusEnum.StatistTransferred);
-                    res.Add(ApprovalStatusEnum.Transfererad);
+                    res.Add(ApprovalStatusEnum.Transferred);
                     break;
                 case ExportSetupApprovalLevel.Manager:
-                    res.Add(ApprovalStatusEnum.MgrApprovedAfterEmployee);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManager);
                     res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
                     res.Add(ApprovalStatusEnum.MgrStatistAprroved);
                     res.Add(ApprovalStatusEnum.StatistTransferred);
                     break;
                 case ExportSetupApprovalLevel.Transferred:
-                    res.Add(ApprovalStatusEnum.MgrApproved);
-                    res.Add(ApprovalStatusEnum.MgrApprovedAfterEmployee);
+                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManager);
                     res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
                     res.Add(ApprovalStatusEnum.TransferedSkipsManager);
                     res.Add(ApprovalStatusEnum.MgrStatistAprroved);
@@ -2185,10 +2185,10 @@ namespace Calmeria.Service.Approval {
                 var options = GetApprovalOptionsForExportMarkTransferred(approvalLevel);
                 options = GetSanitizedApprovalOptions(options);
 
-                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionPelrimex, dates, ApprovalLevelEnum.Transfererad, userId, options, t);
+                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionPelrimex, dates, ApprovalLevelEnum.TransferSystem, userId, options, t);
                 var intervalToUse = GetSanitizedDateIntervalForApproval(dates, options);
 
-                res = GenerateApprovalHelperMap(positionPelrimex, userCargo, intervalToUse, ApprovalLevelEnum.Transfererad, userId, options.SkipExternalUserValidation, t);
+                res = GenerateApprovalHelperMap(positionPelrimex, userCargo, intervalToUse, ApprovalLevelEnum.TransferSystem, userId, options.SkipExternalUserValidation, t);
             }
             catch (Exception ex) {
                 Log.TraceCatch(ex);

@@ -10,7 +10,6 @@ using Calmeria.Service.Ansatt;
 using Calmeria.Service.Fravaer;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
-using TimeSpanCargo = Calmeria.Cargo.Felles.TimeSpanCargo;
 
 namespace Calmeria.Service.Beregning
 {

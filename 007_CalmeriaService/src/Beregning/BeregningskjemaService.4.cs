@@ -120,7 +120,7 @@ namespace Calmeria.Service.Beregning
 
             if (flexStartTimeCargo != null)
             {
-                if (workingTimeType != WorkingTimeTypeEnum.FixedTimeSheet)
+                if (workingTimeType != WorkingTimeTypeEnum.FixedWorkingtime)
                 {
                     CalculationGantTimeCargo flexGapTimeCargo = resultModel.GanttTimeCargos.Find(x => x.TimeType.BerTidsTyperNr == (int)GanttTimeZoneBarFieldEnum.FlexGap);
 

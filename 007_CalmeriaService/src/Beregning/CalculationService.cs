@@ -463,11 +463,11 @@ namespace Calmeria.Service.Beregning
             oldestTimeDataDate = null;
             // oldestTimeDataDate was just set to null, so this key check can never throw as
             // written.
-            if (oldestTimeDataDate != null && timeDataOldestCargo.Key != wtSystemNokkelEnum.XI_Tidsdata_eldste_dato.ToString())
+            if (oldestTimeDataDate != null && timeDataOldestCargo.Key != wtSystemNokkelEnum.time_data_oldest.ToString())
             {
 
 
-                throw new ValidationException($"Expected the wtSystemCargo to have key {wtSystemNokkelEnum.XI_Tidsdata_eldste_dato} " + $"but was {timeDataOldestCargo.Key}");
+                throw new ValidationException($"Expected the wtSystemCargo to have key {wtSystemNokkelEnum.time_data_oldest} " + $"but was {timeDataOldestCargo.Key}");
 
             }
 
@@ -834,7 +834,7 @@ namespace Calmeria.Service.Beregning
                 DateTime? timeDataOldestDate = wtSystemTimeDataOldestDate;
                 if (wtSystemTimeDataOldestDate == null)
                 {
-                    WtSystemCargo timeDataOldestCargo = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.XI_Tidsdata_eldste_dato, t);
+                    WtSystemCargo timeDataOldestCargo = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.time_data_oldest, t);
                     timeDataOldestDate = GetTimeDataOldestFromWtSystemCargo(timeDataOldestCargo);
                 }
                 oldestResult = AdjustEarliestTimeDataDateByRetentionDays(today, timeDataOldestDate, t);

@@ -66,7 +66,7 @@ namespace Calmeria.Service.Config
             // controller name differs. This name check is exact and case-sensitive, unlike the
             // comparison below.
             if (IsOldActivityAllocationPage(controllerName))
-                return pageMenuId == WebHovedMenyEnum.Aktivitetsfordeling;
+                return pageMenuId == WebHovedMenyEnum.ActivityAllocation;
 
             // Ordinal, case-insensitive match, so "timecontroller" equals "TimeController". Two
             // null names count as equal and return true, while null against a non-null name

@@ -2,7 +2,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Fravaer;
-using Calmeria.Cargo.Lonn;
 using Calmeria.Cargo.Resultat;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
@@ -37,7 +36,7 @@ namespace Calmeria.Service.Fravaer
 		/// <summary>
 		/// One check setup per self-declaration type, so each type can hold at most one entry.
 		/// </summary>
-		protected Dictionary<EgenmeldingsTypeEnum, AbsenceCheck.AbsenceCheckCargo> AbsenceCheckSetup;
+		protected Dictionary<EgenmeldingsTypeEnum, Cargo.AbsenceCheck.AbsenceCheckCargo> AbsenceCheckSetup;
 		protected EmployeeCargo EmployeeCargo;
 		/// <summary>
 		/// Vacation balances with and without pay are kept in separate lists.

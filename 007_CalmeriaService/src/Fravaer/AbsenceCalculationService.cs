@@ -302,9 +302,9 @@ namespace Calmeria.Service.Fravaer
             try
             {
                 List<int> selfDeclaredSickList =
-                    _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclaration, transactionObject);
+                    _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, transactionObject);
                 List<int> sickLeaveCodesList =
-                    _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickLeaveCertificate,
+                    _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor,
                                                                   transactionObject);
 
                 // Only the position pelrimex are used from here on, and every query and delete is
@@ -604,9 +604,9 @@ namespace Calmeria.Service.Fravaer
                         GetVacationResultsFromStartOfVacationYear(wtSystemCargoList, positionsList, transactionObject);
 
                     List<int> selfDeclaredSickList =
-                        _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclaration, transactionObject);
+                        _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, transactionObject);
                     List<int> sickLeaveCodesList =
-                        _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickLeaveCertificate,
+                        _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor,
                                                                       transactionObject);
 
                     // Sick codes here come from the sick leave helper, the treatment day code and
@@ -1145,7 +1145,7 @@ namespace Calmeria.Service.Fravaer
 
         private List<int> GetVacationCategoriesList(List<WtSystemCargo> wtSystemCargoList)
         {
-            int vacationCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.Ferie_Kode);
+            int vacationCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.ferie_kode);
             int vacationWithoutPayCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.Ferie_Avspasering_Kode);
 
             List<int> vacationCategories = new List<int>();

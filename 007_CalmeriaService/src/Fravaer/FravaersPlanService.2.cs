@@ -89,7 +89,7 @@ namespace Calmeria.Service.Fravaer
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentAnsatt;
                 case ApprovalStatusEnum.EnntattEndretGodkjent:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLeder;
-                case ApprovalStatusEnum.LederGodkjent:
+                case ApprovalStatusEnum.Manager:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
                 case ApprovalStatusEnum.LederAvvist:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLeder;
@@ -116,7 +116,7 @@ namespace Calmeria.Service.Fravaer
                     return PublicConstants.GanttApprovedEmployeeColor;
                 case ApprovalStatusEnum.EnntattEndretGodkjent:
                     return PublicConstants.GanttApprovedManagerColor;
-                case ApprovalStatusEnum.LederGodkjent:
+                case ApprovalStatusEnum.Manager:
                     return PublicConstants.GanttApprovedTransferredColor;
                 case ApprovalStatusEnum.LederAvvist:
                     return PublicConstants.GanttApprovedManagerColor;

@@ -7,18 +7,12 @@ using System.Threading;
 using Castle.Windsor;
 using Dapper;
 using Ical.Net;
-using Calmeria.BusinessComponents;
-using Calmeria.BusinessComponents.Calculator;
-using Calmeria.BusinessComponents.Factory.AMLService;
-using Calmeria.BusinessComponents.Version9.AvvikFravaerOvertid.TimeActivities;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Cargo.AuditLog.Entities;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Plugins;
 using Calmeria.DataAccess;
-using Calmeria.DataAccess.AMLAdapter;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.DataMonitor;
 using Calmeria.DataAccess.Ansatt;
@@ -36,13 +30,6 @@ using SupportLibrary.Exceptions;
 using MethodBoundaryAspect.Fody.Attributes;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using IcsCalendar = Calmeria.BusinessComponents.Calculator.IcsCalendar;
-using IcsEvent = Calmeria.BusinessComponents.Calculator.IcsEvent;
-using LinkKvitteringService = Calmeria.Service.SkiftInnhold.LinkKvitteringService;
-using Version8AMLService = Calmeria.Service.Version8.AMLService;
-using Version9AMLService = Calmeria.Service.Version9.AMLService;
-using Version9TurnusService = Calmeria.Service.Version8.TurnusService;
-using ScheduleService = Calmeria.Service.Version9.ScheduleService;
 
 namespace Calmeria.Service.Fravaer
 {

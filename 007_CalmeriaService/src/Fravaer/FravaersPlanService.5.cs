@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.Linq;
 using Calmeria.Resources;
 using Calmeria.Service.DataMonitor;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using Calmeria.Cargo.Ansatt;
 using static Calmeria.Resources.WinTid;
 using static Calmeria.Cargo.ProgressEventType;
@@ -678,7 +678,7 @@ namespace Calmeria.Service.Fravaer
 						dateIntervals 										    =		   new List<DateTimeInterval>{ new DateTimeInterval( absence.FraDato, absence.TilDato, false ) };
 						break;
 
-					case AbsenceDateType.MultipleIndividualDates:
+					case AbsenceDateType.IndividualDays:
 
 						dateIntervals 										    =           selectedDates.Select( x => new DateTimeInterval( x, x, false ) ).ToList();
 						break;

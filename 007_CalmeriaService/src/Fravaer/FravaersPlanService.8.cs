@@ -6,17 +6,12 @@ namespace Calmeria.Service.Fravaer
     using Cargo.Fravaer;
     using Cargo.Plugins;
     using Cargo.Registrering;
-    using Data;
-    using Exceptions;
     using Felles;
-    using Padlock;
     using Registrering;
     using Resources;
     using Service.Plugins;
     using Sikkerhet;
-    using Sporring;
     using SupportLibrary.Configuration;
-    using SupportLibrary.ControlFlow;
     using SupportLibrary.Data;
     using SupportLibrary.Exceptions;
     using SupportLibrary.Extensions;
@@ -266,7 +261,7 @@ namespace Calmeria.Service.Fravaer
         private static void SanitizeApprovalChangeReason(FravaersPlanCargo absence, bool allowUnencryptedData)
         {
             // Only denied absences keep a reason; it is encrypted unless plain text is allowed.
-            if (absence.ApprovalStatus != AbsenceApprovalStatus.Denied)
+            if (absence.ApprovalStatus != AbsenceApprovalStatus.Declined)
             {
                 // The reason is cleared to an empty string rather than left as null.
                 absence.ApprovalChangeReason = "";
@@ -397,7 +392,7 @@ namespace Calmeria.Service.Fravaer
                 return;
             }
 
-            if (absence.DateType != AbsenceDateType.DateInterval)
+            if (absence.DateType != AbsenceDateType.Interval)
             {
                 throw new WinTidValidationException(WinTid.MustUseDateIntervalForAbsence);
             }
@@ -407,7 +402,7 @@ namespace Calmeria.Service.Fravaer
         {
             // Only date-interval absences need an end date. Any other date type, or a filled end
             // date, passes.
-            if (absence.DateType != AbsenceDateType.DateInterval || !absence.TilDato.IsWintidEmptyOrDefault())
+            if (absence.DateType != AbsenceDateType.Interval || !absence.TilDato.IsWintidEmptyOrDefault())
             {
                 return;
             }

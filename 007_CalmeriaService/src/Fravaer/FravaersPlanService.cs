@@ -10,7 +10,6 @@ using Calmeria.Cargo.Fravaer;
 using Calmeria.Cargo.Plugins;
 using Calmeria.Cargo.Registrering;
 using Calmeria.Cargo.Sikkerhet;
-using Calmeria.Cargo.Tid;
 
 using log4net;
 
@@ -393,7 +392,7 @@ namespace Calmeria.Service.Fravaer
             {
                 // int.MinValue is the code used for registration tasks.
                 var ganttTask = new AbsenceGanttTask(positionId, assignedPositions[positionsRegistrations.Key].EmployeeId, assignedPositions[positionsRegistrations.Key].FullName,
-                    WinTid.RegistrationsExistCantSaveAbsence, int.MinValue, PublicConstants.GanttExistingRegistrationColor, registrationDayStamp, registrationDayStamp.AddDays(1), AbsenceGanttType.RegistrationExists);
+                    WinTid.RegistrationsExistCantSaveAbsence, int.MinValue, PublicConstants.GanttExistingRegistrationColor, registrationDayStamp, registrationDayStamp.AddDays(1), AbsenceGanttType.DayWithRegistrations);
 
                 ganttTasksWithRegistrations.Add(ganttTask);
             }
@@ -413,7 +412,7 @@ namespace Calmeria.Service.Fravaer
                 foreach (AnsattDatoCargo ansattDatoCargo in saveHelper.AnsattDatoMap.Where(x => x.Godkjent != notApproved && x.Dato <= DateTime.Today).ToList())
                 {
                     var approvedTask = new AbsenceGanttTask(ansattDatoCargo.AnsattNr, assignedPositions[ansattDatoCargo.AnsattNr].EmployeeId, assignedPositions[ansattDatoCargo.AnsattNr].FullName, GetDayApprovedText(ansattDatoCargo.Godkjent),
-                        ansattDatoCargo.Godkjent, GetDayApprovedColor(ansattDatoCargo.Godkjent), ansattDatoCargo.Dato, ansattDatoCargo.Dato.AddDays(1), AbsenceGanttType.DayApproved);
+                        ansattDatoCargo.Godkjent, GetDayApprovedColor(ansattDatoCargo.Godkjent), ansattDatoCargo.Dato, ansattDatoCargo.Dato.AddDays(1), AbsenceGanttType.ApprovedDay);
 
                     ganttTasks.Add(approvedTask);
                 }

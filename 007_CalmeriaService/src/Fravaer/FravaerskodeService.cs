@@ -662,12 +662,12 @@ namespace Calmeria.Service.Fravaer
             
             // The codes come from system values; a missing value leaves the code at 0, so nothing
             // is removed for it.
-            var codeTreatmentDay = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.FravaerskodeBehandlingsdag, transaction);
+            var codeTreatmentDay = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.TreatmentDaysCode, transaction);
             // int.Parse throws if the stored value is not a whole number, for example when it is
             // empty.
             if (codeTreatmentDay != null) treatmentDayCode = int.Parse(codeTreatmentDay.Value);
             
-            var codeSick = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.FravaerskodeAvventerSyk, transaction);
+            var codeSick = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.avventende_syk_kode, transaction);
             if (codeSick != null) awaitingSick = int.Parse(codeSick.Value);
 
             // Only positive code numbers are removed, so a value of 0 or below means the code is

@@ -101,7 +101,7 @@ namespace Calmeria.Service.Fravaer
     /// </summary>
     private void InitializeVacationCodesAndCategories()
     {
-      _vacationCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.FerieKode);
+      _vacationCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.ferie_kode);
       _vacationWithoutPayCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.FerieUbetaltKode);
       if (_vacationCode != NotDefined)
       {
@@ -132,7 +132,7 @@ namespace Calmeria.Service.Fravaer
       }
 
       _expectingSick = GetWtSystemSettingValueInt(wtSystemNokkelEnum.ForventetSykKode);
-      _treatmentDaysCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.Behandlingsdager);
+      _treatmentDaysCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.TreatmentDaysCode);
     }
 
     /// <summary>

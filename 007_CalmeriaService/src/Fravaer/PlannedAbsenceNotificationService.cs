@@ -6,7 +6,6 @@ using Calmeria.Cargo.Notification;
 using SupportLibrary.Data;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Service.Notification;
-using static SupportLibrary.Helpers.LanguageHelper;
 using static SupportLibrary.Data.DataHelper;
 using System;
 
@@ -38,14 +37,14 @@ namespace Calmeria.Service.Fravaer
 				// absence.
 				switch (absence.ApprovalStatus)
 				{
-					case AbsenceApprovalStatus.IsApproved:
-						notificationType = NotificationTypeEnum.AbsenceApproved;
+					case AbsenceApprovalStatus.Approved:
+						notificationType = NotificationTypeEnum.PlannedAbsenceApproved;
 						break;
-					case AbsenceApprovalStatus.IsDeclined:
-						notificationType = NotificationTypeEnum.AbsenceDeclined;
+					case AbsenceApprovalStatus.Declined:
+						notificationType = NotificationTypeEnum.PlannedAbsenceDeclined;
 						break;
-					case AbsenceApprovalStatus.IsUnapproved:
-						notificationType = NotificationTypeEnum.AbsenceApprovalRemoved;
+					case AbsenceApprovalStatus.NotApproved:
+						notificationType = NotificationTypeEnum.PlannedAbsenceApprovalRemoved;
 						break;
 					default:
 						throw new NotImplementedException("Unknown approval status for notification type mapping.");
@@ -54,13 +53,13 @@ namespace Calmeria.Service.Fravaer
 				string notificationText;
 				switch (absence.ApprovalStatus)
 				{
-					case AbsenceApprovalStatus.IsApproved:
+					case AbsenceApprovalStatus.Approved:
 						notificationText = absence.IsPartOfRecurrentAbsence ? GetTranslation("RecurringAbsenceApproved", locale) : GetTranslation("AbsenceApproved", locale);
 						break;
-					case AbsenceApprovalStatus.IsDeclined:
+					case AbsenceApprovalStatus.Declined:
 						notificationText = absence.IsPartOfRecurrentAbsence ? GetTranslation("RecurringAbsenceDeclined", locale) : GetTranslation("AbsenceDeclined", locale);
 						break;
-					case AbsenceApprovalStatus.IsUnapproved:
+					case AbsenceApprovalStatus.NotApproved:
 						notificationText = absence.IsPartOfRecurrentAbsence ? GetTranslation("RecurringAbsenceApprovalRemoved", locale) : GetTranslation("AbsenceApprovalRemoved", locale);
 						break;
 					default:
@@ -69,7 +68,7 @@ namespace Calmeria.Service.Fravaer
 
 				var reasonLabel = GetTranslation("Reason", locale);
 				// Only a decline carries a reason; the text gets ". Reason: <text>" appended.
-				var reasonText = absence.ApprovalStatus == AbsenceApprovalStatus.IsDeclined
+				var reasonText = absence.ApprovalStatus == AbsenceApprovalStatus.Declined
 					? $". {reasonLabel}: {absence.ApprovalChangeReason}"
 					: string.Empty;
 				// A recurrence has no single date span, so its dates are left out.
@@ -102,7 +101,7 @@ namespace Calmeria.Service.Fravaer
 				NotificationFilter filter = new NotificationFilter
 				{
 					RecipientEmployeeIdFilter = { employeeId },
-					NotificationTypes = { NotificationTypeEnum.AbsenceApproved, NotificationTypeEnum.AbsenceApprovalRemoved, NotificationTypeEnum.AbsenceDeclined },
+					NotificationTypes = { NotificationTypeEnum.PlannedAbsenceApproved, NotificationTypeEnum.PlannedAbsenceApprovalRemoved, NotificationTypeEnum.PlannedAbsenceDeclined },
 					Metadata = absencePelrimex.Select(id => id.ToString()).ToList()
 				};
 

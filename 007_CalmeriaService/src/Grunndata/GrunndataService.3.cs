@@ -95,7 +95,7 @@ namespace Calmeria.Service.Grunndata
 
                     if (!license.MinTid)
                     {
-                        retVal.Remove((int) TilgangsRettigheter.MinTid_MinTid);
+                        retVal.Remove((int) TilgangsRettigheter.MinTid);
                     }
 
                     if (!license.Import)
@@ -157,7 +157,7 @@ namespace Calmeria.Service.Grunndata
                     var configuration = HentWTSystemVerdi(wtSystemNokkelEnum.TidPerKonfigurasjon, th);
                     if (!HasCustomerSpecificObject(configuration, th))
                     {
-                        retVal.Remove((int) TilgangsRettigheter.Konfigurasjon);
+                        retVal.Remove((int) TilgangsRettigheter.Configuration);
                     }
 
                     // The comparison ignores case. "norge" hides the two functions in the first
@@ -204,10 +204,10 @@ namespace Calmeria.Service.Grunndata
                                 cargo.Navn = cargo.Navn.Replace(Moduls.WinTid_MinTid.ToString(), Resources.WinTid.WinTid_MinTid);
                                 break;
                             case 2:
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WinTid.ToString(), Resources.WinTid.ModulWinTid);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.Wintid.ToString(), Resources.WinTid.ModulWinTid);
                                 break;
                             case 3:
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WTKonfig.ToString(), Resources.WinTid.WtKonfig);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.WtKonfig.ToString(), Resources.WinTid.WtKonfig);
                                 break;
                         }
 

@@ -261,7 +261,7 @@ namespace Calmeria.Service.Grunndata {
                     }
                     // The category number comes from the supplement range, and the category is
                     // named after the part.
-                    int kategoriNr = GetNextAvailableKategoriId(KategoriTypeEnum.Tillegg, trans);
+                    int kategoriNr = GetNextAvailableKategoriId(KategoriTypeEnum.tillegg, trans);
                     delerCargo.Category.KategoriNr = kategoriNr;
                     delerCargo.Category.KategoriNavn = delerCargo.DelNavn;
                     delerCargo.Category.KategoriVis = true;
@@ -343,7 +343,7 @@ namespace Calmeria.Service.Grunndata {
             ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
             int ret = int.MinValue;
             try {
-                if (type == KategoriTypeEnum.Tillegg) {
+                if (type == KategoriTypeEnum.tillegg) {
                     ret = GrunndataSqlDb.GetNextAvailableKategoriIdTillegg(trans);
                     // The data layer returns int.MinValue when it finds no number. In that case
                     // the range starts at 4000.
@@ -653,9 +653,9 @@ namespace Calmeria.Service.Grunndata {
                 // Keys are the enum members' hash codes, which for an int-backed enum equal their
                 // numeric values.
                 ret = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string> {
-                    { OppdateringsmetodeKostnadsted.DagenStarterMed.GetHashCode(), WinTid.OppdatertKstedDagenStarterMed },
-                    { OppdateringsmetodeKostnadsted.SistBrukte.GetHashCode(), WinTid.OppdatertSistBrukteKsted },
-                    { OppdateringsmetodeKostnadsted.Vakt.GetHashCode(), WinTid.OppdatertVaktKsted }
+                    { OppdateringsmetodeKostnadsted.OppdatertKstedDagenStarterMed.GetHashCode(), WinTid.OppdatertKstedDagenStarterMed },
+                    { OppdateringsmetodeKostnadsted.OppdatertSistBrukteKsted.GetHashCode(), WinTid.OppdatertSistBrukteKsted },
+                    { OppdateringsmetodeKostnadsted.OppdatertVaktKsted.GetHashCode(), WinTid.OppdatertVaktKsted }
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
@@ -673,9 +673,9 @@ namespace Calmeria.Service.Grunndata {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
                 ret = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string> {
-                    { OppdateringsmetodeProdukjson.DagenStarterMed.GetHashCode(), WinTid.OppdatertJobbenDagenStarterMed },
-                    { OppdateringsmetodeProdukjson.SistBrukte.GetHashCode(), WinTid.OppdatertSistBrukteJobb },
-                    { OppdateringsmetodeProdukjson.Vakt.GetHashCode(), WinTid.OppdatertVaktJobb }
+                    { OppdateringsmetodeProdukjson.OppdatertJobbenDagenStarterMed.GetHashCode(), WinTid.OppdatertJobbenDagenStarterMed },
+                    { OppdateringsmetodeProdukjson.OppdatertSistBrukteJobb.GetHashCode(), WinTid.OppdatertSistBrukteJobb },
+                    { OppdateringsmetodeProdukjson.OppdatertVaktJobb.GetHashCode(), WinTid.OppdatertVaktJobb }
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
@@ -694,8 +694,8 @@ namespace Calmeria.Service.Grunndata {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
                 ret = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string> {
-                    { OppdateringsmetodeTillegg.LikOppmoteresultat.GetHashCode(), WinTid.TilleggresultatLikOppmoteresultat },
-                    { OppdateringsmetodeTillegg.LikTilstedetiden.GetHashCode(), WinTid.TilleggsresultatLikTilstedetiden }
+                    { OppdateringsmetodeTillegg.TilleggresultatLikOppmoteresultat.GetHashCode(), WinTid.TilleggresultatLikOppmoteresultat },
+                    { OppdateringsmetodeTillegg.TilleggsresultatLikTilstedetiden.GetHashCode(), WinTid.TilleggsresultatLikTilstedetiden }
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
@@ -713,8 +713,8 @@ namespace Calmeria.Service.Grunndata {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
                 ret = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string> {
-                    { OppdateringsmetodeSum.UtfraTilstedetid.GetHashCode(), WinTid.OppdatertUtfraTilstedetid },
-                    { OppdateringsmetodeSum.LikOppmoteresultat.GetHashCode(), WinTid.ResultatLikOppmoteresultat }
+                    { OppdateringsmetodeSum.OppdaterUtFraTilstedeTid.GetHashCode(), WinTid.OppdatertUtfraTilstedetid },
+                    { OppdateringsmetodeSum.ResultatLikOppmoteresultat.GetHashCode(), WinTid.ResultatLikOppmoteresultat }
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);

@@ -41,8 +41,8 @@ namespace Calmeria.Service.Grunndata
                 retval = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string>
                                                                      {
                                                                          {KategoriTypeEnum.Reisetid.GetHashCode(), WinTid.WinTid_Generell_Fleksitid},
-                                                                         {KategoriTypeEnum.Normaltid.GetHashCode(), WinTid.WinTid_Generell_NormalTid},
-                                                                         {KategoriTypeEnum.Overtid.GetHashCode(), WinTid.WinTid_Generell_Overtid},
+                                                                         {KategoriTypeEnum.normaltid.GetHashCode(), WinTid.WinTid_Generell_NormalTid},
+                                                                         {KategoriTypeEnum.overtid.GetHashCode(), WinTid.WinTid_Generell_Overtid},
                                                                          {KategoriTypeEnum.SumKategori.GetHashCode(), WinTid.WinTid_Generell_Tillegg}
                                                                      });
             }

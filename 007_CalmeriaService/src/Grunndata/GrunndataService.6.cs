@@ -6,8 +6,7 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.DataAccess.Grunndata;
-using Calmeria.Logging;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 
 namespace Calmeria.Service.Grunndata
 {

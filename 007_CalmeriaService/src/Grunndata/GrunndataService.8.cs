@@ -6,7 +6,6 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.AuditLog;
-using Calmeria.Authorization;
 using Calmeria.Cargo.Integration;
 using Calmeria.DataAccess.Grunndata;
 using System.ServiceModel;
@@ -14,20 +13,12 @@ using Calmeria.Resources;
 using Calmeria.Service.Jobb;
 using DataHelper = SupportLibrary.Data.DataHelper;
 using System.Linq;
-using Calmeria.Cargo.CustomAttributes;
-using Calmeria.Cargo.Export;
-using Calmeria.Cargo.PayRegulation;
-using Calmeria.Cargo.SoftConstraint;
-using Calmeria.Cargo.System;
 using SupportLibrary.Logging;
 using Calmeria.DataAccess.Employee;
 using Calmeria.Service.Employee;
 using SupportLibrary.Data;
-using Context = Calmeria.Authorization.Context;
-using FunksjonCargo = Calmeria.Cargo.FunksjonCargo;
 using FunksjonType = Calmeria.Cargo.FunksjonType;
 using Moduls = Calmeria.Cargo.Moduls;
-using CalendarWindowsCargo = Calmeria.Cargo.Grunndata.CalendarWindowsCargo;
 using AbsenceCodeCargoAuditable = Calmeria.Cargo.Grunndata.AbsenceCodeCargoAuditable;
 using OvertimeCodeCargoAuditable = Calmeria.Cargo.Grunndata.OvertimeCodeCargoAuditable;
 
@@ -583,7 +574,7 @@ namespace Calmeria.Service.Grunndata
 
             try
             {
-                var valueStr = HentWTSystemVerdi(wtSystemNokkelEnum.position_history_enabled, t);
+                var valueStr = HentWTSystemVerdi(wtSystemNokkelEnum.position_history, t);
                 int value;
                 // Only the values 1 and 2 enable position history. Any other integer, or an empty
                 // or unparsable value, means disabled.

@@ -423,12 +423,12 @@ namespace Calmeria.Service.Grunndata
             {
                 switch (type)
                 {
-                    case KategoriTypeEnum.AllCategories:
+                    case KategoriTypeEnum.Alle:
                         // AllCategories and the two filtered types read the full list; every other
                         // type is filtered in the database.
                         kategoriListe = GrunndataSqlDb.ListKategorierAlle(t);
                         break;
-                    case KategoriTypeEnum.AllCategoriesWoCustomAllowances:
+                    case KategoriTypeEnum.UtenEgendefinerteTillegg:
                         kategoriListe = GrunndataSqlDb.ListKategorierAlle(t);
                         // Filtering builds a new list; the one read from the database is not
                         // modified.
@@ -535,7 +535,7 @@ namespace Calmeria.Service.Grunndata
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var functionResult = GrunndataSqlDb.ListKategorier(KategoriTypeEnum.OvertimeCategories, t);
+                var functionResult = GrunndataSqlDb.ListKategorier(KategoriTypeEnum.overtid, t);
                 // An empty result skips the loop and returns an empty list.
                 if (functionResult.Count > 0)
                 {
@@ -688,7 +688,7 @@ namespace Calmeria.Service.Grunndata
             {
                 // The shared transaction t is passed on, so the nested call does not open or
                 // finalize its own.
-                var lista = ListKategorier(KategoriTypeEnum.AllCategories, t);
+                var lista = ListKategorier(KategoriTypeEnum.Alle, t);
                // Indexer lookup by category number; an unknown number is not turned into null
                // here, and whatever the indexer throws is logged and rethrown.
                kategoriCargo = lista[kategoriNr];
@@ -730,7 +730,7 @@ namespace Calmeria.Service.Grunndata
             {
                 KategoriCargo cargo = item.Value;
                 // Removes categories that are only for absence, leaving the rest for registration.
-                if (cargo.KategoriType != (int)KategoriTypeEnum.AbsenceCategoriesOnly)
+                if (cargo.KategoriType != (int)KategoriTypeEnum.fravaer)
                     utListe.Add(cargo.KategoriNr, cargo);
             }
             return utListe;

@@ -338,7 +338,7 @@ namespace Calmeria.Service.Registrering
 				LonnsgruppeSaldoCargo lonnsgruppeSaldoCargo = saldo.Value;
 				if (lonnsgruppeSaldoCargo.KategoriNr == categoryNumber)
 				{
-					if (lonnsgruppeSaldoCargo.VisningsModus == VisningsModusEnum.Timer)
+					if (lonnsgruppeSaldoCargo.VisningsModus == VisningsModusEnum.Hours)
 					{
 						if (withCategoryName)
 						{
@@ -352,7 +352,7 @@ namespace Calmeria.Service.Registrering
 							saldoForCategory = lonnsgruppeSaldoCargo.ResultatTimer;
 						}
 					}
-					if (lonnsgruppeSaldoCargo.VisningsModus == VisningsModusEnum.Dager)
+					if (lonnsgruppeSaldoCargo.VisningsModus == VisningsModusEnum.Days)
 					{
 						if (withCategoryName)
 						{
@@ -410,10 +410,10 @@ namespace Calmeria.Service.Registrering
 		{
 			return new Dictionary<SaldoRegistrationEnum, string>
 					{
-						{SaldoRegistrationEnum.SaldoKategori1, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo1, false)},
-						{SaldoRegistrationEnum.SaldoKategori2, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo2, false)},
-						{SaldoRegistrationEnum.SaldoKategori3, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo3, false)},
-						{SaldoRegistrationEnum.SaldoKategori4, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo4, false)}
+						{SaldoRegistrationEnum.SaldoValue1, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo1, false)},
+						{SaldoRegistrationEnum.SaldoValue2, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo2, false)},
+						{SaldoRegistrationEnum.SaldoValue3, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo3, false)},
+						{SaldoRegistrationEnum.SaldoValue4, this.GetSaldoForCategory(employeeNumber, lonnsgruppeCargo.KategoriSaldo4, false)}
 					};
 		}
 
@@ -485,7 +485,7 @@ namespace Calmeria.Service.Registrering
 				// block. If the name was already added, the result holds both the name and the
 				// message.
 				JobbCargo lastRegsitredJobForEmployee = GetLastRegistredJobForEmployee(employeeNr);
-				saldoInformation.Add(SaldoRegistrationEnum.SaldoJobbnavn, lastRegsitredJobForEmployee.Navn);
+				saldoInformation.Add(SaldoRegistrationEnum.JobName, lastRegsitredJobForEmployee.Navn);
 	
 				if (!onlyJobName)
 				{
@@ -493,7 +493,7 @@ namespace Calmeria.Service.Registrering
 					Pair<double, double> countAndDisabledShipForJob = jobbService.GetCountAndDisabledShipForJob(lastRegsitredJobForEmployee.Nr);
 					// InvariantCulture keeps the decimal point fixed, so 2.5 is sent as "2.5" and
 					// never as "2,5".
-					saldoInformation.Add(SaldoRegistrationEnum.SaldoAntaall, countAndDisabledShipForJob.First.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					saldoInformation.Add(SaldoRegistrationEnum.Count, countAndDisabledShipForJob.First.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					saldoInformation.Add(SaldoRegistrationEnum.SaldoVaste, countAndDisabledShipForJob.Second.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				}
 			}
@@ -501,7 +501,7 @@ namespace Calmeria.Service.Registrering
 			{
 				// Only a failure reaches this line. The message replaces the job values that were
 				// not added.
-				saldoInformation.Add(SaldoRegistrationEnum.SaldoBeskjed, WinTid.CouldNotfindJobb);
+				saldoInformation.Add(SaldoRegistrationEnum.ErrorMessage, WinTid.CouldNotfindJobb);
 			}
 
 
