@@ -493,9 +493,9 @@ namespace Calmeria.Service.Assignments
         {
             var employeeService = new EmployeeService();
 
-            // flaggedAsDeleted is true so that positions of deleted employees can still be named
+            // includeDeletedPositions is true so that positions of deleted employees can still be named
             // in the audit entry. The service is skipped when the list is empty.
-            var employees = positionPelrimex.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, flaggedAsDeleted: true, false, t) :
+            var employees = positionPelrimex.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, includeDeletedPositions: true, false, t) :
                 new Dictionary<int, EmployeeCargo>();
 
             var map = new Dictionary<long, EmployeeCargo>();
@@ -699,7 +699,7 @@ namespace Calmeria.Service.Assignments
         /// "assignmentsBase_ListUserAssignedPositions_calculated_forDepartmentId12". An unknown
         /// enum value throws, so such a value never produces a key that another value shares.
         /// </summary>
-        private string GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum itemType, int? departmentId = null, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        private string GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum itemType, int? departmentId = null, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             var sb = new List<string> { "assignmentsBase" };
 
@@ -719,7 +719,7 @@ namespace Calmeria.Service.Assignments
 
             switch (queryType)
             {
-                case AssignmentQueryType.Calculated:
+                case AssignmentQueryType.CalculatedAssignments:
                     sb.Add("calculated");
                     break;
 
@@ -744,11 +744,11 @@ namespace Calmeria.Service.Assignments
         }
 
         public virtual Dictionary<long, EmployeeAssignmentCargoMini> ListAndCacheAllUserAssignedPositionsAsMiniCargos(string userId, bool emptyCache, 
-                                                                                                    AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+                                                                                                    AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         { return ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, emptyCache, null, queryType); }
 
         internal virtual Dictionary<long, EmployeeAssignmentCargoMini> ListAndCacheAllUserAssignedPositionsAsMiniCargos(string userId, bool emptyCache, 
-                                                                                                      ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+                                                                                                      ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             Log.TraceEntry(userId, emptyCache, transaction, queryType);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
@@ -830,10 +830,10 @@ namespace Calmeria.Service.Assignments
             return cachedResultsForUser;
         }
 
-        public Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        public Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         { return ListAllUserAssignedPositionsAsMiniCargos(userId, null, queryType); }
 
-        internal Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.Calculated)
+        internal Dictionary<long, EmployeeAssignmentCargoMini> ListAllUserAssignedPositionsAsMiniCargos(string userId, ITransactionHelper transaction, AssignmentQueryType queryType = AssignmentQueryType.CalculatedAssignments)
         {
             Log.TraceEntry(userId, transaction, queryType);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
