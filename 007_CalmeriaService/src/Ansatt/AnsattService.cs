@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Service.Config;
 using SupportLibrary.Helpers;
+using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
 using Calmeria.Cargo.Employee;
 using Calmeria.DataAccess.Employee;

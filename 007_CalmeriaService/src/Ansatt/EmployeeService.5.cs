@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using EmployeableNotificationTypes =
-    Calmeria.Cargo.ShiftPlan.NotificationTypeConstants.NotificationTypeRelatedToPositionOrEmployee;
-using NotificationTypeRelatedToShiftPlan =
-    Calmeria.Cargo.ShiftPlan.NotificationTypeConstants.NotificationTypeRelatedToShiftPlan;
 
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.Ansatt;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;

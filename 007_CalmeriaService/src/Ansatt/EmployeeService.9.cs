@@ -124,7 +124,7 @@ namespace Calmeria.Service.Ansatt
         /// <returns>A CreateNewPositionResult with information regarding the created position and what actions were taken during it's creation</returns>
         /// <exception cref="ArgumentException">selectedPositionId must be set</exception>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private CreateNewPositionResult CreateNewPosition(string selectedPositionId, DateTime startDate, DateTime? endDate
+        internal CreateNewPositionResult CreateNewPosition(string selectedPositionId, DateTime startDate, DateTime? endDate
             , string description, bool isPrimaryPosition, string correlationId, string managerId, bool validateOnly, long? explicitPositionId, ITransactionHelper transaction)
         {
             #region Checks&Balances
@@ -222,33 +222,9 @@ namespace Calmeria.Service.Ansatt
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<EmployeeNotificationCargo> ListEmployeeNotificationsForEmployee(int employeeId, ITransactionHelper transaction)
-        {
-            return DataHelper.TransactionWrapper(transaction, t => _notifDb.ListEmployeeNotificationsForEmployee(employeeId, t));
-        }
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private int GetEmployeeIdFromUserName(string userName, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t => _db.GetEmployeeIdFromUserName(userName, t));
-        }
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<long> ListPositionsThatAreActiveOnGivenDate(DateTime activeDate, ITransactionHelper transaction)
-        {
-            return DataHelper.TransactionWrapper(transaction, t => _db.ListPositionsThatAreActiveOnGivenDate(activeDate, t));
-        }
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private string GetPositionLanguageSetting(long positionId)
-        {
-            return GetPositionLanguageSetting(positionId, null);
-        }
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private string GetPositionLanguageSetting(long positionId, ITransactionHelper transaction)
-        {
-            return DataHelper.TransactionWrapper(transaction, t => _db.GetPositionLanguageSetting(positionId, t));
         }
 
         public class CreateNewPositionResult

@@ -294,7 +294,7 @@ namespace Calmeria.Service.Configuration
                     var aValuesBatches = valuesToDelete.Batch(100);
                     foreach (var batch in aValuesBatches)
                     {
-                        _configurationSqlDb.SaveAllMultipleValueSettings(userName, valueName, batch, internalTransaction);
+                        _configurationSqlDb.SaveAllMultipleValueSettings(userName, valueName, batch.ToList(), internalTransaction);
                     }
                 }
 

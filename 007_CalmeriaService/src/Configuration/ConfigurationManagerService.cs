@@ -120,7 +120,7 @@ namespace Calmeria.Service.Configuration
                     {
                         throw new Exception("Value may not be null");
                     }
-                    settings.Add(new Setting() { Name = settingName, Value = cargo.Value, Domain = domainName });
+                    settings.Add(new Setting() { Name = settingName, Value = cargo.Value.ToString(), Domain = domainName });
                 }
 
                 if (multipleValueNames == null)
@@ -159,7 +159,7 @@ namespace Calmeria.Service.Configuration
                     {
                         throw new Exception("Value may not be null");
                     }
-                    settings.Add(new Setting() { Name = normalValueNames[i], Value = cargo.Value, Domain = domainName });
+                    settings.Add(new Setting() { Name = normalValueNames[i], Value = cargo.Value.ToString(), Domain = domainName });
                 }
             }
             return settings;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SupportLibrary.Data;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Fravaer;
 using Calmeria.DataAccess.Fravaer;
 using Calmeria.Service.Grunndata;
 using SupportLibrary.Extensions;

@@ -7,6 +7,7 @@ using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.DataAccess.Grunndata;
 using SupportLibrary.Data;
+using SupportLibrary.SupportLib;
 
 namespace Calmeria.Service.Grunndata
 {
