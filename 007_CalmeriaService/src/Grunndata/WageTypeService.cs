@@ -367,20 +367,20 @@ namespace Calmeria.Service.Grunndata
                 string translatedIn = GetExportResultInTranslation((ExportResultIn)Enum.Parse(typeof(ExportResultIn), exportResultIn));
                 // The four branches all add the same entry, so every enum name whose value matches
                 // one of them is listed, with its ordinal position as the id.
-                if (exportResultIn == ExportResultIn.TIMER.ToString())
+                if (exportResultIn == ExportResultIn.Hours.ToString())
                 {
                     result.Add(count, translatedIn);
                 }
-                else if (exportResultIn == ExportResultIn.DAGER.ToString())
+                else if (exportResultIn == ExportResultIn.Days.ToString())
                 {
                     result.Add(count, translatedIn);
                 }
-                else if (exportResultIn == ExportResultIn.TOMT.ToString())
+                else if (exportResultIn == ExportResultIn.LeaveResultEmpty.ToString())
                 {
                     //Skal alltid eksportere en tom verdi så må legge inn slik at det er alltid mulighet til å sende inn TOM
                     result.Add(count, translatedIn);
                 }
-                else if (exportResultIn == ExportResultIn.EMPTY_HOURS_IF_100_PERCENT_ABSENCE_SWEDISH.ToString())
+                else if (exportResultIn == ExportResultIn.ExportHoursEmptyIf100PercentAbsence.ToString())
                 {
                     result.Add(count, translatedIn);
                 }
@@ -396,13 +396,13 @@ namespace Calmeria.Service.Grunndata
         {
             switch (exportIn)
             {
-                case ExportResultIn.TIMER:
+                case ExportResultIn.Hours:
                     return WinTid.WinTid_Generell_Timer;
-                case ExportResultIn.DAGER:
+                case ExportResultIn.Days:
                     return WinTid.WinTid_Generell_Dager;
-                case ExportResultIn.TOMT:
+                case ExportResultIn.LeaveResultEmpty:
                     return WinTid.LeaveResultEmpty;
-                case ExportResultIn.EMPTY_HOURS_IF_100_PERCENT_ABSENCE_SWEDISH:
+                case ExportResultIn.ExportHoursEmptyIf100PercentAbsence:
                     return WinTid.WinTid_Wagetype_SwedishPOLExportHoursEmptyIf100PercentAbsence;
             }
             return null;
