@@ -28,7 +28,7 @@ namespace Calmeria.Service
     {
         /// <summary> Lager Xml til rapporten som viser alle ansattes resultater. </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private XmlDocumentSerializable LagResultatRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentResultatRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             // Obtains a transaction object; when the caller passes null, this method owns it and
             // must abort on failure and finalize it in the finally block below.
@@ -42,7 +42,7 @@ namespace Calmeria.Service
                 var resultater = new ResultaterTilGodkjenningListe();
                 
                 var oppsettService = new OppsettService();
-                var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.Resultat, cargo.OppsettKode, transactionHandled);
+                var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, cargo.OppsettKode, transactionHandled);
                 
                 // Fyller resultatlisten
                 foreach (var employee in cargo.AnsattListe)
@@ -98,7 +98,7 @@ namespace Calmeria.Service
 
         /// <summary> Vil opprette Xml til behandling av rapporten RegistreringKorreksjon(Rapport)</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private XmlDocumentSerializable LagRegistreringKorreksjonRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private XmlDocumentSerializable HentResultatPrDatoRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             var transactionHandled = DataHelper.GetTransactionObject(transaction);
             XmlDocumentSerializable resultCorrectionRapport;
@@ -112,7 +112,7 @@ namespace Calmeria.Service
                 // throws.
                 if (cargo.OppsettKode > 0)
                 {
-                    var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.Resultat, cargo.OppsettKode, transactionHandled);
+                    var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, cargo.OppsettKode, transactionHandled);
                     var katListe = oppsett.KategoriOppsettListe;
 
                     // The setup's category list is indexed from 1 to Count, not from 0.
@@ -160,7 +160,7 @@ namespace Calmeria.Service
 
         /// <summary> Vil opprette Xml til behandling av rapporten OvertidMedBegrunnelse(Rapport)</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private static XmlDocumentSerializable LagOvertidMedBegrunnelseRapportXml(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
+        private static XmlDocumentSerializable HentOvertidMedBegrunnelseRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             XmlDocumentSerializable overtimeWithReasonRapport;
             var kategoriListe = new IdOgStrengListe();
@@ -212,7 +212,7 @@ namespace Calmeria.Service
         #region Absence Report
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private List<AbsenceCodesEmployeeCargo> HentFravaerForAnsatte(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo, ITransactionHelper transaction)
+        internal List<AbsenceCodesEmployeeCargo> GetAbsenceCodesEmployee(RapportCargoBase cargo, AbsenceReportCargo absenceReportCargo, ITransactionHelper transaction)
         {
             var transactionHandled = DataHelper.GetTransactionObject(transaction);
 

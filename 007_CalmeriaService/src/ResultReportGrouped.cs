@@ -128,7 +128,7 @@ namespace Calmeria.Service
 
             // Any non-empty value other than "0" switches the department-number column to the
             // alphanumeric code.
-            var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.wt_System_AvdelingNrAlfa, transaction);
+            var strAvdelingNrAlfa = grSrv.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             if (!string.IsNullOrEmpty(strAvdelingNrAlfa) && strAvdelingNrAlfa != "0")
             {
                 _avdelingNrAlfa = true;
@@ -136,7 +136,7 @@ namespace Calmeria.Service
 
             var oppSrv = new OppsettService();
             var rptCargo = RapportAssembler.CreateResultReportGroupedCargo(this);
-            _oppsettCargo = (ResultatRapportOppsettCargo)oppSrv.HentOppsett(oppsettCargoTypeEnum.ResultatrapportOppsett, rptCargo.OppsettId);
+            _oppsettCargo = (ResultatRapportOppsettCargo)oppSrv.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, rptCargo.OppsettId);
 
             _kategoriListe = grSrv.ListKategorier(KategoriTypeEnum.SMART);
 
@@ -179,7 +179,7 @@ namespace Calmeria.Service
             {
                 _resultList = _resultList.OrderBy(x => x.AnsattNavn).ToList();
             }
-            else if (Sortering == SorteringTypeEnum.EksternAnsattNr && VisDetaljer)
+            else if (Sortering == SorteringTypeEnum.ExternalEmployeeId && VisDetaljer)
             {
                 _resultList = _resultList.OrderBy(x => x.ExternalEmployeeId).ThenBy(x => x.AnsattNr).ToList();
             }
@@ -286,7 +286,7 @@ namespace Calmeria.Service
                 // create column headers
                 foreach (var gruppe in _oppsettCargo.SelectedValuesList)
                 {
-                    xnDocColumn = LagKolonne(resultXmlStreng, gruppe.ColumnHeader);
+                    xnDocColumn = LagKolonne(resultXmlStreng, gruppe.ColumnHeader, false);
                     xnRow.AppendChild(xnDocColumn);
                 }
 
@@ -324,7 +324,7 @@ namespace Calmeria.Service
                         foreach (var spesialgruppe in rrgrCargo.ResultColumn)
                         {
                             verdi = string.Format("{0:0.00}", spesialgruppe);
-                            xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                            xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                             xnRow.AppendChild(xnDocColumn);
                         }
                     }
@@ -372,7 +372,7 @@ namespace Calmeria.Service
                         {
                             var sum = avdeling.Sum(avd => avd.ResultColumn[i]);
                             verdi = string.Format("{0:0.00}", sum);
-                            xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                            xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                             xnRow.AppendChild(xnDocColumn);
                         }
                     }
@@ -405,7 +405,7 @@ namespace Calmeria.Service
                 {
                     var sum = _resultList.Sum(avd => avd.ResultColumn[i]);
                     verdi = string.Format("{0:0.00}", sum);
-                    xnDocColumn = LagKolonne(resultXmlStreng, verdi);
+                    xnDocColumn = LagKolonne(resultXmlStreng, verdi, false);
                     xnRow.AppendChild(xnDocColumn);
                 }
             }

@@ -18,7 +18,11 @@ using Calmeria.Service.Beregning;
 using Calmeria.Service.DataMonitor;
 using Calmeria.Service.Staffing;
 using Calmeria.Service.Utlaan;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
+using SupportLibrary.Logging;
 using Calmeria.Service.Approval;
 using DomainEvent;
 
