@@ -155,7 +155,7 @@ namespace Calmeria.Service.EmailNotifier
                     {
                         EmployeeAssignmentCargoDictionaryList employees = BrukerService.ListAnsatte(mgr.Value);
                         var varslinger = categoryWarningService.HentUnhandletAdvarsler(
-                            pers.Bruker.OppfolgingsOppsettId, VarslingTypeEnum.KategoriVarsling, employees);
+                            pers.Bruker.OppfolgingsOppsettId, VarslingTypeEnum.Kategori, employees);
 
                         // A warning summary key already collected from an earlier manager is not
                         // added again, so an employee reachable through several managers is
@@ -482,7 +482,7 @@ namespace Calmeria.Service.EmailNotifier
                 }
 
                 var userSetupCargo = (ApplikasjonOppsettMedRelasjonerCargo) _setupService.HentOppsett(
-                    oppsettCargoTypeEnum.Applikasjon, userCargo.ApplikasjonsOppsettId);
+                    oppsettCargoTypeEnum.Application, userCargo.ApplikasjonsOppsettId);
 
                 if (!userSetupCargo.NotificationEnabled(NotificationTypeEnum.VacationTransferRequests))
                 {

@@ -112,15 +112,15 @@ namespace Calmeria.Service.EmailNotifier
             // sent.
             switch (absenceType)
             {
-                case AbsenceDateType.IntervalBased:
+                case AbsenceDateType.Interval:
                     GetEmailToMgrContentsForIntervalAbsencesForSameEmployee(isUpdate, absences, languageCode, 
                         loggedOnEmployee, absenceCodeCargo, out message, out subject, out linkDescription);
                     break;
-                case AbsenceDateType.Recurring:
+                case AbsenceDateType.Recurrence:
                     GetEmailToMgrContentsForRecurringAbsences(isUpdate, absences, languageCode, loggedOnEmployee, 
                         absenceCodeCargo, out message, out subject, out linkDescription);
                     break;
-                case AbsenceDateType.Sporadic:
+                case AbsenceDateType.IndividualDays:
                     GetEmailToMgrContentsForMultipleAbsences(absences, languageCode, loggedOnEmployee, 
                         absenceCodeCargo, out message, out subject, out linkDescription);
                     break;
@@ -379,7 +379,7 @@ namespace Calmeria.Service.EmailNotifier
                                 EmailNotifierHelper.GetCultureInfoFromLocaleString(languageSetting?.ToLower()));
                 AddCancelOutlookEventToMessage(id, absence, absenceCodeCargo, msg);
             }
-            else if (absence.ApprovalStatus == AbsenceApprovalStatus.Unanswered && sendOnlyAfterManagerApproval)
+            else if (absence.ApprovalStatus == AbsenceApprovalStatus.NotApproved && sendOnlyAfterManagerApproval)
             {
                 // The subject is set back to the code name so the cancel's summary matches the
                 // summary of the invite that was sent when the absence was approved.
@@ -561,7 +561,7 @@ namespace Calmeria.Service.EmailNotifier
                         nameof(Resources.WinTid.AbsenceHasBeenDeclinedInWinTid), nameof(Resources.WinTid.AbsenceDeclined))
                 },
                 {
-                    AbsenceApprovalStatus.Unanswered,
+                    AbsenceApprovalStatus.NotApproved,
                     (nameof(Resources.WinTid.AbsenceApprovalHasBeenRemovedInWinTid),
                         nameof(Resources.WinTid.AbsenceApprovalHasBeenRemovedInWinTid),
                         nameof(Resources.WinTid.AbsenceApprovalRemoved))
@@ -576,7 +576,7 @@ namespace Calmeria.Service.EmailNotifier
             // Recurring absences use the message resource. All other types use the subject
             // resource as the message format. For Declined these two resources differ.
             var messageFormat = Resources.WinTid.ResourceManager.GetString(
-                absenceType == AbsenceDateType.Recurring
+                absenceType == AbsenceDateType.Recurrence
                     ? approvalStatuses[absence.ApprovalStatus].messageRessource
                     : approvalStatuses[absence.ApprovalStatus].subjectRessource, cultureInfo);
 

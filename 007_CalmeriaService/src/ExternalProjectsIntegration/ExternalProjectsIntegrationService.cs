@@ -396,7 +396,7 @@ namespace Calmeria.Service.ExternalProjectsIntegration
                     // unknown values.
                     bool value = projectAllocationDay.DayStatus != NotApproved;
                     projectService.SetAllocationStatusForPositionInInterval(projectAllocationDay.EmployeeId,
-                        projectAllocationDay.Date, projectAllocationDay.Date, value, managerUsername, ApprovalLevelEnum.FirstApproval,
+                        projectAllocationDay.Date, projectAllocationDay.Date, value, managerUsername, ApprovalLevelEnum.Employee,
                         true, true, false, localTransaction);
                 }
 

@@ -21,7 +21,7 @@ namespace Calmeria.Service.Jobb
         /// <summary>
         /// Søk på pfelter med gitt type og navn-streng. Sammenligningen svarer til LIKE '%searchString%'. 
         /// </summary>
-        /// <param name="type">PfeltTypeEnum.Pfelt1 eller PfeltTypeEnum.Pfelt2</param>
+        /// <param name="type">PfeltTypeEnum.pfelt1 eller PfeltTypeEnum.pfelt2</param>
         /// <param name="searchString">Pfeltets navn. Vil finne alle pfelt der navn inneholder strengen.</param>
         /// <param name="ansattNr">Nummeret til ansatt.</param>
         /// <param name="brukerId">Brukerens brukerId</param>
@@ -399,11 +399,11 @@ namespace Calmeria.Service.Jobb
                 else
                 {
                     //Opprett pfelt hvis de ikke finnes
-                    if (!string.IsNullOrEmpty(cargo.Pfelt1Nr)) CreateMissingPField(cargo.Pfelt1Nr, PfeltTypeEnum.Pfelt1, transactionHelper);
-                    if (!string.IsNullOrEmpty(cargo.Pfelt2Nr)) CreateMissingPField(cargo.Pfelt2Nr, PfeltTypeEnum.Pfelt2, transactionHelper);
-                    if (!string.IsNullOrEmpty(cargo.Pfelt3Nr)) CreateMissingPField(cargo.Pfelt3Nr, PfeltTypeEnum.Pfelt3, transactionHelper);
-                    if (!string.IsNullOrEmpty(cargo.Pfelt4Nr)) CreateMissingPField(cargo.Pfelt4Nr, PfeltTypeEnum.Pfelt4, transactionHelper);
-                    if (!string.IsNullOrEmpty(cargo.Pfelt5Nr)) CreateMissingPField(cargo.Pfelt5Nr, PfeltTypeEnum.Pfelt5, transactionHelper);
+                    if (!string.IsNullOrEmpty(cargo.Pfelt1Nr)) CreateMissingPField(cargo.Pfelt1Nr, PfeltTypeEnum.pfelt1, transactionHelper);
+                    if (!string.IsNullOrEmpty(cargo.Pfelt2Nr)) CreateMissingPField(cargo.Pfelt2Nr, PfeltTypeEnum.pfelt2, transactionHelper);
+                    if (!string.IsNullOrEmpty(cargo.Pfelt3Nr)) CreateMissingPField(cargo.Pfelt3Nr, PfeltTypeEnum.pfelt3, transactionHelper);
+                    if (!string.IsNullOrEmpty(cargo.Pfelt4Nr)) CreateMissingPField(cargo.Pfelt4Nr, PfeltTypeEnum.pfelt4, transactionHelper);
+                    if (!string.IsNullOrEmpty(cargo.Pfelt5Nr)) CreateMissingPField(cargo.Pfelt5Nr, PfeltTypeEnum.pfelt5, transactionHelper);
 
                     //Sett jobbens navn
                     if (cargo.Navn.Length == 0)
@@ -479,16 +479,16 @@ namespace Calmeria.Service.Jobb
                         // through default.
                         switch (pFieldType)
                         {
-                            case PfeltTypeEnum.Pfelt1:
+                            case PfeltTypeEnum.pfelt1:
                                 pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt1AvkortetNavn;
                                 break;
-                            case PfeltTypeEnum.Pfelt2:
+                            case PfeltTypeEnum.pfelt2:
                                 pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt2AvkortetNavn;
                                 break;
-                            case PfeltTypeEnum.Pfelt3:
+                            case PfeltTypeEnum.pfelt3:
                                 pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt3AvkortetNavn;
                                 break;
-                            case PfeltTypeEnum.Pfelt4:
+                            case PfeltTypeEnum.pfelt4:
                                 pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt4AvkortetNavn;
                                 break;
                             default:
@@ -931,7 +931,7 @@ namespace Calmeria.Service.Jobb
 
                 // The array order matches the positional parameters of ListJobberMedPfelter, so
                 // index 0 is field 1 through index 4, which is field 5.
-                PfeltTypeEnum[] pfeltType = { PfeltTypeEnum.Pfelt1, PfeltTypeEnum.Pfelt2, PfeltTypeEnum.Pfelt3, PfeltTypeEnum.Pfelt4, PfeltTypeEnum.Pfelt5 };
+                PfeltTypeEnum[] pfeltType = { PfeltTypeEnum.pfelt1, PfeltTypeEnum.pfelt2, PfeltTypeEnum.pfelt3, PfeltTypeEnum.pfelt4, PfeltTypeEnum.pfelt5 };
 
                 for (int i = 0; i < 5; i++)
                 {

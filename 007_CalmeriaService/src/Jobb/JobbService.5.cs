@@ -123,13 +123,13 @@ namespace Calmeria.Service.Jobb {
 			try {
 				switch (status) {
 					case JobbStatusEnum.Arbeidsstart:
-						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.Job_Status_Arbeidastrt, t, settingsMap);
+						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.allow_job_working_status, t, settingsMap);
 						break;
 					case JobbStatusEnum.Stoppet:
-						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.Job_Status_Stoppet, t, settingsMap);
+						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.allow_job_stopped_status, t, settingsMap);
 						break;
 					case JobbStatusEnum.Ferdig:
-						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.Job_Status_Ferdig, t, settingsMap);
+						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.allow_job_finished_status, t, settingsMap);
 						break;
 					// Statuses that have no toggle setting, such as planned, finished for good or
 					// expired, are always reported as not activated.
@@ -555,19 +555,19 @@ namespace Calmeria.Service.Jobb {
 				// A level that matches no case leaves the chain unchanged, so the job is resolved
 				// from its existing pfields alone.
 				switch (pfieldLevel) {
-					case PfeltTypeEnum.Pfelt1:
+					case PfeltTypeEnum.pfelt1:
 						pfeltFromCargo.Pfelt1 = pfieldId;
 						break;
-					case PfeltTypeEnum.Pfelt2:
+					case PfeltTypeEnum.pfelt2:
 						pfeltFromCargo.Pfelt2 = pfieldId;
 						break;
-					case PfeltTypeEnum.Pfelt3:
+					case PfeltTypeEnum.pfelt3:
 						pfeltFromCargo.Pfelt3 = pfieldId;
 						break;
-					case PfeltTypeEnum.Pfelt4:
+					case PfeltTypeEnum.pfelt4:
 						pfeltFromCargo.Pfelt4 = pfieldId;
 						break;
-					case PfeltTypeEnum.Pfelt5:
+					case PfeltTypeEnum.pfelt5:
 						pfeltFromCargo.Pfelt5 = pfieldId;
 						break;
 				}

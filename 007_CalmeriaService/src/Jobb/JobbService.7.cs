@@ -44,22 +44,22 @@ namespace Calmeria.Service.Jobb
 				// case and leaves levelDefined false.
 				switch ((PfeltTypeEnum)Enum.Parse(typeof(PfeltTypeEnum), pfieldLevel))
 				{
-					case PfeltTypeEnum.Prosjekt1:
+					case PfeltTypeEnum.pfelt1:
 						// ContainsKey is checked first so the indexer cannot throw
 						// KeyNotFoundException. A present key with a null cargo or an empty value
 						// still counts as undefined.
 						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn1) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn1]?.Value);
 						break;
-					case PfeltTypeEnum.Prosjekt2:
+					case PfeltTypeEnum.pfelt2:
 						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn2) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn2]?.Value);
 						break;
-					case PfeltTypeEnum.Prosjekt3:
+					case PfeltTypeEnum.pfelt3:
 						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn3) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn3]?.Value);
 						break;
-					case PfeltTypeEnum.Prosjekt4:
+					case PfeltTypeEnum.pfelt4:
 						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn4) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn4]?.Value);
 						break;
-					case PfeltTypeEnum.Prosjekt5:
+					case PfeltTypeEnum.pfelt5:
 						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn5) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn5]?.Value);
 						break;
 				}
@@ -82,27 +82,27 @@ namespace Calmeria.Service.Jobb
 			// Prosjekt1 to Prosjekt5 returns an empty list rather than throwing.
 			switch (pfieldType)
 			{
-				case PfeltTypeEnum.Prosjekt1:
+				case PfeltTypeEnum.pfelt1:
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt1));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr1));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn1)); //PfelterProsjNavn1
 					break;
-				case PfeltTypeEnum.Prosjekt2:
+				case PfeltTypeEnum.pfelt2:
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt2));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr2));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn2)); //PfelterProsjNavn2
 					break;
-				case PfeltTypeEnum.Prosjekt3:
+				case PfeltTypeEnum.pfelt3:
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt3));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr3));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn3)); //PfelterProsjNavn3
 					break;
-				case PfeltTypeEnum.Prosjekt4:
+				case PfeltTypeEnum.pfelt4:
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt4));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr4));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn4)); //PfelterProsjNavn4
 					break;
-				case PfeltTypeEnum.Prosjekt5:
+				case PfeltTypeEnum.pfelt5:
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt5));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr5));
 					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn5)); //PfelterProsjNavn5
@@ -133,19 +133,19 @@ namespace Calmeria.Service.Jobb
 				//Find out what pfield that is defined in the current level
 				switch (level)
 				{
-					case (int)PfeltTypeEnum.Prosjekt1:
+					case (int)PfeltTypeEnum.pfelt1:
 						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn1, t);
 						break;
-					case (int)PfeltTypeEnum.Prosjekt2:
+					case (int)PfeltTypeEnum.pfelt2:
 						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn2, t);
 						break;
-					case (int)PfeltTypeEnum.Prosjekt3:
+					case (int)PfeltTypeEnum.pfelt3:
 						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn3, t);
 						break;
-					case (int)PfeltTypeEnum.Prosjekt4:
+					case (int)PfeltTypeEnum.pfelt4:
 						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn4, t);
 						break;
-					case (int)PfeltTypeEnum.Prosjekt5:
+					case (int)PfeltTypeEnum.pfelt5:
 						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn5, t);
 						break;
 				}
@@ -171,19 +171,19 @@ namespace Calmeria.Service.Jobb
 			wtSystemNokkelEnum nokkel = wtSystemNokkelEnum.PfelterProsjNavn1;
 			switch (pfieldLevel)
 			{
-				case PfeltTypeEnum.Prosjekt1:
+				case PfeltTypeEnum.pfelt1:
 					nokkel = wtSystemNokkelEnum.PfelterProsjNavn1;
 					break;
-				case PfeltTypeEnum.Prosjekt2:
+				case PfeltTypeEnum.pfelt2:
 					nokkel = wtSystemNokkelEnum.PfelterProsjNavn2;
 					break;
-				case PfeltTypeEnum.Prosjekt3:
+				case PfeltTypeEnum.pfelt3:
 					nokkel = wtSystemNokkelEnum.PfelterProsjNavn3;
 					break;
-				case PfeltTypeEnum.Prosjekt4:
+				case PfeltTypeEnum.pfelt4:
 					nokkel = wtSystemNokkelEnum.PfelterProsjNavn4;
 					break;
-				case PfeltTypeEnum.Prosjekt5:
+				case PfeltTypeEnum.pfelt5:
 					nokkel = wtSystemNokkelEnum.PfelterProsjNavn5;
 					break;
 			}
@@ -224,23 +224,23 @@ namespace Calmeria.Service.Jobb
 				bool pfieldNavnSearch = false;
 				switch (type)
 				{
-					case PfeltTypeEnum.Prosjekt1:
+					case PfeltTypeEnum.pfelt1:
 						pfieldNrSearch  = projectSetupForPosition.Pfelt1NrSok;
 						pfieldNavnSearch = projectSetupForPosition.Pfelt1NavnSok;
 						break;
-					case PfeltTypeEnum.Prosjekt2:
+					case PfeltTypeEnum.pfelt2:
 						pfieldNrSearch = projectSetupForPosition.Pfelt2NrSok;
 						pfieldNavnSearch = projectSetupForPosition.Pfelt2NavnSok;
 						break;
-					case PfeltTypeEnum.Prosjekt3:
+					case PfeltTypeEnum.pfelt3:
 						pfieldNrSearch = projectSetupForPosition.Pfelt3NrSok;
 						pfieldNavnSearch = projectSetupForPosition.Pfelt3NavnSok;
 						break;
-					case PfeltTypeEnum.Prosjekt4:
+					case PfeltTypeEnum.pfelt4:
 						pfieldNrSearch = projectSetupForPosition.Pfelt4NrSok;
 						pfieldNavnSearch = projectSetupForPosition.Pfelt4NavnSok;
 						break;
-					case PfeltTypeEnum.Prosjekt5:
+					case PfeltTypeEnum.pfelt5:
 						pfieldNrSearch = projectSetupForPosition.Pfelt5NrSok;
 						pfieldNavnSearch = projectSetupForPosition.Pfelt5NavnSok;
 						break;
@@ -266,7 +266,7 @@ namespace Calmeria.Service.Jobb
 				if (projectSetupForPosition.SeleksjonsModus == (int)ProjectSelectionMode.Alle_bunnverdier_pfeltill_hov_et_tilgitt_system && !projectSetupForPosition.AllowedToGenerateProjects && previousSelectedPfields != null)
 				{
 					prevSelDict = new PfeltNrOgVerdiListe();
-					var pfieldTypes = new[] { PfeltTypeEnum.Prosjekt1, PfeltTypeEnum.Prosjekt2, PfeltTypeEnum.Prosjekt3, PfeltTypeEnum.Prosjekt4, PfeltTypeEnum.Prosjekt5 };
+					var pfieldTypes = new[] { PfeltTypeEnum.pfelt1, PfeltTypeEnum.pfelt2, PfeltTypeEnum.pfelt3, PfeltTypeEnum.pfelt4, PfeltTypeEnum.pfelt5 };
 					// Array index i maps to level i+1. An array longer than five entries indexes
 					// past pfieldTypes and throws IndexOutOfRangeException.
 					for (int i = 0; i < previousSelectedPfields.Length; i++)

@@ -633,7 +633,7 @@ namespace Calmeria.Service.Mps
         {
             // The format is stored as text and must parse as an integer. Parsing happens here, so
             // a bad value fails before any export work.
-            var mpsFormatFromDb = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.MpsFormat, transaction);
+            var mpsFormatFromDb = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.mps_format, transaction);
             if (mpsFormatFromDb == null)
                 throw new WinTidApplicationException(
                     "wt_system.mps_format is not set in wt_system table. Please add it with correct number of the format to use for MPS exports.");
@@ -657,7 +657,7 @@ namespace Calmeria.Service.Mps
         /// <returns></returns>
         private string GetAndValidateMpsUtFilPathFromWtSystemThrowOnError(ITransactionHelper transaction)
         {
-            var mpsUtFilUri = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.MpsUtFil, transaction);
+            var mpsUtFilUri = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.mps_utfil, transaction);
             if (mpsUtFilUri == null)
                 throw new WinTidApplicationException(
                     "wt_system.mps_utfil is not set in wt_system table. Please add it with correct path to where the MPS export file should be created.");

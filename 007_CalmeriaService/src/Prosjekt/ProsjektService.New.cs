@@ -199,7 +199,7 @@ public class ProsjektService : AbstractService
             // not read and the default of true is kept.
             if (employeePosition.ProjectSetupId != int.MinValue)
             {
-                ProsjektOppsettCargo result = (ProsjektOppsettCargo)shiftService.HentOppsett(oppsettCargoTypeEnum.Oppsett_Prosjekt, employeePosition.ProjectSetupId, tr);
+                ProsjektOppsettCargo result = (ProsjektOppsettCargo)shiftService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, employeePosition.ProjectSetupId, tr);
                 if (result != null)
                 {
                     useAlternativeCalculationMethod = result.FriFordeling;
@@ -815,7 +815,7 @@ public class ProsjektService : AbstractService
                     service.SlettResultater(ansattNr, currentResult.Dato, tr);
                     registreringService.SlettAnsattDatoJobbJobber(ansattNr, currentResult.Dato, tr);
                 }
-                ApprovalStatusEnum resultStatus = ApprovalStatusEnum.Unapproved;
+                ApprovalStatusEnum resultStatus = ApprovalStatusEnum.NotApproved;
                 // A result that does not exist yet counts as unapproved.
                 try
                 {
@@ -831,7 +831,7 @@ public class ProsjektService : AbstractService
                 // Zero-hour results and results already past Unapproved are not saved. They are
                 // removed only after the export below, so the export still sees them; zero hours
                 // are filtered out there.
-                if (Math.Abs(currentResult.DagligResultatResultat - 0.0) < 0.00001 || resultStatus > ApprovalStatusEnum.Unapproved)
+                if (Math.Abs(currentResult.DagligResultatResultat - 0.0) < 0.00001 || resultStatus > ApprovalStatusEnum.NotApproved)
                 {
                     resultsToDeleteFromAllocation.Add(result.Key);
                 }
@@ -898,25 +898,25 @@ public class ProsjektService : AbstractService
         IEnumerable<PfeltCargo> list2 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt2Nr))
                                         select new PfeltCargo
                                         {
-                                            Type = PfeltTypeEnum.Pfelt2,
+                                            Type = PfeltTypeEnum.pfelt2,
                                             Nr = y.Pfelt2Nr
                                         };
         IEnumerable<PfeltCargo> list3 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt3Nr))
                                         select new PfeltCargo
                                         {
-                                            Type = PfeltTypeEnum.Pfelt3,
+                                            Type = PfeltTypeEnum.pfelt3,
                                             Nr = y.Pfelt3Nr
                                         };
         IEnumerable<PfeltCargo> list4 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt4Nr))
                                         select new PfeltCargo
                                         {
-                                            Type = PfeltTypeEnum.Pfelt4,
+                                            Type = PfeltTypeEnum.pfelt4,
                                             Nr = y.Pfelt4Nr
                                         };
         IEnumerable<PfeltCargo> list5 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt5Nr))
                                         select new PfeltCargo
                                         {
-                                            Type = PfeltTypeEnum.Pfelt5,
+                                            Type = PfeltTypeEnum.pfelt5,
                                             Nr = y.Pfelt5Nr
                                         };
 
@@ -961,7 +961,7 @@ public class ProsjektService : AbstractService
     {
         OppsettService oppsettService = new OppsettService();
         EmployeePositionCargo employeePosition = new EmployeeService().GetEmployeePositionCargo(positionId, t);
-        ProsjektOppsettCargo val = (ProsjektOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Oppsett_Prosjekt, employeePosition.ProjectSetupId, t);
+        ProsjektOppsettCargo val = (ProsjektOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, employeePosition.ProjectSetupId, t);
         // Export runs only when the project setup enables automatic export on save.
         if (!val.AutomaticAllocExportOnSave)
         {

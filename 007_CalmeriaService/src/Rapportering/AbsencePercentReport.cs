@@ -66,19 +66,19 @@ namespace Calmeria.Service.Rapportering
             // blocks and before the grand total. The employee grouping adds none of them.
             switch (GroupBy)
             {
-                case AbsencePercentReportGroupByEnum.Department:
+                case AbsencePercentReportGroupByEnum.ByDepartment:
                 {
                     var totalSummaryByDepartmentGender = GetTotalSummaryDepartmentGender(resultList);
                     resultList.AddRange(totalSummaryByDepartmentGender);
                     break;
                 }
-                case AbsencePercentReportGroupByEnum.WorkPercent:
+                case AbsencePercentReportGroupByEnum.ByDepartmentWorkPercent:
                 {
                     var totalSummaryByWorkPercentGender = GetTotalSummaryWorkPercentGender(resultList);
                     resultList.AddRange(totalSummaryByWorkPercentGender);
                     break;
                 }
-                case AbsencePercentReportGroupByEnum.PositionCategory:
+                case AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory:
                 {
                     var totalSummaryByCategoryGender = GetTotalSummaryPositionCategoryGender(resultList);
                     resultList.AddRange(totalSummaryByCategoryGender);
@@ -94,7 +94,7 @@ namespace Calmeria.Service.Rapportering
             {
                 totalSummary = new List<AbsencePercentReportResultsCargo>();
                 var totalRow = CreateSummaryResult(resultList,
-                    AbsencePercentReportRowTypeEnum.Total,
+                    AbsencePercentReportRowTypeEnum.TotalSummary,
                     WinTid.Totalt);
                 totalSummary.Add(totalRow);
             }
@@ -169,7 +169,7 @@ namespace Calmeria.Service.Rapportering
 
             _setupCargo =
                 (AbsencePercentReportSetupCargo)
-                setupService.HentOppsett(oppsettCargoTypeEnum.RapporterOppsettFravaersprosent,
+                setupService.HentOppsett(oppsettCargoTypeEnum.AbsencePercentReport,
                     SetupId,
                     t);
 
@@ -180,14 +180,14 @@ namespace Calmeria.Service.Rapportering
                 InitializeEmployeeResults(t);
             }
 
-            if (GroupBy == AbsencePercentReportGroupByEnum.PositionCategory)
+            if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory)
             {
                 var positionCategoryService = new StillingsKategoriService();
                 _positionCategoryList = positionCategoryService.HentStillingsKategorier(t);
             }
 
             var wtSystemService = new GrunndataService();
-            var valueResult = wtSystemService.GetWtSystemValue(wtSystemNokkelEnum.AvdelingKanHaAlphaNumeriskKode, t);
+            var valueResult = wtSystemService.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa, t);
 
             if (valueResult != null && valueResult.Value == "1")
             {
@@ -216,17 +216,17 @@ namespace Calmeria.Service.Rapportering
                             : GetResultsForListOfEmployeesDepartment(employeeList, department);
                     }
 
-                    if (GroupBy == AbsencePercentReportGroupByEnum.Department)
+                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
                     {
                         results = GetResultsForListOfEmployeesDepartmentGender(employeeList, department);
                     }
 
-                    if (GroupBy == AbsencePercentReportGroupByEnum.WorkPercent)
+                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentWorkPercent)
                     {
                         results = GetResultsForListOfEmployeesDepartmentWorkPercentGender(employeeList, department);
                     }
 
-                    if (GroupBy == AbsencePercentReportGroupByEnum.PositionCategory)
+                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory)
                     {
                         results = GetResultsForListOfEmployeesDepartmentPositionCategoryGender(employeeList, department);
                     }
@@ -255,7 +255,7 @@ namespace Calmeria.Service.Rapportering
             var departmentList = resultList.Where(result => result.RowType == AbsencePercentReportRowTypeEnum.DepartmentSummary)
                 .ToList();
 
-            var totalRow = CreateSummaryResult(departmentList, AbsencePercentReportRowTypeEnum.Total,
+            var totalRow = CreateSummaryResult(departmentList, AbsencePercentReportRowTypeEnum.TotalSummary,
                 WinTid.Totalt);
             totalSummary.Add(totalRow);
 
@@ -267,29 +267,29 @@ namespace Calmeria.Service.Rapportering
         {
             var totalSummary = new List<AbsencePercentReportResultsCargo>();
 
-            var partTimeMenSummary = GetSummaryGender(resultList, GenderEnum.Man, false,
+            var partTimeMenSummary = GetSummaryGender(resultList, GenderEnum.Male, false,
                 WinTid.PartTimeMen,
                 WinTid.TotalPartTime_Men);
             totalSummary.Add(partTimeMenSummary);
 
-            var fullTimeMenSummary = GetSummaryGender(resultList, GenderEnum.Man, true, WinTid.FullTimeMen,
+            var fullTimeMenSummary = GetSummaryGender(resultList, GenderEnum.Male, true, WinTid.FullTimeMen,
                 WinTid.TotalFullTime_Men);
             totalSummary.Add(fullTimeMenSummary);
 
-            var totalMen = GetTotalSummaryGender(resultList, GenderEnum.Man);
+            var totalMen = GetTotalSummaryGender(resultList, GenderEnum.Male);
             totalSummary.Add(totalMen);
 
-            var partTimeWomenSummary = GetSummaryGender(resultList, GenderEnum.Woman, false,
+            var partTimeWomenSummary = GetSummaryGender(resultList, GenderEnum.Female, false,
                 WinTid.PartTimeWomen,
                 WinTid.TotalPartTime_Women);
             totalSummary.Add(partTimeWomenSummary);
 
-            var fullTimeWomenSummary = GetSummaryGender(resultList, GenderEnum.Woman, true,
+            var fullTimeWomenSummary = GetSummaryGender(resultList, GenderEnum.Female, true,
                 WinTid.FullTimeWomen,
                 WinTid.TotalFullTime_Women);
             totalSummary.Add(fullTimeWomenSummary);
 
-            var totalWomen = GetTotalSummaryGender(resultList, GenderEnum.Woman);
+            var totalWomen = GetTotalSummaryGender(resultList, GenderEnum.Female);
             totalSummary.Add(totalWomen);
 
             var partTimeOtherSummary = GetSummaryGender(resultList, GenderEnum.Other, false,
@@ -304,17 +304,17 @@ namespace Calmeria.Service.Rapportering
             var totalOther = GetTotalSummaryGender(resultList, GenderEnum.Other);
             totalSummary.Add(totalOther);
 
-            var partTimeNotSpecifiedSummary = GetSummaryGender(resultList, GenderEnum.Unspecified, false,
+            var partTimeNotSpecifiedSummary = GetSummaryGender(resultList, GenderEnum.NotSpecified, false,
                 WinTid.PartTimeNotSpecified,
                 WinTid.TotalPartTime_NotSpecified);
             totalSummary.Add(partTimeNotSpecifiedSummary);
 
-            var fullTimeNotSpecifiedSummary = GetSummaryGender(resultList, GenderEnum.Unspecified, true,
+            var fullTimeNotSpecifiedSummary = GetSummaryGender(resultList, GenderEnum.NotSpecified, true,
                 WinTid.FullTimeNotSpecified,
                 WinTid.TotalFullTime_NotSpecified);
             totalSummary.Add(fullTimeNotSpecifiedSummary);
 
-            var totalNotSpecified = GetTotalSummaryGender(resultList, GenderEnum.Unspecified);
+            var totalNotSpecified = GetTotalSummaryGender(resultList, GenderEnum.NotSpecified);
             totalSummary.Add(totalNotSpecified);
 
             return totalSummary;
@@ -349,7 +349,7 @@ namespace Calmeria.Service.Rapportering
             foreach (var category in _positionCategoryList)
             {
                 var summaryResult = resultList.Where(result =>
-                    result.Gender == GenderEnum.Man && result.PositionCategoryId == category.StillingskategoriNr)
+                    result.Gender == GenderEnum.Male && result.PositionCategoryId == category.StillingskategoriNr)
                     .ToList();
 
                 var summaryRow = CreateSummaryResult(summaryResult, AbsencePercentReportRowTypeEnum.Detail,
@@ -358,13 +358,13 @@ namespace Calmeria.Service.Rapportering
                 totalSummary.Add(summaryRow);
             }
 
-            var totalManRow = GetTotalSummaryGender(resultList, GenderEnum.Man);
+            var totalManRow = GetTotalSummaryGender(resultList, GenderEnum.Male);
             totalSummary.Add(totalManRow);
 
             foreach (var category in _positionCategoryList)
             {
                 var summaryResult = resultList.Where(result =>
-                    result.Gender == GenderEnum.Woman && result.PositionCategoryId == category.StillingskategoriNr)
+                    result.Gender == GenderEnum.Female && result.PositionCategoryId == category.StillingskategoriNr)
                     .ToList();
 
                 var summaryRow = CreateSummaryResult(summaryResult, AbsencePercentReportRowTypeEnum.Detail,
@@ -373,7 +373,7 @@ namespace Calmeria.Service.Rapportering
                 totalSummary.Add(summaryRow);
             }
 
-            var totalWomanRow = GetTotalSummaryGender(resultList, GenderEnum.Woman);
+            var totalWomanRow = GetTotalSummaryGender(resultList, GenderEnum.Female);
             totalSummary.Add(totalWomanRow);
 
             foreach (var category in _positionCategoryList)
@@ -394,7 +394,7 @@ namespace Calmeria.Service.Rapportering
             foreach (var category in _positionCategoryList)
             {
                 var summaryResult = resultList.Where(result =>
-                    result.Gender == GenderEnum.Unspecified && result.PositionCategoryId == category.StillingskategoriNr)
+                    result.Gender == GenderEnum.NotSpecified && result.PositionCategoryId == category.StillingskategoriNr)
                     .ToList();
 
                 var categoryGenderSummary = CreateSummaryResult(summaryResult, AbsencePercentReportRowTypeEnum.Detail,
@@ -403,7 +403,7 @@ namespace Calmeria.Service.Rapportering
                 totalSummary.Add(categoryGenderSummary);
             }
 
-            var notSpecifiedTotalRow = GetTotalSummaryGender(resultList, GenderEnum.Unspecified);
+            var notSpecifiedTotalRow = GetTotalSummaryGender(resultList, GenderEnum.NotSpecified);
             totalSummary.Add(notSpecifiedTotalRow);
 
             return totalSummary;
@@ -414,16 +414,16 @@ namespace Calmeria.Service.Rapportering
         {
             var totalSummary = new List<AbsencePercentReportResultsCargo>();
 
-            var totalManRow = GetTotalSummaryGender(resultList, GenderEnum.Man);
+            var totalManRow = GetTotalSummaryGender(resultList, GenderEnum.Male);
             totalSummary.Add(totalManRow);
 
-            var totalWomanRow = GetTotalSummaryGender(resultList, GenderEnum.Woman);
+            var totalWomanRow = GetTotalSummaryGender(resultList, GenderEnum.Female);
             totalSummary.Add(totalWomanRow);
 
             var otherTotalRow = GetTotalSummaryGender(resultList, GenderEnum.Other);
             totalSummary.Add(otherTotalRow);
 
-            var notSpecifiedTotalRow = GetTotalSummaryGender(resultList, GenderEnum.Unspecified);
+            var notSpecifiedTotalRow = GetTotalSummaryGender(resultList, GenderEnum.NotSpecified);
             totalSummary.Add(notSpecifiedTotalRow);
 
             return totalSummary;
@@ -437,9 +437,9 @@ namespace Calmeria.Service.Rapportering
             GenderEnum gender)
         {
             var summaryResult = resultList.Where(result => result.Gender == gender).ToList();
-            var summaryCaption = gender == GenderEnum.Man
+            var summaryCaption = gender == GenderEnum.Male
                 ? WinTid.TotalMen
-                : gender == GenderEnum.Woman
+                : gender == GenderEnum.Female
                     ? WinTid.TotalWomen
                     : gender == GenderEnum.Other
                         ? WinTid.TotalOther
@@ -481,7 +481,7 @@ namespace Calmeria.Service.Rapportering
             foreach (var positionCategory in _positionCategoryList)
             {
                 var womanPositions = listOfEmployees.Where(employee =>
-                        employee.Gender == GenderEnum.Woman && employee.PositionCategoryId == positionCategory.StillingskategoriNr)
+                        employee.Gender == GenderEnum.Female && employee.PositionCategoryId == positionCategory.StillingskategoriNr)
                     .Select(woman => woman.PositionId).ToList();
 
                 // At department level a category with no positions of the gender is skipped,
@@ -490,7 +490,7 @@ namespace Calmeria.Service.Rapportering
                 {
                     var categoryWomanResult = new AbsencePercentReportResultsCargo
                     {
-                        Gender = GenderEnum.Woman,
+                        Gender = GenderEnum.Female,
                         PositionCategoryId = positionCategory.StillingskategoriNr
                     };
 
@@ -514,14 +514,14 @@ namespace Calmeria.Service.Rapportering
             foreach (var positionCategory in _positionCategoryList)
             {
                 var menPositions = listOfEmployees.Where(employee =>
-                        employee.Gender == GenderEnum.Man && employee.PositionCategoryId == positionCategory.StillingskategoriNr)
+                        employee.Gender == GenderEnum.Male && employee.PositionCategoryId == positionCategory.StillingskategoriNr)
                     .Select(man => man.PositionId).ToList();
 
                 if (menPositions.Count > 0)
                 {
                     var categoryMenResult = new AbsencePercentReportResultsCargo
                     {
-                        Gender = GenderEnum.Man,
+                        Gender = GenderEnum.Male,
                         PositionCategoryId = positionCategory.StillingskategoriNr
                     };
 
@@ -571,7 +571,7 @@ namespace Calmeria.Service.Rapportering
             foreach (var positionCategory in _positionCategoryList)
             {
                 var unspecifiedPositions = listOfEmployees.Where(employee =>
-                        employee.Gender == GenderEnum.Unspecified &&
+                        employee.Gender == GenderEnum.NotSpecified &&
                         employee.PositionCategoryId == positionCategory.StillingskategoriNr)
                     .Select(x => x.PositionId).ToList();
 
@@ -579,7 +579,7 @@ namespace Calmeria.Service.Rapportering
                 {
                     var categoryNotSpecifiedResult = new AbsencePercentReportResultsCargo
                     {
-                        Gender = GenderEnum.Unspecified,
+                        Gender = GenderEnum.NotSpecified,
                         PositionCategoryId = positionCategory.StillingskategoriNr
                     };
 
@@ -641,20 +641,20 @@ namespace Calmeria.Service.Rapportering
             // A position counts as full-time when its working percentage is within 0.0001 of 100,
             // which tolerates stored values such as 99.99999. Below that it counts as part-time.
             var positionsMenFullTime = listOfEmployees.Where(employee =>
-                    employee.Gender == GenderEnum.Man && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
+                    employee.Gender == GenderEnum.Male && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
                 .Select(man => man.PositionId).ToList();
 
             var positionsMenPartTime =
-                listOfEmployees.Where(employee => employee.Gender == GenderEnum.Man && employee.WorkingPercentage < 100)
+                listOfEmployees.Where(employee => employee.Gender == GenderEnum.Male && employee.WorkingPercentage < 100)
                     .Select(man => man.PositionId).ToList();
 
             var positionsWomenFullTime = listOfEmployees.Where(
                     employee =>
-                        employee.Gender == GenderEnum.Woman && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
+                        employee.Gender == GenderEnum.Female && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
                 .Select(woman => woman.PositionId).ToList();
 
             var positionsWomenPartTime = listOfEmployees
-                .Where(employee => employee.Gender == GenderEnum.Woman && employee.WorkingPercentage < 100)
+                .Where(employee => employee.Gender == GenderEnum.Female && employee.WorkingPercentage < 100)
                 .Select(woman => woman.PositionId).ToList();
 
             var positionsOtherFullTime =
@@ -668,18 +668,18 @@ namespace Calmeria.Service.Rapportering
 
             var positionsNotSpecifiedFullTime =
                 listOfEmployees.Where(employee =>
-                        employee.Gender == GenderEnum.Unspecified && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
+                        employee.Gender == GenderEnum.NotSpecified && Math.Abs(employee.WorkingPercentage - 100) < 0.0001)
                     .Select(x => x.PositionId).ToList();
 
             var positionsNotSpecifiedPartTime = listOfEmployees
-                .Where(employee => employee.Gender == GenderEnum.Unspecified && employee.WorkingPercentage < 100)
+                .Where(employee => employee.Gender == GenderEnum.NotSpecified && employee.WorkingPercentage < 100)
                 .Select(x => x.PositionId).ToList();
 
             if (positionsMenPartTime.Count > 0)
             {
                 var partTimeMenDepartmentResult = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Man,
+                    Gender = GenderEnum.Male,
                     GroupName = WinTid.PartTimeMen,
                     FullTime = false
                 };
@@ -694,7 +694,7 @@ namespace Calmeria.Service.Rapportering
             {
                 var fullTimeMenDepartmentResult = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Man,
+                    Gender = GenderEnum.Male,
                     GroupName = WinTid.FullTimeMen,
                     FullTime = true
                 };
@@ -718,7 +718,7 @@ namespace Calmeria.Service.Rapportering
             {
                 var partTimeWomenDepartmentResult = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Woman,
+                    Gender = GenderEnum.Female,
                     GroupName = WinTid.PartTimeWomen,
                     FullTime = false
                 };
@@ -733,7 +733,7 @@ namespace Calmeria.Service.Rapportering
             {
                 var fullTimeWomenDepartmentResult = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Woman,
+                    Gender = GenderEnum.Female,
                     GroupName = WinTid.FullTimeWomen,
                     FullTime = true
                 };
@@ -796,7 +796,7 @@ namespace Calmeria.Service.Rapportering
             {
                 var partTimeNotSpecifiedRow = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Unspecified,
+                    Gender = GenderEnum.NotSpecified,
                     GroupName = WinTid.PartTimeNotSpecified,
                     FullTime = false
                 };
@@ -811,7 +811,7 @@ namespace Calmeria.Service.Rapportering
             {
                 var fullTimeNotSpecifiedRow = new AbsencePercentReportResultsCargo
                 {
-                    Gender = GenderEnum.Unspecified,
+                    Gender = GenderEnum.NotSpecified,
                     GroupName = WinTid.FullTimeNotSpecified,
                     FullTime = true
                 };
@@ -864,16 +864,16 @@ namespace Calmeria.Service.Rapportering
 
             completeList.Add(departmentHeader);
 
-            var positionsMen = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Man)
+            var positionsMen = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Male)
                 .Select(x => x.PositionId).ToList();
 
-            var positionsWomen = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Woman)
+            var positionsWomen = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Female)
                 .Select(x => x.PositionId).ToList();
 
             var positionsOther = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Other)
                 .Select(x => x.PositionId).ToList();
 
-            var positionsNotSpecified = listOfEmployees.Where(employee => employee.Gender == GenderEnum.Unspecified)
+            var positionsNotSpecified = listOfEmployees.Where(employee => employee.Gender == GenderEnum.NotSpecified)
                 .Select(x => x.PositionId).ToList();
 
             AbsencePercentReportResultsCargo totalResult;
@@ -883,7 +883,7 @@ namespace Calmeria.Service.Rapportering
                 var menResult = new AbsencePercentReportResultsCargo
                 {
                     RowType = AbsencePercentReportRowTypeEnum.Detail,
-                    Gender = GenderEnum.Man,
+                    Gender = GenderEnum.Male,
                     GroupName = WinTid.SSBReportMen
                 };
 
@@ -896,7 +896,7 @@ namespace Calmeria.Service.Rapportering
                 var womenResult = new AbsencePercentReportResultsCargo
                 {
                     RowType = AbsencePercentReportRowTypeEnum.Detail,
-                    Gender = GenderEnum.Woman,
+                    Gender = GenderEnum.Female,
                     GroupName = WinTid.SSBReportWomen
                 };
 
@@ -922,7 +922,7 @@ namespace Calmeria.Service.Rapportering
                 var notSpecifiedResult = new AbsencePercentReportResultsCargo
                 {
                     RowType = AbsencePercentReportRowTypeEnum.Detail,
-                    Gender = GenderEnum.Unspecified,
+                    Gender = GenderEnum.NotSpecified,
                     GroupName = WinTid.NotSpecified
                 };
 
@@ -994,7 +994,7 @@ namespace Calmeria.Service.Rapportering
             // Sorting by employee keeps all positions of one employee together, ordered by
             // position id. Any other setting sorts by full name.
             var orderedList =
-                Sortering == SorteringTypeEnum.Employee
+                Sortering == SorteringTypeEnum.Ansatt
                     ? resultats.OrderBy(x => x.ExternalEmployeeId).ThenBy(x => x.PositionId)
                     : resultats.OrderBy(x => x.GroupName);
 
@@ -1412,13 +1412,13 @@ namespace Calmeria.Service.Rapportering
             else
             {
                 if (GroupBy == AbsencePercentReportGroupByEnum.Employee ||
-                    GroupBy == AbsencePercentReportGroupByEnum.Department)
+                    GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
                 {
                     childNode = LagKolonne(doc, WinTid.WinTid_Generell_Avdeling, false);
                     rowNode.AppendChild(childNode);
                 }
 
-                if (GroupBy == AbsencePercentReportGroupByEnum.WorkPercent)
+                if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentWorkPercent)
                 {
                     childNode = LagKolonne(doc,
                         $"{WinTid.FravaersStatistikkHeltid}/{WinTid.FravaersStatistikkDeltid}", false);
@@ -1426,7 +1426,7 @@ namespace Calmeria.Service.Rapportering
                     rowNode.AppendChild(childNode);
                 }
 
-                if (GroupBy == AbsencePercentReportGroupByEnum.PositionCategory)
+                if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory)
                 {
                     childNode = LagKolonne(doc, WinTid.PersonaliaStillingskategori, false);
                     rowNode.AppendChild(childNode);
@@ -1550,7 +1550,7 @@ namespace Calmeria.Service.Rapportering
                         departmentSummaryRow = WriteResults(result, departmentSummaryRow, doc);
                         table.AppendChild(departmentSummaryRow);
                         break;
-                    case AbsencePercentReportRowTypeEnum.Total:
+                    case AbsencePercentReportRowTypeEnum.TotalSummary:
                         var totalRow = doc.CreateNode(System.Xml.XmlNodeType.Element, "Row", "");
                         var totalBold = doc.CreateAttribute("bold");
                         totalBold.Value = "1";
@@ -1616,7 +1616,7 @@ namespace Calmeria.Service.Rapportering
                         departmentSummaryRow = WriteResults(result, departmentSummaryRow, doc);
                         table.AppendChild(departmentSummaryRow);
                         break;
-                    case AbsencePercentReportRowTypeEnum.Total:
+                    case AbsencePercentReportRowTypeEnum.TotalSummary:
                         var totalRow = doc.CreateNode(System.Xml.XmlNodeType.Element, "Row", "");
                         var totalBold = doc.CreateAttribute("bold");
                         totalBold.Value = "1";
@@ -1653,8 +1653,8 @@ namespace Calmeria.Service.Rapportering
             var departmentDisplayValue = _alphaNumericDepartment ? departmentHeader.DepartmentIdAlpha : departmentHeader.DepartmentId.ToString();
 
             var childNode = (GroupBy == AbsencePercentReportGroupByEnum.Employee && VisDetaljer) ||
-                            (GroupBy == AbsencePercentReportGroupByEnum.PositionCategory ||
-                             GroupBy == AbsencePercentReportGroupByEnum.WorkPercent)
+                            (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory ||
+                             GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentWorkPercent)
                 ? LagKolonne(doc, WinTid.WinTid_Generell_Avdeling + " " +
                                   departmentDisplayValue + " " +
                                   departmentHeader.DepartmentName, false)

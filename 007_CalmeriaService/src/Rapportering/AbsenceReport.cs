@@ -38,7 +38,7 @@ namespace Calmeria.Service.Rapportering
         {
             Log.TraceEntry();
             this._resultService = new ResultatService();
-            this._rapportType = RapportTypeEnum.Fraværsrapport;
+            this._rapportType = RapportTypeEnum.FravaerRapport;
             Log.TraceExit();
         }
         /// <summary>

@@ -402,13 +402,13 @@ namespace Calmeria.Service.Rapportering {
                 // applies. The employee counts, days and hours below only include employees whose
                 // rule matches the report's absence type.
                 switch (gender) {
-                    case GenderEnum.Mann:
+                    case GenderEnum.Male:
                         numOccurrencesMen += employeeAbsencePeriods.Count();
                         break;
-                    case GenderEnum.Kvinne:
+                    case GenderEnum.Female:
                         numOccurrencesWomen += employeeAbsencePeriods.Count();
                         break;
-                    case GenderEnum.Diverse:
+                    case GenderEnum.Other:
                         numOccurrencesOther += employeeAbsencePeriods.Count();
                         break;
                     default:
@@ -420,13 +420,13 @@ namespace Calmeria.Service.Rapportering {
                 // nothing beyond the occurrences counted above.
                 if (employeeAbsencePeriods.Count() > 0 && selfDeclaredRule == this._reportCargo.AbsenceType) {
                     switch (gender) {
-                        case GenderEnum.Mann:
+                        case GenderEnum.Male:
                             numEmployeesMen++;
                             break;
-                        case GenderEnum.Kvinne:
+                        case GenderEnum.Female:
                             numEmployeesWomen++;
                             break;
-                        case GenderEnum.Diverse:
+                        case GenderEnum.Other:
                             numEmployeesOther++;
                             break;
                         default:
@@ -456,10 +456,10 @@ namespace Calmeria.Service.Rapportering {
                             // The summed result is in days across all positions. It decides
                             // whether the period falls in the one-to-three-day bucket, and it is
                             // added to the absence days.
-                            double accumulatedResultsAcrossPositionsForEmployee = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(dailyResults, VisningsModusEnum.Dager);
+                            double accumulatedResultsAcrossPositionsForEmployee = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(dailyResults, VisningsModusEnum.Days);
 
                             switch (gender) {
-                                case GenderEnum.Mann:
+                                case GenderEnum.Male:
                                     // The bucket test for days uses the accumulated result of the
                                     // clamped period. The hours below use the unclamped period's
                                     // calendar length instead.
@@ -477,7 +477,7 @@ namespace Calmeria.Service.Rapportering {
                                     // falls in the one-to-three-day bucket.
                                     numAbsenceDaysMen += accumulatedResultsAcrossPositionsForEmployee;
                                     break;
-                                case GenderEnum.Kvinne:
+                                case GenderEnum.Female:
                                     if (DaysAreWithinRangeOfSelfDeclaredSick(accumulatedResultsAcrossPositionsForEmployee)) {
                                         if (!createTotalOccurrenceWomen) {
                                             numEmployeesWomen13++;
@@ -490,7 +490,7 @@ namespace Calmeria.Service.Rapportering {
 
                                     numAbsenceDaysWomen += accumulatedResultsAcrossPositionsForEmployee;
                                     break;
-                                case GenderEnum.Diverse:
+                                case GenderEnum.Other:
                                     if (DaysAreWithinRangeOfSelfDeclaredSick(accumulatedResultsAcrossPositionsForEmployee)) {
                                         if (!createTotalOccurrenceOther) {
                                             numEmployeesOther13++;
@@ -527,7 +527,7 @@ namespace Calmeria.Service.Rapportering {
                                     if (Math.Abs(emp.GetPositionByPositionId(dailyResult.AnsattNr).WorkingPercentage - (double)100) <
                                         0.00001) {
                                         switch (gender) {
-                                            case GenderEnum.Mann:
+                                            case GenderEnum.Male:
                                                 // The one-to-three-day test here uses the period's
                                                 // length in calendar days, including both the start
                                                 // and end dates.
@@ -538,7 +538,7 @@ namespace Calmeria.Service.Rapportering {
 
                                                 hoursMen += FullTimeWorkHours;
                                                 break;
-                                            case GenderEnum.Kvinne:
+                                            case GenderEnum.Female:
                                                 if (DaysAreWithinRangeOfSelfDeclaredSick(employeeAbsencePeriod
                                                     .DurationDaysIncludingStartAndEnd)) {
                                                     numHoursWomen13 += FullTimeWorkHours;
@@ -546,7 +546,7 @@ namespace Calmeria.Service.Rapportering {
 
                                                 hoursFemale += FullTimeWorkHours;
                                                 break;
-                                            case GenderEnum.Diverse:
+                                            case GenderEnum.Other:
                                                 if (DaysAreWithinRangeOfSelfDeclaredSick(employeeAbsencePeriod
                                                     .DurationDaysIncludingStartAndEnd)) {
                                                     numHoursOther13 += FullTimeWorkHours;
@@ -567,7 +567,7 @@ namespace Calmeria.Service.Rapportering {
                                         // Employee does not have 100 % position
                                     else {
                                         switch (gender) {
-                                            case GenderEnum.Mann:
+                                            case GenderEnum.Male:
                                                 if (DaysAreWithinRangeOfSelfDeclaredSick(employeeAbsencePeriod
                                                     .DurationDaysIncludingStartAndEnd)) {
                                                     numHoursMen13 += dailyResult.KorrigertResultat;
@@ -575,7 +575,7 @@ namespace Calmeria.Service.Rapportering {
 
                                                 hoursMen += dailyResult.KorrigertResultat;
                                                 break;
-                                            case GenderEnum.Kvinne:
+                                            case GenderEnum.Female:
                                                 if (DaysAreWithinRangeOfSelfDeclaredSick(employeeAbsencePeriod
                                                     .DurationDaysIncludingStartAndEnd)) {
                                                     numHoursWomen13 += dailyResult.KorrigertResultat;
@@ -583,7 +583,7 @@ namespace Calmeria.Service.Rapportering {
 
                                                 hoursFemale += dailyResult.KorrigertResultat;
                                                 break;
-                                            case GenderEnum.Diverse:
+                                            case GenderEnum.Other:
                                                 if (DaysAreWithinRangeOfSelfDeclaredSick(employeeAbsencePeriod
                                                     .DurationDaysIncludingStartAndEnd)) {
                                                     numHoursOther13 += dailyResult.KorrigertResultat;

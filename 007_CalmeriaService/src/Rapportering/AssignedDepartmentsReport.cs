@@ -29,7 +29,7 @@ namespace Calmeria.Service.Rapportering
         public AssignedDepartmentsReport()
         {
             Log.TraceEntry();
-            _rapportType = RapportTypeEnum.TildoelteAvdelinger;
+            _rapportType = RapportTypeEnum.AssignedDepartmentsReport;
             Log.TraceExit();
         }
 

@@ -576,7 +576,7 @@ namespace Calmeria.Service.Rapportering
         private void SetFerieKode()
         {
             var gds = new GrunndataService();
-            var feriekode = gds.HentWTSystemVerdi(wtSystemNokkelEnum.Feriekode);
+            var feriekode = gds.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode);
             if (feriekode == null)
             {
                 return;

@@ -88,7 +88,7 @@ namespace Calmeria.Service.Rapportering
         public EmployeeInfoReport()
         {
             Log.TraceEntry();
-            _rapportType = RapportTypeEnum.EmployeeInfoReport;
+            _rapportType = RapportTypeEnum.EmployeeInformationReport;
             Log.TraceExit();
         }
 

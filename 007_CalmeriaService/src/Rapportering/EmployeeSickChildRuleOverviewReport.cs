@@ -83,7 +83,7 @@ namespace Calmeria.Service.Rapportering
                 // absence check, and UseRuleInFirm comes out false for employees on the firm rule.
                 var firm = firms.ContainsKey(selected.Company) ? firms[selected.Company] : null;
                 var resolvedRule = ResolveRule(employee.SickChildCountedInHours, firm, standardAbsenceCheck);
-                var calculatedRule = resolvedRule == SickChildCountedInHoursEnum.Beregnet;
+                var calculatedRule = resolvedRule == SickChildCountedInHoursEnum.Calculated;
                 var (eligibleChildrenCount, eligibleChronicallyIllChildrenCount) =
                     GetEligibleChildrenCounts(childrenByEmployeeId, employee.EmployeeId, currentYear);
 
@@ -96,8 +96,8 @@ namespace Calmeria.Service.Rapportering
                     UseRuleInFirm = calculatedRule
                         ? null
                         : (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.FraFirma ? firm != null : (bool?)null),
-                    CountedInDays = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.Dager,
-                    CountedInHours = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.Timer,
+                    CountedInDays = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedIndays,
+                    CountedInHours = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedInHours,
                     CalculatedBasedOnNumberOfChildren = calculatedRule ? true : (bool?)null,
                     CalculatedMode = calculatedRule ? (employee.AdvancedWorkHours.GetValueOrDefault() > 0 ? WinTid.Hours : WinTid.Days) : null,
                     AverageHoursPerWorkDay = calculatedRule ? employee.AdvancedWorkHours : null,
@@ -159,7 +159,7 @@ namespace Calmeria.Service.Rapportering
         {
             var useRuleInFirm = row.UseRuleInFirm.GetValueOrDefault();
 
-            if (resolvedRule == SickChildCountedInHoursEnum.Dager)
+            if (resolvedRule == SickChildCountedInHoursEnum.CountedIndays)
             {
                 // An employee maximum above 0 always overrides. Otherwise the firm's own limit is
                 // used only when the firm itself counts in days (type 1); any other firm type
@@ -180,7 +180,7 @@ namespace Calmeria.Service.Rapportering
                 return;
             }
 
-            if (resolvedRule == SickChildCountedInHoursEnum.Timer)
+            if (resolvedRule == SickChildCountedInHoursEnum.CountedInHours)
             {
                 if (useRuleInFirm)
                 {
@@ -289,11 +289,11 @@ namespace Calmeria.Service.Rapportering
             {
                 case SickChildCountedInHoursEnum.FraFirma:
                     return "Use firm rule";
-                case SickChildCountedInHoursEnum.Dager:
+                case SickChildCountedInHoursEnum.CountedIndays:
                     return WinTid.Days;
-                case SickChildCountedInHoursEnum.Timer:
+                case SickChildCountedInHoursEnum.CountedInHours:
                     return WinTid.Hours;
-                case SickChildCountedInHoursEnum.Beregnet:
+                case SickChildCountedInHoursEnum.Calculated:
                     return WinTid.Calculated;
                 default:
                     return rule.ToString();

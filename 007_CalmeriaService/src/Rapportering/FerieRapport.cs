@@ -177,10 +177,10 @@ namespace Calmeria.Service.Rapportering
 
 			var resultHoursUsed =
 				AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(
-					vacationResultsForEmployeeAcrossPositions, VisningsModusEnum.VisDataSomTimer);
+					vacationResultsForEmployeeAcrossPositions, VisningsModusEnum.Hours);
 			var resultDaysUsed =
 				AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(
-					vacationResultsForEmployeeAcrossPositions, VisningsModusEnum.VisDataSomDager);
+					vacationResultsForEmployeeAcrossPositions, VisningsModusEnum.Days);
 
             var vacationBalanceAcrossPositions = new VacationBalances(vacationEarned, vacationEarnedTimer, resultHoursUsed, resultDaysUsed);
 

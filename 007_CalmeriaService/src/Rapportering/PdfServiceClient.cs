@@ -85,7 +85,7 @@ namespace Calmeria.Service.Rapportering
                         {
                             var grunndataService = new GrunndataService();
                             // Runs without a caller transaction, as the attribute above notes.
-                            var kundeNavn = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.KundeNavn);
+                            var kundeNavn = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.kunde_navn);
                             var clientIdentifier = !string.IsNullOrEmpty(kundeNavn)
                                 ? kundeNavn
                                 : Environment.MachineName;

@@ -166,11 +166,11 @@ namespace Calmeria.Service.Rapportering
 
                 // Only one of the calendar and shift plan columns is filled for a row, depending
                 // on which counter type produced it. The other is left blank.
-                var calendarId = row.HourCounterType == HourCounterTypeEnum.CalendarWeekCounter
+                var calendarId = row.HourCounterType == HourCounterTypeEnum.CalendarHours
                     ? row.ScheduleId.ToString(CultureInfo.CurrentCulture)
                     : string.Empty;
                 AppendToRow(doc, reportDataRow, calendarId, false);
-                var shiftPlanId = row.HourCounterType == HourCounterTypeEnum.ShiftPlanCounter
+                var shiftPlanId = row.HourCounterType == HourCounterTypeEnum.ShiftplanHours
                     ? row.ScheduleId.ToString(CultureInfo.CurrentCulture)
                     : string.Empty;
                 AppendToRow(doc, reportDataRow, shiftPlanId, false);
@@ -202,8 +202,8 @@ namespace Calmeria.Service.Rapportering
                 //  - Data about calendar assignments (calendar hour counters)
                 //  - Data about shiftplan assignments (shiftplan hour counters)
                 // Concat them and then sort the results
-                var calendarResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.CalendarWeekCounter, localTransaction);
-                var shiftPlanResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.ShiftPlanCounter, localTransaction);
+                var calendarResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.CalendarHours, localTransaction);
+                var shiftPlanResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.ShiftplanHours, localTransaction);
                 var allResults = calendarResults.Concat(shiftPlanResults);
                 // Ordering is deferred. It happens when the caller enumerates, after the
                 // transaction below may already be finalized, and only the sort itself runs
@@ -253,12 +253,12 @@ namespace Calmeria.Service.Rapportering
         public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForCalendars(IEnumerable<long> positionPelrimex, DateTime date)
         {
             // Passing null makes ListPositionControlResults open and finalize its own transaction.
-            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.CalendarWeekCounter, null);
+            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.CalendarHours, null);
         }
 
         public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForShiftplans(IEnumerable<long> positionPelrimex, DateTime date)
         {
-            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.ShiftPlanCounter, null);
+            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.ShiftplanHours, null);
         }
 
         internal IEnumerable<PositionControlReportResultsCargo> ListPositionControlResults(IEnumerable<long> positionPelrimex, DateTime date, HourCounterTypeEnum counterType, ITransactionHelper transaction)
@@ -274,7 +274,7 @@ namespace Calmeria.Service.Rapportering
             catch (Exception exception)
             {
                 // Any counter type other than CalendarWeekCounter is logged as shiftplan.
-                var scheduleType = (counterType == HourCounterTypeEnum.CalendarWeekCounter) ? "calendar" : "shiftplan";
+                var scheduleType = (counterType == HourCounterTypeEnum.CalendarHours) ? "calendar" : "shiftplan";
                 Log.TraceCatch("Failure fetching position control results for assigned " + scheduleType, exception);
                 if (transaction == null) localTransaction.Abort();
                 throw;

@@ -6,22 +6,15 @@ using System.IO.Compression;
 using System.Xml;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
-using Calmeria.Cargo.AST;
-using Calmeria.Cargo.Bestilling;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Forvalter;
 using Calmeria.Cargo.Korreksjon;
-using Calmeria.Cargo.OpenShift;
 using Calmeria.Cargo.Rapportering;
-using Calmeria.Cargo.WebServices.Utils;
 using Calmeria.DataAccess.Rapportering;
-using Calmeria.DataAccess.Utils;
 using xslfo;
 using xmlpdf.licensing;
 using Calmeria.Service.Rapportering.Excel;
 using log4net;
 using Calmeria.Service.Grunndata;
-using AuditLogService = Calmeria.Service.SystemConfiguration.AuditLogService;
 using Calmeria.Cargo.AuditLog;
 
 namespace Calmeria.Service.Rapportering
@@ -160,7 +153,7 @@ namespace Calmeria.Service.Rapportering
                     }
                     tempFile = pdfFile;
                     break;
-                case RapportVisningEnum.Xlsx:
+                case RapportVisningEnum.Excel:
                     tempFile = Path.ChangeExtension(tempFile, ".xlsx");
 
                     if (type == RapportTypeEnum.ReportAttendanceValidation)
@@ -187,7 +180,7 @@ namespace Calmeria.Service.Rapportering
             {
                 switch (visning)
                 {
-                    case RapportVisningEnum.Xlsx:
+                    case RapportVisningEnum.Excel:
                     case RapportVisningEnum.Csv:
                         // The path is quoted because temp and user folder paths may contain
                         // spaces.
@@ -285,7 +278,7 @@ namespace Calmeria.Service.Rapportering
                 try
                 {
                     var grunndataService = new GrunndataService();
-                    string flagValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.USEIBEXPDF);
+                    string flagValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.use_ibex_pdf_service);
                     // Only the exact value "1" turns the service on. Null, an empty value or any
                     // other value keeps the local path.
                     useNewPdfService = flagValue == "1";

@@ -77,7 +77,7 @@ namespace Calmeria.Service.Rapportering
 
                 // Summary marks are only set for department sorting. Otherwise only the grand
                 // total row is written.
-                if (Sortering == SorteringTypeEnum.Avdelingsvis)
+                if (Sortering == SorteringTypeEnum.Avdeling)
                     MarkSummaryGroups();
 
                 // Planned absences are loaded once for all employees on today's date and matched
@@ -111,7 +111,7 @@ namespace Calmeria.Service.Rapportering
             var mark = ReportFormat == RapportVisningEnum.Kryss ? "v" : "✔";
             var doc = new XmlDocumentSerializable();
             var grunndataService = new GrunndataService();
-            var strDepartmentIdAlpha = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.AlfanumeriskAvdelingsnummer);
+            var strDepartmentIdAlpha = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa);
             IdOgStrengListe absenceCode = grunndataService.ListKoder(KodeTypeEnum.Fravaerskode);
             var deptIdAlpha = false;
 

@@ -11,7 +11,6 @@ namespace Calmeria.Service.Rapportering
     using Sikkerhet;
     using Cargo.Rapportering;
     using Cargo.Resultat;
-    using Avvik;
 
     /// <summary>
     /// Balance report listing each employee's accumulated category balances at the end of the
@@ -28,7 +27,7 @@ namespace Calmeria.Service.Rapportering
         public SaldoRapport()
         {
             Log.TraceEntry();
-            _rapportType = RapportTypeEnum.Saldoer;
+            _rapportType = RapportTypeEnum.SaldoRapport;
             Log.TraceExit();
         }
 

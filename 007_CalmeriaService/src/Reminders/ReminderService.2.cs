@@ -297,7 +297,7 @@ namespace Calmeria.Service.Reminders
             //eksempel2: Forrige lønnsperiode begynner før 10 forrige mnd , legg til dager frem til første i forrige periode
             //Hvis det er over 30 dager (kan ikke være for potensielt lange perioder som 26 dager forbi(-30) men må være "30 frem")
             //legger vi til 30 uten å gå utenfor verdien (fremtidige forfall)
-            DateTimeInterval currentPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.CurrentPeriod,today,periodData);
+            DateTimeInterval currentPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current,today,periodData);
             DateTimeInterval nextPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.NextPeriod, today, periodData);
             DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.NextPeriod, nextPeriodInterval.Start, periodData);
             var interval30DaysReal = today.AddDays(30);

@@ -40,7 +40,7 @@ namespace Calmeria.Service.Reminders
             switch (notif.NotificationType)
             {
                 // Reminder before deadline date
-                case DeadlineNotifType.Before:
+                case DeadlineNotifType.DaysBeforeDeadline:
                     // Notification dates are included in ranges
                     // 5 days before deadline, eg. [deadline - 5] to [deadline - 0]
                     if (reminderType == DeadlineReminderType.Email)
@@ -65,7 +65,7 @@ namespace Calmeria.Service.Reminders
                     break;
 
                 // Reminder after deadline date
-                case DeadlineNotifType.After:
+                case DeadlineNotifType.DaysAfterDeadline:
                     // Notification dates are included in ranges
                     // 5 days after deadline, eg. [deadline + 5] to [deadline + 100]
                     if (reminderType == DeadlineReminderType.Email)
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Reminders
                     }
                     break;
                 // Repeating already has dates, no reminder type can fix this
-                case DeadlineNotifType.Repeat:
+                case DeadlineNotifType.DaysAfterDeadlineRepeating:
                     // This replaces the set instead of adding to it, and reminderType is ignored
                     // here. Repeat notices get the same dates for email and regular reminders.
                     datesNotifShouldAppearOn = ListDatesRepeatingNotifAppearsOn(dateOfDeadline, notif);
@@ -231,7 +231,7 @@ namespace Calmeria.Service.Reminders
         private List<DateTimeInterval> ListAllPeriodDateTimeIntervalsForSetupType(DeadlineSetupTypeCargo typeCargo, Dictionary<int, List<KeyValuePair<string, DateTimeInterval>>> periodDataMap)
         {
             List<DateTimeInterval> allPeriodDateTimeIntervals = null;
-            if (typeCargo.PeriodType == PeriodTypeEnum.Monthly && periodDataMap != null && periodDataMap.ContainsKey(typeCargo.SetupId))
+            if (typeCargo.PeriodType == PeriodTypeEnum.Month && periodDataMap != null && periodDataMap.ContainsKey(typeCargo.SetupId))
             {
                 allPeriodDateTimeIntervals = periodDataMap[typeCargo.SetupId].Select(x => x.Value).ToList();
             }
@@ -309,11 +309,11 @@ namespace Calmeria.Service.Reminders
             switch (notifGroup.Key)
             {
                 // Before for deadlines works like "After" for start + end
-                case DeadlineNotifType.Before:
+                case DeadlineNotifType.DaysBeforeDeadline:
                     // The far-future date first
                     return notifGroup.OrderByDescending(x => x.NrOfDays).ToList();
-                case DeadlineNotifType.After:
-                case DeadlineNotifType.Repeat:
+                case DeadlineNotifType.DaysAfterDeadline:
+                case DeadlineNotifType.DaysAfterDeadlineRepeating:
                     // The near-future date first
                     return notifGroup.OrderBy(x => x.NrOfDays).ToList();
             }

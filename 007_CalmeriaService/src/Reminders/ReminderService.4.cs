@@ -4,20 +4,13 @@ using System.Globalization;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using icc.ibex11.pdfImport;
 using log4net;
 using Newtonsoft.Json;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Enums;
-using Calmeria.Cargo.FritekstAPI;
 using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Cargo.Konfigurasjon.DeadlineSetup;
-using Calmeria.Cargo.Konfigurasjon.Safias;
 using Calmeria.Cargo.Prosjekt;
-using Calmeria.Cargo.Reports.TimekeepingReports;
-using Calmeria.Cargo.Reports.TimekeepingReports.Enums;
-using Calmeria.Cargo.Timer;
 using Calmeria.Resources;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Kalender;
@@ -27,7 +20,6 @@ using SupportLibrary.Extensions;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using MigrationParameters = Calmeria.Service.ObjectMigrationService.Migratiors.MigrationParameters;
 
 namespace Calmeria.Service.Reminders
 {
@@ -148,7 +140,7 @@ namespace Calmeria.Service.Reminders
 
             switch (variableEnum)
             {
-                case DeadlineMessageVariableEnum.Deadline_DateOfTheDeadline:
+                case DeadlineMessageVariableEnum.DeadlineDate:
                     if (!options.DeadlineDate.HasValue)
                     {
                         throw new ValidationException(failureText);
@@ -157,14 +149,14 @@ namespace Calmeria.Service.Reminders
                     // Formatted with the current culture's short date pattern, so output follows
                     // the thread culture.
                     return options.DeadlineDate.Value.ToShortDateString();
-                case DeadlineMessageVariableEnum.Deadline_ApprovalPeriodOfDeadline:
+                case DeadlineMessageVariableEnum.ApprovalPeriod:
                     if (!options.ApprovalPeriod.HasValue)
                     {
                         throw new ValidationException(failureText);
                     }
 
                     return options.ApprovalPeriod.Value.Start.ToShortDateString() + " - " + options.ApprovalPeriod.Value.End.ToShortDateString();
-                case DeadlineMessageVariableEnum.Deadline_DeadlineType:
+                case DeadlineMessageVariableEnum.DeadlineType:
                     if (!options.DeadlineType.HasValue)
                     {
                         throw new ValidationException(failureText);
@@ -204,7 +196,7 @@ namespace Calmeria.Service.Reminders
             //If the deadline is automatic it is the last ones
             //In manual we should let the message say current if its for the last open one. Now we only validate the last one
             //Also the deadline code only checks the last one at the moment
-            var useLastPeriod = options.PeriodOptions.PeriodSetting == PeriodSettingEnum.Last;
+            var useLastPeriod = options.PeriodOptions.PeriodSetting == PeriodSettingEnum.Previous;
             // Time of day is dropped so the period lookup compares whole dates.
             var deadlineDate = options.DeadlineDate.Value.Date;
             switch (options.PeriodOptions.PeriodType)
@@ -232,7 +224,7 @@ namespace Calmeria.Service.Reminders
                     }
 
                     return topPair.Key;
-                case PeriodTypeEnum.Månedlig:
+                case PeriodTypeEnum.Month:
                     if (useLastPeriod)
                     {
                         // With the Last setting the text names the month before the deadline, e.g.
@@ -241,7 +233,7 @@ namespace Calmeria.Service.Reminders
                     }
 
                     return _periodService.GetMonthName(deadlineDate.Month).ToLowerInvariant();
-                case PeriodTypeEnum.Ukentlig:
+                case PeriodTypeEnum.Week:
                     if (useLastPeriod)
                     {
                         // With the Last setting the week one week before the deadline is named,
@@ -338,13 +330,13 @@ namespace Calmeria.Service.Reminders
                 {
                     switch (x.Value)
                     {
-                        case DeadlineMessageVariableEnum.Deadline_DateOfTheDeadline:
+                        case DeadlineMessageVariableEnum.DeadlineDate:
                             result.Add(x.Key + " - " + WinTid.DateOfTheDeadline);
                             break;
-                        case DeadlineMessageVariableEnum.Deadline_ApprovalPeriodOfDeadline:
+                        case DeadlineMessageVariableEnum.ApprovalPeriod:
                             result.Add(x.Key + " - " + WinTid.ApprovalPeriodTheDeadlineAppliesTo);
                             break;
-                        case DeadlineMessageVariableEnum.Deadline_DeadlineType:
+                        case DeadlineMessageVariableEnum.DeadlineType:
                             result.Add(x.Key + " - " + WinTid.TypeOfDeadlinePlusExamples);
                             break;
                         case DeadlineMessageVariableEnum.Deadline_NameOfPeriodThatIsApproved:

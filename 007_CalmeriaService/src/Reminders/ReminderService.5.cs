@@ -9,7 +9,6 @@ using Calmeria.DataAccess.Reminders;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Konfigurasjon;
-using Calmeria.Service.Validation;
 using SupportLibrary;
 using SupportLibrary.Data;
 using SupportLibrary.Extensions;
@@ -117,7 +116,7 @@ namespace Calmeria.Service.Reminders
                             }
                             if (sendNotification)
                             {
-                                var data = ListRemindersForTypeAffectingTodayBySeverity(type, deadline, today, periodMapForMessages, DeadlineReminderType.Notif);
+                                var data = ListRemindersForTypeAffectingTodayBySeverity(type, deadline, today, periodMapForMessages, DeadlineReminderType.Notification);
                                 reminderData.AddRange(data);
                             }
                         }
@@ -148,7 +147,7 @@ namespace Calmeria.Service.Reminders
             };
 
             var category = GetDeadlineReminderCategory(notifType);
-            if (reminderType == DeadlineReminderType.Notif)
+            if (reminderType == DeadlineReminderType.Notification)
             {
                 string message = GetDeadlineMessageForNotif(notifType, type, messageOptions);
 
@@ -168,7 +167,7 @@ namespace Calmeria.Service.Reminders
             var reminders = new List<DeadlineReminderData>();
 
             //Get notifs that should be shown with descending order highest to lowest severity
-            var orderedNotifsForReminderType = deadline.NotificationsOnDay.Where(x => reminderType == DeadlineReminderType.Notif ? x.SendNotif : x.SendEmail).OrderByDescending(x => x.NotificationType).ToList();
+            var orderedNotifsForReminderType = deadline.NotificationsOnDay.Where(x => reminderType == DeadlineReminderType.Notification ? x.SendNotif : x.SendEmail).OrderByDescending(x => x.NotificationType).ToList();
 
             // Starts below every real severity so the first due notif is always taken, including
             // one whose severity is 0. After a notif is added, only notifs of equal or higher

@@ -14,7 +14,6 @@ using SupportLibrary;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using Calmeria.Cargo.Lonn;
 using Microsoft.Extensions.Configuration;
 using System.ServiceModel;
 using System.Collections.Concurrent;
@@ -104,7 +103,7 @@ namespace Calmeria.Service.Reminders
                 case DeadlineNotifType.Warning:
                     label = string.Format(WinTid.WarningForXDeadlineOnYDate, deadlineName, shortDate, reminderName);
                     break;
-                case DeadlineNotifType.Repeat:
+                case DeadlineNotifType.DaysAfterDeadlineRepeating:
                     label = string.Format(WinTid.RepeatingWarningForXDeadlineOnYDate, deadlineName, shortDate, reminderName);
                     break;
             }

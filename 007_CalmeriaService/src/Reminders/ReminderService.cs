@@ -37,7 +37,7 @@ namespace Calmeria.Service.Reminders
                 // DateTimeInterval.
                 switch (periodType)
                 {
-                    case PeriodTypeEnum.Månedlig:
+                    case PeriodTypeEnum.Month:
                         // Monthly interval runs from the first to the last day of the month; for
                         // 2024-03-15 going back it is 2024-02-01 to 2024-02-29, since toDate is
                         // computed as the next first day minus one.
@@ -53,11 +53,11 @@ namespace Calmeria.Service.Reminders
                         DateTime toDate = fromDate.AddMonths(1).AddDays(-1);
                         interval = new DateTimeInterval(fromDate, toDate);
                         break;
-                    case PeriodTypeEnum.Anvendelsesperioden:
+                    case PeriodTypeEnum.Period:
                         interval =
                             GetDateIntervalFromPeriodSettings(dateInRelationTo, goBackOnePeriod, periodData);
                         break;
-                    case PeriodTypeEnum.Ukentlig:
+                    case PeriodTypeEnum.Week:
                         DateTime mondayOfWeek = dateInRelationTo.MondayOfSameWeek();
                         DateTime sundayOfWeek = dateInRelationTo.SundayOfSameWeek();
                         if (goBackOnePeriod)
@@ -123,9 +123,9 @@ namespace Calmeria.Service.Reminders
                     if (isEmailSubject) return DeadlineMessageType.ReminderForDeadlineEmailSubject;
                     break;
                 case DeadlineNotifType.RelativtTilGodkjenningsperiode:
-                    if (isNotif) return DeadlineMessageType.BeforeDeadlineNotif;
-                    if (isEmailBody) return DeadlineMessageType.BeforeDeadlineEmailBody;
-                    if (isEmailSubject) return DeadlineMessageType.BeforeDeadlineEmailSubject;
+                    if (isNotif) return DeadlineMessageType.ReminderBeforeNotif;
+                    if (isEmailBody) return DeadlineMessageType.ReminderBeforeEmail;
+                    if (isEmailSubject) return DeadlineMessageType.ReminderBeforeEmailSubject;
                     break;
                 case DeadlineNotifType.RelativtTilAntMinutterEtterGodkjenningsperiode:
                     if (isNotif) return DeadlineMessageType.AfterPeriodProcessed;
@@ -148,26 +148,26 @@ namespace Calmeria.Service.Reminders
             return new Dictionary<DeadlineMessageVariableEnum, DeadlineMessageVariable>
             {
                 {
-                    DeadlineMessageVariableEnum.PERIODE, new DeadlineMessageVariable(
-                        DeadlineMessageVariableEnum.PERIODE,
+                    DeadlineMessageVariableEnum.ApprovalPeriod, new DeadlineMessageVariable(
+                        DeadlineMessageVariableEnum.ApprovalPeriod,
                         WinTid.ApprovalPeriodVariable,
                         WinTid.PeriodToBeApprovedByDeadline)
                 },
                 {
-                    DeadlineMessageVariableEnum.DATO, new DeadlineMessageVariable(
-                        DeadlineMessageVariableEnum.DATO,
+                    DeadlineMessageVariableEnum.DeadlineDate, new DeadlineMessageVariable(
+                        DeadlineMessageVariableEnum.DeadlineDate,
                         WinTid.DeadlineDateVariable,
                         WinTid.DateOfDeadline)
                 },
                 {
-                    DeadlineMessageVariableEnum.FRIST_TYPE, new DeadlineMessageVariable(
-                        DeadlineMessageVariableEnum.FRIST_TYPE,
+                    DeadlineMessageVariableEnum.DeadlineType, new DeadlineMessageVariable(
+                        DeadlineMessageVariableEnum.DeadlineType,
                         WinTid.DeadlineTypeVariable,
                         WinTid.DeadlineTypeDescription)
                 },
                 {
-                    DeadlineMessageVariableEnum.PERIODE_TYPE, new DeadlineMessageVariable(
-                        DeadlineMessageVariableEnum.PERIODE_TYPE,
+                    DeadlineMessageVariableEnum.ApprovalPeriodType, new DeadlineMessageVariable(
+                        DeadlineMessageVariableEnum.ApprovalPeriodType,
                         WinTid.ApprovalPeriodTypeVariable,
                         WinTid.TypeOfApprovalPeriod)
                 },
@@ -280,10 +280,10 @@ namespace Calmeria.Service.Reminders
             {
                 var reminderVariables = ListReminderMessageVariables();
 
-                var fristTypeVariable = reminderVariables[DeadlineMessageVariableEnum.FRIST_TYPE].DisplayName;
-                var dateTypeVariable = reminderVariables[DeadlineMessageVariableEnum.DATO].DisplayName;
-                var periodeTypeVariable = reminderVariables[DeadlineMessageVariableEnum.PERIODE_TYPE].DisplayName;
-                var periodeVariable = reminderVariables[DeadlineMessageVariableEnum.PERIODE].DisplayName;
+                var fristTypeVariable = reminderVariables[DeadlineMessageVariableEnum.DeadlineType].DisplayName;
+                var dateTypeVariable = reminderVariables[DeadlineMessageVariableEnum.DeadlineDate].DisplayName;
+                var periodeTypeVariable = reminderVariables[DeadlineMessageVariableEnum.ApprovalPeriodType].DisplayName;
+                var periodeVariable = reminderVariables[DeadlineMessageVariableEnum.ApprovalPeriod].DisplayName;
 
 
                 var paragraphAboutApprovingPeriodAsSoonAsPossible =
@@ -307,18 +307,18 @@ namespace Calmeria.Service.Reminders
                     // The after-period and before-deadline e-mail bodies share one wording, as the
                     // notif and subject pairs below do.
                     case DeadlineMessageType.AfterPeriodProcessedEmailBody:
-                    case DeadlineMessageType.BeforeDeadlineEmailBody:
+                    case DeadlineMessageType.ReminderBeforeEmail:
                         messageGenerated =
                             string.Format(WinTid.ReminderAfterEmail, periodeTypeVariable, dateTypeVariable) + ". " +
                             paragraphAboutApprovingPeriodAsSoonAsPossible + ".";
                         break;
                     case DeadlineMessageType.AfterPeriodProcessed:
-                    case DeadlineMessageType.BeforeDeadlineNotif:
+                    case DeadlineMessageType.ReminderBeforeNotif:
                         messageGenerated = string.Format(WinTid.ReminderAfterNotif, periodeTypeVariable,
                             dateTypeVariable);
                         break;
                     case DeadlineMessageType.AfterPeriodProcessedEmailSubject:
-                    case DeadlineMessageType.BeforeDeadlineEmailSubject:
+                    case DeadlineMessageType.ReminderBeforeEmailSubject:
                         messageGenerated = string.Format(WinTid.ReminderAfterEmailSubject, fristTypeVariable,
                             dateTypeVariable);
                         break;

@@ -3,7 +3,6 @@ namespace Calmeria.Service.Integration.Export
     using Calmeria.Cargo.Felles;
     using Calmeria.Cargo.Integration;
     using Calmeria.Cargo.Integration.Export;
-    using Calmeria.Cargo.Lonn;
     using Calmeria.Cargo.Sikkerhet;
     using SupportLibrary.ApplikasjonsInnstillinger;
     using SupportLibrary.Data;

@@ -8,7 +8,7 @@ using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.Utlaan;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using SupportLibrary.Data;
 using SupportLibrary.Extensions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
-using Calmeria.DataAccess.DataObjectBase;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,19 +16,15 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Xml;
-using Calmeria.Service.Integration.Export.Extension;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
-using Calmeria.Cargo.Reglement;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.Approval;
 using Calmeria.Service.Ansatt;
-using Calmeria.Service.Reglement;
-using Calmeria.Service.User;
-using Calmeria.WebApp.PeriodLib;
+using Calmeria.Cargo.AuditLog;
 
 namespace Calmeria.Service.Integration.Export
 {

@@ -18,7 +18,6 @@ using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Resources;
 using Calmeria.Service.Approval;
 using Calmeria.Service.Assignments;
-using Calmeria.Service.Absence;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Jobb;
 

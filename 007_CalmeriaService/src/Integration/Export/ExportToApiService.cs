@@ -850,7 +850,7 @@ namespace Calmeria.Service.Integration.Export
                     _exportToApiSqlDb.DismissAbsenceExportRows(absenceRows.Select(x => x.RowId), t);
                 }
 
-                var variousRows = rowList.Where(x => x.ExportType == ExportSetupConfigurationTypeEnum.Various).ToList();
+                var variousRows = rowList.Where(x => x.ExportType == ExportSetupConfigurationTypeEnum.VariousExport).ToList();
                 if (variousRows.Any())
                 {
                     _exportToApiSqlDb.DismissVariousExportRows(variousRows.Select(x => x.RowId), t);

@@ -217,11 +217,11 @@ namespace Calmeria.Service.Integration.Import
                                 // classification fields.
                                 PfeltNrOgVerdiListe pfeltNrOgVerdiListe = new PfeltNrOgVerdiListe
                                 {
-                                    { PfeltTypeEnum.Pfelt1, pfield1No },
-                                    { PfeltTypeEnum.Pfelt2, pfield2No },
-                                    { PfeltTypeEnum.Pfelt3, pfield3No },
-                                    { PfeltTypeEnum.Pfelt4, pfield4No },
-                                    { PfeltTypeEnum.Pfelt5, pfield5No }
+                                    { PfeltTypeEnum.pfelt1, pfield1No },
+                                    { PfeltTypeEnum.pfelt2, pfield2No },
+                                    { PfeltTypeEnum.pfelt3, pfield3No },
+                                    { PfeltTypeEnum.pfelt4, pfield4No },
+                                    { PfeltTypeEnum.pfelt5, pfield5No }
                                 };
 
                                 LongIdOgStrengListe result1 = jobService.ListJobberMedPfeltListe(pfeltNrOgVerdiListe, true);
@@ -335,7 +335,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 pfield1 = new PfeltCargo
                                                 {
-                                                    Type = PfeltTypeEnum.Pfelt1,
+                                                    Type = PfeltTypeEnum.pfelt1,
                                                     Nr = childNode.InnerText
                                                 };
                                                 // A newly built entry goes through CheckPFieldList,
@@ -382,7 +382,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 pfield2 = new PfeltCargo
                                                 {
-                                                    Type = PfeltTypeEnum.Pfelt2,
+                                                    Type = PfeltTypeEnum.pfelt2,
                                                     Nr = childNode.InnerText
                                                 };
                                                 pfield2 = CheckPFieldList(pfield2);
@@ -419,7 +419,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 pfield3 = new PfeltCargo
                                                 {
-                                                    Type = PfeltTypeEnum.Pfelt3,
+                                                    Type = PfeltTypeEnum.pfelt3,
                                                     Nr = childNode.InnerText
                                                 };
                                                 pfield3 = CheckPFieldList(pfield3);
@@ -456,7 +456,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 pfield4 = new PfeltCargo
                                                 {
-                                                    Type = PfeltTypeEnum.Pfelt4,
+                                                    Type = PfeltTypeEnum.pfelt4,
                                                     Nr = childNode.InnerText
                                                 };
                                                 pfield4 = CheckPFieldList(pfield4);
@@ -493,7 +493,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 pfield5 = new PfeltCargo
                                                 {
-                                                    Type = PfeltTypeEnum.Pfelt5,
+                                                    Type = PfeltTypeEnum.pfelt5,
                                                     Nr = childNode.InnerText
                                                 };
                                                 pfield5 = CheckPFieldList(pfield5);

@@ -611,7 +611,7 @@ namespace Calmeria.Service.Integration.Import
                                                     // The absence code id is kept in overTimeCodeId, the
                                                     // variable the other code lookups also use. It then
                                                     // goes to the absence registration.
-                                                    overTimeCodeId = FindInLists(KodeTypeEnum.Absence, absenceCodeType, absenceCode);
+                                                    overTimeCodeId = FindInLists(KodeTypeEnum.Fravaerskode, absenceCodeType, absenceCode);
                                                     if (overTimeCodeId == -1001)
                                                     {
                                                         Logingformat(string.Empty,
@@ -641,7 +641,7 @@ namespace Calmeria.Service.Integration.Import
                                                     else
                                                     {
                                                         //  Absence.
-                                                        overTimeCodeId = FindInLists(KodeTypeEnum.Absence, absenceCodeType, absenceCode);
+                                                        overTimeCodeId = FindInLists(KodeTypeEnum.Fravaerskode, absenceCodeType, absenceCode);
                                                         if (overTimeCodeId == -1001)
                                                         {
                                                             Logingformat(string.Empty,

@@ -105,7 +105,7 @@ namespace Calmeria.Service.Integration.Import
                 _jobliste = jobbService.ListJobber(JobbStatusEnum.None, false);
                 _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.None);
                 _overTimeCodeList = grunndataService.ListKoder(KodeTypeEnum.Overtidskode); // Overtime code list
-                _absenceCodeList = grunndataService.ListKoder(KodeTypeEnum.Fravarskode);
+                _absenceCodeList = grunndataService.ListKoder(KodeTypeEnum.Fravaerskode);
                 _stillingsKategoriList = enhetService.ListStillingKategori();
             }
             catch (Exception exception)

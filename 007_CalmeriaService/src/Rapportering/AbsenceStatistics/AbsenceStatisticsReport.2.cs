@@ -74,19 +74,19 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             // cell out and shifts every heading to the left.
             switch (_reportSelectionCargo.VisGruppe)
             {
-                case FravaerStatistsikkGrupperingEnum.Avdeling:
+                case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                     columnNode = CreateColumn(xmlDoc, WinTid.WinTid_Generell_Avdeling, false);
                     rowNode.AppendChild(columnNode);
                     break;
-                case FravaerStatistsikkGrupperingEnum.Stillingskategori:
+                case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                     columnNode = CreateColumn(xmlDoc, WinTid.PersonaliaStillingskategori, false);
                     rowNode.AppendChild(columnNode);
                     break;
-                case FravaerStatistsikkGrupperingEnum.Stillingsandel:
+                case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                     columnNode = CreateColumn(xmlDoc, WinTid.FravaersStatistikkStillingsandel, false);
                     rowNode.AppendChild(columnNode);
                     break;
-                case FravaerStatistsikkGrupperingEnum.Aldersgruppe:
+                case FravaerStatistsikkGrupperingEnum.Alder:
                     columnNode = CreateColumn(xmlDoc, WinTid.FravaersStatistikkAldersgruppe, false);
                     rowNode.AppendChild(columnNode);
                     break;

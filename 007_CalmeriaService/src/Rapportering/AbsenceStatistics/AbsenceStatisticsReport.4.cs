@@ -292,7 +292,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 {
                     switch (_reportSelectionCargo.VisGruppe)
                     {
-                        case FravaerStatistsikkGrupperingEnum.ByAvdeling:
+                        case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             // Dictionary.Add throws on a duplicate key, so AvdelingListe must not
                             // repeat a department id. The same applies to category pelrimex in
                             // ByCategory.
@@ -309,7 +309,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                 this.CreateAbsenceStatisticsReport(_reportSelectionCargo, avdeling.Key, avdeling.Value, 0, kontoListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
                             }
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByCategory:
+                        case FravaerStatistsikkGrupperingEnum.StillingsKategori:
 
                             var dictPos = new Dictionary<int, string>();
                             foreach (var pos in _reportSelectionCargo.PositionCategoryListFiltered)
@@ -327,7 +327,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             }
                             break;
 
-                        case FravaerStatistsikkGrupperingEnum.ByFullDayOrPart:
+                        case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             // Full-time row: the grouping value is FullTime, and only full-time
                             // employees are included.
                             this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
@@ -336,7 +336,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             // full-time row.
                             this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, this._reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByAge:
+                        case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
                             // An age group is used only when both bounds are positive. A group
                             // with a zero bound produces no row. The numbers 1 to 4 passed below
@@ -375,10 +375,10 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 {
                     switch (_reportSelectionCargo.VisGruppe)
                     {
-                        case FravaerStatistsikkGrupperingEnum.ByAvdeling:
+                        case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             this.CreateAbsenceStatisticsAsSimplifiedPerDepartment(dateInterval, dataMap, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByCategory:
+                        case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                             // Unlike the full report, categories here keep their incoming order
                             // and are not sorted.
                             foreach (var stilling in _reportSelectionCargo.PositionCategoryListFiltered)
@@ -400,11 +400,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                     transaction);
                             }
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByFullDayOrPart:
+                        case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByAge:
+                        case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
                             if (_setupCargo.Aldersgruppe1Fra > 0 && _setupCargo.Aldersgruppe1Til > 0)
                             {

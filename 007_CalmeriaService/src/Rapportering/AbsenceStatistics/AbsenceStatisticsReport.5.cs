@@ -73,7 +73,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     departments?.Keys, null, positionCategories?.Keys, fodselsAarFraTil, stillingMin, stillingMax, transaction);
                 employeeWithPositionsListIndeterminate = this.EliminateDuplicateEmployees(employeeWithPositionsListIndeterminate);
                 var employeeWithPositionsListUnspecified = this._sqlDb.ListAllEmployeesGenderGroupAge(
-                    new List<GenderEnum> { GenderEnum.Unspecified }, reportCargo.BrukerId, interval,
+                    new List<GenderEnum> { GenderEnum.NotSpecified }, reportCargo.BrukerId, interval,
                     departments?.Keys, null, positionCategories?.Keys, fodselsAarFraTil, stillingMin, stillingMax, transaction);
                 employeeWithPositionsListUnspecified = this.EliminateDuplicateEmployees(employeeWithPositionsListUnspecified);
 
@@ -115,7 +115,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                     if (employeeWithPositionsListUnspecified?.Count > 0)
                     {
-                        CalculateAndPlaceAbsenceBasedOnGender(employeeWithPositionsListUnspecified, reportCargo, group, GenderEnum.Unspecified, value,
+                        CalculateAndPlaceAbsenceBasedOnGender(employeeWithPositionsListUnspecified, reportCargo, group, GenderEnum.NotSpecified, value,
                             departments, null, positionCategories, interval, transaction);
                     }
 
@@ -205,7 +205,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 bool hasMales = emplWithPostList.Exists(x => x.Gender == GenderEnum.Male);
                 bool hasFemales = emplWithPostList.Exists(x => x.Gender == GenderEnum.Female);
                 bool hasIndeterminates = emplWithPostList.Exists(x => x.Gender == GenderEnum.Indeterminate);
-                bool hasUnspecifieds = emplWithPostList.Exists(x => x.Gender == GenderEnum.Unspecified);
+                bool hasUnspecifieds = emplWithPostList.Exists(x => x.Gender == GenderEnum.NotSpecified);
 
                 var resultCargo = new AbsenceStatisticsResultsCargo()
                 {
@@ -235,7 +235,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                 if (hasUnspecifieds)
                 {
-                    PlaceResultsBasedOnGenderSimplified(group, value, GenderEnum.Unspecified, departments, firms, positionCategories, birthDateFromTo,
+                    PlaceResultsBasedOnGenderSimplified(group, value, GenderEnum.NotSpecified, departments, firms, positionCategories, birthDateFromTo,
                         positionMin, positionMax, interval, dataMap, t);
                 }
 

@@ -32,11 +32,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             {
                 // Department and company groupings use a separate path that can read from the
                 // in-memory data map instead of querying the database.
-                case FravaerStatistsikkGrupperingEnum.Avdeling:
+                case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                     return CalculateDepartmentWorkHoursForInterval(fetchNotIncludedCategories, gender, departments, null, _reportSelectionCargo.PositionCategoryListFiltered, interval, everybody, dataMap, t);
-                case FravaerStatistsikkGrupperingEnum.Firma:
+                case FravaerStatistsikkGrupperingEnum.ByFirm:
                     return CalculateDepartmentWorkHoursForInterval(fetchNotIncludedCategories, gender, null, firms, _reportSelectionCargo.PositionCategoryListFiltered, interval, everybody, dataMap, t);
-                case FravaerStatistsikkGrupperingEnum.Stillingskategori:
+                case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                     // This grouping passes the position categories given to the method, not the
                     // filtered list from the selection.
                     resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, positionCategories, everybody, 0, 100, t);
@@ -45,7 +45,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, positionCategories, _setupCargo.IkkeTimeverkListe, everybody, 0, 100, t);
                     }
                     break;
-                case FravaerStatistsikkGrupperingEnum.Deltid:
+                case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                     // In the part-time grouping, group 0 covers position percentages 0 to 99 and
                     // group 100 covers exactly 100. Any other group value leaves resultList null.
                     if (group == 0)
@@ -271,13 +271,13 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             // hent antall ansatte siste dagen i månden for første måned i intervallet
             switch (reportCargo.VisGruppe)
             {
-                case FravaerStatistsikkGrupperingEnum.Avdeling:
+                case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                     itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, departments, reportCargo.PositionCategoryListFiltered, everybody, 0, 100, transaction);
                     break;
-                case FravaerStatistsikkGrupperingEnum.Stillingskategori:
+                case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                     itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, stillkat, everybody, 0, 100, transaction);
                     break;
-                case FravaerStatistsikkGrupperingEnum.Deltid:
+                case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                     if (group == 0)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 0, 99, transaction);
@@ -338,13 +338,13 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                     switch (reportCargo.VisGruppe)
                     {
-                        case FravaerStatistsikkGrupperingEnum.Avdeling:
+                        case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, departments, reportCargo.PositionCategoryListFiltered, everybody, 0, 100, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.Stillingskategori:
+                        case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                             itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, stillkat, everybody, 0, 100, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.Deltid:
+                        case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             if (group == 0)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 0, 99, transaction);
@@ -404,11 +404,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         {
             switch (gender)
             {
-                case GenderEnum.male:
+                case GenderEnum.Male:
                     return WinTid.SSBReportMen;
-                case GenderEnum.female:
+                case GenderEnum.Female:
                     return WinTid.SSBReportWomen;
-                case GenderEnum.other:
+                case GenderEnum.Other:
                     return WinTid.GenderOther;
                 // Any gender value not listed here is reported as not specified.
                 default:

@@ -181,7 +181,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             cargo.DateTimeInterval = new DateTimeInterval(start, end);
             cargo.SelectedDepartments = selectedDepartments;
             cargo.VisDetaljer = false;
-            cargo.VisGruppe = FravaerStatistsikkGrupperingEnum.ByAvdeling;
+            cargo.VisGruppe = FravaerStatistsikkGrupperingEnum.Avdelingsvis;
             cargo.BrukerId = userId;
             ReportCargo = cargo;
             return;

@@ -1,4 +1,3 @@
-using Cargo.Rapportering;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Rapportering.AbsenceStatistics;
@@ -13,6 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {
+    using Cargo.Rapportering;
     public partial class AbsenceStatisticsReport : RapportBase
     {
         /// <summary>

@@ -150,7 +150,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             _ageInterval3.End = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
             _ageInterval4.Start = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
             _ageInterval4.End = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-            _rapportType = RapportTypeEnum.AbsenceStatistics;
+            _rapportType = RapportTypeEnum.AbsenceStatisticsReport;
             Log.TraceExit();
         }
 
@@ -218,8 +218,8 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 var kategoriKode = item.Key - 1000;
                 _selectedAbsenceCodes.Add(kategoriKode);
             }
-            _selfDeclaredSickCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.Egenmelding, t);
-            _sickLeaveCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.Sykemelding, t);
+            _selfDeclaredSickCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, t);
+            _sickLeaveCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, t);
             // This must run after every code source above is loaded, because it reads the
             // selected, self-declared and sick-leave lists.
             CreateListOfSickCodes();
@@ -261,7 +261,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             OppsettService oppsettService = new OppsettService();
             try
             {
-                _setupCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.FravaerOppsett, _reportSelectionCargo.OppsettId, transaction);
+                _setupCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Fravaer, _reportSelectionCargo.OppsettId, transaction);
                 // When Varighet1 is 0 or less, none of the codes are loaded. The selected, sick
                 // and non-sick lists then stay empty, and the sick-leave flag is not set.
                 if (_setupCargo.Varighet1 > 0)
@@ -333,19 +333,19 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             FravaerStatistsikkGrupperingEnum groupingAndDetails = _reportSelectionCargo.VisGruppe;
             switch (groupingAndDetails)
             {
-                case FravaerStatistsikkGrupperingEnum.VisAvdeling:
+                case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                 xmlNodeCol = CreateColumn(xmlDocumentSerializable, WinTid.WinTid_Generell_Avdeling, false);
                     xmlNodeRow.AppendChild(xmlNodeCol);
                     break;
-                case FravaerStatistsikkGrupperingEnum.VisStillingskategori:
+                case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                 xmlNodeCol = CreateColumn(xmlDocumentSerializable, WinTid.PersonaliaStillingskategori, false);
                     xmlNodeRow.AppendChild(xmlNodeCol);
                     break;
-                case FravaerStatistsikkGrupperingEnum.VisStillingsandel:
+                case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                 xmlNodeCol = CreateColumn(xmlDocumentSerializable, WinTid.FravaersStatistikkStillingsandel, false);
                     xmlNodeRow.AppendChild(xmlNodeCol);
                     break;
-                case FravaerStatistsikkGrupperingEnum.VisAldersgruppe:
+                case FravaerStatistsikkGrupperingEnum.Alder:
                 xmlNodeCol = CreateColumn(xmlDocumentSerializable, WinTid.FravaersStatistikkAldersgruppe, false);
                     xmlNodeRow.AppendChild(xmlNodeCol);
                     break;

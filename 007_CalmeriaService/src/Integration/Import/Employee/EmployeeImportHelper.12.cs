@@ -6,18 +6,11 @@ using System.Runtime.CompilerServices;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
-using Calmeria.Cargo.Felles.RelationValues;
-using Calmeria.Cargo.HierarkiFunksjon;
-using Calmeria.Cargo.Importmapping;
 using Calmeria.Cargo.Integration.Import;
-using Calmeria.Cargo.Lonn.Timelistebehandling;
 using Calmeria.Cargo.Person;
-using Calmeria.Cargo.OffFunksjon;
 using Calmeria.DataAccess;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using SupportLibrary.Exceptions;
-using Calmeria.Cargo.Overtidsbank;
-using Calmeria.Service.Validation;
 using SupportLibrary;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
@@ -59,7 +52,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                         {
                             // The existing group stays and the incoming one is dropped without
                             // error.
-                            case EmployeeImportCalendarListSetting.IgnoreConflict:
+                            case EmployeeImportCalendarListSetting.Ignore:
                                 break;
                             case EmployeeImportCalendarListSetting.UpdateIfConflict:
                                 // The old entry is removed before adding, so the date keeps a

@@ -13,13 +13,11 @@ using Calmeria.Service.Enhet;
 using Calmeria.Service.Grunndata;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
-using static Calmeria.Service.Integration.Import.ImportDataTypes;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using static Calmeria.Service.Private.UserService;
-using static SupportLibrary.Dapper.DapperIntegerAliases;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {
@@ -65,7 +63,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 						// error.
 						case EmployeeImportCalendarListSetting.Ignore:
 							break;
-						case EmployeeImportCalendarListSetting.Replace:
+						case EmployeeImportCalendarListSetting.Overwrite:
 							throw new ValidationException($"Attempting to set new calendar id {input.CalendarId} on date ({fromDate}) for existing position " +
 														  $"{position.PositionId} of employee {person.Employee.EmployeeId}, who already has a different calendar on the same date. " +
 														  $"Since {wtSystemNokkelEnum.EmployeeImportCalendarListSetting} is set to {supportData.EmployeeImportCalendarSetting.ToString()}, such a change is rejected.");

@@ -5,22 +5,15 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Fellesordning.Arbeidstid;
-using Calmeria.Cargo.Fellesordning.Arbeidstid.Grupper;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Cargo.Integration.Import.SubCargo;
-using Calmeria.Cargo.Lonn;
 using Calmeria.Cargo.Person;
-using Calmeria.Service.Avdeling.Medarbeider;
-using Calmeria.Service.Ekstra.Lagtilvakanse;
 using Calmeria.Service.Enhet;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Person;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WorkType = Calmeria.Cargo.Ansatt.WorkType;
 
 
 namespace Calmeria.Service.Integration.Import.Employee

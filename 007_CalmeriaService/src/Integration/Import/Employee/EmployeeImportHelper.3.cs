@@ -19,7 +19,6 @@ using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Jobb;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.Kostnadssted;
-using Calmeria.Cargo.Lonn;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Data;
@@ -157,7 +156,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             // set is loaded once per call, so the converters work from this snapshot.
             var calenders = kalenderService.ListCalender(transaction);
             var companies = firmaService.ListFirm(transaction);
-            var departments = enhetService.ListEnhet(EnhetsTypeEnum.AVDELING, transaction);
+            var departments = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
             // The overtime codes, wage groups and position categories are read through static
             // members, while the other lists use the service instances created above.
             var fixedOvertimeValues = GrunndataService.ListOvertidskode(transaction);

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Runtime.CompilerServices;
+using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {

@@ -9,6 +9,7 @@ using Calmeria.Cargo.Felles;
 using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo.Integration;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 
 namespace Calmeria.Service.Integration.Import.Employee {
     [Log]

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Dynamic;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 
 
 namespace Calmeria.Service.Integration.Import.Employee

@@ -8,6 +8,7 @@ using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
 using Calmeria.Service.Integration.Import;
 using JobbCargo = Calmeria.Cargo.JobbCargo;
+using SupportLibrary.Logging;
 
 namespace Calmeria.Service.Integration.Import.Job
 {

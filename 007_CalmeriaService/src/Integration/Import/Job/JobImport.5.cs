@@ -2,15 +2,9 @@ using System.Runtime.Caching;
 
 
 using Calmeria.Cargo;
-using Calmeria.Cargo.Domene;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
 using Calmeria.Cargo.Konfigurasjon;
-using Calmeria.Cargo.Kontaktperson;
-using Calmeria.Cargo.Kontrakt;
-using Calmeria.Cargo.Kunde;
-using Calmeria.Cargo.Tid;
-using Calmeria.Service.Helpers;
 using Calmeria.Service.Jobb;
 using Calmeria.Service.Konfigurasjon;
 

@@ -8,6 +8,7 @@ using Calmeria.Cargo.Integration.Import;
 using Calmeria.Cargo.Person;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
+using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
 
 namespace Calmeria.Service.Integration.Import.Manager
 {
