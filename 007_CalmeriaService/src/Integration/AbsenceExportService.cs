@@ -152,7 +152,7 @@ namespace Calmeria.Service.Integration
             catch (Exception exception)
             {
                 Log.TraceCatch(exception);
-                _itts.Logingformat("", "Error while retrieving the absence export data.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _itts.Logingformat("", "Error while retrieving the absence export data.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 // A transaction is only aborted or finalized here when it was created locally; a
                 // caller-supplied one is left for the caller.
                 if (transaction == null)
@@ -278,7 +278,7 @@ namespace Calmeria.Service.Integration
             } catch (Exception exception)
             {
                 Log.TraceCatch(exception);
-                _itts.Logingformat("", "Error while retrieving the absence export data .", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _itts.Logingformat("", "Error while retrieving the absence export data .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 throw;
             }
             Log.TraceExit(nonSickFinalResults);
@@ -605,7 +605,7 @@ namespace Calmeria.Service.Integration
             {
                 Log.TraceCatch(exception);
 
-                _itts.Logingformat("", "Error while calculating the result in days / hours .", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _itts.Logingformat("", "Error while calculating the result in days / hours .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 throw;
             }
             Log.TraceExit(absenceExportCargo);

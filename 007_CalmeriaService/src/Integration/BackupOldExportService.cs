@@ -61,7 +61,7 @@ namespace Calmeria.Service.Integration
             catch (Exception e)
             {
                 _log.TraceCatch(e);
-                exportService.Logingformat("", "Error while Listing all backup old Export setups .", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                exportService.Logingformat("", "Error while Listing all backup old Export setups .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 // Abort only the locally created transaction, so an outer caller's unit of work is
                 // left for that caller to decide.
                 if (transaction == null)
@@ -99,11 +99,11 @@ namespace Calmeria.Service.Integration
                     retVal = sqlDB.NewBackupOldExport(backupOldExportCargo, transactionHelper);
                 }
 
-                exportService.Logingformat("", "Backup old Export Setup is Saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                exportService.Logingformat("", "Backup old Export Setup is Saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception e)
             {
-                exportService.Logingformat("", "Error while saving Backup old Export setup.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                exportService.Logingformat("", "Error while saving Backup old Export setup.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _log.TraceCatch(e);
                 if (transaction == null)
                     transactionHelper.Abort();
@@ -138,7 +138,7 @@ namespace Calmeria.Service.Integration
             }
             catch (Exception e)
             {
-                exportService.Logingformat("", "Error while fetching backup file.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                exportService.Logingformat("", "Error while fetching backup file.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _log.TraceCatch(e);
             }
            
@@ -176,7 +176,7 @@ namespace Calmeria.Service.Integration
             catch (Exception e)
             {
                 _log.TraceCatch("Error fetching backup file.", e);
-                exportService.Logingformat("", "Error while fetching backup file.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                exportService.Logingformat("", "Error while fetching backup file.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
             }
             return retVal;
         }

@@ -71,11 +71,11 @@ namespace Calmeria.Service.Integration
                     sqlDB.UpdateImportTypeConfiguration(importTypeConfiguration, transactionHelper);
                 }
 
-                _integrationBase.Logingformat("", "Import Type Configuration is Saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                _integrationBase.Logingformat("", "Import Type Configuration is Saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception e)
             {
-                _integrationBase.Logingformat("", "Error while saving Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while saving Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _log.TraceCatch(e);
                 if (transaction == null)
                         transactionHelper.Abort();
@@ -112,7 +112,7 @@ namespace Calmeria.Service.Integration
             }
             catch (Exception e)
             {
-                _integrationBase.Logingformat("", "Error while retrieving Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while retrieving Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _log.TraceCatch(e);
                 if (transaction == null)
                     transactionHelper.Abort();
@@ -150,7 +150,7 @@ namespace Calmeria.Service.Integration
             catch (Exception e)
             {
                 _log.TraceCatch(e);
-                _integrationBase.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
             }
@@ -183,7 +183,7 @@ namespace Calmeria.Service.Integration
             catch (Exception e)
             {
                 _log.TraceCatch(e);
-                _integrationBase.Logingformat("", "Error while Listing Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Listing Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
             }
@@ -216,11 +216,11 @@ namespace Calmeria.Service.Integration
             {
                 var sqlDB = new ImportTypeConfigurationSqlDB();
                     sqlDB.UpdateLastRun(lastRun, importTypeID, transactionHelper);
-                    _integrationBase.Logingformat("", "Last run is Saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                    _integrationBase.Logingformat("", "Last run is Saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch
             {
-                _integrationBase.Logingformat("", "Error while Saving the Last Run.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Saving the Last Run.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
             }
@@ -265,11 +265,11 @@ namespace Calmeria.Service.Integration
                         }
                     }
 
-                    _integrationBase.Logingformat("", "Import Type Recurrence Configuration is saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                    _integrationBase.Logingformat("", "Import Type Recurrence Configuration is saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception e)
             {
-                _integrationBase.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _log.TraceCatch(e);
                 if (transaction == null)
                         transactionHelper.Abort();

@@ -36,7 +36,7 @@ namespace Calmeria.Service.Integration
             catch (Exception ex)
             {
                 retVal = new Pair<DateTime, bool>(retVal.First, false);
-                Logingformat("", " Error occured while parsing date.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", " Error occured while parsing date.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 Log.Error(ex.Message);
             }
@@ -55,7 +55,7 @@ namespace Calmeria.Service.Integration
             // Ordinal case-insensitive comparison, so "Export" and "EXPORT" both match.
             if (string.Compare(innerText, compareWith, StringComparison.OrdinalIgnoreCase) != 0)
             {
-                Logingformat("", "The file - " + fileName + " contains error in import type. Replace '" + innerText + "' with '" + compareWith + "' in file.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", "The file - " + fileName + " contains error in import type. Replace '" + innerText + "' with '" + compareWith + "' in file.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 return false;
             }
 
@@ -81,25 +81,25 @@ namespace Calmeria.Service.Integration
             {
                 switch (messageType)
                 {
-                    case TraceLogManager.LoggingLevelsEnum.Error:
+                    case TraceLogManager.LoggingLevelsEnum.ERROR:
                         startFooterColumn = "Error:<" + userMessage + ">" + Environment.NewLine;
                         _logUi.Error(startFooterColumn);
                         break;
-                    case TraceLogManager.LoggingLevelsEnum.Information:
+                    case TraceLogManager.LoggingLevelsEnum.INFO:
                        startFooterColumn = "INFO:<" + userMessage + ">" + Environment.NewLine;
                        _logUi.Info(startFooterColumn);
                        break;
-                    case TraceLogManager.LoggingLevelsEnum.Warning:
+                    case TraceLogManager.LoggingLevelsEnum.WARN:
                         startFooterColumn = "WARN:<" + userMessage + ">" + Environment.NewLine;
                         _logUi.Warn(startFooterColumn);
                         break;
                     // Fatal and trace-event lines get no trailing newline, unlike error, info and
                     // warning lines.
-                    case TraceLogManager.LoggingLevelsEnum.Fatal:
+                    case TraceLogManager.LoggingLevelsEnum.FATAL:
                         startFooterColumn = "FATAL:<" + userMessage + ">";
                         _logUi.Fatal(startFooterColumn);
                         break;
-                    case TraceLogManager.LoggingLevelsEnum.TraceEvent:
+                    case TraceLogManager.LoggingLevelsEnum.TRACEEVENT:
                         startFooterColumn = "TRACEEVENT:<" + userMessage + ">";
                         _logUi.TraceEvent(startFooterColumn);
                         break;

@@ -65,7 +65,7 @@ namespace Calmeria.Service.Integration
             {
                 // The error is logged and then rethrown unchanged, so callers still see the
                 // original exception.
-                _integrationBase.Logingformat("", "Error while Getting Integration Configuration", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Getting Integration Configuration", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 // Abort only a transaction this method created; aborting the caller's would undo
                 // work outside this call.
                 if (transaction == null)
@@ -124,11 +124,11 @@ namespace Calmeria.Service.Integration
                     IntegrationConfigurationSqlDB dbIntegrationConfiguration = new IntegrationConfigurationSqlDB();
                     dbIntegrationConfiguration.UpdateIntegrationConfiguration(integrationConfiguration, th);
                 }
-                _integrationBase.Logingformat("", "Integration Configuration is Saved", TraceLogManager.LoggingLevelsEnum.Info, false, false);
+                _integrationBase.Logingformat("", "Integration Configuration is Saved", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception)
             {
-                _integrationBase.Logingformat("", "Error while Saving Integration Configuration", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _integrationBase.Logingformat("", "Error while Saving Integration Configuration", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     th.Abort();

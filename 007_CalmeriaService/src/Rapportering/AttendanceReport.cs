@@ -352,7 +352,7 @@ namespace Calmeria.Service.Rapportering
                         {
                             // lonnsnoList holds at most one entry because of Take(1) above, so
                             // this loop only reads that single wage group number.
-                            foreach (var assignment in lonnsnoList)
+                            foreach (KeyValuePair<int, string> assignment in lonnsnoList)
                             {
                                 lonnsgruppeNo = assignment.Key;
                             }

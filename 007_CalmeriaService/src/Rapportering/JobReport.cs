@@ -2483,7 +2483,7 @@ namespace Calmeria.Service.Rapportering
 
             jobrDoc.DocumentElement?.InsertBefore(element, jobrDoc.DocumentElement.FirstChild);
             element = jobrDoc.CreateElement("kvartal");
-            foreach (var pair in jrCargo.SortingList)
+            foreach (KeyValuePair<int, string> pair in jrCargo.SortingList)
             {
                 text.Append(pair.Value);
                 text.Append(", ");
@@ -2629,7 +2629,7 @@ namespace Calmeria.Service.Rapportering
                             foreach (var cargo in cList)
                             {
                                 bool isWritten = false;
-                                foreach (var dataPair in jrdCargo.ResultatListe)
+                                foreach (KeyValuePair<int, double> dataPair in jrdCargo.ResultatListe)
                                 {
                                     if (cargo.KategoriNr == dataPair.Key)
                                     {
@@ -2732,7 +2732,7 @@ namespace Calmeria.Service.Rapportering
                             foreach (var cargo in cList)
                             {
                                 bool isWritten = false;
-                                foreach (var dataPair in jrdCargo.ResultatListe)
+                                foreach (KeyValuePair<int, double> dataPair in jrdCargo.ResultatListe)
                                 {
                                     if (cargo.KategoriNr == dataPair.Key)
                                     {
@@ -2820,7 +2820,7 @@ namespace Calmeria.Service.Rapportering
                         {
                             bool isWritten = false;
 
-                            foreach (var dataPair in jrdCargo.ResultatListe)
+                            foreach (KeyValuePair<int, double> dataPair in jrdCargo.ResultatListe)
                             {
                                 if (cargo.KategoriNr == dataPair.Key)
                                 {

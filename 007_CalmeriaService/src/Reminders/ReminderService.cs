@@ -294,7 +294,7 @@ namespace Calmeria.Service.Reminders
                 {
                     case DeadlineMessageType.ReminderForDeadlineNotif:
                         var messageNotif =
-                            $"{WinTid.PeriodThatMustBeApproved}: {periodeVariable}";
+                            $"{WinTid.PeriodToBeApprovedByDeadline}: {periodeVariable}";
                         messageGenerated =
                             string.Format(WinTid.ReminderForXDeadlineOnYDate, fristTypeVariable, dateTypeVariable)
                             + ". " + messageNotif;

@@ -48,7 +48,6 @@ namespace Calmeria.Service.Reminders
         // same as current max reminder offset before a reminder deadline
         public const int MaxNrOfDaysBetweenReminderAndDeadline = 30;
         public const int MaxNrOfDaysRemindersCanExist = 100;
-        private static readonly ITraceLog Log = new TraceLog(nameof(ReminderService));
 
         private readonly ReminderSqlDB _sqlDb = new ReminderSqlDB();
         private readonly OppsettService _oppsettService = new OppsettService();

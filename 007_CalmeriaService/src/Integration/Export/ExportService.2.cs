@@ -78,7 +78,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while taking backup in Export(Transfer) ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while taking backup in Export(Transfer) ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -164,7 +164,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, "Error occured while formatting sweedish export data list", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, "Error occured while formatting sweedish export data list", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -253,7 +253,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for CostCenter various Export ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for CostCenter various Export ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -323,7 +323,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Absence Export ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Absence Export ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -415,7 +415,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Mustering various Export ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Mustering various Export ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -498,7 +498,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for CostCenter various Export ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for CostCenter various Export ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -576,7 +576,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Production various Export ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat(string.Empty, " Error occured while creating file Export(Transfer) for Production various Export ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(ex);
                 throw;
             }

@@ -380,7 +380,7 @@ namespace Calmeria.Service.Integration.Export
 
             catch (Exception err)
             {
-                Logingformat("", " Error occured while taking retrieving Employee PelriMex for Selection Criteria ", TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", " Error occured while taking retrieving Employee PelriMex for Selection Criteria ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(err);
                 throw;
             }
@@ -546,7 +546,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception err)
             {
-                Logingformat("", "Error occured while applying field format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", "Error occured while applying field format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(err);
                 throw;
             }
@@ -624,7 +624,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception err)
             {
-                Logingformat("", "Error occured while applying substring format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", "Error occured while applying substring format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(err);
                 word = originalWord;
             }

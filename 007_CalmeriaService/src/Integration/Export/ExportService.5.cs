@@ -286,7 +286,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception e)
             {
-                Logingformat("", "Error occured while applying hour format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", "Error occured while applying hour format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(e);
                 throw;
             }
@@ -365,7 +365,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception e)
             {
-                Logingformat("", "Error occured while applying XML format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", "Error occured while applying XML format settings to export data" + word, TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(e);
                 throw;
             }
@@ -402,13 +402,13 @@ namespace Calmeria.Service.Integration.Export
                 switch (exportType)
                 {
                     case ExportTypeEnum.Transactions:
-                        Logingformat("", "Absence Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.Debug);
+                        Logingformat("", "Absence Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         result = RetrieveAbsenceExportList(mec, esc, th);
                         break;
                     case ExportTypeEnum.TimeBank:
                     case ExportTypeEnum.Wage:
                     case ExportTypeEnum.AccountingPRepayroll:
-                        Logingformat("", "Various Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.Debug);
+                        Logingformat("", "Various Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         List<VariousExportCargo> list = RetrieveVariousExportList(mec, esc, th);
 
                         // Sorting logic
@@ -434,7 +434,7 @@ namespace Calmeria.Service.Integration.Export
                         result = list;
                         break;
                     case ExportTypeEnum.SchemaTime:
-                        Logingformat("", "Schema time Export...", TraceLogManager.LoggingLevelsEnum.Debug);
+                        Logingformat("", "Schema time Export...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         // The caller's positionIdList is replaced through the ref parameter with
                         // the selection for this setup.
                         positionIdList = RetrieveEmployeeIdForSelection(esc, mec, th);
@@ -443,7 +443,7 @@ namespace Calmeria.Service.Integration.Export
                         break;
                     case ExportTypeEnum.SwedishSchemaTime:
                         List<SweedishSchemaExportCargo> schemaTimeList = new List<SweedishSchemaExportCargo>();
-                        Logingformat("", "Swedish Schema Export...", TraceLogManager.LoggingLevelsEnum.Debug);
+                        Logingformat("", "Swedish Schema Export...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         positionIdList = RetrieveEmployeeIdForSelection(esc, mec, th);
 
                         // With no positions selected, the schema and employee lookups are skipped
@@ -483,7 +483,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception exc)
             {
-                Logingformat("", " Error occured while taking retrieving data in Export(Transfer) ", TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", " Error occured while taking retrieving data in Export(Transfer) ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(exc);
                 throw;
             }
@@ -568,7 +568,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception exc)
             {
-                Logingformat("", " Error occured while taking retrieving data in SchemaTime Export ", TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", " Error occured while taking retrieving data in SchemaTime Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(exc);
                 throw;
             }
@@ -598,7 +598,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception exc)
             {
-                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(exc);
                 throw;
             }
@@ -627,7 +627,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception exc)
             {
-                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.Error);
+                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(exc);
                 throw;
             }

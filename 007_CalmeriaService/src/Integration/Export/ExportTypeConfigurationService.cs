@@ -69,11 +69,11 @@ namespace Calmeria.Service.Integration.Export
                     sqlDb.UpdateExportTypeConfiguration(exportTypeConfiguration, transactionHelper);
                 }
 
-                _exportService.Logingformat("", "Export Type Configuration is Saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                _exportService.Logingformat("", "Export Type Configuration is Saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception)
             {
-                _exportService.Logingformat("", "Error while saving Export Type Configuration.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while saving Export Type Configuration.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 // Only a transaction obtained here is aborted. A transaction passed in by the
                 // caller is left for the caller to abort or finalize.
                 if (transaction == null)
@@ -151,7 +151,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception)
             {
-                _exportService.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     transactionHelper.Abort();
@@ -201,11 +201,11 @@ namespace Calmeria.Service.Integration.Export
             {
                 var sqlDb = new ExportTypeConfigurationSqlDB();
                 sqlDb.UpdateLastRun(lastRun, exportTypeId, transactionHelper);
-                _exportService.Logingformat("", "Last run is Saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                _exportService.Logingformat("", "Last run is Saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch
             {
-                _exportService.Logingformat("", "Error while Saving the Last Run.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while Saving the Last Run.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     transactionHelper.Abort();
@@ -250,12 +250,12 @@ namespace Calmeria.Service.Integration.Export
                     }
                 }
 
-                _exportService.Logingformat("", "Export Type Recurrence Configuration is saved.", TraceLogManager.LoggingLevelsEnum.Information, false, false);
+                _exportService.Logingformat("", "Export Type Recurrence Configuration is saved.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);
             }
             catch (Exception)
             {
                 // The message reads as a listing error, but it is logged on a failed save.
-                _exportService.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     transactionHelper.Abort();
@@ -293,7 +293,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception)
             {
-                _exportService.Logingformat("", "Error while Getting Export Type.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while Getting Export Type.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     transactionHelper.Abort();
@@ -367,7 +367,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception)
             {
-                _exportService.Logingformat("", "Error while setting configuration selection empty.", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                _exportService.Logingformat("", "Error while setting configuration selection empty.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                 {
                     transactionHelper.Abort();

@@ -417,7 +417,7 @@ public class SweedishSchemaExportService : AbstractService
         {
             // Reports the error through ExportService's logging as well as the trace log, then
             // rethrows.
-            _exportService.Logingformat(String.Empty, "Error while retrieving EmployeeDetails of Sweedish Schema.", TraceLogManager.LoggingLevelsEnum.Error, false,
+            _exportService.Logingformat(String.Empty, "Error while retrieving EmployeeDetails of Sweedish Schema.", TraceLogManager.LoggingLevelsEnum.ERROR, false,
                 false);
             Log.TraceCatch(ex);
 

@@ -92,7 +92,7 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception x)
             {
-                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(x);
                 throw;
             }
@@ -129,7 +129,7 @@ namespace Calmeria.Service.Integration.Import
                     {
                         ValidateXml(xmlFile.FullName, schemaFileName);
                         var message = "File Name : " + xmlFile.FullName + " and its validity status :" + _isValidXml + " at  " + DateTime.Now;
-                        Logingformat("XML Validation", message, TraceLogManager.LoggingLevelsEnum.Debug, false, true);
+                        Logingformat("XML Validation", message, TraceLogManager.LoggingLevelsEnum.DEBUG, false, true);
                     }
 
                     if (!_isValidXml)
@@ -215,7 +215,7 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception x)
             {
-                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(x);
                 throw;
             }
@@ -336,7 +336,7 @@ namespace Calmeria.Service.Integration.Import
                 var fileInfo = new FileInfo(xsd);
                 if (!fileInfo.Exists)
                 {
-                    Logingformat("", "Error occured while loading .xsd file doesn't exist ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                    Logingformat("", "Error occured while loading .xsd file doesn't exist ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 }
                 // Add is still called when the .xsd is missing; the error that follows goes to the
                 // catch below, is logged and thrown again.
@@ -358,7 +358,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 // An XML reader or schema load error is logged, marks the file invalid, and is
                 // thrown again. That ends CallParseXml for this file and all files after it.
-                Logingformat("", " Error occured while Xml Validation " + x.Message, TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", " Error occured while Xml Validation " + x.Message, TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 _isValidXml = false;
                 Log.TraceCatch(x);
                 throw;
@@ -374,7 +374,7 @@ namespace Calmeria.Service.Integration.Import
         {
             Log.TraceEntry("Error in XML File ", e.Message, DateTime.Now);
             var error = "Error in XML File " + e.Message + " at " + DateTime.Now;
-            Logingformat("XML Validation", error, TraceLogManager.LoggingLevelsEnum.Debug, false, false);
+            Logingformat("XML Validation", error, TraceLogManager.LoggingLevelsEnum.DEBUG, false, false);
             Log.Info(e.Message);
             _isValidXml = false;
         }
@@ -410,7 +410,7 @@ namespace Calmeria.Service.Integration.Import
 
             catch (Exception exception)
             {
-                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                Logingformat("", " Error occured while Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 Log.TraceCatch(exception);
             }
             Log.TraceExit();
@@ -446,7 +446,7 @@ namespace Calmeria.Service.Integration.Import
                             else
                             {
                                 Logingformat("", "The file - " + fileName + " contains invalid Department Type - " + item.InnerText + " specification.",
-                                TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                                TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                                 import.IsValid = false;
                             }
                             break;

@@ -80,7 +80,7 @@ namespace Calmeria.Service.Integration.Import
                                 }
                                 else
                                 {
-                                    Logingformat("", "The file - " + fileName + " contains invalid Department Type -" + headerData.InnerText + " specification.", TraceLogManager.LoggingLevelsEnum.Error, false);
+                                    Logingformat("", "The file - " + fileName + " contains invalid Department Type -" + headerData.InnerText + " specification.", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                     errorInFile = false;
                                 }
                                 break;
@@ -121,7 +121,7 @@ namespace Calmeria.Service.Integration.Import
                                         string _departmentType = dataPair.InnerText;
                                         if (_departmentType != "D")
                                         {
-                                            Logingformat("", string.Format("The record number - {0} contains invalid Unit Type -{1} specification.", recordNumber, _departmentType), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                            Logingformat("", string.Format("The record number - {0} contains invalid Unit Type -{1} specification.", recordNumber, _departmentType), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                             recordIsValid = false;
                                         }
                                         break;
@@ -156,7 +156,7 @@ namespace Calmeria.Service.Integration.Import
                                             }
                                             else
                                             {
-                                                Logingformat("", string.Format("The record number - {0} contains invalid Department ID.", recordNumber), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                                Logingformat("", string.Format("The record number - {0} contains invalid Department ID.", recordNumber), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                                 recordIsValid = false;
                                             }
                                         }
@@ -179,7 +179,7 @@ namespace Calmeria.Service.Integration.Import
                                             }
                                             else
                                             {
-                                                Logingformat("", string.Format("The record number - {0} contains invalid Department ID.", recordNumber), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                                Logingformat("", string.Format("The record number - {0} contains invalid Department ID.", recordNumber), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                                 recordIsValid = false;
                                             }
                                         }
@@ -199,20 +199,20 @@ namespace Calmeria.Service.Integration.Import
                                             }
                                             else
                                             {
-                                                Logingformat("", string.Format("The record number - {0} contains department name {1} that already exists. Hence rejecting the record for import.", recordNumber, dataPair.InnerText), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                                Logingformat("", string.Format("The record number - {0} contains department name {1} that already exists. Hence rejecting the record for import.", recordNumber, dataPair.InnerText), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                                 recordIsValid = false;
                                             }
                                         }
                                         else
                                         {
-                                            Logingformat("", string.Format("The record number - {0} contains empty department name. Hence rejecting the record for import.", recordNumber), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                            Logingformat("", string.Format("The record number - {0} contains empty department name. Hence rejecting the record for import.", recordNumber), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                             recordIsValid = false;
                                         }
                                         break;
                                 }
                                 if (!recordIsValid)
                                 {
-                                    Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is not imported due to some invalid data.", recordNumber, departmentId), TraceLogManager.LoggingLevelsEnum.Error, false);
+                                    Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is not imported due to some invalid data.", recordNumber, departmentId), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                     break;
                                 }
                             }
@@ -220,7 +220,7 @@ namespace Calmeria.Service.Integration.Import
                         catch (Exception ex)
                         {
                             Log.TraceCatch(ex);
-                            Logingformat("", " Error occured while Organization Unit Import ", TraceLogManager.LoggingLevelsEnum.Error, false);
+                            Logingformat("", " Error occured while Organization Unit Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                             recordIsValid = false;
                             Log.Error(ex.Message);
                         }
@@ -240,11 +240,11 @@ namespace Calmeria.Service.Integration.Import
                                 // happens outside the per-record try, so the outer catch ends the
                                 // whole file.
                                 _departmentList.Add(_avdeling.AvdelingNr, _avdeling.Navn);
-                                Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is inserted successfully.", recordNumber, _avdeling.AvdelingNr), TraceLogManager.LoggingLevelsEnum.Info, false);
+                                Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is inserted successfully.", recordNumber, _avdeling.AvdelingNr), TraceLogManager.LoggingLevelsEnum.INFO, false);
                             }
                             else
                             {
-                                Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is updated successfully.", recordNumber, _avdeling.AvdelingNr), TraceLogManager.LoggingLevelsEnum.Info, false);
+                                Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is updated successfully.", recordNumber, _avdeling.AvdelingNr), TraceLogManager.LoggingLevelsEnum.INFO, false);
                             }
 
                             recordsReadSuccessfully++;
@@ -261,7 +261,7 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while Organization Unit Import ", TraceLogManager.LoggingLevelsEnum.Error, false);
+                Logingformat("", " Error occured while Organization Unit Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
             }
             Log.TraceExit(isValid);
@@ -369,7 +369,7 @@ namespace Calmeria.Service.Integration.Import
                                                                            recordNumber,
                                                                            employeeId,
                                                                            employeeId),
-                                                             TraceLogManager.LoggingLevelsEnum.Error,
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR,
                                                              false);
                                                 recordIsValid = false;
                                             }
@@ -379,7 +379,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} contains invalid Employee ID - 0.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                         }
@@ -391,7 +391,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} does not have a valid balance Date.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                             break;
@@ -407,7 +407,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} does not have a valid balance Date.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                         }
@@ -424,7 +424,7 @@ namespace Calmeria.Service.Integration.Import
                                                                            recordNumber,
                                                                            categoryId,
                                                                            categoryId),
-                                                             TraceLogManager.LoggingLevelsEnum.Error,
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR,
                                                              false);
                                                 recordIsValid = false;
                                             }
@@ -434,7 +434,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} does not have a Category ID.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                         }
@@ -453,7 +453,7 @@ namespace Calmeria.Service.Integration.Import
                                                              string.Format("The record number - {0} contains invalid data for balance amount {1}.",
                                                                            recordNumber,
                                                                            data.InnerText),
-                                                             TraceLogManager.LoggingLevelsEnum.Error,
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR,
                                                              false);
                                                 recordIsValid = false;
                                             }
@@ -463,7 +463,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} does not have balance amount.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                         }
@@ -489,7 +489,7 @@ namespace Calmeria.Service.Integration.Import
                                                 Logingformat("",
                                                              string.Format("The record number - {0} does not have a valid correction type.",
                                                                            recordNumber),
-                                                             TraceLogManager.LoggingLevelsEnum.Error,
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR,
                                                              false);
                                                 recordIsValid = false;
                                             }
@@ -499,7 +499,7 @@ namespace Calmeria.Service.Integration.Import
                                             Logingformat("",
                                                          string.Format("The record number - {0} does not have a correction type.",
                                                                        recordNumber),
-                                                         TraceLogManager.LoggingLevelsEnum.Error,
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR,
                                                          false);
                                             recordIsValid = false;
                                         }
@@ -521,7 +521,7 @@ namespace Calmeria.Service.Integration.Import
                                                 string.Format("The record number - {0} with the Employee ID - {1} is not imported due to some invalid data.",
                                                                 recordNumber,
                                                                 employeeId),
-                                                TraceLogManager.LoggingLevelsEnum.Error,
+                                                TraceLogManager.LoggingLevelsEnum.ERROR,
                                                 false);
                                     break;
                                 }
@@ -531,7 +531,7 @@ namespace Calmeria.Service.Integration.Import
                         {
                             Log.TraceCatch(ex);
                             Logingformat("",
-                                        " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.Error, false);
+                                        " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                             recordIsValid = false;
                             Log.Error(ex.Message);
                         }
@@ -591,7 +591,7 @@ namespace Calmeria.Service.Integration.Import
                                     Logingformat("",
                                         string.Format("The record number - {0} with the Employee ID - {1} and for the date {2} is imported successfully.",
                                                         recordNumber, employeeId, importDate),
-                                        TraceLogManager.LoggingLevelsEnum.Info,
+                                        TraceLogManager.LoggingLevelsEnum.INFO,
                                         false);
                                 }
                                 else
@@ -599,7 +599,7 @@ namespace Calmeria.Service.Integration.Import
                                     Logingformat("",
                                         string.Format("The record number - {0} with the Employee ID - {1} is not imported.",
                                                         recordNumber, employeeId),
-                                        TraceLogManager.LoggingLevelsEnum.Info,
+                                        TraceLogManager.LoggingLevelsEnum.INFO,
                                         false);
                                 }
                             }
@@ -628,7 +628,7 @@ namespace Calmeria.Service.Integration.Import
                                         Logingformat("",
                                            string.Format("The record number - {0} with the Employee ID - {1} and for the date {2} is imported successfully.",
                                                          recordNumber, employeeId, importDate),
-                                           TraceLogManager.LoggingLevelsEnum.Info,
+                                           TraceLogManager.LoggingLevelsEnum.INFO,
                                            false);
                                     }
                                     else
@@ -636,7 +636,7 @@ namespace Calmeria.Service.Integration.Import
                                         Logingformat("",
                                            string.Format("The record number - {0} with the Employee ID - {1} is not imported.",
                                                          recordNumber, employeeId),
-                                           TraceLogManager.LoggingLevelsEnum.Info,
+                                           TraceLogManager.LoggingLevelsEnum.INFO,
                                            false);
                                     }
                                 }
@@ -645,7 +645,7 @@ namespace Calmeria.Service.Integration.Import
                                     Logingformat("",
                                            string.Format("The record number - {0} with the Employee ID - {1} is not imported as the difference between the prior day balance and balance to import is zero.",
                                                          recordNumber, employeeId),
-                                           TraceLogManager.LoggingLevelsEnum.Info,
+                                           TraceLogManager.LoggingLevelsEnum.INFO,
                                            false);
                                 }
                             }
@@ -659,7 +659,7 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.Error, false);
+                Logingformat("", " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
             }
             Log.TraceExit(isValid);
@@ -686,7 +686,7 @@ namespace Calmeria.Service.Integration.Import
                     Logingformat("",
                        string.Format("The record number - {0} with the Employee ID - {1} is approved.",
                                      recordNumber, positionId),
-                       TraceLogManager.LoggingLevelsEnum.Info,
+                       TraceLogManager.LoggingLevelsEnum.INFO,
                        false);
 
                     //amend day
@@ -709,14 +709,14 @@ namespace Calmeria.Service.Integration.Import
                     Logingformat("",
                        string.Format("Since the record number - {0} with the Employee ID - {1} is approved, it is amended.",
                                      recordNumber, positionId),
-                       TraceLogManager.LoggingLevelsEnum.Info,
+                       TraceLogManager.LoggingLevelsEnum.INFO,
                        false);
                 }
             }
             catch (Exception ex)
             {
                 Logingformat("",
-                          " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.Error, false);
+                          " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
             }
             Log.TraceExit();
@@ -813,7 +813,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 convertedDate = new Pair<DateTime?, bool>(convertedDate.First, false);
                 Logingformat("",
-                     " Error occured while parsing date.", TraceLogManager.LoggingLevelsEnum.Error, false);
+                     " Error occured while parsing date.", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
                 Log.Error(ex.Message);
             }
@@ -857,7 +857,7 @@ namespace Calmeria.Service.Integration.Import
                 else
                 {
                     Logingformat("",
-                     "Firm ID is invalid. Cost Center ID is not retrieved.", TraceLogManager.LoggingLevelsEnum.Error, false);
+                     "Firm ID is invalid. Cost Center ID is not retrieved.", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 }
             }
             catch (Exception ex)
@@ -940,26 +940,26 @@ namespace Calmeria.Service.Integration.Import
                     {
                         _registrationsService.LagreRegistrering(registeringCargo, false, RegistreringTypeMediumEnum.Auto);
                         Logingformat("",
-                        string.Format("The record number - {0} is inserted successfully.", transactionId), TraceLogManager.LoggingLevelsEnum.Info, false);
+                        string.Format("The record number - {0} is inserted successfully.", transactionId), TraceLogManager.LoggingLevelsEnum.INFO, false);
                     }
                     else
                     {
                         Logingformat("",
-                        string.Format("The record number - {0} has time - {1} which has time over lap", transactionId, registeringCargo.RegistrationDateAndTime), TraceLogManager.LoggingLevelsEnum.Error, false);
+                        string.Format("The record number - {0} has time - {1} which has time over lap", transactionId, registeringCargo.RegistrationDateAndTime), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                         result = false;
                     }
                 }
                 else
                 {
                     Logingformat("",
-                        string.Format("The record number - {0} has time - {1} is already approved.", transactionId, registeringCargo.RegistrationDateAndTime), TraceLogManager.LoggingLevelsEnum.Error, false);
+                        string.Format("The record number - {0} has time - {1} is already approved.", transactionId, registeringCargo.RegistrationDateAndTime), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                     result = false;
                 }
             }
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                Logingformat("", "Error occured while saving InData record: " + ex, TraceLogManager.LoggingLevelsEnum.Error, false);
+                Logingformat("", "Error occured while saving InData record: " + ex, TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 result = false;
             }
             Log.TraceExit(result);

@@ -112,7 +112,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 // Failures are only logged. Every list after the one that failed keeps its earlier
                 // value, which may be null.
-                Logingformat("", " Error occured while Import ",TraceLogManager.LoggingLevelsEnum.Error,false,false); // Internal Only
+                Logingformat("", " Error occured while Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false); // Internal Only
                 Log.TraceCatch(exception);
             }
             Log.TraceExit();
@@ -298,7 +298,7 @@ namespace Calmeria.Service.Integration.Import
 
         private void LogErrorAndThrow(string error)
         {
-            Logingformat(string.Empty, error, TraceLogManager.LoggingLevelsEnum.Error, false, false); // Internal Only
+            Logingformat(string.Empty, error, TraceLogManager.LoggingLevelsEnum.ERROR, false, false); // Internal Only
             // Every validation failure is written to the internal log before ValidationException
             // reaches the caller.
             throw new ValidationException(error);
@@ -330,7 +330,7 @@ namespace Calmeria.Service.Integration.Import
             //LOOP---START:-Reading each file one by one
             foreach (FileInfo impfile in impFileInfo)
             {
-                Logingformat("Importing file", "Filename:" + impfile.Name,TraceLogManager.LoggingLevelsEnum.Debug,false,false); //Internal Only
+                Logingformat("Importing file", "Filename:" + impfile.Name,TraceLogManager.LoggingLevelsEnum.DEBUG,false,false); //Internal Only
 
                 try
                 {
@@ -352,7 +352,7 @@ namespace Calmeria.Service.Integration.Import
                 {
                     Log.TraceCatch("Import failed.", e);
                     string error = "File import had errors with " + impfile.Name + " - nothing imported and file in failed imports directory";
-                    Logingformat("File import had errors - " + e.Message, error, TraceLogManager.LoggingLevelsEnum.Error, false, false); // Internal Only
+                    Logingformat("File import had errors - " + e.Message, error, TraceLogManager.LoggingLevelsEnum.ERROR, false, false); // Internal Only
                     if (importFileBackupAndClean)
                     {
                         // A file that throws is moved with success set to false, so a
@@ -374,7 +374,7 @@ namespace Calmeria.Service.Integration.Import
 
         private void DoEmployeeImportModern(string pickupFolder, string backupFolder, bool importFileBackupAndClean, FileInfo importFile)
         {
-            Logingformat("", "Import type: Employee import.", TraceLogManager.LoggingLevelsEnum.Debug, false, false);  //Internal Only
+            Logingformat("", "Import type: Employee import.", TraceLogManager.LoggingLevelsEnum.DEBUG, false, false);  //Internal Only
             bool HasErrors;
             var employeeService = new EmployeeService();
 
@@ -406,7 +406,7 @@ namespace Calmeria.Service.Integration.Import
 
         private void DoJobImportModern(string pickupFolder, string backupFolder, bool importFileBackupAndClean, FileInfo importFile, List<string> allImportErrors)
         {
-            Logingformat("", "Import type: Job import.", TraceLogManager.LoggingLevelsEnum.Debug, false, false); //Internal Only
+            Logingformat("", "Import type: Job import.", TraceLogManager.LoggingLevelsEnum.DEBUG, false, false); //Internal Only
             bool HasErrors;
 
             JobbService jobService = new JobbService();
@@ -424,7 +424,7 @@ namespace Calmeria.Service.Integration.Import
 
                 if (!importManager.HasErrors)
                 {
-                    Logingformat("", $"Import completed without errors. {importManager.Total} records imported.", TraceLogManager.LoggingLevelsEnum.Information, false, false);  //Internal Only
+                    Logingformat("", $"Import completed without errors. {importManager.Total} records imported.", TraceLogManager.LoggingLevelsEnum.INFO, false, false);  //Internal Only
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace Calmeria.Service.Integration.Import
                     // are skipped while the others are still imported.
                     Logingformat("File import had errors", $"{importManager.Total - importManager.ErrorCount} records successfully imported. {importManager.ErrorCount} " +
                     $"records skipped due to errors. Total number of records: {importManager.Total} " +
-                    $" Errorlog contains error details. " + "Up to the 10 first error Messages:" + Environment.NewLine + errorMessages, TraceLogManager.LoggingLevelsEnum.Error, false, false);
+                    $" Errorlog contains error details. " + "Up to the 10 first error Messages:" + Environment.NewLine + errorMessages, TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                     // Internal Only
                 }
 
@@ -493,12 +493,12 @@ namespace Calmeria.Service.Integration.Import
                 pickupFolder = pickupFolder + Path.DirectorySeparatorChar;
             }
 
-            Logingformat("", "Import Started",TraceLogManager.LoggingLevelsEnum.Information,false,false);  //Internal Only
+            Logingformat("", "Import Started",TraceLogManager.LoggingLevelsEnum.INFO,false,false);  //Internal Only
 
             //Now call main import
             DoImport(importType, pickupFolder, backupFolder, fileName, importFileBackupAndClean, userDoingImport);
 
-            Logingformat("", "Import Ended",TraceLogManager.LoggingLevelsEnum.Information,false,false);  //Internal Only
+            Logingformat("", "Import Ended",TraceLogManager.LoggingLevelsEnum.INFO,false,false);  //Internal Only
 
             Log.TraceExit();
         }
@@ -530,7 +530,7 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while Import ",TraceLogManager.LoggingLevelsEnum.Error,false,false);  // Internal Only
+                Logingformat("", " Error occured while Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false);  // Internal Only
                 Log.TraceCatch(ex);
             }
 
@@ -597,7 +597,7 @@ namespace Calmeria.Service.Integration.Import
                 }
                 else
                 {
-                    Logingformat("", $"The previous day with date - {previousDate} is not calculated.",TraceLogManager.LoggingLevelsEnum.Information,false,false);    // Internal Only
+                    Logingformat("", $"The previous day with date - {previousDate} is not calculated.",TraceLogManager.LoggingLevelsEnum.INFO,false,false);    // Internal Only
                     // With no calculated prior day, the whole file value becomes the correction,
                     // because 0 is subtracted from it.
                     priorDayBalance = 0;
@@ -608,7 +608,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 // Errors are only logged, and the balance read so far, normally 0, is still
                 // returned.
-                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.Error,false,false); // Internal Only
+                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false); // Internal Only
                 Log.TraceCatch(ex);
             }
             Log.TraceExit(priorDayBalance);
@@ -669,7 +669,7 @@ namespace Calmeria.Service.Integration.Import
                 //If the result correction already exists dont update and record the record as error row.
                 else
                 {
-                    Logingformat("", $"The result correction already exists for the employee {positionId} for the date {balanceImportDate} and for the category ID {categoryNr}. Hence the record number {recordNumber} is rejected for import.",TraceLogManager.LoggingLevelsEnum.Information,false,false);    // Internal Only
+                    Logingformat("", $"The result correction already exists for the employee {positionId} for the date {balanceImportDate} and for the category ID {categoryNr}. Hence the record number {recordNumber} is rejected for import.",TraceLogManager.LoggingLevelsEnum.INFO,false,false);    // Internal Only
                     // rc set to true marks the record as rejected. The method returns !rc, so a
                     // true result means the correction was saved.
                     rc = true;
@@ -681,7 +681,7 @@ namespace Calmeria.Service.Integration.Import
                 // Exceptions are logged and turned into a rejected record instead of being
                 // rethrown, so the import can go on with the next record.
                 rc = true;
-                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.Error,false,false);  // Internal Only
+                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false);  // Internal Only
                 Log.TraceCatch(ex);
             }
             Log.TraceExit(!rc);
@@ -745,7 +745,7 @@ namespace Calmeria.Service.Integration.Import
                 //If the result correction already exists dont update and record the record as error row.
                 else
                 {
-                    Logingformat("", $"The result correction already exists for the employee {positionId} for the date {balanceImportDate} and for the category ID {categoryNr}. Hence the record number {recordNumber} is rejected for import.",TraceLogManager.LoggingLevelsEnum.Information,false,false);    // Internal Only
+                    Logingformat("", $"The result correction already exists for the employee {positionId} for the date {balanceImportDate} and for the category ID {categoryNr}. Hence the record number {recordNumber} is rejected for import.",TraceLogManager.LoggingLevelsEnum.INFO,false,false);    // Internal Only
                     rc = true;
                 }
 
@@ -753,7 +753,7 @@ namespace Calmeria.Service.Integration.Import
             catch (Exception ex)
             {
                 rc = true;
-                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.Error,false,false); // Internal Only
+                Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false); // Internal Only
                 Log.TraceCatch(ex);
             }
             Log.TraceExit(rc);

@@ -191,7 +191,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void CreateAbsenceStatisticsAsSimplifiedPerDepartment(DateTimeInterval interval, AbsenceStatisticsDataMap dataMap,ITransactionHelper t)
         {
             var dateIntervalPrevious = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), false);
-            foreach (var avdeling in _reportSelectionCargo.AvdelingListe)
+            foreach (KeyValuePair<int, string> avdeling in _reportSelectionCargo.AvdelingListe)
             {
                 var kontoListe = new GeneriskIdOgVerdiListe<int, string> { { avdeling.Key, avdeling.Value } };
                 this.CreateSimpliedfiedReport(
@@ -218,7 +218,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void CreateAbsenceStatisticsAsSimplifiedPerFirm(DateTimeInterval interval, AbsenceStatisticsDataMap dataMap,ITransactionHelper t)
         {
             var dateIntervalPrevious = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), false);
-            foreach (var firm in this._reportSelectionCargo.FirmList)
+            foreach (KeyValuePair<int, string> firm in this._reportSelectionCargo.FirmList)
             {
                 var firmListe = new GeneriskIdOgVerdiListe<int, string> { { firm.Key, firm.Value } };
                 this.CreateSimpliedfiedReport(
@@ -297,7 +297,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             // repeat a department id. The same applies to category pelrimex in
                             // ByCategory.
                             var dict = new Dictionary<int, string>();
-                            foreach (var avdeling in _reportSelectionCargo.AvdelingListe)
+                            foreach (KeyValuePair<int, string> avdeling in _reportSelectionCargo.AvdelingListe)
                             {
                                 dict.Add(avdeling.Key, avdeling.Value);
                             }
@@ -312,7 +312,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         case FravaerStatistsikkGrupperingEnum.StillingsKategori:
 
                             var dictPos = new Dictionary<int, string>();
-                            foreach (var pos in _reportSelectionCargo.PositionCategoryListFiltered)
+                            foreach (KeyValuePair<int, string> pos in _reportSelectionCargo.PositionCategoryListFiltered)
                             {
                                 dictPos.Add(pos.Key, pos.Value);
                             }
@@ -381,7 +381,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                             // Unlike the full report, categories here keep their incoming order
                             // and are not sorted.
-                            foreach (var stilling in _reportSelectionCargo.PositionCategoryListFiltered)
+                            foreach (KeyValuePair<int, string> stilling in _reportSelectionCargo.PositionCategoryListFiltered)
                             {
                                 var kategoriListe = new GeneriskIdOgVerdiListe<int, string> { { stilling.Key, stilling.Value } };
                                 this.CreateSimpliedfiedReport(
