@@ -14,7 +14,12 @@ namespace Calmeria.Service.Ssrs
 
         public static bool Enabled => Current.Enabled;
 
-        public static void Configure(bool enabled, IEnumerable<string> reportPathsPassingManagerId = null)
+        /// <summary>
+        /// Address of the report server (its URL access endpoint, e.g. http://host/ReportServer).
+        /// </summary>
+        public static string ReportServerUrl => Current.ReportServerUrl;
+
+        public static void Configure(bool enabled, IEnumerable<string> reportPathsPassingManagerId = null, string reportServerUrl = null)
         {
             // Blank entries are dropped and the rest trimmed, so " /Sales/Summary " matches
             // "/sales/summary". A null list yields an empty set.
@@ -24,7 +29,7 @@ namespace Calmeria.Service.Ssrs
                     .Select(path => path.Trim()),
                 StringComparer.OrdinalIgnoreCase);
 
-            Current = new SettingsSnapshot(enabled, paths);
+            Current = new SettingsSnapshot(enabled, paths) { ReportServerUrl = reportServerUrl?.Trim() };
         }
 
         public static bool ShouldPassManagerId(string reportPath)
@@ -44,6 +49,7 @@ namespace Calmeria.Service.Ssrs
 
             public bool Enabled { get; }
             public HashSet<string> ReportPathsPassingManagerId { get; }
+            public string ReportServerUrl { get; set; }
         }
     }
 }
