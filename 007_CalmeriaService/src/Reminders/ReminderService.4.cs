@@ -241,7 +241,7 @@ namespace Calmeria.Service.Reminders
                         deadlineDate = deadlineDate.AddDays(-7);
                     }
 
-                    return string.Format("{0} {1}", WinTid.Week.ToLowerInvariant(), deadlineDate.WeekOfYear2(CalendarWeekRule.FirstFourDayWeek));
+                    return string.Format("{0} {1}", WinTid.Week.ToLowerInvariant(), deadlineDate.WeekOfYear());
                 default:
                     throw new NotImplementedException();
             }

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Text.Json;
 using SupportLibrary.Logging;
 using SupportLibrary.Exceptions;
+using ValidationException = SupportLibrary.Exceptions.ValidationException;
 
 namespace Calmeria.Service.Integration.Import
 {

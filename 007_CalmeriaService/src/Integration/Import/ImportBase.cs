@@ -115,7 +115,7 @@ namespace Calmeria.Service.Integration.Import {
         /// </summary>
         /// <param name="filterCriteria">Field Names used for filtering - should be a list in the order they appear in filterexpression. Does Not sanitize the strings or detect SQL injection (table name or parameter name might be used to inject).</param>
         protected IEnumerable<TBoType> GetExistingEntries<TBoType>(ImportEntry importEntry, IEnumerable<TBoType> existingData,string[] filterCriteria) {
-            return GetExistingEntries(importEntry.Data,existingData, filterCriteria);
+            return GetExistingEntries((ExpandoObject)importEntry.Data,existingData, filterCriteria);
         }
        
         /// <summary>

@@ -135,7 +135,7 @@ namespace Calmeria.Service.Integration.Import {
                 }
                 // The trial run never calls FinishImport, so the importer's finishing work and the
                 // ImportFinishedEvent do not happen here.
-                Status = HasErrors ? ImportManagerStatusEnum.FinishedWithErrors : ImportManagerStatusEnum.Finished;
+                Status = HasErrors ? ImportManagerStatusEnum.CompletedWithErrors : ImportManagerStatusEnum.CompletedOk;
             }
             catch (Exception ex) {
                 Log.TraceCatch(
@@ -245,7 +245,7 @@ namespace Calmeria.Service.Integration.Import {
                     HasErrors = true;
                     Exceptions.Add(new ImportException(null, ex));
                 }
-                Status = HasErrors ? ImportManagerStatusEnum.FinishedWithErrors : ImportManagerStatusEnum.Finished;
+                Status = HasErrors ? ImportManagerStatusEnum.CompletedWithErrors : ImportManagerStatusEnum.CompletedOk;
             }
             catch (Exception ex) {
                 Log.TraceCatch(
