@@ -9,6 +9,10 @@ namespace Calmeria.Cargo.Jobb
         /// Why a field is disabled.
         /// </summary>
         DisabledFromSettings,
-        SomeHaveAccessSomeDont
+        SomeHaveAccessSomeDont,
+        NotInUse,
+        PositionsHaveDifferentJobChoiceMethods,
+        ProjectSetupNotFound,
+        JobCreationNotAllowed
     }
 }

@@ -736,7 +736,7 @@ namespace Calmeria.Service.EmailNotifier
             var linkDescription = "";
             // The manager's language is used, since the manager is the one who reads this mail.
             var languageCode =
-                _employeeService.GetUserSettings(realUserId: plannedAbsenceManagerBruker.BrukerId)?.LanguageCode ??
+                _employeeService.GetUserSettings(null, managerId: plannedAbsenceManagerBruker.BrukerId)?.LanguageCode ??
                 applicationSetup.Spraakkode;
             return (isAbortPlannedAbsenceEmailNotifier, loggedOnEmployeeManagerCargo, message, subject, linkDescription, languageCode);
         }

@@ -86,7 +86,7 @@ namespace Calmeria.Service.Jobb
         {
           Log.Info("Oppretter ny jobb");
           long newJobNr = GetNyJobb(cargo, t, useProjectSetup, projectSetup).Nr;
-          Log.WriteToDebugLog($"Opprettet ny jobb med nr: {newJobNr}");
+          Log.Debug($"Opprettet ny jobb med nr: {newJobNr}");
           return newJobNr;
         }
 

@@ -202,12 +202,12 @@ namespace Calmeria.Service.Jobb {
 			// JobbStatusEnum, which the toggle check above uses. Each call builds a new
 			// dictionary, so callers may change the one they get back.
 			return new Dictionary<int, string> {
-				{((int) JobStatusEnum.Planlagt), WinTid.JobStatusPlanned},
-				{((int) JobStatusEnum.Arbeidsstart), WinTid.JobStatusWork},
-				{((int) JobStatusEnum.Stoppet), WinTid.JobStatusStopped},
-				{((int) JobStatusEnum.Ferdig), WinTid.JobStatusFinished},
-				{((int) JobStatusEnum.Slutt), WinTid.JobStatusTotalFinished},
-				{((int) JobStatusEnum.Utgått), WinTid.JobStatusExpired},
+				{((int) JobbStatusEnum.Planlagt), WinTid.JobStatusPlanned},
+				{((int) JobbStatusEnum.Arbeid), WinTid.JobStatusWork},
+				{((int) JobbStatusEnum.Stoppet), WinTid.JobStatusStopped},
+				{((int) JobbStatusEnum.Ferdig), WinTid.JobStatusFinished},
+				{((int) JobbStatusEnum.TotaltFerdige), WinTid.JobStatusTotalFinished},
+				{((int) JobbStatusEnum.Utgaatt), WinTid.JobStatusExpired},
 			};
 		}
 

@@ -74,10 +74,10 @@ namespace Calmeria.Service.Jobb
 		/// <summary>
 		/// Returns a list with tuples, the key wtSystemKeyType can ben Name, Nr or Type, and value is the identifier that is used to fetch it using _grunndataService.GetWtSystemValues.
 		/// </summary>
-		private List<(WtSystemKeyType key, wtSystemNokkelEnum value)> GetWTSystemKeysToFetchForPFieldLevel(PfeltTypeEnum pfieldType)
+		private List<(WtSystemKeyType Type, wtSystemNokkelEnum System)> GetWTSystemKeysToFetchForPFieldLevel(PfeltTypeEnum pfieldType)
 		{
 			// Add more enum types here if new pfelds are made
-			List<(WtSystemKeyType key, wtSystemNokkelEnum value)> wtSystemKeysToFetch = new List<(WtSystemKeyType key, wtSystemNokkelEnum value)>();
+			List<(WtSystemKeyType Type, wtSystemNokkelEnum System)> wtSystemKeysToFetch = new List<(WtSystemKeyType Type, wtSystemNokkelEnum System)>();
 			// The order is always Name, Nr, Type, and callers may rely on it. A type outside
 			// Prosjekt1 to Prosjekt5 returns an empty list rather than throwing.
 			switch (pfieldType)
