@@ -62,7 +62,7 @@ namespace Calmeria.Service.Integration
             return true;
         }
 
-        public void Logingformat(string namestr, string userMessage, TraceLogManager.LoggingLevelsEnum messageType, bool showheader, bool showfooter)
+        public void Logingformat(string namestr, string userMessage, TraceLogManager.LoggingLevelsEnum messageType = TraceLogManager.LoggingLevelsEnum.ERROR, bool showheader = false, bool showfooter = false)
         {
             // The UI logger is fetched again on every call; the other overloads use the field as
             // last assigned.

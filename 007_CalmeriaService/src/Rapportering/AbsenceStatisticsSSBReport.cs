@@ -381,7 +381,7 @@ namespace Calmeria.Service.Rapportering {
                 EgenmeldingsTypeEnum selfDeclaredRule;
                 // Standard means the employee follows the company rule. The rule is then read from
                 // the company of this assignment.
-                if (emp.SelfDeclaredRule == EgenmeldingsTypeEnum.Standard) {
+                if ((EgenmeldingsTypeEnum)emp.SelfDeclaredRule == EgenmeldingsTypeEnum.Standard) {
                     selfDeclaredRule =
                         (EgenmeldingsTypeEnum)
                             this._firmaService.HentFirma(
@@ -393,10 +393,10 @@ namespace Calmeria.Service.Rapportering {
 
                 GenderEnum gender = emp.Gender;
                 // The absence periods are limited to those that fall within the report interval.
-                IEnumerable<DateTimeInterval> employeeAbsencePeriods =
+                IEnumerable<DateTimeInterval> employeeAbsencePeriods = AbsenceCheckHelper.ListAbsencePeriodsWithinLimits(
                     dao.AbsenceForSSBReport(this._reportCargo, emp.AllPositionPelrimex, transaction)
-                        .Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato, false))
-                        .ListAbsencePeriodsWithinLimits(this._reportCargo.DateTimeInterval);
+                        .Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato, false)),
+                        this._reportCargo.DateTimeInterval);
 
                 // Occurrences are counted for every employee, whichever self-declaration rule
                 // applies. The employee counts, days and hours below only include employees whose

@@ -157,7 +157,7 @@ namespace Calmeria.Service.Rapportering
                     xmlRow.AppendChild(xmlColumns);
 
                     // Any value other than None is shown as department-based assignment.
-                    var assignmentMethod = cargo.AssignmentMethod == AssignmentMethodEnum.None ? WinTid.TilgangOgRettigheterIngenAutomatisktildeling : WinTid.TilgangOgRettigheterAvdelingsvis;
+                    var assignmentMethod = cargo.AssignmentMethod == (int)DepartmentAssignmentMethod.ManualAllocation ? WinTid.TilgangOgRettigheterIngenAutomatisktildeling : WinTid.TilgangOgRettigheterAvdelingsvis;
                     xmlColumns = LagKolonne(xmlResult, assignmentMethod, false);
                     xmlRow.AppendChild(xmlColumns);
 

@@ -711,11 +711,11 @@ namespace Calmeria.Service.Integration.Import
                             {
                                 // add new stuff...
                                 _jobliste.Add(jobcargo.Nr, jobcargo.Navn);
-                                Logingformat("", string.Format(CultureInfo.InvariantCulture, "Record with Job ID - {0} inserted successfully", jobcargo.Nr), TraceLogManager.LoggingLevelsEnum.Debug_Mid);
+                                Logingformat("", string.Format(CultureInfo.InvariantCulture, "Record with Job ID - {0} inserted successfully", jobcargo.Nr), TraceLogManager.LoggingLevelsEnum.DEBUG);
                             }
                             else
                             {
-                                Logingformat("", string.Format(CultureInfo.InvariantCulture, "Record with Job ID - {0} updated successfully", jobcargo.Nr), TraceLogManager.LoggingLevelsEnum.Debug_Mid);
+                                Logingformat("", string.Format(CultureInfo.InvariantCulture, "Record with Job ID - {0} updated successfully", jobcargo.Nr), TraceLogManager.LoggingLevelsEnum.DEBUG);
                             }
 
                             successTransaction++;
@@ -755,10 +755,10 @@ namespace Calmeria.Service.Integration.Import
                     // Doing Calmeria.Nortavel - Integration
                     if (nortavelData?.Count > 0)
                     {
-                        Logingformat("", " Doing Nortavel Workcenter import ", TraceLogManager.LoggingLevelsEnum.Debug_Mid);
+                        Logingformat("", " Doing Nortavel Workcenter import ", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         // IntegrationServiceNortavel
                         IntegrationServiceNortavel intService = new IntegrationServiceNortavel();
-                        intService.DoNortavelWorkCenterUpdate(nortavelData);
+                        intService.DoNortavelWorkCenterUpdate(nortavelData, null);
                     }
                 }
             }

@@ -122,14 +122,14 @@ namespace Calmeria.Service.Integration.Import
                                                     isValid = false;
                                                     Logingformat(string.Empty, string.Format("The record number - {0} is rejected, because TransactionID length is more than 20.",
                                                                  indataCount),
-                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                 }
                                             }
                                             else
                                             {
                                                 isValid = false;
                                                 Logingformat(string.Empty, string.Format("The record number - {0} is rejected since it contains Empty TransactionID.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR);
                                             }
                                             break;
 
@@ -159,28 +159,28 @@ namespace Calmeria.Service.Integration.Import
                                                     case 3:
                                                         Logingformat(string.Empty, string.Format("The record number - {0} has Stamp Type 3 (Absent Whole Day). Stamp Type 3 is not yet implemented.",
                                                                      indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                                     TraceLogManager.LoggingLevelsEnum.INFO);
                                                         isValid = false;
                                                         break;
 
                                                     case 4:
                                                         Logingformat(string.Empty, string.Format("The record number - {0} has Stamp Type 4 (Variable Extra CB stamping). Stamp Type 4 is not yet implemented.",
                                                                      indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                                     TraceLogManager.LoggingLevelsEnum.INFO);
                                                         isValid = false;
                                                         break;
 
                                                     case 8:
                                                         Logingformat(string.Empty, string.Format("The record number - {0} has Stamp Type 8 (Total Produced and Rejects). Stamp Type 8 is not yet implemented.",
                                                                      indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                                     TraceLogManager.LoggingLevelsEnum.INFO);
                                                         isValid = false;
                                                         break;
 
                                                     case 9:
                                                         Logingformat(string.Empty, string.Format("The record number - {0} has Stamp Type 9 (Variable Extra CA stamping).  Stamp Type 9 is not yet implemented.",
                                                                      indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                                     TraceLogManager.LoggingLevelsEnum.INFO);
                                                         isValid = false;
                                                         break;
                                                     default:
@@ -191,7 +191,7 @@ namespace Calmeria.Service.Integration.Import
                                                         {
                                                             Logingformat(string.Empty,
                                                                          string.Format("The record number - {0} has Stamp Type  - {1}, which is invalid.", indataCount, stampType),
-                                                                         TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                                         TraceLogManager.LoggingLevelsEnum.INFO);
                                                             isValid = false;
                                                         }
                                                         break;
@@ -201,7 +201,7 @@ namespace Calmeria.Service.Integration.Import
                                             {
                                                 isValid = false;
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has empty Stamp Type. Record is rejected.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR);
                                             }
                                             break;
 
@@ -218,14 +218,14 @@ namespace Calmeria.Service.Integration.Import
                                                 {
                                                     isValid = false;
                                                     Logingformat(string.Empty, string.Format("The record number - {0} has invalid Time1. Record is rejected.", indataCount),
-                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                 }
                                             }
                                             else
                                             {
                                                 isValid = false;
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Time1 as Empty. Record is rejected.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                             TraceLogManager.LoggingLevelsEnum.ERROR);
                                             }
                                             break;
 
@@ -331,7 +331,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code - Before, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -339,7 +339,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code - After, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -354,7 +354,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code 2, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -362,7 +362,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code 3, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -370,7 +370,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code 4, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -378,7 +378,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has OT Code 5, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -386,7 +386,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra Total 1, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -394,7 +394,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra No. 1, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -402,7 +402,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra Total 2, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -410,7 +410,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra No. 2, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -418,7 +418,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra Total 3, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -426,7 +426,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra No. 3, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -434,7 +434,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra Total 4, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -442,7 +442,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra No. 4, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -450,7 +450,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra Total 5, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -458,7 +458,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Variable Extra No. 5, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -476,7 +476,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Total Produced, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -484,7 +484,7 @@ namespace Calmeria.Service.Integration.Import
                                             if (!string.IsNullOrEmpty(indata[i]))
                                             {
                                                 Logingformat(string.Empty, string.Format("The record number - {0} has Total Rejects, which is not yet implemented.", indataCount),
-                                                             TraceLogManager.LoggingLevelsEnum.TL_INFO);
+                                                             TraceLogManager.LoggingLevelsEnum.INFO);
                                             }
                                             break;
 
@@ -497,7 +497,7 @@ namespace Calmeria.Service.Integration.Import
                                         default:
                                             isValid = false;
                                             Logingformat(string.Empty, string.Format("The record number - {0} contains extra fields. Record is rejected.", indataCount),
-                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                             break;
                                     }
                                     // Reached after each field. Both counters are updated here, so
@@ -559,7 +559,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 else
                                                                 {
                                                                     Logingformat(string.Empty, string.Format("The record number - {0} has invalid overtime code. Record is rejected.", indataCount),
-                                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                     isValid = false;
                                                                 }
                                                             }
@@ -571,7 +571,7 @@ namespace Calmeria.Service.Integration.Import
                                                         else
                                                         {
                                                             Logingformat(string.Empty, string.Format("The record number - {0} is having absence code which is invalid. Record is rejected.", indataCount),
-                                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                                             isValid = false;
                                                         }
                                                     }
@@ -579,14 +579,14 @@ namespace Calmeria.Service.Integration.Import
                                                     {
                                                         Logingformat(string.Empty,
                                                                      string.Format("The record number - {0} has Time1 greater than Time2 which is invalid. Record is rejected.", indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                     TraceLogManager.LoggingLevelsEnum.ERROR);
                                                         isValid = false;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     Logingformat(string.Empty, string.Format("The record number - {0} has either clocking-in or clocking-out time stamp missing. Record is rejected.", indataCount),
-                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                     isValid = false;
                                                 }
                                                 break;
@@ -599,7 +599,7 @@ namespace Calmeria.Service.Integration.Import
                                                 if (time1 == PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
                                                 {
                                                     Logingformat(string.Empty, string.Format("The record number - {0} has invalid Time. Record is rejected.", indataCount),
-                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                     isValid = false;
                                                 }
                                                 else if (string.IsNullOrEmpty(absenceCode) && string.IsNullOrEmpty(absenceCodeType))
@@ -616,7 +616,7 @@ namespace Calmeria.Service.Integration.Import
                                                     {
                                                         Logingformat(string.Empty,
                                                                      string.Format("The record number - {0} has absence code which does not exist in WinTid application. Record is rejected.", indataCount),
-                                                                     TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                     TraceLogManager.LoggingLevelsEnum.ERROR);
                                                         isValid = false;
                                                     }
                                                     else
@@ -646,7 +646,7 @@ namespace Calmeria.Service.Integration.Import
                                                         {
                                                             Logingformat(string.Empty,
                                                                          string.Format("The record number - {0} has absence code which does not exist in WinTid application. Record is rejected.", indataCount),
-                                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                                             isValid = false;
                                                         }
                                                         else
@@ -660,7 +660,7 @@ namespace Calmeria.Service.Integration.Import
                                                 else
                                                 {
                                                     Logingformat(string.Empty, string.Format("The record number - {0} has invalid Time. Record is rejected.", indataCount),
-                                                                 TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                 TraceLogManager.LoggingLevelsEnum.ERROR);
                                                     isValid = false;
                                                 }
                                                 break;
@@ -679,7 +679,7 @@ namespace Calmeria.Service.Integration.Import
                                                         {
                                                             Logingformat(string.Empty,
                                                                          string.Format("The record number - {0} has overtime code which does not exist in WinTid application. Record is rejected.", indataCount),
-                                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                                             isValid = false;
                                                         }
                                                         else
@@ -745,7 +745,7 @@ namespace Calmeria.Service.Integration.Import
                                                                     case 0:
                                                                         Logingformat(string.Empty,
                                                                                      string.Format("No job exists for pfields {0}, {1}, {2}, {3}, {4} for record number {5}. Record is rejected.",
-                                                                                                   pfield1, pfield2, pfield3, pfield4, pfield5, indataCount), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                                   pfield1, pfield2, pfield3, pfield4, pfield5, indataCount), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                         isValid = false;
                                                                         break;
 
@@ -754,7 +754,7 @@ namespace Calmeria.Service.Integration.Import
                                                                         {
                                                                             Logingformat(string.Empty, string.Format("The record number - {0} retrieves non-unique combination of Pfields. Record is rejected.",
                                                                                                                      indataCount),
-                                                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                             isValid = false;
                                                                         }
                                                                         break;
@@ -764,7 +764,7 @@ namespace Calmeria.Service.Integration.Import
                                                             {
                                                                 Logingformat(string.Empty,
                                                                              string.Format("The record number - {0} has invalid Pfield1 - {1}. Record is rejected.",
-                                                                                           indataCount, pfield1), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                           indataCount, pfield1), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                 isValid = false;
                                                             }
 
@@ -781,7 +781,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 {
                                                                     Logingformat(string.Empty,
                                                                                  string.Format("The record number - {0} has invalid Pfield2 - {1}. Record is rejected.",
-                                                                                               indataCount, pfield2), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                               indataCount, pfield2), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                     isValid = false;
                                                                 }
                                                             }
@@ -796,7 +796,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 {
                                                                     Logingformat(string.Empty,
                                                                                  string.Format("The record number - {0} has invalid Pfield3 - {1}. Record is rejected.",
-                                                                                               indataCount, pfield3), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                               indataCount, pfield3), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                     isValid = false;
                                                                 }
                                                             }
@@ -811,7 +811,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 {
                                                                     Logingformat(string.Empty,
                                                                                  string.Format("The record number - {0} has invalid Pfield4 - {1}. Record is rejected.",
-                                                                                               indataCount, pfield4), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                               indataCount, pfield4), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                     isValid = false;
                                                                 }
                                                             }
@@ -826,7 +826,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 {
                                                                     Logingformat(string.Empty,
                                                                                  string.Format("The record number - {0} has invalid Pfield5 - {1}. Record is rejected.",
-                                                                                               indataCount, pfield5), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                               indataCount, pfield5), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                                     isValid = false;
                                                                 }
                                                             }
@@ -835,7 +835,7 @@ namespace Calmeria.Service.Integration.Import
                                                         default:
                                                             Logingformat(string.Empty, string.Format("The record number - {0} has different time allocation code. Record is rejected.",
                                                                                                      indataCount),
-                                                                         TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                         TraceLogManager.LoggingLevelsEnum.ERROR);
                                                             isValid = false;
                                                             break;
                                                     }
@@ -857,7 +857,7 @@ namespace Calmeria.Service.Integration.Import
                                                 {
                                                     Logingformat(string.Empty,
                                                                  string.Format("The record number - {0} has Time allocation code as {1}. But value1 is empty. Record is rejected.",
-                                                                               indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                               indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                     isValid = false;
                                                 }
                                                 break;
@@ -888,7 +888,7 @@ namespace Calmeria.Service.Integration.Import
                                                             Logingformat(string.Empty,
                                                                          string.Format(
                                                                              "The record number - {0} has Time allocation code as {1}. But Company ID is invalid. Record is rejected.",
-                                                                             indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                             indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                             isValid = false;
                                                         }
                                                     }
@@ -896,7 +896,7 @@ namespace Calmeria.Service.Integration.Import
                                                     {
                                                         Logingformat(string.Empty,
                                                                      string.Format("The record number - {0} has Time allocation code as {1}. But value1 is empty. Record is rejected.",
-                                                                                   indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                   indataCount, timeAllocationCode), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                         isValid = false;
                                                     }
                                                 }
@@ -904,7 +904,7 @@ namespace Calmeria.Service.Integration.Import
                                                 {
                                                     isValid = false;
                                                     Logingformat(string.Empty, string.Format("The record number - {0} has different time allocation code. Record is rejected.",
-                                                                                             indataCount), TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                                                             indataCount), TraceLogManager.LoggingLevelsEnum.ERROR);
                                                 }
                                                 break;
                                         }
@@ -934,22 +934,22 @@ namespace Calmeria.Service.Integration.Import
                                                 if (!importStatus)
                                                 {
                                                     rejectedCount++;
-                                                    Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                    Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.ERROR);
                                                 }
                                             }
                                         }
                                         else
                                         {
                                             rejectedCount++;
-                                            Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                            Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.ERROR);
                                         }
                                     }
                                     else
                                     {
                                         Logingformat(string.Empty, string.Format("The record number - {0} has invalid Employee ID/Card ID. Record is rejected.", indataCount),
-                                                     TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                     TraceLogManager.LoggingLevelsEnum.ERROR);
 
-                                        Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                        Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.ERROR);
                                         rejectedCount++;
                                     }
                                 }
@@ -961,15 +961,15 @@ namespace Calmeria.Service.Integration.Import
                             else
                             {
                                 Logingformat(string.Empty, string.Format("The record number - {0} contains {1} fields which is invalid to import.", indataCount, indata.Length),
-                                             TraceLogManager.LoggingLevelsEnum.TL_ERROR);
-                                Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                             TraceLogManager.LoggingLevelsEnum.ERROR);
+                                Logingformat(string.Empty, "Rejected record: " + line, TraceLogManager.LoggingLevelsEnum.ERROR);
                                 rejectedCount++;
                             }
                         }
                         catch (Exception ex)
                         {
                             Logingformat(string.Empty, "Error occured in Indata Import while parsing against values." + Environment.NewLine +
-                                                       "Rejected record: " + line + Environment.NewLine + ex, TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                                                       "Rejected record: " + line + Environment.NewLine + ex, TraceLogManager.LoggingLevelsEnum.ERROR);
                             Log.Error("Exception: " + ex);
                             rejectedCount++;
                             Log.TraceCatch(ex);
@@ -987,7 +987,7 @@ namespace Calmeria.Service.Integration.Import
                 // Reached when the file cannot be opened or read. Lines handled before the failure
                 // keep their saved registrations.
                 Logingformat(string.Empty, "Error occured while Indata Import while parsing against values.",
-                             TraceLogManager.LoggingLevelsEnum.TL_ERROR);
+                             TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.Error("Exception: " + ex.Message);
                 Log.TraceCatch(ex);
             }

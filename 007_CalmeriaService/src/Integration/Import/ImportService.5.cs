@@ -46,7 +46,7 @@ namespace Calmeria.Service.Integration.Import
                         _searchPattern = searchPattern ?? "*balanceimport*.xml";
                         schemaFileName = Path.Combine(Settings.WinTidDataDir, "BalanceSchema.xsd");
                         break;
-                    case (int)ImportTypeCargoTypeEnum.PField:
+                    case (int)ImportTypeCargoTypeEnum.Pfield:
                         _searchPattern = searchPattern ?? "*pfieldimport*.xml";
                         schemaFileName = Path.Combine(Settings.WinTidDataDir, "PFieldSchema.xsd");
                         break;
@@ -155,8 +155,8 @@ namespace Calmeria.Service.Integration.Import
                                 isImportOk = ParseBalanceXml(xmlFile, userDoingImport);
                                 Logingformat("", xmlFile.FullName, false, true);
                                 break;
-                            case (int)ImportTypeCargoTypeEnum.PField:
-                                Logingformat(ImportTypeCargoTypeEnum.PField.ToString(), xmlFile.FullName, true, false);
+                            case (int)ImportTypeCargoTypeEnum.Pfield:
+                                Logingformat(ImportTypeCargoTypeEnum.Pfield.ToString(), xmlFile.FullName, true, false);
                                 isImportOk = ParsePFieldXml(xmlFile);
                                 Logingformat("", xmlFile.FullName, false, true);
                                 break;

@@ -431,7 +431,7 @@ namespace Calmeria.Service.Integration.Import
                     // Each error shows the inner exception message when there is one, and then the
                     // raw input values of the record if they are available.
                     string errorMessages = string.Join(Environment.NewLine, importManager.Exceptions.Select(x => "Message: " + (x.InnerException != null ? x.InnerException.Message : x.Message)
-                    + (x.InputImportEntry != null ? ", Data: [" + string.Join(", ", x.InputImportEntry.Values) + "]" : string.Empty)));
+                    + (x.InputImportEntry != null ? ", Data: [" + string.Join(", ", ((IDictionary<string, object>)x.InputImportEntry).Values) + "]" : string.Empty)));
                     allImportErrors.Add("Import failed for " + importFile.Name + ": " + errorMessages);
 
                     // The success count is the total minus the errors, because records with errors

@@ -148,7 +148,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 			{
 				// Only rows in the Received and Updated states are picked up; Failed rows are left
 				// for manual processing.
-				var receivedAbsences = _db.ListReceivedAbsences(new IntegrationAbsenceImportStatusEnum[] { IntegrationAbsenceImportStatusEnum.Received, IntegrationAbsenceImportStatusEnum.Updated }, t);
+				var receivedAbsences = _db.ListReceivedAbsences(new IntegrationAbsenceImportStatusEnum[] { IntegrationAbsenceImportStatusEnum.New, IntegrationAbsenceImportStatusEnum.Updated }, t);
 				// Existing entries are loaded once for the whole batch and passed down, so each
 				// entry does not trigger its own lookup.
 				var existingSickLeavesInWintid = _avvikService.ListAvvikByExternalIdList(receivedAbsences.Keys, t);
@@ -450,7 +450,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 				$"Error deleting an existing absence for external_employee_id {importEntry.ExternalEmployeeId} after receiving " +
 				$"CANCELLED absence import entry with external id {importEntry.ExternalId}, startdate {importEntry.StartDate.ToShortDateString()}. Entry in integration_absence_import set to FAILED.", e);
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.StatusMessage = ErrorUtility.GetUserMessage(e);
 			_db.UpdateReceivedAbsence(importEntry, transaction);
@@ -517,7 +517,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusMessage = ErrorUtility.GetUserMessage(exception);
 			Log.TraceCatch(
 				$"Error updating an existing absence for external_employee_id {importEntry.ExternalEmployeeId} " +
@@ -588,7 +588,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			// The same message is used both when the employee is missing and when no position is
 			// active on the start date.
 			importEntry.StatusMessage =
@@ -647,7 +647,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusMessage =
 				"External absence code " + importEntry.ExternalAbsenceCode +
 				" does not have a mapping in the mapping table so it cannot be correctly mapped to a Wintid absence code.";
@@ -722,7 +722,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusMessage = ErrorUtility.GetUserMessage(exception);
 			Log.TraceCatch(
 				$"Error adding a new absence for external_employee_id {importEntry.ExternalEmployeeId} after receiving absence import " +
@@ -826,7 +826,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusMessage = "External absence code " + importEntry.ExternalAbsenceCode +
 			                            " does not have a mapping in the mapping table so it cannot be correctly mapped to a Wintid absence code.";
 			if (Log.IsDebugEnabled)
@@ -844,7 +844,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		{
 			importEntry.StatusDate = DateTime.Now;
 			importEntry.ImportStatus =
-				isManual ? IntegrationAbsenceImportStatusEnum.ManualFailed : IntegrationAbsenceImportStatusEnum.Failed;
+				isManual ? IntegrationAbsenceImportStatusEnum.ManualImportFailed : IntegrationAbsenceImportStatusEnum.AutoImportFailed;
 			importEntry.StatusMessage =
 				$"Could not find employee with external_employee_id = {importEntry.ExternalEmployeeId}{correlationErrorPart} in Wintid.";
 			_db.UpdateReceivedAbsence(importEntry, transaction);

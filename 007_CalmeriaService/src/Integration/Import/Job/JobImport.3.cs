@@ -19,10 +19,6 @@ namespace Calmeria.Service.Integration.Import.Job
 {
     public partial class JobImport : ImportBase<JobImportEntry>
     {
-        private readonly JobImportSupportData _supportData;
-        private readonly string _jobNameTemplate;
-        private readonly JobbService _jobbService;
-
         private void SetResponsibleEmployeeIdProperty(dynamic input, JobbCargo jobCargo, JobImportSupportData supportData)
         {
             // Int32.MinValue in the input means the responsible employee is cleared.
@@ -62,7 +58,7 @@ namespace Calmeria.Service.Integration.Import.Job
         /// </summary>
         protected override bool InternalFinishImport()
         {
-            var trans = SupportLibrary.Data.DataHelper.GetTransactionObject();
+            var trans = SupportLibrary.Data.DataHelper.GetTransactionObject(null);
 
             try
             {

@@ -16,7 +16,6 @@ namespace Calmeria.Service.Integration.Import.Job
   {
     private static readonly ITraceLog Log = TraceLogManager.GetLogger(typeof(JobImport));
     private static readonly CultureInfo InvariantProvider = CultureInfo.InvariantCulture;
-    private readonly JobMap _existingData;
 
     /// <summary>
     /// Looks up the existing job for one import row. Returns a list holding at most one job, and an
@@ -25,7 +24,7 @@ namespace Calmeria.Service.Integration.Import.Job
     public IEnumerable<JobbCargo> GetExistingJobs(ImportEntry importEntry) {
  var ret = new List<JobbCargo>();
 
- var data = importEntry.Data;
+ dynamic data = importEntry.Data;
 
  // Bruk JobId om den finnes
  var dict = (IDictionary<string, object>)importEntry.Data;
@@ -35,7 +34,7 @@ namespace Calmeria.Service.Integration.Import.Job
  // A JobId field in the row takes precedence. The field-number key is only used when the row has
  // no JobId at all.
  if (dict.ContainsKey("JobId")) {
-  var jobIdVal = _existingData[importEntry.Data.JobId];
+  var jobIdVal = _existingData[data.JobId];
   job = (JobbCargo)jobIdVal;
  } else {
   // fallback: bruk pfield-nøkkel
