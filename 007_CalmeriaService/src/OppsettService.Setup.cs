@@ -27,7 +27,7 @@ public partial class OppsettService : AbstractService
         // and 200, all inside the same transaction.
         foreach (var batch in data.Batch(500))
         {
-            _setupSqlDb.SaveDeadlineSetupNotificationsInList(batch, t);
+            _setupSqlDb.SaveDeadlineSetupNotificationsInList(batch.ToList(), t);
         }
     }
     private void SaveDeadlineDataCargosForSetup(DeadlineSetupCargo setup, ITransactionHelper t, ReminderService ReminderService)
@@ -45,7 +45,7 @@ public partial class OppsettService : AbstractService
         // notification DataId is set.
         foreach (var batch in dataItems.Batch(500))
         {
-            _setupSqlDb.SaveDeadlineSetupDataInList(batch, t);
+            _setupSqlDb.SaveDeadlineSetupDataInList(batch.ToList(), t);
         }
 
         dataItems.ForEach(data =>
@@ -61,7 +61,7 @@ public partial class OppsettService : AbstractService
         if (type.Data.IsNullOrEmpty()) return;
         // Year periods are loaded only for OrdinaryPeriod types, and then PeriodSetupId must have
         // a value, or .Value throws. For every other period type the calculation receives null.
-        var yearPeriods = type.PeriodType == PeriodTypeEnum.OrdinaryPeriod ? _periodService.GetPeriodForPeriodType(type.PeriodSetupId.Value, t).Values.Select(x => new DateTimeInterval(x.FraDato, x.TilDato, false)).ToList() : null;
+        var yearPeriods = type.PeriodType == PeriodTypeEnum.Period ? _periodService.GetPeriodForPeriodType(type.PeriodSetupId.Value, t).Values.Select(x => new DateTimeInterval(x.FraDato, x.TilDato, false)).ToList() : null;
         foreach(var data in type.Data)
         {
             data.TypeId = type.TypeId;
@@ -431,31 +431,31 @@ public partial class OppsettService : AbstractService
         {
             switch (oppsettType)
             {
-                case oppsettCargoTypeEnum.ApplikasjonOppsett:
+                case oppsettCargoTypeEnum.Application:
                     toReturn = SaveApplicationSettingsWithRelations((ApplikasjonOppsettMedRelasjonerCargo)oppsettCargo, t);
                     break;
                 case oppsettCargoTypeEnum.ApplikasjonOppsettSimpel:
                     toReturn = LagreApplikasjonOppsett((ApplikasjonOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.GodkjenningOppsett:
+                case oppsettCargoTypeEnum.Godkjenning:
                     toReturn = LagreGodkjenningOppsett((GodkjenningOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.OppfolgingOppsett:
+                case oppsettCargoTypeEnum.Oppfolging:
                     toReturn = LagreOppfolgingOppsett((OppfolgingOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.ProsjektOppsett:
+                case oppsettCargoTypeEnum.Prosjekt:
                     toReturn = LagreProsjektOppsett((ProsjektOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.AMLSetup:
+                case oppsettCargoTypeEnum.AML:
                     toReturn = SaveAMLSetup((AMLSetupCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.FravaerOppsett:
+                case oppsettCargoTypeEnum.Fravaer:
                     toReturn = LagreFravaerOppsett((FravaerOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.ResultatRapportOppsett:
+                case oppsettCargoTypeEnum.ResultatRapport:
                     toReturn = LagreResultatRapportOppsett((ResultatRapportOppsettCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.AbsencePercentReportOppsett:
+                case oppsettCargoTypeEnum.AbsencePercentReport:
                     toReturn = SaveAbsencePercentReportSetup((AbsencePercentReportSetupCargo)oppsettCargo, t);
                     break;
             }

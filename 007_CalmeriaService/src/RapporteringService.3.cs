@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Calmeria.Cargo;
-using Calmeria.Cargo.Avvik;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Sikkerhet;
@@ -66,7 +65,7 @@ namespace Calmeria.Service
                     case SorteringTypeEnum.EtterNavn:
                         ansattListe.SortByLastNameFirstName();
                         break;
-                    case SorteringTypeEnum.EtterAvdeling:
+                    case SorteringTypeEnum.Avdeling:
                         ansattListe.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
                     case SorteringTypeEnum.EtterBedriftsLonnsnummerAnsattnummer:
@@ -75,7 +74,7 @@ namespace Calmeria.Service
                 }
 
                 var head = doc.CreateElement("header");
-                if (cargo.RapportType == RapportTypeEnum.Tilleggsregistreringer)
+                if (cargo.RapportType == RapportTypeEnum.TilleggRegistreringerRapport)
                 {
                     head.InnerText = WinTid.Rapporter_Tilleggsregistreringer;
                 }

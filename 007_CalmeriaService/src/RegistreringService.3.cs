@@ -90,6 +90,21 @@ namespace Calmeria.Service
         }
 
         /// <summary>
+        /// Stops one job of the registration: the employee's status on the job and the job's own
+        /// status become Stoppet, unless the setting that prevents lowering a job status stops it.
+        /// </summary>
+        private void StopJobg(AnsattService ansattService, JobbService js, IJobbRegistrering registration, long jobNr, ITransactionHelper transaction)
+        {
+            var jobCargo = js.HentJobb(jobNr, transaction);
+            PreventChangingOfJobStatusToLowerStatus((int)JobbStatusEnum.Stoppet, jobCargo, transaction);
+            if (ansattService.GetEmployeeJobStateCargo(registration.PositionId, jobNr, transaction) != null)
+                ansattService.UpdateEmpoyeeJobStatus(registration.PositionId, jobNr, JobbStatusEnum.Stoppet, transaction);
+            else
+                ansattService.SaveJobbEmployee(new JobEmployeeCargo(jobNr, registration.PositionId, (int)JobbStatusEnum.Stoppet), transaction);
+            js.UpdateJobStatus(jobNr, JobbStatusEnum.Stoppet, transaction);
+        }
+
+        /// <summary>
         /// Handles an external system registration
         /// </summary>
         RegistreringCargo HandleEksternSystemRegistrering(RegistreringCargo cargo, ITransactionHelper t,
@@ -131,7 +146,7 @@ namespace Calmeria.Service
 
             // Attendance codes are applied before saving, so the adjusted cargo is the one that is
             // stored and exported.
-            cargo = osrv.JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, RegistreringTypeMediumEnum.Ext, 0, t);
+            cargo = osrv.JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, RegistreringTypeMediumEnum.EksterntSystem, 0, t);
             _registreringSqlDb.LagreRegistrering(cargo, t);
             isr.EksporterInndata(cargo, EksportMediumTypeEnum.File);
 
