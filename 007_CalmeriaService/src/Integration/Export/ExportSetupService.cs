@@ -2381,7 +2381,7 @@ namespace Calmeria.Service.Integration.Export
 
                 // For HTTP authentication the result of the credential check replaces the flag. A
                 // bad URL is then only reported if the credentials are also invalid.
-                if (setup.ApiConfiguration.AuthType == ApiAuthType.HTTP)
+                if (setup.ApiConfiguration.AuthType == ApiAuthType.Http)
                 {
                     hasError = this.IsApiHttpConfigurationValid(setup);
                 }

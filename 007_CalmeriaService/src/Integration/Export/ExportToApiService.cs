@@ -651,7 +651,7 @@ namespace Calmeria.Service.Integration.Export
                     // other status are silently left out of the resend.
                     var records = _exportToApiSqlDb.ListExportRecordsByExportSetupIdStatusAndRowId(exportSetup.IsAbsenceExport,
                         exportSetup.SetupId,
-                        ExportToApiRowStatusEnum.Rejected,
+                        ExportToApiRowStatusEnum.RejectedByExternalSystem,
                         exportSetupGroup.Select(x => x.Item2),
                         t);
 
@@ -719,7 +719,7 @@ namespace Calmeria.Service.Integration.Export
             // Only Rejected rows with a nonzero external error code get a new row sending id. A
             // Rejected row with error code 0 is still returned for resending, but keeps its old
             // id.
-            foreach (var record in rowsToExport.Where(x => (x.Status == ExportToApiRowStatusEnum.Rejected) 
+            foreach (var record in rowsToExport.Where(x => (x.Status == ExportToApiRowStatusEnum.RejectedByExternalSystem) 
                 && x.ExternalErrorCode != 0))
             {
                 record.UpdateRowSendingIdOnFailedRow(counters.GetNextId(record.ExportType));

@@ -76,7 +76,7 @@ namespace Calmeria.Service.Integration.Export
             if (_restClient == null)
             {
                 // Any auth type other than BASIC falls through to API-key authentication.
-                _restClient = configuration.AuthType == ApiAuthType.BASIC 
+                _restClient = configuration.AuthType == ApiAuthType.Http 
                     ? _restService.GetClientHttpBasicAuthentication(configuration.Url, configuration.UserId, configuration.Password)
                     : _restService.GetClientApiKeyAuthentication(configuration.Url, configuration.ApiKey);
             }

@@ -46,7 +46,7 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(numberOfDays);
             int numberOfTransactionsSent;
-            ITransactionHelper transactionHelper = DataHelper.GetTransactionObject();
+            ITransactionHelper transactionHelper = DataHelper.GetTransactionObject(null);
             // A zero or negative day count exports nothing and returns 0 before any database work.
             if (numberOfDays <= 0)
             {

@@ -68,8 +68,8 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     }
                 }
 
-                var combinedIntervals = (from absence in firstAbsence
-                    select new DateTimeInterval(absence.FravaerFraDato, absence.FravaerTilDato)).ToList().ListCombinedIntervals();
+                var combinedIntervals = DateTimeHelper.ListCombinedIntervals((from absence in firstAbsence
+                    select new DateTimeInterval(absence.FravaerFraDato, absence.FravaerTilDato)).ToList());
                 // Only rows for positions in the group add hours, but every position still shapes
                 // the combined periods and their lengths.
                 var nonSickCodesForEmployees = firstAbsence.Where(x => positionsInGroup.Contains(x.AnsattNr));

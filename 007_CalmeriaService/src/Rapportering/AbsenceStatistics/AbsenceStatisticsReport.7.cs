@@ -21,7 +21,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         [Log]
         public List<AbsenceStatisticsFirmResult> GenerateFirmReportDataForIntervalsSplitByMonth(string userId, List<int> selectedFirms, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper transaction)
         {
-            return TransactionWrapper(transaction, t =>
+            return DataHelper.TransactionWrapper(transaction, t =>
                 {
                     // The report cargo has to be set before InitializeReport, because
                     // initialisation and the later calculation read ReportCargo.

@@ -27,7 +27,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 SetFirmReportDataForIntervalSplittingType(userId, selectedFirms, absenceSetupId, start, end, t);
 
                 InitializeReport(t);
-                var segments = start.SplitIntervalIntoMonthlySegments(end);
+                var segments = DateTimeHelper.SplitIntervalIntoMonthlySegments(start, end);
                 var frc = ReportCargo as FravaersStatistikkCargo;
 
                 // Firm names are lowercased and trimmed so result groupings match regardless of
