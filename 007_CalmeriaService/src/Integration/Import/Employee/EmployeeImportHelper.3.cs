@@ -140,7 +140,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// <param name="transaction">The database transaction.</param>
         /// <returns>The encapsulated request.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null)
+        public static EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null)
         {
             KalenderService kalenderService = new KalenderService();
             EnhetService enhetService = new EnhetService();

@@ -63,67 +63,6 @@ namespace Calmeria.Service.Integration.Import.Employee {
         };
 
         /// <summary>
-        /// Merk at metoden har read-only tilgang til databasen, og er kun der for resouceøkonomiens skyld.
-        /// </summary>
-        [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed,"Import that only reads data.")]
-        public static ImportCargo.EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null) {
-            // Read-only
-
-            using (var ctx = Calmeria.Service.Database.ContextFactory.NewDataContext(transaction))
-            {
-                // The lookup lists are loaded once per import run, and every converter and setter
-                // closure below resolves codes against them. Reloading them per row would repeat
-                // all of these queries for each record.
-                var supportData = new ImportCargo.EmployeeImportSupportData();
-
-                // The list arguments 2 and 1 are filters passed to GetList. MarketAreas and
-                // MarketArea are different lists, so keep them apart when mapping columns.
-                supportData.MarketAreas = ctx.MarketAreas.GetList(2); // MarketArea
-                supportData.MarketArea = ctx.Agreements.GetList(1); // Avtale
-
-                supportData.Departments = ctx.Departments.GetList();
-
-                supportData.PositionStatuses = ctx.EmployeePositionStatuses.GetList();
-
-                supportData.BusinessTypes = ctx.EmployeePositionBusinessTypes.GetList(); // PositionBusinessType_List
-
-                supportData.StatisticalSupplyAreas = ctx.EmployeePositionStatisticalSupplyAreas.GetList();
-
-                supportData.RisStates = ctx.EmployeePositionRisStates.GetList();
-
-                supportData.SupplyAreas = ctx.EmployeePositionSupplyAreas.GetList();
-
-                supportData.WorkLocations = ctx.EmployeePositionWorkLocations.GetList();
-
-                supportData.RoleTypes = ctx.EmployeePositionRoleTypes.GetList();
-
-                supportData.ProductionSettlementOptions = ctx.EmployeePositionProductionSettlementOptions.GetList();
-
-                supportData.Professions = ctx.EmployeePositionProfessions.GetList();
-
-                supportData.BrisLenders = ctx.EmployeePositionBrisLenders.GetList();
-
-                supportData.EmployeeStatuses = ctx.EmployeeStatuses.GetList();
-
-                supportData.ConcurrentBusinessTypes = ctx.EmployeePositionConcurrentBusinessTypes.GetList();
-
-                supportData.ProvisionRelations = ctx.ProvisionRelations.GetList();
-
-                supportData.ContactInformationTypes = ctx.ContactInformationTypes.GetList(1); // Kontakttype
-
-                // Single throws if the import state table has no row, or more than one row, with
-                // this status code. A missing or doubled state therefore stops the whole import
-                // before any row is processed.
-                supportData.ImportState = ctx.ImportState.GetList().Single(x => x.StatusCode == GeneralCargo.ImportState.Required).StatusID;
-                supportData.BounceState = ctx.ImportState.GetList().Single(x => x.StatusCode == GeneralCargo.ImportState.Bounce).StatusID;
-                supportData.SuccessState = ctx.ImportState.GetList().Single(x => x.StatusCode == GeneralCargo.ImportState.Completed).StatusID;
-                supportData.ForevigesState = ctx.ImportState.GetList().Single(x => x.StatusCode == GeneralCargo.ImportState.Obsolete).StatusID;
-
-                return supportData;
-            }
-        }
-
-        /// <summary>
         /// Evaluerer alle feltverdier og setter opp filtre for faktisk redigering
         /// </summary>
         /// <param name="output"></param>
