@@ -352,7 +352,7 @@ namespace Calmeria.Service.Rapportering
                         {
                             // lonnsnoList holds at most one entry because of Take(1) above, so
                             // this loop only reads that single wage group number.
-                            foreach (var assignment in lonnsnoList)
+                            foreach (KeyValuePair<int, string> assignment in lonnsnoList)
                             {
                                 lonnsgruppeNo = assignment.Key;
                             }
@@ -576,7 +576,7 @@ namespace Calmeria.Service.Rapportering
         private void SetFerieKode()
         {
             var gds = new GrunndataService();
-            var feriekode = gds.HentWTSystemVerdi(wtSystemNokkelEnum.Feriekode);
+            var feriekode = gds.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode);
             if (feriekode == null)
             {
                 return;

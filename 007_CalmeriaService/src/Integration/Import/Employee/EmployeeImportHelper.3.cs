@@ -19,7 +19,6 @@ using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Jobb;
 using Calmeria.Cargo.Kalender;
 using Calmeria.Cargo.Kostnadssted;
-using Calmeria.Cargo.Lonn;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Data;
@@ -141,7 +140,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// <param name="transaction">The database transaction.</param>
         /// <returns>The encapsulated request.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null)
+        public static EmployeeImportSupportData GetSupportData(ITransactionHelper transaction = null)
         {
             KalenderService kalenderService = new KalenderService();
             EnhetService enhetService = new EnhetService();
@@ -157,7 +156,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             // set is loaded once per call, so the converters work from this snapshot.
             var calenders = kalenderService.ListCalender(transaction);
             var companies = firmaService.ListFirm(transaction);
-            var departments = enhetService.ListEnhet(EnhetsTypeEnum.AVDELING, transaction);
+            var departments = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
             // The overtime codes, wage groups and position categories are read through static
             // members, while the other lists use the service instances created above.
             var fixedOvertimeValues = GrunndataService.ListOvertidskode(transaction);
