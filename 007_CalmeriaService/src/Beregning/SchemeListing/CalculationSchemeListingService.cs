@@ -51,7 +51,7 @@ namespace Calmeria.Service.Beregning.SchemeListing
             {
                 // Lookups by id pass a null user id; otherwise the list is limited to the current
                 // identity's BrukerId.
-                var brukerId = options.GetById ? default(int?) : AuditLogService.GetIdentity().BrukerId;
+                var brukerId = options.GetById ? default(string) : AuditLogService.GetIdentity().BrukerId;
                 return CalculationSchemeListingSqlDb.ListCalculationSchemeSelectionsForUser(brukerId, options, t);
             });
         }
