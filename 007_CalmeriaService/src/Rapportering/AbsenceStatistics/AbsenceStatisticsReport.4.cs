@@ -191,7 +191,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void CreateAbsenceStatisticsAsSimplifiedPerDepartment(DateTimeInterval interval, AbsenceStatisticsDataMap dataMap,ITransactionHelper t)
         {
             var dateIntervalPrevious = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), false);
-            foreach (var avdeling in _reportSelectionCargo.AvdelingListe)
+            foreach (KeyValuePair<int, string> avdeling in _reportSelectionCargo.AvdelingListe)
             {
                 var kontoListe = new GeneriskIdOgVerdiListe<int, string> { { avdeling.Key, avdeling.Value } };
                 this.CreateSimpliedfiedReport(
@@ -218,7 +218,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void CreateAbsenceStatisticsAsSimplifiedPerFirm(DateTimeInterval interval, AbsenceStatisticsDataMap dataMap,ITransactionHelper t)
         {
             var dateIntervalPrevious = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), false);
-            foreach (var firm in this._reportSelectionCargo.FirmList)
+            foreach (KeyValuePair<int, string> firm in this._reportSelectionCargo.FirmList)
             {
                 var firmListe = new GeneriskIdOgVerdiListe<int, string> { { firm.Key, firm.Value } };
                 this.CreateSimpliedfiedReport(
@@ -292,12 +292,12 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 {
                     switch (_reportSelectionCargo.VisGruppe)
                     {
-                        case FravaerStatistsikkGrupperingEnum.ByAvdeling:
+                        case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             // Dictionary.Add throws on a duplicate key, so AvdelingListe must not
                             // repeat a department id. The same applies to category pelrimex in
                             // ByCategory.
                             var dict = new Dictionary<int, string>();
-                            foreach (var avdeling in _reportSelectionCargo.AvdelingListe)
+                            foreach (KeyValuePair<int, string> avdeling in _reportSelectionCargo.AvdelingListe)
                             {
                                 dict.Add(avdeling.Key, avdeling.Value);
                             }
@@ -309,10 +309,10 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                 this.CreateAbsenceStatisticsReport(_reportSelectionCargo, avdeling.Key, avdeling.Value, 0, kontoListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
                             }
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByCategory:
+                        case FravaerStatistsikkGrupperingEnum.StillingsKategori:
 
                             var dictPos = new Dictionary<int, string>();
-                            foreach (var pos in _reportSelectionCargo.PositionCategoryListFiltered)
+                            foreach (KeyValuePair<int, string> pos in _reportSelectionCargo.PositionCategoryListFiltered)
                             {
                                 dictPos.Add(pos.Key, pos.Value);
                             }
@@ -327,7 +327,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             }
                             break;
 
-                        case FravaerStatistsikkGrupperingEnum.ByFullDayOrPart:
+                        case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             // Full-time row: the grouping value is FullTime, and only full-time
                             // employees are included.
                             this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
@@ -336,7 +336,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             // full-time row.
                             this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, this._reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByAge:
+                        case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
                             // An age group is used only when both bounds are positive. A group
                             // with a zero bound produces no row. The numbers 1 to 4 passed below
@@ -375,13 +375,13 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 {
                     switch (_reportSelectionCargo.VisGruppe)
                     {
-                        case FravaerStatistsikkGrupperingEnum.ByAvdeling:
+                        case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             this.CreateAbsenceStatisticsAsSimplifiedPerDepartment(dateInterval, dataMap, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByCategory:
+                        case FravaerStatistsikkGrupperingEnum.StillingsKategori:
                             // Unlike the full report, categories here keep their incoming order
                             // and are not sorted.
-                            foreach (var stilling in _reportSelectionCargo.PositionCategoryListFiltered)
+                            foreach (KeyValuePair<int, string> stilling in _reportSelectionCargo.PositionCategoryListFiltered)
                             {
                                 var kategoriListe = new GeneriskIdOgVerdiListe<int, string> { { stilling.Key, stilling.Value } };
                                 this.CreateSimpliedfiedReport(
@@ -400,11 +400,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                     transaction);
                             }
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByFullDayOrPart:
+                        case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             break;
-                        case FravaerStatistsikkGrupperingEnum.ByAge:
+                        case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
                             if (_setupCargo.Aldersgruppe1Fra > 0 && _setupCargo.Aldersgruppe1Til > 0)
                             {

@@ -21,7 +21,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         [Log]
         public List<AbsenceStatisticsFirmResult> GenerateFirmReportDataForIntervalsSplitByMonth(string userId, List<int> selectedFirms, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper transaction)
         {
-            return TransactionWrapper(transaction, t =>
+            return DataHelper.TransactionWrapper(transaction, t =>
                 {
                     // The report cargo has to be set before InitializeReport, because
                     // initialisation and the later calculation read ReportCargo.
@@ -181,7 +181,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             cargo.DateTimeInterval = new DateTimeInterval(start, end);
             cargo.SelectedDepartments = selectedDepartments;
             cargo.VisDetaljer = false;
-            cargo.VisGruppe = FravaerStatistsikkGrupperingEnum.ByAvdeling;
+            cargo.VisGruppe = FravaerStatistsikkGrupperingEnum.Avdelingsvis;
             cargo.BrukerId = userId;
             ReportCargo = cargo;
             return;

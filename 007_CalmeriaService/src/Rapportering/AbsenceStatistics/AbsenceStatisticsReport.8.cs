@@ -1,4 +1,3 @@
-using Cargo.Rapportering;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Rapportering.AbsenceStatistics;
@@ -13,6 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace Calmeria.Service.Rapportering.AbsenceStatistics
 {
+    using Cargo.Rapportering;
     public partial class AbsenceStatisticsReport : RapportBase
     {
         /// <summary>
@@ -27,7 +27,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 SetFirmReportDataForIntervalSplittingType(userId, selectedFirms, absenceSetupId, start, end, t);
 
                 InitializeReport(t);
-                var segments = start.SplitIntervalIntoMonthlySegments(end);
+                var segments = DateTimeHelper.SplitIntervalIntoMonthlySegments(start, end);
                 var frc = ReportCargo as FravaersStatistikkCargo;
 
                 // Firm names are lowercased and trimmed so result groupings match regardless of

@@ -5,22 +5,15 @@ using SupportLibrary.Data;
 using SupportLibrary.Logging;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
-using Calmeria.Cargo.Fellesordning.Arbeidstid;
-using Calmeria.Cargo.Fellesordning.Arbeidstid.Grupper;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
-using Calmeria.Cargo.Integration.Import.SubCargo;
-using Calmeria.Cargo.Lonn;
 using Calmeria.Cargo.Person;
-using Calmeria.Service.Avdeling.Medarbeider;
-using Calmeria.Service.Ekstra.Lagtilvakanse;
 using Calmeria.Service.Enhet;
 using Calmeria.Service.Grunndata;
 using Calmeria.Service.Person;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WorkType = Calmeria.Cargo.Ansatt.WorkType;
 
 
 namespace Calmeria.Service.Integration.Import.Employee
@@ -476,199 +469,6 @@ namespace Calmeria.Service.Integration.Import.Employee
             UpdateWageIdFromDatesThatShouldBeSetToPositionStartDate(position, supportData); // NOTE: Must be done before Calendar and FixedOvertime update
             UpdateEmployeeCalendarFromDatesThatShouldBeSetToPositionStartDate(position, supportData);
             UpdateFixedOvertimeFromDatesThatShouldBeSetToPositionStartDate(position);
-        }
-
-        static void UpdateEmployeeCostCenterList(EmployeePositionCargoWithRelations position, EmployeeImportSupportData supportData)
-        {
-            if (supportData.CostCenterList.Element != null)
-            {
-                // The first-level cost centre is the unit whose number is the position's ORGID in
-                // the support company, and the import stops if there is none.
-                int? firstLevelCostCenter = EnhetBaseService.GetByDeptnr(position.ORGID, supportData.Company.ID)?.ID;
-
-                if (firstLevelCostCenter == null)
-                    throw new Exception($"Could not find first level cost center for id {position.ORGID}, company id {supportData.Company.ID}");
-
-                var ansattKstedCargo = new Cargo.Ansatt.AnsattKstedCargo()
-                {
-                    STARTDATE = position.STARTDATE,
-                    ENDDATE = position.SLUTTDATO,
-                    ENHETID = (int)firstLevelCostCenter
-                };
-
-                UpdateCostCenterStartDateIfNotIncludedInImport(position, ansattKstedCargo);
-            }
-        }
-
-        static void UpdateCostCenterStartDateIfNotIncludedInImport(EmployeePositionCargoWithRelations position, AnsattKstedCargo newCostCenter)
-        {
-            // NOTE: When the start-date of a position is modified my Service.Ansatt.EmployeeBase.SaveAllCostCenters() modifies the StartDate on the only costCenter t be person.ANSATTBELAV[0].LMSAV, but this is not done when
-            // a position is saved as part of an import job, hence the needed update must be done separately in here before allowing to position to be saved (note: only done if new start date is earlier than than older start date)
-
-            if (newCostCenter.STARTDATE < position.ANSATTBELAV[0].STARTDATE)
-                position.ANSATTBELAV[0].MoveStartdateWhenImportingPosition(position.ANSATTBELAV[0].STARTDATE);
-        }
-
-        static void HandleOverwriteOfEarlierCostCenters(EmployeePositionCargoWithRelations position, List<Cargo.Ansatt.AnsattKstedCargo> earlierToEnd, AnsattKstedCargo newCostCenter)
-        {
-            // Create a list any cost centers where the dates falls within the new order to be removed
-            var toRemove = new List<AnsattKstedCargo>();
-            foreach (var vikar in earlierToEnd)
-            {
-                // An earlier cost centre is removed only when the new one covers it entirely, with
-                // strict bounds on both ends.
-                if (newCostCenter.STARTDATE < vikar.STARTDATE && newCostCenter.ENDDATE > vikar.ENDDATE)
-                    toRemove.Add(vikar);
-            }
-
-            // When every earlier cost centre is covered, the position's own links are checked as
-            // well.
-            if (earlierToEnd.Count - toRemove.Count <= 0 && position.ANSATTBELAV != null)
-            {
-                foreach (var vikar in position.ANSATTBELAV)
-                {
-                    if (newCostCenter.STARTDATE < vikar.STARTDATE && newCostCenter.ENDDATE > vikar.ENDDATE)
-                        toRemove.Add(vikar);
-                }
-            }
-
-            // Set custom handling flags to ensure expected custom behaviour
-            var action = position.ImportCalendarListSetting;
-
-            switch (action)
-            {
-                case EmployeeImportCalendarListSetting.ThrowIfOverlaps:
-                    // if action is set to throw, it will throw if any existing cost centers overlaps with the new order
-                    ThrowIfOverlapsAndDefaultSetting(action, earlierToEnd, newCostCenter, toRemove);
-                    break;
-
-                case EmployeeImportCalendarListSetting.MoveEndDateToDayBeforeNewStartdate:
-                    foreach (var cost in earlierToEnd)
-                    {
-                        // Each earlier cost centre is ended the day before the new start. For
-                        // example, a new start on 10 May gives an end of 9 May. One that already
-                        // ends then is skipped.
-                        if (cost.ENDDATE == newCostCenter.STARTDATE.AddDays(-1))
-                            continue;
-
-                        cost.ENDDATE = newCostCenter.STARTDATE.AddDays(-1);
-                    }
-                    break;
-
-                case EmployeeImportCalendarListSetting.NewOrderOverwritesOldOrRestartsAnytimeBetweenDates:
-                    break;
-                default:
-                    break;
-            }
-        }
-
-        static void ThrowIfOverlapsAndDefaultSetting(EmployeeImportCalendarListSetting action, List<Cargo.Ansatt.AnsattKstedCargo> earlierToEnd, AnsattKstedCargo newCostCenter, List<AnsattKstedCargo> toRemove)
-        {
-            // Nothing is done unless at least one cost centre is fully covered.
-            if (toRemove.Count > 0)
-            {
-                switch (action)
-                {
-                    case EmployeeImportCalendarListSetting.ThrowIfOverlaps:
-                        throw new Exception("Ansatt Importen sin EmployeePositionImport.KstAndAvdelingList er satt til å overskrive alle typer kost- og avdelingsordre som tilfaller i den datoperioden hvor den nye kost- og avdelingsordren er satt opp, denne muligheten har ikke blitt skrudd på for denne importjobben, noe som medfører at koden forventer kun én kost- og avdelingsordre. Overordnet funksjon for prosess vet ikke hvem som skal dominere med hvilke priveligier, må derfor alle fremtidige kost- og avdelingsordre være identifiserbart av arbeidsgiver-integratoer som skal på Calmeria for å av den/de ikke skal som skal endres endres.");
-
-                    case EmployeeImportCalendarListSetting.MoveEndDateToDayBeforeNewStartdate:
-                        foreach (var cost in earlierToEnd)
-                        {
-                            if (cost.ENDDATE == newCostCenter.STARTDATE.AddDays(-1))
-                                continue;
-
-                            cost.ENDDATE = newCostCenter.STARTDATE.AddDays(-1);
-                        }
-                        break;
-
-                    case EmployeeImportCalendarListSetting.NewOrderOverwritesOldOrRestartsAnytimeBetweenDates:
-                        foreach (var cost in earlierToEnd)
-                        {
-                            if (cost.ENDDATE == newCostCenter.STARTDATE.AddDays(-1))
-                                continue;
-
-                            cost.ENDDATE = newCostCenter.STARTDATE.AddDays(-1);
-                        }
-                        break;
-                }
-            }
-        }
-
-        static void UpdateDatesOnCalendarWageGroupAndFixedOverTimeBasedOnPositionStartdateMoving(EmployeePositionCargoWithRelations position, DateTime originalPositionStartDate)
-        {
-            // * if any var there is a "will be updated accordingly when positions startdate is updated"-flag, do it:
-
-            if (position.FixedOvertimeGroups != null)
-            {
-                foreach (var item in position.FixedOvertimeGroups)
-                {
-                    if (item.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
-                    {
-                        item.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
-                        item.FIXEDOVERTIME.STARTDATE = position.STARTDATE;
-                        item.GRUPPE.STARTDATE = position.STARTDATE;
-
-                        // Only the first flagged fixed-overtime group is moved and cleared here.
-                        // Any others stay flagged and are handled by
-                        // UpdateFixedOvertimeFromDatesThatShouldBeSetToPositionStartDate.
-                        break;
-                    }
-                }
-            }
-
-            if (position.WAGEGROUP.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
-            {
-                position.WAGEGROUP.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
-
-                position.WAGEGROUP.FROMDATE = position.STARTDATE;
-            }
-
-            if (position.EMPLOYEECALENDAR.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
-            {
-                position.EMPLOYEECALENDAR.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
-
-                position.EMPLOYEECALENDAR.FROMDATE = position.STARTDATE;
-            }
-        }
-
-        static void UpdateWageIdFromDatesThatShouldBeSetToPositionStartDate(EmployeePositionCargoWithRelations position, EmployeeImportSupportData supportData)
-        {
-            // NOTE: This must be done before Calendar and FixedOvertime update (otherwise fixedOvertime will be checked against current wage id and thus fail to match since the wagegroup is not yet moved to the new start date for the position
-
-            if (position.WAGEGROUP.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
-            {
-                position.WAGEGROUP.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
-                position.WAGEGROUP.FROMDATE = position.STARTDATE;
-
-                // The wage type is looked up, or created, from the position after FROMDATE has
-                // been set to the position start date.
-                position.WAGEGROUP.WAGETYPEID = new WageTypeService().GetWageTypeIdOrCreateNew(position);
-
-                // Zero and -1 in supportData.CompanyId count as no company. In that case the
-                // position's own company is used, and if neither is set the wage group's company
-                // is left alone.
-                if(supportData.CompanyId != null && supportData.CompanyId != 0 && supportData.CompanyId != -1)
-                    position.WAGEGROUP.COMPANYID = (int)supportData.CompanyId;
-                else if(position.COMPANYID != 0 && position.COMPANYID != null)
-                    position.WAGEGROUP.COMPANYID = (int)position.COMPANYID;
-            }
-        }
-
-        static void UpdateEmployeeCalendarFromDatesThatShouldBeSetToPositionStartDate(EmployeePositionCargoWithRelations position, EmployeeImportSupportData supportData)
-        {
-            if (position.EMPLOYEECALENDAR.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
-            {
-                position.EMPLOYEECALENDAR.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
-                position.EMPLOYEECALENDAR.FROMDATE = position.STARTDATE;
-
-                // if position/employee does not have a company id set at this stage, use what was fetched from the support data
-                if (position.COMPANYID == 0 || position.COMPANYID == null)
-                {
-                    if (supportData.CompanyId != null)
-                        position.COMPANYID = (int)supportData.CompanyId;
-                }
-            }
         }
 
         static void UpdateFixedOvertimeFromDatesThatShouldBeSetToPositionStartDate(EmployeePositionCargoWithRelations position)
