@@ -16,6 +16,9 @@ namespace Calmeria.Cargo
 
 		public AnsattAvvikKalenderCargo(){}
 
+		/// <summary>When the entry was last changed; set when it is saved.</summary>
+		public DateTime TidspunktAndret { get; set; }
+
 		public AnsattAvvikKalenderCargo(long ansattNr, DateTime dato ,int mskjemaNr, int pskjemaNr, ComingFromTypeEnum comingFrom)
 		{
 			_ansattNr = ansattNr;
