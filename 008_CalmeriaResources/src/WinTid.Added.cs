@@ -3685,6 +3685,12 @@ namespace Calmeria.Resources {
             }
         }
         
+        public static string ValueNotFound {
+            get {
+                return ResourceManager.GetString("ValueNotFound", resourceCulture);
+            }
+        }
+        
         public static string VanligArbeid {
             get {
                 return ResourceManager.GetString("VanligArbeid", resourceCulture);

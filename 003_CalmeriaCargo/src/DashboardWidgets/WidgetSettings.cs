@@ -36,7 +36,8 @@ namespace  Calmeria.Cargo.DashboardWidgets {
         /// <summary>
         /// Table settings use the given table options in place of the default ones.
         /// </summary>
-        public static WidgetSettings ForTable(bool autoRefresh, int? refreshInterval, bool showManualRefresh, WidgetTableOptions tableOptions)
+        public static WidgetSettings ForTable(bool autoRefresh = false, int? refreshInterval = null, bool showManualRefresh = false, WidgetTableOptions tableOptions = null,
+            bool showIcon = false, int? rowLimit = null, bool showPagination = false, bool showTitle = false)
         {
             return new WidgetSettings(
                 widgetDisplayType: WidgetDisplayType.Table,
@@ -45,21 +46,33 @@ namespace  Calmeria.Cargo.DashboardWidgets {
                 showManualRefresh: showManualRefresh
                 )
             {
-                TableOptions = tableOptions
+                TableOptions = tableOptions,
+                ShowIcon = showIcon,
+                RowLimit = rowLimit,
+                ShowPagination = showPagination,
+                ShowTitle = showTitle
             };
         }
 
         /// <summary>
         /// Chart settings keep the default table options.
         /// </summary>
-        public static WidgetSettings ForChart(bool autoRefresh, int? refreshInterval, bool showManualRefresh)
+        public static WidgetSettings ForChart(bool autoRefresh = false, int? refreshInterval = null, bool showManualRefresh = false,
+            bool showLegend = false, bool showCaption = false, int? captionFontSize = null, int? maxDisplayCount = null, bool showChartDataLabels = false)
         {
             return new WidgetSettings(
                 widgetDisplayType: WidgetDisplayType.Chart,
                 autoRefresh: autoRefresh,
                 refreshInterval: refreshInterval,
                 showManualRefresh: showManualRefresh
-                );            
+                )
+            {
+                ShowLegend = showLegend,
+                ShowCaption = showCaption,
+                CaptionFontSize = captionFontSize,
+                MaxDisplayCount = maxDisplayCount,
+                ShowChartDataLabels = showChartDataLabels
+            };
         }
 
         public WidgetDisplayType WidgetDisplayType { get; set; }
@@ -71,6 +84,17 @@ namespace  Calmeria.Cargo.DashboardWidgets {
         public bool ShowManualRefresh { get; set; }
         public string CustomName { get; set; }
         public string CustomDescription { get; set; }
+        // Table display
+        public bool ShowIcon { get; set; }
+        public int? RowLimit { get; set; }
+        public bool ShowPagination { get; set; }
+        public bool ShowTitle { get; set; }
+        // Chart display
+        public bool ShowLegend { get; set; }
+        public bool ShowCaption { get; set; }
+        public int? CaptionFontSize { get; set; }
+        public int? MaxDisplayCount { get; set; }
+        public bool ShowChartDataLabels { get; set; }
 
         /// <summary>
         /// The audit data holds every property through GetProperties, nested table options

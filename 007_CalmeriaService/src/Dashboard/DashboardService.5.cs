@@ -59,7 +59,7 @@ public partial class DashboardService : AbstractService
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private void ValidateDashboardSetupIdCanBeMadeDefault(int setupId, ITransactionHelper transaction)
+    internal void ValidateDashboardSetupIdCanBeMadeDefault(int setupId, ITransactionHelper transaction)
     {
         DataHelper.TransactionWrapper(transaction, t =>
         {

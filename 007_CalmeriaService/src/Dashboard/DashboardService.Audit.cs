@@ -104,7 +104,7 @@ public partial class DashboardService : AbstractService
     private (List<AuditLogCargo>, Dictionary<AuditLogDataKey, List<AuditLogCargoData>>) ListAlteredWidgetChangesAuditData(DashboardSetup setup,
         DashboardSetup originalSetup, AuditIdentity targetIdentity)
     {
-        (List<AuditLogCargo> auditLogEntries, List<AuditLogCargoData> addedSetupData) = ListAuditLogsForAddedWidgets(setup, originalSetup, targetIdentity);
+        (List<AuditLogCargo> auditLogEntries, List<AuditLogCargoData> addedSetupData) = GetAuditLogsForAddedWidgets(setup, originalSetup, targetIdentity);
         (List<AuditLogCargo> auditLogEntries2, List<AuditLogCargoData> deletedSetupData) = ListAuditLogsForDeletedWidgets(setup, originalSetup, targetIdentity);
         (List<AuditLogCargo> auditLogEntries3, List<AuditLogCargoData> changedSetupData) = ListAuditLogsForChangedWidgets(setup, originalSetup, targetIdentity);
 

@@ -407,7 +407,7 @@ namespace Calmeria.Service.Menu
         {
             // Group memberships are matched to this user by id, ignoring case.
             var permissionGroups = person.BrukerBrukergruppeList.Where(x => string.Equals(x.First.ToLower(), person.BrukerId.ToLower())).Select(x => x.Second).ToArray();
-            return GrunndataService.ListBrukerGruppeCargo(t).Where(x => permissionGroups.Contains(x.Key)).
+            return GrunndataService.ListBrukerGruppeCargo(t).Where<KeyValuePair<int, BrukerGruppeCargo>>(x => permissionGroups.Contains(x.Key)).
                 Select(x => x.Value.BrukerGruppeFunksjonListe)
                 .SelectMany(x => x.Where(z => Enum.IsDefined(typeof(TilgangsRettigheter), z.Second)).Select(y => (TilgangsRettigheter)y.Second))
                 .ToArray();

@@ -802,7 +802,7 @@ namespace Calmeria.Service.Notification
                     // Fatal is written through TraceCatch rather than a separate fatal level.
                     Log.TraceCatch(message, e);
                     break;
-                case LoggingLevelsEnum.Off:
+                case LoggingLevelsEnum.OFF:
                     break;
             }
         }

@@ -44,6 +44,8 @@ namespace Calmeria.Service.ShiftPlan
             _auditLogService = new AuditLogService();
         }
         private static readonly ITraceLog _log = LogHelper.GetTraceLogger(typeof(ShiftPlanService));
+        // The cargo's "no value" for numeric keys (CycleDay schemes, plan numbers), int.MinValue
+        private const int NUMERIC_KEY_NOT_SET_VALUE = PublicConstants.INT_MINVALUE_FOR_WINTID;
         private readonly AuditLogService _auditLogService;
         private readonly ShiftPlanSqlDb _shiftPlanSql = new ShiftPlanSqlDb();
         private readonly AnsattSqlDB _ansattSqlDb = new AnsattSqlDB();
@@ -2327,7 +2329,7 @@ namespace Calmeria.Service.ShiftPlan
             // Starts from the stored assignments of this position with change tracking enabled.
             // New items are added, and changed ones overwrite dates, week and plan on the stored
             // copy.
-            var returnObj = new GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo>(list.Values.Where(x => x.AnsattNr == positionId).ToDictionary(x => x.EmployeeShiftPlanNr, x => x), checkChange: true);
+            var returnObj = new GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo>(list.Values.Where(x => x.AnsattNr == positionId).ToDictionary(x => x.EmployeeShiftPlanNr, x => x), allowAllItems: false);
             foreach (var shiftPlanCargo in positionShiftPlanList)
             {
                 if (shiftPlanCargo.IsNew)
@@ -2494,7 +2496,7 @@ namespace Calmeria.Service.ShiftPlan
                 var shiftService = new ShiftService.ShiftService();
                 var employeeService = new EmployeeService();
 
-                var shifts = shiftService.ListPublishedShifts(startTime, endTime, t).Where(x => x.Type == ShiftTypeEnum.Shift).ToList();
+                var shifts = shiftService.ListPublishedShifts(startTime, endTime, t).Where(x => x.Type == ShiftTypeEnum.PrimaryShift).ToList();
                 // An approved shift is expected to have an approved request. First throws
                 // otherwise, and the whole call fails because this line is outside the per-shift
                 // try.
@@ -2587,7 +2589,7 @@ namespace Calmeria.Service.ShiftPlan
                 {
                     // Positions still not planned are checked again against shift assignments in
                     // the range, matched by date.
-                    var group = shiftService.CheckIfPositionsAreAssignedToShiftsOnDate(notPlannedPositionPelrimex, startTime, endTime, t, ShiftTypeEnum.Shift);
+                    var group = shiftService.CheckIfPositionsAreAssignedToShiftsOnDate(notPlannedPositionPelrimex, startTime, endTime, t, ShiftTypeEnum.PrimaryShift);
 
                     foreach (var date in availabilities)
                     {

@@ -344,7 +344,7 @@ namespace Calmeria.Service.ShiftService
 			// Only shifts that start and end on this date for this position are included, so
 			// shifts crossing midnight appear on neither day.
 			foreach (PublishedShiftCargo publishedShiftCargo in publishedShiftsInInterval
-				.Where(x => x.FromTime.Date == date && x.ToTime.Date == date && x.Position.PositionId == positionId).ToList())
+				.Where(x => x.FromTime.Date == date && x.ToTime.Date == date && x.IsApprovedFor(positionId)).ToList())
 			{
 				SetWorkSchemaValuesInWorkDayModel(
 					workDayModel,
@@ -360,7 +360,7 @@ namespace Calmeria.Service.ShiftService
 			// primary pair. Weekday is compared in Monday-based numbering.
 			if (!workDayModel.HasPrimary)
 			{
-				var workSchema = posCalculationSchemasMap.FirstOrDefault(x => x.Weekday == DayOfWeekHelperMethods.ToIntWithMonday(date.DayOfWeek));
+				var workSchema = posCalculationSchemasMap.FirstOrDefault(x => x.Weekday == DatoHelper.GetDayNumberOfWeek(date));
 				if (workSchema != null)
 				{
 					SetWorkSchemaValuesInWorkDayModel(workDayModel,

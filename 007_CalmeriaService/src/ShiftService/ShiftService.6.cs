@@ -41,7 +41,7 @@ namespace Calmeria.Service.ShiftService
                 // subgroup, and a shift with no competences needs none.
                 var availableShifts = publishedShiftsInDepartmentAndInterval.Where(x => x.Departments.Count == 0
                                                                                         || x.Departments.Any(y => y.DepartmentId == departmentId))
-                    .Where(x => x.GetRequestStatusForPosition(positionId) != ShiftRequestStatusForPosition.Approved)
+                    .Where(x => x.GetRequestStatusForPosition(positionId) != ShiftRequestStatusForPosition.Unavailable)
                     .Where(x => x.Competences.Count == 0 || x.Competences.All(y => competenceAssignmentsForEmployee.Any(z => y.SubGroupId == z)))
                     .OrderBy(x => x.FromTime).ToList();
 

@@ -28,27 +28,6 @@ namespace Calmeria.Service.ShiftService
 {
     public partial class ShiftService : AbstractService
     {
-        [Log]
-        internal Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
-        {
-            bool notAbort = false;
-            Dictionary<long, List<ShiftReserve>> res;
-            try
-            {
-                res = _shiftSqlDb.ListShiftReserveDatesForPositionsInListOrAll(positionPelrimex, fromDate, toDate, ref transaction);
-            }
-            catch (Exception ex)
-            {
-                // When the logging helper says the error may be swallowed, null is returned, so
-                // callers must handle a null dictionary.
-                notAbort = ExceptionLib.Log4NetCatch(ex, Log);
-                if (!notAbort)
-                    throw;
-                res = null;
-            }
-            return res;
-        }
-
         public void DeleteShiftReserveDate(long positionId, DateTime date)
         {
             DeleteShiftReserveDate(positionId, date, null);

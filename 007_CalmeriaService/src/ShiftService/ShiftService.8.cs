@@ -8,7 +8,6 @@ using Calmeria.Cargo.Enhet;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Cargo.ShiftPlan;
-using Calmeria.Cargo.ShiftPlan.Availability;
 using Calmeria.DataAccess.ShiftPlan;
 using Calmeria.Service.Ansatt;
 using Calmeria.Service.Assignments;

@@ -49,18 +49,7 @@ namespace Calmeria.Service.ShiftService
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(ShiftService));
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        ShiftViewModel ListAvailableSubstitutionsForShift(
-            long shiftId,
-            bool getOnlyRequesters,
-            string mgrsUsername, List<int> selectedDepartments,
-            List<ShiftCompetenceModel> selectedCompetences,
-            bool getOnlyReserveEmployees,
-            bool addAllShiftRequests,
-            bool listPeopleWorkingToday) =>
-            ListAvailableSubstitutionsForShift(shiftId: shiftId, getOnlyRequesters: getOnlyRequesters, mgrsUsername: mgrsUsername, selectedDepartments: selectedDepartments, selectedCompetences: selectedCompetences, getOnlyReserveEmployees: getOnlyReserveEmployees, addAllShiftRequests: addAllShiftRequests, listPeopleWorkingToday, null);
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        ShiftViewModel ListAvailableSubstitutionsForShift(
+        internal ShiftViewModel ListAvailableSubstitutionsForShift(
             long shiftId,
             bool getOnlyRequesters,
             string mgrsUsername, List<int> selectedDepartments,
@@ -94,15 +83,15 @@ namespace Calmeria.Service.ShiftService
                         shift.ShiftId,
                         mgrsUsername, newRequestPositions, selectedDepartments, selectedCompetences,
                         getOnlyReserveEmployees, t,
-                        addAllShiftRequests: addAllShiftRequests,
-                        forceProcessRequestPos: getOnlyRequesters,
+                        addPositionsFromSelection: addAllShiftRequests,
+                        useOnlyGivenList: getOnlyRequesters,
                         listPeopleWorkingToday: listPeopleWorkingToday,
                         shift.DepartmentId);
                 }
             );
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        ShiftViewModel ListAvailableSubstitutionsForPotentialShift(
+        ShiftViewModel ListAvailableSubstitutionsForPresentedData(
             List<long> positionList,
             long? shiftId, DateTime fromTime, DateTime toTime, int selectedSchema, int originalSchema,
             Dictionary<int, List<int>> employeeSkillsMap, bool getOnlyReserveEmployees,
@@ -286,29 +275,9 @@ namespace Calmeria.Service.ShiftService
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate,
+        internal Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate,
             ITransactionHelper transaction) =>
             DataHelper.TransactionWrapper(transaction, t =>
                 _shiftSqlDb.ListShiftReserveDatesForPositionsInListOrAll(positionPelrimex, fromDate, toDate, t));
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        void AddShiftReserveDate(long positionId, DateTime date, DateTime? fromDate = null, DateTime? toDate = null) => AddShiftReserveDate(positionId, date, fromDate, toDate, null);
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        void AddShiftReserveDate(long positionId, DateTime date, DateTime? fromDate, DateTime? toDate,
-            ITransactionHelper transaction) =>
-            DataHelper.TransactionWrapper(transaction, t =>
-            {
-                // The position must not already be approved on that date. This check runs before
-                // anything is written.
-                _approvalService.ValidatePositionNotApprovedOnDate(positionId, date, t);
-                // Any existing on-call entry for the position and date is removed before the new
-                // one is added, so there is at most one entry per position and date.
-                _shiftSqlDb.DeleteShiftReserveDate(positionId, date, t);
-                _shiftSqlDb.AddShiftReserveDate(positionId, date, fromDate, toDate, t);
-                // The data-monitor change is saved in the same transaction as the reserve row, so
-                // the two commit or fail together.
-                DataMonitorService.SaveDataUpdateForIdentityAndPosition(WinTidDataType.ShiftReserve, new DataMonitorPosition(positionId, date), t);
-            });
     }
 }

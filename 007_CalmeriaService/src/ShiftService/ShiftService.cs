@@ -134,44 +134,6 @@ namespace Calmeria.Service.ShiftService
         }
 
         [Log]
-        internal ShiftViewModel ListAvailableSubstitutionsForShift(long shiftId,
-            bool getOnlyRequesters,
-            string mgrsUsername,
-            List<int> selectedDepartments,
-            List<ShiftCompetenceModel> selectedCompetences,
-            bool getOnlyReserveEmployees,
-            bool addAllShiftRequests,
-            bool listPeopleWorkingToday,
-            ITransactionHelper transaction)
-        {
-            ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
-            try
-            {
-                PublishedShiftCargo publishedShift = GetPublishedShift(shiftId, trans);
-                // A null position list means "all requesters" downstream, while an empty list
-                // means start from nothing and add by department; missing schemas pass as -1.
-                return ListAvailableSubstitutionsForPotentialShift(publishedShift.FromTime, publishedShift.ToTime,
-                    publishedShift.SelectedSchema ?? -1, publishedShift.OriginalSchema ?? -1, shiftId, mgrsUsername, getOnlyRequesters ? null : new List<long>(), selectedDepartments, selectedCompetences, getOnlyReserveEmployees, trans, addAllShiftRequests, false, listPeopleWorkingToday);
-            }
-            catch (Exception)
-            {
-                // The transaction is aborted and finalized here only when this method created it;
-                // a caller's transaction is left to the caller.
-                if (transaction == null)
-                    trans.Abort();
-                throw;
-            }
-            finally
-            {
-
-                if (transaction == null)
-                {
-                    trans.FinalizeTransaction();
-                }
-            }
-        }
-
-        [Log]
         public ShiftViewModel ListAvailableSubstitutionsForShift(long shiftId, bool getOnlyRequesters, string mgrsUsername, List<int> selectedDepartments, List<ShiftCompetenceModel> selectedCompetences, bool getOnlyReserveEmployees, bool addAllShiftRequests, bool listPeopleWorkingToday)
         {
             Log.TraceEntry(shiftId, getOnlyRequesters, mgrsUsername, selectedDepartments, selectedCompetences);
@@ -252,7 +214,7 @@ namespace Calmeria.Service.ShiftService
                 List<EmployeePositionCargo> staffingPositionList = _employeeService.GetEmployeePositionsWithStaffingSetups(trans, null);
                 // Candidates are the manager's assigned positions that are active on the shift's
                 // start date and have a staffing setup, keyed by position id.
-                var listOfUsersAssignedToMgr = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(managerUsername, transaction: trans)
+                var listOfUsersAssignedToMgr = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(managerUsername, false, trans)
                     .Values
                     .Where(x => x.IsActiveOn(shiftStartTime)
                                 && staffingPositionList.Any(y => y.PositionId == x.PositionId))
@@ -364,89 +326,6 @@ namespace Calmeria.Service.ShiftService
             }
             catch (Exception)
             {
-                if (transaction == null)
-                    trans.Abort();
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    trans.FinalizeTransaction();
-                }
-            }
-        }
-
-        [Log]
-        private ShiftViewModel ListAvailableSubstitutionsForPresentedData(List<long> positionList,
-            long? shiftId,
-            DateTime fromTime,
-            DateTime toTime,
-            int selectedSchema,
-            int originalSchema,
-            Dictionary<int, List<int>> employeeSkillsMap,
-            bool getOnlyReserveEmployees,
-            List<long> positionsOverridingReserve,
-            bool listPeopleWorkingToday,
-            ITransactionHelper transaction)
-        {
-            ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
-            try
-            {
-                var positionInfo = _employeeService.GetPositionInfosByDateRange(positionList, fromTime.Date, toTime.Date, trans, OrgUnitType.Department);
-
-                var (allEmployees, allPositions) = GetAllEmployeesAndPositions(positionList, trans);
-
-                // Times already past are moved up to now, so schema matching starts no earlier
-                // than the current moment.
-                DateTime displayFromTime = DateTime.Now < fromTime ? fromTime : DateTime.Now;
-                DateTime displayToTime = DateTime.Now < toTime ? toTime : DateTime.Now;
-
-                // The matching window runs from the adjusted start to the unadjusted end time.
-                var matchingSchemaPelriMexAndNames = new HashSet<SchemaIdAndName>(_ansattTilordningService.ListMatchingSchemaPelriMexAndNames(positionList, displayFromTime, toTime));
-
-                var workingHoursBySchemaIDForPositionsMap = _beregningskjemaService.GetWorkingHoursByDateAndSchemaForPositions(positionList, fromTime.Date, toTime.Date, trans);
-
-                DateTime queryFrom = fromTime.Date;
-                DateTime queryTo = toTime.Date;
-
-                // Planned shifts per position are flattened into one map; a key repeated across
-                // positions would make ToDictionary throw.
-                var possiblyInterestingPlannedShiftsDataMap = _shiftPlanService.ListPlannedShifts(positionList, queryFrom, queryTo, new IncludePositionResolver(), trans, ShiftKindFlags.Planned).Values.Where(x => x.Any()).SelectMany(x => x).ToDictionary(x => x.Key, x => x.Value);
-
-                // Holidays that are approved and those awaiting approval are both gathered, then
-                // grouped by Resource_2 to look up each position's vacation.
-                var vacationList = _utlaanService.ListItemsForPositions(Category.Item_Holiday, positionList, null, queryFrom, queryTo, true, trans);
-                vacationList.UnionWith(_utlaanService.ListItemsForPositions(Category.Item_HolidayToBeApproved, positionList,
-                    null, queryFrom, queryTo, true, trans));
-
-                var vacationDictionary = vacationList.Where(x => x.ItemType == (int)ItemType.Item)
-                    .GroupBy(x => x.Resource_2).ToDictionary(x => x.Key, x => x.ToList());
-
-                var results = new List<ShiftResultViewModel>();
-
-                foreach (var positionId in positionList)
-                {
-                    AddSubstitutionForPosition(positionId, shiftId, fromTime, toTime, selectedSchema, originalSchema, employeeSkillsMap, getOnlyReserveEmployees,
-                        positionsOverridingReserve, results, employeeSkillsMap, allEmployees, allPositions,
-                        vacationDictionary, matchingSchemaPelriMexAndNames, positionInfo, workingHoursBySchemaIDForPositionsMap,
-                        possiblyInterestingPlannedShiftsDataMap);
-                }
-
-                return new ShiftViewModel()
-                {
-                    Results = results
-                };
-            }
-            catch (Exception ex)
-            {
-                // A FormatException is logged as a failed conversion of an SQL SUM to decimal;
-                // anything else gets the generic message.
-                if (ex is FormatException)
-                    Log.TraceCatch("Failure trying to convert result of SQL SUM to decimal", ex);
-                else
-                    Log.TraceCatch($"Failure trying to list available substitutions", ex);
-                
                 if (transaction == null)
                     trans.Abort();
                 throw;

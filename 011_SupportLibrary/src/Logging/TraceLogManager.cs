@@ -146,6 +146,7 @@ namespace SupportLibrary.Logging
       WARN       =  9,
       ERROR      = 10,
       FATAL      = 11,
+      OFF        = 12, // above FATAL, as log4net's Off: nothing is written
     }
 
     /// <summary>

@@ -93,8 +93,8 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
     internal List<IWidgetData> ListData(List<WidgetCustomSettings> customSettings, ITransactionHelper transaction)
     {
         // Null settings and null values are skipped. Each matching value is read as an int id.
-        var selectedDepartmentPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == nameof(WorkScheduleOverviewFilters.DepartmentId) && x.Value != null).Select(x => x.GetValueInt()).ToList();
-        var selectedFirmPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == nameof(WorkScheduleOverviewFilters.FirmId) && x.Value != null).Select(x => x.GetValueInt()).ToList();
+        var selectedDepartmentPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyDepartmentId && x.Value != null).Select(x => x.GetValueInt()).ToList();
+        var selectedFirmPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyFirmId && x.Value != null).Select(x => x.GetValueInt()).ToList();
 
         // With no department and no firm selected, nothing is queried and the table is empty.
         if (selectedDepartmentPelrimex.Count == 0 && selectedFirmPelrimex.Count == 0)
@@ -225,7 +225,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
             .Select(x => x.AmlInfo.Sums.SetupId)
             .Distinct()
             .ToList();
-        var service = new Service.Dictionaries.OppsettService();
+        var service = new OppsettService();
         return service.ListAmlSetups(amlSetupPelrimex, null, t).ToDictionary(x => x.SetupId, x => x);
     }
 
@@ -253,7 +253,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
         WidgetDisplayFormat format;
         // The second column defaults to Firm. It switches to Department only when the settings
         // carry a department id, so null or empty settings show Firm.
-        if (customSettings == null || !customSettings.Any(x => x.DataId == nameof(WorkScheduleOverviewFilters.DepartmentId)))
+        if (customSettings == null || !customSettings.Any(x => x.DataId == WidgetDataKeys.DataKeyDepartmentId))
         {
             format = new WidgetDisplayFormat(nameof(EmployeeAmlWeekOverviewResult.Firm), WinTid.Firm, WidgetDataType.String);
             list.Add(format);
