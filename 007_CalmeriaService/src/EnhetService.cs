@@ -242,11 +242,11 @@ namespace Calmeria.Service
                 // error.
                 switch (en)
                 {
-                    case EnhetsTypeEnum.DEPARTMENT:
+                    case EnhetsTypeEnum.Avdeling:
                         retListe = _enhetSqlDb.ListAvdeling(t);
                         break;
 
-                    case EnhetsTypeEnum.COMPANY:
+                    case EnhetsTypeEnum.Firma:
                         retListe = _enhetSqlDb.ListFirma(t);
                         break;
                 }
@@ -941,11 +941,11 @@ namespace Calmeria.Service
                 var manager = personService.GetPersonNew(managerToRemove.Value, t);
                 // A previous manager with no user has no assignments to remove. A previous manager
                 // maintained by Mpos keeps both the department and its positions untouched.
-                if (manager.IsBruker && manager.Bruker.Vedlikehold != (int)BrukerVedlikehold.Mpos)
+                if (manager.IsBruker && manager.Bruker.Vedlikehold != (int)BrukerCargo.FullAccess.Mpos)
                 {
                     var itemsToUnassign = employeeService.ListPositionsInDepartment(updatedDepartment.AvdelingNr, t).Select(x => x.PositionId);
                     RemoveDepartmentFromManager(manager, updatedDepartment.AvdelingNr, itemsToUnassign);
-                    personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                    personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
                 }
             }
 
@@ -964,13 +964,13 @@ namespace Calmeria.Service
                 IEnumerable<long> itemsToAssign = null;
                 // Mpos-maintained managers get only the department, with no position assignments.
                 // A null list makes AddDepartmentToManager skip positions.
-                if (manager.Bruker.Vedlikehold != (int)BrukerVedlikehold.Mpos)
+                if (manager.Bruker.Vedlikehold != (int)BrukerCargo.FullAccess.Mpos)
                 {
                     itemsToAssign = employeeService.ListPositionsInDepartment(updatedDepartment.AvdelingNr, t).Select(x => x.PositionId);
                 }
 
                 AddDepartmentToManager(manager, updatedDepartment.AvdelingNr, itemsToAssign);
-                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
             }
         }
 
@@ -1060,7 +1060,7 @@ namespace Calmeria.Service
                 }
                 
                 AddDepartmentToManager(manager, newDepartment.AvdelingNr);
-                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WinTid, false, t);
+                personService.SavePersonSnapshot(manager, null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, t);
             }
         }
 
@@ -1079,7 +1079,7 @@ namespace Calmeria.Service
                 // link check in email turned off.
                 manager.DontCheckLinkingInEmail = true;
                 personService.SavePersonSnapshot(manager, null,
-                    EmployeePositionImportTypeEnum.WinTid, false, transaction);
+                    EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, false, transaction);
                 return true;
             }
 

@@ -19,7 +19,9 @@ using Calmeria.Service.Jobb;
 using Calmeria.Service.Kalender;
 using Calmeria.Service.Notification;
 using Calmeria.Service.Registrering;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.ApplikasjonsInnstillinger;
 using Calmeria.Resources;
 using Calmeria.Service.Ansatt;
 
@@ -271,7 +273,7 @@ namespace Calmeria.Service
                 stemplingsDato.Minute,
                 stemplingsDato.Second);
             var beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato, true, t);
-            var beregningsSkjemaAvrundingCargo = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+            var beregningsSkjemaAvrundingCargo = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
             var beregningsSkjemaAvrundingCargos = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
             // Both bounds of the core-time window are exclusive, so a stamp exactly at its start
             // or end is allowed. The check is skipped entirely when the schedule has no core-time
@@ -316,13 +318,13 @@ namespace Calmeria.Service
             if (pc.StartDate.Date != registreringsDato.Date && acc != null)
             {
                 beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(-1), true, t);
-                var beregningsSkjemaAvrundingCargoA= beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+                var beregningsSkjemaAvrundingCargoA= beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
                 var beregningsSkjemaAvrundingCargoB = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
                 // This covers a core time that starts on the previous day and ends on the
                 // registration day. The stamp is rejected only if its time of day is before that
                 // core time's end.
                 if(beregningsSkjemaAvrundingCargoA != null)
-                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Dagen_Etter))
+                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.NesteDag))
                 {
                     if (beregningsSkjemaAvrundingCargoA.TilTid.CompareTo(stemplet) > 0)
                     {
@@ -353,11 +355,11 @@ namespace Calmeria.Service
             // core time defined as starting the day before and ending on the next day. The stamp
             // is rejected when its time of day is after that core time's start.
             beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(1), true, t);
-            var beregningsSkjemaAvrundingCargo1C = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.Kjernetid, t);
+            var beregningsSkjemaAvrundingCargo1C = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
             var beregningsSkjemaAvrundingCargo2C = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
 
             if (beregningsSkjemaAvrundingCargo1C != null)
-                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Dagen_For) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel))
+                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.ForrigeDag) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel))
                 {
                     if (beregningsSkjemaAvrundingCargo1C.FraTid.CompareTo(stemplet) < 0)
                     {
@@ -492,10 +494,10 @@ namespace Calmeria.Service
             try
             {
                 //save the onlinestring first in own transaction
-                indataId = SaveInInData(GetInDataCargo((int)WTBatchStatus.Created, DateTime.Now, terminalString, 0, cargo.RegistrationDateAndTime));
+                indataId = SaveInInData(GetInDataCargo((int)InDataStatusEnum.NotOk, DateTime.Now, terminalString, 0, cargo.RegistrationDateAndTime));
 
                 LagreRegistrering(cargo, false, RegistreringTypeMediumEnum.Terminal, false, true, t);
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.Ok, (int)WTRegisteredReceived.ReceivedProcessedSuccessfully, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Ok, (int)InDataStatusEnum.Ok, indataId);
 
                 // When this method owns the transaction, it is finalized here, before the balance
                 // is calculated. The finally block finalizes it a second time.
@@ -525,7 +527,7 @@ namespace Calmeria.Service
             {
                 // Known rejections mark the input row as awaiting a decision on whether to process
                 // it. The terminal gets an error text instead of an exception.
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = WinTid.CanNotRegistredInCoreTimeRegistrationRejected;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -535,7 +537,7 @@ namespace Calmeria.Service
             }
             catch (RegistrationException e)
             {
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = e.Message;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -545,7 +547,7 @@ namespace Calmeria.Service
             }
             catch (InvalidOvertimeCodeException e)
             {
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 retStrings[0] = e.Message;
                 onlineReplyMessage.Status = RegistreringStatusEnum.Error;
                 Log.TraceCatch("En feil oppsto ved lagring av registreringen til ansatt. Ansattnr: " + cargo.PositionId, e);
@@ -556,7 +558,7 @@ namespace Calmeria.Service
             catch (Exception e)
             {
                 //Log this, but ALSO Trigger top level exception handling to log a support email if necessary.
-                UpdateIndataStatusAndReadOk((int)WTBatchStatus.FinishedQuestionToProcess, (int)WTRegisteredReceived.QuestionWhetherToProcessStamping, indataId);
+                UpdateIndataStatusAndReadOk((int)InDataStatusEnum.Failed, (int)InDataStatusEnum.Failed, indataId);
                 Log.TraceCatch("Error occured when saving registration for employeenr: " + cargo.PositionId, e);
 
                 if (transaction == null)
@@ -620,7 +622,7 @@ namespace Calmeria.Service
 
                 switch (registreringsMedium)
                 {
-                    case RegistreringTypeMediumEnum.Nettleser:
+                    case RegistreringTypeMediumEnum.WebOnline:
                     case RegistreringTypeMediumEnum.Terminalbruker:
                         HandleJobRegistrations(cargo, pc, t);
 
