@@ -41,7 +41,7 @@ namespace Calmeria.Service.Menu
             // rather than becoming siblings of it.
             var parentsAdministrationPages = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Personnel                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ROOT, personalPagesForEachEmployee )
+                new MenuBuildItem(WebHovedMenyEnum.Personnel                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ParentNode, personalPagesForEachEmployee )
             };
 
             var administrativePages = new List<MenuBuildItem>
@@ -104,7 +104,7 @@ namespace Calmeria.Service.Menu
                 // MenuPelrimexWithGroupingsStartFrom (10000) instead of taken from a named
                 // WebHovedMenyEnum member; it must stay distinct from real page pelrimex and from the
                 // report grouping at 10001.
-                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.ROOT, activities));
+                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.ParentNode, activities));
             }
 
             // Results, planning, the absence overview, the yearly overview and reports are
@@ -136,7 +136,7 @@ namespace Calmeria.Service.Menu
             // activity grouping so the two synthetic roots never collide even when the activity
             // root is left out. The whole reports root is gated by Ansatt_AccessToAbsenceLists, on
             // top of the separate right each child report carries.
-            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.ROOT, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
+            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.ParentNode, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
 
             parentAbsenceOverview.Add(reports);
             // Appended only after the reports root is added, so reports stay the final entry.

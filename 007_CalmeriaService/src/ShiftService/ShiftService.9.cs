@@ -252,7 +252,7 @@ namespace Calmeria.Service.ShiftService
                     };
 
 
-                    var setup = GetPositionAMLSetupOrDefault(employee, currentSetups, amlSetups);
+                    var setup = GetPositionAMLSetupOrDefault(employee, currentSetups.GetValueOrDefault(employee.EmployeeId, new List<EmployeeAMLSetupCargo>()), amlSetups);
                     var amlMonitoring = GetOrCalculateLatestAmlDataForEmployee(employee, setup, positionId, fromTime.Date,
                         acummulatedSums, calc, schemaDates, ref acummulatedPreview);
                     // The AML step uses the model times, which are the zone-adjusted times
