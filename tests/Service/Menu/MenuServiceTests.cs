@@ -1,0 +1,41 @@
+using System.Linq;
+using Calmeria.Cargo;
+using Calmeria.Service.Menu;
+using Xunit;
+
+namespace Backend.Tests.Service.Menu
+{
+    public class MenuServiceTests
+    {
+        [Fact]
+        public void BuildEmployeeMenu_WithoutProductionOrFullAbsenceRights_LeavesOutTheirPages()
+        {
+            var menu = MenuService.BuildEmployeeMenu(hasFullAccessToAbsenceOverview: false, accessToProductionPages: false).Menu;
+            var ids = menu.Select(x => x.Id).ToList();
+
+            Assert.Equal(new[] { WebHovedMenyEnum.MyPage, WebHovedMenyEnum.MANAGE_SHIFTS, WebHovedMenyEnum.FravaersPlan }, ids.Take(3).ToArray());
+            Assert.DoesNotContain((WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom, ids);
+            Assert.DoesNotContain(WebHovedMenyEnum.AbsenceOverview, ids);
+            Assert.Contains(WebHovedMenyEnum.TilgangNy, ids);
+        }
+
+        [Fact]
+        public void BuildEmployeeMenu_WithProductionAndFullAbsenceRights_AddsActivitiesAndFullAbsenceOverview()
+        {
+            var menu = MenuService.BuildEmployeeMenu(hasFullAccessToAbsenceOverview: true, accessToProductionPages: true).Menu;
+
+            var activities = menu.Single(x => x.Id == (WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom);
+            Assert.Equal(new[] { WebHovedMenyEnum.ActivityAllocation, WebHovedMenyEnum.WIN_TID_PRODUCTION_ASSIGNMENT_STATISTIC },
+                activities.SubMenu.Menu.Select(x => x.Id).ToArray());
+            Assert.All(activities.SubMenu.Menu, x => Assert.Equal(activities.Id, x.ParentId));
+
+            var absenceOverview = menu.Single(x => x.Id == WebHovedMenyEnum.AbsenceOverview);
+            Assert.Equal(WebHovedMenyEnum.TilgangNy, absenceOverview.Controller);
+
+            // The reports come last, each gated by its own right under the absence-lists right.
+            var reports = menu.Last();
+            Assert.Equal(TilgangsRettigheter.Ansatt_AccessToAbsenceLists, reports.AdditionalPermission);
+            Assert.All(reports.SubMenu.Menu, x => Assert.NotNull(x.AdditionalPermission));
+        }
+    }
+}
