@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using log4net;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
@@ -12,11 +15,8 @@ using SupportLibrary.Exceptions;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 using SupportLibrary.Extensions;
-using Calmeria.Cargo.SpecialEvents;
-using Calmeria.DataAccess.SpecialEvents;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
-using SupportLibrary.ExtensionsAndHelpers;
 using static Calmeria.Cargo.Ansatt.EmployeePositionHelper;
 
 namespace Calmeria.Service.Ansatt

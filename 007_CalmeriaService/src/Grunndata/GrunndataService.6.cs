@@ -6,8 +6,8 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.DataAccess.Grunndata;
-using Calmeria.Logging;
-using Calmeria.SupportLibrary.Data;
+using SupportLibrary.Data;
+using SupportLibrary.SupportLib;
 
 namespace Calmeria.Service.Grunndata
 {
