@@ -17,6 +17,11 @@ namespace Calmeria.Cargo.Integration
         /// <summary>
         /// Full snapshot import that ends positions for just the firm in the import scope.
         /// </summary>
-        SnapshotImportByFirm = 3
+        SnapshotImportByFirm = 3,
+        /// <summary>
+        /// Position changes made in WinTid itself (start and end of a position): only the positions
+        /// given are changed, none is ended or deleted implicitly.
+        /// </summary>
+        Wtt = 4
     }
 }

@@ -136,8 +136,13 @@ namespace Calmeria.Service.AML
             DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlCalculatedSums(employeeId, date, t));
         }
 
-        internal void DeleteAmlCalculatedSumsByPositionId(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        /// <summary>
+        /// Deletes the position's sums up to the date (fromStart) or from the date on, as the other
+        /// position data is deleted.
+        /// </summary>
+        internal void DeleteAmlCalculatedSumsByPositionId(long positionId, DateTime date, bool fromStart, ITransactionHelper transaction)
         {
+            var (fromDate, toDate) = RangeFromPoint(date, fromStart);
             DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlCalculatedSumsByPositionId(positionId, fromDate, toDate, t));
         }
 
@@ -151,9 +156,21 @@ namespace Calmeria.Service.AML
             DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.DeleteAmlSumsBySetupId(setupId, t));
         }
 
-        internal void UpdatePositionIdOnCalculatedSums(long oldPositionId, long newPositionId, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
+        /// <summary>
+        /// Moves the sums up to the point (moveFromStart) or from the point on to the new position,
+        /// over the same range as the position's other data.
+        /// </summary>
+        internal void UpdatePositionIdOnCalculatedSums(long oldPositionId, long newPositionId, DateTime point, bool moveFromStart, ITransactionHelper transaction)
         {
+            var (startDate, endDate) = RangeFromPoint(point, moveFromStart);
             DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.UpdatePositionIdOnCalculatedSums(oldPositionId, newPositionId, startDate, endDate, t));
+        }
+
+        private static (DateTime, DateTime) RangeFromPoint(DateTime point, bool fromStart)
+        {
+            return fromStart
+                ? (PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), point)
+                : (point, PublicConstants.DATETIME_MAXVALUE_FOR_WINTID());
         }
     }
 }

@@ -418,14 +418,14 @@ namespace Calmeria.Service.Ansatt
                 // the "delete if not found" path.
                 if (historicDeviationCalendarCargo != null)
                 {
-                    Log.TraceBlock("Found a historic deviation calendar to restore.");
+                    Log.TraceEvent("Found a historic deviation calendar to restore.");
 
                     // The restored calendar is written to the history again, together with the
                     // update below, so history and current calendar stay in step.
                     SaveHistoricDeviationCargoOnDateForPosition(historicDeviationCalendarCargo, trans);
 
                     //Save mschema, startTime and stopTime and regenerate planlagte fravær calendar
-                    employeeService.UpdateReplaceAnsattDeviationCalendar(positionId, date, historicDeviationCalendarCargo.MSchema, historicDeviationCalendarCargo.PSchema, trans);
+                    employeeService.UpdateReplaceAnsattDeviationCalendar(positionId, date, historicDeviationCalendarCargo.MSkjemaNr, historicDeviationCalendarCargo.PSkjemaNr, trans);
                     // Available planned absence depends on the deviation calendar. It is
                     // regenerated only after the calendar for the date has been replaced.
                     tilgjengeligPlanlagtFravarService.RegenererTilgjengeligePlanlagtFravaer(positionId, date, trans);

@@ -38,7 +38,7 @@ namespace Calmeria.Service.Ansatt
                 DateTime vacationYearStartDate = GetStartDateForVacationYear(t);
                 DateTime vacationYearEndDate = GetEndDateForHolidayYear(vacationYearStartDate);
 
-                var holidayTransferInterval = new DateTimeInterval(vacationYearStartDate, vacationYearEndDate, isEndPeriodInfinite: false);
+                var holidayTransferInterval = new DateTimeInterval(vacationYearStartDate, vacationYearEndDate, isOpenEnded: false);
 
                 var activeAssignedPositions = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ASSIGNMENTS)
                     .Values.ToList();

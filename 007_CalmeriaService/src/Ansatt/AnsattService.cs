@@ -22,7 +22,7 @@ namespace Calmeria.Service.Ansatt
 {
     public partial class AnsattService : AbstractService
     {
-
+        private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(AnsattService));
 
         private readonly Calmeria.DataAccess.Employee.EmployeeSqlDb _employeeSqlDb;
         private readonly Calmeria.DataAccess.AnsattSqlDB _ansattSqlDb;
@@ -199,13 +199,13 @@ namespace Calmeria.Service.Ansatt
             {
                 // The in-use check runs inside the same transaction as the delete, so both see the
                 // same data.
-                if (CheckIfAuxiliaryInfoEmployeeIsInUse(fritekstId, transactionObject))
+                if (_ansattSqlDb.CheckIfAuxiliaryInfoEmployeeIsInUse(fritekstId, transactionObject))
                 {
                     CouldNotDeleteDataException exception = new CouldNotDeleteDataException("Error: Id " + fritekstId + " is in use and can not be removed.");
                     // ResourceName and parameter "0" carry the id, so the message can be shown
                     // from a resource text.
                     exception.ResourceName = "DefinePersonnelInformationIdInUseError";
-                    exception.ParamDictionary.Add(new KeyValuePair<string, object>("0", fritekstId));
+                    exception.ParamDictionary.Add("0", fritekstId);
                     throw exception;
                 }
 
@@ -856,7 +856,7 @@ namespace Calmeria.Service.Ansatt
             calculationList.Add(employeeId);
 
             // taskWrapper is passed to the calculation and may be null.
-            var amlCalculation = new AMLCalculationService(calculationList, callerTaskWrapper: taskWrapper);
+            var amlCalculation = new AMLCalculationService(calculationList, taskWrapper: taskWrapper);
 
             // The end date is taken for this employee as of today. The block below runs only when
             // the earliest changed date is on or before that end date and is not the system
@@ -905,7 +905,7 @@ namespace Calmeria.Service.Ansatt
 
             var employeeService = new EmployeeService();
             var registreringService = new RegistreringService();
-            var oppsettService = new Config.OppsettService();
+            var oppsettService = new OppsettService();
             ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
 
             // This value stays the system minimum date when nothing changed, and callers treat
@@ -938,7 +938,7 @@ namespace Calmeria.Service.Ansatt
                     amlSetup = oppsettService.GetAmlSetupById(newSetup.AMLSetupId, transactionObject);
                     // Example: a from date of 1 March and an adjusted start of 4 March give 4
                     // March, because the later of the two dates is kept.
-                    earliestFrom = newSetup.SetupFromDate.MaxOfDates(amlSetup.StartDateAdjustedByWeekStartDay);
+                    earliestFrom = DateTimeHelper.MaxOfDates(newSetup.SetupFromDate, amlSetup.StartDateAdjustedByWeekStartDay);
 
                 }
                 //Delete
@@ -1019,13 +1019,13 @@ namespace Calmeria.Service.Ansatt
                     var ansattPositionCargo = employee.AllPositions.GetPositionNearestToDate(earliestFrom);
                     // The start date is never earlier than the adjusted start of the setup chosen
                     // above.
-                    earliestFrom = earliestFrom.MaxOfDates(amlSetup.StartDateAdjustedByWeekStartDay);
+                    earliestFrom = DateTimeHelper.MaxOfDates(earliestFrom, amlSetup.StartDateAdjustedByWeekStartDay);
 
                     // Find position nearest to earliest setup change date
                     if (ansattPositionCargo != null)
                     {
                         // If the position start date is later than earliest setup change date - choose position start date
-                        earliestFrom = earliestFrom.MaxOfDates(ansattPositionCargo.StartDate);
+                        earliestFrom = DateTimeHelper.MaxOfDates(earliestFrom, ansattPositionCargo.StartDate);
 
                         // Retrieve roll calc markings and mark the first one with IsCalculated = false
                         var ansattDato = registreringService.HentAnsattDato(ansattPositionCargo.PositionId, earliestFrom, transactionObject);
@@ -1068,7 +1068,7 @@ namespace Calmeria.Service.Ansatt
         public Calmeria.Cargo.Felles.RelationValueList<long, int, DateTime> ListAnsattLonnsgruppe(long ansattNr)
         {
             // The transaction overload is not part of this file.
-            return this.ListAnsattLonnsgruppe(ansattNr, null);
+            return ListAnsattLonnsgruppe(ansattNr, null);
         }
 
     }

@@ -219,7 +219,7 @@ namespace Calmeria.Service.Ansatt
                 }
                 else
                 {
-                    retVal = _db.ListPositionsWithEmploymentDatesInList(positionIdList, t, includeDeletedPositions: false);
+                    retVal = _db.ListPositionsWithEmploymentDatesInList(positionIdList, t, includeDeleted: false);
                 }
 
                 Log.TraceExit(retVal);

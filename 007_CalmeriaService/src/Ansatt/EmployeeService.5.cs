@@ -353,19 +353,19 @@ public partial class EmployeeService : AbstractService
                     {
                         AuditLogDataKey.ExternalEmployeeId, new List<AuditLogCargoData>
                         {
-                            AuditLogCargoDataRaw.FromObject(empCargo.ExternalEmployeeId)
+                            AuditLogCargoDataRaw.FromObject(empCargo.ExternalEmployeeId, null)
                         }
                     },
                     {
                         AuditLogDataKey.FirstName, new List<AuditLogCargoData>
                         {
-                            AuditLogCargoDataRaw.FromObject(empCargo.FirstName)
+                            AuditLogCargoDataRaw.FromObject(empCargo.FirstName, null)
                         }
                     },
                     {
                         AuditLogDataKey.LastName, new List<AuditLogCargoData>
                         {
-                            AuditLogCargoDataRaw.FromObject(empCargo.LastName)
+                            AuditLogCargoDataRaw.FromObject(empCargo.LastName, null)
                         }
                     }
                 };
@@ -560,7 +560,7 @@ public partial class EmployeeService : AbstractService
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var result = _notifDb.ListEmployeeNotificationSettingsForEmployee(employeeId, t);
+                var result = _notifDb.ListEmployeeNotificationsForEmployee(employeeId, t);
                 Log.TraceExit(result);
                 return result;
             }

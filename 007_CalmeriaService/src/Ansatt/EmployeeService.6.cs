@@ -102,7 +102,7 @@ namespace Calmeria.Service.Ansatt
                     {
                         ResourceName = "WinTid_Employee_Position_Validation_Error_Update_Failure"
                     };
-                exception.ParamDictionary.Add(new KeyValuePair<string, object>("0", helper.FailReason));
+                exception.ParamDictionary.Add("0", helper.FailReason);
                 throw exception;
             }
 
@@ -114,7 +114,7 @@ namespace Calmeria.Service.Ansatt
                     {
                         ResourceName = "WinTid_Employee_Position_Validation_Error_Update_Failure"
                     };
-                exception.ParamDictionary.Add(new KeyValuePair<string, object>("0", helper.FailReason));
+                exception.ParamDictionary.Add("0", helper.FailReason);
                 throw exception;
             }
 

@@ -70,7 +70,7 @@ namespace Calmeria.Service.Ansatt
         [Log]
         internal int GetEmployeePelrimexFromUserName(string userName, ITransactionHelper transaction)
         {
-            return _db.GetEmployeePelrimexFromUserName(userName, transaction);
+            return _db.GetEmployeeIdFromUserName(userName, transaction);
         }
 
 
@@ -641,7 +641,7 @@ namespace Calmeria.Service.Ansatt
         }
         private static void ClearCostCenterBeforeSavingIfApplicable(EmployeePositionCargoWithRelations position)
         {
-            if (position.CostCenterType == CostCenterTypeEnum.CostCenter)
+            if (position.CostCenterType == (short)KostnadsstedTypeEnum.ForrigeKostnadsted)
             {
                 // For CostCenter type the cost-center list is emptied before saving.
                 position.AnsattKostnadsStedList.Clear();

@@ -230,10 +230,9 @@ namespace Calmeria.Service.Ansatt
                     // Per-type data intervals are merged into combined ranges before being
                     // intersected. For example, 1–10 Jan and 5–20 Jan become 1–20 Jan, and with a
                     // target of 15–31 Jan the result is 15–20 Jan.
-                    var intervals = positionData
+                    var intervals = DateTimeHelper.ListCombinedIntervals(positionData
                         .SelectMany(x => x)
-                        .Select(x => x.DateInterval).ToList()
-                        .ListCombinedIntervals();
+                        .Select(x => x.DateInterval).ToList());
                     var toMove = FindOwnerlessDataToMoveOrDelete(tryMoveData.Interval,
                         new List<PositionWithOwnerlessData> { new() { PositionId = fromPositionId.Value, DateIntervalsWithOwnerlessData = intervals } });
                     // A missing key and an empty list both mean nothing overlaps the action's
@@ -370,10 +369,9 @@ namespace Calmeria.Service.Ansatt
                 if (result.ContainsKey(positionId.Value))
                 {
                     var positionData = result[positionId.Value].Values;
-                    var intervals = positionData
+                    var intervals = DateTimeHelper.ListCombinedIntervals(positionData
                         .SelectMany(x => x)
-                        .Select(x => x.DateInterval).ToList()
-                        .ListCombinedIntervals();
+                        .Select(x => x.DateInterval).ToList());
                     // Intervals are trimmed to the action's interval in the same way as a move, so
                     // only data inside that range is deleted.
                     var toMove = FindOwnerlessDataToMoveOrDelete(tryDeleteData.Interval,

@@ -538,7 +538,7 @@ namespace Calmeria.Service.Ansatt
 
 		public int SaveEmployee(EmployeeCargo employee, string lastChangedBy)
 		{
-			return SaveEmployee(employee, null);
+			return SaveEmployee(employee, (ITransactionHelper)null);
 		}
 
 		internal int SaveEmployee(EmployeeCargo employee, ITransactionHelper transaction)

@@ -20,6 +20,7 @@ using Calmeria.Service.WintidScheduler;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
 
@@ -715,7 +716,7 @@ namespace Calmeria.Service.Beregning
                 DateTime tempDate = today.AddDays(-MPSLoggingVisibility);
                 // The window start is the later of today minus the visibility days and the
                 // calculation start.
-                earliestDate = tempDate.Latest(startDate);
+                earliestDate = DateTimeHelper.MaxOfDates(tempDate, startDate);
             }
 
             List<MpsCargo> newEntries = results.Values.SelectMany(x => x.MpsEntries).ToList();
