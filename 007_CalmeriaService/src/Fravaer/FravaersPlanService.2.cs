@@ -562,7 +562,7 @@ namespace Calmeria.Service.Fravaer
                 fc.AnsattNr = employeePositionCargo.PositionId;
                 // A plan spanning a position change is cut at the position boundaries; each part
                 // is saved as a separate plan.
-                List<FravaersPlanCargo> plannedAbsences = SplitAbsenceBasedOnPositionsBoundaries(fc, employeeCargo);
+                List<FravaersPlanCargo> plannedAbsences = SplitAbsenceBasedOnPositionsBoundaries(fc, employeeCargo).ToList();
 
                 foreach (var plannedAbsence in plannedAbsences)
                 {

@@ -179,7 +179,7 @@ namespace Calmeria.Service.Fravaer
             // The user's assigned positions are cached on the helper for the same reason.
             if (helper.PositionsAssignedToUser == null)
             {
-                helper.PositionsAssignedToUser = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, transaction: t);
+                helper.PositionsAssignedToUser = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, emptyCache: false, transaction: t);
             }
 
             var positionsAssignedToUser = helper.PositionsAssignedToUser;
@@ -569,7 +569,7 @@ namespace Calmeria.Service.Fravaer
                     : null;
 
                 list = _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), additionalConditions,
-                    transaction: t, statuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined));
+                    transaction: t, allowedStatuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined));
                 // Approval change reasons may be stored encrypted and are decrypted before the
                 // list is returned.
                 DecryptApprovalChangeReasonIfNeeded(list, t);

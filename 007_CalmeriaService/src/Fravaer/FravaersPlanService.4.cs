@@ -27,7 +27,7 @@ namespace Calmeria.Service.Fravaer
         [Log]
         internal FravaersPlanListe ListPlannedAbsencesWithoutEncryption(AnsattNrListe ansattNr, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            return _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr, fromDate, toDate, transaction);
+            return _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), transaction: transaction);
         }
         public List<FravaersPlanCargo> GetAbsencePlansForPositionsInPeriod(List<long> positions, DateTimeInterval periodDates, DateTime maxDate, bool shouldExcludeDeclined)
         {

@@ -14,6 +14,10 @@ using System.Linq;
 using Calmeria.Resources;
 using Calmeria.Service.DataMonitor;
 using SupportLibrary.Data;
+using SupportLibrary.Exceptions;
+using SupportLibrary.Extensions;
+using SupportLibrary.Helpers;
+using SupportLibrary.SupportLib;
 using Calmeria.Cargo.Ansatt;
 using static Calmeria.Resources.WinTid;
 using static Calmeria.Cargo.ProgressEventType;
@@ -380,7 +384,7 @@ namespace Calmeria.Service.Fravaer
 				// Listeners are told about the failure before the exception is rethrown. This only
 				// happens for errors outside the per-position loop, because errors inside the loop
 				// are recorded per position.
-				EmitAbsencePlanInfoEvent( new AbsencePlanSaveEventArgs( FailedSavingAbsences, Failed) );
+				EmitAbsencePlanInfoEvent( new AbsencePlanSaveEventArgs( FailedSavingAbsences, FailedCompletely) );
 
 				Log.TraceCatch( "Failure saving absences for positions on dates", e );
 
@@ -508,7 +512,7 @@ namespace Calmeria.Service.Fravaer
 		{
 			var msgFinished = String.Format( SavedXOutOfYAbsencePlans, okCount, totalCount, errorCount )
 				+ DateTimeHelper.GetTimeSpentString(stopwatch.Elapsed.TotalSeconds);
-			var evtArgsFinished = new AbsencePlanSaveEventArgs( msgFinished, (int)okCount, (int)errorCount, (int)totalCount, Finish );
+			var evtArgsFinished = new AbsencePlanSaveEventArgs( msgFinished, (int)okCount, (int)errorCount, (int)totalCount, FinishedCompletely );
 			EmitAbsencePlanInfoEvent( evtArgsFinished );
 		}
 

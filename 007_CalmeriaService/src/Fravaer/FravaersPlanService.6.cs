@@ -106,7 +106,7 @@ namespace Calmeria.Service.Fravaer
             if (helper.IdentityAccessableAbsenceCodes == null)
             {
                 helper.IdentityAccessableAbsenceCodes = oppsettService.GetAbsenceCodesFilterBySickChildTotal(identity.EmployeeId ?? int.MinValue, applicationSetupId, true, DateTime.Today.Year,
-                    t, null, null, 1, addEmptyRow: true);
+                    t, null, null, 1);
             }
 
             // A single code outside the accessible set rejects the whole batch.
@@ -328,7 +328,7 @@ namespace Calmeria.Service.Fravaer
         /// </summary>
         private static string GetEmployeeLocale(EmployeeCargo employee)
         {
-            var languageCode = EmployeeService.GetUserSettings(employee.EmployeeId)?.LanguageCode;
+            var languageCode = EmployeeService.GetUserSettings(employee.EmployeeId, null)?.LanguageCode;
             try
             {
                 var oppsett = oppsettService.HentApplikasjonOppsett(employee.AllPositions.GetPositionNearestToDate(TimeProvider.CurrentTime.Today()));

@@ -207,7 +207,7 @@ namespace Calmeria.Service.Fravaer
                 absenceSaveHelper.EmployeeCargo,
                 absence.UnikId,
                 absence,
-                absenceCode: absenceSaveHelper.AbsenceCodeCargo);
+                absenceCodeCargo: absenceSaveHelper.AbsenceCodeCargo);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace Calmeria.Service.Fravaer
                 {
                     absenceSaveHelper.AnsattDatoMap = RegistreringService.ListAnsattDato(listOfPositionPelrimex, fromDate, toDate, t).Values.ToList();
                     absenceSaveHelper.RegistrationsMap =
-                        RegistreringService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(listOfPositionPelrimex, fromDate, toDate, t, fetchApproved: true);
+                        RegistreringService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(listOfPositionPelrimex, fromDate, toDate, t);
                 }
                 // The absence check is always loaded with id 1.
                 absenceSaveHelper.AbsenceCheckCargo = FravaersSjekkService.HentFravaersSjekk(1, t);
@@ -340,7 +340,7 @@ namespace Calmeria.Service.Fravaer
                 // send method returns before reading it otherwise.
                 if (absenceSaveHelper.SendEmailPerAbsence)
                 {
-                    var namedBasedSetupList = oppsettService.ListApplikasjonOppsett(type: ApplicationSetupType.Namebased, transaction: t);
+                    var namedBasedSetupList = oppsettService.ListApplikasjonOppsett(null, type: ApplicationSetupType.All, transaction: t);
                     absenceSaveHelper.ApplicationSetupSendToOutlookDictionary =
                         namedBasedSetupList.ToDictionary(x => x.Value.OppsettId, x => x.Value.SendAbsencesToOutlook);
                 }
@@ -428,8 +428,8 @@ namespace Calmeria.Service.Fravaer
             {
                 var plans = _fravaersPlanSqlDb.ListPlannedAbsences(
                         positionPelrimex,
-                        dateTimeInterval: new DateTimeInterval(fromDate, toDate),
-                        approvalStatus: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined),
+                        dateInterval: new DateTimeInterval(fromDate, toDate),
+                        allowedStatuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined),
                         transaction: t)
                     .Values
                     .ToList();

@@ -221,7 +221,7 @@ namespace Calmeria.Service.Fravaer
                 originalAbsence,
                 absence,
                 t,
-                preInvalidateRegistrations: null);
+                ansattDatoMap: null);
 
             // A history row is written only when the approval status actually changes.
             if (originalAbsence.ApprovalStatus != absence.ApprovalStatus)

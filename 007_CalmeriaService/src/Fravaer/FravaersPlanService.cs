@@ -38,7 +38,7 @@ namespace Calmeria.Service.Fravaer
 
         #region Class Globals
 
-        private static readonly ITraceLog Log = new TraceLog(typeof(FravaersPlanService));
+        private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(FravaersPlanService));
         private readonly FravaersPlanSqlDB _fravaersPlanSqlDb = new FravaersPlanSqlDB();
         private readonly BrukerService _brukerService = new BrukerService();
         private readonly AbsenceCheckService _absenceCheckService = new AbsenceCheckService();
@@ -53,6 +53,13 @@ namespace Calmeria.Service.Fravaer
         };
         private static readonly FravaerskodeService FravaerskodeService = new FravaerskodeService();
         private static readonly EmployeeService EmployeeService = new EmployeeService();
+        private static readonly RegistreringService RegistreringService = new RegistreringService();
+        private static readonly Grunndata.GrunndataService GrunndataService = new Grunndata.GrunndataService();
+        private static readonly FravaersSjekkService FravaersSjekkService = new FravaersSjekkService();
+        private static readonly AnsattTilordningService AnsattTilordningService = new AnsattTilordningService();
+        private static readonly Beregning.BeregningskjemaService BeregningskjemaService = new Beregning.BeregningskjemaService();
+        private static readonly AvvikService AvvikService = new AvvikService();
+        private static readonly OppsettService oppsettService = new OppsettService();
         private readonly PlannedAbsenceNotificationService _plannedAbsenceNotificationService = new PlannedAbsenceNotificationService();
         private readonly FeatureFlagService _featureFlagService = new FeatureFlagService();
 
@@ -269,7 +276,7 @@ namespace Calmeria.Service.Fravaer
             // Keyed by ExternalEmployeeId, because positions are matched to employees through
             // assignedPositions[positionId].ExternalEmployeeId.
             var employeeMapping = EmployeeService
-                .GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionsLeftForValidation, transaction: t)
+                .GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionsLeftForValidation, null, transaction: t)
                 .Values
                 .ToDictionary(x => x.ExternalEmployeeId, x => x);
 
@@ -388,7 +395,7 @@ namespace Calmeria.Service.Fravaer
             // Only registrations whose FlaggFerie is in _registrationFlags count. Days already
             // covered by an existing absence of the same position are skipped. Each day yields at
             // most one task.
-            foreach (var registrationDayStamp in positionsRegistrations.Value.Where(x => _registrationFlags.Contains(x.Value.FlaggFerie) && !DateTimeHelper.IsDateInDateTimeIntervals(x.Value.IdagDato, positionsAbsenceIntervals)).Select(x => x.Value.IdagDato).Distinct().ToList())
+            foreach (var registrationDayStamp in positionsRegistrations.Value.Where(x => _registrationFlags.Contains(x.Value.Flagg) && !DateTimeHelper.IsDateInDateTimeIntervals(x.Value.Dato, positionsAbsenceIntervals)).Select(x => x.Value.Dato).Distinct().ToList())
             {
                 // int.MinValue is the code used for registration tasks.
                 var ganttTask = new AbsenceGanttTask(positionId, assignedPositions[positionsRegistrations.Key].EmployeeId, assignedPositions[positionsRegistrations.Key].FullName,

@@ -8,6 +8,7 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Service.Notification;
 using static SupportLibrary.Data.DataHelper;
 using System;
+using System.Globalization;
 
 namespace Calmeria.Service.Fravaer
 {
@@ -18,6 +19,14 @@ namespace Calmeria.Service.Fravaer
 	public class PlannedAbsenceNotificationService
 	{
 		private readonly NotificationService _notificationService = new NotificationService();
+
+		/// <summary>
+		/// The resource text in the locale's language (e.g. "nb-no").
+		/// </summary>
+		private static string GetTranslation(string resourceName, string locale)
+		{
+			return Resources.WinTid.ResourceManager.GetString(resourceName, new CultureInfo(locale));
+		}
 
 		internal void SendApprovalChangeNotification(FravaersPlanCargo absence, string absenceCodeName, EmployeeCargo employee, bool isRecurrence, string locale, ITransactionHelper transaction)
 		{
@@ -84,7 +93,7 @@ namespace Calmeria.Service.Fravaer
 				// The message time is the absence start: FromDate at midnight when FraKl is null,
 				// otherwise FromDate at the FraKl time.
 				var fakeTime = absence.FraKl == null ? new DateTime(absence.FromDate.Year, absence.FromDate.Month, absence.FromDate.Day, 0, 0, 0) : new DateTime(absence.FromDate.Year, absence.FromDate.Month, absence.FromDate.Day, absence.FraKl.Hour, absence.FraKl.Minute, absence.FraKl.Second);
-				var notificationMessage = NotificationMessage.CreateNew(sender, recipient, content, notificationType, InboxActionType.Informational, navigationUrl, null, NotificationPushStatus.WaitingForPush, absenceIdForNotification.ToString(), fakeTime);
+				var notificationMessage = NotificationMessage.CreateNew(sender, recipient, content, notificationType, InboxActionType.Informational, navigationUrl, null, NotificationPushStatus.ShouldPush, absenceIdForNotification.ToString(), fakeTime);
 
 				_notificationService.SaveNotificationToInbox(notificationMessage, t);
 			});

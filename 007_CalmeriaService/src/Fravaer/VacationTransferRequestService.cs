@@ -388,7 +388,7 @@ namespace Calmeria.Service.Fravaer
 			DataHelper.TransactionWrapper(transaction,
 				t =>
 				{
-					var positionsIncludedForUser = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(managerId, transaction: t).Where(position => position.Value.EmployeeId == employeeId).ToList();
+					var positionsIncludedForUser = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(managerId, emptyCache: false, transaction: t).Where(position => position.Value.EmployeeId == employeeId).ToList();
 					// A manager may approve only when at least one assigned position belongs to
 					// this employee and at least one of those positions is not read-only. Read
 					// access alone on every matching position is treated the same as having no

@@ -31,6 +31,12 @@ namespace Calmeria.Service.Sikkerhet.Crypto
         public bool EnableDotNetVerification { get; set; } = false;
 
         /// <summary>
+        /// The key CryptoService encrypts and decrypts stored texts with (appSettings
+        /// encryptionPassword); no default.
+        /// </summary>
+        public string Password { get; set; }
+
+        /// <summary>
         /// Loads configuration from AppSettings.
         /// </summary>
         public static CryptoConfiguration LoadFromConfiguration()
@@ -61,6 +67,8 @@ namespace Calmeria.Service.Sikkerhet.Crypto
             {
                 config.EnableDotNetVerification = dotNetVerify;
             }
+
+            config.Password = ConfigurationManager.AppSettings["encryptionPassword"];
 
             return config;
         }
