@@ -1561,6 +1561,12 @@ namespace Calmeria.Resources {
             }
         }
         
+        public static string HasFollowingOwnerlessDataIntervals {
+            get {
+                return ResourceManager.GetString("HasFollowingOwnerlessDataIntervals", resourceCulture);
+            }
+        }
+        
         public static string Helligdagsprofiler {
             get {
                 return ResourceManager.GetString("Helligdagsprofiler", resourceCulture);

@@ -259,7 +259,7 @@ namespace Calmeria.Service.AML
             var futureEndDate = _currentDate.AddDays(NumberOfDaysIn8Weeks);
             var futureCalculationSchemesMap = new Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>>();
             var futureCalculationSchemes =
-                _positionAssignmentService.GetCalculationSchemesInDateInterval(_positionIdList, new DateTimeInterval(_currentDate, futureEndDate, false));
+                _positionAssignmentService.GetCalculationSchemesInDateInterval(_positionIdList, new DateTimeInterval(_currentDate, futureEndDate, false), null);
 
             foreach (var calc in futureCalculationSchemes)
             {
@@ -413,7 +413,7 @@ namespace Calmeria.Service.AML
         private void PopulateAmlSetupsMap(List<int> setupPelrimex, ITransactionHelper t, out Dictionary<int, AMLSetupCargo> amlSetupList)
         {
             amlSetupList = new Dictionary<int, AMLSetupCargo>();
-            foreach (var amlSetup in _oppsettService.ListAmlSetups(setupPelrimex, t: t))
+            foreach (var amlSetup in _oppsettService.ListAmlSetups(setupPelrimex, null, t))
             {
                 amlSetupList.Add(amlSetup.SetupId, amlSetup);
             }

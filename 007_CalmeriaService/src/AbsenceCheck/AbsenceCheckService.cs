@@ -788,14 +788,14 @@ namespace Calmeria.Service.AbsenceCheck
                     // to every later reader of that list.
                     acCargo.SickChildMaxDays = 0;
                     acCargo.SickChildMaxHours = sickChildResult.Key;
-                    acCargo.SickChildCheckType = (int)SickChildCheckTypeEnum.TIMER;
+                    acCargo.SickChildCheckType = (int)SyktBarnTypeEnum.SyktBarnITimer;
                 }
                 else
                 {
                     acCargo.SickChildMaxHours = 0;
                     // The limit is cut to a whole number of days.
                     acCargo.SickChildMaxDays = Convert.ToInt32(sickChildResult.Key);
-                    acCargo.SickChildCheckType = (int)SickChildCheckTypeEnum.DAGER;
+                    acCargo.SickChildCheckType = (int)SyktBarnTypeEnum.SyktBarnIDager;
                 }
 
                 latestLeave = GetLatestLeaveBySickChildSettings(employeePositions, absenceDate, acCargo, dbLink);

@@ -245,7 +245,7 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private bool CanUseCurrentApprovalStatusForTransfer(ExportSetupApprovalLevel whichLevelsToApprove, ApprovalStatusEnum currentApprovalStatus) {
             switch (whichLevelsToApprove) {
-                case ExportSetupApprovalLevel.Employee:
+                case ExportSetupApprovalLevel.AllResults:
                     switch (currentApprovalStatus) {
                         case ApprovalStatusEnum.NotApproved:
                         case ApprovalStatusEnum.Manager:
@@ -255,7 +255,7 @@ namespace Calmeria.Service.Approval {
                         default:
                             return false;
                     }
-                case ExportSetupApprovalLevel.Transferred:
+                case ExportSetupApprovalLevel.ApprovedByEmployee:
                     switch (currentApprovalStatus) {
                         case ApprovalStatusEnum.Manager:
                         case ApprovalStatusEnum.EmployeeAndManager:
@@ -264,7 +264,7 @@ namespace Calmeria.Service.Approval {
                         default:
                             return false;
                     }
-                case ExportSetupApprovalLevel.Manager:
+                case ExportSetupApprovalLevel.ApprovedByManager:
                     switch (currentApprovalStatus) {
                         case ApprovalStatusEnum.EmployeeAndManager:
                         case ApprovalStatusEnum.MgrStatistAprroved:
@@ -977,7 +977,7 @@ namespace Calmeria.Service.Approval {
         private void AddFailingResultsForMissingDataEntries(List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem> positionsResults, DateTime adjustedFromDate, DateTime adjustedToDate, long positionId, Dictionary<long, PositionApprovalResults> positionApprovalsMap) {
             var approvalDetails = positionApprovalsMap[positionId];
 
-            var allDatesInPeriod = new HashSet<DateTime>(DateTimeHelper.ParseDateTimesFromDateTimeInterval(adjustedFromDate, adjustedToDate));
+            var allDatesInPeriod = new HashSet<DateTime>(DateTimeHelper.ParseDateTimesFromDateTimeInterval(new DateTimeInterval(adjustedFromDate, adjustedToDate)));
             var datesWithEntries = positionsResults.Select(x => x.Date).Concat(approvalDetails.Results.Select(x => x.Date)).Distinct().ToList();
             var datesThatHaveEntries = new HashSet<DateTime>(datesWithEntries);
 
@@ -2020,7 +2020,7 @@ namespace Calmeria.Service.Approval {
             var res = new List<ApprovalStatusEnum>();
             switch (setupApprovalLevel)
             {
-                case ExportSetupApprovalLevel.Employee:
+                case ExportSetupApprovalLevel.AllResults:
                     res.Add(ApprovalStatusEnum.NotApproved);
                     res.Add(ApprovalStatusEnum.Manager);
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
@@ -2030,13 +2030,13 @@ namespace Calmeria.Service.Approval {
                     res.Add(ApprovalStatusEnum.StatistTransferred);
                     res.Add(ApprovalStatusEnum.Transferred);
                     break;
-                case ExportSetupApprovalLevel.Manager:
+                case ExportSetupApprovalLevel.ApprovedByManager:
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
                     res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
                     res.Add(ApprovalStatusEnum.MgrStatistAprroved);
                     res.Add(ApprovalStatusEnum.StatistTransferred);
                     break;
-                case ExportSetupApprovalLevel.Transferred:
+                case ExportSetupApprovalLevel.ApprovedByEmployee:
                     res.Add(ApprovalStatusEnum.Manager);
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
                     res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);

@@ -32,7 +32,7 @@ namespace Calmeria.Service.Approval
             ResultatService rs = new ResultatService();
             // Reads through the same transaction so it sees the approval level just written but
             // not yet committed.
-            var updatedList = rs.GetApprovalDataForPeriod(jobNr, dateRange.Start, dateRange.End, t, positionId).ApprovalData;
+            var updatedList = rs.GetApprovalDataForPeriod(jobNr, dateRange.Start, dateRange.End, t, positionId, false).ApprovalData;
 
             // Union of both snapshots so a position that appears only before or only after the
             // change still gets audit entries.
@@ -67,7 +67,7 @@ namespace Calmeria.Service.Approval
             {
                 var auditLodService = new AuditLogService();
 
-                var originalList = rs.GetApprovalDataForPeriod(jobNr, startDate, endDate, t, positionId).ApprovalData;
+                var originalList = rs.GetApprovalDataForPeriod(jobNr, startDate, endDate, t, positionId, false).ApprovalData;
 
                 // The original snapshot must be read before this write, inside the same
                 // transaction, so the audit log can compare before and after states.

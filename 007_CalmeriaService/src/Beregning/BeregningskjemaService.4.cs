@@ -545,11 +545,11 @@ namespace Calmeria.Service.Beregning
             {
                 List<int> zonesNrList = new List<int>();
                 //Legger til soner som strekker seg over kl 00:00
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke1, calculationExtraCargo.BerTillTilKlokke1, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.One), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke2, calculationExtraCargo.BerTillTilKlokke2, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Two), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke3, calculationExtraCargo.BerTillTilKlokke3, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Three), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke4, calculationExtraCargo.BerTillTilKlokke4, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Four), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke5, calculationExtraCargo.BerTillTilKlokke5, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Five), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke1, calculationExtraCargo.BerTillTilKlokke1, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FirstTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke2, calculationExtraCargo.BerTillTilKlokke2, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.SecondTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke3, calculationExtraCargo.BerTillTilKlokke3, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.ThirdTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke4, calculationExtraCargo.BerTillTilKlokke4, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FourthTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke5, calculationExtraCargo.BerTillTilKlokke5, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FifthTime), calculationStaticList, zonesNrList);
                 foreach (var zoneNr in zonesNrList)
                 {
                     CalculationZoneCargo tmpCalculationZoneCargo = new CalculationZoneCargo

@@ -307,33 +307,33 @@ namespace Calmeria.Service.Beregning
 				// Each of the five extra slots is applied only when it is not at its default. The
 				// list is re-sorted and relinked after each slot so the next slot splits the
 				// current zones.
-				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.Extra1))
+				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.FirstTime))
 				{
-					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke1, extraCargo.BerTillTilKlokke1, extraCargo.BerTillDagnr1, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Extra1));
+					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke1, extraCargo.BerTillTilKlokke1, extraCargo.BerTillDagnr1, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FirstTime));
 					calculationStaticList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(calculationStaticList, false);
 				}
-				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.Extra2))
+				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.SecondTime))
 				{
-					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke2, extraCargo.BerTillTilKlokke2, extraCargo.BerTillDagnr2, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Extra2));
+					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke2, extraCargo.BerTillTilKlokke2, extraCargo.BerTillDagnr2, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.SecondTime));
 					calculationStaticList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(calculationStaticList, false);
 				}
-				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.Extra3))
+				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.ThirdTime))
 				{
-					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke3, extraCargo.BerTillTilKlokke3, extraCargo.BerTillDagnr3, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Extra3));
+					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke3, extraCargo.BerTillTilKlokke3, extraCargo.BerTillDagnr3, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.ThirdTime));
 					calculationStaticList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(calculationStaticList, false);
 				}
-				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.Extra4))
+				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.FourthTime))
 				{
-					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke4, extraCargo.BerTillTilKlokke4, extraCargo.BerTillDagnr4, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Extra4));
+					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke4, extraCargo.BerTillTilKlokke4, extraCargo.BerTillDagnr4, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FourthTime));
 					calculationStaticList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(calculationStaticList, false);
 				}
-				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.Extra5))
+				if (!extraCargo.ExtraTimeNumberDefault(CalculationExtraCargo.ExtraTimeNumber.FifthTime))
 				{
-					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke5, extraCargo.BerTillTilKlokke5, extraCargo.BerTillDagnr5, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Extra5));
+					calculationStaticList = SplitExistingStaticsByExtraCargoFromToTime(calculationStaticList, extraCargo.BerTillFraKlokke5, extraCargo.BerTillTilKlokke5, extraCargo.BerTillDagnr5, extraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FifthTime));
 					calculationStaticList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(calculationStaticList, false);
 				}

@@ -151,9 +151,16 @@ namespace Calmeria.Service.DataCollection
             Log.TraceEntry(ar);
 
             var listener = (TcpListener)ar.AsyncState;
-            // EndAcceptTcpClient throws once the listener has been stopped, so this callback can
-            // fail after Stop.
-            var tcpClient = listener.EndAcceptTcpClient(ar);
+            TcpClient tcpClient;
+            try
+            {
+                tcpClient = listener.EndAcceptTcpClient(ar);
+            }
+            catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
+            {
+                // Stop closed the listener: the pending accept ends here.
+                return;
+            }
             // The next accept is queued right away so a slow setup of this client does not block
             // further connections.
             listener.BeginAcceptTcpClient(DoAcceptConnection, listener);

@@ -593,7 +593,7 @@ namespace Calmeria.Service.Fravaer
                     int vacationCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
-                                                                                              Ferie_Kode);
+                                                                                              ferie_kode);
                     int vacationWithoutPayCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
@@ -730,7 +730,7 @@ namespace Calmeria.Service.Fravaer
                 int vacationCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
-                                                                                              Ferie_Kode);
+                                                                                              ferie_kode);
                 int vacationWithoutPayCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
