@@ -653,8 +653,8 @@ namespace Calmeria.Service.Sikkerhet
                 // Reuse is checked across every position of the same person and the linked user,
                 // because they may share one secret.
                 var otherPositionsAndUser = _twoFactorAuthSqlDb.ListOtherPositionsAndAttachedUserByPosition(positionId.Value, t);
-                username = otherPositionsAndUser.username;
-                positionList = otherPositionsAndUser.positionList;
+                username = otherPositionsAndUser.Item1;
+                positionList = otherPositionsAndUser.Item2;
             }
             else
             {
