@@ -9,5 +9,6 @@ namespace Calmeria.Cargo
         Previous = 1,
         Bakover = 2,
         NextPeriod = 3,
+        Ingen = 4,
     }
 }

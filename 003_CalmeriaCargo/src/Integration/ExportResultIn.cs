@@ -10,6 +10,7 @@ namespace Calmeria.Cargo.Integration
         Days = 2,
         LeaveResultEmpty = 3,
         ExportHoursEmptyIf100PercentAbsence = 4,
-        DayAndHour = 5
+        DayAndHour = 5,
+        Amount = 6
     }
 }

@@ -7,6 +7,7 @@ namespace Calmeria.Cargo.Integration
     {
         FileArea = 0,
         API = 1,
-        None = 2
+        None = 2,
+        YearlyPeriod = 3
     }
 }

@@ -182,7 +182,7 @@ namespace Calmeria.Service.Integration
 
         private static bool CheckIfPercentageExistsInAbsenceSetup(ExportSetupCargo esc)
         {
-            return esc.Hasfield((int)wtExportFieldEnum.Percentage);
+            return esc.Hasfield((int)AbsenceExportFieldEnum.Percentage);
         }
 
         /// <summary>
@@ -626,7 +626,7 @@ namespace Calmeria.Service.Integration
         /// <returns></returns>
         private bool CheckIfEndDateExistsInAbsenceSetup(ExportSetupCargo esc)
         {
-            return esc.Hasfield((int)wtExportFieldEnum.SluttDato);
+            return esc.Hasfield((int)AbsenceExportFieldEnum.EndDate);
         }
     }
 }

@@ -318,7 +318,7 @@ namespace Calmeria.Service.Reminders
 
             // Types whose setting is Ingen do not use periods, so period data is only loaded when
             // at least one type needs it.
-            var typesWithPeriodSetting = setup.Types.Where(x => x.PeriodSetting != PeriodSettingType.Ingen).ToList();
+            var typesWithPeriodSetting = setup.Types.Where(x => x.PeriodSetting != PeriodSettingEnum.Ingen).ToList();
             if (typesWithPeriodSetting.Count == 0)
             {
                 return new Dictionary<DeadlineType, List<KeyValuePair<string, DateTimeInterval>>>();

@@ -635,7 +635,7 @@ namespace Calmeria.Service.Integration.Export
                     // percentage leaves the hours field blank but still padded. This keeps
                     // fixed-width columns aligned.
                     if ((useActualPercentage || percentColumnExists) &&
-                        aec.ExportResultOption == ExportResultIn.Percentage &&
+                        aec.ExportResultOption == ExportResultIn.ExportHoursEmptyIf100PercentAbsence &&
                         (aec.Percentage.IsEqualToWithinTolerance(100) || aec.Percentage.IsEqualToWithinTolerance(double.MinValue)))
                     {
                         return ApplyFieldFormat(string.Empty, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, string.Empty, null, null);
@@ -737,7 +737,7 @@ namespace Calmeria.Service.Integration.Export
                     // In a real (non-preview) yearly-period export that has a sum level, the start
                     // and end dates are omitted because rows are summed per month. Preview still
                     // shows the dates.
-                    if (!isPreview && esc.ExportTransferOption == ExportTransferOption.YearlyPeriod && esc.SumLevel != 0)
+                    if (!isPreview && esc.ExportTransferOptionEnum == ExportSetupTransfer.YearlyPeriod && esc.SumLevel != 0)
                     {
                         return null; // sumnivå for eksport av tmlartkode pr maaned innenfor perioden
                     }
@@ -751,7 +751,7 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(cargo.StartDatestr, eCargo.Format, null, null);
                 case 6:
-                    if (!isPreview && esc.ExportTransferOption == ExportTransferOption.YearlyPeriod && esc.SumLevel != 0)
+                    if (!isPreview && esc.ExportTransferOptionEnum == ExportSetupTransfer.YearlyPeriod && esc.SumLevel != 0)
                     {
                         return null; // sumnivå for eksport av tmlartkode pr maaned innenfor perioden
                     }
@@ -768,7 +768,7 @@ namespace Calmeria.Service.Integration.Export
                     // A full or missing percentage leaves the hours value empty when percent
                     // output is active, as in the fixed-width lookup.
                     if ((useActualPercentage || percentColumnExists) &&
-                         cargo.ExportResultOption == ExportResultIn.Percentage &&
+                         cargo.ExportResultOption == ExportResultIn.ExportHoursEmptyIf100PercentAbsence &&
                          (cargo.Percentage.IsEqualToWithinTolerance(100) || cargo.Percentage.IsEqualToWithinTolerance(double.MinValue)))
                     {
                         return ApplyRowFieldFormat(string.Empty, null, string.Empty, null);

@@ -3,6 +3,7 @@ using System.Globalization;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.Cargo.Felles;
+using SupportLibrary.Extensions;
 
 namespace Calmeria.Service.Integration.Export
 {
@@ -45,7 +46,7 @@ namespace Calmeria.Service.Integration.Export
         case 9:
           // When the result is exported as a count, the numeric format is passed as an empty
           // string so the count is not shaped by the format the setup uses for other results.
-          return ApplyFieldFormat(cargo.Result, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, cargo.ExportResultOption == ExportResultIn.Count ? string.Empty : eCargo.FieldFormat, null, null);
+          return ApplyFieldFormat(cargo.Result, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.FieldFormat, null, null);
         case 11:
           return ApplyFieldFormat(cargo.JobCategoryId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
         case 101:
@@ -136,7 +137,7 @@ namespace Calmeria.Service.Integration.Export
         case 8:
           return ApplyRowFieldFormat(cargo.WageType, null, null, eCargo.Format);
         case 9:
-          return ApplyRowFieldFormat(cargo.Result, null, cargo.ExportResultOption == ExportResultIn.Count ? string.Empty : eCargo.Format, null);
+          return ApplyRowFieldFormat(cargo.Result, null, cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.Format, null);
         case 11:
           return ApplyRowFieldFormat(cargo.JobCategoryId, null, null, eCargo.Format);
         case 10:

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AuditLog;
+using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.Cargo.Sikkerhet;
@@ -32,22 +33,22 @@ namespace Calmeria.Service.Integration.Export
             // so a setup object reused for later rows keeps that default.
             switch (eCargo.FieldID)
             {
-                case (int)ExportFormatValueEnum.Posisjon: // Position
+                case (int)CostCenterExportFieldEnum.EmployeePositionId: // Position
                     return ApplyFieldFormat(cargo.PositionIdString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
 
-                case (int)ExportFormatValueEnum.Ansattnummer: // Employee Wage Number
+                case (int)CostCenterExportFieldEnum.EmployeeWageNumber: // Employee Wage Number
                     return ApplyFieldFormat(cargo.EmployeeWageNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
 
-                case (int)ExportFormatValueEnum.Firmanummer: // Firm No
+                case (int)CostCenterExportFieldEnum.FirmId: // Firm No
                     return ApplyFieldFormat(cargo.FirmId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
 
-                case (int)ExportFormatValueEnum.Avdelingsnummer: // Department
+                case (int)CostCenterExportFieldEnum.DepartmentId: // Department
                     return ApplyFieldFormat(cargo.DepartmentId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
 
-                case (int)ExportFormatValueEnum.AvdelingAlfaNr: // Department (Alpha)
+                case (int)CostCenterExportFieldEnum.DepartmentIdAlfa: // Department (Alpha)
                     return ApplyFieldFormat(cargo.DepartmentAlfaId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
 
-                case (int)ExportFormatValueEnum.Dato: // Date
+                case (int)CostCenterExportFieldEnum.Date: // Date
 
                     // An empty field format falls back to the application's date format, because
                     // an empty date format would leave the raw date string unformatted.
@@ -58,7 +59,7 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyFieldFormat(cargo.DateString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
 
-                case (int)ExportFormatValueEnum.Periodefra: // Period Start
+                case (int)CostCenterExportFieldEnum.StartDatePeriod: // Period Start
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -66,7 +67,7 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyFieldFormat(cargo.StartDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
 
-                case (int)ExportFormatValueEnum.Periodetil: // Period End
+                case (int)CostCenterExportFieldEnum.EndDatePeriod: // Period End
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -74,36 +75,36 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyFieldFormat(cargo.EndDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
 
-                case (int)ExportFormatValueEnum.Resultat: // Result
+                case (int)CostCenterExportFieldEnum.Result: // Result
 
                     // For the result, the field format is passed as the hour format. A leading
                     // minus sign is then removed before padding and put back afterwards, so the
                     // sign stays in front of the fill characters.
                     return ApplyFieldFormat(cargo.Result, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null);
 
-                case (int)ExportFormatValueEnum.StillingsID: // JobTypeID
+                case (int)CostCenterExportFieldEnum.JobCategoryId: // JobTypeID
                     return ApplyFieldFormat(cargo.JobCategoryId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Lønnsart: // WageTypeId
+                case (int)CostCenterExportFieldEnum.WageType: // WageTypeId
                     return ApplyFieldFormat(cargo.WageType, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Kostnadssted1: // Cost center Level 1
+                case (int)CostCenterExportFieldEnum.CostCenterLevel1: // Cost center Level 1
                     return ApplyFieldFormat(cargo.CostCenterLevel1, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Kostnadssted2: // Cost center Level 2
+                case (int)CostCenterExportFieldEnum.CostCenterLevel2: // Cost center Level 2
                     return ApplyFieldFormat(cargo.CostCenterLevel2, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Kostnadssted3: // Cost center Level 3
+                case (int)CostCenterExportFieldEnum.CostCenterLevel3: // Cost center Level 3
                     return ApplyFieldFormat(cargo.CostCenterLevel3, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Kostnadssted4: // Cost center Level 4
+                case (int)CostCenterExportFieldEnum.CostCenterLevel4: // Cost center Level 4
                     return ApplyFieldFormat(cargo.CostCenterLevel4, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Kostnadssted5: // Cost center Level 5
+                case (int)CostCenterExportFieldEnum.CostCenterLevel5: // Cost center Level 5
                     return ApplyFieldFormat(cargo.CostCenterLevel5, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.AnsattSer: // Employee Person Number
+                case (int)CostCenterExportFieldEnum.EmployeePersonNumber: // Employee Person Number
                     // The field format is ignored here, so no substring format can be applied to
                     // the person number.
                     return ApplyFieldFormat((cargo.EmployeePersonNumber), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null);
-                case (int)ExportFormatValueEnum.ExternalEmployeeId:
+                case (int)CostCenterExportFieldEnum.ExternalEmployeeId:
                     return ApplyFieldFormat(cargo.ExternalEmployeeId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.Ukenr:
+                case (int)CostCenterExportFieldEnum.WeekNr:
                     return ApplyFieldFormat(cargo.WeekNr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null);
-                case (int)ExportFormatValueEnum.SystemDatatype_SystemDate:
+                case (int)CostCenterExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -112,15 +113,15 @@ namespace Calmeria.Service.Integration.Export
                     // back with DateTime.Parse in ApplyDateFormat, so both steps must use the same
                     // culture.
                     return ApplyFieldFormat(DateTime.Today.ToString(), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
-                case (int)ExportFormatValueEnum.Fodselsdato:
+                case (int)CostCenterExportFieldEnum.EmployeeDateOfBirth:
                     // Unlike the other date fields, this field gets no default date format, so an
                     // empty field format exports the date string unchanged.
                     return ApplyFieldFormat(cargo.EmployeeDateOfBirth, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
-                case (int)ExportFormatValueEnum.Landkode:
+                case (int)CostCenterExportFieldEnum.CountryCode:
                     return ApplyFieldFormat(cargo.CountryCode, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null);
-                case (int)ExportFormatValueEnum.ExternalPositionId:
+                case (int)CostCenterExportFieldEnum.ExternalPositionId:
                     return ApplyFieldFormat(cargo.ExternalPositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
-                case (int)ExportFormatValueEnum.CorrelationId:
+                case (int)CostCenterExportFieldEnum.CorrelationId:
                     return ApplyFieldFormat(cargo.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat);
                 // An unknown field ID yields null rather than a padded blank, so the caller has to
                 // handle a missing value.
@@ -146,22 +147,22 @@ namespace Calmeria.Service.Integration.Export
             // applied here, except for the person number.
             switch (eCargo.FieldID)
             {
-                case (int)ExportFormatValueEnum.Posisjon: // Position
+                case (int)CostCenterExportFieldEnum.EmployeePositionId: // Position
                     return ApplyRowFieldFormat(cargo.PositionIdString, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.Ansattnummer: // Employee
+                case (int)CostCenterExportFieldEnum.EmployeeWageNumber: // Employee
                     return ApplyRowFieldFormat(cargo.EmployeeWageNumber, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.Firmanummer: // Firm No
+                case (int)CostCenterExportFieldEnum.FirmId: // Firm No
                     return ApplyRowFieldFormat(cargo.FirmId, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.Avdelingsnummer: // Department
+                case (int)CostCenterExportFieldEnum.DepartmentId: // Department
                     return ApplyRowFieldFormat(cargo.DepartmentId, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.AvdelingAlfaNr: // Department (Alpha)
+                case (int)CostCenterExportFieldEnum.DepartmentIdAlfa: // Department (Alpha)
                     return ApplyRowFieldFormat(cargo.DepartmentAlfaId, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.Dato: // Date
+                case (int)CostCenterExportFieldEnum.Date: // Date
                     // In a real export the date is only written when SumLevel is 1. Preview always
                     // shows it.
                     if (isPreview || esc.SumLevel == 1)
@@ -175,7 +176,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportFormatValueEnum.Periodefra: // Period Start
+                case (int)CostCenterExportFieldEnum.StartDatePeriod: // Period Start
                     // In a real export the period bounds are only written when SumLevel is 0,
                     // while the single date needs SumLevel 1, so one export never carries both.
                     if (isPreview || esc.SumLevel == 0)
@@ -189,7 +190,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportFormatValueEnum.Periodetil: // Period End
+                case (int)CostCenterExportFieldEnum.EndDatePeriod: // Period End
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -201,57 +202,57 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportFormatValueEnum.Lønnsart: // Wage type
+                case (int)CostCenterExportFieldEnum.WageType: // Wage type
                     return ApplyRowFieldFormat(cargo.WageType, null, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.Resultat: // Result
+                case (int)CostCenterExportFieldEnum.Result: // Result
                     return ApplyRowFieldFormat(cargo.Result, null, eCargo.Format);
 
-                case (int)ExportFormatValueEnum.ArbeidsreglerFelt: // Rules field
+                case (int)CostCenterExportFieldEnum.FixedValue: // Rules field
                     // The configured value is returned as it stands, with no formatting and no
                     // source data.
                     return eCargo.FieldValue;
 
-                case (int)ExportFormatValueEnum.Kostnadssted1: // Cost center Level 1
+                case (int)CostCenterExportFieldEnum.CostCenterLevel1: // Cost center Level 1
                     return ApplyRowFieldFormat(cargo.CostCenterLevel1, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.Kostnadssted2: // Cost center Level 2
+                case (int)CostCenterExportFieldEnum.CostCenterLevel2: // Cost center Level 2
                     return ApplyRowFieldFormat(cargo.CostCenterLevel2, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.Kostnadssted3: // Cost center Level 3
+                case (int)CostCenterExportFieldEnum.CostCenterLevel3: // Cost center Level 3
                     return ApplyRowFieldFormat(cargo.CostCenterLevel3, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.Kostnadssted4: // Cost center Level 4
+                case (int)CostCenterExportFieldEnum.CostCenterLevel4: // Cost center Level 4
                     return ApplyRowFieldFormat(cargo.CostCenterLevel4, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.Kostnadssted5: // Cost center Level 5
+                case (int)CostCenterExportFieldEnum.CostCenterLevel5: // Cost center Level 5
                     return ApplyRowFieldFormat(cargo.CostCenterLevel5, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.StillingsID: // POSITION CATEGORY ID
+                case (int)CostCenterExportFieldEnum.JobCategoryId: // POSITION CATEGORY ID
                     return ApplyRowFieldFormat(cargo.JobCategoryId, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.AnsattSer: // Employee Person Number
+                case (int)CostCenterExportFieldEnum.EmployeePersonNumber: // Employee Person Number
                     // Passing int.MinValue as the length makes ApplyFieldFormat use the value's
                     // own length, so nothing is padded or cut and the "0" fill is never used.
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0", null, null, null);
-                case (int)ExportFormatValueEnum.XmlRowNumber:
+                case (int)CostCenterExportFieldEnum.RowNumber:
                     // The row number is formatted in the current culture.
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
-                case (int)ExportFormatValueEnum.XmlIncrementalNumber:
+                case (int)CostCenterExportFieldEnum.AutomaticSequenceNumber:
                     // The running number comes from the service field, not from the row cargo.
                     return ApplyRowFieldFormat(_lopenummer, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.ExternalEmployeeId:
+                case (int)CostCenterExportFieldEnum.ExternalEmployeeId:
                     return ApplyRowFieldFormat(cargo.ExternalEmployeeId, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.Ukenr:
+                case (int)CostCenterExportFieldEnum.WeekNr:
                     return ApplyRowFieldFormat(cargo.WeekNr, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.SystemDatatype_SystemDate:
+                case (int)CostCenterExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
                     }
 
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
-                case (int)ExportFormatValueEnum.Fodselsdato:
+                case (int)CostCenterExportFieldEnum.EmployeeDateOfBirth:
                     return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format);
-                case (int)ExportFormatValueEnum.Landkode:
+                case (int)CostCenterExportFieldEnum.CountryCode:
                     return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format);
-                case (int)ExportFormatValueEnum.ExternalPositionId:
+                case (int)CostCenterExportFieldEnum.ExternalPositionId:
                     return ApplyRowFieldFormat(cargo.ExternalPositionId, null, null, eCargo.Format);
-                case (int)ExportFormatValueEnum.CorrelationId:
+                case (int)CostCenterExportFieldEnum.CorrelationId:
                     return ApplyRowFieldFormat(cargo.CorrelationId, null, null, eCargo.Format);
                 default:
                     return null;
@@ -289,7 +290,7 @@ namespace Calmeria.Service.Integration.Export
             var typeOfTransferToMark = esc.SetupTypeEnum switch
             {
                 ExportTypeEnum.Balance => TypeOfTransferToMark.BalanceTransfer,
-                ExportTypeEnum.Wage => TypeOfTransferToMark.Wage,
+                ExportTypeEnum.P => TypeOfTransferToMark.Wage,
                 _ => TypeOfTransferToMark.Approved
             };
             // The employee PelriMex are materialised into a list so that a lazy sequence is enumerated
@@ -326,15 +327,15 @@ namespace Calmeria.Service.Integration.Export
                 {
                     // For wage setups whose registration method is not "And", the assigned
                     // employees are split by whether their default job is EventIn.
-                    if (esc.SetupTypeEnum == ExportTypeEnum.Wage && esc.RegistrationMethod != RegistrationMethodEnum.And)
+                    if (esc.SetupTypeEnum == ExportTypeEnum.P && esc.RegistrationMethod != RegistrationMethodEnum.And)
                     {
                         if (esc.RegistrationMethod == RegistrationMethodEnum.EventIn)
                         {
-                            eacEsc = esc.AssignedEmployees.Values.Where(x => x.DefaultJob == (int)ElementJobEnum.EventIn).ToList();
+                            eacEsc = esc.AssignedEmployees.Values.Where(x => x.DefaultJob == EmployeePositionCargo.NoProductionCalculation).ToList();
                         }
                         else
                         {
-                            eacEsc = esc.AssignedEmployees.Values.Where(x => x.DefaultJob != (int)ElementJobEnum.EventIn).ToList();
+                            eacEsc = esc.AssignedEmployees.Values.Where(x => x.DefaultJob != EmployeePositionCargo.NoProductionCalculation).ToList();
                         }
                     }
                     else
@@ -345,8 +346,8 @@ namespace Calmeria.Service.Integration.Export
 
                 switch (esc.Selection)
                 {
-                    case ((int)ExportSelectionBasisEnum.Department):
-                    case ((int)ExportSelectionBasisEnum.SubDepartments):
+                    case ((int)ExportSetupSelectionEnum.Department):
+                    case ((int)ExportSetupSelectionEnum.SubDepartment):
                         // The assigned-only path compares the selected PelriMex as strings, while the
                         // database path converts them with Convert.ToInt32. A non-numeric ID
                         // throws, and the catch logs it and rethrows.
@@ -354,19 +355,19 @@ namespace Calmeria.Service.Integration.Export
                             ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.Department.ToString())).Select(x => x.PositionId).ToList()
                             : employeeService.GetAllEmployeePositionPelrimexInDepartments(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
                         break;
-                    case ((int)ExportSelectionBasisEnum.Firm):
+                    case ((int)ExportSetupSelectionEnum.Firm):
 
 
                         employeeIdList = esc.AssignedEmployeesOnly
                             ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.Company.ToString())).Select(x => x.PositionId).ToList()
                             : employeeService.GetAllEmployeePositionPelrimexInCompanies(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
                         break;
-                    case ((int)ExportSelectionBasisEnum.NotApplicable):
+                    case ((int)ExportSetupSelectionEnum.NoSelection):
                         employeeIdList = esc.AssignedEmployeesOnly
                             ? eacEsc.Select(x => x.PositionId).ToList()
                             : employeeService.GetAllEmployeePositionPelrimex(esc.RegistrationMethod, tran);
                         break;
-                    case ((int)ExportSelectionBasisEnum.WageGroup):
+                    case ((int)ExportSetupSelectionEnum.WageGroup):
                         employeeIdList = esc.AssignedEmployeesOnly
                             ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.WageGroupId.ToString())).Select(x => x.PositionId).ToList()
                             : ansattService.ListAllEmployeesInWageGroups(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), mec.Todate, esc.RegistrationMethod, tran);
@@ -400,7 +401,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Applies the field format settings to a decimal value
         /// </summary>
-        public string ApplyFieldFormat(double word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(double word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             // The double is converted to a string first, so the display filter and the formats
             // operate on that text.
@@ -421,7 +422,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Applies the field format settings to an integer value
         /// </summary>
-        public string ApplyFieldFormat(int word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(int word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             return ApplyFieldFormat(ConvertIntToString(word), length, adjustment, specialchar, dateformat, hourformat, subStringFormat, displayFilter);
         }
@@ -429,7 +430,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Applies the field format settings to a long value
         /// </summary>
-        public string ApplyFieldFormat(long word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(long word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             return ApplyFieldFormat(ConvertLongToString(word), length, adjustment, specialchar, dateformat, hourformat, subStringFormat, displayFilter);
         }
@@ -437,7 +438,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Applies the field format settings to a date value
         /// </summary>
-        public string ApplyFieldFormat(DateTime word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(DateTime word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             return ApplyFieldFormat(ConvertDateTimeToString(word), length, adjustment, specialchar, dateformat, hourformat, subStringFormat, displayFilter);
         }
@@ -445,7 +446,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Applies the field format settings to an optional date value
         /// </summary>
-        public string ApplyFieldFormat(DateTime? word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(DateTime? word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             return ApplyFieldFormat(ConvertNullableDateTimeToString(word), length, adjustment, specialchar, dateformat, hourformat, subStringFormat, displayFilter);
         }
@@ -462,7 +463,7 @@ namespace Calmeria.Service.Integration.Export
         /// <param name="subStringFormat"></param>
         /// <param name="displayFilter"></param>
         /// <returns></returns>
-        public string ApplyFieldFormat(string word, int length, int adjustment, string specialchar, string dateformat, string hourformat, string subStringFormat, string displayFilter = null)
+        public string ApplyFieldFormat(string word, int length, int adjustment, string specialchar, string dateformat = null, string hourformat = null, string subStringFormat = null, string displayFilter = null)
         {
             // Steps run in a fixed order: display filter, date, hour, substring, then pad or cut.
             // A substring format therefore cuts the already formatted date or hour text.

@@ -9,6 +9,9 @@ using Calmeria.Cargo.Sikkerhet;
 using Calmeria.Service.Beregning;
 using Calmeria.Service.Utlaan;
 using SupportLibrary.Data;
+using SupportLibrary.Extensions;
+using SupportLibrary.Logging;
+using SupportLibrary.SupportLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -320,22 +323,22 @@ namespace Calmeria.Service.Integration.Export
         private string ConvertNullableDateTimeToString(DateTime? word)
         { return word == null ? "" : word.Value.ToString(); }
 
-        public string ApplyRowFieldFormat(double word, string dateformat, string hourformat, string subStringFormat) { return ApplyRowFieldFormat(ConvertDoubleToString(word), dateformat, hourformat, subStringFormat); }
-        public string ApplyRowFieldFormat(int word, string dateformat, string hourformat, string subStringFormat) { return ApplyRowFieldFormat(ConvertIntToString(word), dateformat, hourformat, subStringFormat); }
-        public string ApplyRowFieldFormat(long word, string dateformat, string hourformat, string subStringFormat) { return ApplyRowFieldFormat(ConvertLongToString(word), dateformat, hourformat, subStringFormat); }
-        public string ApplyRowFieldFormat(DateTime word, string dateformat, string hourformat, string subStringFormat) { return ApplyRowFieldFormat(ConvertDateTimeToString(word), dateformat, hourformat, subStringFormat); }
-        public string ApplyRowFieldFormat(DateTime? word, string dateformat, string hourformat, string subStringFormat) { return ApplyRowFieldFormat(ConvertNullableDateTimeToString(word), dateformat, hourformat, subStringFormat); }
+        public string ApplyRowFieldFormat(double word, string dateformat = null, string hourformat = null, string subStringFormat = null) { return ApplyRowFieldFormat(ConvertDoubleToString(word), dateformat, hourformat, subStringFormat); }
+        public string ApplyRowFieldFormat(int word, string dateformat = null, string hourformat = null, string subStringFormat = null) { return ApplyRowFieldFormat(ConvertIntToString(word), dateformat, hourformat, subStringFormat); }
+        public string ApplyRowFieldFormat(long word, string dateformat = null, string hourformat = null, string subStringFormat = null) { return ApplyRowFieldFormat(ConvertLongToString(word), dateformat, hourformat, subStringFormat); }
+        public string ApplyRowFieldFormat(DateTime word, string dateformat = null, string hourformat = null, string subStringFormat = null) { return ApplyRowFieldFormat(ConvertDateTimeToString(word), dateformat, hourformat, subStringFormat); }
+        public string ApplyRowFieldFormat(DateTime? word, string dateformat = null, string hourformat = null, string subStringFormat = null) { return ApplyRowFieldFormat(ConvertNullableDateTimeToString(word), dateformat, hourformat, subStringFormat); }
         /// <summary>
         /// A missing value, or one that formats to empty, is written as "0" so a day-count column
         /// is never blank.
         /// </summary>
-        public string ApplyRowFieldFormatResultInDaysReplaceBlankWithZero(double result, string dateformat, string hourformat, string format)
+        public string ApplyRowFieldFormatResultInDaysReplaceBlankWithZero(double result, string dateformat = null, string hourformat = null, string format = null)
         {
             string formattedResult = ApplyRowFieldFormat(result, dateformat, hourformat, format);
             return string.IsNullOrEmpty(formattedResult) ? "0" : formattedResult;
         }
 
-        public string ApplyRowFieldFormat(string word, string dateformat, string hourformat, string subStringFormat)
+        public string ApplyRowFieldFormat(string word, string dateformat = null, string hourformat = null, string subStringFormat = null)
         {
             Log.TraceEntry(word, dateformat, hourformat, subStringFormat);
             try
@@ -388,7 +391,7 @@ namespace Calmeria.Service.Integration.Export
             // so if it's not the Ansattmappning setup then never mind WageType.
             if (esc.WageType == 4)
             {
-                if (esc.SetupType != ExportTypeEnum.Transactions.ToString())
+                if (esc.SetupType != ExportTypeEnum.F.ToString())
                 {
                     esc.WageType = 1;
                 }
@@ -401,13 +404,13 @@ namespace Calmeria.Service.Integration.Export
             {
                 switch (exportType)
                 {
-                    case ExportTypeEnum.Transactions:
+                    case ExportTypeEnum.F:
                         Logingformat("", "Absence Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         result = RetrieveAbsenceExportList(mec, esc, th);
                         break;
-                    case ExportTypeEnum.TimeBank:
-                    case ExportTypeEnum.Wage:
-                    case ExportTypeEnum.AccountingPRepayroll:
+                    case ExportTypeEnum.L:
+                    case ExportTypeEnum.P:
+                    case ExportTypeEnum.C:
                         Logingformat("", "Various Export Data Retrieval...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         List<VariousExportCargo> list = RetrieveVariousExportList(mec, esc, th);
 
@@ -433,7 +436,7 @@ namespace Calmeria.Service.Integration.Export
                         }
                         result = list;
                         break;
-                    case ExportTypeEnum.SchemaTime:
+                    case ExportTypeEnum.A:
                         Logingformat("", "Schema time Export...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         // The caller's positionIdList is replaced through the ref parameter with
                         // the selection for this setup.
@@ -441,7 +444,7 @@ namespace Calmeria.Service.Integration.Export
                         List<SchematimeExportCargo> list2 = RetrieveSchemalist(mec.Fromdate, mec.Todate, positionIdList, th);
                         result = list2;
                         break;
-                    case ExportTypeEnum.SwedishSchemaTime:
+                    case ExportTypeEnum.S:
                         List<SweedishSchemaExportCargo> schemaTimeList = new List<SweedishSchemaExportCargo>();
                         Logingformat("", "Swedish Schema Export...", TraceLogManager.LoggingLevelsEnum.DEBUG);
                         positionIdList = RetrieveEmployeeIdForSelection(esc, mec, th);
@@ -460,7 +463,7 @@ namespace Calmeria.Service.Integration.Export
                         }
                         result = schemaTimeList;
                         break;
-                    case ExportTypeEnum.Hogia:
+                    case ExportTypeEnum.H:
                         SweedishSchemaExportService sweedishSchemaExportService2 = new SweedishSchemaExportService(mec);
                         result = sweedishSchemaExportService2.GetHogiaPersonSchemaCargo(th);
                         break;
@@ -470,7 +473,7 @@ namespace Calmeria.Service.Integration.Export
 
                 // Free text is filled only for Transactions, AccountingPRepayroll and TimeBank
                 // results. Wage, schema and Hogia results are left as they are.
-                if (exportType == ExportTypeEnum.Transactions || exportType == ExportTypeEnum.AccountingPRepayroll || exportType == ExportTypeEnum.TimeBank)
+                if (exportType == ExportTypeEnum.F || exportType == ExportTypeEnum.C || exportType == ExportTypeEnum.L)
                 {
                     PopulateFritekst(result as IEnumerable);
                 }

@@ -319,19 +319,19 @@ namespace Calmeria.Service.Integration.Export
             string fileData;
             switch (exportType)
             {
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.P:
                     fileData = FrameProductionDataToTransfer(mec, (VariousExportCargo)exportData, exportList,
                         esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     fileData = FrameAbsenceDataToTransfer(mec, (AbsenceExportCargo)exportData, exportList,
                         esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.CostCentreAbsence:
+                case ExportTypeEnum.L:
                     fileData = FrameMusteringDataToTransfer(mec, (VariousExportCargo)exportData,
                         exportList, esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.CostCentreProductions:
+                case ExportTypeEnum.C:
                     fileData = FrameCostCenterDataToTransfer(mec, (VariousExportCargo)exportData,
                         exportList, esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
@@ -354,12 +354,12 @@ namespace Calmeria.Service.Integration.Export
             IEnumerable data;
             switch (exportType)
             {
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     data = RetrieveAbsenceExportList(ansattNr, mec, esc, t).ToList();
                     break;
-                case ExportTypeEnum.CostCentreAbsence:
-                case ExportTypeEnum.CostCentreProductions:
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.L:
+                case ExportTypeEnum.C:
+                case ExportTypeEnum.P:
                     // The setup's WageType is overwritten on the shared setup object, not on a
                     // copy. Every later employee and thread in this run therefore sees 1 as well.
                     if(esc.WageType== (int)ExportSetupOverTimeExport.ExportAll)//While exporting All type data, passing custom timecode type as wagetype to get the wagetype based overtimetype value.  
@@ -488,7 +488,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 VariousExportService service = new VariousExportService();
 
-                if (esc.SumLevel == ((int)ExportSetupSumLevel.Date))
+                if (esc.SumLevel == ((int)ExportSetupSumLevel.PerDay))
                     returnList = service.ListVariousExportListPerDay(ansattNr, mec, esc, t);
                 else
                     returnList = service.ListVariousExportListPerPeriod(ansattNr, mec, esc, t);
@@ -517,14 +517,14 @@ namespace Calmeria.Service.Integration.Export
             FileStream stream = null;
             switch (esc.ExportFileAction)
             {
-                case (int)ExportSetupFileOverwriteEnum.Overwrite:
+                case (int)ExportFileActionEnum.Overwrite:
                     stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
                     break;
-                case (int)ExportSetupFileOverwriteEnum.Append:
+                case (int)ExportFileActionEnum.Append:
                     stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     stream.Seek(stream.Length, SeekOrigin.Begin);
                     break;
-                case (int)ExportSetupFileOverwriteEnum.Abort:
+                case (int)ExportFileActionEnum.Abort:
                     if (!File.Exists(filePath))
                     {
                         stream = new FileStream(filePath, FileMode.CreateNew, FileAccess.ReadWrite);
@@ -599,7 +599,7 @@ namespace Calmeria.Service.Integration.Export
                 PerflogParallel.Debug($"Total time for export: {watch.ElapsedMilliseconds}ms.");
             }
 
-            var exportDestination = esc.ExportTransferOptionEnum == ExportSetupTransfer.Api ? "API" : mec.Filepath;
+            var exportDestination = esc.ExportTransferOptionEnum == ExportSetupTransfer.API ? "API" : mec.Filepath;
 
             Logingformat("", $"Export completed successfully at {DateTime.Now}. {_employeesProcessed} employees processed successfully. "
                 + $"{_employeesFailed} failed. {result} transactions exported to {exportDestination}.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting);
@@ -634,10 +634,10 @@ namespace Calmeria.Service.Integration.Export
 
         private static bool SupportedParallelExportType(ExportSetupCargo esc)
         {
-            return esc.SetupType == ExportTypeEnum.Absence.ToString()
-                   || esc.SetupType == ExportTypeEnum.Various.ToString()
-                   || esc.SetupType == ExportTypeEnum.CostCentreProductions.ToString()
-                   || esc.SetupType == ExportTypeEnum.CostCentreAbsence.ToString();
+            return esc.SetupType == ExportTypeEnum.F.ToString()
+                   || esc.SetupType == ExportTypeEnum.P.ToString()
+                   || esc.SetupType == ExportTypeEnum.C.ToString()
+                   || esc.SetupType == ExportTypeEnum.L.ToString();
         }
 
         private static bool SupportedParallelExportFormatType(ExportSetupCargo esc)
@@ -645,7 +645,7 @@ namespace Calmeria.Service.Integration.Export
             // Schematime (the Swedish weekly schedule) builds one row per employee week across the
             // whole list in GenerateSwedishSchemaRecords. It cannot be split per employee into
             // worker files, so it is refused for parallel export.
-            return esc.FormatEnum != ExportSetupFormatEnum.Schematime;
+            return esc.FormatEnum != ExportSetupFormatEnum.Table;
         }
 
         private void BackupExportResultsToDb(ManualExportCargo mec, ExportSetupCargo esc, BrukerInformasjon brukerInfo, int numberOfDataRowsProcessed, double result)
@@ -733,7 +733,7 @@ namespace Calmeria.Service.Integration.Export
                     {
                         Log.Debug($"Processing Employee {employee}. Total number processed is: {_employeesProcessed}. Remaining: { _employeesToProcess.Count}");
                     }
-                    ITransactionHelper t = DataHelper.GetTransactionObject();
+                    ITransactionHelper t = DataHelper.GetTransactionObject(null);
                     try
                     {
                         // Data is read inside this employee's own transaction t. The approval and

@@ -64,8 +64,8 @@ namespace Calmeria.Service.Integration.Export
 
             switch (nodeCargo.JsonNodeTypeId)
             {
-                case JsonNodeTypeEnum.ObjectGenericField:
-                case JsonNodeTypeEnum.ArrayGenericField:
+                case JsonNodeTypeEnum.Object:
+                case JsonNodeTypeEnum.Array:
                     CreateJsonGenericFieldString(cargo, node, stringBuilder, setup, rowIndex);
                     break;
                 default:
@@ -97,7 +97,7 @@ namespace Calmeria.Service.Integration.Export
             string objectIndicatorOpen;
             string objectIndicatorClosed;
 
-            if (node.JsonFormat.JsonNodeTypeId == JsonNodeTypeEnum.ObjectGenericField)
+            if (node.JsonFormat.JsonNodeTypeId == JsonNodeTypeEnum.Object)
             {
                 objectIndicatorOpen = "{";
                 objectIndicatorClosed = "}";
@@ -167,16 +167,16 @@ namespace Calmeria.Service.Integration.Export
             {
                 switch (setup.SetupTypeEnum)
                 {
-                    case ExportTypeEnum.ProductionExport:
+                    case ExportTypeEnum.P:
                         returnString = GetFormattedValueForJsonFromProductionExportByFieldId(setup, format, (VariousExportCargo)cargo, rowNumber, isPreview);
                         break;
-                    case ExportTypeEnum.CostCenterExport:
+                    case ExportTypeEnum.C:
                         returnString = GetFormattedValueForJsonFromCostCenterExportByFieldId(setup, format, (VariousExportCargo)cargo, rowNumber, isPreview);
                         break;
-                    case ExportTypeEnum.AbsenceExport:
+                    case ExportTypeEnum.F:
                         returnString = GetFormattedValueForJsonFromAbsenceDataByFieldId(setup, format, (AbsenceExportCargo)cargo, rowNumber, isPreview, setup.HasPercentColumn, setup.UseActualPercentage);
                         break;
-                    case ExportTypeEnum.MusteringExport:
+                    case ExportTypeEnum.L:
                         returnString = GetFormattedValueForJsonFromMusteringExportByFieldId(setup, format, (VariousExportCargo)cargo, rowNumber, isPreview);
                         break;
                     default:
@@ -193,11 +193,11 @@ namespace Calmeria.Service.Integration.Export
         /// </summary>
         private bool IsUserInputField(int fieldId)
         {
-            return (fieldId == (int)ExportKeyField.KeyFieldUserInput) ||
-                   (fieldId == (int)ExportKeyField.KeyFieldUserInput) ||
-                   (fieldId == (int)ExportKeyField.KeyFieldUserInput) ||
-                   (fieldId == (int)ExportKeyField.KeyFieldUserInput) ||
-                   (fieldId == (int)ExportKeyField.KeyFieldUserInput);
+            return (fieldId == (int)AbsenceExportFieldEnum.UserInput) ||
+                   (fieldId == (int)CostCenterExportFieldEnum.UserInput) ||
+                   (fieldId == (int)MusteringExportFieldEnum.UserInput) ||
+                   (fieldId == (int)ProductionExportFieldEnum.UserInput) ||
+                   (fieldId == (int)SchemaTimeExportFieldEnum.UserInput);
         }
         /// <summary>
         /// Takes the first user entry whose key equals the format's FieldOrderID. Returns an empty
@@ -234,34 +234,34 @@ namespace Calmeria.Service.Integration.Export
 
             switch (fieldId)
             {
-                case (int)ExportKeyField.KeyFieldRowNumber:
+                case (int)ProductionExportFieldEnum.RowNumber:
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
 
-                case (int)ExportKeyField.KeyFieldTransactionId:
-                    return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.TransactionCounter:
+                    return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.KeyFieldInvoiceText:
-                    return ApplyRowFieldFormat(cargo.InvoiceText, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.InvoiceText:
+                    return ApplyRowFieldFormat(cargo.InvoiceText, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.KeyFieldPositionId:
-                    return ApplyRowFieldFormat(cargo.PositionIdString, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.EmployeePositionId:
+                    return ApplyRowFieldFormat(cargo.PositionIdString, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeName:
-                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.EmployeeWageNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.FirmId:
-                    return ApplyRowFieldFormat(cargo.FirmId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.FirmId:
+                    return ApplyRowFieldFormat(cargo.FirmId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentNumeric:
-                    return ApplyRowFieldFormat(cargo.DepartmentId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.DepartmentId:
+                    return ApplyRowFieldFormat(cargo.DepartmentId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentAlfa:
-                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.DepartmentIdAlfa:
+                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, subStringFormat: eCargo.Format);
 
                 // The single row date is written only when SumLevel is 1, and the period dates
                 // below only when SumLevel is 0. The other kind yields null, except in preview,
                 // where all of them are shown.
-                case (int)ExportKeyField.StartDate:
+                case (int)ProductionExportFieldEnum.Date:
                     if (isPreview || esc.SumLevel == 1)
                     {
                         // A missing date format is set on the format cargo itself. The default
@@ -275,7 +275,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.StartDatePeriod:
+                case (int)ProductionExportFieldEnum.StartDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -287,7 +287,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.EndDatePeriod:
+                case (int)ProductionExportFieldEnum.EndDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -299,67 +299,67 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.WageCode:
-                    return ApplyRowFieldFormat(cargo.WageType, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.WageType:
+                    return ApplyRowFieldFormat(cargo.WageType, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.WageValue:
+                case (int)ProductionExportFieldEnum.Result:
                     // The wage value uses the wage-value formatting overload, not the plain text
                     // format.
-                    return ApplyRowFieldFormat(cargo.Result, formatWageValue: eCargo.Format);
+                    return ApplyRowFieldFormat(cargo.Result, hourformat: eCargo.Format);
 
                 // Fixed fields return the configured text exactly as it is, with no row
                 // formatting.
-                case (int)ExportKeyField.FixedField:
+                case (int)ProductionExportFieldEnum.FixedValue:
                     return eCargo.FieldValue;
 
-                case (int)ExportKeyField.JobOrder:
-                    return ApplyRowFieldFormat(cargo.JobbNr, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.JobNumber:
+                    return ApplyRowFieldFormat(cargo.JobbNr, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Pfield1:
-                    return ApplyRowFieldFormat(cargo.PField1, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.Pfield1:
+                    return ApplyRowFieldFormat(cargo.PField1, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Pfield2:
-                    return ApplyRowFieldFormat(cargo.PField2, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.Pfield2:
+                    return ApplyRowFieldFormat(cargo.PField2, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Pfield3:
-                    return ApplyRowFieldFormat(cargo.PField3, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.Pfield3:
+                    return ApplyRowFieldFormat(cargo.PField3, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Pfield4:
-                    return ApplyRowFieldFormat(cargo.PField4, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.Pfield4:
+                    return ApplyRowFieldFormat(cargo.PField4, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Pfield5:
-                    return ApplyRowFieldFormat(cargo.PField5, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.Pfield5:
+                    return ApplyRowFieldFormat(cargo.PField5, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.JobCategoryId:
-                    return ApplyRowFieldFormat(cargo.JobCategoryId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.JobCategoryId:
+                    return ApplyRowFieldFormat(cargo.JobCategoryId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.JobStatus:
-                    return ApplyRowFieldFormat(cargo.JobStatus, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.JobStatus:
+                    return ApplyRowFieldFormat(cargo.JobStatus, subStringFormat: eCargo.Format);
                 
 
-                case (int)ExportKeyField.NumberOfItemsProduced:
-                    return ApplyRowFieldFormat(cargo.NumberOfItemsProduced, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.NumberOfItemsProduced:
+                    return ApplyRowFieldFormat(cargo.NumberOfItemsProduced, subStringFormat: eCargo.Format);
                     
-                case (int)ExportKeyField.NumberOfDefectsProduced:
-                    return ApplyRowFieldFormat(cargo.NumberOfDefectsProduced, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.NumberOfDefectsProduced:
+                    return ApplyRowFieldFormat(cargo.NumberOfDefectsProduced, subStringFormat: eCargo.Format);
                 
 
-                case (int)ExportKeyField.EmployeeNumeric:
+                case (int)ProductionExportFieldEnum.EmployeePersonNumber:
                     // The person number is formatted with a fixed "0" format and ignores the
                     // format set for the field.
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0");
 
-                case (int)ExportKeyField.Fritekst:
-                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.FreeText:
+                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.ExternalEmployeeId:
-                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.ExternalEmployeeId:
+                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, subStringFormat: eCargo.Format);
                 
 
-                case (int)ExportKeyField.WeekNr:
-                    return ApplyRowFieldFormat(cargo.WeekNr, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.WeekNr:
+                    return ApplyRowFieldFormat(cargo.WeekNr, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.TodayDate:
+                case (int)ProductionExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -369,19 +369,19 @@ namespace Calmeria.Service.Integration.Export
                     // format. Then it is formatted with the configured date format.
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeDateOfBirth:
+                case (int)ProductionExportFieldEnum.EmployeeDateOfBirth:
                     return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format);
 
-                case (int)ExportKeyField.CountryCode:
+                case (int)ProductionExportFieldEnum.CountryCode:
                     return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format);
 
-                case (int)ExportKeyField.ExternalPositionId:
-                    return ApplyRowFieldFormat(cargo.ExternalPositionId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.ExternalPositionId:
+                    return ApplyRowFieldFormat(cargo.ExternalPositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CorrelationId:
-                    return ApplyRowFieldFormat(cargo.CorrelationId, format: eCargo.Format);
+                case (int)ProductionExportFieldEnum.CorrelationId:
+                    return ApplyRowFieldFormat(cargo.CorrelationId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.RowSendingId:
+                case (int)ProductionExportFieldEnum.RowSendingId:
                     // A row with no sending id is written as "-1".
                     return ApplyRowFieldFormat(cargo.RowSendingId.GetValueOrDefault(-1).ToString());
 
@@ -399,28 +399,28 @@ namespace Calmeria.Service.Integration.Export
 
             switch (fieldId)
             {
-                case (int)ExportKeyField.KeyFieldRowNumber:
+                case (int)MusteringExportFieldEnum.RowNumber:
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
 
-                case (int)ExportKeyField.KeyFieldTransactionId:
+                case (int)MusteringExportFieldEnum.TransactionCounter:
                     return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture));
 
-                case (int)ExportKeyField.KeyFieldPositionId:
-                    return ApplyRowFieldFormat(cargo.PositionIdString, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.EmployeePositionId:
+                    return ApplyRowFieldFormat(cargo.PositionIdString, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeName:
-                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.EmployeeWageNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.FirmId:
-                    return ApplyRowFieldFormat(cargo.FirmId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.FirmId:
+                    return ApplyRowFieldFormat(cargo.FirmId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentNumeric:
-                    return ApplyRowFieldFormat(cargo.DepartmentId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.DepartmentId:
+                    return ApplyRowFieldFormat(cargo.DepartmentId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentAlfa:
-                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.DepartmentIdAlfa:
+                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.StartDate:
+                case (int)MusteringExportFieldEnum.Date:
                     if (isPreview || esc.SumLevel == 1)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -432,7 +432,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.StartDatePeriod:
+                case (int)MusteringExportFieldEnum.StartDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -444,7 +444,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.EndDatePeriod:
+                case (int)MusteringExportFieldEnum.EndDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -455,38 +455,38 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.WageCode:
-                    return ApplyRowFieldFormat(cargo.WageType, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.WageType:
+                    return ApplyRowFieldFormat(cargo.WageType, subStringFormat: eCargo.Format);
                     
-                case (int)ExportKeyField.WageValue:
+                case (int)MusteringExportFieldEnum.Result:
                     // When the result is exported as amounts, no wage-value format is applied, so
                     // the configured format only affects hour values.
-                    return ApplyRowFieldFormat(cargo.Result, formatWageValue: cargo.ExportResultOption == ExportResultIn.Amounts ? string.Empty : eCargo.Format);
+                    return ApplyRowFieldFormat(cargo.Result, hourformat: cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.Format);
 
-                case (int)ExportKeyField.MusteringJobCategoryId:
-                    return ApplyRowFieldFormat(cargo.JobCategoryId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.JobCategoryId:
+                    return ApplyRowFieldFormat(cargo.JobCategoryId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.FixedField:
+                case (int)MusteringExportFieldEnum.FixedValue:
                     return eCargo.FieldValue;
 
-                case (int)ExportKeyField.EmployeeNumeric:
+                case (int)MusteringExportFieldEnum.EmployeePersonNumber:
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0");
 
-                case (int)ExportKeyField.Fritekst:
-                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.FreeText:
+                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), subStringFormat: eCargo.Format);
 
                 // Uses the instance's running number, which is an empty string until it is set.
-                case (int)ExportKeyField.Lopenr:
+                case (int)MusteringExportFieldEnum.AutomaticSequenceNumber:
                     return ApplyRowFieldFormat(_lopenummer);
 
-                case (int)ExportKeyField.ExternalEmployeeId:
-                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.ExternalEmployeeId:
+                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, subStringFormat: eCargo.Format);
                 
 
-                case (int)ExportKeyField.WeekNr:
-                    return ApplyRowFieldFormat(cargo.WeekNr, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.WeekNr:
+                    return ApplyRowFieldFormat(cargo.WeekNr, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.TodayDate:
+                case (int)MusteringExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -494,19 +494,19 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeDateOfBirth:
+                case (int)MusteringExportFieldEnum.EmployeeDateOfBirth:
                     return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format);
 
-                case (int)ExportKeyField.CountryCode:
+                case (int)MusteringExportFieldEnum.CountryCode:
                     return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format);
 
-                case (int)ExportKeyField.ExternalPositionId:
-                    return ApplyRowFieldFormat(cargo.ExternalPositionId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.ExternalPositionId:
+                    return ApplyRowFieldFormat(cargo.ExternalPositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CorrelationId:
-                    return ApplyRowFieldFormat(cargo.CorrelationId, format: eCargo.Format);
+                case (int)MusteringExportFieldEnum.CorrelationId:
+                    return ApplyRowFieldFormat(cargo.CorrelationId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.RowSendingId:
+                case (int)MusteringExportFieldEnum.RowSendingId:
                     return ApplyRowFieldFormat(cargo.RowSendingId.GetValueOrDefault(-1).ToString());
 
                 default:
@@ -530,55 +530,55 @@ namespace Calmeria.Service.Integration.Export
 
             switch (fieldId)
             {
-                case (int)ExportKeyField.KeyFieldPositionId:
-                    return ApplyRowFieldFormat(cargo.PositionIdString, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.EmployeePositionId:
+                    return ApplyRowFieldFormat(cargo.PositionIdString, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeName:
-                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.EmployeeWageNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.FirmId:
-                    return ApplyRowFieldFormat(cargo.FirmId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.FirmId:
+                    return ApplyRowFieldFormat(cargo.FirmId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentNumeric:
-                    return ApplyRowFieldFormat(cargo.DepartmentId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.DepartmentId:
+                    return ApplyRowFieldFormat(cargo.DepartmentId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentAlfa:
-                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.DepartmentIdAlfa:
+                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.StartDate:
+                case (int)AbsenceExportFieldEnum.StartDate:
                     if (string.IsNullOrEmpty(eCargo.Format)) { eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat; }
                     return ApplyRowFieldFormat(cargo.StartDatestr, eCargo.Format);
 
-                case (int)ExportKeyField.EndDate:
+                case (int)AbsenceExportFieldEnum.EndDate:
                     if (string.IsNullOrEmpty(eCargo.Format)) { eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat; }
                     return ApplyRowFieldFormat(cargo.EndDatestr, eCargo.Format);
 
-                case (int)ExportKeyField.AbsenceWageCode:
-                    return ApplyRowFieldFormat(cargo.Lonnart, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.WageType:
+                    return ApplyRowFieldFormat(cargo.Lonnart, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.AbsenceWageValue:
+                case (int)AbsenceExportFieldEnum.ResultInHour:
                     // In hours-and-percentage mode, with a percent column or actual percentage in
                     // use, a row at 100 percent gets a blank wage value. So does a row whose
                     // percentage is unset (double.MinValue). For example, a 50 percent row prints
                     // its hours, while a 100 percent row prints nothing.
-                    if ((useActualPercentage || percentColumnExists) && cargo.ExportResultOption == ExportResultIn.HoursAndPercentage)
+                    if ((useActualPercentage || percentColumnExists) && cargo.ExportResultOption == ExportResultIn.ExportHoursEmptyIf100PercentAbsence)
                     {
                         if (cargo.Percentage.IsEqualToWithinTolerance(100) || cargo.Percentage.IsEqualToWithinTolerance(double.MinValue))
                         {
-                            return ApplyRowFieldFormat(string.Empty, formatWageValue: string.Empty);
+                            return ApplyRowFieldFormat(string.Empty, hourformat: string.Empty);
                         }
                     }
-                    return ApplyRowFieldFormat(cargo.ResultInHours, formatWageValue: cargo.ExportResultOption == ExportResultIn.Amounts ? string.Empty : eCargo.Format);
+                    return ApplyRowFieldFormat(cargo.ResultInHours, hourformat: cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.Format);
                     
-                case (int)ExportKeyField.CalendarDays:
-                    return ApplyRowFieldFormat(cargo.CalendarDays, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.NumberOfCalendarDays:
+                    return ApplyRowFieldFormat(cargo.CalendarDays, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.WaveDays:
+                case (int)AbsenceExportFieldEnum.ResultInWorkingDay:
                     // The day count goes through the overload that replaces a blank with zero, so
                     // this field is never empty.
                     return ApplyRowFieldFormatResultInDaysReplaceBlankWithZero(cargo.ResultInDays, format: eCargo.Format);
 
-                case (int)ExportKeyField.Percentage:
+                case (int)AbsenceExportFieldEnum.Percentage:
                     // An unset percentage (double.MinValue) is written as 100. This is the same
                     // case that blanks the wage value above.
                     double p = cargo.Percentage;
@@ -588,32 +588,32 @@ namespace Calmeria.Service.Integration.Export
                         p = 100;
                     }
                     
-                    return ApplyRowFieldFormat(p, formatWageValue: eCargo.Format);
+                    return ApplyRowFieldFormat(p, hourformat: eCargo.Format);
 
-                case (int)ExportKeyField.KeyFieldRowNumber:
+                case (int)AbsenceExportFieldEnum.RowNumber:
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
 
-                case (int)ExportKeyField.AbsenceJobCategoryId:
-                    return ApplyRowFieldFormat(cargo.JobCategoryId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.JobCategoryId:
+                    return ApplyRowFieldFormat(cargo.JobCategoryId, subStringFormat: eCargo.Format);
                     
 
-                case (int)ExportKeyField.AbsenceFixedField:
+                case (int)AbsenceExportFieldEnum.FixedValue:
                     return eCargo.FieldValue;
 
-                case (int)ExportKeyField.EmployeeNumeric:
+                case (int)AbsenceExportFieldEnum.EmployeePersonNumber:
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0");
 
-                case (int)ExportKeyField.KeyFieldTransactionId:
-                    return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.TransactionCounter:
+                    return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.Fritekst:
-                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.FreeText:
+                    return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.ExternalEmployeeId:
-                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.ExternalEmployeeId:
+                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, subStringFormat: eCargo.Format);
 
 
-                case (int)ExportKeyField.TodayDate:
+                case (int)AbsenceExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -621,18 +621,18 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeDateOfBirth:
+                case (int)AbsenceExportFieldEnum.EmployeeDateOfBirth:
                     // The configured format is passed both as the second argument and as the named
                     // format argument.
-                    return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format, format: eCargo.Format);
+                    return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.ExternalPositionId:
-                    return ApplyRowFieldFormat(cargo.ExternalPositionId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.ExternalPositionId:
+                    return ApplyRowFieldFormat(cargo.ExternalPositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CorrelationId:
-                    return ApplyRowFieldFormat(cargo.CorrelationId, format: eCargo.Format);
+                case (int)AbsenceExportFieldEnum.CorrelationId:
+                    return ApplyRowFieldFormat(cargo.CorrelationId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.RowSendingId:
+                case (int)AbsenceExportFieldEnum.RowSendingId:
                     return ApplyRowFieldFormat(cargo.RowSendingId.GetValueOrDefault(-1).ToString());
 
                 default:
@@ -649,22 +649,22 @@ namespace Calmeria.Service.Integration.Export
 
             switch (fieldId)
             {
-                case (int)ExportKeyField.KeyFieldPositionId:
-                    return ApplyRowFieldFormat(cargo.PositionIdString, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.EmployeePositionId:
+                    return ApplyRowFieldFormat(cargo.PositionIdString, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeName:
-                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.EmployeeWageNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.FirmId:
-                    return ApplyRowFieldFormat(cargo.FirmId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.FirmId:
+                    return ApplyRowFieldFormat(cargo.FirmId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentNumeric:
-                    return ApplyRowFieldFormat(cargo.DepartmentId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.DepartmentId:
+                    return ApplyRowFieldFormat(cargo.DepartmentId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.DepartmentAlfa:
-                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.DepartmentIdAlfa:
+                    return ApplyRowFieldFormat(cargo.DepartmentAlfaId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.StartDate:
+                case (int)CostCenterExportFieldEnum.Date:
                     if (isPreview || esc.SumLevel == 1)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -676,7 +676,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.StartDatePeriod:
+                case (int)CostCenterExportFieldEnum.StartDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -688,7 +688,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.EndDatePeriod:
+                case (int)CostCenterExportFieldEnum.EndDatePeriod:
                     if (isPreview || esc.SumLevel == 0)
                     {
                         if (string.IsNullOrEmpty(eCargo.Format))
@@ -700,50 +700,50 @@ namespace Calmeria.Service.Integration.Export
                     }
                     return null;
 
-                case (int)ExportKeyField.WageCode:
-                    return ApplyRowFieldFormat(cargo.WageType, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.WageType:
+                    return ApplyRowFieldFormat(cargo.WageType, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.WageValue:
-                    return ApplyRowFieldFormat(cargo.Result, formatWageValue: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.Result:
+                    return ApplyRowFieldFormat(cargo.Result, hourformat: eCargo.Format);
 
-                case (int)ExportKeyField.FixedField:
+                case (int)CostCenterExportFieldEnum.FixedValue:
                     return eCargo.FieldValue;
                     
-                case (int)ExportKeyField.CostCenterLevelOne:
-                    return ApplyRowFieldFormat(cargo.CostCenterLevel1, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CostCenterLevel1:
+                    return ApplyRowFieldFormat(cargo.CostCenterLevel1, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CostCenterLevelTwo:
-                    return ApplyRowFieldFormat(cargo.CostCenterLevel2, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CostCenterLevel2:
+                    return ApplyRowFieldFormat(cargo.CostCenterLevel2, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CostCenterLevelThree:
-                    return ApplyRowFieldFormat(cargo.CostCenterLevel3, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CostCenterLevel3:
+                    return ApplyRowFieldFormat(cargo.CostCenterLevel3, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CostCenterLevelFour:
-                    return ApplyRowFieldFormat(cargo.CostCenterLevel4, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CostCenterLevel4:
+                    return ApplyRowFieldFormat(cargo.CostCenterLevel4, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CostCenterLevelFive:
-                    return ApplyRowFieldFormat(cargo.CostCenterLevel5, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CostCenterLevel5:
+                    return ApplyRowFieldFormat(cargo.CostCenterLevel5, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CostCenterJobCategoryId:
-                    return ApplyRowFieldFormat(cargo.JobCategoryId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.JobCategoryId:
+                    return ApplyRowFieldFormat(cargo.JobCategoryId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeNumeric:
+                case (int)CostCenterExportFieldEnum.EmployeePersonNumber:
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0");
 
-                case (int)ExportKeyField.KeyFieldRowNumber:
+                case (int)CostCenterExportFieldEnum.RowNumber:
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
 
-                case (int) ExportKeyField.Lopenr:
-                    return ApplyRowFieldFormat(_lopenummer, format: eCargo.Format);
+                case (int) CostCenterExportFieldEnum.AutomaticSequenceNumber:
+                    return ApplyRowFieldFormat(_lopenummer, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.ExternalEmployeeId:
-                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.ExternalEmployeeId:
+                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, subStringFormat: eCargo.Format);
                 
 
-                case (int)ExportKeyField.WeekNr:
-                    return ApplyRowFieldFormat(cargo.WeekNr, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.WeekNr:
+                    return ApplyRowFieldFormat(cargo.WeekNr, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.TodayDate:
+                case (int)CostCenterExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -751,19 +751,19 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeDateOfBirth:
+                case (int)CostCenterExportFieldEnum.EmployeeDateOfBirth:
                     return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format);
 
-                case (int)ExportKeyField.CountryCode:
+                case (int)CostCenterExportFieldEnum.CountryCode:
                     return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format);
 
-                case (int)ExportKeyField.ExternalPositionId:
-                    return ApplyRowFieldFormat(cargo.ExternalPositionId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.ExternalPositionId:
+                    return ApplyRowFieldFormat(cargo.ExternalPositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CorrelationId:
-                    return ApplyRowFieldFormat(cargo.CorrelationId, format: eCargo.Format);
+                case (int)CostCenterExportFieldEnum.CorrelationId:
+                    return ApplyRowFieldFormat(cargo.CorrelationId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.RowSendingId:
+                case (int)CostCenterExportFieldEnum.RowSendingId:
                     return ApplyRowFieldFormat(cargo.RowSendingId.GetValueOrDefault(-1).ToString());
 
                 default:
@@ -781,13 +781,13 @@ namespace Calmeria.Service.Integration.Export
 
             switch (fieldId)
             {
-                case (int)ExportKeyField.KeyFieldTransactionId:
-                    return ApplyRowFieldFormat(cargo.PositionId, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.EmployeePositionId:
+                    return ApplyRowFieldFormat(cargo.PositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.SchemaEmployeeName:
-                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.EmployeeWageNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeWageNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.SchemaDate:
+                case (int)SchemaTimeExportFieldEnum.Date:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -795,31 +795,31 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(cargo.Date, eCargo.Format);
 
-                case (int)ExportKeyField.SchemaWorkHours:
-                    return ApplyRowFieldFormat((cargo.Workhours), formatWageValue: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.WorkHours:
+                    return ApplyRowFieldFormat((cargo.Workhours), hourformat: eCargo.Format);
 
-                case (int)ExportKeyField.FromTime:
+                case (int)SchemaTimeExportFieldEnum.FromTime:
                     // The from and to times are written without the configured format.
                     return ApplyRowFieldFormat((cargo.FromTime));
 
-                case (int)ExportKeyField.ToTime:
+                case (int)SchemaTimeExportFieldEnum.ToTime:
                     return ApplyRowFieldFormat((cargo.ToTime));
 
-                case (int)ExportKeyField.ExternalEmployeeId:
-                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.ExternalEmployeeId:
+                    return ApplyRowFieldFormat(cargo.ExternalEmployeeId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.EmployeeNumeric:
-                    return ApplyRowFieldFormat(cargo.EmployeeSocialSecurityNumber, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.EmployeePersonNumber:
+                    return ApplyRowFieldFormat(cargo.EmployeeSocialSecurityNumber, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.SchemaFixedField:
+                case (int)SchemaTimeExportFieldEnum.FixedValue:
                     return eCargo.FieldValue;
 
                 // Schedule rows use their own row-number and fixed-field keys, not the ones used
                 // by the other export types.
-                case (int)ExportKeyField.SchemaRowNumber:
+                case (int)SchemaTimeExportFieldEnum.RowNumber:
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture));
 
-                case (int)ExportKeyField.TodayDate:
+                case (int)SchemaTimeExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -827,11 +827,11 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format);
 
-                case (int)ExportKeyField.ExternalPositionId:
-                    return ApplyRowFieldFormat(cargo.ExternalPositionId, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.ExternalPositionId:
+                    return ApplyRowFieldFormat(cargo.ExternalPositionId, subStringFormat: eCargo.Format);
 
-                case (int)ExportKeyField.CorrelationId:
-                    return ApplyRowFieldFormat(cargo.CorrelationId, format: eCargo.Format);
+                case (int)SchemaTimeExportFieldEnum.CorrelationId:
+                    return ApplyRowFieldFormat(cargo.CorrelationId, subStringFormat: eCargo.Format);
 
                 default:
                     return null;

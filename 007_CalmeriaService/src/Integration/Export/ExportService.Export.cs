@@ -81,23 +81,23 @@ namespace Calmeria.Service.Integration.Export
 		private void WriteXmlFieldValue(ExportSetupXMLFormatCargo node, ManualExportCargo mec, ExportSetupCargo esc, XmlWriter writer, IExportCargo row, int rowCount)
 		{
 			// Generell funksjonalitet: Metodene under gjør i hovedsak nøyaktig det samme. Men har litt forskjellige måter å hente ut data på
-			if (esc.SetupType == ExportTypeEnum.Produksjon.ToString())
+			if (esc.SetupType == ExportTypeEnum.P.ToString())
 			{
 				WriteFieldProduction(node, mec, esc, writer, row, rowCount);
 			}
-			else if (esc.SetupType == ExportTypeEnum.Kostnadsbærer.ToString())
+			else if (esc.SetupType == ExportTypeEnum.C.ToString())
 			{
 				WriteFieldCostCenter(node, mec, esc, writer, row, rowCount);
 			}
-			else if (esc.SetupType == ExportTypeEnum.Fravær.ToString())
+			else if (esc.SetupType == ExportTypeEnum.F.ToString())
 			{
 				WriteFieldAbsence(node, mec, esc, writer, row, rowCount);
 			}
-			else if (esc.SetupType == ExportTypeEnum.Mønstring.ToString())
+			else if (esc.SetupType == ExportTypeEnum.L.ToString())
 			{
 				WriteFieldMustering(node, mec, esc, writer, row, rowCount);
 			}
-			else if (esc.SetupType == ExportTypeEnum.Schematime.ToString())
+			else if (esc.SetupType == ExportTypeEnum.A.ToString())
 			{
 				// Schedule hours exports are written only through the XmlDocument path in
 				// WriteDataToXmlRecords. An unknown setup type writes nothing inside the element.
@@ -230,7 +230,7 @@ namespace Calmeria.Service.Integration.Export
 					if (exportList != null)
 						countList = exportList.Count;
 
-					if (esc.SetupType == ExportTypeEnum.Produksjon.ToString())
+					if (esc.SetupType == ExportTypeEnum.P.ToString())
 					{
 						if (countList > 0 && obj.XmlNodeTypeID == 1)
 						{
@@ -241,7 +241,7 @@ namespace Calmeria.Service.Integration.Export
 							this.AddDatatoReplicatedTagsProduction(mec, esc, exportList, xmlDoc, obj.FieldOrderID, trHelper);
 						}
 					}
-					else if (esc.SetupType == ExportTypeEnum.Kostnadsbærer.ToString())
+					else if (esc.SetupType == ExportTypeEnum.C.ToString())
 					{
 						if (countList > 0 && obj.XmlNodeTypeID == 1)
 						{
@@ -250,7 +250,7 @@ namespace Calmeria.Service.Integration.Export
 							this.AddDatatoReplicatedTagsCostCenter(mec, esc, exportList, xmlDoc, obj.FieldOrderID, trHelper);
 						}
 					}
-					else if (esc.SetupType == ExportTypeEnum.Fravær.ToString())
+					else if (esc.SetupType == ExportTypeEnum.F.ToString())
 					{
 						if (countList > 0 && obj.XmlNodeTypeID == 1)
 						{
@@ -258,7 +258,7 @@ namespace Calmeria.Service.Integration.Export
 							this.AddDatatoReplicatedTagsAbsence(mec, esc, exportList, xmlDoc, obj.FieldOrderID, trHelper);
 						}
 					}
-					else if (esc.SetupType == ExportTypeEnum.Mønstring.ToString())
+					else if (esc.SetupType == ExportTypeEnum.L.ToString())
 					{
 						if (countList > 0 && obj.XmlNodeTypeID == 1)
 						{
@@ -267,7 +267,7 @@ namespace Calmeria.Service.Integration.Export
 							this.AddDatatoReplicatedTagsMustering(mec, esc, exportList, xmlDoc, obj.FieldOrderID, trHelper);
 						}
 					}
-					else if (esc.SetupType == ExportTypeEnum.Schematime.ToString())
+					else if (esc.SetupType == ExportTypeEnum.A.ToString())
 					{
 						// Schedule hours rows come as List<SchematimeExportCargo>, which the
 						// converter does not accept, so this branch casts objListe directly; any
@@ -330,9 +330,9 @@ namespace Calmeria.Service.Integration.Export
 				var timeTransPlanned = 0;
 				var timeTransExecuted = 0;
 				var totalLoadTime = 0;
-				if (esc.SetupType == ExportTypeEnum.Mønstring.ToString() ||
-					esc.SetupType == ExportTypeEnum.Kostnadsbærer.ToString() ||
-					esc.SetupType == ExportTypeEnum.Produksjon.ToString())
+				if (esc.SetupType == ExportTypeEnum.L.ToString() ||
+					esc.SetupType == ExportTypeEnum.C.ToString() ||
+					esc.SetupType == ExportTypeEnum.P.ToString())
 				{
 					timeTransPlanned = 6;
 					timeTransExecuted = 7;
@@ -724,7 +724,7 @@ namespace Calmeria.Service.Integration.Export
 		public StreamWriter CreateStreamWriter(FileStream fileStream, ExportSetupCargo esCargo)
 		{
 			StreamWriter sw;
-			if (esCargo.SetupType == ExportTypeEnum.Hogia.ToString())
+			if (esCargo.SetupType == ExportTypeEnum.H.ToString())
 			{
 				// Hogia exports always use ISO-8859-1 and ignore FileEncode. Other types pass
 				// FileEncode to Encoding.GetEncoding, which throws for an unknown name.

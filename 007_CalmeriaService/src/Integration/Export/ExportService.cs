@@ -113,7 +113,7 @@ namespace Calmeria.Service.Integration.Export
             // wage type 1.
             if (esc.WageType == 4)
             {
-                if (esc.SetupType != ExportTypeEnum.AbsenceType.ToString())
+                if (esc.SetupType != ExportTypeEnum.F.ToString())
                 {
                     esc.WageType = 1;
                 }
@@ -121,8 +121,8 @@ namespace Calmeria.Service.Integration.Export
 
             // Absence, salary, labor accounting and stock exports in any format except 3 go to the
             // parallel export and return here. The steps below then never run for them.
-            if (esc.SetupType == ExportTypeEnum.AbsenceType.ToString() || esc.SetupType == ExportTypeEnum.SalaryType.ToString()||
-                 esc.SetupType == ExportTypeEnum.LaborAccountingType.ToString() || esc.SetupType == ExportTypeEnum.StockType.ToString())
+            if (esc.SetupType == ExportTypeEnum.F.ToString() || esc.SetupType == ExportTypeEnum.P.ToString()||
+                 esc.SetupType == ExportTypeEnum.C.ToString() || esc.SetupType == ExportTypeEnum.L.ToString())
             {
                 if (esc.Format != 3)
                 {
@@ -332,8 +332,8 @@ namespace Calmeria.Service.Integration.Export
                 var grunnData = new GrunndataService();
                 // The running number is only read and raised when some header or data field uses
                 // it.
-                var isFieldUsed = esc.SetupHeaderFormat.Any(x => x.FieldID == Convert.ToInt32(ExportSetupFieldEnum.RunningNoIncrement)) ||
-                           esc.SetupFormat.Any(x => x.FieldID == Convert.ToInt32(ExportSetupFieldEnum.RunningNoIncrement));
+                var isFieldUsed = esc.SetupHeaderFormat.Any(x => x.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.AutomaticSequenceNumber)) ||
+                           esc.SetupFormat.Any(x => x.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.AutomaticSequenceNumber));
 
                 // The flag stops the header and the footer of one file from raising the number
                 // twice. For example, a stored "41" is saved as "42", and both lines print "42".
@@ -421,7 +421,7 @@ namespace Calmeria.Service.Integration.Export
                                 stringbuilder += recordCountString;
                                 break;
                             }
-                        case (int)ExportSetupFieldEnum.RunningNoIncrement:
+                        case (int)ExportHeaderSetupFormatEnum.AutomaticSequenceNumber:
                             {
                                 var lopennumber = ApplyFieldFormat(_lopenummer, headerColumn.FieldLength,
                                headerColumn.Adjustment, headerColumn.FillCharacter, null, null, null, null);
@@ -458,13 +458,13 @@ namespace Calmeria.Service.Integration.Export
         private int GetExportListCount(ExportSetupCargo esc, object objliste)
         {
             int count = 0;
-            if (esc.SetupType == ExportTypeEnum.SalaryType.ToString() || esc.SetupType == ExportTypeEnum.LaborAccountingType.ToString()  || esc.SetupType == ExportTypeEnum.StockType.ToString())
+            if (esc.SetupType == ExportTypeEnum.P.ToString() || esc.SetupType == ExportTypeEnum.C.ToString()  || esc.SetupType == ExportTypeEnum.L.ToString())
                 count = ((List<VariousExportCargo>)objliste).Count;
-            else if (esc.SetupType == ExportTypeEnum.AbsenceType.ToString())
+            else if (esc.SetupType == ExportTypeEnum.F.ToString())
             {
                 count = ((List<AbsenceExportCargo>)objliste).Count;
             }
-            else if (esc.SetupType == ExportTypeEnum.WorkHoursType.ToString())
+            else if (esc.SetupType == ExportTypeEnum.A.ToString())
             {
                 count = ((List<SchematimeExportCargo>)objliste).Count;
             }
@@ -497,7 +497,7 @@ namespace Calmeria.Service.Integration.Export
                     RelationCargoList<ExportSetupFormatCargo> columnInfo;
                     // The Swedish type takes the column layout already held in the setup. Every
                     // other type loads it from storage.
-                    columnInfo = esc.SetupType == ExportTypeEnum.Swedish01KoinSchemaType.ToString() ? esc.SetupFormat : exportSetupService.GetExportSetupFormat(esc.SetupId, trans);
+                    columnInfo = esc.SetupType == ExportTypeEnum.S.ToString() ? esc.SetupFormat : exportSetupService.GetExportSetupFormat(esc.SetupId, trans);
 
 
 
@@ -517,7 +517,7 @@ namespace Calmeria.Service.Integration.Export
 
 
 
-                    if (esc.SetupType == ExportTypeEnum.SalaryType.ToString())
+                    if (esc.SetupType == ExportTypeEnum.P.ToString())
                     {
                         string frame = string.Empty;
                         var liste = (List<VariousExportCargo>)objliste;
@@ -538,7 +538,7 @@ namespace Calmeria.Service.Integration.Export
                             counter++;
                         }
                     }
-                    else if (esc.SetupType == ExportTypeEnum.LaborAccountingType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.C.ToString())
                     {
                         
                         var liste = (List<VariousExportCargo>)objliste;
@@ -556,7 +556,7 @@ namespace Calmeria.Service.Integration.Export
                             counter++;
                         }
                     }
-                    else if (esc.SetupType == ExportTypeEnum.AbsenceType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.F.ToString())
                     {
                         var liste = (List<AbsenceExportCargo>)objliste;
                         int counter = 1;
@@ -574,7 +574,7 @@ namespace Calmeria.Service.Integration.Export
                         }
 
                     }
-                    else if (esc.SetupType == ExportTypeEnum.StockType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.L.ToString())
                     {
                         var liste = (List<VariousExportCargo>)objliste;
                         int counter = 1;
@@ -592,7 +592,7 @@ namespace Calmeria.Service.Integration.Export
                         }
 
                     }
-                    else if (esc.SetupType == ExportTypeEnum.WorkHoursType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.A.ToString())
                     {
                         var liste = (List<SchematimeExportCargo>)objliste;
                         int counter = 1;
@@ -604,7 +604,7 @@ namespace Calmeria.Service.Integration.Export
                             int column = 1;
                             foreach (var col in columnInfo)
                             {
-                                if (col.FieldID == Convert.ToInt32(ExportSetupFieldEnum.UserInput))
+                                if (col.FieldID == Convert.ToInt32(SchemaTimeExportFieldEnum.UserInput))
                                 {
                                     //Fetching the 'User input' field from records for workhour Export
                                     string val = GetExportUserInputValuebyFieldKey(mec, column);
@@ -640,7 +640,7 @@ namespace Calmeria.Service.Integration.Export
                         }
 
                     }
-                    else if (esc.SetupType == ExportTypeEnum.Swedish01KoinSchemaType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.S.ToString())
                     {
 
                         var liste = (List<SweedishSchemaExportCargo>)objliste;
@@ -659,7 +659,7 @@ namespace Calmeria.Service.Integration.Export
                         }
 
                     }
-                    else if (esc.SetupType == ExportTypeEnum.HogiaPersonType.ToString())
+                    else if (esc.SetupType == ExportTypeEnum.H.ToString())
                     {
                         // The Hogia schema replaces the builder. Any header appended above is not
                         // part of the file, and the footer and footer block are appended to the
@@ -746,7 +746,7 @@ namespace Calmeria.Service.Integration.Export
         /// Finds the node with the given FieldOrderID. When nothing matches, it returns a new empty
         /// cargo rather than null, so callers get default values.
         /// </summary>
-        private ExportSetupXMLFormatCargo FindNodeInList(int id, bool isRoot)
+        private ExportSetupXMLFormatCargo FindNodeInList(int id, bool isRoot = false)
         {
             var node = new ExportSetupXMLFormatCargo();
             foreach (var exportSetupXmlFormatCargo in _selectedIdList)
@@ -792,12 +792,12 @@ namespace Calmeria.Service.Integration.Export
                     XmlText text;
                     // Only static value fields with a non-empty value get text. Other leaf fields
                     // stay empty here.
-                    if (!string.IsNullOrEmpty(exportSetupXmlFormatCargo.FieldValue) && (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportSetupFieldEnum.Staticvalue)))
+                    if (!string.IsNullOrEmpty(exportSetupXmlFormatCargo.FieldValue) && (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.FixedValue)))
                     {
                         text = xmlDoc.CreateTextNode(exportSetupXmlFormatCargo.FieldValue);
                         element.AppendChild(text);
                     }
-                    if (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportSetupFieldEnum.Date))
+                    if (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.Date))
                     {
                         if (string.IsNullOrEmpty(exportSetupXmlFormatCargo.Format))
                         {

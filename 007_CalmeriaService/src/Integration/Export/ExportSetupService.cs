@@ -159,7 +159,7 @@ namespace Calmeria.Service.Integration.Export
                     case ExportSetupFormatEnum.XML:
                         retStp.SetupXmlFormat = _exportSetupSqlDb.GetExportSetupXmlFormat(setupId, transactionHelper);
                         break;
-                    case ExportSetupFormatEnum.Delimited:
+                    case ExportSetupFormatEnum.Separated:
                     case ExportSetupFormatEnum.FixedLength:
                         retStp.SetupFormat = _exportSetupSqlDb.GetExportSetupFormat(setupId, transactionHelper);
                         break;
@@ -168,7 +168,7 @@ namespace Calmeria.Service.Integration.Export
                     case ExportSetupFormatEnum.Preview:
                         retStp.SetupFormat = new RelationCargoList<ExportSetupFormatCargo>();
                         break;
-                    case ExportSetupFormatEnum.JSON:
+                    case ExportSetupFormatEnum.Json:
                         retStp.SetupJsonFormat = _exportSetupSqlDb.GetExportSetupJsonFormat(setupId, transactionHelper);
                         // Only JSON setups carry an API configuration. For the other formats
                         // ApiConfiguration is not loaded here.
@@ -403,13 +403,13 @@ namespace Calmeria.Service.Integration.Export
                     case ExportSetupFormatEnum.XML:
                         this.SaveExportSetupXmlFormat(exportSetupCargo.SetupXmlFormat, exportSetupCargo.SetupId, transactionHelper);
                         break;
-                    case ExportSetupFormatEnum.JSON:
+                    case ExportSetupFormatEnum.Json:
                         // retVal is passed here rather than SetupId. They are equal because
                         // SetupId was set from retVal just above.
                         this.SaveApiConfigurationForSetup(exportSetupCargo.ApiConfiguration, retVal, exportSetupCargo.ExportTransferOption, transactionHelper);
                         this.SaveExportSetupJsonFormat(exportSetupCargo.SetupJsonFormat, exportSetupCargo.SetupId, transactionHelper);
                         break;
-                    case ExportSetupFormatEnum.Delimited:
+                    case ExportSetupFormatEnum.Separated:
                     case ExportSetupFormatEnum.FixedLength:
                     // Preview setups are saved through the delimited/fixed path. On load they get
                     // an empty list instead of a database read, so any saved Preview rows are not
@@ -464,7 +464,7 @@ namespace Calmeria.Service.Integration.Export
 
             // The JSON-with-backup check throws ValidationException before the general result is
             // checked, so this rule wins even when other validation errors exist.
-            if (exportSetupCargo.FormatEnum == ExportSetupFormatEnum.JSON && exportSetupCargo.BackupFileToDb)
+            if (exportSetupCargo.FormatEnum == ExportSetupFormatEnum.Json && exportSetupCargo.BackupFileToDb)
             {
                 throw new ValidationException("JSON setups dont support file backups");
             }
@@ -1301,7 +1301,7 @@ namespace Calmeria.Service.Integration.Export
             // produce an empty row.
             switch (setupCargo.Format)
             {
-                case (int)ExportSetupFormatEnum.Delimited:
+                case (int)ExportSetupFormatEnum.Separated:
                 case (int)ExportSetupFormatEnum.FixedLength:
                 {
                     foreach (ExportSetupFormatCargo e in setupCargo.SetupFormat)
@@ -1376,7 +1376,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     break;
                 }
-                case (int)ExportSetupFormatEnum.JSON:
+                case (int)ExportSetupFormatEnum.Json:
                 {
                     foreach (ExportSetupJsonFormatCargo e in setupCargo.SetupJsonFormat)
                     {
@@ -1405,7 +1405,7 @@ namespace Calmeria.Service.Integration.Export
             var dataRow = new List<string>();
             switch (exportSetupCargo.Format)
             {
-                case (int)ExportSetupFormatEnum.Delimited:
+                case (int)ExportSetupFormatEnum.Separated:
                 case (int)ExportSetupFormatEnum.FixedLength:
                 {
                     // The fixed-length flag is passed down, so padding is decided inside the
@@ -1431,7 +1431,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     break;
                 }
-                case (int)ExportSetupFormatEnum.JSON:
+                case (int)ExportSetupFormatEnum.Json:
                 {
                     foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                     {
@@ -1455,27 +1455,27 @@ namespace Calmeria.Service.Integration.Export
                 // Each configured field is checked against every id with separate ifs. A field id
                 // that matches none of them adds nothing, so the row can be shorter than the
                 // setup.
-                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.EmployeeId)
+                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.AnstalldNr)
                 {
                     dataRow.Add(anstalldNo);
                 }
-                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.StartDate)
+                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.StartDag)
                 {
                     dataRow.Add(hapCargo.StartDag);
                 }
-                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.StartTime)
+                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.StartTid)
                 {
                     dataRow.Add(hapCargo.StartTid);
                 }
-                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.EndDate)
+                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.SlutDag)
                 {
                     dataRow.Add(hapCargo.SlutDag);
                 }
-                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.EndTime)
+                if (exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.SlutTid)
                 {
                     dataRow.Add(hapCargo.SlutTid);
                 }
-                if(exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.ArbLength)
+                if(exportSetupFormatCargo.FieldID == (int)HogiaSchemaExportFieldEnum.Langd)
                 {
                     dataRow.Add(hapCargo.Langd);
                 }
@@ -1489,11 +1489,11 @@ namespace Calmeria.Service.Integration.Export
 
             // Any format other than delimited or fixed length is read from SetupXmlFormat,
             // including JSON and Preview.
-            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Delimited || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
+            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Separated || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
             {
                 foreach (ExportSetupFormatCargo exportSetupFormatCargo in exportSetupCargo.SetupFormat)
                 {
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.EmployeeWageNumber)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.EmployeeID)
                     {
                         dataRow.Add(cargo.EmployeeID);
                     }
@@ -1501,11 +1501,11 @@ namespace Calmeria.Service.Integration.Export
                     {
                         dataRow.Add(cargo.EndDate);
                     }
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.Fillcharacter)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.Filler)
                     {
                         dataRow.Add(cargo.Filler);
                     }
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.FirmId)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.FirmID)
                     {
                         dataRow.Add(cargo.FirmID);
                     }
@@ -1531,7 +1531,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 foreach (ExportSetupXMLFormatCargo exportSetupFormatCargo in exportSetupCargo.SetupXmlFormat)
                 {
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.EmployeeWageNumber)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.EmployeeID)
                     {
                         dataRow.Add(cargo.EmployeeID);
                     }
@@ -1539,11 +1539,11 @@ namespace Calmeria.Service.Integration.Export
                     {
                         dataRow.Add(cargo.EndDate);
                     }
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.Fillcharacter)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.Filler)
                     {
                         dataRow.Add(cargo.Filler);
                     }
-                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.FirmId)
+                    if (exportSetupFormatCargo.FieldID == (int)SweedishSchemaExportFieldEnum.FirmID)
                     {
                         dataRow.Add(cargo.FirmID);
                     }
@@ -1572,12 +1572,12 @@ namespace Calmeria.Service.Integration.Export
         {
             var dataRow = new List<string>();
 
-            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Delimited || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
+            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Separated || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
             {
                 bool isFixedLength = exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength;
                 // A setup counts as a calendar setup when any field asks for length in days. This
                 // is decided once per row and passed to every field's formatter.
-                bool isCalendarSetup = exportSetupCargo.SetupFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.LengthDays);
+                bool isCalendarSetup = exportSetupCargo.SetupFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.NumberOfCalendarDays);
 
                 foreach (ExportSetupFormatCargo e in exportSetupCargo.SetupFormat)
                 {
@@ -1595,9 +1595,9 @@ namespace Calmeria.Service.Integration.Export
                     dataRow.Add(_exportService.GetFormattedValueForAbsenceDataByFieldId(e, cargo, isFixedLength, isCalendarSetup, false));
                 }
             }
-            else if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.JSON)
+            else if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Json)
             {
-                bool isCalendarSetup = exportSetupCargo.SetupJsonFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.LengthDays);
+                bool isCalendarSetup = exportSetupCargo.SetupJsonFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.NumberOfCalendarDays);
 
                 foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                 {
@@ -1618,7 +1618,7 @@ namespace Calmeria.Service.Integration.Export
             }
             else
             {
-                bool isCalendarSetup = exportSetupCargo.SetupXmlFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.LengthDays);
+                bool isCalendarSetup = exportSetupCargo.SetupXmlFormat.Any(x => x.FieldID == (int)AbsenceExportFieldEnum.NumberOfCalendarDays);
 
                 foreach (ExportSetupXMLFormatCargo e in exportSetupCargo.SetupXmlFormat)
                 {
@@ -1645,7 +1645,7 @@ namespace Calmeria.Service.Integration.Export
         public List<string> GetCostCenterData(int rowIndex, VariousExportCargo cargo, ExportSetupCargo exportSetupCargo, string automaticSequenceNumber)
         {
             var dataRow = new List<string>();
-            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Delimited || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
+            if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Separated || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
             {
                 bool isFixedLength = exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength;
                 foreach (ExportSetupFormatCargo e in exportSetupCargo.SetupFormat)
@@ -1671,7 +1671,7 @@ namespace Calmeria.Service.Integration.Export
                     dataRow.Add(this._exportService.GetFormattedValueFromCostCenterExportByFieldId(e, cargo));
                 }
             }
-            else if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.JSON)
+            else if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Json)
             {
                 foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                 {
@@ -1716,7 +1716,7 @@ namespace Calmeria.Service.Integration.Export
             var dataRow = new List<string>();
             switch (exportSetupCargo.Format)
             {
-                case (int)ExportSetupFormatEnum.Delimited:
+                case (int)ExportSetupFormatEnum.Separated:
                 case (int)ExportSetupFormatEnum.FixedLength:
                     {
                         bool isFixedLength = exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength;
@@ -1771,7 +1771,7 @@ namespace Calmeria.Service.Integration.Export
                         }
                         break;
                     }
-                case (int)ExportSetupFormatEnum.JSON:
+                case (int)ExportSetupFormatEnum.Json:
                     {
                         foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                         {
@@ -1806,7 +1806,7 @@ namespace Calmeria.Service.Integration.Export
 
             switch (exportSetupCargo.Format)
             {
-                case (int)ExportSetupFormatEnum.Delimited:
+                case (int)ExportSetupFormatEnum.Separated:
                 case (int)ExportSetupFormatEnum.FixedLength:
                 {
                     foreach (ExportSetupFormatCargo e in exportSetupCargo.SetupFormat)
@@ -1820,24 +1820,24 @@ namespace Calmeria.Service.Integration.Export
                 }
                 case (int)ExportSetupFormatEnum.Preview:
                 {
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int) WintidFormatEnum.WintidEmployeePositionId,
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int) ProductionExportFieldEnum.EmployeePositionId,
                                                                      exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidDate,
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Date,
                                                                      exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionJobNr,
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.JobNumber,
                                                                      exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidJobCatId,
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.JobCategoryId,
                                                                      exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionPfield1, exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionPfield2, exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionPfield3, exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionPfield4, exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidProductionPfield5, exportSetupCargo.SetupTypeEnum));
-                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)WintidFormatEnum.WintidResultInHour, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Pfield1, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Pfield2, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Pfield3, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Pfield4, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Pfield5, exportSetupCargo.SetupTypeEnum));
+                    dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int)ProductionExportFieldEnum.Result, exportSetupCargo.SetupTypeEnum));
 
                     break;
                 }
-                case (int)ExportSetupFormatEnum.JSON:
+                case (int)ExportSetupFormatEnum.Json:
                 {
                     foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                     {
@@ -1879,7 +1879,7 @@ namespace Calmeria.Service.Integration.Export
 
         public bool IsUserInputField(int fieldId)
         {
-            bool isUserInputField = fieldId == (int)WintidFormatEnum.WintidUserInput ||
+            bool isUserInputField = fieldId == (int)ProductionExportFieldEnum.UserInput ||
                                     fieldId == (int)AbsenceExportFieldEnum.UserInput ||
                                     fieldId == (int)CostCenterExportFieldEnum.UserInput ||
                                     fieldId == (int)MusteringExportFieldEnum.UserInput ||
@@ -1896,15 +1896,15 @@ namespace Calmeria.Service.Integration.Export
         {
             switch (exportSetupCargo)
             {
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.L:
                     return System.Enum.IsDefined(typeof(MusteringExportFieldEnum), fieldId);
-                case ExportTypeEnum.CostCenter:
+                case ExportTypeEnum.C:
                     return System.Enum.IsDefined(typeof(CostCenterExportFieldEnum), fieldId);
-                case ExportTypeEnum.Production:
+                case ExportTypeEnum.P:
                     return System.Enum.IsDefined(typeof(ProductionExportFieldEnum), fieldId);
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     return System.Enum.IsDefined(typeof(AbsenceExportFieldEnum), fieldId);
-                case ExportTypeEnum.SchemaTime:
+                case ExportTypeEnum.A:
                     return System.Enum.IsDefined(typeof(SchemaTimeExportFieldEnum), fieldId);
             }
 
@@ -1917,7 +1917,7 @@ namespace Calmeria.Service.Integration.Export
 
             switch (exportType)
             {
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.L:
                     // Pelrimex with a known resource return at once. Any other id falls through to the
                     // enum-name lookup below.
                     switch (fieldId)
@@ -1953,7 +1953,7 @@ namespace Calmeria.Service.Integration.Export
                     headerText = ((MusteringExportFieldEnum)fieldId).ToString();
                     break;
 
-                case ExportTypeEnum.CostCenter:
+                case ExportTypeEnum.C:
                     switch (fieldId)
                     {
                         case 113: return WinTid.Wintid_Export_EmployeePositionId;
@@ -1988,7 +1988,7 @@ namespace Calmeria.Service.Integration.Export
                     headerText = ((CostCenterExportFieldEnum)fieldId).ToString();
                     break;
 
-                case ExportTypeEnum.Production:
+                case ExportTypeEnum.P:
                     switch (fieldId)
                     {
                         case 113: return WinTid.Wintid_Export_EmployeePositionId;
@@ -2029,7 +2029,7 @@ namespace Calmeria.Service.Integration.Export
                     headerText = ((ProductionExportFieldEnum)fieldId).ToString();
                     break;
 
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     switch (fieldId)
                     {
                         case 113: return WinTid.Wintid_Export_EmployeePositionId;
@@ -2059,7 +2059,7 @@ namespace Calmeria.Service.Integration.Export
                     headerText = ((AbsenceExportFieldEnum)fieldId).ToString();
                     break;
 
-                case ExportTypeEnum.SchemaTime:
+                case ExportTypeEnum.A:
                     switch (fieldId)
                     {
                         case 105: return WinTid.WinTid_Generell_EmployeePositionId;
@@ -2077,7 +2077,7 @@ namespace Calmeria.Service.Integration.Export
                     headerText = ((SchemaTimeExportFieldEnum)fieldId).ToString();
 
                     break;
-                case ExportTypeEnum.Hogia:
+                case ExportTypeEnum.H:
                     switch (fieldId)
                     {
                         case 0: return WinTid.PersonaliaAnsattNr;
@@ -2091,7 +2091,7 @@ namespace Calmeria.Service.Integration.Export
 
                     headerText = ((HogiaSchemaExportFieldEnum)fieldId).ToString();
                     break;
-                case ExportTypeEnum.Sweedish:
+                case ExportTypeEnum.S:
                     switch (fieldId)
                     {
                         case 3: return WinTid.Wintid_Export_EmployeePositionId;
@@ -2148,7 +2148,7 @@ namespace Calmeria.Service.Integration.Export
                 }
                 // Preview and JSON setups have no file name, so the 1 to 250 character rule only
                 // applies to the file-based formats.
-                if (setup.Format != (int)ExportSetupFormatEnum.Preview && setup.Format != (int)ExportSetupFormatEnum.JSON)
+                if (setup.Format != (int)ExportSetupFormatEnum.Preview && setup.Format != (int)ExportSetupFormatEnum.Json)
                 {
                     if (setup.FileName == null || string.IsNullOrEmpty(setup.FileName) || setup.FileName.Trim().Length == 0 ||
                         setup.FileName.Trim().Length > 250)
@@ -2222,7 +2222,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 // Only file transfer has a prefix rule. A null transfer option also lands here and
                 // turns the check off.
-                if (exportTransferOption != ExportSetupTransfer.File)
+                if (exportTransferOption != ExportSetupTransfer.FileArea)
                 {
                     return (false, (string)null);
                 }
@@ -2359,7 +2359,7 @@ namespace Calmeria.Service.Integration.Export
 
         private void ValidateApiConfigurationIfUsed(ExportSetupCargo setup, ref List<ValidationModel> validationModels)
         {
-            if (setup.Format != (int)ExportSetupFormatEnum.JSON || setup.ExportTransferOptionEnum != ExportSetupTransfer.Api)
+            if (setup.Format != (int)ExportSetupFormatEnum.Json || setup.ExportTransferOptionEnum != ExportSetupTransfer.API)
             {
                 return;
             }
@@ -2427,7 +2427,7 @@ namespace Calmeria.Service.Integration.Export
 
         private bool IsRootTypeNode(RelationCargoList<ExportSetupXMLFormatCargo> items, string parent)
         {
-            return items.Any(x => x.XmlFieldName == parent && x.XmlNodeTypeID == (int) XMLNodeTypeEnum.Object);
+            return items.Any(x => x.XmlFieldName == parent && x.XmlNodeTypeID == (int) XMLNodeTypeEnum.RootType);
         }
 
         private bool ValidateFieldNameForJsonOrXml(string fieldName, out string errorMessage, bool isJson)
@@ -2600,7 +2600,7 @@ namespace Calmeria.Service.Integration.Export
 
         private void ValidateJsonRows(ExportSetupCargo setup, IdOgStrengListe formatFieldList, List<int> fieldList, GeneriskIdOgCargoListe<string, AuxiliaryInfoEmployeeCargo> auxInfo, ref List<ValidationModel> validationModels)
         {
-            if (setup.FormatEnum != ExportSetupFormatEnum.JSON || setup.SetupJsonFormat == null)
+            if (setup.FormatEnum != ExportSetupFormatEnum.Json || setup.SetupJsonFormat == null)
             {
                 return;
             }
@@ -2850,7 +2850,7 @@ namespace Calmeria.Service.Integration.Export
 
                         // check if a root node is below root path, in that case sifferent rows needs to be set
                         //Root node + descendant = no match
-                        if (!string.IsNullOrEmpty(nodeTypeB) && nodeType == nodeTypeB && xmlRowB.XmlNodeTypeID == (int)XMLNodeTypeEnum.Object)
+                        if (!string.IsNullOrEmpty(nodeTypeB) && nodeType == nodeTypeB && xmlRowB.XmlNodeTypeID == (int)XMLNodeTypeEnum.RootType)
                         {
                             var message = WinTid.Wintid_Export_BelowRootError;
                             var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRowB.FieldOrderID);
@@ -2872,7 +2872,7 @@ namespace Calmeria.Service.Integration.Export
                         //Descendant may have multiple jobs/actions as ancestors
                         //Descedant may not have multiple Root node ancestors
                         if (!string.IsNullOrEmpty(parentNodeB) && parentNodeA == parentNodeB &&
-                            parentIsRootNode && xmlRowB.XmlNodeTypeID == (int)XMLNodeTypeEnum.Action &&
+                            parentIsRootNode && xmlRowB.XmlNodeTypeID == (int)XMLNodeTypeEnum.FieldType &&
                             fieldList.Contains(columnIdB))
                         {
                             var message = WinTid.Wintid_Export_ExportTypefieldMappingBelowRoot;
@@ -2905,7 +2905,7 @@ namespace Calmeria.Service.Integration.Export
 
                 if (!string.IsNullOrEmpty(fieldValue) && !string.IsNullOrEmpty(nodeType))
                 {
-                    if (xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.Object || xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.Item)
+                    if (xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.RootType || xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.GroupType)
                     {
                         if (fieldValue != WinTid.Wintid_Export_GenericType)
                         {
@@ -2917,7 +2917,7 @@ namespace Calmeria.Service.Integration.Export
                 }
                 // Item and Action nodes need a parent. The error is only raised when the row has a
                 // name, because an unnamed row already gets the mandatory-column error.
-                if ((xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.Item || xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.Action) && string.IsNullOrEmpty(parentNode?.Trim()))
+                if ((xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.GroupType || xmlRow.XmlNodeTypeID == (int)XMLNodeTypeEnum.FieldType) && string.IsNullOrEmpty(parentNode?.Trim()))
                 {
                     if (!string.IsNullOrEmpty(xmlRow.XmlFieldName?.Trim()))
                     {
@@ -3127,27 +3127,27 @@ namespace Calmeria.Service.Integration.Export
             bool isFieldAvailable = false;
             bool perDaySumLevel = setup.SumLevelEnum == ExportSetupSumLevel.PerDay;
 
-            if (setup.SetupTypeEnum == ExportTypeEnum.Production)
+            if (setup.SetupTypeEnum == ExportTypeEnum.P)
             {
                 var enumList = Enum.GetValues(typeof(ProductionExportFieldEnum)).Cast<int>().ToList();
                 this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)ProductionExportFieldEnum.FromTime,
-                    (int)ProductionExportFieldEnum.ToTime, (int)ProductionExportFieldEnum.DeptIdAlfa,
+                    (int)ProductionExportFieldEnum.ToTime, (int)ProductionExportFieldEnum.DepartmentIdAlfa,
                     (int)ProductionExportFieldEnum.WeekNr, (int)ProductionExportFieldEnum.InvoiceText);
                 isFieldAvailable = true;
             }
-            else if (setup.SetupTypeEnum == ExportTypeEnum.CostCenter)
+            else if (setup.SetupTypeEnum == ExportTypeEnum.C)
             {
                 var enumList = Enum.GetValues(typeof(CostCenterExportFieldEnum)).Cast<int>().ToList();
                 this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)CostCenterExportFieldEnum.FromTime,
-                    (int)CostCenterExportFieldEnum.ToTime, (int)CostCenterExportFieldEnum.DeptIdAlfa,
+                    (int)CostCenterExportFieldEnum.ToTime, (int)CostCenterExportFieldEnum.DepartmentIdAlfa,
                     (int)CostCenterExportFieldEnum.WeekNr, -1);
                 isFieldAvailable = true;
             }
-            else if (setup.SetupTypeEnum == ExportTypeEnum.Various)
+            else if (setup.SetupTypeEnum == ExportTypeEnum.L)
             {
                 var enumList = Enum.GetValues(typeof(MusteringExportFieldEnum)).Cast<int>().ToList();
                 this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)MusteringExportFieldEnum.FromTime,
-                    (int)MusteringExportFieldEnum.ToTime, (int)MusteringExportFieldEnum.DeptIdAlfa,
+                    (int)MusteringExportFieldEnum.ToTime, (int)MusteringExportFieldEnum.DepartmentIdAlfa,
                     (int)MusteringExportFieldEnum.WeekNr, -1);
                 isFieldAvailable = true;
             }
@@ -3159,7 +3159,7 @@ namespace Calmeria.Service.Integration.Export
                 AddXMLNodes(_variousFieldList, setup.SetupTypeEnum, setup.ExportTransferOptionEnum);
             }
 
-            if (setup.FormatEnum == ExportSetupFormatEnum.JSON)
+            if (setup.FormatEnum == ExportSetupFormatEnum.Json)
             {
                 this.AddJsonNodes(_variousFieldList, setup.SetupTypeEnum, setup.ExportTransferOptionEnum);
             }
@@ -3271,7 +3271,7 @@ namespace Calmeria.Service.Integration.Export
                     else if (cellContent == WinTid.Wintid_Calender_WeekNumber)
                     {
                         // Week number cannot be used when the export is summed per period.
-                        if (setup.SumLevelEnum == ExportSetupSumLevel.Period)
+                        if (setup.SumLevelEnum == ExportSetupSumLevel.PerPeriod)
                         {
                             var message = WinTid.CantUseWeekNumberWithPeriod;
                             var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
@@ -3292,7 +3292,7 @@ namespace Calmeria.Service.Integration.Export
 
                 ValidateMandatoryFieldsInRows(setup, ref validationModels);
             }
-            else if (setup.FormatEnum == ExportSetupFormatEnum.Delimited)
+            else if (setup.FormatEnum == ExportSetupFormatEnum.Separated)
             {
                 foreach (var row in setup.SetupFormat)
                 {
@@ -3374,7 +3374,7 @@ namespace Calmeria.Service.Integration.Export
 
                     else if (cellContent == WinTid.Wintid_Calender_WeekNumber)
                     {
-                        if (setup.SumLevelEnum == ExportSetupSumLevel.Period)
+                        if (setup.SumLevelEnum == ExportSetupSumLevel.PerPeriod)
                         {
                             var message = WinTid.CantUseWeekNumberWithPeriod;
                             var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
@@ -3431,7 +3431,7 @@ namespace Calmeria.Service.Integration.Export
 
             if (setup.FormatEnum == ExportSetupFormatEnum.XML)
             {
-                AddXMLNodes(_schemaFieldList, ExportTypeEnum.SchemaTime, setup.ExportTransferOptionEnum);
+                AddXMLNodes(_schemaFieldList, ExportTypeEnum.A, setup.ExportTransferOptionEnum);
             }
         }
 
@@ -3464,13 +3464,13 @@ namespace Calmeria.Service.Integration.Export
             {
                 // The alpha department id is offered only when alpha department numbers are in
                 // use. From and to time and the automatic sequence are never offered.
-                if (enumField == AbsenceExportFieldEnum.AbsenceDeptIdAlpha && !usingAlphaDepartmentPelrimex)
+                if (enumField == AbsenceExportFieldEnum.DepartmentIdAlfa && !usingAlphaDepartmentPelrimex)
                 {
                     continue;
                 }
 
-                if (enumField == AbsenceExportFieldEnum.AbsenceFromTimeSet ||
-                    enumField == AbsenceExportFieldEnum.AbsenceToTimeSet || enumField == AbsenceExportFieldEnum.AutomaticSequenceNumber)
+                if (enumField == AbsenceExportFieldEnum.FromTime ||
+                    enumField == AbsenceExportFieldEnum.ToTime || enumField == AbsenceExportFieldEnum.AutomaticSequenceNumber)
                 {
                     continue;
                 }
@@ -3490,7 +3490,7 @@ namespace Calmeria.Service.Integration.Export
                 AddXMLNodes(_absenceFieldList, setup.SetupTypeEnum, setup.ExportTransferOptionEnum);
             }
 
-            if (setup.FormatEnum == ExportSetupFormatEnum.JSON)
+            if (setup.FormatEnum == ExportSetupFormatEnum.Json)
             {
                 this.AddJsonNodes(_absenceFieldList, setup.SetupTypeEnum, setup.ExportTransferOptionEnum);
             }
@@ -3504,7 +3504,7 @@ namespace Calmeria.Service.Integration.Export
             var mandatoryMessage = WinTid.Wintid_Export_MandatoryList + localNewLineCharacter;
             if (setup.IsVariousExport)
             {
-                if (setup.SetupTypeEnum == ExportTypeEnum.Various)
+                if (setup.SetupTypeEnum == ExportTypeEnum.L)
                 {
                     mandatoryMessage += "- " + WinTid.Wintid_Export_Either + " " + WinTid.Wintid_Export_ExternalEmployeeId + " " +
                                         WinTid.Wintid_Export_Or +
@@ -3534,7 +3534,7 @@ namespace Calmeria.Service.Integration.Export
                         }
                     }
                 }
-                else if (setup.SetupTypeEnum == ExportTypeEnum.Production)
+                else if (setup.SetupTypeEnum == ExportTypeEnum.P)
                 {
                     mandatoryMessage += "- " + WinTid.Wintid_Export_Either + " " + WinTid.Wintid_Export_JobNumber + "\r\n" +
                                         "                                            " + WinTid.Wintid_Export_Or +
@@ -3555,7 +3555,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                 }
 
-                else if (setup.SetupTypeEnum == ExportTypeEnum.CostCenter)
+                else if (setup.SetupTypeEnum == ExportTypeEnum.C)
                 {
                     mandatoryMessage += "- " + WinTid.Wintid_Export_Either + " " + WinTid.Wintid_Export_ExternalEmployeeId + " " +
                                         WinTid.Wintid_Export_Or +

@@ -753,7 +753,7 @@ namespace Calmeria.Service.Integration.Export
                 throw new ValidationException($"Export setup {exportSetup.SetupName} is of unsupported type {exportSetup.SetupTypeEnum}. Setup can not be exported to API");
             }
 
-            if (exportSetup.ExportTransferOption != (int)ExportSetupTransferOptionEnum.WinTidApi)
+            if (exportSetup.ExportTransferOption != (int)ExportSetupTransfer.API)
             {
                 throw new ValidationException($"Export setup {exportSetup.SetupName} is not configured to export to API. Setup can not be exported to API.");
             }

@@ -202,7 +202,7 @@ namespace Calmeria.Service.Integration.Export
                 new AuditLogDataObject(AuditLogDataKey.Employee, null, employeeId),
                 new AuditLogDataObject(AuditLogDataKey.Name, null, employee.Name),
                 new AuditLogDataObject(AuditLogDataKey.ExternalEmployeeId, null, employee.ExternalEmployeeId),
-            });
+            }, null);
             logData.Add(AuditLogDataKey.Employee, new List<AuditLogCargoData>
             {
                 employeeCargo

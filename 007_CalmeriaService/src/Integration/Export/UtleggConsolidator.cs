@@ -55,7 +55,7 @@ namespace Calmeria.Service.Integration.Export
             // sorting the numbers follow chunk order rather than output order.
             SetTransactionCounterIdOnRowsIfUsed(esc, exportRowCount, data);
             
-            if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.Api)
+            if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.API)
             {
                 // A null file name is passed because the API path writes rows to the api_export
                 // tables and never creates a file.
@@ -67,14 +67,14 @@ namespace Calmeria.Service.Integration.Export
             }
             // Dynamic LINQ sorting needs concrete VariousExportCargo rows; the Cast throws if any
             // row is of another cargo type.
-            if (esc.SetupType == ExportTypeEnum.VariousExport.ToString() && esc.SetupSorting.Count > 0)
+            if (esc.SetupType == ExportTypeEnum.C.ToString() && esc.SetupSorting.Count > 0)
             {
                 // Transforming to VariousExportCargo to use Dynamic Linq
                 var variousData = data.Cast<VariousExportCargo>()
                     .AsQueryable()
                     .OrderBy(string.Join(", ", esc.SetupSorting.OrderBy(x => x.SortOrder)
                     .Select(setupSort => new { setupSort, sortOrder = setupSort.SortType == 0 ? "ASC" : "DESC" })
-                    .Select(a => new { a.setupSort, sortField = IntegrationFormatsConstants.MapExportSortingToVarious[a.setupSort.Criteria] })
+                    .Select(a => new { a.setupSort, a.sortOrder, sortField = IntegrationFormatsConstants.MapExportSortingToVarious[(ExportSetupSortingCriteriaEnum)a.setupSort.Criteria] })
                     .Select(a => $"{a.sortField} {a.sortOrder}")
                     .ToArray()))
                     .ToList();
@@ -91,7 +91,7 @@ namespace Calmeria.Service.Integration.Export
                         // KeyNotFoundException.
                         var sortGenerateNewFieldNames = esc.SetupSorting
                             .Where(x => x.GenerateNewFile)
-                            .Select(setup => IntegrationFormatsConstants.MapExportSortingToVarious[setup.Criteria])
+                            .Select(setup => IntegrationFormatsConstants.MapExportSortingToVarious[(ExportSetupSortingCriteriaEnum)setup.Criteria])
                             .ToList();
                         // Grouping keeps the order from the sort inside each group, so each
                         // numbered file is still sorted. For example, two distinct key values
@@ -133,11 +133,11 @@ namespace Calmeria.Service.Integration.Export
             {
                 ConsolidateXmlDataToFile(fileName, sorted, mec, esc, exportService);
             }
-            else if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.File)
+            else if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.FileArea)
             {
                 ConsolidateJsonDataToFile(fileName, sorted, mec, esc, exportService);
             }
-            else if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.Api)
+            else if (esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.API)
             {
                 ConsolidateJsonDataExportToApi(fileName, sorted, mec, esc, exportService);
             }
@@ -171,14 +171,14 @@ namespace Calmeria.Service.Integration.Export
         /// </summary>
         private static IList<IExportCargo> SortExportData(List<IExportCargo> data, ExportSetupCargo esc)
         {
-            if (esc.SetupType == ExportTypeEnum.VariousExport.ToString() && esc.SetupSorting.Count > 0)
+            if (esc.SetupType == ExportTypeEnum.C.ToString() && esc.SetupSorting.Count > 0)
             {
                 // Transforming to VariousExportCargo to use Dynamic Linq
                 var variousData = data.Cast<VariousExportCargo>()
                     .AsQueryable()
                     .OrderBy(string.Join(", ", esc.SetupSorting.OrderBy(x => x.SortOrder)
                         .Select(setupSort => new { setupSort, sortOrder = setupSort.SortType == 0 ? "ASC" : "DESC" })
-                        .Select(a => new { a.setupSort, sortField = IntegrationFormatsConstants.MapExportSortingToVarious[a.setupSort.Criteria] })
+                        .Select(a => new { a.setupSort, a.sortOrder, sortField = IntegrationFormatsConstants.MapExportSortingToVarious[(ExportSetupSortingCriteriaEnum)a.setupSort.Criteria] })
                         .Select(a => $"{a.sortField} {a.sortOrder}")
                         .ToArray()));
                 return variousData.Cast<IExportCargo>().ToList();
@@ -202,16 +202,16 @@ namespace Calmeria.Service.Integration.Export
                 {
                     switch (cm.ExportResultOption)
                     {
-                        case ExportResultIn.NoResult:
+                        case ExportResultIn.LeaveResultEmpty:
                             break;
-                        case ExportResultIn.ResultInDays:
+                        case ExportResultIn.Days:
                             if (cm.ResultInDays != double.MinValue)
                             {
                                 exportTotal += cm.ResultInDays;
                             }
                             break;
-                        case ExportResultIn.ResultBasedOnPayroll:
-                        case ExportResultIn.ResultInMinutes:
+                        case ExportResultIn.UseCategorySetting:
+                        case ExportResultIn.Hours:
                             if (cm.Result != double.MinValue)
                             {
                                 // Minute and payroll results are rounded to two decimals per row
@@ -264,7 +264,7 @@ namespace Calmeria.Service.Integration.Export
 
             // The last argument selects header (false) or footer (true), and the row count is
             // passed to both.
-            var header = exportService.FrameHeader(mec, esc, data.Count(), false);
+            var header = exportService.FrameHeader(mec, esc, data.Count(), false, null);
             if (!string.IsNullOrEmpty(header))
                 exportService.WriteToExportfile(exportStream, header + Environment.NewLine, esc.FileEncode);
 
@@ -279,7 +279,7 @@ namespace Calmeria.Service.Integration.Export
                 rowNumber++;
             }
 
-            var footer = exportService.FrameHeader(mec, esc, data.Count(), true);
+            var footer = exportService.FrameHeader(mec, esc, data.Count(), true, null);
             // Reset after the footer is built, so the next export starts with a fresh run-number
             // state on this ExportService.
             exportService.IsLopenummerIncreased = false;

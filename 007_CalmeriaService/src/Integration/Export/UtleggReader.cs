@@ -58,14 +58,14 @@ namespace Calmeria.Service.Integration.Export
                 IExportCargo row;
                 switch (_exportType)
                 {
-                    case ExportTypeEnum.Absence:
+                    case ExportTypeEnum.F:
                         // Field number 1 and Base128 length prefixes must match the way the
                         // workers wrote the chunks, or the read fails.
                         row = Serializer.DeserializeWithLengthPrefix<AbsenceExportCargo>(_fileStream, PrefixStyle.Base128, 1);
                         break;
-                    case ExportTypeEnum.Various:
-                    case ExportTypeEnum.ParseOne:
-                    case ExportTypeEnum.VariousExport:
+                    case ExportTypeEnum.P:
+                    case ExportTypeEnum.L:
+                    case ExportTypeEnum.C:
                         row = Serializer.DeserializeWithLengthPrefix<VariousExportCargo>(_fileStream, PrefixStyle.Base128, 1);
                         break;
                     default:

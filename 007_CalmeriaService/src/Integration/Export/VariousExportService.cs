@@ -60,18 +60,18 @@ namespace Calmeria.Service.Integration.Export
             {
                 // SetupType is compared as a string; any other type leaves the list null and the
                 // following steps throw on it.
-                if (esc.SetupType == ExportTypeEnum.Mustering.ToString()) //Mustering Export
+                if (esc.SetupType == ExportTypeEnum.L.ToString()) //Mustering Export
                 {
                     list = _db.ListMusteringVariousExportDataPerDay(mec, esc, dt);
                 }
 
-                else if (esc.SetupType == ExportTypeEnum.Costcenter.ToString()) //Cost Center export
+                else if (esc.SetupType == ExportTypeEnum.C.ToString()) //Cost Center export
                 {
                     int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
                     list = _db.ListCostCenterVariousExportDataPerDay(mec, esc, maxCostCenterLevel, dt);
                 }
 
-                else if (esc.SetupType == ExportTypeEnum.Production.ToString()) //Production Export
+                else if (esc.SetupType == ExportTypeEnum.P.ToString()) //Production Export
                 {
                     // The registration-based query is chosen by the setup flag instead of the
                     // aggregated daily data.
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.High, false, false);
+                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 // Only a transaction created here is aborted; a caller's transaction is left for
                 // the caller to handle.
                 if (transaction == null) dt.Abort();
@@ -118,16 +118,16 @@ namespace Calmeria.Service.Integration.Export
             {
                 switch (exportType)
                 {
-                    case ExportTypeEnum.Mustering: //Mustering Export 
+                    case ExportTypeEnum.L: //Mustering Export 
                         list = _db.ListMusteringVariousExportDataPerDay(ansattNr, mec, esc, dt);
                         break;
 
-                    case ExportTypeEnum.Costcenter: //Cost Center export 
+                    case ExportTypeEnum.C: //Cost Center export 
                         int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
                         list = _db.ListCostCenterVariousExportDataPerDay(ansattNr, mec, esc, maxCostCenterLevel, dt);
                         break;
 
-                    case ExportTypeEnum.Production: //Production Export 
+                    case ExportTypeEnum.P: //Production Export 
                         // The registration-based call takes no employee number, so this branch
                         // returns rows that are not limited to ansattNr.
                         list = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(ansattNr, mec, esc, dt);
@@ -143,7 +143,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.High, false, false);
+                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null) dt.Abort();
                 throw;
             }
@@ -168,18 +168,18 @@ namespace Calmeria.Service.Integration.Export
             List<VariousExportCargo> list = null;
             try
             {
-                if (esc.SetupType == ExportTypeEnum.Mustering.ToString()) //Mustering Export
+                if (esc.SetupType == ExportTypeEnum.L.ToString()) //Mustering Export
                 {
                     list = _db.ListMusteringVariousExportDataPerPeriod(mec, esc, dt);
                 }
 
-                else if (esc.SetupType == ExportTypeEnum.Costcenter.ToString()) //Cost Center export
+                else if (esc.SetupType == ExportTypeEnum.C.ToString()) //Cost Center export
                 {
                     int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
                     list = _db.ListCostCenterVariousExportDataPerPeriod(mec, esc, maxCostCenterLevel, dt);
                 }
 
-                else if (esc.SetupType == ExportTypeEnum.Production.ToString()) //Production Export
+                else if (esc.SetupType == ExportTypeEnum.P.ToString()) //Production Export
                 {
                     // Index 0 holds the select-list part and index 1 the extra grouping columns,
                     // both built from the setup's fields.
@@ -194,7 +194,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.High, false, false);
+                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null) dt.Abort();
                 throw;
             }
@@ -225,16 +225,16 @@ namespace Calmeria.Service.Integration.Export
             {
                 switch (exportType)
                 {
-                    case ExportTypeEnum.Mustering: //Mustering Export 
+                    case ExportTypeEnum.L: //Mustering Export 
                         list = _db.ListMusteringVariousExportDataPerPeriod(ansattNr, mec, esc, dt);
                         break;
 
-                    case ExportTypeEnum.Costcenter: //Cost Center export 
+                    case ExportTypeEnum.C: //Cost Center export 
                         int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
                         list = _db.ListCostCenterVariousExportDataPerPeriod(ansattNr, mec, esc, maxCostCenterLevel, dt);
                         break;
 
-                    case ExportTypeEnum.Production: //Production Export 
+                    case ExportTypeEnum.P: //Production Export 
                         List<string> dynamicSqlStatementsAsList = IdentifyDynamicSQLPart(esc, dt);
                         list = _db.ListProductionVariousExportDataPerPeriod(ansattNr, mec, esc, dynamicSqlStatementsAsList[0],
                             dynamicSqlStatementsAsList[1], dt);
@@ -250,7 +250,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.High, false, false);
+                _integrationBase.Logingformat(string.Empty, "Error while retrieving the various export data .", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null) dt.Abort();
                 throw;
             }
@@ -274,7 +274,7 @@ namespace Calmeria.Service.Integration.Export
 
             // GetHashCode on an enum returns its underlying int value, so this compares the format
             // number.
-            if (esc.Format == ExportSetupFormatEnum.Xml.GetHashCode())
+            if (esc.Format == ExportSetupFormatEnum.XML.GetHashCode())
             {
                 foreach (ExportSetupXMLFormatCargo setupXmlFormat in esc.SetupXmlFormat)
                 {
@@ -356,7 +356,7 @@ namespace Calmeria.Service.Integration.Export
 
             try
             {
-                if (esc.Format == ((int)ExportSetupFormatEnum.Xml))
+                if (esc.Format == ((int)ExportSetupFormatEnum.XML))
                 {
                     foreach (ExportSetupXMLFormatCargo setupXmlFormat in exportSetupService.GetExportSetupXmlFormat(esc.SetupId, dt))
                     {
@@ -517,7 +517,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch(ex);
-                _integrationBase.Logingformat(string.Empty, "Error while framing the dynamic SQL based on field list defined for Production export.", TraceLogManager.LoggingLevelsEnum.High, false, false);
+                _integrationBase.Logingformat(string.Empty, "Error while framing the dynamic SQL based on field list defined for Production export.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null) dt.Abort();
                 throw;
             }
@@ -536,9 +536,9 @@ namespace Calmeria.Service.Integration.Export
         private void AttachCountryCodeValues(ManualExportCargo mec, ExportSetupCargo esc, List<VariousExportCargo> list, ITransactionHelper transaction)
         {
             int? fieldId = null;
-            if (esc.SetupTypeEnum == ExportTypeEnum.Costcenter) fieldId = 119;
-            else if (esc.SetupTypeEnum == ExportTypeEnum.Mustering) { fieldId = 119; }
-            else if (esc.SetupTypeEnum == ExportTypeEnum.Production) { fieldId = 119; }
+            if (esc.SetupTypeEnum == ExportTypeEnum.C) fieldId = 119;
+            else if (esc.SetupTypeEnum == ExportTypeEnum.L) { fieldId = 119; }
+            else if (esc.SetupTypeEnum == ExportTypeEnum.P) { fieldId = 119; }
 
             if (fieldId != null && esc.Hasfield((int)fieldId))
             {
