@@ -17,6 +17,18 @@ namespace Calmeria.Cargo.Integration
         /// <summary>
         /// Full snapshot import that ends positions for just the firm in the import scope.
         /// </summary>
-        SnapshotImportByFirm = 3
+        SnapshotImportByFirm = 3,
+        /// <summary>
+        /// Import of the employee with the positions in the record only (EmployeeImport); existing positions are not ended implicitly.
+        /// </summary>
+        All = 4,
+        /// <summary>
+        /// Position import that may carry a Deleted flag per position.
+        /// </summary>
+        Delete = 5,
+        /// <summary>
+        /// Position import of ISR employee records.
+        /// </summary>
+        IsrEmployee = 6
     }
 }

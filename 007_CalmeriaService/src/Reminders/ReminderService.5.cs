@@ -329,7 +329,7 @@ namespace Calmeria.Service.Reminders
 
             foreach (var type in typesWithPeriodSetting)
             {
-                var periodDataForType = allPeriodData.Where(x => x.PeriodeType == type.PeriodType).ToList();
+                var periodDataForType = allPeriodData.Where(x => x.PeriodeType == type.PeriodSetupId).ToList();
 
                 foreach (var periodData in periodDataForType)
                 {

@@ -554,7 +554,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 overTimeCodeId = FindInLists(KodeTypeEnum.Override, overtimeCode2, overTimeCode);
                                                                 if (overTimeCodeId != -1001)
                                                                 {
-                                                                    newEntry = RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
+                                                                    newEntry = (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
                                                                 }
                                                                 else
                                                                 {
@@ -565,7 +565,7 @@ namespace Calmeria.Service.Integration.Import
                                                             }
                                                             else
                                                             {
-                                                                newEntry = RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
+                                                                newEntry = (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
                                                             }
                                                         }
                                                         else
@@ -604,7 +604,7 @@ namespace Calmeria.Service.Integration.Import
                                                 }
                                                 else if (string.IsNullOrEmpty(absenceCode) && string.IsNullOrEmpty(absenceCodeType))
                                                 {
-                                                    newEntry = RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
+                                                    newEntry = (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
                                                 }
                                                 else
                                                 {
@@ -621,7 +621,7 @@ namespace Calmeria.Service.Integration.Import
                                                     }
                                                     else
                                                     {
-                                                        newEntry = RegistreringCargo.CreateFravaerInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
+                                                        newEntry = (RegistreringCargo)RegistreringCargo.CreateFravaerInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
                                                                                                                   overTimeCodeId, string.Empty, true);
                                                     }
                                                 }
@@ -636,7 +636,7 @@ namespace Calmeria.Service.Integration.Import
                                                     if (string.IsNullOrEmpty(absenceCode) && string.IsNullOrEmpty(absenceCodeType))
                                                     {
                                                         //  Normal.
-                                                        newEntry = RegistreringCargo.CreateUtRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
+                                                        newEntry = (RegistreringCargo)RegistreringCargo.CreateUtRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
                                                     }
                                                     else
                                                     {
@@ -651,7 +651,7 @@ namespace Calmeria.Service.Integration.Import
                                                         }
                                                         else
                                                         {
-                                                            newEntry = RegistreringCargo.CreateFravaerUtRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
+                                                            newEntry = (RegistreringCargo)RegistreringCargo.CreateFravaerUtRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
                                                                                                                      overTimeCodeId, string.Empty, true);
                                                         }
                                                     }
@@ -684,7 +684,7 @@ namespace Calmeria.Service.Integration.Import
                                                         }
                                                         else
                                                         {
-                                                            newEntry = RegistreringCargo.CreateOvertidRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
+                                                            newEntry = (RegistreringCargo)RegistreringCargo.CreateOvertidRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
                                                                                                                    overTimeCodeId, string.Empty, true);
                                                         }
                                                     }
@@ -844,7 +844,7 @@ namespace Calmeria.Service.Integration.Import
                                                     // The entry is built even when a check above failed.
                                                     // It is saved only when isValid is still true at the
                                                     // end, so a rejected line is never saved.
-                                                    newEntry = RegistreringCargo.CreateByttJobbregistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
+                                                    newEntry = (RegistreringCargo)RegistreringCargo.CreateByttJobbregistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport,
                                                                                                             overTimeCodeId, employeeTask, 0d, null, true, null);
 
                                                     newEntry.StempPfelt1 = pfield1Validated;
@@ -880,7 +880,7 @@ namespace Calmeria.Service.Integration.Import
                                                             // value outside the Int32 range throws, and the line
                                                             // is rejected by the catch.
                                                             long departmentIdNew = Convert.ToInt32(pfield1);
-                                                            newEntry = RegistreringCargo.CreateByttKostnadsstedRegistrering(employeeIdOrCardId, time1, string.Empty,
+                                                            newEntry = (RegistreringCargo)RegistreringCargo.CreateByttKostnadsstedRegistrering(employeeIdOrCardId, time1, string.Empty,
                                                                                                                             userDoingImport, departmentIdNew, true);
                                                         }
                                                         else

@@ -543,7 +543,7 @@ namespace Calmeria.Service.Integration.Import
                             var selvIdVerdi = _employeeService.GetEmployeeIdFromExternalEmployeeId(employeeId);
                             // Loads the employee without all positions. Position lookup below goes
                             // through AllPositions on the returned cargo.
-                            employee = _employeeService.GetEmployee(benSelvId:selvIdVerdi, medAllePosisjoner: false);
+                            employee = _employeeService.GetEmployee(employeeId: selvIdVerdi, includeDeletedPositions: false);
                         }
 
                         // find the position at the time that was imported
@@ -563,7 +563,7 @@ namespace Calmeria.Service.Integration.Import
                             {
                                 Logingformat("",
                                     string.Format("Balance for employee id {0} on date {1} fails since the employee has no position on that date.", employeeId, importDate),
-                                    false);
+                                    TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                 recordIsValid = false;
                                 // long.MinValue marks "no position". It is never used, because
                                 // recordIsValid is false.
@@ -700,11 +700,12 @@ namespace Calmeria.Service.Integration.Import
                                                        ? "system_import"
                                                        : userDoingImport;
                     new ApprovalService().SetApprovalForPositionOnDateAndThrowExceptions(
-                                                        positionId: positionId
-                                                      , dato: balanceImportDate
-                                                      , brukerFelt_AnsattLogin_sendtAv: userDoingImportSendToSet // A WinTid user name and not network or active directory login.
-                                                      , option: options
-                                                      , approvalLevelEnum: ApprovalLevelEnum.Amendment
+                                                        position: positionId
+                                                      , date: balanceImportDate
+                                                      , approve: true
+                                                      , approversUserId: userDoingImportSendToSet // A WinTid user name and not network or active directory login.
+                                                      , options: options
+                                                      , approversIdentityLevel: ApprovalLevelEnum.Amendment
                                                       );
                     Logingformat("",
                        string.Format("Since the record number - {0} with the Employee ID - {1} is approved, it is amended.",
@@ -889,11 +890,11 @@ namespace Calmeria.Service.Integration.Import
             Log.TraceEntry(registeringCargo, overTimeCode, time1, time2, transactionId);
             try
             {
-                registeringCargo = AssignToCargo(registeringCargo, Db2Column.B2.ToString(), 0, time2);
+                registeringCargo = AssignToCargo(registeringCargo, RegistrationTypes.OUT, 0, time2);
                 if (overTimeCode != -1001)
                 {
                     var reg1 = registeringCargo.Clone();
-                    reg1 = AssignToCargo(reg1, Db2Column.B6.ToString(), 1, time1.AddSeconds(1));
+                    reg1 = AssignToCargo(reg1, RegistrationTypes.OVERTIME, 1, time1.AddSeconds(1));
                     reg1.RegistrationOvertimeCode = overTimeCode;
                     // If the overtime registration lands exactly on time2, the main registration
                     // moves one second later so the two do not collide in the duplicate-time check

@@ -404,6 +404,32 @@ namespace Calmeria.Service.Integration.Import
             }
         }
 
+        /// <summary>
+        /// Reads the employee records of one XML file of the older import run through the employee
+        /// import, as DoEmployeeImportModern does, and tells whether every record was imported.
+        /// Moving the file is left to the caller.
+        /// </summary>
+        private bool ParseEmployeeXml(FileInfo file, string userDoingImport)
+        {
+            Log.TraceEntry(file, userDoingImport);
+            var employeeService = new EmployeeService();
+
+            var employeeImport = new EmployeeImport(employeeService, new PersonService(), new EnhetService(), new FirmaService(),
+                new WageTypeService(), new StillingsKategoriService(),
+                employeeService.ListEmployees(),
+                new EmployeeImportFilter(EmployeeImportFilter.Default.EmployeeCriteria, EmployeeImportFilter.Default.PositionCriteria, true),
+                EmployeeImportHelper.GetSupportData(null),
+                PositionShrinkOptions.Keep);
+
+            using (IParser parser = GetFileImportParser(file, employeeImport.GetDatarootNodeName()))
+            {
+                var importManager = new ImportManager<EmployeeImportEntry>(parser, employeeImport);
+                importManager.DoImport();
+                Log.TraceExit(!importManager.HasErrors);
+                return !importManager.HasErrors;
+            }
+        }
+
         private void DoJobImportModern(string pickupFolder, string backupFolder, bool importFileBackupAndClean, FileInfo importFile, List<string> allImportErrors)
         {
             Logingformat("", "Import type: Job import.", TraceLogManager.LoggingLevelsEnum.DEBUG, false, false); //Internal Only

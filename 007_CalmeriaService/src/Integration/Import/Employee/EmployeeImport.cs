@@ -218,7 +218,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                                 {
                                     if (inputData.ContainsKey("DepartmentId"))
                                     {
-                                        departmentId = importEntry.Data.DepartmentId;
+                                        departmentId = ((dynamic)importEntry.Data).DepartmentId;
                                     }
                                 }
                                 else
@@ -228,11 +228,11 @@ namespace Calmeria.Service.Integration.Import.Employee
                                         // The alphanumeric id is matched without regard to case,
                                         // and an unknown value fails the whole record rather than
                                         // being ignored.
-                                        var departmentCargo = _supportData.DepartmentListAlpha.FirstOrDefault(x => x.Alfa.ToLower() == importEntry.Data.DepartmentIdAlpha.ToLower());
+                                        var departmentCargo = _supportData.DepartmentListAlpha.FirstOrDefault(x => x.Alfa.ToLower() == ((dynamic)importEntry.Data).DepartmentIdAlpha.ToLower());
 
                                         if (departmentCargo == null)
                                         {
-                                            throw new ValidationException(string.Format("Entry contains an alphanumeric department Id that does not exist in Wintid ({0}). Import of this record fails.", importEntry.Data.DepartmentIdAlpha));
+                                            throw new ValidationException(string.Format("Entry contains an alphanumeric department Id that does not exist in Wintid ({0}). Import of this record fails.", ((dynamic)importEntry.Data).DepartmentIdAlpha));
                                         }
 
                                         departmentId = departmentCargo.AvdelingNr;
@@ -249,7 +249,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                             }
 
                             // Check if we should create a new position due to change of working percentage. 
-                            if (_supportData.IsAddPositionOnPercentChangeEnabled && inputData.ContainsKey("WorkPercent") && importEntry.Data.WorkPercent != employeePositionCargoWithRelations.WorkingPercentage)
+                            if (_supportData.IsAddPositionOnPercentChangeEnabled && inputData.ContainsKey("WorkPercent") && ((dynamic)importEntry.Data).WorkPercent != employeePositionCargoWithRelations.WorkingPercentage)
                             {
                                 Log.Debug("The working percentage has changed, and should cause a change of position.");
 

@@ -124,7 +124,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                 // and date adds nothing.
                 if (!position.AnsattFastOvertidsKodeList.Any(x => x.OvertidsKodeFraDato == fromDate && x.OvertidskodeNr == input.FixedOvertimeId))
                 {
-                    position.AnsattFastOvertidsKodeList.Add(new FastOvertidsKodeCargo(typeof(FastOvertidsKodeCargo),
+                    position.AnsattFastOvertidsKodeList.Add(new FastOvertidsKodeCargo(
                                                                                       position.PositionId,
                                                                                       input.FixedOvertimeId,
                                                                                       fromDate,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using SupportLibrary.SupportLib;
+using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Kostnadssted;
 using Calmeria.Cargo.Person;
@@ -65,7 +66,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             position.AnsattKostnadsStedList.Add(kostnadssted);
             // Set only once a cost center has been added.
-            position.CostCenterType = (short)CostCenterType.BelongsTo;
+            position.CostCenterType = (short)KostnadsstedTypeEnum.FastKostnadsted;
         }
     }
 }

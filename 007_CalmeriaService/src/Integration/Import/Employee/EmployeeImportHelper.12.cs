@@ -65,11 +65,11 @@ namespace Calmeria.Service.Integration.Import.Employee
                                 // This rejects the whole import row, naming the position and
                                 // employee so the conflict can be located.
                                 throw new ValidationException("Attempting to set new wagegroup id " + input.WageGroupId + " on date (" + fromDate + ") for existing position " + string.Format("{0} of employee {1}, who already has a different wagegroup on the same date. ", position.PositionId, person.Employee.EmployeeId)
-                                    + $"Since {wtSystemNokkelEnum.EmployeeImportWagegroupSetting} is set to {supportData.EmployeeImportWagegroupSetting}, such a change is rejected.");
+                                    + $"Since {wtSystemNokkelEnum.emp_import_wagegroup_setting} is set to {supportData.EmployeeImportWagegroupSetting}, such a change is rejected.");
                             // Any setting value not handled above fails loudly rather than
                             // silently picking a behaviour.
                             default:
-                                throw new ValidationException($"Unknown wt_system.{wtSystemNokkelEnum.EmployeeImportWagegroupSetting} " + $"setting: {supportData.EmployeeImportWagegroupSetting} used. parsing WageGroupId fails.");
+                                throw new ValidationException($"Unknown wt_system.{wtSystemNokkelEnum.emp_import_wagegroup_setting} " + $"setting: {supportData.EmployeeImportWagegroupSetting} used. parsing WageGroupId fails.");
                         }
                         
                     }

@@ -18,6 +18,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ImportCargo = Calmeria.Cargo.Integration.Import.ImportCargo;
+using ValidationException = SupportLibrary.Exceptions.ValidationException;
 
 namespace Calmeria.Service.Integration.Import.Employee
 {
@@ -66,7 +67,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 						case EmployeeImportCalendarListSetting.Overwrite:
 							throw new ValidationException($"Attempting to set new calendar id {input.CalendarId} on date ({fromDate}) for existing position " +
 														  $"{position.PositionId} of employee {person.Employee.EmployeeId}, who already has a different calendar on the same date. " +
-														  $"Since {wtSystemNokkelEnum.EmployeeImportCalendarListSetting} is set to {supportData.EmployeeImportCalendarSetting.ToString()}, such a change is rejected.");
+														  $"Since {wtSystemNokkelEnum.emp_import_calendar_setting} is set to {supportData.EmployeeImportCalendarSetting.ToString()}, such a change is rejected.");
 						// Overwrites the stored entry for this date the same way as for a new
 						// position.
 						case EmployeeImportCalendarListSetting.Correct:
@@ -77,7 +78,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 							break;
 						// Guards against setting values added to the enum without handling here.
 						default:
-							throw new ValidationException($"Unknown wt_system.{wtSystemNokkelEnum.EmployeeImportCalendarListSetting} " +
+							throw new ValidationException($"Unknown wt_system.{wtSystemNokkelEnum.emp_import_calendar_setting} " +
 														  $"setting: {supportData.EmployeeImportCalendarSetting} used. parsing CalendarId fails.");
 					}
 				}

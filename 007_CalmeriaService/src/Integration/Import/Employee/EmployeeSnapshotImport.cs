@@ -218,7 +218,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             if (hasPositions)
             {
-                foreach (var position in importEntry.Data.Positions)
+                foreach (var position in ((dynamic)importEntry.Data).Positions)
                 {
                     EmployeePositionCargoWithRelations positionCargoWithRelations = ProcessPosition(position, person, employee, positionList);
 
@@ -252,7 +252,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// </summary>
         private bool ShouldSkipPositionDueToCutoffDate(EmployeeCargo employeeFromWintidDb, EmployeePositionCargoWithRelations importedPosition)
         {
-            if (ImportType != EmployeePositionImportTypeEnum.Snapshot
+            if (ImportType != EmployeePositionImportTypeEnum.SnapshotImport
                 || !_supportData.SnapshotCutoffDate.HasValue)
             {
                 return false;
@@ -349,7 +349,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             // If no cutoff is set, the lifted comparison with a null DateTime? is false, so
             // nothing is skipped. Unlike the persist-time check, this compares the full end value
             // and not only the date part.
-            if (ImportType == EmployeePositionImportTypeEnum.Snapshot
+            if (ImportType == EmployeePositionImportTypeEnum.SnapshotImport
                 && !position.IsNew
                 && position.SanitizedEndDate < _supportData.SnapshotCutoffDate)
             {
@@ -387,7 +387,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                 //Finds the relevant bordering position - primarily from the import/snapshot data, but in case of "Startnextday" also from the data in the Calmeria DB
                 //THis relies on the correlationId created above.
                 var borderingPosition = person.Employee.AllPositions.Find(x => x.EndDate.AddDays(1) == position.StartDate && x.CorrelationId == position.CorrelationId);
-                if (borderingPosition == null && ImportType == EmployeePositionImportTypeEnum.Startnextday)
+                if (borderingPosition == null && ImportType == EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate)
                 {
                     // Startnextday also accepts a prior position that started earlier and is still
                     // running on the new start date.
@@ -587,16 +587,16 @@ namespace Calmeria.Service.Integration.Import.Employee
 
                 switch (ImportType)
                 {
-                    case EmployeePositionImportTypeEnum.Startnextday:
+                    case EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate:
                         positions = _personService.LoadMissingPositionsInListFromDb(person, positions, null, t);
                         break;
-                    case EmployeePositionImportTypeEnum.Snapshot:
+                    case EmployeePositionImportTypeEnum.SnapshotImport:
                         if (_supportData.SnapshotCutoffDate.HasValue)
                         {
                             positions = HandleCutoffDateForNewAndUpdatedPositions(person, t, positions);
                         }
                         break;
-                    case EmployeePositionImportTypeEnum.Snapshot30Days:
+                    case EmployeePositionImportTypeEnum.SnapshotImportByFirm:
                         positions = _personService.LoadMissingPositionsFromFirmsNotIncludedInImport(person, positions, t);
                         break;
                 }

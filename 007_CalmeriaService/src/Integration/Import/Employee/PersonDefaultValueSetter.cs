@@ -271,7 +271,7 @@ namespace Calmeria.Service.Integration.Import.Employee
       if (positions)
       {
         //Need to get position id as many properties depend on this, e.g. employment type.
-        position = ProcessPosition(importEntry.Data.Positions[0], person, employee);
+        position = ProcessPosition(((dynamic)importEntry.Data).Positions[0], person, employee);
       }
 
       if (manager)
@@ -283,7 +283,7 @@ namespace Calmeria.Service.Integration.Import.Employee
           person.AddNewBruker();
         }
 
-        ExecuteManagerPropertySetters(importEntry.Data.Manager, person);
+        ExecuteManagerPropertySetters(((dynamic)importEntry.Data).Manager, person);
       }
 
       var personDefaultValueEntry = new PersonDefaultValueEntry(person, position);

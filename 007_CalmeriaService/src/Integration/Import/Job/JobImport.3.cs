@@ -201,7 +201,7 @@ namespace Calmeria.Service.Integration.Import.Job
                 // still 0.
                 if (js.Nr == 0)
                 {
-                    js.Nr = Calmeria.Cargo.Integration.Import.ImportCargo.Job.JobNumberGenerator.GetJobNumber();
+                    js.Nr = _jobbService.GenererJobbNr();
                 }
             }
 
