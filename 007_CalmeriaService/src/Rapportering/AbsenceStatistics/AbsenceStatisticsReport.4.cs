@@ -202,7 +202,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     kontoListe,
                     null,
                     this._reportSelectionCargo.PositionCategoryListFiltered, //categoryListe
-                    EmployeeGroupFilterEnum.IncludeAllEmployees,
+                    ParttimeMin,
                     FullTime,
                     dateIntervalPrevious,
                     interval,
@@ -229,7 +229,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     null,
                     firmListe,
                     this._reportSelectionCargo.PositionCategoryListFiltered, //categoryListe
-                    EmployeeGroupFilterEnum.IncludeAllEmployees,
+                    ParttimeMin,
                     FullTime,
                     dateIntervalPrevious,
                     interval,
@@ -306,7 +306,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             foreach (var avdeling in sortedAvdelingList)
                             {
                                 var kontoListe = new GeneriskIdOgVerdiListe<int, string> { { avdeling.Key, avdeling.Value } };
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, avdeling.Key, avdeling.Value, 0, kontoListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, avdeling.Key, avdeling.Value, 0, kontoListe, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, dateIntervalForPrevious, dateInterval, transaction);
                             }
                             break;
                         case FravaerStatistsikkGrupperingEnum.StillingsKategori:
@@ -323,18 +323,18 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             foreach (var stilling in sortedPositionsList)
                             {
                                 var kategoriListe = new GeneriskIdOgVerdiListe<int, string> { { stilling.Key, stilling.Value } };
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, stilling.Key, stilling.Value, 0, _reportSelectionCargo.AvdelingListe, kategoriListe, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, stilling.Key, stilling.Value, 0, _reportSelectionCargo.AvdelingListe, kategoriListe, ParttimeMin, FullTime, dateIntervalForPrevious, dateInterval, transaction);
                             }
                             break;
 
                         case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
                             // Full-time row: the grouping value is FullTime, and only full-time
                             // employees are included.
-                            this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, transaction);
+                            this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, FullTime, FullTime, dateIntervalForPrevious, dateInterval, transaction);
                             // Part-time row: all employees, limited by ParttimeMax instead of
                             // FullTime. The grouping value is 0, which sets it apart from the
                             // full-time row.
-                            this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, this._reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, transaction);
+                            this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, this._reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, ParttimeMax, dateIntervalForPrevious, dateInterval, transaction);
                             break;
                         case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
@@ -348,25 +348,25 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                 // later stages can read it. Groups that are skipped keep any value
                                 // left from before.
                                 _ageInterval1 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe1Fra, _setupCargo.Aldersgruppe1Til, dateInterval);
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 1, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval1, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 1, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval1, dateInterval, transaction);
                             }
                             if (_setupCargo.Aldersgruppe2Fra > 0 && _setupCargo.Aldersgruppe2Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til);
                                 _ageInterval2 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til, dateInterval);
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 2, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval2, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 2, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval2, dateInterval, transaction);
                             }
                             if (_setupCargo.Aldersgruppe3Fra > 0 && _setupCargo.Aldersgruppe3Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til);
                                 _ageInterval3 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til, dateInterval);
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 3, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval3, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 3, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval3, dateInterval, transaction);
                             }
                             if (_setupCargo.Aldersgruppe4Fra > 0 && _setupCargo.Aldersgruppe4Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til);
                                 _ageInterval4 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til, dateInterval);
-                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 4, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval4, dateInterval, transaction);
+                                this.CreateAbsenceStatisticsReport(_reportSelectionCargo, 0, gruppeHeader, 4, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval4, dateInterval, transaction);
                             }
                             break;
                     }
@@ -392,7 +392,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                     _reportSelectionCargo.AvdelingListe,
                                     null,
                                     kategoriListe,
-                                    EmployeeGroupFilterEnum.IncludeAllEmployees,
+                                    ParttimeMin,
                                     FullTime,
                                     dateIntervalForPrevious,
                                     dateInterval,
@@ -401,8 +401,8 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             }
                             break;
                         case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
-                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.FullTimeEmployees, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
-                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
+                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, FullTime, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
+                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             break;
                         case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
@@ -410,25 +410,25 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe1Fra, _setupCargo.Aldersgruppe1Til);
                                 _ageInterval1 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe1Fra, _setupCargo.Aldersgruppe1Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 1, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval1, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 1, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval1, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe2Fra > 0 && _setupCargo.Aldersgruppe2Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til);
                                 _ageInterval2 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 2, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval2, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 2, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval2, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe3Fra > 0 && _setupCargo.Aldersgruppe3Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til);
                                 _ageInterval3 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 3, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval3, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 3, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval3, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe4Fra > 0 && _setupCargo.Aldersgruppe4Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til);
                                 _ageInterval4 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 4, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, EmployeeGroupFilterEnum.IncludeAllEmployees, FullTime, _ageInterval4, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, 4, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval4, dateInterval, dataMap, transaction);
                             }
                             break;
                     }

@@ -45,7 +45,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     {
                         // This fills ResultCargoList for this one month only, and the query below
                         // reads it before it is reset.
-                        CreateAbsenceStatisticsAsSimplifiedPerDepartment(interval, dataMap, t);
+                        CreateAbsenceStatisticsAsSimplifiedPerFirm(interval, dataMap, t);
                         var result = ResultCargoList.Where(x => !x.IsNewGroup && x.IsSummaryGroup).ToList()
                                                                 .Where(x => !x.ProsentVarighet1.IsEqualToWithinTolerance(0, null)).ToList()
                                                                 .Select(x => new AbsenceStatisticsFirmResult()

@@ -64,5 +64,47 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 return result;
             });
         }
+
+        /// <summary>
+        /// Department counterpart of GetFirmAbsencePercentagesPerMonth: one entry per department
+        /// per month with non-zero absence, from the department data map built once for the whole
+        /// period.
+        /// </summary>
+        private List<AbsenceStatisticsDepartmentResult> GenerateDepartmentReportDataForIntervalsSplitByMonthCore(string userId, List<int> selectedDepartments, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper transaction)
+        {
+            return transaction.TransactionWrapper((ITransactionHelper t) =>
+            {
+                SetReportDataForIntervalSplittingType(userId, selectedDepartments, absenceSetupId, start, end, t);
+
+                InitializeReport(t);
+                var segments = DateTimeHelper.SplitIntervalIntoMonthlySegments(start, end);
+                var frc = ReportCargo as FravaersStatistikkCargo;
+
+                // Department names are matched back to their ids as the firm names are above.
+                var departmentNameIdMap = frc.AvdelingListe.KeyValueDictionary.ToDictionary(x => x.Value.ToLowerInvariant().Trim(), x => x.Key);
+
+                var result = new List<AbsenceStatisticsDepartmentResult>();
+                var dataMap = GenerateDataMap(userId, selectedDepartments, start, end, t);
+
+                foreach (var interval in segments)
+                {
+                    CreateAbsenceStatisticsAsSimplifiedPerDepartment(interval, dataMap, t);
+
+                    result.AddRange(ResultCargoList
+                        .Where(x => !x.IsNewGroup && x.IsSummaryGroup)
+                        .Where(x => !x.ProsentVarighet1.IsEqualToWithinTolerance(0d))
+                        .Select(x => new AbsenceStatisticsDepartmentResult
+                        {
+                            AbsencePercentage = Math.Round(x.ProsentVarighet1, 2),
+                            DepartmentName = x.Gruppering,
+                            DepartmentId = departmentNameIdMap[x.Gruppering.ToLowerInvariant().Trim()],
+                            DataInterval = interval
+                        }));
+
+                    ResetReportDataThatChanges();
+                }
+                return result;
+            });
+        }
     }
 }

@@ -131,7 +131,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             // If there were any fields from the import matching any of the fields that updates position (employee position cargo) we would want to mark this 
             // to be able to take decisions or add logic down the lane.
-            bool fieldsUpdatingPositionExistInImport = inputData.Keys.Intersect(EmployeeImportHelper.FieldsThatUpdatePosition).Any();
+            bool fieldsUpdatingPositionExistInImport = inputData.Keys.Intersect(EmployeeImportHelper.GetAllDataMapFieldNames()).Any();
 
             EmployeePositionCargoWithRelations employeePositionCargoWithRelations;
 

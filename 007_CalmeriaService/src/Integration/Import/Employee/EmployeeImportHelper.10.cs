@@ -19,8 +19,15 @@ namespace Calmeria.Service.Integration.Import.Employee
 {
     public abstract partial class EmployeeImportHelper
     {
+        /// <summary>
+        /// The position setters of the employee import, whose positions are saved as
+        /// EmployeePositionImportTypeEnum.All: no handler for a Deleted field.
+        /// </summary>
+        public static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetPositionPropertySetters(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, ITraceLog Log)
+            => GetPositionPropertySetters(_supportData, getHeader, EmployeePositionImportTypeEnum.All, Log);
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetHandlerMap(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, EmployeePositionImportTypeEnum importType, ITraceLog Log)
+        public static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetPositionPropertySetters(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, EmployeePositionImportTypeEnum importType, ITraceLog Log)
         {
             // Keys are the input field names; a field is applied only if the input carries it and
             // a handler for it is registered here.

@@ -13,7 +13,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     public abstract partial class EmployeeImportHelper
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void UpdateCostCenterInPosition(dynamic input, PersonCargoNew person, EmployeePositionCargoWithRelations position, Cargo.Integration.Import.ImportCargo.EmployeeImportSupportData supportData)
+        private static void HandleCostCenter(dynamic input, PersonCargoNew person, EmployeePositionCargoWithRelations position, Cargo.Integration.Import.ImportCargo.EmployeeImportSupportData supportData)
         {
             // A missing CostCenterFromDate gives DateTime.MinValue rather than failing on the
             // dynamic member access.

@@ -21,7 +21,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     public abstract partial class EmployeeImportHelper
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void ConfigureWageGroup(EmployeeImportSupportData supportData, dynamic input, EmployeePositionCargoWithRelations position, PersonCargoNew person)
+        private static void HandleWagegroupId(EmployeeImportSupportData supportData, dynamic input, EmployeePositionCargoWithRelations position, PersonCargoNew person)
         {
                 // The id is checked before the list is touched, so an invalid id leaves the
                 // position unchanged.

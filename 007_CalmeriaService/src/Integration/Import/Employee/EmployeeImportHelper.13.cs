@@ -25,7 +25,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 	public abstract partial class EmployeeImportHelper
 	{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)] // inline for performance
-		private static void AddOrUpdateCalendarId(ImportCargo.EmployeeImportSupportData supportData, dynamic input, EmployeePositionCargoWithRelations position, PersonCargoNew person)
+		private static void HandleCalendarId(ImportCargo.EmployeeImportSupportData supportData, dynamic input, EmployeePositionCargoWithRelations position, PersonCargoNew person)
 		{
 			// Validation: Calendar must exists
 			if (!supportData.CalendarList.FinnesId(input.CalendarId))
@@ -88,7 +88,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)] // inline for performance
-		private static void AddMissingDepencies(EmployeePositionCargoWithRelations position, EnhetService enhetService, FirmaService firmaService, WageTypeService wageTypeService, StillingsKategoriService stillingKategoryService, ITransactionHelper transaction)
+		public static void PositionUpdatesBeforePersist(EmployeePositionCargoWithRelations position, EnhetService enhetService, FirmaService firmaService, WageTypeService wageTypeService, StillingsKategoriService stillingKategoryService, ITransactionHelper transaction)
 		{
 			// A null position means there is nothing to attach dependencies to.
 			if (position == null)

@@ -19,7 +19,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     public abstract partial class EmployeeImportHelper
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void UpdatePositionRelationDates(EmployeeCargo originalEmployee, EmployeePositionCargoWithRelations position, EmployeeImportSupportData supportData)
+        public static void FixDatesOnEmployeeCalendarWageGroupAndFixedOverTime(EmployeeCargo originalEmployee, EmployeePositionCargoWithRelations position, EmployeeImportSupportData supportData)
         {
             // A missing position is skipped, so callers may pass null without any relation lists
             // being touched.

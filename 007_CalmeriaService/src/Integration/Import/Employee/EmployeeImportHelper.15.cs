@@ -33,7 +33,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     public abstract partial class EmployeeImportHelper
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void setFastOvertidskode(EmployeePositionCargoWithRelations position)
+        static void UpdateFixedOvertimeFromDatesThatShouldBeSetToPositionStartDate(EmployeePositionCargoWithRelations position)
         {
             // For a new position that already has entries on its start date, those dated entries
             // are dropped whenever undated entries exist, so the undated ones win. Without this,
@@ -99,7 +99,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void setPositionCategory(EmployeePositionCargoWithRelations position,
+        static void AddMissingPositionCategory(EmployeePositionCargoWithRelations position,
             StillingsKategoriService stillingKategoryService, ITransactionHelper transaction)
         {
             // int.MinValue means no value and is left alone. Negating it would overflow back to
@@ -126,7 +126,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void setWageType(EmployeePositionCargoWithRelations position,
+        static void AddMissingSalaryTable(EmployeePositionCargoWithRelations position,
             WageTypeService wageTypeService, ITransactionHelper transaction)
         {
             // Same rule as position category: int.MinValue is skipped, a negative id is negated,
@@ -149,7 +149,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void setCompanyId(EmployeePositionCargoWithRelations position,
+        static void AddMissingCompany(EmployeePositionCargoWithRelations position,
             FirmaService firmaService, ITransactionHelper transaction)
         {
             // Same rule for company: a negative id is negated and a firm with the default label is
@@ -171,7 +171,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void setDepartment(EmployeePositionCargoWithRelations position,
+        static void AddMissingDepartment(EmployeePositionCargoWithRelations position,
             EnhetService enhetService, ITransactionHelper transaction)
         {
             // Same rule for department: a negative id is negated and a department with the default

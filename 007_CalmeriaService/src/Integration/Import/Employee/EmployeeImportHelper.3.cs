@@ -127,7 +127,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// </summary>
         /// <returns>All the data map field names</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static string[] GetAllDataMapFieldNames() {
+        public static string[] GetAllDataMapFieldNames() {
             // Field names come from the keys of the position converters only. Passing null support
             // data means the converter lambdas are built but never run. The three extra names are
             // fields filled by converters rather than read straight from a template column.
@@ -224,7 +224,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// <param name="pfield">Which pfield is being accessed</param>
         /// <param name="pfieldValue">The new value for the pfield</param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void SetPfieldFilterListValue(dynamic output, int pfield, string pfieldValue)
+        private static void SetupPfieldFilter(dynamic output, int pfield, string pfieldValue)
         {
             // The filter list is created lazily, on the first Pfield filter written for this row,
             // so rows without filters never carry it. It always starts with five slots, pfelt1 to
@@ -256,7 +256,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// </summary>
         /// <returns>All the data converters</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<dynamic, dynamic>> GetSupportedConverters(EmployeeImportSupportData supportData)
+        public static Dictionary<string, Action<dynamic, dynamic>> GetConverters(EmployeeImportSupportData supportData)
         {
             // Union on key/value pairs only drops pairs that are equal as a whole. If the employee
             // and position converters share a key with different actions, ToDictionary throws on

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
+using Calmeria.Service.Integration.Import.Manager;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
@@ -17,7 +18,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// This is only a hint to the JIT; it does not change behaviour.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<dynamic, dynamic>> lookupTable(EmployeeImportSupportData _supportData)
+        public static Dictionary<string, Action<dynamic, dynamic>> GetEmployeeConverters(EmployeeImportSupportData _supportData)
         {
             // A new dictionary is built on every call, so a caller reusing one should keep it.
             // Input and output are dynamic, so a misspelled member fails only at run time, and
@@ -34,7 +35,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                         // Upper-casing makes the check case-insensitive, so "new" and "NEW" both
                         // match if the constants are upper-case. ToUpper uses the current culture
                         // here, unlike the invariant parsing elsewhere.
-                        if (input.EmployeeImportType.ToUpper() != EmployeeImportTypeNew && input.EmployeeImportType.ToUpper() != EmployeeImportTypeChange && input.EmployeeImportType.ToUpper() != EmployeeImportTypeDelete)
+                        if (input.EmployeeImportType.ToUpper() != ManagerImportHelper.EmployeeImportTypeNew && input.EmployeeImportType.ToUpper() != ManagerImportHelper.EmployeeImportTypeChange && input.EmployeeImportType.ToUpper() != ManagerImportHelper.EmployeeImportTypeDelete)
                         {
                             // The raw, unconverted value goes into the message to show exactly
                             // what was received.

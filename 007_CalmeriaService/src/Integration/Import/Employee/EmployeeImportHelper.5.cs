@@ -18,7 +18,7 @@ public abstract partial class EmployeeImportHelper
     /// property gets set.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private static System.Collections.Generic.Dictionary<string, System.Action<object, object>> CreateFieldMappings(EmployeeImportSupportData _supportData) => new System.Collections.Generic.Dictionary<string, System.Action<object, object>>()
+    public static System.Collections.Generic.Dictionary<string, System.Action<object, object>> GetPositionConverters(EmployeeImportSupportData _supportData) => new System.Collections.Generic.Dictionary<string, System.Action<object, object>>()
     {
         {
             "ApplicationSetupId",

@@ -14,7 +14,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// a misspelled or missing member fails only at run time.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<dynamic, dynamic>> GetAccessSettingMappings()
+        public static Dictionary<string, Action<dynamic, dynamic>> GetManagerConverters()
         {
             // int.Parse and bool.Parse throw on null, empty or malformed text. bool.Parse accepts
             // only "True" or "False" in any case, so "1" or "yes" are rejected.

@@ -19,7 +19,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// binding; a missing member or wrong type throws when the setter runs.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<object, Calmeria.Cargo.Person.PersonCargoNew>> GetUserPropertySetters(Func<object> getHeader, ITraceLog log) => new Dictionary<string, Action<object, Calmeria.Cargo.Person.PersonCargoNew>>
+        public static Dictionary<string, Action<object, Calmeria.Cargo.Person.PersonCargoNew>> GetManagerPropertySetters(Func<object> getHeader, ITraceLog log) => new Dictionary<string, Action<object, Calmeria.Cargo.Person.PersonCargoNew>>
         {
             ["ApplicationSetupId"] = (input, person) => person.Bruker.ApplikasjonsOppsettId = (int)((dynamic)input).ApplicationSetupId,
             ["Usergroup"] = (input, person) =>
@@ -45,7 +45,7 @@ namespace Calmeria.Service.Integration.Import.Employee
         /// names must be unique across the two sets.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static Dictionary<string, Action<object, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetEmployeeAndPositionPropertySetters(EmployeeImportSupportData supportData, Func<object> getHeader, ITraceLog log) => GetEmployeePropertySetters(supportData, getHeader, log).Union(GetPositionPropertySetters(supportData, getHeader, log)).ToDictionary(x => x.Key, x => x.Value);
+        public static Dictionary<string, Action<object, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetPropertySetters(EmployeeImportSupportData supportData, Func<object> getHeader, ITraceLog log) => GetEmployeePropertySetters(supportData, getHeader, log).Union(GetPositionPropertySetters(supportData, getHeader, log)).ToDictionary(x => x.Key, x => x.Value);
         #endregion
     }
 }

@@ -21,7 +21,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 		/// types fail at runtime, not compile time.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> ImportEmployeeFieldFunctions(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, ITraceLog Log)
+		public static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetEmployeePropertySetters(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, ITraceLog Log)
 		{
 
 			return new Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>>

@@ -204,6 +204,15 @@ namespace Calmeria.Service.Integration.Import.Employee
       return false;
     }
 
+    /// <summary>
+    /// The default values are only read into cargo (DefaultValueProvider converts, never
+    /// persists), so nothing is written and no change is reported.
+    /// </summary>
+    protected override bool InternalPersist(PersonDefaultValueEntry importEntry)
+    {
+      return false;
+    }
+
     public override void ValidateHeader()
     {
       Log.TraceEntry();
