@@ -58,11 +58,11 @@ namespace Calmeria.Service.Jobb
 
             // Each position maps to a fixed field type: 1 employee, 2 machine, 3 activity, 4
             // product, 5 item.
-            if (!string.IsNullOrWhiteSpace(pfield1Nr)) pfList.Add(PfeltTypeEnum.Ansattnr, pfield1Nr);
-            if (!string.IsNullOrWhiteSpace(pfield2Nr)) pfList.Add(PfeltTypeEnum.Maskinnr, pfield2Nr);
-            if (!string.IsNullOrWhiteSpace(pfield3Nr)) pfList.Add(PfeltTypeEnum.Aktivitetsnr, pfield3Nr);
-            if (!string.IsNullOrWhiteSpace(pfield4Nr)) pfList.Add(PfeltTypeEnum.Produktnr, pfield4Nr);
-            if (!string.IsNullOrWhiteSpace(pfield5Nr)) pfList.Add(PfeltTypeEnum.Varenr, pfield5Nr);
+            if (!string.IsNullOrWhiteSpace(pfield1Nr)) pfList.Add(PfeltTypeEnum.pfelt1, pfield1Nr);
+            if (!string.IsNullOrWhiteSpace(pfield2Nr)) pfList.Add(PfeltTypeEnum.pfelt2, pfield2Nr);
+            if (!string.IsNullOrWhiteSpace(pfield3Nr)) pfList.Add(PfeltTypeEnum.pfelt3, pfield3Nr);
+            if (!string.IsNullOrWhiteSpace(pfield4Nr)) pfList.Add(PfeltTypeEnum.pfelt4, pfield4Nr);
+            if (!string.IsNullOrWhiteSpace(pfield5Nr)) pfList.Add(PfeltTypeEnum.pfelt5, pfield5Nr);
 
             return _service.ListJobberMedPfeltListe(pfList, true, _transaction).FirstOrDefault();
         }

@@ -812,9 +812,9 @@ namespace Calmeria.Service.Jobb
                 // The user filter applies only when the stored value is exactly "1"; a missing
                 // value (null) or any other text turns it off.
                 bool lookForPfeltByUserName = (usePfieldUserFilter != null) && (usePfieldUserFilter == 1.ToString(CultureInfo.InvariantCulture));
-                // The position's filters are passed as a whole; picking out the ones for the
-                // requested type is left to ListFilteredPfelt.
-                result = ListFilteredPfelt(type, searchStrings, projectOptionsNr, pfieldFilterList, lookForPfeltByUserName, transactionHelper , previousSelectedPfields , take );
+                // Picking out the position's filter for the requested type is left to
+                // ListPfeltForPositionInternal, which reads it for the position itself.
+                result = ListPfeltForPositionInternal(type, searchStrings, positionId, projectOptionsNr, transactionHelper , previousSelectedPfields , take );
             }
             catch (Exception ex)
             {

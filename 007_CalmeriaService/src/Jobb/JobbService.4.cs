@@ -51,7 +51,7 @@ namespace Calmeria.Service.Jobb
         if (!string.IsNullOrEmpty(cargo.Pfelt1))
         {
           Log.Info("Søker etter jobb med p-felt 1");
-          foundJobId = FindJobFromPField(cargo.Pfelt1, PfeltTypeEnum.PfeltKategori1);
+          foundJobId = FindJobFromPField(cargo.Pfelt1, PfeltTypeEnum.pfelt1);
         }
 
         // Fields are probed in order 1 to 5 and the first hit stops the search, so a lower field
@@ -60,25 +60,25 @@ namespace Calmeria.Service.Jobb
         if (!foundJobId.Exists() && !string.IsNullOrEmpty(cargo.Pfelt2))
         {
           Log.Info("Søker etter jobb med p-felt 2");
-          foundJobId = FindJobFromPField(cargo.Pfelt2, PfeltTypeEnum.PfeltKategori2);
+          foundJobId = FindJobFromPField(cargo.Pfelt2, PfeltTypeEnum.pfelt2);
         }
 
         if (!foundJobId.Exists() && !string.IsNullOrEmpty(cargo.Pfelt3))
         {
           Log.Info("Søker etter jobb med p-felt 3");
-          foundJobId = FindJobFromPField(cargo.Pfelt3, PfeltTypeEnum.PfeltKategori3);
+          foundJobId = FindJobFromPField(cargo.Pfelt3, PfeltTypeEnum.pfelt3);
         }
 
         if (!foundJobId.Exists() && !string.IsNullOrEmpty(cargo.Pfelt4))
         {
           Log.Info("Søker etter jobb med p-felt 4");
-          foundJobId = FindJobFromPField(cargo.Pfelt4, PfeltTypeEnum.PfeltKategori4);
+          foundJobId = FindJobFromPField(cargo.Pfelt4, PfeltTypeEnum.pfelt4);
         }
 
         if (!foundJobId.Exists() && !string.IsNullOrEmpty(cargo.Pfelt5))
         {
           Log.Info("Søker etter jobb med p-felt 5");
-          foundJobId = FindJobFromPField(cargo.Pfelt5, PfeltTypeEnum.PfeltKategori5);
+          foundJobId = FindJobFromPField(cargo.Pfelt5, PfeltTypeEnum.pfelt5);
         }
 
         //No job found with pField, create new.
@@ -102,6 +102,29 @@ namespace Calmeria.Service.Jobb
                          GetJobFromPFieldName(pfNavn, pfeltKategori);
           Log.Info($"== jobCargo: {jobCargo}");
           return jobCargo != null ? jobCargo.Nr : 0;
+        }
+
+        // The first job whose pfield on the given level has this number; the other levels are
+        // not compared.
+        JobbCargo GetJobFromPFieldName(string pfNr, PfeltTypeEnum pfeltType)
+        {
+          var jobs = ListJobberMedPfeltListe(new PfeltNrOgVerdiListe { { pfeltType, pfNr } }, false, t);
+          return jobs.Count > 0 ? HentJobb(jobs.First().Key, t) : null;
+        }
+
+        // With a project setup a job is the one carrying exactly the cargo's pfields, the
+        // combination GetNyJobb saves when it creates one (levels left empty must be empty on the
+        // job too). Null when there is none, so the caller falls back to the search by one level.
+        JobbCargo ListJobsFromPfieldSetupOrDefaultToPfieldSearchWithinPfelt(ProsjektOppsettCargo setup, IPfeltFromCargo pfields)
+        {
+          var pfieldList = new PfeltNrOgVerdiListe();
+          if (!string.IsNullOrEmpty(pfields.Pfelt1)) pfieldList.Add(PfeltTypeEnum.pfelt1, pfields.Pfelt1);
+          if (!string.IsNullOrEmpty(pfields.Pfelt2)) pfieldList.Add(PfeltTypeEnum.pfelt2, pfields.Pfelt2);
+          if (!string.IsNullOrEmpty(pfields.Pfelt3)) pfieldList.Add(PfeltTypeEnum.pfelt3, pfields.Pfelt3);
+          if (!string.IsNullOrEmpty(pfields.Pfelt4)) pfieldList.Add(PfeltTypeEnum.pfelt4, pfields.Pfelt4);
+          if (!string.IsNullOrEmpty(pfields.Pfelt5)) pfieldList.Add(PfeltTypeEnum.pfelt5, pfields.Pfelt5);
+          var jobs = ListJobberMedPfeltListe(pfieldList, true, t);
+          return jobs.Count > 0 ? HentJobb(jobs.First().Key, t) : null;
         }
       };
       // With a null transaction the wrapper supplies one of its own; a caller's transaction is

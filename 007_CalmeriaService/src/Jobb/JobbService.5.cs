@@ -626,7 +626,7 @@ namespace Calmeria.Service.Jobb {
 			DataHelper.TransactionWrapper(null, t => {
 				ProsjektOppsettCargo projectSetup = GetProjectSetupById(projectSetupId, t);
 
-				returnValue.JobAdditionSettings = GetJobAdditionSettingsByProjectSetup(projectSetup, t);
+				returnValue.JobAdditionSettings = GetJobAdditionSettingsForProjectSetup(projectSetup, t);
 				// Selection modes 1 and 5 both map to job selection. Only mode 2 loads the pfield
 				// level names and the mandatory count, so those settings stay at their defaults
 				// for all other modes.
@@ -660,7 +660,7 @@ namespace Calmeria.Service.Jobb {
 			DataHelper.TransactionWrapper(transaction, t => {
 				ProsjektOppsettCargo projectSetup = GetProjectSetupById(projectSetupId, t);
 
-				returnValue.JobAdditionSettings = GetJobAdditionSettingsByProjectSetup(projectSetup, t);
+				returnValue.JobAdditionSettings = GetJobAdditionSettingsForProjectSetup(projectSetup, t);
 				switch (projectSetup.SeleksjonsModus) {
 					case 0:
 						returnValue.SelectionType = PositionJobChoiceMethodEnum.None;

@@ -125,7 +125,7 @@ namespace Calmeria.Service.Jobb
         internal JobAdditionSettings GetJobAdditionSettingsByProjectSetup(int projectSetupId, ITransactionHelper transaction)
         {
             var projectSetup = GetProjectSetupById(projectSetupId, transaction);
-            return GetJobAdditionSettingsByProjectSetup(projectSetup, transaction);
+            return GetJobAdditionSettingsForProjectSetup(projectSetup, transaction);
         }
 
         private ProsjektOppsettCargo GetProjectSetupById(int projectSetupId, ITransactionHelper transaction)
@@ -145,51 +145,6 @@ namespace Calmeria.Service.Jobb
                 }
                 return projectSetup;
             });
-        }
-
-        [Log]
-        private JobAdditionSettings GetJobAdditionSettingsByProjectSetup(ProsjektOppsettCargo projectSetup, ITransactionHelper transaction)
-        {
-            var jobAdditionSettings = GetBaseJobAdditionSettings(transaction);
-            if (jobAdditionSettings.IsEnabled)
-            {
-                if (projectSetup == null)
-                {
-                    jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.ProjectSetupNotFound);
-                }
-                else
-                {
-                    // Level 1 is chosen when the setup sets job type to 1 or requires a minimum
-                    // fill from the tank; it takes precedence over level 4 below.
-                    var usePfelt1 = projectSetup.PfeltJobbType == 1 || projectSetup.PfeltMinimumUtfyllingFraTank > 0;
-                    var usePfelt4 = projectSetup.PfeltKundeSokbar == 1;
-                    // A value of 1 forbids creating jobs, which overrides any level choice below.
-                    var isNotAllowingJobCreation = projectSetup.JobbPfeltNySokUtillatAktivitetStatus == 1;
-                    if (isNotAllowingJobCreation)
-                    {
-                        jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.JobCreationNotAllowed);
-                    }
-                    else
-                    {
-                        if (!usePfelt1 && !usePfelt4)
-                        {
-                            jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.NotInUse);
-                        }
-                        else
-                        {
-                            jobAdditionSettings.IsEnabled = true;
-                            // Level 4 is used only when level 1 does not apply, e.g. job type 0
-                            // with customer search on gives level 4.
-                            jobAdditionSettings.PfieldLevel = usePfelt1 ? 1 : 4;
-                            jobAdditionSettings.PfieldLevelName = GetPfieldLevelName(jobAdditionSettings.PfieldLevel.Value, transaction);
-                            // Only the status text "2" makes addition required; any other value,
-                            // including null, leaves it optional.
-                            jobAdditionSettings.IsRequired = projectSetup.PfeltNyTvingendeAktivitetStatus == "2";
-                        }
-                    }
-                }
-            }
-            return jobAdditionSettings;
         }
 
         [Log]
@@ -365,13 +320,11 @@ namespace Calmeria.Service.Jobb
 
             transaction.TransactionWrapper(t =>
             {
-                var posisjonService = OverridesHelper.PositionService;
-                // The project-setup path and the plain path go through overridable service
-                // instances, so replaced implementations are used for both.
+                // The project-setup path uses the setup of the position's project options.
                 if (usingProjectSetup)
-                    jobNr = OverridesHelper.JobbService.GetOrCreateJobByPfields(pfieldCargo, positionId, t, allowCreatingNewJobs, OverridesHelper.EmergencyReportingService.HandleJobCreation);
+                    jobNr = GetJobNrOrCreateJobByPFieldsWithProjectSetup(pfieldCargo, allowCreatingNewJobs, GetProjectSetupById(_employeeService.GetEmployeePositionCargo(positionId, t).ProjectSetupId, t), t);
                 else
-                    jobNr = OverridesHelper.JobbService.GetOrCreateJob26ByPfields(pfieldCargo, positionId, t, allowCreatingNewJobs, utilityService.TilfeldigPassordHash, posisjonService, OverridesHelper.EmergencyReportingService.HandleJobCreation);
+                    jobNr = GetJobNrOrCreateJobByPFieldsWithoutProjectSetup(pfieldCargo, allowCreatingNewJobs, t);
             });
 
             return jobNr;

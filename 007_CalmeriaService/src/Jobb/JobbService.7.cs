@@ -359,7 +359,7 @@ namespace Calmeria.Service.Jobb
 			=> transaction.TransactionWrapper(t =>
 			{
 				var projectSetup = GetProjectSetupById(projectSetupId, t);
-				return GetJobAdditionSettingsByProjectSetup(projectSetup, t);
+				return GetJobAdditionSettingsForProjectSetup(projectSetup, t);
 			});
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
