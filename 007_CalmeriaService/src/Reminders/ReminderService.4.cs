@@ -392,19 +392,19 @@ namespace Calmeria.Service.Reminders
             var maxLength = 0;
             switch (message.MessageType)
             {
-                case DeadlineMessageType.Automatic_Email_Subject:
-                case DeadlineMessageType.AutoEmployee_Email_Subject:
-                case DeadlineMessageType.Notif_Email_Subject:
-                case DeadlineMessageType.Automatic_PushNotif:
-                case DeadlineMessageType.AutoEmployee_PushNotif:
-                case DeadlineMessageType.Notif_PushNotif:
+                case DeadlineMessageType.ReminderBeforeEmailSubject:
+                case DeadlineMessageType.ReminderAfterEmailSubject:
+                case DeadlineMessageType.ReminderRepeatingEmailSubject:
+                case DeadlineMessageType.ReminderBeforeNotif:
+                case DeadlineMessageType.ReminderAfterNotif:
+                case DeadlineMessageType.ReminderRepeatingNotif:
                     // Subjects and push notifications share one shorter limit; bodies get their
                     // own limit.
                     maxLength = DeadlineSetupTypeMessageCargo.MaxMessageLengthNotifAndEmailSubject;
                     break;
-                case DeadlineMessageType.Automatic_Email_Body:
-                case DeadlineMessageType.AutoEmployee_Email_Body:
-                case DeadlineMessageType.Notif_Email_Body:
+                case DeadlineMessageType.ReminderBeforeEmail:
+                case DeadlineMessageType.ReminderAfterEmail:
+                case DeadlineMessageType.ReminderRepeatingEmail:
                     maxLength = DeadlineSetupTypeMessageCargo.MaxMessageLengthEmailBody;
                     break;
                 default:

@@ -118,9 +118,9 @@ namespace Calmeria.Service.Reminders
             switch (notifType)
             {
                 case DeadlineNotifType.RelativtTilDeadlineDatoen:
-                    if (isNotif) return DeadlineMessageType.ReminderForDeadlineNotif;
-                    if (isEmailBody) return DeadlineMessageType.ReminderForDeadlineEmailBody;
-                    if (isEmailSubject) return DeadlineMessageType.ReminderForDeadlineEmailSubject;
+                    if (isNotif) return DeadlineMessageType.ReminderRepeatingNotif;
+                    if (isEmailBody) return DeadlineMessageType.ReminderRepeatingEmail;
+                    if (isEmailSubject) return DeadlineMessageType.ReminderRepeatingEmailSubject;
                     break;
                 case DeadlineNotifType.RelativtTilGodkjenningsperiode:
                     if (isNotif) return DeadlineMessageType.ReminderBeforeNotif;
@@ -128,9 +128,9 @@ namespace Calmeria.Service.Reminders
                     if (isEmailSubject) return DeadlineMessageType.ReminderBeforeEmailSubject;
                     break;
                 case DeadlineNotifType.RelativtTilAntMinutterEtterGodkjenningsperiode:
-                    if (isNotif) return DeadlineMessageType.AfterPeriodProcessed;
-                    if (isEmailBody) return DeadlineMessageType.AfterPeriodProcessedEmailBody;
-                    if (isEmailSubject) return DeadlineMessageType.AfterPeriodProcessedEmailSubject;
+                    if (isNotif) return DeadlineMessageType.ReminderAfterNotif;
+                    if (isEmailBody) return DeadlineMessageType.ReminderAfterEmail;
+                    if (isEmailSubject) return DeadlineMessageType.ReminderAfterEmailSubject;
                     break;
                 default:
                     throw new NotImplementedException();
@@ -292,37 +292,37 @@ namespace Calmeria.Service.Reminders
                 string messageGenerated;
                 switch (messageType)
                 {
-                    case DeadlineMessageType.ReminderForDeadlineNotif:
+                    case DeadlineMessageType.ReminderRepeatingNotif:
                         var messageNotif =
                             $"{WinTid.PeriodToBeApprovedByDeadline}: {periodeVariable}";
                         messageGenerated =
                             string.Format(WinTid.ReminderForXDeadlineOnYDate, fristTypeVariable, dateTypeVariable)
                             + ". " + messageNotif;
                         break;
-                    case DeadlineMessageType.ReminderForDeadlineEmailBody:
+                    case DeadlineMessageType.ReminderRepeatingEmail:
                         var messagePleaseApprove = string.Format(WinTid.PleaseApproveXByThisDate, periodeVariable);
                         messageGenerated = string.Format(WinTid.ReminderBeforeEmail, periodeTypeVariable,
                             dateTypeVariable) + ". " + messagePleaseApprove + ".";
                         break;
                     // The after-period and before-deadline e-mail bodies share one wording, as the
                     // notif and subject pairs below do.
-                    case DeadlineMessageType.AfterPeriodProcessedEmailBody:
+                    case DeadlineMessageType.ReminderAfterEmail:
                     case DeadlineMessageType.ReminderBeforeEmail:
                         messageGenerated =
                             string.Format(WinTid.ReminderAfterEmail, periodeTypeVariable, dateTypeVariable) + ". " +
                             paragraphAboutApprovingPeriodAsSoonAsPossible + ".";
                         break;
-                    case DeadlineMessageType.AfterPeriodProcessed:
+                    case DeadlineMessageType.ReminderAfterNotif:
                     case DeadlineMessageType.ReminderBeforeNotif:
                         messageGenerated = string.Format(WinTid.ReminderAfterNotif, periodeTypeVariable,
                             dateTypeVariable);
                         break;
-                    case DeadlineMessageType.AfterPeriodProcessedEmailSubject:
+                    case DeadlineMessageType.ReminderAfterEmailSubject:
                     case DeadlineMessageType.ReminderBeforeEmailSubject:
                         messageGenerated = string.Format(WinTid.ReminderAfterEmailSubject, fristTypeVariable,
                             dateTypeVariable);
                         break;
-                    case DeadlineMessageType.ReminderForDeadlineEmailSubject:
+                    case DeadlineMessageType.ReminderRepeatingEmailSubject:
                         messageGenerated = string.Format(WinTid.ReminderBeforeEmailSubject, fristTypeVariable,
                             dateTypeVariable);
                         break;

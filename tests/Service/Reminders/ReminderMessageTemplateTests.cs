@@ -1,6 +1,7 @@
 using System;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Konfigurasjon.DeadlineSetup;
+using Calmeria.Resources;
 using Calmeria.Service.Reminders;
 using SupportLibrary.Exceptions;
 using SupportLibrary.SupportLib;
@@ -37,7 +38,7 @@ namespace Backend.Tests.Service.Reminders
             var template = new DeadlineSetupTypeMessageCargo(1, 1, "Approve by {NoSuchParameter}", DeadlineMessageType.ReminderBeforeNotif);
 
             var error = Assert.Throws<ValidationException>(() => _service.ValidateDeadlineSetupCustomMessageCargo(template, null));
-            Assert.Contains("{NoSuchParameter}", error.Message);
+            Assert.Equal(string.Format(WinTid.CustomMessageParameterDoesntExist, "{NoSuchParameter}"), error.Message);
 
             var result = _service.GetCustomMessageWithReplacedValuesFromOptions(new DeadlineCustomMessageOptions(new DateTime(2026, 3, 20)), template);
             Assert.False(result.Valid);
