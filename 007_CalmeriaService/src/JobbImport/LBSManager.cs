@@ -304,7 +304,7 @@ namespace Calmeria.Service.JobbImport
 				var ta = DataHelper.GetTransactionObject(null);
 				try
 				{
-					regService.LagreRegistrering(reg: nyReg, sjekkStempling: false, overstyrMedium: RegistreringTypeMediumEnum.Lbs, ferskestart: first, dokalle: true, ta: ta);
+					regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.Lbs, first, true, ta);
 
 					var resetProdDate = stemplingstidspunkt.Date;
 					// Same day-extension rule as used for the owner time. A stamping at or before
