@@ -642,9 +642,8 @@ namespace Calmeria.Service.Integration.Export
 
         private static bool SupportedParallelExportFormatType(ExportSetupCargo esc)
         {
-            // Schematime (the Swedish weekly schedule) builds one row per employee week across the
-            // whole list in GenerateSwedishSchemaRecords. It cannot be split per employee into
-            // worker files, so it is refused for parallel export.
+            // The table format (3) is the one DoExport keeps out of the parallel export; it is
+            // refused here as well.
             return esc.FormatEnum != ExportSetupFormatEnum.Table;
         }
 
