@@ -23,6 +23,8 @@ namespace SupportLibrary.Extensions
         private static readonly Regex EscapeExcelMacroRegex = new Regex($"{IsFirstCharacterInList}|{IsFirstCharacterMinusFolloewdByNonDigit}|{ThirdAlternative}", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
 
+        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
         public static double ToDouble(this string value)
         {
             var result = 0d;
