@@ -167,7 +167,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while framing the Swedish Schema Export Cargo list.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while framing the Swedish Schema Export Cargo list.", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 Log.Error(ex.Message);
             }
@@ -466,7 +466,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -496,7 +496,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -577,7 +577,7 @@ namespace Calmeria.Service.Integration.Export
                 _exportRowCount = 0;
                 var exportSetupService = new ExportSetupService();
                 _selectedIdList = exportSetupService.GetExportSetupXmlFormat(esc.SetupId);
-                Logingformat("", $"Export started at {_exportDateTime}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting, true);
+                Logingformat("", $"Export started at {_exportDateTime}", TraceLogManager.LoggingLevelsEnum.INFO, true);
                 
                 ProcessEmployees(mec, esc);
 
@@ -591,7 +591,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch("Export failed.", ex);
-                Logingformat("", $"Export failed. {_employeesProcessed} employees processed successfully. {_employeesFailed} failed.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", $"Export failed. {_employeesProcessed} employees processed successfully. {_employeesFailed} failed.", TraceLogManager.LoggingLevelsEnum.ERROR);
                 throw;
             }
             finally
@@ -602,7 +602,7 @@ namespace Calmeria.Service.Integration.Export
             var exportDestination = esc.ExportTransferOptionEnum == ExportSetupTransfer.API ? "API" : mec.Filepath;
 
             Logingformat("", $"Export completed successfully at {DateTime.Now}. {_employeesProcessed} employees processed successfully. "
-                + $"{_employeesFailed} failed. {result} transactions exported to {exportDestination}.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting);
+                + $"{_employeesFailed} failed. {result} transactions exported to {exportDestination}.", TraceLogManager.LoggingLevelsEnum.INFO);
 
 
             try
@@ -613,7 +613,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", $"Failed to save a backup of the export in the database. (Even though the export completed successfully): {ex}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", $"Failed to save a backup of the export in the database. (Even though the export completed successfully): {ex}", TraceLogManager.LoggingLevelsEnum.ERROR);
                 throw;
             }
 
@@ -662,7 +662,7 @@ namespace Calmeria.Service.Integration.Export
             List<long> employeesToProcess = PrepareEmployeeIdList(mec, esc);
 
             _numberOfParallelProcesses = WebApplikasjonsInnstillinger.GetInstance().Parallelisering;
-            Logingformat("", $"{employeesToProcess.Count} employees to process. Starting {_numberOfParallelProcesses} parallel worker threads.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting);
+            Logingformat("", $"{employeesToProcess.Count} employees to process. Starting {_numberOfParallelProcesses} parallel worker threads.", TraceLogManager.LoggingLevelsEnum.INFO);
 
             int nParallelProcesses = _numberOfParallelProcesses;
             var auditIdentity = AuditLogService.GetIdentity();
@@ -765,7 +765,7 @@ namespace Calmeria.Service.Integration.Export
                     catch (Exception ex)
                     {
                         Log.TraceCatch($"Error exporting employee {employee} during export of type {_exportType}", ex);
-                        Logingformat("", $"Error exporting employee {employee}. {Environment.NewLine}{ex}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                        Logingformat("", $"Error exporting employee {employee}. {Environment.NewLine}{ex}", TraceLogManager.LoggingLevelsEnum.ERROR);
                         t.Abort();
                     }
                     finally
@@ -781,16 +781,16 @@ namespace Calmeria.Service.Integration.Export
                             // written, or none, while the employee is never marked.
                             if (allRowsExportedForEmployee)
                             {
-                                Logingformat("", $"Error exporting Employee {employee}: All data rows were included in the export file, but the employee is not marked approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                Logingformat("", $"Error exporting Employee {employee}: All data rows were included in the export file, but the employee is not marked approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                             else if (oneRowExported)
                             {
                                 Logingformat("", $"Error exporting Employee {employee}: Some data rows for the employee were not included in the export file, and the employee was not marked as "
-                                                            + $"approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                                            + $"approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                             else
                             {
-                                Logingformat("", $"Error exporting Employee {employee}: The employee was not marked as approved/transferred in Wintid. The employee had no data rows to be exported.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                Logingformat("", $"Error exporting Employee {employee}: The employee was not marked as approved/transferred in Wintid. The employee had no data rows to be exported.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                         }
                         else
