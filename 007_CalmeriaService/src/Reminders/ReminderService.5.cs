@@ -318,7 +318,7 @@ namespace Calmeria.Service.Reminders
 
             // Types whose setting is Ingen do not use periods, so period data is only loaded when
             // at least one type needs it.
-            var typesWithPeriodSetting = setup.Types.Where(x => x.PeriodSetting != PeriodSettingType.Ingen).ToList();
+            var typesWithPeriodSetting = setup.Types.Where(x => x.PeriodSetting != PeriodSettingEnum.Ingen).ToList();
             if (typesWithPeriodSetting.Count == 0)
             {
                 return new Dictionary<DeadlineType, List<KeyValuePair<string, DateTimeInterval>>>();
@@ -329,7 +329,7 @@ namespace Calmeria.Service.Reminders
 
             foreach (var type in typesWithPeriodSetting)
             {
-                var periodDataForType = allPeriodData.Where(x => x.PeriodeType == type.PeriodType).ToList();
+                var periodDataForType = allPeriodData.Where(x => x.PeriodeType == type.PeriodSetupId).ToList();
 
                 foreach (var periodData in periodDataForType)
                 {

@@ -167,7 +167,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while framing the Swedish Schema Export Cargo list.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while framing the Swedish Schema Export Cargo list.", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 Log.Error(ex.Message);
             }
@@ -319,19 +319,19 @@ namespace Calmeria.Service.Integration.Export
             string fileData;
             switch (exportType)
             {
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.P:
                     fileData = FrameProductionDataToTransfer(mec, (VariousExportCargo)exportData, exportList,
                         esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     fileData = FrameAbsenceDataToTransfer(mec, (AbsenceExportCargo)exportData, exportList,
                         esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.CostCentreAbsence:
+                case ExportTypeEnum.L:
                     fileData = FrameMusteringDataToTransfer(mec, (VariousExportCargo)exportData,
                         exportList, esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
-                case ExportTypeEnum.CostCentreProductions:
+                case ExportTypeEnum.C:
                     fileData = FrameCostCenterDataToTransfer(mec, (VariousExportCargo)exportData,
                         exportList, esc.PunctuationMark, esc.IsFixedFormat, rowNumber);
                     break;
@@ -354,12 +354,12 @@ namespace Calmeria.Service.Integration.Export
             IEnumerable data;
             switch (exportType)
             {
-                case ExportTypeEnum.Absence:
+                case ExportTypeEnum.F:
                     data = RetrieveAbsenceExportList(ansattNr, mec, esc, t).ToList();
                     break;
-                case ExportTypeEnum.CostCentreAbsence:
-                case ExportTypeEnum.CostCentreProductions:
-                case ExportTypeEnum.Various:
+                case ExportTypeEnum.L:
+                case ExportTypeEnum.C:
+                case ExportTypeEnum.P:
                     // The setup's WageType is overwritten on the shared setup object, not on a
                     // copy. Every later employee and thread in this run therefore sees 1 as well.
                     if(esc.WageType== (int)ExportSetupOverTimeExport.ExportAll)//While exporting All type data, passing custom timecode type as wagetype to get the wagetype based overtimetype value.  
@@ -466,7 +466,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while retrieving data for absence Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -488,7 +488,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 VariousExportService service = new VariousExportService();
 
-                if (esc.SumLevel == ((int)ExportSetupSumLevel.Date))
+                if (esc.SumLevel == ((int)ExportSetupSumLevel.PerDay))
                     returnList = service.ListVariousExportListPerDay(ansattNr, mec, esc, t);
                 else
                     returnList = service.ListVariousExportListPerPeriod(ansattNr, mec, esc, t);
@@ -496,7 +496,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", " Error occured while retrieving data for various Export ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(ex);
                 throw;
             }
@@ -517,14 +517,14 @@ namespace Calmeria.Service.Integration.Export
             FileStream stream = null;
             switch (esc.ExportFileAction)
             {
-                case (int)ExportSetupFileOverwriteEnum.Overwrite:
+                case (int)ExportFileActionEnum.Overwrite:
                     stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
                     break;
-                case (int)ExportSetupFileOverwriteEnum.Append:
+                case (int)ExportFileActionEnum.Append:
                     stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     stream.Seek(stream.Length, SeekOrigin.Begin);
                     break;
-                case (int)ExportSetupFileOverwriteEnum.Abort:
+                case (int)ExportFileActionEnum.Abort:
                     if (!File.Exists(filePath))
                     {
                         stream = new FileStream(filePath, FileMode.CreateNew, FileAccess.ReadWrite);
@@ -577,7 +577,7 @@ namespace Calmeria.Service.Integration.Export
                 _exportRowCount = 0;
                 var exportSetupService = new ExportSetupService();
                 _selectedIdList = exportSetupService.GetExportSetupXmlFormat(esc.SetupId);
-                Logingformat("", $"Export started at {_exportDateTime}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting, true);
+                Logingformat("", $"Export started at {_exportDateTime}", TraceLogManager.LoggingLevelsEnum.INFO, true);
                 
                 ProcessEmployees(mec, esc);
 
@@ -591,7 +591,7 @@ namespace Calmeria.Service.Integration.Export
             catch (Exception ex)
             {
                 Log.TraceCatch("Export failed.", ex);
-                Logingformat("", $"Export failed. {_employeesProcessed} employees processed successfully. {_employeesFailed} failed.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", $"Export failed. {_employeesProcessed} employees processed successfully. {_employeesFailed} failed.", TraceLogManager.LoggingLevelsEnum.ERROR);
                 throw;
             }
             finally
@@ -599,10 +599,10 @@ namespace Calmeria.Service.Integration.Export
                 PerflogParallel.Debug($"Total time for export: {watch.ElapsedMilliseconds}ms.");
             }
 
-            var exportDestination = esc.ExportTransferOptionEnum == ExportSetupTransfer.Api ? "API" : mec.Filepath;
+            var exportDestination = esc.ExportTransferOptionEnum == ExportSetupTransfer.API ? "API" : mec.Filepath;
 
             Logingformat("", $"Export completed successfully at {DateTime.Now}. {_employeesProcessed} employees processed successfully. "
-                + $"{_employeesFailed} failed. {result} transactions exported to {exportDestination}.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting);
+                + $"{_employeesFailed} failed. {result} transactions exported to {exportDestination}.", TraceLogManager.LoggingLevelsEnum.INFO);
 
 
             try
@@ -613,7 +613,7 @@ namespace Calmeria.Service.Integration.Export
             }
             catch (Exception ex)
             {
-                Logingformat("", $"Failed to save a backup of the export in the database. (Even though the export completed successfully): {ex}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                Logingformat("", $"Failed to save a backup of the export in the database. (Even though the export completed successfully): {ex}", TraceLogManager.LoggingLevelsEnum.ERROR);
                 throw;
             }
 
@@ -634,18 +634,17 @@ namespace Calmeria.Service.Integration.Export
 
         private static bool SupportedParallelExportType(ExportSetupCargo esc)
         {
-            return esc.SetupType == ExportTypeEnum.Absence.ToString()
-                   || esc.SetupType == ExportTypeEnum.Various.ToString()
-                   || esc.SetupType == ExportTypeEnum.CostCentreProductions.ToString()
-                   || esc.SetupType == ExportTypeEnum.CostCentreAbsence.ToString();
+            return esc.SetupType == ExportTypeEnum.F.ToString()
+                   || esc.SetupType == ExportTypeEnum.P.ToString()
+                   || esc.SetupType == ExportTypeEnum.C.ToString()
+                   || esc.SetupType == ExportTypeEnum.L.ToString();
         }
 
         private static bool SupportedParallelExportFormatType(ExportSetupCargo esc)
         {
-            // Schematime (the Swedish weekly schedule) builds one row per employee week across the
-            // whole list in GenerateSwedishSchemaRecords. It cannot be split per employee into
-            // worker files, so it is refused for parallel export.
-            return esc.FormatEnum != ExportSetupFormatEnum.Schematime;
+            // The table format (3) is the one DoExport keeps out of the parallel export; it is
+            // refused here as well.
+            return esc.FormatEnum != ExportSetupFormatEnum.Table;
         }
 
         private void BackupExportResultsToDb(ManualExportCargo mec, ExportSetupCargo esc, BrukerInformasjon brukerInfo, int numberOfDataRowsProcessed, double result)
@@ -663,7 +662,7 @@ namespace Calmeria.Service.Integration.Export
             List<long> employeesToProcess = PrepareEmployeeIdList(mec, esc);
 
             _numberOfParallelProcesses = WebApplikasjonsInnstillinger.GetInstance().Parallelisering;
-            Logingformat("", $"{employeesToProcess.Count} employees to process. Starting {_numberOfParallelProcesses} parallel worker threads.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationStarting);
+            Logingformat("", $"{employeesToProcess.Count} employees to process. Starting {_numberOfParallelProcesses} parallel worker threads.", TraceLogManager.LoggingLevelsEnum.INFO);
 
             int nParallelProcesses = _numberOfParallelProcesses;
             var auditIdentity = AuditLogService.GetIdentity();
@@ -733,7 +732,7 @@ namespace Calmeria.Service.Integration.Export
                     {
                         Log.Debug($"Processing Employee {employee}. Total number processed is: {_employeesProcessed}. Remaining: { _employeesToProcess.Count}");
                     }
-                    ITransactionHelper t = DataHelper.GetTransactionObject();
+                    ITransactionHelper t = DataHelper.GetTransactionObject(null);
                     try
                     {
                         // Data is read inside this employee's own transaction t. The approval and
@@ -766,7 +765,7 @@ namespace Calmeria.Service.Integration.Export
                     catch (Exception ex)
                     {
                         Log.TraceCatch($"Error exporting employee {employee} during export of type {_exportType}", ex);
-                        Logingformat("", $"Error exporting employee {employee}. {Environment.NewLine}{ex}", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                        Logingformat("", $"Error exporting employee {employee}. {Environment.NewLine}{ex}", TraceLogManager.LoggingLevelsEnum.ERROR);
                         t.Abort();
                     }
                     finally
@@ -782,16 +781,16 @@ namespace Calmeria.Service.Integration.Export
                             // written, or none, while the employee is never marked.
                             if (allRowsExportedForEmployee)
                             {
-                                Logingformat("", $"Error exporting Employee {employee}: All data rows were included in the export file, but the employee is not marked approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                Logingformat("", $"Error exporting Employee {employee}: All data rows were included in the export file, but the employee is not marked approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                             else if (oneRowExported)
                             {
                                 Logingformat("", $"Error exporting Employee {employee}: Some data rows for the employee were not included in the export file, and the employee was not marked as "
-                                                            + $"approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                                            + $"approved/transferred in Wintid.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                             else
                             {
-                                Logingformat("", $"Error exporting Employee {employee}: The employee was not marked as approved/transferred in Wintid. The employee had no data rows to be exported.", TraceLogManager.LoggingLevelsEnum.CompleteIntegrationFinished);
+                                Logingformat("", $"Error exporting Employee {employee}: The employee was not marked as approved/transferred in Wintid. The employee had no data rows to be exported.", TraceLogManager.LoggingLevelsEnum.ERROR);
                             }
                         }
                         else

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using SupportLibrary.SupportLib;
+using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Kostnadssted;
 using Calmeria.Cargo.Person;
@@ -12,7 +13,7 @@ namespace Calmeria.Service.Integration.Import.Employee
     public abstract partial class EmployeeImportHelper
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void UpdateCostCenterInPosition(dynamic input, PersonCargoNew person, EmployeePositionCargoWithRelations position, Cargo.Integration.Import.ImportCargo.EmployeeImportSupportData supportData)
+        private static void HandleCostCenter(dynamic input, PersonCargoNew person, EmployeePositionCargoWithRelations position, Cargo.Integration.Import.ImportCargo.EmployeeImportSupportData supportData)
         {
             // A missing CostCenterFromDate gives DateTime.MinValue rather than failing on the
             // dynamic member access.
@@ -65,7 +66,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             position.AnsattKostnadsStedList.Add(kostnadssted);
             // Set only once a cost center has been added.
-            position.CostCenterType = (short)CostCenterType.BelongsTo;
+            position.CostCenterType = (short)KostnadsstedTypeEnum.FastKostnadsted;
         }
     }
 }
