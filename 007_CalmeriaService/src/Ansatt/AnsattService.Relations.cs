@@ -252,6 +252,24 @@ namespace Calmeria.Service.Ansatt
             }
         }
 
+        public GeneriskIdOgCargoListe<string, AuxiliaryInfoEmployeeCargo> ListAuxiliaryInfoEmployee()
+        {
+            return ListAuxiliaryInfoEmployee(null);
+        }
+
+        /// <summary>
+        /// The free-text fields defined for employees, keyed by their id.
+        /// </summary>
+        internal static GeneriskIdOgCargoListe<string, AuxiliaryInfoEmployeeCargo> ListAuxiliaryInfoEmployee(ITransactionHelper transaction)
+        {
+            return DataHelper.TransactionWrapper(transaction, t => new AnsattSqlDB().ListAuxiliaryInfoEmployee(t));
+        }
+
+        public bool CheckIfExternalEmployeeIdIsInUse(long externalEmployeeId)
+        {
+            return DataHelper.TransactionWrapper(null, t => _ansattSqlDb.CheckIfExternalEmployeeIdIsInUse(externalEmployeeId, t));
+        }
+
         internal bool CheckIfPositionIdInUse(long positionId, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t => _ansattSqlDb.CheckIfPositionIdIsInUse(positionId, t));

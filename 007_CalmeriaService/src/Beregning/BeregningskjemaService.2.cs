@@ -344,8 +344,7 @@ namespace Calmeria.Service.Beregning {
             try {
                 // list calculationTimesCargos from database and convert those to gantCargoes
                 var calculationTimesCargoList = ListCalculationTimesCargo(cargo.Nr, transactionObject);
-                // convertToTimesInt is requested here; the list-based path below does not pass it.
-                var cargoGantTimeResult = GetGanttTimeListFromCalculationTimes(calculationTimesCargoList, cargo.CalculationForm, cargo.WorkingTimeType, timeTypes, convertToTimesInt : true);
+                var cargoGantTimeResult = GetGanttTimeListFromCalculationTimes(calculationTimesCargoList, cargo.CalculationForm, cargo.WorkingTimeType, timeTypes);
 
                 // set calculationTimes
                 cargo.CalculationTimes = new RelationCargoList<CalculationGantTimeCargo>(cargoGantTimeResult.GanttTimeCargos);

@@ -213,7 +213,7 @@ namespace Calmeria.Service.Beregning
         {
             // The [Log] aspect on the internal overload handles entry and exit tracing, so this
             // method has no explicit Log calls.
-            this.HentReduserTilleggListeFraDb(cargo, transaction);
+            this.FillReduserTilleggListe(cargo, transaction);
         }
 
         public List<ReducedExtraCargo> GetReducedExtraList()

@@ -361,7 +361,7 @@ namespace Calmeria.Service.Beregning
                     {
                         // The old snapshot must be read before the update, or the audit log would
                         // compare the new state with itself.
-                        calculationSchemaCargoOld = GetSchemeWithRelationsForAuditLogging(calculationForm.Nr, transactionObject);
+                        calculationSchemaCargoOld = GetCalculationSchemeWithListsForAuditLog(calculationForm.Nr, transactionObject);
                         _beregningskjemaSqlDb.UpdateCalculationForm(calculationForm.CalculationForm, transactionObject);
                     }
 
@@ -373,7 +373,7 @@ namespace Calmeria.Service.Beregning
 
                     // The new snapshot is read inside the same transaction, so it sees the writes
                     // that are not yet committed.
-                    var calculationSchemaCargoNew = GetSchemeWithRelationsForAuditLogging(calculationForm.Nr, transactionObject);
+                    var calculationSchemaCargoNew = GetCalculationSchemeWithListsForAuditLog(calculationForm.Nr, transactionObject);
                     CalculationSchemeAuditLogHelper.SaveCalculationSchemeAuditLogChanges(calculationSchemaCargoOld, calculationSchemaCargoNew, transactionObject);
                 }
             }
@@ -398,21 +398,7 @@ namespace Calmeria.Service.Beregning
 
         public CalculationSchemeWithListsAuditLogCargo GetSchemeWithRelationsForAuditLogging(int schemeId)
         {
-            return GetSchemeWithRelationsForAuditLogging(schemeId, null);
-        }
-
-        [Log]
-        internal CalculationSchemeWithListsAuditLogCargo GetSchemeWithRelationsForAuditLogging(int schemeId, ITransactionHelper transaction)
-        {
-            var schemeCargo = _beregningskjemaSqlDb.GetCalculationForm(schemeId, transaction);
-            schemeCargo.CalculationPeriods = ListCalculationPeriodByCalculationForm(schemeId, transaction);
-            schemeCargo.CalculationRoundings =
-                _beregningskjemaSqlDb.ListCalculationRounding(schemeId, transaction).ToAlleRelationList();
-            var extras = ListCalculationExtrasBySchemaNumber(schemeId, transaction);
-            schemeCargo.CalculationExtras = extras.ToAlleRelationList();
-            schemeCargo.CalculationStatics = GetCalculationStaticBySchemaNumber(schemeId, transaction).ToAlleRelationList();
-            schemeCargo.CalculationTimes = GetCalculationTimesByCalcutationSchemaNumber(schemeId, transaction).ToAlleRelationList();
-            return new CalculationSchemeWithListsAuditLogCargo(schemeCargo, extras);
+            return GetCalculationSchemeWithListsForAuditLog(schemeId, null);
         }
 
         private void ValidateCalculationSchemeName(BeregningsskjemaCargo scheme)

@@ -347,7 +347,7 @@ namespace Calmeria.Service.Beregning
 
                 // The scheme is read with its relations before deletion, because the audit log
                 // entry written at the end needs the old content once the rows are gone.
-                var calculationFormCargo = GetSchemeWithRelationsForAuditLogging(calculationFormId, t);
+                var calculationFormCargo = GetCalculationSchemeWithListsForAuditLog(calculationFormId, t);
 
                 // Dependent rows are deleted before the scheme row itself. References to the
                 // scheme in employee dates are set to null instead of being deleted.

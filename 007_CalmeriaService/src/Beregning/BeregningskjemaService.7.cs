@@ -676,7 +676,7 @@ namespace Calmeria.Service.Beregning
 
             try
             {
-                var result = this._beregningskjemaSqlDb.ListSchemeWithWorkingHoursById(schemaPelrimex, helper);
+                var result = this.ListSchemesWithWorkingHours(schemaPelrimex, helper);
                 Log.TraceExit(result);
                 return result;
             }

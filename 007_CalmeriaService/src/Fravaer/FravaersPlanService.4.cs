@@ -29,6 +29,15 @@ namespace Calmeria.Service.Fravaer
         {
             return _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), transaction: transaction);
         }
+
+        /// <summary>
+        /// Stores the end date the calculation gave a planned absence (by its unique id).
+        /// </summary>
+        internal void CalculationSetPlannedAbsenceEndDate(Guid unikId, DateTime newEndDate, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _fravaersPlanSqlDb.CalculationSetPlannedAbsenceEndDate(unikId, newEndDate, t));
+        }
+
         public List<FravaersPlanCargo> GetAbsencePlansForPositionsInPeriod(List<long> positions, DateTimeInterval periodDates, DateTime maxDate, bool shouldExcludeDeclined)
         {
             return GetAbsencePlansForPositionsInPeriod(positions, periodDates, maxDate, shouldExcludeDeclined, null);

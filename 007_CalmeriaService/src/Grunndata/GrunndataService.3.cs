@@ -816,7 +816,7 @@ namespace Calmeria.Service.Grunndata
             try
             {
                 var sqlDb = new GrunndataSqlDb();
-                var retVal = sqlDb.ListAssembleCodeCargo(th);
+                var retVal = ListAbsenceCode(th);
                 return retVal;
             }
             catch (Exception ex)
@@ -854,7 +854,7 @@ namespace Calmeria.Service.Grunndata
             try
             {
                 var sqlDb = new GrunndataSqlDb();
-                sqlDb.SaveAssembleCode(assembleCodeCargo, th);
+                SaveAssembleAbsenceCode(assembleCodeCargo, th);
             }
             catch (Exception ex)
             {

@@ -75,7 +75,7 @@ namespace Calmeria.Service.Grunndata
             // When no Country value is stored, this falls back to "no", so callers always get a
             // non-null country code.
             return DataHelper.TransactionWrapper(transaction,
-                t => GetWTSystemVerdi(wtSystemNokkelEnum.land, t)?.ToString() ?? "no");
+                t => HentWTSystemVerdi(wtSystemNokkelEnum.land, t)?.ToString() ?? "no");
         }
 
         /// <summary>

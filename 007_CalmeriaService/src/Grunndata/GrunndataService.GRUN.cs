@@ -517,7 +517,7 @@ namespace Calmeria.Service.Grunndata
 
                     //Create new category
                     assembleCodeCargo.Category.KategoriNr = categoryNr;
-                    assembleCodeCargo.Category.KategoriType = (int)Kategori.Fravaerskode;
+                    assembleCodeCargo.Category.KategoriType = (int)KategoriTypeEnum.fravaer;
                     assembleCodeCargo.Category.KategoriNavn = assembleCodeCargo.AbsenceCode.FravaerskodeNavn;
                     assembleCodeCargo.Category.KategoriVis = true;
                     assembleCodeCargo.Category.KategoriAutGodkjen = true;

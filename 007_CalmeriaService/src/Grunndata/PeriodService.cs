@@ -388,7 +388,7 @@ namespace Calmeria.Service.Grunndata
 			var m = 1;
 			var generatePeriodCargoList = new List<PeriodeCargo>();
 
-			if (periodSettingCargo.PeriodeType == PeriodeType.Monthly)
+			if (periodSettingCargo.PeriodeType == (int)Calmeria.Cargo.PeriodTypeEnum.Month)
 			{
 				if (periodSettingCargo.NamingPeriodMonth == NamingPeriodMonth.YearMonthFebruary)
 				{

@@ -439,7 +439,7 @@ namespace Calmeria.Service.Grunndata
             var listChange = cargoList.GetAuditChangesForList(newCargoList, /* Switching excluded */ new AuditListChangeOptions(AuditLogDataKey.WageTypeUpdated, AuditLogDataKey.WageTypeCreated, AuditLogDataKey.WageTypeDeleted) {AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){AuditLogDataKey.Lonnart, AuditLogDataKey.LONNART_BRUKER_ID, AuditLogDataKey.LONNART_OVE_ID, AuditLogDataKey.LONNART_SIGN_ID }});
             // The create, delete and change event types are passed together; the one recorded
             // depends on which side is null. The wage-type list changes go into the same entry.
-            var dto = originalCargo.GetAuditChanges(newCargo, new AuditObjectChangeOptions(AuditEventType.WageTypeTableCreated, AuditEventType.WageTypeTableDeleted, (AuditEventType)AuditEventTypeCustomer.LONNSART_CHANGE)
+            var dto = originalCargo.GetAuditChanges(newCargo, new AuditObjectChangeOptions(AuditEventType.WageTypeTableCreated, AuditEventType.WageTypeTableDeleted, AuditEventType.WageTypeTableChanged)
             {
                 DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>>{listChange},
                 AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){

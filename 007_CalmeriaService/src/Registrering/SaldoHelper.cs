@@ -133,7 +133,7 @@ namespace Calmeria.Service.Registrering
 		{
 			string[] messageFromOnlineCargo = new string[2];
 			GrunndataService grunndataService = new GrunndataService();
-			Dictionary<int, string> overtimecodeDictionary = grunndataService.ListOvertidskode();
+			Dictionary<int, string> overtimecodeDictionary = grunndataService.ListOvertidskode().KeyValueDictionary;
 			foreach (KeyValuePair<int, string> overtimecode in overtimecodeDictionary)
 			{
 				// The last matching overtime code wins. With no match, slot 0 stays null.
@@ -152,7 +152,7 @@ namespace Calmeria.Service.Registrering
 			messageFromOnlineCargo[0] = replyCargo.FixedText;
 			
 			FravaerskodeService fravaerskodeService = new FravaerskodeService();
-			List<FravaerskodeCargo> absenceCodeListById = fravaerskodeService.ListAbsenceCode();
+			List<FravaerskodeCargo> absenceCodeListById = new List<FravaerskodeCargo>(fravaerskodeService.ListAbsenceCode().Values);
 			foreach (FravaerskodeCargo fravaerskode in absenceCodeListById)
 			{
 				// With no matching absence code, slot 1 is "" rather than null. Slot 0 always
@@ -475,7 +475,7 @@ namespace Calmeria.Service.Registrering
 		{
 			Dictionary<SaldoRegistrationEnum, string> saldoInformation = new Dictionary<SaldoRegistrationEnum, string>();
 
-			// Counts are added only when the B0 terminal answer is set to IngenBeskjed. Any other
+			// Counts are added only when the B0 terminal answer is set to JobNameWithNumbersAndDefects. Any other
 			// setting gives the job name alone.
 			bool onlyJobName = this.ShouldRetrunOnlyJobNotNumbersAndVaste();
 
@@ -514,7 +514,7 @@ namespace Calmeria.Service.Registrering
 			bool onlyJobname = true;
 
 			GrunndataService grunndataService = new GrunndataService();
-			if (grunndataService.GetValueForTerminalAnswer("B0") == (int)RegistrationTerminvalFormatEnum.IngenBeskjed)
+			if (grunndataService.GetValueForTerminalAnswer("B0") == (int)OnlineReplyTypeEnum.JobNameWithNumbersAndDefects)
 			{
 				onlyJobname = false;
 			}
