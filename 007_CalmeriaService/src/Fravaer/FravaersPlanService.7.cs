@@ -22,6 +22,7 @@ using Calmeria.Service.Registrering;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using SupportLibrary.Extensions;
+using SupportLibrary.Annotations;
 using SupportLibrary.Helpers;
 using SupportLibrary.Logging;
 using SupportLibrary.SupportLib;
