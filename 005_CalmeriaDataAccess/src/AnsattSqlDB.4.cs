@@ -306,6 +306,30 @@ namespace Calmeria.DataAccess
         }
 
 
+        /// <summary>
+        /// Marks as deleted the inbox notices the employee got about the position's planned
+        /// absences (approved, declined, approval removed). A notice carries the absence's unikid,
+        /// or the grouping id of a recurrence, as metadata, so this has to run before the planned
+        /// absences themselves are deleted.
+        /// </summary>
+        public void SlettAbsenceAnnonceringer(long ansattNr, ITransactionHelper transaction)
+        {
+            Log.TraceEntry(ansattNr, transaction);
+            var sql = @"UPDATE notification_inbox SET deleted = 1
+                WHERE notification_type IN @notificationTypes
+                AND recipient_employee_id IN (SELECT employee_id FROM employee_position WHERE position_id = @ansattNr)
+                AND metadata IN (SELECT CAST(unikid AS varchar(36)) FROM planlagt_fravaer WHERE ansatt_nr = @ansattNr
+                    UNION SELECT CAST(grouping_id AS varchar(36)) FROM planlagt_fravaer WHERE ansatt_nr = @ansattNr AND grouping_id IS NOT NULL)";
+            var notificationTypes = new[]
+            {
+                NotificationTypeEnum.PlannedAbsenceApproved.ToString(),
+                NotificationTypeEnum.PlannedAbsenceDeclined.ToString(),
+                NotificationTypeEnum.PlannedAbsenceApprovalRemoved.ToString()
+            };
+            DapperHelper.Execute(sql, new { ansattNr, notificationTypes }, transaction);
+            Log.TraceExit();
+        }
+
         public void DeletePositionTimeDataDeviationsInDateRange(DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
             Log.TraceEntry(fraDato, tilDato, transaction);

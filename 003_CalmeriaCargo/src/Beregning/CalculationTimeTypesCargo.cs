@@ -110,5 +110,31 @@ namespace Calmeria.Cargo.Beregning
         /// reference.
         /// </summary>
         public bool IsNew => _berTidsTyperNr == -1;
+
+        private CalculationTimesTypes? _originalTypeId;
+        private CalculationTimesTypes? _typeId;
+
+        /// <summary>
+        /// The form the user interface gets: number, name and the type as a CalculationTimesTypes
+        /// value, without the category fields.
+        /// </summary>
+        public CalculationTimeTypesCargo(int id, string name, CalculationTimesTypes originalTypeId, CalculationTimesTypes typeId)
+            : this(id, name, false, int.MinValue)
+        {
+            _originalTypeId = originalTypeId;
+            _typeId = typeId;
+        }
+
+        public int Id => BerTidsTyperNr;
+
+        public string Name => BerTidsTyperNavn;
+
+        /// <summary>
+        /// The time type as an enum value; unless the constructor gave one, the type the number
+        /// stands for.
+        /// </summary>
+        public CalculationTimesTypes OriginalTypeId => _originalTypeId ?? (CalculationTimesTypes)_berTidsTyperNr;
+
+        public CalculationTimesTypes TypeId => _typeId ?? (CalculationTimesTypes)_berTidsTyperNr;
     }
 }

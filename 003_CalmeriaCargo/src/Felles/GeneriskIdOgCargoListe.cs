@@ -65,6 +65,12 @@ namespace Calmeria.Cargo.Felles
         }
         #endregion
 
+        /// <summary>
+        /// The live id-to-cargo mapping of the existing items, as GeneriskIdOgCargoListeV2 and
+        /// GeneriskIdOgVerdiListe expose theirs; new items are not in it.
+        /// </summary>
+        public Dictionary<TKey, TValue> KeyValueDictionary => _liste;
+
         public bool ContainsKey(TKey key)
         {
             return _liste.ContainsKey(key);

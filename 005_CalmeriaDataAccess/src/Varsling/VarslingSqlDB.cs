@@ -68,6 +68,21 @@ namespace Calmeria.DataAccess.Varsling
         }
 
         /// <summary>
+        /// Sets the absence check results that failed on the date back to not handled, for the
+        /// employee that holds the position (the results are stored by employee id).
+        /// </summary>
+        public void SetFravaersSjekkResultaterUbehandletForPositionOnDate(long positionId, DateTime date, ITransactionHelper transaction)
+        {
+            Log.TraceEntry(positionId, date, transaction);
+            DapperHelper.Execute("UPDATE net_fravaerssjekk SET behandlet=" + DataHelper.GetParameterName("Ubehandlet") +
+                                 " WHERE feilet_dato >= " + DataHelper.GetParameterName("Start") + " AND feilet_dato < " + DataHelper.GetParameterName("End") +
+                                 " AND ansatt_nr IN (SELECT employee_id FROM employee_position WHERE position_id=" + DataHelper.GetParameterName("PositionId") + ")",
+                new { Ubehandlet = (int)FravaersSjekkResultatTypeEnum.Ubehandlet, Start = date.Date, End = date.Date.AddDays(1), PositionId = positionId },
+                transaction);
+            Log.TraceExit();
+        }
+
+        /// <summary>
         /// All absence check results of the employees, keyed 1..n in employee and date order. The
         /// results are stored by employee id, not position id.
         /// </summary>

@@ -216,10 +216,11 @@ namespace Calmeria.Service.Ansatt
             {
                 // The three deletes cover every date for the employee, with no interval. They
                 // share one transaction, so the planned absence data is removed as a whole or not
-                // at all when this method owns it.
+                // at all when this method owns it. The inbox notices and the approval status
+                // changes are found through planlagt_fravaer, so the plans go last.
                 _ansattSqlDb.SlettAbsenceAnnonceringer(ansattNr, trans); // plan
-                _ansattSqlDb.SlettFravaerSkiftMedDetaljer(ansattNr, trans); // plan
-                _ansattSqlDb.SlettEmployeePositionPlannedAbsence(ansattNr, trans); // plan
+                FravaersPlanSqlDB.DeletePlannedAbsenceApprovalHistoryForPosition(ansattNr, trans); // plan
+                _ansattSqlDb.SlettAnsattTidsdataPlanlagtFravaer(ansattNr, trans); // plan
             }
             catch (Exception e)
             {
@@ -425,7 +426,7 @@ namespace Calmeria.Service.Ansatt
                     SaveHistoricDeviationCargoOnDateForPosition(historicDeviationCalendarCargo, trans);
 
                     //Save mschema, startTime and stopTime and regenerate planlagte fravær calendar
-                    employeeService.UpdateReplaceAnsattDeviationCalendar(positionId, date, historicDeviationCalendarCargo.MSkjemaNr, historicDeviationCalendarCargo.PSkjemaNr, trans);
+                    employeeService.UpdateReplaceAnsattDeviationCalendar(positionId, date, historicDeviationCalendarCargo.MSkjemaNr, historicDeviationCalendarCargo.PSkjemaNr, historicDeviationCalendarCargo.ComingFrom, trans);
                     // Available planned absence depends on the deviation calendar. It is
                     // regenerated only after the calendar for the date has been replaced.
                     tilgjengeligPlanlagtFravarService.RegenererTilgjengeligePlanlagtFravaer(positionId, date, trans);
@@ -705,7 +706,7 @@ namespace Calmeria.Service.Ansatt
 
                 // Rows are stored before any sync message is sent. A failure in storing them means
                 // nothing is published.
-                _ansattSqlDb.SaveHistoricDeviationCargos(deviationCargos, trans);
+                _ansattSqlDb.SaveEmployeeDeviationCalendarHistory(deviationCargos, trans);
 
                 #region send to syncstream
                 // Messages go out only when sync streaming is enabled for this source and the call

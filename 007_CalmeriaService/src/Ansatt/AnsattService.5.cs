@@ -111,6 +111,44 @@ namespace Calmeria.Service.Ansatt
             return result;
         }
 
+        /// <summary>
+        /// Fills in the vacation taken in the transfer year (the vacation category's corrected
+        /// results on the employee's assigned positions, summed in hours and in days), what remains
+        /// of the current allowance in the unit the employee's vacation is counted in (the other
+        /// unit keeps its not-computed marker) and the adjustment (current less original allowance).
+        /// Only employees whose days in the transfer year are all calculated are listed, keyed by
+        /// employee id, since the others' taken vacation is not known yet.
+        /// </summary>
+        private static GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo> WorkUpTransferHolidayList(
+            Dictionary<int, EmployeeHolidayTransferCargo> vacationBalances, HashSet<int> employeePelrimexCalculated,
+            List<DagligResultatCorrectedResult> vacationResults, List<EmployeeAssignmentCargoMini> assignedPositions)
+        {
+            var resultsByPosition = vacationResults.GroupBy(x => x.AnsattNr).ToDictionary(x => x.Key, x => x.ToList());
+            var transferList = new Dictionary<int, EmployeeHolidayTransferCargo>();
+
+            foreach (var balance in vacationBalances.Values.Where(x => employeePelrimexCalculated.Contains(x.EmployeeId)))
+            {
+                var employeeResults = assignedPositions.Where(x => x.EmployeeId == balance.EmployeeId).Select(x => x.PositionId).Distinct()
+                    .Where(resultsByPosition.ContainsKey).SelectMany(x => resultsByPosition[x]).ToList();
+
+                balance.TakenVacationHours = employeeResults.Sum(x => x.KorrigertResultat);
+                balance.TakenVacationDays = employeeResults.Sum(x => x.KorrigertResultatDager);
+                if (balance.VacationCountMethod == VisningsModusEnum.Days)
+                {
+                    balance.RemainingVacationDays = balance.RightToThisYear - balance.TakenVacationDays;
+                }
+                else
+                {
+                    balance.RemainingVacationHours = balance.RightToThisYear - balance.TakenVacationHours;
+                }
+                balance.Adjustment = balance.RightToThisYear - balance.EarnedHolidayThisYear;
+
+                transferList.Add(balance.EmployeeId, balance);
+            }
+
+            return new GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo>(transferList);
+        }
+
         private Dictionary<int, EmployeeHolidayTransferCargo> ListEmployeeVacationBalance(HashSet<int> employeePelrimex, DateTimeInterval holidayTransferInterval, ITransactionHelper t)
         {
             IEnumerable<HolidayTransferVacationBalanceCargo> allVacationBalances;

@@ -871,6 +871,18 @@ namespace Calmeria.Service.Ansatt
             return result;
         }
 
+        /// <summary>
+        /// Writes the position's deviation calendar entry on the date with the given main and
+        /// production schemes (the entry of the date has been cleared before, so it is added as a
+        /// new one), and sets the schemes on the day and marks it uncalculated, so the planned
+        /// absence and the results of the day are worked out again on the replaced calendar.
+        /// </summary>
+        internal void UpdateReplaceAnsattDeviationCalendar(long positionId, DateTime date, int mschema, int pschema, ComingFromTypeEnum comingFrom, ITransactionHelper transaction)
+        {
+            var deviationCalendar = new AnsattAvvikKalenderCargo(positionId, date, mschema, pschema, comingFrom) { IsNew = true };
+            new AnsattTilordningService().AddOrUpdatePositionDeviationCalendarsInBatches(new List<AnsattAvvikKalenderCargo> { deviationCalendar }, transaction);
+        }
+
         public List<int> GetEmployeePelrimexFromPositionPelrimex(List<long> positions)
         {
             return GetEmployeePelrimexFromPositionPelrimex(positions, null);

@@ -115,14 +115,16 @@ namespace Calmeria.Service.Beregning
         /// </summary>
         private void AttachFlexZoneTimeCargos(ref CalculationGanttTimeResult resultModel, WorkingTimeTypeEnum workingTimeType)
         {
-            CalculationGantTimeCargo flexStartTimeCargo = resultModel.GanttTimeCargos.Find(x => x.TimeType.BerTidsTyperNr == (int)GanttTimeZoneBarFieldEnum.FlexStart
-                || x.TimeType.BerTidsTyperNr == (int)GanttTimeZoneBarFieldEnum.SlidingFlexStart);
+            // The flex span is the limited flextime zone (150) or the absence zone (100), and the
+            // core time (110) is the gap in it.
+            CalculationGantTimeCargo flexStartTimeCargo = resultModel.GanttTimeCargos.Find(x => x.TimeType.BerTidsTyperNr == (int)CalculationTimesTypes.LimitedFlextimeStart
+                || x.TimeType.BerTidsTyperNr == (int)CalculationTimesTypes.AbsenceStart);
 
             if (flexStartTimeCargo != null)
             {
                 if (workingTimeType != WorkingTimeTypeEnum.FixedWorkingtime)
                 {
-                    CalculationGantTimeCargo flexGapTimeCargo = resultModel.GanttTimeCargos.Find(x => x.TimeType.BerTidsTyperNr == (int)GanttTimeZoneBarFieldEnum.FlexGap);
+                    CalculationGantTimeCargo flexGapTimeCargo = resultModel.GanttTimeCargos.Find(x => x.TimeType.BerTidsTyperNr == (int)CalculationTimesTypes.CoretimeStart);
 
                     if (flexGapTimeCargo != null)
                     {

@@ -36,14 +36,14 @@ namespace Calmeria.Service.Beregning
         {
             var CalcTimeCargo = ListCalculationTimeTypesCargo(transaction);
 
-            foreach (var pair in CalcTimeCargo.IdCargoMapping)
+            foreach (var pair in CalcTimeCargo.KeyValueDictionary.ToList())
             {
                 // Both the original type id and the current type id go through the same cast, so
                 // each must be a defined or at least a castable zone type value.
-                CalculationTimeTypesCargo cargo = new CalculationTimeTypesCargo(pair.Value.Id, pair.Value.Name, (SupportLibrary.SupportLib.TypeSone)pair.Value.OriginalTypeId, (SupportLibrary.SupportLib.TypeSone)pair.Value.TypeId);
-                // Only existing keys are overwritten, so the key set never changes while the loop
-                // runs.
-                CalcTimeCargo.IdCargoMapping[pair.Key] = cargo;
+                CalculationTimeTypesCargo cargo = new CalculationTimeTypesCargo(pair.Value.Id, pair.Value.Name, (CalculationTimesTypes)pair.Value.OriginalTypeId, (CalculationTimesTypes)pair.Value.TypeId);
+                // The loop runs over a copy of the pairs, because overwriting a value changes the
+                // dictionary's version and would end an enumeration of the dictionary itself.
+                CalcTimeCargo.KeyValueDictionary[pair.Key] = cargo;
             }
             return CalcTimeCargo;
         }

@@ -136,6 +136,17 @@ namespace Calmeria.Service.Varsling
 			}
 		}
 
+		/// <summary>
+		/// The position's day changed (its deviation calendar was restored or removed), so the
+		/// absence check warnings that failed on that day are set back to not handled and come up
+		/// again in the follow-up list. The other warnings are worked out from the day's data each
+		/// time they are listed.
+		/// </summary>
+		public void UpdateAllWarningsHasChanged(long positionId, DateTime date)
+		{
+			DataHelper.TransactionWrapper(null, t => _warningSqlDb.SetFravaersSjekkResultaterUbehandletForPositionOnDate(positionId, date, t));
+		}
+
 		public void LagreHandtertAdvarsel(BehandletVarslingCargo behandletVarslingCargo, AnsattLoggCargo ansattLoggCargo)
 		{
 			LagreHandtertAdvarsel(behandletVarslingCargo, ansattLoggCargo, null);

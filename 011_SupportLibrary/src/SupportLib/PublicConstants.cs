@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
 using System.Drawing;
+using System.Web;
+using SupportLibrary.Data;
 
 namespace SupportLibrary.SupportLib
 {
@@ -64,5 +67,36 @@ namespace SupportLibrary.SupportLib
         public const string GanttApprovedTransferredColor = "#9E9E9E";
         public const string GanttExistingRegistrationColor = "#FF9800";
         public const string GanttGeneralIssuesColor = "#F44336";
+
+        /// <summary>Sources whose saved data can be published to the sync stream.</summary>
+        public enum SyncStreamCasingSourceEnum
+        {
+            ANSATT
+        }
+
+        /// <summary>What a sync-stream message says was done with the data it carries.</summary>
+        public enum SyncstreamActionType
+        {
+            INSERT
+        }
+
+        /// <summary>
+        /// Publishing to the sync stream is turned on per source by the app setting
+        /// "SyncStreamCasing.&lt;source&gt;" (only "true" turns it on; missing means off), and happens
+        /// only when a web user calls, that is while a web request is being served.
+        /// </summary>
+        public static bool IsSyncStreamCasingEnabledAndWebUserCalling(SyncStreamCasingSourceEnum source)
+        {
+            return ConfigurationManager.AppSettings["SyncStreamCasing." + source] == "true" && HttpContext.Current != null;
+        }
+
+        /// <summary>
+        /// The sync-stream message bus is an outside system that this back end has no client for, so
+        /// the send fails: a save that must publish fails as a whole instead of passing as sent.
+        /// </summary>
+        public static void SendToSyncStreamMessageBus(object cargo, SyncstreamActionType action, ITransactionHelper transaction)
+        {
+            throw new NotSupportedException($"No sync-stream message bus is available here; the {action} message for {cargo?.GetType().Name} was not sent.");
+        }
     }
 }

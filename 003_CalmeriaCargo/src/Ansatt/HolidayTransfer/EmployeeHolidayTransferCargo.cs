@@ -78,6 +78,29 @@ namespace Calmeria.Cargo.Ansatt.HolidayTransfer
             IsChanged = false;
             PositionStartDate = positionStartDate;
         }
+
+        /// <summary>
+        /// The holiday transfer list's form: the balances of the transfer year with the vacation
+        /// taken in it, what remains and the adjustment. The other transfer values keep their
+        /// defaults until Update.
+        /// </summary>
+        public EmployeeHolidayTransferCargo(int employeeId, long positionId, int departmentNr, string name,
+                                            double percentage, DateTime hiringDate, DateTime? birthdate,
+                                            double earnedholidaylastyear, double earnedholidaythisyear,
+                                            double rightToLastYear, double rightToThisYear, int vacationTransferYear,
+                                            double takenVacationDays, double takenVacationHours,
+                                            double remainingVacationDays, double remainingVacationHours, double adjustment,
+                                            VisningsModusEnum displayMode, long externalEmployeeId, DateTime positionStartDate)
+            : this(employeeId, positionId, departmentNr, name, percentage, hiringDate, birthdate, earnedholidaylastyear,
+                   earnedholidaythisyear, rightToLastYear, rightToThisYear, vacationTransferYear, 0, Int32.MinValue, 0, 4, 0,
+                   displayMode, externalEmployeeId, positionStartDate)
+        {
+            TakenVacationDays = takenVacationDays;
+            TakenVacationHours = takenVacationHours;
+            RemainingVacationDays = remainingVacationDays;
+            RemainingVacationHours = remainingVacationHours;
+            Adjustment = adjustment;
+        }
         #endregion Construction
 
         #region Methods
@@ -241,6 +264,19 @@ namespace Calmeria.Cargo.Ansatt.HolidayTransfer
             _transferValue = vacationToBeTransferred;
             _transferStatus = status;
         }
+
+        /// <summary>Vacation taken in the transfer year, in days and in hours.</summary>
+        public double TakenVacationDays { get; set; }
+
+        public double TakenVacationHours { get; set; }
+
+        /// <summary>The allowance of the year less what was taken, in days and in hours.</summary>
+        public double RemainingVacationDays { get; set; }
+
+        public double RemainingVacationHours { get; set; }
+
+        /// <summary>How much the current allowance differs from the original one.</summary>
+        public double Adjustment { get; set; }
         #endregion Methods
     }
 
