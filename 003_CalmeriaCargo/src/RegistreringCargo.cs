@@ -1402,7 +1402,7 @@ namespace Calmeria.Cargo
 
 		#region IJobbRegistration implementation
 
-		long IJobbRegistrering.JobbNr
+		public long JobbNr
 		{
 			get
 			{
@@ -1422,7 +1422,7 @@ namespace Calmeria.Cargo
 		/// <summary>
 		/// Parallel jobs registration is not suport by old cargos
 		/// </summary>
-		int? IJobbRegistrering.JobStatus { get; set; }
+		public int? JobStatus { get; set; }
 
 		#endregion
 

@@ -15,5 +15,7 @@ namespace Calmeria.Cargo
         Begge = 6,
         Jobb_Variabler = 7,
         Variabler = 8,
+        IngensVariabeltTillegg = 9,
+        Udefinert = 10,
     }
 }

@@ -63,6 +63,45 @@ namespace Calmeria.DataAccess {
             }
         }
 
+        /// <summary>
+        /// Returns the positions from positionPelrimexToUse that have ansatt_dato rows in fromDate..toDate
+        /// and whose every such row is calculated (ansatt_dato_berkode = DagBeregnet). A position with
+        /// no rows in the interval is not returned, and an empty list gives an empty set.
+        /// </summary>
+        public HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(
+                List<long> positionPelrimexToUse,
+                DateTime fromDate,
+                DateTime toDate,
+                ITransactionHelper transaction) {
+            if (positionPelrimexToUse.IsNullOrEmpty()) {
+                return new HashSet<long>();
+            }
+
+            using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 100, nameof(ListPositionPelrimexWhereAllDatesInIntervalAreCalculated))) {
+                var joinPart = sqlInPartHelper.GetJoinPart(positionPelrimexToUse, "ansatt_nr");
+                return new HashSet<long>(
+                    DapperHelper.Query<long>($@"
+                SELECT ansatt_nr
+                FROM trc.ansatt_dato
+                {joinPart}
+                WHERE dato BETWEEN {DataHelper.GetParameterName("fromDate")} AND {DataHelper.GetParameterName("toDate")}
+                GROUP BY ansatt_nr
+                HAVING COUNT(*) = SUM(
+                    CASE
+                    WHEN ansatt_dato_berkode = {DataHelper.GetParameterName("calculated")}
+                    THEN 1
+                    ELSE 0
+                    END
+                )", new {
+                        fromDate,
+                        toDate,
+                        calculated = (int)BeregningVerdierEnum.DagBeregnet
+                    }, transaction
+                    )
+                );
+            }
+        }
+
         //CPD-OFF
         public Dictionary<long, List<AnsattDatoJobbCargo>> ListAnsattDatoJobbForPositionsInInterval(
                             List<long> positions,

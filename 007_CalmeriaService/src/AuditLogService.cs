@@ -2283,7 +2283,7 @@ namespace Calmeria.Service
         {
             var dictionary = new Dictionary<ExportTypeEnum, string>
             {
-                {ExportTypeEnum.Absence, WinTid.Absence },
+                {ExportTypeEnum.F, WinTid.Absence },
                 {ExportTypeEnum.Various, WinTid.Various },
                 {ExportTypeEnum.None, WinTid.Various },
                 {ExportTypeEnum.Miscellaneous, WinTid.Various }

@@ -941,7 +941,7 @@ namespace Calmeria.Service
                 var manager = personService.GetPersonNew(managerToRemove.Value, t);
                 // A previous manager with no user has no assignments to remove. A previous manager
                 // maintained by Mpos keeps both the department and its positions untouched.
-                if (manager.IsBruker && manager.Bruker.Vedlikehold != (int)BrukerCargo.FullAccess.Mpos)
+                if (manager.IsBruker && manager.Bruker.Vedlikehold != (int)BrukerVedlikehold.Mpos)
                 {
                     var itemsToUnassign = employeeService.ListPositionsInDepartment(updatedDepartment.AvdelingNr, t).Select(x => x.PositionId);
                     RemoveDepartmentFromManager(manager, updatedDepartment.AvdelingNr, itemsToUnassign);
@@ -964,7 +964,7 @@ namespace Calmeria.Service
                 IEnumerable<long> itemsToAssign = null;
                 // Mpos-maintained managers get only the department, with no position assignments.
                 // A null list makes AddDepartmentToManager skip positions.
-                if (manager.Bruker.Vedlikehold != (int)BrukerCargo.FullAccess.Mpos)
+                if (manager.Bruker.Vedlikehold != (int)BrukerVedlikehold.Mpos)
                 {
                     itemsToAssign = employeeService.ListPositionsInDepartment(updatedDepartment.AvdelingNr, t).Select(x => x.PositionId);
                 }

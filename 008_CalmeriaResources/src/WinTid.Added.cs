@@ -40,6 +40,12 @@ namespace Calmeria.Resources {
             }
         }
         
+        public static string AbsenceCodeAvspasseringsFravaer {
+            get {
+                return ResourceManager.GetString("AbsenceCodeAvspasseringsFravaer", resourceCulture);
+            }
+        }
+        
         public static string AbsenceCodeFlexNotPlussTime {
             get {
                 return ResourceManager.GetString("AbsenceCodeFlexNotPlussTime", resourceCulture);

@@ -22,5 +22,8 @@ namespace Calmeria.Cargo.Integration
         Payment,
         Piecework,
         UtilizeTime,
+        Various,
+        None,
+        Miscellaneous,
     }
 }
