@@ -73,14 +73,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // GetLocationName uses the same transaction as the inserts above.
                 var locationName = GetLocationName(shiftType, t);
 
-                var auditData = CreatePublishAuditData(
-                    shiftId: shiftWithDate.Shift.Id,
-                    publishShiftId: publishedShift.Id,
+                var auditData = BuildPublishAuditData(
+                    workScheduleShiftId: shiftWithDate.Shift.Id,
+                    publishedShiftId: publishedShift.Id,
                     shiftDate: shiftDate,
                     shiftTypeId: shiftWithDate.Shift.ShiftTypeId,
                     shiftTypeName: shiftTypeName,
-                    isManual: false,
-                    target: "EveryoneMatching",
+                    hasCustomNotificationContent: false,
+                    publishRecipientMode: "EveryoneMatching",
                     locationName: locationName);
 
                 // Create individual audit log for each position that received notifications
@@ -299,12 +299,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private void ValidateNoShiftIsAssigned(List<WorkScheduleOverviewPublishedShift> publishedShifts)
+        private void ThrowIfAnyShiftIsAlreadyAssigned(List<WorkScheduleOverviewPublishedShift> publishedShifts)
         {
             // One assigned shift anywhere in the list rejects the whole request, so none of the
             // shifts are requested.
             if (publishedShifts.Exists(publishedShift =>
-                    publishedShift.Status == WorkScheduleOverviewPublishedShiftStatus.ASSIGNED))
+                    publishedShift.Status == WorkScheduleOverviewPublishedShiftStatus.Assigned))
             {
                 throw new ValidationException("Can't request already assigned shifts.")
                 {
@@ -333,7 +333,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Recipients that already have rows are updated, and positions without rows are
             // inserted as new recipients.
             var (recipientsToRequest, recipientsToAddData) =
-                GetRecipientsToRequest(shiftRequestList, positionId, publishedShiftsWithoutRequest);
+                GetRequestsToCreate(shiftRequestList, positionId, publishedShiftsWithoutRequest);
 
             if (recipientsToAddData.Any())
             {
