@@ -204,6 +204,15 @@ namespace Calmeria.Service.Integration.Import.Employee
       return false;
     }
 
+    /// <summary>
+    /// The default values are only read into cargo (DefaultValueProvider converts, never
+    /// persists), so nothing is written and no change is reported.
+    /// </summary>
+    protected override bool InternalPersist(PersonDefaultValueEntry importEntry)
+    {
+      return false;
+    }
+
     public override void ValidateHeader()
     {
       Log.TraceEntry();
@@ -271,7 +280,7 @@ namespace Calmeria.Service.Integration.Import.Employee
       if (positions)
       {
         //Need to get position id as many properties depend on this, e.g. employment type.
-        position = ProcessPosition(importEntry.Data.Positions[0], person, employee);
+        position = ProcessPosition(((dynamic)importEntry.Data).Positions[0], person, employee);
       }
 
       if (manager)
@@ -283,7 +292,7 @@ namespace Calmeria.Service.Integration.Import.Employee
           person.AddNewBruker();
         }
 
-        ExecuteManagerPropertySetters(importEntry.Data.Manager, person);
+        ExecuteManagerPropertySetters(((dynamic)importEntry.Data).Manager, person);
       }
 
       var personDefaultValueEntry = new PersonDefaultValueEntry(person, position);
