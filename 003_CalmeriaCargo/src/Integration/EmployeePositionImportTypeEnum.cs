@@ -29,6 +29,11 @@ namespace Calmeria.Cargo.Integration
         /// <summary>
         /// Position import of ISR employee records.
         /// </summary>
-        IsrEmployee = 6
+        IsrEmployee = 6,
+        /// <summary>
+        /// Position changes made in WinTid itself (start and end of a position): only the positions
+        /// given are changed, none is ended or deleted implicitly.
+        /// </summary>
+        Wtt = 7
     }
 }

@@ -361,7 +361,7 @@ namespace Calmeria.Service.Beregning
                     {
                         // The old snapshot must be read before the update, or the audit log would
                         // compare the new state with itself.
-                        calculationSchemaCargoOld = GetSchemeWithRelationsForAuditLogging(calculationForm.Nr, transactionObject);
+                        calculationSchemaCargoOld = GetCalculationSchemeWithListsForAuditLog(calculationForm.Nr, transactionObject);
                         _beregningskjemaSqlDb.UpdateCalculationForm(calculationForm.CalculationForm, transactionObject);
                     }
 
@@ -373,7 +373,7 @@ namespace Calmeria.Service.Beregning
 
                     // The new snapshot is read inside the same transaction, so it sees the writes
                     // that are not yet committed.
-                    var calculationSchemaCargoNew = GetSchemeWithRelationsForAuditLogging(calculationForm.Nr, transactionObject);
+                    var calculationSchemaCargoNew = GetCalculationSchemeWithListsForAuditLog(calculationForm.Nr, transactionObject);
                     CalculationSchemeAuditLogHelper.SaveCalculationSchemeAuditLogChanges(calculationSchemaCargoOld, calculationSchemaCargoNew, transactionObject);
                 }
             }
@@ -398,21 +398,7 @@ namespace Calmeria.Service.Beregning
 
         public CalculationSchemeWithListsAuditLogCargo GetSchemeWithRelationsForAuditLogging(int schemeId)
         {
-            return GetSchemeWithRelationsForAuditLogging(schemeId, null);
-        }
-
-        [Log]
-        internal CalculationSchemeWithListsAuditLogCargo GetSchemeWithRelationsForAuditLogging(int schemeId, ITransactionHelper transaction)
-        {
-            var schemeCargo = _beregningskjemaSqlDb.GetCalculationForm(schemeId, transaction);
-            schemeCargo.CalculationPeriods = ListCalculationPeriodByCalculationForm(schemeId, transaction);
-            schemeCargo.CalculationRoundings =
-                _beregningskjemaSqlDb.ListCalculationRounding(schemeId, transaction).ToAlleRelationList();
-            var extras = ListCalculationExtrasBySchemaNumber(schemeId, transaction);
-            schemeCargo.CalculationExtras = extras.ToAlleRelationList();
-            schemeCargo.CalculationStatics = GetCalculationStaticBySchemaNumber(schemeId, transaction).ToAlleRelationList();
-            schemeCargo.CalculationTimes = GetCalculationTimesByCalcutationSchemaNumber(schemeId, transaction).ToAlleRelationList();
-            return new CalculationSchemeWithListsAuditLogCargo(schemeCargo, extras);
+            return GetCalculationSchemeWithListsForAuditLog(schemeId, null);
         }
 
         private void ValidateCalculationSchemeName(BeregningsskjemaCargo scheme)
@@ -545,11 +531,11 @@ namespace Calmeria.Service.Beregning
             {
                 List<int> zonesNrList = new List<int>();
                 //Legger til soner som strekker seg over kl 00:00
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke1, calculationExtraCargo.BerTillTilKlokke1, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.One), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke2, calculationExtraCargo.BerTillTilKlokke2, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Two), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke3, calculationExtraCargo.BerTillTilKlokke3, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Three), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke4, calculationExtraCargo.BerTillTilKlokke4, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Four), calculationStaticList, zonesNrList);
-                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke5, calculationExtraCargo.BerTillTilKlokke5, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.Five), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke1, calculationExtraCargo.BerTillTilKlokke1, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FirstTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke2, calculationExtraCargo.BerTillTilKlokke2, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.SecondTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke3, calculationExtraCargo.BerTillTilKlokke3, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.ThirdTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke4, calculationExtraCargo.BerTillTilKlokke4, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FourthTime), calculationStaticList, zonesNrList);
+                ZonesCalculationExtrasStrechsOver(calculationExtraCargo.BerTillFraKlokke5, calculationExtraCargo.BerTillTilKlokke5, calculationExtraCargo.GetDayExtraGoesToByExtraTimeNumber(CalculationExtraCargo.ExtraTimeNumber.FifthTime), calculationStaticList, zonesNrList);
                 foreach (var zoneNr in zonesNrList)
                 {
                     CalculationZoneCargo tmpCalculationZoneCargo = new CalculationZoneCargo

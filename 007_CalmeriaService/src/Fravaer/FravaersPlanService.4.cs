@@ -27,8 +27,17 @@ namespace Calmeria.Service.Fravaer
         [Log]
         internal FravaersPlanListe ListPlannedAbsencesWithoutEncryption(AnsattNrListe ansattNr, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            return _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr, fromDate, toDate, transaction);
+            return _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), transaction: transaction);
         }
+
+        /// <summary>
+        /// Stores the end date the calculation gave a planned absence (by its unique id).
+        /// </summary>
+        internal void CalculationSetPlannedAbsenceEndDate(Guid unikId, DateTime newEndDate, ITransactionHelper transaction)
+        {
+            DataHelper.TransactionWrapper(transaction, t => _fravaersPlanSqlDb.CalculationSetPlannedAbsenceEndDate(unikId, newEndDate, t));
+        }
+
         public List<FravaersPlanCargo> GetAbsencePlansForPositionsInPeriod(List<long> positions, DateTimeInterval periodDates, DateTime maxDate, bool shouldExcludeDeclined)
         {
             return GetAbsencePlansForPositionsInPeriod(positions, periodDates, maxDate, shouldExcludeDeclined, null);
