@@ -547,5 +547,7 @@ namespace Calmeria.Cargo
         Work_Scheduler_Admin_Mode = 10119,
         [EnumMember( Value = "MainMenu.ansattstatus" )]
         ansattstatus = 10120,
+        [EnumMember( Value = "MainMenu.Inbox" )]
+        Inbox = 10121,
     }
 }
