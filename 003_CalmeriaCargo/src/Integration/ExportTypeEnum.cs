@@ -25,5 +25,6 @@ namespace Calmeria.Cargo.Integration
         Various,
         None,
         Miscellaneous,
+        Balance,
     }
 }

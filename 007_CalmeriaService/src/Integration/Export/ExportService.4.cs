@@ -290,7 +290,7 @@ namespace Calmeria.Service.Integration.Export
             var typeOfTransferToMark = esc.SetupTypeEnum switch
             {
                 ExportTypeEnum.Balance => TypeOfTransferToMark.BalanceTransfer,
-                ExportTypeEnum.P => TypeOfTransferToMark.Wage,
+                ExportTypeEnum.L => TypeOfTransferToMark.Wage,
                 _ => TypeOfTransferToMark.Approved
             };
             // The employee PelriMex are materialised into a list so that a lazy sequence is enumerated
