@@ -412,7 +412,7 @@ namespace Calmeria.Service.Ansatt
                 AnsattAvvikKalenderCargo historicDeviationCalendarCargo = GetHistoricDeviationCargoOnDateForPosition(positionId, date, trans);
 
                 // Only the single given date is cleared, because from and to are both that date.
-                DeleteEmployeeDeviationCalendarDataInInterval(positionId, date, date, transaction);
+                DeleteEmployeeDeviationCalendarDataInInterval(positionId, date, date, trans);
 
                 EmployeeService employeeService = new EmployeeService();
                 // With no historic row, the date stays deleted and nothing is regenerated. This is
