@@ -22,5 +22,9 @@ namespace Calmeria.Cargo.Integration
         Payment,
         Piecework,
         UtilizeTime,
+        Various,
+        None,
+        Miscellaneous,
+        Balance,
     }
 }
