@@ -53,11 +53,11 @@ namespace Calmeria.Service
                 {
                     switch (pfeltListe.PfeltType)
                     {
-                        case PfeltTypeEnum.Prosjekt:
+                        case PfeltTypeEnum.pfelt1:
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Prosjektkode, transaction));
                             pfeltNavn2.Add("Pfelt1");
                             break;
-                        case PfeltTypeEnum.Jobb:
+                        case PfeltTypeEnum.pfelt2:
                             pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction));
                             pfeltNavn2.Add("Pfelt2");
                             break;

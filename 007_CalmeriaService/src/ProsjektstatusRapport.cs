@@ -104,10 +104,10 @@ namespace Calmeria.Service
 			var nobber = new GrunndataService();
 			switch (pStatusCargo.PfeltListe.PfeltType)
 			{
-				case PfeltTypeEnum.Prosjekt:
+				case PfeltTypeEnum.pfelt1:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Prosjektkode, transaction);
 					break;
-				case PfeltTypeEnum.Jobb:
+				case PfeltTypeEnum.pfelt2:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction);
 					break;
 				case PfeltTypeEnum.pfelt3:

@@ -475,27 +475,27 @@ namespace Calmeria.Service.Jobb
         PfeltCargo pf = null;
         if (!string.IsNullOrEmpty(pFields.Pfelt1))
         {
-            pf = HentPfelt(PfeltTypeEnum.PfeltKategori1, pFields.Pfelt1, t);
+            pf = HentPfelt(PfeltTypeEnum.pfelt1, pFields.Pfelt1, t);
         }
         if (pf == null || pf.Aktivt)
         {
           if (!string.IsNullOrEmpty(pFields.Pfelt2))
-            pf = HentPfelt(PfeltTypeEnum.PfeltKategori2, pFields.Pfelt2, t);
+            pf = HentPfelt(PfeltTypeEnum.pfelt2, pFields.Pfelt2, t);
         }
         if (pf == null || pf.Aktivt)
         {
           if (!string.IsNullOrEmpty(pFields.Pfelt3))
-            pf = HentPfelt(PfeltTypeEnum.PfeltKategori3, pFields.Pfelt3, t);
+            pf = HentPfelt(PfeltTypeEnum.pfelt3, pFields.Pfelt3, t);
         }
         if (pf == null || pf.Aktivt)
         {
           if (!string.IsNullOrEmpty(pFields.Pfelt4))
-            pf = HentPfelt(PfeltTypeEnum.PfeltKategori4, pFields.Pfelt4, t);
+            pf = HentPfelt(PfeltTypeEnum.pfelt4, pFields.Pfelt4, t);
         }
         if (pf == null || pf.Aktivt)
         {
           if (!string.IsNullOrEmpty(pFields.Pfelt5))
-            pf = HentPfelt(PfeltTypeEnum.PfeltKategori5, pFields.Pfelt5, t);
+            pf = HentPfelt(PfeltTypeEnum.pfelt5, pFields.Pfelt5, t);
         }
 
         // Only an inactive field that was found raises the error. Unknown codes and all-empty

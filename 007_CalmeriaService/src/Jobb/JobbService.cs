@@ -156,7 +156,7 @@ namespace Calmeria.Service.Jobb
                             {
                                 if (cargo.Pfelt1Nr != null)
                                 {
-                                    pEl = HentPfelt(PfeltTypeEnum.Prosjektgruppe, cargo.Pfelt1Nr, th);
+                                    pEl = HentPfelt(PfeltTypeEnum.pfelt1, cargo.Pfelt1Nr, th);
 
                                     // A missing pfelt or a blank name adds nothing, not even the
                                     // separator, so the name simply skips this part.
@@ -192,7 +192,7 @@ namespace Calmeria.Service.Jobb
                             {
                                 if (cargo.Pfelt2Nr != null)
                                 {
-                                    pEl = HentPfelt(PfeltTypeEnum.Prosjektleder, cargo.Pfelt2Nr, th);
+                                    pEl = HentPfelt(PfeltTypeEnum.pfelt2, cargo.Pfelt2Nr, th);
 
                                     if (pEl != null && !string.IsNullOrWhiteSpace(pEl.Navn))
                                     {
@@ -226,7 +226,7 @@ namespace Calmeria.Service.Jobb
                             {
                                 if (cargo.Pfelt3Nr != null)
                                 {
-                                    pEl = HentPfelt(PfeltTypeEnum.Kunde, cargo.Pfelt3Nr, th);
+                                    pEl = HentPfelt(PfeltTypeEnum.pfelt3, cargo.Pfelt3Nr, th);
 
                                     if (pEl != null && !string.IsNullOrWhiteSpace(pEl.Navn))
                                     {
@@ -260,7 +260,7 @@ namespace Calmeria.Service.Jobb
                             {
                                 if (cargo.Pfelt4Nr != null)
                                 {
-                                    pEl = HentPfelt(PfeltTypeEnum.SalgsObjekt, cargo.Pfelt4Nr, th);
+                                    pEl = HentPfelt(PfeltTypeEnum.pfelt4, cargo.Pfelt4Nr, th);
 
                                     if (pEl != null && !string.IsNullOrWhiteSpace(pEl.Navn))
                                     {
@@ -294,7 +294,7 @@ namespace Calmeria.Service.Jobb
                             {
                                 if (cargo.Pfelt5Nr != null)
                                 {
-                                    pEl = HentPfelt(PfeltTypeEnum.Enhet, cargo.Pfelt5Nr, th);
+                                    pEl = HentPfelt(PfeltTypeEnum.pfelt5, cargo.Pfelt5Nr, th);
 
                                     if (pEl != null && !string.IsNullOrWhiteSpace(pEl.Navn))
                                     {

@@ -892,7 +892,7 @@ public class ProsjektService : AbstractService
         IEnumerable<PfeltCargo> list = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt1Nr))
                                        select new PfeltCargo
                                        {
-                                           Type = PfeltTypeEnum.Pfelt,
+                                           Type = PfeltTypeEnum.pfelt1,
                                            Nr = y.Pfelt1Nr
                                        };
         IEnumerable<PfeltCargo> list2 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt2Nr))

@@ -543,11 +543,11 @@ namespace Calmeria.Service.Rapportering
                             newRow[DefaultJobDescription] = " ";
                         }
 
-                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.PfeltMedTimer1, row, newRow);
-                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.PfeltMedTimer2, row, newRow);
-                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.PfeltMedTimer3, row, newRow);
-                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.PfeltMedTimer4, row, newRow);
-                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.PfeltMedTimer5, row, newRow);
+                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.pfelt1, row, newRow);
+                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.pfelt2, row, newRow);
+                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.pfelt3, row, newRow);
+                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.pfelt4, row, newRow);
+                        helper.SetPfieldNameFieldInRow(PfeltTypeEnum.pfelt5, row, newRow);
                     }
 
                     // A missing lock date is written as DateTime.MinValue, not as the

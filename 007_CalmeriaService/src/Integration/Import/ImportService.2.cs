@@ -67,19 +67,19 @@ namespace Calmeria.Service.Integration.Import
                                         switch (Convert.ToInt32(childNode.InnerText))
                                         {
                                             case 1:
-                                                temp.Type = PfeltTypeEnum.Job;
+                                                temp.Type = PfeltTypeEnum.pfelt1;
                                                 break;
                                             case 2:
-                                                temp.Type = PfeltTypeEnum.Machine;
+                                                temp.Type = PfeltTypeEnum.pfelt2;
                                                 break;
                                             case 3:
-                                                temp.Type = PfeltTypeEnum.Costs;
+                                                temp.Type = PfeltTypeEnum.pfelt3;
                                                 break;
                                             case 4:
-                                                temp.Type = PfeltTypeEnum.Price;
+                                                temp.Type = PfeltTypeEnum.pfelt4;
                                                 break;
                                             case 5:
-                                                temp.Type = PfeltTypeEnum.Factory;
+                                                temp.Type = PfeltTypeEnum.pfelt5;
                                                 break;
                                             default:
                                                 Logingformat(string.Empty, "The file - " + fullFileName + " contains invalid Pfield Type", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
@@ -264,19 +264,19 @@ namespace Calmeria.Service.Integration.Import
 
             switch (pfieldCargo.Type)
             {
-                case PfeltTypeEnum.Job:
+                case PfeltTypeEnum.pfelt1:
                     this.AssignPFieldCargoFromList(pfieldCargo, this._pfieldList1);
                     break;
-                case PfeltTypeEnum.Machine:
+                case PfeltTypeEnum.pfelt2:
                     this.AssignPFieldCargoFromList(pfieldCargo, this._pfieldList2);
                     break;
-                case PfeltTypeEnum.Costs:
+                case PfeltTypeEnum.pfelt3:
                     this.AssignPFieldCargoFromList(pfieldCargo, this._pfieldList3);
                     break;
-                case PfeltTypeEnum.Price:
+                case PfeltTypeEnum.pfelt4:
                     this.AssignPFieldCargoFromList(pfieldCargo, this._pfieldList4);
                     break;
-                case PfeltTypeEnum.Factory:
+                case PfeltTypeEnum.pfelt5:
                     this.AssignPFieldCargoFromList(pfieldCargo, this._pfieldList5);
                     break;
             }
@@ -326,22 +326,22 @@ namespace Calmeria.Service.Integration.Import
                         false);
                     switch (pfieldCargo.Type)
                     {
-                        case PfeltTypeEnum.Job:
+                        case PfeltTypeEnum.pfelt1:
                             // The key is the list's current count, so an entry added to a list of
                             // 4 gets key 4. Keys run on in insertion order as long as nothing is
                             // removed.
                             this._pfieldList1.Add(this._pfieldList1.Count, newPfieldCargo);
                             break;
-                        case PfeltTypeEnum.Machine:
+                        case PfeltTypeEnum.pfelt2:
                             this._pfieldList2.Add(this._pfieldList2.Count, newPfieldCargo);
                             break;
-                        case PfeltTypeEnum.Costs:
+                        case PfeltTypeEnum.pfelt3:
                             this._pfieldList3.Add(this._pfieldList3.Count, newPfieldCargo);
                             break;
-                        case PfeltTypeEnum.Price:
+                        case PfeltTypeEnum.pfelt4:
                             this._pfieldList4.Add(this._pfieldList4.Count, newPfieldCargo);
                             break;
-                        case PfeltTypeEnum.Factory:
+                        case PfeltTypeEnum.pfelt5:
                             this._pfieldList5.Add(this._pfieldList5.Count, newPfieldCargo);
                             break;
                     }

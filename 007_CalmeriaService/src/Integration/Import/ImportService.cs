@@ -92,11 +92,11 @@ namespace Calmeria.Service.Integration.Import
                 _wageTypeTableList = ansattService.ListLonnartTabell();
 
                 // Listene Pfeltx 1-5
-                _pfieldList1 = jobbService.ListPfelt(PfeltTypeEnum.PfeltTidreg);
-                _pfieldList2 = jobbService.ListPfelt(PfeltTypeEnum.PfeltVare);
-                _pfieldList3 = jobbService.ListPfelt(PfeltTypeEnum.PfeltFraver);
-                _pfieldList4 = jobbService.ListPfelt(PfeltTypeEnum.PfeltAnsatt);
-                _pfieldList5 = jobbService.ListPfelt(PfeltTypeEnum.PfeltLedig);
+                _pfieldList1 = jobbService.ListPfelt(PfeltTypeEnum.pfelt1);
+                _pfieldList2 = jobbService.ListPfelt(PfeltTypeEnum.pfelt2);
+                _pfieldList3 = jobbService.ListPfelt(PfeltTypeEnum.pfelt3);
+                _pfieldList4 = jobbService.ListPfelt(PfeltTypeEnum.pfelt4);
+                _pfieldList5 = jobbService.ListPfelt(PfeltTypeEnum.pfelt5);
 
                 // Oppsettsliste, og Lister med koder
                 _applicationSetup = oppsettService.ListApplicationSetup();

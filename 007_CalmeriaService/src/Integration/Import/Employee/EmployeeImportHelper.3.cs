@@ -163,11 +163,11 @@ namespace Calmeria.Service.Integration.Import.Employee
             var costCenters = kostnadsstedService.GetCostCenterLookupCargo(transaction);
             var wageGroups = GrunndataService.ListLonnsgruppe(transaction);
             var wages = ansattService.ListLonnartTabell(transaction);
-            var projects1 = jobbService.ListPfeltByType(PfeltTypeEnum.PROSJEKT, transaction);
-            var projects2 = jobbService.ListPfeltByType(PfeltTypeEnum.PROSJEKT2, transaction);
-            var projects3 = jobbService.ListPfeltByType(PfeltTypeEnum.PROSJEKT3, transaction);
-            var projects4 = jobbService.ListPfeltByType(PfeltTypeEnum.PROSJEKT4, transaction);
-            var projects5 = jobbService.ListPfeltByType(PfeltTypeEnum.PROSJEKT5, transaction);
+            var projects1 = jobbService.ListPfeltByType(PfeltTypeEnum.pfelt1, transaction);
+            var projects2 = jobbService.ListPfeltByType(PfeltTypeEnum.pfelt2, transaction);
+            var projects3 = jobbService.ListPfeltByType(PfeltTypeEnum.pfelt3, transaction);
+            var projects4 = jobbService.ListPfeltByType(PfeltTypeEnum.pfelt4, transaction);
+            var projects5 = jobbService.ListPfeltByType(PfeltTypeEnum.pfelt5, transaction);
             var applications = oppsettService.ListApplicationSetup(transaction);
             var projectSetups = oppsettService.ListProjectSetup(transaction);
             var departmentStructure = enhetService.ListDepartment(transaction);

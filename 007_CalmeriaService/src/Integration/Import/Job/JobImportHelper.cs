@@ -17,11 +17,11 @@ namespace Calmeria.Service.Integration.Import.Job
             var employeeService = new EmployeeService();
             // Each lookup is keyed by the entry's Nr; ToDictionary throws if two entries of one
             // type share a number.
-            var pfeltKontraktstyper = jobService.ListPfelt( PfeltTypeEnum.Kontrakt ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            var pfeltKontraktlinjestyper = jobService.ListPfelt( PfeltTypeEnum.Kontraktlinje ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            var pfeltMomssatser = jobService.ListPfelt( PfeltTypeEnum.Momssats ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            var pfeltInnleiePrisTyper = jobService.ListPfelt( PfeltTypeEnum.InnleiePris ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            var pfeltUtleieKostnadstyper = jobService.ListPfelt( PfeltTypeEnum.UtleieKostnad ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltKontraktstyper = jobService.ListPfelt( PfeltTypeEnum.pfelt1 ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltKontraktlinjestyper = jobService.ListPfelt( PfeltTypeEnum.pfelt2 ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltMomssatser = jobService.ListPfelt( PfeltTypeEnum.pfelt3 ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltInnleiePrisTyper = jobService.ListPfelt( PfeltTypeEnum.pfelt4 ).ToDictionary( x => x.Value.Nr, x => x.Value );
+            var pfeltUtleieKostnadstyper = jobService.ListPfelt( PfeltTypeEnum.pfelt5 ).ToDictionary( x => x.Value.Nr, x => x.Value );
             // Maps external employee numbers to internal pelrimex; a duplicate or null external id
             // makes ToDictionary throw and stops the whole support load.
             var employees = employeeService.ListEmployees()
