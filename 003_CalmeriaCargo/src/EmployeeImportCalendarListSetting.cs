@@ -12,10 +12,7 @@ namespace Calmeria.Cargo
         Delete = 4,
         ImportSettingColumnFalse = 5,
         ImportSettingColumnTure = 6,
-        MoveEndDateToDayBeforeNewStartdate = 7,
-        NewOrderOverwritesOldOrRestartsAnytimeBetweenDates = 8,
         RejectConflict = 9,
-        ThrowIfOverlaps = 10,
         UpdateIfConflict = 11,
     }
 }

@@ -24,7 +24,6 @@ namespace Calmeria.Cargo
         Page = 13,
         Parent = 14,
         ParentNode = 15,
-        ROOT = 16,
         SubMenu = 17,
         SubParentNode = 18,
         WIN_WEB_PAGE = 19,

@@ -12,8 +12,6 @@ namespace Calmeria.Cargo
         EventIn = 5,
         LMS = 7,
         ManualRegistration = 8,
-        NoPassword = 9,
-        PasswordKeyboard = 10,
         SelfRegistrationOnApp = 11,
         Undefined = 12,
     }

@@ -326,8 +326,6 @@ namespace Calmeria.Cargo.AuditLog
         ExportGdpr = 142,
         [Description("Informasjon")]
         Information = 143,
-        [Description("Sensitiv informasjon")]
-        InformationSensitive = 144,
         [Description("Leder oppsett felt endret")]
         ManagerSettingsField = 145,
         [Description("Ansatt oppsett felt endret")]

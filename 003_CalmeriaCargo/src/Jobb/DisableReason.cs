@@ -12,7 +12,5 @@ namespace Calmeria.Cargo.Jobb
         SomeHaveAccessSomeDont,
         NotInUse,
         PositionsHaveDifferentJobChoiceMethods,
-        ProjectSetupNotFound,
-        JobCreationNotAllowed
     }
 }
