@@ -19,10 +19,10 @@ namespace Backend.Tests.Calculator
 {
     public class CalculatorTests
     {
-        private const long PositionId = 50;
-        private const int SchemeNr = 1;
-        private const int WageGroupNr = 1;
-        private static readonly DateTime Day = new DateTime(2024, 3, 5);
+        internal const long PositionId = 50;
+        internal const int SchemeNr = 1;
+        internal const int WageGroupNr = 1;
+        internal static readonly DateTime Day = new DateTime(2024, 3, 5);
         private static readonly DateTime Zero = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 
         private static CalculationGantTimeCargo Zone(int timeType, int category, int fromHour, int toHour)
@@ -59,7 +59,7 @@ namespace Backend.Tests.Calculator
             return categories;
         }
 
-        private static CalculationGlobals Globals()
+        internal static CalculationGlobals Globals()
         {
             var overtimeCodes = new Dictionary<int, OvertidsKodeCargo> { { -1, new OvertidsKodeCargo { OvertidskodeNr = -1 } } };
             var absenceCodes = new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(new Dictionary<int, FravaerskodeCargo> { { 0, new FravaerskodeCargo { FravaerskodeNr = 0 } }, { 1, new FravaerskodeCargo { FravaerskodeNr = 1, OppdaterNormaltid = 1, OppdaterOvertid = 1, OppdaterFleks = 1, OppdaterTillegg = 1 } } }, true);

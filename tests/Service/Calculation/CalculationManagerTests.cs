@@ -15,78 +15,18 @@ using Calmeria.Cargo.Registrering;
 using Calmeria.Service.Beregning;
 using SupportLibrary.SupportLib;
 using Xunit;
+using CalculatorTests = Backend.Tests.Calculator.CalculatorTests;
 
 namespace Backend.Tests.Service.Calculation
 {
     public class CalculationManagerTests
     {
-        private const long PositionId = 50;
-        private const int SchemeNr = 1;
-        private const int WageGroupNr = 1;
-        private static readonly DateTime Day = new DateTime(2024, 3, 5);
-        private static readonly DateTime Zero = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+        private const long PositionId = CalculatorTests.PositionId;
+        private const int SchemeNr = CalculatorTests.SchemeNr;
+        private const int WageGroupNr = CalculatorTests.WageGroupNr;
+        private static readonly DateTime Day = CalculatorTests.Day;
 
-        private static CalculationGantTimeCargo Zone(int timeType, int category, int fromHour, int toHour)
-        {
-            return new CalculationGantTimeCargo("zone " + timeType, new CalculationTimeTypesCargo(timeType, "type " + timeType, false, category), category,
-                Zero.AddHours(fromHour), Zero.AddHours(toHour), CalculationFormDaysEnum.Today, CalculationFormDaysEnum.Today, Zero, Zero, Zero);
-        }
-
-        /// <summary>Normal time 08-16, overtime (category 11) before and after.</summary>
-        private static CalculationFormWithRelationsCargo Scheme()
-        {
-            var form = new BeregningsskjemaCargo(SchemeNr, "Day", 0, 0, 0, Zero.AddHours(8), Zero, Zero, 0, 0, false, Zero, false, "D", 0, false, Zero, 0, "A");
-            var scheme = new CalculationFormWithRelationsCargo(form, true);
-            scheme.CalculationTimes.Add(Zone(11, 11, 0, 8));
-            scheme.CalculationTimes.Add(Zone(20, 1, 8, 16));
-            scheme.CalculationTimes.Add(Zone(11, 11, 16, 24));
-            scheme.CalculationTimes.Add(Zone(100, 0, 8, 16));
-            return scheme;
-        }
-
-        private static GeneriskIdOgCargoListe<int, T> Single<T>(T rule) where T : IPersistable
-        {
-            return new GeneriskIdOgCargoListe<int, T>(new Dictionary<int, T> { { 0, rule } }, true);
-        }
-
-        private static CalculationGlobals Globals()
-        {
-            var categories = new KategoriListe();
-            foreach (var nr in new[] { 1, 2, 11, 12, 67 })
-            {
-                categories.Add(nr, new KategoriCargo(nr, "category " + nr, 0, true, 0, true, "K" + nr, false, ""));
-            }
-            var absenceCodes = new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(new Dictionary<int, FravaerskodeCargo> { { 0, new FravaerskodeCargo { FravaerskodeNr = 0 } }, { 1, new FravaerskodeCargo { FravaerskodeNr = 1, OppdaterNormaltid = 1, OppdaterOvertid = 1, OppdaterFleks = 1, OppdaterTillegg = 1 } } }, true);
-            return new CalculationGlobals(Day.AddDays(-10), new ConcurrentDictionary<string, double>(),
-                new Dictionary<int, CalculationFormWithRelationsCargo> { { SchemeNr, Scheme() } },
-                Single(new BreakRestrictionsCargo()),
-                new Dictionary<int, AbsenceCalculationCargo> { { 0, new AbsenceCalculationCargo() } },
-                absenceCodes,
-                categories,
-                new Dictionary<int, KalenderCargo>(),
-                new Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>>(),
-                new Dictionary<DateTime, YearCalendarCargo>(),
-                new Dictionary<int, OvertidsKodeCargo> { { -1, new OvertidsKodeCargo { OvertidskodeNr = -1 } } },
-                new Dictionary<wtSystemNokkelEnum, WtSystemCargo>(),
-                new GeneriskIdOgCargoListe<int, LonnsgruppeCargo>(new Dictionary<int, LonnsgruppeCargo> { { WageGroupNr, new LonnsgruppeCargo { LonnsgruppeNr = WageGroupNr } } }, true),
-                Single(new MinMaksCargo()),
-                Single(new RoundingOffCargo()),
-                Single(new FlextimeCalculationCargo()),
-                new Dictionary<int, AbsenceCalculationCargo> { { 0, new AbsenceCalculationCargo() } },
-                new GeneriskIdOgCargoListe<string, DelerCargo>(),
-                new GeneriskIdOgCargoListe<int, OtRuleCargo>(),
-                new List<OtGeneralRuleCargo>(),
-                new GeneriskIdOgCargoListe<long, OtDayTypeCargo>(),
-                new GeneriskIdOgCargoListe<long, OtRuleZoneCargo>(),
-                new Dictionary<int, List<SumKategoriCargo>>(),
-                new Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo>(),
-                new Dictionary<int, List<ReducedExtraCargo>>(),
-                new List<PeriodeCargo>(),
-                new List<DivergingCycleCargo>(),
-                new Dictionary<int, List<BalanceRoundingOffCargo>>(),
-                new GeneriskIdOgCargoListe<int, FirmaCargo>(),
-                new List<int>(), new List<int>());
-        }
+        private static CalculationGlobals Globals() => CalculatorTests.Globals();
 
         /// <summary>One day per out-stamp hour, each worked from 08:00 (0: no stamps); a day listed in withoutScheme has no scheme.</summary>
         private static PositionData Position(int[] outHours, params int[] withoutScheme)
