@@ -17,59 +17,12 @@ namespace Calmeria.Service.Ansatt
     {
         internal static RelationCargoList<FastOvertidsKodeCargo> ListFastOvertidskode(long ansattNr, ITransactionHelper transaction)
         {
-            Log.TraceEntry(ansattNr, transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            RelationCargoList<FastOvertidsKodeCargo> liste;
-            try
-            {
-                liste = new AnsattSqlDB().ListFastOvertidskode(ansattNr, t);
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch("En feil oppsto ved henting av faste overtidskoder", e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
-            Log.TraceExit(liste);
-            return liste;
+            return DataHelper.TransactionWrapper(transaction, t => new AnsattSqlDB().ListFastOvertidskode(ansattNr, t));
         }
 
         internal Dictionary<long, List<FastOvertidsKodeCargo>> ListAllPositionsDefaultOvertimeCodes(ITransactionHelper transaction)
         {
-            Log.TraceEntry(transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
-            {
-                var data = _ansattSqlDb.ListAllPositionsDefaultOvertimeCodes(t);
-                Log.TraceExit(data);
-                return data;
-            }
-            catch (Exception ex)
-            {
-                Log.TraceCatch("Failure listing all positions overtime codes", ex);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
+            return DataHelper.TransactionWrapper(transaction, t => _ansattSqlDb.ListAllPositionsDefaultOvertimeCodes(t));
         }
 
         /// <summary>
@@ -78,9 +31,7 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         internal static void LagreFastOvertidskode(long ansattNr, RelationCargoList<FastOvertidsKodeCargo> liste, ITransactionHelper transaction)
         {
-            Log.TraceEntry(ansattNr, liste, transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
+            DataHelper.TransactionWrapper(transaction, t =>
             {
                 AnsattSqlDB sqlDb = new AnsattSqlDB();
                 sqlDb.SlettFastOvertidskode(ansattNr, t);
@@ -89,24 +40,7 @@ namespace Calmeria.Service.Ansatt
                     code.AnsattNr = ansattNr;
                     sqlDb.NyFastOvertidskode(code, t);
                 }
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch("En feil oppsto ved lagring av Ansatt", e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
-            Log.TraceExit();
+            });
         }
 
         /// <summary>
@@ -114,9 +48,7 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         internal static void LagreAnsattKsted(long ansattNr, RelationCargoList<AnsattKstedCargo> liste, ITransactionHelper transaction)
         {
-            Log.TraceEntry(ansattNr, liste, transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
+            DataHelper.TransactionWrapper(transaction, t =>
             {
                 AnsattSqlDB sqlDb = new AnsattSqlDB();
                 sqlDb.SlettAnsattKsted(ansattNr, t);
@@ -125,24 +57,7 @@ namespace Calmeria.Service.Ansatt
                     costCenter.AnsattNr = ansattNr;
                     sqlDb.NyAnsattKsted(costCenter, t);
                 }
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch("En feil oppsto ved lagring av Ansatt", e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
-            Log.TraceExit();
+            });
         }
 
         /// <summary>
@@ -151,9 +66,7 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         internal static void SaveEmployeePositionPfieldFilter(RelationValueList<long, string, string> liste, ITransactionHelper transaction)
         {
-            Log.TraceEntry(liste, transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
+            DataHelper.TransactionWrapper(transaction, t =>
             {
                 AnsattSqlDB sqlDb = new AnsattSqlDB();
                 sqlDb.DeleteEmployeePositionPfieldFilter(liste.ID, t);
@@ -161,24 +74,7 @@ namespace Calmeria.Service.Ansatt
                 {
                     sqlDb.NewEmployeePositionPfieldFilter(liste.ID, filter.Second, filter.Third, t);
                 }
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch("En feil oppsto ved lagring av Ansatt", e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
-            Log.TraceExit();
+            });
         }
 
         /// <summary>
@@ -187,33 +83,14 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         internal void LagreAnsattFritekst(RelationValueList<int, string, string> liste, ITransactionHelper transaction)
         {
-            Log.TraceEntry(liste, transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
+            DataHelper.TransactionWrapper(transaction, t =>
             {
                 _ansattSqlDb.SlettAnsattFritekst(liste.ID, t);
                 foreach (Triple<int, string, string> text in liste)
                 {
                     _ansattSqlDb.NyAnsattFritekst(liste.ID, text.Second, text.Third, t);
                 }
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch("En feil oppsto ved lagring av Ansatt", e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
-            Log.TraceExit();
+            });
         }
 
         /// <summary>
@@ -226,30 +103,7 @@ namespace Calmeria.Service.Ansatt
 
         internal GeneriskIdOgVerdiListe<long, string> ListAlleAnsatte(ITransactionHelper transaction)
         {
-            Log.TraceEntry(transaction);
-            var t = DataHelper.GetTransactionObject(transaction);
-            try
-            {
-                var liste = _ansattSqlDb.ListAlleAnsatte(t);
-                Log.TraceExit(liste);
-                return liste;
-            }
-            catch (Exception e)
-            {
-                Log.TraceCatch(e);
-                if (transaction == null)
-                {
-                    t.Abort();
-                }
-                throw;
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
-            }
+            return DataHelper.TransactionWrapper(transaction, t => _ansattSqlDb.ListAlleAnsatte(t));
         }
 
         public GeneriskIdOgCargoListe<string, AuxiliaryInfoEmployeeCargo> ListAuxiliaryInfoEmployee()
