@@ -31,6 +31,9 @@ namespace Calmeria.Host
 	{
 		private static ITraceLog Log;
 
+		/// <summary>Seconds between two listings of the notifications to push (the data monitor's default check interval).</summary>
+		private const int PushListingIntervalSeconds = 3;
+
 		public static int Main()
 		{
 			try
@@ -111,14 +114,25 @@ namespace Calmeria.Host
 				Log.Info("Data monitor started");
 			});
 
+			var stop = new ManualResetEvent(false);
 			PushNotificationManager pushNotifications = null;
+			Thread pushListing = null;
 			Try("Push notifications not started", () =>
 			{
 				pushNotifications = new PushNotificationManager();
-				Log.Info("Push notifications started");
+				var notifications = new NotificationService();
+				pushListing = new Thread(() =>
+				{
+					do
+					{
+						QueueNotificationsToPush(pushNotifications, notifications);
+					}
+					while (!stop.WaitOne(TimeSpan.FromSeconds(PushListingIntervalSeconds)));
+				}) { IsBackground = true, Name = "PushNotificationListing" };
+				pushListing.Start();
+				Log.Info($"Push notifications started, listing those due every {PushListingIntervalSeconds} s");
 			});
 
-			var stop = new ManualResetEvent(false);
 			Console.CancelKeyPress += (sender, e) =>
 			{
 				e.Cancel = true;
@@ -152,9 +166,38 @@ namespace Calmeria.Host
 					DataMonitorListener.Stop();
 				}
 			});
-			Try("Push notifications not stopped", () => pushNotifications?.StopWorker().Wait());
+			Try("Push notifications not stopped", () =>
+			{
+				pushListing?.Join();
+				pushNotifications?.StopWorker().Wait();
+			});
 			Log.Info("Stopped");
 			return 0;
+		}
+
+		/// <summary>
+		/// While the worker's queue is empty, the notifications stored as ShouldPush are listed and
+		/// each id is handed to the worker, which sends it. A failed listing is logged in one line
+		/// and tried again at the next interval.
+		/// </summary>
+		private static void QueueNotificationsToPush(PushNotificationManager manager, NotificationService notifications)
+		{
+			if (manager.MessageQueue.Count > 0)
+			{
+				return;
+			}
+
+			try
+			{
+				foreach (var notification in notifications.ListNotificationsThatShouldBePushed())
+				{
+					manager.MessageQueue.Add(notification.NotificationId);
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error($"Notifications to push not listed, next try in {PushListingIntervalSeconds} s: {OneLine(ex)}");
+			}
 		}
 
 		/// <summary>
