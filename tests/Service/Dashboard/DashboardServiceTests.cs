@@ -1,0 +1,22 @@
+using Calmeria.Cargo.AuditLog;
+using Calmeria.Cargo.DashboardWidgets;
+using Calmeria.Service.Dashboard;
+using SupportLibrary.Exceptions;
+using Xunit;
+
+namespace Backend.Tests.Service.Dashboard
+{
+    public class DashboardServiceTests
+    {
+        [Fact]
+        public void ASetupWithAnEmptyNameIsRefusedBeforeItIsSaved()
+        {
+            var service = new DashboardService(AuditIdentity.FromSuperUser("manager"));
+            var setup = new DashboardSetup("manager", -1, " ", false, null);
+
+            var refused = Assert.Throws<ValidationException>(() => service.SaveDashboardSetup(setup));
+
+            Assert.Equal(DashboardValidationCodes.InvalidName, refused.ErrorCode);
+        }
+    }
+}
