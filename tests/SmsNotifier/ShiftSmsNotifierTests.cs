@@ -7,6 +7,7 @@ using Calmeria.Cargo;
 using Calmeria.Cargo.ShiftPlan;
 using Microsoft.Extensions.Configuration;
 using SmsNotifier;
+using SupportLibrary.ApplikasjonsInnstillinger;
 using Xunit;
 
 namespace Backend.Tests.SmsNotifier
@@ -57,6 +58,10 @@ namespace Backend.Tests.SmsNotifier
 
             string received = File.ReadAllText(_messages);
             Assert.Contains("\t4791234567\tVaktplan\t", received);
+            var settings = WebApplikasjonsInnstillinger.GetInstance();
+            Assert.Contains(notification.ShiftStartTime.ToString(settings.DatoFormat), received);
+            Assert.Contains(notification.ShiftStartTime.ToString(settings.TidFormat), received);
+            Assert.Contains(notification.ShiftEndTime.ToShortTimeString(), received);
             string text = notifier.ComposeMessageAndCustomMessage(notification);
             Assert.StartsWith("Husk nøkkelkortet\n\n", text);
             Assert.Contains(text.Replace("\n", "\\n"), received);
