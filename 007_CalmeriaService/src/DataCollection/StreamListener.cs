@@ -383,10 +383,8 @@ namespace Calmeria.Service.DataCollection
                                 catch (Exception exception)
                                 {
                                     Log.Error("Error parsing booking string: '" + data + "'. Sending <ACK> to BCommServer so we don't hang the stream.", exception);
-                                    // A line that cannot be parsed is still acknowledged, so the
-                                    // terminal does not resend it forever. The null check below
-                                    // then sends a second ACK for the same line.
-                                    this.Write(Ack);
+                                    // cargo stays null: the branch below sends the line's one ACK,
+                                    // so the terminal does not resend it forever.
                                 }
 
                                 if (cargo != null)

@@ -31,7 +31,7 @@ namespace Backend.Tests.Service.DataCollection
         }
 
         [Fact]
-        public void RegistrationFromATerminalIsRaisedWithItsBlocksAndAnsweredWithAckAndTheOnlineReply()
+        public void RegistrationFromATerminalIsRaisedWithItsBlocksAndAnsweredWithAckAndTheOnlineReplyAfterOneAckForAnUnparsableLine()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -59,7 +59,9 @@ namespace Backend.Tests.Service.DataCollection
                 WriteLine(stream, "<-c wintid -s BCLAN01>");
                 Assert.Equal("<ACK>\r\n", ReadLines(stream, 1));
 
-                // Address @A, booking B1 (in) on 2025-03-14 at 07:30 with card 12345.
+                // A line of no known type is answered with one ACK, so the next answer belongs to
+                // the next line: address @A, booking B1 (in) on 2025-03-14 at 07:30 with card 12345.
+                WriteLine(stream, "@A ZZ unparsable");
                 WriteLine(stream, "@A B10250314073000000000012345");
 
                 Assert.True(raised.Wait(10000));
@@ -70,7 +72,7 @@ namespace Backend.Tests.Service.DataCollection
                 Assert.Equal("250314", received.Blokker["dato"]);
                 Assert.Equal("0730", received.Blokker["tid"]);
                 Assert.Equal("0000000012345", received.Blokker["kort"]);
-                Assert.Equal("<ACK>\r\n@A T4 Inn 07:30\r\n", ReadLines(stream, 2));
+                Assert.Equal("<ACK>\r\n<ACK>\r\n@A T4 Inn 07:30\r\n", ReadLines(stream, 3));
             }
         }
     }
