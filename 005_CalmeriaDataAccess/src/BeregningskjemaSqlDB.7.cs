@@ -299,7 +299,7 @@ namespace Calmeria.DataAccess
                             DataHelper.GetParameter("FromNr", DataHelper.IntMin2inull(cargo.FromNr)),
                             DataHelper.GetParameter("ToNr", DataHelper.IntMin2inull(cargo.ToNr)),
                             DataHelper.GetParameter("Description", cargo.Description),
-                            DataHelper.GetParameter("output", GeneralDbType.Long, 8, ParameterDirection.Output)
+                            DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output)
                         };
 
                 if (transaction == null)

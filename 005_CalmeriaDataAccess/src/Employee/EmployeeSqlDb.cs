@@ -2149,7 +2149,7 @@ namespace Calmeria.DataAccess.Employee
 
             try
             {
-                var parameters = new List<IDataParameter> { DataHelper.GetParameter("BigInt", GeneralDbType.Long) };
+                var parameters = new List<IDataParameter> { DataHelper.GetParameter("BigInt", GeneralDbType.BigInt) };
                 string commandString;
                 if (fromDate != DateTime.MinValue)
                 {

@@ -11,7 +11,6 @@ namespace SupportLibrary.Data
         BigInt,
         Int,
         Integer,
-        Long,
         LongText,
         SeqNr,
         UInt64
