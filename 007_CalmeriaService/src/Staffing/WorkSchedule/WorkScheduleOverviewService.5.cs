@@ -45,13 +45,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note)
+        public void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note)
         {
             SaveOrUpdateWorkScheduleOverviewNote(note, transaction: null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note, ITransactionHelper transaction)
+        internal void SaveOrUpdateWorkScheduleOverviewNote(WorkScheduleOverviewNote note, ITransactionHelper transaction)
         {
             DataHelper.TransactionWrapper(transaction, t =>
             {
