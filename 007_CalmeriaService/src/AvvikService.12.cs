@@ -197,8 +197,10 @@ namespace Calmeria.Service
 		}
 
 		/// <summary>
-		/// Finds out whether the intextual format is used for tilleggsfravaer, which is the case when the country is Norway.
-		/// The country is taken from the given system setting and defaults to Norway when none is given.
+		/// Stands in for the sick-leave follow-up setting with the country: the setting is the
+		/// country's choice "Avsnitt4" (false without a country), which no query of this data
+		/// access reads (no wt_system key, setup or country-choice table holds it), so follow-up
+		/// counts as on for Norway, or when no country is set, and off elsewhere.
 		/// </summary>
 		/// <returns>true / false depending on if country is norway or not</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
