@@ -33,13 +33,13 @@ namespace Calmeria.DataAccess.Fravaer
                     " + DataHelper.GetParameterName("approved_by") + "," + DataHelper.GetParameterName("user_comment") + ")",
                 new
                 {
-                    request.EmployeeId,
-                    request.RequestedYear,
-                    request.RequestedDate,
-                    request.RequestedVacationAmount,
-                    request.ApprovedDate,
-                    request.ApprovedBy,
-                    request.UserComment
+                    employee_id = request.EmployeeId,
+                    requested_year = request.RequestedYear,
+                    requested_date = request.RequestedDate,
+                    requested_vacation_amount = request.RequestedVacationAmount,
+                    approved_date = request.ApprovedDate,
+                    approved_by = request.ApprovedBy,
+                    user_comment = request.UserComment
                 }, transaction);
         }
 
@@ -95,7 +95,7 @@ namespace Calmeria.DataAccess.Fravaer
             DapperHelper.Execute(@"DELETE FROM vacation_transfer_request WHERE employee_id = " + DataHelper.GetParameterName("employee"),
                 new
                 {
-                employeeId
+                employee = employeeId
                 }, transaction);
         }
 
@@ -109,7 +109,7 @@ namespace Calmeria.DataAccess.Fravaer
                                              + DataHelper.GetParameterName("fromDate") + " AND " + DataHelper.GetParameterName("toDate"),
                 new
                 {
-                    employeeId,
+                    employee = employeeId,
                     fromDate = from,
                     toDate = to
                 }, transaction);
