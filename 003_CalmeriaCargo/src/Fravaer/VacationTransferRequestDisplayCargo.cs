@@ -15,11 +15,11 @@ namespace Calmeria.Cargo.Fravaer
 
         public bool VacationCountedInDays { get; set; }
 
-        public int VacationAllowanceCurrent { get; set; }
+        public double VacationAllowanceCurrent { get; set; }
 
-        public int VacationTaken { get; set; }
+        public double VacationTaken { get; set; }
 
-        public int VacationRemaining { get; set; }
+        public double VacationRemaining { get; set; }
 
         public double VacationPlanned { get; set; }
 
