@@ -1536,7 +1536,7 @@ namespace AMLCalculator
         private static double GetAllowedOtHoursBeforeLimitHit(AmlAccumulatedSumsCargo stateOfCurrentDay,
             AMLSetupCargo setup, bool use26Weeks)
         {
-            double maxOvertimeCurrentWeek = setup.OvertimeWeekly - stateOfCurrentDay.OvertimeCurrentWeek;
+            double maxOvertimeCurrentWeek = setup.OvertimeWeekly - (stateOfCurrentDay.IsFutureSum ? stateOfCurrentDay.OvertimeCurrentWeekStipulated : stateOfCurrentDay.OvertimeCurrentWeek);
             double maxOvertimeLast4Weeks = setup.Overtime4WeekWindow - stateOfCurrentDay.Overtime4Weeks;
 
             double maxOvertime = maxOvertimeCurrentWeek < maxOvertimeLast4Weeks ? maxOvertimeCurrentWeek : maxOvertimeLast4Weeks;

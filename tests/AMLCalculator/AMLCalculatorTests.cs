@@ -42,6 +42,14 @@ namespace Backend.Tests.AMLCalculator
         /// <summary>Runs the calculator over the given days; each day is (in, out) on its date.</summary>
         private static Dictionary<DateTime, AmlAccumulatedSumsCargo> Calculate(params (DateTime In, DateTime Out)[] days)
         {
+            var start = days[0].In.Date;
+            var end = days[days.Length - 1].In.Date;
+            return Calculator(null, end.AddDays(30), days).CalculateDays(start, end);
+        }
+
+        /// <summary>A calculator over the given days, with today's results from the daily calculation.</summary>
+        private static global::AMLCalculator.AMLCalculator Calculator(List<ResultsOnCurrentDateFromCalculation> resultsToday, DateTime currentDate, params (DateTime In, DateTime Out)[] days)
+        {
             var setup = Setup();
             var globals = new AMLCalculationGlobals(
                 new Dictionary<int, AMLSetupCargo> { { setup.SetupId, setup } },
@@ -81,10 +89,7 @@ namespace Backend.Tests.AMLCalculator
                 new List<EmployeeAMLSetupCargo> { new EmployeeAMLSetupCargo(EmployeeId, setup.SetupId, Monday.AddYears(-1)) },
                 results);
 
-            var start = days[0].In.Date;
-            var end = days[days.Length - 1].In.Date;
-            var calculator = new global::AMLCalculator.AMLCalculator(globals, employeeData, start, end, end.AddDays(30));
-            return calculator.CalculateDays(start, end);
+            return new global::AMLCalculator.AMLCalculator(globals, employeeData, days[0].In.Date, resultsToday, days[days.Length - 1].In.Date, currentDate);
         }
 
         private static (DateTime, DateTime) Day(int dayOffset, int inHour, int outHour)
@@ -128,6 +133,20 @@ namespace Backend.Tests.AMLCalculator
             Assert.False(tuesday.ViolationRestDay || tuesday.ViolationRestWeek || tuesday.ViolationWorkhoursToday
                 || tuesday.ViolationWorkhoursWeek || tuesday.ViolationOvertime1Week || tuesday.ViolationOvertime4Weeks
                 || tuesday.ViolationWorkhours8WeeksAverage || tuesday.Violation26WeeksAverage);
+        }
+
+        [Fact]
+        public void LatestStateOnTodayGivesTheWeeksOvertimeLeft()
+        {
+            // Monday to Thursday 07-17 and Friday 07-12: 45 hours, 5 of them overtime over the week's 40; 10 are allowed.
+            var friday = Monday.AddDays(4);
+            var present = new List<ResultsOnCurrentDateFromCalculation> { new ResultsOnCurrentDateFromCalculation(friday.AddHours(7), friday, 5 * 60, true, PositionId) };
+            var calculator = Calculator(present, friday, Day(0, 7, 17), Day(1, 7, 17), Day(2, 7, 17), Day(3, 7, 17), Day(4, 7, 12));
+
+            var state = calculator.CalculateLatestEmployeeState(friday.AddHours(12), Setup(), calculator.CalculateDays(Monday, friday));
+
+            Assert.Equal(5, state.CurrentOvertimeHoursWorkedThisWeek, 3);
+            Assert.Equal(5, state.MaxOvertimeHoursThisWeek, 3);
         }
     }
 }
