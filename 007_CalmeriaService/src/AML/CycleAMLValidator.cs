@@ -370,14 +370,9 @@ namespace Calmeria.Service.AML
             List<CycleValidationResult> validationResult = new List<CycleValidationResult>();
 
             BeregningsskjemaCargo calculationSchemeCargo;
-            // A day whose mustering scheme has no calculation scheme adds no hours, but the weekly
-            // check for that day is also skipped, so its week's totals carry into the next week.
-            if (!schemeList.TryGetValue(musteringSchemeNr, out calculationSchemeCargo))
-            {
-                return validationResult;
-            }
-
-            double dailyJobHours = calculationSchemeCargo.SkjemaArbLengde.ConvertTimePartFromDateToNumberOfHoursIn100s();
+            // A day whose mustering scheme has no calculation scheme (a day off) adds no hours; the
+            // weekly check still runs on the week's last day.
+            double dailyJobHours = schemeList.TryGetValue(musteringSchemeNr, out calculationSchemeCargo) ? calculationSchemeCargo.SkjemaArbLengde.ConvertTimePartFromDateToNumberOfHoursIn100s() : 0;
             workHoursOneWeek += dailyJobHours;
 
             double hoursAfterConsideringOvertimeForOneDay = dailyJobHours - (double) amlSetup.HoursBeforeOvertimeDaily;
