@@ -303,7 +303,7 @@ namespace Calculator
                 return 1;
             }
 
-            // Registrations earlier than the next day's work start are removed only when the day
+            // Registrations at or after the next day's work start are removed only when the day
             // holds an in outside the absence zone. They are treated as belonging to the next
             // day's schedule.
             if (GetNextDayWorkhoursStart(out DateTime workHoursStartNextDay)) //Remove moring In registrations if inside next days schedule.
@@ -312,7 +312,7 @@ namespace Calculator
 
                 if (firstIn != null)
                 {
-                    foreach (BerStemplingerRad regRemove in orderedRegistrationsWithOvertimeAndAbsenceInfoForThisDay.FindAll(x => x.StemplingsData.RegistrationDateAndTime < workHoursStartNextDay))
+                    foreach (BerStemplingerRad regRemove in orderedRegistrationsWithOvertimeAndAbsenceInfoForThisDay.FindAll(x => x.StemplingsData.RegistrationDateAndTime >= workHoursStartNextDay))
                     {
                         Log.Debug($"PositionId: {PositionId} on date: {BerDato}. Registration removed because inside next days working hours. Reg type: {regRemove.StemplingsData.RegistrationType} Reg time: {regRemove.StemplingsData.RegistrationDateAndTime}");
                         _registrationsWithOvertimeAndAbsenceInfo.Remove(regRemove);

@@ -46,12 +46,11 @@ namespace Calculator
                     // 08:00:30–08:15:45 becomes 08:00–08:15.
                     var registrationPairEndTime = RemoveSecondsFromDateTime(registrationPair.StempParUttid);
 
-                    // The overlap test is inclusive at both ends, so a row that only touches the
-                    // pair's edge still matches. With a pair of 08:00–08:15, the row 08:15–08:30
-                    // matches because FraKlokke 08:15 <= 08:15.
+                    // A row counts for the pair it overlaps. With a pair of 08:00–08:15, the row
+                    // 08:15–08:30 only touches its edge and is left to the next pair.
                     IEnumerable<BerBeregningCargo> listOfMusteringSchemeRowsForRegistrationPair =
                         listOfBerBeregningCargoRowsCustomizedByRegistrations.Where(x =>
-                                x.FraKlokke <= registrationPairEndTime && x.TilKlokke >= registrationPairStartTime);
+                                x.FraKlokke < registrationPairEndTime && x.TilKlokke > registrationPairStartTime);
 
                     foreach (var musteringSchemeRow in listOfMusteringSchemeRowsForRegistrationPair)
                     {
@@ -490,7 +489,7 @@ namespace Calculator
 
                 IEnumerable<BerBeregningCargo> listOfMusteringSchemeRowsForRegistrationPair =
                     listOfBerBeregningCargoRowsCustomizedByRegistrations.Where(x =>
-                        x.FraKlokke <= registrationPairEndTime && x.TilKlokke >= registrationPairStartTime);
+                        x.FraKlokke < registrationPairEndTime && x.TilKlokke > registrationPairStartTime);
 
                 foreach (var musteringSchemeRow in listOfMusteringSchemeRowsForRegistrationPair)
                 {

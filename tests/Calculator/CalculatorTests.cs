@@ -21,25 +21,35 @@ namespace Backend.Tests.Calculator
     {
         internal const long PositionId = 50;
         internal const int SchemeNr = 1;
+        private const int BreakSchemeNr = 2;
+        private const int SickCode = 2, SickCategory = 30;
         internal const int WageGroupNr = 1;
         internal static readonly DateTime Day = new DateTime(2024, 3, 5);
         private static readonly DateTime Zero = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 
-        private static CalculationGantTimeCargo Zone(int timeType, int category, int fromHour, int toHour)
+        private static CalculationGantTimeCargo Zone(int timeType, int category, double fromHour, double toHour, int breakMinutes = 0)
         {
             return new CalculationGantTimeCargo("zone " + timeType, new CalculationTimeTypesCargo(timeType, "type " + timeType, false, category), category,
-                Zero.AddHours(fromHour), Zero.AddHours(toHour), CalculationFormDaysEnum.Today, CalculationFormDaysEnum.Today, Zero, Zero, Zero);
+                Zero.AddHours(fromHour), Zero.AddHours(toHour), CalculationFormDaysEnum.Today, CalculationFormDaysEnum.Today, Zero, Zero, Zero.AddMinutes(breakMinutes));
         }
 
-        /// <summary>A scheme of 8 hours: normal time 08-16, overtime (category 11) 16-24, the work day 08-16.</summary>
-        private static CalculationFormWithRelationsCargo Scheme()
+        /// <summary>A day scheme: overtime (category 11) before and after the work day, normal time and the absence zone in it; an in more than 4 hours after the last stamp starts a new day.</summary>
+        private static CalculationFormWithRelationsCargo Scheme(int nr, int start, int end, double length)
         {
-            var form = new BeregningsskjemaCargo(SchemeNr, "Day", 0, 0, 0, Zero.AddHours(8), Zero, Zero, 0, 0, false, Zero, false, "D", 0, false, Zero, 0, "A");
+            var form = new BeregningsskjemaCargo(nr, "Day", 0, 0, 0, Zero.AddHours(length), Zero, Zero.AddHours(4), 0, 0, false, Zero, false, "D", 0, false, Zero, 0, "A");
             var scheme = new CalculationFormWithRelationsCargo(form, true);
-            scheme.CalculationTimes.Add(Zone(11, 11, 0, 8));
-            scheme.CalculationTimes.Add(Zone(20, 1, 8, 16));
-            scheme.CalculationTimes.Add(Zone(11, 11, 16, 24));
-            scheme.CalculationTimes.Add(Zone(100, 0, 8, 16));
+            scheme.CalculationTimes.Add(Zone(11, 11, 0, start));
+            scheme.CalculationTimes.Add(Zone(20, 1, start, end));
+            scheme.CalculationTimes.Add(Zone(11, 11, end, 24));
+            scheme.CalculationTimes.Add(Zone(100, 0, start, end));
+            return scheme;
+        }
+
+        /// <summary>07-15 of 7.5 hours, with a half-hour break zone at 11:00.</summary>
+        private static CalculationFormWithRelationsCargo SchemeWithBreak()
+        {
+            var scheme = Scheme(BreakSchemeNr, 7, 15, 7.5);
+            scheme.CalculationTimes.Add(Zone(120, 0, 11, 11.5, 30));
             return scheme;
         }
 
@@ -52,7 +62,7 @@ namespace Backend.Tests.Calculator
         private static KategoriListe Categories()
         {
             var categories = new KategoriListe();
-            foreach (var nr in new[] { 1, 2, 11, 12, 67 })
+            foreach (var nr in new[] { 1, 2, 11, 12, SickCategory, 67 })
             {
                 categories.Add(nr, new KategoriCargo(nr, "category " + nr, 0, true, 0, true, "K" + nr, false, ""));
             }
@@ -62,10 +72,11 @@ namespace Backend.Tests.Calculator
         internal static CalculationGlobals Globals()
         {
             var overtimeCodes = new Dictionary<int, OvertidsKodeCargo> { { -1, new OvertidsKodeCargo { OvertidskodeNr = -1 } } };
-            var absenceCodes = new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(new Dictionary<int, FravaerskodeCargo> { { 0, new FravaerskodeCargo { FravaerskodeNr = 0 } }, { 1, new FravaerskodeCargo { FravaerskodeNr = 1, OppdaterNormaltid = 1, OppdaterOvertid = 1, OppdaterFleks = 1, OppdaterTillegg = 1 } } }, true);
+            var absenceCodes = new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(new Dictionary<int, FravaerskodeCargo> { { 0, new FravaerskodeCargo { FravaerskodeNr = 0 } }, { 1, new FravaerskodeCargo { FravaerskodeNr = 1, OppdaterNormaltid = 1, OppdaterOvertid = 1, OppdaterFleks = 1, OppdaterTillegg = 1 } },
+                { SickCode, new FravaerskodeCargo { FravaerskodeNr = SickCode, KategoriNr = SickCategory } } }, true);
             var wageGroups = new GeneriskIdOgCargoListe<int, LonnsgruppeCargo>(new Dictionary<int, LonnsgruppeCargo> { { WageGroupNr, new LonnsgruppeCargo { LonnsgruppeNr = WageGroupNr } } }, true);
             return new CalculationGlobals(Day.AddDays(-10), new ConcurrentDictionary<string, double>(),
-                new Dictionary<int, CalculationFormWithRelationsCargo> { { SchemeNr, Scheme() } },
+                new Dictionary<int, CalculationFormWithRelationsCargo> { { SchemeNr, Scheme(SchemeNr, 8, 16, 8) }, { BreakSchemeNr, SchemeWithBreak() } },
                 Single(new BreakRestrictionsCargo()),
                 new Dictionary<int, AbsenceCalculationCargo> { { 0, new AbsenceCalculationCargo() } },
                 absenceCodes,
@@ -95,32 +106,33 @@ namespace Backend.Tests.Calculator
                 new List<int>(), new List<int>());
         }
 
+        private static RegistreringCargo Stamp(DateTime time, bool isIn, int absenceCode = 0)
+        {
+            var stamp = isIn ? (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(PositionId, time, "T1", null, isOnlineRegistration: false)
+                : absenceCode != 0 ? (RegistreringCargo)RegistreringCargo.CreateFravaerUtRegistrering(PositionId, time, "T1", null, absenceCode, "", false)
+                : (RegistreringCargo)RegistreringCargo.CreateUtRegistrering(PositionId, time, "T1", null, false);
+            stamp.RegistrationOvertimeCode = -1;
+            return stamp;
+        }
+
         private static PositionData Position(bool withScheme, params (int Hour, int Minute, bool In)[] stamps)
+        {
+            return Position(SchemeNr, withScheme ? new[] { Day } : new DateTime[0], stamps.Select(x => Stamp(Day.AddHours(x.Hour).AddMinutes(x.Minute), x.In)).ToArray());
+        }
+
+        /// <summary>A position with the scheme on the given days and the stamps on their own dates.</summary>
+        private static PositionData Position(int scheme, DateTime[] scheduledDays, params RegistreringCargo[] stamps)
         {
             var position = new EmployeePositionCargoWithRelations { PositionId = PositionId, EmployeeId = 5, StartDate = Day.AddYears(-1) };
             position.DefaultJobSelectionStatus = AnsattFastJobbStatusEnum.IngenProduksjonsBeregning;
             position.AnsattLonnsgruppeList.Add(new Triple<long, int, DateTime>(PositionId, WageGroupNr, Day.AddYears(-1)));
 
-            var registrations = new List<RegistreringCargo>();
-            foreach (var stamp in stamps)
-            {
-                var time = Day.AddHours(stamp.Hour).AddMinutes(stamp.Minute);
-                registrations.Add(stamp.In
-                    ? (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(PositionId, time, "T1", null, isOnlineRegistration: false)
-                    : (RegistreringCargo)RegistreringCargo.CreateUtRegistrering(PositionId, time, "T1", null, false));
-                registrations[registrations.Count - 1].RegistrationOvertimeCode = -1;
-            }
-
-            var days = new Dictionary<DateTime, AnsattDatoCargo>();
-            if (withScheme)
-            {
-                days.Add(Day, new AnsattDatoCargo { AnsattNr = PositionId, Dato = Day, MSkjema = SchemeNr, PSkjema = SchemeNr });
-            }
+            var days = scheduledDays.ToDictionary(x => x, x => new AnsattDatoCargo { AnsattNr = PositionId, Dato = x, MSkjema = scheme, PSkjema = scheme });
 
             var employee = new EmployeeCargo { EmployeeId = 5 };
             employee.AllPositions.Add(position);
             return new PositionData(position,
-                new Dictionary<DateTime, List<RegistreringCargo>> { { Day, registrations } },
+                stamps.GroupBy(x => x.RegistrationDateAndTime.Date).ToDictionary(x => x.Key, x => x.ToList()),
                 new Dictionary<long, List<RegistrationJobCargo>>(),
                 new FravaersPlanListe(),
                 days,
@@ -160,6 +172,34 @@ namespace Backend.Tests.Calculator
 
             Assert.True(results.AbortedDueToMissingScheme);
             Assert.Empty(results.DagligResultat);
+        }
+
+        [Fact]
+        public void DayBeforeAScheduledDayKeepsItsStamps()
+        {
+            // Monday in 07:00, out 15:30, with Tuesday scheduled too: the same as the day alone.
+            var monday = Day.AddDays(-1);
+            var position = Position(BreakSchemeNr, new[] { monday, Day }, Stamp(monday.AddHours(7), true), Stamp(monday.AddHours(15.5), false));
+
+            var results = new global::Calculator.Calculator(Globals(), position, monday).CalculateDay(monday);
+
+            Assert.Equal(450, Minutes(results, 1));
+            Assert.Equal(30, Minutes(results, 11));
+        }
+
+        [Fact]
+        public void SickLeaveBetweenTwoWorkPairsCountsEachSchemeRowOnce()
+        {
+            // Wednesday in 07:05, out sick 11:00, in 13:00, out 15:30: 505 minutes less the half-hour break.
+            var wednesday = Day.AddDays(1);
+            var position = Position(BreakSchemeNr, new[] { wednesday }, Stamp(wednesday.AddHours(7).AddMinutes(5), true),
+                Stamp(wednesday.AddHours(11), false, SickCode), Stamp(wednesday.AddHours(13), true), Stamp(wednesday.AddHours(15.5), false));
+
+            var results = new global::Calculator.Calculator(Globals(), position, wednesday).CalculateDay(wednesday);
+
+            Assert.Equal(355, Minutes(results, 1));
+            Assert.Equal(90, Minutes(results, SickCategory));
+            Assert.Equal(30, Minutes(results, 11));
         }
     }
 }
