@@ -53,6 +53,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal List<WorkScheduleRow> ListWorkScheduleOverviews(WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => _workScheduleOverviewSqlDb.ListOverviewRowsWithRelationsForUserAndFilters(filters, t));
 
+        /// <summary>
+        /// Lets a service narrow an overview to what it works on; here the overview is kept whole.
+        /// </summary>
+        public virtual WorkScheduleOverview FilterOverview(WorkScheduleOverview overview) => overview;
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected void CallChangeListenerAndSaveDataMonitor(WorkScheduleOverviewRowsChangeResult changeResult, ITransactionHelper t,
             WinTidDataType dataType = WinTidDataType.StaffingPlanOverview)

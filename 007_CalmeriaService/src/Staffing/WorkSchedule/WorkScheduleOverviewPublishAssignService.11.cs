@@ -136,7 +136,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			
 		public WorkScheduleOverviewRowsChangeResult AssignToPublishedShiftAndApproveScheduleRequest(AssignShiftOptions assignShiftOptions)
 		{
-            return ExecuteInTransaction(t =>
+            return DataHelper.TransactionWrapper(null, t =>
             {
                 CheckPreconditions(assignShiftOptions, t);
 
@@ -195,7 +195,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     AssignToPublishedShift(assignToPublishedShiftOptions, t, true);
 
                 // remove rows that has been created and immediately deleted, so they are not marked in our amazing frontend!
-                RemoveUnassignedRowsCreatedAndImmediatelyDeletedFromResult(result, updatedResult, assignShiftOptions.ShiftId);
+                RemoveUnassignedShiftFromResult(result, updatedResult, assignShiftOptions.ShiftId);
 
                 ShiftTypeCargo? shiftTypeCargo = GetShiftTypeCargo(shiftTypeId, t);
                 // If the shift type cannot be found, its numeric id is used as the name so the
@@ -272,6 +272,73 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             });
 		}
+
+        /// <summary>
+        /// An internal replacement changes the day, and with a scheme override the scheme, on the
+        /// row the position made itself available on: that row must be a position's row, and the
+        /// user must be allowed to change schemes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private void ValidateReplacementWithDisposalAndSchemeChanges(long rowId, ITransactionHelper t)
+        {
+            WorkScheduleRow? row = ListWorkScheduleOverviews(new WorkScheduleFilters { RowPelrimex = [rowId] }, t).FirstOrDefault();
+            if (row == null || row.IsUnassigned)
+                throw new ValidationException(WinTid.YouDontHaveAccessToThePositionsRequested);
+
+            _workScheduleOverviewService.ValidateUserAllowedToChangeSchemes(t);
+        }
+
+        /// <summary>
+        /// The position replaces internally on its row <see cref="AssignShiftOptions.RowId"/>: that
+        /// row's day on <paramref name="date"/> takes the original shift, and the change is saved at
+        /// once under the scheme of the options.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private ReplaceWorkScheduleDayResult ReplaceWorkScheduleDayAndApproveScheduleRequest(WorkScheduleShift originalShift, DateTime date, AssignShiftOptions assignShiftOptions, ITransactionHelper t)
+        {
+            WorkScheduleFilters filters = new WorkScheduleFilters
+            {
+                RowPelrimex = [assignShiftOptions.RowId!.Value],
+                StartDate = date,
+                EndDate = date,
+                ManualSchemeOverride = assignShiftOptions.SchemeOverrideId
+            };
+            // The day join is limited to the date, so the row comes back with that day or none.
+            WorkScheduleRow row = ListWorkScheduleOverviews(filters, t).First();
+            if (row.Days.Count == 0)
+            {
+                WorkScheduleDay day = GetNewWorkScheduleDayForShift(originalShift, date);
+                day.RowId = row.Id;
+                row.Days.Add(day);
+            }
+            else
+            {
+                UpdateShiftOnRow(originalShift, row);
+            }
+
+            _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener([row], filters, t, true);
+            return new ReplaceWorkScheduleDayResult { ReplacementRow = row };
+        }
+
+        /// <summary>
+        /// An external position replaces on its row found by position, made when it has none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private ReplaceWorkScheduleDayResult ReplaceWorkScheduleDayAndApproveScheduleRequestExternally(WorkScheduleShift originalShift, DateTime date, AssignShiftOptions assignShiftOptions, ITransactionHelper t)
+        {
+            return new ReplaceWorkScheduleDayResult
+            {
+                ReplacementRow = SaveAndGetExistingOrNewRowForPositionWithShiftOnDate(assignShiftOptions.PositionId, originalShift, date, assignShiftOptions.SchemeOverrideId, t)
+            };
+        }
+
+        /// <summary>
+        /// The row that took over the original shift's day when a position replaces on it.
+        /// </summary>
+        private sealed class ReplaceWorkScheduleDayResult
+        {
+            public WorkScheduleRow ReplacementRow { get; set; }
+        }
 
         /// <summary>
         /// Pairs a shift with the date of the day it belongs to, because a shift alone does not

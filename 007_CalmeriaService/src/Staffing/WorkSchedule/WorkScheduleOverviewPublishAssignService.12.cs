@@ -1,5 +1,6 @@
 using System.Linq;
 using Calmeria.Cargo.Staffing.WorkSchedule;
+using Calmeria.Cargo.Staffing.WorkSchedule.Overview;
 using Calmeria.DataAccess.Shared;
 using SupportLibrary.Logging;
 
@@ -8,6 +9,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 	[Log]
 	public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOverviewListService
 	{
+		/// <summary>
+		/// The published shift that <see cref="FilterOverview"/> shows the overview for.
+		/// </summary>
+		public WorkScheduleOverviewPublishedShift Context { get; set; }
+
 		/// <summary>
 		/// Strips every entry of the published shift out of the overview so that only the remaining
 		/// schedule is shown for assignment, then drops empty rows.

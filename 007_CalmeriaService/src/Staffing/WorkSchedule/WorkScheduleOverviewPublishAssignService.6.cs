@@ -292,13 +292,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult UnpublishShift(long publishedShiftId)
+		public WorkScheduleOverviewRowsChangeResult UnpublishShift(long publishedShiftId)
 		{
 			return UnpublishShift(publishedShiftId, null);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult UnpublishShift(long publishedShiftId, ITransactionHelper transaction)
+		internal WorkScheduleOverviewRowsChangeResult UnpublishShift(long publishedShiftId, ITransactionHelper transaction)
 		{
 			return DataHelper.TransactionWrapper(transaction, delegate(ITransactionHelper t)
 			{
@@ -380,7 +380,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private WorkScheduleOverviewRowsChangeResult UnassignFromShift(long publishedShiftId)
+		public WorkScheduleOverviewRowsChangeResult UnassignFromShift(long publishedShiftId)
 		{
 			return UnassignFromShift(publishedShiftId, null);
 		}

@@ -404,5 +404,35 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return resultOfAssignChange;
             });
         }
+
+        /// <summary>
+        /// Moves the unpublished shift of the unassigned row <paramref name="unpublishedRowId"/> to the position's row
+        /// on the same date under the scheme <paramref name="schemeId"/>, and takes it off the unassigned row.
+        /// </summary>
+        /// <param name="shiftId">0: the position's row gets a new shift, a copy of the unpublished one, which is not
+        /// reused.</param>
+        /// <returns>The position's row the shift was added to, and the unassigned row it came from.</returns>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private (WorkScheduleRow ShiftAssignedWasAddedTo, WorkScheduleRow RowWithShiftAssigned) AssignPositionToRowAndUnpublishedShift(
+            long positionId, long unpublishedRowId, long shiftId, int schemeId, ITransactionHelper t)
+        {
+            var unpublishedRow = ListWorkScheduleOverviews(new WorkScheduleFilters { RowPelrimex = [unpublishedRowId] }, t)
+                .FirstOrDefault(row => row.IsUnassigned);
+            // The row's first day with a shift holds the unpublished shift.
+            var day = unpublishedRow?.Days.Find(x => x.Shifts.Count > 0)
+                ?? throw new ValidationException(Resources.WinTid.WinTid_ShiftPlan_ShiftDoesNotExist);
+            day.Shifts[0].ValidatedShiftCanBeChanged();
+            day.ValidateShiftCanBeAssignedOnDay();
+            var date = day.OverviewData.Date;
+
+            var positionRow = SaveAndGetExistingOrNewRowForPositionWithShiftOnDate(positionId, day.Shifts[0], date, schemeId, t);
+
+            // Only that day of the unassigned row is saved, without its shift.
+            unpublishedRow.Days = [day];
+            day.Shifts.Clear();
+            var filters = new WorkScheduleFilters { RowPelrimex = [unpublishedRow.Id], StartDate = date, EndDate = date };
+            _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener([unpublishedRow], filters, t, true);
+            return (positionRow, unpublishedRow);
+        }
     }
 }

@@ -85,7 +85,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateUserAllowedToChangeSchemes(ITransactionHelper t)
+        internal void ValidateUserAllowedToChangeSchemes(ITransactionHelper t)
         {
             var identity = AuditLogService.GetIdentity();
             // Only user identities are checked against the edit permission; other identity types

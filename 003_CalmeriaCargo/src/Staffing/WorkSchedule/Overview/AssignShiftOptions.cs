@@ -36,5 +36,15 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
         public int? SchemeOverrideId { get; set; }
 
         public bool UseExistingSchemeOnDay { get; set; }
+
+        /// <summary>
+        /// The position's own row when it replaces internally; null for an external position.
+        /// </summary>
+        public long? RowId { get; set; }
+
+        /// <summary>
+        /// The unassigned row that holds the unpublished shift the position is assigned to.
+        /// </summary>
+        public long UnpublishedRowId { get; set; }
     }
 }

@@ -10,6 +10,14 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
             Rows = updatedRows.Where(x => x != null).ToList();
         }
 
+        /// <summary>
+        /// The two rows one change touched; a null row is left out.
+        /// </summary>
+        public WorkScheduleOverviewRowsChangeResult(WorkScheduleRow firstRow, WorkScheduleRow secondRow)
+            : this(new List<WorkScheduleRow> { firstRow, secondRow })
+        {
+        }
+
         public List<WorkScheduleRow> Rows { get; set; }
 
         public WorkScheduleOverviewNote UpdatedNote { get; set; }
