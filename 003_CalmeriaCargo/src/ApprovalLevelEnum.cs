@@ -8,7 +8,6 @@ namespace Calmeria.Cargo
         NotApproved = -1,
         Employee = 0,
         Manager = 1,
-        TransferSystem = 2,
-        Amendment = 3,
+        TransferSystem = 2
     }
 }

@@ -2945,22 +2945,22 @@ namespace Calmeria.Service
                 case ApprovalStatusEnum.Employee:
                     retMelding = WinTid.WinTid_Godkjenning_Ansatt;
                     break;
-                case ApprovalStatusEnum.Manager:
+                case ApprovalStatusEnum.EmployeeAndManager:
                     retMelding = WinTid.WinTid_Godkjenning_AnsattLeder;
                     break;
-                case ApprovalStatusEnum.Admin:
+                case ApprovalStatusEnum.Manager:
                     retMelding = WinTid.WinTid_Godkjenning_Leder;
                     break;
-                case ApprovalStatusEnum.Payroll:
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred:
                     retMelding = WinTid.WinTid_Godkjenning_AnsattLederOverfort;
                     break;
-                case ApprovalStatusEnum.AdminPayroll:
+                case ApprovalStatusEnum.EmployeeAndTransferred:
                     retMelding = WinTid.WinTid_Godkjenning_AnsattOverfort;
                     break;
-                case ApprovalStatusEnum.AnsattLonn:
+                case ApprovalStatusEnum.ManagerAndTransferred:
                     retMelding = WinTid.WinTid_Godkjenning_LederOverfort;
                     break;
-                case ApprovalStatusEnum.LederLonn:
+                case ApprovalStatusEnum.Transferred:
                     retMelding = WinTid.WinTid_Godkjenning_Overfort;
                     break;
             }

@@ -134,20 +134,20 @@ namespace Calmeria.Service.Approval {
 
             foreach (var status in approvalStatuses) {
                 switch (status) {
-                    // The MgrApproved status counts only as the lowest level, Unapproved. A plain
-                    // Unapproved status matches no case, so a period containing it yields None.
-                    case ApprovalStatusEnum.Manager:
+                    // The Employee status counts only as the lowest level, Employee. A plain
+                    // NotApproved status matches no case, so a period containing it yields NotApproved.
+                    case ApprovalStatusEnum.Employee:
                         numberOfUnapproved++;
                         break;
                     case ApprovalStatusEnum.EmployeeAndManager:
-                    case ApprovalStatusEnum.MgrStatistAprroved:
+                    case ApprovalStatusEnum.Manager:
                         numberOfManagerApproved++;
                         numberOfUnapproved++;
                         break;
-                    case ApprovalStatusEnum.MgrStatistResidualTransfered:
-                    case ApprovalStatusEnum.StatistTransferred:
+                    case ApprovalStatusEnum.EmployeeAndManagerTransferred:
+                    case ApprovalStatusEnum.ManagerAndTransferred:
                     case ApprovalStatusEnum.Transferred:
-                    case ApprovalStatusEnum.TransferedSkipsManager:
+                    case ApprovalStatusEnum.EmployeeAndTransferred:
                         numberOfTransferApproved++;
                         numberOfManagerApproved++;
                         numberOfUnapproved++;
@@ -155,7 +155,7 @@ namespace Calmeria.Service.Approval {
                 }
             }
 
-            // An empty array yields None. So does a mix in which some status is not counted at any
+            // An empty array yields NotApproved. So does a mix in which some status is not counted at any
             // level.
             if (approvalStatuses.Length > 0) {
                 if (numberOfTransferApproved == approvalStatuses.Length) {
@@ -165,7 +165,7 @@ namespace Calmeria.Service.Approval {
                     res = ApprovalLevelEnum.Manager;
                 }
                 else if (numberOfUnapproved == approvalStatuses.Length) {
-                    res = ApprovalLevelEnum.NotApproved;
+                    res = ApprovalLevelEnum.Employee;
                 }
                 else {
                     res = ApprovalLevelEnum.NotApproved;
@@ -248,18 +248,18 @@ namespace Calmeria.Service.Approval {
                 case ExportSetupApprovalLevel.AllResults:
                     switch (currentApprovalStatus) {
                         case ApprovalStatusEnum.NotApproved:
-                        case ApprovalStatusEnum.Manager:
+                        case ApprovalStatusEnum.Employee:
                         case ApprovalStatusEnum.EmployeeAndManager:
-                        case ApprovalStatusEnum.MgrStatistAprroved:
+                        case ApprovalStatusEnum.Manager:
                             return true;
                         default:
                             return false;
                     }
                 case ExportSetupApprovalLevel.ApprovedByEmployee:
                     switch (currentApprovalStatus) {
-                        case ApprovalStatusEnum.Manager:
+                        case ApprovalStatusEnum.Employee:
                         case ApprovalStatusEnum.EmployeeAndManager:
-                        case ApprovalStatusEnum.MgrStatistAprroved:
+                        case ApprovalStatusEnum.Manager:
                             return true;
                         default:
                             return false;
@@ -267,7 +267,7 @@ namespace Calmeria.Service.Approval {
                 case ExportSetupApprovalLevel.ApprovedByManager:
                     switch (currentApprovalStatus) {
                         case ApprovalStatusEnum.EmployeeAndManager:
-                        case ApprovalStatusEnum.MgrStatistAprroved:
+                        case ApprovalStatusEnum.Manager:
                             return true;
                         default:
                             return false;
@@ -559,7 +559,7 @@ namespace Calmeria.Service.Approval {
                 return res;
             }
 
-            res = managerPositions.ToDictionary(x => x.PositionId, x => ApprovalLevelEnum.NotApproved);
+            res = managerPositions.ToDictionary(x => x.PositionId, x => ApprovalLevelEnum.Employee);
             return res;
         }
 
@@ -573,15 +573,15 @@ namespace Calmeria.Service.Approval {
         }
 
         /// <summary>
-        /// Unapproval always yields Unapproved. Days that have already been transferred
+        /// Unapproval always yields NotApproved. Days that have already been transferred
         /// additionally require the AvgodkjennOverfoerte privilege, and a null user never has it.
         /// </summary>
         private ApprovalStatusEnum ValidateUserCanSetPositionOnDateUnapprovedAndReturnNewApprovalLevel(ApprovalStatusEnum oldApprovalLevel, BrukerCargo userCargo) {
             var mgrStatistTypes = new List<ApprovalStatusEnum> {
                 ApprovalStatusEnum.Transferred,
-                ApprovalStatusEnum.MgrStatistResidualTransfered,
-                ApprovalStatusEnum.TransferedSkipsManager,
-                ApprovalStatusEnum.StatistTransferred
+                ApprovalStatusEnum.EmployeeAndManagerTransferred,
+                ApprovalStatusEnum.EmployeeAndTransferred,
+                ApprovalStatusEnum.ManagerAndTransferred
             };
 
             if (mgrStatistTypes.Contains(oldApprovalLevel)) {
@@ -635,7 +635,7 @@ namespace Calmeria.Service.Approval {
 
         /// <summary>
         /// A date counts as "not approved" only when the date row, every job row and every daily
-        /// result for it are Unapproved.
+        /// result for it are NotApproved.
         /// </summary>
         private bool PositionDoesNotHaveApprovedDataOnDate(long positionId, DateTime date, List<DateApprovalItem> dateApprovalDataInAdjustedInterval, List<DateApprovalItem> dateJobApprovalDataInAdjustedInterval, ApprovalHelperMap dataMap) {
             if (dateApprovalDataInAdjustedInterval.Any(x => x.Date == date && x.ApprovalStatus != ApprovalStatusEnum.NotApproved)) {
@@ -658,13 +658,13 @@ namespace Calmeria.Service.Approval {
             switch (status) {
                 case ApprovalStatusEnum.NotApproved:
                     return DayApprovalStatus.NotApproved;
-                case ApprovalStatusEnum.Manager:
+                case ApprovalStatusEnum.Employee:
                 case ApprovalStatusEnum.EmployeeAndManager:
-                case ApprovalStatusEnum.StatistTransferred:
-                case ApprovalStatusEnum.MgrStatistAprroved:
-                case ApprovalStatusEnum.MgrStatistResidualTransfered:
+                case ApprovalStatusEnum.ManagerAndTransferred:
+                case ApprovalStatusEnum.Manager:
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred:
                 case ApprovalStatusEnum.Transferred:
-                case ApprovalStatusEnum.TransferedSkipsManager:
+                case ApprovalStatusEnum.EmployeeAndTransferred:
                     return DayApprovalStatus.Approved;
                 default:
                     // Statuses not listed here throw. The callers' per-day catch turns that into a
@@ -681,9 +681,9 @@ namespace Calmeria.Service.Approval {
             }
 
             var res = new List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem>();
-            // Employee approval always targets MgrApproved. Note that it iterates only the date
+            // Employee approval always targets Employee. Note that it iterates only the date
             // rows, even when a cost centre is set.
-            var newApprovalStatus = ApprovalStatusEnum.Manager;            
+            var newApprovalStatus = ApprovalStatusEnum.Employee;            
             foreach (var dayDetails in dateApprovalDataInAdjustedInterval) {
                 var dayCurrentStatus = dayDetails.ApprovalStatus;
                 if (options.SkipResultsWhereApprovalDoesntChange && dayCurrentStatus == newApprovalStatus) {
@@ -797,28 +797,27 @@ namespace Calmeria.Service.Approval {
 
         /// <summary>
         /// This maps a manager approval to the resulting status and never lowers a day. For
-        /// example, Unapproved becomes MgrStatistAprroved, MgrApproved becomes
-        /// MgrApprovedAfterEmployee, and days that are already transferred map to the matching
-        /// manager-plus-transfer status.
+        /// example, NotApproved becomes Manager, Employee becomes EmployeeAndManager, and days
+        /// that are already transferred map to the matching manager-plus-transfer status.
         /// </summary>
         private ApprovalStatusEnum GetNewApprovalLevelForManager(ApprovalStatusEnum currentApprovalLevel) {
             switch (currentApprovalLevel) {
                 case ApprovalStatusEnum.NotApproved:
-                    return ApprovalStatusEnum.MgrStatistAprroved;
-                case ApprovalStatusEnum.Manager:
+                    return ApprovalStatusEnum.Manager;
+                case ApprovalStatusEnum.Employee:
                     return ApprovalStatusEnum.EmployeeAndManager;
                 case ApprovalStatusEnum.EmployeeAndManager:
                     return ApprovalStatusEnum.EmployeeAndManager;
-                case ApprovalStatusEnum.MgrStatistResidualTransfered:
-                    return ApprovalStatusEnum.MgrStatistResidualTransfered;
-                case ApprovalStatusEnum.MgrStatistAprroved:
-                    return ApprovalStatusEnum.MgrStatistAprroved;
-                case ApprovalStatusEnum.StatistTransferred:
-                    return ApprovalStatusEnum.StatistTransferred;
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred:
+                    return ApprovalStatusEnum.EmployeeAndManagerTransferred;
+                case ApprovalStatusEnum.Manager:
+                    return ApprovalStatusEnum.Manager;
+                case ApprovalStatusEnum.ManagerAndTransferred:
+                    return ApprovalStatusEnum.ManagerAndTransferred;
                 case ApprovalStatusEnum.Transferred:
-                    return ApprovalStatusEnum.StatistTransferred;
-                case ApprovalStatusEnum.TransferedSkipsManager:
-                    return ApprovalStatusEnum.MgrStatistResidualTransfered;
+                    return ApprovalStatusEnum.ManagerAndTransferred;
+                case ApprovalStatusEnum.EmployeeAndTransferred:
+                    return ApprovalStatusEnum.EmployeeAndManagerTransferred;
                 default:
                     throw new NotImplementedException();
             }
@@ -871,25 +870,25 @@ namespace Calmeria.Service.Approval {
         }
 
         /// <summary>
-        /// This maps a day's status to its transferred status. For example, MgrApproved becomes
-        /// TransferedSkipsManager and MgrApprovedAfterEmployee becomes
-        /// MgrStatistResidualTransfered. Re-transferring either returns the same status or throws,
+        /// This maps a day's status to its transferred status. For example, Employee becomes
+        /// EmployeeAndTransferred and EmployeeAndManager becomes
+        /// EmployeeAndManagerTransferred. Re-transferring either returns the same status or throws,
         /// depending on throwExceptions.
         /// </summary>
         private ApprovalStatusEnum GetNewTransferApprovalLevelFromExistingApproval(ApprovalStatusEnum existingLevel, bool throwExceptions) {
             switch (existingLevel) {
                 case ApprovalStatusEnum.NotApproved:
                     return ApprovalStatusEnum.Transferred;
+                case ApprovalStatusEnum.Employee:
+                    return ApprovalStatusEnum.EmployeeAndTransferred;
                 case ApprovalStatusEnum.Manager:
-                    return ApprovalStatusEnum.TransferedSkipsManager;
-                case ApprovalStatusEnum.MgrStatistAprroved:
-                    return ApprovalStatusEnum.StatistTransferred;
+                    return ApprovalStatusEnum.ManagerAndTransferred;
                 case ApprovalStatusEnum.EmployeeAndManager:
-                    return ApprovalStatusEnum.MgrStatistResidualTransfered;
+                    return ApprovalStatusEnum.EmployeeAndManagerTransferred;
                 case ApprovalStatusEnum.Transferred: 
-                case ApprovalStatusEnum.TransferedSkipsManager: 
-                case ApprovalStatusEnum.MgrStatistResidualTransfered: 
-                case ApprovalStatusEnum.StatistTransferred:
+                case ApprovalStatusEnum.EmployeeAndTransferred: 
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred: 
+                case ApprovalStatusEnum.ManagerAndTransferred:
                     if (throwExceptions) {
                         throw new ValidationException(WinTid.DayAlreadyTransferredCantRetransfer);
                     }
@@ -947,7 +946,7 @@ namespace Calmeria.Service.Approval {
 
             List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem> res;
             switch (approversIdentityLevel) {
-                case ApprovalLevelEnum.NotApproved:
+                case ApprovalLevelEnum.Employee:
                     res = HandleSettingEmployeeApproval(userCargo, positionId, approve, positionApprovalsMap, dateApprovalDataInAdjustedInterval, dateJobApprovalDataInAdjustedInterval, options, dataMap);
                     break;
                 case ApprovalLevelEnum.Manager:
@@ -1169,15 +1168,15 @@ namespace Calmeria.Service.Approval {
             var absenceCategory = plannedAbsence.FravaerskodeId + 1000;
             var resultsWithAbsenceResult = results.Where(x => x.KategoriNr == absenceCategory).ToList();
 
-            if (resultsWithAbsenceResult.Exists(x => x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.EmployeeAndManager
-                && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.StatistTransferred && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.MgrStatistResidualTransfered))
+            if (resultsWithAbsenceResult.Exists(x => x.DagligResultatGodkjent != (int)ApprovalStatusEnum.Manager && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.EmployeeAndManager
+                && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.ManagerAndTransferred && x.DagligResultatGodkjent != (int)ApprovalStatusEnum.EmployeeAndManagerTransferred))
             {
                 return false;
             }
 
             var ansattDatosMissingCorrespondingDagligResultatEntry = ansattDatos.Where(x => !resultsWithAbsenceResult.Exists(y => y.Dato == x.Dato)).ToList();
-            if (ansattDatosMissingCorrespondingDagligResultatEntry.Exists(x => x.Godkjent != (int)ApprovalStatusEnum.MgrStatistAprroved && x.Godkjent != (int)ApprovalStatusEnum.EmployeeAndManager
-                && x.Godkjent != (int)ApprovalStatusEnum.StatistTransferred && x.Godkjent != (int)ApprovalStatusEnum.MgrStatistResidualTransfered)) 
+            if (ansattDatosMissingCorrespondingDagligResultatEntry.Exists(x => x.Godkjent != (int)ApprovalStatusEnum.Manager && x.Godkjent != (int)ApprovalStatusEnum.EmployeeAndManager
+                && x.Godkjent != (int)ApprovalStatusEnum.ManagerAndTransferred && x.Godkjent != (int)ApprovalStatusEnum.EmployeeAndManagerTransferred)) 
             {
                 return false;
             }
@@ -1567,7 +1566,7 @@ namespace Calmeria.Service.Approval {
                 dateCargo.GodkjentAv = cargo.ApproversUsername;
                 dateCargo.GodkjentDato = DataHelper.DateTime2dbDateTimeFormat(_currentTime);
 
-                // Returning to Unapproved also clears the transfer stamp.
+                // Returning to NotApproved also clears the transfer stamp.
                 if (dateCargo.ApprovalStatus == ApprovalStatusEnum.NotApproved) {
                     dateCargo.OverfortDato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
                     dateCargo.OverfortAv = null;
@@ -1590,19 +1589,19 @@ namespace Calmeria.Service.Approval {
                 var costCenterResults = dataMap.ListDateResultsForPositionOnDate(cargo.PositionId, cargo.Date).Where(x => x.JobbNr < 0).ToList();
                 manyCostCenterResults = costCenterResults.Count;
                 // This comparison relies on the numeric order of ApprovalStatusEnum. "Approved"
-                // here means any value above MgrApproved.
-                manyApprovedCostCenterResults = costCenterResults.Count(x => x.ApprovalLevel > ApprovalStatusEnum.Manager);
+                // here means any value above Employee.
+                manyApprovedCostCenterResults = costCenterResults.Count(x => x.ApprovalLevel > ApprovalStatusEnum.Employee);
             }
 
             // This flag is true when there are no cost centre results at all, despite its name. In
             // that case the date row is always approved.
             var anyCostCenters = manyCostCenterResults == 0;
-            var approvalNotMgrLevel = newApprovalStatus <= ApprovalStatusEnum.Manager;
+            var approvalNotMgrLevel = newApprovalStatus <= ApprovalStatusEnum.Employee;
             var allCostCentersApproved = manyCostCenterResults == manyApprovedCostCenterResults;
 
             // The date row is updated if any of three things holds: there are no cost centre
-            // results, the new status is at or below MgrApproved, or every cost centre result is
-            // already above MgrApproved. For example, with 3 cost centre results of which 2 are
+            // results, the new status is at or below Employee, or every cost centre result is
+            // already above Employee. For example, with 3 cost centre results of which 2 are
             // approved, a manager approval leaves the date row untouched.
             return anyCostCenters || approvalNotMgrLevel || allCostCentersApproved;
         }
@@ -1665,7 +1664,7 @@ namespace Calmeria.Service.Approval {
             var logData = new AuditLogDataList();
             DayApprovalResult result;
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.NotApproved:
+                case ApprovalLevelEnum.Employee:
                     result = HandleDataChangesOnEmployeeApproval(cargo, dateCargo, dataMap, logData);
                     break;
                 case ApprovalLevelEnum.Manager:                    
@@ -1690,7 +1689,7 @@ namespace Calmeria.Service.Approval {
 
         /// <summary>
         /// A BerKode other than 1 means not calculated. Such days can be neither approved nor
-        /// unapproved while still Unapproved, unless the options allow uncalculated days.
+        /// unapproved while still NotApproved, unless the options allow uncalculated days.
         /// </summary>
         private void ValidateUncalculatedDay(AnsattDatoCargo adc, bool canDayBeUncalculated) {
             var dayNotCalculated = adc.BerKode != 1;
@@ -1802,7 +1801,7 @@ namespace Calmeria.Service.Approval {
         }
 
         private void ValidateAccessToApprovalFromSetup(ApprovalLevelEnum approvalLevel, long positionId, ApprovalHelperMap dataMap) {
-            if (approvalLevel == ApprovalLevelEnum.NotApproved) {
+            if (approvalLevel == ApprovalLevelEnum.Employee) {
                 ValidateEmployeeApprovalSetupPermitsApproval(positionId, dataMap);
             }
             else if (approvalLevel == ApprovalLevelEnum.Manager) {
@@ -1819,7 +1818,7 @@ namespace Calmeria.Service.Approval {
             ValidateUncalculatedDay(adc, canDayBeUncalculated);
 
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.NotApproved:
+                case ApprovalLevelEnum.Employee:
                     // The detailed employee checks run only on days that have not been approved
                     // yet. Higher statuses are caught by the order check below.
                     if (adc.ApprovalStatus == ApprovalStatusEnum.NotApproved) {
@@ -1829,7 +1828,7 @@ namespace Calmeria.Service.Approval {
                     break;
                 case ApprovalLevelEnum.Manager:
                     // Manager day checks run only on days still at employee level or below.
-                    if (adc.ApprovalStatus == ApprovalStatusEnum.NotApproved || adc.ApprovalStatus == ApprovalStatusEnum.Manager) {
+                    if (adc.ApprovalStatus == ApprovalStatusEnum.NotApproved || adc.ApprovalStatus == ApprovalStatusEnum.Employee) {
                         ValidateManagerDay(cargo, isApproving, dayIsProjectAllocated, dataMap);
                     }
 
@@ -1840,17 +1839,17 @@ namespace Calmeria.Service.Approval {
         }
 
         private void ValidateApprovingEmployeeLevel(long positionId, DateTime date, ApprovalHelperMap dataMap, ApprovalStatusEnum currentApprovalStatus, ApprovalStatusEnum newApprovalStatus) {
-            // Employees cannot touch days above MgrApproved, and cannot set a day above it. With
+            // Employees cannot touch days above Employee, and cannot set a day above it. With
             // cost centres in use, a day whose cost centre results are already manager approved is
             // reported as partially approved.
-            if (currentApprovalStatus > ApprovalStatusEnum.Manager || newApprovalStatus > ApprovalStatusEnum.Manager) {
+            if (currentApprovalStatus > ApprovalStatusEnum.Employee || newApprovalStatus > ApprovalStatusEnum.Employee) {
                 throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_DaysApprovedTransfered);
             }
 
             if (!dataMap.UseCostCenters) {
                 return;
             }
-            ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(positionId, date, dataMap, ApprovalStatusEnum.Manager);
+            ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(positionId, date, dataMap, ApprovalStatusEnum.Employee);
         }
 
         private void ValidateDayDoesNotHaveCostCenterResultsWithHigherApprovalLevel(long positionId, DateTime date, ApprovalHelperMap dataMap, ApprovalStatusEnum approvalLevelToCheck) {
@@ -1867,18 +1866,18 @@ namespace Calmeria.Service.Approval {
         /// </summary>
         private void ValidateManagerApprovingManagerLevel(bool canUnapproveProjectAllocatedResults, ApprovalStatusEnum currentApprovalStatus, ApprovalStatusEnum newApprovalStatus) {
             var hasTransferType = currentApprovalStatus == ApprovalStatusEnum.Transferred
-                || currentApprovalStatus == ApprovalStatusEnum.StatistTransferred
-                || currentApprovalStatus == ApprovalStatusEnum.MgrStatistResidualTransfered
-                || currentApprovalStatus == ApprovalStatusEnum.TransferedSkipsManager;
+                || currentApprovalStatus == ApprovalStatusEnum.ManagerAndTransferred
+                || currentApprovalStatus == ApprovalStatusEnum.EmployeeAndManagerTransferred
+                || currentApprovalStatus == ApprovalStatusEnum.EmployeeAndTransferred;
 
             if (hasTransferType && !canUnapproveProjectAllocatedResults) {
                 throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
             }
 
             var newLevelHasTransferType = newApprovalStatus == ApprovalStatusEnum.Transferred
-                || newApprovalStatus == ApprovalStatusEnum.StatistTransferred
-                || newApprovalStatus == ApprovalStatusEnum.MgrStatistResidualTransfered
-                || newApprovalStatus == ApprovalStatusEnum.TransferedSkipsManager;
+                || newApprovalStatus == ApprovalStatusEnum.ManagerAndTransferred
+                || newApprovalStatus == ApprovalStatusEnum.EmployeeAndManagerTransferred
+                || newApprovalStatus == ApprovalStatusEnum.EmployeeAndTransferred;
 
             if (newLevelHasTransferType) {                
                 throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
@@ -1888,7 +1887,7 @@ namespace Calmeria.Service.Approval {
         /// <summary>
         /// At transfer level, any higher status is allowed. Equal statuses always fail. Lowering a
         /// status needs the privilege, and even then only days that are already transferred may be
-        /// lowered; statuses up to MgrApprovedAfterEmployee and MgrStatistAprroved cannot.
+        /// lowered; statuses up to EmployeeAndManager and Manager cannot.
         /// </summary>
         private void ValidateManagerApprovingTransferLevel(bool canUnapproveProjectAllocatedResults, ApprovalStatusEnum currentApprovalStatus, ApprovalStatusEnum newApprovalStatus) {
             if (newApprovalStatus > currentApprovalStatus) {
@@ -1900,7 +1899,7 @@ namespace Calmeria.Service.Approval {
                     throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
                 }
 
-                if (currentApprovalStatus <= ApprovalStatusEnum.EmployeeAndManager || currentApprovalStatus == ApprovalStatusEnum.MgrStatistAprroved) {
+                if (currentApprovalStatus <= ApprovalStatusEnum.EmployeeAndManager || currentApprovalStatus == ApprovalStatusEnum.Manager) {
                     throw new InvalidApprovalOrderException(WinTid.WinTidFM_Godkjenning_UgyldigGodkjenning);
                 }
             }
@@ -1912,7 +1911,7 @@ namespace Calmeria.Service.Approval {
         private void ValidateApprovalLevelValidity(ApprovalCargo cargo, ApprovalStatusEnum currentApprovalStatus, ApprovalHelperMap dataMap) {
             var newApprovalStatus = cargo.ApprovalStatus;
             switch (cargo.ApprovalLevel) {
-                case ApprovalLevelEnum.NotApproved:
+                case ApprovalLevelEnum.Employee:
                     ValidateApprovingEmployeeLevel(cargo.PositionId, cargo.Date, dataMap, currentApprovalStatus, newApprovalStatus);
                     break;
                 case ApprovalLevelEnum.Manager:
@@ -2022,27 +2021,27 @@ namespace Calmeria.Service.Approval {
             {
                 case ExportSetupApprovalLevel.AllResults:
                     res.Add(ApprovalStatusEnum.NotApproved);
-                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.Employee);
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
-                    res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
-                    res.Add(ApprovalStatusEnum.TransferedSkipsManager);
-                    res.Add(ApprovalStatusEnum.MgrStatistAprroved);
-                    res.Add(ApprovalStatusEnum.StatistTransferred);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManagerTransferred);
+                    res.Add(ApprovalStatusEnum.EmployeeAndTransferred);
+                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.ManagerAndTransferred);
                     res.Add(ApprovalStatusEnum.Transferred);
                     break;
                 case ExportSetupApprovalLevel.ApprovedByManager:
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
-                    res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
-                    res.Add(ApprovalStatusEnum.MgrStatistAprroved);
-                    res.Add(ApprovalStatusEnum.StatistTransferred);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManagerTransferred);
+                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.ManagerAndTransferred);
                     break;
                 case ExportSetupApprovalLevel.ApprovedByEmployee:
-                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.Employee);
                     res.Add(ApprovalStatusEnum.EmployeeAndManager);
-                    res.Add(ApprovalStatusEnum.MgrStatistResidualTransfered);
-                    res.Add(ApprovalStatusEnum.TransferedSkipsManager);
-                    res.Add(ApprovalStatusEnum.MgrStatistAprroved);
-                    res.Add(ApprovalStatusEnum.StatistTransferred);
+                    res.Add(ApprovalStatusEnum.EmployeeAndManagerTransferred);
+                    res.Add(ApprovalStatusEnum.EmployeeAndTransferred);
+                    res.Add(ApprovalStatusEnum.Manager);
+                    res.Add(ApprovalStatusEnum.ManagerAndTransferred);
                     break;
             }
 

@@ -113,7 +113,7 @@ namespace Calmeria.Service.Approval
             {
                 // The denial and its audit entries run first, then the decline date update, all in
                 // one transaction.
-                SetProjectWeekApprovalLevelForEmployee(positionId, jobNr, startDate, endDate, ApprovalStatusEnum.Denied, t);
+                SetProjectWeekApprovalLevelForEmployee(positionId, jobNr, startDate, endDate, ApprovalStatusEnum.NotApproved, t);
 
                 _approvalSqlDB.UpdateAnsattDatoOnProjectDecline(positionId, jobNr, startDate, endDate, t);
             });

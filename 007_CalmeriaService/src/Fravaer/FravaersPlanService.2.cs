@@ -85,19 +85,19 @@ namespace Calmeria.Service.Fravaer
         {
             switch ((ApprovalStatusEnum) approvedId)
             {
-                case ApprovalStatusEnum.EnntattGodkjent:
+                case ApprovalStatusEnum.Employee:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentAnsatt;
-                case ApprovalStatusEnum.EnntattEndretGodkjent:
+                case ApprovalStatusEnum.EmployeeAndManager:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLeder;
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred:
+                    return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
                 case ApprovalStatusEnum.Manager:
-                    return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
-                case ApprovalStatusEnum.LederAvvist:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLeder;
-                case ApprovalStatusEnum.LederUnderkjent:
+                case ApprovalStatusEnum.ManagerAndTransferred:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
-                case ApprovalStatusEnum.ForklaringOverfort:
+                case ApprovalStatusEnum.Transferred:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
-                case ApprovalStatusEnum.ForklaringUnderkjent:
+                case ApprovalStatusEnum.EmployeeAndTransferred:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentLonn;
                 default:
                     return WinTid.MinTid_Resultater_lblForklaringGodkjentAnsatt;
@@ -112,19 +112,19 @@ namespace Calmeria.Service.Fravaer
         {
             switch ((ApprovalStatusEnum)approvedId)
             {
-                case ApprovalStatusEnum.EnntattGodkjent:
+                case ApprovalStatusEnum.Employee:
                     return PublicConstants.GanttApprovedEmployeeColor;
-                case ApprovalStatusEnum.EnntattEndretGodkjent:
+                case ApprovalStatusEnum.EmployeeAndManager:
                     return PublicConstants.GanttApprovedManagerColor;
+                case ApprovalStatusEnum.EmployeeAndManagerTransferred:
+                    return PublicConstants.GanttApprovedTransferredColor;
                 case ApprovalStatusEnum.Manager:
-                    return PublicConstants.GanttApprovedTransferredColor;
-                case ApprovalStatusEnum.LederAvvist:
                     return PublicConstants.GanttApprovedManagerColor;
-                case ApprovalStatusEnum.LederUnderkjent:
+                case ApprovalStatusEnum.ManagerAndTransferred:
                     return PublicConstants.GanttApprovedTransferredColor;
-                case ApprovalStatusEnum.ForklaringOverfort:
+                case ApprovalStatusEnum.Transferred:
                     return PublicConstants.GanttApprovedTransferredColor;
-                case ApprovalStatusEnum.ForklaringUnderkjent:
+                case ApprovalStatusEnum.EmployeeAndTransferred:
                     return PublicConstants.GanttApprovedTransferredColor;
                 default:
                     return PublicConstants.GanttApprovedEmployeeColor;

@@ -35,12 +35,12 @@ namespace Calmeria.Service.Reminders
             Dictionary<long, Dictionary<DateTime, ApprovalStatusEnum>> allcalculatedDays, DeadlineType deadlineType)
         {
             var communityIpTimePeriod = setupPeriodInterval;
-            // Days with status Ikke are treated as still open; Safias deadlines also treat
-            // UniversitetApprovedOnError as open, so these never count as approved here.
-            var approvalLevelsToLeaveOut = new List<ApprovalStatusEnum> { ApprovalStatusEnum.Ikke };
-            if (deadlineType == DeadlineType.Safias)
+            // Days with status NotApproved are treated as still open; manager deadlines also treat
+            // days approved by the employee alone as open, so these never count as approved here.
+            var approvalLevelsToLeaveOut = new List<ApprovalStatusEnum> { ApprovalStatusEnum.NotApproved };
+            if (deadlineType == DeadlineType.ManagerApproval)
             {
-                approvalLevelsToLeaveOut.Add(ApprovalStatusEnum.UniversitetApprovedOnError);
+                approvalLevelsToLeaveOut.Add(ApprovalStatusEnum.Employee);
             }
 
             foreach (var positionId in positionPelrimex)

@@ -667,7 +667,8 @@ namespace Calmeria.Service.Integration.Import
         }
 
         /// <summary>
-        /// Reopens an approved day at the Amendment level so the balance import can change it. Days
+        /// Reopens an approved day (unapproves it at manager level, as the import user whose manager
+        /// access checks are skipped) so the balance import can change it. Days
         /// that are not approved are left untouched. Failures are logged and swallowed, so the
         /// import goes on either way.
         /// </summary>
@@ -702,10 +703,10 @@ namespace Calmeria.Service.Integration.Import
                     new ApprovalService().SetApprovalForPositionOnDateAndThrowExceptions(
                                                         position: positionId
                                                       , date: balanceImportDate
-                                                      , approve: true
+                                                      , approve: false
                                                       , approversUserId: userDoingImportSendToSet // A WinTid user name and not network or active directory login.
                                                       , options: options
-                                                      , approversIdentityLevel: ApprovalLevelEnum.Amendment
+                                                      , approversIdentityLevel: ApprovalLevelEnum.Manager
                                                       );
                     Logingformat("",
                        string.Format("Since the record number - {0} with the Employee ID - {1} is approved, it is amended.",
