@@ -7,10 +7,6 @@ namespace Calmeria.Cargo
     {
         Absence         = 1,
         Production      = 2,
-        Mustering       = 3,
-        Approved = 4,
-        BalanceTransfer = 5,
-        Salary = 6,
-        Wage = 7,
+        Mustering       = 3
     }
 }

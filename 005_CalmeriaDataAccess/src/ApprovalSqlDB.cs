@@ -152,7 +152,7 @@ namespace Calmeria.DataAccess
             {
                 case TypeOfTransferToMark.Absence:
                     overfortColumnName = "frav_overfort"; break;
-                case TypeOfTransferToMark.Salary:
+                case TypeOfTransferToMark.Mustering:
                     overfortColumnName = "lonn_overfort"; break;
                 case TypeOfTransferToMark.Production:
                     overfortColumnName = "prod_overfort"; break;

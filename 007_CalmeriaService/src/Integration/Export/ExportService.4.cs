@@ -285,13 +285,13 @@ namespace Calmeria.Service.Integration.Export
         /// <param name="transaction"></param>
         private void MarkAsTransferred(ExportSetupCargo esc, IEnumerable<long> employeeIdList, ManualExportCargo mec, ApprovalService approvalService, ITransactionHelper transaction)
         {
-            // Balance and wage setups get their own transfer mark. Every other setup type is
-            // marked as approved.
+            // Production and absence setups mark their own transfer column. Wage, cost-centre and
+            // every other setup mark the salary column (lonn_overfort), which is Mustering.
             var typeOfTransferToMark = esc.SetupTypeEnum switch
             {
-                ExportTypeEnum.Balance => TypeOfTransferToMark.BalanceTransfer,
-                ExportTypeEnum.L => TypeOfTransferToMark.Wage,
-                _ => TypeOfTransferToMark.Approved
+                ExportTypeEnum.P => TypeOfTransferToMark.Production,
+                ExportTypeEnum.F => TypeOfTransferToMark.Absence,
+                _ => TypeOfTransferToMark.Mustering
             };
             // The employee PelriMex are materialised into a list so that a lazy sequence is enumerated
             // only once.
