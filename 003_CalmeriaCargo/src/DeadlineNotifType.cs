@@ -8,11 +8,5 @@ namespace Calmeria.Cargo
         DaysBeforeDeadline = 1,
         DaysAfterDeadline = 2,
         DaysAfterDeadlineRepeating = 3,
-        Information = 4,
-        RelativtTilAntMinutterEtterGodkjenningsperiode = 5,
-        RelativtTilDeadlineDatoen = 6,
-        RelativtTilGodkjenningsperiode = 7,
-        Reminder = 8,
-        Warning = 9,
     }
 }

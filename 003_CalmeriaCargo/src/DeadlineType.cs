@@ -7,12 +7,5 @@ namespace Calmeria.Cargo
     {
         EmployeeApproval = 1,
         ManagerApproval = 2,
-        EmployeeReminder = 5,
-        Godkjenningsfrist = 6,
-        Lønnskjøring = 7,
-        Management = 8,
-        Safias = 9,
-        SainDeadlineSetStatus = 10,
-        Økonomi = 11,
     }
 }

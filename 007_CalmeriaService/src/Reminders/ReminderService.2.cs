@@ -229,7 +229,7 @@ namespace Calmeria.Service.Reminders
                 return reminders;
             }
             reminders = ListFilteredDeadlineRemindersToSend(
-                positionPelrimex, DeadlineType.SainDeadlineSetStatus, t,true,false, globals);
+                positionPelrimex, DeadlineType.ManagerApproval, t,true,false, globals);
             return reminders;
         }
 

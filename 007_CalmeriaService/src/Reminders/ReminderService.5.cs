@@ -201,9 +201,9 @@ namespace Calmeria.Service.Reminders
 
         private NotificationCategory GetDeadlineReminderCategory(DeadlineNotifType notifType)
         {
-            // Only Information maps to the Info category, and every other notif type is shown as
-            // Medium.
-            return notifType == DeadlineNotifType.Information ? NotificationCategory.Info : NotificationCategory.Medium;
+            // Only a reminder before the deadline maps to the Info category, and every other notif
+            // type is shown as Medium.
+            return notifType == DeadlineNotifType.DaysBeforeDeadline ? NotificationCategory.Info : NotificationCategory.Medium;
         }
 
         private List<NotificationCargo<DeadlineReminderData>> ParseEmployeeNotificationsFromDeadlines(List<DeadlineReminderData> deadlineRemindersToSend, string redirectUrl)
@@ -225,14 +225,15 @@ namespace Calmeria.Service.Reminders
         #region ReminderOverviews
 
         /// <summary>
-        /// Economy and payroll overviews are joined, and duplicates with the same deadline type and
-        /// label are dropped. Of those, the first one in the concatenation is kept, so economy
-        /// entries come before payroll. The result is sorted by type, then date, then label.
+        /// Employee and manager approval overviews are joined, and duplicates with the same deadline
+        /// type and label are dropped. Of those, the first one in the concatenation is kept, so
+        /// employee entries come before manager ones. The result is sorted by type, then date, then
+        /// label.
         /// </summary>
         private List<ReminderOverview> ListReminderOverviewsTodayForAllDeadlineTypes(DeadlineSetupCargo setupCargo, DateTime today, Dictionary<DeadlineType, List<KeyValuePair<string, DateTimeInterval>>> periodDataMap)
         {
-            var reminderEconomy = ListReminderOverviewsForDeadlineType(DeadlineType.Økonomi, setupCargo, today, periodDataMap);
-            var reminderPayroll = ListReminderOverviewsForDeadlineType(DeadlineType.Lønnskjøring, setupCargo, today, periodDataMap);
+            var reminderEconomy = ListReminderOverviewsForDeadlineType(DeadlineType.EmployeeApproval, setupCargo, today, periodDataMap);
+            var reminderPayroll = ListReminderOverviewsForDeadlineType(DeadlineType.ManagerApproval, setupCargo, today, periodDataMap);
 
             var reminders = reminderEconomy.Concat(reminderPayroll).DistinctBy(x => new { x.DeadlineType, x.Label }).OrderBy(x => x.DeadlineType).ThenBy(x => x.Date).ThenBy(x => x.Label).ToList();
 

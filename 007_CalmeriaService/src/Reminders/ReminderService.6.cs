@@ -97,10 +97,10 @@ namespace Calmeria.Service.Reminders
             // A notification type outside these three cases leaves the label as an empty string.
             switch (notificationType)
             {
-                case DeadlineNotifType.Reminder:
+                case DeadlineNotifType.DaysBeforeDeadline:
                     label = string.Format(WinTid.ReminderAForXDeadlineOnYDate, deadlineName, shortDate, reminderName);
                     break;
-                case DeadlineNotifType.Warning:
+                case DeadlineNotifType.DaysAfterDeadline:
                     label = string.Format(WinTid.WarningForXDeadlineOnYDate, deadlineName, shortDate, reminderName);
                     break;
                 case DeadlineNotifType.DaysAfterDeadlineRepeating:

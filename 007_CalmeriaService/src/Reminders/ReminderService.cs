@@ -117,17 +117,17 @@ namespace Calmeria.Service.Reminders
         {
             switch (notifType)
             {
-                case DeadlineNotifType.RelativtTilDeadlineDatoen:
+                case DeadlineNotifType.DaysAfterDeadlineRepeating:
                     if (isNotif) return DeadlineMessageType.ReminderRepeatingNotif;
                     if (isEmailBody) return DeadlineMessageType.ReminderRepeatingEmail;
                     if (isEmailSubject) return DeadlineMessageType.ReminderRepeatingEmailSubject;
                     break;
-                case DeadlineNotifType.RelativtTilGodkjenningsperiode:
+                case DeadlineNotifType.DaysBeforeDeadline:
                     if (isNotif) return DeadlineMessageType.ReminderBeforeNotif;
                     if (isEmailBody) return DeadlineMessageType.ReminderBeforeEmail;
                     if (isEmailSubject) return DeadlineMessageType.ReminderBeforeEmailSubject;
                     break;
-                case DeadlineNotifType.RelativtTilAntMinutterEtterGodkjenningsperiode:
+                case DeadlineNotifType.DaysAfterDeadline:
                     if (isNotif) return DeadlineMessageType.ReminderAfterNotif;
                     if (isEmailBody) return DeadlineMessageType.ReminderAfterEmail;
                     if (isEmailSubject) return DeadlineMessageType.ReminderAfterEmailSubject;
@@ -485,7 +485,7 @@ namespace Calmeria.Service.Reminders
 
                 /* Get all relevant data for this position */
                 var filteredReminders = ListFilteredDeadlineRemindersToSend(
-                    new List<long> {positionData.PositionId}, DeadlineType.Godkjenningsfrist, t,
+                    new List<long> {positionData.PositionId}, DeadlineType.EmployeeApproval, t,
                     true, false, globals);
 
                 // Positions with nothing to send add no entry, so an employee appears in the bag

@@ -201,8 +201,8 @@ namespace Calmeria.Service.Reminders
                     return result;
                 }
 
-                // Only Management deadlines become in-app notifications for managers.
-                result = ListPositionsDeadlineNotificationsToday(positionPelrimex, redirectUrl, DeadlineType.Management, transObj);
+                // Only manager approval deadlines become in-app notifications for managers.
+                result = ListPositionsDeadlineNotificationsToday(positionPelrimex, redirectUrl, DeadlineType.ManagerApproval, transObj);
 
                 Log.TraceExit(result);
                 return result;
@@ -365,7 +365,7 @@ namespace Calmeria.Service.Reminders
 
                 // The shared lookup data is built once and then read by every parallel worker. It
                 // must not be changed inside the loop.
-                var globals = CreateGlobalDataMappingForEmails(today, DeadlineType.Management, transObj);
+                var globals = CreateGlobalDataMappingForEmails(today, DeadlineType.ManagerApproval, transObj);
                 // The holder is extended with data for the listed managers before the parallel
                 // loop starts, so workers only read from it.
                 ExtendDataHolderMappingForBrukerList(globals, managerInfos, transObj);
@@ -519,7 +519,7 @@ namespace Calmeria.Service.Reminders
                 }
 
                 // can use the same globals as mgr, no need to isolate these
-                var globals = CreateGlobalDataMappingForEmails(today, DeadlineType.EmployeeReminder, transObj);
+                var globals = CreateGlobalDataMappingForEmails(today, DeadlineType.EmployeeApproval, transObj);
                 // if we are sending in parallel mode, we need to guarantee we clone the memory
                 // using `AsParallel` as it works better compared to parallel for each patterns, must assemble inside the output
                 var employeeRemindersResult = GatherAllEmployeeEmailReminders(positions, globals, transObj);

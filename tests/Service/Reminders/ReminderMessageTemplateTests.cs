@@ -43,5 +43,13 @@ namespace Backend.Tests.Service.Reminders
             var result = _service.GetCustomMessageWithReplacedValuesFromOptions(new DeadlineCustomMessageOptions(new DateTime(2026, 3, 20)), template);
             Assert.False(result.Valid);
         }
+
+        [Fact]
+        public void EachStoredNotificationTypeGetsItsMessageType()
+        {
+            Assert.Equal(DeadlineMessageType.ReminderBeforeNotif, _service.GetDeadlineMessageTypeForNotifType(DeadlineNotifType.DaysBeforeDeadline, true, false, false));
+            Assert.Equal(DeadlineMessageType.ReminderAfterEmail, _service.GetDeadlineMessageTypeForNotifType(DeadlineNotifType.DaysAfterDeadline, false, true, false));
+            Assert.Equal(DeadlineMessageType.ReminderRepeatingEmailSubject, _service.GetDeadlineMessageTypeForNotifType(DeadlineNotifType.DaysAfterDeadlineRepeating, false, false, true));
+        }
     }
 }
