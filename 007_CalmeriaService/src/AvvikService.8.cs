@@ -317,10 +317,10 @@ namespace Calmeria.Service
             try
             {
                 //When the date type is per date and there is only one date, it is converted to a period.
-                if (sickLeave.DateType == AbsenceDateType.Date && selectedDates.Count == 1)
+                if (sickLeave.DateType == AbsenceDateType.Recurrence && selectedDates.Count == 1)
                 {
                     DateTime date = selectedDates.First();
-                    sickLeave.DateType = AbsenceDateType.Period;
+                    sickLeave.DateType = AbsenceDateType.Interval;
                     sickLeave.FraDato = date;
                     sickLeave.TilDato = date;
                 }
@@ -329,22 +329,22 @@ namespace Calmeria.Service
                 List<DateTimeInterval> potentialSickLeavesStandard = new List<DateTimeInterval>();
                 switch (sickLeave.DateType)
                 {
-                    case AbsenceDateType.Date:
+                    case AbsenceDateType.Recurrence:
                         potentialSickLeavesStandard = selectedDates.Select(x => new DateTimeInterval(x, x)).ToList();
                         // Only per-date entries are split into one-day sick leaves that later
                         // share a grouping guid. This lets MergeGroupedAbsences show them as one
                         // entry.
                         isSplittableOnAbsencetypeToDateRange = true;
                         break;
-                    case AbsenceDateType.Period:
+                    case AbsenceDateType.Interval:
                         potentialSickLeavesStandard = new List<DateTimeInterval>()
                         {new DateTimeInterval(sickLeave.FraDato, sickLeave.TilDato)};
                         break;
-                    case AbsenceDateType.EntirePeriod:
+                    case AbsenceDateType.IndividualDays:
                         
-                        // For an entire period, each date becomes its own one-day period with no
+                        // For individual days, each date becomes its own one-day interval with no
                         // shared grouping guid.
-                        sickLeave.DateType = AbsenceDateType.Period;
+                        sickLeave.DateType = AbsenceDateType.Interval;
                         potentialSickLeavesStandard = selectedDates.Select(x => new DateTimeInterval(x, x)).ToList();
                         break;
                 }

@@ -220,9 +220,8 @@ namespace Calmeria.Service
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static void ValidateSickLeaveEndDateIsPresent(AnsattAvvikCargo sickLeave)
         {
-            // Only leaves entered as whole days require an end date. Other date types pass without
-            // one.
-            if (sickLeave.DateType != AbsenceDateType.Days)
+            // Only date-interval leaves require an end date. Other date types pass without one.
+            if (sickLeave.DateType != AbsenceDateType.Interval)
                 return;
 
             if(sickLeave.TilDato.IsWintidEmptyOrDefault() == false)

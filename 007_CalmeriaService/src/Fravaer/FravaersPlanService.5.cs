@@ -644,11 +644,11 @@ namespace Calmeria.Service.Fravaer
 				bool captureGrouping				=		false;
 
 				// Normalize date type
-				if( absence.DateType ==  AbsenceDateType.Days && selectedDates.Count == 1 )
+				if( absence.DateType ==  AbsenceDateType.Recurrence && selectedDates.Count == 1 )
 				{
 
 					var selectedDate                    = selectedDates.First();
-					absence.DateType 	                = AbsenceDateType.Period;
+					absence.DateType 	                = AbsenceDateType.Interval;
 					absence.FraDato                     = selectedDate;
 					absence.TilDato	                    = selectedDate;
 
@@ -658,16 +658,16 @@ namespace Calmeria.Service.Fravaer
 				switch( absence.DateType )
 				{
 
-					case AbsenceDateType.Days:
+					case AbsenceDateType.Recurrence:
 
 						dateIntervals										    =		   selectedDates.Select( x => new DateTimeInterval( x, x, false ) ).ToList();
-						// Only Days requests tie the created absences together through
-						// GroupingGuid. MultipleIndividualDates does not.
+						// Only Recurrence requests tie the created absences together through
+						// GroupingGuid. IndividualDays does not.
 						captureGrouping										    =		   true;
 
 						break;
 
-					case AbsenceDateType.Period:
+					case AbsenceDateType.Interval:
 
 						if( absence.FraDato > absence.TilDato)
 						{

@@ -66,7 +66,7 @@ namespace Calmeria.Service.Fravaer
                 // grouping guid is cleared, so the result no longer points to the original group.
                 if (absence.DateType == AbsenceDateType.PartialRangeFromStartLimitDate)
                 {
-                    absence.DateType = AbsenceDateType.Normal;
+                    absence.DateType = AbsenceDateType.Interval;
                     absence.GroupingGuid = Guid.Empty;
                 }
 
@@ -500,13 +500,13 @@ namespace Calmeria.Service.Fravaer
                 if (!absenceSaveHelper.OverrideRules)
                 {
                     // The full batch is checked on every pass, not just the current update. The
-                    // first RedirectAndContinueAnyway result stops the loop.
+                    // first Denied result stops the loop.
                     var absenceCheckResultsCargo = _absenceCheckService.PerformAbsenceCheckPlannedAbsence(
                         checkModel.Select(x => x.Updated).ToList(),
                         checkModel.Select(x=>x.Original).ToList()
                         , absenceSaveHelper);
 
-                    if (absenceCheckResultsCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.RedirectAndContinueAnyway)
+                    if (absenceCheckResultsCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Denied)
                     {
                         response = new ReturCargoFravaerSjekk
                         {

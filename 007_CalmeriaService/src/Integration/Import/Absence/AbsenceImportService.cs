@@ -795,7 +795,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 				TilDato = importEntry.EndDate,
 				ExternalId = importEntry.ExternalId,
 				ApprovedBy = "wtweb",
-				DateType = AbsenceDateType.Calendar
+				DateType = AbsenceDateType.Interval
 			};
 
 			var helper = new AbsenceSaveHelper()
