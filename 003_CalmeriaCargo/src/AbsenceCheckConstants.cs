@@ -24,22 +24,14 @@ namespace Calmeria.Cargo
 
     /// <summary>
     /// Denied is the outcome that goes with AbsenceCheckException, which carries the result to the
-    /// caller; Passed is the default of a new result.
+    /// caller; a planned absence that is Denied stops its save and the user may save anyway.
+    /// Passed is the default of a new result.
     /// </summary>
     public enum AbsenceCheckReturnValue
     {
         Passed = 0,             //Absence IS approved
         PassedWithMessage = 1,  //Absence IS approved - warning is send to user.
-        Denied = 2,              //Absence is NOT approved AbsenceCheckException is throwm
-        Advarsel = 3,
-        AskUserIfSaveAnyway = 4,
-        ERROR = 5,
-        Info = 6,
-        ManagerAndEmployeeDecline = 7,
-        ManagerMessage = 8,
-        RedirectAndContinueAnyway = 9,
-        RestrictSantity = 10,
-        WarningSantity = 11,
+        Denied = 2              //Absence is NOT approved AbsenceCheckException is throwm
     }
 
     public enum AbsenceCodeFlexitimeUpdateTypeEnum
@@ -56,11 +48,7 @@ namespace Calmeria.Cargo
         CheckSelfDeclared = 2,
         CheckDoctor = 3,
         CheckVacation = 4,
-        CheckVacationWithoutPay = 5,
-        Days = 6,
-        Ferieoverforingsgrense = 7,
-        OTHER = 8,
-        Procent = 9,
+        CheckVacationWithoutPay = 5
     }
 
     /// <summary>

@@ -10,14 +10,6 @@ namespace Calmeria.Cargo
         SickByDoctor,
         SickChild,
         Vacation,
-        VacationWithoutPay,
-        AllowedAbsenceCheckReasons = 6,
-        FRAVCODE = 7,
-        IgnoreSelfDeclaredSicknessAbsenceCheck = 8,
-        IgnoreSickleaveAbsenceCheck = 9,
-        Sick = 10,
-        SyURedAvvikEtterfolger = 11,
-        SyURedAvvikFravaer = 12,
-        SyURedAvvikFravaerMedDok = 13,
+        VacationWithoutPay
     }
 }

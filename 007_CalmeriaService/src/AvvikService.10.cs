@@ -495,7 +495,7 @@ namespace Calmeria.Service
             try
             {
                 var avvik = _avvikSqlDb.HentSykefravaerPaaDato(ansattNr, dato, commonTransaction);
-                var sickLeaveCodes = _fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.Sick, commonTransaction);
+                var sickLeaveCodes = _fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, commonTransaction);
 
                 // Sjekk avvik
                 if (avvik.Exists(c => sickLeaveCodes.Contains(c.AvvikNr)))

@@ -106,7 +106,7 @@ namespace Calmeria.Service
                 // unset.
                 var absenceCheckResults = absenceCheckService.PerformAbsenceCheck(ansattNr, stempFravaersKode, stempDatoTid, localTransaction, null, null, null);
                 
-                if (absenceCheckResults.AbsenceCheckReturn == AbsenceCheckReturnValue.ManagerMessage)
+                if (absenceCheckResults.AbsenceCheckReturn == AbsenceCheckReturnValue.PassedWithMessage)
                 {
                     // A manager message is informational: saving continues while the message is
                     // shown to the user.
@@ -240,11 +240,11 @@ namespace Calmeria.Service
             // here or listing and saving it will fail.
             switch (absenceTableEnum)
             {
-                case AbsenceTableEnum.AllowedAbsenceCheckReasons:
+                case AbsenceTableEnum.AbsenceCheckLeave:
                     return "absencecheck_leave_code";
-                case AbsenceTableEnum.IgnoreSelfDeclaredSicknessAbsenceCheck:
+                case AbsenceTableEnum.SelfDeclared:
                     return "self_declared_sickleave_code";
-                case AbsenceTableEnum.IgnoreSickleaveAbsenceCheck:
+                case AbsenceTableEnum.SickByDoctor:
                     return "sickleave_code";
                 default:
                     // Reached for any enum value without a table mapping.

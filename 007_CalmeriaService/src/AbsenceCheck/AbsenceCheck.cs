@@ -49,9 +49,9 @@ namespace Calmeria.Service.AbsenceCheck
             AbsenceCheckResultsCargo checkResults = new AbsenceCheckResultsCargo();
 
             double vacationLimit;
-            // The transfer-limit type compares against the current allowance; every other type
-            // compares against the days without pay.
-            if (VacationType == AbsenceCheckTypeEnum.Ferieoverforingsgrense)
+            // Paid vacation compares against the current allowance; vacation without pay compares
+            // against the days without pay.
+            if (VacationType == AbsenceCheckTypeEnum.CheckVacation)
             {
                 vacationLimit = EmployeeCargo.VacationAllowanceCurrent;
             }
@@ -76,7 +76,7 @@ namespace Calmeria.Service.AbsenceCheck
 
                 checkResults.MessageForManager = string.Format(WinTid.WinTid_HolidayCheck_TooManyMessageManager, plannedVacation, UnitOfMeasure, vacationLimit);
                 checkResults.MessageForEmployee = string.Format(WinTid.WinTid_HolidayCheck_TooManyMessageEmployee, plannedVacation, UnitOfMeasure, vacationLimit);
-                checkResults.AbsenceCheckReturn = AbsenceCheckReturnValue.ManagerAndEmployeeDecline;
+                checkResults.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
             }
             return checkResults;
         }

@@ -76,9 +76,9 @@ namespace Calmeria.Service.AbsenceCheck
 
             if (cargo != null)
             {
-                // Sick-child codes count as VACATION, and codes not on normal pay count as
-                // VACATIONWITHOUTPAY, but only when their system switch is on. Otherwise, or when
-                // the code is not mapped, the result is OTHER.
+                // Sick-child codes count as CheckVacation, and codes not on normal pay count as
+                // CheckVacationWithoutPay, but only when their system switch is on. Otherwise, or
+                // when the code is not mapped, the result is NoAbsenceCheck.
                 if (cargo.Key == wtSystemNokkelEnum.FRAVAER_VIRK_SYKT_BARN_ABSENCECODES.ToString())
                 {
                     var cargoValueVirkSyktBarn = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FRAVAER_VIRK_SYKT_BARN);
@@ -97,7 +97,7 @@ namespace Calmeria.Service.AbsenceCheck
                 }
             }
 
-            return AbsenceCheckTypeEnum.OTHER;
+            return AbsenceCheckTypeEnum.NoAbsenceCheck;
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Calmeria.Service.AbsenceCheck
             {
                 AbsenceCheckResultsCargo results;
                 var checkType = GetAbsenceCodeCheckType(absenceSaveHelper.AbsenceCodeCargo.FravaerskodeNr, absenceSaveHelper);
-                if (checkType == AbsenceCheckTypeEnum.OTHER)
+                if (checkType == AbsenceCheckTypeEnum.NoAbsenceCheck)
                 {
                     results = new AbsenceCheckResultsCargo();
                 }
@@ -236,19 +236,19 @@ namespace Calmeria.Service.AbsenceCheck
                             : employeeCargoMap.First(x => x.Value.HasPositionWithId(positionId)).Value;
 
                         var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, dbLink);
-                        var sickLeaveCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.FRAVCODE, dbLink);
+                        var sickLeaveCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, dbLink);
                         var checkType = FindAbsenceCheckType(absenceCode, absenceCodeMappings, absenceCheckCargoList, selfDeclaredCodes, sickLeaveCodes);
 
-                        if (checkType != AbsenceCheckTypeEnum.OTHER)
+                        if (checkType != AbsenceCheckTypeEnum.NoAbsenceCheck)
                         {
                             var absenceCheck = GetAbsenceCheckContext(positionId, employeeCargo, absenceDate, absenceCheckCargoList, absenceCodeMappings, checkType, selfDeclaredCodes, dbLink);
                             if (absenceCheck != null)
                             {
                                 results = absenceCheck.PerformAbsenceCheck();
-                                // An ERROR result is thrown as AbsenceCheckException. That rolls
+                                // A Denied result is thrown as AbsenceCheckException. That rolls
                                 // back a transaction opened here; a transaction passed in by the
                                 // caller is left for the caller to handle.
-                                if (results.AbsenceCheckReturn == AbsenceCheckReturnValue.ERROR)
+                                if (results.AbsenceCheckReturn == AbsenceCheckReturnValue.Denied)
                                 {
                                     throw new AbsenceCheckException(results);
                                 }
@@ -367,8 +367,8 @@ namespace Calmeria.Service.AbsenceCheck
         private AbsenceCheckTypeEnum FindAbsenceCheckType(int absenceCode, List<WtSystemCargo> mappingList, Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> cargoList, List<int> selfDeclaredCodes, List<int> sickLeaveCodes)
         {
             Log.TraceEntry(absenceCode, mappingList, cargoList);
-            var checkType = AbsenceCheckTypeEnum.OTHER;
-            // Codes of zero or below are always OTHER.
+            var checkType = AbsenceCheckTypeEnum.NoAbsenceCheck;
+            // Codes of zero or below are always NoAbsenceCheck.
             if (absenceCode > 0)
             {
                 try
@@ -381,22 +381,22 @@ namespace Calmeria.Service.AbsenceCheck
                         checkType = AbsenceCheckTypeEnum.CheckSickChild;
                     }
 
-                    if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetAllSickLeaveCodes(mappingList, sickLeaveCodes).Contains(absenceCode))
+                    if (checkType == AbsenceCheckTypeEnum.NoAbsenceCheck && AbsenceCheckHelper.GetAllSickLeaveCodes(mappingList, sickLeaveCodes).Contains(absenceCode))
                     {
                         checkType = AbsenceCheckTypeEnum.CheckDoctor;
                     }
 
-                    if (checkType == AbsenceCheckTypeEnum.OTHER && selfDeclaredCodes.Contains(absenceCode))
+                    if (checkType == AbsenceCheckTypeEnum.NoAbsenceCheck && selfDeclaredCodes.Contains(absenceCode))
                     {
                         checkType = AbsenceCheckTypeEnum.CheckSelfDeclared;
                     }
 
-                    if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetVacationCodes(mappingList).Contains(absenceCode))
+                    if (checkType == AbsenceCheckTypeEnum.NoAbsenceCheck && AbsenceCheckHelper.GetVacationCodes(mappingList).Contains(absenceCode))
                     {
                         checkType = AbsenceCheckTypeEnum.CheckVacation;
                     }
 
-                    if (checkType == AbsenceCheckTypeEnum.OTHER && AbsenceCheckHelper.GetVacationWithoutPayCodes(mappingList).Contains(absenceCode))
+                    if (checkType == AbsenceCheckTypeEnum.NoAbsenceCheck && AbsenceCheckHelper.GetVacationWithoutPayCodes(mappingList).Contains(absenceCode))
                     {
                         checkType = AbsenceCheckTypeEnum.CheckVacationWithoutPay;
                     }
@@ -579,7 +579,7 @@ namespace Calmeria.Service.AbsenceCheck
         private SickLeaveData GetSickLeaveData(List<long> positionsIdList, DateTime absenceDate, List<WtSystemCargo> wtSystemCargoList, AbsenceCheckCargo absenceCheckCargo, ITransactionHelper transaction)
         {
             SickLeaveData sickleaveData = null;
-            var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.FRAVCODE, transaction);
+            var absenceCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, transaction);
             var sickLeaveCodes = AbsenceCheckHelper.GetAllSickLeaveCodes(wtSystemCargoList, absenceCodes);
             if (sickLeaveCodes.Any())
             {
@@ -1154,7 +1154,7 @@ namespace Calmeria.Service.AbsenceCheck
             List<FravaersPlanCargo> modifiedPlans, DateTimeInterval vacationYear, AbsenceSaveHelper absenceSaveHelper, VisningsModusEnum daysOrHours, AbsenceCheckTypeEnum checkType)
         {
             var today = TimeProvider.CurrentTime.Today();
-            // Start from the stored balance on the employee: vacation taken for VACATION, or the
+            // Start from the stored balance on the employee: vacation taken for CheckVacation, or the
             // unpaid vacation balance for the other check type.
             double pastVacationDays = checkType == AbsenceCheckTypeEnum.CheckVacation
                 ? absenceSaveHelper.EmployeeCargo.VacationTaken : absenceSaveHelper.EmployeeCargo.VacationWithoutPayBalance;

@@ -172,9 +172,9 @@ namespace Calmeria.Service.AbsenceCheck
                 var employees = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positions, null, transactionObject);
                 var absenceCodeMappings = AbsenceCheckHelper.GetAbsenceCodeMappings(transactionObject);
                 var absenceCheckSettingCargos = AbsenceCheckHelper.GetAbsenceCheckSettingCargos(transactionObject);
-                var sicknessAbsences = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SyURedAvvikFravaer, transactionObject);
-                var sicknessWithDocumentation = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SyURedAvvikFravaerMedDok, transactionObject);
-                var afterLeaveCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SyURedAvvikEtterfolger, transactionObject);
+                var sicknessAbsences = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, transactionObject);
+                var sicknessWithDocumentation = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, transactionObject);
+                var afterLeaveCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.AbsenceCheckLeave, transactionObject);
                 // The data window runs from the start of a year counted back by 2 from today, up
                 // to today, and the same interval is used for every query below.
                 var dateFrom = AbsenceCheckHelper.GetStartDateBeginningOfYear(TimeProvider.CurrentTime.Today(), 2);

@@ -77,8 +77,8 @@ namespace Calmeria.Service.AbsenceCheck
     /// <summary>
     /// The order of the checks matters. Only the first check that fails sets the messages, so the
     /// employee sees the most basic reason first: employment length, then suspension, leave, sick
-    /// leave, period limit, yearly quota and treatment days. Info results from the quota check end
-    /// the chain the same way, so the treatment day check is skipped after an Info.
+    /// leave, period limit, yearly quota and treatment days. PassedWithMessage results from the
+    /// quota check end the chain the same way, so the treatment day check is skipped after one.
     /// </summary>
     public override AbsenceCheckResultsCargo PerformAbsenceCheck()
     {
@@ -164,7 +164,7 @@ namespace Calmeria.Service.AbsenceCheck
             this.AbsenceCheckCargo.MinWeeksAfterLeaveBeforeSelfdeclared.ToString());
           acrCargo.MessageForEmployee = String.Format(WinTid_AbsenceCheck_EmployeeSelfDeclaredAfterLeave,
             this.AbsenceCheckCargo.MinWeeksAfterLeaveBeforeSelfdeclared.ToString());
-          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
         }
       }
     }
@@ -190,7 +190,7 @@ namespace Calmeria.Service.AbsenceCheck
         {
           acrCargo.MessageForEmployee = WinTid_AbsenceCheck_AtLeastOneWorkDayBetweenTreatmentDayAndSelfDeclared;
           acrCargo.MessageForManager = WinTid_AbsenceCheck_AtLeastOneWorkDayBetweenTreatmentDayAndSelfDeclared;
-          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
         }
       }
     }
@@ -200,7 +200,7 @@ namespace Calmeria.Service.AbsenceCheck
       DateTime suspendedDate = this.EmployeeCargo.SelfDeclaredSickLeaveLock;
       if (suspendedDate != SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID() && this.AbsenceDate < suspendedDate)
       {
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
         acrCargo.MessageForManager = string.Format(WinTid_AbsenceCheck_UserSelfDeclaredSuspendedUntil, DataHelper.ConvertToShortDateString(EmployeeCargo.SelfDeclaredSickLeaveLock));
         acrCargo.MessageForEmployee = string.Format(WinTid_AbsenceCheck_EmployeeSelfDeclaredSuspendedUntil, DataHelper.ConvertToShortDateString(suspendedDate));
       }
@@ -218,7 +218,7 @@ namespace Calmeria.Service.AbsenceCheck
           this.AbsenceCheckCargo.MinMonthsEmployedBeforeSelfDeclared.ToString());
         acrCargo.MessageForEmployee = String.Format(WinTid_AbsenceCheck_EmployeeSelfDeclaredAfterEmployedDate,
           this.AbsenceCheckCargo.MinMonthsEmployedBeforeSelfDeclared.ToString());
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
       }
     }
 
@@ -229,7 +229,7 @@ namespace Calmeria.Service.AbsenceCheck
       {
         acrCargo.MessageForManager = WinTid_AbsenceCheck_UserSelfDeclaredWhileFullTimeSick;
         acrCargo.MessageForEmployee = WinTid_AbsenceCheck_EmployeeSelfDeclaredWhileFullTimeSick;
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
       }
     }
 
@@ -247,7 +247,7 @@ namespace Calmeria.Service.AbsenceCheck
           {
             acrCargo.MessageForEmployee = string.Format(WinTid_AbsenceCheck_UserSelfDeclaredAfterSick, this.AbsenceCheckCargo.EmployerPeriod.ToString());
             acrCargo.MessageForManager = string.Format(WinTid_AbsenceCheck_EmployeeSelfDeclaredAfterSick, this.AbsenceCheckCargo.EmployerPeriod.ToString());
-            acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+            acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
           }
         }
         else
@@ -256,7 +256,7 @@ namespace Calmeria.Service.AbsenceCheck
           {
             acrCargo.MessageForManager = WinTid_AbsenceCheck_UserSelfDeclaredAfterShortDurationSick;
             acrCargo.MessageForEmployee = WinTid_AbsenceCheck_EmployeeSelfDeclaredAfterShortDurationSick;
-            acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+            acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
           }
         }
       }
@@ -298,7 +298,7 @@ namespace Calmeria.Service.AbsenceCheck
             this.AbsenceCheckCargo.MaxDuringEmployerPeriod, this.AbsenceCheckCargo.EmployerPeriod);
           acrCargo.MessageForEmployee = String.Format(WinTid_AbsenceCheck_EmployeeSelfDeclaredTooManyWithinPeriod,
             this.AbsenceCheckCargo.MaxDuringEmployerPeriod, this.AbsenceCheckCargo.EmployerPeriod);
-          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+          acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
         }
       }
     }
@@ -426,7 +426,7 @@ namespace Calmeria.Service.AbsenceCheck
       {
         acrCargo.MessageForManager = WinTid_AbsenceCheck_UserSelfDeclaredTooMany;
         acrCargo.MessageForEmployee = WinTid_AbsenceCheck_EmployeeSelfDeclaredTooMany;
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Advarsel;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
         return true;
       }
       return false;
@@ -457,7 +457,7 @@ namespace Calmeria.Service.AbsenceCheck
           acrCargo.MessageForManager = WinTid_AbsenceCheck_UserSelfDeclaredTheLast;
           acrCargo.MessageForEmployee = WinTid_AbsenceCheck_EmployeeSelfDeclaredTheLast;
         }
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Info;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.PassedWithMessage;
       }
       else if ((usedAbsenceCount == this.AbsenceCheckCargo.MaxSelfDeclared - 2) & showLastBut1)
       {
@@ -471,7 +471,7 @@ namespace Calmeria.Service.AbsenceCheck
           acrCargo.MessageForManager = WinTid_AbsenceCheck_UserSelfDeclaredTheSecondLast;
           acrCargo.MessageForEmployee = WinTid_AbsenceCheck_EmployeeSelfDeclaredTheSecondLast;
         }
-        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Info;
+        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.PassedWithMessage;
       }
     }
 

@@ -59,7 +59,7 @@ namespace Calmeria.Service.AbsenceCheck
                 AbsenceCheckCargo.MinWeeksEmployedBeforeSickChild);
                 acrCargo.MessageForEmployee = String.Format(WinTid.WinTid_AbsenceCheck_EmployeeSickChildAfterEmployedDate,
                 AbsenceCheckCargo.MinWeeksEmployedBeforeSickChild);
-                acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
             }
         }
         public void CheckSickChildAfterLeave(AbsenceCheckResultsCargo acrCargo)
@@ -79,7 +79,7 @@ namespace Calmeria.Service.AbsenceCheck
                         AbsenceCheckCargo.MinWeeksAfterLeaveSickChild);
                     acrCargo.MessageForEmployee = String.Format(WinTid.WinTid_AbsenceCheck_EmployeeSickChildAfterLeave,
                         AbsenceCheckCargo.MinWeeksAfterLeaveSickChild);
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                 }
             }
         }
@@ -128,7 +128,7 @@ namespace Calmeria.Service.AbsenceCheck
                                                                SupportLibrary.Data.DataHelper.ConvertToShortDateString(maxDateExceeded.Value));
                     acrCargo.MessageForEmployee = String.Format(WinTid.WinTid_AbsenceCheck_EmployeeSickChildAlreadyTooManyDays,
                                                                 SupportLibrary.Data.DataHelper.ConvertToShortDateString(maxDateExceeded.Value));
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                     return;
                 }
                 //Is it ok? Has it been used max?
@@ -136,7 +136,7 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTooManyDays;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTooManyDays;
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                     return;
                 }
                 //Is it the last day?
@@ -144,7 +144,7 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTheLastDay;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTheLastDay;
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.WarningSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.PassedWithMessage;
                     return;
                 }
             }
@@ -162,7 +162,7 @@ namespace Calmeria.Service.AbsenceCheck
                             SupportLibrary.Data.DataHelper.ConvertToShortDateString(((DagligResultatCorrectedResult)resultRow).Dato));
                         acrCargo.MessageForEmployee = String.Format(WinTid.WinTid_AbsenceCheck_EmployeeSickChildAlreadyTooManyHours,
                             SupportLibrary.Data.DataHelper.ConvertToShortDateString(((DagligResultatCorrectedResult)resultRow).Dato));
-                        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                        acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                         break;
                     }
                 }
@@ -172,14 +172,14 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTooManyHours;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTooManyHours;
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                 }
                 //Is it the last hour?
                 if (acrCargo.AbsenceCheckReturn == AbsenceCheckReturnValue.Passed && Math.Abs(totalSumSickChildUsed - (sickChildAllowed - 1)) < 0.00001)
                 {
                     acrCargo.MessageForManager = WinTid.WinTid_AbsenceCheck_UserSickChildTheLastHour;
                     acrCargo.MessageForEmployee = WinTid.WinTid_AbsenceCheck_EmployeeSickChildTheLastHour;
-                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.WarningSantity;
+                    acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.PassedWithMessage;
                 }
             }
         }

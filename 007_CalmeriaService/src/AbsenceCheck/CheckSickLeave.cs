@@ -35,7 +35,7 @@ namespace Calmeria.Service.AbsenceCheck
                     AbsenceCheckCargo.MinDaysEmployedBeforeSick),
                     MessageForManager = String.Format(WinTid.WinTid_AbsenceCheck_UserSickLeaveDoctorAfterEmployedDate,
                     AbsenceCheckCargo.MinDaysEmployedBeforeSick),
-                    AbsenceCheckReturn = AbsenceCheckReturnValue.RestrictSantity
+                    AbsenceCheckReturn = AbsenceCheckReturnValue.Denied
                 };
             }
             // When the employment rule passes, the default result is returned unchanged, with no

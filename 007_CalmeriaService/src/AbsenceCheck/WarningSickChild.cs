@@ -147,27 +147,27 @@ namespace Calmeria.Service.AbsenceCheck
                 switch (level)
                 {
                     case AbsenceConfigurationLevel.Ad:
-                        // At the Ad level the percent check takes SickChildTotal as its limit. Any
-                        // check type other than days or percent falls back to hours.
-                        limit = checkType == (int)AbsenceCheckTypeEnum.Days ? groupedList.First<AbsenceWarningDataCargo>().AdSbMaksDager :
-                                checkType == (int)AbsenceCheckTypeEnum.Procent ? groupedList.First<AbsenceWarningDataCargo>().SickChildTotal :
+                        // At the Ad level the calculated check takes SickChildTotal as its limit. Any
+                        // check type other than days or calculated falls back to hours.
+                        limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? groupedList.First<AbsenceWarningDataCargo>().AdSbMaksDager :
+                                checkType == (int)SyktBarnTypeEnum.Calculated ? groupedList.First<AbsenceWarningDataCargo>().SickChildTotal :
                                 groupedList.First<AbsenceWarningDataCargo>().AdSbMaksTimer;
                         break;
                     case AbsenceConfigurationLevel.Company:
-                        limit = checkType == (int)AbsenceCheckTypeEnum.Days ? groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksDager : groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksTimer;
+                        limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksDager : groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksTimer;
                         break;
                     default:
                         // Below Ad and Firma level, the system-wide SickChild limits apply. Firma
-                        // and this default level have no percent branch, so percent is treated as
-                        // hours here.
-                        limit = checkType == (int)AbsenceCheckTypeEnum.Days ? AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxDays : AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxHours;
+                        // and this default level have no calculated branch, so calculated is treated
+                        // as hours here.
+                        limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxDays : AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxHours;
                         break;
                 }
 
                 AbsenceWarningOutputCargo outputCargo = null;
-                if (checkType == (int)AbsenceCheckTypeEnum.Procent)
+                if (checkType == (int)SyktBarnTypeEnum.Calculated)
                 {
-                    // For the percent check, an employee with almost no advanced work hours (under
+                    // For the calculated check, an employee with almost no advanced work hours (under
                     // 0.001) is measured in days. Anyone else is measured in hours against the
                     // same limit.
                     outputCargo = groupedList.First().AdvancedWorkHours < 0.001
@@ -176,7 +176,7 @@ namespace Calmeria.Service.AbsenceCheck
                 }
                 else
                 {
-                    outputCargo = checkType == (int)AbsenceCheckTypeEnum.Days
+                    outputCargo = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager
                         ? TooManySickChildDaysOneEmployee(groupedList, limit)
                         : TooManySickChildHoursOneEmployee(groupedList, limit);
                 }

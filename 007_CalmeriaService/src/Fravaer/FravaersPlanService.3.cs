@@ -453,9 +453,10 @@ namespace Calmeria.Service.Fravaer
                 // list it gets holds a single null.
                 var absenceCheck = _absenceCheckService.PerformAbsenceCheckPlannedAbsence(new List<FravaersPlanCargo>() { newAbsence }, new List<FravaersPlanCargo>() { oldAbsence }, absenceSaveHelper);
                 
-                // Only AskUserIfSaveAnyway produces a result. For any other outcome the method
-                // returns null, which means no message is shown.
-                if (absenceCheck.AbsenceCheckReturn == AbsenceCheckReturnValue.AskUserIfSaveAnyway)
+                // Only a Denied check produces a result, which stops the save and lets the user save
+                // anyway. For any other outcome the method returns null, which means no message is
+                // shown.
+                if (absenceCheck.AbsenceCheckReturn == AbsenceCheckReturnValue.Denied)
                 {
                     returCargoFravaerSjekk = new ReturCargoFravaerSjekk
                     {

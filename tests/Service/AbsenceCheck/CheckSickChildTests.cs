@@ -34,8 +34,22 @@ namespace Backend.Tests.Service.AbsenceCheck
         {
             var result = CheckWithDaysUsed(10);
 
-            Assert.Equal(AbsenceCheckReturnValue.RestrictSantity, result.AbsenceCheckReturn);
+            Assert.Equal(AbsenceCheckReturnValue.Denied, result.AbsenceCheckReturn);
             Assert.False(string.IsNullOrEmpty(result.MessageForEmployee));
+        }
+
+        [Fact]
+        public void VacationIsMeasuredAgainstTheAllowanceAndUnpaidVacationAgainstTheDaysWithoutPay()
+        {
+            // An allowance of 25 days, of which 5 are days without pay.
+            var employee = new EmployeeCargo { VacationAllowanceCurrent = 25, VacationDaysWithoutPay = 5, VacationCountedInDays = true };
+            AbsenceCheckReturnValue Check(double planned, AbsenceCheckTypeEnum type) =>
+                new CheckHoliday(employee, planned, type).PerformAbsenceCheck().AbsenceCheckReturn;
+
+            Assert.Equal(AbsenceCheckReturnValue.Passed, Check(20, AbsenceCheckTypeEnum.CheckVacation));
+            Assert.Equal(AbsenceCheckReturnValue.Denied, Check(27, AbsenceCheckTypeEnum.CheckVacation));
+            Assert.Equal(AbsenceCheckReturnValue.Passed, Check(3, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
+            Assert.Equal(AbsenceCheckReturnValue.Denied, Check(7, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
         }
     }
 }
