@@ -14,7 +14,5 @@ namespace Calmeria.Cargo
         OvertidEtterArbeidstidenSlutt = 79,  // OvertimeAfterWorkTimeExt
         BegrensetFleksiTid = 70,  // FlexTimeStartEnd
         PauseTrekkStart = 84,  // BreakDeductionExt
-        Dagkjøring = 86,
-        UtstemplingsPeriode = 87,
     }
 }

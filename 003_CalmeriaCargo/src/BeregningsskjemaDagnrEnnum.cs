@@ -7,7 +7,6 @@ namespace Calmeria.Cargo
     {
         ForrigeDag = -1,
         DenneDag = 0,
-        NesteDag = 1,
-        Hel = 2,
+        NesteDag = 1
     }
 }

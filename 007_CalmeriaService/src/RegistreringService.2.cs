@@ -77,42 +77,42 @@ namespace Calmeria.Service
                     }
                     jobCargo = js.HentJobb(previousRegistrationCargo.RegistrationJobId, t);
                     // In every allowed case the employee's own status on the job becomes
-                    // DelvisFerdig before IsJobEndedForAllEmployees is asked, so that the check
-                    // sees this employee as done. A free job is always closed outright. Statuses
+                    // Ferdig before IsJobEndedForAllEmployees is asked, so that the check
+                    // sees this employee as done. A planned job is always closed outright. Statuses
                     // that have no case here fall through with no change.
                     switch ((JobbStatusEnum) jobCargo.Status)
                     {
-                        case JobbStatusEnum.Ledig:
+                        case JobbStatusEnum.Planlagt:
                             AddAnsattDatoJobb(previousRegistrationCargo, t);
                             RegisterEmployeeJobStatus(previousRegistrationCargo.PositionId,
-                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.DelvisFerdig, t);
-                            js.FinishJob(jobCargo.Nr, JobbStatusEnum.Avsluttet, cargo.RegistrationDateAndTime, t);
+                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.Ferdig, t);
+                            js.FinishJob(jobCargo.Nr, JobbStatusEnum.TotaltFerdige, cargo.RegistrationDateAndTime, t);
                             break;
-                        case JobbStatusEnum.Aktiv:
-                        case JobbStatusEnum.PauseFase:
+                        case JobbStatusEnum.Arbeid:
+                        case JobbStatusEnum.Stoppet:
                             AddAnsattDatoJobb(previousRegistrationCargo, t);
                             RegisterEmployeeJobStatus(previousRegistrationCargo.PositionId,
-                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.DelvisFerdig, t);
+                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.Ferdig, t);
                             // The job is closed only when no employee is still working on it.
                             // Otherwise it stays partly finished.
                             bool isJobEndedForAllEmployees =
                                 js.IsJobEndedForAllEmployees(previousRegistrationCargo.RegistrationJobId, t);
                             js.FinishJob(jobCargo.Nr,
-                                isJobEndedForAllEmployees ? JobbStatusEnum.Avsluttet : JobbStatusEnum.DelvisFerdig,
+                                isJobEndedForAllEmployees ? JobbStatusEnum.TotaltFerdige : JobbStatusEnum.Ferdig,
                                 cargo.RegistrationDateAndTime, t);
                             break;
-                        case JobbStatusEnum.DelvisFerdig:
+                        case JobbStatusEnum.Ferdig:
                             AddAnsattDatoJobb(previousRegistrationCargo, t);
                             RegisterEmployeeJobStatus(previousRegistrationCargo.PositionId,
-                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.DelvisFerdig, t);
+                                previousRegistrationCargo.RegistrationJobId, JobbStatusEnum.Ferdig, t);
                             isJobEndedForAllEmployees =
                                 js.IsJobEndedForAllEmployees(previousRegistrationCargo.RegistrationJobId, t);
                             js.FinishJob(jobCargo.Nr,
-                                isJobEndedForAllEmployees ? JobbStatusEnum.Avsluttet : JobbStatusEnum.DelvisFerdig,
+                                isJobEndedForAllEmployees ? JobbStatusEnum.TotaltFerdige : JobbStatusEnum.Ferdig,
                                 cargo.RegistrationDateAndTime, t);
                             break;
-                        case JobbStatusEnum.Avsluttet:
-                        case JobbStatusEnum.Avbrutt:
+                        case JobbStatusEnum.TotaltFerdige:
+                        case JobbStatusEnum.Utgaatt:
                             throw new RegistrationException(string.Format("Not allowed to end job with status  {0}",
                                 (JobbStatusEnum) jobCargo.Status));
                     }
@@ -189,28 +189,28 @@ namespace Calmeria.Service
             JobbService js = new JobbService();
             switch ((JobbStatusEnum) jobCargo.Status)
             {
-                case JobbStatusEnum.Ledig:
+                case JobbStatusEnum.Planlagt:
                     // The start date is set only on the first start. Either minimum marker counts
                     // as "never started".
                     if (jobCargo.Startet == DateTime.MinValue ||
                         jobCargo.Startet == PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
                     {
-                        js.UpdateJobStartDateAndStatus(jobCargo.Nr, (int) JobbStatusEnum.Aktiv,
+                        js.UpdateJobStartDateAndStatus(jobCargo.Nr, (int) JobbStatusEnum.Arbeid,
                             cargo.RegistrationDateAndTime, t);
                     }
                     else
                     {
-                        js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Aktiv, t);
+                        js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Arbeid, t);
                     }
 
                     AddAnsattDatoJobb(cargo, t);
-                    RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Aktiv, t);
+                    RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Arbeid, t);
                     return;
-                case JobbStatusEnum.Aktiv:
+                case JobbStatusEnum.Arbeid:
                     AddAnsattDatoJobb(cargo, t);
-                    RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Aktiv, t);
+                    RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Arbeid, t);
                     return;
-                case JobbStatusEnum.PauseFase:
+                case JobbStatusEnum.Stoppet:
                     // A stopped job may be restarted only when the setting parses to 1. A missing
                     // setting refuses the restart, and a value that is not numeric makes int.Parse
                     // throw.
@@ -218,9 +218,9 @@ namespace Calmeria.Service
                         _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SettStoppetTilDelvisFerdig, t);
                     if (stopEndring != null && int.Parse(stopEndring) == 1)
                     {
-                        js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Aktiv, t);
+                        js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Arbeid, t);
                         AddAnsattDatoJobb(cargo, t);
-                        RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Aktiv, t);
+                        RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Arbeid, t);
                     }
                     else
                     {
@@ -232,7 +232,7 @@ namespace Calmeria.Service
                     }
                     break;
                 // Continue job of finished status
-                case JobbStatusEnum.DelvisFerdig:
+                case JobbStatusEnum.Ferdig:
                     // Reopening a partly finished job only adds the employee-day-job row. The
                     // status of the job and of the employee on it is left as it is.
                     string strReStart = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TillatGjenapningAvJobb, t);
@@ -246,8 +246,8 @@ namespace Calmeria.Service
                         ResourceName = "WinTid_Generell_ChangingJobOfFinishedNotAllowed"
                     };
                     throw registrationException2;
-                case JobbStatusEnum.Avsluttet:
-                case JobbStatusEnum.Avbrutt:
+                case JobbStatusEnum.TotaltFerdige:
+                case JobbStatusEnum.Utgaatt:
                     throw new RegistrationException(
                         "Not allowed to change job status on a job that is totally finished or discontinued.");
             }
@@ -258,7 +258,7 @@ namespace Calmeria.Service
             ITransactionHelper t)
         {
             JobbService js = new JobbService();
-            if (jobCargo.Status == (int) JobbStatusEnum.Avsluttet || jobCargo.Status == (int) JobbStatusEnum.Avbrutt)
+            if (jobCargo.Status == (int) JobbStatusEnum.TotaltFerdige || jobCargo.Status == (int) JobbStatusEnum.Utgaatt)
             {
                 throw new RegistrationException(
                     "Not allowed to change job status on a job that is totally finished or discontinued.");
@@ -266,16 +266,16 @@ namespace Calmeria.Service
 
             // The status is changed on the in-memory job as well, so the caller's JobbCargo
             // matches the value stored below.
-            jobCargo.Status = (int) JobbStatusEnum.DelvisFerdig;
+            jobCargo.Status = (int) JobbStatusEnum.Ferdig;
             AddAnsattDatoJobb(cargo, t);
-            RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.DelvisFerdig, t);
-            js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.DelvisFerdig, t);
+            RegisterEmployeeJobStatus(cargo.PositionId, jobCargo.Nr, JobbStatusEnum.Ferdig, t);
+            js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Ferdig, t);
         }
 
         /// <summary>
-        /// Job statuses are ordered Ledig &lt; Aktiv &lt; PauseFase &lt; DelvisFerdig. This returns
+        /// Job statuses are ordered Planlagt &lt; Arbeid &lt; Stoppet &lt; Ferdig. This returns
         /// true only when status is strictly below statusComparedTo. A null status, or a comparison
-        /// against Ledig, Avsluttet or Avbrutt, always gives false.
+        /// against Planlagt, TotaltFerdige or Utgaatt, always gives false.
         /// </summary>
         private bool IsJobStatusOfLowerValue(int? status, int statusComparedTo)
         {
@@ -283,15 +283,15 @@ namespace Calmeria.Service
             bool isLowerValue;
             switch (statusComparedTo)
             {
-                case (int) JobbStatusEnum.Aktiv:
-                    isLowerValue = status == (int) JobbStatusEnum.Ledig;
+                case (int) JobbStatusEnum.Arbeid:
+                    isLowerValue = status == (int) JobbStatusEnum.Planlagt;
                     break;
-                case (int) JobbStatusEnum.PauseFase:
-                    isLowerValue = status == (int) JobbStatusEnum.Ledig || status == (int) JobbStatusEnum.Aktiv;
+                case (int) JobbStatusEnum.Stoppet:
+                    isLowerValue = status == (int) JobbStatusEnum.Planlagt || status == (int) JobbStatusEnum.Arbeid;
                     break;
-                case (int) JobbStatusEnum.DelvisFerdig:
-                    isLowerValue = status == (int) JobbStatusEnum.Ledig || status == (int) JobbStatusEnum.Aktiv ||
-                                   status == (int) JobbStatusEnum.PauseFase;
+                case (int) JobbStatusEnum.Ferdig:
+                    isLowerValue = status == (int) JobbStatusEnum.Planlagt || status == (int) JobbStatusEnum.Arbeid ||
+                                   status == (int) JobbStatusEnum.Stoppet;
                     break;
                 default:
                     isLowerValue = false;

@@ -181,7 +181,7 @@ namespace Calmeria.Service
 			{
 				foreach (var c in cargoes)
 				{
-					if (c.Status != (int)JobbStatusEnum.Ok)
+					if (c.Status != (int)JobbStatusEnum.Ferdig)
 					{
 						canEnd = false;
 					}

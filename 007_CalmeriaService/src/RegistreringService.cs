@@ -251,7 +251,7 @@ namespace Calmeria.Service
         /// <summary>
         /// Throws RegistrationInCoreTimeException when the stamp falls inside core time for the
         /// registration day, or inside a core time that spans midnight into it from the previous or
-        /// next day. A stamp is exempt when it also falls inside a checkout period of the matching
+        /// next day. A stamp is exempt when it also falls inside a break period of the matching
         /// schedule.
         /// </summary>
         private static void KjernetidSjekk(EmployeePositionCargo pc, DateTime stemplingsDato, ITransactionHelper t)
@@ -274,7 +274,7 @@ namespace Calmeria.Service
                 stemplingsDato.Second);
             var beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato, true, t);
             var beregningsSkjemaAvrundingCargo = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
-            var beregningsSkjemaAvrundingCargos = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
+            var beregningsSkjemaAvrundingCargos = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.PauseTid, t);
             // Both bounds of the core-time window are exclusive, so a stamp exactly at its start
             // or end is allowed. The check is skipped entirely when the schedule has no core-time
             // rounding.
@@ -286,7 +286,7 @@ namespace Calmeria.Service
 
                 foreach (var beregningsSkjemaAvrundingCargo1 in beregningsSkjemaAvrundingCargos)
                 {
-                    // Checkout periods use inclusive bounds. A stamp inside any one of them is
+                    // Break periods use inclusive bounds. A stamp inside any one of them is
                     // exempt from the core-time rule, even though it falls inside core time.
                     if ((stemplingsDato.CompareTo(beregningsSkjemaAvrundingCargo1.ReellFraTid(registreringsDato)) >= 0) &&
                         (stemplingsDato.CompareTo(beregningsSkjemaAvrundingCargo1.ReellTilTid(registreringsDato)) <= 0))
@@ -319,19 +319,19 @@ namespace Calmeria.Service
             {
                 beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(-1), true, t);
                 var beregningsSkjemaAvrundingCargoA= beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
-                var beregningsSkjemaAvrundingCargoB = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
+                var beregningsSkjemaAvrundingCargoB = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.PauseTid, t);
                 // This covers a core time that starts on the previous day and ends on the
                 // registration day. The stamp is rejected only if its time of day is before that
                 // core time's end.
                 if(beregningsSkjemaAvrundingCargoA != null)
-                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.NesteDag))
+                if ((beregningsSkjemaAvrundingCargoA.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.DenneDag) && (beregningsSkjemaAvrundingCargoA.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.NesteDag))
                 {
                     if (beregningsSkjemaAvrundingCargoA.TilTid.CompareTo(stemplet) > 0)
                     {
                         bool checkRegistrationInCoreTime = true;
                         foreach (BeregningSkjemaAvrundingCargo beregningsSkjemaAvrundingCargo2 in beregningsSkjemaAvrundingCargoB)
                         {
-                            // Checkout periods are moved back one day so they line up with the
+                            // Break periods are moved back one day so they line up with the
                             // previous day's schedule. Example: a period from 23:00 to 01:00 on
                             // the registration day is compared as 23:00 to 01:00 one day earlier.
                             if ((stemplingsDato.CompareTo(beregningsSkjemaAvrundingCargo2.ReellFraTid(registreringsDato).AddDays(-1)) >= 0) &&
@@ -356,17 +356,17 @@ namespace Calmeria.Service
             // is rejected when its time of day is after that core time's start.
             beregningsSkjemaAnsattTilordningCargo = atService.HentBeregningsSkjema(pc.PositionId, registreringsDato.AddDays(1), true, t);
             var beregningsSkjemaAvrundingCargo1C = beregningsSkjemaService.HentBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.KjerneTid, t);
-            var beregningsSkjemaAvrundingCargo2C = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.UtstemplingsPeriode, t);
+            var beregningsSkjemaAvrundingCargo2C = beregningsSkjemaService.ListBeregningSkjemaAvrunding(beregningsSkjemaAnsattTilordningCargo.MSkjemaCargo.SkjemaNr, AvrundingTypeTid.PauseTid, t);
 
             if (beregningsSkjemaAvrundingCargo1C != null)
-                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.ForrigeDag) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.Hel))
+                if ((beregningsSkjemaAvrundingCargo1C.FratidDagnr == (int)BeregningsskjemaDagnrEnnum.ForrigeDag) && (beregningsSkjemaAvrundingCargo1C.TiltidDagnr == (int)BeregningsskjemaDagnrEnnum.DenneDag))
                 {
                     if (beregningsSkjemaAvrundingCargo1C.FraTid.CompareTo(stemplet) < 0)
                     {
                         bool checkRegistrationInCoreTime = true;
                         foreach (BeregningSkjemaAvrundingCargo beregningsSkjemaAvrundingCargo2c in beregningsSkjemaAvrundingCargo2C)
                         {
-                            // Checkout periods are moved forward one day to line up with the next
+                            // Break periods are moved forward one day to line up with the next
                             // day's schedule.
                             if ((stemplingsDato.CompareTo(beregningsSkjemaAvrundingCargo2c.ReellFraTid(registreringsDato).AddDays(1)) >= 0) &&
                                 (stemplingsDato.CompareTo(beregningsSkjemaAvrundingCargo2c.ReellTilTid(registreringsDato).AddDays(1)) <= 0))
@@ -809,16 +809,17 @@ namespace Calmeria.Service
                     }
 
                     JobbCargo jobb = jobbService.HentJobb(cargo.RegistrationJobId, t);
-                    // Only these statuses lead to finishing the current job and switching. Any
-                    // other status leaves the method without registering anything.
+                    // Every stored job status, planned through expired, leads to finishing the
+                    // current job and switching. Any other value leaves the method without
+                    // registering anything.
                     switch ((JobbStatusEnum)jobb.Status)
                     {
-                        case JobbStatusEnum.Ubehandlet:
-                        case JobbStatusEnum.Pagaar:
-                        case JobbStatusEnum.Avsluttet:
-                        case JobbStatusEnum.AvsluttetOgSperret:
-                        case JobbStatusEnum.AvsluttetUtenUtstempling:
-                        case JobbStatusEnum.SperretMenIkkeAvsluttet:
+                        case JobbStatusEnum.Planlagt:
+                        case JobbStatusEnum.Arbeid:
+                        case JobbStatusEnum.Ferdig:
+                        case JobbStatusEnum.TotaltFerdige:
+                        case JobbStatusEnum.Utgaatt:
+                        case JobbStatusEnum.Stoppet:
                             var lastJobRegistredForEmployee = GetLastJobRegisteredForEmployee(cargo.PositionId, cargo.RegistrationDateAndTime, cargo.Sekvensnummer, t);
                             // There must be an earlier job registration for this employee before
                             // this stamp. Otherwise the method throws instead of finishing

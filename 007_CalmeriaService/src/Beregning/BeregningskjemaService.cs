@@ -539,7 +539,7 @@ namespace Calmeria.Service.Beregning
         }
 
         /// <summary>
-        /// Reads all schemas, all zones and all day-run rounding rows inside one transaction, then
+        /// Reads all schemas, all zones and all core-time rounding rows inside one transaction, then
         /// joins them by schema number in memory.
         /// </summary>
         private List<SkjemaInfoCargo> ListSkjemaInfo(ITransactionHelper transaction)
@@ -556,7 +556,7 @@ namespace Calmeria.Service.Beregning
                 // leave commit and abort to this method.
                 beregningsskjemaListe = ListCalculationSchemas(helper);
                 beregningSkjemaSonerCargoesList = ListBeregningSkjemaSoner(helper);
-                beregningSkjemaAvrundingCargoesList = ListBeregningSkjemaAvrunding(AvrundingTypeTid.Dagkjøring, helper);
+                beregningSkjemaAvrundingCargoesList = ListBeregningSkjemaAvrunding(AvrundingTypeTid.KjerneTid, helper);
             }
             catch (Exception ex)
             {
@@ -649,9 +649,9 @@ namespace Calmeria.Service.Beregning
             BeregningSkjemaAvrundingCargo beregningSkjemaAvrunding = null;
             try
             {
-                // Only the day-run rounding type is read, which matches what the all-schemas
+                // Only the core-time rounding type is read, which matches what the all-schemas
                 // summary uses.
-                beregningSkjemaAvrunding = HentBeregningSkjemaAvrunding(schemaId, AvrundingTypeTid.Dagkjøring, helper);
+                beregningSkjemaAvrunding = HentBeregningSkjemaAvrunding(schemaId, AvrundingTypeTid.KjerneTid, helper);
             }
             catch (Exception)
             {

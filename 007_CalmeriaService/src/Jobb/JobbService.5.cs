@@ -122,7 +122,7 @@ namespace Calmeria.Service.Jobb {
 			bool returnValue;
 			try {
 				switch (status) {
-					case JobbStatusEnum.Arbeidsstart:
+					case JobbStatusEnum.Arbeid:
 						returnValue = IsSettingActivatedFromMap(wtSystemNokkelEnum.allow_job_working_status, t, settingsMap);
 						break;
 					case JobbStatusEnum.Stoppet:

@@ -705,7 +705,7 @@ namespace Calmeria.Service.Jobb
                 {
                     // This passes the setting as excludeFinished, so the same flag that widens the
                     // search by progress also decides whether finished jobs are left out.
-                    list = ListJobber(JobbStatusEnum.Aktiv, th, searchProjectsAllByStatus);
+                    list = ListJobber(JobbStatusEnum.Alle, th, searchProjectsAllByStatus);
                 }
             }
             catch (Exception exp)
@@ -1052,10 +1052,10 @@ namespace Calmeria.Service.Jobb
             {
                 var jobbDb = new JobbSqlDB();
 
-                // Aktiv uses the plain job list, where excludeFinished applies. ActiveAndFuture
-                // lists every status greater than or equal to Fremtid. Any other status lists jobs
+                // Alle uses the plain job list, where excludeFinished applies. ActiveAndFuture
+                // lists every status greater than or equal to Planlagt. Any other status lists jobs
                 // with exactly that status, and excludeFinished is then not used.
-                retval = status == JobbStatusEnum.Aktiv ? jobbDb.ListJobber(th, excludeFinished) : (status == JobbStatusEnum.ActiveAndFuture) ? jobbDb.ListJobberStorreEllerLik(JobbStatusEnum.Fremtid, th) : jobbDb.ListJobberPrStatus(status, th);
+                retval = status == JobbStatusEnum.Alle ? jobbDb.ListJobber(th, excludeFinished) : (status == JobbStatusEnum.ActiveAndFuture) ? jobbDb.ListJobberStorreEllerLik(JobbStatusEnum.Planlagt, th) : jobbDb.ListJobberPrStatus(status, th);
             }
             catch (Exception exp)
             {

@@ -690,7 +690,7 @@ namespace Calmeria.Service.JobbImport
 			nyJobb.Startet = jobbStartTidspunkt;
 			// The status is stored as the enum's hash code, which for an enum is its underlying
 			// integer value.
-			nyJobb.Status = JobbStatusEnum.AktivIkkeSpesifisert.GetHashCode();
+			nyJobb.Status = JobbStatusEnum.Arbeid.GetHashCode();
 			return nyJobb;
 		}
 

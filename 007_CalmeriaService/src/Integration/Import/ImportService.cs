@@ -102,7 +102,7 @@ namespace Calmeria.Service.Integration.Import
                 _applicationSetup = oppsettService.ListApplicationSetup();
                 _projectSetup = oppsettService.ListProjectSetup();
                 _departmentListWithAlfa = enhetService.ListDepartment(); // Avdelingslisten tilpasset import
-                _jobliste = jobbService.ListJobber(JobbStatusEnum.None, false);
+                _jobliste = jobbService.ListJobber(JobbStatusEnum.Alle, false);
                 _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.None);
                 _overTimeCodeList = grunndataService.ListKoder(KodeTypeEnum.Overtidskode); // Overtime code list
                 _absenceCodeList = grunndataService.ListKoder(KodeTypeEnum.Fravaerskode);
@@ -284,12 +284,11 @@ namespace Calmeria.Service.Integration.Import
 
             var jobStatus = job.Status;
 
-            // Closed, stopped, stopped-ready, approved and finished jobs cannot receive results.
-            // Any other status is accepted.
-            if (jobStatus == JobbStatusEnum.Stengt.GetHashCode()
+            // Expired, stopped, totally finished and finished jobs cannot receive results. Any
+            // other status (planned, working) is accepted.
+            if (jobStatus == JobbStatusEnum.Utgaatt.GetHashCode()
               || jobStatus == JobbStatusEnum.Stoppet.GetHashCode()
-              || jobStatus == JobbStatusEnum.StoppetKlar.GetHashCode()
-              || jobStatus == JobbStatusEnum.Godkjent.GetHashCode()
+              || jobStatus == JobbStatusEnum.TotaltFerdige.GetHashCode()
               || jobStatus == JobbStatusEnum.Ferdig.GetHashCode())
             {
                 LogErrorAndThrow("The job number - '" + jobId.ToString(CultureInfo.InvariantCulture) + "' has invalid Job status - '" + jobStatus.ToString(CultureInfo.InvariantCulture) + "'.");
