@@ -8,11 +8,5 @@ namespace Calmeria.Cargo
         Default,
         Ignore,
         Overwrite,
-        Correct = 3,
-        Delete = 4,
-        ImportSettingColumnFalse = 5,
-        ImportSettingColumnTure = 6,
-        RejectConflict = 9,
-        UpdateIfConflict = 11,
     }
 }

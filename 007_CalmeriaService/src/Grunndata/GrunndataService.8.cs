@@ -735,10 +735,10 @@ namespace Calmeria.Service.Grunndata
             }
 
             var t = DataHelper.GetTransactionObject(transaction);
-            // The result defaults to Delete. An empty value, a missing row or text that does not
-            // parse all return Delete, because Enum.TryParse leaves its out argument at default(T)
+            // The result defaults to Default. An empty value, a missing row or text that does not
+            // parse all return Default, because Enum.TryParse leaves its out argument at default(T)
             // when it fails.
-            EmployeeImportCalendarListSetting retVal = EmployeeImportCalendarListSetting.Delete;
+            EmployeeImportCalendarListSetting retVal = EmployeeImportCalendarListSetting.Default;
             try
             {
                 // The caller's transaction is passed on here rather than t, so when transaction is

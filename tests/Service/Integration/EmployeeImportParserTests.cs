@@ -1,8 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Dynamic;
 using System.Linq;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration.Import.ImportCargo;
+using Calmeria.Cargo.Person;
 using Calmeria.Service.Integration.Import;
+using Calmeria.Service.Integration.Import.Employee;
 using SupportLibrary.Exceptions;
 using Xunit;
 
@@ -80,6 +87,55 @@ namespace Backend.Tests.Service.Integration
                 Assert.Throws<ValidationException>(() => parser.Parse());
                 Assert.Empty(parser.Data);
             }
+        }
+
+        [Fact]
+        public void ConflictSettingOverwriteReplacesIgnoreKeepsAndDefaultRejectsAChangedCalendarOrWageGroup()
+        {
+            var date = new DateTime(2026, 1, 1);
+            // An existing position holding calendar and wage group 1 on the date; the import brings 2.
+            Func<string, EmployeeImportCalendarListSetting, EmployeePositionCargoWithRelations> import = (field, setting) =>
+            {
+                var position = new EmployeePositionCargoWithRelations(17, date) { IsNew = false };
+                position.AnsattKalenderList.Add(position.AnsattKalenderList.ID, 1, date);
+                position.AnsattLonnsgruppeList.Add(position.AnsattLonnsgruppeList.ID, 1, date);
+                var known = new GeneriskIdOgVerdiListe<int, string>();
+                known.Add(1, "one");
+                known.Add(2, "two");
+                var supportData = new EmployeeImportSupportData(known, null, null, null, known, null, null, null, null, null, null, null, null, null, null, null,
+                    false, false, false, false, false, false, null, setting, setting, setting, null);
+                IDictionary<string, object> input = new ExpandoObject();
+                input[field + "Id"] = 2;
+                input[field + "FromDate"] = date;
+                EmployeeImportHelper.GetPositionPropertySetters(supportData, () => null, null)[field + "Id"](input, new PersonCargoNew(), position, supportData);
+                return position;
+            };
+
+            Assert.Equal(2, import("Calendar", EmployeeImportCalendarListSetting.Overwrite).AnsattKalenderList.Single().Second);
+            Assert.Equal(1, import("Calendar", EmployeeImportCalendarListSetting.Ignore).AnsattKalenderList.Single().Second);
+            Assert.Throws<ValidationException>(() => import("Calendar", EmployeeImportCalendarListSetting.Default));
+            Assert.Equal(2, import("WageGroup", EmployeeImportCalendarListSetting.Overwrite).AnsattLonnsgruppeList.Single().Second);
+            Assert.Equal(1, import("WageGroup", EmployeeImportCalendarListSetting.Ignore).AnsattLonnsgruppeList.Single().Second);
+            Assert.Throws<ValidationException>(() => import("WageGroup", EmployeeImportCalendarListSetting.Default));
+        }
+
+        [Fact]
+        public void UndatedCalendarMovedOntoTheStartDateFollowsTheConflictSetting()
+        {
+            var start = new DateTime(2026, 1, 1);
+            Func<EmployeeImportCalendarListSetting, EmployeePositionCargoWithRelations> fix = setting =>
+            {
+                var position = new EmployeePositionCargoWithRelations(17, start) { IsNew = false };
+                position.AnsattKalenderList.Add(position.AnsattKalenderList.ID, 1, start);
+                position.AnsattKalenderList.Add(position.AnsattKalenderList.ID, 2, DateTime.MinValue);
+                var supportData = new EmployeeImportSupportData(null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                    false, false, false, false, false, false, null, setting, setting, setting, null);
+                EmployeeImportHelper.FixDatesOnEmployeeCalendarWageGroupAndFixedOverTime(new EmployeeCargo(), position, supportData);
+                return position;
+            };
+
+            Assert.Equal(2, fix(EmployeeImportCalendarListSetting.Overwrite).AnsattKalenderList.Single().Second);
+            Assert.Equal(1, fix(EmployeeImportCalendarListSetting.Ignore).AnsattKalenderList.Single().Second);
         }
     }
 }

@@ -54,14 +54,14 @@ namespace Calmeria.Service.Integration.Import.Employee
                             // error.
                             case EmployeeImportCalendarListSetting.Ignore:
                                 break;
-                            case EmployeeImportCalendarListSetting.UpdateIfConflict:
+                            case EmployeeImportCalendarListSetting.Overwrite:
                                 // The old entry is removed before adding, so the date keeps a
                                 // single entry.
                                 var toBeRemoved = position.AnsattLonnsgruppeList.Single(x => x.Third == fromDate);
                                 position.AnsattLonnsgruppeList.Remove(toBeRemoved);
                                 position.AnsattLonnsgruppeList.Add(position.AnsattLonnsgruppeList.ID, input.WageGroupId, fromDate);
                                 break;
-                            case EmployeeImportCalendarListSetting.RejectConflict:
+                            case EmployeeImportCalendarListSetting.Default:
                                 // This rejects the whole import row, naming the position and
                                 // employee so the conflict can be located.
                                 throw new ValidationException("Attempting to set new wagegroup id " + input.WageGroupId + " on date (" + fromDate + ") for existing position " + string.Format("{0} of employee {1}, who already has a different wagegroup on the same date. ", position.PositionId, person.Employee.EmployeeId)

@@ -64,13 +64,13 @@ namespace Calmeria.Service.Integration.Import.Employee
 						// error.
 						case EmployeeImportCalendarListSetting.Ignore:
 							break;
-						case EmployeeImportCalendarListSetting.Overwrite:
+						case EmployeeImportCalendarListSetting.Default:
 							throw new ValidationException($"Attempting to set new calendar id {input.CalendarId} on date ({fromDate}) for existing position " +
 														  $"{position.PositionId} of employee {person.Employee.EmployeeId}, who already has a different calendar on the same date. " +
 														  $"Since {wtSystemNokkelEnum.emp_import_calendar_setting} is set to {supportData.EmployeeImportCalendarSetting.ToString()}, such a change is rejected.");
 						// Overwrites the stored entry for this date the same way as for a new
 						// position.
-						case EmployeeImportCalendarListSetting.Correct:
+						case EmployeeImportCalendarListSetting.Overwrite:
 							var tripleToBeChanged = position.AnsattKalenderList.Single(triple => triple.Third == fromDate);
 							position.AnsattKalenderList.Remove(tripleToBeChanged);
 

@@ -63,7 +63,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             // A new position has nothing of its own to protect, so it always overwrites whatever
             // the configured cost center setting is.
             var action = position.IsNew
-                ? EmployeeImportCalendarListSetting.ImportSettingColumnFalse
+                ? EmployeeImportCalendarListSetting.Overwrite
                 : supportData.EmployeeImportCostCenterSetting;
 
             // These are entries that start before the new cost center and are still open on its
@@ -86,7 +86,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             // The keep-existing setting drops the incoming cost center and leaves every
             // overlapping entry unchanged.
-            if (action == EmployeeImportCalendarListSetting.ImportSettingColumnTure)
+            if (action == EmployeeImportCalendarListSetting.Ignore)
             {
                 position.AnsattKostnadsStedList.Remove(newCostCenter);
                 return;
@@ -226,13 +226,13 @@ namespace Calmeria.Service.Integration.Import.Employee
                             case EmployeeImportCalendarListSetting.Default:
                                 throw new ValidationException($"Attempting to update an employee wage group entry without date, " +
                                 $"to the position start date on {position.StartDate}, but there is already a different wage group entry on that date");
-                            case EmployeeImportCalendarListSetting.ImportSettingColumnTure:
+                            case EmployeeImportCalendarListSetting.Ignore:
                                 // Keep-existing discards this undated entry. Because the marker is
                                 // not updated, the next undated entry is checked again as if it
                                 // were the first.
                                 updated = default;
                                 continue;
-                            case EmployeeImportCalendarListSetting.ImportSettingColumnFalse:
+                            case EmployeeImportCalendarListSetting.Overwrite:
                                 // Remove old and force overwrite, should be safe since already having an entry at that specific date is a problem.
                                 var toRemove = position.AnsattLonnsgruppeList.Single(emp => emp.Third == updated.Third && emp.Second != updated.Second);
                                 position.AnsattLonnsgruppeList.Remove(toRemove);
@@ -301,12 +301,12 @@ namespace Calmeria.Service.Integration.Import.Employee
                             case EmployeeImportCalendarListSetting.Default:
                                 throw new ValidationException($"Attempting to update an Employee Calendar entry without date, " +
                                 $"to the position start date on {position.StartDate}, but there is already a different calendar on that date");
-                            case EmployeeImportCalendarListSetting.ImportSettingColumnTure:
+                            case EmployeeImportCalendarListSetting.Ignore:
                                 // Keep-existing discards this undated calendar, and the next
                                 // undated one is again treated as the first.
                                 updated = default;
                                 continue;
-                            case EmployeeImportCalendarListSetting.ImportSettingColumnFalse:
+                            case EmployeeImportCalendarListSetting.Overwrite:
                                 // Remove old and force overwrite, should be safe since already having an entry at that specific date is a problem.
                                 var toRemove = position.AnsattKalenderList.Single(emp => emp.Third == updated.Third && emp.Second != updated.Second);
                                 position.AnsattKalenderList.Remove(toRemove);
