@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         ApprovalPeriod = 2,
         DeadlineType = 3,
         ApprovalPeriodType = 4,
-        Deadline_NameOfPeriodThatIsApproved = 5,
     }
 }

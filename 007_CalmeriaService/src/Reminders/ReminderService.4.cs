@@ -163,7 +163,7 @@ namespace Calmeria.Service.Reminders
                     }
 
                     return GetDeadlineNameForType(options.DeadlineType.Value);
-                case DeadlineMessageVariableEnum.Deadline_NameOfPeriodThatIsApproved:
+                case DeadlineMessageVariableEnum.ApprovalPeriodType:
                     // The period name is worked out from the deadline date, so both the date and
                     // the period options are required.
                     if (!options.DeadlineDate.HasValue)
@@ -339,7 +339,7 @@ namespace Calmeria.Service.Reminders
                         case DeadlineMessageVariableEnum.DeadlineType:
                             result.Add(x.Key + " - " + WinTid.TypeOfDeadlinePlusExamples);
                             break;
-                        case DeadlineMessageVariableEnum.Deadline_NameOfPeriodThatIsApproved:
+                        case DeadlineMessageVariableEnum.ApprovalPeriodType:
                             result.Add(x.Key + " - " + WinTid.PeriodTypeThatIsApproved);
                             break;
                     }

@@ -33,6 +33,19 @@ namespace Backend.Tests.Service.Reminders
         }
 
         [Fact]
+        public void ApprovalPeriodTypeParameterIsFilledWithThePeriodName()
+        {
+            var periodTypeParameter = _service.ListReminderMessageVariables()[DeadlineMessageVariableEnum.ApprovalPeriodType].DisplayName;
+            var template = $"Approve {periodTypeParameter}.";
+            var options = new DeadlineCustomMessageOptions(new DateTime(2026, 3, 20),
+                new DeadlineCustomMessagePeriodOptions { PeriodType = PeriodTypeEnum.Month, PeriodSetting = PeriodSettingEnum.Previous });
+
+            var message = _service.GetMessageWhereParametersAreReplacedWithValues(template, options);
+
+            Assert.Equal($"Approve {WinTid.February.ToLowerInvariant()}.", message);
+        }
+
+        [Fact]
         public void TemplateWithAnUnknownParameterIsRejected()
         {
             var template = new DeadlineSetupTypeMessageCargo(1, 1, "Approve by {NoSuchParameter}", DeadlineMessageType.ReminderBeforeNotif);
