@@ -7,15 +7,6 @@ namespace Calmeria.Cargo
     {
         CalculatedAssignments = 0,
         ExplicitAssignments,
-        AuthorizedAssignments,
-        ASSIGNMENTS = 3,
-        AssignmentsOnly = 4,
-        Everyday = 6,
-        ExplicitSetupForEditingUnwantedAssignments = 7,
-        FoundByPermissionCheck = 8,
-        PositionAssignmentOfWinTidUser = 9,
-        PositionAuthorizationOfWinTidUser = 10,
-        ShiftPlanning = 11,
-        ShiftPublish = 12,
+        AuthorizedAssignments
     }
 }

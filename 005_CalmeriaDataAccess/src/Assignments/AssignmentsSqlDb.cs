@@ -1577,9 +1577,9 @@ namespace Calmeria.DataAccess.Assignments
         }
 
         /// <summary>
-        /// Only Default produces a table-valued call that needs the userId0 parameter. Simple and
-        /// Authorization name plain tables, so the caller must filter them by user itself. Any new
-        /// enum value throws until it is added here.
+        /// Only CalculatedAssignments produces a table-valued call that needs the userId0 parameter.
+        /// ExplicitAssignments and AuthorizedAssignments name plain tables, so the caller must filter
+        /// them by user itself. Any other value throws.
         /// </summary>
         private string GetTableNameFromQueryType(AssignmentQueryType queryType)
         {

@@ -40,7 +40,7 @@ namespace Calmeria.Service.Ansatt
 
                 var holidayTransferInterval = new DateTimeInterval(vacationYearStartDate, vacationYearEndDate, isOpenEnded: false);
 
-                var activeAssignedPositions = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ASSIGNMENTS)
+                var activeAssignedPositions = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.CalculatedAssignments)
                     .Values.ToList();
 
                 EmployeeService es = new EmployeeService();

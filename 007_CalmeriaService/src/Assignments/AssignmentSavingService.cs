@@ -556,7 +556,7 @@ namespace Calmeria.Service.Assignments
                 {
                     AssignmentsOfAuthorizedUser =
                         _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(activeUserId, t,
-                            AssignmentQueryType.PositionAuthorizationOfWinTidUser)
+                            AssignmentQueryType.AuthorizedAssignments)
                 };
                 // Added to the cached object in place, so it lives and expires with the manager's
                 // cache entry.
@@ -585,7 +585,7 @@ namespace Calmeria.Service.Assignments
             if (managerCacheInstances == null)
             {
                 var managePositionsTask = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(userId, t
-                    , AssignmentQueryType.PositionAssignmentOfWinTidUser);
+                    , AssignmentQueryType.ExplicitAssignments);
 
                 var departmentService = new EnhetService();
                 var employeeService = new EmployeeService();

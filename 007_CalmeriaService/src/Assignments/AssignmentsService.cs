@@ -312,7 +312,7 @@ namespace Calmeria.Service.Assignments
             try
             {
                 // get a dictionary of the explicit assignments
-                Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitSetupForEditingUnwantedAssignments);
+                Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitAssignments);
                 HashSet<long> originalPelrimex = new HashSet<long>(originalAssignments.Keys);
 
                 // update ReadOnly value to FullAccessToSelf if needed
@@ -338,7 +338,7 @@ namespace Calmeria.Service.Assignments
                 UpdateUserAssignmentsReadOnlyValues(originalAssignments, assignments, newPositionPelrimex, originalPelrimex, userId, t);
 
                 // Save audit log
-                var updatedAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitSetupForEditingUnwantedAssignments);
+                var updatedAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitAssignments);
                 SaveAuditLogForAssignmentChanges(userId, originalAssignments, updatedAssignments, t);
 
                 Log.TraceExit();
@@ -723,11 +723,11 @@ namespace Calmeria.Service.Assignments
                     sb.Add("calculated");
                     break;
 
-                case AssignmentQueryType.ExplicitSetupForEditingUnwantedAssignments:
+                case AssignmentQueryType.ExplicitAssignments:
                     sb.Add("explicit");
                     break;
 
-                case AssignmentQueryType.FoundByPermissionCheck:
+                case AssignmentQueryType.AuthorizedAssignments:
                     sb.Add("authorized");
                     break;
 

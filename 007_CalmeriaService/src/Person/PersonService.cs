@@ -95,7 +95,7 @@ namespace Calmeria.Service.Person
                     brukerKstedList = BrukerService.ListBrukerKsted(bruker.BrukerId, t);
                     brukerKostnadsStedOppsett = BrukerService.ListUserCostCenterSetup(bruker.BrukerId, t);
                     departmentAssignments = _assignmentsService.ListUsersDepartmentAssignments(bruker.BrukerId, t).Select(x => x.Second).ToList();
-                    positionAssignments = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(bruker.BrukerId, t, AssignmentQueryType.AssignmentsOnly).Values.Select(x => new PositionAssignment(x.PositionId,x.ReadOnly)).ToList();
+                    positionAssignments = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(bruker.BrukerId, t, AssignmentQueryType.ExplicitAssignments).Values.Select(x => new PositionAssignment(x.PositionId,x.ReadOnly)).ToList();
                     positionsNotWanted = _assignmentsService.ListUnwantedPositionsForUser(bruker.BrukerId, t).ToList();
                     brukerPfeltOppsettList = _brukerService.ListBrukerPfeltOppsett(bruker.BrukerId, t);
                     passordInfoBruker = _sikkerhetService.HentPassordInfo(bruker.BrukerId, t);
@@ -174,7 +174,7 @@ namespace Calmeria.Service.Person
                 var brukerKostnadsStedOppsett = BrukerService.ListUserCostCenterSetup(bruker.BrukerId, t);
                 var departmentAssignments = _assignmentsService.ListUsersDepartmentAssignments(bruker.BrukerId, t).Select(x => x.Second).ToList();
                 var positionsNotWanted = _assignmentsService.ListUnwantedPositionsForUser(bruker.BrukerId, t).ToList();
-                var positionAssignments = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(bruker.BrukerId, t, AssignmentQueryType.AssignmentsOnly).Values.Select(x => new PositionAssignment(x.PositionId, x.ReadOnly)).ToList();
+                var positionAssignments = _assignmentsService.ListAllUserAssignedPositionsAsMiniCargos(bruker.BrukerId, t, AssignmentQueryType.ExplicitAssignments).Values.Select(x => new PositionAssignment(x.PositionId, x.ReadOnly)).ToList();
                 var brukerPfeltOppsettList = _brukerService.ListBrukerPfeltOppsett(bruker.BrukerId, t);
                 var brukerCalenderSeries = BrukerService.ListCalenderSeriesBruker(bruker.BrukerId, t);
                 var brukerSchemaSeries = BrukerService.ListSchemaSeriesBruker(bruker.BrukerId, t);

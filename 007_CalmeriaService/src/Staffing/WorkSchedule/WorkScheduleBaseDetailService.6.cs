@@ -97,7 +97,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // cached.
             result.ShiftTypeMap = _shiftTypeService.ListShiftTypesByPelrimex(new List<int> { }, t).ToDictionary(x => x.Id, x => x);
             result.DepartmentMap = _unitService.ListDepartmentNameNrAlfa(t).ToDictionary(x => x.DepartmentId, x => x);
-            result.PositionAssignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, false, t, AssignmentQueryType.Everyday);
+            result.PositionAssignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, false, t, AssignmentQueryType.CalculatedAssignments);
             result.Schemes = ListSchemesForWorkSchedule(t);
 
             // Seeds position data for every assigned position. LoadMissingPositionData later adds

@@ -83,7 +83,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             var user = AuditLogService.GetIdentity();
-            var assignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(user.BrukerId, false, transaction: t, queryType: AssignmentQueryType.ShiftPlanning);
+            var assignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(user.BrukerId, false, transaction: t, queryType: AssignmentQueryType.CalculatedAssignments);
 
             foreach (var row in rowsWithPosition)
             {

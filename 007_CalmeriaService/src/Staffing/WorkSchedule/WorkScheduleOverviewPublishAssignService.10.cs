@@ -279,7 +279,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var identity = AuditLogService.GetIdentity();
             var assignedPositionIdToMiniCargoMap =
                 _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(identity.BrukerId,
-                    false, t, AssignmentQueryType.ShiftPublish);
+                    false, t, AssignmentQueryType.CalculatedAssignments);
 
             // Access is based on the departments of the positions assigned to the user for shift
             // publishing, and every requested department must be among them.
