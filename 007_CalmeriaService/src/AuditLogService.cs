@@ -113,11 +113,10 @@ namespace Calmeria.Service
                 // already read it. A missing setting counts as not disabled.
                 if (_loggingDisabled == null)
                 {
-                    var wtSystemEntry = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.WintidLogEnabled, t);
+                    var wtSystemEntry = _baseDataService.GetWtSystemValue(wtSystemNokkelEnum.disable_audit_logging, t);
 
-                    // Despite the setting being named for enabling logging, its Enabled value is
-                    // what gets stored as "disabled". Calls that save entries skip saving when it
-                    // is true.
+                    // The key disable_audit_logging: its Enabled value means logging is disabled.
+                    // Calls that save entries skip saving when it is true.
                     _loggingDisabled = wtSystemEntry?.Enabled ?? false;
                 }
 

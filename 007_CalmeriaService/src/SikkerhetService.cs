@@ -450,7 +450,7 @@ namespace Calmeria.Service
             if (legacyPasswords && !isAdmincheck)
             {
                 var grunndataSqlDb = new GrunndataSqlDb();
-                var s = grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.PASSWORD_STORED_ENCRYPTED, transaction);
+                var s = grunndataSqlDb.HentWtSystemVerdi(wtSystemNokkelEnum.CryptIsOn, transaction);
                 var i = int.Parse(s);
                 isLegacyGoodDataForEmployeeEncrypted = Convert.ToBoolean(i);
             }
@@ -992,7 +992,7 @@ namespace Calmeria.Service
 
                     var grunndataService = new GrunndataService();
 
-                    var encrypt = Convert.ToBoolean(int.Parse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PASSWORD_STORED_ENCRYPTED, t)));
+                    var encrypt = Convert.ToBoolean(int.Parse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.CryptIsOn, t)));
 
                     nyttPassord = encrypt ? new Krypterer().Krypter(nyttPassord, "LEGACY_PASSWORD_KEY_PLACEHOLDER") : nyttPassord;
                 }

@@ -81,7 +81,7 @@ namespace Calmeria.Service.Notification {
             var howOftenToCheck = HowOftenToCheckInMsDefault;
 
             var grunndata = new GrunndataService();
-            var config = grunndata.GetWtSystemValue(wtSystemNokkelEnum.MiljostyringDataMonitorRefreshrate, t);
+            var config = grunndata.GetWtSystemValue(wtSystemNokkelEnum.real_time_update_interval, t);
             // Values below 500 ms, non-numeric values or a missing setting fall back to the 3000
             // ms default.
             if (config != null && int.TryParse(config.Value, out int configValue) && configValue >= 500) {
