@@ -28,7 +28,6 @@ namespace Calmeria.Cargo
         UserDefinedNotification,  //User defined notifications in the notification archive
         ShiftUnassigned,
         ShiftAssigned,
-        ShiftPublished,
-        VacationTransferRequests = 22,
+        ShiftPublished
     }
 }

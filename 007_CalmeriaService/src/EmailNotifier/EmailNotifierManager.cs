@@ -484,7 +484,7 @@ namespace Calmeria.Service.EmailNotifier
                 var userSetupCargo = (ApplikasjonOppsettMedRelasjonerCargo) _setupService.HentOppsett(
                     oppsettCargoTypeEnum.Application, userCargo.ApplikasjonsOppsettId);
 
-                if (!userSetupCargo.NotificationEnabled(NotificationTypeEnum.VacationTransferRequests))
+                if (!userSetupCargo.NotificationEnabled(NotificationTypeEnum.VacationTransferRequestEmail))
                 {
                     return;
                 }
