@@ -15,16 +15,12 @@ namespace Calmeria.Cargo
         UtenFravaer = 5,
         AbsenceRegistrationCategories = 6,
         CustomAllowanceCategories = 7,
-        Lonn = 10,
         Lønnart = 11,
         None = 12,
         Pluss = 13,
         Reisetid = 14,
         SMART = 15,
         SumKategori = 16,
-        SumOverTid = 17,
-        SumTimer = 18,
-        Tid = 19,
         VisningsModus = 20,
     }
 }

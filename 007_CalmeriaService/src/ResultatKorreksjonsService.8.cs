@@ -34,8 +34,8 @@ namespace Calmeria.Service
 
             // Sum categories decide whether a category offers the total hours and total overtime
             // checkboxes.
-            var totalHoursCategoriePelrimex = grunndataService.ListSumKategorier((byte)(int)KategoriTypeEnum.SumTimer, t).Keys.ToList();
-            var totalOvertimeCategoryPelrimex = grunndataService.ListSumKategorier((byte)(int)KategoriTypeEnum.SumOverTid, t).Keys.ToList();
+            var totalHoursCategoriePelrimex = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_SUMTIMER_PERIODE, t).Keys.ToList();
+            var totalOvertimeCategoryPelrimex = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_OVERTID, t).Keys.ToList();
             foreach (var category in dataMap.AllCategories.Values)
             {
                 // The map is passed by ref and may be built on the first call. Every following
@@ -309,7 +309,7 @@ namespace Calmeria.Service
                 PositionId = positionId,
 
                 Employee = new EmployeeService().GetEmployeeByPositionId(positionId, t, false),
-                AllCategories = grunndataService.ListKategorier((KategoriTypeEnum.Lonn | KategoriTypeEnum.Tid), t),
+                AllCategories = grunndataService.ListKategorier(KategoriTypeEnum.Alle, t),
 
                 VacationAbsenceCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.ferie_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.ferie_kode]?.Value : null,
                 VacationWithoutPayCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2) ? allWtSystemGrunndata[wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2]?.Value : null,
@@ -426,7 +426,7 @@ namespace Calmeria.Service
                 // The copy keeps the value and job number but points at the overtime sum category.
                 // It is updated or added as a separate correction with the same value.
                 var originalCopy = cargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumOverTid;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_OVERTID;
 
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
@@ -436,7 +436,7 @@ namespace Calmeria.Service
                 // The copy keeps the value and job number but points at the total hours sum
                 // category.
                 var originalCopy = cargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumTimer;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_SUMTIMER_PERIODE;
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
 
@@ -458,7 +458,7 @@ namespace Calmeria.Service
             if (data.UpdateTotalOvertime)
             {
                 var originalCopy = newCargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumOverTid;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_OVERTID;
 
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
@@ -466,7 +466,7 @@ namespace Calmeria.Service
             if (data.UpdateTotalHours)
             {
                 var originalCopy = newCargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumTimer;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_SUMTIMER_PERIODE;
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
 
@@ -487,7 +487,7 @@ namespace Calmeria.Service
             if (data.UpdateTotalOvertime)
             {
                 var originalCopy = newCargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumOverTid;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_OVERTID;
 
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
@@ -495,7 +495,7 @@ namespace Calmeria.Service
             if (data.UpdateTotalHours)
             {
                 var originalCopy = newCargo.Copy();
-                originalCopy.KategoriNr = (int)KategoriTypeEnum.SumTimer;
+                originalCopy.KategoriNr = ResultatKonstanter.KAT_SUMTIMER_PERIODE;
                 overrideLists = AddResultsCorrectionToCorrections(originalCopy, lists, initialValue, displayMode);
             }
 
