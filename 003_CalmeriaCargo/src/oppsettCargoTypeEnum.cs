@@ -25,13 +25,5 @@ namespace Calmeria.Cargo
 
         AbsencePercentReport = 9,
 
-        AMLHvile = 10,
-        ANSATT = 11,
-        ApplikasjonOppsettSimpel = 12,
-        FravaersData = 13,
-        FravearRapportOppsett = 14,
-        Helseoppsett = 15,
-        KonfigurasjonSystem = 16,
-        Resultat = 17,
     }
 }

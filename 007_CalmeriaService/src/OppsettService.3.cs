@@ -793,7 +793,7 @@ namespace Calmeria.Service
                         rapportOppsettKategoriListe = _setupSqlDb.ListSelectedResultReportCategories(oppsettId, kolonneNr, transactionObject);
                         break;
 
-                    case oppsettCargoTypeEnum.FravearRapportOppsett: // Absence percent report setup
+                    case oppsettCargoTypeEnum.AbsencePercentReport: // Absence percent report setup
                         rapportOppsettKategoriListe = _setupSqlDb.ListAbsencePercentRepCategories(oppsettId, kolonneNr, transactionObject);
                         break;
                     default:

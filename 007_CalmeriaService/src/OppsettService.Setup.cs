@@ -434,7 +434,7 @@ public partial class OppsettService : AbstractService
                 case oppsettCargoTypeEnum.Application:
                     toReturn = SaveApplicationSettingsWithRelations((ApplikasjonOppsettMedRelasjonerCargo)oppsettCargo, t);
                     break;
-                case oppsettCargoTypeEnum.ApplikasjonOppsettSimpel:
+                case oppsettCargoTypeEnum.ApplicationSettingsWithRelations:
                     toReturn = LagreApplikasjonOppsett((ApplikasjonOppsettCargo)oppsettCargo, t);
                     break;
                 case oppsettCargoTypeEnum.Godkjenning:

@@ -42,7 +42,7 @@ namespace Calmeria.Service
                 var resultater = new ResultaterTilGodkjenningListe();
                 
                 var oppsettService = new OppsettService();
-                var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, cargo.OppsettKode, transactionHandled);
+                var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.Godkjenning, cargo.OppsettKode, transactionHandled);
                 
                 // Fyller resultatlisten
                 foreach (var employee in cargo.AnsattListe)
@@ -112,7 +112,7 @@ namespace Calmeria.Service
                 // throws.
                 if (cargo.OppsettKode > 0)
                 {
-                    var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, cargo.OppsettKode, transactionHandled);
+                    var oppsett = (GodkjenningOppsettCargo) oppsettService.HentOppsett(oppsettCargoTypeEnum.Godkjenning, cargo.OppsettKode, transactionHandled);
                     var katListe = oppsett.KategoriOppsettListe;
 
                     // The setup's category list is indexed from 1 to Count, not from 0.

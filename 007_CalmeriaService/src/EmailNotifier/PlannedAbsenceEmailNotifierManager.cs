@@ -718,7 +718,7 @@ namespace Calmeria.Service.EmailNotifier
                 return (isAbortPlannedAbsenceEmailNotifier, null, null, null, null, null);
             }
 
-            var applicationSetup = (ApplikasjonOppsettCargo)_setupService.HentOppsett(oppsettCargoTypeEnum.KonfigurasjonSystem, plannedAbsenceManagerBruker.ApplikasjonsOppsettId);
+            var applicationSetup = (ApplikasjonOppsettCargo)_setupService.HentOppsett(oppsettCargoTypeEnum.ApplicationSettingsWithRelations, plannedAbsenceManagerBruker.ApplikasjonsOppsettId);
             if (!applicationSetup.EmailNotificationOnSaveAbsence)
             {
                 isAbortPlannedAbsenceEmailNotifier = true;

@@ -990,7 +990,7 @@ namespace Calmeria.Service.Maintenance
             }
 
             var appSetup = (ApplikasjonOppsettMedRelasjonerCargo)
-                _oppsettService.HentOppsett(oppsettCargoTypeEnum.ANSATT, authUserAppSetup.OppsettId, t);
+                _oppsettService.HentOppsett(oppsettCargoTypeEnum.Application, authUserAppSetup.OppsettId, t);
             
             return !appSetup.AvailableCalculationSchemePelrimex.Contains(newSchemeNr);
         }

@@ -434,8 +434,8 @@ namespace Calmeria.Service.Menu
             return applicationOptions.MenyListe.Keys.Where(menuId => 
             {
                 // The health registration page is shown only when the position has a project setup
-                // and a health setup exists for it. A missing setup hides the page instead of
-                // failing the whole list.
+                // and that setup exists. A missing setup hides the page instead of failing the
+                // whole list.
                 if (menuId == (int)WebHovedMenyEnum.HelseReg)
                 {
                     try
@@ -444,7 +444,7 @@ namespace Calmeria.Service.Menu
                         if (healthRegistrationSetup == Int32.MinValue)
                             return false;
 
-                        OppsettService.HentOppsett(oppsettCargoTypeEnum.Helseoppsett, healthRegistrationSetup, t);
+                        OppsettService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, healthRegistrationSetup, t);
                     }
                     catch (CouldNotFindSetupException)
                     {

@@ -88,7 +88,7 @@ namespace Calmeria.Service.ShiftService
                     {
                         if (!amlSetupMap.ContainsKey(publishedShift.Date.Date))
                         {
-                            var storedAmlSetup = (AMLSetupCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.AMLHvile, employeeAmlSetup.AMLSetupId, t);
+                            var storedAmlSetup = (AMLSetupCargo)_oppsettService.HentOppsett(oppsettCargoTypeEnum.AML, employeeAmlSetup.AMLSetupId, t);
                             amlSetupMap.Add(publishedShift.Date.Date, storedAmlSetup);
                         }
                         var amlSetup = amlSetupMap.FirstOrDefault(x => x.Key == publishedShift.Date.Date).Value;

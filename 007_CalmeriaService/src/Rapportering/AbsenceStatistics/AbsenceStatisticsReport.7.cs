@@ -77,7 +77,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             var birthDateFromTo = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID());
             var employeeGroupMap = _sqlDb.ListAllEmployeesGenderGroupAge(_allGenders, userId, queryInterval, selectedDepartments, null, null, birthDateFromTo, 0, 100, t); // note that minAge/maxAge aren't in use right now.
             var oppsettService = new OppsettService();
-            var oppsettCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.FravaersData, _reportSelectionCargo.OppsettId, t);
+            var oppsettCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Fravaer, _reportSelectionCargo.OppsettId, t);
             var positionCategoryList = _reportSelectionCargo.PositionCategoryListFiltered?.Keys.ToList();
 
             // Day results are fetched twice, once for the setup's included categories and once for
@@ -105,7 +105,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             var birthDateFromTo = new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), PublicConstants.DATETIME_MINVALUE_FOR_WINTID());
             var employeeGroupMap = _sqlDb.ListAllEmployeesGenderGroupAge(_allGenders, userId, queryInterval, null, selectedFirms, null, birthDateFromTo, 0, 100, t); // note that minAge/maxAge aren't in use right now.
             var oppsettService = new OppsettService();
-            var oppsettCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.FravaersData, _reportSelectionCargo.OppsettId, t);
+            var oppsettCargo = (FravaerOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Fravaer, _reportSelectionCargo.OppsettId, t);
             var positionCategoryList = _reportSelectionCargo.PositionCategoryListFiltered?.Keys.ToList();
 
             var dayResultsForWorkIncludedCategories = _sqlDb.ListDayResultsMapForDepartmentsOrFirmsInInterval(userId, queryInterval, null, selectedFirms, positionCategoryList, oppsettCargo.KategoriOppsettListe?.Keys.ToList(), birthDateFromTo, t);
