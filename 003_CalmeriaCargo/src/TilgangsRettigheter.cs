@@ -1105,28 +1105,17 @@ namespace Calmeria.Cargo
         [EnumMember]
         VersionHistory = 10071,
 
+        /// <summary>
+        /// Rights the callers name that no stored function number carries. The stored functions
+        /// end at 10071, and self-defined functions are numbered above the highest one (20000, which
+        /// the function listing leaves out), so 10072 to 10134 stay free for these.
+        /// </summary>
         [EnumMember]
         AbsenceApproval = 10072,
         [EnumMember]
-        AbsenceOnShareMonthlyReport = 10073,
-        [EnumMember]
         Ansatt_AccessToAbsenceLists = 10074,
         [EnumMember]
-        Ansatt_AccessToAttendanceReport = 10075,
-        [EnumMember]
-        Ansatt_AccessToExtrasWithDescriptionReport = 10076,
-        [EnumMember]
-        Ansatt_AccessToOvertimeWithDescriptionReport = 10077,
-        [EnumMember]
-        ApprovalForProjectManager = 10078,
-        [EnumMember]
         ArbeidsforholdOgArbeidsgivere_MappeForMeldingStempling = 10079,
-        [EnumMember]
-        BasedataReports = 10080,
-        [EnumMember]
-        BasedataReportsAnsattDataRapport = 10081,
-        [EnumMember]
-        BasedataReportsBrukerkontroll = 10082,
         [EnumMember]
         FirmabevisningOsloNorge = 10083,
         [EnumMember]
@@ -1136,17 +1125,11 @@ namespace Calmeria.Cargo
         [EnumMember]
         Generell_EgneProduksjonsKoder = 10086,
         [EnumMember]
-        Generell_EgneRapporter = 10087,
-        [EnumMember]
-        Generell_EksporterPosterOgUtlikninger = 10088,
-        [EnumMember]
         Generell_EpostRapport = 10089,
         [EnumMember]
         Generell_FagbrevEllerLedsager = 10090,
         [EnumMember]
         Generell_Historikk = 10091,
-        [EnumMember]
-        Generell_ImporterPosterOgUtlikninger = 10092,
         [EnumMember]
         Generell_LeveringsStatus = 10093,
         [EnumMember]
@@ -1157,8 +1140,6 @@ namespace Calmeria.Cargo
         Generell_Poster = 10096,
         [EnumMember]
         Generell_Produksjon = 10097,
-        [EnumMember]
-        Generell_Prosjekt = 10098,
         [EnumMember]
         Generell_SkiftIGang = 10099,
         [EnumMember]
@@ -1174,25 +1155,11 @@ namespace Calmeria.Cargo
         [EnumMember]
         Generell_VisEksportLogg = 10105,
         [EnumMember]
-        Generell_VisLogg = 10106,
-        [EnumMember]
         Generell_WebTjenester = 10107,
-        [EnumMember]
-        GotAccessToAnalyzeEmployeeData = 10108,
         [EnumMember]
         InformasjonAnsvarligDeltagerehandling = 10109,
         [EnumMember]
         InformasjonAnsvarligDeltagerehandling_Konfigurerer = 10110,
-        [EnumMember]
-        ListBOE = 10111,
-        [EnumMember]
-        OpprettRedigerJobb = 10112,
-        [EnumMember]
-        ProsjektJobbCustomerView = 10113,
-        [EnumMember]
-        ProsjektJobbReports = 10114,
-        [EnumMember]
-        ProsjektJobbReportsRead = 10115,
         [EnumMember]
         ReceiveData = 10116,
         [EnumMember]
@@ -1205,10 +1172,6 @@ namespace Calmeria.Cargo
         Registrering_Sjekkliste = 10120,
         [EnumMember]
         Registrering_Skiftliste = 10121,
-        [EnumMember]
-        ReportTypeMenuReadExternal = 10122,
-        [EnumMember]
-        ReportTypeMenuReadGdpr = 10123,
         [EnumMember]
         RevisorControl = 10124,
         [EnumMember]
@@ -1231,15 +1194,5 @@ namespace Calmeria.Cargo
         WageSupport = 10133,
         [EnumMember]
         WtWebshoppBlanketter = 10134,
-        [EnumMember]
-        getAbsenceAndOvertimeReports = 10135,
-        [EnumMember]
-        getExtrasSummaryReport = 10136,
-        [EnumMember]
-        getRegistrationListingRep = 10137,
-        [EnumMember]
-        getRegistrationReports = 10138,
-        [EnumMember]
-        getResultReports = 10139,
     }
 }

@@ -63,7 +63,7 @@ namespace Calmeria.Service.Grunndata
                 {
                     if (!license.Prosjekt)
                     {
-                        retVal.Remove((int) TilgangsRettigheter.Generell_Prosjekt);
+                        retVal.Remove((int) TilgangsRettigheter.Prosjekt);
                     }
 
                     if (!license.Produksjon)
@@ -100,13 +100,13 @@ namespace Calmeria.Service.Grunndata
 
                     if (!license.Import)
                     {
-                        retVal.Remove((int) TilgangsRettigheter.Generell_ImporterPosterOgUtlikninger);
-                        retVal.Remove((int) TilgangsRettigheter.Generell_VisLogg);
+                        retVal.Remove((int) TilgangsRettigheter.ManualImport);
+                        retVal.Remove((int) TilgangsRettigheter.ViewLog);
                     }
 
                     if (!license.Export)
                     {
-                        retVal.Remove((int) TilgangsRettigheter.Generell_EksporterPosterOgUtlikninger);
+                        retVal.Remove((int) TilgangsRettigheter.ManualExport);
                         retVal.Remove((int) TilgangsRettigheter.Generell_VisEksportLogg);
                     }
 
@@ -119,7 +119,7 @@ namespace Calmeria.Service.Grunndata
                     // including an empty one, hides them.
                     if (HentWTSystemVerdi(wtSystemNokkelEnum.RapportsystemAktivert, th) != "1")
                     {
-                        retVal.Remove((int) TilgangsRettigheter.Generell_EgneRapporter);
+                        retVal.Remove((int) TilgangsRettigheter.SelfDefinedReports);
                         retVal.Remove((int) TilgangsRettigheter.Generell_EpostRapport);
                     }
 

@@ -12,7 +12,7 @@ namespace Calmeria.Service.Integration
 {
     /// <summary>
     /// Service over stored backup copies of earlier exports. Listing and fetching are narrowed to
-    /// the caller's own entries unless the caller holds the ListBOE right.
+    /// the caller's own entries unless the caller holds the SeAlleExportUtlegg right.
     /// </summary>
     public class BackupOldExportService : AbstractService
     {
@@ -41,9 +41,9 @@ namespace Calmeria.Service.Integration
         internal GeneriskIdOgCargoListe<int, BackupOldExportCargo> ListBackupOldExportForGivenDateRange(DateTime fraDato, DateTime tilDato, BrukerInformasjon brukerInfo, ITransactionHelper transaction)
         {
             _log.TraceEntry(new object[] { fraDato, tilDato, brukerInfo, transaction });
-            // Holders of ListBOE see every backup in the range; everyone else only sees rows
+            // Holders of SeAlleExportUtlegg see every backup in the range; everyone else only sees rows
             // matching their own user id.
-            bool listAll = brukerInfo.TilgangsListe.ContainsKey(((int)TilgangsRettigheter.ListBOE));
+            bool listAll = brukerInfo.TilgangsListe.ContainsKey(((int)TilgangsRettigheter.SeAlleExportUtlegg));
             var backupOldExportSqlDB = new BackupOldExportSqlDB();
             var transactionHelper = DataHelper.GetTransactionObject(transaction);
             GeneriskIdOgCargoListe<int, BackupOldExportCargo> retVal = null;
@@ -167,9 +167,9 @@ namespace Calmeria.Service.Integration
                 retVal = SupportLibrary.Data.DataHelper.TransactionWrapper(transaction, transactionHelper =>
                 {
                     var sqlDB = new BackupOldExportSqlDB();
-                    // An empty receiver name lets ListBOE holders fetch any backup; others are
+                    // An empty receiver name lets SeAlleExportUtlegg holders fetch any backup; others are
                     // matched on their employee name.
-                    string mottakerNavn = managerInfo.TilgangsListe.ContainsKey(((int)TilgangsRettigheter.ListBOE)) ? "" : managerInfo.AnsattNavn;
+                    string mottakerNavn = managerInfo.TilgangsListe.ContainsKey(((int)TilgangsRettigheter.SeAlleExportUtlegg)) ? "" : managerInfo.AnsattNavn;
                     return sqlDB.GetBackupOldExport(exportId, mottakerNavn, transactionHelper);
                 });
             }

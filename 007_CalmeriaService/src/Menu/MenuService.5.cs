@@ -127,9 +127,9 @@ namespace Calmeria.Service.Menu
             // child also carries its own access right.
             var reportChildren = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.OvertimeWithDescriptionReport   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.ExtrasWithDescriptionReport    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
+                new MenuBuildItem(WebHovedMenyEnum.OvertimeWithDescriptionReport   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.OvertimeWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.ExtrasWithDescriptionReport    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.ExtrasWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.AttendanceReport),
             };
 
             // Second grouping id, MenuPelrimexWithGroupingsStartFrom + 1 = 10001, kept one above the

@@ -15,7 +15,7 @@ namespace Calmeria.Service.Menu
         {
             // Builds the absence-report section. The section node is an Endpoint whose children
             // are Document entries, each with a route key and its own access right. The section
-            // itself is guarded by getAbsenceAndOvertimeReports, so a user needs that right to
+            // itself is guarded by Fravaer, so a user needs that right to
             // reach the section as well as the right on an individual report. The children appear
             // in the order listed here; moving an entry moves it in the menu.
             return new MenuBuildItem(
@@ -87,7 +87,7 @@ namespace Calmeria.Service.Menu
                     },
                 null,
                 null,
-                TilgangsRettigheter.getAbsenceAndOvertimeReports,
+                TilgangsRettigheter.Fravaer,
                 null,
                 null);
         }
@@ -98,7 +98,7 @@ namespace Calmeria.Service.Menu
         /// </summary>
         private static MenuBuildItem GetBuildItemForResultsReports()
         {
-            // Builds the results-report section under getResultReports. Every child uses
+            // Builds the results-report section under Resultater. Every child uses
             // WebHovedMenyEnum.Reports as its menu key, so entries are told apart only by their
             // route value and access right, not by that key. A new report added here needs its own
             // ReportType route constant and its own right. Reusing another entry's route would
@@ -242,7 +242,7 @@ namespace Calmeria.Service.Menu
                     },
                 null,
                 null,
-                TilgangsRettigheter.getResultReports,
+                TilgangsRettigheter.Resultater,
                 null,
                 null);
         }
@@ -253,10 +253,9 @@ namespace Calmeria.Service.Menu
         /// </summary>
         private static MenuBuildItem GetBuildItemForRegistrationReports()
         {
-            // Builds the registration-report section under getRegistrationReports. The
-            // registration status entry is guarded by getRegistrationListingRep, a right whose
-            // name differs from its route constant. Renaming either one must keep this pairing, or
-            // the entry ends up checked against a different right.
+            // Builds the registration-report section under Registration. The
+            // registration status entry is guarded by RegistrationStatusReport, the right of the
+            // report its route constant opens.
             return new MenuBuildItem(
                 WebHovedMenyEnum.Reports_Registrations_Root,
                 WinTid.MinTid_Meny_Registrering,
@@ -300,13 +299,13 @@ namespace Calmeria.Service.Menu
                             null,
                             null,
                             new RouteValue(ReportTypeRegistrationStatus),
-                            TilgangsRettigheter.getRegistrationListingRep,
+                            TilgangsRettigheter.RegistrationStatusReport,
                             null,
                             null)
                     },
                 null,
                 null,
-                TilgangsRettigheter.getRegistrationReports,
+                TilgangsRettigheter.Registration,
                 null,
                 null);
         }
@@ -321,8 +320,8 @@ namespace Calmeria.Service.Menu
         /// </summary>
         private static MenuBuildItem GetBuildItemForExtrasReports()
         {
-            // Builds the supplements section under getExtrasReports. It has two entries. One is
-            // the summary, routed by ReportTypeExtras and checked against getExtrasSummaryReport.
+            // Builds the supplements section under Tillegg. It has two entries. One is
+            // the summary, routed by ReportTypeExtras and checked against ExtrasReport.
             // The other is the variant with descriptions.
             return new MenuBuildItem(
                 WebHovedMenyEnum.Reports_Extras_Root,
@@ -347,13 +346,13 @@ namespace Calmeria.Service.Menu
                             null,
                             null,
                             new RouteValue(ReportTypeExtras),
-                            TilgangsRettigheter.getExtrasSummaryReport,
+                            TilgangsRettigheter.ExtrasReport,
                             null,
                             null)
                     },
                 null,
                 null,
-                TilgangsRettigheter.ExtrasReport,
+                TilgangsRettigheter.Tillegg,
                 null,
                 null);
         }

@@ -20,7 +20,7 @@ namespace Calmeria.Service.Menu
     {
         /// <summary>
         /// Builds the project and job report group. Each page has its own privilege, and the group
-        /// as a whole also requires ProsjektJobbReports.
+        /// as a whole also requires ProsjektJobb.
         /// </summary>
         private static MenuBuildItem GetBuildItemForProjectWorkReports()
         {
@@ -31,7 +31,7 @@ namespace Calmeria.Service.Menu
                     WinTid.AnsattesTimerPerProsjekt,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeEmployeeTimePerProject),
-                    requiredPrivilege: TilgangsRettigheter.ProsjektJobbReportsRead),
+                    requiredPrivilege: TilgangsRettigheter.EmployeeTimePerProjectReport),
 
                 new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
                     WinTid.Prosjektstatus,
@@ -42,12 +42,12 @@ namespace Calmeria.Service.Menu
                     WinTid.JobReportMenuText,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeJob),
-                    requiredPrivilege: TilgangsRettigheter.OpprettRedigerJobb),
+                    requiredPrivilege: TilgangsRettigheter.JobMaintenanceWrite),
                 new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
                     WinTid.TimerPerProsjekt,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeHoursPerProject),
-                    requiredPrivilege: TilgangsRettigheter.ProsjektJobbCustomerView)
+                    requiredPrivilege: TilgangsRettigheter.HoursPerProjectReport)
 
             };
 
@@ -56,11 +56,11 @@ namespace Calmeria.Service.Menu
                         WinTid.ProsjektJobb,
                         MenuNodeType.Group,
                         reports,
-                        requiredPrivilege: TilgangsRettigheter.ProsjektJobbReports);
+                        requiredPrivilege: TilgangsRettigheter.ProsjektJobb);
         }
 
         /// <summary>
-        /// Builds the base data report group, gated by BasedataReports plus a separate privilege
+        /// Builds the base data report group, gated by Grunndata plus a separate privilege
         /// for each page.
         /// </summary>
         private static MenuBuildItem GetBuildItemForBaseDataReports()
@@ -81,7 +81,7 @@ namespace Calmeria.Service.Menu
                                   WinTid.AnsattData,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeEmployeeInformation),
-                                  requiredPrivilege: TilgangsRettigheter.BasedataReportsAnsattDataRapport),
+                                  requiredPrivilege: TilgangsRettigheter.EmployeeInformationReport),
                               new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
                                   WinTid.SickChildSetupPerEmployee,
                                   MenuNodeType.Page,
@@ -91,7 +91,7 @@ namespace Calmeria.Service.Menu
                                   WinTid.PositionControlReport,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypePositionControl),
-                                  requiredPrivilege: TilgangsRettigheter.BasedataReportsBrukerkontroll)
+                                  requiredPrivilege: TilgangsRettigheter.PositionControlReport)
 
                           };
 
@@ -100,7 +100,7 @@ namespace Calmeria.Service.Menu
                 WinTid.BaseData,
                 MenuNodeType.Group,
                 reports,
-                requiredPrivilege: TilgangsRettigheter.BasedataReports);
+                requiredPrivilege: TilgangsRettigheter.Grunndata);
         }
 
         private static MenuBuildItem GetBuildItemForGdprReports()
@@ -111,23 +111,23 @@ namespace Calmeria.Service.Menu
                                   WinTid.WinTid_Reports_GdprReport,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeGDPR),
-                                  requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadGdpr),
+                                  requiredPrivilege: TilgangsRettigheter.GDPRReport),
                           };
 
-            // The group and its single page both require ReportTypeMenuReadGdpr, so the group is
+            // The group and its single page both require GDPRReport, so the group is
             // shown only when its one report can be opened.
             return new MenuBuildItem(
                 WebHovedMenyEnum.WindowsGdprGroup,
                 WinTid.WinTid_Reports_Gdpr,
                 MenuNodeType.Group,
                 reports,
-                requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadGdpr);
+                requiredPrivilege: TilgangsRettigheter.GDPRReport);
         }
 
         /// <summary>
         /// Returns null for a null or empty list so the caller adds no empty custom reports group.
         /// Each link opens in a new browser tab and has no privilege of its own; the whole group
-        /// depends on ReportTypeMenuReadExternal.
+        /// depends on SelfDefinedReports.
         /// </summary>
         private static MenuBuildItem GetBuildItemForExternalLinksReports(List<ExternalLinkCargo> externalLinks)
         {
@@ -151,7 +151,7 @@ namespace Calmeria.Service.Menu
                 WinTid.SelfDefinedReports,
                 MenuNodeType.Group,
                 reports,
-                requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadExternal);
+                requiredPrivilege: TilgangsRettigheter.SelfDefinedReports);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace Calmeria.Service.Menu
             {
                 {
                     WebHovedMenyEnum.Approve_Projects_Node, new PagePropertiesCargo(WebHovedMenyEnum.Approve_Node,
-                        TilgangsRettigheter.ApprovalForProjectManager,
+                        TilgangsRettigheter.ProjectApproval,
                         Resources.WinTid.MinTid_Menu_Node_ProjectApproval)
                 },
                 {
@@ -123,7 +123,7 @@ namespace Calmeria.Service.Menu
                 },
                 {
                     WebHovedMenyEnum.Report_ResultAbsenceStatistics, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Absence_Node, TilgangsRettigheter.AbsenceOnShareMonthlyReport,
+                        .Report_Absence_Node, TilgangsRettigheter.AbsenceStatisticsSSBReport,
                         Resources.WinTid.MinTid_Menu_Report_AbsenceStatisticsSSB)
                 },
                 {
@@ -153,7 +153,7 @@ namespace Calmeria.Service.Menu
                 },
                 {
                     WebHovedMenyEnum.Report_MyData_ReseptionData, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_MyData_Node, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData,
+                        .Report_MyData_Node, TilgangsRettigheter.Rapporter,
                         Resources.WinTid.MinTid_Rapport_ResultReceptionData)
                 },
                 {
@@ -162,7 +162,7 @@ namespace Calmeria.Service.Menu
                 {
                     WebHovedMenyEnum.Report_Absence_ListPerEmployee, new PagePropertiesCargo(WebHovedMenyEnum
                         .Report_Absence_Node,
-                        TilgangsRettigheter.AbsenceOnShareMonthlyReport,
+                        TilgangsRettigheter.AbsenceStatisticsSSBReport,
                         Resources.WinTid.MinTid_Menu_Report_Absence_ListPerEmployee)
                 },
                 {
@@ -181,29 +181,29 @@ namespace Calmeria.Service.Menu
             {
                 {
                     ReportTypeAbsenceReport,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeAbsenceReportDetailed,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeHoliday, TilgangsRettigheter.AbsenceApproval
                 },
                 {
                     ReportTypeRegistrationCorrections,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeResult, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeResult, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeResultsPerDay,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeResultsPerReportGrouped,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeResultCorrection,
@@ -216,96 +216,96 @@ namespace Calmeria.Service.Menu
                     ReportTypeRevision, TilgangsRettigheter.ReceiveData
                 },
                 {
-                    ReportTypeSalary, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeSalary, TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeAttendance, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeAttendance, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeApproval,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeOvertimeWithDescription,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeExtrasWithDescription,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeExtras,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeEmployeeTimePerProject,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeHoursPerProject,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeAbsencePercent,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeCoreTimeRegistrations,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeRegistrationStatus,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeResultReportSelectedCategories,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeAuthorization, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeAuthorization, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeProjectStatus,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeJob, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeJob, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeDepartmentsWithAssignedUsers,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeEmployeeInformation,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeWEA, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeWEA, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypePositionControl, TilgangsRettigheter.PositionControlReport
                 },
                 {
                     ReportTypeAbsenceStatistics,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeAbsenceStatisticsSSB,
-                    TilgangsRettigheter.AbsenceOnShareMonthlyReport
+                    TilgangsRettigheter.AbsenceStatisticsSSBReport
                 },
                 {
-                    ReportTypeCostCenter, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeCostCenter, TilgangsRettigheter.Rapporter
                 },
                 {
-                    ReportTypeGDPR, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    ReportTypeGDPR, TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeEmployeeSickChildRuleOverview,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 },
                 {
                     ReportTypeBalance,
-                    TilgangsRettigheter.GotAccessToAnalyzeEmployeeData
+                    TilgangsRettigheter.Rapporter
                 }
             };
 
