@@ -13,7 +13,6 @@ namespace Calmeria.Cargo
     public enum IdentityRole
     {
         Manager,
-        Employee,
-        Superuser
+        Employee
     }
 }

@@ -1570,7 +1570,7 @@ namespace Calmeria.Service
 
             try
             {
-                var pi = ai.Roles.HasRole(IdentityRole.Superuser)
+                var pi = ai.Roles.HasRole(IdentityRole.Manager)
                         ? HentPassordInfo(ai.Brukernavn, t)
                         : HentPassordInfo(ai.EmployeeId, t);
 

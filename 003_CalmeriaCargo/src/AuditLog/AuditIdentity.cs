@@ -83,14 +83,14 @@ namespace Calmeria.Cargo.AuditLog
         }
 
         /// <summary>
-        /// Only Superuser and Employee roles map to an identity; any other role throws
-        /// ArgumentException.
+        /// The manager role maps to a superuser identity under the user name, the employee role
+        /// to an employee identity; any other value throws ArgumentException.
         /// </summary>
         public static AuditIdentity FromAnsattIdentity(AnsattIdentity ansattIdentity)
         {
             switch (ansattIdentity.ActiveRole)
             {
-                case IdentityRole.Superuser:
+                case IdentityRole.Manager:
                     return FromSuperUser(ansattIdentity.Brukernavn);
                 case IdentityRole.Employee:
                     var auditIdentity = FromEmployee(ansattIdentity.EmployeeId);

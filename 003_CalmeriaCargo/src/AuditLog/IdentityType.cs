@@ -10,16 +10,8 @@ namespace Calmeria.Cargo.AuditLog
         External,
         Employee,
         Superuser,
-        Admin,
-        ApplicationUser,
-        Developer,
         Gateway,
-        Manager,
-        PayrollsystemSoap,
         PositionAndRoleSelector,
-        SelfService,
-        Support,
-        Systempool,
-        ApiKey
+        Support
     }
 }

@@ -286,14 +286,13 @@ namespace Calmeria.Service.Fravaer
             switch (identity.Type)
             {
                 // Simple identified have unlimited access to absences
-                case IdentityType.Systempool:
-                case IdentityType.Developer:
+                case IdentityType.Internal:
                     return;
                 case IdentityType.Employee:
                     // Throws if EmployeeId is null for an employee identity.
                     ValidateEmployeeCanAccessPositionsInAbsences(positionPelrimexAffected, identity.EmployeeId.Value, helper, t);
                     break;
-                case IdentityType.Manager:
+                case IdentityType.Superuser:
                     ValidateManagerCanAccessPositionsInAbsences(positionPelrimexAffected, identity.BrukerId, helper, t);
                     break;
             }

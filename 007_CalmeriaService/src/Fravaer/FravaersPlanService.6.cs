@@ -121,11 +121,11 @@ namespace Calmeria.Service.Fravaer
             var identity = AuditLogService.GetIdentity();
 
             int applicationSetupId = int.MinValue;
-            // Application users and employees skip the code check completely. Any identity type
+            // External systems and employees skip the code check completely. Any identity type
             // not listed here reaches the check with applicationSetupId still int.MinValue.
             switch (identity.Type)
             {
-                case IdentityType.ApplicationUser: // identity.EmployeeId is null - else it would have been regarded as an employee - we can still allow it to save absences for all positions
+                case IdentityType.External: // identity.EmployeeId is null - else it would have been regarded as an employee - we can still allow it to save absences for all positions
                 case IdentityType.Employee: // identity.EmployeeId is set - else it would have been regarded as an application user - there is no need to validate absence codes for employees
                     return;
                 case IdentityType.PositionAndRoleSelector:
@@ -137,7 +137,7 @@ namespace Calmeria.Service.Fravaer
                     // position-and-role identity, and the employee is cached on the helper.
                     applicationSetupId = helper.IdentityEmployee.GetPositionByPositionId(identity.PositionId.Value).SetupId;
                     break;
-                case IdentityType.PayrollsystemSoap:
+                case IdentityType.Superuser:
                     applicationSetupId = _brukerService.HentBruker(identity.BrukerId, t).ApplikasjonsOppsettId;
                     break;
             }

@@ -451,14 +451,14 @@ namespace Calmeria.Service.Fravaer
         }
 
         /// <summary>
-        /// Only self-service identities are limited here. Other identity types may edit historical
+        /// Only employee identities are limited here. Other identity types may edit historical
         /// absences.
         /// </summary>
         private void ValidateIdentityAgainstHistoricalAbsence(
             FravaersPlanCargo updatedAbsence,
             FravaersPlanCargo originalAbsence)
         {
-            if (AuditLogService.GetIdentity().Type != IdentityType.SelfService)
+            if (AuditLogService.GetIdentity().Type != IdentityType.Employee)
             {
                 return;
             }

@@ -277,9 +277,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var rangeStart = TimeProvider.CurrentTime.Today();
             DateTime rangeEnd;
 
-            // Only an admin who asks for resigned positions skips the date filter. Anyone else is
-            // always limited to an interval.
-            var isFilteringForAdmin = options.Filters.ShowResigned && AuditLogService.GetIdentity().Type == IdentityType.Admin;
+            // Only a superuser (admin) identity that asks for resigned positions skips the date
+            // filter. Anyone else is always limited to an interval.
+            var isFilteringForAdmin = options.Filters.ShowResigned && AuditLogService.GetIdentity().Type == IdentityType.Superuser;
 
             if (isFilteringForAdmin)
             {

@@ -139,8 +139,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             ITransactionHelper transactionHelper)
         {
             var summaryGroups = new List<WorkScheduleGroup>();
-            // API key identities never get summary groups.
-            if (AuditLogService.GetIdentity().Type == Cargo.AuditLog.IdentityType.ApiKey)
+            // External systems (API key callers) never get summary groups.
+            if (AuditLogService.GetIdentity().Type == Cargo.AuditLog.IdentityType.External)
                 return summaryGroups;
 
             var pageTypeEnum = AsyncContextHelper.GetPageTypeFromContext();
