@@ -20,20 +20,20 @@ namespace Calmeria.Licensing
             _transaction = transaction;
         }
 
-        /// <summary>
-        /// JobEntryProduction is the production module.
-        /// </summary>
-        public bool HasLicense(LicenseFeature feature)
+        public bool HasLicense(LicenseKeys module)
         {
-            return IsLicensed(LicenseKeys.produksjon);
+            return IsLicensed(module);
         }
 
         /// <summary>
-        /// Changing a day's production definition comes with the production module.
+        /// Changing a day's production definition comes with the production module and is switched
+        /// on by the ProduksjonError03 setting, as WorkScheduleOverviewService reads it for a roster
+        /// change.
         /// </summary>
         public bool HasLicense(ImplementedFeature feature)
         {
-            return IsLicensed(LicenseKeys.produksjon);
+            return IsLicensed(LicenseKeys.produksjon)
+                && new GrunndataService().GetWtSystemValue(wtSystemNokkelEnum.ProduksjonError03, _transaction)?.Enabled == true;
         }
 
         private bool IsLicensed(LicenseKeys key)

@@ -15,6 +15,7 @@ using SupportLibrary;
 using Calmeria.Cargo.Employee;
 using Calmeria.Cargo.Staffing.ShiftType;
 using Calmeria.Service.Staffing.WorkSchedule;
+using wtLicenseManager;
 
 namespace Calmeria.Service.Staffing.WorkSchedule
 {
@@ -83,7 +84,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
          var deviationsToSave = new List<AnsattAvvikKalenderCargo>();
 
          _licenseRepository ??= ReturnOrCreateInstanceFrom(t, i => new LicenseRepository(i));
-         var hasProductionLicense = _licenseRepository.HasLicense(LicenseFeature.JobEntryProduction);
+         var hasProductionLicense = _licenseRepository.HasLicense(LicenseKeys.produksjon);
          var canChangeFromProductionDefinition = _licenseRepository.HasLicense(ImplementedFeature.CanChangeFromProductionDefinition);
 
          foreach (var dayChange in positionInfo.DayChanges)
