@@ -1,7 +1,7 @@
 namespace Calmeria.Cargo
 {
     /// <summary>
-    /// Explicit, gap-free values 0 to 37; a new report takes 38, and existing numbers must not
+    /// Explicit, gap-free values 0 to 42; a new report takes 43, and existing numbers must not
     /// shift.
     /// </summary>
     public enum RapportTypeEnum
@@ -51,31 +51,10 @@ namespace Calmeria.Cargo
         GDPRReport = 35,
         PositionControlReport = 36,
         EmployeeSickChildRuleOverviewReport = 37,
-        AnsattHarSamtalebehovOverikt = 42,
-        AvklarteDagerPrDato = 43,
-        DepartmentsAssignedToUsers = 44,
-        ExportGDPR = 45,
-        ExtrasReport = 46,
-        ExtrasReportWithoutDetails = 47,
-        Feriesaldorapport = 48,
-        Lønnarttabell = 49,
-        MinWinTidCoreTimeRegistrationsReport = 50,
-        OversiktPonginterval = 52,
-        OvertimeReport = 53,
-        Projektprislistor = 54,
-        Registrations = 55,
-        ReportAttendanceValidation = 56,
-        ReportEmployeeInformation = 57,
-        Result = 58,
-        ResultFlex = 59,
-        ResultRapportStotting = 60,
-        ResultatSjekkListe = 61,
-        ResultaterPerDag = 62,
-        RevisionControl = 63,
-        SelfService = 64,
-        Tidkoder = 65,
-        TilleggsregistreringMedProsjektnummerRapport = 66,
-        Vakanser = 70,
-        WEAReport = 71,
+        AvklarteDagerPrDato = 38,
+        Projektprislistor = 39,
+        Tidkoder = 40,
+        TilleggsregistreringMedProsjektnummerRapport = 41,
+        Vakanser = 42,
     }
 }

@@ -14,7 +14,6 @@ namespace Calmeria.Cargo
         None = 6,
         AmlForDE = 7,
         AmlForQA = 8,
-        Csv = 9,
         Kryss = 10,
     }
 }

@@ -413,7 +413,7 @@ namespace Calmeria.DataAccess
                 sql.Append(employeeNavn + ", kategori_navn, jobb_navn");
 
                 var sortOrder = string.Empty;
-                // From the dashboard rows are always grouped by job name first; JobbNr sorting
+                // From the dashboard rows are always grouped by job name first; ProjectName sorting
                 // exists only outside the dashboard.
                 if (fromDashboard)
                 {
@@ -443,7 +443,7 @@ namespace Calmeria.DataAccess
                         case SorteringTypeEnum.ExternalEmployeeId:
                             sortOrder = " ORDER BY EmployeeId, jobb_navn";
                             break;
-                        case SorteringTypeEnum.JobbNr:
+                        case SorteringTypeEnum.ProjectName:
                             sortOrder = " ORDER BY  Department, jobb_navn, Employee";
                             break;
                     }

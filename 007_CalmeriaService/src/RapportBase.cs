@@ -515,7 +515,7 @@ namespace Calmeria.Service
 
 				switch (sortering)
 				{
-					case Cargo.SorteringTypeEnum.Personalnummer:
+					case Cargo.SorteringTypeEnum.Ansatt:
 						employeeList.SortByLastNameFirstName();
 						break;
 					case Cargo.SorteringTypeEnum.Avdeling:
@@ -526,7 +526,7 @@ namespace Calmeria.Service
 						// another.
 						first = true;
 						break;
-					case Cargo.SorteringTypeEnum.AnsattNr:
+					case Cargo.SorteringTypeEnum.ExternalEmployeeId:
 						employeeList.SortByExternalEmployeeIdPositionId();
 						break;
 				}

@@ -75,13 +75,13 @@ namespace Calmeria.Service
                 // sort type keeps the incoming order.
                 switch ( cargo.SorteringType )
                 {
-                    case SorteringTypeEnum.EtternavnFornavn:
+                    case SorteringTypeEnum.Ansatt:
                         liste.SortByLastNameFirstName();
                         break;
-                    case SorteringTypeEnum.AvdelingEtternavnFornavn:
+                    case SorteringTypeEnum.Avdeling:
                         liste.SortByDepartmentNameThenLastNameFirstName( _departmentList );
                         break;
-                    case SorteringTypeEnum.Ansattnr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         liste.SortByExternalEmployeeIdPositionId();
                         break;
                     default:

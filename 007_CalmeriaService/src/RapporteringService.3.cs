@@ -62,13 +62,13 @@ namespace Calmeria.Service
                 // Any other sort type keeps the order of cargo.AnsattListe as it arrived.
                 switch (cargo.SorteringType)
                 {
-                    case SorteringTypeEnum.EtterNavn:
+                    case SorteringTypeEnum.Ansatt:
                         ansattListe.SortByLastNameFirstName();
                         break;
                     case SorteringTypeEnum.Avdeling:
                         ansattListe.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
-                    case SorteringTypeEnum.EtterBedriftsLonnsnummerAnsattnummer:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         ansattListe.SortByExternalEmployeeIdPositionId();
                         break;
                 }

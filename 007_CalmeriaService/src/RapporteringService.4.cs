@@ -55,7 +55,7 @@ namespace Calmeria.Service
                 // walks the employees and not the correction nodes.
                 switch (cargo.SorteringType)
                 {
-                    case SorteringTypeEnum.Navn:
+                    case SorteringTypeEnum.Ansatt:
                         ansatte.SortByLastNameFirstName();
                         break;
                     case SorteringTypeEnum.Avdeling:

@@ -83,7 +83,7 @@ namespace Calmeria.Service
                 // incoming order.
                 switch (cargo.SorteringType)
                 {
-                    case SorteringTypeEnum.Navn:
+                    case SorteringTypeEnum.Ansatt:
                         temp.SortByLastNameFirstName();
                         break;
 
@@ -91,7 +91,7 @@ namespace Calmeria.Service
                         temp.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
 
-                    case SorteringTypeEnum.AnsattNr:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         temp.SortByExternalEmployeeIdPositionId();
                         break;
                 }

@@ -66,14 +66,14 @@ namespace Calmeria.Service {
                 // Only the last-name sort sets doEmpSort. That sort places all positions of one
                 // employee next to each other, which the combined total below relies on.
                 switch (cargo.SorteringType) {
-                    case SorteringTypeEnum.ETTERNAVN:
+                    case SorteringTypeEnum.Ansatt:
                         ansListe.SortByLastNameFirstName();
                         doEmpSort = true;
                         break;
                     case SorteringTypeEnum.Avdeling:
                         ansListe.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
-                    case SorteringTypeEnum.ANSATTNR:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         ansListe.SortByExternalEmployeeIdPositionId(); break;
                 }
 

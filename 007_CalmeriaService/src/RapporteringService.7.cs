@@ -86,17 +86,17 @@ namespace Calmeria.Service
                 // No department subtotals are written then, because sortByDepartment stays false.
                 switch (cargo.SorteringType)
                 {
-                    case SorteringTypeEnum.LastNameFirstName:
+                    case SorteringTypeEnum.Ansatt:
                         attributeList.SortByLastNameFirstName();
                         break;
-                    case SorteringTypeEnum.DepartmentAndLastNameFirstName:
+                    case SorteringTypeEnum.Avdeling:
                         // Department subtotals depend on this sort. It makes employees of the same
                         // department follow each other, so a subtotal is written only when the
                         // department changes.
                         attributeList.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         sortByDepartment = true;
                         break;
-                    case SorteringTypeEnum.ExternalEmployeeDepartment:
+                    case SorteringTypeEnum.ExternalEmployeeId:
                         attributeList.SortByExternalEmployeeIdPositionId();
                         break;
                 }

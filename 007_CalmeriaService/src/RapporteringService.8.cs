@@ -99,9 +99,9 @@ namespace Calmeria.Service
         #endregion
 
         /// <summary>
-        /// This maps each report type to its localized title. ResultatSjekkListe and Result share
-        /// the same title. Any type not listed throws NotImplementedException, so a new report type
-        /// needs a case here.
+        /// This maps each report type to its localized title. AssignedDepartmentsReport and
+        /// DepartmentsWithAssignedUsersReport share the same title. Any type not listed throws
+        /// NotImplementedException, so a new report type needs a case here.
         /// </summary>
         public static string GetReportNameFromReportType(RapportTypeEnum reportTypeEnum)
         {
@@ -155,8 +155,8 @@ namespace Calmeria.Service
                     return WinTid.ResultReportSelectedCategories;
                 case RapportTypeEnum.AuthorizationReport:
                     return WinTid.AuthorizationReport;
-                case RapportTypeEnum.ResultatSjekkListe :
-                case  RapportTypeEnum.Result:
+                case RapportTypeEnum.AssignedDepartmentsReport :
+                case  RapportTypeEnum.DepartmentsWithAssignedUsersReport:
                     return WinTid.DepartmentsAssignedToUsers;
                 case RapportTypeEnum.EmployeeInformationReport:
                     return WinTid.AnsattData;

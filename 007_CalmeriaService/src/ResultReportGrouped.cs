@@ -36,7 +36,7 @@ namespace Calmeria.Service
         public ResultReportGrouped()
         {
             _log.TraceEntry();
-            _rapportType = RapportTypeEnum.ResultRapportStotting;
+            _rapportType = RapportTypeEnum.ResultReportGroups;
             _log.TraceExit();
         }
 
@@ -175,7 +175,7 @@ namespace Calmeria.Service
             }
 
             // Dersom summering er valgt skal vi summere opp iforhold til _visDetail. Ellers velges vanlig sortering.
-            if (Sortering == SorteringTypeEnum.Navn && VisDetaljer)
+            if (Sortering == SorteringTypeEnum.Ansatt && VisDetaljer)
             {
                 _resultList = _resultList.OrderBy(x => x.AnsattNavn).ToList();
             }

@@ -48,7 +48,7 @@ namespace Calmeria.Service
         public SalaryReport()
         {
             Log.TraceEntry();
-            _rapportType = RapportTypeEnum.Lønnarttabell;
+            _rapportType = RapportTypeEnum.SalaryReport;
             Log.TraceExit();
         }
 

@@ -658,11 +658,11 @@ namespace Calmeria.Service.Menu
                 case ReportTypeHoliday:
                     return RapportTypeEnum.FerieRapport;
                 case ReportTypeOvertimeWithDescription:
-                    return RapportTypeEnum.OvertimeReport;
+                    return RapportTypeEnum.OvertidMedBegrunnelseRapport;
                 case ReportTypeResult:
                     return RapportTypeEnum.ResultatRapport;
                 case ReportTypeResultsPerDay:
-                    return RapportTypeEnum.ResultFlex;
+                    return RapportTypeEnum.ResultatPrDatoRapport;
                 case ReportTypeResultsPerReportGrouped:
                     return RapportTypeEnum.ResultReportGroups;
                 case ReportTypeResultCorrection:
@@ -670,7 +670,7 @@ namespace Calmeria.Service.Menu
                 case ReportTypeInData:
                     return RapportTypeEnum.IndataReport;
                 case ReportTypeRevision:
-                    return RapportTypeEnum.RevisionControl;
+                    return RapportTypeEnum.RevisionReport;
                 case ReportTypeSalary:
                     return RapportTypeEnum.SalaryReport;
                 case ReportTypeAttendance:
@@ -678,11 +678,11 @@ namespace Calmeria.Service.Menu
                 case ReportTypeApproval:
                     return RapportTypeEnum.GodkjenningsRapport;
                 case ReportTypeRegistrationCorrections:
-                    return RapportTypeEnum.Registrations;
+                    return RapportTypeEnum.RegistreringKorreksjonRapport;
                 case ReportTypeExtrasWithDescription:
-                    return RapportTypeEnum.ExtrasReport;
+                    return RapportTypeEnum.TilleggRegistreringerMedBeskrivelseRapport;
                 case ReportTypeExtras:
-                    return RapportTypeEnum.ExtrasReportWithoutDetails;
+                    return RapportTypeEnum.TilleggRegistreringerRapport;
                 case ReportTypeEmployeeTimePerProject:
                     return RapportTypeEnum.AnsattProsjektTimerRapport;
                 case ReportTypeHoursPerProject:
@@ -702,7 +702,7 @@ namespace Calmeria.Service.Menu
                 case ReportTypeEmployeeInformation:
                     return RapportTypeEnum.EmployeeInformationReport;
                 case ReportTypeWEA:
-                    return RapportTypeEnum.WEAReport;
+                    return RapportTypeEnum.AmlRapport;
                 case ReportTypePositionControl:
                     return RapportTypeEnum.PositionControlReport;
                 case ReportTypeAbsenceStatistics:

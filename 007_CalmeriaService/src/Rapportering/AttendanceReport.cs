@@ -51,7 +51,7 @@ namespace Calmeria.Service.Rapportering
             wageTypeService = new WageTypeService();
             ansattService = new AnsattService();
             CategoriesPerLine = 10;
-            _rapportType = RapportTypeEnum.OversiktPonginterval;
+            _rapportType = RapportTypeEnum.AttendanceReport;
             _displayList = new List<AttendanceReportDisplayCargo>();
             _resultList = new List<AttendanceReportResultsCargo>();
             Log.TraceExit();

@@ -28,7 +28,7 @@ namespace Calmeria.Service.Rapportering
 
         public EmployeeSickChildRuleOverviewReport()
         {
-            _rapportType = RapportTypeEnum.AnsattHarSamtalebehovOverikt;
+            _rapportType = RapportTypeEnum.EmployeeSickChildRuleOverviewReport;
             _employeeService = new Ansatt.EmployeeService();
             _employeeChildrenService = new Ansatt.EmployeeChildrenService();
             _firmaService = new FirmaService();
@@ -144,7 +144,7 @@ namespace Calmeria.Service.Rapportering
             {
                 case SorteringTypeEnum.Avdeling:
                     return rows.OrderBy(x => x.Department).ThenBy(x => x.EmployeeName).ToList();
-                case SorteringTypeEnum.AnsattNr:
+                case SorteringTypeEnum.ExternalEmployeeId:
                     return rows.OrderBy(x => x.ExternalEmployeeId).ToList();
                 default:
                     return rows.OrderBy(x => x.EmployeeName).ToList();

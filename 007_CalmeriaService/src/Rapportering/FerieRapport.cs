@@ -93,7 +93,7 @@ namespace Calmeria.Service.Rapportering
 		/// </summary>
 		public FerieRapport() : base()
 		{
-			_rapportType = RapportTypeEnum.Feriesaldorapport;
+			_rapportType = RapportTypeEnum.FerieRapport;
 		    _assignmentService = new AnsattTilordningService();
 		    _calculationSchemeService = new BeregningskjemaService();
 		    _employeeService = new EmployeeService();
@@ -766,7 +766,7 @@ namespace Calmeria.Service.Rapportering
                 VacationDuePlanned
             };
 
-            if (Sortering == SorteringTypeEnum.AvdelingAnsattnr)
+            if (Sortering == SorteringTypeEnum.Avdeling)
             {
                 formatParameters.TotalKolonne = Department;
             }

@@ -50,7 +50,7 @@ namespace Calmeria.Service.Rapportering
         public JobReport()
         {
             Log.TraceEntry();
-            _rapportType = RapportTypeEnum.SelfService;
+            _rapportType = RapportTypeEnum.JobReport;
             Log.TraceExit();
         }
 

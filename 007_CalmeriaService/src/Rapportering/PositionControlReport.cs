@@ -236,10 +236,10 @@ namespace Calmeria.Service.Rapportering
                 case SorteringTypeEnum.Ansatt:
                     results = allResults.OrderBy(x => x.EmployeeName);
                     break;
-                case SorteringTypeEnum.Avdeling_Ansatt:
+                case SorteringTypeEnum.Avdeling:
                     results = allResults.OrderBy(x => x.DepartmentName).ThenBy(x => x.EmployeeName);
                     break;
-                case SorteringTypeEnum.Ansattnr:
+                case SorteringTypeEnum.ExternalEmployeeId:
                     results = allResults.OrderBy(x => x.ExternalEmployeeId);
                     break;
                 default:

@@ -120,10 +120,10 @@ namespace Calmeria.Service.Rapportering
                 case RapportVisningEnum.Html:
                     switch (type)
                     {
-                        case RapportTypeEnum.ReportEmployeeInformation:
+                        case RapportTypeEnum.EmployeeInformationReport:
                             doc = HtmlRapport(doc, report + "/EmployeeInformationReport.xslt");
                             break;
-                        case RapportTypeEnum.ReportAttendanceValidation:
+                        case RapportTypeEnum.AttendanceReport:
                             doc = HtmlRapport(doc, report + "/AttendanceReport.xslt");
                             break;
                         default:
@@ -141,7 +141,7 @@ namespace Calmeria.Service.Rapportering
                     // launched and returned.
                     string pdfFile = Path.ChangeExtension(tempFile, ".pdf");
                     //this makes it so that the AttendanceReport defines its own XSL but still uses default if none exists. Might find a better structure but this will do for now.
-                    if (type == RapportTypeEnum.ReportAttendanceValidation)
+                    if (type == RapportTypeEnum.AttendanceReport)
                     {
                         // This XSL is read from the application base directory, not from the
                         // report path. The PDF branch therefore never uses the copied templates.
@@ -156,7 +156,7 @@ namespace Calmeria.Service.Rapportering
                 case RapportVisningEnum.Excel:
                     tempFile = Path.ChangeExtension(tempFile, ".xlsx");
 
-                    if (type == RapportTypeEnum.ReportAttendanceValidation)
+                    if (type == RapportTypeEnum.AttendanceReport)
                     {
                         _excelParser.ConvertXMLToExcelFromTargets(doc, tempFile, type, AttendanceReport.ReportXmlToExcel);
                     }
@@ -166,7 +166,7 @@ namespace Calmeria.Service.Rapportering
                     }
 
                     break;
-                case RapportVisningEnum.Csv:
+                case RapportVisningEnum.ExcelGraphical:
                     tempFile = Path.ChangeExtension(tempFile, ".xlsx");
                     throw new NotSupportedException($"Report type {type} has been deprecated and removed. Please use alternative reports.");
 
@@ -181,7 +181,7 @@ namespace Calmeria.Service.Rapportering
                 switch (visning)
                 {
                     case RapportVisningEnum.Excel:
-                    case RapportVisningEnum.Csv:
+                    case RapportVisningEnum.ExcelGraphical:
                         // The path is quoted because temp and user folder paths may contain
                         // spaces.
                         Process.Start("excel.exe", "\"" + tempFile + "\"");

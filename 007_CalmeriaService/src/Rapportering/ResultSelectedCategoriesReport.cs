@@ -126,13 +126,13 @@ namespace Calmeria.Service.Rapportering
                 }
 
                 // Order report result
-                if (Sortering == SorteringTypeEnum.AnsattNavn)
+                if (Sortering == SorteringTypeEnum.Ansatt)
                 {
                     // The summary flags depend on this order: rows of the same position and
                     // department must be adjacent for the totals to group correctly.
                     _reportResultList = _reportResultList.OrderBy(x => x.EmployeeName).ToList();
                 }
-                else if (Sortering == SorteringTypeEnum.Ansattnr)
+                else if (Sortering == SorteringTypeEnum.ExternalEmployeeId)
                 {
                     _reportResultList = _reportResultList.OrderBy(x => x.ExternalEmployeeId).ThenBy(x => x.PositionId).ToList();
                 }
@@ -407,7 +407,7 @@ namespace Calmeria.Service.Rapportering
                     // Department totals are written only when sorting by unit, yet they are summed
                     // and reset for every department flag, so under other sortings they are still
                     // cleared at each department change.
-                    if (dayResult.IsDepartmentSummary && Sortering == SorteringTypeEnum.Enhet)
+                    if (dayResult.IsDepartmentSummary && Sortering == SorteringTypeEnum.Avdeling)
                     {
                         row = xmlSerialisert.CreateNode(XmlNodeType.Element, "Row", "");
                         useBold = xmlSerialisert.CreateAttribute("bold");

@@ -191,7 +191,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 [AuditLogDataKey.Report] = new List<AuditLogCargoData>
                 {
-                    new AuditLogCargoData(null, RapportTypeEnum.ExportGDPR.ToString())
+                    new AuditLogCargoData(null, RapportTypeEnum.GDPRReport.ToString())
                 }
             };
 
