@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         ASCII = 0,
         Database = 1,
         XML = 2,
-        File = 3,
     }
 }

@@ -7,7 +7,6 @@ namespace Calmeria.Cargo
     {
         VariousExport = 0,
         AbsenceExport = 1,
-        SchemaTimeExport = 2,
-        SicknessPayment = 3,
+        SchemaTimeExport = 2
     }
 }

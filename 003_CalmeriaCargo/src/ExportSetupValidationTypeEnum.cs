@@ -11,11 +11,6 @@ namespace Calmeria.Cargo
         Row = 3,
         JsonRow = 4,
         ApiConfiguration = 5,
-        FilePath = 6,
-        Delimited = 7,
-        Directory = 8,
-        GeneralValidation = 9,
-        Json = 10,
-        Xml = 11,
+        FilePath = 6
     }
 }

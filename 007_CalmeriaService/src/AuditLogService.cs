@@ -2284,9 +2284,9 @@ namespace Calmeria.Service
             var dictionary = new Dictionary<ExportTypeEnum, string>
             {
                 {ExportTypeEnum.F, WinTid.Absence },
-                {ExportTypeEnum.Various, WinTid.Various },
-                {ExportTypeEnum.None, WinTid.Various },
-                {ExportTypeEnum.Miscellaneous, WinTid.Various }
+                {ExportTypeEnum.P, WinTid.Various },
+                {ExportTypeEnum.C, WinTid.Various },
+                {ExportTypeEnum.L, WinTid.Various }
             };
 
             var match = dictionary.TryGetValue(exportType, out string retVar);

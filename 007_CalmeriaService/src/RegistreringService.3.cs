@@ -129,7 +129,7 @@ namespace Calmeria.Service
             {
                 RegistreringCargo rc = GetRcAutoInn(cargo, regTid, tid, registreringsMedium);
                 _registreringSqlDb.LagreRegistrering(rc, t);
-                isr.EksporterInndata(rc, EksportMediumTypeEnum.File);
+                isr.EksporterInndata(rc, EksportMediumTypeEnum.ASCII);
             }
 
             RegistrationSequenceValidation(cargo, t);
@@ -148,7 +148,7 @@ namespace Calmeria.Service
             // stored and exported.
             cargo = osrv.JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, RegistreringTypeMediumEnum.EksterntSystem, 0, t);
             _registreringSqlDb.LagreRegistrering(cargo, t);
-            isr.EksporterInndata(cargo, EksportMediumTypeEnum.File);
+            isr.EksporterInndata(cargo, EksportMediumTypeEnum.ASCII);
 
             // CA and CB registrations never change the employee status.
             if (cargo.RegistrationType != "CA" && cargo.RegistrationType != "CB")
@@ -226,7 +226,7 @@ namespace Calmeria.Service
             {
                 RegistreringCargo rc = GetRcAutoInn(cargo, tidSomSkalLagres, tid, registreringsMedium);
                 _registreringSqlDb.LagreRegistrering(rc, t);
-                isr.EksporterInndata(rc, EksportMediumTypeEnum.File);
+                isr.EksporterInndata(rc, EksportMediumTypeEnum.ASCII);
             }
 
             cargo.Terminal = GetRegistrationConstant(registreringsMedium);
@@ -241,7 +241,7 @@ namespace Calmeria.Service
             long registrationId = _registreringSqlDb.LagreRegistrering(cargo, t);
             HandleJobRegistrationSaving(cargo, registrationId, t);
 
-            isr.EksporterInndata(cargo, EksportMediumTypeEnum.File);
+            isr.EksporterInndata(cargo, EksportMediumTypeEnum.ASCII);
 
             // Unlike the other paths, this one saves the status without comparing it with the
             // stored status time.

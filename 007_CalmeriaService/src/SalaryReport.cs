@@ -159,7 +159,7 @@ namespace Calmeria.Service
 
         /// <summary>
         /// Picks hours or days for a column. DefaultValue falls back to the category's own setting.
-        /// Hours and DayAndHour both give hours, and any other value gives days.
+        /// Hours and ExportHoursEmptyIf100PercentAbsence both give hours, and any other value gives days.
         /// </summary>
         private static VisningsModusEnum MapDisplayModus(ExportResultIn exportResultsIn, VisningsModusEnum categoryDisplayMode)
         {
@@ -168,7 +168,7 @@ namespace Calmeria.Service
             {
                 displayModus = categoryDisplayMode;
             }
-            else if (exportResultsIn == ExportResultIn.Hours || exportResultsIn == ExportResultIn.DayAndHour)
+            else if (exportResultsIn == ExportResultIn.Hours || exportResultsIn == ExportResultIn.ExportHoursEmptyIf100PercentAbsence)
             {
                 displayModus = VisningsModusEnum.Hours;
             }

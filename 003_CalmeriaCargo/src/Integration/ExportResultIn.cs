@@ -9,8 +9,6 @@ namespace Calmeria.Cargo.Integration
         Hours = 1,
         Days = 2,
         LeaveResultEmpty = 3,
-        ExportHoursEmptyIf100PercentAbsence = 4,
-        DayAndHour = 5,
-        Amount = 6
+        ExportHoursEmptyIf100PercentAbsence = 4
     }
 }

@@ -12,7 +12,6 @@ namespace Calmeria.Cargo.Integration
         Separated = 1,
         XML = 2,
         Table = 3,
-        Json = 4,
-        Preview = 5
+        Json = 4
     }
 }

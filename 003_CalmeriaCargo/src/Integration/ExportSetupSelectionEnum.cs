@@ -14,7 +14,5 @@ namespace Calmeria.Cargo.Integration
         AlphaNumericDepartment = 3,
         WageGroup = 4,
         SingleFirm = 5,
-        SubDepartment = 6,
-        AccordingToDepartmentsHolidayTransferMarking = 7,
     }
 }

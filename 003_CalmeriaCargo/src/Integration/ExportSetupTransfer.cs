@@ -7,7 +7,6 @@ namespace Calmeria.Cargo.Integration
     {
         FileArea = 0,
         API = 1,
-        None = 2,
         YearlyPeriod = 3
     }
 }

@@ -18,13 +18,6 @@ namespace Calmeria.Cargo.Integration
         A, // Myster
         S, // Schema
         H, // Høgia
-        Default,
-        Payment,
-        Piecework,
-        UtilizeTime,
-        Various,
-        None,
-        Miscellaneous,
         Balance,
     }
 }

@@ -434,9 +434,9 @@ namespace Calmeria.DataAccess.Integration
                     // the caller's catch wraps that in CouldNotFetchDataException.
                     return " AND (" + SQLHelper.ExpandInClause(" ep.company_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse)) + ")";
                 case ExportSetupSelectionEnum.Department:
-                // Department and sub-department selections use the same filter on the department
-                // id.
-                case ExportSetupSelectionEnum.SubDepartment:
+                // Department and alphanumeric department selections use the same filter on the
+                // department id.
+                case ExportSetupSelectionEnum.AlphaNumericDepartment:
                     return " AND (" + SQLHelper.ExpandInClause(" ep.department_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse)) + ")";
                 // Wage group selection adds no condition here.
                 case ExportSetupSelectionEnum.WageGroup:

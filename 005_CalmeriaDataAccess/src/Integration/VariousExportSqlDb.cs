@@ -1449,9 +1449,9 @@ namespace Calmeria.DataAccess.Integration
                     return AndWrapped(@" ep.company_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
 
                 case ExportSetupSelectionEnum.Department:
-                // The holiday transfer marking selection filters the same way as selected
+                // The alphanumeric department selection filters the same way as selected
                 // departments.
-                case ExportSetupSelectionEnum.AccordingToDepartmentsHolidayTransferMarking:
+                case ExportSetupSelectionEnum.AlphaNumericDepartment:
                     return AndWrapped(@" ep.department_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
 
                 case ExportSetupSelectionEnum.NoSelection:

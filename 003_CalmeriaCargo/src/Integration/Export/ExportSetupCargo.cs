@@ -492,9 +492,8 @@ namespace Calmeria.Cargo.Integration.Export
         }
         public static bool IsVariousExportType(ExportTypeEnum exportType)
         {
-            // This set is C, Default and P. It differs from IsVariousSetup, which checks P, C and
-            // L.
-            return exportType == ExportTypeEnum.C || exportType == ExportTypeEnum.Default || exportType == ExportTypeEnum.P;
+            // This set is C, L and P, the same as IsVariousSetup.
+            return exportType == ExportTypeEnum.C || exportType == ExportTypeEnum.L || exportType == ExportTypeEnum.P;
         }
         public static bool IsAbsenceExportType(ExportTypeEnum exportType) { return exportType == ExportTypeEnum.F; }
         public bool IsSchemaTimeExport { get { return !string.IsNullOrEmpty(this.SetupType) && this.SetupTypeEnum == ExportTypeEnum.A; } }
@@ -564,8 +563,7 @@ namespace Calmeria.Cargo.Integration.Export
         public bool IsAbsenceSetup { get { return this.SetupTypeEnum == ExportTypeEnum.F; } }
         public bool IsVariousSetup 
         { 
-            // Also unguarded against an empty SetupType. Includes L but not Default, unlike
-            // IsVariousExportType.
+            // Also unguarded against an empty SetupType.
             get { return this.SetupTypeEnum == ExportTypeEnum.P || this.SetupTypeEnum == ExportTypeEnum.C || this.SetupTypeEnum == ExportTypeEnum.L; } 
         }
         public bool HasPercentColumn

@@ -312,12 +312,12 @@ namespace Calmeria.DataAccess.Integration.Export
 
         private string GetApiExportTableNameByExportType(ExportTypeEnum exportType)
         {
-            // Absence goes to the absence table. Payment, Piecework and UtilizeTime share the
+            // Absence goes to the absence table. L, P and C share the
             // various table. Any other export type throws ArgumentException before any SQL runs.
             return exportType switch
             {
                 ExportTypeEnum.F => AbsenceTableName,
-                ExportTypeEnum.Payment or ExportTypeEnum.Piecework or ExportTypeEnum.UtilizeTime => VariousTableName,
+                ExportTypeEnum.L or ExportTypeEnum.P or ExportTypeEnum.C => VariousTableName,
                 _ => throw new ArgumentException($"Invalid export type - can not export to api for export type {exportType}"),
             };
         }

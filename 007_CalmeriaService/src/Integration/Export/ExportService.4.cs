@@ -347,7 +347,7 @@ namespace Calmeria.Service.Integration.Export
                 switch (esc.Selection)
                 {
                     case ((int)ExportSetupSelectionEnum.Department):
-                    case ((int)ExportSetupSelectionEnum.SubDepartment):
+                    case ((int)ExportSetupSelectionEnum.AlphaNumericDepartment):
                         // The assigned-only path compares the selected PelriMex as strings, while the
                         // database path converts them with Convert.ToInt32. A non-numeric ID
                         // throws, and the catch logs it and rethrows.

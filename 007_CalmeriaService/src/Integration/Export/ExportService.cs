@@ -90,9 +90,9 @@ namespace Calmeria.Service.Integration.Export
             SupportLibrary.Data.ITransactionHelper transaction =
                 SupportLibrary.Data.DataHelper.GetTransactionObject(null);
 
-            // A JSON setup with no transfer needs no target file, so path and file info are only
+            // A JSON setup that transfers to the API needs no target file, so path and file info are only
             // filled in for every other setup.
-            if (!(esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.None))
+            if (!(esc.IsJsonFormat && esc.ExportTransferOptionEnum == ExportSetupTransfer.API))
             {
                 // A path from the caller wins. Otherwise the path is built from the setup's folder
                 // and file name.

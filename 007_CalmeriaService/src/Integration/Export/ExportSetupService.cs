@@ -163,9 +163,9 @@ namespace Calmeria.Service.Integration.Export
                     case ExportSetupFormatEnum.FixedLength:
                         retStp.SetupFormat = _exportSetupSqlDb.GetExportSetupFormat(setupId, transactionHelper);
                         break;
-                    // Preview has no stored field rows. An empty list is supplied so that callers
-                    // can iterate without a null check.
-                    case ExportSetupFormatEnum.Preview:
+                    // The table format has no stored field rows. An empty list is supplied so
+                    // that callers can iterate without a null check.
+                    case ExportSetupFormatEnum.Table:
                         retStp.SetupFormat = new RelationCargoList<ExportSetupFormatCargo>();
                         break;
                     case ExportSetupFormatEnum.Json:
@@ -411,10 +411,10 @@ namespace Calmeria.Service.Integration.Export
                         break;
                     case ExportSetupFormatEnum.Separated:
                     case ExportSetupFormatEnum.FixedLength:
-                    // Preview setups are saved through the delimited/fixed path. On load they get
-                    // an empty list instead of a database read, so any saved Preview rows are not
+                    // Table setups are saved through the delimited/fixed path. On load they get
+                    // an empty list instead of a database read, so any saved table rows are not
                     // read back.
-                    case ExportSetupFormatEnum.Preview:
+                    case ExportSetupFormatEnum.Table:
                         this.SaveExportSetupFormat(exportSetupCargo.SetupFormat, exportSetupCargo.SetupId, transactionHelper);
                         break;
                     default:
@@ -1336,9 +1336,9 @@ namespace Calmeria.Service.Integration.Export
                     }
                     break;
                 }
-                case (int)ExportSetupFormatEnum.Preview:
+                case (int)ExportSetupFormatEnum.Table:
                 {
-                    // Preview rows ignore the stored field list and always produce these ten
+                    // Table rows ignore the stored field list and always produce these ten
                     // columns in a fixed order. The headers in GetExportDataHeadersForPreview
                     // follow the same order.
                     dataRow.Add(_exportService.ApplyFieldFormat(cargo.PositionIdString, int.MinValue, 0, string.Empty));
@@ -1488,7 +1488,7 @@ namespace Calmeria.Service.Integration.Export
             var dataRow = new List<string>();
 
             // Any format other than delimited or fixed length is read from SetupXmlFormat,
-            // including JSON and Preview.
+            // including JSON and Table.
             if (exportSetupCargo.Format == (int)ExportSetupFormatEnum.Separated || exportSetupCargo.Format == (int)ExportSetupFormatEnum.FixedLength)
             {
                 foreach (ExportSetupFormatCargo exportSetupFormatCargo in exportSetupCargo.SetupFormat)
@@ -1818,7 +1818,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     break;
                 }
-                case (int)ExportSetupFormatEnum.Preview:
+                case (int)ExportSetupFormatEnum.Table:
                 {
                     dataRowHeaders.Add(this.GetDataColumnHeaderTranslation((int) ProductionExportFieldEnum.EmployeePositionId,
                                                                      exportSetupCargo.SetupTypeEnum));
@@ -2144,11 +2144,11 @@ namespace Calmeria.Service.Integration.Export
                 {
 
                     string message = WinTid.SetupName + ": " + string.Format(WinTid.Validation_FieldMustBeBetween, 0, 0, 0, 1, 0, 256);
-                    validationModels.Add(new ValidationModel(message, ExportSetupValidationTypeEnum.GeneralValidation));
+                    validationModels.Add(new ValidationModel(message, ExportSetupValidationTypeEnum.Name));
                 }
-                // Preview and JSON setups have no file name, so the 1 to 250 character rule only
+                // Table and JSON setups have no file name, so the 1 to 250 character rule only
                 // applies to the file-based formats.
-                if (setup.Format != (int)ExportSetupFormatEnum.Preview && setup.Format != (int)ExportSetupFormatEnum.Json)
+                if (setup.Format != (int)ExportSetupFormatEnum.Table && setup.Format != (int)ExportSetupFormatEnum.Json)
                 {
                     if (setup.FileName == null || string.IsNullOrEmpty(setup.FileName) || setup.FileName.Trim().Length == 0 ||
                         setup.FileName.Trim().Length > 250)
@@ -2280,7 +2280,7 @@ namespace Calmeria.Service.Integration.Export
                     if (isEnabled)
                     {
                         var validation = WinTid.Wintid_Export_FilePath + ": " + WinTid.ExportFilePathError;
-                        validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.Directory));
+                        validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.FilePath));
                     }
                     return validationModels;
                 }
@@ -2299,7 +2299,7 @@ namespace Calmeria.Service.Integration.Export
                 if (havingInvalidChars || havingNavigationTokens || havingStreamSteganography)
                 {
                     var validation = WinTid.Wintid_Export_FilePath + ": " + WinTid.Wintid_Export_InvalidFilePath;
-                    validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.Directory));
+                    validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.FilePath));
                     return validationModels;
                 }
 
@@ -2323,7 +2323,7 @@ namespace Calmeria.Service.Integration.Export
             if (string.IsNullOrWhiteSpace(prefix))
             {
                 var validation = WinTid.Wintid_Export_FilePath + ": " + WinTid.FilePathStartMissingInSystem;
-                validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.Directory));
+                validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.FilePath));
                 return validationModels;
             }
 
@@ -2345,13 +2345,13 @@ namespace Calmeria.Service.Integration.Export
                 if (!fullPath.StartsWith(expectedPrefixDir, StringComparison.OrdinalIgnoreCase))
                 {
                     var validation = WinTid.Wintid_Export_FilePath + ": " + WinTid.ExportFilePathPrefixViolation;
-                    validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.Directory));
+                    validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.FilePath));
                 }
             }
             catch (Exception)
             {
                 var validation = WinTid.Wintid_Export_FilePath + ": " + WinTid.ExportFilePathError;
-                validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.Directory));
+                validationModels.Add(new ValidationModel(validation, ExportSetupValidationTypeEnum.FilePath));
             }
 
             return validationModels;
@@ -2613,7 +2613,7 @@ namespace Calmeria.Service.Integration.Export
                 if (jsonRow.FieldID == (int)JsonRelatedNodesEnum.Generic && jsonRow.JsonNodeTypeId == JsonNodeTypeEnum.Value)
                 {
                     var message = WinTid.JsonGenericFieldTypeIsOnlyAllowedWithObjectOrArrayNodeType;
-                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 }
 
                 if (jsonRow.FieldID != (int) JsonRelatedNodesEnum.Generic)
@@ -2623,7 +2623,7 @@ namespace Calmeria.Service.Integration.Export
                     if (jsonRow.JsonNodeTypeId == JsonNodeTypeEnum.Object || jsonRow.JsonNodeTypeId == JsonNodeTypeEnum.Array)
                     {
                         var message = WinTid.ObjectAndArrayTypeCanOnlyBeAppliedForJsonGeneric;
-                        AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                        AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                     }
                 }
 
@@ -2635,7 +2635,7 @@ namespace Calmeria.Service.Integration.Export
                 // blank name is reported later, as a missing mandatory column.
                 if (!string.IsNullOrEmpty(fieldName) && !ValidateFieldNameForJsonOrXml(jsonRow.JsonFieldName, out errorMessage, true))
                 {
-                    AddValidationModelIfItDoesntExist(new ValidationModel(errorMessage, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                    AddValidationModelIfItDoesntExist(new ValidationModel(errorMessage, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 }
                 AddJsonValidationErrorsIfFieldOrNodeMissing(cellContent, jsonRow, ref validationModels);
                 AddJsonValidationErrorsForSpecialFieldTypesIfExist(cellContent, jsonRow, auxInfo, ref validationModels);
@@ -2654,7 +2654,7 @@ namespace Calmeria.Service.Integration.Export
                 if (!ValidateDateFormat(jsonRow.Format))
                 {
                     var message = WinTid.Wintid_Export_InvalidDateFormatError;
-                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 }
             }
             else if (IsStaticTypeContent(cellContent))
@@ -2662,7 +2662,7 @@ namespace Calmeria.Service.Integration.Export
                 if (jsonRow.FieldValue?.Length > 256)
                 {
                     var message = WinTid.Wintid_Export_FieldValueLengthError;
-                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                    AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 }
             }
             else if (IsFreeTextTypeContent(cellContent))
@@ -2703,7 +2703,7 @@ namespace Calmeria.Service.Integration.Export
             if (fieldAndNodeMissing || nodeTypeMissing || fieldNameMissing || itsTypeGenericAndValueIsEmpty)
             {
                 var message = itsTypeGenericAndValueIsEmpty ? WinTid.ExportMandatoryJsonColumnsAreEmptyWithFieldValue : WinTid.ExportMandatoryJsonColumnsAreEmpty;
-                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID);
+                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID);
                 AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
             }
         }
@@ -2723,7 +2723,7 @@ namespace Calmeria.Service.Integration.Export
                         if (jsonRow.JsonFieldName?.ToUpper() == nodeName.ToUpper())
                         {
                             var message = WinTid.SameJsonFieldError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRowB.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRowB.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
 
@@ -2740,7 +2740,7 @@ namespace Calmeria.Service.Integration.Export
                         parentNode == jsonRow.JsonFieldName)
                     {
                         var message = WinTid.ExportConfigurationJsonFieldNameAndFieldGroupAreSame;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -2758,7 +2758,7 @@ namespace Calmeria.Service.Integration.Export
                               " " + localNewLineCharacter + "\r\n" +
                               "                                        " +
                               string.Join(localNewLineCharacter, auxInfo.Keys) + " " + localNewLineCharacter;
-                AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
             }
         }
 
@@ -2771,7 +2771,7 @@ namespace Calmeria.Service.Integration.Export
                 string errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                         "                                " + GetFormatsForErrorMessages(IsPercentTypeContent(cellContent) ? _percentageFormats : _resultNrFormats, WinTid.Wintid_Export_X100) : "";
                 var errorString = cellContent + " - " + WinTid.Wintid_Export_FormatNotSpecified + errorMessage;
-                AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 return;
             }
 
@@ -2782,7 +2782,7 @@ namespace Calmeria.Service.Integration.Export
                     string errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                             "                                        " + GetFormatsForErrorMessages(_percentageFormats, WinTid.Wintid_Export_X100) : "";
                     var errorString = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
-                    AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                    AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
                 }
             }
             else if (!ValidateHourFormat(jsonRow.Format))
@@ -2790,7 +2790,7 @@ namespace Calmeria.Service.Integration.Export
                 string errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                         "                                        " + GetFormatsForErrorMessages(_resultNrFormats, WinTid.Wintid_Export_X100) : "";
                 var errorString = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
-                AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                AddValidationModelIfItDoesntExist(new ValidationModel(errorString, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
             }
         }
 
@@ -2805,7 +2805,7 @@ namespace Calmeria.Service.Integration.Export
             if (!this.ValidateSubstringFormat(jsonRow.Format))
             {
                 var message = cellContent + " - " + WinTid.SubStringFormatValidation;
-                AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.Json, jsonRow.FieldOrderID), ref validationModels);
+                AddValidationModelIfItDoesntExist(new ValidationModel(message, ExportSetupValidationTypeEnum.JsonRow, jsonRow.FieldOrderID), ref validationModels);
             }
         }
 
@@ -2853,7 +2853,7 @@ namespace Calmeria.Service.Integration.Export
                         if (!string.IsNullOrEmpty(nodeTypeB) && nodeType == nodeTypeB && xmlRowB.XmlNodeTypeID == (int)XMLNodeTypeEnum.RootType)
                         {
                             var message = WinTid.Wintid_Export_BelowRootError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRowB.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRowB.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
 
@@ -2862,7 +2862,7 @@ namespace Calmeria.Service.Integration.Export
                             if (fieldNameA?.ToUpper() == fieldNameB.ToUpper())
                             {
                                 var message = WinTid.Wintid_Export_SameXMLFieldError;
-                                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRowB.FieldOrderID);
+                                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRowB.FieldOrderID);
                                 AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                             }
                         }
@@ -2876,7 +2876,7 @@ namespace Calmeria.Service.Integration.Export
                             fieldList.Contains(columnIdB))
                         {
                             var message = WinTid.Wintid_Export_ExportTypefieldMappingBelowRoot;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRowB.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRowB.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -2888,7 +2888,7 @@ namespace Calmeria.Service.Integration.Export
                             parentNodeBelow == xmlRow.XmlFieldName)
                         {
                             var message = WinTid.Wintid_Export_SameNamesError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -2898,7 +2898,7 @@ namespace Calmeria.Service.Integration.Export
                 var fieldName = xmlRow.XmlFieldName?.Trim();
                 if (!string.IsNullOrEmpty(fieldName) && !ValidateFieldNameForJsonOrXml(xmlRow.XmlFieldName, out errorMessage, false))
                 {
-                    var validationModel = new ValidationModel(errorMessage, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                    var validationModel = new ValidationModel(errorMessage, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                     AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                 }
 
@@ -2910,7 +2910,7 @@ namespace Calmeria.Service.Integration.Export
                         if (fieldValue != WinTid.Wintid_Export_GenericType)
                         {
                             var message = WinTid.Wintid_Export_GenericTypeError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -2922,7 +2922,7 @@ namespace Calmeria.Service.Integration.Export
                     if (!string.IsNullOrEmpty(xmlRow.XmlFieldName?.Trim()))
                     {
                         var message = WinTid.Wintid_Export_EmptyFieldGroupError;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
 
@@ -2931,7 +2931,7 @@ namespace Calmeria.Service.Integration.Export
                 if (string.IsNullOrEmpty(fieldValue) || string.IsNullOrEmpty(nodeType) || string.IsNullOrEmpty(fieldNameA))
                 {
                     var message = WinTid.Wintid_Export_MadatoryColumnError;
-                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                     AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                 }
                 if (IsDateTypeContent(fieldValue))
@@ -2939,7 +2939,7 @@ namespace Calmeria.Service.Integration.Export
                     if (!ValidateDateFormat(xmlRow.Format))
                     {
                         var message = WinTid.Wintid_Export_InvalidDateFormatError;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -2949,7 +2949,7 @@ namespace Calmeria.Service.Integration.Export
                     if (xmlRow.FieldValue?.Length > 256)
                     {
                         var message = WinTid.Wintid_Export_FieldValueLengthError;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -2960,7 +2960,7 @@ namespace Calmeria.Service.Integration.Export
                         var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + xmlRow.Format + ".\r\n" +
                                       "                                        " + WinTid.Wintid_Export_ValidFreeTextPelrimexAre + " " + localNewLineCharacter + "\r\n" +
                                       "                                        " + string.Join(localNewLineCharacter, auxInfo.Keys) + " " + localNewLineCharacter;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -2979,7 +2979,7 @@ namespace Calmeria.Service.Integration.Export
                                     var formatsMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                                          "                                        " + GetFormatsForErrorMessages(_percentageFormats, WinTid.Wintid_Export_X100) : "";
                                     var message = fieldValue + " - " + WinTid.Wintid_Export_InvalidFormat + formatsMessage;
-                                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                                     AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                                 }
                             }
@@ -2988,7 +2988,7 @@ namespace Calmeria.Service.Integration.Export
                                 var formatsMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                                      "                                        " + GetFormatsForErrorMessages(_resultNrFormats, WinTid.Wintid_Export_X100) : "";
                                 var message = fieldValue + " - " + WinTid.Wintid_Export_InvalidFormat + formatsMessage;
-                                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                                var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                                 AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                             }
                         }
@@ -2998,7 +2998,7 @@ namespace Calmeria.Service.Integration.Export
                         var formatsMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                              "                                " + GetFormatsForErrorMessages(IsPercentTypeContent(fieldValue) ? _percentageFormats : _resultNrFormats, WinTid.Wintid_Export_X100) : "";
                         var message = fieldValue + " - " + WinTid.Wintid_Export_FormatNotSpecified + formatsMessage;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -3007,7 +3007,7 @@ namespace Calmeria.Service.Integration.Export
                     if (!string.IsNullOrEmpty(xmlRow.Format) && !this.ValidateSubstringFormat(xmlRow.Format))
                     {
                         var message = fieldValue + " - " + WinTid.SubStringFormatValidation;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, xmlRow.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                 }
@@ -3186,13 +3186,13 @@ namespace Calmeria.Service.Integration.Export
                     if (row.FixedLength <= 0)
                     {
                         var message = WinTid.Wintid_Export_InvalidFieldLength;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
                     if (!string.IsNullOrEmpty(row.FillCharacter) && row.FillCharacter.Length > 1)
                     {
                         var message = WinTid.Wintid_Export_FillGreaterthan1Error;
-                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                     }
 
@@ -3205,7 +3205,7 @@ namespace Calmeria.Service.Integration.Export
                         if (!ValidateDateFormat(row.FieldFormat))
                         {
                             var message = WinTid.Wintid_Export_InvalidDateFormatError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3214,7 +3214,7 @@ namespace Calmeria.Service.Integration.Export
                         if (row.FieldFormat != null && row.FieldFormat.Length > 256)
                         {
                             var message = WinTid.Wintid_Export_FieldValueLengthError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3225,7 +3225,7 @@ namespace Calmeria.Service.Integration.Export
                             var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + row.FieldFormat + localNewLineCharacter + "\r\n" +
                                           "                                            " + WinTid.Wintid_Export_ValidFreeTextPelrimexAre + localNewLineCharacter + "\r\n" +
                                           "                                            " + string.Join(localNewLineCharacter, auxInfo.Keys) + localNewLineCharacter;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3244,7 +3244,7 @@ namespace Calmeria.Service.Integration.Export
                                                                              "                                            " + GetFormatsForErrorMessages(_percentageFormats, WinTid.Wintid_Export_X100)
                                                       : "";
                                         var message = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
-                                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                                        var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                                     }
                                 }
@@ -3253,7 +3253,7 @@ namespace Calmeria.Service.Integration.Export
                                     var errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                                          "                                            " + GetFormatsForErrorMessages(_resultNrFormats, WinTid.Wintid_Export_X100) : "";
                                     var message = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
-                                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                                    var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                                     AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                                 }
                             }
@@ -3263,7 +3263,7 @@ namespace Calmeria.Service.Integration.Export
                             var errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                                  "                                    " + GetFormatsForErrorMessages(IsPercentTypeContent(cellContent) ? _percentageFormats : _resultNrFormats, WinTid.Wintid_Export_X100) : "";
                             var message = cellContent + " - " + WinTid.Wintid_Export_FormatNotSpecified + errorMessage;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3274,7 +3274,7 @@ namespace Calmeria.Service.Integration.Export
                         if (setup.SumLevelEnum == ExportSetupSumLevel.PerPeriod)
                         {
                             var message = WinTid.CantUseWeekNumberWithPeriod;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3283,7 +3283,7 @@ namespace Calmeria.Service.Integration.Export
                         if (!string.IsNullOrEmpty(row.FieldFormat) && !this.ValidateSubstringFormat(row.FieldFormat))
                         {
                             var message = cellContent + " - " + WinTid.SubStringFormatValidation;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3302,7 +3302,7 @@ namespace Calmeria.Service.Integration.Export
                         if (!ValidateDateFormat(row.FieldFormat))
                         {
                             var message = WinTid.Wintid_Export_InvalidDateFormatError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3311,7 +3311,7 @@ namespace Calmeria.Service.Integration.Export
                         if (row.FieldFormat != null && row.FieldFormat.Length > 256)
                         {
                             var message = WinTid.Wintid_Export_FieldValueLengthError;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3328,7 +3328,7 @@ namespace Calmeria.Service.Integration.Export
                                           WinTid.Wintid_Export_ValidFreeTextPelrimexAre + localNewLineCharacter + "\r\n" +
                                           "                                           " +
                                           string.Join(localNewLineCharacter, auxInfo.Keys) + localNewLineCharacter;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3347,7 +3347,7 @@ namespace Calmeria.Service.Integration.Export
                                                                              "                                            " + GetFormatsForErrorMessages(_percentageFormats, WinTid.Wintid_Export_X100) : "";
                                         var message = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
                                         var validationModel = new ValidationModel(message,
-                                            ExportSetupValidationTypeEnum.Delimited, row.FieldOrderID);
+                                            ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                                     }
                                 }
@@ -3357,7 +3357,7 @@ namespace Calmeria.Service.Integration.Export
                                                                          "                                            " + GetFormatsForErrorMessages(_resultNrFormats, WinTid.Wintid_Export_X100) : "";
                                     var message = cellContent + " - " + WinTid.Wintid_Export_InvalidFormat + errorMessage;
                                     var validationModel = new ValidationModel(message,
-                                        ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                                        ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                                     AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                                 }
                             }
@@ -3367,7 +3367,7 @@ namespace Calmeria.Service.Integration.Export
                             var errorMessage = useValidFormats ? localNewLineCharacter + WinTid.Wintid_Export_ValidFormats + localNewLineCharacter + "\r\n" +
                                                                  "                                    " + GetFormatsForErrorMessages(IsPercentTypeContent(cellContent) ? _percentageFormats : _resultNrFormats, WinTid.Wintid_Export_X100) : "";
                             var message = cellContent + " - " + WinTid.Wintid_Export_FormatNotSpecified + errorMessage;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3377,7 +3377,7 @@ namespace Calmeria.Service.Integration.Export
                         if (setup.SumLevelEnum == ExportSetupSumLevel.PerPeriod)
                         {
                             var message = WinTid.CantUseWeekNumberWithPeriod;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3386,7 +3386,7 @@ namespace Calmeria.Service.Integration.Export
                         if (!string.IsNullOrEmpty(row.FieldFormat) && !this.ValidateSubstringFormat(row.FieldFormat))
                         {
                             var message = cellContent + " - " + WinTid.SubStringFormatValidation;
-                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Xml, row.FieldOrderID);
+                            var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
                         }
                     }
@@ -3608,7 +3608,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 // The message has no row order id. Repeated calls, such as from several row
                 // validators, therefore collapse into one entry through the duplicate check.
-                var validationModel = new ValidationModel(mandatoryMessage, ExportSetupValidationTypeEnum.Xml);
+                var validationModel = new ValidationModel(mandatoryMessage, ExportSetupValidationTypeEnum.XmlRow);
                 AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
             }
         }

@@ -841,10 +841,10 @@ namespace Calmeria.Service.Integration.Export
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Absence rows are picked by the SicknessPayment configuration type. Rows of any
+                // Absence rows are picked by the AbsenceExport configuration type. Rows of any
                 // other type are neither absence nor various here, and are not dismissed, but they
                 // are still counted in the audit log below.
-                var absenceRows = rowList.Where(x => x.ExportType == ExportSetupConfigurationTypeEnum.SicknessPayment).ToList();
+                var absenceRows = rowList.Where(x => x.ExportType == ExportSetupConfigurationTypeEnum.AbsenceExport).ToList();
                 if (absenceRows.Any())
                 {
                     _exportToApiSqlDb.DismissAbsenceExportRows(absenceRows.Select(x => x.RowId), t);

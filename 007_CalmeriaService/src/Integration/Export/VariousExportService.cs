@@ -565,7 +565,7 @@ namespace Calmeria.Service.Integration.Export
         }
 
         /// <summary>
-        /// Hours and Amount keep the result as fetched; Days swaps in ResultInDays.
+        /// Hours and UseCategorySetting keep the result as fetched; Days swaps in ResultInDays.
         /// </summary>
         private static void SetResultInHoursDaysOrBlank(IEnumerable<VariousExportCargo> list)
         {
@@ -577,7 +577,7 @@ namespace Calmeria.Service.Integration.Export
                         variousExportCargo.Result = variousExportCargo.ResultInDays;
                         break;
                     case ExportResultIn.Hours:
-                    case ExportResultIn.Amount: //don't mess with it so will show current result
+                    case ExportResultIn.UseCategorySetting: //don't mess with it so will show current result
                         break;
                     default: //blank value
                         // Double.MinValue marks the result as blank for whatever formats the
