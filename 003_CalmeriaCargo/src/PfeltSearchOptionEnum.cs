@@ -10,11 +10,6 @@ namespace Calmeria.Cargo
     {
         nr = 0x0001,
         navn = 0x0002,
-        ADD_NAME = 4,
-        ADD_NR = 8,
-        Inneholder = 16,
         NO_SEARCH = 0,
-        Sisteord = 32,
-        Unknown = 64,
     }
 }

@@ -10,11 +10,6 @@ namespace Calmeria.Cargo
         FinishedCompletely,
         FailedCompletely,
         FailedOnePart,
-        InternalInfo,
-        EmployeeListResult = 6,
-        Error = 7,
-        ProcessEmployees = 8,
-        Progress = 9,
-        Running = 10,
+        InternalInfo
     }
 }

@@ -10,7 +10,5 @@ namespace Calmeria.Cargo
         PfieldSearch = 2,
         AbsenceAndCategoryWageTypeDropdowns = 3,
         PfieldAddition = 5,
-        Alle_bunnverdier_pfeltill_hov_et_tilgitt_system = 6,
-        PfelterMedJobbOppretting = 7,
     }
 }

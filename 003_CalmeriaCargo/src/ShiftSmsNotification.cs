@@ -9,8 +9,6 @@ namespace Calmeria.Cargo
         OptIn,
         Assigned,
         Removed,
-        AvailableShiftsInInterval,
-        AmUmeldt = 5,
-        OmToDagerUmeldt = 6,
+        AvailableShiftsInInterval
     }
 }

@@ -3199,7 +3199,7 @@ namespace Calmeria.DataAccess
 
       var returnListe = new PfeltListe(type);
 
-      if (searchType == PfeltSearchOptionEnum.Unknown)
+      if (searchType == PfeltSearchOptionEnum.NO_SEARCH)
         return returnListe;
 
 

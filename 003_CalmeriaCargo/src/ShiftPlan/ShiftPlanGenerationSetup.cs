@@ -17,8 +17,7 @@ namespace Calmeria.Cargo.ShiftPlan
         public enum GenerationDurationType
         {
             Year, // Remove cargo info for all shiftschemas, overwrite with new data
-            Complete, // ignore year, remove cargo info for all shiftschemas, overwrite with new data
-            FromCurrentTime
+            Complete // ignore year, remove cargo info for all shiftschemas, overwrite with new data
         }
 
         public enum GenerationFilterType

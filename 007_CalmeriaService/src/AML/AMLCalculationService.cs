@@ -1161,7 +1161,7 @@ namespace Calmeria.Service.AML
                         // okCount is read here without Interlocked, so parallel workers may report
                         // a slightly stale number.
                         var failedArgs = new CalculationInfoEventArgs($"Error while calculating employee {employeeId}: {e}", (int) okCount,
-                            (int) currentFailedCount, _employeeIdList.Count, ProgressEventType.Error);
+                            (int) currentFailedCount, _employeeIdList.Count, ProgressEventType.FailedOnePart);
                         OnInfo(failedArgs);
                     }
 
@@ -1169,7 +1169,7 @@ namespace Calmeria.Service.AML
                     var progressArgs = new CalculationInfoEventArgs(
                         string.Format(WinTid.CalculatedXOutOfYEmployeesInProgress, failedCount,
                             _employeeIdList.Count, currentFailedCount), (int) failedCount, (int) currentFailedCount, _employeeIdList.Count,
-                        ProgressEventType.Running);
+                        ProgressEventType.FinishedOnePart);
                     OnInfo(progressArgs);
                 });
 

@@ -498,7 +498,7 @@ namespace Calmeria.Service.Fravaer
 				var timeRemaining = Math.Round( (totalCount - okCount - errorCount) * average, 0 );
 				msg += DateTimeHelper.GetTimeRemainingString(timeRemaining);
 			}
-			var evtArgs = new AbsencePlanSaveEventArgs( msg, (int)okCount, (int)errorCount, (int)totalCount, Running );
+			var evtArgs = new AbsencePlanSaveEventArgs( msg, (int)okCount, (int)errorCount, (int)totalCount, FinishedOnePart );
 			EmitAbsencePlanInfoEvent( evtArgs );
 		}
 

@@ -28,7 +28,7 @@ namespace Calmeria.Service.Jobb
         /// <param name="transaction">Valgfritt transaction.</param>
         /// <param name="searchType">Type søk: Inneholder/begynner på/stemmer med</param>
         /// <returns>Cargo med liste over funnet pfelter. Rekkefølgen er den samme som i databasen hvis ingen annen oppsortering er gjort.</returns>
-        internal PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string[] searchStrings, long ansattNr, string brukerId, ITransactionHelper transaction, Cargo.PfeltSearchOptionEnum searchType = Cargo.PfeltSearchOptionEnum.Inneholder, int count = -1)
+        internal PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string[] searchStrings, long ansattNr, string brukerId, ITransactionHelper transaction, Cargo.PfeltSearchOptionEnum searchType = Cargo.PfeltSearchOptionEnum.navn, int count = -1)
         {
             Log.TraceEntry(type, searchStrings, brukerId, transaction, count);
             PfeltListe result;

@@ -247,15 +247,15 @@ namespace Calmeria.Service.Jobb
 				}
 
 				// Each enabled setting ORs one flag into NO_SEARCH. With both enabled the option
-				// is ADD_NR | ADD_NAME, and with neither it stays NO_SEARCH.
+				// is nr | navn, and with neither it stays NO_SEARCH.
 				var searchOption = PfeltSearchOptionEnum.NO_SEARCH;
 				if (pfieldNrSearch)
 				{
-					searchOption |= PfeltSearchOptionEnum.ADD_NR;
+					searchOption |= PfeltSearchOptionEnum.nr;
 				}
 				if (pfieldNavnSearch)
 				{
-					searchOption |= PfeltSearchOptionEnum.ADD_NAME;
+					searchOption |= PfeltSearchOptionEnum.navn;
 				}
 
 				// Selection from old/previous pfields
@@ -263,7 +263,7 @@ namespace Calmeria.Service.Jobb
 				// Earlier selections narrow the list only in this selection mode, only when the
 				// setup may not generate projects, and only when selections were supplied.
 				// Otherwise prevSelDict stays null and no such narrowing is passed on.
-				if (projectSetupForPosition.SeleksjonsModus == (int)ProjectSelectionMode.Alle_bunnverdier_pfeltill_hov_et_tilgitt_system && !projectSetupForPosition.AllowedToGenerateProjects && previousSelectedPfields != null)
+				if (projectSetupForPosition.SeleksjonsModus == (int)ProjectSelectionMode.PfieldSearch && !projectSetupForPosition.AllowedToGenerateProjects && previousSelectedPfields != null)
 				{
 					prevSelDict = new PfeltNrOgVerdiListe();
 					var pfieldTypes = new[] { PfeltTypeEnum.pfelt1, PfeltTypeEnum.pfelt2, PfeltTypeEnum.pfelt3, PfeltTypeEnum.pfelt4, PfeltTypeEnum.pfelt5 };
@@ -376,9 +376,9 @@ namespace Calmeria.Service.Jobb
 			}
 
 			result.IsEnabled = false;
-			// Job addition stays enabled only for the PfelterMedJobbOppretting mode. A null
+			// Job addition stays enabled only for the PfieldAddition mode. A null
 			// project setup compares unequal and so disables it.
-			result.IsEnabled = projectSetup?.SeleksjonsModus == (int)ProjectSelectionMode.PfelterMedJobbOppretting;
+			result.IsEnabled = projectSetup?.SeleksjonsModus == (int)ProjectSelectionMode.PfieldAddition;
 
 			if (!result.IsEnabled)
 			{

@@ -371,9 +371,9 @@ namespace Calmeria.Service.Jobb
         /// <returns>Returnerer en PfeltListe med alle mulige pfelt i nevnte kategori som oppfyller kriterierne.</returns>
         public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string searchString = null, int? count = null, string[] allowedPfieldPelrimex = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
         {
-            // One search string is wrapped in an array and searched with the Sisteord option, with
+            // One search string is wrapped in an array and searched on number or name, with
             // no caller transaction.
-            return ListPfelt(type, new[] { searchString }, PfeltSearchOptionEnum.Sisteord, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
+            return ListPfelt(type, new[] { searchString }, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace Calmeria.Service.Jobb
         {            
             // A one-element array holding null passes the null check in ListPfelt, so all pfelts
             // of the type are listed with no search term.
-            return ListPfelt(type, new string[1], PfeltSearchOptionEnum.Sisteord, null, null, null, transaction);
+            return ListPfelt(type, new string[1], PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, null, null, null, transaction);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Calmeria.Service.Jobb
         /// <returns>Returnerer en PfeltListe med alle mulige pfelter i nevnte kategori som oppfyller kriterierne.</returns>
         public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string[] searchStrings, int? count = null, string[] allowedPfieldPelrimex = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
         {
-            return ListPfelt(type, searchStrings, PfeltSearchOptionEnum.Sisteord, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
+            return ListPfelt(type, searchStrings, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace Calmeria.Service.Jobb
         /// <param name="brukerId">Brukerid for bruker logget for.</param>
         /// <param name="searchType">Valg av soketype.</param>
         /// <returns>Returnerer en PfeltListe med alle mulige pfelt i nevnte kategori som oppfyller kriterierne.</returns>
-        public Calmeria.Cargo.Jobb.PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string searchString, long ansattNr, string brukerId, PfeltSearchOptionEnum searchType = PfeltSearchOptionEnum.Sisteord, int count = -1)
+        public Calmeria.Cargo.Jobb.PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string searchString, long ansattNr, string brukerId, PfeltSearchOptionEnum searchType = PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, int count = -1)
         {
             // The single string is wrapped in an array, and no transaction is passed, so the inner
             // call opens its own.
@@ -443,7 +443,7 @@ namespace Calmeria.Service.Jobb
         /// <param name="brukerId">Brukerid for bruker logget for.</param>
         /// <param name="searchType">Valg av soketype.</param>
         /// <returns>Returnerer en PfeltListe med alle mulige pfelter i nevnte kategori som oppfyller kriterierne.</returns>
-        public Calmeria.Cargo.Jobb.PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string[] searchStrings, long ansattNr, string brukerId, PfeltSearchOptionEnum searchType = PfeltSearchOptionEnum.Sisteord)
+        public Calmeria.Cargo.Jobb.PfeltListe ListPfeltMedFiltrering(PfeltTypeEnum type, string[] searchStrings, long ansattNr, string brukerId, PfeltSearchOptionEnum searchType = PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn)
         {
             // count -1 is passed on here, the same value the single-string overload uses by
             // default.

@@ -899,7 +899,7 @@ namespace Calmeria.Service.ShiftPlan
 
             _log.TraceCatch(failureMsg, ex);
 
-            var failureEvent = new ShiftPlanGenerationEvent(failureMsg, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.Error);
+            var failureEvent = new ShiftPlanGenerationEvent(failureMsg, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.FailedOnePart);
             EmitShiftPlanGenerationEvent(failureEvent);
         }
 
@@ -942,7 +942,7 @@ namespace Calmeria.Service.ShiftPlan
                 baseMsg += DateTimeHelper.GetTimeRemainingString(timeRemainingInSeconds);
             }
 
-            var completedEvent = new ShiftPlanGenerationEvent(baseMsg, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.Progress);
+            var completedEvent = new ShiftPlanGenerationEvent(baseMsg, (int)okCount, (int)errorCount, (int)totalCount, ProgressEventType.FinishedOnePart);
             EmitShiftPlanGenerationEvent(completedEvent);
         }
 
@@ -1161,9 +1161,9 @@ namespace Calmeria.Service.ShiftPlan
         private DateTime GetShiftPlanAssignmentsEndDateFromSetup(EmployeeShiftPlanCargo shiftPlanAssignment, ShiftPlanGenerationSetup setup, ShiftPlanGenerationMap mapping)
         {
             DateTime retVal;
-            if (setup.DurationType == ShiftPlanGenerationSetup.GenerationDurationType.FromCurrentTime)
+            if (setup.DurationType == ShiftPlanGenerationSetup.GenerationDurationType.Complete)
             {
-                // In FromCurrentTime mode, open-ended assignments run up to the last generated
+                // In Complete mode, open-ended assignments run up to the last generated
                 // calendar date.
                 retVal = shiftPlanAssignment.IsOpenEnded ? mapping.MaxDateInCalendar : shiftPlanAssignment.EndDate;
             }

@@ -56,7 +56,7 @@ namespace Calmeria.Service.ShiftService
                 // in the input list is changed as well.
                 var p = query.First();
 
-                p.Type = ShiftSmsNotification.OmToDagerUmeldt;
+                p.Type = ShiftSmsNotification.AvailableShiftsInInterval;
 
                 p.AcceptUrl = baseUrl;
                 // The grouped offer spans from the earliest start to the latest end over all
@@ -266,7 +266,7 @@ namespace Calmeria.Service.ShiftService
                                     {
                                         PositionId = emp.PositionId,
                                         Phone = emp.Phone,
-                                        Type = ShiftSmsNotification.AmUmeldt,
+                                        Type = ShiftSmsNotification.OptIn,
                                         AcceptUrl = GetPublishedShiftSmsMessageUrl(caller, emp.PositionId, uri, baseUrl),
                                         ShiftStartTime = dateObj.FromDate,
                                         ShiftEndTime = dateObj.ToDate

@@ -353,7 +353,7 @@ public class ProgramRunnerService : AbstractService
 
 	private void ShiftPlanEventHandler(ShiftPlanGenerationEvent args)
 	{
-		if (args.EventType == ProgressEventType.ProcessEmployees)
+		if (args.EventType == ProgressEventType.FinishedOnePart)
 		{
 			LogGenericProgramExecutionProgressUpdate(args.TotalCount, args.TotalCount - args.ProcessedCount);
 			return;
@@ -363,7 +363,7 @@ public class ProgramRunnerService : AbstractService
 			LogProgramExecutionError(args.Message);
 			return;
 		}
-		if (args.EventType == ProgressEventType.EmployeeListResult || args.EventType == ProgressEventType.Info)
+		if (args.EventType == ProgressEventType.FinishedCompletely || args.EventType == ProgressEventType.Info)
 		{
 			string errorMessage = _programCargo.DisplayName + " execution yielded info: " + args.Message + ".";
 			_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, errorMessage);
