@@ -7,6 +7,5 @@ namespace Calmeria.Cargo
     {
         Default = 0,
         Reports = 1,
-        Faner = 2,
     }
 }

@@ -11,11 +11,6 @@ namespace Calmeria.Cargo
         Web = 5,
         Dashboard = 6,
         Management = 7,
-        Configuration = 8,
-        Cargo = 9,
-        WinTidLederProgramoppsett = 10,
-        WinTidLederSkjermbilde = 11,
-        WinTid_Leder = 12,
-        WinTid_MinTid = 13,
+        Configuration = 8
     }
 }

@@ -196,12 +196,12 @@ namespace Calmeria.Service.Grunndata
                             case 6:
                             case 7:
                             case 8:
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WinTid_Leder.ToString(), Resources.WinTid.WinTid_Dashboard);
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WinTidLederProgramoppsett.ToString(), Resources.WinTid.ProgramOppsett);
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WinTidLederSkjermbilde.ToString(), Resources.WinTid.WinTid_Leder);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.Dashboard.ToString(), Resources.WinTid.WinTid_Dashboard);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.Configuration.ToString(), Resources.WinTid.ProgramOppsett);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.Management.ToString(), Resources.WinTid.WinTid_Leder);
                                 break;
                             case 5:
-                                cargo.Navn = cargo.Navn.Replace(Moduls.WinTid_MinTid.ToString(), Resources.WinTid.WinTid_MinTid);
+                                cargo.Navn = cargo.Navn.Replace(Moduls.Web.ToString(), Resources.WinTid.WinTid_MinTid);
                                 break;
                             case 2:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Wintid.ToString(), Resources.WinTid.ModulWinTid);

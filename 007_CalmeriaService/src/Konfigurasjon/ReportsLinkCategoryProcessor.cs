@@ -15,8 +15,8 @@ namespace Calmeria.Service.Konfigurasjon
     /// </summary>
     public class ReportsLinkCategoryProcessor : LinkCategoryProcessor
     {
-        private const Moduls FunksjonModul = Moduls.Cargo;
-        private const FunksjonType FunctionType = FunksjonType.Faner;
+        private const Moduls FunksjonModul = Moduls.Management;
+        private const FunksjonType FunctionType = FunksjonType.Reports;
         private const bool IsFunksjonReadOnly = true;
 
         private readonly ExternalLinkSqlDB _sql;
