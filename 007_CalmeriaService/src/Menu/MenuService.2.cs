@@ -71,7 +71,7 @@ namespace Calmeria.Service.Menu
             var favouritesElement = new MenuElement
             {
                 Name = WinTid.WinTid_Generell_Favourites,
-                Id = WebHovedMenyEnum.SAMFavourites,
+                Id = WebHovedMenyEnum.GroupFavourites,
                 NodeType = MenuNodeType.ParentNode,
                 IsFavourite = true,
                 CanSetFavourite = false,
@@ -200,11 +200,11 @@ namespace Calmeria.Service.Menu
                 }
                 else
                 {
-                    if (menuItem.ParentId == WebHovedMenyEnum.LPRRapportMeny) //Report pages
+                    if (menuItem.ParentId == WebHovedMenyEnum.GroupReports) //Report pages
                     {
                         // Every page under the report menu is shown or hidden together, based on
                         // access to the Reports page.
-                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.RapportSiden);
+                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.Reports);
                     }
                     else if (menuItem.Id == WebHovedMenyEnum.RapportNy) //Info & announcements page
                     {
@@ -286,18 +286,18 @@ namespace Calmeria.Service.Menu
         }
 
         /// <summary>
-        /// With full access the item uses the AbsenceOverview id and carries TilgangNy as extra
-        /// data. Otherwise the item uses the TilgangNy id directly.
+        /// Both variants use the AbsenceOverview id; with full access the item also names
+        /// AbsenceOverview as its controller.
         /// </summary>
         private static MenuBuildItem GetAbsenceOverviewMenu(bool useFullAbsenceOverview)
         {
             if (useFullAbsenceOverview)
             {
                 return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, 
-                    MenuNodeType.ChildNodeWith2Parents, null, WebHovedMenyEnum.TilgangNy);
+                    MenuNodeType.ChildNodeWith2Parents, null, WebHovedMenyEnum.AbsenceOverview);
             }
             
-            return new MenuBuildItem(WebHovedMenyEnum.TilgangNy, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.ChildNodeWith2Parents);
+            return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.ChildNodeWith2Parents);
         }
 
         public static MenuCargo BuildEmployeeMenu(bool hasFullAccessToAbsenceOverview, bool accessToProductionPages)
@@ -367,7 +367,7 @@ namespace Calmeria.Service.Menu
         private static bool CanSetMenuIdAsFavourite(WebHovedMenyEnum id)
         {
             // The news page and the favourites node itself can never be marked as favourites.
-            return id != WebHovedMenyEnum.RapportNy && id != WebHovedMenyEnum.SAMFavourites;
+            return id != WebHovedMenyEnum.RapportNy && id != WebHovedMenyEnum.GroupFavourites;
         }
 
         public List<FavouriteItem> ListMenuFavouritesForManager(string username)

@@ -247,7 +247,7 @@ namespace Calmeria.Service.Menu
 
                 // The delete-all pseudo item is never deleted as a row itself; its removal goes
                 // through the deleteChildren branch, which uses the full list read above.
-                bool deletingAll = menuItemToDelete == WebHovedMenyEnum.FavoritterAlleSammen;
+                bool deletingAll = menuItemToDelete == WebHovedMenyEnum.GroupFavourites;
                 if (!deletingAll)
                     MenuSqlDB.DeleteUserMenuFavouriteItems(new List<WebHovedMenyEnum> { menuItemToDelete }, favItem, trans);
 
@@ -421,7 +421,7 @@ namespace Calmeria.Service.Menu
                 {
                     // Only the self-registration menu is kept, and only if the setup's menu list
                     // has it.
-                    return applicationOptions.MenyListe.Keys.Where(x => x == (int)WebHovedMenyEnum.EgenregistreringMeny).ToArray();
+                    return applicationOptions.MenyListe.Keys.Where(x => x == (int)WebHovedMenyEnum.Registration).ToArray();
                 }
                 else if (!applicationOptions.AllowInternetAccess)
                 {

@@ -26,14 +26,14 @@ namespace Calmeria.Service.Menu
             // added here appears on every employee's page set.
             var personalPagesForEachEmployee = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Maintenance                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.Dashboard                      , WinTid.WinTidDashboard                                             , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.FravaersPlan                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ABSENCE_PLAN_GROUPED_v2                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.RESULTS                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SICK_LEAVES_AND_LEAVE_OF_ABSENCE       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.APPROVAL                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.KOSTNADSSTED                           , WinTid.Kostnadsted                                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.AbsencePlanGroups                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Overview                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SickLeave       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.SummaryApproval                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.CostCenterApproval                           , WinTid.Kostnadsted                                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.ContingencyOverview                   , WinTid.ContingencyOverview                                       , MenuNodeType.WIN_WEB_PAGE)
             };
 
@@ -46,18 +46,18 @@ namespace Calmeria.Service.Menu
 
             var administrativePages = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.ADMIN                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Statuses                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.GroupPersonalia                             , WinTid.Personalia                                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.AdministrativesNotRegisteringTime, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SKIFT_UTREGNING                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.ChangeCalculationSchemes                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.Calculation                            , WinTid.Calculation                                                , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.DeleteRegistrationData                         , WinTid.DeleteTimeData                                             , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.DeleteResignedPersonnel                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.HolidayTransfer                        , WinTid.Ferieoverforing                                            , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.PLANNING                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.STAFF_OVERVIEW_v2                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.HENDELSESOVERSIKT                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.FAKTURERING                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.WorkSchedule                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.StaffingOverview                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.YearlyAbsenceOverview                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.DeleteUser            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.EmployeeLog                            , WinTid.AnsattLogg                                                 , MenuNodeType.WIN_WEB_PAGE),
                 new MenuBuildItem(WebHovedMenyEnum.EmployeeInformation                   , WinTid.EmployeeInformation                                        , MenuNodeType.WIN_WEB_PAGE),
@@ -86,7 +86,7 @@ namespace Calmeria.Service.Menu
             var buildList = new List<MenuBuildItem>();
 
             buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MyPage,                Resources.WinTid.Mobil_Meny_Registrering));
-            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.MANAGE_SHIFTS,             Resources.WinTid.Mobil_Meny_Vedlikehold));
+            buildList.Add(new MenuBuildItem(WebHovedMenyEnum.Maintenance,             Resources.WinTid.Mobil_Meny_Vedlikehold));
             buildList.Add(new MenuBuildItem(WebHovedMenyEnum.FravaersPlan,              Resources.WinTid.Mobil_Meny_Fravaersplan));
 
 
@@ -97,7 +97,7 @@ namespace Calmeria.Service.Menu
                 var activities = new List<MenuBuildItem>
                 {
                     new MenuBuildItem(WebHovedMenyEnum.ActivityAllocation,Resources.WinTid.Menu_ActivityAllocation),
-                    new MenuBuildItem(WebHovedMenyEnum.WIN_TID_PRODUCTION_ASSIGNMENT_STATISTIC, Resources.WinTid.WinTid_Prosjekt_Fordelingsstatistikk)
+                    new MenuBuildItem(WebHovedMenyEnum.ActivityStatistics, Resources.WinTid.WinTid_Prosjekt_Fordelingsstatistikk)
                 };
 
                 // The grouping node has no real page behind it, so its id is cast from
@@ -112,15 +112,15 @@ namespace Calmeria.Service.Menu
             // the menu.
             var parentAbsenceOverview = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.RESULTS, Resources.WinTid.MinTid_Meny_Resultater)
+                new MenuBuildItem(WebHovedMenyEnum.Overview, Resources.WinTid.MinTid_Meny_Resultater)
             };
 
-            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.PLANNING, Resources.WinTid.Mobil_Meny_WorkSchedule));
+            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.WorkSchedule, Resources.WinTid.Mobil_Meny_WorkSchedule));
             // The absence overview entry depends on accessToFullAbsenceOverview, which decides
             // which variant GetAbsenceOverviewMenu returns.
             parentAbsenceOverview.Add(GetAbsenceOverviewMenu(accessToFullAbsenceOverview));
 
-            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.HENDELSESOVERSIKT, Resources.WinTid.Mobil_Meny_YearlyAbsenceOverview));
+            parentAbsenceOverview.Add(new MenuBuildItem(WebHovedMenyEnum.YearlyAbsenceOverview, Resources.WinTid.Mobil_Meny_YearlyAbsenceOverview));
 
             // Each report reuses the RAPPORTER page and is told apart only by its RouteValue
             // string, so the ReportType constants must keep matching what that page expects; each

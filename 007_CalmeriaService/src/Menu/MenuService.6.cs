@@ -49,11 +49,11 @@ public partial class MenuService : AbstractService {
     private static List<MenuBuildItem> GetBuildListForFollowUp() {
         return new() {
             new(WebHovedMenyEnum.GroupFollowUp, WinTid.WinTid_Leder_Oppfolging, MenuNodeType.Parent, new() {
-                new(WebHovedMenyEnum.DagOversikt,
+                new(WebHovedMenyEnum.DailyFollowUp,
                     WinTid.DagOversikt,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Mobil_Meny_AnsattFravaerOppfolging,
+                new(WebHovedMenyEnum.SickLeaveFollowUp,
                     WinTid.Mobil_Meny_SickLeaveFollowUp,
                     MenuNodeType.Child
                 ),
@@ -61,7 +61,7 @@ public partial class MenuService : AbstractService {
                     WinTid.RequestedPlannedAbsence,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.KategoriFravaer,
+                new(WebHovedMenyEnum.CategoryAndAbsenceWarnings,
                     WinTid.Wintid_General_CategoryAndAbsenceWarnings,
                     MenuNodeType.Child
                 ),
@@ -96,7 +96,7 @@ public partial class MenuService : AbstractService {
                     WinTid.Avrunding,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Overtid,
+                new(WebHovedMenyEnum.MinMaxOvertimeLimit,
                     WinTid.MinMaxOvertimeRules,
                     MenuNodeType.Child
                 ),
@@ -104,7 +104,7 @@ public partial class MenuService : AbstractService {
                     WinTid.BreakRules,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.GenerellLonn_Laerdag,
+                new(WebHovedMenyEnum.Extras,
                     WinTid.WinTid_Generell_Tillegg,
                     MenuNodeType.Child
                 ),
@@ -120,7 +120,7 @@ public partial class MenuService : AbstractService {
                     WinTid.Helligdagsprofiler,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.KalenderVisning,
+                new(WebHovedMenyEnum.Calendar,
                     WinTid.Wintid_Calender,
                     MenuNodeType.Child
                 ),
@@ -133,11 +133,11 @@ public partial class MenuService : AbstractService {
                     WinTid.FunctionName_BalanceRoundingOff_MenuTranslation,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Mobil_Meny_Shiftplan,
+                new(WebHovedMenyEnum.ShiftPlan,
                     WinTid.Mobil_Meny_ShiftPlan,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Mobil_Meny_ShiftplanAssignment,
+                new(WebHovedMenyEnum.ShiftPlanAssignments,
                     WinTid.Mobil_Meny_ShiftPlanAssignment,
                     MenuNodeType.Child
                 ),
@@ -164,12 +164,12 @@ public partial class MenuService : AbstractService {
                     WinTid.AttendanceCodes,
                     MenuNodeType.Child
                 ),
-                new(WebHovedMenyEnum.Extrafelt,
+                new(WebHovedMenyEnum.ExtrasCode,
                     WinTid.Extras,
                     MenuNodeType.Child
                 ),
                 new(WebHovedMenyEnum.CategoryCode, WinTid.WinTid_Generell_Kategorier, MenuNodeType.Child),
-                new(WebHovedMenyEnum.TimeCodes, WinTid.Wintid_Wagetype, MenuNodeType.Child),
+                new(WebHovedMenyEnum.WageType, WinTid.Wintid_Wagetype, MenuNodeType.Child),
                 new(WebHovedMenyEnum.CountryCodes, WinTid.CountryCodes, MenuNodeType.Child),
             }),
         };

@@ -19,7 +19,7 @@ namespace Calmeria.Service.Menu
             // reach the section as well as the right on an individual report. The children appear
             // in the order listed here; moving an entry moves it in the menu.
             return new MenuBuildItem(
-                WebHovedMenyEnum.Reports_Absences_Root,
+                WebHovedMenyEnum.GroupAbsenceReports,
                 WinTid.WinTid_Generell_Fravaer,
                 MenuNodeType.Endpoint,
                 new List<MenuBuildItem>
@@ -104,7 +104,7 @@ namespace Calmeria.Service.Menu
             // ReportType route constant and its own right. Reusing another entry's route would
             // open that entry's report.
             return new MenuBuildItem(
-                WebHovedMenyEnum.Reports_Results_Root,
+                WebHovedMenyEnum.GroupResultsReports,
                 WinTid.ResultsStandard,
                 MenuNodeType.Endpoint,
                 new List<MenuBuildItem>
@@ -258,7 +258,7 @@ namespace Calmeria.Service.Menu
             // name differs from its route constant. Renaming either one must keep this pairing, or
             // the entry ends up checked against a different right.
             return new MenuBuildItem(
-                WebHovedMenyEnum.Reports_Registrations_Root,
+                WebHovedMenyEnum.GroupRegistrationReports,
                 WinTid.MinTid_Meny_Registrering,
                 MenuNodeType.Endpoint,
                 new List<MenuBuildItem>
@@ -325,7 +325,7 @@ namespace Calmeria.Service.Menu
             // the summary, routed by ReportTypeExtras and checked against getExtrasSummaryReport.
             // The other is the variant with descriptions.
             return new MenuBuildItem(
-                WebHovedMenyEnum.Reports_Extras_Root,
+                WebHovedMenyEnum.GroupExtrasReports,
                 WinTid.WinTid_Generell_Tillegg,
                 MenuNodeType.Endpoint,
                 new List<MenuBuildItem>

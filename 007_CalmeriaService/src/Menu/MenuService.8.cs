@@ -27,23 +27,23 @@ namespace Calmeria.Service.Menu
             var reports = new List<MenuBuildItem>
             {
 
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.AnsattesTimerPerProsjekt,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeEmployeeTimePerProject),
                     requiredPrivilege: TilgangsRettigheter.ProsjektJobbReportsRead),
 
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.Prosjektstatus,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeProjectStatus),
                     requiredPrivilege: TilgangsRettigheter.ProjectStatusReport),
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.JobReportMenuText,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeJob),
                     requiredPrivilege: TilgangsRettigheter.OpprettRedigerJobb),
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.TimerPerProsjekt,
                     MenuNodeType.Page,
                     routeValues: new RouteValue(ReportTypeHoursPerProject),
@@ -52,7 +52,7 @@ namespace Calmeria.Service.Menu
             };
 
             return new MenuBuildItem(
-                    WebHovedMenyEnum.WindowsProsjektJobbOverskrift,
+                    WebHovedMenyEnum.GroupProjectReports,
                         WinTid.ProsjektJobb,
                         MenuNodeType.Group,
                         reports,
@@ -67,27 +67,27 @@ namespace Calmeria.Service.Menu
         {
             var reports = new List<MenuBuildItem>
                           {
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AuthorizationReport,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeAuthorization),
                                   requiredPrivilege: TilgangsRettigheter.AuthorizationReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.DepartmentsAssignedToUsers,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeDepartmentsWithAssignedUsers),
                                   requiredPrivilege: TilgangsRettigheter.DepartmentAssignedUsersReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AnsattData,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeEmployeeInformation),
                                   requiredPrivilege: TilgangsRettigheter.BasedataReportsAnsattDataRapport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.SickChildSetupPerEmployee,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeEmployeeSickChildRuleOverview),
                                   requiredPrivilege: TilgangsRettigheter.EmployeeSickChildRuleOverviewReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.PositionControlReport,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypePositionControl),
@@ -96,7 +96,7 @@ namespace Calmeria.Service.Menu
                           };
 
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsGrunndataOverskrift,
+                WebHovedMenyEnum.GroupBaseDataReports,
                 WinTid.BaseData,
                 MenuNodeType.Group,
                 reports,
@@ -107,7 +107,7 @@ namespace Calmeria.Service.Menu
         {
             var reports = new List<MenuBuildItem>
                           {
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.WinTid_Reports_GdprReport,
                                   MenuNodeType.Page,
                                   routeValues: new RouteValue(ReportTypeGDPR),
@@ -117,7 +117,7 @@ namespace Calmeria.Service.Menu
             // The group and its single page both require ReportTypeMenuReadGdpr, so the group is
             // shown only when its one report can be opened.
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsGdprGroup,
+                WebHovedMenyEnum.GroupGdprReports,
                 WinTid.WinTid_Reports_Gdpr,
                 MenuNodeType.Group,
                 reports,
@@ -139,7 +139,7 @@ namespace Calmeria.Service.Menu
             // Link names are used as the menu text as they stand, with no resource lookup.
             var reports =
                 externalLinks.Select(x =>
-                    new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                    new MenuBuildItem(WebHovedMenyEnum.Reports,
                                       x.Name,
                                       MenuNodeType.Page,
                                       link: x.Link,
@@ -147,7 +147,7 @@ namespace Calmeria.Service.Menu
                 ).ToList();
 
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsEgendefinertRapporterOverskrift,
+                WebHovedMenyEnum.GroupSelfDefinedReports,
                 WinTid.SelfDefinedReports,
                 MenuNodeType.Group,
                 reports,
@@ -174,7 +174,7 @@ namespace Calmeria.Service.Menu
             var result = new List<MenuBuildItem>()
                          {
                     new MenuBuildItem(
-                            WebHovedMenyEnum.WindowsRapporterOverskrift,
+                            WebHovedMenyEnum.GroupReports,
                             WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(),
                             MenuNodeType.Group,
                             new List<MenuBuildItem> { absenceMenuBuildItem, resultsMenuBuildItem, registrationMenuBuildItem, extrasMenuBuildItem }),

@@ -27,25 +27,25 @@ namespace Calmeria.Service.Menu
                     new MenuBuildItem(WebHovedMenyEnum.MenuAccessSetup, Resources.WinTid.MenuAccessSetup, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.AbsenceCodeSettings, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.RulesForSickLeave, Resources.WinTid.Wintid_RulesForSickLeave, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TillegsInformasjon, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.DefinePersonnelInformation, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.CostCenterDefinition, Resources.WinTid.CostCenterDefinition, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.PasswordRules, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Satsregler, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.CalculationRules, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.SystemData, Resources.WinTid.Wintid_SystemData, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.Holidays, Resources.WinTid.Holidays, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Scheduler, Resources.WinTid.WintidScheduler, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerSetup, Resources.WinTid.WintidScheduler, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerStatus, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatus, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.RegistreringsOppsett, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.RegistrationStringDefinition, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.OnlineReplyDefinition, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.InformasjonStatisitkk, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SchemaSetup, Resources.WinTid.SchemaSeries, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.TerminalBalanceTexts, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SchemaSeries, Resources.WinTid.SchemaSeries, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.TelephoneCodesDefinition, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.KalenderSetup, Resources.WinTid.CalenderSeries, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.CalendarSeries, Resources.WinTid.CalenderSeries, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.ExternalLinks, Resources.WinTid.ExternalLinks, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.DeadlineSetups, Resources.WinTid.DeadlineSetups, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ansattstatus, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.OverlappSoneOppsett, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.MenuLink)
+                    new MenuBuildItem(WebHovedMenyEnum.EmployeeStatusSetup, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ContingencyZoneSetup, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.MenuLink)
                 })
             };
         }
@@ -66,8 +66,8 @@ namespace Calmeria.Service.Menu
                     new MenuBuildItem(WebHovedMenyEnum.ExportConfiguration, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.MPSExport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.ManualImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ABImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.EksportScheduler, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.AbsenceImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.SchedulerConfiguration, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.FailedTransactionsOverview, Resources.WinTid.FailedTransactionsOverview, MenuNodeType.MenuLink)
                 })
             };
@@ -85,9 +85,9 @@ namespace Calmeria.Service.Menu
             {
                 new MenuBuildItem(WebHovedMenyEnum.GroupStaffing, Resources.WinTid.Wintid_Staffing, MenuNodeType.SubMenu, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.PlanleggingsKoder, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.ShiftTypes, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.HolidaySetup, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SkjemaOppsett, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.MenuLink),
+                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleTemplates, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.WorkScheduleOverview, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.MenuLink),
                     new MenuBuildItem(WebHovedMenyEnum.SkillSets, Resources.WinTid.SkillSets, MenuNodeType.MenuLink)
                 })

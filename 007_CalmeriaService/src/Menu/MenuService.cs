@@ -76,10 +76,10 @@ namespace Calmeria.Service.Menu
         public static readonly List<WebHovedMenyEnum> GroupedReportsNodes =
             new List<WebHovedMenyEnum>
             {
-                WebHovedMenyEnum.Report_Absence_Node,
-                WebHovedMenyEnum.Report_MyData_Node,
+                WebHovedMenyEnum.GroupAbsenceReports,
+                WebHovedMenyEnum.GroupEmployeeReports,
                 WebHovedMenyEnum.Report_Approval_Node,
-                WebHovedMenyEnum.Report_Registrations_Node,
+                WebHovedMenyEnum.GroupRegistrationReports,
                 WebHovedMenyEnum.Report_Misc_Node
             };
 
@@ -91,82 +91,82 @@ namespace Calmeria.Service.Menu
             new Dictionary<WebHovedMenyEnum, PagePropertiesCargo>
             {
                 {
-                    WebHovedMenyEnum.Approve_Projects_Node, new PagePropertiesCargo(WebHovedMenyEnum.Approve_Node,
+                    WebHovedMenyEnum.ProjectApproval, new PagePropertiesCargo(WebHovedMenyEnum.Approve_Node,
                         TilgangsRettigheter.ApprovalForProjectManager,
                         Resources.WinTid.MinTid_Menu_Node_ProjectApproval)
                 },
                 {
                     WebHovedMenyEnum.Report_Projects_Executed_Node, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Registrations_Node)
+                        .GroupRegistrationReports)
                 },
                 {
-                    WebHovedMenyEnum.Projects_Employees_Node, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node,
+                    WebHovedMenyEnum.Projects_Employees_Node, new PagePropertiesCargo(WebHovedMenyEnum.GroupReports,
                         Resources.WinTid.MinTid_Menu_Report_ProjectEmployees)
                 },
                 {
-                    WebHovedMenyEnum.Report_Projects_Node, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node,
+                    WebHovedMenyEnum.GroupProjectReports, new PagePropertiesCargo(WebHovedMenyEnum.GroupReports,
                         Resources.WinTid.MinTid_Menu_Report_ProjectsNode)
                 },
                 {
                     WebHovedMenyEnum.Report_Attendance_Statistics, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Absence_Node)
+                        .GroupAbsenceReports)
                 },
                 {
-                    WebHovedMenyEnum.Report_Salary, new PagePropertiesCargo(WebHovedMenyEnum.Report_MyData_Node)
+                    WebHovedMenyEnum.Report_Salary, new PagePropertiesCargo(WebHovedMenyEnum.GroupEmployeeReports)
                 },
                 {
                     WebHovedMenyEnum.ManagerReport_RevisionControl_Node, new PagePropertiesCargo(WebHovedMenyEnum
                         .Report_Misc_Node)
                 },
                 {
-                    WebHovedMenyEnum.Report_ResultCorrection, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node)
+                    WebHovedMenyEnum.Report_ResultCorrection, new PagePropertiesCargo(WebHovedMenyEnum.GroupReports)
                 },
                 {
                     WebHovedMenyEnum.Report_ResultAbsenceStatistics, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Absence_Node, TilgangsRettigheter.AbsenceOnShareMonthlyReport,
+                        .GroupAbsenceReports, TilgangsRettigheter.AbsenceOnShareMonthlyReport,
                         Resources.WinTid.MinTid_Menu_Report_AbsenceStatisticsSSB)
                 },
                 {
                     WebHovedMenyEnum.Report_Absence_MyData, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Absence_Node)
+                        .GroupAbsenceReports)
                 },
                 {
-                    WebHovedMenyEnum.Report_OrdinaryWork, new PagePropertiesCargo(WebHovedMenyEnum.Report_MyData_Node)
+                    WebHovedMenyEnum.Report_OrdinaryWork, new PagePropertiesCargo(WebHovedMenyEnum.GroupEmployeeReports)
                 },
                 {
-                    WebHovedMenyEnum.Report_AdditionalData, new PagePropertiesCargo(WebHovedMenyEnum.Report_MyData_Node)
+                    WebHovedMenyEnum.Report_AdditionalData, new PagePropertiesCargo(WebHovedMenyEnum.GroupEmployeeReports)
                 },
                 {
                     WebHovedMenyEnum.Report_AdditionalData_NonSalary, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_MyData_Node)
+                        .GroupEmployeeReports)
                 },
                 {
                     WebHovedMenyEnum.Report_Projects_RegisteredStatus, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Registrations_Node)
+                        .GroupRegistrationReports)
                 },
                 {
                     WebHovedMenyEnum.Report_RegistrationOverview, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Registrations_Node)
+                        .GroupRegistrationReports)
                 },
                 {
-                    WebHovedMenyEnum.Report_ApprovalDeviation, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node)
+                    WebHovedMenyEnum.Report_ApprovalDeviation, new PagePropertiesCargo(WebHovedMenyEnum.GroupReports)
                 },
                 {
                     WebHovedMenyEnum.Report_MyData_ReseptionData, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_MyData_Node, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData,
+                        .GroupEmployeeReports, TilgangsRettigheter.GotAccessToAnalyzeEmployeeData,
                         Resources.WinTid.MinTid_Rapport_ResultReceptionData)
                 },
                 {
-                    WebHovedMenyEnum.Report_Holiday, new PagePropertiesCargo(WebHovedMenyEnum.Report_Absence_Node)
+                    WebHovedMenyEnum.Report_Holiday, new PagePropertiesCargo(WebHovedMenyEnum.GroupAbsenceReports)
                 },
                 {
                     WebHovedMenyEnum.Report_Absence_ListPerEmployee, new PagePropertiesCargo(WebHovedMenyEnum
-                        .Report_Absence_Node,
+                        .GroupAbsenceReports,
                         TilgangsRettigheter.AbsenceOnShareMonthlyReport,
                         Resources.WinTid.MinTid_Menu_Report_Absence_ListPerEmployee)
                 },
                 {
-                    WebHovedMenyEnum.Report_Position_Control, new PagePropertiesCargo(WebHovedMenyEnum.Report_Node,
+                    WebHovedMenyEnum.Report_Position_Control, new PagePropertiesCargo(WebHovedMenyEnum.GroupReports,
                         TilgangsRettigheter.PositionControlReport,
                         Resources.WinTid.MinTid_Menu_Report_Position_Control)
                 }
@@ -316,9 +316,9 @@ namespace Calmeria.Service.Menu
         {
             switch (id)
             {
-                case WebHovedMenyEnum.Menu_Employee:
+                case WebHovedMenyEnum.MyPage:
                     return Resources.WinTid.MinTid_Meny_MinSide;
-                case WebHovedMenyEnum.ShiftPlan_Substitutes_Selection:
+                case WebHovedMenyEnum.SubstituteSelection:
                     return Resources.WinTid.WinTid_ShiftPlan_SubstituteSelection;
                 default:
                     return id.ToString();
@@ -437,7 +437,7 @@ namespace Calmeria.Service.Menu
             else
             {
                 hasTilgangTilKonfigurasjonssjekken = accessibleMenuItems.HasAccessToPageAnyAs(accessType,
-                    WebHovedMenyEnum.Report_ConfigurationControl);
+                    WebHovedMenyEnum.AbsenceOverviewViewAll);
             }
 
             var hasProductionLicense = SikkerhetService.HentLisens(t).Produksjon;

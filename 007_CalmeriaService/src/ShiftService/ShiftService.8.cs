@@ -25,9 +25,9 @@ namespace Calmeria.Service.ShiftService
         private ShiftNotificationDataForIntervals GetUniquePositionNotificationsForInterval(Uri uri, string caller, List<ShiftNotificationCargoListForDate> inputList,
             List<ShiftIntervalPublishingFailureModel> failedDateList)
         {
-            // The link carried by grouped multi-day offers is the base URL plus the Mine_Vakter
+            // The link carried by grouped multi-day offers is the base URL plus the WorkSchedule
             // menu path, with no position or shift id, unlike the one-day link.
-            var baseUrl = GetBaseUrlFromUriAndCaller(caller, uri, ConfigurationManager.AppSettings["BaseUrl"]) + WebHovedMenyEnum.Mine_Vakter.ToString();
+            var baseUrl = GetBaseUrlFromUriAndCaller(caller, uri, ConfigurationManager.AppSettings["BaseUrl"]) + WebHovedMenyEnum.WorkSchedule.ToString();
             // Distinct create a random value, so even a list of structs will not work.
             var dateUnregisteredWithoutFailures = new List<ShiftNotificationCargo>();
             foreach (var dateObj in inputList)
@@ -320,7 +320,7 @@ namespace Calmeria.Service.ShiftService
             try
             {
                 baseUrl = GetBaseUrlFromUriAndCaller(caller, uri, baseUrl);
-                baseUrl += WebHovedMenyEnum.RequestShifts.ToString();
+                baseUrl += WebHovedMenyEnum.WorkSchedule.ToString();
 
                 // The doubled braces keep a literal {0} in the link, to be filled with the shift
                 // id by a later string.Format.

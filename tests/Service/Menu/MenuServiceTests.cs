@@ -13,10 +13,9 @@ namespace Backend.Tests.Service.Menu
             var menu = MenuService.BuildEmployeeMenu(hasFullAccessToAbsenceOverview: false, accessToProductionPages: false).Menu;
             var ids = menu.Select(x => x.Id).ToList();
 
-            Assert.Equal(new[] { WebHovedMenyEnum.MyPage, WebHovedMenyEnum.MANAGE_SHIFTS, WebHovedMenyEnum.FravaersPlan }, ids.Take(3).ToArray());
+            Assert.Equal(new[] { WebHovedMenyEnum.MyPage, WebHovedMenyEnum.Maintenance, WebHovedMenyEnum.FravaersPlan }, ids.Take(3).ToArray());
             Assert.DoesNotContain((WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom, ids);
-            Assert.DoesNotContain(WebHovedMenyEnum.AbsenceOverview, ids);
-            Assert.Contains(WebHovedMenyEnum.TilgangNy, ids);
+            Assert.Null(menu.Single(x => x.Id == WebHovedMenyEnum.AbsenceOverview).Controller);
         }
 
         [Fact]
@@ -25,12 +24,12 @@ namespace Backend.Tests.Service.Menu
             var menu = MenuService.BuildEmployeeMenu(hasFullAccessToAbsenceOverview: true, accessToProductionPages: true).Menu;
 
             var activities = menu.Single(x => x.Id == (WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom);
-            Assert.Equal(new[] { WebHovedMenyEnum.ActivityAllocation, WebHovedMenyEnum.WIN_TID_PRODUCTION_ASSIGNMENT_STATISTIC },
+            Assert.Equal(new[] { WebHovedMenyEnum.ActivityAllocation, WebHovedMenyEnum.ActivityStatistics },
                 activities.SubMenu.Menu.Select(x => x.Id).ToArray());
             Assert.All(activities.SubMenu.Menu, x => Assert.Equal(activities.Id, x.ParentId));
 
             var absenceOverview = menu.Single(x => x.Id == WebHovedMenyEnum.AbsenceOverview);
-            Assert.Equal(WebHovedMenyEnum.TilgangNy, absenceOverview.Controller);
+            Assert.Equal(WebHovedMenyEnum.AbsenceOverview, absenceOverview.Controller);
 
             // The reports come last, each gated by its own right under the absence-lists right.
             var reports = menu.Last();

@@ -149,8 +149,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return summaryGroups;
 
             // Summary groups are only built for the two page types that summaries are listed for.
-            if (pageTypeEnum != Cargo.WebHovedMenyEnum.PlanverktøysysteRutegenerering &&
-                pageTypeEnum != Cargo.WebHovedMenyEnum.NyPlanlegging)
+            if (pageTypeEnum != Cargo.WebHovedMenyEnum.WorkScheduleOverview &&
+                pageTypeEnum != Cargo.WebHovedMenyEnum.WorkScheduleTemplates)
                 return summaryGroups;
 
             SummaryGroupsBuilder builder = new SummaryGroupsBuilder(usersCaches.ShiftTypeMap, options, combinedRows, transactionHelper);

@@ -428,7 +428,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return true;
 
             var context = AsyncContextHelper.GetPageTypeFromContext();
-            return context == WebHovedMenyEnum.WorkScheduleAdminAdminPage;
+            return context == WebHovedMenyEnum.WorkScheduleOverview;
         }
 
         /// <summary>

@@ -22,9 +22,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         private static readonly WebHovedMenyEnum[] _supportedPageTypes =
         {
-            WebHovedMenyEnum.Work_Scheduler_Admin_Mode,
-            WebHovedMenyEnum.Employee_Work_Scheduler,
-            WebHovedMenyEnum.Staffer_Work_Scheduler_Admin_Mode
+            WebHovedMenyEnum.WorkScheduleOverview,
+            WebHovedMenyEnum.WorkSchedule,
+            WebHovedMenyEnum.StaffingOverview
         };
 
         public List<WorkScheduleRowState> ListRowStates(WorkScheduleRowStateFilter filter)

@@ -335,7 +335,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
                 this._sqlDb.UpdateShiftSummary(summary, userId, t);
             }
             var pageType = GetPageTypeFromContextOrFail();
-            const WebHovedMenyEnum availableForNewPages = WebHovedMenyEnum.PlanverktøysysteRutegenerering;
+            const WebHovedMenyEnum availableForNewPages = WebHovedMenyEnum.WorkScheduleOverview;
             // This runs after the summary row is written. It relies on the surrounding transaction
             // to undo that write when it throws.
             if (summary.IsActive && pageType != availableForNewPages) {
@@ -360,8 +360,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
         /// </summary>
         private static WebHovedMenyEnum GetPageTypeFromContextOrFail() {
             return AsyncContextHelper.GetPageTypeFromContextOrFail(new List<WebHovedMenyEnum> {
-                WebHovedMenyEnum.PlanverktøysysteRutegenerering,
-                WebHovedMenyEnum.NyPlanlegging,
+                WebHovedMenyEnum.WorkScheduleOverview,
+                WebHovedMenyEnum.WorkScheduleTemplates,
             });
         }
 
