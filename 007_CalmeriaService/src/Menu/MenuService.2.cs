@@ -72,7 +72,7 @@ namespace Calmeria.Service.Menu
             {
                 Name = WinTid.WinTid_Generell_Favourites,
                 Id = WebHovedMenyEnum.GroupFavourites,
-                NodeType = MenuNodeType.ParentNode,
+                NodeType = MenuNodeType.FirstLevelParent,
                 IsFavourite = true,
                 CanSetFavourite = false,
                 SubMenu = new MenuCargo(favourites)
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Menu
 
         private static bool IsChildNodeType(MenuNodeType type)
         {
-            return type == MenuNodeType.ChildNodeWith2Parents || type == MenuNodeType.ChildNodeWith3Parents || type == MenuNodeType.ChildNodeWith4Parents;
+            return type == MenuNodeType.FirstLevelChild || type == MenuNodeType.SecondLevelChild || type == MenuNodeType.ThirdLevelChild;
         }
 
         /// <summary>
@@ -274,11 +274,11 @@ namespace Calmeria.Service.Menu
         {
             switch (nodeType)
             {
-                case MenuNodeType.ParentNode:
-                    return MenuNodeType.ChildNodeWith3Parents;
+                case MenuNodeType.FirstLevelParent:
+                    return MenuNodeType.SecondLevelChild;
                 
-                case MenuNodeType.SubParentNode:
-                    return MenuNodeType.ChildNodeWith4Parents;
+                case MenuNodeType.SecondLevelParent:
+                    return MenuNodeType.ThirdLevelChild;
                 
                 default:
                     throw new WinTidApplicationException("A child menu item cant have more children!");
@@ -294,10 +294,10 @@ namespace Calmeria.Service.Menu
             if (useFullAbsenceOverview)
             {
                 return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, 
-                    MenuNodeType.ChildNodeWith2Parents, null, WebHovedMenyEnum.AbsenceOverview);
+                    MenuNodeType.FirstLevelChild, null, WebHovedMenyEnum.AbsenceOverview);
             }
             
-            return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.ChildNodeWith2Parents);
+            return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.FirstLevelChild);
         }
 
         public static MenuCargo BuildEmployeeMenu(bool hasFullAccessToAbsenceOverview, bool accessToProductionPages)

@@ -26,43 +26,43 @@ namespace Calmeria.Service.Menu
             // added here appears on every employee's page set.
             var personalPagesForEachEmployee = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Maintenance                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.Dashboard                      , WinTid.WinTidDashboard                                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.FravaersPlan                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.AbsencePlanGroups                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.Overview                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SickLeave       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.SummaryApproval                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.CostCenterApproval                           , WinTid.Kostnadsted                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ContingencyOverview                   , WinTid.ContingencyOverview                                       , MenuNodeType.WIN_WEB_PAGE)
+                new MenuBuildItem(WebHovedMenyEnum.Maintenance                          , WinTid.Mobil_Meny_Vedlikehold                                      , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.Dashboard                      , WinTid.WinTidDashboard                                             , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.FravaersPlan                           , WinTid.Mobil_Meny_Fravaersplan                                     , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.AbsencePlanGroups                , WinTid.AbsencePlanGrouped                                          , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.Overview                                , WinTid.MinTid_Meny_Resultater                                      , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.SickLeave       , WinTid.SickLeavesAndLeaveOfAbsence                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.SummaryApproval                               , WinTid.WinTid_Generell_Godkjenning                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.CostCenterApproval                           , WinTid.Kostnadsted                                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.ContingencyOverview                   , WinTid.ContingencyOverview                                       , MenuNodeType.SecondLevelChild)
             };
 
             // Holds exactly one ROOT item; the administrative pages are attached to it below
             // rather than becoming siblings of it.
             var parentsAdministrationPages = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Personnel                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.ParentNode, personalPagesForEachEmployee )
+                new MenuBuildItem(WebHovedMenyEnum.Personnel                   , WinTid.PersonaliaPersonell                                        , MenuNodeType.FirstLevelParent, personalPagesForEachEmployee )
             };
 
             var administrativePages = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Statuses                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.GroupPersonalia                             , WinTid.Personalia                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.AdministrativesNotRegisteringTime, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ChangeCalculationSchemes                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.Calculation                            , WinTid.Calculation                                                , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.DeleteRegistrationData                         , WinTid.DeleteTimeData                                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.DeleteResignedPersonnel                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.HolidayTransfer                        , WinTid.Ferieoverforing                                            , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.WorkSchedule                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.StaffingOverview                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.YearlyAbsenceOverview                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.DeleteUser            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.EmployeeLog                            , WinTid.AnsattLogg                                                 , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.EmployeeInformation                   , WinTid.EmployeeInformation                                        , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ManageOwnerlessData                  , WinTid.ManageOwnerlessData                                        , MenuNodeType.WIN_WEB_PAGE),
-                new MenuBuildItem(WebHovedMenyEnum.ContingencyRoles                      , WinTid.ContingencyRoles                                        , MenuNodeType.WIN_WEB_PAGE),
+                new MenuBuildItem(WebHovedMenyEnum.Statuses                                  , WinTid.WinTid_Generell_Statuses                                   , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.GroupPersonalia                             , WinTid.Personalia                                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.AdministrativesNotRegisteringTime, WinTid.PersonaliaMenyAdministrativeSomIkkeRegistrererEgenTid, MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.ChangeCalculationSchemes                        , WinTid.ChangeCalculationSchemes                                   , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.Calculation                            , WinTid.Calculation                                                , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteRegistrationData                         , WinTid.DeleteTimeData                                             , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteResignedPersonnel                        , WinTid.SlettePersonellSomHarSluttet                               , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.HolidayTransfer                        , WinTid.Ferieoverforing                                            , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.WorkSchedule                               , WinTid.Mobil_Meny_ManagerWorkSchedule                             , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.StaffingOverview                      , WinTid.Mobil_Meny_Staffing_Overview                               , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.YearlyAbsenceOverview                      , WinTid.Mobil_Meny_YearlyAbsenceOverview                           , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview                            , WinTid.WinTid_PublicAbsenceOverview                               , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.DeleteUser            , WinTid.WinTid_Generell_DeleteUser                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.EmployeeLog                            , WinTid.AnsattLogg                                                 , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.EmployeeInformation                   , WinTid.EmployeeInformation                                        , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.ManageOwnerlessData                  , WinTid.ManageOwnerlessData                                        , MenuNodeType.SecondLevelChild),
+                new MenuBuildItem(WebHovedMenyEnum.ContingencyRoles                      , WinTid.ContingencyRoles                                        , MenuNodeType.SecondLevelChild),
             };
 
             // The administrative pages are appended after the per-employee pages in the same
@@ -104,7 +104,7 @@ namespace Calmeria.Service.Menu
                 // MenuPelrimexWithGroupingsStartFrom (10000) instead of taken from a named
                 // WebHovedMenyEnum member; it must stay distinct from real page pelrimex and from the
                 // report grouping at 10001.
-                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.ParentNode, activities));
+                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.FirstLevelParent, activities));
             }
 
             // Results, planning, the absence overview, the yearly overview and reports are
@@ -127,16 +127,16 @@ namespace Calmeria.Service.Menu
             // child also carries its own access right.
             var reportChildren = new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.OvertimeWithDescriptionReport   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.ExtrasWithDescriptionReport    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
-                new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.WIN_WEB_PAGE, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
+                new MenuBuildItem(WebHovedMenyEnum.OvertimeWithDescriptionReport   , Resources.WinTid.OvertimeWithDescriptionReport  , MenuNodeType.SecondLevelChild, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeOvertimeWithDescription)      , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToOvertimeWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.ExtrasWithDescriptionReport    , Resources.WinTid.ExtrasWithDescriptionReport   , MenuNodeType.SecondLevelChild, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeExtrasWithDescription)         , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToExtrasWithDescriptionReport),
+                new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.SecondLevelChild, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAttendanceReport),
             };
 
             // Second grouping id, MenuPelrimexWithGroupingsStartFrom + 1 = 10001, kept one above the
             // activity grouping so the two synthetic roots never collide even when the activity
             // root is left out. The whole reports root is gated by Ansatt_AccessToAbsenceLists, on
             // top of the separate right each child report carries.
-            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.ParentNode, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
+            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.FirstLevelParent, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
 
             parentAbsenceOverview.Add(reports);
             // Appended only after the reports root is added, so reports stay the final entry.

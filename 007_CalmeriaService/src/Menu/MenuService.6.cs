@@ -13,30 +13,30 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForOrganization() {
         return new() {
-            new(WebHovedMenyEnum.GroupOrganisation, WinTid.FirmaFormOrganisasjon, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.GroupOrganisation, WinTid.FirmaFormOrganisasjon, MenuNodeType.FirstLevelParent, new() {
                 new(WebHovedMenyEnum.Firm,
                     WinTid.Firma,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.Department,
                     WinTid.PersonaliaAvdeling,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.WageGroup,
                     WinTid.Lonsgruppe,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.PositionType,
                     WinTid.StillingsType,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.Groups,
                     WinTid.Groups,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.Locations,
                     WinTid.Locations,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
             }),
         };
@@ -48,38 +48,38 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForFollowUp() {
         return new() {
-            new(WebHovedMenyEnum.GroupFollowUp, WinTid.WinTid_Leder_Oppfolging, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.GroupFollowUp, WinTid.WinTid_Leder_Oppfolging, MenuNodeType.FirstLevelParent, new() {
                 new(WebHovedMenyEnum.DailyFollowUp,
                     WinTid.DagOversikt,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.SickLeaveFollowUp,
                     WinTid.Mobil_Meny_SickLeaveFollowUp,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.RequestedPlannedAbsence,
                     WinTid.RequestedPlannedAbsence,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.CategoryAndAbsenceWarnings,
                     WinTid.Wintid_General_CategoryAndAbsenceWarnings,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.StatusOverview,
                     WinTid.StatusOverview,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.AMLOverview,
                     WinTid.AMLOverview,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.AuditLog,
                     WinTid.AuditLog,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.VacationTransferRequests,
                     WinTid.VacationTransferRequests,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
             }),
         };
@@ -91,55 +91,55 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForWorkingHourRegulations() {
         return new() {
-            new(WebHovedMenyEnum.GroupWorkingHoursRegulations, WinTid.Arbeidstidregler, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.GroupWorkingHoursRegulations, WinTid.Arbeidstidregler, MenuNodeType.FirstLevelParent, new() {
                 new(WebHovedMenyEnum.RoundingRules,
                     WinTid.Avrunding,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.MinMaxOvertimeLimit,
                     WinTid.MinMaxOvertimeRules,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.BreakRules,
                     WinTid.BreakRules,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.Extras,
                     WinTid.WinTid_Generell_Tillegg,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.OvertimeRule,
                     WinTid.OvertimeRule,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.CalculationScheme,
                     WinTid.WinTid_Generell_Beregningsskjema,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.HolidayProfiles,
                     WinTid.Helligdagsprofiler,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.Calendar,
                     WinTid.Wintid_Calender,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.GeneratePeriods,
                     WinTid.FunctionName_GeneratePeriods_MenuTranslation,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(
                     WebHovedMenyEnum.BalanceRoundingOff,
                     WinTid.FunctionName_BalanceRoundingOff_MenuTranslation,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.ShiftPlan,
                     WinTid.Mobil_Meny_ShiftPlan,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.ShiftPlanAssignments,
                     WinTid.Mobil_Meny_ShiftPlanAssignment,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
             }),
         };
@@ -151,26 +151,26 @@ public partial class MenuService : AbstractService {
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForRegisterOfCodes() {
         return new() {
-            new(WebHovedMenyEnum.GroupRegisterCodes, WinTid.Koderegistre, MenuNodeType.Parent, new() {
+            new(WebHovedMenyEnum.GroupRegisterCodes, WinTid.Koderegistre, MenuNodeType.FirstLevelParent, new() {
                 new(WebHovedMenyEnum.AbsenceCode,
                     WinTid.AbsenceCodes,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.OvertimeCode,
                     WinTid.OvertimeCodes,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.AttendanceCode,
                     WinTid.AttendanceCodes,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
                 new(WebHovedMenyEnum.ExtrasCode,
                     WinTid.Extras,
-                    MenuNodeType.Child
+                    MenuNodeType.SecondLevelChild
                 ),
-                new(WebHovedMenyEnum.CategoryCode, WinTid.WinTid_Generell_Kategorier, MenuNodeType.Child),
-                new(WebHovedMenyEnum.WageType, WinTid.Wintid_Wagetype, MenuNodeType.Child),
-                new(WebHovedMenyEnum.CountryCodes, WinTid.CountryCodes, MenuNodeType.Child),
+                new(WebHovedMenyEnum.CategoryCode, WinTid.WinTid_Generell_Kategorier, MenuNodeType.SecondLevelChild),
+                new(WebHovedMenyEnum.WageType, WinTid.Wintid_Wagetype, MenuNodeType.SecondLevelChild),
+                new(WebHovedMenyEnum.CountryCodes, WinTid.CountryCodes, MenuNodeType.SecondLevelChild),
             }),
         };
     }
@@ -182,38 +182,38 @@ public partial class MenuService : AbstractService {
     /// it has eleven.
     /// </summary>
     private static List<MenuBuildItem> GetBuildListForActivityProduction(bool accessToProjectApproval) {
-        var parent = new MenuBuildItem(WebHovedMenyEnum.GroupActivityProduction, WinTid.ActivityProduction, MenuNodeType.Parent, new() {
+        var parent = new MenuBuildItem(WebHovedMenyEnum.GroupActivityProduction, WinTid.ActivityProduction, MenuNodeType.FirstLevelParent, new() {
             new(WebHovedMenyEnum.JobMaintenance,
                 WinTid.JobMaintenance,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.ActivityAllocation,
                 WinTid.Menu_ActivityAllocation,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.ProductionFollowUp,
                 WinTid.Produksjonsoppfolging,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.ProductionDefinition,
                 WinTid.Wintid_ProductionDefinition,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.DeleteJob,
                 WinTid.Wintid_DeleteJobs,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.MoveJob,
                 WinTid.Wintid_MoveJobs,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.ProjectAllocationsMaintenance,
                 WinTid.ProjectAllocationsMaintenance,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
             new(WebHovedMenyEnum.ActivityStatistics,
                 WinTid.WinTid_Prosjekt_Fordelingsstatistikk,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ),
         });
         // The project-approval child is added only when the caller grants access, so users without
@@ -222,18 +222,18 @@ public partial class MenuService : AbstractService {
         if (accessToProjectApproval) {
             parent.Children.Add(new(WebHovedMenyEnum.ProjectApproval,
                 WinTid.ProjectApproval,
-                MenuNodeType.Child
+                MenuNodeType.SecondLevelChild
             ));
         }
         // The two team entries are appended after the conditional one, so they always come last,
         // and their positions shift by one depending on whether project approval is present.
         parent.Children.Add(new(WebHovedMenyEnum.TeamConnectionSetups,
             WinTid.TeamKnytningSkiftOppsett,
-            MenuNodeType.Child
+            MenuNodeType.SecondLevelChild
         ));
         parent.Children.Add(new(WebHovedMenyEnum.TeamConnection,
             WinTid.TeamConnection,
-            MenuNodeType.Child
+            MenuNodeType.SecondLevelChild
         ));
         // The section is still wrapped in a list, like the other builders, so callers can treat
         // every section the same way even though each returns exactly one parent.

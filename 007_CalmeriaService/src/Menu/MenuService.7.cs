@@ -13,21 +13,21 @@ namespace Calmeria.Service.Menu
         /// </summary>
         private static MenuBuildItem GetBuildItemForAbsenceReports()
         {
-            // Builds the absence-report section. The section node is an Endpoint whose children
-            // are Document entries, each with a route key and its own access right. The section
-            // itself is guarded by getAbsenceAndOvertimeReports, so a user needs that right to
-            // reach the section as well as the right on an individual report. The children appear
-            // in the order listed here; moving an entry moves it in the menu.
+            // Builds the absence-report section. The section node is a second-level parent whose
+            // children are third-level entries, each with a route key and its own access right.
+            // The section itself is guarded by getAbsenceAndOvertimeReports, so a user needs that
+            // right to reach the section as well as the right on an individual report. The children
+            // appear in the order listed here; moving an entry moves it in the menu.
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupAbsenceReports,
                 WinTid.WinTid_Generell_Fravaer,
-                MenuNodeType.Endpoint,
+                MenuNodeType.SecondLevelParent,
                 new List<MenuBuildItem>
                     {
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.Rapporter_Fravaerrapport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAbsenceReport),
@@ -37,7 +37,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.AbsenceReportDetailed,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAbsenceReportDetailed),
@@ -47,7 +47,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_Generell_Ferie,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeHoliday),
@@ -57,7 +57,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.SykeFravaersStatistikkTilSSB,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAbsenceStatisticsSSB),
@@ -67,7 +67,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.FunctionName_Fravaersstatistikk,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAbsenceStatistics),
@@ -77,7 +77,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_AbsencePercentReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAbsencePercent),
@@ -93,7 +93,7 @@ namespace Calmeria.Service.Menu
         }
 
         /// <summary>
-        /// The results section has the most entries of the four, thirteen Document nodes. Their
+        /// The results section has the most entries of the four, thirteen report entries. Their
         /// order here is their menu order.
         /// </summary>
         private static MenuBuildItem GetBuildItemForResultsReports()
@@ -106,13 +106,13 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupResultsReports,
                 WinTid.ResultsStandard,
-                MenuNodeType.Endpoint,
+                MenuNodeType.SecondLevelParent,
                 new List<MenuBuildItem>
                     {
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_Generell_OtBegrunnelseRapport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeOvertimeWithDescription),
@@ -122,7 +122,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_Generell_Resultat,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeResult),
@@ -132,7 +132,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.ResultaterPerDag,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeResultsPerDay),
@@ -142,7 +142,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.ResultReportGrouped,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeResultsPerReportGrouped),
@@ -152,7 +152,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.Saldo,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeBalance),
@@ -162,7 +162,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.AMLHeader,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeWEA),
@@ -172,7 +172,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.ResultCorrectionReportTitle,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeResultCorrection),
@@ -182,7 +182,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.RevisionReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeRevision),
@@ -192,7 +192,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.SalaryReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeSalary),
@@ -202,7 +202,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.AttendanceReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeAttendance),
@@ -212,7 +212,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_Generell_Godkjenning,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeApproval),
@@ -222,7 +222,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.ResultReportSelectedCategories,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeResultReportSelectedCategories),
@@ -232,7 +232,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.KostnadsStedRapport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeCostCenter),
@@ -260,13 +260,13 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupRegistrationReports,
                 WinTid.MinTid_Meny_Registrering,
-                MenuNodeType.Endpoint,
+                MenuNodeType.SecondLevelParent,
                 new List<MenuBuildItem>
                     {
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.WinTid_Leder_Registreringskorreksjoner,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeRegistrationCorrections),
@@ -276,7 +276,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.InDataReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeInData),
@@ -286,7 +286,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.MinWinTidCoreTimeRegistrationsReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeCoreTimeRegistrations),
@@ -296,7 +296,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.RegistrationStatusReport,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeRegistrationStatus),
@@ -327,13 +327,13 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupExtrasReports,
                 WinTid.WinTid_Generell_Tillegg,
-                MenuNodeType.Endpoint,
+                MenuNodeType.SecondLevelParent,
                 new List<MenuBuildItem>
                     {
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.TilleggsregistreringerMedBeskrivelse,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeExtrasWithDescription),
@@ -343,7 +343,7 @@ namespace Calmeria.Service.Menu
                         new(
                             WebHovedMenyEnum.Reports,
                             WinTid.Rapporter_Tilleggsregistreringer,
-                            MenuNodeType.Document,
+                            MenuNodeType.ThirdLevelChild,
                             null,
                             null,
                             new RouteValue(ReportTypeExtras),

@@ -29,23 +29,23 @@ namespace Calmeria.Service.Menu
 
                 new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.AnsattesTimerPerProsjekt,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeEmployeeTimePerProject),
                     requiredPrivilege: TilgangsRettigheter.ProsjektJobbReportsRead),
 
                 new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.Prosjektstatus,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeProjectStatus),
                     requiredPrivilege: TilgangsRettigheter.ProjectStatusReport),
                 new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.JobReportMenuText,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeJob),
                     requiredPrivilege: TilgangsRettigheter.OpprettRedigerJobb),
                 new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.TimerPerProsjekt,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeHoursPerProject),
                     requiredPrivilege: TilgangsRettigheter.ProsjektJobbCustomerView)
 
@@ -54,7 +54,7 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                     WebHovedMenyEnum.GroupProjectReports,
                         WinTid.ProsjektJobb,
-                        MenuNodeType.Group,
+                        MenuNodeType.SecondLevelParent,
                         reports,
                         requiredPrivilege: TilgangsRettigheter.ProsjektJobbReports);
         }
@@ -69,27 +69,27 @@ namespace Calmeria.Service.Menu
                           {
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AuthorizationReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeAuthorization),
                                   requiredPrivilege: TilgangsRettigheter.AuthorizationReport),
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.DepartmentsAssignedToUsers,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeDepartmentsWithAssignedUsers),
                                   requiredPrivilege: TilgangsRettigheter.DepartmentAssignedUsersReport),
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AnsattData,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeEmployeeInformation),
                                   requiredPrivilege: TilgangsRettigheter.BasedataReportsAnsattDataRapport),
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.SickChildSetupPerEmployee,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeEmployeeSickChildRuleOverview),
                                   requiredPrivilege: TilgangsRettigheter.EmployeeSickChildRuleOverviewReport),
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.PositionControlReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypePositionControl),
                                   requiredPrivilege: TilgangsRettigheter.BasedataReportsBrukerkontroll)
 
@@ -98,7 +98,7 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupBaseDataReports,
                 WinTid.BaseData,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.BasedataReports);
         }
@@ -109,7 +109,7 @@ namespace Calmeria.Service.Menu
                           {
                               new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.WinTid_Reports_GdprReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeGDPR),
                                   requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadGdpr),
                           };
@@ -119,7 +119,7 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupGdprReports,
                 WinTid.WinTid_Reports_Gdpr,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadGdpr);
         }
@@ -141,7 +141,7 @@ namespace Calmeria.Service.Menu
                 externalLinks.Select(x =>
                     new MenuBuildItem(WebHovedMenyEnum.Reports,
                                       x.Name,
-                                      MenuNodeType.Page,
+                                      MenuNodeType.ThirdLevelChild,
                                       link: x.Link,
                                       target: "_blank")
                 ).ToList();
@@ -149,7 +149,7 @@ namespace Calmeria.Service.Menu
             return new MenuBuildItem(
                 WebHovedMenyEnum.GroupSelfDefinedReports,
                 WinTid.SelfDefinedReports,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.ReportTypeMenuReadExternal);
         }
@@ -176,7 +176,7 @@ namespace Calmeria.Service.Menu
                     new MenuBuildItem(
                             WebHovedMenyEnum.GroupReports,
                             WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(),
-                            MenuNodeType.Group,
+                            MenuNodeType.SecondLevelParent,
                             new List<MenuBuildItem> { absenceMenuBuildItem, resultsMenuBuildItem, registrationMenuBuildItem, extrasMenuBuildItem }),
                          };
 

@@ -20,32 +20,32 @@ namespace Calmeria.Service.Menu
             // without affecting later menus.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.GroupSystemSettings, Resources.WinTid.Systeminstillinger, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupSystemSettings, Resources.WinTid.Systeminstillinger, MenuNodeType.FirstLevelParent, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.ProgramSetup, Resources.WinTid.ProgramOppsett, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ChangeOwnerAndAllSetups, Resources.WinTid.SystemsettingsChangeownerandchangeallsetupsMenuText, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.MenuAccessSetup, Resources.WinTid.MenuAccessSetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.AbsenceCodeSettings, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.RulesForSickLeave, Resources.WinTid.Wintid_RulesForSickLeave, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.DefinePersonnelInformation, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.CostCenterDefinition, Resources.WinTid.CostCenterDefinition, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.PasswordRules, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.CalculationRules, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SystemData, Resources.WinTid.Wintid_SystemData, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.Holidays, Resources.WinTid.Holidays, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerSetup, Resources.WinTid.WintidScheduler, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerStatus, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatus, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.RegistrationStringDefinition, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.OnlineReplyDefinition, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TerminalBalanceTexts, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SchemaSeries, Resources.WinTid.SchemaSeries, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.TelephoneCodesDefinition, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.CalendarSeries, Resources.WinTid.CalenderSeries, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ExternalLinks, Resources.WinTid.ExternalLinks, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.DeadlineSetups, Resources.WinTid.DeadlineSetups, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.EmployeeStatusSetup, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ContingencyZoneSetup, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.MenuLink)
+                    new MenuBuildItem(WebHovedMenyEnum.ProgramSetup, Resources.WinTid.ProgramOppsett, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.ChangeOwnerAndAllSetups, Resources.WinTid.SystemsettingsChangeownerandchangeallsetupsMenuText, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.MenuAccessSetup, Resources.WinTid.MenuAccessSetup, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.AbsenceCodeSettings, Resources.WinTid.SysteminstillingerFravaerskoder, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.RulesForSickLeave, Resources.WinTid.Wintid_RulesForSickLeave, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.DefinePersonnelInformation, Resources.WinTid.AuxiliaryInformationEmployee, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.CostCenterDefinition, Resources.WinTid.CostCenterDefinition, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.PasswordRules, Resources.WinTid.Wintid_PasswordRules, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.CalculationRules, Resources.WinTid.Wintid_CalculationRules, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.SystemData, Resources.WinTid.Wintid_SystemData, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.Holidays, Resources.WinTid.Holidays, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerSetup, Resources.WinTid.WintidScheduler, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.WinTidSchedulerStatus, Resources.WinTid.WintidSchedulerStatusForm, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.DataCollectionStatus, Resources.WinTid.DataCollectionStatusForm, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.RegistrationStringDefinition, Resources.WinTid.Wintid_Registrationstring, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.OnlineReplyDefinition, Resources.WinTid.Wintid_OnlineReply, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.TerminalBalanceTexts, Resources.WinTid.TerminalBalanceTexts, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.SchemaSeries, Resources.WinTid.SchemaSeries, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.TelephoneCodesDefinition, Resources.WinTid.TelephoneCodesDefinition, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.CalendarSeries, Resources.WinTid.CalenderSeries, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.ExternalLinks, Resources.WinTid.ExternalLinks, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.DeadlineSetups, Resources.WinTid.DeadlineSetups, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.EmployeeStatusSetup, Resources.WinTid.EmployeeStatusSetup, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.ContingencyZoneSetup, Resources.WinTid.ContingencyZoneSetup, MenuNodeType.SecondLevelChild)
                 })
             };
         }
@@ -60,15 +60,15 @@ namespace Calmeria.Service.Menu
             // failed-transaction review placed last.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.GroupImportExport, Resources.WinTid.Wintid_ImportExport, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupImportExport, Resources.WinTid.Wintid_ImportExport, MenuNodeType.FirstLevelParent, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.ManualExport, Resources.WinTid.Wintid_ManualExport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ExportConfiguration, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.MPSExport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.ManualImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.AbsenceImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SchedulerConfiguration, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.FailedTransactionsOverview, Resources.WinTid.FailedTransactionsOverview, MenuNodeType.MenuLink)
+                    new MenuBuildItem(WebHovedMenyEnum.ManualExport, Resources.WinTid.Wintid_ManualExport, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.ExportConfiguration, Resources.WinTid.Wintid_ExportConfiguration, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.MPSExport, Resources.WinTid.Wintid_MPSExport, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.ManualImport, Resources.WinTid.Wintid_ManualImport, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.AbsenceImport, Resources.WinTid.Wintid_AbsenceImport, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.SchedulerConfiguration, Resources.WinTid.Wintid_SchedulerConfiguration, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.FailedTransactionsOverview, Resources.WinTid.FailedTransactionsOverview, MenuNodeType.SecondLevelChild)
                 })
             };
         }
@@ -83,13 +83,13 @@ namespace Calmeria.Service.Menu
             // from the different builders can be concatenated into a top-level menu.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.GroupStaffing, Resources.WinTid.Wintid_Staffing, MenuNodeType.SubMenu, new List<MenuBuildItem>
+                new MenuBuildItem(WebHovedMenyEnum.GroupStaffing, Resources.WinTid.Wintid_Staffing, MenuNodeType.FirstLevelParent, new List<MenuBuildItem>
                 {
-                    new MenuBuildItem(WebHovedMenyEnum.ShiftTypes, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.HolidaySetup, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleTemplates, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleOverview, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.MenuLink),
-                    new MenuBuildItem(WebHovedMenyEnum.SkillSets, Resources.WinTid.SkillSets, MenuNodeType.MenuLink)
+                    new MenuBuildItem(WebHovedMenyEnum.ShiftTypes, Resources.WinTid.Wintid_ShiftTypes, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.HolidaySetup, Resources.WinTid.Wintid_HolidaySetup, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleTemplates, Resources.WinTid.Wintid_WorkScheduleTemplates, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.WorkScheduleOverview, Resources.WinTid.Wintid_WorkScheduleOverview, MenuNodeType.SecondLevelChild),
+                    new MenuBuildItem(WebHovedMenyEnum.SkillSets, Resources.WinTid.SkillSets, MenuNodeType.SecondLevelChild)
                 })
             };
         }
@@ -118,7 +118,7 @@ namespace Calmeria.Service.Menu
                 helpMenus.Add(new MenuBuildItem(
                     WebHovedMenyEnum.VersionHistory,
                     Resources.WinTid.VersionHistory,
-                    MenuNodeType.MenuLink,
+                    MenuNodeType.SecondLevelChild,
                     link: versionHistoryLink,
                     target: "_blank"));
             }
@@ -127,7 +127,7 @@ namespace Calmeria.Service.Menu
             // above is part of the submenu it wraps.
             return new List<MenuBuildItem>
             {
-                new MenuBuildItem(WebHovedMenyEnum.Help, Resources.WinTid.MinTid_Meny_Hjelp, MenuNodeType.SubMenu, helpMenus)
+                new MenuBuildItem(WebHovedMenyEnum.Help, Resources.WinTid.MinTid_Meny_Hjelp, MenuNodeType.FirstLevelParent, helpMenus)
             };
         }
 

@@ -43,12 +43,12 @@ namespace Calmeria.Service.Ssrs
             var children = reports.Select(report =>
                 new MenuBuildItem(WebHovedMenyEnum.GroupSsrsReports,
                                   report.Name,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   link: SsrsHttpReportRenderer.BuildRenderUrl(SsrsIntegrationSettings.ReportServerUrl ?? string.Empty, report.Path,
                                       report.PassManagerId ? managerId : null),
                                   target: "_blank")).ToList();
 
-            return new MenuBuildItem(WebHovedMenyEnum.GroupSsrsReports, "SSRS", MenuNodeType.Group, children);
+            return new MenuBuildItem(WebHovedMenyEnum.GroupSsrsReports, "SSRS", MenuNodeType.SecondLevelParent, children);
         }
     }
 }

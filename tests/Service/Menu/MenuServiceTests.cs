@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using Calmeria.Cargo;
+using Calmeria.Cargo.Konfigurasjon;
 using Calmeria.Service.Menu;
 using Xunit;
 
@@ -35,6 +37,17 @@ namespace Backend.Tests.Service.Menu
             var reports = menu.Last();
             Assert.Equal(TilgangsRettigheter.Ansatt_AccessToAbsenceLists, reports.AdditionalPermission);
             Assert.All(reports.SubMenu.Menu, x => Assert.NotNull(x.AdditionalPermission));
+        }
+
+        [Fact]
+        public void BuildManagerMenu_NestsReportGroupsUnderTheReportsNode()
+        {
+            var menu = MenuService.BuildManagerMenu("manager", new List<ExternalLinkCargo>(), false, false).Menu;
+
+            Assert.DoesNotContain(menu, x => x.Id == WebHovedMenyEnum.GroupActivityProduction);
+            var absenceReports = menu.Single(x => x.Id == WebHovedMenyEnum.GroupReports).SubMenu.Menu
+                .Single(x => x.Id == WebHovedMenyEnum.GroupAbsenceReports);
+            Assert.All(absenceReports.SubMenu.Menu, x => Assert.Equal(WebHovedMenyEnum.Reports, x.Id));
         }
     }
 }
