@@ -71,8 +71,8 @@ namespace Calmeria.Service.Menu
             var favouritesElement = new MenuElement
             {
                 Name = WinTid.WinTid_Generell_Favourites,
-                Id = WebHovedMenyEnum.SAMFavourites,
-                NodeType = MenuNodeType.ParentNode,
+                Id = WebHovedMenyEnum.GroupFavourites,
+                NodeType = MenuNodeType.FirstLevelParent,
                 IsFavourite = true,
                 CanSetFavourite = false,
                 SubMenu = new MenuCargo(favourites)
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Menu
 
         private static bool IsChildNodeType(MenuNodeType type)
         {
-            return type == MenuNodeType.ChildNodeWith2Parents || type == MenuNodeType.ChildNodeWith3Parents || type == MenuNodeType.ChildNodeWith4Parents;
+            return type == MenuNodeType.FirstLevelChild || type == MenuNodeType.SecondLevelChild || type == MenuNodeType.ThirdLevelChild;
         }
 
         /// <summary>
@@ -200,11 +200,11 @@ namespace Calmeria.Service.Menu
                 }
                 else
                 {
-                    if (menuItem.ParentId == WebHovedMenyEnum.LPRRapportMeny) //Report pages
+                    if (menuItem.ParentId == WebHovedMenyEnum.GroupReports) //Report pages
                     {
                         // Every page under the report menu is shown or hidden together, based on
                         // access to the Reports page.
-                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.RapportSiden);
+                        hasPermission = accessToAllReports || accessibleMenuItems.HasAccessToPageAnyAs(PageAccesses.Manager, WebHovedMenyEnum.Reports);
                     }
                     else if (menuItem.Id == WebHovedMenyEnum.RapportNy) //Info & announcements page
                     {
@@ -274,11 +274,11 @@ namespace Calmeria.Service.Menu
         {
             switch (nodeType)
             {
-                case MenuNodeType.ParentNode:
-                    return MenuNodeType.ChildNodeWith3Parents;
+                case MenuNodeType.FirstLevelParent:
+                    return MenuNodeType.SecondLevelChild;
                 
-                case MenuNodeType.SubParentNode:
-                    return MenuNodeType.ChildNodeWith4Parents;
+                case MenuNodeType.SecondLevelParent:
+                    return MenuNodeType.ThirdLevelChild;
                 
                 default:
                     throw new WinTidApplicationException("A child menu item cant have more children!");
@@ -286,18 +286,18 @@ namespace Calmeria.Service.Menu
         }
 
         /// <summary>
-        /// With full access the item uses the AbsenceOverview id and carries TilgangNy as extra
-        /// data. Otherwise the item uses the TilgangNy id directly.
+        /// Both variants use the AbsenceOverview id; with full access the item also names
+        /// AbsenceOverview as its controller.
         /// </summary>
         private static MenuBuildItem GetAbsenceOverviewMenu(bool useFullAbsenceOverview)
         {
             if (useFullAbsenceOverview)
             {
                 return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, 
-                    MenuNodeType.ChildNodeWith2Parents, null, WebHovedMenyEnum.TilgangNy);
+                    MenuNodeType.FirstLevelChild, null, WebHovedMenyEnum.AbsenceOverview);
             }
             
-            return new MenuBuildItem(WebHovedMenyEnum.TilgangNy, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.ChildNodeWith2Parents);
+            return new MenuBuildItem(WebHovedMenyEnum.AbsenceOverview, WinTid.WinTid_PublicAbsenceOverview, MenuNodeType.FirstLevelChild);
         }
 
         public static MenuCargo BuildEmployeeMenu(bool hasFullAccessToAbsenceOverview, bool accessToProductionPages)
@@ -367,7 +367,7 @@ namespace Calmeria.Service.Menu
         private static bool CanSetMenuIdAsFavourite(WebHovedMenyEnum id)
         {
             // The news page and the favourites node itself can never be marked as favourites.
-            return id != WebHovedMenyEnum.RapportNy && id != WebHovedMenyEnum.SAMFavourites;
+            return id != WebHovedMenyEnum.RapportNy && id != WebHovedMenyEnum.GroupFavourites;
         }
 
         public List<FavouriteItem> ListMenuFavouritesForManager(string username)

@@ -27,34 +27,34 @@ namespace Calmeria.Service.Menu
             var reports = new List<MenuBuildItem>
             {
 
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.AnsattesTimerPerProsjekt,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeEmployeeTimePerProject),
                     requiredPrivilege: TilgangsRettigheter.EmployeeTimePerProjectReport),
 
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.Prosjektstatus,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeProjectStatus),
                     requiredPrivilege: TilgangsRettigheter.ProjectStatusReport),
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.JobReportMenuText,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeJob),
                     requiredPrivilege: TilgangsRettigheter.JobMaintenanceWrite),
-                new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                new MenuBuildItem(WebHovedMenyEnum.Reports,
                     WinTid.TimerPerProsjekt,
-                    MenuNodeType.Page,
+                    MenuNodeType.ThirdLevelChild,
                     routeValues: new RouteValue(ReportTypeHoursPerProject),
                     requiredPrivilege: TilgangsRettigheter.HoursPerProjectReport)
 
             };
 
             return new MenuBuildItem(
-                    WebHovedMenyEnum.WindowsProsjektJobbOverskrift,
+                    WebHovedMenyEnum.GroupProjectReports,
                         WinTid.ProsjektJobb,
-                        MenuNodeType.Group,
+                        MenuNodeType.SecondLevelParent,
                         reports,
                         requiredPrivilege: TilgangsRettigheter.ProsjektJobb);
         }
@@ -67,38 +67,38 @@ namespace Calmeria.Service.Menu
         {
             var reports = new List<MenuBuildItem>
                           {
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AuthorizationReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeAuthorization),
                                   requiredPrivilege: TilgangsRettigheter.AuthorizationReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.DepartmentsAssignedToUsers,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeDepartmentsWithAssignedUsers),
                                   requiredPrivilege: TilgangsRettigheter.DepartmentAssignedUsersReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.AnsattData,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeEmployeeInformation),
                                   requiredPrivilege: TilgangsRettigheter.EmployeeInformationReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.SickChildSetupPerEmployee,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeEmployeeSickChildRuleOverview),
                                   requiredPrivilege: TilgangsRettigheter.EmployeeSickChildRuleOverviewReport),
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.PositionControlReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypePositionControl),
                                   requiredPrivilege: TilgangsRettigheter.PositionControlReport)
 
                           };
 
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsGrunndataOverskrift,
+                WebHovedMenyEnum.GroupBaseDataReports,
                 WinTid.BaseData,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.Grunndata);
         }
@@ -107,9 +107,9 @@ namespace Calmeria.Service.Menu
         {
             var reports = new List<MenuBuildItem>
                           {
-                              new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                              new MenuBuildItem(WebHovedMenyEnum.Reports,
                                   WinTid.WinTid_Reports_GdprReport,
-                                  MenuNodeType.Page,
+                                  MenuNodeType.ThirdLevelChild,
                                   routeValues: new RouteValue(ReportTypeGDPR),
                                   requiredPrivilege: TilgangsRettigheter.GDPRReport),
                           };
@@ -117,9 +117,9 @@ namespace Calmeria.Service.Menu
             // The group and its single page both require GDPRReport, so the group is
             // shown only when its one report can be opened.
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsGdprGroup,
+                WebHovedMenyEnum.GroupGdprReports,
                 WinTid.WinTid_Reports_Gdpr,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.GDPRReport);
         }
@@ -139,17 +139,17 @@ namespace Calmeria.Service.Menu
             // Link names are used as the menu text as they stand, with no resource lookup.
             var reports =
                 externalLinks.Select(x =>
-                    new MenuBuildItem(WebHovedMenyEnum.WindowsApp,
+                    new MenuBuildItem(WebHovedMenyEnum.Reports,
                                       x.Name,
-                                      MenuNodeType.Page,
+                                      MenuNodeType.ThirdLevelChild,
                                       link: x.Link,
                                       target: "_blank")
                 ).ToList();
 
             return new MenuBuildItem(
-                WebHovedMenyEnum.WindowsEgendefinertRapporterOverskrift,
+                WebHovedMenyEnum.GroupSelfDefinedReports,
                 WinTid.SelfDefinedReports,
-                MenuNodeType.Group,
+                MenuNodeType.SecondLevelParent,
                 reports,
                 requiredPrivilege: TilgangsRettigheter.SelfDefinedReports);
         }
@@ -174,9 +174,9 @@ namespace Calmeria.Service.Menu
             var result = new List<MenuBuildItem>()
                          {
                     new MenuBuildItem(
-                            WebHovedMenyEnum.WindowsRapporterOverskrift,
+                            WebHovedMenyEnum.GroupReports,
                             WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(),
-                            MenuNodeType.Group,
+                            MenuNodeType.SecondLevelParent,
                             new List<MenuBuildItem> { absenceMenuBuildItem, resultsMenuBuildItem, registrationMenuBuildItem, extrasMenuBuildItem }),
                          };
 
