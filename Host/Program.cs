@@ -48,7 +48,7 @@ namespace Calmeria.Host
 			}
 
 			EventRegistrant.RegisterEventsForProcessMode();
-			AuditLogService.SetIdentityProvider(new StaticAuditIdentityProvider(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Server)));
+			AuditLogService.SetIdentityProvider(new StaticAuditIdentityProvider(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationServer)));
 			Try("Plugins not loaded", () => PluginManager.InitializePlugins(Path.Combine(AppContext.BaseDirectory, "Plugins")));
 
 			var programKjoring = ProgramKjoringApplikasjonsInnstillinger.GetInstance();

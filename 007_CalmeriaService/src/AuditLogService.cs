@@ -1034,7 +1034,7 @@ namespace Calmeria.Service
                         }
                     }
                     break;
-                case AuditLogDataKey.AttendanceFreeTimeType:
+                case AuditLogDataKey.AbsenceCodeCountIn:
                     if (int.TryParse(data, out int freeTimeType))
                     {
                         switch (freeTimeType)
@@ -1044,7 +1044,7 @@ namespace Calmeria.Service
                         }
                     }
                     break;
-                case AuditLogDataKey.AbsenceCodeIncativityCode:
+                case AuditLogDataKey.AbsenceCodeType:
                     if (int.TryParse(data, out int iaCode))
                     {
                         // 0 means a regular absence. Any other number is looked up as a category
@@ -1133,7 +1133,7 @@ namespace Calmeria.Service
                         return GetAuditDataTranslationCalculationSchemeNegativeDayExtension(extensionType);
                     }
                     break;
-                case AuditLogDataKey.CalculationSchemeAttendanceResult:
+                case AuditLogDataKey.AttendanceManageOnplacetime:
                     if (int.TryParse(data, out int musteringType))
                     {
                         return GetAuditDataTranslationForMusteringType(musteringType);
@@ -1147,7 +1147,7 @@ namespace Calmeria.Service
                     break;
                 case AuditLogDataKey.CalculationSchemeWorkHourLength:
                 case AuditLogDataKey.CalculationSchemeHolidayValue:
-                case AuditLogDataKey.CalculationSchemeCountryDivision:
+                case AuditLogDataKey.CalculationSchemeDayExtension:
                 case AuditLogDataKey.CalculationSchemeNewDayAfter:
                 case AuditLogDataKey.CalculationSchemeNumberOfVacationHours:
                 case AuditLogDataKey.CalculationRoundingBefore:
@@ -1162,7 +1162,7 @@ namespace Calmeria.Service
                         return result1.ToString("HH:mm");
                     }
                     break;
-                case AuditLogDataKey.CalculationSchemeTypeCode:
+                case AuditLogDataKey.CalculationSchemeFlex:
                     if (Enum.TryParse(data, out WorkingTimeTypeEnum workingTimeType))
                     {
                         return GetAuditDataTranslationForTimeType(workingTimeType);
@@ -1230,14 +1230,14 @@ namespace Calmeria.Service
                 { AuditLogDataKey.PositionId, WinTid.EmployeePositionId },
                 { AuditLogDataKey.SocialSecurityNumber, WinTid.SocialSecurityNr },
                 { AuditLogDataKey.LanguageCode, WinTid.Language },
-                { AuditLogDataKey.UserTwoFactorAuthenticationType, WinTid.TwoFactorAuthentication },
-                { AuditLogDataKey.EmployeeId, WinTid.EmployeeId },
-                { AuditLogDataKey.AbsenceDescription, WinTid.Description },
+                { AuditLogDataKey.HasTwoFactorAuth, WinTid.TwoFactorAuthentication },
+                { AuditLogDataKey.ExternalEmployeeId, WinTid.EmployeeId },
+                { AuditLogDataKey.Description, WinTid.Description },
                 { AuditLogDataKey.BirthDate, WinTid.Birthday },
                 { AuditLogDataKey.Password, WinTid.WinTid_Generell_Passord },
                 { AuditLogDataKey.NONE, WinTid.None },
-                { AuditLogDataKey.EmployeeInternalEmployeeId, WinTid.InternalEmployeeId },
-                { AuditLogDataKey.UserDefaultSetup, WinTid.DefaultSetup },
+                { AuditLogDataKey.EmployeeId, WinTid.InternalEmployeeId },
+                { AuditLogDataKey.DefaultDashboardSetup, WinTid.DefaultSetup },
                 { AuditLogDataKey.Lonnart, WinTid.WageType },
                 { AuditLogDataKey.KategoriNr, WinTid.CategoriesCategoryNr },
                 { AuditLogDataKey.OtCriteria, WinTid.Wintid_Wagetype_OtCriteria },
@@ -1252,14 +1252,14 @@ namespace Calmeria.Service
                 { AuditLogDataKey.CalculationSchemeExtraNr, WinTid.ExtrasNr },
                 { AuditLogDataKey.CalculationSchemeAbsence, WinTid.HandlingAbsence },
                 { AuditLogDataKey.CalculationSchemeRounding, WinTid.RoundingOffRule },
-                { AuditLogDataKey.CalculationFormExportName, WinTid.CalculationFormExportName },
+                { AuditLogDataKey.CalculationSchemeTypeCode, WinTid.CalculationFormExportName },
                 { AuditLogDataKey.CalculationSchemeShortName, WinTid.CalculationFormShortName },
                 { AuditLogDataKey.CalculationSchemeWorkHourLength, WinTid.WourkHourLength },
-                { AuditLogDataKey.CalculationSchemeTypeCode, WinTid.TypeOfWorkHours },
-                { AuditLogDataKey.CalculationSchemeDayExtension, WinTid.ChangeThisSchema },
+                { AuditLogDataKey.CalculationSchemeFlex, WinTid.TypeOfWorkHours },
+                { AuditLogDataKey.CalculationSchemeShallChange, WinTid.ChangeThisSchema },
                 { AuditLogDataKey.CalculationSchemeHolidayValue, WinTid.ValueForHoliday },
                 { AuditLogDataKey.CalculationSchemeNegativeDayExtension, WinTid.RulesForWorkingPastMidnight },
-                { AuditLogDataKey.CalculationSchemeCountryDivision, WinTid.LengthOfSchema },
+                { AuditLogDataKey.CalculationSchemeDayExtension, WinTid.LengthOfSchema },
                 { AuditLogDataKey.CalculationSchemeNewDayAfter, WinTid.HowLongAwayBeforeNewDayStarts },
                 { AuditLogDataKey.CalculationSchemeUseFixedValueForVacation, WinTid.Wintid_General_UseFixedValueForVacation },
                 { AuditLogDataKey.CalculationSchemeNumberOfDays, WinTid.Wintid_General_NumberOfDays },
@@ -1297,16 +1297,16 @@ namespace Calmeria.Service
                 { AuditLogDataKey.OmitRequirements, WinTid.Wintid_PasswordRules_NoofRequirements },
                 { AuditLogDataKey.ChangePassword, WinTid.Wintid_PasswordRules_UsersChanges },
                 { AuditLogDataKey.DaysToChangePassword, WinTid.Wintid_PasswordRules_NoofDays },
-                { AuditLogDataKey.DaysAlertToChangePassword, WinTid.Wintid_PasswordRules_NoOfdaysFromLastDate },
-                { AuditLogDataKey.UserShowChangedPasswordAlert, WinTid.Wintid_PasswordRules_AlertUser },
+                { AuditLogDataKey.DaysNotToChangePasswordSinceLastChange, WinTid.Wintid_PasswordRules_NoOfdaysFromLastDate },
+                { AuditLogDataKey.DaysAlertToChangePassword, WinTid.Wintid_PasswordRules_AlertUser },
                 { AuditLogDataKey.HelpText, WinTid.Wintid_PasswordRules_HelpText },
-                { AuditLogDataKey.UserDefaultSetupName, WinTid.WinTid_Generell_SkjemaNavn },
+                { AuditLogDataKey.SchemeName, WinTid.WinTid_Generell_SkjemaNavn },
                 { AuditLogDataKey.DepartmentName, WinTid.WinTid_Generell_Avdelingsnavn },
                 { AuditLogDataKey.Name, WinTid.Name },
-                { AuditLogDataKey.UserUsePublicHolidaysInShiftPlan, WinTid.Wintid_ShiftPlan_UsePublicHoliday },
+                { AuditLogDataKey.IsPublicHolidayAllowed, WinTid.Wintid_ShiftPlan_UsePublicHoliday },
                 { AuditLogDataKey.ProfileForDayAndFlexTime, WinTid.ProfileForDayAndFlexTime },
                 { AuditLogDataKey.ProfileForShiftAndPartTime, WinTid.ProfileForShiftAndPartTime },
-                { AuditLogDataKey.UserActive, WinTid.Active },
+                { AuditLogDataKey.Finished, WinTid.Active },
                 { AuditLogDataKey.CalculationSchemeAutoGenerated, WinTid.AutoGenerated },
                 { AuditLogDataKey.CalculationSchemeExtraCreated, WinTid.ExtraCreated },
                 { AuditLogDataKey.CalculationSchemeExtraDeleted, WinTid.ExtraDeleted },
@@ -1323,12 +1323,12 @@ namespace Calmeria.Service
                 { AuditLogDataKey.CalculationSchemeZonesCreated, WinTid.ZoneCreated },
                 { AuditLogDataKey.CalculationSchemeZonesDeleted, WinTid.ZoneDeleted },
                 { AuditLogDataKey.CalculationSchemeZonesUpdated, WinTid.ZoneUpdated },
-                { AuditLogDataKey.FileDoMoveAndUpdateCategoryPrefix, WinTid.ReplaceCategory },
+                { AuditLogDataKey.ErstattKategoriNr, WinTid.ReplaceCategory },
                 { AuditLogDataKey.TimeTypeRounding, WinTid.TimeTypeRoundingOff },
                 { AuditLogDataKey.FravaerSone, WinTid.AbsenceZone },
                 { AuditLogDataKey.StartDag, WinTid.StartDay },
                 { AuditLogDataKey.SluttDag, WinTid.EndDay },
-                { AuditLogDataKey.OvertimeUpdateFulltimeCoreTime, WinTid.OnlyOnFirstInRegistration },
+                { AuditLogDataKey.GangtidLeggespaaInn, WinTid.OnlyOnFirstInRegistration },
             };
 
             if (dictionary.TryGetValue(dataKey, out string retVar))
@@ -1352,7 +1352,7 @@ namespace Calmeria.Service
 
         private string GetTranslationOverrideforAuditLogDataKeyAndValue(AuditLogDataKey key, string dataValue)
         {
-            if (key == AuditLogDataKey.DashboardWidgetFormat)
+            if (key == AuditLogDataKey.OrderKey)
             {
                 var dict = new Dictionary<string, string> {
                     {"Name", Resources.WinTid.Name},
@@ -1365,7 +1365,7 @@ namespace Calmeria.Service
                     {"Status", Resources.WinTid.Status}
                 };
                 // This is the final fallback for values no case above converted. Only
-                // DashboardWidgetFormat has overrides.
+                // OrderKey has overrides.
                 if (dict.TryGetValue(dataValue, out string finalTranslation))
                 {
                     return finalTranslation;
@@ -1744,7 +1744,7 @@ namespace Calmeria.Service
                 throw new InvalidOperationException("Number of rows to skip cant be below 0");
             }
 
-            var invalidDateSortingOptions = filter.OrderType == AuditLogOrderTypeEnum.ApplyToDateAscending || filter.OrderType == AuditLogOrderTypeEnum.ApplyToDateDescending;
+            var invalidDateSortingOptions = filter.OrderType == AuditLogOrderTypeEnum.AppliesToDate;
 
             // Data-filter queries cannot be sorted by applies-to date. Only audit time or
             // applies-to date in data format are accepted.

@@ -360,9 +360,9 @@ namespace Calmeria.Service {
 
 		private void CreateLogEntryAboutUserDeleted(AuditLogService service, string userId, ITransactionHelper t) {
 			var logdata = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>> {
-				{AuditLogDataKey.User_deleted, new List<AuditLogCargoData> {new AuditLogCargoData(userId)}}
+				{AuditLogDataKey.UserId, new List<AuditLogCargoData> {new AuditLogCargoData(userId)}}
 			};
-			var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperuserDeleted(), AuditEventType.SluttetAnsattSlettet, logdata);
+			var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperuserDeleted(), AuditEventType.UserDeleted, logdata);
 			service.SaveNewLogEntry(logCargo, t);
 		}
 
@@ -427,7 +427,7 @@ namespace Calmeria.Service {
 					brukerCargo = dbAccess.NyBruker(user, transactionObject);
 					user.BrukerId = brukerCargo.BrukerId;
 					changeData = user.GetChangesForNew();
-					eventtype = AuditEventType.SluttetAnsattNy;
+					eventtype = AuditEventType.UserCreated;
 				} else {
 					// The old state is read before the update, inside the same transaction. The
 					// audit diff therefore compares against what was stored, not against the saved
@@ -435,7 +435,7 @@ namespace Calmeria.Service {
 					var old = dbAccess.HentBruker(user.BrukerId, transactionObject);
 					brukerCargo = dbAccess.UpdateBruker(user, transactionObject);
 					changeData = user.AuditLogDataChanges(old.GetAuditData());
-					eventtype = AuditEventType.SluttetAnsattEndret;
+					eventtype = AuditEventType.UserChanged;
 				}
 
 				// An audit entry is written only when at least one field changed. A save with no
@@ -557,7 +557,7 @@ namespace Calmeria.Service {
 
 				var changes = cargo.AuditLogDataChanges(old.GetAuditData());
 				if (changes.Any()) {
-					var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(cargo.BrukerId), AuditEventType.SluttetAnsattEndret, changes);
+					var logCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromSuperUser(cargo.BrukerId), AuditEventType.UserChanged, changes);
 					_auditLogService.SaveNewLogEntry(logCargo, transactionObject);
 				}
 			} catch (Exception ex) {
@@ -929,12 +929,12 @@ namespace Calmeria.Service {
 					// as its number.
 					var dictionary = brukerDb.ListBrukerGruppe(transactionObject).KeyValueDictionary;
 					var changesInMenuGroup = liste.GetAuditChanges(
-						AuditLogDataKey.Bruker_BrukerID,
+						AuditLogDataKey.MenuAccessAssignment,
 						AuditLogDataKey.NONE,
 						AuditLogDataKey.FunctionId,
 						oldRelationList,
 						dictionary,
-						new Pair<AuditLogDataKey, Func<string, object>>(AuditLogDataKey.BrukerGruppe_navn, (s) => s)
+						new Pair<AuditLogDataKey, Func<string, object>>(AuditLogDataKey.Name, (s) => s)
 					);
 					// A group change is logged only when the group set actually differed.
 					if (changesInMenuGroup.Any()) {

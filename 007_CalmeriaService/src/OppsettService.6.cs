@@ -379,9 +379,10 @@ namespace Calmeria.Service
                     updated = newCargo != null ? EmployeeSetupAuditable.FromEmployeeSetup(newCargo) : null;
                 }
 
-                var dataType = isManagerSetup ? AuditEventType.ManagerSetupChanged : AuditEventType.EmployeeSetupChanged;
-                var logType = isManagerSetup ? AuditEventType.ManagerSettingsField : AuditEventType.EmployeeSettingsField;
-                var logTypeAdd = isManagerSetup ? AuditEventType.ManagerSetupCreated : AuditEventType.EmployeeSetupCreated;
+                // The options take the changed, created and deleted events in that order.
+                var dataType = isManagerSetup ? AuditEventType.ManagerSetupCreated : AuditEventType.EmployeeSetupCreated;
+                var logType = isManagerSetup ? AuditEventType.ManagerSetupChanged : AuditEventType.EmployeeSetupChanged;
+                var logTypeAdd = isManagerSetup ? AuditEventType.ManagerSetupDeleted : AuditEventType.EmployeeSetupDeleted;
                 // Changes to the related result setups are worked out on their own and added to
                 // the same audit entry as extra data.
                 var setupRelations = GetTotalSetupsDataForAuditLog(originalCargo?.ResultatOppsettListe, newCargo?.ResultatOppsettListe);
@@ -389,7 +390,7 @@ namespace Calmeria.Service
                 var options = new AuditObjectChangeOptions(logType, dataType, logTypeAdd)
                 {
                     AuditKeysToAlwaysInclude =
-                        new List<AuditLogDataKey>() { AuditLogDataKey.SetupId, AuditLogDataKey.Type },
+                        new List<AuditLogDataKey>() { AuditLogDataKey.SetupId, AuditLogDataKey.Name },
                     DataMapsToAdd = new List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> { setupRelations }
                 };
 
@@ -400,7 +401,7 @@ namespace Calmeria.Service
                 {
                     // The entry is recorded under an internal system identity rather than the user
                     // who made the change.
-                    var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid), result);
+                    var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid), result);
                     _auditLogService.SaveNewLogEntry(cargo, t);
                 }
             }
@@ -413,9 +414,8 @@ namespace Calmeria.Service
             var original = originalCargo?.Values.ToList() ?? new List<ResultatOppsettCargo>();
             var updated = newCargo?.Values.ToList() ?? new List<ResultatOppsettCargo>();
 
-            // List items are matched on type, setup id and date when working out what was added,
-            // removed or changed.
-            var oldDictionary = original.GetAuditChangesForList(updated, new AuditListChangeOptions(AuditLogDataKey.Type, AuditLogDataKey.SetupId, AuditLogDataKey.Date));
+            // Changed, added and removed result setups go under the total-setup keys.
+            var oldDictionary = original.GetAuditChangesForList(updated, new AuditListChangeOptions(AuditLogDataKey.TotalSetupUpdated, AuditLogDataKey.TotalSetupAdded, AuditLogDataKey.TotalSetupDeleted));
 
             return oldDictionary;
         }

@@ -1094,7 +1094,7 @@ namespace Calmeria.Service
                         var auditLogCargo =
                             AuditLogService.CreateAuditLogEntry(
                                 AuditIdentity.FromSuperUser(brukerId),
-                                AuditEventType.ChangedPasswordUser,
+                                AuditEventType.UserChanged,
                                 auditDataDictionary);
             
                         _auditLogService.SaveNewLogEntry(auditLogCargo, t);

@@ -301,51 +301,7 @@ namespace Calmeria.Cargo.AuditLog
         [Description("Registrering slettet")]
         DeleteRegistration = 130,
         [Description("Signatur bekreftet")]
-        SignatureConfirmation = 131,
-        [Description("Passord for bruker endret")]
-        ChangedPasswordUser = 132,
-        [Description("Dashboard oppsett navn endret")]
-        DashboardChange_DashboardSetup = 133,
-        [Description("Dashboard oppsett applikasjon endret")]
-        DashboardChange_Application = 134,
-        [Description("Dashboard standardoppsett endret")]
-        DashboardChange_DefaultSetup = 135,
-        [Description("Dashboard widget innstillinger endret")]
-        DashboardChange_WidgetSettingsChanged = 136,
-        [Description("Dashboard widget størrelse endret")]
-        DashboardChange_WidgetSizeChanged = 137,
-        [Description("Dashboard widget rekkefølge endret")]
-        DashboardChange_WidgetOrderChanged = 138,
-        [Description("Dashboard widget lagt til")]
-        DashboardChange_WidgetAdded = 139,
-        [Description("Dashboard oppsett satt som standard")]
-        MarkedDashboardSetupAsDefault = 140,
-        [Description("Flere widgets flyttet i oppsettet")]
-        MoreThanOneWidgetMovedWithinTheSetup = 141,
-        [Description("GDPR eksport")]
-        ExportGdpr = 142,
-        [Description("Informasjon")]
-        Information = 143,
-        [Description("Leder oppsett felt endret")]
-        ManagerSettingsField = 145,
-        [Description("Ansatt oppsett felt endret")]
-        EmployeeSettingsField = 146,
-        [Description("Tildelt prosjekt godkjent")]
-        ProjectAssignedApproved = 147,
-        [Description("Tildelt prosjekt godkjenning fjernet")]
-        ProjectAssignedUnapproved = 148,
-        [Description("Rapport generert som PDF")]
-        ReportGeneratePdf = 149,
-        [Description("Stilling sluttdato satt")]
-        SetPositionEndDate = 150,
-        [Description("Skift i arbeidsplanoversikten automatisk publisert")]
-        ShiftAutomaticallyPublished = 151,
-        [Description("Sluttet ansatt opprettet")]
-        SluttetAnsattNy = 152,
-        [Description("Sluttet ansatt endret")]
-        SluttetAnsattEndret = 153,
-        [Description("Sluttet ansatt slettet")]
-        SluttetAnsattSlettet = 154
+        SignatureConfirmation = 131
     }
     
     /// <summary>
@@ -912,51 +868,10 @@ namespace Calmeria.Cargo.AuditLog
         PublishRecipientMode = 512,
         FromPositionId = 513,
         ToPositionId = 514,
-        AbsenceCodeIncativityCode = 515,
-        AbsenceDescription = 516,
-        AttendanceFreeTimeType = 517,
-        AttendanceReportIdType = 518,
-        BrukerGruppe_navn = 519,
-        Bruker_BrukerID = 520,
-        BruksermarkeIdAudit = 521,
-        CalculationFormExportName = 522,
-        CalculationSchemeAttendanceResult = 523,
-        CalculationSchemeCountryDivision = 524,
-        DashboardIdNewDefaultSetup = 525,
-        DashboardIdOldDefaultSetup = 526,
-        DashboardWidgetFormat = 527,
-        EmployeeInternalEmployeeId = 528,
-        EntityId = 529,
-        FileDoMoveAndUpdateCategoryPrefix = 530,
-        LONNART_BRUKER_ID = 531,
-        LONNART_OVE_ID = 532,
-        LONNART_SIGN_ID = 533,
-        OldCalendarId = 534,
-        OldWageGroupId = 535,
-        OvertimeGrossPayRateCalculationPayRate = 536,
-        OvertimeGrossPayRateCalculationWeeklyLimit = 537,
-        OvertimeUpdateFulltimeCoreTime = 538,
-        PositionDateResult = 539,
-        ProjectApprovalUser = 540,
-        ProjectApprovalUserId = 541,
-        ProjectApprovalUserName = 542,
-        ProjectApprovedDates = 543,
-        REPORT_GENERATED_FILE_PATH = 544,
-        REPORT_GENERATED_FILE_TEMP_PATH = 545,
-        RecordCount = 546,
-        Report = 547,
-        StatusBeginDate = 548,
-        StatusLastDate = 549,
-        TilleggUkedagBitmap = 550,
-        Type = 551,
-        UserActive = 552,
-        UserDefaultSetup = 553,
-        UserDefaultSetupName = 554,
-        UserShowChangedPasswordAlert = 555,
-        UserTwoFactorAuthenticationType = 556,
-        UserUsePublicHolidaysInShiftPlan = 557,
-        User_deleted = 558,
-        WidgetDataKeyForWithinDays = 559
+        AttendanceReportIdType = 515,
+        OvertimeGrossPayRateCalculationPayRate = 516,
+        OvertimeGrossPayRateCalculationWeeklyLimit = 517,
+        WidgetDataKeyForWithinDays = 518
     }
 
     /// <summary>
@@ -964,8 +879,7 @@ namespace Calmeria.Cargo.AuditLog
     /// </summary>
     public enum ExternalSystemEnum
     {
-        ExternalApi = 0,
-        WinTidOgFravarsApi = 1
+        ExternalApi = 0
     }
 
     /// <summary>
@@ -982,14 +896,7 @@ namespace Calmeria.Cargo.AuditLog
         WinTidCLI = 5,
         Bertil = 6,
         ImportTool = 7,
-        DataGenerator = 8,
-        WinTid = 9,
-        AutomaticRun = 10,
-        ERP = 11,
-        SaveEntity = 12,
-        Server = 13,
-        Unknown = 14,
-        ShiftPublished = 15
+        DataGenerator = 8
     }
 
     /// <summary>
@@ -1018,8 +925,6 @@ namespace Calmeria.Cargo.AuditLog
         AppliesToDate,
         SubjectName,
         TargetName,
-        EventType,
-        ApplyToDateAscending,
-        ApplyToDateDescending
+        EventType
     }
 }

@@ -40,7 +40,7 @@ namespace Calmeria.Cargo.AuditLog
             return new AuditIdentity(externalSystemName, IdentityType.External, null, null, null);
         }
 
-        public static AuditIdentity InternalSystemIdentity(InternalSystemEnum wintidSystem = InternalSystemEnum.WinTid)
+        public static AuditIdentity InternalSystemIdentity(InternalSystemEnum wintidSystem = InternalSystemEnum.MinWinTid)
         {
             return new AuditIdentity(wintidSystem.ToString(), IdentityType.Internal, null, null, null);
         }

@@ -835,11 +835,11 @@ namespace Calmeria.Service.Ansatt
             sqlDb.NyAnsattKalender(item.First, item.Second, item.Third, t);
           }
 
-          // Compares liste with the rows read before the delete. Old and new calendar pelrimex go under
-          // separate keys.
+          // Compares liste with the rows read before the delete. Each row logs its position,
+          // calendar and from date.
           var auditLogData =
             liste.GetAuditChanges(AuditLogDataKey.CalendarAssignment, AuditLogDataKey.PositionId, 
-                                  AuditLogDataKey.OldCalendarId, AuditLogDataKey.CalendarId, initialAttachmentList);
+                                  AuditLogDataKey.CalendarId, AuditLogDataKey.FromDate, initialAttachmentList);
 
           // Unchanged saves produce no audit entry and no data-update notice.
           if(auditLogData.Any())
@@ -949,7 +949,7 @@ namespace Calmeria.Service.Ansatt
           // removed.
           var auditLogData =
             new RelationValueList<long, int, DateTime>().GetAuditChanges(AuditLogDataKey.WagegroupAssignment, AuditLogDataKey.PositionId,
-                                                                         AuditLogDataKey.OldWageGroupId, AuditLogDataKey.WagegroupId,
+                                                                         AuditLogDataKey.WagegroupId, AuditLogDataKey.FromDate,
                                                                          initialAttachmentList);
 
           // Unlike LagreAnsattLonnsgruppe, the entry is saved even when auditLogData has no
@@ -1009,8 +1009,8 @@ namespace Calmeria.Service.Ansatt
           }
 
           var auditLogData =
-            liste.GetAuditChanges(AuditLogDataKey.WagegroupAssignment, AuditLogDataKey.PositionId, AuditLogDataKey.OldWageGroupId,
-                                  AuditLogDataKey.WagegroupId, initialAttachmentList);
+            liste.GetAuditChanges(AuditLogDataKey.WagegroupAssignment, AuditLogDataKey.PositionId, AuditLogDataKey.WagegroupId,
+                                  AuditLogDataKey.FromDate, initialAttachmentList);
 
           // The audit entry is written only when the diff found changes.
           if(auditLogData.Any())

@@ -538,7 +538,7 @@ namespace Calmeria.Service.Ansatt
                 {
                     var auditEntry = AuditLogService.CreateAuditLogEntry(
                         AuditIdentity.FromPosition(positionId, position.EmployeeId),
-                        AuditEventType.SetPositionEndDate,
+                        AuditEventType.PositionChanged,
                         auditData);
 
                     var service = new AuditLogService();

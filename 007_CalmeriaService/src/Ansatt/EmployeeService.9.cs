@@ -59,8 +59,8 @@ namespace Calmeria.Service.Ansatt
                 // RelationList means no secondary relations are included.
                 result = auditLogDataRelationList.GetAuditChanges<EmployeeCargo>(
                                 AuditLogDataKey.UserId,
-                                AuditLogDataKey.BruksermarkeIdAudit,
-                                AuditLogDataKey.EntityId,
+                                AuditLogDataKey.NONE,
+                                AuditLogDataKey.PositionId,
                                 new RelationList<string, long>(),
                                 positionEmployeeMapForAuditLog,
                                 new Pair<AuditLogDataKey, Func<EmployeeCargo, object>>(AuditLogDataKey.Name, s => s.Name),

@@ -69,8 +69,8 @@ namespace Calmeria.Service.Approval
             // Ranks are compared by enum number, so an equal or higher new status counts as an
             // approval and only a lower one as an unapproval.
             AuditEventType eventType = (int)originalApprovalLevel <= (int)updatedStatus ?
-                AuditEventType.ProjectAssignedApproved :
-                AuditEventType.ProjectAssignedUnapproved;
+                AuditEventType.ProjectWeekApproval :
+                AuditEventType.ProjectWeekUnApproval;
 
             // An approval level already recorded by the caller is kept rather than overwritten.
             if (!logData.Data.ContainsKey(AuditLogDataKey.ProjectApprovalLevel))
@@ -126,11 +126,11 @@ namespace Calmeria.Service.Approval
 
         void GetPeriodStartAndEndLogData(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData)
         {
-                    logData.Add(AuditLogDataKey.StatusBeginDate, new List<AuditLogCargoData>
+                    logData.Add(AuditLogDataKey.PeriodStartDate, new List<AuditLogCargoData>
                                     {
                                         new AuditLogCargoData(null, ApprovalDataMap.DateRange.Start.ToAuditString())
                                     });
-                    logData.Add(AuditLogDataKey.StatusLastDate, new List<AuditLogCargoData>
+                    logData.Add(AuditLogDataKey.PeriodEndDate, new List<AuditLogCargoData>
                                     {
                                         new AuditLogCargoData(null, ApprovalDataMap.DateRange.End.ToAuditString())
                                     });
@@ -146,7 +146,7 @@ namespace Calmeria.Service.Approval
                 datesApproved.Add(new AuditLogCargoData(null, cargo.Date.ToAuditString(), index));
                 index++;
             }
-            logData.Add(AuditLogDataKey.ProjectApprovedDates, datesApproved);
+            logData.Add(AuditLogDataKey.DateApproved, datesApproved);
         }
         void GetProjectApprovedLogData(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData)
         {
@@ -161,17 +161,17 @@ namespace Calmeria.Service.Approval
             currentRelations.Add("userId", ApprovalDataMap.JobNr);
 
             if (currentRelations.GetAuditChanges<JobCargoShort>(
-                    AuditLogDataKey.ProjectApprovalUser,
+                    AuditLogDataKey.ProjectApproved,
                     AuditLogDataKey.NONE,
-                    AuditLogDataKey.ProjectApprovalUserId,
+                    AuditLogDataKey.JobId,
                     new RelationList<string, long>(),
                     jobCargoList,
-                    new Pair<AuditLogDataKey, Func<JobCargoShort, object>>(AuditLogDataKey.ProjectApprovalUserName,
-                        job => job.Name)).TryGetValue(AuditLogDataKey.ProjectApprovalUser, out var logItems))
+                    new Pair<AuditLogDataKey, Func<JobCargoShort, object>>(AuditLogDataKey.JobName,
+                        job => job.Name)).TryGetValue(AuditLogDataKey.ProjectApproved, out var logItems))
             {
                 // Only the approver entry is copied across, overwriting any existing one under
                 // that key.
-                logData[AuditLogDataKey.ProjectApprovalUser] = logItems;
+                logData[AuditLogDataKey.ProjectApproved] = logItems;
             }
 
         }

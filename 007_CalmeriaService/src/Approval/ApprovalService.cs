@@ -1485,7 +1485,7 @@ namespace Calmeria.Service.Approval {
             }
 
             if (somethingChanged) {
-                logData.AddToList(AuditLogDataKey.PositionDateResult, new AuditLogCargoData(null, cargo.CostCenterNr.ToString(), "0"));
+                logData.AddToList(AuditLogDataKey.CostCentersAffected, new AuditLogCargoData(null, cargo.CostCenterNr.ToString(), "0"));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Calmeria.Service.Beregning
             // unchanged, so each changed entry can be identified.
             var listOptions = new AuditListChangeOptions(AuditLogDataKey.CalculationSchemeExtraUpdated, AuditLogDataKey.CalculationSchemeExtraDeleted, AuditLogDataKey.CalculationSchemeExtraCreated)
             {
-                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.CalculationSchemeExtraNr, AuditLogDataKey.TilleggUkedagBitmap }
+                AuditKeysToAlwaysInclude = new List<AuditLogDataKey> { AuditLogDataKey.CalculationSchemeExtraNr, AuditLogDataKey.BerTillNavn }
             };
 
             return originalList.GetAuditChangesForList(modifiedList, listOptions);

@@ -154,7 +154,7 @@ namespace Calmeria.Service.Contingency
             var zoneAuditable = GetZoneAsAuditable(zone, firm, t);
             var changes = zoneAuditable.GetChangesForNew();
             var auditLogCargo =
-                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                     AuditEventType.ContingencyZoneCreated, changes);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
 
@@ -185,7 +185,7 @@ namespace Calmeria.Service.Contingency
             var changes =
                 newZoneAuditable.AuditLogDataChanges(originalZoneAuditable.GetAuditData());
             var auditLogCargo =
-                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                     AuditEventType.ContingencyZoneChanged, changes);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
 
@@ -284,7 +284,7 @@ namespace Calmeria.Service.Contingency
                     var changes = originalZoneAuditable.GetChangesForDeleted();
                     var auditLogCargo =
                         AuditLogService.CreateAuditLogEntry(
-                            AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                            AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                             AuditEventType.ContingencyZoneDeleted, changes);
                     _auditLogService.SaveNewLogEntry(auditLogCargo, t);
                 });
@@ -586,7 +586,7 @@ namespace Calmeria.Service.Contingency
         {
             var data = AuditLogDataForFirm(firmId, t);
             var auditLogCargo =
-                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                     AuditEventType.ContingencyIncidentStarted, data);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
@@ -594,7 +594,7 @@ namespace Calmeria.Service.Contingency
         private void AuditLogIncidentEnded(int firmId, ITransactionHelper t)
         {
             var auditLogCargo =
-                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                     AuditEventType.ContingencyIncidentEnded, AuditLogDataForFirm(firmId, t));
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }
@@ -711,7 +711,7 @@ namespace Calmeria.Service.Contingency
                 {AuditLogDataKey.Employee, employeeChanges.ToList()}
             };
             var auditLogCargo =
-                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid),
+                AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                     AuditEventType.ContingencyRoleChanged, data);
             _auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }

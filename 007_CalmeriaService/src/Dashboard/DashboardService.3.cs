@@ -202,11 +202,11 @@ namespace Calmeria.Service.Dashboard
 
         private static void AddSetupIdAndNameAuditInfoIfMissing(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> auditDataChanges, AuditEventType evtType, DashboardSetup setup)
         {
-            // Only the MoreThanOneWidgetMovedWithinTheSetup event gets the setup's own audit data
+            // Only the DashboardSetupChanged event gets the setup's own audit data
             // appended. Every other event type leaves the dictionary unchanged.
             switch (evtType)
             {
-                case AuditEventType.MoreThanOneWidgetMovedWithinTheSetup:
+                case AuditEventType.DashboardSetupChanged:
                     var key = new AuditLogDataKey(evtType);
 
                     if (!auditDataChanges.ContainsKey(key))
@@ -395,7 +395,7 @@ namespace Calmeria.Service.Dashboard
             // More than one add or remove log adds a single summary entry tied to the setup id.
             if (resultTotalAuditLogs.Count( )> 1)
             {
-                resultTotalAuditLogs.Add(new AuditLogCargo(AuditEventType.MoreThanOneWidgetMovedWithinTheSetup, "Modified.", targetIdentity)
+                resultTotalAuditLogs.Add(new AuditLogCargo(AuditEventType.DashboardSetupChanged, "Modified.", targetIdentity)
                 {
                     AuditLogCargoData = new List<AuditLogCargoData>{
                         new AuditLogCargoData("<Multiple widgets moved within the setup>", AuditPropertyUpdate.Modify, setup.DashboardSetupId,

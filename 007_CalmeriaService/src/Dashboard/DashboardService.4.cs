@@ -229,42 +229,37 @@ namespace Calmeria.Service.Dashboard
                 .Where(x => x.ChangeType.HasFlag(WidgetChangeType.WidgetTypeChanged))
                 .ToList();
 
-            // The checks form a priority order: setup-level changes (name, then application, then
-            // default flag) outrank widget changes, and only the first match is reported even when
-            // several things changed at once.
+            // Every kind of change is logged as a setup change.
             if (nameChanged)
             {
-                auditEventType = AuditEventType.DashboardChange_DashboardSetup;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (applicationChanged)
             {
-                auditEventType = AuditEventType.DashboardChange_Application;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (defaultChanged)
             {
-                auditEventType = AuditEventType.DashboardChange_DefaultSetup;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (widgetSettingsChanged.Any())
             {
-                auditEventType = AuditEventType.DashboardChange_WidgetSettingsChanged;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (widgetSizeChanged.Any())
             {
-                auditEventType = AuditEventType.DashboardChange_WidgetSizeChanged;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (widgetOrderChanged.Any())
             {
-                auditEventType = AuditEventType.DashboardChange_WidgetOrderChanged;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else if (widgetTypeChanged.Any())
             {
-                // A widget whose type changed is logged as an added widget.
-                auditEventType = AuditEventType.DashboardChange_WidgetAdded;
+                auditEventType = AuditEventType.DashboardSetupChanged;
             }
             else
             {
-                // When no tracked property or widget flag changed, the general DashboardChange
-                // type is used.
                 auditEventType = AuditEventType.DashboardSetupChanged;
             }
 

@@ -129,18 +129,17 @@ public partial class DashboardService : AbstractService
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private void WriteAuditLogForChangedDefaultSetup(int? currentSetup, int? previousSetupId, ITransactionHelper t)
     {
-        var internalSystemUser = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Server);
+        var internalSystemUser = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationServer);
 
         var (currentSetupLogData, oldSetupLogData) =
             GetAuditLogCargoDataForSetupIdAndName(currentSetup, previousSetupId, t);
 
-        var cargo = AuditLogCargo.CreateNewEntry(_identity, internalSystemUser, AuditEventType.MarkedDashboardSetupAsDefault);
+        var cargo = AuditLogCargo.CreateNewEntry(_identity, internalSystemUser, AuditEventType.DashboardSetupAssignmentChanged);
 
-        cargo.AddData(AuditLogDataKey.DashboardIdOldDefaultSetup, currentSetupLogData);
-        // The cargo returned as currentSetupLogData (pelrimex) is stored under the old-default key and
-        // oldSetupLogData (names) under the new-default key; both helpers pair an old value with a
-        // new one, so each entry holds a before/after pair rather than one setup's id and name.
-        cargo.AddData(AuditLogDataKey.DashboardIdNewDefaultSetup, oldSetupLogData);
+        // currentSetupLogData pairs the previous and new default setup pelrimex, oldSetupLogData
+        // their names.
+        cargo.AddData(AuditLogDataKey.DefaultDashboardSetup, currentSetupLogData);
+        cargo.AddData(AuditLogDataKey.SetupName, oldSetupLogData);
 
         _auditLogService.SaveNewLogEntry(cargo, t);
     }

@@ -17,7 +17,7 @@ public partial class DashboardService : AbstractService
     {
         List<AuditLogCargo> settingsAlteredWidgetsAudit = [];
         // The same system target identity is used for every widget entry and for the setup entry.
-        AuditIdentity targetIdentity = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.SaveEntity);
+        AuditIdentity targetIdentity = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid);
         (List<AuditLogCargo> settingsAuditLogEntries, Dictionary<AuditLogDataKey, List<AuditLogCargoData>> widgetBasedChangesOnSetup) = ListAlteredWidgetChangesAuditData(setup, originalSetup, targetIdentity);
         settingsAlteredWidgetsAudit.AddRange(settingsAuditLogEntries);
         AuditEventType auditEvtType = GetSetupAuditEventType(setup, originalSetup);

@@ -819,7 +819,7 @@ namespace Calmeria.Service.Grunndata
 
             var auditLogService = new AuditLogService();
             var auditLog = AuditLogService.CreateAuditLogEntry(
-                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Unknown),
+                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                 auditableChanges);
 
             // The entry is saved in the caller's transaction, so it is committed or rolled back
@@ -852,7 +852,7 @@ namespace Calmeria.Service.Grunndata
 
             var auditLogService = new AuditLogService();
             var auditLog = AuditLogService.CreateAuditLogEntry(
-                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Unknown),
+                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                 auditableChanges);
 
             auditLogService.SaveNewLogEntry(auditLog, t);
@@ -883,7 +883,7 @@ namespace Calmeria.Service.Grunndata
 
             var auditLogService = new AuditLogService();
             var auditLog = AuditLogService.CreateAuditLogEntry(
-                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.Unknown),
+                AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid),
                 auditableChanges);
 
             auditLogService.SaveNewLogEntry(auditLog, t);

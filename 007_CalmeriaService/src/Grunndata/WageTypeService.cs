@@ -436,7 +436,7 @@ namespace Calmeria.Service.Grunndata
             // Each wage type is matched on LONNSART_TABELL_LONNART_NR, and entries found on only
             // one side are logged as added or removed. The keys in AuditKeysToAlwaysInclude are
             // written even when unchanged, so each entry can be identified.
-            var listChange = cargoList.GetAuditChangesForList(newCargoList, /* Switching excluded */ new AuditListChangeOptions(AuditLogDataKey.WageTypeUpdated, AuditLogDataKey.WageTypeCreated, AuditLogDataKey.WageTypeDeleted) {AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){AuditLogDataKey.Lonnart, AuditLogDataKey.LONNART_BRUKER_ID, AuditLogDataKey.LONNART_OVE_ID, AuditLogDataKey.LONNART_SIGN_ID }});
+            var listChange = cargoList.GetAuditChangesForList(newCargoList, /* Switching excluded */ new AuditListChangeOptions(AuditLogDataKey.WageTypeUpdated, AuditLogDataKey.WageTypeCreated, AuditLogDataKey.WageTypeDeleted) {AuditKeysToAlwaysInclude = new List<AuditLogDataKey>(){AuditLogDataKey.Lonnart, AuditLogDataKey.KategoriNr, AuditLogDataKey.OtCriteria, AuditLogDataKey.ExportResultOption }});
             // The create, delete and change event types are passed together; the one recorded
             // depends on which side is null. The wage-type list changes go into the same entry.
             var dto = originalCargo.GetAuditChanges(newCargo, new AuditObjectChangeOptions(AuditEventType.WageTypeTableCreated, AuditEventType.WageTypeTableDeleted, AuditEventType.WageTypeTableChanged)

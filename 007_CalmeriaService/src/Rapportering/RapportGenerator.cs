@@ -372,13 +372,13 @@ namespace Calmeria.Service.Rapportering
                 var auditLogData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>();
 
                 // Store processing time for comparison
-                auditLogData.Add(AuditLogDataKey.REPORT_GENERATED_FILE_PATH, new List<AuditLogCargoData>
+                auditLogData.Add(AuditLogDataKey.ProcessingTime, new List<AuditLogCargoData>
                 {
                     new AuditLogCargoData(null, processingTimeMs.ToString())
                 });
                 
                 // Store processing mode (NativeIbex, PdfWebService, NativeIbexFallback)
-                auditLogData.Add(AuditLogDataKey.REPORT_GENERATED_FILE_TEMP_PATH, new List<AuditLogCargoData>
+                auditLogData.Add(AuditLogDataKey.ProcessingMode, new List<AuditLogCargoData>
                 {
                     new AuditLogCargoData(null, processingMode)
                 });
@@ -390,7 +390,7 @@ namespace Calmeria.Service.Rapportering
                 AuditLogCargo auditEntry = AuditLogCargo.CreateNewEntry(
                     subject: userIdentity,
                     target: userIdentity,
-                    eventType: AuditEventType.ReportGeneratePdf,
+                    eventType: AuditEventType.Report,
                     data: auditLogData,
                     eventAppliesTo: DateTime.Now
                 );

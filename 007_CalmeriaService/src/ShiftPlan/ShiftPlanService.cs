@@ -413,7 +413,7 @@ namespace Calmeria.Service.ShiftPlan
 
             var auditLogService = new AuditLogService();
 
-            var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTid), auditChangeResult);
+            var auditLogCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.MinWinTid), auditChangeResult);
 
             auditLogService.SaveNewLogEntry(auditLogCargo, t);
         }

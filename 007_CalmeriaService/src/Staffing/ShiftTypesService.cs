@@ -374,8 +374,8 @@ namespace Calmeria.Service.Staffing
             }
 
             var audService = new AuditLogService();
-            // Entries are attributed to the internal automatic-run identity, not to a user.
-            var auditCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.AutomaticRun), result);
+            // Entries are attributed to the internal scheduler identity, not to a user.
+            var auditCargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidScheduler), result);
             audService.SaveNewLogEntry(auditCargo, transaction);
         }
 

@@ -238,7 +238,7 @@ namespace Calmeria.Service.Integration.Export
             return new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
             {
                                 {
-                                    AuditLogDataKey.RecordCount,
+                                    AuditLogDataKey.Count,
                                     new List<AuditLogCargoData> {new AuditLogCargoData(null, recordsCount.ToString())}
                                 },
                                 {
@@ -254,13 +254,13 @@ namespace Calmeria.Service.Integration.Export
 
         private void CreateAndSaveAuditLogEntry(Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData, AuditEventType eventType, ITransactionHelper t)
         {
-            var logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.ExternalSystemIdentity(ExternalSystemEnum.WinTidOgFravarsApi.ToString()), eventType, logData);
+            var logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.ExternalSystemIdentity(ExternalSystemEnum.ExternalApi.ToString()), eventType, logData);
             _auditLogService.SaveNewLogEntry(logEntry, t);
         }
 
         private void CreateAndSaveAuditLogEntriesMultiple(List<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> logData, AuditEventType eventType, ITransactionHelper t)
         {
-            var logEntries = logData.Select(x => AuditLogService.CreateAuditLogEntry(AuditIdentity.ExternalSystemIdentity(ExternalSystemEnum.WinTidOgFravarsApi.ToString()), eventType, x)).ToList();
+            var logEntries = logData.Select(x => AuditLogService.CreateAuditLogEntry(AuditIdentity.ExternalSystemIdentity(ExternalSystemEnum.ExternalApi.ToString()), eventType, x)).ToList();
             _auditLogService.SaveNewLogEntriesInList(logEntries, t);
         }
 

@@ -189,7 +189,7 @@ namespace Calmeria.Service.Integration.Export
             var auditLogService = new AuditLogService();
             var logData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
             {
-                [AuditLogDataKey.Report] = new List<AuditLogCargoData>
+                [AuditLogDataKey.ReportType] = new List<AuditLogCargoData>
                 {
                     new AuditLogCargoData(null, RapportTypeEnum.ExportGDPR.ToString())
                 }
@@ -208,7 +208,7 @@ namespace Calmeria.Service.Integration.Export
                 employeeCargo
             });
 
-            var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromEmployee(employeeId), AuditEventType.ExportGdpr, logData);
+            var cargo = AuditLogService.CreateAuditLogEntry(AuditIdentity.FromEmployee(employeeId), AuditEventType.Report, logData);
             auditLogService.SaveNewLogEntry(cargo, transaction);
         }
 

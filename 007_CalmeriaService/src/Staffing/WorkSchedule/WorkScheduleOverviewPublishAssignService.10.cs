@@ -95,7 +95,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                             recipient.EmployeeId > 0 ? recipient.EmployeeId : (int?)null);
                         auditLogs.Add(AuditLogService.CreateAuditLogEntry(
                             identity,
-                            AuditEventType.ShiftAutomaticallyPublished,
+                            AuditEventType.WorkScheduleOverviewShiftPublished,
                             auditData,
                             shiftDate));
                     }
@@ -103,12 +103,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 else
                 {
                     // Fallback if no recipients
-                    var identity = Cargo.AuditLog.AuditIdentity.InternalSystemIdentity(Cargo.AuditLog.InternalSystemEnum.ShiftPublished);
+                    var identity = Cargo.AuditLog.AuditIdentity.InternalSystemIdentity(Cargo.AuditLog.InternalSystemEnum.WinTidScheduler);
                     // A shift that reached nobody still gets exactly one audit entry under the
                     // internal system identity, so every auto-published shift leaves a trace.
                     auditLogs.Add(AuditLogService.CreateAuditLogEntry(
                         identity,
-                        AuditEventType.ShiftAutomaticallyPublished,
+                        AuditEventType.WorkScheduleOverviewShiftPublished,
                         auditData,
                         shiftDate));
                 }

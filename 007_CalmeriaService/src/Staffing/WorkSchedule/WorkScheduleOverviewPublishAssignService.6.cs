@@ -260,7 +260,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					}
 					else
 					{
-						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP);
+						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService);
 						list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 					}
 
@@ -372,7 +372,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						new AuditLogCargoData(locationName)
 					};
 				}
-				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
+				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
 				_auditLogService.SaveNewLogEntry(logEntry, t);
 				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
 				return workScheduleOverviewRowsChangeResult;
