@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         Warning = 1,
         Error = 2,
         Success = 3,
-        Medium = 4,
     }
 }

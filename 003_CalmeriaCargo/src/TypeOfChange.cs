@@ -7,7 +7,6 @@ namespace Calmeria.Cargo
     {
         AddNew = 0,
         UpdateExisting = 1,
-        DeleteExisting = 2,
-        Approval = 3,
+        DeleteExisting = 2
     }
 }

@@ -817,7 +817,7 @@ public class AnsattTilordningService : AbstractService
 
 						// The data update is signalled once for the whole operation, after both
 						// switches have succeeded in the same transaction.
-						DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Korreksjon, t);
+						DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.DayScheme, t);
 					});
 				}
 

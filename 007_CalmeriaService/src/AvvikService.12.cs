@@ -434,7 +434,7 @@ namespace Calmeria.Service
 				}
 
 				// Save a log entry specifying that Markondag data has changed
-				DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Markondag, dtObject);
+				DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.DayScheme, dtObject);
 			}
 			catch (Exception)
 			{

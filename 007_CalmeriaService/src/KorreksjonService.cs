@@ -631,9 +631,9 @@ namespace Calmeria.Service
 					cargo.UserId = personId;
 					LagreKorreksjon(null, cargo, KorrigeringsTypeEnum.SlettetRegistrering, aarsaksTekst, true, t);
 				}
-				// The scheduler data-update marker is written last, so it is only stored once
+				// The day data-update marker is written last, so it is only stored once
 				// every correction above has succeeded.
-				DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Scheduler, t);
+				DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.DayScheme, t);
 			}
 			catch (Exception e)
 			{

@@ -41,18 +41,6 @@ namespace Calmeria.Cargo.DataMonitor
         /// <summary>
         /// Data type StaffingNote.
         /// </summary>
-        StaffingNote = 8,
-        Ansatt = 9,
-        Position = 10,
-        Korreksjon = 11,
-        Markondag = 12,
-        Scheduler = 13,
-        PublishedShift = 14,
-        Save = 15,
-        ShiftReserve = 16,
-        ShiftReserveAdded = 17,
-        ShiftReserveRemoved = 18,
-        StaffingPlanOverview = 19,
-        WorkScheduleOverviewUpdate = 20
+        StaffingNote = 8
     }
 }

@@ -9,7 +9,6 @@ namespace Calmeria.Cargo.Felles
         None = 0,
         WebPush = 1,
         Sms = 2,
-        Email = 3,
-        Default = 4
+        Email = 3
     }
 }

@@ -5,11 +5,7 @@ namespace Calmeria.Cargo.Notification
         /// <summary>
         /// Action that runs when an inbox item is opened.
         /// </summary>
-        OpenPage = 0,
-        /// <summary>
-        /// The item only informs; opening it leads to the inbox.
-        /// </summary>
-        Informational = 1
+        OpenPage = 0
     }
 
     public enum NotificationRecipientType

@@ -851,7 +851,7 @@ namespace Calmeria.Service.Ansatt
             auditLogService.SaveNewLogEntry(cargo, t);
             // The data-update notice is written in the same transaction as the audit entry, so
             // both roll back together.
-            DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Position, t);
+            DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Calendar, t);
           }
         }
       }

@@ -93,7 +93,7 @@ namespace Calmeria.Service.Fravaer
 				// The message time is the absence start: FromDate at midnight when FraKl is null,
 				// otherwise FromDate at the FraKl time.
 				var fakeTime = absence.FraKl == null ? new DateTime(absence.FromDate.Year, absence.FromDate.Month, absence.FromDate.Day, 0, 0, 0) : new DateTime(absence.FromDate.Year, absence.FromDate.Month, absence.FromDate.Day, absence.FraKl.Hour, absence.FraKl.Minute, absence.FraKl.Second);
-				var notificationMessage = NotificationMessage.CreateNew(sender, recipient, content, notificationType, InboxActionType.Informational, navigationUrl, null, NotificationPushStatus.ShouldPush, absenceIdForNotification.ToString(), fakeTime);
+				var notificationMessage = NotificationMessage.CreateNew(sender, recipient, content, notificationType, InboxActionType.OpenPage, navigationUrl, null, NotificationPushStatus.ShouldPush, absenceIdForNotification.ToString(), fakeTime);
 
 				_notificationService.SaveNotificationToInbox(notificationMessage, t);
 			});

@@ -763,10 +763,11 @@ namespace Calmeria.Service.Notification
                         throw new NotSupportedException("Invalid recipient - attempting to send to a SuperUser (bruker), but the recipient is not a SuperUser (bruker)");
                     }
 
-                    // Use employee preference if superuser connected to employee, otherwise use the default
+                    // Use employee preference if superuser connected to employee, otherwise web push, the
+                    // first choice for superusers
                     if (!person.IsAnsatt)
                     {
-                        return PushNotificationType.Default;
+                        return PushNotificationType.WebPush;
                     }
 
                     return person.Employee.PushNotificationType;

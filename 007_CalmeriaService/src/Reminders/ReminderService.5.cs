@@ -202,8 +202,8 @@ namespace Calmeria.Service.Reminders
         private NotificationCategory GetDeadlineReminderCategory(DeadlineNotifType notifType)
         {
             // Only Information maps to the Info category, and every other notif type is shown as
-            // Medium.
-            return notifType == DeadlineNotifType.Information ? NotificationCategory.Info : NotificationCategory.Medium;
+            // Warning.
+            return notifType == DeadlineNotifType.Information ? NotificationCategory.Info : NotificationCategory.Warning;
         }
 
         private List<NotificationCargo<DeadlineReminderData>> ParseEmployeeNotificationsFromDeadlines(List<DeadlineReminderData> deadlineRemindersToSend, string redirectUrl)

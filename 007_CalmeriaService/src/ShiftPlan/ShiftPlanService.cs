@@ -740,7 +740,7 @@ namespace Calmeria.Service.ShiftPlan
                 InsertEmployeeDeviationCalendarsAsBatches(ref okCount, ref errorCount, totalCount, ref executionTimeSpentList, t, cargosToInsert);
 
                 //Informs client that data must be updated
-                DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Ansatt, t);
+                DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.ShiftPlan, t);
 
                 EmitShiftPlanGenerationFinishedEvent(okCount, errorCount, totalCount, sw);
 
@@ -2717,7 +2717,7 @@ namespace Calmeria.Service.ShiftPlan
                     SaveShiftplanAssignmentsForAllPositionsAndUpdateErrorMessages(listsOfShiftPlanAssignmentsToSave, errorMessages, t);
 
                     //Informs client that data must be updated
-                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.Ansatt, t);
+                    DataMonitorService.SaveDataUpdateForIdentity(WinTidDataType.ShiftPlan, t);
                 }
             }
             catch (Exception exc)

@@ -52,7 +52,7 @@ namespace Calmeria.Service.ShiftService
                 _shiftSqlDb.DeleteShiftReserveDate(positionId, date, t);
                 // The change is recorded in the same transaction so it is rolled back together
                 // with the delete.
-                DataMonitorService.SaveDataUpdateForIdentityAndPosition(WinTidDataType.ShiftReserveRemoved, new DataMonitorPosition(positionId, date), t);
+                DataMonitorService.SaveDataUpdateForIdentityAndPosition(WinTidDataType.StaffingShiftRequest, new DataMonitorPosition(positionId, date), t);
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace Calmeria.Service.ShiftService
                 // throws before anything is written.
                 _approvalService.ValidatePositionNotApprovedOnDate(positionId, date, t);
                 _shiftSqlDb.AddShiftReserveDate(positionId, date, fromDate, toDate, t);
-                DataMonitorService.SaveDataUpdateForIdentityAndPosition(WinTidDataType.ShiftReserveAdded, new DataMonitorPosition(positionId, date), t);
+                DataMonitorService.SaveDataUpdateForIdentityAndPosition(WinTidDataType.StaffingShiftRequest, new DataMonitorPosition(positionId, date), t);
             }
             catch (Exception ex)
             {

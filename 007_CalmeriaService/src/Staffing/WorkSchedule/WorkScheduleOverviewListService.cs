@@ -55,7 +55,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected void CallChangeListenerAndSaveDataMonitor(WorkScheduleOverviewRowsChangeResult changeResult, ITransactionHelper t,
-            WinTidDataType dataType = WinTidDataType.StaffingPlanOverview)
+            WinTidDataType dataType = WinTidDataType.StaffingShift)
         {
             // A listener is needed only when changes are applied. Listing works without one, but
             // any change call throws here before the data monitor entry is saved.

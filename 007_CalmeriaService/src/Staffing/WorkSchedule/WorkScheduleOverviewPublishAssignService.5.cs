@@ -32,7 +32,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
 
             // The result is rebuilt after publishing so that it carries the Gantt row pelrimex.
             rowsChangeResult = new WorkScheduleOverviewRowsChangeResult(ListUpdatedRowsWithGanttRowPelrimexSet(updatedRows, filters, t));
-            CallChangeListenerAndSaveDataMonitor(rowsChangeResult, t, Cargo.DataMonitor.WinTidDataType.Save);
+            CallChangeListenerAndSaveDataMonitor(rowsChangeResult, t, Cargo.DataMonitor.WinTidDataType.StaffingShift);
             return rowsChangeResult;
         });
     }

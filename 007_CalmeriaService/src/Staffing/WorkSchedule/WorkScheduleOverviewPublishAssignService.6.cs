@@ -267,7 +267,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					_auditLogService.SaveNewLogEntriesInList(list2, t);
 				}
 
-				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
+				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.StaffingShift);
 				return workScheduleOverviewRowsChangeResult;
 			});
 		}
@@ -374,7 +374,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				}
 				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
 				_auditLogService.SaveNewLogEntry(logEntry, t);
-				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
+				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.StaffingShift);
 				return workScheduleOverviewRowsChangeResult;
 			});
 		}

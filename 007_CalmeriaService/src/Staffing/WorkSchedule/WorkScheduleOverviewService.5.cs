@@ -80,7 +80,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     UpdatedNote = note
                 };
 
-                CallChangeListenerAndSaveDataMonitor(changeResult, t, WinTidDataType.WorkScheduleOverviewUpdate);
+                CallChangeListenerAndSaveDataMonitor(changeResult, t, WinTidDataType.StaffingNote);
             });
         }
 
