@@ -202,8 +202,8 @@ namespace Calmeria.Service.Reminders
         private NotificationCategory GetDeadlineReminderCategory(DeadlineNotifType notifType)
         {
             // Only a reminder before the deadline maps to the Info category, and every other notif
-            // type is shown as Medium.
-            return notifType == DeadlineNotifType.DaysBeforeDeadline ? NotificationCategory.Info : NotificationCategory.Medium;
+            // type is shown as Warning.
+            return notifType == DeadlineNotifType.DaysBeforeDeadline ? NotificationCategory.Info : NotificationCategory.Warning;
         }
 
         private List<NotificationCargo<DeadlineReminderData>> ParseEmployeeNotificationsFromDeadlines(List<DeadlineReminderData> deadlineRemindersToSend, string redirectUrl)

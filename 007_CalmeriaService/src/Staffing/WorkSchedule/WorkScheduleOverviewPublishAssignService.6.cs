@@ -260,14 +260,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					}
 					else
 					{
-						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP);
+						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService);
 						list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 					}
 
 					_auditLogService.SaveNewLogEntriesInList(list2, t);
 				}
 
-				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
+				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.StaffingShift);
 				return workScheduleOverviewRowsChangeResult;
 			});
 		}
@@ -372,9 +372,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						new AuditLogCargoData(locationName)
 					};
 				}
-				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.ERP), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
+				AuditLogCargo logEntry = AuditLogService.CreateAuditLogEntry(AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService), AuditEventType.WorkScheduleOverviewShiftUnpublished, argsDict, date);
 				_auditLogService.SaveNewLogEntry(logEntry, t);
-				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.PublishedShift);
+				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.StaffingShift);
 				return workScheduleOverviewRowsChangeResult;
 			});
 		}
