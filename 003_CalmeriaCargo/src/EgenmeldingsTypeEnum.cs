@@ -8,16 +8,6 @@ namespace Calmeria.Cargo
         IkkeSpesifisert = 0,
         Standard = 1,
         InkluderendeArbeidsliv = 2,
-        Svensk = 3,
-        Egenerklaering = 4,
-        Egenmelding = 5,
-        EigenMeldingTolvTrettenDøgn = 6,
-        Employeer = 7,
-        Full = 8,
-        INGEN_REGEL = 9,
-        MASTER = 10,
-        SickChild = 11,
-        Syk = 12,
-        TARIFF = 14,
+        Svensk = 3
     }
 }

@@ -913,7 +913,7 @@ namespace Calmeria.Service.AbsenceCheck
 
 
             var cargoDictionary =
-                cargoList.ToDictionary(v => v.FsId == 1 ? EgenmeldingsTypeEnum.Employeer : EgenmeldingsTypeEnum.InkluderendeArbeidsliv);
+                cargoList.ToDictionary(v => v.FsId == 1 ? EgenmeldingsTypeEnum.Standard : EgenmeldingsTypeEnum.InkluderendeArbeidsliv);
             Log.TraceExit(cargoDictionary);
             return cargoDictionary;
         }

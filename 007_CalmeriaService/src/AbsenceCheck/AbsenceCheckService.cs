@@ -486,9 +486,9 @@ namespace Calmeria.Service.AbsenceCheck
             Log.TraceEntry(employeeCargo, absenceDate, acCargoList, wtSystemCargoList, checkType, selfDeclaredSickCodes, transaction);
             var dbLink = DataHelper.GetTransactionObject(transaction);
             AbsenceCheck gac = null;
-            // The TARIFF settings must exist, or this indexer throws. For the sick-child check,
+            // The Standard settings must exist, or this indexer throws. For the sick-child check,
             // the same shared object is modified later.
-            var defaultAgreementTypeCargo = acCargoList[EgenmeldingsTypeEnum.TARIFF];
+            var defaultAgreementTypeCargo = acCargoList[EgenmeldingsTypeEnum.Standard];
 
             try
             {
@@ -694,7 +694,7 @@ namespace Calmeria.Service.AbsenceCheck
                 // self-declared codes are kept.
                 absenceDateMinus1RegistrationList = registrationListForPositions.SelectMany(x => x.Value.Values).Where(y => y.RegistrationType == "B5" && absenseCodesSet.Contains(y.RegistrationAbsenceCode)).ToList();
 
-                sickLeaveData = GetSickLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF], dbLink);
+                sickLeaveData = GetSickLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
 
                 historicalSelfDeclaredSickAbsences = _absenceService.ListHistoricalSelfDeclaredAbsences(employeeCargo.EmployeeId, dbLink);
 
@@ -704,7 +704,7 @@ namespace Calmeria.Service.AbsenceCheck
                 // Get calculated times from resultstable for absences belonging to employee from the given date minus the number of days as maximum selfdeclared sick leaves
                 calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionPelrimex, checkData, dbLink);
 
-                latestLeaveData = GetLatestLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF], dbLink);
+                latestLeaveData = GetLatestLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
 
                 // Get the planned absence and results for the employee from when a valid check period has been established
                 absenceList = ListCalculatedAbsence(absenceListOfPositionPelrimex, checkData, absenceCodes, dbLink);
@@ -784,7 +784,7 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     // The sick-child limit on the shared settings object is rewritten here, and
                     // only one of hours or days is kept, chosen by what the result is counted in.
-                    // acCargo is the TARIFF entry of the settings list, so the change is visible
+                    // acCargo is the Standard entry of the settings list, so the change is visible
                     // to every later reader of that list.
                     acCargo.SickChildMaxDays = 0;
                     acCargo.SickChildMaxHours = sickChildResult.Key;
@@ -966,7 +966,7 @@ namespace Calmeria.Service.AbsenceCheck
             bool isFirmLevelAgreement = false;
             var dbLink = DataHelper.GetTransactionObject(transaction);
             checkFromDate = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-            agreementTypeEnum = EgenmeldingsTypeEnum.TARIFF;
+            agreementTypeEnum = EgenmeldingsTypeEnum.Standard;
             AbsenceCheckCargo acCargo = null;
             try
             {
@@ -974,16 +974,16 @@ namespace Calmeria.Service.AbsenceCheck
 
 
                 // If the employee has no self-declared rule, the company's rule is used, and the
-                // tariff rule if the company has none either. When the employee has a rule, TARIFF
-                // maps to the tariff settings and any other rule maps to the MASTER settings.
-                if (employee.SelfDeclaredRule == (int)EgenmeldingsTypeEnum.INGEN_REGEL)            // No self-declared rule set on the employee, use the company information to determine egenregel
+                // Standard rule if the company has none either. When the employee has a rule,
+                // Standard maps to the Standard settings and any other rule maps to the IA settings.
+                if (employee.SelfDeclaredRule == (int)EgenmeldingsTypeEnum.IkkeSpesifisert)            // No self-declared rule set on the employee, use the company information to determine egenregel
                 {
                     isFirmLevelAgreement = true;
                 }
                 else                                                                             // We have a self-declared rule set on the employee, so use the employee information to determine egenregel
                 {
                     agreementTypeEnum = (EgenmeldingsTypeEnum)employee.SelfDeclaredRule;
-                    acCargo = agreementTypeEnum == EgenmeldingsTypeEnum.TARIFF ? absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF] : absenceCheckCargoList[EgenmeldingsTypeEnum.MASTER];
+                    acCargo = agreementTypeEnum == EgenmeldingsTypeEnum.Standard ? absenceCheckCargoList[EgenmeldingsTypeEnum.Standard] : absenceCheckCargoList[EgenmeldingsTypeEnum.InkluderendeArbeidsliv];
                     checkFromDate = employee.SelfDeclaredRuleFromDate;
                     // If the employee has no start date for the rule, the company's rule start
                     // date is used.
@@ -995,9 +995,9 @@ namespace Calmeria.Service.AbsenceCheck
                     // employee.MaxSelfDeclaredLeave == 0 => Employee has no maxSelfDeclaredLeave set, thus use the Field maxSelfDeclared from the Agreement set at the employee
                     if (employee.MaxSelfDeclaredLeave == 0)
                     {
-                        acCargo.MaxSelfDeclared = agreementTypeEnum == EgenmeldingsTypeEnum.TARIFF
-                            ? absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF].MaxSelfDeclared
-                            : absenceCheckCargoList[EgenmeldingsTypeEnum.MASTER].MaxSelfDeclared;
+                        acCargo.MaxSelfDeclared = agreementTypeEnum == EgenmeldingsTypeEnum.Standard
+                            ? absenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MaxSelfDeclared
+                            : absenceCheckCargoList[EgenmeldingsTypeEnum.InkluderendeArbeidsliv].MaxSelfDeclared;
                     }
                     // employee.MaxSelfDeclaredLeave > 0 => Employee has maxSelfDeclaredLeave > 0 set, thus use the self declared employee setting
                     else if (employee.MaxSelfDeclaredLeave > 0)
@@ -1008,9 +1008,9 @@ namespace Calmeria.Service.AbsenceCheck
                     // employee.SelfDeclaredPeriod == 0 => Employee has no SelfDeclaredPeriod set, thus use the Field maxSelfDeclared from the Agreement set at the employee
                     if (employee.SelfDeclaredPeriod == 0)
                     {
-                        acCargo.MaxDuringEmployerPeriod = agreementTypeEnum == EgenmeldingsTypeEnum.TARIFF
-                            ? absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF].MaxDuringEmployerPeriod
-                            : absenceCheckCargoList[EgenmeldingsTypeEnum.MASTER].MaxDuringEmployerPeriod;
+                        acCargo.MaxDuringEmployerPeriod = agreementTypeEnum == EgenmeldingsTypeEnum.Standard
+                            ? absenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MaxDuringEmployerPeriod
+                            : absenceCheckCargoList[EgenmeldingsTypeEnum.InkluderendeArbeidsliv].MaxDuringEmployerPeriod;
                     }
                     // employee.SelfDeclaredPeriod > 0 => Employee has SelfDeclaredPeriod > 0 set, thus use the self declared period setting
                     else if (employee.SelfDeclaredPeriod > 0)
@@ -1021,17 +1021,17 @@ namespace Calmeria.Service.AbsenceCheck
 
                 if (isFirmLevelAgreement)
                 {
-                    if (companyCargo.EgenRegel == (int)EgenmeldingsTypeEnum.INGEN_REGEL)            // No self-declared rule set on the company, use tariff egenregel as default
+                    if (companyCargo.EgenRegel == (int)EgenmeldingsTypeEnum.IkkeSpesifisert)            // No self-declared rule set on the company, use tariff egenregel as default
                     {
                         // With neither an employee nor a company rule, the tariff settings apply,
                         // and checkFromDate stays at the minimum date.
-                        acCargo = absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF];
+                        acCargo = absenceCheckCargoList[EgenmeldingsTypeEnum.Standard];
                     }
                     else
                                                                                                     // Company has a self-declared rule set => use it
                     {
                         agreementTypeEnum = (EgenmeldingsTypeEnum)companyCargo.EgenRegel;
-                        acCargo = agreementTypeEnum == EgenmeldingsTypeEnum.TARIFF ? absenceCheckCargoList[EgenmeldingsTypeEnum.TARIFF] : absenceCheckCargoList[EgenmeldingsTypeEnum.MASTER];
+                        acCargo = agreementTypeEnum == EgenmeldingsTypeEnum.Standard ? absenceCheckCargoList[EgenmeldingsTypeEnum.Standard] : absenceCheckCargoList[EgenmeldingsTypeEnum.InkluderendeArbeidsliv];
                         checkFromDate = companyCargo.EgenRegelFraDato;
                     }
                 }

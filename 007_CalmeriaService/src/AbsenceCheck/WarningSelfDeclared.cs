@@ -142,8 +142,8 @@ namespace Calmeria.Service.AbsenceCheck
 					// Agreement type 1 counts the number of combined absences; any other type
 					// counts the total days in them, using the same configured limit value.
 					var warningTooMany = configLimit.AgreementType == 1
-						? CreateWarningForTooManySelfDeclared(EgenmeldingsTypeEnum.Egenmelding, sortedSelfDeclared, combinedPeriods, configLimit.MaxLimitNumberOfAbsences)
-						: CreateWarningForTooManySelfDeclared(EgenmeldingsTypeEnum.Egenerklaering, sortedSelfDeclared, combinedPeriods, configLimit.MaxLimitNumberOfAbsences);
+						? CreateWarningForTooManySelfDeclared(EgenmeldingsTypeEnum.Standard, sortedSelfDeclared, combinedPeriods, configLimit.MaxLimitNumberOfAbsences)
+						: CreateWarningForTooManySelfDeclared(EgenmeldingsTypeEnum.InkluderendeArbeidsliv, sortedSelfDeclared, combinedPeriods, configLimit.MaxLimitNumberOfAbsences);
 					if (warningTooMany != null)
 					{
 						absenceWarningOutputCargos.Add(warningTooMany);
@@ -181,7 +181,7 @@ namespace Calmeria.Service.AbsenceCheck
 
 			// Configured in weeks and converted to days; zero disables the check, as does having
 			// no leave at all.
-			var weeksAfterLeaveBeforeSelfDeclared = Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Egenmelding].MinWeeksAfterLeaveBeforeSelfdeclared * 7;
+			var weeksAfterLeaveBeforeSelfDeclared = Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksAfterLeaveBeforeSelfdeclared * 7;
 			if (weeksAfterLeaveBeforeSelfDeclared > 0 && leaveList.Count() > 0)
 			{
 				foreach (var absence in selfDeclaredAbsences)
@@ -206,7 +206,7 @@ namespace Calmeria.Service.AbsenceCheck
 						{
 							absenceWarningOutputCargos.Add(new AbsenceWarningOutputCargo(absence.EmployeeId, absence.ExternalEmployeeId, absence.AbsenceCode, absence.AbsenceFromDate,
 								AbsenceCheckHelper.EmployeeFullName(absence.EmployeeFirstName, absence.EmployeeLastName), string.Format(WinTid.WinTid_AbsenceWarning_SelfDeclaredTooSoonAfterLeave,
-									absence.AbsenceCodeName, Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Egenmelding].MinWeeksAfterLeaveBeforeSelfdeclared), absence.AbsenceFromDate, 0));
+									absence.AbsenceCodeName, Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksAfterLeaveBeforeSelfdeclared), absence.AbsenceFromDate, 0));
 						}
 					}
 				}
@@ -362,7 +362,7 @@ namespace Calmeria.Service.AbsenceCheck
 				DateTime? exceededDate = null;
 				int numberOfSelfDeclaredDays;
 
-				if (selfDeclaredType == EgenmeldingsTypeEnum.Egenerklaering)
+				if (selfDeclaredType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv)
 				{
 					(absenceThatExceeds, exceededDate) = GetAbsencePeriodThatExceedsLimitExtendedAgreement(combinedPeriods, absenceLimit);
 					numberOfSelfDeclaredDays = combinedPeriods.Sum(x => x.DurationDaysIncludingStartAndEnd);
@@ -430,10 +430,10 @@ namespace Calmeria.Service.AbsenceCheck
 		{
 			//List of warnings
 			return selfDeclaredAbsences.Select(awdCargo => new { awdCargo, months = AbsenceCheckHelper.DurationInMonths(awdCargo.EmployeeFromDate, awdCargo.AbsenceFromDate) })
-				.Where(a => a.months < Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Egenmelding].MinMonthsEmployedBeforeSelfDeclared && a.awdCargo.AbsenceFromDate > a.awdCargo.EmployeeFromDate)
+				.Where(a => a.months < Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinMonthsEmployedBeforeSelfDeclared && a.awdCargo.AbsenceFromDate > a.awdCargo.EmployeeFromDate)
 				.Select(a => new AbsenceWarningOutputCargo(a.awdCargo.EmployeeId, a.awdCargo.ExternalEmployeeId, a.awdCargo.AbsenceCode, a.awdCargo.AbsenceFromDate,
 					AbsenceCheckHelper.EmployeeFullName(a.awdCargo.EmployeeFirstName, a.awdCargo.EmployeeLastName), string.Format(WinTid.WinTid_AbsenceWarning_SelfDeclaredTooSoonAfterEmployedDate,
-						a.awdCargo.AbsenceCodeName, Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Egenmelding].MinMonthsEmployedBeforeSelfDeclared), a.awdCargo.AbsenceFromDate, 0))
+						a.awdCargo.AbsenceCodeName, Helper.AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinMonthsEmployedBeforeSelfDeclared), a.awdCargo.AbsenceFromDate, 0))
 				.ToList();
 		}
 

@@ -39,9 +39,9 @@ namespace Calmeria.Service.AbsenceCheck
 
         public List<AbsenceWarningOutputCargo> GenerateWarningOutputList()
         {
-            // The SickChild entry must exist in the dictionary, or the indexer throws
+            // The Standard entry must exist in the dictionary, or the indexer throws
             // KeyNotFoundException.
-            List<AbsenceWarningDataCargo> sickLeaveAbsences = AbsenceCheckHelper.CreateSickChildDataList(WarningDataList, WtSystemCargoList, AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild], LeaveCodes);
+            List<AbsenceWarningDataCargo> sickLeaveAbsences = AbsenceCheckHelper.CreateSickChildDataList(WarningDataList, WtSystemCargoList, AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard], LeaveCodes);
             return AssembleWarningOutput(sickLeaveAbsences);
         }
 
@@ -66,7 +66,7 @@ namespace Calmeria.Service.AbsenceCheck
                     awdCargo,
                     weeks = AbsenceCheckHelper.DurationInWeeks(awdCargo.EmployeeFromDate, awdCargo.AbsenceFromDate)
                 })
-                .Where(a => a.weeks < AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].MinWeeksEmployedBeforeSickChild && sickChildCodes.Find(p => p == a.awdCargo.AbsenceCode) > 0)
+                .Where(a => a.weeks < AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksEmployedBeforeSickChild && sickChildCodes.Find(p => p == a.awdCargo.AbsenceCode) > 0)
                 .Select(a => new AbsenceWarningOutputCargo(
                     a.awdCargo.EmployeeId,
                     a.awdCargo.ExternalEmployeeId,
@@ -75,7 +75,7 @@ namespace Calmeria.Service.AbsenceCheck
                     AbsenceCheckHelper.EmployeeFullName(a.awdCargo.EmployeeFirstName, a.awdCargo.EmployeeLastName),
                     string.Format(WinTid.WinTid_AbsenceWarning_SickChildTooSoonAfterEmployedDate,
                         a.awdCargo.AbsenceCodeName,
-                        AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].MinWeeksEmployedBeforeSickChild),
+                        AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksEmployedBeforeSickChild),
                     a.awdCargo.AbsenceFromDate,
                     0)).ToList();
         }
@@ -84,11 +84,11 @@ namespace Calmeria.Service.AbsenceCheck
         {
             List<AbsenceWarningOutputCargo> returnWarningOutputList = new List<AbsenceWarningOutputCargo>();
             // A MinWeeksAfterLeaveSickChild of zero or less turns this check off completely.
-            if (AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].MinWeeksAfterLeaveSickChild > 0)
+            if (AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksAfterLeaveSickChild > 0)
             {
                 // When the configured leave duration is zero or negative, a 14-day minimum is used
                 // instead.
-                int numberOfDaysInLeave = AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildLeaveDuration <= 0 ? NumberOfDaysInLeave : AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildLeaveDuration;
+                int numberOfDaysInLeave = AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildLeaveDuration <= 0 ? NumberOfDaysInLeave : AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildLeaveDuration;
                 if (LeaveCodes.Count > 0)
                 {
                     using (IEnumerator<AbsenceWarningDataCargo> enumerator = sickChildAbsences.GetEnumerator())
@@ -107,7 +107,7 @@ namespace Calmeria.Service.AbsenceCheck
                                 // never recognised.
                                 if (LeaveCodes.Find(c => c.CompareTo(awdPreviousCargo.AbsenceCode) == 0) > 0)
                                 {
-                                    if (AbsenceCheckHelper.DurationInWeeks(awdPreviousCargo.AbsenceToDate, awdCargo.AbsenceFromDate) < AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].MinWeeksAfterLeaveSickChild)
+                                    if (AbsenceCheckHelper.DurationInWeeks(awdPreviousCargo.AbsenceToDate, awdCargo.AbsenceFromDate) < AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksAfterLeaveSickChild)
                                     {
                                         // The warning is only raised after a leave at least
                                         // numberOfDaysInLeave days long, counted in whole days
@@ -118,7 +118,7 @@ namespace Calmeria.Service.AbsenceCheck
                                             awdCargo.AbsenceCode, awdCargo.AbsenceFromDate,
                                             AbsenceCheckHelper.EmployeeFullName(awdCargo.EmployeeFirstName, awdCargo.EmployeeLastName),
                                             string.Format(WinTid.WinTid_AbsenceWarning_SickChildTooSoonAfterLeave,
-                                            AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].MinWeeksAfterLeaveSickChild),
+                                            AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].MinWeeksAfterLeaveSickChild),
                                             awdCargo.AbsenceFromDate, 0));
                                         }
                                     }
@@ -142,7 +142,7 @@ namespace Calmeria.Service.AbsenceCheck
                 // Level and check type are read from the employee's first absence only, so every
                 // absence of the employee is assumed to carry the same settings.
                 AbsenceConfigurationLevel level = AbsenceCheckHelper.GetConfigurationLevelSickChild(groupedList.First<AbsenceWarningDataCargo>());
-                int checkType = AbsenceCheckHelper.GetSickChildCheckType(groupedList.First<AbsenceWarningDataCargo>(), level, AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildCheckType);
+                int checkType = AbsenceCheckHelper.GetSickChildCheckType(groupedList.First<AbsenceWarningDataCargo>(), level, AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildCheckType);
                 double limit = 0;
                 switch (level)
                 {
@@ -160,7 +160,7 @@ namespace Calmeria.Service.AbsenceCheck
                         // Below Ad and Firma level, the system-wide SickChild limits apply. Firma
                         // and this default level have no calculated branch, so calculated is treated
                         // as hours here.
-                        limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxDays : AbsenceCheckCargoList[EgenmeldingsTypeEnum.SickChild].SickChildMaxHours;
+                        limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildMaxDays : AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildMaxHours;
                         break;
                 }
 

@@ -47,13 +47,13 @@ namespace Calmeria.Service.AbsenceCheck
       {
         awdCargo,
         timeSpan = awdCargo.AbsenceFromDate - awdCargo.EmployeeFromDate
-      }).Where(a => a.timeSpan.Days < AbsenceCheckCargo[EgenmeldingsTypeEnum.Full].MinDaysEmployedBeforeSick)
+      }).Where(a => a.timeSpan.Days < AbsenceCheckCargo[EgenmeldingsTypeEnum.Standard].MinDaysEmployedBeforeSick)
         .Select(a =>
           new AbsenceWarningOutputCargo(a.awdCargo.EmployeeId, a.awdCargo.ExternalEmployeeId,
             a.awdCargo.AbsenceCode, a.awdCargo.AbsenceFromDate,
             AbsenceCheckHelper.EmployeeFullName(a.awdCargo.EmployeeFirstName, a.awdCargo.EmployeeLastName),
             string.Format(WinTid.WinTid_AbsenceWarning_SickLeaveTooSoonAfterEmployedDate, a.awdCargo.AbsenceCodeName,
-              AbsenceCheckCargo[EgenmeldingsTypeEnum.Full].MinDaysEmployedBeforeSick),
+              AbsenceCheckCargo[EgenmeldingsTypeEnum.Standard].MinDaysEmployedBeforeSick),
             a.awdCargo.AbsenceFromDate)).ToList();
     }
 
@@ -76,7 +76,7 @@ namespace Calmeria.Service.AbsenceCheck
           var gapBetweenStartAndPreviousStop = currentSickLeave.AbsenceFromDate - previousSickLeave.AbsenceToDate;
           // Overlapping absences give a negative gap and always warn.
           if (gapBetweenStartAndPreviousStop.Days <
-              AbsenceCheckCargo[EgenmeldingsTypeEnum.Full].EmployerPeriod)
+              AbsenceCheckCargo[EgenmeldingsTypeEnum.Standard].EmployerPeriod)
           {
             result.Add(new AbsenceWarningOutputCargo(currentSickLeave.EmployeeId,
               currentSickLeave.ExternalEmployeeId,
@@ -100,7 +100,7 @@ namespace Calmeria.Service.AbsenceCheck
       // Uses the stored AntallDogn rather than the dates, and only a count strictly above
       // EmployerPeriod warns; equal is allowed.
       return expectantSickList.Where(expectantSickCargo =>
-        expectantSickCargo.AntallDogn > AbsenceCheckCargo[EgenmeldingsTypeEnum.Full].EmployerPeriod).Select(
+        expectantSickCargo.AntallDogn > AbsenceCheckCargo[EgenmeldingsTypeEnum.Standard].EmployerPeriod).Select(
         expectantSickCargo =>
           new AbsenceWarningOutputCargo(expectantSickCargo.EmployeeId,
             expectantSickCargo.ExternalEmployeeId,

@@ -115,8 +115,8 @@ namespace Calmeria.Service.Fravaer
     }
 
     /// <summary>
-    /// A null or empty setup falls back to 16 days. A non-empty setup must contain the Syk entry,
-    /// because the dictionary indexer throws when the key is missing.
+    /// A null or empty setup falls back to 16 days. A non-empty setup must contain the Standard
+    /// entry, because the dictionary indexer throws when the key is missing.
     /// </summary>
     private void InitializeSickCodes(Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> absenceCheckSetup)
     {
@@ -127,7 +127,7 @@ namespace Calmeria.Service.Fravaer
       else
       {
         EmployerPeriod = absenceCheckSetup.Count > 0
-          ? absenceCheckSetup[EgenmeldingsTypeEnum.Syk].EmployerPeriod
+          ? absenceCheckSetup[EgenmeldingsTypeEnum.Standard].EmployerPeriod
           : DefaultEmployerPeriod;
       }
 

@@ -20,7 +20,7 @@ using Calmeria.Resources;
 namespace Calmeria.Service.Rapportering {
     /// <summary>
     /// Builds the quarterly sick-leave table by gender. When the absence type is
-    /// EigenMeldingTolvTrettenDøgn, every figure also gets a second value covering only absences of
+    /// InkluderendeArbeidsliv, every figure also gets a second value covering only absences of
     /// one to three days.
     /// </summary>
     [Serializable]
@@ -178,7 +178,7 @@ namespace Calmeria.Service.Rapportering {
 
             // A second header row is added only in the split mode. It labels each category's pair
             // of cells as total and one-to-three-day.
-            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.EigenMeldingTolvTrettenDøgn) {
+            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
                 rowNode = doc.CreateNode(XmlNodeType.Element, "Row", "");
                 tableNode.AppendChild(rowNode);
                 headerNode = LagKolonne(doc, string.Empty, false);
@@ -255,7 +255,7 @@ namespace Calmeria.Service.Rapportering {
             XmlNode kolonne;
             kolonne = LagKolonne(doc, caption, true);
             resultNode.AppendChild(kolonne);
-            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.EigenMeldingTolvTrettenDøgn) {
+            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
                 kolonne = LagKolonne(doc, string.Empty, false);
                 resultNode.AppendChild(kolonne);
             }
@@ -269,7 +269,7 @@ namespace Calmeria.Service.Rapportering {
             XmlNode kolonne;
             kolonne = LagKolonne(doc, num.ToString(CultureInfo.InvariantCulture), true);
             resultNode.AppendChild(kolonne);
-            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.EigenMeldingTolvTrettenDøgn) {
+            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
                 kolonne = LagKolonne(doc, num13.ToString(CultureInfo.InvariantCulture), true);
                 resultNode.AppendChild(kolonne);
             }
@@ -283,7 +283,7 @@ namespace Calmeria.Service.Rapportering {
             XmlNode kolonne;
             kolonne = LagKolonne(doc, num.ToString(DoubleFormat), true);
             resultNode.AppendChild(kolonne);
-            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.EigenMeldingTolvTrettenDøgn) {
+            if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
                 kolonne = LagKolonne(doc, num13.ToString(DoubleFormat), true);
                 resultNode.AppendChild(kolonne);
             }

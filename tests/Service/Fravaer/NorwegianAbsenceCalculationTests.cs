@@ -51,7 +51,7 @@ namespace Backend.Tests.Service.Fravaer
             };
             var agreement = new Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo>
             {
-                { EgenmeldingsTypeEnum.Syk, new AbsenceCheckCargo { EmployerPeriod = 16 } }
+                { EgenmeldingsTypeEnum.Standard, new AbsenceCheckCargo { EmployerPeriod = 16 } }
             };
             var employee = new EmployeeCargo { VacationCountedInDays = true, VacationAllowanceCurrent = 25 };
 
