@@ -6,16 +6,6 @@ namespace Calmeria.Cargo
     /// </summary>
     public enum SickChildCountedInHoursEnum
     {
-        Unspecified, CountedIndays, CountedInHours, Calculated,
-        ARSSKIFTE = 4,
-        All = 5,
-        ChildData = 6,
-        CountChildren = 7,
-        DaysOnEmployee = 8,
-        Employee = 9,
-        Employeegroup = 10,
-        ExplicitDays = 11,
-        FraFirma = 12,
-        SickChildHoursNotCounted = 14,
+        Unspecified, CountedIndays, CountedInHours, Calculated
     }
 }

@@ -472,10 +472,9 @@ namespace Calmeria.Service
                     if (empHistory == null)
                     {
                         EmployeeCargo empcargo = EmployeeService.GetEmployee(employeeId, t, false);
-                        // Codes are hidden only when hours are not counted and the total is zero
-                        // or negative. If hours are counted, the codes stay visible even with no
-                        // remaining total.
-                        filter = (empcargo.SickChildCountedInHours == SickChildCountedInHoursEnum.SickChildHoursNotCounted && empcargo.SickChildTotal <= 0);
+                        // Codes are hidden only in the Calculated mode with a total of zero or
+                        // less. In the other modes the codes stay visible.
+                        filter = (empcargo.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated && empcargo.SickChildTotal <= 0);
                     }
                 }
 

@@ -2425,9 +2425,9 @@ namespace Calmeria.Service
                 }
                 if (employeeHistoryCargo == null)
                 {
-                    // An employee counted under All with no positive total has no sick child
+                    // An employee counted as Calculated with no positive total has no sick child
                     // allowance. null tells the caller to skip the row.
-                    if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.All
+                    if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated
                         && employee.SickChildTotal <= 0)
                     {
                         return null;
@@ -2510,10 +2510,10 @@ namespace Calmeria.Service
                 var employeeService = new EmployeeService();
 
                 // The limit and its unit depend on the employee's counting mode. Days is the
-                // default, and the employee group mode is resolved through the company.
+                // default, and Unspecified is resolved through the company.
                 switch (employee.SickChildCountedInHours)
                 {
-                    case SickChildCountedInHoursEnum.Employeegroup:
+                    case SickChildCountedInHoursEnum.Unspecified:
                         {
                             // With no position given, the employee's current position in any chain
                             // decides the company.
@@ -2556,21 +2556,21 @@ namespace Calmeria.Service
                         }
                         break;
 
-                    case SickChildCountedInHoursEnum.Employee:
+                    case SickChildCountedInHoursEnum.CountedInHours:
                         {
                             maxResultLimit = employee.SickChildMaxHours;
                             viewMode = VisningsModusEnum.Hours;
                         }
                         break;
-                    case SickChildCountedInHoursEnum.DaysOnEmployee:
+                    case SickChildCountedInHoursEnum.CountedIndays:
                         {
                             maxResultLimit = employee.SickChildMaxDays;
                         }
                         break;
-                    case SickChildCountedInHoursEnum.All:
+                    case SickChildCountedInHoursEnum.Calculated:
                         {
                             maxResultLimit = employee.SickChildTotal;
-                            // Under All, the unit is hours only when the employee has advanced
+                            // Under Calculated, the unit is hours only when the employee has advanced
                             // work hours set.
                             if (employee.AdvancedWorkHours > 0)
                             {

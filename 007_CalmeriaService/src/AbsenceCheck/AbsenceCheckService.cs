@@ -759,10 +759,10 @@ namespace Calmeria.Service.AbsenceCheck
             var dbLink = DataHelper.GetTransactionObject(transaction);
             EmployeeHistoryCargo employeeHistoryCargo = null;
             
-            // History is fetched only for an absence in an earlier calendar year, and only when
-            // sick-child hours are settled at the turn of the year.
+            // History is fetched only for an absence in an earlier calendar year, and only in the
+            // Calculated mode, whose allowance is settled at the turn of the year.
             if (absenceDate.Year < TimeProvider.CurrentTime.Today().Year
-                && employeeCargo.SickChildCountedInHours == SickChildCountedInHoursEnum.ARSSKIFTE)
+                && employeeCargo.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated)
             {
                 employeeHistoryCargo = _employeeHistoryService.GetEmployeeHistory(employeeCargo.EmployeeId, absenceDate.Year, dbLink);
             }

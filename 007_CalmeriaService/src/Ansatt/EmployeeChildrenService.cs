@@ -236,7 +236,7 @@ public class EmployeeChildrenService : AbstractService
             // Only employees whose sick-child hours come from child data are recalculated.
             // Everyone else keeps their stored value.
             var allEmployeesWithSickChild =
-                employeeCargos.Where(x => x.SickChildCountedInHours == SickChildCountedInHoursEnum.ChildData);
+                employeeCargos.Where(x => x.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated);
             if (!allEmployeesWithSickChild.Any())
                 return;
             // A null employee id lists the children of every employee in one query, which are then

@@ -326,9 +326,9 @@ namespace Calmeria.Service.Ansatt
                 // SoleCustody is set before the calculation because CalculateSickChildCount reads
                 // employee.SoleCustody.
                 employee.SoleCustody = soleCustody;
-                // Sick-child days are only derived from the children in CountChildren mode. In any
+                // Sick-child days are only derived from the children in Calculated mode. In any
                 // other mode the stored SickChildDays is kept, and only SoleCustody changes.
-                if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.CountChildren)
+                if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated)
                 {
                     employee.SickChildDays = _employeeChildrenService.CalculateSickChildCount(new RelationCargoList<EmployeeChildrenCargo>(employeeChildren), employee.SoleCustody, t);                  
                 }

@@ -95,7 +95,7 @@ namespace Calmeria.Service.Rapportering
                     SickChildRuleType = SickChildRuleTypeText(resolvedRule),
                     UseRuleInFirm = calculatedRule
                         ? null
-                        : (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.FraFirma ? firm != null : (bool?)null),
+                        : (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Unspecified ? firm != null : (bool?)null),
                     CountedInDays = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedIndays,
                     CountedInHours = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedInHours,
                     CalculatedBasedOnNumberOfChildren = calculatedRule ? true : (bool?)null,
@@ -268,13 +268,13 @@ namespace Calmeria.Service.Rapportering
         }
 
         /// <summary>
-        /// The employee's own setting wins unless it is FraFirma. A firm type of 0 means the firm
+        /// The employee's own setting wins unless it is Unspecified. A firm type of 0 means the firm
         /// sets no rule, so the standard absence check decides. Both casts rely on the firm and
         /// standard type numbers matching SickChildCountedInHoursEnum values.
         /// </summary>
         private static SickChildCountedInHoursEnum ResolveRule(SickChildCountedInHoursEnum employeeRule, FirmaCargo firm, AbsenceCheckCargo standardAbsenceCheck)
         {
-            if (employeeRule != SickChildCountedInHoursEnum.FraFirma)
+            if (employeeRule != SickChildCountedInHoursEnum.Unspecified)
                 return employeeRule;
 
             if (firm != null && firm.SyktBarnType != 0)
@@ -287,7 +287,7 @@ namespace Calmeria.Service.Rapportering
         {
             switch (rule)
             {
-                case SickChildCountedInHoursEnum.FraFirma:
+                case SickChildCountedInHoursEnum.Unspecified:
                     return "Use firm rule";
                 case SickChildCountedInHoursEnum.CountedIndays:
                     return WinTid.Days;

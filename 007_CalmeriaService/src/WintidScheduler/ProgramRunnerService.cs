@@ -402,7 +402,7 @@ public class ProgramRunnerService : AbstractService
 			// Any failure here aborts the whole job, because this loop has no per-employee catch.
 			EmployeeHistoryCargo employeeHistory = new EmployeeHistoryCargo(employee.EmployeeId, calendarYear, (int)sickChildResult.Value, sickChildResult.Key);
 			employeeHistoryService.InsertEmployeeHistory(employeeHistory);
-			if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.ExplicitDays)
+			if (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Calculated)
 			{
 				EmployeeChildrenService employeeChildrenService = new EmployeeChildrenService();
 				List<EmployeeChildrenCargo> employeeChildrens = employeeChildrenService.ListEmployeeChildrens(employee.EmployeeId);
