@@ -18,8 +18,7 @@ namespace Calmeria.Cargo
         /// <summary>
         /// Absence has been Declined
         /// </summary>
-        Declined = 2,
-        NotRegistered = 3,
+        Declined = 2
     }
 
     /// <summary>

@@ -7,8 +7,6 @@ namespace Calmeria.Cargo
     {
         Employee,
         Company,
-        System,
-        AbsenceType = 3,
-        Ad = 4,
+        System
     }
 }

@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         ApprovedDay,
         DayWithRegistrations,
         GeneralIssues,
-        ValidationIssue = 4,
     }
 }

@@ -6,8 +6,6 @@ namespace Calmeria.Cargo
     public enum AbsenceHandlingEnum
     {
         AbsenceLimitsByNormaltime = 1001,
-        SumOfAbsenceAndNormaltimeLimit = 1002,
-        Halvdag = 1003,
-        Heldag = 1004,
+        SumOfAbsenceAndNormaltimeLimit = 1002
     }
 }

@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         Alle = -1,
         Ubehandlet = 0,
         Behandlet = 1,
-        UtenAngittBehandlingsstatus = 2,
     }
 }

@@ -7,7 +7,6 @@ namespace Calmeria.Cargo
     {
         Calculated,
         Historical,
-        None,
-        EmployerDeclaration = 3,
+        None
     }
 }

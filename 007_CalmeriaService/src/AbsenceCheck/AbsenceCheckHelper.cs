@@ -98,7 +98,7 @@ namespace Calmeria.Service.AbsenceCheck
             var selfDeclaredSickAbsenceList = WarningDataList
                 .Where(x => this.SelfDeclaredSickCodes.Contains(x.AbsenceCode)).ToList();
 
-            selfDeclaredSickAbsenceList.ForEach(x => { x.SelfDeclaredType = SelfDeclaredType.EmployerDeclaration; });
+            selfDeclaredSickAbsenceList.ForEach(x => { x.SelfDeclaredType = SelfDeclaredType.Calculated; });
             var historicalAbsenceList =
                 PopulateHistoricalAbsences(this.HistoricalSelfDeclaredSickAbsences, this.AllEmployesWithPositions);
             selfDeclaredSickAbsenceList.AddRange(historicalAbsenceList);
@@ -152,10 +152,10 @@ namespace Calmeria.Service.AbsenceCheck
             AbsenceWarningDataCargo prev = null;
             foreach (var absence in orderedAbsences)
             {
-                // A gap is only checked when the earlier absence is an employer declaration. Gaps
+                // A gap is only checked when the earlier absence is a calculated one. Gaps
                 // that follow a historical entry are never bridged.
                 if (prev != null &&
-                    prev.SelfDeclaredType == SelfDeclaredType.EmployerDeclaration)
+                    prev.SelfDeclaredType == SelfDeclaredType.Calculated)
                 {
                     var periodBetweenAbsences =
                         new DateTimeInterval(prev.AbsenceToDate.AddDays(1), absence.AbsenceFromDate);
@@ -740,9 +740,9 @@ namespace Calmeria.Service.AbsenceCheck
 
         internal static AbsenceConfigurationLevel GetConfigurationLevelSickChild(AbsenceWarningDataCargo awdCargo)
         {
-            var configurationLevel = AbsenceConfigurationLevel.AbsenceType;
+            var configurationLevel = AbsenceConfigurationLevel.System;
             // Employee settings take priority over company settings, and company settings over the
-            // absence type. A value of 0 means not set.
+            // system settings. A value of 0 means not set.
             if (awdCargo.AdSbSjekkType != 0) configurationLevel = AbsenceConfigurationLevel.Employee;
             if (configurationLevel != AbsenceConfigurationLevel.Employee)
             {

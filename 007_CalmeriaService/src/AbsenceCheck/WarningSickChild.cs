@@ -146,9 +146,9 @@ namespace Calmeria.Service.AbsenceCheck
                 double limit = 0;
                 switch (level)
                 {
-                    case AbsenceConfigurationLevel.Ad:
-                        // At the Ad level the calculated check takes SickChildTotal as its limit. Any
-                        // check type other than days or calculated falls back to hours.
+                    case AbsenceConfigurationLevel.Employee:
+                        // At the Employee level the calculated check takes SickChildTotal as its
+                        // limit. Any check type other than days or calculated falls back to hours.
                         limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? groupedList.First<AbsenceWarningDataCargo>().AdSbMaksDager :
                                 checkType == (int)SyktBarnTypeEnum.Calculated ? groupedList.First<AbsenceWarningDataCargo>().SickChildTotal :
                                 groupedList.First<AbsenceWarningDataCargo>().AdSbMaksTimer;
@@ -157,9 +157,9 @@ namespace Calmeria.Service.AbsenceCheck
                         limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksDager : groupedList.First<AbsenceWarningDataCargo>().FirmaSbMaksTimer;
                         break;
                     default:
-                        // Below Ad and Firma level, the system-wide SickChild limits apply. Firma
-                        // and this default level have no calculated branch, so calculated is treated
-                        // as hours here.
+                        // Below Employee and Company level, the system-wide limits apply. Company
+                        // and this default level have no calculated branch, so calculated is
+                        // treated as hours here.
                         limit = checkType == (int)SyktBarnTypeEnum.SyktBarnIDager ? AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildMaxDays : AbsenceCheckCargoList[EgenmeldingsTypeEnum.Standard].SickChildMaxHours;
                         break;
                 }

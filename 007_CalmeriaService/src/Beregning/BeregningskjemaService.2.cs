@@ -281,25 +281,26 @@ namespace Calmeria.Service.Beregning {
 				cargo.StrechsOver = calculationSchema.DognUtvidelseMinus == 1 ? CalculationFormStrechsEnum.Day : CalculationFormStrechsEnum.Week;
 
 				switch (calculationSchema.BerFrvNr) {
-					// int.MinValue is treated as unset and gives whole-day absence handling.
+					// int.MinValue is treated as unset and gives AbsenceLimitsByNormaltime.
 					case int.MinValue:
-					case (int) AbsenceHandlingEnum.Heldag:
-						cargo.AbsenceHandling = AbsenceHandlingEnum.Heldag;
+					case (int) AbsenceHandlingEnum.AbsenceLimitsByNormaltime:
+						cargo.AbsenceHandling = AbsenceHandlingEnum.AbsenceLimitsByNormaltime;
 						break;
-					case (int) AbsenceHandlingEnum.Halvdag:
-						cargo.AbsenceHandling = AbsenceHandlingEnum.Halvdag;
+					case (int) AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit:
+						cargo.AbsenceHandling = AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit;
 						break;
 					// Unknown absence numbers are looked up in the absence calculation list. A
-					// missing entry leaves Heldag because the null-conditional comparison is
-					// false; only AbsenceRestrictions equal to 1 gives Halvdag.
+					// missing entry leaves AbsenceLimitsByNormaltime because the null-conditional
+					// comparison is false; only AbsenceRestrictions equal to 1 gives
+					// SumOfAbsenceAndNormaltimeLimit.
 					default:
 						var oldValue = calculationSchema.BerFrvNr;
 
-						cargo.AbsenceHandling = AbsenceHandlingEnum.Heldag;
+						cargo.AbsenceHandling = AbsenceHandlingEnum.AbsenceLimitsByNormaltime;
 
 						var foo = absenceCalculationCargoes.Find(cargo1 => cargo1.AbsenceNr == oldValue);
 						if (foo?.AbsenceRestrictions == 1) {
-							cargo.AbsenceHandling = AbsenceHandlingEnum.Halvdag;
+							cargo.AbsenceHandling = AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit;
 						}
 						break;
 				}

@@ -223,11 +223,11 @@ namespace Calmeria.Service.Fravaer
             }
 
             var positionList = employeeCargo.GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
-            // Every returned plan gets ApprovalStatusEnum set to NotRegistered; the objects in the
+            // Every returned plan gets ApprovalStatus set to NotApproved; the objects in the
             // loaded list are changed in place, not copied.
             return new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction).List.Select(
                 x => { 
-                    x.ApprovalStatus = AbsenceApprovalStatus.NotRegistered;
+                    x.ApprovalStatus = AbsenceApprovalStatus.NotApproved;
                     return x;
                 }
                 ).ToList();

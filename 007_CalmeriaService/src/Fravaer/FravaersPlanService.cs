@@ -335,7 +335,7 @@ namespace Calmeria.Service.Fravaer
                     int absenceGanttCode = ex is AbsenceOverrideNotSetException ? 1 : -1;
                     // The end is toDate plus one day because task ends are exclusive. For example,
                     // 1 to 3 March is drawn from 1 March up to 4 March.
-                    var validationFailedgantTram = new AbsenceGanttTask(positionId, assignedPositions[positionId].EmployeeId, employeeMapping[assignedPositions[positionId].ExternalEmployeeId].Name, ex.Message, absenceGanttCode, PublicConstants.GanttGeneralIssuesColor, fromDate, toDate.AddDays(1), AbsenceGanttType.ValidationIssue);
+                    var validationFailedgantTram = new AbsenceGanttTask(positionId, assignedPositions[positionId].EmployeeId, employeeMapping[assignedPositions[positionId].ExternalEmployeeId].Name, ex.Message, absenceGanttCode, PublicConstants.GanttGeneralIssuesColor, fromDate, toDate.AddDays(1), AbsenceGanttType.GeneralIssues);
 
                     ganttTasksForPositionswithIssuesParallel.Add(validationFailedgantTram);
                 }

@@ -305,9 +305,9 @@ namespace Calmeria.Service.Varsling
 			ITransactionHelper transactionHelper = DataHelper.GetTransactionObject(transaction);
 			try
 			{
-				// With UtenAngittBehandlingsstatus, all results are fetched regardless of status.
+				// With Alle, all results are fetched regardless of status.
 				// Otherwise only results with the given status are fetched.
-				var liste = (behandletStatus == FravaersSjekkResultatTypeEnum.UtenAngittBehandlingsstatus)
+				var liste = (behandletStatus == FravaersSjekkResultatTypeEnum.Alle)
 					? _warningSqlDb.HentAlleFravaersSjekkResultater(ansatte, transactionHelper)
 					: _warningSqlDb.HentFravaersSjekkResultaterMedAngittBehandlingsstatus(ansatte, behandletStatus, transactionHelper);
 
