@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         ByDepartmentGender = 2,
         ByDepartmentWorkPercent = 3,
         ByDepartmentPositionCategory = 4,
-        Employee = 5,
     }
 }

@@ -63,10 +63,10 @@ namespace Calmeria.Service.Rapportering
             var resultList = GetResultListForSelectedGroup();
 
             // The gender, work-percent and category totals are appended after all department
-            // blocks and before the grand total. The employee grouping adds none of them.
+            // blocks and before the grand total. The ByDepartment grouping adds none of them.
             switch (GroupBy)
             {
-                case AbsencePercentReportGroupByEnum.ByDepartment:
+                case AbsencePercentReportGroupByEnum.ByDepartmentGender:
                 {
                     var totalSummaryByDepartmentGender = GetTotalSummaryDepartmentGender(resultList);
                     resultList.AddRange(totalSummaryByDepartmentGender);
@@ -87,10 +87,10 @@ namespace Calmeria.Service.Rapportering
             }
 
             List<AbsencePercentReportResultsCargo> totalSummary;
-            // In the non-detailed employee grouping each department is a single detail row with no
-            // DepartmentSummary row. The grand total is therefore summed over every row instead of
-            // over department summaries.
-            if (GroupBy == AbsencePercentReportGroupByEnum.Employee && !VisDetaljer)
+            // In the non-detailed ByDepartment grouping each department is a single detail row with
+            // no DepartmentSummary row. The grand total is therefore summed over every row instead
+            // of over department summaries.
+            if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment && !VisDetaljer)
             {
                 totalSummary = new List<AbsencePercentReportResultsCargo>();
                 var totalRow = CreateSummaryResult(resultList,
@@ -209,14 +209,14 @@ namespace Calmeria.Service.Rapportering
                     if (!_employeeListAll.TryGetValue(department.AvdelingNr, out var employeeList))
                         return (GroupName: null, Results: Enumerable.Empty<AbsencePercentReportResultsCargo>());
 
-                    if (GroupBy == AbsencePercentReportGroupByEnum.Employee)
+                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
                     {
                         results = VisDetaljer
                             ? GetResultsForListOfEmployeesDepartmentDetailed(employeeList, department)
                             : GetResultsForListOfEmployeesDepartment(employeeList, department);
                     }
 
-                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
+                    if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentGender)
                     {
                         results = GetResultsForListOfEmployeesDepartmentGender(employeeList, department);
                     }
@@ -845,8 +845,8 @@ namespace Calmeria.Service.Rapportering
         }
 
         /// <summary>
-        /// Builds one department block for the department grouping: one row per gender present,
-        /// then a department total over the rows added so far.
+        /// Builds one department block for the ByDepartmentGender grouping: one row per gender
+        /// present, then a department total over the rows added so far.
         /// </summary>
         private List<AbsencePercentReportResultsCargo> GetResultsForListOfEmployeesDepartmentGender(
             List<AbsencePercentReportEmployeesCargo> listOfEmployees,
@@ -940,8 +940,8 @@ namespace Calmeria.Service.Rapportering
         }
 
         /// <summary>
-        /// In the non-detailed employee grouping the whole department becomes one detail row. Its
-        /// label is the department code followed by the name.
+        /// In the non-detailed ByDepartment grouping the whole department becomes one detail row.
+        /// Its label is the department code followed by the name.
         /// </summary>
         private List<AbsencePercentReportResultsCargo> GetResultsForListOfEmployeesDepartment(
             List<AbsencePercentReportEmployeesCargo> listOfEmployees, AvdelingCargo department)
@@ -1398,7 +1398,7 @@ namespace Calmeria.Service.Rapportering
             tableNode.AppendChild(rowNode);
 
             // Kolonnene:
-            if (VisDetaljer && GroupBy == AbsencePercentReportGroupByEnum.Employee)
+            if (VisDetaljer && GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
             {
                 childNode = LagKolonne(doc, WinTid.WinTid_Generell_Ansattnr, false);
                 rowNode.AppendChild(childNode);
@@ -1411,8 +1411,8 @@ namespace Calmeria.Service.Rapportering
             }
             else
             {
-                if (GroupBy == AbsencePercentReportGroupByEnum.Employee ||
-                    GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
+                if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment ||
+                    GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentGender)
                 {
                     childNode = LagKolonne(doc, WinTid.WinTid_Generell_Avdeling, false);
                     rowNode.AppendChild(childNode);
@@ -1497,7 +1497,7 @@ namespace Calmeria.Service.Rapportering
             detailRow.Attributes?.Append(bold);
             tableNode.AppendChild(detailRow);
 
-            if (GroupBy == AbsencePercentReportGroupByEnum.Employee)
+            if (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
             {
                 if (VisDetaljer)
                 {
@@ -1652,7 +1652,7 @@ namespace Calmeria.Service.Rapportering
             // and rows agree.
             var departmentDisplayValue = _alphaNumericDepartment ? departmentHeader.DepartmentIdAlpha : departmentHeader.DepartmentId.ToString();
 
-            var childNode = (GroupBy == AbsencePercentReportGroupByEnum.Employee && VisDetaljer) ||
+            var childNode = (GroupBy == AbsencePercentReportGroupByEnum.ByDepartment && VisDetaljer) ||
                             (GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentPositionCategory ||
                              GroupBy == AbsencePercentReportGroupByEnum.ByDepartmentWorkPercent)
                 ? LagKolonne(doc, WinTid.WinTid_Generell_Avdeling + " " +
@@ -1734,7 +1734,7 @@ namespace Calmeria.Service.Rapportering
             var childNode = LagKolonne(doc, string.Empty, false);
             rowNode.AppendChild(childNode);
 
-            if (VisDetaljer && GroupBy == AbsencePercentReportGroupByEnum.Employee)
+            if (VisDetaljer && GroupBy == AbsencePercentReportGroupByEnum.ByDepartment)
             {
                 childNode = LagKolonne(doc, string.Empty, false);
                 rowNode.AppendChild(childNode);
