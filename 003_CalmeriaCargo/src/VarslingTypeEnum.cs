@@ -13,8 +13,6 @@ namespace Calmeria.Cargo
         GlemtUt,
         GlemtUtInn,
         Kategori,
-        Godkjenning,
-        Fravaer = 8,
-        IkkeGodkjent = 9,
+        Godkjenning
     }
 }

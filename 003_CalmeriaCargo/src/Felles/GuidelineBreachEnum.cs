@@ -7,8 +7,6 @@ namespace Calmeria.Cargo.Felles
     {
         TransactionNotPassed = 0,
         InstantiatesServiceClassWithNoDbAccess = 1,
-        DataReaderClosedByParent = 2,
-        HarBruddOpp = 3,
-        BESTpractice = 4
+        DataReaderClosedByParent = 2
     }
 }

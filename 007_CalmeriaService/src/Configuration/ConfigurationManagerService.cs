@@ -9,7 +9,7 @@ namespace Calmeria.Service.Configuration
     /// <summary>
     /// The attribute arguments are kept exactly as written.
     /// </summary>
-    [GuidelineBreach(GuidelineBreachEnum.HarBruddOpp, "?")]
+    [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "?")]
     public class ConfigurationManagerService : AbstractService
     {
         private List<ConfigurationCargo> _configurationCargoes;

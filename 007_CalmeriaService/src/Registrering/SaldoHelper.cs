@@ -23,7 +23,7 @@ namespace Calmeria.Service.Registrering
 	/// <summary>
 	/// Gets saldo for registration types.
 	/// </summary>
-	[GuidelineBreach(GuidelineBreachEnum.BESTpractice, "TODO - need to do code review of SaldoHelper. But it seems to work")]
+	[GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "TODO - need to do code review of SaldoHelper. But it seems to work")]
 	public class SaldoHelper
 	{
 		readonly List<string> _registrationTypes;

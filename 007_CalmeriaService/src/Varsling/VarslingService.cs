@@ -242,7 +242,7 @@ namespace Calmeria.Service.Varsling
 						}
 						break;
 
-					case VarslingTypeEnum.Fravaer:
+					case VarslingTypeEnum.FravaerNatt:
 						summaryListe = HentFravaerNatt(summaryListe, positions, FravaersSjekkResultatTypeEnum.Ubehandlet, transactionHelper);
 						break;
 
@@ -265,7 +265,7 @@ namespace Calmeria.Service.Varsling
 						summaryListe = HentKorreksjoner(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						break;
 
-					case VarslingTypeEnum.IkkeGodkjent:
+					case VarslingTypeEnum.Godkjenning:
 						summaryListe = HentIkkeGodkjente(summaryListe, followUpSetupCargo, positions, transactionHelper);
 						break;
 

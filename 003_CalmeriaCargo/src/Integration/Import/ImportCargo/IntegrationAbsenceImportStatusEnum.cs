@@ -15,10 +15,6 @@ namespace Calmeria.Cargo.Integration.Import.ImportCargo
         ManualImportFailed = 3,
         AutoImportOk = 4,
         ManualImportOk = 5,
-        ManualDismissed = 6,
-        // A cancelled absence whose deletion went through is archived, by the automatic run or by
-        // a user.
-        Archived = 7,
-        ManualArchived = 8
+        ManualDismissed = 6
     }
 }

@@ -432,7 +432,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 			ITransactionHelper transaction, bool isManual)
 		{
 			importEntry.StatusDate = DateTime.Now;
-			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualArchived : IntegrationAbsenceImportStatusEnum.Archived;
+			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualImportOk : IntegrationAbsenceImportStatusEnum.AutoImportOk;
 			importEntry.StatusMessage = "Cancellation of absence with external id = " + importEntry.ExternalId + " processed OK.";
 			_db.AddAbsenceImportToArchive(importEntry, transaction);
 			_db.DeleteReceivedAbsence(importEntry.ExternalId, transaction);
@@ -530,7 +530,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 			ITransactionHelper transaction, bool isManual)
 		{
 			importEntry.StatusDate = DateTime.Now;
-			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualArchived : IntegrationAbsenceImportStatusEnum.Archived;
+			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualImportOk : IntegrationAbsenceImportStatusEnum.AutoImportOk;
 			importEntry.StatusMessage = "Attempt to update existing absence with external id = " + importEntry.ExternalId +
 			                            " processed OK.";
 			_db.AddAbsenceImportToArchive(importEntry, transaction);
@@ -735,7 +735,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 			ITransactionHelper transaction, bool isManual)
 		{
 			importEntry.StatusDate = DateTime.Now;
-			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualArchived : IntegrationAbsenceImportStatusEnum.Archived;
+			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualImportOk : IntegrationAbsenceImportStatusEnum.AutoImportOk;
 			importEntry.StatusMessage = "Added new absence with external id = " + importEntry.ExternalId + " OK.";
 			_db.AddAbsenceImportToArchive(importEntry, transaction);
 			_db.DeleteReceivedAbsence(importEntry.ExternalId, transaction);
@@ -858,7 +858,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		private void ArchiveNewAndCancelledEntry(IntegrationAbsenceImportCargo importEntry, ITransactionHelper transaction, bool isManual)
 		{
 			importEntry.StatusDate = DateTime.Now;
-			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualArchived : IntegrationAbsenceImportStatusEnum.Archived;
+			importEntry.ImportStatus = isManual ? IntegrationAbsenceImportStatusEnum.ManualImportOk : IntegrationAbsenceImportStatusEnum.AutoImportOk;
 			importEntry.StatusMessage =
 				"Processed cancellation of import but did not find any existing absence in Wintid to delete.";
 			_db.AddAbsenceImportToArchive(importEntry, transaction);
