@@ -8,9 +8,7 @@ namespace Calmeria.Cargo
         None = 0,
         WorkHours = 1,
         Overtime = 2,
-        RestingTime = 3,
-        DayLimitViolation = 4,
-        IntervalLimitViolation = 5,
+        RestingTime = 3
     }
     
 }

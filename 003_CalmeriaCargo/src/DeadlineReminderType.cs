@@ -8,7 +8,5 @@ namespace Calmeria.Cargo
         All = 1,
         Notification = 2,
         Email = 3,
-        Combination = 4,
-        Reminder = 5,
     }
 }

@@ -7,8 +7,6 @@ namespace Calmeria.Cargo
     {
         Current = 0,
         Previous = 1,
-        Bakover = 2,
-        NextPeriod = 3,
         Ingen = 4,
     }
 }

@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         Period = 0,
         Month = 1,
         Week = 2,
-        Tidsramme = 3,
     }
 }

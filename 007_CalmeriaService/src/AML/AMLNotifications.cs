@@ -398,11 +398,10 @@ namespace Calmeria.Service.AML
 					var notification = employeeNotifications.First();
 					switch (notification.ViolationType)
 					{
-						case AMLViolationType.DayLimitViolation:
-						case AMLViolationType.IntervalLimitViolation:
-							// Working-hour notifications are always created as DayLimitViolation,
-							// but IntervalLimitViolation entries in the log are treated the same
-							// way.
+						case AMLViolationType.WorkHours:
+						case AMLViolationType.Overtime:
+							// Working-hour notifications are always created as WorkHours, but
+							// Overtime entries in the log are treated the same way.
 							if (employeeResult.EarliestViolationTime == employeeResult.WorkingHoursLimitHit)
 							{
 								toNotifyDictionary.Remove(employeeNotifications.Key);
@@ -607,7 +606,7 @@ namespace Calmeria.Service.AML
 				NotificationTimestamp = notificationTimeStamp,
 				PositionId = result.StateOfCurrentDay.PositionId,
 				ViolationDate = result.DateCurrentTimeBelongsTo,
-				ViolationType = AMLViolationType.DayLimitViolation,
+				ViolationType = AMLViolationType.WorkHours,
 				ViolationTimeStamp = result.WorkingHoursLimitHit
 			};
 		}

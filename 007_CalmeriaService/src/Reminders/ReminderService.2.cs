@@ -298,8 +298,8 @@ namespace Calmeria.Service.Reminders
             //Hvis det er over 30 dager (kan ikke være for potensielt lange perioder som 26 dager forbi(-30) men må være "30 frem")
             //legger vi til 30 uten å gå utenfor verdien (fremtidige forfall)
             DateTimeInterval currentPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current,today,periodData);
-            DateTimeInterval nextPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.NextPeriod, today, periodData);
-            DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.NextPeriod, nextPeriodInterval.Start, periodData);
+            DateTimeInterval nextPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current, today, periodData);
+            DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.Current, nextPeriodInterval.Start, periodData);
             var interval30DaysReal = today.AddDays(30);
             // The end is the later of the current period's end and today+30, so the window always
             // reaches at least 30 days ahead.

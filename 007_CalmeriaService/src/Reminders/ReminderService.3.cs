@@ -224,7 +224,7 @@ namespace Calmeria.Service.Reminders
             // Try email notifs first
             var matchEmailNotifGroup = TryAddingNotificationsIfTheyAffectCurrentDate(setup, typeCargo, dataCargo, nextEmailNotifsToTry, DeadlineReminderType.Email, today, filteredDeadlineSetups);
             // Then try regular notifs in group
-            var matchRegularNotifGroup = TryAddingNotificationsIfTheyAffectCurrentDate(setup, typeCargo, dataCargo, nextRegularNotifsToTry, DeadlineReminderType.Reminder, today, filteredDeadlineSetups);
+            var matchRegularNotifGroup = TryAddingNotificationsIfTheyAffectCurrentDate(setup, typeCargo, dataCargo, nextRegularNotifsToTry, DeadlineReminderType.Notification, today, filteredDeadlineSetups);
 
             return matchEmailNotifGroup || matchRegularNotifGroup;
         }

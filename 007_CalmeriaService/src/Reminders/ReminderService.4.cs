@@ -201,7 +201,7 @@ namespace Calmeria.Service.Reminders
             var deadlineDate = options.DeadlineDate.Value.Date;
             switch (options.PeriodOptions.PeriodType)
             {
-                case PeriodTypeEnum.Tidsramme:
+                case PeriodTypeEnum.Period:
                     if (options.PeriodOptions.PeriodMap == null || options.PeriodOptions.PeriodMap.Count == 0)
                     {
                         throw new ValidationException(failureText);

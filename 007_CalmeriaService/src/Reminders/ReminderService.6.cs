@@ -61,14 +61,14 @@ namespace Calmeria.Service.Reminders
                 {
                     // A reminder counts as combined when another entry on the same date has the
                     // same notification type and the opposite channel (its IsNotif equals this
-                    // one's IsEmail); both partners then produce a Combination copy.
+                    // one's IsEmail); both partners then produce an All copy.
                     if (dataPerDate.Where(x => x.NotificationType == reminder.NotificationType &&
                                                    x != reminder && x.IsNotif == reminder.IsEmail).ToList().Count > 0)
                     {
                         // The copy is changed instead of the input item, so the caller's reminder
                         // list keeps its original Type values.
                         var reminderCopy = reminder.DeepCopy();
-                        reminderCopy.Type = DeadlineReminderType.Combination;
+                        reminderCopy.Type = DeadlineReminderType.All;
                         list.Add(reminderCopy);
                     }
                     else
@@ -78,7 +78,7 @@ namespace Calmeria.Service.Reminders
                 }
             }
 
-            // Both halves of a matched pair yield an identical Combination entry, and this keeps
+            // Both halves of a matched pair yield an identical All entry, and this keeps
             // only the first per date, notification type and reminder type.
             list = list.DistinctBy(x => new { x.ApprovalDeadline, x.NotificationType, x.Type }).ToList();
 
@@ -115,7 +115,7 @@ namespace Calmeria.Service.Reminders
         {
             switch (type)
             {
-                case DeadlineReminderType.Combination:
+                case DeadlineReminderType.All:
                     return string.Format(WinTid.XAndY, WinTid.Wintid_Generell_Email.ToLowerInvariant(), WinTid.Notification.ToLowerInvariant());
                 case DeadlineReminderType.Notification:
                     return WinTid.Notification.ToLowerInvariant();

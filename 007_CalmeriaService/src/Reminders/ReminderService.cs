@@ -29,9 +29,9 @@ namespace Calmeria.Service.Reminders
             try
             {
                 DateTimeInterval interval = new DateTimeInterval();
-                // Bakover moves the whole interval one period back; any other setting keeps the
+                // Previous moves the whole interval one period back; any other setting keeps the
                 // period that contains dateInRelationTo.
-                var goBackOnePeriod = periodSetting == PeriodSettingEnum.Bakover;
+                var goBackOnePeriod = periodSetting == PeriodSettingEnum.Previous;
 
                 // A period type not listed here falls through and returns a default-constructed
                 // DateTimeInterval.
