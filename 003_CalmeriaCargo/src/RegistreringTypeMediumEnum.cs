@@ -13,21 +13,10 @@ namespace Calmeria.Cargo
         OnlineOppmoeteKorreksjon = 5,  //OO = Korreksjon frå online terminal av registrering, utført av WTKorreksjoner.exe 
         EksterntSystem = 6,  //ES = Stempling kommer frå eksterne system
         Mobile = 7,  //MO = Mobile device stemplings
-        Auto = 8,
-        Beregning = 9,
-        Lbs = 10,
-        Office = 11,
-        PcTerminalI = 12,
-        Samtaleterminal = 13,
-        Scannetterminal = 14,
-        System = 15,
-        Terminalbruker = 16,
-        Tidsparing = 17,
-        klokkeknapp = 18,
-        manbox = 19,
-        manboxApp = 20,
-        ponstidwfKlokke = 21,
-        wtvdotnet = 22,
-        wtwebdotnet = 23,
+        Samtaleterminal = 8,  //no code: saved as delivered, with no job handling or checks
+        System = 9,  //no code: not implemented
+        Tidsparing = 10,  //no code: not implemented
+        manboxApp = 11,  //no code: not implemented for attendance codes
+        ponstidwfKlokke = 12,  //no code: not implemented for attendance codes
     }
 }

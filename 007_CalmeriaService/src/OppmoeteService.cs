@@ -77,15 +77,15 @@ namespace Calmeria.Service
             ITransactionHelper thisTransaction = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Live clock media (manbox, terminal, wtvdotnet, wtwebdotnet) only pull a code
+                // Live clock media (web, terminal, external system, mobile) only pull a code
                 // onto the new entry or push it out; the korreksjon medium also repairs
                 // neighbouring entries after add, change or delete.
                 switch (registreringsMedium)
                 {
-                    case RegistreringTypeMediumEnum.manbox:
+                    case RegistreringTypeMediumEnum.WebOnline:
                     case RegistreringTypeMediumEnum.Terminal:
-                    case RegistreringTypeMediumEnum.wtvdotnet:
-                    case RegistreringTypeMediumEnum.wtwebdotnet:
+                    case RegistreringTypeMediumEnum.EksterntSystem:
+                    case RegistreringTypeMediumEnum.Mobile:
                         // B1 and B4 clock entries are skipped on live media, so such an entry gets
                         // no code from this path and cargo is returned unchanged.
                         if (cargo.RegistrationType != "B1" && cargo.RegistrationType != "B4")
@@ -607,23 +607,23 @@ namespace Calmeria.Service
                         RegistreringCargo tempCargo = nyCargo.Clone();
                         tempCargo.IsDatoSet = true;
                         tempCargo.RegistrationOvertimeCode = cargo.RegistrationOvertimeCode;
-                        // On manbox and terminal the change is stored as a fresh clock entry with
+                        // On web and terminal the change is stored as a fresh clock entry with
                         // fixed terminal and user values; on all other media it is logged as a
                         // correction against the original entry.
-                        if (registreringsMedium == RegistreringTypeMediumEnum.manbox)
+                        if (registreringsMedium == RegistreringTypeMediumEnum.WebOnline)
                         {
                             tempCargo.Terminal = "XW";
                             tempCargo.UserId = "wtweb";
 
                             //Kalle pa med fast false, false, true da dette er en innstempling av oppmoete/fravaer som kun skal benyttes innenfor aktivt tidsbruk
-                            registreringsService.LagreRegistrering(tempCargo, false, RegistreringTypeMediumEnum.klokkeknapp, false, true, transaction);
+                            registreringsService.LagreRegistrering(tempCargo, false, RegistreringTypeMediumEnum.Terminal, false, true, transaction);
                         }
                         else if (registreringsMedium == RegistreringTypeMediumEnum.Terminal)
                         {
                             tempCargo.Terminal = "XS";
                             tempCargo.UserId = "wtTerminal";
                             //Kalle pa med fast false, false, true da dette er en innstempling av oppmoete/fravaer som kun skal benyttes innenfor aktivt tidsbruk
-                            registreringsService.LagreRegistrering(tempCargo, false, RegistreringTypeMediumEnum.klokkeknapp, false, true, transaction);
+                            registreringsService.LagreRegistrering(tempCargo, false, RegistreringTypeMediumEnum.Terminal, false, true, transaction);
                         }
 
                         else

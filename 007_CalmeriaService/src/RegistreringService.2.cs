@@ -762,7 +762,7 @@ namespace Calmeria.Service
                 cargo,
                 cargo.RegistrationDateAndTime,
                 cargo.Time,
-                RegistreringTypeMediumEnum.PcTerminalI);
+                RegistreringTypeMediumEnum.Terminal);
             // The day is marked as not calculated before the generated clock-in is saved, so its
             // results are worked out again.
             SettDagTilUberegnet(cargo.PositionId, cargo.Dato, transaction, true, null);

@@ -543,7 +543,7 @@ namespace Calmeria.Service
 		#region Registration
 
 		/// <summary>
-		/// Terminal codes for generated registrations. Office and any other medium get an empty
+		/// Terminal codes for generated registrations. WindowsOnline and any other medium get an empty
 		/// string.
 		/// </summary>
 		private static string GetRegistrationConstant(RegistreringTypeMediumEnum registreringTypeMediumEnum)
@@ -687,9 +687,9 @@ namespace Calmeria.Service
 		{
 			var oppdatereDagsSaldo = false;
 
-			// Office registrations always reset the day to uncalculated. From other media, CA and
+			// WindowsOnline (office client) registrations always reset the day to uncalculated. From other media, CA and
 			// CB registrations leave the day balance as it is.
-			if (type == RegistreringTypeMediumEnum.Office)
+			if (type == RegistreringTypeMediumEnum.WindowsOnline)
 			{
 				oppdatereDagsSaldo = true; //dagsadto skal oppdateres
 			}

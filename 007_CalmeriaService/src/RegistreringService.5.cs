@@ -38,9 +38,9 @@ namespace Calmeria.Service
             var tr = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Runs the first registration processing step with the scan-terminal medium before
+                // Runs the first registration processing step with the hand-terminal medium before
                 // anything is deleted, so it sees the registration as it still stands.
-                RegistreringsProsessSteg1(cargo, cargo.Dato, RegistreringTypeMediumEnum.Scannetterminal, tr);
+                RegistreringsProsessSteg1(cargo, cargo.Dato, RegistreringTypeMediumEnum.HaandTerminal, tr);
 
                 // The registration's jobs are deleted before the registration itself, both keyed
                 // by the same sequence number, so no job row is left pointing at a removed

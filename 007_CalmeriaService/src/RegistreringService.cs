@@ -591,7 +591,7 @@ namespace Calmeria.Service
         /// Dispatches on the medium. Every medium except Samtaleterminal first runs job handling,
         /// and the medium-specific save runs only for child registrations, meaning those that are
         /// not CB or CA. Returns regTime formatted with the web time format when returnerOnlineSvar
-        /// is set. Only browser, terminal-user and external-system handling set regTime; otherwise
+        /// is set. Only web, mobile and external-system handling set regTime; otherwise
         /// it stays at the minimum date.
         /// </summary>
         internal string LagreRegistrering(RegistreringCargo cargo, bool returnerOnlineSvar, RegistreringTypeMediumEnum registreringsMedium, bool leggTilInnRegistrering, bool enableAutoAddRegistrations, ITransactionHelper transaction)
@@ -623,7 +623,7 @@ namespace Calmeria.Service
                 switch (registreringsMedium)
                 {
                     case RegistreringTypeMediumEnum.WebOnline:
-                    case RegistreringTypeMediumEnum.Terminalbruker:
+                    case RegistreringTypeMediumEnum.Mobile:
                         HandleJobRegistrations(cargo, pc, t);
 
                         if (isChildRegistration)

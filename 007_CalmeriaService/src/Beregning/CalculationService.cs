@@ -558,7 +558,7 @@ namespace Calmeria.Service.Beregning
         {
             foreach (IRegistrering stempel in results.SelectMany(x => x.Value.Stemplinger))
             {
-                _registreringService.LagreRegistrering((RegistreringCargo)stempel, false, RegistreringTypeMediumEnum.Beregning, false, false, transaction);
+                _registreringService.LagreRegistrering((RegistreringCargo)stempel, false, RegistreringTypeMediumEnum.Korreksjon, false, false, transaction);
                 if (stempel.IsNew)
                 {
                     if (!positionData.Registreringer.ContainsKey(stempel.Dato))

@@ -304,7 +304,7 @@ namespace Calmeria.Service.JobbImport
 				var ta = DataHelper.GetTransactionObject(null);
 				try
 				{
-					regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.Lbs, first, true, ta);
+					regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.EksterntSystem, first, true, ta);
 
 					var resetProdDate = stemplingstidspunkt.Date;
 					// Same day-extension rule as used for the owner time. A stamping at or before
@@ -420,7 +420,7 @@ namespace Calmeria.Service.JobbImport
 			try
 			{
 				// Failures are logged to the LBS error log and not rethrown.
-				regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.Lbs, false);
+				regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.EksterntSystem, false);
 				// (Nei, ferstestart-parameteret må ikke være true her. Dersom den settes til true vil daglig overtid (f.eks. standardvarianten med to daglige overtid for vanlige
 				// arbeidsvarianter) telle med.)
 			}
@@ -459,7 +459,7 @@ namespace Calmeria.Service.JobbImport
 
 			try
 			{
-				regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.Lbs, false);
+				regService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.EksterntSystem, false);
 				// (Nei, ferstestart-parameteret må ikke være true her. Dersom den settes til true vil daglig overtid (f.eks. standardvarianten med to daglige overtid for vanlige
 				// arbeidsvarianter) telle med.)
 			}
@@ -628,7 +628,7 @@ namespace Calmeria.Service.JobbImport
 							// (Blir ikke sperret ved senere endringer)
 							try
 							{
-								registreringService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.Lbs, false);
+								registreringService.LagreRegistrering(nyReg, false, RegistreringTypeMediumEnum.EksterntSystem, false);
 							}
 							catch (Exception ex)
 							{

@@ -939,7 +939,7 @@ namespace Calmeria.Service.Integration.Import
                     // Any match is logged as overlap and rejected.
                     if (_korrService.HentAntallRegistreringerMedLikStempDatoTid(registeringCargo) == 0)
                     {
-                        _registrationsService.LagreRegistrering(registeringCargo, false, RegistreringTypeMediumEnum.Auto, false);
+                        _registrationsService.LagreRegistrering(registeringCargo, false, RegistreringTypeMediumEnum.EksterntSystem, false);
                         Logingformat("",
                         string.Format("The record number - {0} is inserted successfully.", transactionId), TraceLogManager.LoggingLevelsEnum.INFO, false);
                     }
