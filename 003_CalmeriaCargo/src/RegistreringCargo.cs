@@ -1303,11 +1303,11 @@ namespace Calmeria.Cargo
 		}
 
 		/// <summary>
-		/// True only when StempKode equals the Present code.
+		/// True only when StempKode equals the in code (REG_CODE_IN).
 		/// </summary>
 		bool IRegistrering.IsPresent
 		{
-			get { return this.StempKode == (int)StempKoder.Present; }
+			get { return this.StempKode == RegistreringKonstanter.REG_CODE_IN; }
 		}
 
 		#endregion // TempForEasyMGratingFromOldCargo

@@ -16,7 +16,5 @@ namespace Calmeria.Cargo
         JustertRegistreringPgaOTkode8 = 8, 
         JustertRegistreringPgaDøgnOvergang = 9,
         InnlagtAutomatiskInn = 10, 
-        LocalRegistration = 11,
-        OppdatertAutomatiskAvslutningKjerneTidSluttTid = 12,
     }
 }

@@ -745,7 +745,7 @@ namespace Calmeria.Service
             // a clock-in. This includes the case where there is no earlier registration.
             if (lastRegistrationCargo != null)
             {
-                if (lastRegistrationCargo.StempKode != (int) StempKoder.Present)
+                if (lastRegistrationCargo.StempKode != RegistreringKonstanter.REG_CODE_IN)
                 {
                     AutoGenerateInRegistration(cargo, transaction);
                 }

@@ -323,13 +323,13 @@ namespace Calmeria.Service
                 Log.TraceCatch("Beregningskjema med nr " + cargo.SkjemaNr + " finnes ikke", e);
                 throw new RegistrationException(
                     GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.FindingAccountSchemaFailed), e);
+                        RegistrationOrderValidationFailureReasonEnum.NotValidSkjemaNr), e);
             }
             if (bc == null)
             {
                 var regException = new RegistrationException(
                     GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.FindingAccountSchemaFailed));
+                        RegistrationOrderValidationFailureReasonEnum.NotValidSkjemaNr));
                 Log.TraceCatch("Beregningskjema med nr " + cargo.SkjemaNr + " finnes ikke", regException);
                 throw regException;
             }
@@ -599,7 +599,7 @@ namespace Calmeria.Service
             catch (Exception e)
             {
                 var res = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.FindingDaySchemaFailedCalendarExists), e);
+                        RegistrationOrderValidationFailureReasonEnum.NotValidKalenderNr), e);
                 Log.TraceCatch("Skjema finnes ikke for angitt kalender " + cargo.KalenderNr, res);
                 throw res;
             }
@@ -607,7 +607,7 @@ namespace Calmeria.Service
             if (listOfKalenderCargoes.Count == 0)
             {
                 var res = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.FindingDaySchemaFailedCalendarExists));
+                        RegistrationOrderValidationFailureReasonEnum.NotValidKalenderNr));
                 Log.TraceCatch("Skjema finnes ikke for anngitt kalender " + cargo.KalenderNr, res);
                 throw res;
             }
@@ -616,7 +616,7 @@ namespace Calmeria.Service
             if (skjemaNr == Int32.MinValue)
             {
                 var res = new RegistrationException(GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.FindingTimeBasedDaySchemaFailed));
+                        RegistrationOrderValidationFailureReasonEnum.NotValidKalenderNr));
                 Log.TraceCatch("Skjema finnes ikke for angitt kalender " + cargo.KalenderNr, res);
                 throw res;
             }
@@ -750,7 +750,7 @@ namespace Calmeria.Service
         {
             // GetHashCode on an enum gives its underlying value, which is compared with the stored
             // flag. A StempVersjon of 0 is taken as not edited.
-            return lastRegistration.Flagg == RegistreringsFlaggEnum.OppdatertAutomatiskAvslutningKjerneTidSluttTid.GetHashCode() &&
+            return lastRegistration.Flagg == RegistreringsFlaggEnum.InnlagtUtPgaGlemtUtRegistrering.GetHashCode() &&
                                          lastRegistration.StempVersjon == 0;
         }
 
@@ -792,7 +792,7 @@ namespace Calmeria.Service
             {
                 throw new RegistrationException(
                     GetRegistrationOrderValidationFailureReasonText(
-                        RegistrationOrderValidationFailureReasonEnum.OverrideRegularBreakNoReInStamping));
+                        RegistrationOrderValidationFailureReasonEnum.NotInWhenShRegistration));
             }
         }
         void GeneratetRcAutoInn(RegistreringCargo cargo, ITransactionHelper t, RegistreringTypeMediumEnum registreringsMedium)

@@ -104,40 +104,37 @@ namespace Calmeria.Service
 			var returnElement = "";
 			switch (reasonEnum)
 			{
-				case RegistrationOrderValidationFailureReasonEnum.AddCNotOnCorrectDate:
+				case RegistrationOrderValidationFailureReasonEnum.CurrentHasLaterDateThanPreviousRegistration:
 					returnElement = WinTid.CurrentHasLaterDateThanPreviousRegistration;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.AE1NotOnSameDay:
+				case RegistrationOrderValidationFailureReasonEnum.InWhileNotOut:
 					returnElement = WinTid.InWhileNotOut;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ4PriorRegistrationNotIncomingRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.JobChangeWhileNoPriorRegistration:
 					returnElement = WinTid.JobChangeWhileNoPriorRegistration;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ4NoPriorRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.JobChangeWhileNotIn:
 					returnElement = WinTid.JobChangeWhileNotIn;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3NotOnSameDay:
+				case RegistrationOrderValidationFailureReasonEnum.OutWhileNotIn:
 					returnElement = WinTid.OutWhileNotIn;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3NoPriorRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.OutWithNoPriorRegistration:
 					returnElement = WinTid.OutWithNoPriorRegistration;
-					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3IncomingRegistration:
-					returnElement = WinTid.OutWhileNotIn;
 					break;
 				case RegistrationOrderValidationFailureReasonEnum.OvertimeWithNoPriorRegistration:
 					returnElement = WinTid.OvertimeWithNoPriorRegistration;
 					break;
-                case RegistrationOrderValidationFailureReasonEnum.CanNotExceptRegistrationYouAreNotIn:
+                case RegistrationOrderValidationFailureReasonEnum.NotInWhenShRegistration:
                     returnElement = WinTid.CanNotExceptRegistrationYouAreNotIn;
                     break;
 			    case RegistrationOrderValidationFailureReasonEnum.AbsenceCodeNotValid:
 			        returnElement = WinTid.NotValidAbsenceKode;
 			        break;
-			    case RegistrationOrderValidationFailureReasonEnum.SkjemaFantesikke:
+			    case RegistrationOrderValidationFailureReasonEnum.NotValidSkjemaNr:
 			        returnElement = WinTid.RegistrationErrorSkjemaFantesIkke;
 			        break;
-                case RegistrationOrderValidationFailureReasonEnum.SjemaFantesikkeForKalender:
+                case RegistrationOrderValidationFailureReasonEnum.NotValidKalenderNr:
                     returnElement = WinTid.RegistrationErrorSjemaFantesikkeForKalender;
                     break;           
                 case RegistrationOrderValidationFailureReasonEnum.CouldNotFindFixedJob:

@@ -941,9 +941,10 @@ namespace Calmeria.Service
                         break;
                     case "B2":
                         registrationBarCargo.Start = registration.RegistrationDateAndTime;
-                        // A locally created out with no version is shown as a forgotten out: a
-                        // one-minute marker with its own style, and no out colour or code.
-                        if (registration.Flagg == (int)RegistreringsFlaggEnum.LocalRegistration && registration.StempVersjon <= 0)
+                        // An out inserted for a forgotten out, not edited since (no version), is
+                        // shown as a forgotten out: a one-minute marker with its own style, and no
+                        // out colour or code.
+                        if (registration.Flagg == (int)RegistreringsFlaggEnum.InnlagtUtPgaGlemtUtRegistrering && registration.StempVersjon <= 0)
                         {
                             registrationBarCargo.Laas = false;
                             registrationBarCargo.StemplingsType = "GLEMTUT";
