@@ -7,12 +7,6 @@ namespace Calmeria.Cargo
     {
         All = 0,
         Production = 1,
-        ProjectAllocation = 2,
-        And = 3,
-        EventIn = 5,
-        LMS = 7,
-        ManualRegistration = 8,
-        SelfRegistrationOnApp = 11,
-        Undefined = 12,
+        ProjectAllocation = 2
     }
 }

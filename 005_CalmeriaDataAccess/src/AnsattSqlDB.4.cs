@@ -363,7 +363,7 @@ namespace Calmeria.DataAccess
         /// An empty fromDate is turned into the 1900 minimum and an empty toDate into the maximum
         /// date, so empty bounds leave that side of the range open.
         /// </summary>
-        public void DeletePositionTimeDataDeviationCalendar(long ansattNr, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction, bool alsoCheckComingFrom = false, ComingFromTypeEnum comingFromToCheck = ComingFromTypeEnum.NotSet)
+        public void DeletePositionTimeDataDeviationCalendar(long ansattNr, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction, bool alsoCheckComingFrom = false, ComingFromTypeEnum comingFromToCheck = ComingFromTypeEnum.Corrections)
         {
             Log.TraceEntry(ansattNr, fraDato, tilDato, transaction, alsoCheckComingFrom, comingFromToCheck);
             var dataHelper = SupportLibrary.Data.DataHelper.GetDataHelperObject();

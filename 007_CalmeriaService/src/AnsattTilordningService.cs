@@ -712,7 +712,7 @@ public class AnsattTilordningService : AbstractService
 								create = true;
 								aavikc = new AnsattAvvikKalenderCargo { AnsattNr = ansattNr, Dato = dato };
 							}
-							aavikc.ComingFrom = ComingFromTypeEnum.Kalender;
+							aavikc.ComingFrom = ComingFromTypeEnum.Corrections;
 
 							// A missing day record is created in memory so that the scheme change
 							// and the recalculation flags are persisted by LagreAnsattDato.
@@ -895,13 +895,13 @@ public class AnsattTilordningService : AbstractService
 							if (adcargo is { IsNew: false })
 							{
 								// A correction is flagged only if the day record holds a corrected
-								// scheme and that scheme did not come from auto registration. A
+								// scheme and that scheme did not come from a terminal stamp. A
 								// missing deviation also counts as a correction.
 								if (adcargo.KorrMskjema != int.MinValue)
-									korrMon = aavikc == null || aavikc.ComingFrom != ComingFromTypeEnum.AutoRegistrering;
+									korrMon = aavikc == null || aavikc.ComingFrom != ComingFromTypeEnum.Terminal;
 
 								if (adcargo.KorrPskjema != int.MinValue)
-									korrProd = aavikc == null || aavikc.ComingFrom != ComingFromTypeEnum.AutoRegistrering;
+									korrProd = aavikc == null || aavikc.ComingFrom != ComingFromTypeEnum.Terminal;
 
 								monstringSkjema = adcargo.MSkjema;
 								prodSkjema = adcargo.PSkjema;
@@ -1552,11 +1552,11 @@ public class AnsattTilordningService : AbstractService
 					// Only the first entry is used when a calendar day holds several scheme rows.
 					var scheme = daySchemes.First();
 					
-					return new AnsattAvvikKalenderCargo(positionId, date, scheme.MSkjemaNr, scheme.PSkjemaNr, ComingFromTypeEnum.Kalender);
+					return new AnsattAvvikKalenderCargo(positionId, date, scheme.MSkjemaNr, scheme.PSkjemaNr, ComingFromTypeEnum.Corrections);
 				}
 
 				/// <summary>
-				/// Builds a cargo from a day record, labelled as coming from the calendar. It
+				/// Builds a cargo from a day record, labelled with the default source (Corrections). It
 				/// returns null when the record is missing or has no work scheme (MSkjema is
 				/// int.MinValue). When dateMustBeCalculated is true, an uncalculated day also
 				/// yields null.
@@ -1580,7 +1580,7 @@ public class AnsattTilordningService : AbstractService
 					}
 					
 					var deviationCargo = new AnsattAvvikKalenderCargo(positionId, date,
-						validDayData.MSkjema, validDayData.PSkjema, ComingFromTypeEnum.Kalender);
+						validDayData.MSkjema, validDayData.PSkjema, ComingFromTypeEnum.Corrections);
 
 					if (dateMustBeCalculated)
 					{

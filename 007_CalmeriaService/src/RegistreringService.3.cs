@@ -402,7 +402,7 @@ namespace Calmeria.Service
                         // updated for an unknown schema.
                         FinnerBeregningSkjema(cargo, transaction);
                         UpdateSchemasOnAnsattDatoCreateIfNotExists(cargo.PositionId, cargo.Dato, cargo.SkjemaNr, transaction);
-                        UpdateDaysDeviationOrCreateIfDoesntExist(cargo.PositionId, cargo.Dato, cargo.SkjemaNr, ComingFromTypeEnum.BomStempling, transaction);
+                        UpdateDaysDeviationOrCreateIfDoesntExist(cargo.PositionId, cargo.Dato, cargo.SkjemaNr, ComingFromTypeEnum.Terminal, transaction);
                     }
                 }
                 ValiderReglerForKjernetidStempling(cargo, pc, cargo.RegistrationDateAndTime, transaction);

@@ -1040,9 +1040,9 @@ namespace Calmeria.DataAccess.Utlaan
 
                 while (reader.Read())
                 {
-                    // Each calendar entry is tagged as coming from Position and carries both the
+                    // Each calendar entry is tagged with the default source (Corrections) and carries both the
                     // main and the production scheme.
-                    var report = new AnsattAvvikKalenderCargo(r.AnsattNr, r.dato, r.skjemaNr, r.ProductionScheme, ComingFromTypeEnum.Position) { };
+                    var report = new AnsattAvvikKalenderCargo(r.AnsattNr, r.dato, r.skjemaNr, r.ProductionScheme, ComingFromTypeEnum.Corrections) { };
                     list.Add(report);
                 }
                 return list;

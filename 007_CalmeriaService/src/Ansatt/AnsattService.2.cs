@@ -513,7 +513,7 @@ namespace Calmeria.Service.Ansatt
             {
                 // The current calendar and its history are cleared over the same interval in the
                 // same transaction, so one cannot be left without the other.
-                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, fromDate, toDate, trans, false, ComingFromTypeEnum.NA);
+                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, fromDate, toDate, trans, false, ComingFromTypeEnum.Corrections);
                 _ansattSqlDb.DeleteEmployeeTimeDataFromEmployeeDeviationCalendarHistory(fromDate, toDate, trans, positionId);
 
                 Log.TraceExit();
@@ -551,7 +551,7 @@ namespace Calmeria.Service.Ansatt
             ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
             try
             {
-                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, fromDate, toDate, trans, false, ComingFromTypeEnum.NA);
+                _ansattSqlDb.DeletePositionTimeDataDeviationCalendar(positionId, fromDate, toDate, trans, false, ComingFromTypeEnum.Corrections);
                 Log.TraceExit();
             }
             catch (Exception e)

@@ -384,7 +384,7 @@ namespace Calmeria.Service.Ansatt
 
         public List<long> ListAllEmployeesInWageGroups(List<int> wageGroupIdList, DateTime exportEndDate)
         {
-            return ListAllEmployeesInWageGroups(wageGroupIdList, exportEndDate, RegistrationMethodEnum.Undefined, null);
+            return ListAllEmployeesInWageGroups(wageGroupIdList, exportEndDate, RegistrationMethodEnum.All, null);
         }
 
         public List<long> ListAllEmployeesInWageGroups(List<int> wageGroupIdList, DateTime exportEndDate,
@@ -394,7 +394,7 @@ namespace Calmeria.Service.Ansatt
         }
 
         /// <summary>
-        /// RegistrationMethodEnum.Undefined is what the two-argument overload passes when the
+        /// RegistrationMethodEnum.All is what the two-argument overload passes when the
         /// caller gives no registration method. The filtering itself happens in the data layer.
         /// </summary>
         internal List<long> ListAllEmployeesInWageGroups(List<int> wageGroupIdList, DateTime exportEndDate,

@@ -682,7 +682,7 @@ namespace Calmeria.Service.ShiftService
                         existingAvvikCargo.MSkjemaNr, existingAvvikCargo.PSkjemaNr, existingAvvikCargo.ComingFrom, t);
             }
             var newAvvikCargo = 
-                new AnsattAvvikKalenderCargo(positionId, publishedShiftDate, mskjema, pskjema, ComingFromTypeEnum.ShiftTilordning)
+                new AnsattAvvikKalenderCargo(positionId, publishedShiftDate, mskjema, pskjema, ComingFromTypeEnum.WorkScheduleOverview)
                         { IsNew = existingAvvikCargo == null, IsChanged = true };
             _ansattTilordningService.SavePositionCalendarDeviation(newAvvikCargo, t);
         }

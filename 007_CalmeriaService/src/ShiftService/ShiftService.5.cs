@@ -218,7 +218,7 @@ namespace Calmeria.Service.ShiftService {
                     var avvikKalender =
                         _ansattTilordningService.HentAvvikKalender(positionId, shift.Date, t) ??
                         new AnsattAvvikKalenderCargo(positionId, shift.Date, shift.Mskjema, int.MinValue,
-                            ComingFromTypeEnum.Werktid) { IsNew = true };
+                            ComingFromTypeEnum.WorkScheduleOverview) { IsNew = true };
                     avvikKalender.MSkjemaNr = shift.Mskjema;
                     avvikKalender.PSkjemaNr = int.MinValue;
                     this._ansattTilordningService.SavePositionCalendarDeviation(avvikKalender, t);

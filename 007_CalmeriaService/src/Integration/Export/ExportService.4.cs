@@ -325,11 +325,12 @@ namespace Calmeria.Service.Integration.Export
                 List<EmployeeAssignmentCargo> eacEsc = new List<EmployeeAssignmentCargo>();
                 if (esc.AssignedEmployeesOnly)
                 {
-                    // For wage setups whose registration method is not "And", the assigned
-                    // employees are split by whether their default job is EventIn.
-                    if (esc.SetupTypeEnum == ExportTypeEnum.P && esc.RegistrationMethod != RegistrationMethodEnum.And)
+                    // For wage setups whose registration method is not All, the assigned
+                    // employees are split by whether their default job selection is 3 (no
+                    // production calculation), as the export query does.
+                    if (esc.SetupTypeEnum == ExportTypeEnum.P && esc.RegistrationMethod != RegistrationMethodEnum.All)
                     {
-                        if (esc.RegistrationMethod == RegistrationMethodEnum.EventIn)
+                        if (esc.RegistrationMethod == RegistrationMethodEnum.ProjectAllocation)
                         {
                             eacEsc = esc.AssignedEmployees.Values.Where(x => x.DefaultJob == EmployeePositionCargo.NoProductionCalculation).ToList();
                         }

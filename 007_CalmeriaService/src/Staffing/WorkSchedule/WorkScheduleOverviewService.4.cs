@@ -242,7 +242,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				// Only scheme changes from the rows are recorded. Shifts and days are not saved
 				// through this path.
 				schemeInfo.OnSchemesChanged((IEnumerable<WorkScheduleRow>) rowsToSave);
-				this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.FROM_OVERVIEW_SCHEME_OVERRIDE, t);
+				this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.ChangeCalculationSchemes, t);
 				this.LogSchedulingAuditEvents(schemeInfo, t);
 				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = new WorkScheduleOverviewRowsChangeResult(rowsToSave);
 				// Listeners are told the change is of type Scheme.
