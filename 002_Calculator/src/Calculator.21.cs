@@ -876,7 +876,7 @@ namespace Calculator
             {
                 job = _positionData.FastJobb;
             }
-            else if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FromJobList)
+            else if (_positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.ForrigeJobb)
             {
                 // Takes the first job whose period contains the date. A sentinel end date means
                 // the job is open-ended. With no match the result is null.

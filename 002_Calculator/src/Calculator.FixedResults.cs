@@ -267,7 +267,7 @@ namespace Calculator
 			// A job is credited only when the absence code updates production and jobs are
 			// assigned; the fixed job comes first, then the last job used, and long.MinValue marks
 			// that no job was used.
-			if (_globalData.FravaerskodeListe[holidayPayAbsenceCode].OppdaterProd == 1 && _positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.Assign)
+			if (_globalData.FravaerskodeListe[holidayPayAbsenceCode].OppdaterProd == 1 && _positionData.Position.DefaultJobSelectionStatus == AnsattFastJobbStatusEnum.FastJobb)
 			{
 				if (_positionData.FastJobb != null)
 				{

@@ -860,13 +860,14 @@ namespace Calculator
                 // Fill in job nr for rows with B1, B3, B4 and empty job
                 var registrationJobId = 0L;
 
-                // Only a first registration of B1, B3 or B4 starts the fill-in. Under the two warn
-                // statuses it takes the fixed job, or the last used job when there is none.
+                // Only a first registration of B1, B3 or B4 starts the fill-in. Under the fixed and
+                // previous job statuses it takes the fixed job, or the last used job when there is
+                // none.
                 if (registrationType == "B1" || registrationType == "B3" || registrationType == "B4")
                 {
                     AnsattFastJobbStatusEnum jobStatus = ((EmployeePositionCargo)_positionData.Position).DefaultJobSelectionStatus;
-                    if (jobStatus == AnsattFastJobbStatusEnum.AlwaysWarnIfMostLikelyJobIsNotUsed ||
-                        jobStatus == AnsattFastJobbStatusEnum.AlwaysWarnIfLastUsedtJobIsNotUsed)
+                    if (jobStatus == AnsattFastJobbStatusEnum.FastJobb ||
+                        jobStatus == AnsattFastJobbStatusEnum.ForrigeJobb)
                     {
                         long? fastJobb = _positionData.FastJobb;
                         if (fastJobb.HasValue)

@@ -11,9 +11,6 @@ namespace Calmeria.Cargo
         IngenProdBeregning = 3,
         ForrigeProsjekt = 4,
         ForslagTilProsjekt = 5,
-        IngenForslagTilProsjekt = 6,
-        Job = 7,
-        Job_eller_produktgruppe = 8,
-        Jobb_og_produktform = 9,
+        IngenForslagTilProsjekt = 6
     }
 }

@@ -337,8 +337,8 @@ namespace Calmeria.Service
             if (positionCargo.DefaultJobSelection == Int16.MinValue)
                 return int.MinValue;
 
-            if (positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastForNormalproduksjonMedGodkjenning
-                && positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastForNormalproduksjonUtenGodkjenning)
+            if (positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.ForrigeJobb
+                && positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastJobb)
                 return int.MinValue;
 
             // check for staffing 2 jobb assignment before checking default job selection 
@@ -348,11 +348,11 @@ namespace Calmeria.Service
             switch (positionCargo.DefaultJobSelectionStatus)
             {
                 //ta siste valgte jobb - Ordinær produksjon
-                case AnsattFastJobbStatusEnum.FastForNormalproduksjonUtenGodkjenning:
+                case AnsattFastJobbStatusEnum.FastJobb:
                     jobId = GetFastJobEmployee(positionCargo, t);
                     break;
                 //ta siste registrerte jobb
-                case AnsattFastJobbStatusEnum.FastForNormalproduksjonMedGodkjenning:
+                case AnsattFastJobbStatusEnum.ForrigeJobb:
                     jobId = GetProductionLastJobb(cargo, t);
                     break;
             }
@@ -511,7 +511,7 @@ namespace Calmeria.Service
 
             // Without a production licence, change-job registrations are never generated, whatever
             // the setting is. With the licence, the GenererParregn setting must be "1". The
-            // automatic fixed-job statuses always switch generation off.
+            // statuses without production calculation always switch generation off.
             if (HasProductionLicense(sService.HentLisens(transactionHelper)))
 		    {
                 if (wtSysVerdi != null && wtSysVerdi.ToString() == "1")
@@ -521,8 +521,8 @@ namespace Calmeria.Service
 
                 switch (positionCargo.DefaultJobSelectionStatus)
                 {
-                    case AnsattFastJobbStatusEnum.FastJobbGenererAutomatisk:
-                    case AnsattFastJobbStatusEnum.FastJobbGenererAutomatiskUtenValiderAnsattMedPassord:
+                    case AnsattFastJobbStatusEnum.IngenProduksjonsBeregning:
+                    case AnsattFastJobbStatusEnum.IngenProdBeregningForStempling:
                         {
                             generateChangeJobbRegistration = false;
                             break;

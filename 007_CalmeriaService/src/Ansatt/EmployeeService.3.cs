@@ -202,7 +202,7 @@ namespace Calmeria.Service.Ansatt
 			if (lisens.Produksjon)
 				return; // wintid ok with any setting
 			
-			positionCargo.DefaultJobSelectionStatus = AnsattFastJobbStatusEnum.AutoSelectJobge;
+			positionCargo.DefaultJobSelectionStatus = AnsattFastJobbStatusEnum.IngenProduksjonsBeregning;
 		}
 
 		public long SaveEmployeePositionCargoWithRelations(EmployeePositionCargoWithRelations positionCargo, string lastChangedBy)

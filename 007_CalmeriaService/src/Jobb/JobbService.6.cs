@@ -28,7 +28,7 @@ namespace Calmeria.Service.Jobb
                 var positionPelrimexList = positionPelrimex.ToList();
                 var positionCargos = _employeeService.ListPositionsByPositionPelrimexOrAll(positionPelrimexList, t, false);
                 // Project-field selection applies only when every position uses ProjectSetup; an
-                // empty list, or any mix of methods, falls through to Disabled below.
+                // empty list, or any mix of methods, falls through to None below.
                 var isPfieldSetup = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.PfieldSearch);
                 var isSearch = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.JobSearch);
                 jobSelectionSettings.JobAdditionSettings = GetJobAdditionSettings(positionCargos, t);
@@ -46,7 +46,7 @@ namespace Calmeria.Service.Jobb
                     jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.PfieldSearch;
                 }
                 else
-                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.Disabled;
+                    jobSelectionSettings.SelectionType = PositionJobChoiceMethodEnum.None;
 
                 Log.TraceExit(jobSelectionSettings);
                 return jobSelectionSettings;

@@ -915,9 +915,9 @@ namespace Calmeria.Service.Maintenance
 
         public static bool JobSelectionAllowsUsingJobs(JobbTypeEnum positionJobSelection)
         {
-            return positionJobSelection == JobbTypeEnum.Job ||
-                   positionJobSelection == JobbTypeEnum.Jobb_og_produktform ||
-                   positionJobSelection == JobbTypeEnum.Job_eller_produktgruppe;
+            return positionJobSelection == JobbTypeEnum.FastJobb ||
+                   positionJobSelection == JobbTypeEnum.PersonligJobb ||
+                   positionJobSelection == JobbTypeEnum.ForslagTilJobb;
         }
 
         private void SaveAttendanceSchemeChange(int newSchemeNr, int oldSchemeNr, long positionId, DateTime date, string userId, ApplikasjonOppsettCargo authUserAppSetup, ITransactionHelper t)
