@@ -228,7 +228,7 @@ namespace Calmeria.Cargo
         /// </summary>
         public bool UpdateExtra
         {
-            get { return OppdaterTillegg == (int)WINTID_BOOL_SCENARIO.ON; }
+            get { return OppdaterTillegg == (int)wtSystemSvar.Ja; }
         }
             
 
@@ -382,7 +382,7 @@ namespace Calmeria.Cargo
 
         public bool UpdateProduction
         {
-            get { return OppdaterProd == (int)WINTID_BOOL_SCENARIO.ON; }
+            get { return OppdaterProd == (int)wtSystemSvar.Ja; }
         }
             
         /// <summary>

@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         Fravaerskode = 0,
         Overtidskode = 1,
         OvertidsKoderUtenOppmoteEllerFastVerdi = 2,
-        Override = 3,
     }
 }

@@ -9,9 +9,6 @@ namespace Calmeria.Cargo
         IngenKorreksjon = 0,
         SettResultaterTilVerdi = 1,
         LeggTilVerdiPaaResultater = 2,
-        SettUtresultaterTilVerdi = 3,
-        Del = 4,
-        Endre = 5,
-        Justering = 6,
+        SettUtresultaterTilVerdi = 3
     }
 }

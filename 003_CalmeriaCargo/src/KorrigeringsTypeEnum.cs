@@ -11,9 +11,7 @@ namespace Calmeria.Cargo
         SlettetRegistrering = 3,
         EndretMonstringSkjema = 4,
         EndretProdSkjema = 5,
-        EndretSkiftKode = 6,
-        EndretVaktKode = 7,
-        endretKorrigertTileKorToSluttid = 8,
-        endretTilKorToSluttid = 9,
+        endretKorrigertTileKorToSluttid = 6,
+        endretTilKorToSluttid = 7,
     }
 }

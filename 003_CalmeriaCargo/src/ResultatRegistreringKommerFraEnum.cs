@@ -7,6 +7,5 @@ namespace Calmeria.Cargo
     {
         ResultatFraBeregning = int.MinValue,
         ResultatFraProsjektFordelingEllerTillegg = 1,
-        Manuell = 2,
     }
 }

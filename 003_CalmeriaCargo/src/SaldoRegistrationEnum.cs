@@ -13,7 +13,6 @@ namespace Calmeria.Cargo
         SaldoValue2 = 4,
         SaldoValue3 = 5,
         SaldoValue4 = 6,
-        ErrorMessage = 7,
-        SaldoVaste = 8,
+        ErrorMessage = 7
     }
 }

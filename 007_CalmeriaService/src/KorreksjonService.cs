@@ -1427,10 +1427,10 @@ namespace Calmeria.Service
 						SykeOppfoelgingSlettetKorreksjon(rcOriginal, t);
 
 						break;
-					// Shift-code and watch-code changes only store a history row. No registration,
-					// job status or sick-leave data is touched.
-					case KorrigeringsTypeEnum.EndretSkiftKode:
-					case KorrigeringsTypeEnum.EndretVaktKode:
+					// Mustering and production scheme changes only store a history row. No
+					// registration, job status or sick-leave data is touched.
+					case KorrigeringsTypeEnum.EndretMonstringSkjema:
+					case KorrigeringsTypeEnum.EndretProdSkjema:
 						nyKorreksjonCargo = new KorreksjonCargo()
 						{
 							AnsattNr = rcNy.PositionId,

@@ -16,6 +16,5 @@ namespace Calmeria.Cargo.Approval
         MissingInAndOutReg,
         PartiallyApproved,
         MissingApprovalPrivileges,
-        DayFailedApprovalMissingInOrOutRegistration
     }
 }

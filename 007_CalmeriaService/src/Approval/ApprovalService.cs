@@ -1349,7 +1349,7 @@ namespace Calmeria.Service.Approval {
             }
             catch (MissingInOrOutRegistrationException e) {
                 approvalResult.Exception = e;
-                approvalResult.DayApprovalStatus = DayApprovalStatus.DayFailedApprovalMissingInOrOutRegistration;
+                approvalResult.DayApprovalStatus = DayApprovalStatus.MissingInAndOutReg;
             }
             catch (PartiallyApprovedException e) {
                 approvalResult.Exception = e;

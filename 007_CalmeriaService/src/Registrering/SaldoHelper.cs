@@ -494,7 +494,7 @@ namespace Calmeria.Service.Registrering
 					// InvariantCulture keeps the decimal point fixed, so 2.5 is sent as "2.5" and
 					// never as "2,5".
 					saldoInformation.Add(SaldoRegistrationEnum.Count, countAndDisabledShipForJob.First.ToString(System.Globalization.CultureInfo.InvariantCulture));
-					saldoInformation.Add(SaldoRegistrationEnum.SaldoVaste, countAndDisabledShipForJob.Second.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					saldoInformation.Add(SaldoRegistrationEnum.DisabledShip, countAndDisabledShipForJob.Second.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				}
 			}
 			catch (Exception)

@@ -551,7 +551,7 @@ namespace Calmeria.Service.Integration.Import
                                                                 // clock-in entry. It is passed on to
                                                                 // SaveTime2AndCheckOt together with the clock-out
                                                                 // time.
-                                                                overTimeCodeId = FindInLists(KodeTypeEnum.Override, overtimeCode2, overTimeCode);
+                                                                overTimeCodeId = FindInLists(KodeTypeEnum.Overtidskode, overtimeCode2, overTimeCode);
                                                                 if (overTimeCodeId != -1001)
                                                                 {
                                                                     newEntry = (RegistreringCargo)RegistreringCargo.CreateInnRegistrering(employeeIdOrCardId, time1, string.Empty, userDoingImport);
@@ -674,7 +674,7 @@ namespace Calmeria.Service.Integration.Import
                                                 {
                                                     if (!string.IsNullOrEmpty(overTimeCode) || !string.IsNullOrEmpty(overtimeCode2))
                                                     {
-                                                        overTimeCodeId = FindInLists(KodeTypeEnum.Override, overtimeCode2, overTimeCode);
+                                                        overTimeCodeId = FindInLists(KodeTypeEnum.Overtidskode, overtimeCode2, overTimeCode);
                                                         if (overTimeCodeId == -1001)
                                                         {
                                                             Logingformat(string.Empty,

@@ -310,7 +310,7 @@ namespace Calmeria.Service.Integration.Import
             DateTime importDate = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
             int categoryId = 0;
             double balanceAmount = 0.0;
-            KorreksjonTypeEnum corrType = KorreksjonTypeEnum.Endre;
+            KorreksjonTypeEnum corrType = KorreksjonTypeEnum.LeggTilVerdiPaaResultater;
             EmployeeCargo employee = null;
             var employeeService = new AnsattService();
             XmlDocument xmlDoc = new XmlDocument();
@@ -476,11 +476,13 @@ namespace Calmeria.Service.Integration.Import
                                             KorreksjonTypeEnum typeValue;
                                             bool ok = Enum.TryParse(data.InnerText,
                                                                     out typeValue);
-                                            // Only Endre and Del are accepted. Any other value
+                                            // Only LeggTilVerdiPaaResultater (2, the change) and
+                                            // SettResultaterTilVerdi (1, the adjustment) are
+                                            // accepted. Any other value
                                             // that parses as an enum member is rejected.
                                             // Enum.TryParse also accepts numeric strings that name
                                             // one of these two members.
-                                            if (ok && (typeValue == KorreksjonTypeEnum.Endre || typeValue == KorreksjonTypeEnum.Del))
+                                            if (ok && (typeValue == KorreksjonTypeEnum.LeggTilVerdiPaaResultater || typeValue == KorreksjonTypeEnum.SettResultaterTilVerdi))
                                             {
                                                 corrType = typeValue;
                                             }

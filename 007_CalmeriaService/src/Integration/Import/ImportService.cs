@@ -219,7 +219,7 @@ namespace Calmeria.Service.Integration.Import
                 dagligResultatCargo.DagligResultatGodkjent = 0;
                 // GetHashCode on an enum returns its underlying integer value, which is the stored
                 // code.
-                dagligResultatCargo.DagligResultatKommerFra = ResultatRegistreringKommerFraEnum.Manuell.GetHashCode();
+                dagligResultatCargo.DagligResultatKommerFra = ResultatRegistreringKommerFraEnum.ResultatFraProsjektFordelingEllerTillegg.GetHashCode();
 
                 // A single row is saved through the list API with key 0.
                 dagligResultatListe.Add(0, dagligResultatCargo);
@@ -686,7 +686,7 @@ namespace Calmeria.Service.Integration.Import
                     resultatKorreksjonsService.SaveResultCorrection(resultatKorreksjonsListe, positionId, balanceImportDate);
                 }
                 //If adjustment just update the result correction.
-                else if (correctionType == KorreksjonTypeEnum.Justering && resultatKorreksjonCargo.Korreksjonsverdi != balanceFromXml)
+                else if (correctionType == KorreksjonTypeEnum.SettResultaterTilVerdi && resultatKorreksjonCargo.Korreksjonsverdi != balanceFromXml)
                 {
                     resultatKorreksjonCargo.Korreksjonsverdi = balanceFromXml;
 
@@ -761,7 +761,7 @@ namespace Calmeria.Service.Integration.Import
                     resultatKorreksjonsService.UpdatePositionInResultCorrection(myListe);
                 }
                 //If adjustment just update the result correction.
-                else if (correctionType == KorreksjonTypeEnum.Justering && resultatKorreksjonCargo.Korreksjonsverdi != balanceFromXml)
+                else if (correctionType == KorreksjonTypeEnum.SettResultaterTilVerdi && resultatKorreksjonCargo.Korreksjonsverdi != balanceFromXml)
                 {
                     resultatKorreksjonCargo.Korreksjonsverdi = balanceFromXml;
 
