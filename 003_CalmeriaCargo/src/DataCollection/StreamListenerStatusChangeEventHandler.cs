@@ -10,7 +10,6 @@ namespace Calmeria.Cargo.DataCollection
         WaitingForConnection,
         Connected,
         Stopped,
-        ConnectionLost,
-        Stopping
+        ConnectionLost
     }
 }

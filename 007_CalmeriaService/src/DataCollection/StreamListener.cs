@@ -10,8 +10,8 @@ namespace Calmeria.Service.DataCollection
 {
     /// <summary>
     /// Serves one TCP connection from the terminal communication server. Lines are CRLF-terminated
-    /// and coded as big-endian Unicode. The status moves from Connecting to Connected through the
-    /// log-on line, and then to Stopping.
+    /// and coded as big-endian Unicode. The status moves from WaitingForConnection to Connected
+    /// through the log-on line, and then to Stopped.
     /// </summary>
     public class StreamListener : IDisposable, IStreamListener
     {
@@ -88,7 +88,7 @@ namespace Calmeria.Service.DataCollection
 
         public void StopListening()
         {
-            this.Status = StreamListenerStatus.Stopping;
+            this.Status = StreamListenerStatus.Stopped;
             this.Dispose();
         }
 
@@ -277,8 +277,8 @@ namespace Calmeria.Service.DataCollection
                     this._string = new StringBuilder();
                 }
 
-                // The next read is started only while Connecting or Connected, so after a logout
-                // (Stopping) this connection is not read again.
+                // The next read is started only while WaitingForConnection or Connected, so after a
+                // logout (Stopped) this connection is not read again.
                 if (this.Status == StreamListenerStatus.WaitingForConnection || this.Status == StreamListenerStatus.Connected)
                 {
                     try
@@ -302,7 +302,7 @@ namespace Calmeria.Service.DataCollection
             {
                 Log.Debug("0 bytes read from stream. BCOMM has closed the connection. " + "Stopping streamlistener");
                 this._stream.Close();
-                this.OnStatusChanged(StreamListenerStatus.Stopping);
+                this.OnStatusChanged(StreamListenerStatus.Stopped);
             }
             Log.TraceExit();
         }
@@ -366,7 +366,7 @@ namespace Calmeria.Service.DataCollection
                     {
                         if (data.StartsWith(Logout))
                         {
-                            this.Status = StreamListenerStatus.Stopping;
+                            this.Status = StreamListenerStatus.Stopped;
                             this.Write(Ack);
                         }
                         else

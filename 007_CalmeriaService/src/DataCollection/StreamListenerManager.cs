@@ -9,7 +9,7 @@ namespace Calmeria.Service.DataCollection
 {
     /// <summary>
     /// Owns the TCP listener and one StreamListener per accepted connection; a listener is removed
-    /// from the list once it reports Stopped or Disconnected.
+    /// from the list once it reports Stopped or ConnectionLost.
     /// </summary>
     public class StreamListenerManager : ITerminalManager
     {
@@ -103,10 +103,10 @@ namespace Calmeria.Service.DataCollection
             // are being stopped.
             _listener.Stop();
 
-            foreach (var streamListener in _streamListeners)
+            // StopListening raises Stopped, whose handler removes the item from the list, so a
+            // copy is walked.
+            foreach (var streamListener in _streamListeners.ToArray())
             {
-                // StopListening may raise Stopped, whose handler removes the item from this same
-                // list during enumeration.
                 streamListener.StopListening();
             }
 
@@ -241,7 +241,7 @@ namespace Calmeria.Service.DataCollection
                 case StreamListenerStatus.ConnectionLost:
                 case StreamListenerStatus.Stopped:
                     Log.Debug($"Stream {streamListener.StreamName} shut down ({e.NewStatus}). Removing it.");
-                    // Both Disconnected and Stopped drop the stream, so it can no longer be
+                    // Both ConnectionLost and Stopped drop the stream, so it can no longer be
                     // written to until the terminal reconnects.
                     _streamListeners.Remove(streamListener);
                     OnStreamStatusChanged(this, new StreamStatusChangedEventArgs(streamListener.StreamName, false));

@@ -31,7 +31,7 @@ namespace Backend.Tests.Service.DataCollection
         }
 
         [Fact]
-        public void RegistrationFromATerminalIsRaisedWithItsBlocksAndAnsweredWithAckAndTheOnlineReplyAfterOneAckForAnUnparsableLine()
+        public void RegistrationFromATerminalIsRaisedWithItsBlocksAndAnsweredWithAckAndTheOnlineReplyAfterOneAckForAnUnparsableLineAndDroppedWhenStopped()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -73,6 +73,10 @@ namespace Backend.Tests.Service.DataCollection
                 Assert.Equal("0730", received.Blokker["tid"]);
                 Assert.Equal("0000000012345", received.Blokker["kort"]);
                 Assert.Equal("<ACK>\r\n<ACK>\r\n@A T4 Inn 07:30\r\n", ReadLines(stream, 3));
+
+                // Stop ends the connected stream, which reports Stopped and is dropped.
+                manager.Stop();
+                Assert.Null(manager.WriteToTerminal("BCLAN01", "@A T4 Ut", false));
             }
         }
     }
