@@ -745,7 +745,7 @@ namespace Calmeria.Service
             // a clock-in. This includes the case where there is no earlier registration.
             if (lastRegistrationCargo != null)
             {
-                if (lastRegistrationCargo.StempKode != (int) StempKoder.Present)
+                if (lastRegistrationCargo.StempKode != RegistreringKonstanter.REG_CODE_IN)
                 {
                     AutoGenerateInRegistration(cargo, transaction);
                 }
@@ -762,7 +762,7 @@ namespace Calmeria.Service
                 cargo,
                 cargo.RegistrationDateAndTime,
                 cargo.Time,
-                RegistreringTypeMediumEnum.PcTerminalI);
+                RegistreringTypeMediumEnum.Terminal);
             // The day is marked as not calculated before the generated clock-in is saved, so its
             // results are worked out again.
             SettDagTilUberegnet(cargo.PositionId, cargo.Dato, transaction, true, null);

@@ -104,40 +104,37 @@ namespace Calmeria.Service
 			var returnElement = "";
 			switch (reasonEnum)
 			{
-				case RegistrationOrderValidationFailureReasonEnum.AddCNotOnCorrectDate:
+				case RegistrationOrderValidationFailureReasonEnum.CurrentHasLaterDateThanPreviousRegistration:
 					returnElement = WinTid.CurrentHasLaterDateThanPreviousRegistration;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.AE1NotOnSameDay:
+				case RegistrationOrderValidationFailureReasonEnum.InWhileNotOut:
 					returnElement = WinTid.InWhileNotOut;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ4PriorRegistrationNotIncomingRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.JobChangeWhileNoPriorRegistration:
 					returnElement = WinTid.JobChangeWhileNoPriorRegistration;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ4NoPriorRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.JobChangeWhileNotIn:
 					returnElement = WinTid.JobChangeWhileNotIn;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3NotOnSameDay:
+				case RegistrationOrderValidationFailureReasonEnum.OutWhileNotIn:
 					returnElement = WinTid.OutWhileNotIn;
 					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3NoPriorRegistration:
+				case RegistrationOrderValidationFailureReasonEnum.OutWithNoPriorRegistration:
 					returnElement = WinTid.OutWithNoPriorRegistration;
-					break;
-				case RegistrationOrderValidationFailureReasonEnum.TJ3IncomingRegistration:
-					returnElement = WinTid.OutWhileNotIn;
 					break;
 				case RegistrationOrderValidationFailureReasonEnum.OvertimeWithNoPriorRegistration:
 					returnElement = WinTid.OvertimeWithNoPriorRegistration;
 					break;
-                case RegistrationOrderValidationFailureReasonEnum.CanNotExceptRegistrationYouAreNotIn:
+                case RegistrationOrderValidationFailureReasonEnum.NotInWhenShRegistration:
                     returnElement = WinTid.CanNotExceptRegistrationYouAreNotIn;
                     break;
 			    case RegistrationOrderValidationFailureReasonEnum.AbsenceCodeNotValid:
 			        returnElement = WinTid.NotValidAbsenceKode;
 			        break;
-			    case RegistrationOrderValidationFailureReasonEnum.SkjemaFantesikke:
+			    case RegistrationOrderValidationFailureReasonEnum.NotValidSkjemaNr:
 			        returnElement = WinTid.RegistrationErrorSkjemaFantesIkke;
 			        break;
-                case RegistrationOrderValidationFailureReasonEnum.SjemaFantesikkeForKalender:
+                case RegistrationOrderValidationFailureReasonEnum.NotValidKalenderNr:
                     returnElement = WinTid.RegistrationErrorSjemaFantesikkeForKalender;
                     break;           
                 case RegistrationOrderValidationFailureReasonEnum.CouldNotFindFixedJob:
@@ -340,8 +337,8 @@ namespace Calmeria.Service
             if (positionCargo.DefaultJobSelection == Int16.MinValue)
                 return int.MinValue;
 
-            if (positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastForNormalproduksjonMedGodkjenning
-                && positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastForNormalproduksjonUtenGodkjenning)
+            if (positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.ForrigeJobb
+                && positionCargo.DefaultJobSelectionStatus != AnsattFastJobbStatusEnum.FastJobb)
                 return int.MinValue;
 
             // check for staffing 2 jobb assignment before checking default job selection 
@@ -351,11 +348,11 @@ namespace Calmeria.Service
             switch (positionCargo.DefaultJobSelectionStatus)
             {
                 //ta siste valgte jobb - Ordinær produksjon
-                case AnsattFastJobbStatusEnum.FastForNormalproduksjonUtenGodkjenning:
+                case AnsattFastJobbStatusEnum.FastJobb:
                     jobId = GetFastJobEmployee(positionCargo, t);
                     break;
                 //ta siste registrerte jobb
-                case AnsattFastJobbStatusEnum.FastForNormalproduksjonMedGodkjenning:
+                case AnsattFastJobbStatusEnum.ForrigeJobb:
                     jobId = GetProductionLastJobb(cargo, t);
                     break;
             }
@@ -514,7 +511,7 @@ namespace Calmeria.Service
 
             // Without a production licence, change-job registrations are never generated, whatever
             // the setting is. With the licence, the GenererParregn setting must be "1". The
-            // automatic fixed-job statuses always switch generation off.
+            // statuses without production calculation always switch generation off.
             if (HasProductionLicense(sService.HentLisens(transactionHelper)))
 		    {
                 if (wtSysVerdi != null && wtSysVerdi.ToString() == "1")
@@ -524,8 +521,8 @@ namespace Calmeria.Service
 
                 switch (positionCargo.DefaultJobSelectionStatus)
                 {
-                    case AnsattFastJobbStatusEnum.FastJobbGenererAutomatisk:
-                    case AnsattFastJobbStatusEnum.FastJobbGenererAutomatiskUtenValiderAnsattMedPassord:
+                    case AnsattFastJobbStatusEnum.IngenProduksjonsBeregning:
+                    case AnsattFastJobbStatusEnum.IngenProdBeregningForStempling:
                         {
                             generateChangeJobbRegistration = false;
                             break;
@@ -543,7 +540,7 @@ namespace Calmeria.Service
 		#region Registration
 
 		/// <summary>
-		/// Terminal codes for generated registrations. Office and any other medium get an empty
+		/// Terminal codes for generated registrations. WindowsOnline and any other medium get an empty
 		/// string.
 		/// </summary>
 		private static string GetRegistrationConstant(RegistreringTypeMediumEnum registreringTypeMediumEnum)
@@ -687,9 +684,9 @@ namespace Calmeria.Service
 		{
 			var oppdatereDagsSaldo = false;
 
-			// Office registrations always reset the day to uncalculated. From other media, CA and
+			// WindowsOnline (office client) registrations always reset the day to uncalculated. From other media, CA and
 			// CB registrations leave the day balance as it is.
-			if (type == RegistreringTypeMediumEnum.Office)
+			if (type == RegistreringTypeMediumEnum.WindowsOnline)
 			{
 				oppdatereDagsSaldo = true; //dagsadto skal oppdateres
 			}
