@@ -246,75 +246,75 @@ namespace Calculator
         /// <summary>
         /// Reads the system settings into fields. A setting that is missing or invalid comes back
         /// as -1 and leaves the field's default untouched, so only positive values override it
-        /// (SE_MP_SUM_TID is the exception).
+        /// (mps_sum_timer is the exception).
         /// </summary>
         private void SetParamsFromWtSystem()
         {
-            var setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_FERIE_OPP_KAT);
+            var setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.ferie_kode);
             if (setting > 0)
             {
                 // The category settings are stored without an offset; adding 1000 maps them into
                 // the category number range, so setting 30 gives 1030.
                 _vacationCategory = setting + 1000;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_FFAKOD_KAT);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.vacation_without_pay);
             if (setting > 0)
             {
                 _vacationWithoutPayCategory = setting + 1000;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_KOD_FOR_FRAV_PÅ_KJERNETID);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.frav_ktid);
             if (setting > 0)
             {
                 _absenteeismCodeForCoreTime = setting;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_TILLAT_FLY);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.midlertidig_fleks);
             if (setting > 0)
             {
                 _usesTemporaryFlex = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_UTFØR_ØVERTIDAVRUNDING_FØR_MULTIPLISERING);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.avr_foer_multipl);
             if (setting > 0)
             {
                 _doRoundingOffBeforeMultiplying = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_FAST_FRAVARSKODE_I_SKJEMA);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.aut_inn_frav);
             if (setting > 0)
             {
                 _absenceContinuesEvenIfAutomaticInInScheme = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_FAST_FRAVARSKODE_MED_STEMPLING);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.aut_inn_ved_stemp);
             if (setting > 0)
             {
                 _automaticInAlsoWhenRegistrations = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_ØVERTID_ALT_I_PERIODEN_BEHANDLES_UNDER_ETT);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.oppmote_sammenheng);
             if (setting > 0)
             {
                 // A positive value turns separate handling off, so attendances inside the period
                 // are merged into one.
                 _eachAttendanceTreatedSeparatly = false;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_TENTA_KOD_NR);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.avventende_syk_kode);
             if (setting > 0)
             {
                 _tentativeSickCode = setting;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_BEHANDLINGSDAGER_KODE);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.TreatmentDaysCode);
             if (setting > 0)
             {
                 _treatmentDaysCode = setting;
             }
-            var settingStr = GetWtSystemSettingValueString(wtSystemNokkelEnum.SE_LAND);
+            var settingStr = GetWtSystemSettingValueString(wtSystemNokkelEnum.land);
             if (!string.IsNullOrEmpty(settingStr))
             {
                 _country = settingStr;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_VENTETID_OPPTJENINGSPERIODE);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.finnish_weekly_calc);
             if (setting > 0)
             {
                 _finnishWeeklyCalculation = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_INKLUDERE_HVILETID_I_AVSPLITTING);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.finnish_resting_time);
             if (setting > 0)
             {
                 _finnishRestingTime = true;
@@ -334,39 +334,39 @@ namespace Calculator
             {
                 _usesSickleaveHelpCategories = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_MP_SIMULERING);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.mps);
             if (setting > 0)
             {
                 _mps = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_MP_ONLINE_PORTAL);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.mps_online);
             if (setting > 0)
             {
                 _mpsOnline = true;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_MP_ANTALL_BEREGNINGSDAGER);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.mps_ber_ant_dager);
             if (setting > 0)
             {
                 _mpsBerAntallDager = setting;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_MP_SUM_TID);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.mps_sum_timer);
             // This one switches on an explicit 0; a missing or invalid setting (-1) leaves
             // _mpsSumTid as it was.
             if (setting == 0)
             {
                 _mpsSumTid = false;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_FERIE_FERIEDAG_TIL_OMSORGSDAG);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.barn_syk_kode);
             if (setting > 0)
             {
                 _sickChildCategory = setting + 1000;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_KAT_FERIE_FERIEDAG_TIL_OMSORGSDAG_KAT_2);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.bpass_syk_kode);
             if (setting > 0)
             {
                 _sickCaretakerCategory = setting + 1000;
             }
-            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.SE_ING_AVRUNDING_PAA_KAT_4);
+            setting = GetWtSystemSettingValueInt(wtSystemNokkelEnum.no_rounding_category_4);
             if (setting > 0)
             {
                 _noRoundingOffCategory4 = true;

@@ -1660,7 +1660,7 @@ namespace Calmeria.Service
 			{
 				// Controlled by a system setting. When the setting is missing it counts as NEI
 				// (no), and the day is then left untouched.
-				string sattDatoSettesTilIkkeProd = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SettDatoIkkeOverfortProd, t);
+				string sattDatoSettesTilIkkeProd = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.fjern_prod_merking, t);
 				if (sattDatoSettesTilIkkeProd == null)
 					sattDatoSettesTilIkkeProd = Convert.ToInt32(wtSystemSvar.Nei).ToString(CultureInfo.CurrentCulture);
 				if (sattDatoSettesTilIkkeProd == Convert.ToInt32(wtSystemSvar.Ja).ToString(CultureInfo.CurrentCulture))

@@ -480,8 +480,8 @@ namespace Calmeria.Service
 
                 if (filter)
                 {
-                    String sickChildAbsenceCode = _commonDataService.HentWTSystemVerdi(wtSystemNokkelEnum.SickChildAbsenceFormAbsenceCode, t);
-                    String sickChildOverLappingAbsenceCode = _commonDataService.HentWTSystemVerdi(wtSystemNokkelEnum.SickChildOverLappingAbsenceFormAbsenceCode, t);
+                    String sickChildAbsenceCode = _commonDataService.HentWTSystemVerdi(wtSystemNokkelEnum.barn_syk_kode, t);
+                    String sickChildOverLappingAbsenceCode = _commonDataService.HentWTSystemVerdi(wtSystemNokkelEnum.bpass_syk_kode, t);
                     // Each system value is optional, and a missing one removes nothing. A value
                     // that is present but not a whole number makes Int32.Parse throw, which aborts
                     // a transaction opened here.

@@ -54,7 +54,7 @@ namespace Calmeria.Service
                     switch (pfeltListe.PfeltType)
                     {
                         case PfeltTypeEnum.pfelt1:
-                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Prosjektkode, transaction));
+                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt1, transaction));
                             pfeltNavn2.Add("Pfelt1");
                             break;
                         case PfeltTypeEnum.pfelt2:
@@ -62,15 +62,15 @@ namespace Calmeria.Service
                             pfeltNavn2.Add("Pfelt2");
                             break;
                         case PfeltTypeEnum.pfelt3:
-                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode3, transaction));
+                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt3, transaction));
                             pfeltNavn2.Add("Pfelt3");
                             break;
                         case PfeltTypeEnum.pfelt4:
-                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode4, transaction));
+                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt4, transaction));
                             pfeltNavn2.Add("Pfelt4");
                             break;
                         case PfeltTypeEnum.pfelt5:
-                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode5, transaction));
+                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt5, transaction));
                             pfeltNavn2.Add("Pfelt5");
                             break;
                     }

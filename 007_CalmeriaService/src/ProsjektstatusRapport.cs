@@ -105,19 +105,19 @@ namespace Calmeria.Service
 			switch (pStatusCargo.PfeltListe.PfeltType)
 			{
 				case PfeltTypeEnum.pfelt1:
-					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Prosjektkode, transaction);
+					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt1, transaction);
 					break;
 				case PfeltTypeEnum.pfelt2:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction);
 					break;
 				case PfeltTypeEnum.pfelt3:
-					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode3, transaction);
+					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt3, transaction);
 					break;
 				case PfeltTypeEnum.pfelt4:
-					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode4, transaction);
+					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt4, transaction);
 					break;
 				case PfeltTypeEnum.pfelt5:
-					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode5, transaction);
+					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt5, transaction);
 					break;
 			}
 			// The order must match fp.Kolonner: the first heading is the configured name of the

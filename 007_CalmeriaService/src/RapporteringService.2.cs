@@ -45,7 +45,7 @@ namespace Calmeria.Service
             // A null, empty or "0" system value means departments are shown by number. Any other
             // value switches to the department's Alfa code, and only then is the department list
             // loaded.
-            string visAlfa = grunndataService.HentWTSystemVerdi( wtSystemNokkelEnum.SpesialeSystemvalgJaNei560, transaction );
+            string visAlfa = grunndataService.HentWTSystemVerdi( wtSystemNokkelEnum.avdeling_nr_alfa, transaction );
             if ( !string.IsNullOrEmpty( visAlfa ) && visAlfa != "0" )
             {
                 skalViseAlfa = true;

@@ -40,7 +40,7 @@ namespace Calmeria.Service
             // instead of the numeric department number. This only happens when the system value
             // exists and is exactly "1".
             var enhetNr = false;
-            var sqlToUse = db.GetWtSystemValue(wtSystemNokkelEnum.UserUseSQLDepartmentNo);
+            var sqlToUse = db.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa);
             if (sqlToUse != null)
             {
                 if (sqlToUse.Value == "1")

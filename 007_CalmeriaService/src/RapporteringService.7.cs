@@ -54,7 +54,7 @@ namespace Calmeria.Service
             // CurrentCulture is left unchanged, and it still governs the double.Parse and
             // ToString(CultureInfo.CurrentCulture) calls further down.
             Thread.CurrentThread.CurrentUICulture = cultureInfo;
-            string avdelingNavnISortering = gs.HentWTSystemVerdi(wtSystemNokkelEnum.WT_TIDSREGISTRERING_RAPPORTER_AVDELINGER_NAVN, transaction);
+            string avdelingNavnISortering = gs.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             // Any non-empty value other than "0" switches the department-number column to the
             // department's Alfa text. In that case the department list is needed for the lookups
             // in the employee rows.

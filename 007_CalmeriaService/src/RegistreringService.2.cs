@@ -31,7 +31,7 @@ namespace Calmeria.Service
             // Ending a job is refused only when the employee position lacks the finish right and
             // the system setting for that right parses as Ja. If the setting is missing or does
             // not parse, the check is skipped and the job can be ended.
-            if (!positionCargo.CanFinishJob && Enum.TryParse(_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TilgangTilAaAvslutteJobb, t), out wtSystemSvar svar) && svar == wtSystemSvar.Ja)
+            if (!positionCargo.CanFinishJob && Enum.TryParse(_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ansatt_melde_ferdig, t), out wtSystemSvar svar) && svar == wtSystemSvar.Ja)
             {
                 throw new RegistrationException("No rights to end job for this employee");
             }
@@ -215,7 +215,7 @@ namespace Calmeria.Service
                     // setting refuses the restart, and a value that is not numeric makes int.Parse
                     // throw.
                     var stopEndring =
-                        _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SettStoppetTilDelvisFerdig, t);
+                        _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.jobb_reg_stoppet, t);
                     if (stopEndring != null && int.Parse(stopEndring) == 1)
                     {
                         js.UpdateJobStatus(jobCargo.Nr, JobbStatusEnum.Arbeid, t);
@@ -235,7 +235,7 @@ namespace Calmeria.Service
                 case JobbStatusEnum.Ferdig:
                     // Reopening a partly finished job only adds the employee-day-job row. The
                     // status of the job and of the employee on it is left as it is.
-                    string strReStart = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TillatGjenapningAvJobb, t);
+                    string strReStart = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.jobb_reg_ferdig, t);
                     if (strReStart != null && int.Parse(strReStart) == 1)
                     {
                         AddAnsattDatoJobb(cargo, t);

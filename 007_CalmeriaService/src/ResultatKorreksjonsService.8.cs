@@ -298,8 +298,8 @@ namespace Calmeria.Service
                 {
                     wtSystemNokkelEnum.ferie_kode,
                     wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2,
-                    wtSystemNokkelEnum.SykebarnsdagFullLoennKode,
-                    wtSystemNokkelEnum.SykepengerKode
+                    wtSystemNokkelEnum.barn_syk_kode,
+                    wtSystemNokkelEnum.bpass_syk_kode
                 }, t);
 
             // A system code whose key is missing, or whose entry is null, leaves the matching code
@@ -313,8 +313,8 @@ namespace Calmeria.Service
 
                 VacationAbsenceCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.ferie_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.ferie_kode]?.Value : null,
                 VacationWithoutPayCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2) ? allWtSystemGrunndata[wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2]?.Value : null,
-                SickChildCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykebarnsdagFullLoennKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykebarnsdagFullLoennKode]?.Value : null,
-                SickChildCaretakerCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykepengerKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykepengerKode]?.Value : null,
+                SickChildCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.barn_syk_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.barn_syk_kode]?.Value : null,
+                SickChildCaretakerCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.bpass_syk_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.bpass_syk_kode]?.Value : null,
             };
         }
 

@@ -597,7 +597,7 @@ namespace Calmeria.Service
             {
                 // The system value holds an absence code. Adding 1000 gives its category number,
                 // so a setting of "5" selects category 1005.
-                var periodeSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PeriodeInneholderContantTillegg, cmp);
+                var periodeSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, cmp);
                 int? categoryId;
                 // Here an empty string also counts as unset. The date-range overload checks only
                 // for null, so there an empty setting reaches Int32.Parse, which throws.
@@ -607,7 +607,7 @@ namespace Calmeria.Service
                 }
                 else
                 {
-                    // int.MinValue matches no category and serves as the value for "no cash extra
+                    // int.MinValue matches no category and serves as the value for "no unauthorized-absence
                     // category configured".
                     categoryId = int.MinValue;
                 }
@@ -873,7 +873,7 @@ namespace Calmeria.Service
                 var categoryNumbers = new int[4];
                 var rkListe = saldodb.ListLonnsGruppeKategorier(lonnsgruppeNr, cmp);
 
-                var wtIsSickNumbersSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.WtIsSickEnabled, cmp);
+                var wtIsSickNumbersSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.midlertidig_fleks, cmp);
                 // The setting is compared to the string "1". Any other value, or null, leaves the
                 // sick rule off.
                 var wtIsSickEnabled = wtIsSickNumbersSetting == 1.ToString();
@@ -997,7 +997,7 @@ namespace Calmeria.Service
             var periodecargo = new PeriodeCargo(int.MinValue, int.MinValue, string.Empty, fromDate, toDate, false, false);
             try
             {
-                var periodeSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PeriodeInneholderContantTillegg, cmp);
+                var periodeSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, cmp);
                 int? categoryId;
                 // Only null counts as unset here, so an empty setting string reaches Int32.Parse.
                 if (periodeSetting != null)
@@ -1848,7 +1848,7 @@ namespace Calmeria.Service
                 // true asks for the M scheme, whose flex code is checked below.
                 var beregningsSkjema = _ansattTilordningService.HentBeregningsSkjema(positionId, date, true, ct);
 
-                var wtEnabled = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.WtIsSickEnabled, ct);
+                var wtEnabled = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.midlertidig_fleks, ct);
 
                 // A missing system value counts as disabled.
                 var wtIsSick = wtEnabled != null && wtEnabled.Enabled;

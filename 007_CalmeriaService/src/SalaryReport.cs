@@ -199,7 +199,7 @@ namespace Calmeria.Service
             EnhetService enhetService = new EnhetService();
             CultureInfo ci = new CultureInfo(reportCargo.Spraakkode);
             bool alfa = false;
-            WtSystemCargo wtSys = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.VisAlfabets);
+            WtSystemCargo wtSys = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa);
             if (wtSys != null && wtSys.Value == "1")
             {
                 alfa = true;
@@ -375,7 +375,7 @@ namespace Calmeria.Service
 
                     headerCol = xmlDocument.CreateNode(XmlNodeType.Element, "Columns", "");
                     header = xmlDocument.CreateElement("verdi");
-                    // The VisAlfabets system value "1" shows the department's letter code instead
+                    // The avdeling_nr_alfa system value "1" shows the department's letter code instead
                     // of its number.
                     if (alfa)
                     {

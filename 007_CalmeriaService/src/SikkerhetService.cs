@@ -62,7 +62,7 @@ namespace Calmeria.Service
                 var grunndataService = new GrunndataService();
 
                 var licenseString = new TilgangskontrollSqlDB().GetLicenceString(t);
-                var kunde = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TECHNICAL_LICENSCUSTOMER, t);
+                var kunde = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.kunde_navn, t);
                 LicenseAtStartup = CreateLicenseCargo(new wtLicenseManager.wtLicenseManager(kunde, licenseString), kunde);
             });
         }
@@ -1146,7 +1146,7 @@ namespace Calmeria.Service
 
                 var value = new WtSystemCargo
                 {
-                    Key = wtSystemNokkelEnum.TECHNICAL_LICENSCUSTOMER.ToString(),
+                    Key = wtSystemNokkelEnum.kunde_navn.ToString(),
                     Value = kunde
                 };
 

@@ -83,14 +83,14 @@ namespace Calmeria.Service.Ansatt
             GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo> result =
                 new GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo>();
 
-            // An empty id set returns before the TERMIN_FERIE lookup, so an invalid vacation
+            // An empty id set returns before the ferie_kode lookup, so an invalid vacation
             // category does not throw when there is nothing to report.
             if (employeePelrimexToUse.Count == 0)
             {
                 return result;
             }
 
-            WtSystemCargo wtSystem = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.TERMIN_FERIE, t);
+            WtSystemCargo wtSystem = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.ferie_kode, t);
 
             int vacationCategoryId = GetVacationCategoryOrThrowExceptionIfInvalid(wtSystem);
 

@@ -42,16 +42,16 @@ namespace Calmeria.Service.Ansatt
         }
 
         /// <summary>
-        /// The vacation category number held by the setting; a missing or non-numeric value is an
-        /// error in the setup.
+        /// The vacation category: the vacation absence code held by the setting plus 1000; a missing
+        /// or non-numeric value is an error in the setup.
         /// </summary>
         private static int GetVacationCategoryOrThrowExceptionIfInvalid(WtSystemCargo wtSystem)
         {
-            if (wtSystem == null || !int.TryParse(wtSystem.Value, out int vacationCategoryId))
+            if (wtSystem == null || !int.TryParse(wtSystem.Value, out int vacationCode))
             {
-                throw new WinTidApplicationException("The vacation category (" + wtSystemNokkelEnum.TERMIN_FERIE + ") is not set to a category number.");
+                throw new WinTidApplicationException("The vacation code (" + wtSystemNokkelEnum.ferie_kode + ") is not set to an absence code number.");
             }
-            return vacationCategoryId;
+            return vacationCode + 1000;
         }
     }
 }

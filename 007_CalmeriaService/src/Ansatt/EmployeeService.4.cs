@@ -337,7 +337,7 @@ namespace Calmeria.Service.Ansatt
                 // value throws FormatException or ArgumentNullException here. DeletedDayTypeOffset
                 // is added to get the day type that marks all balances as empty; for example a
                 // stored "5" gives 1005.
-                var emptyDayType = int.Parse(_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TomOverfortFraForrigeAnsattKategori, t))
+                var emptyDayType = int.Parse(_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, t))
                                    + DeletedDayTypeOffset;
 
                 // The negative constant is cast into KategoriTypeEnum on purpose, to select the

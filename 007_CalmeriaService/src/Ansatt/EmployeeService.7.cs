@@ -331,9 +331,9 @@ namespace Calmeria.Service.Ansatt
                     originalEmployee = originalEmployee ?? GetEmployee(newOrUpdatedEmployee.EmployeeId, t, false);
                 }
 
-                // WTHR counts as active only when the system value is exactly "1"; a missing value
-                // means inactive.
-                bool wtHRActive = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.WTHRAktivert, t)?.Value == "1";
+                // Results are copied in from all chains only when the system value is exactly "1"; a
+                // missing value means off.
+                bool wtHRActive = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.pos_copy_result_from_all_chains, t)?.Value == "1";
 
 
                 foreach (var position in newpositionsList)

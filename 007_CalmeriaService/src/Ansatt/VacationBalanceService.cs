@@ -63,7 +63,7 @@ namespace Calmeria.Service.Ansatt
             if (results.IsNullOrEmpty())
                 return;
 
-            var weekendPlanString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.UkentlidHelgdagFravaersType, transaction);
+            var weekendPlanString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, transaction);
             // If the system value for the vacation absence type is missing or not an integer, the
             // method returns early and PlannedVacation is left untouched on every row.
             if (string.IsNullOrEmpty(weekendPlanString) || !int.TryParse(weekendPlanString, out var weekendPlanId))

@@ -482,10 +482,10 @@ namespace Calmeria.Service.Approval {
 
             // Project approval and cost centre handling are only on when the system value exists
             // and is enabled. A missing key means off.
-            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.OpererMedProskjet, wtSystemNokkelEnum.bruke_ksted, wtSystemNokkelEnum.FravaersKategoriNr }, t);
+            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.use_project_approval, wtSystemNokkelEnum.bruke_ksted, wtSystemNokkelEnum.FravaersKategoriNr }, t);
             
             var absenteismCategoryCode = GetAbsenteismCategoryCodeFromMap(wtSystemSettings);            
-            var useSpecialProjectApproval = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.OpererMedProskjet) && wtSystemSettings[wtSystemNokkelEnum.OpererMedProskjet].Enabled;            
+            var useSpecialProjectApproval = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.use_project_approval) && wtSystemSettings[wtSystemNokkelEnum.use_project_approval].Enabled;            
             var useCostCenters = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.bruke_ksted) && wtSystemSettings[wtSystemNokkelEnum.bruke_ksted].Enabled;
 
             var costCenterMap = _costCenterService.ListKostnadssted(t).ToDictionary(x => x.Key, x => x.Value);

@@ -354,7 +354,7 @@ namespace Calmeria.Service.Beregning
         {
             const double tolerance = 0.05;
             var earliestDate = startDate;
-            if (wtSystemListe.TryGetValue(wtSystemNokkelEnum.MPSLoggingVisibility, out var visibility))
+            if (wtSystemListe.TryGetValue(wtSystemNokkelEnum.mps_ber_ant_dager, out var visibility))
             {
                 // A value that does not parse counts as 0: the window starts today.
                 int.TryParse(visibility.Value, out var visibleDays);

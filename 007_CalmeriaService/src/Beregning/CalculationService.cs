@@ -703,11 +703,11 @@ namespace Calmeria.Service.Beregning
         public void CleanAndPersistMpsEntries(Dictionary<DateTime, CalculationResults> results, PositionData positionData, System.DateTime startDate, System.DateTime endDate, System.DateTime today, Dictionary<wtSystemNokkelEnum, WtSystemCargo> wtSystemListe, ITransactionHelper transaction)
         {
             int MPSLoggingVisibility = Int32.MinValue;
-            if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.MPSLoggingVisibility))
+            if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.mps_ber_ant_dager))
             {
                 // A missing or unparsable setting leaves MinValue, which means no visibility
                 // limit; if TryParse fails it writes 0, so the window then starts today.
-                Int32.TryParse(wtSystemListe[wtSystemNokkelEnum.MPSLoggingVisibility].Value, out MPSLoggingVisibility);
+                Int32.TryParse(wtSystemListe[wtSystemNokkelEnum.mps_ber_ant_dager].Value, out MPSLoggingVisibility);
             }
 
             DateTime earliestDate = startDate;

@@ -270,31 +270,31 @@ namespace Calmeria.Service.Email
             DataHelper.TransactionWrapper(transaction, t =>
                 {
                     var errors = new List<string>();
-                    string server = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail, t);
+                    string server = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_server, t);
                     if (string.IsNullOrEmpty(server))
                     {
                         errors.Add("mail_server");
                     }
 
-                    string username = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail_bruker, t);
+                    string username = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_bruker, t);
                     if (string.IsNullOrEmpty(username))
                     {
                         Log.Debug("mail_bruker is not set in wt_system.");
                     }
 
-                    string mail_passord = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail_passord, t);
+                    string mail_passord = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_passord, t);
                     if (string.IsNullOrEmpty(mail_passord))
                     {
                         Log.Debug("mail_passord is not set in wt_system");
                     }
 
-                    string mail_sender = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail_sender, t);
+                    string mail_sender = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_sender, t);
                     if (string.IsNullOrEmpty(mail_sender))
                     {
                         errors.Add("mail_sender");                        
                     }
 
-                    string mail_sender_override = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail_sender_override, t);
+                    string mail_sender_override = GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_sender_override, t);
                     var forceOverrideFromAddress = false;
                     // Empty or missing means off, "1" means on and "0" means off. Any other value
                     // is an error.
@@ -317,7 +317,7 @@ namespace Calmeria.Service.Email
                     try
                     {
                         // SSL is on only for exactly "1". A missing value is treated as off.
-                        bool enableSsl = (GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.no_oversi_mail_ssl, t) ?? "") == "1";
+                        bool enableSsl = (GrunndataService.HentWTSystemVerdi(Calmeria.Cargo.wtSystemNokkelEnum.mail_ssl, t) ?? "") == "1";
 
                         int port = DefaultMailServerPort;
                         // "host:587" gives server "host" and port 587. Without a colon, port 25 is

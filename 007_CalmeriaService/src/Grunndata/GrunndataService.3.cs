@@ -145,7 +145,7 @@ namespace Calmeria.Service.Grunndata
                     // Reads the eleventh character (index 10) of the stored setting. Only a "0"
                     // there hides the map function; any other character keeps it, and a value
                     // shorter than eleven characters throws and aborts the whole listing.
-                    var showClockInMapForApprovers = HentWTSystemVerdi(wtSystemNokkelEnum.VisGoogleMapsPaaGodkjenner, th)
+                    var showClockInMapForApprovers = HentWTSystemVerdi(wtSystemNokkelEnum.moduler, th)
                         .ToCharArray()[10].ToString();
                     if (showClockInMapForApprovers == "0")
                     {
@@ -154,7 +154,7 @@ namespace Calmeria.Service.Grunndata
 
                     // The configuration function is shown only if the customer object named by
                     // this setting exists.
-                    var configuration = HentWTSystemVerdi(wtSystemNokkelEnum.TidPerKonfigurasjon, th);
+                    var configuration = HentWTSystemVerdi(wtSystemNokkelEnum.kunde_navn, th);
                     if (!HasCustomerSpecificObject(configuration, th))
                     {
                         retVal.Remove((int) TilgangsRettigheter.Configuration);
@@ -260,7 +260,7 @@ namespace Calmeria.Service.Grunndata
                     result.Remove((int) TilgangsRettigheter.Staffing_WinTidConnect);
                 }
 
-                var webToolsDisplayScheduler = GetWtSystemValue(wtSystemNokkelEnum.WebToolsShowShiftboard, th);
+                var webToolsDisplayScheduler = GetWtSystemValue(wtSystemNokkelEnum.enable_staffing_2, th);
                 // When the shiftboard setting is missing or not enabled, most staffing functions
                 // are removed even if staffing is licensed. Resource cables and the calendar are
                 // kept.

@@ -385,7 +385,7 @@ namespace Calmeria.Service.Grunndata
 
                 // The stored system value is a number that is offset by 1000 below, the same
                 // offset used when a category number is derived from an absence code number.
-                var fravaerkategoriJustering = HentWTSystemVerdi(wtSystemNokkelEnum.wt_uhjemlet_fravver_kode, t);
+                var fravaerkategoriJustering = HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, t);
 
                 // A missing or empty system value gives null; a non-numeric value makes int.Parse
                 // throw.
@@ -708,7 +708,7 @@ namespace Calmeria.Service.Grunndata
 
             DataHelper.TransactionWrapper(transaction, t =>
             {
-                var language = GetWtSystemValue(wtSystemNokkelEnum.Språk, t);
+                var language = GetWtSystemValue(wtSystemNokkelEnum.land, t);
 
                 // A missing setting gives "norge"; a stored value is lowercased with the current
                 // culture.

@@ -82,7 +82,7 @@ namespace Calmeria.Service.Grunndata
             {
                 // The setting is stored as a string; only the exact value "1" counts as true, so
                 // "true", " 1" or null all give false.
-                isAlphaNumeric = HentWTSystemVerdi(wtSystemNokkelEnum.wtEtikettOgNavnpaForstePfeltKanInneholdeBokstaver, t) == "1";
+                isAlphaNumeric = HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, t) == "1";
             }
             catch (Exception ex)
             {
@@ -126,15 +126,15 @@ namespace Calmeria.Service.Grunndata
                 // Each later field overwrites the count, so the result is the highest configured
                 // position, not how many are set: with only the first and third set, this returns
                 // 3.
-                if (HentWTSystemVerdi(wtSystemNokkelEnum.wtForsteTilgjenge, t) != null)
+                if (HentWTSystemVerdi(wtSystemNokkelEnum.pfelt1, t) != null)
                     activePfields = 1;
-                if (HentWTSystemVerdi(wtSystemNokkelEnum.wtAndreTilgjenge, t) != null)
+                if (HentWTSystemVerdi(wtSystemNokkelEnum.pfelt2, t) != null)
                     activePfields = 2;
-                if (HentWTSystemVerdi(wtSystemNokkelEnum.wtTredjeTilgjenge, t) != null)
+                if (HentWTSystemVerdi(wtSystemNokkelEnum.pfelt3, t) != null)
                     activePfields = 3;
-                if (HentWTSystemVerdi(wtSystemNokkelEnum.wtFjerdeTilgjenge, t) != null)
+                if (HentWTSystemVerdi(wtSystemNokkelEnum.pfelt4, t) != null)
                     activePfields = 4;
-                if (HentWTSystemVerdi(wtSystemNokkelEnum.wtFemteTilgjenge, t) != null)
+                if (HentWTSystemVerdi(wtSystemNokkelEnum.pfelt5, t) != null)
                     activePfields = 5;
 
                 Log.TraceExit(activePfields);
@@ -329,7 +329,7 @@ namespace Calmeria.Service.Grunndata
         {
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
-            var withoutAuthorization = HentWTSystemVerdi(wtSystemNokkelEnum.wtUnauthorizedAbsenceCategory, t);
+            var withoutAuthorization = HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, t);
 
             int ret;
             // A missing or non-numeric setting yields null rather than an exception.

@@ -480,19 +480,19 @@ namespace Calmeria.Service.Jobb
                         switch (pFieldType)
                         {
                             case PfeltTypeEnum.pfelt1:
-                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt1AvkortetNavn;
+                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.pfelt1;
                                 break;
                             case PfeltTypeEnum.pfelt2:
-                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt2AvkortetNavn;
+                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.pfelt2;
                                 break;
                             case PfeltTypeEnum.pfelt3:
-                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt3AvkortetNavn;
+                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.pfelt3;
                                 break;
                             case PfeltTypeEnum.pfelt4:
-                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt4AvkortetNavn;
+                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.pfelt4;
                                 break;
                             default:
-                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.Pfelt5AvkortetNavn;
+                                pfieldSystemNokkelEnum = wtSystemNokkelEnum.pfelt5;
                                 break;
                         }
                         // The default name is the stored short name for this field type, a space,
@@ -614,7 +614,7 @@ namespace Calmeria.Service.Jobb
         }
 
         /// <summary>
-        /// Er det tillatt å opprette jobber automatisk? Status settes i grunndatatabellen wt_system, nøkkelen opprette_jobb_feilrettingsschema_kl7. 1 = ja, 0 = nei.
+        /// Er det tillatt å opprette jobber automatisk? Status settes i grunndatatabellen wt_system, nøkkelen opprette_nye_jobber. 1 = ja, 0 = nei.
         /// </summary>
         /// <returns>Er det tillatt å opprette jobber automatisk?</returns>
         [LogAttribute]
@@ -629,7 +629,7 @@ namespace Calmeria.Service.Jobb
                 // Only the exact text "1" counts as allowed. Any other stored value, including
                 // "0", an empty string or " 1", gives false. The 1 is formatted with the invariant
                 // culture so the comparison text does not depend on the thread's culture.
-                result = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.OpprettJobbFeilrettingsschemaKl7, transactionHelper) == 1.ToString(CultureInfo.InvariantCulture);
+                result = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.opprette_nye_jobber, transactionHelper) == 1.ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -808,7 +808,7 @@ namespace Calmeria.Service.Jobb
             {
                 // The filters are tied to the employee position, not to the user id.
                 StringIdOgStringListe pfieldFilterList = ansattService.ListPfieldFiltersForPositionAsStringIdList(positionId, transactionHelper);
-                var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.UsePfieldUserFilter, transactionHelper);
+                var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transactionHelper);
                 // The user filter applies only when the stored value is exactly "1"; a missing
                 // value (null) or any other text turns it off.
                 bool lookForPfeltByUserName = (usePfieldUserFilter != null) && (usePfieldUserFilter == 1.ToString(CultureInfo.InvariantCulture));
@@ -875,7 +875,7 @@ namespace Calmeria.Service.Jobb
             try
             {
                 StringIdOgStringListe pfieldFilterList = ansattService.ListPfieldFiltersForPositionAsStringIdList(positionId, transactionHelper);
-                var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.UsePfieldUserFilter, transactionHelper);
+                var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transactionHelper);
                 // Same rule as the pfield search: only a stored "1" turns on the lookup by user
                 // name.
                 bool lookForPfeltByUserName = (usePfieldUserFilter!=null) && (usePfieldUserFilter == 1.ToString(CultureInfo.InvariantCulture));

@@ -378,7 +378,7 @@ namespace Calmeria.Service.Jobb
       bool pfelt4NrSearch, bool pfelt5NavnSearch, bool pfelt5NrSearch, bool hideInactivePfields,
       ITransactionHelper transaction)
     {
-      var positionPfeltOppsett = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.StillingpaverkerPfeltOppsett, transaction);
+      var positionPfeltOppsett = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transaction);
       // The setting counts as on only when it equals "1" as an invariant-culture string. A null or
       // any other value means off.
       var stillingpaverkerPfeltOppsett = positionPfeltOppsett != null && positionPfeltOppsett == 1.ToString(CultureInfo.InvariantCulture);
@@ -448,7 +448,7 @@ namespace Calmeria.Service.Jobb
       
       // The same system value gates the flag passed in the full-text position here.
       // Settings.FullTextSearchEnabled is passed on separately.
-      var stillingsPaverker = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.StillingpaverkerPfeltOppsett, transaction);
+      var stillingsPaverker = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transaction);
       var fullText = false;
       if (stillingsPaverker != null && stillingsPaverker == 1.ToString(CultureInfo.InvariantCulture)) 
         fullText = true;

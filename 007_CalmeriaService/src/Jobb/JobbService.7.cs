@@ -48,19 +48,19 @@ namespace Calmeria.Service.Jobb
 						// ContainsKey is checked first so the indexer cannot throw
 						// KeyNotFoundException. A present key with a null cargo or an empty value
 						// still counts as undefined.
-						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn1) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn1]?.Value);
+						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.pfelt1) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.pfelt1]?.Value);
 						break;
 					case PfeltTypeEnum.pfelt2:
-						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn2) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn2]?.Value);
+						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.pfelt2) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.pfelt2]?.Value);
 						break;
 					case PfeltTypeEnum.pfelt3:
-						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn3) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn3]?.Value);
+						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.pfelt3) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.pfelt3]?.Value);
 						break;
 					case PfeltTypeEnum.pfelt4:
-						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn4) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn4]?.Value);
+						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.pfelt4) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.pfelt4]?.Value);
 						break;
 					case PfeltTypeEnum.pfelt5:
-						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.PfelterProsjNavn5) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.PfelterProsjNavn5]?.Value);
+						levelDefined = keyMap.ContainsKey(wtSystemNokkelEnum.pfelt5) && !string.IsNullOrEmpty(keyMap[wtSystemNokkelEnum.pfelt5]?.Value);
 						break;
 				}
 				// Adding jobs is allowed only when the level's name key in wtsystem holds a
@@ -83,29 +83,29 @@ namespace Calmeria.Service.Jobb
 			switch (pfieldType)
 			{
 				case PfeltTypeEnum.pfelt1:
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt1));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr1));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn1)); //PfelterProsjNavn1
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.pfelt1_navn_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.pfelt1_nr_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.pfelt1));
 					break;
 				case PfeltTypeEnum.pfelt2:
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt2));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr2));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn2)); //PfelterProsjNavn2
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.pfelt2_navn_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.pfelt2_nr_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.pfelt2));
 					break;
 				case PfeltTypeEnum.pfelt3:
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt3));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr3));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn3)); //PfelterProsjNavn3
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.pfelt3_navn_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.pfelt3_nr_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.pfelt3));
 					break;
 				case PfeltTypeEnum.pfelt4:
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt4));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr4));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn4)); //PfelterProsjNavn4
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.pfelt4_navn_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.pfelt4_nr_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.pfelt4));
 					break;
 				case PfeltTypeEnum.pfelt5:
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.PfelterProsjNavnFelt5));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.PfelterProsjNr5));
-					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.PfelterProsjNavn5)); //PfelterProsjNavn5
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Name, wtSystemNokkelEnum.pfelt5_navn_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Nr, wtSystemNokkelEnum.pfelt5_nr_sok));
+					wtSystemKeysToFetch.Add((WtSystemKeyType.Type, wtSystemNokkelEnum.pfelt5));
 					break;
 			}
 
@@ -134,19 +134,19 @@ namespace Calmeria.Service.Jobb
 				switch (level)
 				{
 					case (int)PfeltTypeEnum.pfelt1:
-						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn1, t);
+						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt1, t);
 						break;
 					case (int)PfeltTypeEnum.pfelt2:
-						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn2, t);
+						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt2, t);
 						break;
 					case (int)PfeltTypeEnum.pfelt3:
-						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn3, t);
+						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt3, t);
 						break;
 					case (int)PfeltTypeEnum.pfelt4:
-						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn4, t);
+						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt4, t);
 						break;
 					case (int)PfeltTypeEnum.pfelt5:
-						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PfelterProsjNavn5, t);
+						pfieldLevel = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt5, t);
 						break;
 				}
 			}
@@ -168,23 +168,23 @@ namespace Calmeria.Service.Jobb
 		{
 			// The key starts as the level 1 name key, so a level outside the five cases is
 			// validated against level 1's name.
-			wtSystemNokkelEnum nokkel = wtSystemNokkelEnum.PfelterProsjNavn1;
+			wtSystemNokkelEnum nokkel = wtSystemNokkelEnum.pfelt1;
 			switch (pfieldLevel)
 			{
 				case PfeltTypeEnum.pfelt1:
-					nokkel = wtSystemNokkelEnum.PfelterProsjNavn1;
+					nokkel = wtSystemNokkelEnum.pfelt1;
 					break;
 				case PfeltTypeEnum.pfelt2:
-					nokkel = wtSystemNokkelEnum.PfelterProsjNavn2;
+					nokkel = wtSystemNokkelEnum.pfelt2;
 					break;
 				case PfeltTypeEnum.pfelt3:
-					nokkel = wtSystemNokkelEnum.PfelterProsjNavn3;
+					nokkel = wtSystemNokkelEnum.pfelt3;
 					break;
 				case PfeltTypeEnum.pfelt4:
-					nokkel = wtSystemNokkelEnum.PfelterProsjNavn4;
+					nokkel = wtSystemNokkelEnum.pfelt4;
 					break;
 				case PfeltTypeEnum.pfelt5:
-					nokkel = wtSystemNokkelEnum.PfelterProsjNavn5;
+					nokkel = wtSystemNokkelEnum.pfelt5;
 					break;
 			}
 

@@ -116,7 +116,7 @@ namespace Calmeria.Service.Jobb
 
                 else
                 {
-                    var jobNameNumber = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ProjectName, th);
+                    var jobNameNumber = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.opprette_jobname_cst, th);
                     // No configured sequence means no job name can be built, so this is refused in
                     // the same way as a disabled project setup.
                     if (string.IsNullOrEmpty(jobNameNumber))
@@ -690,7 +690,7 @@ namespace Calmeria.Service.Jobb
                 // long.MinValue marks "no position". It gives an empty filter list, so all active
                 // jobs are returned instead of a filtered list.
                 var fieldsList = positionId == long.MinValue ? new StringIdOgStringListe() : ansattService.ListPfieldFiltersForPositionAsStringIdList(positionId, th);
-                var projectSearchState = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.SearchProjectByProgress, th);
+                var projectSearchState = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, th);
                 // The setting is on only when its stored text equals the Ja answer's numeric value
                 // in invariant text. A missing setting (null) counts as off.
                 var searchProjectsAllByStatus = projectSearchState != null && projectSearchState == wtSystemSvar.Ja.GetHashCode().ToString(CultureInfo.InvariantCulture);

@@ -106,7 +106,7 @@ namespace Calmeria.Service.Rapportering
 
             // Any non-empty value other than "0" turns on cost centres. A missing or empty value
             // leaves them off.
-            var costCenterSystemValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ProduksjonBrukerHarKostnadssted, transaction);
+            var costCenterSystemValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.bruke_ksted, transaction);
             if (!string.IsNullOrEmpty(costCenterSystemValue) && costCenterSystemValue != "0")
             {
                 usesCostCenters = true;

@@ -171,7 +171,7 @@ namespace Calmeria.Service.Rapportering
 
             var grunndataService = new Calmeria.Service.Grunndata.GrunndataService();
 
-            var show_base_categories_in_reports = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.VisGrunnlagsKategorierIRapporter);
+            var show_base_categories_in_reports = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa);
 
             var resultCategoryTotalBalances = new Dictionary<int, double>();
             var periodTotalResults = new Dictionary<int,double>();

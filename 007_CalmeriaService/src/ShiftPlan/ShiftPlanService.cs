@@ -2404,7 +2404,7 @@ namespace Calmeria.Service.ShiftPlan
             bool retVal;
             try
             {
-                retVal = _baseDataService.HentWTSystemVerdi(wtSystemNokkelEnum.WorkTimeNorge, t) == "norge";
+                retVal = _baseDataService.HentWTSystemVerdi(wtSystemNokkelEnum.land, t) == "norge";
             }
             catch (Exception exc)
             {

@@ -834,8 +834,8 @@ public class ProgramRunnerService : AbstractService
 		if (IsParameterUsed(_programCargo.ProgramParameter6))
 		{
 			GrunndataService grunndataService = new GrunndataService();
-			WtSystemCargo wtSystemCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.TimeData_Oldest_Query_Distinct_Table_Names);
-			WtSystemCargo wtSystemCargo2 = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.TimeData_Oldest_Deleted_Till_Date);
+			WtSystemCargo wtSystemCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.del_timedate_tbl);
+			WtSystemCargo wtSystemCargo2 = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.time_data_oldest);
 			int deleteOlderThanDays = _programCargo.ProgramParameter6;
 			DateTime dateTime = DateTime.Today.AddDays(-deleteOlderThanDays);
 			if (wtSystemCargo?.Enabled ?? false)
@@ -853,7 +853,7 @@ public class ProgramRunnerService : AbstractService
 			{
 				if (string.IsNullOrEmpty(wtSystemCargo2?.Value))
 				{
-					wtSystemCargo2 = new WtSystemCargo(wtSystemNokkelEnum.TimeData_Oldest_Deleted_Till_Date, date.ToString("yyyy-MM-dd"));
+					wtSystemCargo2 = new WtSystemCargo(wtSystemNokkelEnum.time_data_oldest, date.ToString("yyyy-MM-dd"));
 					grunndataService.SaveWtSystemValue(wtSystemCargo2);
 				}
 				else if (DateTime.ParseExact(wtSystemCargo2.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture) < date)

@@ -39,7 +39,7 @@ namespace Calmeria.Licensing
         private bool IsLicensed(LicenseKeys key)
         {
             var licenseString = new TilgangskontrollSqlDB().GetLicenceString(_transaction);
-            var kunde = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.TECHNICAL_LICENSCUSTOMER, _transaction);
+            var kunde = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.kunde_navn, _transaction);
             return new wtLicenseManager.wtLicenseManager(kunde, licenseString).IsLicensed(key, null);
         }
     }

@@ -494,7 +494,7 @@ namespace Calmeria.Service.Integration.Export
                 var grunndataService = new GrunndataService();
                 // The system value holds the setup id used for the production report. int.Parse
                 // throws on a non-numeric stored value, and that exception aborts the delete.
-                var productionSetupId = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.WintidEksportoppsettStemplerapport, transactionHelper);
+                var productionSetupId = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.job_status_export_setup, transactionHelper);
 
                 // A setup referenced by that system value cannot be deleted.
                 if (productionSetupId != null && int.Parse(productionSetupId) == setupId)

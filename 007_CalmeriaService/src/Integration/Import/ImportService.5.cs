@@ -67,12 +67,12 @@ namespace Calmeria.Service.Integration.Import
                 }
 
          
-                var moderniseImportTypeString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.UseModernizedNonEmployeeImport);
+                var moderniseImportTypeString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.use_old_jobimport);
                 // Only the exact value "1" turns the flag on; null, empty or any other value
                 // leaves it off.
                 var useModernizedNonEmployeeImport = !string.IsNullOrEmpty(moderniseImportTypeString) && moderniseImportTypeString == "1";
 
-                var moderniseEmployeeImportTypeString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.UseModernizedEmployeeImport);
+                var moderniseEmployeeImportTypeString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.use_old_employeeimport);
                 var useModernizedEmployeeImport = !string.IsNullOrEmpty(moderniseEmployeeImportTypeString) && moderniseEmployeeImportTypeString == "1";
 
                 // Job and Employee imports take the DoModernImport path when their flag is off,

@@ -180,16 +180,16 @@ namespace Calmeria.Service.Integration.Import.Employee
             bool isManualCostAllocation = (!String.IsNullOrEmpty(manualCostAllocationValue) && manualCostAllocationValue == "1");
 
             // Each of these flags defaults to false when the system value is missing.
-            bool considerEmploymentDate = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.START_SLUTT_ANTALL_DATO_KONTROLL_VED_BYTTE_STILLING_UANSATT, transaction)?.Enabled ?? false;
-            bool sickChildAllowPayment = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.SYKT_BARN_TILLATT_MED_LON_UT, transaction)?.Enabled ?? false;
-            bool isSickChildLegalRightsPerYear = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.SYKT_BARN_RETTIGHETER_GJELDER_PER_AR, transaction)?.Enabled ?? false;
-            bool allowHourRecordingOutsideSalariedPeriod = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.REGISTRERING_TILLATT_UTENFOR_LONNSPERIODEN, transaction)?.Enabled ?? false;
+            bool considerEmploymentDate = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.add_pos_on_dep_chg, transaction)?.Enabled ?? false;
+            bool sickChildAllowPayment = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.add_pos_on_pct_chg, transaction)?.Enabled ?? false;
+            bool isSickChildLegalRightsPerYear = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.disable_newposition_setting_copy, transaction)?.Enabled ?? false;
+            bool allowHourRecordingOutsideSalariedPeriod = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.send_ownerless_data_emails, transaction)?.Enabled ?? false;
             DateTime? snapshotCutoffDate = grunndataService.GetSnapshotCutoffDate(transaction);
 
             // The position status value turns open positions on only when it parses as the integer
             // 1 or 2. An empty value, a non-numeric value or any other number leaves them off.
             bool isOpenPosition = false;
-            string positionSystemValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.STILLING_STATUS, transaction);
+            string positionSystemValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.position_history, transaction);
             if (!String.IsNullOrEmpty(positionSystemValue)) {
                 if (int.TryParse(positionSystemValue, out int positionNumber)) {
                     if (positionNumber == 1 || positionNumber == 2)

@@ -12,7 +12,7 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
         [GuidelineBreach(GuidelineBreachEnum.TransactionNotPassed, "Imports should not be inside an existing transaction and this data is read before the actual transaction-based inserts happen.")]
         public static OrganizationUnitImportSupportData GetSupportData()
         {
-            var organizationUnitLockingIsActiveData = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.WT_ORGANISASJON_LAS);
+            var organizationUnitLockingIsActiveData = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa);
             // Locking is on only for the exact value "1"; a missing, empty or any other value
             // leaves it off.
             var organizationUnitLockingIsActive = !string.IsNullOrEmpty(organizationUnitLockingIsActiveData) && organizationUnitLockingIsActiveData == "1";
