@@ -37,7 +37,7 @@ namespace Calmeria.Service
                 {
                     DateTime temporaryToDate = nyCargo.TilDato;
 
-                    string statusLegeerklaering = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.AVVIKNR_FOR_EGENMELDING_I_EN_REGISTRERINGSPERIODE,
+                    string statusLegeerklaering = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.avventende_syk_kode,
                         transaksjonsObj);
 
                     // int.Parse throws on a non-numeric system value. That exception falls to the

@@ -475,7 +475,7 @@ namespace Calmeria.Service
                 // A missing system key gives code 0. Absence code 0 is already rejected above, so
                 // no leave matches a missing key.
                 var employerPeriodCode = int.Parse(
-                    helper.GetWtSystemCargoByKey(wtSystemNokkelEnum.Arbeidsgiverperiode_avvikskode_som_benyttes_ved_oppdatering_mot_dpv)
+                    helper.GetWtSystemCargoByKey(wtSystemNokkelEnum.avventende_syk_kode)
                         ?.Value ?? "0");
 
                 if (editedCargo.AvvikNr == employerPeriodCode && editedCargo.HasEndDate())
@@ -493,7 +493,7 @@ namespace Calmeria.Service
                 }
                 
                 var treatmentDayCode = int.Parse(
-                    helper.GetWtSystemCargoByKey(wtSystemNokkelEnum.EgenmelDagerKategori)?.Value ?? "0");
+                    helper.GetWtSystemCargoByKey(wtSystemNokkelEnum.TreatmentDaysCode)?.Value ?? "0");
                 
                 if (editedCargo.AvvikNr == treatmentDayCode)
                 {

@@ -58,7 +58,7 @@ namespace Calmeria.Service
                             pfeltNavn2.Add("Pfelt1");
                             break;
                         case PfeltTypeEnum.pfelt2:
-                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction));
+                            pfeltNavn.Add(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt2, transaction));
                             pfeltNavn2.Add("Pfelt2");
                             break;
                         case PfeltTypeEnum.pfelt3:

@@ -108,7 +108,7 @@ namespace Calmeria.Service
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Prosjektkode, transaction);
 					break;
 				case PfeltTypeEnum.pfelt2:
-					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Jobbkode, transaction);
+					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.pfelt2, transaction);
 					break;
 				case PfeltTypeEnum.pfelt3:
 					pfeltRapportBrukNavn = nobber.HentWTSystemVerdi(wtSystemNokkelEnum.Pfeltkode3, transaction);

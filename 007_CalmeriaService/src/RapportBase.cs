@@ -461,7 +461,7 @@ namespace Calmeria.Service
 			Cargo.Felles.RelationCargoList<Cargo.AvdelingCargo> avdListe = null;
 
 			var visAvdeling = false;
-			var avdVisningsmodus = gs.GetWtSystemValue(Cargo.wtSystemNokkelEnum.AVDELING_VISNINGSMODUS, null);
+			var avdVisningsmodus = gs.GetWtSystemValue(Cargo.wtSystemNokkelEnum.avdeling_nr_alfa, null);
 
 			if (avdVisningsmodus != null && avdVisningsmodus.Value == "1")
 			{

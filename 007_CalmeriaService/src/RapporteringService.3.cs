@@ -37,7 +37,7 @@ namespace Calmeria.Service
             var grunndataService = new GrunndataService();
             // Only the exact value "1" switches the department column to AvdelingCargo.Alfa. A
             // missing system value or any other value keeps the numeric department number.
-            var inkluderCalmeriaFirmaVerdi = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.InkluderCalmeriaFirmaINRapporter, transaction);
+            var inkluderCalmeriaFirmaVerdi = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             if (inkluderCalmeriaFirmaVerdi != null && inkluderCalmeriaFirmaVerdi.Value == "1")
             {
                 vFirma = true;

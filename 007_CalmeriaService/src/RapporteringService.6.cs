@@ -44,7 +44,7 @@ namespace Calmeria.Service {
             Boolean filterAvdelingMotBruker = false;
             // When this system value is "1", the first column shows the department's Alfa text
             // instead of its number.
-            WtSystemCargo ws = gservice.GetWtSystemValue(wtSystemNokkelEnum.ANV_AVD_BRUKER);
+            WtSystemCargo ws = gservice.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa);
             if (ws != null) {
                 if (ws.Value == "1") {
                     filterAvdelingMotBruker = true;

@@ -311,7 +311,7 @@ namespace Calmeria.Service
             if (IsJobStatusOfLowerValue(jobStatus, jobCargo.Status))
             {
                 string strPrevent =
-                    _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ForhindreKanselleringAvOppstart, t);
+                    _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.prevent_job_status_reset, t);
                 if (strPrevent != null && int.Parse(strPrevent) == 1)
                 {
                     string strValModal =

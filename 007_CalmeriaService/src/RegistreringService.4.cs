@@ -506,11 +506,11 @@ namespace Calmeria.Service
 		{
 			var generateChangeJobbRegistration = false;
             var gService = new GrunndataService();
-            var wtSysVerdi = gService.HentWTSystemVerdi(wtSystemNokkelEnum.GenererParregn, transactionHelper);
+            var wtSysVerdi = gService.HentWTSystemVerdi(wtSystemNokkelEnum.med_aut_fe, transactionHelper);
 			var sService = new SikkerhetService();
 
             // Without a production licence, change-job registrations are never generated, whatever
-            // the setting is. With the licence, the GenererParregn setting must be "1". The
+            // the setting is. With the licence, the med_aut_fe setting must be "1". The
             // statuses without production calculation always switch generation off.
             if (HasProductionLicense(sService.HentLisens(transactionHelper)))
 		    {

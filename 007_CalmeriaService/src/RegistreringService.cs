@@ -386,20 +386,20 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Runs the core-time check only when the system value is NOEN; a missing value counts as
-        /// IKKENOEN and turns the check off. A core-time violation is still accepted when the
+        /// Runs the core-time check only when the system value is Ja; a missing value counts as
+        /// Nei and turns the check off. A core-time violation is still accepted when the
         /// employee has a matching deviation. It is also accepted when self-entered deviations are
         /// allowed. In that case the cargo is changed in place to a deviation registration.
         /// </summary>
         internal void ValiderReglerForKjernetidStempling(RegistreringCargo cargo, Calmeria.Cargo.Ansatt.EmployeePositionCargo pc, DateTime stemplingsTid, ITransactionHelper t)
         {
-            var velEnabledString =_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.KontrollPaFravaerIKjerneTidHvorDetErVEL, t);
+            var velEnabledString =_grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.frav_ktid, t);
             if (velEnabledString == null)
             {
-                velEnabledString = ((int) wtSystemSvar.IKKENOEN).ToString(CultureInfo.InvariantCulture);
+                velEnabledString = ((int) wtSystemSvar.Nei).ToString(CultureInfo.InvariantCulture);
             }
                     
-            if (velEnabledString == ((int)wtSystemSvar.NOEN).ToString(CultureInfo.InvariantCulture))
+            if (velEnabledString == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture))
             {
                 try
                 {
@@ -433,7 +433,7 @@ namespace Calmeria.Service
                     if (!avvikOrFravaerFound)
                     {
                         var avvikInnenforKjernetidEnabledString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.KanLeggeInnEgetAvvikInnenforKjernetidHvisIkkeRegistreringUtgjorAvvik, t);
-                        if (avvikInnenforKjernetidEnabledString == ((int)wtSystemSvar.NOEN).ToString(CultureInfo.InvariantCulture))
+                        if (avvikInnenforKjernetidEnabledString == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture))
                         {
                             // Utgjør en registrering et avvik regel. 
 

@@ -297,7 +297,7 @@ namespace Calmeria.Service
                 new List<wtSystemNokkelEnum>
                 {
                     wtSystemNokkelEnum.ferie_kode,
-                    wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2,
+                    wtSystemNokkelEnum.vacation_without_pay,
                     wtSystemNokkelEnum.SykebarnsdagFullLoennKode,
                     wtSystemNokkelEnum.SykepengerKode
                 }, t);
@@ -312,7 +312,7 @@ namespace Calmeria.Service
                 AllCategories = grunndataService.ListKategorier(KategoriTypeEnum.Alle, t),
 
                 VacationAbsenceCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.ferie_kode) ? allWtSystemGrunndata[wtSystemNokkelEnum.ferie_kode]?.Value : null,
-                VacationWithoutPayCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2) ? allWtSystemGrunndata[wtSystemNokkelEnum.FerieuttaksKodeMedLoenn_2]?.Value : null,
+                VacationWithoutPayCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.vacation_without_pay) ? allWtSystemGrunndata[wtSystemNokkelEnum.vacation_without_pay]?.Value : null,
                 SickChildCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykebarnsdagFullLoennKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykebarnsdagFullLoennKode]?.Value : null,
                 SickChildCaretakerCode = allWtSystemGrunndata.ContainsKey(wtSystemNokkelEnum.SykepengerKode) ? allWtSystemGrunndata[wtSystemNokkelEnum.SykepengerKode]?.Value : null,
             };

@@ -1090,14 +1090,14 @@ namespace Calmeria.Service
                 selfDeclaredSickChildCategories = selfDeclaredSickChildCategoryPelrimex.Select(x => x + 1000).ToList();
 
                 //Henter sykt barn oppsettet i grunndata - Ikke fjernar
-                var cmpSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.CMPParents, cmp);
+                var cmpSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.barn_syk_kode, cmp);
                 if (cmpSetting != null)
                 {
                     sykParBarnKategori = 1000 + Int32.Parse(cmpSetting);
                 }
 
                 //Henter sykt barn oppsettet i grunndata - Ikke fjernar
-                cmpSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.CMPCareworker, cmp);
+                cmpSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.bpass_syk_kode, cmp);
                 if (cmpSetting != null)
                 {
                     sykParStellveraerKategri = 1000 + Int32.Parse(cmpSetting);

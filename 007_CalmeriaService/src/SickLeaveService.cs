@@ -2562,7 +2562,7 @@ namespace Calmeria.Service
             {
                 retValue = _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor, t);
 
-                WtSystemCargo avvikSykeCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.AvvikApErkSykRap, t);
+                WtSystemCargo avvikSykeCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.avventende_syk_kode, t);
                 // The extra code comes from the system value table. An absent entry or a value of
                 // 0 adds nothing, and a non-numeric value throws from Convert.ToInt32.
                 int avvikSykeKode = avvikSykeCargo == null ? 0 : Convert.ToInt32(avvikSykeCargo.Value);

@@ -379,15 +379,15 @@ namespace Calmeria.Service.AML
                             timeDataOldest = DateTime.ParseExact(timeDataOldestCargo.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                         }
 
-                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.AML_AntallDagerIkkeBeregnetFortid))
+                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.aml_future_days_to_calculate))
                         {
-                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.AML_AntallDagerIkkeBeregnetFortid].Value, out numberOfFutureDaysToCalculate);
+                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.aml_future_days_to_calculate].Value, out numberOfFutureDaysToCalculate);
                         }
 
-                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.AML_OnlineGodkjenningsvarsling))
+                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.aml_notifications_enabled))
                         {
                             int amlOnlineGodkjenningsvarslingInt;
-                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.AML_OnlineGodkjenningsvarsling].Value, out amlOnlineGodkjenningsvarslingInt);
+                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.aml_notifications_enabled].Value, out amlOnlineGodkjenningsvarslingInt);
 
                             if (amlOnlineGodkjenningsvarslingInt == 1)
                             {
@@ -395,9 +395,9 @@ namespace Calmeria.Service.AML
                             }
                         }
 
-                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.AML_OnlineGodkjenningsvarslingVarselTidMinutter))
+                        if (wtSystemListe.ContainsKey(wtSystemNokkelEnum.aml_notification_warning_minutes))
                         {
-                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.AML_OnlineGodkjenningsvarslingVarselTidMinutter].Value,
+                            int.TryParse(wtSystemListe[wtSystemNokkelEnum.aml_notification_warning_minutes].Value,
                                 out amlNotificationWarningMinutes);
                         }
                     })

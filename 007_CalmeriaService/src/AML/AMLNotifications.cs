@@ -277,7 +277,7 @@ namespace Calmeria.Service.AML
 			try
 			{
 				//Parse Grunndata value into int. Must also successfully parse into int to check if within the parse range of an int
-				if (!int.TryParse(_grunndataService.GetWtSystemValue(wtSystemNokkelEnum.AMLVarselOverskridelse, t)?.Value, out var warningMinutes))
+				if (!int.TryParse(_grunndataService.GetWtSystemValue(wtSystemNokkelEnum.aml_notification_warning_minutes, t)?.Value, out var warningMinutes))
 				{
 					warningMinutes = DEFAULT_WARNING_MINUTES;
 				}

@@ -76,20 +76,20 @@ namespace Calmeria.Service.AbsenceCheck
 
             if (cargo != null)
             {
-                // Sick-child codes count as CheckVacation, and codes not on normal pay count as
-                // CheckVacationWithoutPay, but only when their system switch is on. Otherwise, or
+                // The vacation code counts as CheckVacation, and the vacation-without-pay code as
+                // CheckVacationWithoutPay, but only when their validate switch is on. Otherwise, or
                 // when the code is not mapped, the result is NoAbsenceCheck.
-                if (cargo.Key == wtSystemNokkelEnum.FRAVAER_VIRK_SYKT_BARN_ABSENCECODES.ToString())
+                if (cargo.Key == wtSystemNokkelEnum.ferie_kode.ToString())
                 {
-                    var cargoValueVirkSyktBarn = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FRAVAER_VIRK_SYKT_BARN);
+                    var cargoValueVirkSyktBarn = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.validate_vacation);
                     if (cargoValueVirkSyktBarn != null && DataHelper.Int2bool(cargoValueVirkSyktBarn.Value))
                     {
                         return AbsenceCheckTypeEnum.CheckVacation;
                     }
                 }
-                else if (cargo.Key == wtSystemNokkelEnum.FRAVAERSDATA_FRAVARENOTORMALLONNCODES.ToString())
+                else if (cargo.Key == wtSystemNokkelEnum.vacation_without_pay.ToString())
                 {
-                    var cargoValueVirkEgenmelding = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FRAVAER_VIRK_EGENMELDING);
+                    var cargoValueVirkEgenmelding = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.validate_vac_wo_pay);
                     if (cargoValueVirkEgenmelding != null && DataHelper.Int2bool(cargoValueVirkEgenmelding.Value))
                     {
                         return AbsenceCheckTypeEnum.CheckVacationWithoutPay;
@@ -430,7 +430,7 @@ namespace Calmeria.Service.AbsenceCheck
                 if (checkType == AbsenceCheckTypeEnum.CheckVacation ||
                     checkType == AbsenceCheckTypeEnum.CheckVacationWithoutPay)
                 {
-                    WtSystemCargo wtc = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.FERIEAAR);
+                    WtSystemCargo wtc = absenceSaveHelper.GetWtSystemCargoByKey(wtSystemNokkelEnum.ferie_aar_start);
                     DateTimeInterval vacationYearDatePeriod = AbsenceCheckHelper.GetDateIntervalForVacationYear(absenceSaveHelper.FirstDateForRemainingVacationYear, wtc);
 
                     // The current FravaersplanCargo is already present in the absenceSaveHelper.AbsencePlansAcrossPositions, so filters on that list later in PlannedVacationForEmployee()
@@ -1531,7 +1531,7 @@ namespace Calmeria.Service.AbsenceCheck
                 // An empty list gives 0 without opening any lookups.
                 if (absencePlan.Any())
                 {
-                    var wtSystemCargoVacationYearStart = _basicDataService.GetWtSystemValue(wtSystemNokkelEnum.FERIEAAR, dbLink);
+                    var wtSystemCargoVacationYearStart = _basicDataService.GetWtSystemValue(wtSystemNokkelEnum.ferie_aar_start, dbLink);
                     // The vacation year is the one that contains today.
                     var remainingVacationYear = AbsenceCheckHelper.GetDateIntervalForVacationYear(TimeProvider.CurrentTime.Today(), wtSystemCargoVacationYearStart);
 
@@ -1540,7 +1540,7 @@ namespace Calmeria.Service.AbsenceCheck
                     var positionPelrimex = absencePlan.Select(x => x.AnsattNr).ToList();
                     // The absence code of the first plan is used for the whole list.
                     var absenceCodeId = absencePlan.First().FravaerskodeId;
-                    var vacationMarginSetting = _basicDataService.GetWtSystemValue(wtSystemNokkelEnum.FERIEAAR, dbLink);
+                    var vacationMarginSetting = _basicDataService.GetWtSystemValue(wtSystemNokkelEnum.ferie_aar_start, dbLink);
 
                     List<AnsattAvvikKalenderCargo> deviationCalendarMap = _ansattTilordningService.GetCalculationSchemesInDateInterval(positionPelrimex, remainingVacationYear, dbLink);
                     // Both the main and the parent schema numbers are collected. int.MinValue

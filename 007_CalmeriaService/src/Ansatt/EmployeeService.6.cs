@@ -193,10 +193,10 @@ namespace Calmeria.Service.Ansatt
                         break;
 
                     case nameof(UpdateInResultOnPosition):
-                        // System setting FreksverdiIOgUArbeidstid equal to "1" lets the balance
-                        // copy follow prior positions across all chains. A missing setting or any
-                        // other value keeps it off.
-                        var wtSystemCargo = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.FreksverdiIOgUArbeidstid, transaction);
+                        // System setting pos_copy_result_from_all_chains equal to "1" lets the
+                        // balance copy follow prior positions across all chains. A missing setting
+                        // or any other value keeps it off.
+                        var wtSystemCargo = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.pos_copy_result_from_all_chains, transaction);
                         var copyInResultsFromAllChains = wtSystemCargo != null && wtSystemCargo.Value == "1";
                         UpdateInResultsOnPositionAction((UpdateInResultOnPosition)action, transaction, copyInResultsFromAllChains);
                         break;

@@ -482,7 +482,7 @@ namespace Calmeria.Service.Approval {
 
             // Project approval and cost centre handling are only on when the system value exists
             // and is enabled. A missing key means off.
-            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.OpererMedProskjet, wtSystemNokkelEnum.bruke_ksted, wtSystemNokkelEnum.FravaersKategoriNr }, t);
+            var wtSystemSettings = _baseDataService.ListWtSystemValuesByKeysOrAll(new List<wtSystemNokkelEnum> { wtSystemNokkelEnum.OpererMedProskjet, wtSystemNokkelEnum.bruke_ksted, wtSystemNokkelEnum.skoft_kode }, t);
             
             var absenteismCategoryCode = GetAbsenteismCategoryCodeFromMap(wtSystemSettings);            
             var useSpecialProjectApproval = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.OpererMedProskjet) && wtSystemSettings[wtSystemNokkelEnum.OpererMedProskjet].Enabled;            
@@ -525,7 +525,7 @@ namespace Calmeria.Service.Approval {
         /// null.
         /// </summary>
         private int? GetAbsenteismCategoryCodeFromMap(Dictionary<wtSystemNokkelEnum, WtSystemCargo> allWtCargos) {
-            int? res = allWtCargos.ContainsKey(wtSystemNokkelEnum.FravaersKategoriNr) ? Convert.ToInt32(allWtCargos[wtSystemNokkelEnum.FravaersKategoriNr].Value) : (int?)null;
+            int? res = allWtCargos.ContainsKey(wtSystemNokkelEnum.skoft_kode) ? Convert.ToInt32(allWtCargos[wtSystemNokkelEnum.skoft_kode].Value) : (int?)null;
 
             if (res.HasValue) {
                 res += 1000;

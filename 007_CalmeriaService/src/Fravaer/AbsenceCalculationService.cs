@@ -597,7 +597,7 @@ namespace Calmeria.Service.Fravaer
                     int vacationWithoutPayCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
-                                                                                              Ferie_Avspasering_Kode);
+                                                                                              vacation_without_pay);
 
                     /*SYNC-14628 Added for vacation calculation points*/
                     List<DagligResultatTabellCargo> vacationsListCurrentVacationYear =
@@ -734,7 +734,7 @@ namespace Calmeria.Service.Fravaer
                 int vacationWithoutPayCategory =
                         AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList,
                                                                                           wtSystemNokkelEnum.
-                                                                                              Ferie_Avspasering_Kode);
+                                                                                              vacation_without_pay);
 
                 if (vacationCategory > 0)
                 {
@@ -1146,7 +1146,7 @@ namespace Calmeria.Service.Fravaer
         private List<int> GetVacationCategoriesList(List<WtSystemCargo> wtSystemCargoList)
         {
             int vacationCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.ferie_kode);
-            int vacationWithoutPayCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.Ferie_Avspasering_Kode);
+            int vacationWithoutPayCategory = AbsenceCheckHelper.GetAbsenceCodeFromWtSystemAndConvertToCategory(wtSystemCargoList, wtSystemNokkelEnum.vacation_without_pay);
 
             List<int> vacationCategories = new List<int>();
             // A category of zero or less is treated as unmapped and left out. The list can

@@ -226,9 +226,9 @@ namespace Calmeria.Service.Fravaer
                 // on the same helper do not read plans that this save makes outdated.
                 absenceSaveHelper.ActivePositionsAbsencePlansForValidating = null;
 
-                // The system value must be exactly "1" for absence rules to apply; any other
-                // value, including a missing one, turns them off.
-                var isFollowingRules = GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.HarFravaersregler, t) == "1";
+                // Only an exact "1" in allow_unencrypted_data keeps the approval reasons as plain
+                // text; any other value, including a missing one, has them encrypted.
+                var isFollowingRules = GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.allow_unencrypted_data, t) == "1";
                 absenceSaveHelper.IsFollowingRules = isFollowingRules;
                 //************Saving new absences after validation*********************
 

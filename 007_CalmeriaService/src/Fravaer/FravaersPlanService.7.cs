@@ -102,7 +102,7 @@ namespace Calmeria.Service.Fravaer
             var emailNotifier = new Lazy<PlannedAbsenceEmailNotifierManager>(() => new PlannedAbsenceEmailNotifierManager(t));
             // The system value must equal the string "1" to enable this flag; any other value,
             // including a missing one, disables it.
-            var birthdayUseSpecialAbsenceCode = GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.EnableMobilePeriod, t) == "1";
+            var birthdayUseSpecialAbsenceCode = GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.allow_unencrypted_data, t) == "1";
             try
             {
                 foreach (var absence in absencesToCreate)

@@ -298,7 +298,7 @@ namespace Calmeria.Service.Fravaer
         {
             // When the system value is "1", reasons are stored as plain text and are returned
             // unchanged.
-            if (GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.AllowPlaintextApprovalReason, t) == "1")
+            if (GrunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.allow_unencrypted_data, t) == "1")
             {
                 return;
             }

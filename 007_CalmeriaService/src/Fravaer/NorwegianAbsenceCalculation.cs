@@ -102,7 +102,7 @@ namespace Calmeria.Service.Fravaer
     private void InitializeVacationCodesAndCategories()
     {
       _vacationCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.ferie_kode);
-      _vacationWithoutPayCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.FerieUbetaltKode);
+      _vacationWithoutPayCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.vacation_without_pay);
       if (_vacationCode != NotDefined)
       {
         _vacationCategory = _vacationCode + 1000;
@@ -131,7 +131,7 @@ namespace Calmeria.Service.Fravaer
           : DefaultEmployerPeriod;
       }
 
-      _expectingSick = GetWtSystemSettingValueInt(wtSystemNokkelEnum.ForventetSykKode);
+      _expectingSick = GetWtSystemSettingValueInt(wtSystemNokkelEnum.avventende_syk_kode);
       _treatmentDaysCode = GetWtSystemSettingValueInt(wtSystemNokkelEnum.TreatmentDaysCode);
     }
 
@@ -642,7 +642,7 @@ namespace Calmeria.Service.Fravaer
     private bool IsExpectingSickCategory(int category)
     {
       var absenceCode = category - 1000;
-      var wtSystemCode = WtSystemMappingList.Find(code => code.Key == wtSystemNokkelEnum.ForventetSykKode.ToString());
+      var wtSystemCode = WtSystemMappingList.Find(code => code.Key == wtSystemNokkelEnum.avventende_syk_kode.ToString());
       if (wtSystemCode != null && wtSystemCode.Value == absenceCode.ToString())
       {
         return true;

@@ -441,7 +441,7 @@ namespace Calmeria.Service.Fravaer
 		/// <returns>Absence plan count</returns>
 		private double GetEmployeePlannedAbsencesCount(EmployeeCargo employee, ITransactionHelper transaction)
 		{
-			var absenceCodeConfiguredAsVacationInGrunndataString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ForstePrioFravarkodeId, transaction);
+			var absenceCodeConfiguredAsVacationInGrunndataString = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, transaction);
 
 			// With no vacation absence code configured, planned vacation counts as 0, so remaining
 			// after planned equals remaining.

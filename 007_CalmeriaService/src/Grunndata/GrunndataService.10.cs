@@ -811,7 +811,7 @@ namespace Calmeria.Service.Grunndata
 
             try
             {
-                var isSweden = GetWtSystemValue(wtSystemNokkelEnum.calmeria_kalender_landskode, trToUseForDao);
+                var isSweden = GetWtSystemValue(wtSystemNokkelEnum.land, trToUseForDao);
                 String ost;
                 // A missing country setting counts as "norge". Any value other than the exact,
                 // case-sensitive string "sverige" takes the 4-day branch.

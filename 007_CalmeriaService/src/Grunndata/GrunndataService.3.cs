@@ -162,7 +162,7 @@ namespace Calmeria.Service.Grunndata
 
                     // The comparison ignores case. "norge" hides the two functions in the first
                     // branch. Any other template hides the Norway-specific set in the else branch.
-                    if (HentWTSystemVerdi(wtSystemNokkelEnum.GrunndataBlanketterMal, th).ToLower() == "norge")
+                    if (HentWTSystemVerdi(wtSystemNokkelEnum.land, th).ToLower() == "norge")
                     {
                         retVal.Remove((int) TilgangsRettigheter.Generell_Stillingsbeskrivelse_AMA);
                         retVal.Remove((int) TilgangsRettigheter.Generell_FagbrevEllerLedsager);

@@ -304,7 +304,7 @@ namespace Calmeria.Service.Grunndata
 
             try
             {
-                var value = HentWTSystemVerdi(wtSystemNokkelEnum.drabevik_kommune_integrasjon, t);
+                var value = HentWTSystemVerdi(wtSystemNokkelEnum.oslo_kom_integrasjon, t);
                 // Only "1", after trimming whitespace, counts as on. Values such as "2" or "true"
                 // count as off.
                 isOn = value != null && value.Trim() == "1";
@@ -343,11 +343,11 @@ namespace Calmeria.Service.Grunndata
             {
                 // The old row is always deleted first, so disabling leaves no row at all, and
                 // IsDrabevikKommuneIntegrasjonOn reads a missing row as off.
-                DeleteWtSystemValue(wtSystemNokkelEnum.drabevik_kommune_integrasjon, t);
+                DeleteWtSystemValue(wtSystemNokkelEnum.oslo_kom_integrasjon, t);
 
                 if (enabled)
                 {
-                    SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.drabevik_kommune_integrasjon, true), t);
+                    SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.oslo_kom_integrasjon, true), t);
                 }
             }
             catch (Exception e)
@@ -389,13 +389,13 @@ namespace Calmeria.Service.Grunndata
             {
                 // When there is no row yet, counting starts from 0, so the first number handed out
                 // is 1. The new cargo is saved below, which creates the row.
-                var counterWtSystemValue = GetWtSystemValue(wtSystemNokkelEnum.global_integrasjon_tellepunkt, t) ?? new WtSystemCargo {Key = wtSystemNokkelEnum.global_integrasjon_tellepunkt.ToString(), Value = 0.ToString(CultureInfo.CurrentCulture)};
+                var counterWtSystemValue = GetWtSystemValue(wtSystemNokkelEnum.eksport_trans_teller, t) ?? new WtSystemCargo {Key = wtSystemNokkelEnum.eksport_trans_teller.ToString(), Value = 0.ToString(CultureInfo.CurrentCulture)};
                 long currentCounter;
                 // An unreadable stored value is treated as 0 instead of failing, so numbering
                 // starts again from 1.
                 if (!long.TryParse(counterWtSystemValue.Value, out currentCounter))
                 {
-                    Log.Warn(String.Format("wt_system entry {0} was unreadable. Resetting the value to 0.", wtSystemNokkelEnum.global_integrasjon_tellepunkt));
+                    Log.Warn(String.Format("wt_system entry {0} was unreadable. Resetting the value to 0.", wtSystemNokkelEnum.eksport_trans_teller));
                     currentCounter = 0;
                 }
                 transactionNumber = currentCounter + 1;
@@ -416,7 +416,7 @@ namespace Calmeria.Service.Grunndata
                     // Subtracting 9999999999 rather than 10000000000 is what makes the stored
                     // value line up with the wrap of transactionNumber to 1.
                     currentCounter -= 9999999999L;
-                    Log.Info(String.Format("Global transaction counter {0} had value {1} and was incremented by {2}, rolled over and is now {3}.", wtSystemNokkelEnum.global_integrasjon_tellepunkt, counterWtSystemValue.Value, count, currentCounter));
+                    Log.Info(String.Format("Global transaction counter {0} had value {1} and was incremented by {2}, rolled over and is now {3}.", wtSystemNokkelEnum.eksport_trans_teller, counterWtSystemValue.Value, count, currentCounter));
                 }
                 // The value is written with the current culture, and long.TryParse above reads it
                 // with the current culture as well, so both sides must agree.

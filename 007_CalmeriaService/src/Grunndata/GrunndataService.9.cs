@@ -26,7 +26,7 @@ namespace Calmeria.Service.Grunndata
         internal bool IsStaffing2Enabled(ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t =>
-                GetWtSystemValue(wtSystemNokkelEnum.Bruk_kun_bemanning_i_Staffing2, t)?.Enabled ?? false);
+                GetWtSystemValue(wtSystemNokkelEnum.enable_staffing_2, t)?.Enabled ?? false);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Grunndata
         /// </summary>
         public bool GetBlockLinksInEmail()
         {
-            return HentWTSystemVerdi(wtSystemNokkelEnum.GrunndataEpostblokkerLenker, transaction: null) == "1";
+            return HentWTSystemVerdi(wtSystemNokkelEnum.block_email_links, transaction: null) == "1";
         }
 
         public HellidagsTypeCargo HentHellidagsType(int hellTyperType)

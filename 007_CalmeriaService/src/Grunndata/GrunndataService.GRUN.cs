@@ -653,7 +653,7 @@ namespace Calmeria.Service.Grunndata
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private void SavePayrollCodeCutoffDate(DateTime? newCutoffDate, ITransactionHelper transaction)
         {
-            var snapshotCutoffKey = wtSystemNokkelEnum.Lonnskode_Cutoff_dato;
+            var snapshotCutoffKey = wtSystemNokkelEnum.snapshot_cutoff_date;
 
             DataHelper.TransactionWrapper(transaction, t =>
             {
@@ -681,7 +681,7 @@ namespace Calmeria.Service.Grunndata
             return DataHelper.TransactionWrapper(transaction, t =>
             {
                 //Get System value to determine cutoff DATETIME
-                var cutoffDato = GetWtSystemValue(wtSystemNokkelEnum.Lonnskode_Cutoff_dato, t);
+                var cutoffDato = GetWtSystemValue(wtSystemNokkelEnum.snapshot_cutoff_date, t);
 
                 //No cutoff date defined, then return null value to indicate cutoff has not yet been performed
                 if (cutoffDato == null || string.IsNullOrWhiteSpace(cutoffDato.Value))
@@ -695,7 +695,7 @@ namespace Calmeria.Service.Grunndata
                 {
                     return cutoffDate.Date;
                 }
-                throw new WinTidApplicationException("wt_system." + wtSystemNokkelEnum.Lonnskode_Cutoff_dato + " exists but is set to invalid value: '" + cutoffDato.Value + "'");
+                throw new WinTidApplicationException("wt_system." + wtSystemNokkelEnum.snapshot_cutoff_date + " exists but is set to invalid value: '" + cutoffDato.Value + "'");
             });
         }
         #endregion

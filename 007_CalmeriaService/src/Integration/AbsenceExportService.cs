@@ -111,7 +111,7 @@ namespace Calmeria.Service.Integration
                     var beregningskjemaService = new BeregningskjemaService();
                     var grunndataService = new GrunndataService();
                     var beregningskjemaCargoes = beregningskjemaService.GetBeregningsskjemaCargoesBySkjemaNr(nonSickAbsenceData.Select(x => x.MSchema), trans).ToList();
-                    var fraveersKode = Convert.ToInt32(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Feriefravaer, trans));
+                    var fraveersKode = Convert.ToInt32(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode, trans));
 
                     foreach (var nonSickData in nonSickAbsenceData)
                     {

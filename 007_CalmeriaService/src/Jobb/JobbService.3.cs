@@ -962,11 +962,11 @@ namespace Calmeria.Service.Jobb
                 var ansattService = new AnsattService();
 
                 var filtrePfelt = ansattService.ListPfieldFiltersForPositionAsStringIdList(positionId, txo);
-                var filterSettingNyJobbOgPfelt = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FORANSTALTNING_FILTRE_PA_PFELT, txo);
-                // Filtering is used only when the position has at least one field filter and the
-                // system value equals the invariant-culture text of wtSystemSvar.Aktivert. A
-                // missing system value, or any other value, turns filtering off.
-                bool useFiltrePfeltTjenester = filtrePfelt.Count > 0 && filterSettingNyJobbOgPfelt != null && filterSettingNyJobbOgPfelt == ((int)wtSystemSvar.Aktivert).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                var filterSettingNyJobbOgPfelt = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, txo);
+                // Finished jobs are left out of the count only when the position has at least one
+                // field filter and skjul_ferdig_jobb equals the invariant-culture text of
+                // wtSystemSvar.Ja. A missing system value, or any other value, counts them too.
+                bool useFiltrePfeltTjenester = filtrePfelt.Count > 0 && filterSettingNyJobbOgPfelt != null && filterSettingNyJobbOgPfelt == ((int)wtSystemSvar.Ja).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 result = jobbSqlDB.NrOfJobsAssignedToEmployee(useFiltrePfeltTjenester, filtrePfelt, txo);
             }

@@ -334,23 +334,23 @@ namespace Calmeria.Service.Jobb
         {
             var keys = new List<wtSystemNokkelEnum>() 
             {
-                wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR_FELT,
-                wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR,
-                wtSystemNokkelEnum.JOBB_PFELT_ANNEN_TYP_JOBB_ELLER_UTFYLLINGSNIVA,
-                wtSystemNokkelEnum.JOBB_PFELT_OPTIONAL,
-                wtSystemNokkelEnum.JOBB_PFELT_DISABLED_BEGRUNNELSE,
-                wtSystemNokkelEnum.JOBB_PFELT_IKKE_JOBBTILDELING,
-                wtSystemNokkelEnum.JOBB_PFELT_BILAG_BEGRUNNELSE,
-                wtSystemNokkelEnum.JOBB_PFELT_LAGRE_BEGRUNNELSESTEXT_SOM_MERKNAD
+                wtSystemNokkelEnum.job_addition_pfield_lvl,
+                wtSystemNokkelEnum.opprette_nye_jobber,
+                wtSystemNokkelEnum.job_addition_pfield_lvl_required,
+                wtSystemNokkelEnum.pfelt1,
+                wtSystemNokkelEnum.pfelt2,
+                wtSystemNokkelEnum.pfelt3,
+                wtSystemNokkelEnum.pfelt4,
+                wtSystemNokkelEnum.pfelt5
             };
 
             var hashSystem = _grunndataService.ListWtSystemValuesByKeysOrAll(keys, t);
-            var pfieldLevelValue = hashSystem.ContainsKey(wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR_FELT) ? hashSystem[wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR_FELT].Value : null;
+            var pfieldLevelValue = hashSystem.ContainsKey(wtSystemNokkelEnum.job_addition_pfield_lvl) ? hashSystem[wtSystemNokkelEnum.job_addition_pfield_lvl].Value : null;
             // An empty or missing level value gives a null level; a non-numeric value makes
             // Convert.ToInt32 throw.
             var pfieldLevel = !string.IsNullOrEmpty(pfieldLevelValue) ? Convert.ToInt32(pfieldLevelValue) : (int?)null;
-            var requiredIsSet = hashSystem.ContainsKey(wtSystemNokkelEnum.JOBB_PFELT_ANNEN_TYP_JOBB_ELLER_UTFYLLINGSNIVA) && hashSystem[wtSystemNokkelEnum.JOBB_PFELT_ANNEN_TYP_JOBB_ELLER_UTFYLLINGSNIVA].Enabled;
-            var newJobAdditionIsActive = hashSystem.ContainsKey(wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR) && hashSystem[wtSystemNokkelEnum.JOBB_PFELT_STOR_SOKBAR].Enabled;
+            var requiredIsSet = hashSystem.ContainsKey(wtSystemNokkelEnum.job_addition_pfield_lvl_required) && hashSystem[wtSystemNokkelEnum.job_addition_pfield_lvl_required].Enabled;
+            var newJobAdditionIsActive = hashSystem.ContainsKey(wtSystemNokkelEnum.opprette_nye_jobber) && hashSystem[wtSystemNokkelEnum.opprette_nye_jobber].Enabled;
             // Enabling depends on the active flag, the level text and the other fetched keys
             // together, not on the active flag alone.
             var jobAdditionIsEnabled = IsJobAdditionEnabled(newJobAdditionIsActive, pfieldLevelValue, hashSystem);

@@ -393,14 +393,14 @@ namespace Calmeria.Service.Maintenance
         {
             var returnList = new List<long>();
             // Status export is only looked up when the day has new or altered change-job
-            // registrations and the JOBSTD system value is enabled; a missing system value counts
-            // as disabled.
+            // registrations and the enable_maintenance_job_status system value is enabled; a
+            // missing system value counts as disabled.
             if (_jobbService.DaysRegistrationsDoNotContainNewOrAlteredChangeJobs(unsavedDaysRegistrations))
             {
                 return returnList;
             }
 
-            var wtSystemValue = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.JOBSTD, transaction);
+            var wtSystemValue = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.enable_maintenance_job_status, transaction);
             if (!(wtSystemValue?.Enabled ?? false))
             {
                 return returnList;

@@ -459,7 +459,7 @@ namespace Calmeria.Service.Menu
         }
 
         /// <summary>
-        /// Project approval is off when the EnableProjectAccess system value is missing; otherwise
+        /// Project approval is off when the use_project_approval system value is missing; otherwise
         /// it follows that value's Enabled flag.
         /// </summary>
         internal bool CanUseProjectApproval(ITransactionHelper transaction)
@@ -470,7 +470,7 @@ namespace Calmeria.Service.Menu
             {
                 var isProjectApprovalEnabled = false;
                 var wtSystemCargo =
-                    GrunndataService.GetWtSystemValue(wtSystemNokkelEnum.EnableProjectAccess, t);
+                    GrunndataService.GetWtSystemValue(wtSystemNokkelEnum.use_project_approval, t);
                 if (wtSystemCargo != null)
                 {
                     isProjectApprovalEnabled = wtSystemCargo.Enabled;

@@ -485,7 +485,7 @@ namespace Calmeria.Service.Rapportering
             Log.TraceEntry();
 
             GrunndataService grService = new GrunndataService();
-            string departmentStr = grService.HentWTSystemVerdi(wtSystemNokkelEnum.Avdelingsformat, transaction);
+            string departmentStr = grService.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
             // An empty setting or "0" means numeric department numbers; any other value switches
             // the department column to DepartmentNrAlpha.
             if (!String.IsNullOrEmpty(departmentStr) && departmentStr != "0")

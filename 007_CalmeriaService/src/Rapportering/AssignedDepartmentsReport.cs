@@ -60,7 +60,7 @@ namespace Calmeria.Service.Rapportering
             var visGyldigAvdTekst = false;
             // When the stored value is exactly "1", the alphanumeric department id is shown. A
             // missing setting or any other value shows the numeric id.
-            var gyldigAvdTekst = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.DefaultSqlSorteringIAvdeling);
+            var gyldigAvdTekst = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.avdeling_nr_alfa);
             if ((gyldigAvdTekst != null) && (gyldigAvdTekst.Value == "1"))
                 visGyldigAvdTekst = true;
 

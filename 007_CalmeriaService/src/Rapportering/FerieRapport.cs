@@ -153,12 +153,12 @@ namespace Calmeria.Service.Rapportering
 		{
 			// A missing system value parses as -1. That is the same value as
 			// UnpaidVacationNotDefined, so a missing unpaid code turns off every unpaid column.
-			var vacationAbsenceCode = int.Parse(_baseDataService.GetWtSystemValue(wtSystemNokkelEnum.FerieFravaersId, transaction)?.Value ?? "-1");
+			var vacationAbsenceCode = int.Parse(_baseDataService.GetWtSystemValue(wtSystemNokkelEnum.ferie_kode, transaction)?.Value ?? "-1");
 			// The category number is the absence code plus 1000, so code 5 reads results from
 			// category 1005. A code of 0 keeps category 0 instead of becoming 1000.
 			var vacationCategoryDays = vacationAbsenceCode == 0 ? 0 : vacationAbsenceCode + 1000;
 
-			var vacationAbsenceCodeUnpaid = int.Parse(_baseDataService.GetWtSystemValue(wtSystemNokkelEnum.FerieUtenLoennKode, transaction)?.Value ?? "-1");
+			var vacationAbsenceCodeUnpaid = int.Parse(_baseDataService.GetWtSystemValue(wtSystemNokkelEnum.vacation_without_pay, transaction)?.Value ?? "-1");
 			var vacationCategoryDaysUnpaid = vacationAbsenceCodeUnpaid == 0 ? 0 : vacationAbsenceCodeUnpaid + 1000;
 
 			return (vacationAbsenceCode, vacationCategoryDays, vacationAbsenceCodeUnpaid, vacationCategoryDaysUnpaid);
@@ -445,7 +445,7 @@ namespace Calmeria.Service.Rapportering
 		    var departmentIdIsAlpha = _baseDataService.IsDepartmentIdAlphaNumeric(transaction);
 
 		    var today = CurrentDate;
-		    var ferieAarDepartmentStartDate = _baseDataService.HentWTSystemVerdi(wtSystemNokkelEnum.FerieperiodeStartDsgNr, transaction);
+		    var ferieAarDepartmentStartDate = _baseDataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_aar_start, transaction);
 
 		    var (vacationTransferRequests, users) = GetVacationTransferRequestsAndUsersDictionary(transaction);
 		    // The four transfer columns exist only when at least one request was found. Writes to

@@ -398,7 +398,7 @@ namespace Calmeria.Service.Registrering
 			// int.MinValue and "x" gives 0.
 			int vecationNumber = int.MinValue;
 			GrunndataService grunndataService = new GrunndataService();
-			string wt_System_Verdi = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FerieSaldo);
+			string wt_System_Verdi = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ferie_kode);
 			if (wt_System_Verdi != string.Empty)
 			{
 				int.TryParse(wt_System_Verdi, out vecationNumber);

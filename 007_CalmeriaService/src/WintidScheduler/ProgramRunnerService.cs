@@ -86,7 +86,7 @@ public class ProgramRunnerService : AbstractService
 			{
 				// The locale defaults to "norge" when the system value is missing; the value is
 				// lowercased before use.
-				string text = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.locale_fravaersberegning_periodeloennsberegning)?.Value.ToLower() ?? "norge";
+				string text = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.land)?.Value.ToLower() ?? "norge";
 				RunAbsenceCalculationNew(text);
 				break;
 			}
@@ -629,7 +629,7 @@ public class ProgramRunnerService : AbstractService
 				List<EmployeePositionCargo> allAbsenceCalculatedPositions = employeeService.ListAllPositions();
 				Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> absenceCheckSettingCargos = AbsenceCheckHelper.GetAbsenceCheckSettingCargos();
 				List<WtSystemCargo> absenceCodeMappings = AbsenceCalculationService.GetAbsenceCodeMappings();
-				WtSystemCargo wtSystemCargo = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.absenceTypeIdAnytime.ToString());
+				WtSystemCargo wtSystemCargo = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.ferie_kode.ToString());
 				if (wtSystemCargo != null)
 				{
 					// The stored id is offset by 1000 before use. For example, a stored value of 7
@@ -637,7 +637,7 @@ public class ProgramRunnerService : AbstractService
 					// aborts the whole absence run.
 					anytimeAbsenceId = int.Parse(wtSystemCargo.Value) + 1000;
 				}
-				WtSystemCargo wtSystemCargo2 = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.absenceTypeIdReducedPos.ToString());
+				WtSystemCargo wtSystemCargo2 = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.vacation_without_pay.ToString());
 				if (wtSystemCargo2 != null)
 				{
 					reducedPosAbsenceId = int.Parse(wtSystemCargo2.Value) + 1000;
@@ -744,7 +744,7 @@ public class ProgramRunnerService : AbstractService
 	}
 
 	/// <summary>
-	/// When days_before_resign_delete is set, the cutoff becomes that many days before now and the
+	/// When ant_dager_sluttet is set, the cutoff becomes that many days before now and the
 	/// passed-in date is ignored. When it is unset, the passed-in date is returned unchanged. A
 	/// non-numeric value throws.
 	/// </summary>
@@ -752,7 +752,7 @@ public class ProgramRunnerService : AbstractService
 	{
 		GrunndataService grunndataService = new GrunndataService();
 		DateTime result = endedDate;
-		string text = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.days_before_resign_delete);
+		string text = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ant_dager_sluttet);
 		if (text == null)
 		{
 			return result;

@@ -264,7 +264,7 @@ namespace Calmeria.Service.Integration.Export
 
             // The job status export setup id comes from a system value. It must hold a whole
             // number, or Convert.ToInt32 throws.
-            var jobStatusExportSetupIdString = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.Export_JobstatusXML);
+            var jobStatusExportSetupIdString = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.job_status_export_setup);
             if (jobStatusExportSetupIdString == null)
             {
                 var ex = new DataNotFoundException("Export setup for job status is missing.");
@@ -339,14 +339,14 @@ namespace Calmeria.Service.Integration.Export
                 // twice. For example, a stored "41" is saved as "42", and both lines print "42".
                 if ((!IsLopenummerIncreased) & isFieldUsed)
                 {
-                    _lopenummer = grunnData.HentWTSystemVerdi(wtSystemNokkelEnum.Export_Lopenummer);
+                    _lopenummer = grunnData.HentWTSystemVerdi(wtSystemNokkelEnum.lopenummer);
                     // When the stored value is blank, nothing is raised or saved. The field then
                     // prints whatever _lopenummer already holds.
                     if (!String.IsNullOrWhiteSpace(_lopenummer))
                     {
                         // The stored value must be an integer, or Convert.ToInt32 throws.
                         _lopenummer = (Convert.ToInt32(_lopenummer) + 1).ToString();
-                        grunnData.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.Export_Lopenummer, _lopenummer));
+                        grunnData.SaveWtSystemValue(new WtSystemCargo(wtSystemNokkelEnum.lopenummer, _lopenummer));
                         IsLopenummerIncreased = true;
                     }
                 }
@@ -710,7 +710,7 @@ namespace Calmeria.Service.Integration.Export
                     var grunnData = new GrunndataService();
                     // The XML running number is the stored value plus one, read here without being
                     // saved. The stored value must be an integer.
-                    _lopenummer = (Convert.ToInt32(grunnData.HentWTSystemVerdi(wtSystemNokkelEnum.Export_Lopenummer)) + 1).ToString();
+                    _lopenummer = (Convert.ToInt32(grunnData.HentWTSystemVerdi(wtSystemNokkelEnum.lopenummer)) + 1).ToString();
                     //Add starting xmlNodetype witht the following - <? xml version="1.0" encoding="UTF-8"? >
                     XmlNode xmlDeclarationNode = xmlDocument.CreateNode(XmlNodeType.XmlDeclaration, "", "");
                     xmlDocument.AppendChild(xmlDeclarationNode);

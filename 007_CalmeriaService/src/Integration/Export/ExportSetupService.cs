@@ -2235,7 +2235,7 @@ namespace Calmeria.Service.Integration.Export
                     return (false, (string)null);
                 }
 
-                var prefix = this._grunndataService.GetWtSystemValue(wtSystemNokkelEnum.EksportGenerelleDataMappe, t)?.Value;
+                var prefix = this._grunndataService.GetWtSystemValue(wtSystemNokkelEnum.manual_export_file_path_start, t)?.Value;
 
                 // A prefix that is blank or whitespace is returned as null, while Enabled stays
                 // true. ValidateFilePathPrefix then reports a missing system prefix.

@@ -203,11 +203,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             int returnInt;
             // When the system value is missing or not numeric, TryParse fails and the code keeps
             // its earlier value. On a fresh instance that is 0, which CreateListOfSickCodes skips.
-            if (int.TryParse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.GjelderSykdomGodkjennesKode, t), out returnInt))
+            if (int.TryParse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.avventende_syk_kode, t), out returnInt))
             {
                 _awaitingSickCode = returnInt;
             }
-            if (int.TryParse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.FravaersarsakKodeForBehandlingFrisk, t), out returnInt))
+            if (int.TryParse(grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.TreatmentDaysCode, t), out returnInt))
             {
                 _treatmentDaysCode = returnInt;
             }

@@ -174,9 +174,10 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             var positionCategoryList = EnhetService.ListStillingKategori(transaction);
 
-            var manualCostAllocationValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.KOSTFORDELING_MANUELL, transaction);
-            // Manual cost allocation is on only when the system value is exactly "1". A missing or
-            // empty value, or any other text, leaves it off.
+            var manualCostAllocationValue = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.avdeling_nr_alfa, transaction);
+            // Alphanumeric department ids are on only when the system value is exactly "1" (the
+            // flag lands in departmentIdAlphanumeric). A missing or empty value, or any other text,
+            // leaves it off.
             bool isManualCostAllocation = (!String.IsNullOrEmpty(manualCostAllocationValue) && manualCostAllocationValue == "1");
 
             // Each of these flags defaults to false when the system value is missing.
