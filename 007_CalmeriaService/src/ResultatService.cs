@@ -1077,7 +1077,7 @@ namespace Calmeria.Service
                     ferieKategoriNr = 1000 + Int32.Parse(ferieSetting);
                 }
 
-                var vacationWithoutPaySetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.barn_syk_kode, cmp);
+                var vacationWithoutPaySetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.vacation_without_pay, cmp);
                 if (vacationWithoutPaySetting != null)
                 {
                     vacationWithoutPayCategoryId = 1000 + Int32.Parse(vacationWithoutPaySetting);
