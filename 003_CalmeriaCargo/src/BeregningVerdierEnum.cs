@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         IkkeBeregnet = 0,
         DagBeregnet = 1,
         BeregningAvbryt = 9,
-        Defaultbeskjed = 10,
     }
 }

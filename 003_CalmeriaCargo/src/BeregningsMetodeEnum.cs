@@ -8,10 +8,5 @@ namespace Calmeria.Cargo
         Resultat = 1,  //Kun resultat registreringer legges i resultattabellen
         Saldo = 2,  //Kun saldo registreringer legges i saldotabellen
         Antall = 3,  //Kun antall registreringer legges i antalltabellen
-        Akkumulert = 4,
-        Dager = 5,
-        Dagkreditt = 6,
-        Tidskreditt = 7,
-        Timer = 8,
     }
 }

@@ -29,6 +29,5 @@ namespace Calmeria.Cargo
         KategoriListeFravaer = 20,
         AvdelingListeAlfa = 21,
         ShiftPlanList = 22,
-        KategoriPluss = 23,
     }
 }

@@ -13,14 +13,5 @@ namespace Calmeria.Cargo
         tillegg = 3,
         fravaer = 4,
         UtenFravaer = 5,
-        AbsenceRegistrationCategories = 6,
-        CustomAllowanceCategories = 7,
-        Lønnart = 11,
-        None = 12,
-        Pluss = 13,
-        Reisetid = 14,
-        SMART = 15,
-        SumKategori = 16,
-        VisningsModus = 20,
     }
 }

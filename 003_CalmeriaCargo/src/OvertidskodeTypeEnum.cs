@@ -8,6 +8,5 @@ namespace Calmeria.Cargo
         Normal = 0,  // Rene overtidskoden
         Oppmote = 1,  // Oppmøte som gjelder som overtidskode
         Fast = 2,  // En fast overtid på timer som gis en dag
-        avspasering = 3,
     }
 }

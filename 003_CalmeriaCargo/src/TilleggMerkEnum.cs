@@ -6,7 +6,6 @@ namespace Calmeria.Cargo
     public enum TilleggMerkEnum
     {
         FraTerminal = 0,
-        Manuelt = 1,
-        Std = 2,
+        Manuelt = 1
     }
 }

@@ -11,10 +11,6 @@ namespace Calmeria.Cargo
         Produksjon = 2,
         KostnadsstedOgMonstring = 3,
         JobbOgMonstring = 4,
-        ArvFraFirma = 5,
-        Begge = 6,
-        Jobb_Variabler = 7,
-        Variabler = 8,
         IngensVariabeltTillegg = 9,
         Udefinert = 10,
     }

@@ -7,11 +7,6 @@ namespace Calmeria.Cargo
     {
         Hours = 0,
         Days = 1,
-        Number = 2,
-        Desimal = 4,
-        DetaljertDagsvisning = 5,
-        Registrert = 7,
-        Tilsstedeordninger = 8,
-        TimerOgDager = 9,
+        Number = 2
     }
 }

@@ -92,7 +92,7 @@ namespace Calmeria.DataAccess
                     var cargo = new LonnsgruppeSaldoCargo { KategoriNr = resultatReader.KategoriNr, ResultatDager = resultatReader.KorrrigertUtDager.ToString() };
                     // VisningsModus is read from a freshly built cargo, so the branch depends only
                     // on that type's defaults and KategoriNr.
-                    if (cargo.VisningsModus == VisningsModusEnum.Desimal)
+                    if (cargo.VisningsModus == VisningsModusEnum.Hours)
                     {
                         cargo.ResultatTimer = DataHelper.Konverter100Til60deler(resultatReader.KorrigertUtTimer);
                     }

@@ -141,13 +141,13 @@ namespace Calmeria.DataAccess
         {
             _log.TraceEntry(kategorier, ansattNr, datoer, kategoriDager, metode, transaction);
             StringBuilder commandString;
-            // The interval is copied so that Tidskreditt can replace it without touching the
+            // The interval is copied so that Saldo can replace it without touching the
             // caller's datoer. Other methods sum over the whole Start..End range.
             DateTimeInterval dateTimeConverted = new DateTimeInterval(datoer.Start, datoer.End, false);
 
-            if (metode == Cargo.BeregningsMetodeEnum.Tidskreditt)
+            if (metode == Cargo.BeregningsMetodeEnum.Saldo)
             {
-                // For Tidskreditt the range shrinks to the end date alone, so only that day's
+                // For Saldo the range shrinks to the end date alone, so only that day's
                 // daglig_resultat_ut values are summed. For example, 1 Jan–31 Jan becomes 31
                 // Jan–31 Jan.
                 dateTimeConverted =
@@ -163,9 +163,9 @@ namespace Calmeria.DataAccess
                     commandString = new StringBuilder("SELECT Sum(daglig_resultat_ut) ");
                 }
             }
-            else if (metode == Cargo.BeregningsMetodeEnum.Dagkreditt)
+            else if (metode == Cargo.BeregningsMetodeEnum.Antall)
             {
-                // Dagkreditt counts rows instead of summing them. Together with the filter added
+                // Antall counts rows instead of summing them. Together with the filter added
                 // further down, this gives the number of days that have a nonzero result in the
                 // chosen categories.
                 commandString = new StringBuilder("SELECT Count(*) ");
@@ -209,7 +209,7 @@ namespace Calmeria.DataAccess
 
             // This must come after the closing parenthesis of the IN list. It limits the Count(*)
             // to rows where either the hours or the days result is nonzero.
-            if (metode == Cargo.BeregningsMetodeEnum.Dagkreditt)
+            if (metode == Cargo.BeregningsMetodeEnum.Antall)
             {
                 commandString.Append(" AND (daglig_resultat.korrigert_resultat<>0 OR daglig_resultat.korrigert_resultat_dager<>0)");
             }

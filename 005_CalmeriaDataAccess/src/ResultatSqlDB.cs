@@ -468,7 +468,7 @@ namespace Calmeria.DataAccess
                                 addResult = false;
                             }
                             break;
-                        case (int) VisningsModusEnum.TimerOgDager:
+                        case (int) VisningsModusEnum.Number:
                             cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr,
                                 dataReader.KategoriNr, dataReader.KategoriNavn,
                                 DataHelper.Konverter100Til60deler(dataReader.ResultatUtTimer),
@@ -626,7 +626,7 @@ namespace Calmeria.DataAccess
                                     addResult = false;
                                 }
                             }
-                            else if (category.VisningsModus == (int)VisningsModusEnum.TimerOgDager)
+                            else if (category.VisningsModus == (int)VisningsModusEnum.Number)
                             {
                                 cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr, dataReader.KategoriNr,
                                     category.Kategori, DataHelper.Konverter100Til60deler(dataReader.ResultatUtTimer),
@@ -1055,7 +1055,7 @@ namespace Calmeria.DataAccess
                                     addResult = false;
                                 }
                             }
-                            else if (category.VisningsModus == (int)VisningsModusEnum.TimerOgDager)
+                            else if (category.VisningsModus == (int)VisningsModusEnum.Number)
                             {
                                 cargo = new ResultatCargo(dataReader.TypeName, dataReader.JobbNr, dataReader.KategoriNr,
                                     category.Kategori, DataHelper.Konverter100Til60deler(dataReader.ResultatUtTimer),

@@ -260,7 +260,7 @@ namespace Calmeria.Service
                         RegistreringCargo nyCargo = registreringsListe1[index];
 
                         if (nyCargo.RegistrationType == "B6" &&
-                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
                             fantStempelkode = true;
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -282,7 +282,7 @@ namespace Calmeria.Service
                             RegistreringCargo nyCargo = registreringsListe2[index];
 
                             if (nyCargo.RegistrationType == "B6" &&
-                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                             {
                                 fantStempelkode = true;
                                 forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -324,7 +324,7 @@ namespace Calmeria.Service
                 case "B6":
                     // A B6 entry whose code is not of the time-off type has no effect on
                     // neighbours, so deleting it needs no adjustment.
-                    if (grunndataService.HentOvertidskode(cargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                    if (grunndataService.HentOvertidskode(cargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                     {
                         registreringsListe1 = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                         if (registreringsListe1.Count == 0)
@@ -347,7 +347,7 @@ namespace Calmeria.Service
                             RegistreringCargo nyCargo = registreringsListe1[index];
                             if (nyCargo.RegistrationType == "B6" &&
                                 nyCargo.Sekvensnummer != sekvensnummer &&
-                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                             {
                                 fantStempelkode = true;
                                 forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -359,7 +359,7 @@ namespace Calmeria.Service
                             RegistreringCargo nyCargo = registreringsListe2[index];
                             if (nyCargo.RegistrationType == "B6" &&
                                 nyCargo.Sekvensnummer != sekvensnummer &&
-                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                                grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                             {
                                 fantStempelkode = true;
                                 forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -461,7 +461,7 @@ namespace Calmeria.Service
                     {
                         RegistreringCargo nyCargo = registreringsListe2[index];
                         if (nyCargo.RegistrationType == "B6" &&
-                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
                             fantStempelkode = true;
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -480,7 +480,7 @@ namespace Calmeria.Service
                     {
                         RegistreringCargo nyCargo = registreringsListe2[index];
                         if (nyCargo.RegistrationType == "B6" &&
-                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
                             fantStempelkode = true;
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -493,7 +493,7 @@ namespace Calmeria.Service
                     {
                         RegistreringCargo nyCargo = registreringsListe[index];
                         if (nyCargo.RegistrationType == "B6" &&
-                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                            grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
                             fantStempelkode = true;
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
@@ -566,7 +566,7 @@ namespace Calmeria.Service
                 if (nyCargo.RegistrationType == "B6")
                 {
                     int kode = grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction);
-                    if (kode == OvertidskodeTypeEnum.avspasering.GetHashCode())
+                    if (kode == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                     {
                         fantStempelkode = true;
                         cargo.RegistrationOvertimeCode = nyCargo.RegistrationOvertimeCode;
@@ -592,7 +592,7 @@ namespace Calmeria.Service
 
             // Only a code of the time-off type is spread; any other code leaves the list as it is.
             int kode = grunndataService.HentOvertidskode(cargo.RegistrationOvertimeCode, transaction);
-            if (kode == OvertidskodeTypeEnum.avspasering.GetHashCode())
+            if (kode == OvertidskodeTypeEnum.Oppmote.GetHashCode())
             {
                 for (int i = liste.Count, j = 1; j <= i; ++j)
                 {

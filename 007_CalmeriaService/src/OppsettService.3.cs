@@ -230,7 +230,7 @@ namespace Calmeria.Service
                 // Only the inherit value triggers a company lookup; every other value on the
                 // position is returned unchanged, and the company's value is taken as final even
                 // if it is itself set to inherit.
-                if (primaryType == TilleggOppsettEnum.ArvFraFirma)
+                if (primaryType == TilleggOppsettEnum.BrukDefault)
                 {
                     int firmaNr = position.CompanyId;
                     FirmaService firm = new FirmaService();
@@ -322,10 +322,11 @@ namespace Calmeria.Service
                 bool erJobber;
                 bool erKostnadssted;
 
-                // Each setup type switches on a fixed mix of the three flags: Begge gives cost
-                // centre and variables, Jobb gives jobs only, Jobb_Variabler gives jobs and
-                // variables, Variabler gives variables only, Kostnadssted gives cost centre only.
-                if (variableExtrasSetupType == TilleggOppsettEnum.Begge.GetHashCode())
+                // Each setup type switches on a fixed mix of the three flags:
+                // KostnadsstedOgMonstring gives cost centre and variables, Produksjon gives jobs
+                // only, JobbOgMonstring gives jobs and variables, Monstring gives variables only,
+                // Kosnadssted gives cost centre only.
+                if (variableExtrasSetupType == TilleggOppsettEnum.KostnadsstedOgMonstring.GetHashCode())
                 {
                     erKostnadssted = true;
                     erVariabler = true;
@@ -337,13 +338,13 @@ namespace Calmeria.Service
                     erVariabler = false;
                     erJobber = true;
                 }
-                else if (variableExtrasSetupType == TilleggOppsettEnum.Jobb_Variabler.GetHashCode())
+                else if (variableExtrasSetupType == TilleggOppsettEnum.JobbOgMonstring.GetHashCode())
                 {
                     erKostnadssted = false;
                     erVariabler = true;
                     erJobber = true;
                 }
-                else if (variableExtrasSetupType == TilleggOppsettEnum.Variabler.GetHashCode())
+                else if (variableExtrasSetupType == TilleggOppsettEnum.Monstring.GetHashCode())
                 {
                     erKostnadssted = false;
                     erVariabler = true;
@@ -595,9 +596,9 @@ namespace Calmeria.Service
             {
                 oppsettListe = _setupSqlDb.ListResultatOppsett(oppsettId, transactionObject);
 
-                KategoriListe kat = _commonDataService.ListKategorier(KategoriTypeEnum.VisningsModus, transactionObject);
-                // Each result row's display mode is looked up by its category number, so a row
-                // whose category is not among the display-mode categories makes the indexer fail
+                KategoriListe kat = _commonDataService.ListKategorier(KategoriTypeEnum.Alle, transactionObject);
+                // Each result row's display mode is looked up by its category number in the full
+                // category list, so a row whose category is missing there makes the indexer fail
                 // and the whole listing throws.
                 foreach (KeyValuePair<int, ResultatOppsettCargo> entry in oppsettListe)
                 {

@@ -572,8 +572,8 @@ namespace Calmeria.Service
                     case GrunndataListeEnum.BrukerListe:
                         returnValue = bs.ListBrukere(transaction);
                         break;
-                    case GrunndataListeEnum.KategoriPluss:
-                        returnValue = gs.ListKategorier(KategoriTypeEnum.Pluss, transaction);
+                    case GrunndataListeEnum.KategoriListeTillegg:
+                        returnValue = gs.ListKategorier(KategoriTypeEnum.tillegg, transaction);
                         break;
 
                 }

@@ -605,7 +605,7 @@ namespace Calmeria.Service
                 DelNr = cargo.StempDelNr,
                 JobbNr = ansattDatoJobbCargo.JobbNr,
                 RegistrertDato = cargo.RegistrationDateAndTime,
-                Merk = (int)TilleggMerkEnum.Std
+                Merk = (int)TilleggMerkEnum.FraTerminal
             };
 
             TilleggService ts = new TilleggService();
@@ -723,7 +723,7 @@ namespace Calmeria.Service
                     AnsattNr = cargo.PositionId,
                     Dato = cargo.Dato,
                     JobbNr = jobbNr,
-                    JobbKommerFra = (int) BeregningVerdierEnum.Defaultbeskjed
+                    JobbKommerFra = (int) BeregningVerdierEnum.IkkeBeregnet
                 };
                 LagreAnsattDatoJobb(ansattDatoJobb, transaction);
                 // After the insert, IsNew is cleared so a later save on the returned cargo updates

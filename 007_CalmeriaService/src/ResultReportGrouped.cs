@@ -42,20 +42,20 @@ namespace Calmeria.Service
 
         #endregion
         /// <summary>
-        /// Maps the stored method code to an enum: 2 gives Dager, 3 gives Timer, and any other
-        /// value (0, 1, unknown) falls back to Akkumulert.
+        /// Maps the stored method code to an enum: 2 (days) gives Antall, 3 (hours) gives Saldo, and
+        /// any other value (0, 1, unknown) falls back to Resultat.
         /// </summary>
         private BeregningsMetodeEnum KonverterBerMetode(int berMetode)
         {
-            var kalkKode = BeregningsMetodeEnum.Akkumulert;
+            var kalkKode = BeregningsMetodeEnum.Resultat;
 
             if (berMetode == 2)
             {
-                kalkKode = BeregningsMetodeEnum.Dager;
+                kalkKode = BeregningsMetodeEnum.Antall;
             }
             if (berMetode == 3)
             {
-                kalkKode = BeregningsMetodeEnum.Timer;
+                kalkKode = BeregningsMetodeEnum.Saldo;
             }
             return kalkKode;
         }
@@ -138,7 +138,7 @@ namespace Calmeria.Service
             var rptCargo = RapportAssembler.CreateResultReportGroupedCargo(this);
             _oppsettCargo = (ResultatRapportOppsettCargo)oppSrv.HentOppsett(oppsettCargoTypeEnum.ResultatRapport, rptCargo.OppsettId);
 
-            _kategoriListe = grSrv.ListKategorier(KategoriTypeEnum.SMART);
+            _kategoriListe = grSrv.ListKategorier(KategoriTypeEnum.Alle);
 
             // Each ResultColumn gets exactly SelectedValuesList.Count entries, in the same order
             // as the groups. The totals later index every row by that position.

@@ -277,7 +277,7 @@ namespace Calmeria.Service
                 headerRow.AppendChild(headerCol);
                 // Must be loaded before any column is built, since every header, cell and total
                 // looks up its category here. The indexer is used for each pay type's KategoriNr.
-                _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.Lønnart);
+                _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.Alle);
                 int count = lListe.Count;
                 LonnartCargo kategoriCargo;
                 KategoriCargo kategoriGrunndataCargo;

@@ -119,7 +119,7 @@ namespace Calmeria.Service.AbsenceCheck
                 if (ResultCargoList.Count > 0)
                 {
                     totalPaidAbsence = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(ResultCargoList,
-                                                                                       VisningsModusEnum.Registrert);
+                                                                                       VisningsModusEnum.Days);
                 }
                 // Already over the limit takes priority over the exact-limit and last-day checks.
                 if (maxDateExceeded.HasValue)

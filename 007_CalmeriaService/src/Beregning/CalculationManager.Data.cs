@@ -309,7 +309,7 @@ namespace Calmeria.Service.Beregning
                         AnsattNr = positionId,
                         Dato = x.Item1,
                         JobbNr = x.Item2,
-                        JobbKommerFra = (int)BeregningVerdierEnum.Defaultbeskjed
+                        JobbKommerFra = (int)BeregningVerdierEnum.IkkeBeregnet
                     }).ToList();
                 if (newJobDays.Count > 0)
                 {

@@ -363,7 +363,7 @@ namespace Calmeria.Service.Fravaer
       double vacationInDays = 0;
       if (vacationCategory != NotDefined)
       {
-        vacationInDays = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(VacationResults.Where(x => x.KategoriNr == vacationCategory), VisningsModusEnum.DetaljertDagsvisning);
+        vacationInDays = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(VacationResults.Where(x => x.KategoriNr == vacationCategory), VisningsModusEnum.Days);
       }
       return vacationInDays;
     }

@@ -36,14 +36,13 @@ namespace Calmeria.Service.Grunndata
                 // restored afterwards.
                 Thread.CurrentThread.CurrentUICulture = culture;
                 // The keys are the enum members' hash codes, which for an int-based enum equal
-                // their numeric values. The label for Reisetid is taken from the flexitime
-                // resource.
+                // their numeric values.
                 retval = new GeneriskIdOgVerdiListe<int, string>(new Dictionary<int, string>
                                                                      {
-                                                                         {KategoriTypeEnum.Reisetid.GetHashCode(), WinTid.WinTid_Generell_Fleksitid},
+                                                                         {KategoriTypeEnum.fleksitid.GetHashCode(), WinTid.WinTid_Generell_Fleksitid},
                                                                          {KategoriTypeEnum.normaltid.GetHashCode(), WinTid.WinTid_Generell_NormalTid},
                                                                          {KategoriTypeEnum.overtid.GetHashCode(), WinTid.WinTid_Generell_Overtid},
-                                                                         {KategoriTypeEnum.SumKategori.GetHashCode(), WinTid.WinTid_Generell_Tillegg}
+                                                                         {KategoriTypeEnum.tillegg.GetHashCode(), WinTid.WinTid_Generell_Tillegg}
                                                                      });
             }
             catch (Exception ex)

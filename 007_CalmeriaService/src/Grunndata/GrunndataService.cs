@@ -434,7 +434,7 @@ namespace Calmeria.Service.Grunndata
                         // modified.
                         kategoriListe = FjernEgendefinerteTillegg(kategoriListe);
                         break;
-                    case KategoriTypeEnum.AbsenceRegistrationCategories:
+                    case KategoriTypeEnum.UtenFravaer:
                         kategoriListe = GrunndataSqlDb.ListKategorierAlle(t);
                         kategoriListe = FjernFravaer(kategoriListe);
                         break;
@@ -717,7 +717,7 @@ namespace Calmeria.Service.Grunndata
                 KategoriCargo cargo = item.Value;
                 // Keeps every non-custom category, and custom allowances numbered 1999 or lower;
                 // only custom allowances from 2000 up are removed.
-                if (cargo.KategoriType != (int)KategoriTypeEnum.CustomAllowanceCategories || cargo.KategoriNr <= 1999)
+                if (cargo.KategoriType != (int)KategoriTypeEnum.tillegg || cargo.KategoriNr <= 1999)
                     utListe.Add(cargo.KategoriNr, cargo);
             }
             return utListe;

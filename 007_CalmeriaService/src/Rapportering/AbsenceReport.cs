@@ -628,7 +628,7 @@ namespace Calmeria.Service.Rapportering
                 // rows. Calendar days come from the clamped row intervals, which the helper limits
                 // to the report period before summing start and end inclusive.
                 var flatRowCargoList = positionResultsReportPeriod.Values.SelectMany(x => x);
-                results.AbsenceDaysSummaryReport = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(flatRowCargoList, VisningsModusEnum.Tilsstedeordninger);
+                results.AbsenceDaysSummaryReport = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(flatRowCargoList, VisningsModusEnum.Days);
 
                 IEnumerable<DateTimeInterval> listOfAbsenceIntervals = AbsenceCheckHelper.ListAbsencePeriodsWithinLimits(arrCargoList.Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato)), reportCargo.DateTimeInterval);
                 results.AbsenceDaysTotalSummaryReport = listOfAbsenceIntervals.Sum(x => x.DurationDaysIncludingStartAndEnd);
@@ -664,7 +664,7 @@ namespace Calmeria.Service.Rapportering
                 // Day results are stored under category numbers equal to absence code + 1000, so
                 // this filter picks one code's days from the employee's positions.
                 var absenceRowCargoList = employeeRowCargoList.Value.Where(x => x.KategoriNr == results.AbsenceCodeNo + 1000);
-                results.AbsenceDaysSummaryAbsence = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(absenceRowCargoList, VisningsModusEnum.Tilsstedeordninger);
+                results.AbsenceDaysSummaryAbsence = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(absenceRowCargoList, VisningsModusEnum.Days);
 
                 var absenceResults = employeeResults.Value.Where(x => x.AbsenceCodeNo == results.AbsenceCodeNo);
                 results.AbsenceDaysTotalSummaryAbsence = AbsenceCheckHelper.GetAbsencePeriodsDuration(absenceResults.Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato)), reportCargo.DateTimeInterval);
@@ -678,7 +678,7 @@ namespace Calmeria.Service.Rapportering
                 results.AbsenceHoursSummaryEmployee = employeeSummarizedHours;
                 employeeSummarizedHours = 0;
 
-                results.AbsenceDaysSummaryEmployee = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(employeeRowCargoList.Value, VisningsModusEnum.Tilsstedeordninger);
+                results.AbsenceDaysSummaryEmployee = AbsenceCheckHelper.GetAccumulatedResultsAcrossPositionsForEmployee(employeeRowCargoList.Value, VisningsModusEnum.Days);
                 results.AbsenceDaysTotalSummaryEmployee = AbsenceCheckHelper.GetAbsencePeriodsDuration(employeeResults.Value.Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato)), reportCargo.DateTimeInterval);
             }
         }

@@ -103,7 +103,7 @@ namespace Calmeria.Service.Integration.Import
                 _projectSetup = oppsettService.ListProjectSetup();
                 _departmentListWithAlfa = enhetService.ListDepartment(); // Avdelingslisten tilpasset import
                 _jobliste = jobbService.ListJobber(JobbStatusEnum.Alle, false);
-                _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.None);
+                _kategoriListeGrunndata = grunndataService.ListKategorier(KategoriTypeEnum.Alle);
                 _overTimeCodeList = grunndataService.ListKoder(KodeTypeEnum.Overtidskode); // Overtime code list
                 _absenceCodeList = grunndataService.ListKoder(KodeTypeEnum.Fravaerskode);
                 _stillingsKategoriList = enhetService.ListStillingKategori();
