@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         Today = 1,  // Current day
         Tomorrow = 2,  // Next day
         BeginningDayNotDefined = 3,
-        Friday = 4,
     }
 }

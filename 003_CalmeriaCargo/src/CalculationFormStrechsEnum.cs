@@ -7,8 +7,5 @@ namespace Calmeria.Cargo
     {
         OverNextDay = 0,  // Current time, the night of next day
         OverLastDay = 1,  // Current time, the night of current day
-        Day = 2,
-        Fixed = 3,
-        Week = 4,
     }
 }

@@ -7,9 +7,6 @@ namespace Calmeria.Cargo
     {
         FlexiTimeWorkingtimeLength = 1001,
         FlexiTimeWithZones,
-        FixedWorkingtime,
-        Fleksitid = 1004,
-        Flekstimer = 1005,
-        Kjernetid = 1006,
+        FixedWorkingtime
     }
 }

@@ -500,7 +500,7 @@ namespace Calmeria.Cargo.Beregning
                     // For breaks and limited absence, the break length is stored in the
                     // rounding-before slot instead of the rounding value.
                     // CreateRoundingListFromCalculationTimes reads it as AvrundetTid.
-                    calculationTimesCargo.CalculationRoundingBefore = calculationTimesCargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.BREAK || calculationTimesCargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START
+                    calculationTimesCargo.CalculationRoundingBefore = calculationTimesCargo.TimeTypeNr == (int)CalculationTimesTypes.BreakStart || calculationTimesCargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeStart
                                                                           ? calculationGantTimeCargo.BreakLength
                                                                           : calculationGantTimeCargo.RoundingBefore;
 
@@ -512,21 +512,21 @@ namespace Calmeria.Cargo.Beregning
                         // matching end type (100 gives 101). The paired entry is added before the
                         // start entry, and the sort at the caller restores the order.
                         case 100:
-                        case (int)Factory.Constant.BERTIDSTYPER.CORE_START:
-                        case (int)Factory.Constant.BERTIDSTYPER.BREAK:
-                        case (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START:
+                        case (int)CalculationTimesTypes.CoretimeStart:
+                        case (int)CalculationTimesTypes.BreakStart:
+                        case (int)CalculationTimesTypes.LimitedFlextimeStart:
                             additionalTimesCargo = new CalculationTimesCargo { CategoryNr = categoryNr, CalculationTimesName = calculationGantTimeCargo.Name };
 
                             switch (calculationTimesCargo.TimeTypeNr)
                             {
-                                case (int)Factory.Constant.BERTIDSTYPER.CORE_START:
-                                    additionalTimesCargo.TimeTypeNr = (int)Factory.Constant.BERTIDSTYPER.CORE_END;
+                                case (int)CalculationTimesTypes.CoretimeStart:
+                                    additionalTimesCargo.TimeTypeNr = (int)CalculationTimesTypes.CoretimeEnd;
                                     break;
-                                case (int)Factory.Constant.BERTIDSTYPER.BREAK:
-                                    additionalTimesCargo.TimeTypeNr = (int)Factory.Constant.BERTIDSTYPER.BREAK_END;
+                                case (int)CalculationTimesTypes.BreakStart:
+                                    additionalTimesCargo.TimeTypeNr = (int)CalculationTimesTypes.BreakEnd;
                                     break;
-                                case (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START:
-                                    additionalTimesCargo.TimeTypeNr = (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_END;
+                                case (int)CalculationTimesTypes.LimitedFlextimeStart:
+                                    additionalTimesCargo.TimeTypeNr = (int)CalculationTimesTypes.LimitedFlextimeEnd;
                                     break;
                                 case 100:
                                     additionalTimesCargo.TimeTypeNr = 101;
@@ -666,14 +666,14 @@ namespace Calmeria.Cargo.Beregning
 
             if (comparison == 0)
             {
-                if (x.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.OVERTIME &&
+                if (x.TimeTypeNr == (int)CalculationTimesTypes.OvertimeAfterWorkingtimeEnd &&
                     y.TimeTypeNr != x.TimeTypeNr)
                 {
                     // Two overtime entries at the same moment compare equal, so their order is
                     // left to the sort.
                     comparison = 1; // Overtime must occur after everything
                 }
-                else if (y.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.OVERTIME &&
+                else if (y.TimeTypeNr == (int)CalculationTimesTypes.OvertimeAfterWorkingtimeEnd &&
                          x.TimeTypeNr != y.TimeTypeNr)
                 {
                     comparison = -1; // Overtime must occur after everything
@@ -725,7 +725,7 @@ namespace Calmeria.Cargo.Beregning
                 for (int i = 0; i < breaks.Count; i++)
                 {
                     CalculationTimesCargo breakStartCargo = breaks[i];
-                    if (breakStartCargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.BREAK)
+                    if (breakStartCargo.TimeTypeNr == (int)CalculationTimesTypes.BreakStart)
                     {
                         // Relies on every BREAK having a BREAK_END right after it in the sorted
                         // list. An unpaired last BREAK would index past the end of the list.
@@ -896,7 +896,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindCoreStart(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.CORE_START)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.CoretimeStart)
             {
                 return true;
             }
@@ -906,7 +906,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindCoreEnd(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.CORE_END)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.CoretimeEnd)
             {
                 return true;
             }
@@ -916,8 +916,8 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindBreak(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.BREAK
-                || cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.BREAK_END)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.BreakStart
+                || cargo.TimeTypeNr == (int)CalculationTimesTypes.BreakEnd)
             {
                 return true;
             }
@@ -927,7 +927,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindAutomaticIn(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.AUTOMATIC_IN)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.AutomaticInStemp)
             {
                 return true;
             }
@@ -937,7 +937,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindAutomaticOut(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.AUTOMATIC_OUT)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.AutomaticOutStemp)
             {
                 return true;
             }
@@ -948,7 +948,7 @@ namespace Calmeria.Cargo.Beregning
         private static bool FindRoundingBeforeAfter(CalculationTimesCargo cargo)
         {
 
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.APPRECIATION_TIME)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.RoundingBeforeAfter)
             {
                 return true;
             }
@@ -958,7 +958,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindOvertimeAfterWorkingTimeEnd(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.OVERTIME)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.OvertimeAfterWorkingtimeEnd)
             {
                 return true;
             }
@@ -969,7 +969,7 @@ namespace Calmeria.Cargo.Beregning
         private static bool FindLimitedAbsenceStart(CalculationTimesCargo cargo)
         {
 
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeStart)
             {
                 return true;
             }
@@ -980,7 +980,7 @@ namespace Calmeria.Cargo.Beregning
         private static bool FindLimitedAbsenceEnd(CalculationTimesCargo cargo)
         {
 
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_END)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeEnd)
             {
                 return true;
             }
@@ -990,7 +990,7 @@ namespace Calmeria.Cargo.Beregning
 
         private static bool FindBreakDeductionStart(CalculationTimesCargo cargo)
         {
-            if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.BREAK_DEDUCTION)
+            if (cargo.TimeTypeNr == (int)CalculationTimesTypes.BreakDeductionStart)
             {
                 return true;
             }
@@ -1119,7 +1119,7 @@ namespace Calmeria.Cargo.Beregning
             {
                 // Only limited-absence start and end times split statics. Other row-3 types are
                 // ignored.
-                if (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START || cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_END)
+                if (cargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeStart || cargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeEnd)
                 {
                     foreach (var staticCargo in retur)
                     {
@@ -1138,7 +1138,7 @@ namespace Calmeria.Cargo.Beregning
                                     FravaerSone = staticCargo.FravaerSone,
                                     TilKlokke = staticCargo.TilKlokke,
                                     SluttDag = staticCargo.SluttDag,
-                                    FleksSoneLor = (cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.LIMITED_ABSENCE_START) ? 1 : 0
+                                    FleksSoneLor = (cargo.TimeTypeNr == (int)CalculationTimesTypes.LimitedFlextimeStart) ? 1 : 0
                                 };
                                 newZones.Add(tempStatic);
                             }
@@ -1173,7 +1173,7 @@ namespace Calmeria.Cargo.Beregning
                 {
                     SkjemaNr = cargo.SchemaNr,
                     FraKlokke = cargo.CalculationTimeFromTime,
-                    BerTidsTypeNr = cargo.TimeTypeNr == (int)Factory.Constant.BERTIDSTYPER.OVERTIME && retur.Count > 0 //Added the count check because Offscheme with overtime wasnt being set
+                    BerTidsTypeNr = cargo.TimeTypeNr == (int)CalculationTimesTypes.OvertimeAfterWorkingtimeEnd && retur.Count > 0 //Added the count check because Offscheme with overtime wasnt being set
                        ? retur[retur.Count - 1].BerTidsTypeNr
                        : cargo.TimeTypeNr,
                     DagNummer = cargo.CalculationTimeDayNumber - 1,
@@ -1487,15 +1487,15 @@ namespace Calmeria.Cargo.Beregning
 
             switch (ct.TimeTypeNr)
             {
-                case (int)Factory.Constant.BERTIDSTYPER.CORE_START:
-                case (int)Factory.Constant.BERTIDSTYPER.CORE_END:
-                case (int)Factory.Constant.BERTIDSTYPER.AUTOMATIC_IN:
-                case (int)Factory.Constant.BERTIDSTYPER.AUTOMATIC_OUT:
-                case (int)Factory.Constant.BERTIDSTYPER.APPRECIATION_TIME:
+                case (int)CalculationTimesTypes.CoretimeStart:
+                case (int)CalculationTimesTypes.CoretimeEnd:
+                case (int)CalculationTimesTypes.AutomaticInStemp:
+                case (int)CalculationTimesTypes.AutomaticOutStemp:
+                case (int)CalculationTimesTypes.RoundingBeforeAfter:
                     returnValue = false;
                     break;
 
-                case (int)Factory.Constant.BERTIDSTYPER.OVERTIME:
+                case (int)CalculationTimesTypes.OvertimeAfterWorkingtimeEnd:
                     returnValue = !l.Exists(c => c.FraKlokkeJustertForDato == ct.CalculationTimeFromTimeAdjustedForDate);
                     break;
             }

@@ -245,40 +245,40 @@ namespace Calmeria.Service.Beregning {
 
 				var cargo = new CalculationFormWithRelationsCargo(calculationSchema, inUse);
 				switch (calculationSchema.BerFleksNr) {
-					// int.MinValue is treated as an unset number and falls back to Fleksitid, the
-					// same as an explicit Fleksitid value.
+					// int.MinValue is treated as an unset number and falls back to
+					// FlexiTimeWorkingtimeLength, the same as an explicit FlexiTimeWorkingtimeLength value.
 					case int.MinValue:
-					case (int) WorkingTimeTypeEnum.Fleksitid:
-						cargo.WorkingTimeType = WorkingTimeTypeEnum.Fleksitid;
+					case (int) WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength:
+						cargo.WorkingTimeType = WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength;
 						break;
-					case (int) WorkingTimeTypeEnum.Flekstimer:
-						cargo.WorkingTimeType = WorkingTimeTypeEnum.Flekstimer;
+					case (int) WorkingTimeTypeEnum.FlexiTimeWithZones:
+						cargo.WorkingTimeType = WorkingTimeTypeEnum.FlexiTimeWithZones;
 						break;
-					case (int) WorkingTimeTypeEnum.Kjernetid:
-						cargo.WorkingTimeType = WorkingTimeTypeEnum.Kjernetid;
+					case (int) WorkingTimeTypeEnum.FixedWorkingtime:
+						cargo.WorkingTimeType = WorkingTimeTypeEnum.FixedWorkingtime;
 						break;
 					// Any other BerFleksNr is a key into the flextime calculation list; a key that
 					// is not present there makes the indexer fail and the whole load abort.
-					// FlextimeUpdate 0 gives Kjernetid, FlextimeUpdate 1 with FlexType 1 gives
-					// Flekstimer, and every other combination stays Fleksitid.
+					// FlextimeUpdate 0 gives FixedWorkingtime, FlextimeUpdate 1 with FlexType 1 gives
+					// FlexiTimeWithZones, and every other combination stays FlexiTimeWorkingtimeLength.
 					default:
 						// Read from DB
 						var key = calculationSchema.BerFleksNr;
 
-						cargo.WorkingTimeType = WorkingTimeTypeEnum.Fleksitid;
+						cargo.WorkingTimeType = WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength;
 
 						if (workingTimeType[key].FlextimeUpdate == 0) {
-							cargo.WorkingTimeType = WorkingTimeTypeEnum.Kjernetid;
+							cargo.WorkingTimeType = WorkingTimeTypeEnum.FixedWorkingtime;
 						} else if (workingTimeType[key].FlextimeUpdate == 1 && workingTimeType[key].FlexType == 1) {
-							cargo.WorkingTimeType = WorkingTimeTypeEnum.Flekstimer;
+							cargo.WorkingTimeType = WorkingTimeTypeEnum.FlexiTimeWithZones;
 						}
 
 						break;
 				}
 
-				// Only DognUtvidelseMinus equal to 1 means the schema stretches over a day; every
-				// other value, including an unset one, means week.
-				cargo.StrechsOver = calculationSchema.DognUtvidelseMinus == 1 ? CalculationFormStrechsEnum.Day : CalculationFormStrechsEnum.Week;
+				// Only DognUtvidelseMinus equal to 1 means OverLastDay; every other value, including
+				// an unset one, means OverNextDay.
+				cargo.StrechsOver = calculationSchema.DognUtvidelseMinus == 1 ? CalculationFormStrechsEnum.OverLastDay : CalculationFormStrechsEnum.OverNextDay;
 
 				switch (calculationSchema.BerFrvNr) {
 					// int.MinValue is treated as unset and gives AbsenceLimitsByNormaltime.

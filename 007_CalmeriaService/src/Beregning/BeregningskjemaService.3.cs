@@ -592,9 +592,9 @@ namespace Calmeria.Service.Beregning
 
                     if (notFoundTo)
                     {
-                        // If no later qualifying row exists, the bar runs to Friday. The end time
-                        // stays whatever was set above.
-                        dayTo = CalculationFormDaysEnum.Friday;
+                        // If no later qualifying row exists, the bar runs into the next day. The
+                        // end time stays whatever was set above.
+                        dayTo = CalculationFormDaysEnum.Tomorrow;
                     }
                 }
                 // The last argument is always the minimum value for first-row bars.

@@ -24,9 +24,9 @@ namespace Calmeria.Service.Beregning
 			List<CalculationTimesCargo> ctFourthRow = newTimes.FindAll(SearchByFourthRow);
 			DateTime startTimeTypeNullZone = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 
-			if (calculationFormStrechs == CalculationFormStrechsEnum.Fixed)
+			if (calculationFormStrechs == CalculationFormStrechsEnum.OverLastDay)
 			{
-				// In Fixed mode the null zone starts on the day before the day base, at the
+				// In OverLastDay mode the null zone starts on the day before the day base, at the
 				// configured clock time. For example, a stretch value of 06:30 gives the day base
 				// minus one day plus 6 hours 30 minutes.
 				startTimeTypeNullZone = startTimeTypeNullZone.AddDays(-1).AddHours(CalculationStrechsValue.Hour).AddMinutes(CalculationStrechsValue.Minute);
@@ -42,12 +42,12 @@ namespace Calmeria.Service.Beregning
 						// and DagNummer 0.
 						CalculationStaticCargo newCalculationStatic = new CalculationStaticCargo { SkjemaNr = ct.SchemaNr, FraKlokke = ct.CalculationTimeFromTime, BerTidsTypeNr = ct.TimeTypeNr, DagNummer = ct.CalculationTimeDayNumber - 1, KaregoriNr = ct.CategoryNr, StartDag = ct.CalculationTimeDayNumber - 1 };
 						// Without a following entry that makes zones, the zone is left open-ended.
-						// Its end day is 0 in Fixed mode and 1 otherwise.
+						// Its end day is 0 in OverLastDay mode and 1 otherwise.
 						if (nextCtTimeType == null)
 						{
 							newCalculationStatic.FravaerSone = 0;
 							newCalculationStatic.TilKlokke = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-							if (calculationFormStrechs == CalculationFormStrechsEnum.Fixed)
+							if (calculationFormStrechs == CalculationFormStrechsEnum.OverLastDay)
 							{
 								newCalculationStatic.SluttDag = 0;
 							}
@@ -68,9 +68,9 @@ namespace Calmeria.Service.Beregning
 					}
 				}
 				// This changes an entry of the caller's newTimes list, not a copy made here. In
-				// Fixed mode the first entry's from-time is reset to the day base.
+				// OverLastDay mode the first entry's from-time is reset to the day base.
 				CalculationTimesCargo first = ctFirstRow[0];
-				if (calculationFormStrechs == CalculationFormStrechsEnum.Fixed)
+				if (calculationFormStrechs == CalculationFormStrechsEnum.OverLastDay)
 				{
 					first.CalculationTimeFromTime = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 				}
