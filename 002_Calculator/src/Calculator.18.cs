@@ -27,7 +27,7 @@ namespace Calculator {
 
             long costCenterNumber = 0;
             if (_usesCostCenter && _positionData.Position.CostCenterType == (int)KostnadsstedTypeEnum.FastKostnadsted) {
-                var pos = _positionData.Position.AnsattKostnadsStedList.FirstOrDefault(x => x.KstedType == (int)KostnadStyper.Arbeidssted && x.KstedFraDato <= BerDato
+                var pos = _positionData.Position.AnsattKostnadsStedList.FirstOrDefault(x => x.KstedType == CalculatorConstants.CostCenterTypeFixed && x.KstedFraDato <= BerDato
                     && (x.KstedTilDato >= BerDato || x.KstedTilDato == PublicConstants.DATETIME_MINVALUE_FOR_WINTID()));
                 if (pos?.KstedNr != null) { costCenterNumber = (long)pos.KstedNr; }
             }

@@ -757,7 +757,7 @@ namespace Calculator
 
                                 // Looks up the employee cost centre of the Arbeidssted
                                 // type that is valid on the calculation date.
-                                costCenter = GetCostCenterIdForCostCenterType((int)KostnadStyper.Arbeidssted);
+                                costCenter = GetCostCenterIdForCostCenterType(CalculatorConstants.CostCenterTypeFixed);
                                 break;
 
                             case KostnadsstedTypeEnum.ForrigeKostnadsted:

@@ -33,7 +33,7 @@ namespace Calculator
             }
 
             var rowForOvertimeToTimeOff = _results.DagligResultat.FirstOrDefault(x =>
-                x.JobbNr == jobId && x.KategoriNr == (int) OvertidsTyper.OtUtenTillegg);
+                x.JobbNr == jobId && x.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff);
 
             double factorUsedOnExistingResult;
             bool resultRowForOvertimeToTimeOffExists;
@@ -211,22 +211,22 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Covers the paid overtime-to-time-off categories (Kategorier.Ot1Lonn to Ot4Lonn).
-        /// IsPaidOvertime covers the OvertidsTyper.Ot11 to Ot14 family.
+        /// Covers the paid overtime-to-time-off categories (5 to 8).
+        /// IsPaidOvertime covers the paid overtime categories 11 to 14.
         /// </summary>
         private bool IsOvertimeToTimeOffExtraCategory(int category)
         {
             // Overtidsuttak 50%, 70%, 100%, 120%
-            return category == (int) Kategorier.Ot1Lonn || category == (int) Kategorier.Ot2Lonn ||
-                category == (int) Kategorier.Ot3Lonn || category == (int) Kategorier.Ot4Lonn;
+            return category == CalculatorConstants.Category5_OvertimeOffExtra50 || category == CalculatorConstants.Category6_OvertimeTimeOffExtra100 ||
+                category == CalculatorConstants.Category7_OvertimeTimeOffExtra133 || category == CalculatorConstants.Category8_OvertimeTimeOffExtra200;
         }
 
         private bool IsPaidOvertime(int category)
         {
-            return category == (int) OvertidsTyper.Ot11 ||
-                   category == (int) OvertidsTyper.Ot12 ||
-                   category == (int) OvertidsTyper.Ot13 ||
-                   category == (int) OvertidsTyper.Ot14;
+            return category == CalculatorConstants.Category11_Overtime50 ||
+                   category == CalculatorConstants.Category12_Overtime100 ||
+                   category == CalculatorConstants.Category13_Overtime133 ||
+                   category == CalculatorConstants.Category14_Overtime200;
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Calculator
             }
 
             DagligResultatTabellCargo rowForCategory4 = _results.DagligResultat.FirstOrDefault(x =>
-                x.JobbNr == 0 && x.KategoriNr == (int) OvertidsTyper.OtUtenTillegg);
+                x.JobbNr == 0 && x.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff);
 
             if (rowForCategory4 == null)
             {
@@ -426,7 +426,7 @@ namespace Calculator
                 // Only do for job 0
                 foreach (PelrimexStempParTempRad currentRow in _temporaryResultsList)
                 {
-                    if (currentRow.JobbNr == 0 && currentRow.KategoriNr == (int) OvertidsTyper.OtUtenTillegg &&
+                    if (currentRow.JobbNr == 0 && currentRow.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff &&
                         currentRow.Faktor == factorOnOt4)
                     {
                         sumDone += currentRow.IkkeMultiplisert;
@@ -453,26 +453,26 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Each Kategorier and OvertidsTyper pair of the same level shares one target category. The
-        /// extra-hours category maps to MertidOvertil; anything else returns 0, which means no
-        /// transfer.
+        /// Each pair of categories of the same level (5 with 11, up to 8 with 14) shares one target
+        /// category. The extra-hours category maps to MertidOvertil; anything else returns 0, which
+        /// means no transfer.
         /// </summary>
         private static int FindTransferToCategory(RoundingOffCargo roundingOffCargo, int extraHoursCategory,
             int category)
         {
             switch (category)
             {
-                case (int) Kategorier.Ot1Lonn: // overtidsuttak med lønn (Advarsel - Overtidsuttak 50%)
-                case (int) OvertidsTyper.Ot11:
+                case CalculatorConstants.Category5_OvertimeOffExtra50: // overtidsuttak med lønn (Advarsel - Overtidsuttak 50%)
+                case CalculatorConstants.Category11_Overtime50:
                     return roundingOffCargo.Ot1Overtil;
-                case (int) Kategorier.Ot2Lonn: // overtidsuttak med lønn (Advarsel - Overtidsuttak 70%)
-                case (int) OvertidsTyper.Ot12:
+                case CalculatorConstants.Category6_OvertimeTimeOffExtra100: // overtidsuttak med lønn (Advarsel - Overtidsuttak 70%)
+                case CalculatorConstants.Category12_Overtime100:
                     return roundingOffCargo.Ot2Overtil;
-                case (int) Kategorier.Ot3Lonn: // overtidsuttak med lønn (Advarsel - Overtidsuttak 100%)
-                case (int) OvertidsTyper.Ot13:
+                case CalculatorConstants.Category7_OvertimeTimeOffExtra133: // overtidsuttak med lønn (Advarsel - Overtidsuttak 100%)
+                case CalculatorConstants.Category13_Overtime133:
                     return roundingOffCargo.Ot3Overtil;
-                case (int) Kategorier.Ot4Lonn: // overtidsuttak med lønn (Advarsel - Overtidsuttak 120%)
-                case (int) OvertidsTyper.Ot14:
+                case CalculatorConstants.Category8_OvertimeTimeOffExtra200: // overtidsuttak med lønn (Advarsel - Overtidsuttak 120%)
+                case CalculatorConstants.Category14_Overtime200:
                     return roundingOffCargo.Ot4Overtil;
                 default:
                     if (category == extraHoursCategory)
@@ -685,24 +685,24 @@ namespace Calculator
             {
                 switch (dagligResultatTabell.KategoriNr)
                 {
-                    case (int) OvertidsTyper.OtUtenTillegg: // 4 Advarsel - OT uten tillegg (med grunnlag i ordinær tid)
-                    case (int) OvertidsTyper.Ot11: // 11
-                    case (int) OvertidsTyper.Ot12: // 12
-                    case (int) OvertidsTyper.Ot13: // 13
-                    case (int) OvertidsTyper.Ot14: // 14
-                    case (int) Kategorier.Modifisert: // 21 Advarsel - Modifisert tid
-                    case (int) Kategorier.ModifisertIkkeOvertid: // 22 Advarsel - Modifisert tid ikke overtid
-                        // When rounding before multiplying, category 4 is counted through Ot1Lonn
-                        // to Ot4Lonn of job 0, divided back by their factor, instead of using
+                    case CalculatorConstants.Category4_OvertimeForTimeOff: // 4 Advarsel - OT uten tillegg (med grunnlag i ordinær tid)
+                    case CalculatorConstants.Category11_Overtime50: // 11
+                    case CalculatorConstants.Category12_Overtime100: // 12
+                    case CalculatorConstants.Category13_Overtime133: // 13
+                    case CalculatorConstants.Category14_Overtime200: // 14
+                    case CalculatorConstants.Category21_Weekly50: // 21 Advarsel - Modifisert tid
+                    case CalculatorConstants.Category22_Weekly100: // 22 Advarsel - Modifisert tid ikke overtid
+                        // When rounding before multiplying, category 4 is counted through categories
+                        // 5 to 8 of job 0, divided back by their factor, instead of using
                         // category 4's own multiplied value. For example, 90 minutes at factor 1.5
                         // counts as 60.
-                        if (dagligResultatTabell.KategoriNr == (int) OvertidsTyper.OtUtenTillegg &&
+                        if (dagligResultatTabell.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff &&
                             _doRoundingOffBeforeMultiplying)
                         {
                             // For the computing with doRoundingOffBeforeMultiplying to be correct, receive ar_dag (daily result) 
                             // from category 5/6/7/8 and NOT from category 4
                             bool result4Found = false;
-                            for (int ot = (int) Kategorier.Ot1Lonn; ot <= (int) Kategorier.Ot4Lonn; ++ot)
+                            for (int ot = CalculatorConstants.Category5_OvertimeOffExtra50; ot <= CalculatorConstants.Category8_OvertimeTimeOffExtra200; ++ot)
                             {
                                 if (prodberegning)
                                 {
@@ -741,7 +741,7 @@ namespace Calculator
                             // If no result was found for the other 5/6/7/8 categories, take the one for each 4 that is looped through
                             if (!result4Found)
                             {
-                                // If no Ot1Lonn to Ot4Lonn row exists, ReellTid of category 4 is
+                                // If no category 5 to 8 row exists, ReellTid of category 4 is
                                 // used. This stays 0 if ReellTid was never set.
                                 result += dagligResultatTabell.ReellTid;
                             }
@@ -778,7 +778,7 @@ namespace Calculator
                 // Overtidsuttak uten lønn (pga of statisk tid) (Advarsel - Overtidsuttak grunnlag tom tilgj.tid) (4)
                 resultOvertimeWithoutPay = _results.DagligResultat
                     .FirstOrDefault(x =>
-                        x.JobbNr == 0 && x.KategoriNr == (int) OvertidsTyper.OtUtenTillegg);
+                        x.JobbNr == 0 && x.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff);
             }
 
             List<PelrimexStempParTempRad> avrundList = _temporaryResultsList.GetAllRowsForJobType(monstprod)
@@ -806,7 +806,7 @@ namespace Calculator
                 DagligResultatTabellCargo TimeResult = _results.DagligResultat
                     .FirstOrDefault(x => x.JobbNr == jobbNr && x.KategoriNr == kategoriNr);
 
-                if (kategoriNr == (int) OvertidsTyper.OtUtenTillegg) // 4
+                if (kategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff) // 4
                 {
                     if (dagligResultatResultat > 0 &&
                         (_lastUsedOvertimeCode.OtNullstill == 1 && faktor > 0 && _doRoundingOffBeforeMultiplying) &&
@@ -836,8 +836,8 @@ namespace Calculator
                     }
                 }
 
-                if (kategoriNr == (int) Kategorier.Ot1Lonn || kategoriNr == (int) Kategorier.Ot2Lonn ||
-                    kategoriNr == (int) Kategorier.Ot3Lonn || kategoriNr == (int) Kategorier.Ot4Lonn ||
+                if (kategoriNr == CalculatorConstants.Category5_OvertimeOffExtra50 || kategoriNr == CalculatorConstants.Category6_OvertimeTimeOffExtra100 ||
+                    kategoriNr == CalculatorConstants.Category7_OvertimeTimeOffExtra133 || kategoriNr == CalculatorConstants.Category8_OvertimeTimeOffExtra200 ||
                     kategoriNr == HolidayExtraDaysCategory || kategoriNr == (int) Kategorier.UtbetalersOvertidEkstra)
                 {
                     if (TimeResult != null)
@@ -951,10 +951,10 @@ namespace Calculator
                     }
                 }
 
-                if (kategoriNr == (int) OvertidsTyper.Ot11 || kategoriNr == (int) OvertidsTyper.Ot12 ||
-                    kategoriNr == (int) OvertidsTyper.Ot13 || kategoriNr == (int) OvertidsTyper.Ot14 ||
-                    kategoriNr == (int) Kategorier.Modifisert ||
-                    kategoriNr == (int) Kategorier.ModifisertIkkeOvertid)
+                if (kategoriNr == CalculatorConstants.Category11_Overtime50 || kategoriNr == CalculatorConstants.Category12_Overtime100 ||
+                    kategoriNr == CalculatorConstants.Category13_Overtime133 || kategoriNr == CalculatorConstants.Category14_Overtime200 ||
+                    kategoriNr == CalculatorConstants.Category21_Weekly50 ||
+                    kategoriNr == CalculatorConstants.Category22_Weekly100)
                 {
                     if (dagligResultatResultat > 0)
                     {

@@ -953,12 +953,12 @@ namespace Calculator
             int totMinMaksOt = 0;
             if (overtiKategori == (int)SystemOTKategoriKode.overtid)
             {
-                overtiKategori = (int)SystemOTKategoriKode.normaltid;
+                overtiKategori = CalculatorConstants.Category1_NormalTime;
             }
             List<PelrimexStempParTempRad> alleStemppar = this._temporaryResultsList.GetAllRowsForJobType(monstprod);
             switch (overtiKategori)
             {
-                case (int)SystemOTKategoriKode.normaltid:
+                case CalculatorConstants.Category1_NormalTime:
                     if (minmaksRad.MaksBrukArbLengde == 1)
                     {
                         ot_maks = GetWorkHoursLenght(monstprod);
@@ -974,7 +974,7 @@ namespace Calculator
                         int ot_mot_kat = minmaksRad.NormOverTil;
                         if (ot_mot_kat == 0)
                         {
-                            ot_mot_kat = (int)SystemOTKategoriKode.overtid1;
+                            ot_mot_kat = CalculatorConstants.Category11_Overtime50;
                         }
                         totMinMaksOt = FinnNormaltidIsonen(alleStemppar, sone);
                         // Excess equals the normal time in the zone (zone 1 and JukseNorm
@@ -1012,7 +1012,7 @@ namespace Calculator
 
                         if (totMinOt > 0)
                         {
-                            List<PelrimexStempParTempRad> alleStempParTempRaderKat1 = alleStempParTempRaderSOne.FindAll(x => x.KategoriNr == (int)SystemOTKategoriKode.normaltid);
+                            List<PelrimexStempParTempRad> alleStempParTempRaderKat1 = alleStempParTempRaderSOne.FindAll(x => x.KategoriNr == CalculatorConstants.Category1_NormalTime);
                             //Flytt på sonen først
                             int normaltidIKategori = 0;
                             int ot_mot_kat_rad = 0;
@@ -1062,7 +1062,7 @@ namespace Calculator
                             // hours.
                             if (totMinOt > 0)
                             {
-                                List<PelrimexStempParTempRad> HELEPERIODEN = alleStemppar.FindAll(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == (int)SystemOTKategoriKode.normaltid);
+                                List<PelrimexStempParTempRad> HELEPERIODEN = alleStemppar.FindAll(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
 
 
                                 if (HELEPERIODEN.Any())
@@ -1073,11 +1073,11 @@ namespace Calculator
                                     {
 
 
-                                        firstNormalTime = HELEPERIODEN.FirstOrDefault(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == (int)SystemOTKategoriKode.normaltid);
+                                        firstNormalTime = HELEPERIODEN.FirstOrDefault(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
                                     }
                                     else
                                     {
-                                        firstNormalTime = HELEPERIODEN.LastOrDefault(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == (int)SystemOTKategoriKode.normaltid);
+                                        firstNormalTime = HELEPERIODEN.LastOrDefault(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
                                     }
 
                                     if (firstNormalTime != null)
@@ -1100,19 +1100,19 @@ namespace Calculator
 
                     }
                     break;
-                case (int)SystemOTKategoriKode.overtid1:
+                case CalculatorConstants.Category11_Overtime50:
                     ot_maks = (int)minmaksRad.MaksOt1.TimeOfDay.TotalMinutes;
                     break;
-                case (int)SystemOTKategoriKode.overtid2:
+                case CalculatorConstants.Category12_Overtime100:
                     ot_maks = (int)minmaksRad.MaksOt2.TimeOfDay.TotalMinutes;
                     break;
-                case (int)SystemOTKategoriKode.overtid3:
+                case CalculatorConstants.Category13_Overtime133:
                     ot_maks = (int)minmaksRad.MaksOt3.TimeOfDay.TotalMinutes;
                     break;
                 default:
                     break;
             }
-            if (kategori == (int)SystemOTKategoriKode.overtid1 || kategori == (int)SystemOTKategoriKode.overtid2 || kategori == (int)SystemOTKategoriKode.overtid3)
+            if (kategori == CalculatorConstants.Category11_Overtime50 || kategori == CalculatorConstants.Category12_Overtime100 || kategori == CalculatorConstants.Category13_Overtime133)
             {
                 if (ot_maks > 0)
                 {
@@ -1143,7 +1143,7 @@ namespace Calculator
         private int FinnNormaltidIsonen(List<PelrimexStempParTempRad> alleStempParTempRader, int sone)
         {
             int NormaltidenIIsoneMinutter = 0;
-            IEnumerable<PelrimexStempParTempRad> NormaltidenIIsone = alleStempParTempRader.Where(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == (int)SystemOTKategoriKode.normaltid);
+            IEnumerable<PelrimexStempParTempRad> NormaltidenIIsone = alleStempParTempRader.Where(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
             if (NormaltidenIIsone != null)
             {
                 foreach (PelrimexStempParTempRad rad in NormaltidenIIsone)

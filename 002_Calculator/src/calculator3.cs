@@ -66,7 +66,7 @@ namespace Calculator {
                     // absence zone 1. Otherwise break flex is removed, unless a type 25 zone rule
                     // asks for a custom break.
                     if (_beholdPausefleksVedOT) {
-                        var rad = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == (int) RangeConfig.TimesType.RegularHours && x.JobbNr == 0 && x.FravSone == 1);
+                        var rad = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == CalculatorConstants.Category1_NormalTime && x.JobbNr == 0 && x.FravSone == 1);
 
                         if (rad != null) {
                             rad.JukseNorm -= _breakFlexMinutes;
@@ -197,14 +197,14 @@ namespace Calculator {
             var pauseRegelNr = _calculationSchemeContentMusteringScheme.BreakRule;
             var trekkKat = _globalData.PauseregelListe[pauseRegelNr].TrekkKategoriUlovlig;
 
-            var res = _results.DagligResultat.FirstOrDefault(x => x.KategoriNr == (int) RangeConfig.TimesType.BreakFlextime);
+            var res = _results.DagligResultat.FirstOrDefault(x => x.KategoriNr == CalculatorConstants.Category2_Flex);
 
             if (res != null) {
                 res.DagligResultatResultat = 0;
                 res.DagligResultatResultatMin = 0;
             }
 
-            if (trekkKat > 0 && trekkKat != (int) RangeConfig.TimesType.BreakFlextime) {
+            if (trekkKat > 0 && trekkKat != CalculatorConstants.Category2_Flex) {
                 res = _results.DagligResultat.FirstOrDefault(x => x.JobbNr == 0 && x.KategoriNr == trekkKat);
 
                 if (res != null) {
