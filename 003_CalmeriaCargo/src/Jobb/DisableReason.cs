@@ -9,8 +9,6 @@ namespace Calmeria.Cargo.Jobb
         /// Why a field is disabled.
         /// </summary>
         DisabledFromSettings,
-        SomeHaveAccessSomeDont,
-        NotInUse,
-        PositionsHaveDifferentJobChoiceMethods,
+        SomeHaveAccessSomeDont
     }
 }

@@ -80,11 +80,11 @@ namespace Calmeria.Service.Jobb
                 var isMixOfSelectionTypesInPositions = positionCargos.Any(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.JobSearch) &&
                     positionCargos.Any(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.JobSearch);
                 // Job addition is kept only when every position uses search; no positions, or none
-                // that search, disable it as not in use.
+                // that search, disable it: the positions' job choice settings leave it unused.
                 if (positionCargos.IsNullOrEmpty() || positionCargos.TrueForAll(x => x.JobChoiceMethod != PositionJobChoiceMethodEnum.JobSearch))
-                    jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.NotInUse);
+                    jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.DisabledFromSettings);
                 else if (isMixOfSelectionTypesInPositions)
-                    jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.PositionsHaveDifferentJobChoiceMethods);
+                    jobAdditionSettings = GetJobAdditionSettingsWhenDisabled(DisableReason.SomeHaveAccessSomeDont);
             }
             return jobAdditionSettings;
         }
@@ -355,14 +355,14 @@ namespace Calmeria.Service.Jobb
             // together, not on the active flag alone.
             var jobAdditionIsEnabled = IsJobAdditionEnabled(newJobAdditionIsActive, pfieldLevelValue, hashSystem);
             // When disabled, level, name and required are all cleared so callers never see
-            // leftover values with the NotInUse reason.
+            // leftover values with the DisabledFromSettings reason.
             return new JobAdditionSettings
             {
                 PfieldLevel = jobAdditionIsEnabled ? pfieldLevel : null,
                 IsRequired = jobAdditionIsEnabled & requiredIsSet,
                 PfieldLevelName = jobAdditionIsEnabled ? GetPfieldLevelName(pfieldLevel, t) : null,
                 IsEnabled = jobAdditionIsEnabled,
-                DisableReason = jobAdditionIsEnabled ? null : (DisableReason?)DisableReason.NotInUse
+                DisableReason = jobAdditionIsEnabled ? null : (DisableReason?)DisableReason.DisabledFromSettings
             };
         }
     }
