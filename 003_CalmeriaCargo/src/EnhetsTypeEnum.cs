@@ -7,8 +7,5 @@ namespace Calmeria.Cargo
     {
         Avdeling = 0,
         Firma = 1,
-        Area = 2,
-        Hovedenheter = 3,
-        Unknown = 4,
     }
 }

@@ -9,6 +9,5 @@ namespace Calmeria.Cargo
         Male = 1,
         Female = 2,
         Other = 3,
-        Indeterminate = 4,
     }
 }

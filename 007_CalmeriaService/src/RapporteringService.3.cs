@@ -49,7 +49,7 @@ namespace Calmeria.Service
             doc.LoadXml("<Rapport></Rapport>");
             try
             {
-                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Area, transaction);
+                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
 
                 EmployeeAssignmentCargoDictionaryList ansattListe = cargo.AnsattListe;
                 EmployeeService employeeService = new EmployeeService();

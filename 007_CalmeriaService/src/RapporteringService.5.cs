@@ -67,7 +67,7 @@ namespace Calmeria.Service
             {
                 // Department names keyed by department number. A row whose employee department is
                 // not a key here fails with an exception and aborts the whole report.
-                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Unknown, transaction);
+                _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
 
                 var temp = cargo.AnsattListe;
                 var employeeService = new EmployeeService();

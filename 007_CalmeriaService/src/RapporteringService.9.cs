@@ -247,7 +247,7 @@ namespace Calmeria.Service
                                                                            transactionHandled);
 
                 var enhetService = new EnhetService();
-                var departments = enhetService.ListEnhet(EnhetsTypeEnum.Hovedenheter, transactionHandled);
+                var departments = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transactionHandled);
                 // Shared across all three AddValuesToList calls, so one employee's entry can
                 // collect registered, planned and deviation data.
                 var absenceCodeEmployeesDictionary = new Dictionary<long, AbsenceCodesEmployeeCargo>();

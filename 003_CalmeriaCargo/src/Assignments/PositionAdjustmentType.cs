@@ -1,11 +1,11 @@
 namespace Calmeria.Cargo.Assignments
 {
     /// <summary>
-    /// AddViewNodes is 0 and AdjustmentFound is 1.
+    /// AddViewNodes is 0 and DeletedOrAdded is 1.
     /// </summary>
     public enum PositionAdjustmentType
     {
         AddViewNodes,
-        AdjustmentFound
+        DeletedOrAdded
     }
 }

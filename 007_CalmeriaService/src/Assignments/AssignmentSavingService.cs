@@ -290,7 +290,7 @@ namespace Calmeria.Service.Assignments
                 changesFromDepartments.PositionsToChangeReadOnlyOn.Count > 0
                 || changesFromDeletionOrReadOnly.PositionsToChangeReadOnlyOn.Count > 0)
             {
-                adjustmentType = PositionAdjustmentType.AdjustmentFound;
+                adjustmentType = PositionAdjustmentType.DeletedOrAdded;
             }
 
             return GetCombinedAdjustmentResult(completeSetOfPositionPelrimexDeleted, changesFromDepartments,
@@ -629,7 +629,7 @@ namespace Calmeria.Service.Assignments
             if (deleteOnePosition || deleteAll)
             {
                 var adjustmentResult = PositionAdjustmentResult.GetEmptyAdjustmentResult();
-                adjustmentResult.AdjustmentType = PositionAdjustmentType.AdjustmentFound;
+                adjustmentResult.AdjustmentType = PositionAdjustmentType.DeletedOrAdded;
 
                 var positions = ListPositionsToDeleteFromOptions(filteredPositions, options.PositionIdDeleted,
                     deleteOnePosition);
@@ -673,7 +673,7 @@ namespace Calmeria.Service.Assignments
                 ? options.SetAllToReadOnlyState!.Value
                 : options.PositionToSetReadOnlyOn!.ReadOnly;
 
-            adjustmentResult.AdjustmentType = PositionAdjustmentType.AdjustmentFound;
+            adjustmentResult.AdjustmentType = PositionAdjustmentType.DeletedOrAdded;
             var (assignmentsAdjusted, positionsToChangeReadOnlyOn, positionsAdded) =
                 ListPositionAssignmentsAdjustedFromReadOnly(positions, readOnlyStateToSet);
 

@@ -69,7 +69,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     departments?.Keys, null, positionCategories?.Keys, fodselsAarFraTil, stillingMin, stillingMax, transaction);
                 employeeWithPositionsListFemale = this.EliminateDuplicateEmployees(employeeWithPositionsListFemale);
                 var employeeWithPositionsListIndeterminate = this._sqlDb.ListAllEmployeesGenderGroupAge(
-                    new List<GenderEnum> { GenderEnum.Indeterminate }, reportCargo.BrukerId, interval,
+                    new List<GenderEnum> { GenderEnum.Other }, reportCargo.BrukerId, interval,
                     departments?.Keys, null, positionCategories?.Keys, fodselsAarFraTil, stillingMin, stillingMax, transaction);
                 employeeWithPositionsListIndeterminate = this.EliminateDuplicateEmployees(employeeWithPositionsListIndeterminate);
                 var employeeWithPositionsListUnspecified = this._sqlDb.ListAllEmployeesGenderGroupAge(
@@ -109,7 +109,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                     if (employeeWithPositionsListIndeterminate?.Count > 0)
                     {
-                        CalculateAndPlaceAbsenceBasedOnGender(employeeWithPositionsListIndeterminate, reportCargo, group, GenderEnum.Indeterminate, value,
+                        CalculateAndPlaceAbsenceBasedOnGender(employeeWithPositionsListIndeterminate, reportCargo, group, GenderEnum.Other, value,
                             departments, null, positionCategories, interval, transaction);
                     }
 
@@ -204,7 +204,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 // per gender, and only genders that are present get a result row.
                 bool hasMales = emplWithPostList.Exists(x => x.Gender == GenderEnum.Male);
                 bool hasFemales = emplWithPostList.Exists(x => x.Gender == GenderEnum.Female);
-                bool hasIndeterminates = emplWithPostList.Exists(x => x.Gender == GenderEnum.Indeterminate);
+                bool hasIndeterminates = emplWithPostList.Exists(x => x.Gender == GenderEnum.Other);
                 bool hasUnspecifieds = emplWithPostList.Exists(x => x.Gender == GenderEnum.NotSpecified);
 
                 var resultCargo = new AbsenceStatisticsResultsCargo()
@@ -229,7 +229,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                 if (hasIndeterminates)
                 {
-                    PlaceResultsBasedOnGenderSimplified(group, value, GenderEnum.Indeterminate, departments, firms, positionCategories, birthDateFromTo,
+                    PlaceResultsBasedOnGenderSimplified(group, value, GenderEnum.Other, departments, firms, positionCategories, birthDateFromTo,
                         positionMin, positionMax, interval, dataMap, t);
                 }
 

@@ -87,10 +87,10 @@ public class ShiftReplacementService : WorkScheduleBaseService
         {
             replacementModel.AmlInfo = amlCalc.GetReplacementAmlInfo(replacementModel.PositionId, replacementModel.EmployeeId, options.Filters.Date);
 
-            // If there are AML violations, and the replaced shift is not unpublished, the employee cannot see the published shift.
-            var employeeCanSeePublishedShift = replacementModel.AmlInfo?.Violations?.Count > 0 && !replacedShiftListingStatuses.Contains(EmployeeListingStatus.Unpublished);
+            // If there are AML violations, and the replaced shift was not published to employees breaking AML, the employee cannot see the published shift.
+            var employeeCanSeePublishedShift = replacementModel.AmlInfo?.Violations?.Count > 0 && !replacedShiftListingStatuses.Contains(EmployeeListingStatus.BreaksAml);
             // Reuses the AML check above: CanSeePublishedShift is cleared when the candidate has
-            // violations and the listing statuses lack Unpublished. Being AND-ed with the stored
+            // violations and the listing statuses lack BreaksAml. Being AND-ed with the stored
             // value, it can only turn visibility off, never on.
             replacementModel.CanSeePublishedShift = !employeeCanSeePublishedShift && replacementModel.CanSeePublishedShift;
         }

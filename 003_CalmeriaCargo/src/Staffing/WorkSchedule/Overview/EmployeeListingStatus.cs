@@ -11,7 +11,6 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
         OnlyPublished = 3,          // Exists only as a published shift
         BreaksAml = 4,   // The day breaks AML rules for available days
         WorkingSameDayViaShiftType = 5, // The employee is working the same day (via same shifttype)
-        WorkingSameDayViaScheme = 6,    // The employee is working the same day (via same schedule/schedule per day)
-        Unpublished = 7
+        WorkingSameDayViaScheme = 6     // The employee is working the same day (via same schedule/schedule per day)
     }
 }
