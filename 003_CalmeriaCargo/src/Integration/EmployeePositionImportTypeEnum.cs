@@ -19,21 +19,8 @@ namespace Calmeria.Cargo.Integration
         /// </summary>
         SnapshotImportByFirm = 3,
         /// <summary>
-        /// Import of the employee with the positions in the record only (EmployeeImport); existing positions are not ended implicitly.
-        /// </summary>
-        All = 4,
-        /// <summary>
-        /// Position import that may carry a Deleted flag per position.
-        /// </summary>
-        Delete = 5,
-        /// <summary>
         /// Position import of ISR employee records.
         /// </summary>
-        IsrEmployee = 6,
-        /// <summary>
-        /// Position changes made in WinTid itself (start and end of a position): only the positions
-        /// given are changed, none is ended or deleted implicitly.
-        /// </summary>
-        Wtt = 7
+        IsrEmployee = 4
     }
 }

@@ -293,7 +293,7 @@ namespace Calmeria.Service.Ansatt
 					TranslateEphActionsToEpsh(eph, positions, personFromDb);
 					// Every change from the loop above is persisted in one snapshot save inside
 					// this transaction.
-					personService.SavePersonSnapshot(personFromDb, positions, EmployeePositionImportTypeEnum.Wtt, true, t);
+					personService.SavePersonSnapshot(personFromDb, positions, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, true, t);
 				}
 			}
 			catch (Exception ex)

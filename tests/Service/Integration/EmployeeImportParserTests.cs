@@ -6,6 +6,7 @@ using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Person;
 using Calmeria.Service.Integration.Import;
@@ -136,6 +137,19 @@ namespace Backend.Tests.Service.Integration
 
             Assert.Equal(2, fix(EmployeeImportCalendarListSetting.Overwrite).AnsattKalenderList.Single().Second);
             Assert.Equal(1, fix(EmployeeImportCalendarListSetting.Ignore).AnsattKalenderList.Single().Second);
+        }
+
+        [Fact]
+        public void TheDeletedFieldIsTakenByTheImportThatDeletesOnlyFlaggedPositions()
+        {
+            var position = new EmployeePositionCargoWithRelations(17, new DateTime(2026, 1, 1)) { IsNew = false };
+            IDictionary<string, object> input = new ExpandoObject();
+            input["Deleted"] = true;
+
+            EmployeeImportHelper.GetPositionPropertySetters(null, () => null, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, null)["Deleted"](input, new PersonCargoNew(), position, null);
+
+            Assert.True(position.IsDeleted);
+            Assert.False(EmployeeImportHelper.GetPositionPropertySetters(null, () => null, EmployeePositionImportTypeEnum.SnapshotImport, null).ContainsKey("Deleted"));
         }
     }
 }

@@ -426,7 +426,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                 // The save takes the full set of positions, so positions not touched by this
                 // import are loaded from the database and sent along with the new or updated one.
                 var positionList = _personService.LoadMissingPositionsInListFromDb(person, newAndUpdatedPositions, null, t);
-                var personId = _personService.SavePersonSnapshot(person, positionList, EmployeePositionImportTypeEnum.All, true, t);
+                var personId = _personService.SavePersonSnapshot(person, positionList, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, true, t);
 
                 return personId;
             });

@@ -21,10 +21,10 @@ namespace Calmeria.Service.Integration.Import.Employee
     {
         /// <summary>
         /// The position setters of the employee import, whose positions are saved as
-        /// EmployeePositionImportTypeEnum.All: no handler for a Deleted field.
+        /// EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate.
         /// </summary>
         public static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetPositionPropertySetters(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, ITraceLog Log)
-            => GetPositionPropertySetters(_supportData, getHeader, EmployeePositionImportTypeEnum.All, Log);
+            => GetPositionPropertySetters(_supportData, getHeader, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, Log);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Dictionary<string, Action<dynamic, PersonCargoNew, EmployeePositionCargoWithRelations, EmployeeImportSupportData>> GetPositionPropertySetters(EmployeeImportSupportData _supportData, Func<dynamic> getHeader, EmployeePositionImportTypeEnum importType, ITraceLog Log)
@@ -67,9 +67,10 @@ namespace Calmeria.Service.Integration.Import.Employee
         }
     };
 
-            // The deletion flag is registered only for delete imports, so on any other import type
-            // an incoming Deleted field finds no handler.
-            if (importType == EmployeePositionImportTypeEnum.Delete)
+            // The deletion flag is registered only for imports that delete just the positions
+            // flagged as deleted; a snapshot import deletes the positions it lacks, so there an
+            // incoming Deleted field finds no handler.
+            if (importType == EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate)
             {
                 map["Deleted"] = (input, person, position, supportData) =>
                     position.IsDeleted = input.Deleted;
