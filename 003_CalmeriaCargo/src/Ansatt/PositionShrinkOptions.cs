@@ -10,7 +10,6 @@ namespace Calmeria.Cargo.Ansatt
         NewPosition,
         Delete,
         RejectHistoricalChanges,
-        DelEnkeltdager,
         Keep,
         UpdateExistingOrAddNew,
         // The two ShrinkAccordingTo options are combined with | by callers, so they take bits of their own.

@@ -177,10 +177,10 @@ namespace Calmeria.Service.Ansatt
                 // an open-ended position still has a non-null EndDate.
                 newPositionCargo.EndDate = endDate ?? PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
                 newPositionCargo.Description = description;
-                // Creation goes through the start/end change path with single-day shrinking, so
+                // Creation goes through the start/end change path with the Delete shrink option, so
                 // any adjustment to other positions is reported in Actions. validateOnly is passed
                 // through, so a dry run returns the same actions without changing data.
-                actions = ChangeEmployeePositionStartEnd(newPositionCargo, managerId, PositionShrinkOptions.DelEnkeltdager, validateOnly, t).Actions.ToList();
+                actions = ChangeEmployeePositionStartEnd(newPositionCargo, managerId, PositionShrinkOptions.Delete, validateOnly, t).Actions.ToList();
 
                 // A validation-only run inserts nothing, so there is no row to read back and the
                 // check is skipped.
