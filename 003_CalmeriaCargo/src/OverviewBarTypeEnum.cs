@@ -11,8 +11,5 @@ namespace Calmeria.Cargo
         RegistrationBar = 4, 
         DescriptionBar = 5,
         MilestoneBar = 6,
-        PositionShift = 7,
-        Schema = 8,
-        UnassignedShift = 9,
     }
 }

@@ -765,8 +765,8 @@ namespace Calmeria.Service
                 // The bar type comes from the shift type but is overwritten by the registration
                 // type below unless setBarTypeToReg is false. Only the schedule bar passes false.
                 registrationBar.BarType = shift.Type == ShiftTypeEnum.PrimaryShift
-                    ? OverviewBarTypeEnum.PositionShift
-                    : OverviewBarTypeEnum.UnassignedShift;
+                    ? OverviewBarTypeEnum.PrimaryShift
+                    : OverviewBarTypeEnum.AdditionalShift;
             }
 
             if (setBarTypeToReg)
@@ -1376,7 +1376,7 @@ namespace Calmeria.Service
                         // Only get daily staffing info if setup of position has staffing on
                     };
 
-                    var barType = OverviewBarTypeEnum.Schema;
+                    var barType = OverviewBarTypeEnum.Standard;
                     int schemaNr = Int32.MinValue;
                     if (dailyOverviewCargo.DagligResultat.BeregningSkjemaInfo.MSkjemaCargo != null)
                     {
@@ -1387,7 +1387,7 @@ namespace Calmeria.Service
                     if (dailyOverviewCargo.HasSubstitutedShift)
                     {
                         schemaNr = substitutedShift.Requests.FirstOrDefault(x => x.IsApproved).Mskjema;
-                        barType = OverviewBarTypeEnum.PositionShift;
+                        barType = OverviewBarTypeEnum.PrimaryShift;
                     }
 
                     // Local var to hold schema data for the daily overview cargo's from/to schedule
@@ -1405,7 +1405,7 @@ namespace Calmeria.Service
                     if (workSchemaZone == null && systemlicense_staffing && substitutedShift != null)
                     {
                         workSchemaZone = allSkjemaSoner.FirstOrDefault(bssc => bssc.SkjemaNr == substitutedShift.OriginalMskjema);
-                        barType = OverviewBarTypeEnum.PositionShift;
+                        barType = OverviewBarTypeEnum.PrimaryShift;
                     }
 
                     // Create schedule bar cargo based upon the start of the schedule zone
@@ -1669,7 +1669,7 @@ namespace Calmeria.Service
             
             // Normal working hours are only added when the schedule bar comes from the position's
             // own schema, not from a shift.
-            if ((hasDeptInfo || setReplacementFrom) && dailyOverviewCargo.Skjema != null && dailyOverviewCargo.Skjema.BarType == OverviewBarTypeEnum.Schema)
+            if ((hasDeptInfo || setReplacementFrom) && dailyOverviewCargo.Skjema != null && dailyOverviewCargo.Skjema.BarType == OverviewBarTypeEnum.Standard)
             {
                 dailyOverviewCargo.DeptInfoTooltip += GetDailyOverviewNormalWorkHoursOutOfDeptTooltip(dailyOverviewCargo, departmentsMap);
             }

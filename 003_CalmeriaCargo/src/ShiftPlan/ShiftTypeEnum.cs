@@ -24,17 +24,5 @@ namespace Calmeria.Cargo.ShiftPlan
         /// Type of 1. Ekstravakt. Anses som ikke-primær vakt.
         /// </summary>
         AdditionalShift = 1,
-        /// <summary>
-        /// Servicevakt: listed for a position without the rest checks.
-        /// </summary>
-        Service = 2,
-        /// <summary>
-        /// Innkalling: a shift published to stand in for a position over an interval.
-        /// </summary>
-        Indkalling = 3,
-        /// <summary>
-        /// Not a stored type: a filter value that matches a shift of any type.
-        /// </summary>
-        All = 4,
     }
 }

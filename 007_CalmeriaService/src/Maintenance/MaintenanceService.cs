@@ -929,8 +929,9 @@ namespace Calmeria.Service.Maintenance
 
             //Do not allow saving in a date that is covered by applicable shift definitions 
             var overlappingShiftRegistrations = _shiftService.CheckIfPositionAssignedToShiftsOnDate(
-                positionId, date, date, t, ShiftTypeEnum.All, true);
-            // A scheme change is refused on any date where the position is assigned to a shift.
+                positionId, date, date, t, ShiftTypeEnum.PrimaryShift, true);
+            // A scheme change is refused on any date where the position is assigned to a primary
+            // shift, whose calendar deviation sets the day's scheme.
             if(overlappingShiftRegistrations != null)
             {
                 throw new UnauthorizedAccessException(WinTid.WinTid_ShiftPlan_ShiftSchemaChangeInDfu);

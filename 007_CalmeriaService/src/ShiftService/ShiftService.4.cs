@@ -401,7 +401,7 @@ namespace Calmeria.Service.ShiftService
                 // Dates are cut to midnight, so any time of day on fromDate or toDate still
                 // includes the whole day. Returns the first matching shift or null when none.
                 var response = ListPublishedShiftsInIntervalContainingPositionsInList(fromDate.Date, toDate.Date, new List<long>() { positionId }, trans)
-                    .FirstOrDefault(x => checkShiftType && shiftType != ShiftTypeEnum.All ? x.IsApprovedFor(positionId) && x.Type == shiftType : x.IsApprovedFor(positionId));
+                    .FirstOrDefault(x => checkShiftType ? x.IsApprovedFor(positionId) && x.Type == shiftType : x.IsApprovedFor(positionId));
                 Log.TraceExit(response);
                 return response;
             }

@@ -108,10 +108,11 @@ namespace Calmeria.Service.ShiftService
                         var sameDateOfPositionUnavailability = unavailabilityList.FirstOrDefault(x => x.Dato == publishedShift.Date.Date && x.AnsattNr == positionId);
                         var dayBeforePositionUnavailability = unavailabilityList.FirstOrDefault(x => x.Dato == publishedShift.Date.Date.AddDays(-1) && x.AnsattNr == positionId);
                         var dayAfterPositionUnavailability = unavailabilityList.FirstOrDefault(x => x.Dato == publishedShift.Date.Date.AddDays(1) && x.AnsattNr == positionId);
-                        // Service-type shifts, dates in reserveDatesForPosition and shifts with an
-                        // approve conflict are added without any rest check. For the remaining
+                        // Additional shifts (which sit beside the position's own work day), dates in
+                        // reserveDatesForPosition and shifts with an approve conflict are added
+                        // without any rest check. For the remaining
                         // shifts, the three CanRequestPublishedShiftOnDate calls below decide.
-                        var serviceShift = publishedShift.Type == ShiftTypeEnum.Service || reserveDatesForPosition.Contains(publishedShift.Date) || approveConflict;
+                        var serviceShift = publishedShift.Type == ShiftTypeEnum.AdditionalShift || reserveDatesForPosition.Contains(publishedShift.Date) || approveConflict;
                         
                         // The checks run in order: same day (offset 0), then the day before (-1),
                         // then the day after (1). Each check runs only if the previous one passed,

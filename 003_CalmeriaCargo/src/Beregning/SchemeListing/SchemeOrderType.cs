@@ -12,7 +12,6 @@ namespace Calmeria.Cargo.Beregning.SchemeListing
         WorkHours,
         StartTime,
         EndTime,
-        Selected,
-        None
+        Selected
     }
 }

@@ -20,14 +20,14 @@ namespace Calmeria.Service.Beregning.SchemeListing
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static CalculationSchemeSelectionItem GetSchemeModel(int schemeId, ITransactionHelper? transaction)
         {
-            // Asks for at most one row, starting at offset 0, unordered, filtered on the scheme id
+            // Asks for at most one row, starting at offset 0, ordered by scheme number, filtered on the scheme id
             // column by the id as text; the final true is taken as GetById, which skips the
             // per-user filter.
             var selections = ListCalculationSchemeSelectionItemPartsForUser(new CalculationSchemeLoadingOptions(
                 true,
                 1,
                 0,
-                SchemeOrderType.None,
+                SchemeOrderType.Number,
                 schemeId.ToString(),
                 true
             )
