@@ -6,7 +6,6 @@ namespace Calmeria.Cargo.DashboardWidgets
     public enum WidgetChartType
     {
         Bar,
-        Line,
-        Stacked
+        Line
     }
 }

@@ -14,6 +14,5 @@ namespace Calmeria.Cargo.DashboardWidgets
 
         Green = 20,
         LightGreen,
-        Primary = 30
     }
 }

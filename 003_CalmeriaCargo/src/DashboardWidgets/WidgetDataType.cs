@@ -9,10 +9,6 @@ namespace Calmeria.Cargo.DashboardWidgets
         String,
         Date,
         DateAndTime,
-        Slot,
-        Int,
-        Decimal,
-        MilestoneType,
-        YearMonth
+        Slot
     }
 }

@@ -12,13 +12,6 @@ namespace Calmeria.Cargo.DashboardWidgets
         AmlDayViolation,
         AmlWeekOverview,
         Milestones,
-        VacationBalance,
-        Chart,
-        Table,
-        Custom,
-        OvertimeGraph,
-        SaldoGraph,
-        TeamDistributionGraph,
-        TimeDistributionGraph
+        VacationBalance
     }
 }

@@ -35,10 +35,10 @@ namespace Calmeria.Service.Dashboard
             // unused.
             var widgetTypes = new List<(WidgetType, string)>
             {
-                (WidgetType.TeamDistributionGraph, nameof(TeamDistributionGraphWidget.DepartmentId)),
-                (WidgetType.OvertimeGraph, nameof(OvertimeGraphWidget.DepartmentId)),
-                (WidgetType.SaldoGraph, nameof(SaldoGraphWidget.DepartmentId)),
-                (WidgetType.TimeDistributionGraph, nameof(TimeDistributionGraphWidget.DepartmentId)),
+                (WidgetType.AmlWeekOverview, nameof(TeamDistributionGraphWidget.DepartmentId)),
+                (WidgetType.OvertimeStatistics, nameof(OvertimeGraphWidget.DepartmentId)),
+                (WidgetType.VacationBalance, nameof(SaldoGraphWidget.DepartmentId)),
+                (WidgetType.AmlDayViolation, nameof(TimeDistributionGraphWidget.DepartmentId)),
                 (WidgetType.AbsenceStatistics, nameof(AbsenceStatisticsWidget.DepartmentId))
             };
 

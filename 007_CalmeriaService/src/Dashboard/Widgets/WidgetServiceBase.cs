@@ -75,7 +75,7 @@ namespace Calmeria.Service.Dashboard.Widgets
             var idColumn = new WidgetDropdownDisplayColumn(isAlphaDepartment ? "IdToDisplay" : "DepartmentId", WinTid.NumberShort);
             var nameColumn = new WidgetDropdownDisplayColumn("DepartmentName", WinTid.Name);
 
-            return new WidgetDropdownOption<DepartmentNameNrCargo>(depIdKey, new List<WidgetDropdownDisplayColumn> { idColumn, nameColumn }, WinTid.SelectDepartments, WidgetDataType.Int, !useDataList, true, departmentMap.Values.ToList(), true, "DepartmentId");
+            return new WidgetDropdownOption<DepartmentNameNrCargo>(depIdKey, new List<WidgetDropdownDisplayColumn> { idColumn, nameColumn }, WinTid.SelectDepartments, WidgetDataType.Number, !useDataList, true, departmentMap.Values.ToList(), true, "DepartmentId");
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Calmeria.Service.Dashboard.Widgets
             var idColumn = new WidgetDropdownDisplayColumn(firmIdKey, WinTid.NumberShort);
             var nameColumn = new WidgetDropdownDisplayColumn("FirmName", WinTid.Name);
 
-            return new WidgetDropdownOption<FirmNameNrCargo>(firmIdKey, new List<WidgetDropdownDisplayColumn> { idColumn, nameColumn }, WinTid.SelectFirms, WidgetDataType.Int, !useDataList, true, firmMap.Values.ToList(), true, "FirmId");
+            return new WidgetDropdownOption<FirmNameNrCargo>(firmIdKey, new List<WidgetDropdownDisplayColumn> { idColumn, nameColumn }, WinTid.SelectFirms, WidgetDataType.Number, !useDataList, true, firmMap.Values.ToList(), true, "FirmId");
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Calmeria.Service.Dashboard.Widgets
             return new WidgetDropdownOption<MilestoneNameNrCargo>(
                 "MilestoneWidgetType",
                 nameColumn, WinTid.SelectMilestoneType,
-                WidgetDataType.Int,
+                WidgetDataType.Number,
                 true,
                 true,
                 values.Select((t, i) => new MilestoneNameNrCargo(t, GetMilestoneWidgetDropdownLabel(values[i]))).ToList(),

@@ -271,7 +271,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AbsenceStatistics
 				DefaultSettings = WidgetSettings.ForChart(true, 10, true),
 				DisplayFormats = new List<WidgetDisplayFormat>
 				{
-					new WidgetDisplayFormat(dateMonthKey, WinTid.Month, WidgetDataType.YearMonth)
+					new WidgetDisplayFormat(dateMonthKey, WinTid.Month, WidgetDataType.DateAndTime)
 				},
 				Options = (IWidgetOptions)new WidgetChartOptions
 				{
@@ -282,7 +282,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AbsenceStatistics
 					Datasets = datasets
 				},
 				CustomOptions = customOptions,
-				WidgetType = WidgetType.Chart
+				WidgetType = WidgetType.AbsenceStatistics
 			};
 		}
 

@@ -344,7 +344,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
             widget.DisplayFormats = displayFormats;
             widget.Options = tableOptions;
             widget.CustomOptions = customOptions;
-            widget.WidgetType = WidgetType.Table;
+            widget.WidgetType = WidgetType.AmlDayViolation;
 
             return widget;
         }

@@ -272,7 +272,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
         result.DisplayFormats = list;
         widget.Options = tableOptions;
         widget.CustomOptions = customOptions;
-        widget.WidgetType = WidgetType.Table;
+        widget.WidgetType = WidgetType.AmlWeekOverview;
         return widget;
     }
 }

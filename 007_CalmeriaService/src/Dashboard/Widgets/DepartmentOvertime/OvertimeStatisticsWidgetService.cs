@@ -169,7 +169,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
 
             var chartGroup = new WidgetChartGroup(idDomain, labelDomain, valueDomain, axisDomain)
             {
-                ChartType = WidgetChartType.Stacked
+                ChartType = WidgetChartType.Bar
             };
 
             var widget = new WidgetVisualCargo
@@ -182,7 +182,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
                 },
                 Options = new WidgetChartOptions
                 {
-                    ChartType = WidgetChartType.Stacked,
+                    ChartType = WidgetChartType.Bar,
                     GroupingData = new List<WidgetChartGroup>
                     {
                         chartGroup
@@ -192,7 +192,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
                     Datasets = datasets
                 },
                 CustomOptions = customOptions,
-                WidgetType = WidgetType.Custom
+                WidgetType = WidgetType.OvertimeStatistics
             };
 
             return widget;

@@ -103,7 +103,7 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
                     Datasets = datasets
                 },
                 CustomOptions = customOptions,
-                WidgetType = WidgetType.Chart
+                WidgetType = WidgetType.EmployeeHeadcount
             };
             (widgetCargo.Options as WidgetChartOptions).XAxis.Stack = true;
             return widgetCargo;
@@ -145,7 +145,7 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
             // Joined and left share order 1, and the total uses order 2.
             WidgetChartGroup group1 = GetChartGroupItem("NrJoined", WinTid.JoinedEmployees, 1, WidgetColor.Green);
             WidgetChartGroup group2 = GetChartGroupItem("NrLeft", WinTid.ResignedEmployees, 1, WidgetColor.Red);
-            WidgetChartGroup group3 = GetChartGroupItem("TotalEmployeeCount", WinTid.TotalEmployees, 2, WidgetColor.Primary);
+            WidgetChartGroup group3 = GetChartGroupItem("TotalEmployeeCount", WinTid.TotalEmployees, 2, WidgetColor.Blue);
             return new List<WidgetChartGroup> { group1, group2, group3 };
         }
         /// <summary>

@@ -304,7 +304,7 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
                     {
                         Key = "MilestoneType",
                         Text = WinTid.MilestoneType,
-                        DataType = WidgetDataType.MilestoneType
+                        DataType = WidgetDataType.String
                     },
                     new WidgetDisplayFormat
                     {
@@ -322,7 +322,7 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
                 ],
                 Options = tableOptions,
                 CustomOptions = customOptions,
-                WidgetType = WidgetType.Table
+                WidgetType = WidgetType.Milestones
             };
 
             return widget;

@@ -156,16 +156,16 @@ public class VacationBalanceWidgetService : WidgetServiceBase, IWidgetService
                 new("Name", Resources.WinTid.Name, WidgetDataType.String),
                 new("Department", Resources.WinTid.Department, WidgetDataType.String),
                 new("VacationUnit", Resources.WinTid.VacationUnit, WidgetDataType.String),
-                new("TotalVacation", Resources.WinTid.Total, WidgetDataType.Decimal),
-                new("CurrentRemainingVacation", Resources.WinTid.CurrentlyRemaining, WidgetDataType.Decimal),
-                new("UsedVacation", Resources.WinTid.VacationTaken, WidgetDataType.Decimal),
-                new("PlannedVacation", Resources.WinTid.Planned, WidgetDataType.Decimal),
-                new("RemainingVacation", Resources.WinTid.RemainingAfterPlanned, WidgetDataType.Decimal),
+                new("TotalVacation", Resources.WinTid.Total, WidgetDataType.Number),
+                new("CurrentRemainingVacation", Resources.WinTid.CurrentlyRemaining, WidgetDataType.Number),
+                new("UsedVacation", Resources.WinTid.VacationTaken, WidgetDataType.Number),
+                new("PlannedVacation", Resources.WinTid.Planned, WidgetDataType.Number),
+                new("RemainingVacation", Resources.WinTid.RemainingAfterPlanned, WidgetDataType.Number),
 
             },
             Options = tableOptions,
             CustomOptions = customOptions,
-            WidgetType = WidgetType.Table
+            WidgetType = WidgetType.VacationBalance
         };
 
         return widget;
