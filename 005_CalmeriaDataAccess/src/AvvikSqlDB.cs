@@ -921,7 +921,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] dataParameters = {
                                                       DataHelper.GetParameter("endDate", endDate),
                                                       DataHelper.GetParameter("startDate", startDate),
-                                                      DataHelper.GetParameter("BigInt",GeneralDbType.LongText)
+                                                      DataHelper.GetParameter("BigInt",GeneralDbType.BigInt)
                                                   };
                 // This index refers to the third entry in the array above, so the order of that
                 // array must not change.

@@ -847,7 +847,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] parameters = 
                 {
                                   DataHelper.GetParameter("BigInt", 
-                                                            GeneralDbType.Default),
+                                                            GeneralDbType.BigInt),
                                   DataHelper.GetParameter("fraDato", 
                                                             DataHelper.DateTime2dbDateTimeFormat(fraDato)),
                                   DataHelper.GetParameter("tilDato", 
@@ -923,7 +923,7 @@ namespace Calmeria.DataAccess
                 IDataParameter[] parameters = 
                 {
                                   DataHelper.GetParameter("BigInt", 
-                                                            GeneralDbType.Default),
+                                                            GeneralDbType.BigInt),
                                   DataHelper.GetParameter("fraDato", 
                                                             DataHelper.DateTime2dbDateTimeFormat(fraDato)),
                                   DataHelper.GetParameter("tilDato",

@@ -252,7 +252,7 @@ namespace Calmeria.DataAccess
 												DataHelper.GetParameter("HeaderColumn3", DataHelper.EmptyString2Null(aprsCargo.HeaderColumn3)),
 												DataHelper.GetParameter("HeaderColumn5", DataHelper.EmptyString2Null(aprsCargo.HeaderColumn5)),
 												DataHelper.GetParameter("LatestChangedBy", DataHelper.EmptyString2Null(aprsCargo.LatestChangedBy)),
-												DataHelper.GetParameter("Seq", GeneralDbType.UInt64, 8, ParameterDirection.InputOutput, false, 0, 0, "FravaerOppsett_Seq.currval", DataRowVersion.Current, -1)
+												DataHelper.GetParameter("Seq", GeneralDbType.Int, 8, ParameterDirection.InputOutput, false, 0, 0, "FravaerOppsett_Seq.currval", DataRowVersion.Current, -1)
 											 };
 				// The return value of ExecuteScalar is not used, and the new id is read from the
 				// output parameter afterwards.

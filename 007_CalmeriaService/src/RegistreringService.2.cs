@@ -477,10 +477,10 @@ namespace Calmeria.Service
                 transaction
             );
             // The row is saved only when its source actually changes, which avoids a write when it
-            // is already MasterDefault.
-            if (adjc.JobbKommerFra != (int) KildeEnum.MasterDefault)
+            // already comes from a supplement.
+            if (adjc.JobbKommerFra != (int) ResultatRegistreringKommerFraEnum.ResultatFraProsjektFordelingEllerTillegg)
             {
-                adjc.JobbKommerFra = (int) KildeEnum.MasterDefault;
+                adjc.JobbKommerFra = (int) ResultatRegistreringKommerFraEnum.ResultatFraProsjektFordelingEllerTillegg;
                 LagreAnsattDatoJobb(adjc, transaction);
             }
             UpdateDelerUttak(cargo, adjc, transaction);

@@ -111,7 +111,7 @@ namespace Calmeria.DataAccess.Dashboard
                 DataHelper.GetParameter("SetupName", setup.SetupName),
                 DataHelper.GetParameter("IsDefault", DataHelper.Bool2Int(setup.IsDefault)),
                 DataHelper.GetParameter("LimitedToUser", DataHelper.EmptyString2Null(setup.LimitedToUser)),
-                DataHelper.GetParameter("Seq", GeneralDbType.SeqNr, 8, ParameterDirection.InputOutput, false, 0, 0,
+                DataHelper.GetParameter("Seq", GeneralDbType.Int, 8, ParameterDirection.InputOutput, false, 0, 0,
                                         "dashboard_setup.currval", DataRowVersion.Current, -1)
             };
             if (transaction == null)

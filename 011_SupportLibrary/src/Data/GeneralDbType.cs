@@ -7,12 +7,8 @@ namespace SupportLibrary.Data
     /// </summary>
     public enum GeneralDbType
     {
-        Default,
         BigInt,
         Int,
-        Integer,
-        LongText,
-        SeqNr,
-        UInt64
+        Integer
     }
 }
