@@ -18,6 +18,5 @@ namespace Calmeria.Cargo.Integration
         A, // Myster
         S, // Schema
         H, // Høgia
-        Balance,
     }
 }
