@@ -1520,11 +1520,11 @@ namespace Calmeria.DataAccess.Integration
         private string FrameOrderByClause(ExportSetupCargo exportSetupCargo)
         {
             Log.TraceEntry(exportSetupCargo);
-            // Rows are always ordered by position first. For Salary setups the order adds date
+            // Rows are always ordered by position first. For cost center setups the order adds date
             // (detail only), wage type, cost center id and level. The cost center reading loops
             // rely on this order to keep each group together.
             var orderByClause = " Order by daglig_resultat.ansatt_nr";
-            if (exportSetupCargo.SetupType == ExportTypeEnum.L.ToString())
+            if (exportSetupCargo.SetupType == ExportTypeEnum.C.ToString())
             {
                 if (exportSetupCargo.SumLevel == 1) // Detalj
                 {
