@@ -299,7 +299,7 @@ namespace Calmeria.Service.Reminders
             //legger vi til 30 uten å gå utenfor verdien (fremtidige forfall)
             DateTimeInterval currentPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current,today,periodData);
             DateTimeInterval nextPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current, today, periodData);
-            DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.Current, nextPeriodInterval.Start, periodData);
+            DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.Previous, nextPeriodInterval.Start, periodData);
             var interval30DaysReal = today.AddDays(30);
             // The end is the later of the current period's end and today+30, so the window always
             // reaches at least 30 days ahead.

@@ -168,7 +168,7 @@ namespace Calmeria.Service.Reminders
             fromDate = originalFromDate;
             toDate = originalToDate;
 
-            // Period intervals are only looked up for monthly types that have an entry in the map.
+            // Period intervals are only looked up for period types that have an entry in the map.
             // In every other case this is null, and the interval calculation must handle that.
             List<DateTimeInterval> allPeriodDateTimeIntervals = ListAllPeriodDateTimeIntervalsForSetupType(typeCargo, periodDataMap);
 
@@ -231,7 +231,7 @@ namespace Calmeria.Service.Reminders
         private List<DateTimeInterval> ListAllPeriodDateTimeIntervalsForSetupType(DeadlineSetupTypeCargo typeCargo, Dictionary<int, List<KeyValuePair<string, DateTimeInterval>>> periodDataMap)
         {
             List<DateTimeInterval> allPeriodDateTimeIntervals = null;
-            if (typeCargo.PeriodType == PeriodTypeEnum.Month && periodDataMap != null && periodDataMap.ContainsKey(typeCargo.SetupId))
+            if (typeCargo.PeriodType == PeriodTypeEnum.Period && periodDataMap != null && periodDataMap.ContainsKey(typeCargo.SetupId))
             {
                 allPeriodDateTimeIntervals = periodDataMap[typeCargo.SetupId].Select(x => x.Value).ToList();
             }
