@@ -1110,7 +1110,7 @@ public class ProgramRunnerService : AbstractService
 		ExportToApiService exportToApiService = new ExportToApiService();
 		exportToApiService.SendEmailsToManagersOfTransactionsWithStatuses(new List<ExportToApiRowStatusEnum>
 		{
-			ExportToApiRowStatusEnum.Sent
+			ExportToApiRowStatusEnum.RejectedByExternalSystem
 		});
 	}
 
