@@ -75,14 +75,14 @@ namespace Calmeria.DataAccess.Dashboard.Widget
                 return;
             }
 
-            // Column values must stay in the same order as the column list. A descending sort is
+            // Column values must stay in the same order as the column list. An ascending sort is
             // stored as 1 and anything else, including missing table options, as 0; blank names
             // and descriptions are trimmed and stored as null.
             BatchInsert("INSERT INTO widget_settings (widget_id, show_filter, order_key, ordered_asc, display_type, auto_refresh, " +
                                 "show_manual_refresh, refresh_interval, custom_name, custom_description, row_unique_prop)",
                                     settings, widget => new List<object>
                                     {
-                                        widget.WidgetId, widget.TableOptions?.ShowFilter ?? false, widget.TableOptions?.OrderKey, widget.TableOptions?.OrderType == OrderType.Desc ? 1 : 0,
+                                        widget.WidgetId, widget.TableOptions?.ShowFilter ?? false, widget.TableOptions?.OrderKey, widget.TableOptions?.OrderType == OrderType.Asc ? 1 : 0,
                                         widget.WidgetDisplayType.ToString(), widget.AutoRefresh, widget.ShowManualRefresh,
                                         DataHelper.NullableInt2Null(widget.RefreshInterval),
                                         DataHelper.EmptyString2Null(widget.CustomName?.Trim()), DataHelper.EmptyString2Null(widget.CustomDescription?.Trim()),
