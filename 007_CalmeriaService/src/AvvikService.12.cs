@@ -179,7 +179,7 @@ namespace Calmeria.Service
 					{
 						// If there is only one overlapping incident and the date interval is the same as the
 						// incident we are editing, it is still okay as we are not increasing the interval
-						var aacSammeDatoOgType = aacList[1];
+						var aacSammeDatoOgType = aacList[0];
 						if (aacGammelt.FraDato.CompareTo(aacSammeDatoOgType.FraDato) == 0 &&
 						    aacGammelt.TilDato.CompareTo(aacSammeDatoOgType.TilDato) == 0)
 						{
