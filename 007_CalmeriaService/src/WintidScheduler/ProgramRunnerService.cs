@@ -1028,11 +1028,8 @@ public class ProgramRunnerService : AbstractService
 	{
 		Log.TraceEntry();
 		DateTime date = DateTime.Today;
-		DateTime dateTime4 = global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 		RegistreringService registreringService = new RegistreringService();
-		int num = 0;
 		FravaersPlanService plannedAbsenceServer = new FravaersPlanService();
-		FravaersPlanCargo tempFravaersPlanCargo = null;
 		List<FravaersPlanCargo> plannedAbsenceCargos = plannedAbsenceServer.ListPlannedAbsenceWithAnsattAvvikByStartDate(null, date);
 		for (int i = 0; i < plannedAbsenceCargos.Count; i++)
 		{
@@ -1042,13 +1039,15 @@ public class ProgramRunnerService : AbstractService
 			{
 				Log.Debug($"Attempting to update TESS return date for employee No {ansattNr}");
 				bool flag = false;
+				DateTime dateTime4 = global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+				int num = 0;
+				FravaersPlanCargo tempFravaersPlanCargo = null;
 				List<FravaersPlanCargo> list = plannedAbsenceServer.ListPlannedAbsenceWithAnsattAvvikByStartDate(ansattNr, date);
 				foreach (FravaersPlanCargo item in list)
 				{
 					num++;
 					// The return date comes from the last absence in the chain, or from the first
-					// gap longer than one working-day step. Note that num is not reset per
-					// employee, so it accumulates across employees.
+					// gap longer than one working-day step.
 					if (list.Count == 1 || (num == list.Count && !flag))
 					{
 						if (item.TilDato != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
