@@ -108,7 +108,9 @@ namespace  Calmeria.Cargo.DashboardWidgets {
 
         public string[] ListPropertiesExcludedFromAudit()
         {
-            return new string[] { };
+            // The table and chart display options have no audit key and stay out of the audit.
+            return new string[] { nameof(ShowIcon), nameof(RowLimit), nameof(ShowPagination), nameof(ShowTitle), nameof(ShowLegend),
+                nameof(ShowCaption), nameof(CaptionFontSize), nameof(MaxDisplayCount), nameof(ShowChartDataLabels) };
         }
     }
 }

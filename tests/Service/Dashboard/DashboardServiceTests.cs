@@ -18,5 +18,17 @@ namespace Backend.Tests.Service.Dashboard
 
             Assert.Equal(DashboardValidationCodes.InvalidName, refused.ErrorCode);
         }
+
+        [Fact]
+        public void TheAuditDataOfWidgetSettingsWithTableAndChartOptionsIsMade()
+        {
+            var settings = WidgetSettings.ForTable(showIcon: true, rowLimit: 10, showPagination: true, showTitle: true);
+            settings.ShowLegend = settings.ShowCaption = settings.ShowChartDataLabels = true;
+            settings.CaptionFontSize = settings.MaxDisplayCount = 5;
+
+            var auditData = settings.GetChangesForNew();
+
+            Assert.Equal("Table", auditData[AuditLogDataKey.WidgetDisplayType][0].AfterData);
+        }
     }
 }
