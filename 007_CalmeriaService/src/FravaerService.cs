@@ -27,16 +27,19 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// The planned absences of the positions that overlap the period, ordered by start date. A
-        /// planned absence is a whole absence, so each is given as 100 percent.
+        /// The planned absences and the sick leaves (ansatt_avvik) of the positions that overlap the
+        /// period, ordered by start date. A planned absence has no percent of its own and is given
+        /// as 100 percent; a sick leave keeps its avvik_verdi.
         /// </summary>
         internal List<AnsattPlanlagtFravaerCargo> ListPlanlagteFravaer(List<long> positionsList, DateTime fromDate, DateTime toDate, bool shouldExcludeDeclined, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t => new FravaersPlanSqlDB()
                 .ListPlannedAbsences(positionsList, null, new DateTimeInterval(fromDate, toDate), order: "planlagt_fravaer_fra_dato",
                     allowedStatuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined), transaction: t)
-                .Values.OrderBy(plan => plan.FraDato)
-                .Select(plan => new AnsattPlanlagtFravaerCargo(plan.AnsattNr, plan.FravaerskodeId, 100, plan.FraDato, plan.TilDato))
+                .Values.Select(plan => new AnsattPlanlagtFravaerCargo(plan.AnsattNr, plan.FravaerskodeId, 100, plan.FraDato, plan.TilDato))
+                .Concat(positionsList.SelectMany(positionId => new AvvikSqlDB().ListAnsattAvvikForPositionInDateRange(positionId, fromDate, toDate, t))
+                    .Select(sickLeave => new AnsattPlanlagtFravaerCargo(sickLeave.AnsattNr, sickLeave.AvvikNr, sickLeave.AvvikVerdi, sickLeave.FraDato, sickLeave.TilDato)))
+                .OrderBy(absence => absence.FromDate)
                 .ToList());
         }
 
