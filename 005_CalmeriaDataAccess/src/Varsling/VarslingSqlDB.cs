@@ -236,8 +236,8 @@ namespace Calmeria.DataAccess.Varsling
 
         /// <summary>
         /// The daily results on fromDate in the given categories (kategoriNrs is a comma-separated
-        /// list of category numbers), ordered by category, keyed 1..n. Null positions give the
-        /// results of all positions.
+        /// list of category numbers), the positions' own rows (jobb_nr 0) only, ordered by category,
+        /// keyed 1..n. Null positions give the results of all positions.
         /// </summary>
         public DagligResultatTabellListe HentKategoriResulatater(DateTime fromDate, EmployeeAssignmentCargoDictionaryList positions, string kategoriNrs, ITransactionHelper transaction)
         {
@@ -255,7 +255,7 @@ namespace Calmeria.DataAccess.Varsling
             using (var inPartHelper = new SqlInPartHelper(transaction, 200, 1000, nameof(HentKategoriResulatater)))
             {
                 QueryWithParameters categoryClause = SQLHelper.ExpandInClauseAndParameterList("kategori_nr IN ({0})", categories);
-                var sql = "SELECT * FROM daglig_resultat WHERE dato=" + DataHelper.GetParameterName("FromDate") + " AND (" + categoryClause.Query + ")";
+                var sql = "SELECT * FROM daglig_resultat WHERE dato=" + DataHelper.GetParameterName("FromDate") + " AND jobb_nr=0 AND (" + categoryClause.Query + ")";
                 if (positionPelrimex != null)
                 {
                     sql += " AND (" + inPartHelper.GetInPart(positionPelrimex, "ansatt_nr") + ")";
