@@ -69,17 +69,26 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Deletes the closed planned absences of the position that lie wholly inside the period.
+        /// Deletes the closed planned absences of the position that lie wholly inside the period,
+        /// their approval history first, as it is found through the plans.
         /// </summary>
         internal void SlettAnsattTidsDataPlanlagtFravaer(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             Log.TraceEntry(positionId, fromDate, toDate, transaction);
-            DataHelper.TransactionWrapper(transaction, t => _fravaerSqlDb.SlettAnsattTidsDataPlanlagtFravaerByPosition(positionId, fromDate, toDate, t));
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                FravaersPlanSqlDB.DeletePlannedAbsenceApprovalHistoryForPositionBetweenDates(positionId, new DateTimeInterval(fromDate, toDate), t);
+                _fravaerSqlDb.SlettAnsattTidsDataPlanlagtFravaerByPosition(positionId, fromDate, toDate, t);
+            });
         }
 
         internal void SlettAnsattTidsDataPlanlagtFravaer(DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            DataHelper.TransactionWrapper(transaction, t => _fravaerSqlDb.SlettAnsattTidsDataPlanlagtFravaer(fromDate, toDate, t));
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                FravaersPlanSqlDB.DeletePlannedAbsenceApprovalHistoryBetweenDates(new DateTimeInterval(fromDate, toDate), t);
+                _fravaerSqlDb.SlettAnsattTidsDataPlanlagtFravaer(fromDate, toDate, t);
+            });
         }
 
         internal void SlettAnsattTidsDataFravaer(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)

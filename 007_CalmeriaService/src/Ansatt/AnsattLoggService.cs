@@ -22,7 +22,8 @@ namespace Calmeria.Service.Ansatt
         }
 
         /// <summary>
-        /// Deletes the general notes of all positions created in the period.
+        /// Deletes the general notes of all positions created in the period and the notes of the
+        /// handled warnings postponed to a date in it (deleted before those warnings).
         /// </summary>
         internal void DeleteAnsattLoggBetweenDates(DateTimeInterval dates, ITransactionHelper transaction)
         {
@@ -31,7 +32,11 @@ namespace Calmeria.Service.Ansatt
 
         internal void DeleteAnsattLoggBetweenDates(long? positionId, DateTimeInterval dates, ITransactionHelper transaction)
         {
-            DataHelper.TransactionWrapper(transaction, t => _ansattLoggSqlDb.DeleteAnsattLoggBetweenDates(positionId, dates, t));
+            DataHelper.TransactionWrapper(transaction, t =>
+            {
+                _ansattLoggSqlDb.DeleteAnsattLoggWarningBetweenDates(positionId, dates, t);
+                _ansattLoggSqlDb.DeleteAnsattLoggBetweenDates(positionId, dates, t);
+            });
         }
 
         internal List<AnsattLoggCargo> ListSickLeaveIncidentLog(int employeeId, List<int> sickleaveDeadlines, ITransactionHelper transaction)

@@ -139,10 +139,10 @@ namespace Calmeria.Service.Ansatt
         }
 
         /// <summary>
-        /// Deletes the position: its time data over all dates, its rosters, calendars, wage groups,
-        /// extras and other relation rows, the data the exports and imports keep for it, and then
-        /// the position row. Unless allowDeleteAllPositions, an employee's only position is not
-        /// deleted.
+        /// Deletes the position: its planned absences, its time data over all dates, its rosters,
+        /// calendars, wage groups, extras, notes, AML sums and other relation rows, the data the
+        /// exports and imports keep for it, and then the position row. Unless
+        /// allowDeleteAllPositions, an employee's only position is not deleted.
         /// </summary>
         internal void DeleteEmployeePosition(long positionId, bool allowDeleteAllPositions, ITransactionHelper transaction)
         {
@@ -152,8 +152,10 @@ namespace Calmeria.Service.Ansatt
             {
                 ValidateDeleteEmployeePosition(positionId, allowDeleteAllPositions, t);
 
-                SlettPeriodeTidsdataForAnsatt(positionId, PublicConstants.DATETIME_MINVALUE_FOR_WINTID1900(), PublicConstants.DATETIME_MAXVALUE_FOR_WINTID(), false, t);
+                // The plans go first: their notices and approval history are found through them,
+                // and the period delete would remove the closed ones.
                 SlettAllePlanlagtFravaer(positionId, t);
+                SlettPeriodeTidsdataForAnsatt(positionId, PublicConstants.DATETIME_MINVALUE_FOR_WINTID1900(), PublicConstants.DATETIME_MAXVALUE_FOR_WINTID(), false, t);
                 _ansattSqlDb.SlettAnsattTidsdataPlanlagtFravaer(positionId, t);
                 _ansattSqlDb.DeletePositionTimeDataDeviations(positionId, t);
                 DeleteAllDeviationDataForPosition(positionId, t);
@@ -164,6 +166,7 @@ namespace Calmeria.Service.Ansatt
                 SlettAnsattTilleggForAnsatt(positionId, t);
 
                 _ansattSqlDb.SlettAnsattJobb(positionId, t);
+                _ansattSqlDb.DeleteJobbAnsattForEmployee(positionId, t);
                 _ansattSqlDb.SlettFastOvertidskode(positionId, t);
                 _ansattSqlDb.SlettAnsattKsted(positionId, t);
                 _ansattSqlDb.DeleteEmployeePositionPfieldFilter(positionId, t);
@@ -176,6 +179,7 @@ namespace Calmeria.Service.Ansatt
                 _ansattSqlDb.DeleteWebberForEmployee(positionId, t);
                 _ansattSqlDb.DeleteKampanjeForEmployee(positionId, t);
                 _ansattSqlDb.DeleteAdgangStemplinger(positionId, t);
+                new Calmeria.DataAccess.Ansatt.AnsattLoggSqlDB().DeleteAnsattLogg(positionId, t);
                 _ansattSqlDb.DeleteBehandletVarsling(positionId, t);
                 _ansattSqlDb.DeleteBeregningslogg(positionId, t);
                 _ansattSqlDb.DeleteShiftReserveDatesForPosition(positionId, t);
@@ -195,6 +199,8 @@ namespace Calmeria.Service.Ansatt
                 _ansattSqlDb.DeleteAnsattImport(positionId, t);
                 _ansattSqlDb.DeleteSaldiImport(positionId, t);
                 _ansattSqlDb.DeleteImportBeregningsskjema(positionId, t);
+                new AMLSqlDB().DeleteAllAmlCalculatedSumsByPosition(positionId, t);
+                _employeeSqlDb.DeleteEmployeePositionFromDataMonitorPosition(positionId, t);
 
                 _employeeSqlDb.DeleteEmployeePosition(positionId, t);
             }
