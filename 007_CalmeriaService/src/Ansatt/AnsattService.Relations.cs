@@ -156,7 +156,6 @@ namespace Calmeria.Service.Ansatt
                 // and the period delete would remove the closed ones.
                 SlettAllePlanlagtFravaer(positionId, t);
                 SlettPeriodeTidsdataForAnsatt(positionId, PublicConstants.DATETIME_MINVALUE_FOR_WINTID1900(), PublicConstants.DATETIME_MAXVALUE_FOR_WINTID(), false, t);
-                _ansattSqlDb.SlettAnsattTidsdataPlanlagtFravaer(positionId, t);
                 _ansattSqlDb.DeletePositionTimeDataDeviations(positionId, t);
                 DeleteAllDeviationDataForPosition(positionId, t);
                 DeletePositionsShiftRequestsForFutureShifts(positionId, t);
