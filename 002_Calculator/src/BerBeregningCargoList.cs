@@ -100,7 +100,7 @@ namespace Calculator
 				lineNo = _tableRows.FindIndex(i => i.FraKlokke <= tid && i.TilKlokke >= tid);
 
 				if (lineNo == -1)
-					lineNo = _tableRows.Count - 1;	//I tilfelle av -1 grunnet avviket starttid, legg det til på slutten.
+					return lineNo;	//Ingen sone inneholder tidspunktet, så ingen rad deles.
 
 				// Sletter tidspunkt i forrige rad
 				nyRadSoneNr =  _tableRows[lineNo].SoneNr + 1;
