@@ -49,8 +49,7 @@ public partial class Calculator
                 {
                     skalAvrundes = skalAvrundes - resterendeInnenSone;
                     soneNr += 1;
-                    // When no further zone exists, the loop neither books anything nor sets
-                    // ferdig.
+                    // When no further zone exists, the loop ends without booking the rest.
                     berRad = _musteringSchemeCustomizedByRegistrations.FirstOrDefault(x => x.SoneNr == soneNr);
 
                     if (berRad != null)
@@ -96,18 +95,22 @@ public partial class Calculator
                             {
                                 // The original factor is kept only when it is one. Otherwise the
                                 // overtime factor of the new zone's category is used (katNr + 6
-                                // restores the 11–14 range).
-                                faktor = uof_FinnFaktorForKategori(katNr + 6);
+                                // restores the 11–14 range when katNr was reduced).
+                                faktor = uof_FinnFaktorForKategori(kategoriNr < 10 ? katNr + 6 : katNr);
                             }
                             CreateDailyResultEntry(jobbNr, katNr, skalAvrundes * faktor / 60d, (int)Math.Round(skalAvrundes * faktor, 0, MidpointRounding.AwayFromZero), false, 0, 0, false, false, int.MinValue, _results);
-                            // Category 4 collects rounding for categories below 11. avspasRad is
-                            // assumed to exist in this case, because no null check guards it.
-                            if (kategoriNr < 11)
+                            // Category 4 collects rounding for categories below 11 when that row
+                            // exists.
+                            if (kategoriNr < 11 && avspasRad != null)
                             {
                                 avspasRad.DagligResultatResultatMin += (int)Math.Round(skalAvrundes * faktor, 0, MidpointRounding.AwayFromZero);
                                 avspasRad.DagligResultatResultat = avspasRad.DagligResultatResultatMin / 60.0;
                             }
                             }
+                    }
+                    else
+                    {
+                        ferdig = true;
                     }
                 }
             }
@@ -368,9 +371,10 @@ public partial class Calculator
 
         roundedOffTime = registrationTime.AddMinutes(differenceInMin);
 
-        // The next-day flag is set only when the rounded time lands after BerDato. A time rounded
-        // within the same day, or onto an earlier date, leaves it false.
-        if (roundedOffTime.Date > BerDato)
+        // The next-day flag is set only when the rounded time lands after BerDato and after the
+        // registration's own date. A time rounded within the same day, or onto an earlier date,
+        // leaves it false.
+        if (roundedOffTime.Date > BerDato && roundedOffTime.Date > registrationTime.Date)
         {
             nextDay = true;
         }
