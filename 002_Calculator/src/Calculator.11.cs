@@ -140,6 +140,7 @@ namespace Calculator
                 isPlannedAbsence = plannedAbsenceCalculationInfo.IsPlannedAbsence;
                 endPlannedAbsence = plannedAbsenceCalculationInfo.EndPlannedAbsence;
                 isLastDateOfPlannedAbsence = plannedAbsenceCalculationInfo.IsLastDateOfPlannedAbsence;
+                isFirstDateOfPlannedAbsence = isPlannedAbsence && plannedAbsenceCalculationInfo.PlannedAbsenceStartDateTime.Date == BerDato.Date;
 
                 if (!isPlannedAbsence)
                 {
@@ -251,12 +252,15 @@ namespace Calculator
         private bool PreviousDayEndedWithAbsenteeism(int lastUsedAbsenceCodeId)
         {
             // FirstOrDefault gives null when the employee has no wage group row that starts on or
-            // before the day before, and reading .Second then throws. The latest row that starts
+            // before the day before, and the result is then false. The latest row that starts
             // on or before yesterday is the one in force.
-            var startDateFromAnsattLonnsguppe = _positionData.Position.AnsattLonnsgruppeList
+            var ansattLonnsgruppe = _positionData.Position.AnsattLonnsgruppeList
                                                     .Where(x => x.Third <= BerDato.AddDays(-1))
                                                     .OrderByDescending(x => x.Third)
-                                                    .FirstOrDefault().Second;
+                                                    .FirstOrDefault();
+            if (ansattLonnsgruppe == null)
+                return false;
+            var startDateFromAnsattLonnsguppe = ansattLonnsgruppe.Second;
 
             // If the wage group is not found, the result is false, even when the code number
             // matches.

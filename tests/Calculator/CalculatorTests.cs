@@ -175,6 +175,20 @@ namespace Backend.Tests.Calculator
         }
 
         [Fact]
+        public void DayOfHireWithAnAbsenteeismCodeIsCalculated()
+        {
+            // The wage group starts on the day and carries an absenteeism code: in 08:00, out 16:00.
+            var globals = Globals();
+            globals.LonnsgruppeListe[WageGroupNr].FravaerskodeNrSkoft = 1;
+            var position = Position(true, (8, 0, true), (16, 0, false));
+            position.Position.AnsattLonnsgruppeList[0].Third = Day;
+
+            var results = new global::Calculator.Calculator(globals, position, Day).CalculateDay(Day);
+
+            Assert.Equal(8 * 60, Minutes(results, 1));
+        }
+
+        [Fact]
         public void DayBeforeAScheduledDayKeepsItsStamps()
         {
             // Monday in 07:00, out 15:30, with Tuesday scheduled too: the same as the day alone.
