@@ -455,7 +455,7 @@ namespace Calculator
                 // Inn set to 0.
                 if (fraIGaar)
                 {
-                    if (kategoriDagerFlagg == 0)
+                    if (kategoriDagerFlagg == 0 || kategoriDagerFlagg == int.MinValue)
                     {
                         periode.DagligResultatInn = resultat;
                         periode.DagligResultatInnDager = double.MinValue;
@@ -541,7 +541,7 @@ namespace Calculator
 
                 if (fraIGaar)
                 {
-                    if (kategoriDagerFlagg == 0)
+                    if (kategoriDagerFlagg == 0 || kategoriDagerFlagg == int.MinValue)
                     {
                         if (edit)
                             dagligResultatTabellCargo.DagligResultatInn = resultat;
