@@ -93,10 +93,9 @@ namespace Calculator
                                     {
                                         int resMin = bresSoner.FleksGrunnlag;
 
-                                        // A single row that covers the whole pre-core span on its
-                                        // own gets all of its minutes as plus flex, not only the
-                                        // surplus.
-                                        if (resMin >= sumSonerForDeFoerFlekssoner)
+                                        // Once the running total has already reached the pre-core
+                                        // span, every later row's full minutes count as plus flex.
+                                        if (sum1 >= sumSonerForDeFoerFlekssoner)
                                         {
                                             bresSoner.PlussFleks = resMin;
                                             sum1 = sum1 + resMin;                                        
