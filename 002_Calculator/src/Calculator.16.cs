@@ -320,7 +320,7 @@ namespace Calculator
 
                     // The list is rebuilt from the shared list, because the removals above change
                     // the result.
-                    orderedRegistrationsWithOvertimeAndAbsenceInfoForThisDay = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => x.StemplingsData.Dato == BerDato && x.StemplingsData.StempKode != 0);
+                    orderedRegistrationsWithOvertimeAndAbsenceInfoForThisDay = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => x.StemplingsData.Dato == (_hasNegativeDayExtension ? dognUtvidet : BerDato) && x.StemplingsData.StempKode != 0);
 
                     if (orderedRegistrationsWithOvertimeAndAbsenceInfoForThisDay.Count < 1)
                     {
