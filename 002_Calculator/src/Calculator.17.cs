@@ -80,6 +80,7 @@ namespace Calculator
                                         {
                                             rad.ResultatMin = rad.ResultatMin - avregn_soner;
                                             rad.Resultat = rad.ResultatMin / 60.0000;
+                                            rad.IkkeMultiplisert = rad.IkkeMultiplisert - avregn_soner;
                                             if (aktalmrad != null)
                                             {
                                                 aktalmrad.ResultatMin += avregn_soner;
