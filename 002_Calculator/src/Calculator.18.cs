@@ -549,7 +549,7 @@ namespace Calculator {
                         indexNextFraStempCode = cargo.IndexOf(stempBerFra);
                         // If the matching scheme row lies before the start row, marking extends
                         // only one row past the start row.
-                        if (rowsForBreakZone.IndexOf(stempBer) < indexNextFraStempCode) { posSetToBreak = indexNextFraStempCode + 1; }
+                        if (posSetToBreak < indexNextFraStempCode) { posSetToBreak = indexNextFraStempCode + 1; }
                         foreach (var b in cargo) {
                             if (cargo.IndexOf(b) >= indexNextFraStempCode && cargo.IndexOf(b) <= posSetToBreak) { b.PauseStemplet = 1; }
                         }
