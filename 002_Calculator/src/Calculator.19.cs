@@ -181,7 +181,7 @@ namespace Calculator
                     }
                     else
                     {
-                        BreakZoneDefaultRow = rowsWithBreakZone.FirstOrDefault(x => x.Tid > 0 && x.FravKategoriNr > 0 && x.ONorm == 0 && (x.FravUtenPause == 0 || x.FravUtenPause == int.MinValue) && x.PauseSone == 1);
+                        BreakZoneDefaultRow = rowsWithBreakZone.FirstOrDefault(x => x.Tid > 0 && x.FravKategoriNr > 0 && x.FravKategoriNr != breakCode + 1000 && x.ONorm == 0 && (x.FravUtenPause == 0 || x.FravUtenPause == int.MinValue) && x.PauseSone == 1);
                     }
                     if (BreakZoneDefaultRow != null)
                     {
