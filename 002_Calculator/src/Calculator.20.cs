@@ -300,8 +300,8 @@ namespace Calculator
 								// job's own item counts. _tildeleAntVrak is set to true first so
 								// that the counts are carried.
 								uof_SumStempPar(registrationJobs[j].JobNr, rader[i-1].StemplingsData.RegistrationTimeCountedAs, pairStartDay, timeUsedForJob, 0, 0, 1, 0, 
-									registrationJobs[j].ItemsSucceeded, registrationJobs[j].ItemsFailed, endTime, 0, 0, raderBerBerProd[0].SoneNr, 
-									raderBerBerProd[0].MertidSone, raderBerBerProd[0].NormOverTil, raderBerBerProd[0].PauseSone);
+									registrationJobs[j].ItemsSucceeded, registrationJobs[j].ItemsFailed, endTime, 0, 0, raderBerBerProd.Select(x => x.SoneNr).FirstOrDefault(), 
+									raderBerBerProd.Select(x => x.MertidSone).FirstOrDefault(), raderBerBerProd.Select(x => x.NormOverTil).FirstOrDefault(), raderBerBerProd.Select(x => x.PauseSone).FirstOrDefault());
 							}
 						}
 					}
@@ -959,7 +959,7 @@ namespace Calculator
 				}
 			}
 
-			// Runs after the trimming, and clears all results in the absence category whatever
+			// Runs after the trimming, and clears negative results in the absence category whatever
 			// their job number.
 			fjernNegativSkoft(skoftKode + 1000);
 
@@ -971,7 +971,7 @@ namespace Calculator
 
 		private void fjernNegativSkoft(int skoftKategori)
 		{
-			var raderiStrt = _temporaryResultsList.Where(x => x.KategoriNr == skoftKategori);
+			var raderiStrt = _temporaryResultsList.Where(x => x.KategoriNr == skoftKategori && (x.ResultatMin < 0 || x.Resultat < 0));
 			
 			foreach (PelrimexStempParTempRad row in raderiStrt)
 			{
