@@ -326,13 +326,13 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Finds the cost center from the first "KS" registration in the list. If there is none, it
+        /// Finds the cost center from the last "KS" registration in the list. If there is none, it
         /// falls back to the last used cost center, where 0 means none.
         /// </summary>
         private long? FindLastCostCenterRegistration()
         {
             var lastCostCenterRegistration =
-                _registrationsWithOvertimeAndAbsenceInfo.Find(x => x.StemplingsData.RegistrationType == "KS");
+                _registrationsWithOvertimeAndAbsenceInfo.FindLast(x => x.StemplingsData.RegistrationType == "KS");
             if (lastCostCenterRegistration != null)
             {
                 return lastCostCenterRegistration.StemplingsData.RegistrationCostCenterId;
@@ -481,7 +481,7 @@ namespace Calculator
                     // Example: the previous attendance ended at 16:00 and this one runs from 15:00
                     // to 17:00, so the excess is 60 minutes.
                     overlapp = (int)OppmoteSlutt.Subtract(forrigeAvsluttet).TotalMinutes;
-                    CreateResultsWhenFollowZonesOptionIsUsed(otKode, oppmoteStart, overlapp, oppdatKstedForrige, forrigeKsted, oppdatProdForrige, forrigeJobbNr);
+                    CreateResultsWhenFollowZonesOptionIsUsed(otKode, forrigeAvsluttet, overlapp, oppdatKstedForrige, forrigeKsted, oppdatProdForrige, forrigeJobbNr);
                 }
 
                 //Summeringskategorier som skal summeres etter oppmøte
