@@ -523,6 +523,7 @@ namespace Calculator
             // this week leaves 50 for today.
             if (_additionalThisWeek < 150)
             {
+                otResultRows = HentOtRader(musteringOrProductionCalculation);
                 if (150 - _additionalThisWeek >= otResultNotHandled)
                 {
                     thisDayAdditional = otResultNotHandled;
@@ -755,6 +756,9 @@ namespace Calculator
                         {
                             existingResult.ResultatMin += resultForCategory;
                             existingResult.IkkeMultiplisert += resultForCategory;
+                            otResultRows[i].ResultatMin -= resultForCategory;
+                            otResultRows[i].Resultat = otResultRows[i].ResultatMin / 60.0;
+                            otResultRows[i].IkkeMultiplisert -= resultForCategory;
                         }
 
                         existingResult.Resultat = existingResult.ResultatMin / 60.0;
@@ -799,8 +803,8 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Returns 0 on Monday to Friday, so the weekly range then starts at the calculation date
-        /// and ends the day before, which is empty. Only Saturday and Sunday reach back to Monday.
+        /// Returns the day offset, 0 or negative, from the calculation date back to the Monday of
+        /// its week, so the weekly range runs from that Monday to the day before.
         /// </summary>
         private int findNumberOfDaysSinceLastMonday()
         {
@@ -811,7 +815,7 @@ namespace Calculator
                 case DayOfWeek.Saturday:
                     return -5;
                 default:
-                    return 0;
+                    return (int)DayOfWeek.Monday - (int)BerDato.DayOfWeek;
             }
         }
 
