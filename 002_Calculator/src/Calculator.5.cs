@@ -22,13 +22,15 @@ namespace Calculator
         private void uof_brukOtOppsett(int regelNr)
         {
             // The first day type for this rule and holiday type whose general rule covers the
-            // weekday is used. Find may return null, and the weekday switch would then throw.
+            // weekday is used. Day types without a general rule are skipped.
             var otDayTypeListWithCorrectRuleNumberAndHolidayType = _globalData.OtDayTypeList.Values.Where(x => x.OtRegelNr == regelNr && x.HellType == _holidayType);
             OtGeneralRuleCargo otGeneralRuleCargo = null;
 
             foreach (OtDayTypeCargo rad in otDayTypeListWithCorrectRuleNumberAndHolidayType)
             {
                 var otGeneralRule = _globalData.OtGeneralRuleList.Find(x => x.OtDagtypeId == rad.OtDagtypeId);
+                if (otGeneralRule == null)
+                    continue;
                 var correctDay = false;
 
                 switch (BerDato.DayOfWeek)
@@ -177,10 +179,10 @@ namespace Calculator
                 {
                     #region Oppretter ny sone inn først eller i midte på statikk
 
-                    // The insert point is the first row on or after the zone's day starting at or
+                    // The insert point is the first row on the zone's day starting at or
                     // after its time, else the first row on a later day. If neither exists the
                     // zone is appended at the end.
-                    CalculationStaticCargo radEtter = (from p in _calculationStaticList where p.DagNummer >= ruleZoneDayNr && p.FraKlokke >= sone.FraKlokke select p).FirstOrDefault();
+                    CalculationStaticCargo radEtter = (from p in _calculationStaticList where p.DagNummer == ruleZoneDayNr && p.FraKlokke >= sone.FraKlokke select p).FirstOrDefault();
                     radEtter ??= (from p in _calculationStaticList where p.DagNummer > ruleZoneDayNr select p).FirstOrDefault();
 
                     if (radEtter != null)

@@ -215,5 +215,20 @@ namespace Backend.Tests.Calculator
             Assert.Equal(90, Minutes(results, SickCategory));
             Assert.Equal(30, Minutes(results, 11));
         }
+
+        [Fact]
+        public void OvertimeRuleDayTypeWithoutGeneralRuleLeavesTheDayAsIs()
+        {
+            // The scheme uses the wage group's overtime rule 3, whose only day type has no general rule.
+            var globals = Globals();
+            globals.BeregningsskjemaListe[SchemeNr].UseOvertimeRuleset = true;
+            globals.LonnsgruppeListe[WageGroupNr].OtRegeloppsettNr = 3;
+            globals.OtDayTypeList = new GeneriskIdOgCargoListe<long, OtDayTypeCargo>(new Dictionary<long, OtDayTypeCargo> { { 1, new OtDayTypeCargo(1, 3, -1, "day") } }, true);
+
+            var results = new global::Calculator.Calculator(globals, Position(true, (8, 0, true), (17, 30, false)), Day).CalculateDay(Day);
+
+            Assert.Equal(8 * 60, Minutes(results, 1));
+            Assert.Equal(90, Minutes(results, 11));
+        }
     }
 }
