@@ -184,6 +184,7 @@ namespace Calculator
                 if (_partlySickAbsenceCode.FravaerskodeNr == _tentativeSickCode)
                 {
                     _isTentativeSick = true;
+                    _partlySick = false;
                 }
                 else
                 {
@@ -830,8 +831,9 @@ namespace Calculator
                     uof_nyttTilfelleSykFerieSyk(sickToDate, vacationFromDate, vacationToDate,
                         thisIncidentFromDate, sickDayEndNumber, ref lastDayInPrevAbsence);
 
-                    // Only today is added here. lastDayInPrevAbsence is not used.
-                    _sickDayNumber++;
+                    // A number carried over from the earlier case goes on with the days of this
+                    // incident; a restarted count holds the days of this incident alone.
+                    _sickDayNumber = (lastDayInPrevAbsence == sickDayEndNumber ? sickDayEndNumber : 0) + thisIncidentNumberOfDays;
 
                     return;
                 }
