@@ -245,7 +245,7 @@ namespace Calculator {
                         
                         if(timeLeft >= requiredRestSeconds)
                             enoughRestFound = true;
-                        else
+                        else if(timeLeft > biggestBreak)
                             biggestBreak = timeLeft;
                     }
                     else if(!uof_erFridagHistorisk(iDateTime) && !(vernepliktigFreeCode > 0 && vernepliktigFreeFound)) {
@@ -328,7 +328,7 @@ namespace Calculator {
                                 lastDateDeviationCode = null;
                                 // lastDateDeviationCode is reset to null before each lookup, so a
                                 // value from an earlier day cannot leak in.
-                                if(uof_ErAnsattAvvik(iDateTime, ref lastDateDeviationCode)) {
+                                if(uof_ErAnsattAvvik(iDateTime, ref lastDateDeviationCode) && lastDateDeviationCode != null) {
                                     if((lastDateDeviationCode).RestingTime) {
                                         vernepliktigFreeFound = true;
                                         vernepliktigFreeCode = lastDateDeviationCode.FravaerskodeNr;
@@ -596,6 +596,7 @@ namespace Calculator {
                     if(resultInMinutesForNoRoundingOvertime > 0) {
                         totalResultInMinutes = avrundRes(resultInMinutesForNoRoundingOvertime, roundingPeriodOvertime, roundingLimitOvertime);
                         this._results.DagligResultat[dailyResTab].AvrundIkkeMultiplisert = totalResultInMinutes;
+                        resultInMinutesForNoRoundingOvertime = 0;
                     }
                     else {
                         this._results.DagligResultat[dailyResTab].AvrundIkkeMultiplisert = totalResultInMinutes;
@@ -831,6 +832,7 @@ namespace Calculator {
             // Otherwise they are summed again over project rows only.
             if(this._differentMusteringAndProductionSchemes){
                 totalOvertime = 0;
+                extraHoursResult = 0;
                 FindTotalForResultsThatWillBeRoundedOff(extraHoursCategory, ref totalOvertime, ref extraHoursResult,false);
             }
             
