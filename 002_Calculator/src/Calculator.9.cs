@@ -46,12 +46,11 @@ namespace Calculator
             bool roundSeparatelyBeforeMultiplying = factor > 0.0 && _doRoundingOffBeforeMultiplying &&
                                                     _country != "sverige";
             // Dividing by the factor turns the multiplied minutes back into plain minutes before
-            // comparing with rest. The extra *100 keeps the value scaled, so with factor 1.5 and
-            // rowResult 90 the value becomes 6000, not 60.
+            // comparing with rest, so with factor 1.5 and rowResult 90 the value becomes 60.
             if (roundSeparatelyBeforeMultiplying)
             {
                 // Convert to not multiplied 
-                rowResult = (int) (rowResult / factor * 100); // avoid floats with conversions and rounding
+                rowResult = (int) (rowResult / factor); // avoid floats with conversions and rounding
             }
 
             if (rowFoundForCategory != null)
