@@ -352,8 +352,8 @@ namespace Calculator
 						var tilleggTypeNr = skTillLinje.SkTillTypeNr;
 
 						// FirstOrDefault returns null when the scheme has no extra for this
-						// category, and reading BerTillParam5 then throws.
-						var berTillParam5 = _globalData.BeregningsskjemaListe[_musteringSchemeNumber].CalculationExtras.FirstOrDefault(x => x.KategoriNr == tilleggKategoriNr).BerTillParam5;
+						// category, and then 0 is used so nothing is credited.
+						var berTillParam5 = _globalData.BeregningsskjemaListe[_musteringSchemeNumber].CalculationExtras.FirstOrDefault(x => x.KategoriNr == tilleggKategoriNr)?.BerTillParam5 ?? 0;
 
 						if (berTillParam5 > 0)
 						{
