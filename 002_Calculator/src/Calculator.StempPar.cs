@@ -365,7 +365,7 @@ namespace Calculator
                     stempDatoTid = registrationsWithRegistrationTypesB1toB5AndOtCodeZero[numberOfRegistrationsOnDay - 1].StemplingsData.RegistrationDateAndTime;
 
                     // A last registration with StempKode below 1 may still end the day in absence
-                    // when the scheme row starting at that moment carries the absenteeism code. In
+                    // when the scheme row starting in that minute carries the absenteeism code. In
                     // that case the code is copied onto the registration.
                     if (_absenteeismAbsenceCode != null && _absenteeismAbsenceCode.FravaerskodeNr > 0 && lastRegistrationStempKode < 1)
                     {
@@ -374,7 +374,7 @@ namespace Calculator
                         // The scan starts at index 1, so row 0 is never checked.
                         for (int i = 1; i < listOfBerBeregningCargoRows.Count; i++)
                         {
-                            if (listOfBerBeregningCargoRows[i].FraKlokke == stempDatoTid)
+                            if (RemoveSecondsFromDateTime(listOfBerBeregningCargoRows[i].FraKlokke) == RemoveSecondsFromDateTime(stempDatoTid))
                             {
                                 if (listOfBerBeregningCargoRows[i].StempKode == _absenteeismAbsenceCode.FravaerskodeNr)
                                 {
