@@ -456,9 +456,8 @@ namespace Calculator
                     {
                         ue_pausesone(isProduction);
                     }
-                    // The mustering customized scheme is passed on both passes, including the
-                    // production pass.
-                    LimitAbsence(isProduction, _musteringSchemeCustomizedByRegistrations);
+                    // Each pass limits absence with its own customized scheme.
+                    LimitAbsence(isProduction, isProduction ? _productionSchemeCustomizedByRegistrations : _musteringSchemeCustomizedByRegistrations);
                     ue_tillegg_pause(isProduction);
                     HandleOvertimeAfterWorkHoursEndCodes(isProduction);
 
