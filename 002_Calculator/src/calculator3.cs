@@ -354,6 +354,7 @@ namespace Calculator {
                 if (eksisterendeOTRad != null) {
                     eksisterendeOTRad.ResultatMin += katEgentid;
                     eksisterendeOTRad.Resultat = eksisterendeOTRad.ResultatMin / 60d;
+                    eksisterendeOTRad.IkkeMultiplisert += katEgentid;
                 } else {
                     var tempBerTidsType = aktuellKatNr;
 
