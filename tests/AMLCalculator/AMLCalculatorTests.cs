@@ -148,5 +148,14 @@ namespace Backend.Tests.AMLCalculator
             Assert.Equal(5, state.CurrentOvertimeHoursWorkedThisWeek, 3);
             Assert.Equal(5, state.MaxOvertimeHoursThisWeek, 3);
         }
+
+        [Fact]
+        public void WeeksStartOnTheLastWeekStartDayOnOrBeforeTheYearStart()
+        {
+            // 1 January 2024 is a Monday; weeks that start on Tuesday begin on 26 December 2023.
+            var setup = new AMLSetupCargo { WeekStarts = DayOfWeek.Tuesday, YearStartDate = new DateTime(2024, 1, 1) };
+
+            Assert.Equal(new DateTime(2023, 12, 26), setup.StartDateAdjustedByWeekStartDay);
+        }
     }
 }

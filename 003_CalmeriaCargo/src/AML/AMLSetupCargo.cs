@@ -103,7 +103,7 @@ namespace Calmeria.Cargo.AML
                 else
                 {
                     // Go backwards less than a week to get the offset by startday so we can get exact start date that corresponds to the startday
-                    var offsetDate = YearStartDate.AddDays(-3);
+                    var offsetDate = YearStartDate.AddDays(-6);
                     while (true)
                     {
                         if (offsetDate.DayOfWeek == WeekStarts)
