@@ -310,6 +310,13 @@ namespace Calmeria.Cargo.Ansatt
                 return false;
             }
 
+            if (affectedPositions.Any() && NonAssignedPositions.Contains(affectedPositions[0].PositionId))
+            {
+                Fail(FailReasons.UserDoesNotHaveAccessToAffectedPosition, affectedPositions.Length,
+                    string.Join(",", affectedPositions.Select(x => x.PositionId)));
+                return false;
+            }
+
             // Under RejectHistoricalChanges a new position may not reshape any other position,
             // even into the future.
             if (affectedPositions.Any() && _shrinkOptions == PositionShrinkOptions.RejectHistoricalChanges)
@@ -653,9 +660,11 @@ namespace Calmeria.Cargo.Ansatt
             else
             {
                 // Growth at the end: a same-correlation position starting the day after the new
-                // end now borders it, so its results are refreshed.
-                var borderPosition = GetBorderingPosition(originalEmployee, updatedPosition.EndDate.AddDays(1),
-                    updatedPosition.CorrelationId);
+                // end now borders it, so its results are refreshed. An open end has no following day.
+                var borderPosition = updatedPosition.SanitizedEndDate.Date == DateTime.MaxValue.Date
+                    ? null
+                    : GetBorderingPosition(originalEmployee, updatedPosition.EndDate.AddDays(1),
+                        updatedPosition.CorrelationId);
 
                 if (borderPosition != null)
                 {
