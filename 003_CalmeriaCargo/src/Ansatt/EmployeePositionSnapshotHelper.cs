@@ -155,7 +155,7 @@ namespace Calmeria.Cargo.Ansatt
                 return;
             }
 
-            if (stretchPositionsWithEmployeeDateChanges)
+            if (stretchPositionsWithEmployeeDateChanges && updatedEmployee != null)
             {
                 foreach (var position in snapshotPositionList)
                 {
