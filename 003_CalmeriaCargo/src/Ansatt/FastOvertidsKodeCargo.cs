@@ -69,7 +69,7 @@ namespace Calmeria.Cargo.Ansatt
             {
                 if (_overtidskodeNr != value)
                 {
-                    IsChanged = false;
+                    IsChanged = true;
                 }
                 _overtidskodeNr = value;
             }
@@ -82,7 +82,7 @@ namespace Calmeria.Cargo.Ansatt
             {
                 if (_overtidsKodeFraDato != value)
                 {
-                    IsChanged = false;
+                    IsChanged = true;
                 }
                 _overtidsKodeFraDato = value;
             }
@@ -95,7 +95,7 @@ namespace Calmeria.Cargo.Ansatt
             {
                 if (_gjelderSone != value)
                 {
-                    IsChanged = false;
+                    IsChanged = true;
                 }
                 _gjelderSone = value;
             }
