@@ -895,10 +895,10 @@ namespace Calmeria.Cargo
         {
             get
             {
-                // ResultatOppsettListe and Notifications are not checked here, so changes made
-                // only in them do not make the grouping read as changed; clearing the flag still
-                // resets ResultatOppsettListe.
+                // Notifications are not checked here, so changes made only in them do not make
+                // the grouping read as changed.
                 if (ApplikasjonOppsettCargoUtenRelasjoner.IsChanged ||
+                    (ResultatOppsettListe != null && ResultatOppsettListe.IsChanged) ||
                     OTKodeliste.IsChanged ||
                     FravaerKodeListe.IsChanged ||
                     VariableTilleggListe.IsChanged ||
