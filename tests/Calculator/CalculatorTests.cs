@@ -230,5 +230,18 @@ namespace Backend.Tests.Calculator
             Assert.Equal(8 * 60, Minutes(results, 1));
             Assert.Equal(90, Minutes(results, 11));
         }
+
+        [Fact]
+        public void SickDayAfterSixteenWorkingDaysStartsANewPeriodInCategory70()
+        {
+            // 17 days sick, 16 days at work, then sick again: a new employer period, day 1.
+            var agp = new Agp(Day);
+            for (var i = 0; i < 17; i++) agp.SickDay();
+            for (var i = 0; i < 16; i++) agp.WorkingDay();
+            agp.SickDay();
+
+            Assert.Equal(1, agp.Days.Last().Agp);
+            Assert.Equal(70, agp.CurrentCategory);
+        }
     }
 }

@@ -116,13 +116,13 @@ namespace Calmeria.Cargo.Beregning
                 case AgpDayType.SickDay:
                 case AgpDayType.SelfReportedSickDay:
                     // A sick day after more than 15 pause days opens a new period at 1, otherwise
-                    // it continues the count. Category is 70 while the prior count is below 16 and
-                    // 71 afterwards. For example, the 17th consecutive sick day gets 71.
+                    // it continues the count. Category is 70 in a new period or while the prior count
+                    // is below 16, and 71 afterwards. For example, the 17th consecutive sick day gets 71.
                     current = new AgpDay
                     {
                         Agp = previous.AgpPause > 15 ? 1 : previous.Agp + 1,
                         AgpPause = 0,
-                        Category = previous.Agp < 16 ? 70 : 71,
+                        Category = previous.AgpPause > 15 || previous.Agp < 16 ? 70 : 71,
                         Date = previous.Date.AddDays(1),
                         DayType = dayType,
                         ResultHours = resultHours,
@@ -134,7 +134,7 @@ namespace Calmeria.Cargo.Beregning
                     {
                         ProcessSickleaveAfterNonworkingdays(current);
                         current.Agp = previous.AgpPause > 15 ? 1 : previous.Agp + 1;
-                        current.Category = previous.Agp < 16 ? 70 : 71;
+                        current.Category = previous.AgpPause > 15 || previous.Agp < 16 ? 70 : 71;
                     }
 
                     // Self-reported days keep their Agp count but never get a category.
