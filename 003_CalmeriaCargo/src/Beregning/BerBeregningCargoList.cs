@@ -129,13 +129,13 @@ namespace Calmeria.Cargo.Beregning
             index = sluttMarkering ? FindRowForEndTime(tid) : FindRow(tid);
             if (index == -1)
             {
-                // Inclusive bounds here, unlike FindRowToSplit. If no row covers the time, the
-                // last row is split, which can leave that row ending before it starts.
+                // Inclusive bounds here, unlike FindRowToSplit. If no row covers the time, -1 is
+                // returned and no row is split.
                 index = tableRows.FindIndex(i => i.FraKlokke <= tid && i.TilKlokke >= tid);
                 if (index == -1)
                 {
-                    // An empty list gives index -1 here, and the next line then throws.
-                    index = tableRows.Count - 1;
+                    // No row covers the time (or the list is empty), so there is nothing to split.
+                    return index;
                 }
 
                 nyRadSoneNr = tableRows[index].SoneNr + 1;
