@@ -71,7 +71,7 @@ namespace Calmeria.Cargo.Beregning
         private GeneriskIdOgVerdiListe<int, string> _usedByShiftPlansList = new GeneriskIdOgVerdiListe<int, string>();
         /// <summary>
         /// These two enums are kept in fields and also written to the form as ints. The getters
-        /// read only the fields, so a form passed into the constructor is not read back into them.
+        /// read only the fields, which the constructor fills from a form passed into it.
         /// </summary>
         private AbsenceHandlingEnum _absenceHandling = AbsenceHandlingEnum.AbsenceLimitsByNormaltime;
         private WorkingTimeTypeEnum _workingtimetype = WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength;
@@ -90,6 +90,8 @@ namespace Calmeria.Cargo.Beregning
             // into the caller's object.
             _calculationForm = grunnCargo;
             _isInUse = isInUse;
+            _workingtimetype = (WorkingTimeTypeEnum)grunnCargo.BerFleksNr;
+            _absenceHandling = (AbsenceHandlingEnum)grunnCargo.BerFrvNr;
         }
 
         ///<summary>
@@ -327,6 +329,7 @@ namespace Calmeria.Cargo.Beregning
             c.Name = $"{WinTid.CopyOf} {Name}";
             // The copy gets int.MinValue as its number instead of the source number.
             c.Nr = int.MinValue;
+            c.NumberOfDays = NumberOfDays;
             c.RoundingRule = RoundingRule;
             c.StrechsLength = StrechsLength;
             c.StrechsOver = StrechsOver;
