@@ -408,15 +408,15 @@ namespace Calmeria.Cargo.Beregning
                 // date counts as Yesterday and any later date counts as Tomorrow. A value two days
                 // off is still stored as one day off.
                 if (value.Date < PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
-                    _startDay = CalculationFormDaysEnum.Yesterday;
+                    StartDay = CalculationFormDaysEnum.Yesterday;
                 else if (value.Date > PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
-                    _startDay = CalculationFormDaysEnum.Tomorrow;
+                    StartDay = CalculationFormDaysEnum.Tomorrow;
                 else
-                    _startDay = CalculationFormDaysEnum.Today;
+                    StartDay = CalculationFormDaysEnum.Today;
 
                 // Only the time of day is kept, on the reference date. For example, 06:30 on the
                 // day after the reference date stores Tomorrow plus 06:30.
-                _startTime = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().Add(value.TimeOfDay);
+                StartTime = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().Add(value.TimeOfDay);
             }
         }
 
@@ -448,15 +448,15 @@ namespace Calmeria.Cargo.Beregning
                 // This follows the same rule as StartTimeAdjustedForDay: only the date part is
                 // compared, and any later date maps to Tomorrow.
                 if (value.Date < PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
-                    _endDay = CalculationFormDaysEnum.Yesterday;
+                    EndDay = CalculationFormDaysEnum.Yesterday;
                 else if (value.Date > PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
-                    _endDay = CalculationFormDaysEnum.Tomorrow;
+                    EndDay = CalculationFormDaysEnum.Tomorrow;
                 else
-                    _endDay = CalculationFormDaysEnum.Today;
+                    EndDay = CalculationFormDaysEnum.Today;
 
-                // This writes the field directly and does not set _isChanged, so assigning through
-                // this setter leaves the object clean.
-                _endTime = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().Add(value.TimeOfDay);
+                // This goes through the EndTime and EndDay setters, so a real change marks the
+                // object changed.
+                EndTime = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().Add(value.TimeOfDay);
             }
         }
 
