@@ -835,11 +835,11 @@ namespace Calmeria.Cargo
 
 		/// <summary>
 		/// These are left out of the audit data: derived values, timestamps that change on every
-		/// save, and Dummy2.
+		/// save, the password in Dummy1, and Dummy2.
 		/// </summary>
 		public string[] ListPropertiesExcludedFromAudit()
 		{
-			return new[] { "OriginalBrukerID", "TildelingAvAnsatteType", "SistEndretDato", "SistEndreTid", "Dummy2", "HasAccessToAllPositions" };
+			return new[] { "OriginalBrukerID", "TildelingAvAnsatteType", "SistEndretDato", "SistEndreTid", "Dummy1", "Dummy2", "HasAccessToAllPositions" };
 		}
 		/// <summary>
 		/// Derived from BrukerId, which is lower case, so the compare only holds if the constant is
