@@ -137,7 +137,7 @@ namespace Calmeria.Cargo
             // -1, the result is 22:00 on the day before the minimum date.
             get
             {
-                TimeSpan ts = new TimeSpan(_start_dag, 0,0,0 );
+                TimeSpan ts = new TimeSpan(_start_dag == int.MinValue ? 0 : _start_dag, 0,0,0 );
                 DateTime tempDate = _fra_klokke;
                 return tempDate.Add(ts);
             }
@@ -195,7 +195,7 @@ namespace Calmeria.Cargo
             // Same scheme as FraKlokkeJustertForDato, using SluttDag.
             get
             {
-                TimeSpan ts = new TimeSpan(_slutt_dag, 0, 0, 0);
+                TimeSpan ts = new TimeSpan(_slutt_dag == int.MinValue ? 0 : _slutt_dag, 0, 0, 0);
                 DateTime tempDate = _til_klokke;
                 return tempDate.Add(ts);
             }
