@@ -25,7 +25,7 @@ namespace Calmeria.Cargo
 
         /// <summary>
         /// Auto-property with no change tracking; it stays null after the default constructor,
-        /// which IsPartiallyApproved does not guard against.
+        /// which IsPartiallyApproved treats as having no results.
         /// </summary>
         public List<DailyResultCargo> ResultsList { get; set; }
 
@@ -242,10 +242,10 @@ namespace Calmeria.Cargo
         {
             // Same rule as DagligResultatCargo: the day is at most approved, but a result without
             // a job number is already past level 1. Here the approval level is read from the enum.
-            if (this.Godkjent <= 1)
+            if (this.Godkjent <= 1 && ResultsList != null)
             {
-                // Throws if ResultsList is null, for example when the default constructor was
-                // used.
+                // A null ResultsList, for example when the default constructor was used, is
+                // treated as having no results.
                 foreach (DailyResultCargo resInfo in ResultsList)
                 {
                     if ((int)resInfo.Approval > 1 && resInfo.JobNr <= 0)
