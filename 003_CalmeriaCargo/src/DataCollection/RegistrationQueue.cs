@@ -114,13 +114,16 @@ public class RegistrationQueueList
 
     /// <summary>
     /// The key is the two-character terminal prefix, not a full registration string. This getter
-    /// takes no lock.
+    /// takes the lock.
     /// </summary>
     public RegistrationQueueTerminal this[string registrationstring]
     {
         get
         {
-            return _list[registrationstring];
+            lock (_synchronizedRoot)
+            {
+                return _list[registrationstring];
+            }
         }
     }
 }
