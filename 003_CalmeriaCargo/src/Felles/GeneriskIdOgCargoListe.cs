@@ -173,12 +173,12 @@ namespace Calmeria.Cargo.Felles
         {
             var wasRemoved = false;
 
-            var key = _liste.Keys.FirstOrDefault(k => cargo.Equals(_liste[k]));
+            var keys = _liste.Keys.Where(k => cargo.Equals(_liste[k])).Take(1).ToList();
 
-            if (!object.Equals(key, default(TKey)))
+            if (keys.Count > 0)
             {
                 wasRemoved = true;
-                _liste.Remove(key);
+                _liste.Remove(keys[0]);
             }
 
             if (!wasRemoved)
