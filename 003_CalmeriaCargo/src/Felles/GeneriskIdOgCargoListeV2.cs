@@ -91,10 +91,10 @@ namespace Calmeria.Cargo.Felles
                 cnt++;
             }
 
-            // A separating comma is added only when new items exist. Example: existing 1,2 and new
-            // 9 give "1,2,9".
+            // A separating comma is added only when both lists have items. Example: existing 1,2
+            // and new 9 give "1,2,9".
             i = _nyeListe.Count;
-            if (i > 0)
+            if (i > 0 && _liste.Count > 0)
             {
                 builder.Append(",");
             }
