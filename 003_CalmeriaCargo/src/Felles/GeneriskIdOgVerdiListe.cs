@@ -107,8 +107,9 @@ namespace Calmeria.Cargo.Felles
         /// </summary>
         public void Clear()
         {
-            // Unlike Add and Remove, this does not set IsChanged.
+            // Like Add and Remove, this sets IsChanged.
             _liste.Clear();
+            IsChanged = true;
         }
 
         /// <summary>
