@@ -84,11 +84,11 @@ namespace Calmeria.Cargo.Felles
             {
                 return _list[index];
             }
-            // The setter inserts rather than replaces: the item already at index moves to index +
-            // 1 and Count grows by one.
+            // The setter replaces the item already at index; Count stays the same.
             set
             {
-                _list.Insert(index, value);
+                _list[index] = value;
+                _isChanged = true;
             }
         }
 
