@@ -208,10 +208,8 @@ namespace Calmeria.Cargo.Felles
             // We are dealing with a reference type of possibly null
             if (object.Equals(_id, default(TMainID)))
             {
-                // While the main id is null, the whole triple is compared with default. For a
-                // reference-type Triple this accepts only a null item, and any real triple is
-                // rejected.
-                if (item.Equals(default(Triple<TMainID, TOtherID, TValue>)))
+                // While the main id is null, only a triple whose main id is also null is accepted.
+                if (object.Equals(item.First, default(TMainID)))
                 {
                     _list.Add(item);
                     IsChanged = true;
