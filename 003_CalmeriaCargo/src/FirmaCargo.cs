@@ -313,9 +313,9 @@ namespace Calmeria.Cargo
         }
 
         /// <summary>
-        /// A regex validator on an int property; it passes when the value's text is "0" or "1".
+        /// A range validator on an int property; it passes when the value is 0 or 1.
         /// </summary>
-        [RegexValidator(@"((^[0-1]$)|(^$))", MessageTemplate = "[Must be 0 or 1]")]
+        [RangeValidator(0, RangeBoundaryType.Inclusive, 1, RangeBoundaryType.Inclusive, MessageTemplate = "[Must be 0 or 1]")]
         public int BrukAarsak
         {
             get { return _brukAarsak; }
@@ -329,7 +329,7 @@ namespace Calmeria.Cargo
             }
         }
 
-        [RegexValidator(@"(^[0-1]$)|(^$)", MessageTemplate = "[Must be 0 or 1]")]
+        [RangeValidator(0, RangeBoundaryType.Inclusive, 1, RangeBoundaryType.Inclusive, MessageTemplate = "[Must be 0 or 1]")]
         public int VariabeltDefault
         {
             get { return _varDefault; }
