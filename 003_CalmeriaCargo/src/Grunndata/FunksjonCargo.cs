@@ -142,12 +142,12 @@ namespace Calmeria.Cargo.Grunndata
         }
 
         /// <summary>
-        /// Tests for -1, while the field default is int.MinValue, so a default-built instance
-        /// reports false here.
+        /// Tests for -1 or the field default int.MinValue, so a default-built instance
+        /// reports true here.
         /// </summary>
         public bool IsNew
         {
-            get { return _funksjon_nr == -1; }
+            get { return _funksjon_nr == -1 || _funksjon_nr == int.MinValue; }
         }
     }
 }
