@@ -1,5 +1,6 @@
 using System;
 using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Grunndata;
 using Calmeria.Resources;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Xunit;
@@ -46,6 +47,14 @@ namespace Backend.Tests.Cargo
 
             Assert.Equal("TilDato", failure.Key);
             Assert.Equal(WinTid.Validation_FieldFromDateLessThanToDate, failure.Message);
+        }
+
+        [Fact]
+        public void OvertimeFactorIsStoredAsItsPercentage()
+        {
+            var lonnsgruppe = new LonnsgruppeCargo { FactorForOt1 = 1.15 };
+
+            Assert.Equal(115, lonnsgruppe.ProsentsatsForOt1);
         }
     }
 }

@@ -501,10 +501,11 @@ namespace Calmeria.Cargo.Grunndata
          // An unset rate is read as double.MinValue, so the validator and the UI can tell it apart
          // from a real 0.
          get { return ProsentsatsForOt1 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt1 / 100.0 : double.MinValue; }
-         // The cast to long cuts off the fraction instead of rounding: 1.255 becomes 125, not 126.
+         // The product is rounded to the nearest whole number before the cast to long, so 1.15
+         // becomes 115.
          // double.MinValue maps back to the unset marker, so the value survives a read and write
          // unchanged.
-         set { if (value != double.MinValue) ProsentsatsForOt1 = (long)(value *100.0); else ProsentsatsForOt1 = PublicConstants.LONG_MINVALUE_FOR_WINTID;}
+         set { if (value != double.MinValue) ProsentsatsForOt1 = (long)Math.Round(value *100.0); else ProsentsatsForOt1 = PublicConstants.LONG_MINVALUE_FOR_WINTID;}
       }
       /// <summary>
       /// Same mapping and validation as FactorForOt1, applied to ProsentsatsForOt2.
@@ -515,7 +516,7 @@ namespace Calmeria.Cargo.Grunndata
       public double FactorForOt2
       {
          get { return ProsentsatsForOt2 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt2 / 100.0 : double.MinValue; }
-         set { if (value != double.MinValue) ProsentsatsForOt2 = (long)(value * 100.0); else ProsentsatsForOt2 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
+         set { if (value != double.MinValue) ProsentsatsForOt2 = (long)Math.Round(value * 100.0); else ProsentsatsForOt2 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
       }
 
       /// <summary>
@@ -527,7 +528,7 @@ namespace Calmeria.Cargo.Grunndata
       public double FactorForOt3
       {
          get { return ProsentsatsForOt3 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt3 / 100.0 : double.MinValue; }
-         set { if (value != double.MinValue) ProsentsatsForOt3 = (long)(value * 100.0); else ProsentsatsForOt3 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
+         set { if (value != double.MinValue) ProsentsatsForOt3 = (long)Math.Round(value * 100.0); else ProsentsatsForOt3 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
       }
 
       /// <summary>
@@ -540,7 +541,7 @@ namespace Calmeria.Cargo.Grunndata
       public double FactorForOt4
       {
          get { return ProsentsatsForOt4 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt4 / 100.0 : double.MinValue; }
-         set { if (value != double.MinValue) ProsentsatsForOt4 = (long)(value * 100.0); else ProsentsatsForOt4 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
+         set { if (value != double.MinValue) ProsentsatsForOt4 = (long)Math.Round(value * 100.0); else ProsentsatsForOt4 = PublicConstants.LONG_MINVALUE_FOR_WINTID; }
       }
       #endregion
 
