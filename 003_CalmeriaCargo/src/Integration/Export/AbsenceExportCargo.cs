@@ -172,7 +172,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(3)]
+        [ProtoMember(3, IsRequired = true)]
         public int FirmId
         {
             get
@@ -186,7 +186,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(4)]
+        [ProtoMember(4, IsRequired = true)]
         public int DepartmentId
         {
             get
@@ -256,7 +256,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(9)]
+        [ProtoMember(9, IsRequired = true)]
         public int CategoryType
         {
             get
@@ -270,7 +270,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(10)]
+        [ProtoMember(10, IsRequired = true)]
         public double ResultInHours
         {
             get
@@ -284,7 +284,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(11)]
+        [ProtoMember(11, IsRequired = true)]
         public double ResultInDays
         {
             get
@@ -298,7 +298,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(12)]
+        [ProtoMember(12, IsRequired = true)]
         public int CalendarDays
         {
             get
@@ -316,7 +316,7 @@ namespace Calmeria.Cargo.Integration.Export
         /// Member numbers 14 and 15 are skipped; keep them unused so older payloads still
         /// deserialize.
         /// </summary>
-        [ProtoMember(13)] 
+        [ProtoMember(13, IsRequired = true)] 
         public double Percentage
         {
             get
@@ -353,7 +353,7 @@ namespace Calmeria.Cargo.Integration.Export
             get { return this.EndDate.ToString(); }
         }
 
-        [ProtoMember(16)]
+        [ProtoMember(16, IsRequired = true)]
         public int JobCategoryId
         {
             get
@@ -367,7 +367,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(17)]
+        [ProtoMember(17, IsRequired = true)]
         public long EmployeePersonNumber
         {
             get
@@ -479,7 +479,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(21)]
+        [ProtoMember(21, IsRequired = true)]
         public int Fravaerskode
         {
             get
@@ -493,7 +493,7 @@ namespace Calmeria.Cargo.Integration.Export
             }
         }
 
-        [ProtoMember(22)]
+        [ProtoMember(22, IsRequired = true)]
         public long ExternalEmployeeId
         {
             get
