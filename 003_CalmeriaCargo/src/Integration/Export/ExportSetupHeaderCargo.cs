@@ -73,13 +73,20 @@ namespace Calmeria.Cargo.Integration.Export
         }
 
         /// <summary>
-        /// Not a ProtoMember, and setting it does not mark the row changed. The header/footer flag
-        /// is therefore lost in protobuf transfer and is not picked up by change tracking.
+        /// The header/footer flag; setting it to a different value marks the row changed.
         /// </summary>
+        [ProtoMember(8)]
         public bool IsFooter
         {
             get { return _isFooter;}
-            set { _isFooter = value;}
+            set
+            {
+                if (_isFooter != value)
+                {
+                    _isChanged = true;
+                }
+                _isFooter = value;
+            }
         }
 
         [ProtoMember(1)]
