@@ -385,9 +385,8 @@ public class ExportTypeConfigurationCargo
                     results.AddResult(new ValidationResult(WinTid.Validation_FieldMustBeValidDateTime, _executionStartTime, "ExecutionStartTime", null, null));
                 }
 
-                // A null list gives a null Count, which does not equal 0, so a null list passes
-                // this check; only an empty list fails.
-                if (ExportTypeRecurranceList?.Count == 0)
+                // A null list and an empty list both fail this check.
+                if ((ExportTypeRecurranceList?.Count ?? 0) == 0)
                 {
                     results.AddResult(new ValidationResult(WinTid.Validation_FieldNotBeEmpty, _exportTypeRecurranceList, "ExportTypeRecurranceList", null, null));
 
@@ -405,7 +404,7 @@ public class ExportTypeConfigurationCargo
                     results.AddResult(new ValidationResult(WinTid.Validation_FieldMustBeValidDateTime, _executionStartTime, "ExecutionStartTime", null, null));
                 }
 
-                if (ExportTypeRecurranceList?.Count == 0)
+                if ((ExportTypeRecurranceList?.Count ?? 0) == 0)
                 {
                     results.AddResult(new ValidationResult(WinTid.Validation_FieldNotBeEmpty, _exportTypeRecurranceList, "ExportTypeRecurranceList", null, null));
                 }
