@@ -64,7 +64,7 @@ namespace Calmeria.Cargo.Integration
 
     /// <summary>
     /// Leaves ImportTypeRecurranceList null, so validating recurrence option 3 or 4 on such an
-    /// instance throws on Count.
+    /// instance reports the list as empty.
     /// </summary>
     public ImportTypeConfigurationCargo(int importTypeID, string pickupFolder, string backupFolder, bool canDeleteOldFiles,
                                         int daysOld, int recurrenceOption, DateTime executionStartTime, int executionDay, DateTime lastRunTime)
@@ -284,7 +284,7 @@ namespace Calmeria.Cargo.Integration
           {
             results.AddResult(new ValidationResult(WinTid.Validation_FieldMustBeValidDateTime, _executionStartTime, "ExecutionStartTime", null, null));
           }
-          if (ImportTypeRecurranceList.Count == 0)
+          if (ImportTypeRecurranceList == null || ImportTypeRecurranceList.Count == 0)
           {
             results.AddResult(new ValidationResult(WinTid.Validation_FieldNotBeEmpty, _importTypeRecurranceList, "ImportTypeRecurranceList", null, null));
           }
@@ -295,7 +295,7 @@ namespace Calmeria.Cargo.Integration
           {
             results.AddResult(new ValidationResult(WinTid.Validation_FieldMustBeValidDateTime, _executionStartTime, "ExecutionStartTime", null, null));
           }
-          if (ImportTypeRecurranceList.Count == 0)
+          if (ImportTypeRecurranceList == null || ImportTypeRecurranceList.Count == 0)
           {
             results.AddResult(new ValidationResult(WinTid.Validation_FieldNotBeEmpty, _importTypeRecurranceList, "ImportTypeRecurranceList", null, null));
           }
