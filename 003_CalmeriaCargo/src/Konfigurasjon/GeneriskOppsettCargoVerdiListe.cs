@@ -464,9 +464,8 @@ namespace Calmeria.Cargo.Konfigurasjon
 
             if(_erIdVerdiListeInitialisert)
             {
-                // Falls back to the same unquoted output as GetListAsCSV() when descriptions are
-                // loaded, so quotes are only added before that.
-                ret = _idVerdiListe.GetListAsCSV();
+                // Once descriptions are loaded, the quoted IDs come from the description list.
+                ret = string.Join(",", _idVerdiListe.Keys.Select(k => "'" + k + "'").ToArray());
             }
             else
             {
