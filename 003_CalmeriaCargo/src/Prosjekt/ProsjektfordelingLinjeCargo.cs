@@ -267,8 +267,7 @@ namespace Calmeria.Cargo.Prosjekt
         /// <summary>
         /// Comparison for Sort: by project name, with a null name treated as empty, then by
         /// category. Example: two lines named "A" with categories 3 and 1 give 1, so category 1
-        /// comes first. When x has the lower category, the name result 0 is returned, so the order
-        /// is fixed only by the greater case.
+        /// comes first. When the names are equal, the categories decide the order both ways.
         /// </summary>
         public static int SammenlikneProsjektfordelingLinjeMedNavn(ProsjektfordelingLinjeCargo x, ProsjektfordelingLinjeCargo y)
         {
@@ -276,9 +275,9 @@ namespace Calmeria.Cargo.Prosjekt
             var minY = y.ProsjektNavn ?? "";
             // CompareTo on string uses the current culture, so the order can differ between
             // cultures.
-            if(minX.CompareTo(minY) == 0 && x.KategoriNr > y.KategoriNr)
+            if(minX.CompareTo(minY) == 0)
             {
-                return 1;
+                return x.KategoriNr.CompareTo(y.KategoriNr);
             }
             return minX.CompareTo(minY);
         }
