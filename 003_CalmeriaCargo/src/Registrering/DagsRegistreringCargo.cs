@@ -397,9 +397,9 @@ namespace Calmeria.Cargo.Registrering
                 }
 
                 var oldfirstReg = _original.FirstOrDefault(x => x.Timestamp == ArbeidstidensStart && !_current.Contains(x));
-                // Hours and Seconds are the components of the TimeSpan, not its totals. A
-                // difference of 0:01:02 gives Hours 0 and Seconds 2, so it passes this test.
-                if (oldfirstReg != null && firstReg.RegistrationType.Equals("B5") && !firstReg.IsNew && (firstReg.Timestamp- oldfirstReg.Timestamp).Hours == 0 && (firstReg.Timestamp - oldfirstReg.Timestamp).Seconds < 4)
+                // The whole difference is compared, so it must lie from 0 up to, but not
+                // including, 4 seconds for this test to pass.
+                if (oldfirstReg != null && firstReg.RegistrationType.Equals("B5") && !firstReg.IsNew && (firstReg.Timestamp- oldfirstReg.Timestamp).TotalSeconds >= 0 && (firstReg.Timestamp - oldfirstReg.Timestamp).TotalSeconds < 4)
                 {
                     // Remove jobb registration beacuse it was merged with Fravaer ut, and made to be a KS or FE.
                     // Only removed if it did not occur before the start of day. (in KostedOgFravaerUtDagsjobb
