@@ -814,6 +814,7 @@ namespace Calmeria.Cargo.Sikkerhet {
                 LastName = cargo.LastName,
                 FirstName = cargo.FirstName,
                 Department = cargo.Department,
+                Firm = cargo.Company,
                 PositionStartDate = cargo.PositionStartDate,
                 PositionEndDate = cargo.PositionEndDate,
                 EmployeeEndDate = cargo.EmployeeEndDate,
