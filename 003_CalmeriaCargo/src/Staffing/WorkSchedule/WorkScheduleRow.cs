@@ -142,12 +142,12 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
                         continue;
                     }
 
-                    foreach(var shift in newDay.Shifts)
+                    for(var i = 0; i < newDay.Shifts.Count; i++)
                     {
-                        // Each template shift overwrites the first shift already on the day, so
-                        // with two template shifts that day ends with one shift holding the second
-                        // shift's type.
-                        var existingShift = existingDay.Shifts.FirstOrDefault();
+                        var shift = newDay.Shifts[i];
+                        // Each template shift overwrites the existing shift at the same position on
+                        // the day; template shifts beyond the existing ones are added.
+                        var existingShift = existingDay.Shifts.ElementAtOrDefault(i);
                         if(existingShift == null)
                         {
                             existingShift = shift;
