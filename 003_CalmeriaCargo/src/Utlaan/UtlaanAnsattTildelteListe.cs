@@ -17,15 +17,16 @@ namespace Calmeria.Cargo.Utlaan
         #region Public Methods
 
         /// <summary>
-        /// Appends under keys Count+1, Count+2 and so on; Add throws if a key already exists, e.g.
-        /// after Remove has left gaps in the numbering.
+        /// Appends under keys following the highest existing key (1, 2 and so on for an empty list),
+        /// so gaps left by Remove do not cause key collisions.
         /// </summary>
         public void AddRange(UtlaanAnsattTildelteListe liste2Add)
         {
+            Int64 nesteNokkel = _dictionary.Count == 0 ? 1 : _dictionary.Keys.Max() + 1;
             foreach (KeyValuePair<Int64, EmployeeAssignmentCargo> kv in liste2Add)
             {
                 EmployeeAssignmentCargo cargo = kv.Value;
-                _dictionary.Add((_dictionary.Count + 1), cargo);
+                _dictionary.Add(nesteNokkel++, cargo);
             }
         }
 
