@@ -421,9 +421,9 @@ namespace Calmeria.DataAccess
         // Used to set the aml_is_calculated flag to false when applying the default setup to days before the new setup
         public void SetAmlNotCalculatedForEmployeesWhoUseDefaultSetup(DateTime setupStartDate, ITransactionHelper transaction)
         {
-            // Only days dated exactly on the setup start date are reset. Positions whose employee
+            // Only days dated before the setup start date are reset. Positions whose employee
             // has any setup row are skipped.
-            DapperHelper.Execute($@"UPDATE ansatt_dato SET aml_is_calculated=0 WHERE dato={ DataHelper.GetParameterName("setupStartDate")}
+            DapperHelper.Execute($@"UPDATE ansatt_dato SET aml_is_calculated=0 WHERE dato<{ DataHelper.GetParameterName("setupStartDate")}
                 AND NOT EXISTS(SELECT * FROM employee_position JOIN employee ON employee_position.employee_id=employee.employee_id
                 JOIN employee_aml_setup ON employee_aml_setup.employee_id=employee.employee_id
                 WHERE employee_position.position_id=ansatt_dato.ansatt_nr AND employee_position.deleted=0)", new { setupStartDate }, transaction);
