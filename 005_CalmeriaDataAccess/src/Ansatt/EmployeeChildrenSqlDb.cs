@@ -168,6 +168,11 @@ namespace Calmeria.DataAccess.Ansatt
                 parameterIndex++;
             }
 
+            if (parameterIndex == 0)
+            {
+                return;
+            }
+
             sql.Append($" ELSE sick_child_days END");
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
