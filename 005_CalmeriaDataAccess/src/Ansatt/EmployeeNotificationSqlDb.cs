@@ -373,9 +373,9 @@ namespace Calmeria.DataAccess.Ansatt
                     dataHelper.ExecuteScalar(transaction, CommandType.Text, sql, parameters);
                 }
                 // Seq is the last element of the array, so it must stay last for this read to find
-                // it. It is declared as Int64 but cast straight to int, so the value must box as
-                // an int for the cast to succeed.
-                id = (int)parameters[parameters.Count() - 1].Value;
+                // it. It is declared as Int64, so the boxed value is converted to int rather than
+                // unboxed directly.
+                id = Convert.ToInt32(parameters[parameters.Count() - 1].Value);
             }
             catch (DbException dbEx)
             {
@@ -388,8 +388,8 @@ namespace Calmeria.DataAccess.Ansatt
         }
 
         /// <summary>
-        /// The WHERE clause filters on employee_id only. Every notification row of that employee
-        /// gets the new type, window and workday flag.
+        /// The WHERE clause filters on employee_id and notification_type. Only the row of that
+        /// employee for the given type gets the new window and workday flag.
         /// </summary>
         public void UpdateEmployeeNotification(int employeeId, string notificationType, int? numberOfDaysForMsg, bool sendNotifsOnWorkDays, ITransactionHelper transaction)
         {
@@ -397,7 +397,8 @@ namespace Calmeria.DataAccess.Ansatt
             string sql = "UPDATE employee_notif SET notification_type = " 
                 + SupportLibrary.Data.DataHelper.GetParameterName("notificationType") + ", days_for_msgs = " 
                 + SupportLibrary.Data.DataHelper.GetParameterName("numberOfDaysForMsg") + ", send_workday_notifs = "
-                + SupportLibrary.Data.DataHelper.GetParameterName("sendNotifsOnWorkDays") + " WHERE employee_id = " + SupportLibrary.Data.DataHelper.GetParameterName("employeeId");
+                + SupportLibrary.Data.DataHelper.GetParameterName("sendNotifsOnWorkDays") + " WHERE employee_id = " + SupportLibrary.Data.DataHelper.GetParameterName("employeeId")
+                + " AND notification_type = " + SupportLibrary.Data.DataHelper.GetParameterName("notificationTypeKey");
 
             try
             {
@@ -412,7 +413,8 @@ namespace Calmeria.DataAccess.Ansatt
                     SupportLibrary.Data.DataHelper.GetParameter("notificationType", notificationType),
                     SupportLibrary.Data.DataHelper.GetParameter("numberOfDaysForMsg", Convert.ToInt32(numberOfDaysForMsg)),
                     SupportLibrary.Data.DataHelper.GetParameter("sendNotifsOnWorkDays", SupportLibrary.Data.DataHelper.Bool2Int(sendNotifsOnWorkDays)),
-                    SupportLibrary.Data.DataHelper.GetParameter("employeeId", SupportLibrary.Data.DataHelper.IntMin2inull(employeeId))
+                    SupportLibrary.Data.DataHelper.GetParameter("employeeId", SupportLibrary.Data.DataHelper.IntMin2inull(employeeId)),
+                    SupportLibrary.Data.DataHelper.GetParameter("notificationTypeKey", notificationType)
                 };
                 if (transaction == null)
                 {
