@@ -299,7 +299,7 @@ namespace Calmeria.DataAccess
                 @"
             DELETE FROM shift_published_shift
             WHERE substitution_for = " + DataHelper.GetParameterName("positionId") +
-                " AND (SELECT COUNT(*) FROM shift_shift_request ssr WHERE ssr.shift_id = shift_id) = 0";
+                " AND (SELECT COUNT(*) FROM shift_shift_request ssr WHERE ssr.shift_id = shift_published_shift.shift_id) = 0";
 
             try
             {
