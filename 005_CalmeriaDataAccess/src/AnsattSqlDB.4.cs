@@ -416,8 +416,8 @@ namespace Calmeria.DataAccess
             // before those calendar rows are deleted, or no days will match.
             var updateSqlStatement = @"UPDATE ansatt_dato SET ansatt_dato.ansatt_dato_korr_mskjema = NULL, ansatt_dato.ansatt_dato_korr_pskjema = NULL
                                 WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt") + @" AND dato IN (
-                                (SELECT dato FROM ansatt_avvik_kalender WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt1") + " AND dato BETWEEN " +
-                                 SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato") + " AND coming_from = " + SupportLibrary.Data.DataHelper.GetParameterName("comingFrom") + "))";
+                                SELECT dato FROM ansatt_avvik_kalender WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt1") + " AND dato BETWEEN " +
+                                 SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato") + " AND coming_from = " + SupportLibrary.Data.DataHelper.GetParameterName("comingFrom") + ")";
 
             IDataParameter[] sqlParams = new[]
                 {
