@@ -823,13 +823,13 @@ namespace Calmeria.DataAccess
             IDataHelper dbHelper = DataHelper.GetDataHelperObject();
 
             ShiftPlanCargo returnCargo = null;
-            // The latest from date is taken separately for each shift plan the position has. The
-            // query can therefore return one row per plan, and only the first row read is used.
+            // The latest from date on or before the date is taken across all shift plans the
+            // position has, and only the first row read is used.
             string sql =
                 @"SELECT shiftplan.shiftplan_nr,name,number_of_weeks,public_holiday_shift_id,public_holiday_id,
                 is_public_holiday_allowed,aml_setup_id,finished FROM shiftplan JOIN ansatt_shiftplan asp ON shiftplan.shiftplan_nr=asp.shiftplan_nr
                 WHERE asp.ansatt_nr=" + DataHelper.GetParameterName("positionId") +
-                         " AND asp.from_date=(SELECT Max(from_date) FROM ansatt_shiftplan WHERE ansatt_nr=asp.ansatt_nr and ansatt_shiftplan.shiftplan_nr=asp.shiftplan_nr AND from_date <=" +
+                         " AND asp.from_date=(SELECT Max(from_date) FROM ansatt_shiftplan WHERE ansatt_nr=asp.ansatt_nr AND from_date <=" +
                          DataHelper.GetParameterName("dato") + ")";
             try
             {
