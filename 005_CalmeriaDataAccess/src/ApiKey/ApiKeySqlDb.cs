@@ -116,9 +116,9 @@ namespace Calmeria.DataAccess.ApiKey
         /// </summary>
         public void AddApiKeyLogEntry(ApiKeyLogCargo logEntry, ITransactionHelper transaction)
         {
-            // Parameter names here are snake_case while the object's properties are PascalCase, so
-            // binding depends on how DataHelper and Dapper match the names.
-            DapperHelper.Execute($"INSERT INTO wintidapi_apikey_usage_log (time_stamp, apikey_id, result, endpoint, ip_Address, verb) VALUES ({DataHelper.GetParameterName("time_stamp")},{DataHelper.GetParameterName("apikey_id")},{DataHelper.GetParameterName("result")},{DataHelper.GetParameterName("endpoint")},{DataHelper.GetParameterName("ip_address")},{DataHelper.GetParameterName("verb")})",
+            // Parameter names here match the object's property names, so each value binds to its
+            // column.
+            DapperHelper.Execute($"INSERT INTO wintidapi_apikey_usage_log (time_stamp, apikey_id, result, endpoint, ip_Address, verb) VALUES ({DataHelper.GetParameterName("TimeStamp")},{DataHelper.GetParameterName("ApikeyId")},{DataHelper.GetParameterName("result")},{DataHelper.GetParameterName("endpoint")},{DataHelper.GetParameterName("IpAddress")},{DataHelper.GetParameterName("verb")})",
             new { logEntry.TimeStamp, logEntry.ApikeyId, Result = logEntry.Result.ToString(), logEntry.Endpoint, logEntry.IpAddress, logEntry.Verb }, transaction);
         }
     }
