@@ -832,7 +832,7 @@ namespace Calmeria.DataAccess
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             string positions = string.Join(",", Array.ConvertAll(positionsIdList.ToArray(), Convert.ToString));
             string sickLeaveCodesAsString = Cargo.Kalender.Hjelper.ReturnerListeSomCSV(sickLeaveCodes);
-            string query = string.Format(@"SELECT avvik_fradato FROM ansatt_avvik WHERE ansatt_nr IN({0}) AND avvik_tildato IS NULL and avvik_fradato<=" + DataHelper.GetParameterName("0") + @" AND avviks_nr IN ({1})",
+            string query = string.Format(@"SELECT MIN(avvik_fradato) FROM ansatt_avvik WHERE ansatt_nr IN({0}) AND avvik_tildato IS NULL and avvik_fradato<=" + DataHelper.GetParameterName("0") + @" AND avviks_nr IN ({1})",
                positions, sickLeaveCodesAsString);
 
             IDataParameter[] dataParameters ={
