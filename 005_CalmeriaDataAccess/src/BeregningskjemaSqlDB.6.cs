@@ -455,16 +455,17 @@ namespace Calmeria.DataAccess
 
             IDataParameter[] parameters = new IDataParameter[]
             {
-                DataHelper.GetParameter("calculationFormId", calculationFormId)               
+                DataHelper.GetParameter("calculationFormId", calculationFormId),
+                DataHelper.GetParameter("calculationFormId1", calculationFormId)
             };
 
-            // Only til_skjema_nr is checked here. A form that appears only in fra_skjema_nr is not
-            // reported as used by this method, although ListCalculationFormsInUse does include
-            // that column.
+            // Both til_skjema_nr and fra_skjema_nr are checked here, matching the columns that
+            // ListCalculationFormsInUse includes for this table.
             string commandString =
                     "SELECT COUNT(*) " +
                     "FROM kal_hell_skift " +
-                    "WHERE til_skjema_nr= " + DataHelper.GetParameterName("calculationFormId") + " ";                    
+                    "WHERE til_skjema_nr= " + DataHelper.GetParameterName("calculationFormId") +
+                    " or fra_skjema_nr=" + DataHelper.GetParameterName("calculationFormId1") + " ";
 
             bool retVal = Convert.ToInt32(transaction == null ? dataHelper.ExecuteScalar(CommandType.Text, commandString, parameters)
                                               : dataHelper.ExecuteScalar(transaction, CommandType.Text, commandString, parameters)) != 0;
