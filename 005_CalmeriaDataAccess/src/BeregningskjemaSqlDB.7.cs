@@ -544,7 +544,7 @@ namespace Calmeria.DataAccess
                             LEFT JOIN beregningsskjema bs
                             ON COALESCE(ad.ansatt_dato_mskjema,COALESCE(aak.mskjema,kd.skjema_nr)) = bs.skjema_nr
                             INNER JOIN ansatt ON ansatt.ansatt_nr = ak.ansatt_nr
-                            AND ansatt.ansatt_fra_dato <= " + DataHelper.GetParameterName("tilDato") + @" AND (ansatt.ansatt_til_dato is null OR (ansatt.ansatt_til_dato >= " + DataHelper.GetParameterName("fraDato") + @" AND ansatt.ansatt_til_dato <= kd.dato))
+                            AND ansatt.ansatt_fra_dato <= " + DataHelper.GetParameterName("tilDato") + @" AND (ansatt.ansatt_til_dato is null OR (ansatt.ansatt_til_dato >= " + DataHelper.GetParameterName("fraDato") + @" AND ansatt.ansatt_til_dato >= kd.dato))
                             WHERE ansatt_kalender_fra_dato =
 	                            (SELECT MAX(ansatt_kalender_fra_dato)
 	                            FROM ansatt_kalender
