@@ -273,6 +273,12 @@ namespace Calmeria.DataAccess.Configuration
             // must match the target columns in order.
             string query = "INSERT INTO setting_values (wintid_user_name, setting_name, setting_value) SELECT * FROM (VALUES {0}) sub(wintid_user_name, setting_name, setting_value)";
 
+            if (values.Count == 0)
+            {
+                Log.TraceExit();
+                return;
+            }
+
             try
             {
                 // Each row gets its own numbered parameters (userName0, settingName0, value0, and
