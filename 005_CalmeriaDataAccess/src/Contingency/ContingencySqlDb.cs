@@ -118,6 +118,7 @@ namespace Calmeria.DataAccess.Contingency {
                 JOIN employee_position ep ON ep.employee_id = e.employee_id
                 JOIN avdeling a ON a.avdeling_nr = ep.department_id
                 LEFT JOIN contingency_employee_marked_at_checkpoint cemac ON e.employee_id = cemac.employee_id
+                    AND cemac.firm_id = {DataHelper.GetParameterName("firmId")}
                 LEFT JOIN ansatt_status ON ansatt_status.ansatt_nr = ep.position_id
                 CROSS APPLY (SELECT TOP 1 terminal FROM stemplinger
                     WHERE ansatt_nr = ep.position_id AND stempling_type = 'B1' ORDER BY dato DESC, tid DESC) latest_in_reg
@@ -324,6 +325,7 @@ namespace Calmeria.DataAccess.Contingency {
                 JOIN employee e ON e.employee_id = ep.employee_id
                 JOIN ansatt_status ON ansatt_status.ansatt_nr = ep.position_id
                 LEFT JOIN contingency_employee_marked_at_checkpoint cemac ON cemac.employee_id = e.employee_id
+                    AND cemac.firm_id = {DataHelper.GetParameterName("firmId")}
                 WHERE ansatt_status.status_stemp_kode = 1
                 AND ep.company_id = {DataHelper.GetParameterName("firmId")}
                 AND {SqlForPositionActiveTodayAndNotDeletedCheck("ep")}
