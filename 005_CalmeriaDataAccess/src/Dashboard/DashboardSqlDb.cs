@@ -94,7 +94,7 @@ namespace Calmeria.DataAccess.Dashboard
             DynamicParameters parameters = new DynamicParameters();
             parameters.Add("SetupName", setup.SetupName);
             parameters.Add("IsDefault", DataHelper.Bool2Int(setup.IsDefault));
-            parameters.Add("LimitedToUser", setup.LimitedToUser);
+            parameters.Add("LimitedToUser", string.IsNullOrEmpty(setup.LimitedToUser) ? null : setup.LimitedToUser);
             parameters.Add("SetupId", setup.SetupId);
 
             DapperHelper.Execute("UPDATE dashboard_setup SET name = @SetupName, is_default = @IsDefault, limited_to_user = @LimitedToUser WHERE setup_id = @setupId", parameters, t);
@@ -193,7 +193,10 @@ namespace Calmeria.DataAccess.Dashboard
                         widget.Settings = settings;
                         // Table options are attached to the settings object. The splitOn column
                         // show_filter starts the table-options part of the row.
-                        widget.Settings.TableOptions = table;
+                        if (widget.Settings != null)
+                        {
+                            widget.Settings.TableOptions = table;
+                        }
                         widget.CustomSettings = new List<WidgetCustomSettings>();
                         widgetDictionary[widget.Id] = widget;
                         currentWidget = widget;
