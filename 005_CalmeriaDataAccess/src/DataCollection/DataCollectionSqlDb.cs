@@ -184,7 +184,7 @@ public class DataCollectionSqlDb : AbstractDataAccess
             //terminal
             DataHelper.GetParameter ("Address", DataHelper.EmptyString2Null (terminal.Address)),
             DataHelper.GetParameter("Position", DataHelper.EmptyString2Null (terminal.Position)),
-            DataHelper.GetParameter("Type", DataHelper.EmptyString2Null ("")),
+            DataHelper.GetParameter("Type", DataHelper.EmptyString2Null (terminal.Type)),
             DataHelper.GetParameter("Active", DataHelper.Bool2Int(terminal.Active)),
             DataHelper.GetParameter("OfflineForRepairs", DataHelper.Bool2Int(terminal.OfflineForRepairs)),
             DataHelper.GetParameter("StreamNumber", DataHelper.IntMin2inull (terminal.StreamNumber)),
