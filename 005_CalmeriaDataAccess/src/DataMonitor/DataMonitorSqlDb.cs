@@ -24,21 +24,28 @@ namespace Calmeria.DataAccess.DataMonitor
             ORDER BY upd.id, upd_pos.update_id";
 
             // Executes the query.
+            var updatesById = new Dictionary<long, DataMonitorUpdate>();
             List<DataMonitorUpdate> retrievedData = t.Connection.Query<DataMonitorUpdate, DataMonitorPosition, DataMonitorUpdate>(sql,
                 (update, positionData) =>
                 {
+                    if (!updatesById.TryGetValue(update.Id, out DataMonitorUpdate existing))
+                    {
+                        existing = update;
+                        updatesById.Add(update.Id, existing);
+                    }
+
                     // With the LEFT JOIN, an update without positions comes back with a null
                     // position object, which is skipped.
                     if (positionData != null)
-                        update.PositionData.Add(positionData);
+                        existing.PositionData.Add(positionData);
 
-                    // Dapper produces one update object per joined row, so an update with several
-                    // positions appears once per position, each holding only that row's position.
-                    return update;
+                    // Dapper produces one update object per joined row, so rows of the same update
+                    // are merged into a single object holding all of its positions.
+                    return existing;
                 },
                 new { newerThan },
                 transaction: t.Transaction,
-                splitOn: "id, update_id").ToList();
+                splitOn: "id, update_id").Distinct().ToList();
 
             return retrievedData;
         }
