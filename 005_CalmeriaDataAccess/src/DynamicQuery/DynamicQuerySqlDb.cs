@@ -70,7 +70,7 @@ namespace Calmeria.DataAccess.DynamicQuery
                         // The parameter is named after the column when a DbColumnAttribute is
                         // present, so the name added to parameters below matches the placeholder
                         // used here.
-                        name = attr?.ColumnName ?? name;
+                        name = attr?.ColumnName ?? PascalToSnakeCase(name);
 
                         whereConditions.Add($"{name} = {DataHelper.GetParameterName(name)}");
                     }
@@ -191,10 +191,10 @@ namespace Calmeria.DataAccess.DynamicQuery
             string lowerOrderBy = orderByClause.ToLowerInvariant();
             foreach (var pattern in forbiddenPatterns)
             {
-                // This is a plain substring test, so a column whose name contains a listed word,
-                // such as "end_date" containing "end" or "updated" containing "update", is
-                // rejected too.
-                if (lowerOrderBy.Contains(pattern))
+                // Patterns that begin or end with a letter must sit at a word boundary there, so a
+                // column such as "end_date" or "updated" is not taken for "end" or "update".
+                string patternRegex = (char.IsLetter(pattern[0]) ? @"\b" : "") + Regex.Escape(pattern) + (char.IsLetter(pattern[pattern.Length - 1]) ? @"\b" : "");
+                if (Regex.IsMatch(lowerOrderBy, patternRegex))
                     throw new ArgumentException($"ORDER BY clause contains forbidden pattern: {pattern}");
             }
 
