@@ -2160,7 +2160,7 @@ namespace Calmeria.DataAccess.Employee
                 }
                 else
                 {
-                    parameters.Add(DataHelper.GetParameter("toDate1", DataHelper.DateTime2dbDateTimeFormat(toDate)));
+                    parameters.Add(DataHelper.GetParameter("fromDate", DataHelper.DateTime2dbDateTimeFormat(toDate)));
                     commandString = string.Format(commandText, string.Empty);
                 }
 
