@@ -787,12 +787,12 @@ namespace Calmeria.DataAccess.Employee
 
         private string GetExternalProjectAllocationPart()
         {
-            return GetOwnerlessDataQueryList("position_id", "\"date\"", PositionDataType.ExternalProjectAllocationLog, "ep_project_allocation");
+            return GetOwnerlessDataQueryList("position_id", "\"date\"", PositionDataType.ExternalProjectAllocation, "ep_project_allocation");
         }
 
         private string GetExternalProjectAllocationLogPart()
         {
-            return GetOwnerlessDataQueryList("position_id", "proj_alloc_day_date", PositionDataType.ExternalProjectAllocation, "ep_project_allocation_log");
+            return GetOwnerlessDataQueryList("position_id", "proj_alloc_day_date", PositionDataType.ExternalProjectAllocationLog, "ep_project_allocation_log");
         }
 
         private string GetExportProjectAllocationDayPart()
