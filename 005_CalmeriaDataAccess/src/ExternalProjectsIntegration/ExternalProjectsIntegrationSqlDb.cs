@@ -881,8 +881,7 @@ namespace Calmeria.DataAccess.ExternalProjectsIntegration
         }
 
         /// <summary>
-        /// With no matching row, Read returns false and is not checked, so the reader properties
-        /// are read without a current row.
+        /// With no matching row, Read returns false and null is returned.
         /// </summary>
         public ProjectPropertiesCargo GetProjectProperties(string projectId, ITransactionHelper transaction)
         {
@@ -900,8 +899,7 @@ namespace Calmeria.DataAccess.ExternalProjectsIntegration
                     DataHelper.GetParameter("projectId", projectId)))
             {
                 var cargoReader = new ProjectPropertiesReader(rdr);
-                rdr.Read();
-                ret = new ProjectPropertiesCargo(
+                ret = !rdr.Read() ? null : new ProjectPropertiesCargo(
                     cargoReader.ProjectId,
                     cargoReader.ActivityRequired);
             }
