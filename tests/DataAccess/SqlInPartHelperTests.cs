@@ -32,6 +32,17 @@ namespace Backend.Tests.DataAccess
         }
 
         [Fact]
+        public void DatesToExcludeAreWrittenAsQuotedDatabaseDates()
+        {
+            using (var helper = new SqlInPartHelper(null))
+            {
+                string notInPart = helper.GetNotInPart(new[] { new DateTime(2025, 3, 14), new DateTime(2025, 3, 15, 7, 30, 0) }, "dato");
+
+                Assert.Equal("dato NOT IN ('2025-03-14 00:00:00','2025-03-15 07:30:00')", notInPart);
+            }
+        }
+
+        [Fact]
         public void AThresholdAboveTheParameterLimitOfSqlServerIsRefused()
         {
             Assert.Throws<ArgumentException>(() => new SqlInPartHelper(null, 200, 2101));

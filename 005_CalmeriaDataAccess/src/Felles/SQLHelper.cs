@@ -271,9 +271,9 @@ namespace Calmeria.DataAccess.Felles
         /// <returns>Den nye OR-utleder som dekker til alle element </returns>
         public static string ExpandNotInClause(string notInClause, IEnumerable<DateTime> list)
         {
-            // DateTime values are written with DateTime.ToString(InvariantCulture), not through
-            // DataHelper.DateTime2dbDateTimeStringFormat as in the IN variant.
-            return ExpandClause(notInClause, list, enumerable => enumerable.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, "AND");
+            // DateTime values are written through DataHelper.DateTime2dbDateTimeStringFormat, as in
+            // the IN variant.
+            return ExpandClause(notInClause, list, DataHelper.DateTime2dbDateTimeStringFormat, Hjelper.ReturnerListeSomCSV, "AND");
         }
 
         /// <summary>
