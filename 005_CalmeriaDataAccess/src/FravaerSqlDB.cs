@@ -72,13 +72,12 @@ namespace Calmeria.DataAccess
             List<BeregnetFravaerCargo> fravaerListe = new List<BeregnetFravaerCargo>();
             string positionsCommaSeparated = string.Join(",", Array.ConvertAll(positionsList.ToArray(), Convert.ToString));
             // A row matches when @End lies inside its period, or when it is open-ended (to-date
-            // null) and started before @Start. An open-ended row starting between Start and End is
-            // not returned.
+            // null) and started on or before @End.
             string sql = string.Format(@"SELECT ansatt_nr,fravaerskode_nr,fravaer_fra_dato,fravaer_til_dato,antall_kal_dager,antall_frav_dager,antall_dogn,sum_frav_minutter,
                                 sum_frav_tid,frav_jobb_nr,fravaer_godkjent,fravaer_overfort,til_sykedag,fravaer_behandlet,absence_percentage,
                                 is_initial_sick_absence FROM fravaer
                                 WHERE ansatt_nr In({0}) AND ((@End BETWEEN fravaer_fra_dato AND fravaer_til_dato)
-                                OR (fravaer_fra_dato< @Start AND fravaer_til_dato IS NULL)) ORDER BY fravaer_fra_dato", positionsCommaSeparated);
+                                OR (fravaer_fra_dato<= @End AND fravaer_til_dato IS NULL)) ORDER BY fravaer_fra_dato", positionsCommaSeparated);
 
             IDataReader reader = null;
             IDataHelper dh = DataHelper.GetDataHelperObject();
@@ -571,7 +570,7 @@ namespace Calmeria.DataAccess
             // Only Behandlet is updated. The key is absence code, position and from-date, so a
             // changed checkpoint id or occurred date is not saved. The "1" suffix on the parameter
             // names keeps them distinct from the insert's names.
-            string sql = "UPDATE AnsattFravaerSjekkpunkt SET Behandlet = " + DataHelper.GetParameterName("Behandlet1") + " WHERE FravaerskodeNr = " + DataHelper.GetParameterName("FravaerskodeNr1") + " AND AnsattNr = " + DataHelper.GetParameterName("AnsattNr1") + " AND FravaerFraDato = " + DataHelper.GetParameterName("FravaerFraDato1");
+            string sql = "UPDATE AnsattFravaerSjekkpunkt SET Behandlet = " + DataHelper.GetParameterName("Behandlet1") + " WHERE fravaerskode_nr = " + DataHelper.GetParameterName("FravaerskodeNr1") + " AND ansatt_nr = " + DataHelper.GetParameterName("AnsattNr1") + " AND fravaer_fra_dato = " + DataHelper.GetParameterName("FravaerFraDato1");
 
             try
             {
