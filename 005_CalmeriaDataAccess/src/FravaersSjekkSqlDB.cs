@@ -148,7 +148,7 @@ namespace Calmeria.DataAccess
         {
 			Log.TraceEntry(absenceRule, transaction);
 
-            AbsenceCheckCargo cargo = DapperHelper.QuerySingleOrDefault<AbsenceCheckCargo>(@"SELECT fs_id,fs_arbgiv_periode AS EmployerPeriod,fs_egn_maks AS MaxSelfDeclared,fs_egn_periodelengde AS MaxDuringEmployerPeriod,fs_egn_sperre_nyansatt AS MinMonthsEmployedBeforeSelfDeclared,
+            AbsenceCheckCargo cargo = DapperHelper.QuerySingleOrDefault<AbsenceCheckCargo>(@"SELECT fs_id,fs_arbgiv_periode AS EmployerPeriod,fs_egn_maks AS MaxSelfDeclared,fs_egn_periodelengde AS MaxDuringEmployerPeriod,fs_egn_sperre_nyansatt AS MinMonthsEmployedBeforeSelfDeclared,fs_egn_sjekktype AS FsEgnSjekkType,
             fs_egn_nulles AS CountBeforeSuspendedDate,fs_syktb_sjekktype AS SickChildCheckType,fs_syktb_maks AS SickChildMaxDays,fs_syktb_sperre_nyansatt AS MinWeeksEmployedBeforeSickChild,fs_syktb_sperre_perm AS MinWeeksAfterLeaveSickChild,arb_etter_perm_sb AS SickChildLeaveDuration,
             fs_varsel AS WarningWhenLast,fs_egn_varsel AS WarningWhenLastBut1,fs_syk_sperre_nyansatt AS MinDaysEmployedBeforeSick,fs_egn_varsel_periode AS WarningWhenTooMany,syktb_maks_timer AS SickChildMaxHours,calculated_one_child,
             calculated_two_children,calculated_more_than_two_children,min_weeks_after_leave_before_selfdeclared 
