@@ -787,10 +787,12 @@ namespace Calmeria.DataAccess.Grunndata
             int returnValue;
             try
             {
-                // Convert.ToInt32 turns the scalar result of MAX into an int.
-                returnValue = (transaction == null)
-                                ? Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, selectText))
-                                : Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, selectText));
+                // Convert.ToInt32 turns the scalar result of MAX into an int. An empty table gives
+                // NULL, which is returned as 0.
+                object maxValue = (transaction == null)
+                                ? dh.ExecuteScalar(CommandType.Text, selectText)
+                                : dh.ExecuteScalar(transaction, CommandType.Text, selectText);
+                returnValue = (maxValue == DBNull.Value) ? 0 : Convert.ToInt32(maxValue);
             }
             catch (DbException ex)
             {
