@@ -124,9 +124,9 @@ namespace Calmeria.DataAccess.Grunndata
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataParameter[] parameters = new IDataParameter[] { DataHelper.GetParameter("name", name), DataHelper.GetParameter("monthNo", monthNo), DataHelper.GetParameter("dayNo", dayNo) };
             int _count;
-            // Both month and day must differ for a row to count, so a row sharing either the month
-            // or the day with the given date is never counted, even when the name matches.
-            string sql = "SELECT COUNT(*) FROM hell_faste WHERE hell_faste_navn =" + DataHelper.GetParameterName("name") + " and (hell_faste_mnd_nr<>" + DataHelper.GetParameterName("monthNo") + " AND hell_faste_dag_nummer<>" + DataHelper.GetParameterName("dayNo") +")";
+            // Only the row on exactly this month and day is left out, so the row being edited does
+            // not count as a duplicate of itself.
+            string sql = "SELECT COUNT(*) FROM hell_faste WHERE hell_faste_navn =" + DataHelper.GetParameterName("name") + " and (hell_faste_mnd_nr<>" + DataHelper.GetParameterName("monthNo") + " OR hell_faste_dag_nummer<>" + DataHelper.GetParameterName("dayNo") +")";
             if (transaction == null)
             {
                 _count = Convert.ToInt32(dataHelper.ExecuteScalar(CommandType.Text, sql, parameters));
