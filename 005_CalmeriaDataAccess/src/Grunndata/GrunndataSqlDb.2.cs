@@ -745,10 +745,10 @@ namespace Calmeria.DataAccess.Grunndata {
                 if (!idList.IsNullOrEmpty()) {
                     whereClause = "WHERE (" + SQLHelper.ExpandInClause("brukergruppe_nr IN ({0})", idList) + ")";
                 } else if (accessLevel != null) {
-                    // Groups whose access_level is at least the given value are kept, and groups
+                    // Groups whose access_level is at most the given value are kept, and groups
                     // with a null access_level are always kept under this filter. Example:
-                    // accessLevel 1 keeps levels 1 and 2 plus null.
-                    whereClause = "WHERE access_level >= " + DataHelper.GetParameterName("accessLevel") + " or access_level is null";
+                    // accessLevel 1 keeps levels 0 and 1 plus null.
+                    whereClause = "WHERE access_level <= " + DataHelper.GetParameterName("accessLevel") + " or access_level is null";
                     dataParams = new IDataParameter[]{
                         DataHelper.GetParameter("accessLevel", accessLevel)
                     };
