@@ -345,7 +345,7 @@ namespace Calmeria.DataAccess.Grunndata
             // value can get there. Rows are ordered newest first, so the result holds the latest
             // periods that end strictly before endDate.
             string sql = $@"SELECT TOP {nrOfPeriods}
-                                    periode_nr, periode_type_nr as PeriodeType, periode_navn as Navn, periode_start_dato as FraDato,
+                                    periode_nr as PeriodeNr, periode_type_nr as PeriodeType, periode_navn as Navn, periode_start_dato as FraDato,
                                     periode_slutt_dato as TilDato, periode_godkjent as Godkjent, periode_overfort as Overfort
                                 FROM periode
                                 WHERE periode_type_nr=@periodTypeId AND periode_slutt_dato < @endDate
