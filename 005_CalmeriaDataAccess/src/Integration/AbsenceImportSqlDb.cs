@@ -76,13 +76,13 @@ namespace Calmeria.DataAccess.Integration
             Log.TraceEntry(new object[] { importCargo, transaction });
             var dataHelper = DataHelper.GetDataHelperObject();
 
-            // StartDate and CameFrom are passed as they are here, unlike in the insert, so an
+            // CameFrom is passed as it is here, unlike in the insert, so an
             // empty value is written as is and is not turned into NULL. ExternalId is last because
             // it is used only in the WHERE clause.
             IDataParameter[] parameters = new IDataParameter[]
             {
                 DataHelper.GetParameter("ExternalEmployeeId", importCargo.ExternalEmployeeId),
-                DataHelper.GetParameter("StartDate", importCargo.StartDate),
+                DataHelper.GetParameter("StartDate", DataHelper.EmptyDateTime2Null(importCargo.StartDate)),
                 DataHelper.GetParameter("EndDate", DataHelper.EmptyDateTime2Null(importCargo.EndDate)),
                 DataHelper.GetParameter("AbsencePercentage", importCargo.AbsencePercentage),
                 DataHelper.GetParameter("ApprovalStatus", importCargo.ApprovalStatus.ToString()),
