@@ -962,7 +962,8 @@ namespace Calmeria.DataAccess.Integration.Export
             var searchPart = "";
 
             // The search array only ever holds SearchFilterFormatted, so the loop runs at most
-            // once. An empty search string gives an empty list, and the result is then " AND ()".
+            // once. An empty search string gives an empty list, and no search condition is then added;
+            // a search text that leaves no column to compare matches no row.
             if (filter.SearchFilterFormatted != null && filter.SearchBy != null)
             {
                 var allSearches = new List<string>();
@@ -988,10 +989,11 @@ namespace Calmeria.DataAccess.Integration.Export
                     // matches LOWER(column).
                     parameters.AddRange(filteredColumnsToSearch.Select((_, columnIndex) => DataHelper.GetParameter($"useLower_{i}_{columnIndex}", useLower ? single.ToLowerInvariant() : single)));
 
-                    allSearches.Add(columnWhereQuery);
+                    allSearches.Add(string.IsNullOrEmpty(columnWhereQuery) ? "1=0" : columnWhereQuery);
                 }
                 var allSearchesStr = string.Join(" OR ", allSearches);
-                searchPart = $" AND ({allSearchesStr})";
+                if (allSearches.Count > 0)
+                    searchPart = $" AND ({allSearchesStr})";
             }
 
             return searchPart;
