@@ -137,8 +137,8 @@ namespace Calmeria.DataAccess.Integration
             if (cargo.SensitiveDataColumns == null) return null;
 
             var i = cargo.SensitiveDataColumns.Count;
-            // Sized by the requested count. If some names are not found, the leading slots stay 0
-            // and column 0 gets blanked too.
+            // Sized by the requested count. If some names are not found, the unfilled leading
+            // slots are dropped before returning.
             var rows = new int[i];
             try
             {
@@ -173,7 +173,7 @@ namespace Calmeria.DataAccess.Integration
             {
                 reader?.Close();
             }
-            return rows; ;
+            return rows.Skip(i).ToArray();
         }
 
         /// <summary>
