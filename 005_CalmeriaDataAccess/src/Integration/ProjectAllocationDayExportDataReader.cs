@@ -64,9 +64,11 @@ namespace Calmeria.DataAccess.Integration
 		{
 			get
 			{
-				// There is no null mapping here. The value goes through string parsing, so a null
-				// column gives an empty string and DateTime.Parse throws FormatException.
-				return DateTime.Parse(dataReader[indexArray[(int)ProjectAllocationDayExportDataReaderEnum.project_allocation_date]].ToString());
+				// A null column becomes DateTime.MinValue. Other values go through string parsing.
+				object value = dataReader[indexArray[(int)ProjectAllocationDayExportDataReaderEnum.project_allocation_date]];
+				if (Convert.IsDBNull(value))
+					return DateTime.MinValue;
+				return DateTime.Parse(value.ToString());
 			}
 		}
 
