@@ -51,10 +51,12 @@ namespace Calmeria.DataAccess.Integration
 		{
 			get
 			{
-				// The date is parsed from its string form with no null handling. A null column
-				// gives an empty string, which makes DateTime.Parse throw. Parsing also follows
-				// the current culture.
-				return DateTime.Parse(dataReader[indexArray[(int)ProjectAllocationExportDataReaderEnum.date]].ToString());
+				// A null date becomes DateTime.MinValue; otherwise the date is parsed from its
+				// string form. Parsing also follows the current culture.
+				object dateValue = dataReader[indexArray[(int)ProjectAllocationExportDataReaderEnum.date]];
+				if (dateValue == null || dateValue is DBNull)
+					return DateTime.MinValue;
+				return DateTime.Parse(dateValue.ToString());
 			}
 		}
 
