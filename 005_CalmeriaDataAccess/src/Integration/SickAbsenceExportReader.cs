@@ -115,9 +115,8 @@ namespace Calmeria.DataAccess.Integration
 		/// </summary>
 		public string Lonnart
 		{
-			// Null2NullString is followed by ToString, so the getter relies on the helper never
-			// returning a null reference here.
-			get { return DataHelper.Null2NullString(dataReader[indexArray[(int)SickAbsenceExportReaderEnum.lonnart]]).ToString(); }
+			// A NULL pay type becomes an empty string, as in the non-sick export reader.
+			get { return DataHelper.Null2EmptyString(dataReader[indexArray[(int)SickAbsenceExportReaderEnum.lonnart]]); }
 		}
 
 		/// <summary>
