@@ -1188,7 +1188,8 @@ namespace Calmeria.DataAccess.Integration
                                                     producktionReader.EmployeeWageNr, producktionReader.FirmId, producktionReader.DepartmentId, producktionReader.DepartmentAlfaId, producktionReader.Date, manualExportCargo.Fromdate,
                                                     manualExportCargo.Todate, producktionReader.WageType, producktionReader.Result, producktionReader.ResultInDays, producktionReader.JobbNr,
                                                     producktionReader.PField1, producktionReader.PField2, producktionReader.PField3, producktionReader.PField4, producktionReader.PField5,
-                                                    producktionReader.JobCategoryId, producktionReader.EmployeePersonNumber, producktionReader.ExportResultOption, producktionReader.Antall, producktionReader.Vrak, producktionReader.ExternalEmployeeId,
+                                                    producktionReader.JobCategoryId, producktionReader.EmployeePersonNumber, producktionReader.ExportResultOption, producktionReader.InvoiceText,
+                                                    producktionReader.Antall, producktionReader.Vrak, producktionReader.ExternalEmployeeId,
                                                     string.Empty, producktionReader.EmployeeDateOfBirth);
                     lonnartCargoList.Add(lonnartCargo);
                 }
