@@ -635,6 +635,9 @@ namespace Calmeria.DataAccess
               }
             }
           }
+          // No enabled search fits any term: the union is then empty and matches no job.
+          if (firstJob)
+            firstFromPartOfSql.Append("SELECT " + columnNames + " FROM trc.jobb WHERE 1=0");
           selectJobsSql.Replace("{0}", firstFromPartOfSql.ToString());
         }
         else
@@ -697,7 +700,7 @@ namespace Calmeria.DataAccess
               }
             }
 
-            secondFromPartOfSql.Append(String.Join("OR", conditions));
+            secondFromPartOfSql.Append(conditions.Count > 0 ? String.Join("OR", conditions) : " 1=0 ");
             secondFromPartOfSql.Append(")");
           }
         }
@@ -750,8 +753,8 @@ namespace Calmeria.DataAccess
 
         selectJobsSql.Replace("{1}", secondFromPartOfSql.ToString());
 
-        // Only filled when hideInactivePfields is set. The inner joins then keep jobs whose
-        // configured pfields are marked active.
+        // Only filled when hideInactivePfields is set. The applies then keep jobs whose
+        // configured pfields are marked active or empty.
         var jobsExclusionQuery = GetExclusionQueryForJobsContainingInactivePfields(hideInactivePfields, pfieldLevels);
         selectJobsSql.Replace("{jobsExclusionQuery}", jobsExclusionQuery);
 
@@ -808,8 +811,10 @@ namespace Calmeria.DataAccess
           // plain-path LEFT JOINs.
           var level = i + 1;
           var pfeltAlias = $"level_{level}";
-          var joinExpression = $"INNER JOIN pfelt{level} {pfeltAlias} ON ({pfeltAlias}.pfelt{level}_nr = jobb.pfelt{level}_nr " +
-                               $"AND {pfeltAlias}.aktivt = 1) OR jobb.pfelt{level}_nr = null";
+          // One row per job, so a job without a value at the level is kept once and not once per
+          // pfelt row.
+          var joinExpression = $"CROSS APPLY (SELECT 1 AS kept WHERE jobb.pfelt{level}_nr IS NULL OR EXISTS (SELECT 1 FROM pfelt{level} p{level} " +
+                               $"WHERE p{level}.pfelt{level}_nr = jobb.pfelt{level}_nr AND p{level}.aktivt = 1)) {pfeltAlias}";
 
           exclusionQuery.AppendLine(joinExpression);
         }
@@ -1822,53 +1827,55 @@ namespace Calmeria.DataAccess
       var valueString = new StringBuilder();
       var parameters = new List<IDataParameter>();
       var prefix = "";
+      var rowCounter = 0;
       jobList.ForEach(job =>
       {
+        var rowNo = rowCounter++;
         valueString.AppendFormat(@"{0}(" +
-          DataHelper.GetParameterName("Nr") + "," +
-          DataHelper.GetParameterName("Navn") + "," +
-          DataHelper.GetParameterName("Pfelt1Nr") + "," +
-          DataHelper.GetParameterName("Pfelt2Nr") + "," +
-          DataHelper.GetParameterName("Pfelt3Nr") + "," +
-          DataHelper.GetParameterName("Pfelt4Nr") + "," +
-          DataHelper.GetParameterName("Pfelt5Nr") + "," +
-          DataHelper.GetParameterName("Startet") + "," +
-          DataHelper.GetParameterName("Sluttet") + "," +
-          DataHelper.GetParameterName("KortUtskrevet") + "," +
-          DataHelper.GetParameterName("Avsluttet") + "," +
-          DataHelper.GetParameterName("Godkjent") + "," +
-          DataHelper.GetParameterName("Overfort") + "," +
-          DataHelper.GetParameterName("Budsjett") + "," +
-          DataHelper.GetParameterName("Ferdig") + "," +
-          DataHelper.GetParameterName("PlanStart") + "," +
-          DataHelper.GetParameterName("PlanSlutt") + "," +
-          DataHelper.GetParameterName("ResponsibleEmployeeId") + "," +
-          DataHelper.GetParameterName("Status") + "," +
-          DataHelper.GetParameterName("ProdAntall") + "," +
-          DataHelper.GetParameterName("Antall") + ")",
+          DataHelper.GetParameterName($"Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Navn_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Pfelt1Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Pfelt2Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Pfelt3Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Pfelt4Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Pfelt5Nr_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Startet_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Sluttet_{rowNo}") + "," +
+          DataHelper.GetParameterName($"KortUtskrevet_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Avsluttet_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Godkjent_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Overfort_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Budsjett_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Ferdig_{rowNo}") + "," +
+          DataHelper.GetParameterName($"PlanStart_{rowNo}") + "," +
+          DataHelper.GetParameterName($"PlanSlutt_{rowNo}") + "," +
+          DataHelper.GetParameterName($"ResponsibleEmployeeId_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Status_{rowNo}") + "," +
+          DataHelper.GetParameterName($"ProdAntall_{rowNo}") + "," +
+          DataHelper.GetParameterName($"Antall_{rowNo}") + ")",
             prefix);
         prefix = ",";
-        parameters.Add(DataHelper.GetParameter("Nr", DataHelper.DecimalMin2dcnull(job.Nr)));
-        parameters.Add(DataHelper.GetParameter("Navn", DataHelper.EmptyString2Null(job.Navn)));
-        parameters.Add(DataHelper.GetParameter("Pfelt1Nr", DataHelper.EmptyString2Null(job.Pfelt1Nr)));
-        parameters.Add(DataHelper.GetParameter("Pfelt2Nr", DataHelper.EmptyString2Null(job.Pfelt2Nr)));
-        parameters.Add(DataHelper.GetParameter("Pfelt3Nr", DataHelper.EmptyString2Null(job.Pfelt3Nr)));
-        parameters.Add(DataHelper.GetParameter("Pfelt4Nr", DataHelper.EmptyString2Null(job.Pfelt4Nr)));
-        parameters.Add(DataHelper.GetParameter("Pfelt5Nr", DataHelper.EmptyString2Null(job.Pfelt5Nr)));
-        parameters.Add(DataHelper.GetParameter("Startet", DataHelper.EmptyDateTime2Null(job.Startet)));
-        parameters.Add(DataHelper.GetParameter("Sluttet", DataHelper.EmptyDateTime2Null(job.Sluttet)));
-        parameters.Add(DataHelper.GetParameter("KortUtskrevet", DataHelper.Bool2Int(job.KortUtskrevet)));
-        parameters.Add(DataHelper.GetParameter("Avsluttet", DataHelper.Bool2Int(job.Avsluttet)));
-        parameters.Add(DataHelper.GetParameter("Godkjent", DataHelper.Bool2Int(job.Godkjent)));
-        parameters.Add(DataHelper.GetParameter("Overfort", DataHelper.Bool2Int(job.Overfort)));
-        parameters.Add(DataHelper.GetParameter("Budsjett", DataHelper.DoubleMinToDBNull(job.Budsjett)));
-        parameters.Add(DataHelper.GetParameter("Ferdig", DataHelper.DoubleMinToDBNull(job.Ferdig)));
-        parameters.Add(DataHelper.GetParameter("PlanStart", DataHelper.EmptyDateTime2Null(job.PlanStart)));
-        parameters.Add(DataHelper.GetParameter("PlanSlutt", DataHelper.EmptyDateTime2Null(job.PlanSlutt)));
-        parameters.Add(DataHelper.GetParameter("ResponsibleEmployeeId", DataHelper.NullableInt2Null(job.ResponsibleEmployeeId)));
-        parameters.Add(DataHelper.GetParameter("Status", DataHelper.IntMin2inull(job.Status)));
-        parameters.Add(DataHelper.GetParameter("ProdAntall", DataHelper.IntMin2inull(job.ProdAntall)));
-        parameters.Add(DataHelper.GetParameter("Antall", DataHelper.DoubleMinToDBNull(job.Antall)));
+        parameters.Add(DataHelper.GetParameter($"Nr_{rowNo}", DataHelper.DecimalMin2dcnull(job.Nr)));
+        parameters.Add(DataHelper.GetParameter($"Navn_{rowNo}", DataHelper.EmptyString2Null(job.Navn)));
+        parameters.Add(DataHelper.GetParameter($"Pfelt1Nr_{rowNo}", DataHelper.EmptyString2Null(job.Pfelt1Nr)));
+        parameters.Add(DataHelper.GetParameter($"Pfelt2Nr_{rowNo}", DataHelper.EmptyString2Null(job.Pfelt2Nr)));
+        parameters.Add(DataHelper.GetParameter($"Pfelt3Nr_{rowNo}", DataHelper.EmptyString2Null(job.Pfelt3Nr)));
+        parameters.Add(DataHelper.GetParameter($"Pfelt4Nr_{rowNo}", DataHelper.EmptyString2Null(job.Pfelt4Nr)));
+        parameters.Add(DataHelper.GetParameter($"Pfelt5Nr_{rowNo}", DataHelper.EmptyString2Null(job.Pfelt5Nr)));
+        parameters.Add(DataHelper.GetParameter($"Startet_{rowNo}", DataHelper.EmptyDateTime2Null(job.Startet)));
+        parameters.Add(DataHelper.GetParameter($"Sluttet_{rowNo}", DataHelper.EmptyDateTime2Null(job.Sluttet)));
+        parameters.Add(DataHelper.GetParameter($"KortUtskrevet_{rowNo}", DataHelper.Bool2Int(job.KortUtskrevet)));
+        parameters.Add(DataHelper.GetParameter($"Avsluttet_{rowNo}", DataHelper.Bool2Int(job.Avsluttet)));
+        parameters.Add(DataHelper.GetParameter($"Godkjent_{rowNo}", DataHelper.Bool2Int(job.Godkjent)));
+        parameters.Add(DataHelper.GetParameter($"Overfort_{rowNo}", DataHelper.Bool2Int(job.Overfort)));
+        parameters.Add(DataHelper.GetParameter($"Budsjett_{rowNo}", DataHelper.DoubleMinToDBNull(job.Budsjett)));
+        parameters.Add(DataHelper.GetParameter($"Ferdig_{rowNo}", DataHelper.DoubleMinToDBNull(job.Ferdig)));
+        parameters.Add(DataHelper.GetParameter($"PlanStart_{rowNo}", DataHelper.EmptyDateTime2Null(job.PlanStart)));
+        parameters.Add(DataHelper.GetParameter($"PlanSlutt_{rowNo}", DataHelper.EmptyDateTime2Null(job.PlanSlutt)));
+        parameters.Add(DataHelper.GetParameter($"ResponsibleEmployeeId_{rowNo}", DataHelper.NullableInt2Null(job.ResponsibleEmployeeId)));
+        parameters.Add(DataHelper.GetParameter($"Status_{rowNo}", DataHelper.IntMin2inull(job.Status)));
+        parameters.Add(DataHelper.GetParameter($"ProdAntall_{rowNo}", DataHelper.IntMin2inull(job.ProdAntall)));
+        parameters.Add(DataHelper.GetParameter($"Antall_{rowNo}", DataHelper.DoubleMinToDBNull(job.Antall)));
       });
 
       string sql = string.Format("INSERT INTO jobb (jobb_nr, jobb_navn, pfelt1_nr, pfelt2_nr, pfelt3_nr, pfelt4_nr, pfelt5_nr, jobb_startet, jobb_sluttet, jobb_kort_utskrevet, avsluttet, godkjent, overfort, jobb_budsjett, jobb_ferdig, jobb_plan_start, jobb_plan_slutt, responsible_employee_id, jobb_status, jobb_prod_antall, jobb_antall) " +
@@ -2213,27 +2220,29 @@ namespace Calmeria.DataAccess
       var valueString = new StringBuilder();
       var parameters = new List<IDataParameter>();
       var prefix = "";
+      var rowCounter = 0;
       pfieldList.ForEach(pfield =>
       {
+        var rowNo = rowCounter++;
         valueString.AppendFormat(@"{0}("
-          + DataHelper.GetParameterName("Nr") + ", "
-          + DataHelper.GetParameterName("Navn") + ", "
-          + DataHelper.GetParameterName("Avsluttet") + ", "
-          + DataHelper.GetParameterName("Godkjent") + ", "
-          + DataHelper.GetParameterName("Overfort") + ", "
-          + DataHelper.GetParameterName("Aktivt") + ", "
-          + DataHelper.GetParameterName("AktivtFraDato") + ", "
-          + DataHelper.GetParameterName("AktivtTilDato") + ")",
+          + DataHelper.GetParameterName($"Nr_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"Navn_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"Avsluttet_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"Godkjent_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"Overfort_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"Aktivt_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"AktivtFraDato_{rowNo}") + ", "
+          + DataHelper.GetParameterName($"AktivtTilDato_{rowNo}") + ")",
             prefix);
         prefix = ",";
-        parameters.Add(DataHelper.GetParameter("Nr", pfield.Nr));
-        parameters.Add(DataHelper.GetParameter("Navn", pfield.Navn));
-        parameters.Add(DataHelper.GetParameter("Avsluttet", pfield.Avsluttet));
-        parameters.Add(DataHelper.GetParameter("Godkjent", pfield.Godkjent));
-        parameters.Add(DataHelper.GetParameter("Overfort", pfield.Overfort));
-        parameters.Add(DataHelper.GetParameter("Aktivt", DataHelper.Bool2Int(pfield.Aktivt)));
-        parameters.Add(DataHelper.GetParameter("AktivtFraDato", DataHelper.EmptyNullableDateTime2DbNull(pfield.AktivtFraDato)));
-        parameters.Add(DataHelper.GetParameter("AktivtTilDato", DataHelper.EmptyNullableDateTime2DbNull(pfield.AktivtTilDato)));
+        parameters.Add(DataHelper.GetParameter($"Nr_{rowNo}", pfield.Nr));
+        parameters.Add(DataHelper.GetParameter($"Navn_{rowNo}", pfield.Navn));
+        parameters.Add(DataHelper.GetParameter($"Avsluttet_{rowNo}", pfield.Avsluttet));
+        parameters.Add(DataHelper.GetParameter($"Godkjent_{rowNo}", pfield.Godkjent));
+        parameters.Add(DataHelper.GetParameter($"Overfort_{rowNo}", pfield.Overfort));
+        parameters.Add(DataHelper.GetParameter($"Aktivt_{rowNo}", DataHelper.Bool2Int(pfield.Aktivt)));
+        parameters.Add(DataHelper.GetParameter($"AktivtFraDato_{rowNo}", DataHelper.EmptyNullableDateTime2DbNull(pfield.AktivtFraDato)));
+        parameters.Add(DataHelper.GetParameter($"AktivtTilDato_{rowNo}", DataHelper.EmptyNullableDateTime2DbNull(pfield.AktivtTilDato)));
       });
 
       string sql = $"INSERT INTO {pfieldType.ToString()} ({pfieldType.ToString()}_nr, {pfieldType.ToString()}_navn, avsluttet, godkjent, overfort, aktivt, AktivtFraDato, AktivtTilDato) " +
