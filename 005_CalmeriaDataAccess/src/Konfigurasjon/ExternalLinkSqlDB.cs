@@ -237,7 +237,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     DataHelper.GetParameter("Link", externalLink.Link),
                     DataHelper.GetParameter("LinkCategoryId", externalLink.LinkCategoryId),
                     DataHelper.GetParameter("Created", externalLink.Created),
-                    DataHelper.GetParameter("CreatedBy", externalLink.CreatedBy),
+                    DataHelper.GetParameter("CreatedBy", DataHelper.NullToDbNull(externalLink.CreatedBy)),
                     DataHelper.GetParameter("ExternalLinkId", externalLink.ExternalLinkId.Value) };
                 int count = transaction == null
                         ? dataHelper.ExecuteNonQuery(CommandType.Text, sql, parameters)
