@@ -935,13 +935,15 @@ namespace Calmeria.DataAccess.Konfigurasjon
                                 // The list returns the pelrimex of stored values that had no match in
                                 // the table; those values are deleted from the database.
                                 System.Collections.Generic.List<int> feilNokkelListe = verdiListe.OppdaterBeskrivelser(nokkelVerdiDict);
+                                dataReader.Close();
+                                dataReader = null;
                                 foreach (int verdiId in feilNokkelListe)
                                 {
                                     Log.Debug(string.Format(
                                         "Oppsettet inneholdt en verdi som ikke finnes i relasjonstabellen. " + 
                                         "nøkkelen er: {0}. Denne slettes fra oppsettet",
                                         verdiId));
-                                    // The delete runs while the reader is still open; it uses the
+                                    // The delete runs after the reader is closed; it uses the
                                     // same transaction when one was given.
                                     SlettGeneriskOppsettCargoVerdi(verdiId, transaction);
                                 }
