@@ -301,13 +301,13 @@ namespace Calmeria.DataAccess
 
             IDataHelper helper = DataHelper.GetDataHelperObject();
             // This derived table, aliased s, holds at most one row: the latest B5 registration
-            // with a reason for the employee on date. It is joined to fravaer on employee and
+            // with a reason for the employee before date. It is joined to fravaer on employee and
             // start date.
             string stempFravaerQuery =
                 " (SELECT top 1 * FROM stemplinger WHERE stemplinger.ansatt_nr = " + DataHelper.GetParameterName("positionId3") +
-                " AND stemplinger.dato = " + DataHelper.GetParameterName("date4") +
+                " AND stemplinger.dato < " + DataHelper.GetParameterName("date4") +
                 " AND stemplinger.stempling_type = " + DataHelper.GetParameterName("REGTYPE_FRAVAER_UT1") +
-                " AND stemplinger.stempling_begrunnelse is not null ORDER BY stemplinger.Tid DESC) s ";
+                " AND stemplinger.stempling_begrunnelse is not null ORDER BY stemplinger.dato DESC, stemplinger.Tid DESC) s ";
             // Four sources are merged: correction reasons grouped per reason text, B4/B5
             // registration reasons on the date, planned absences covering the date (an open end
             // date counts as ongoing), and reasons from absences that started earlier. UNION
@@ -1027,7 +1027,7 @@ namespace Calmeria.DataAccess
     @" AND stempling_type <> " + DataHelper.GetParameterName("REGTYPE_TILLEGG_MOT_JOBB_PRODUKSJON") +
     @" AND stempling_type <> " + DataHelper.GetParameterName("REGTYPE_TILLEGG_MOT_MONSTRING") + @" {0}
         AND stemp_dato_tid = (SELECT max(stemp_dato_tid) FROM stemplinger WHERE ansatt_nr = " + DataHelper.GetParameterName("positionId1") + @" 
-        AND ((stemp_dato_tid < " + DataHelper.GetParameterName("date1") + @" {0}) OR (stemp_dato_tid = " + DataHelper.GetParameterName("date2") + " {1})))  \r\n        ORDER BY sekvensnummer desc";
+        AND ((stemp_dato_tid < " + DataHelper.GetParameterName("date1") + @" {0}) OR (stemp_dato_tid = " + DataHelper.GetParameterName("date2") + " {1}))) {2}  \r\n        ORDER BY sekvensnummer desc";
             try
             {
                 // Int64.MinValue is never sent to the database. The minSequenceNr parameter is
@@ -1036,6 +1036,7 @@ namespace Calmeria.DataAccess
                 long minSequenceNr = Int64.MinValue;
                 string sequenceNumberExpandedAndClause = "";
                 string minSequenceNumberFilteringClause = "";
+                string boundaryFilteringClause = "";
                 // A null or empty exclusion list leaves {0} and {1} as empty strings. The query
                 // then becomes a plain "latest at or before date".
                 if (sequenceNumbersToExclude != null && sequenceNumbersToExclude.Any())
@@ -1045,13 +1046,14 @@ namespace Calmeria.DataAccess
                     // 120.
                     minSequenceNr = sequenceNumbersToExclude.Min();
                     minSequenceNumberFilteringClause = @"AND sekvensnummer < " + DataHelper.GetParameterName("minSequenceNr");
+                    boundaryFilteringClause = "AND (stemp_dato_tid < " + DataHelper.GetParameterName("date3") + " OR sekvensnummer < " + DataHelper.GetParameterName("minSequenceNr1") + ")";
 
                     string sequenceNumberNotInClause = SQLHelper.ExpandNotInClause("sekvensnummer NOT IN ({0})", sequenceNumbersToExclude);
                     sequenceNumberExpandedAndClause = "AND (" + sequenceNumberNotInClause + ")";
                 }
                 // The SQL text is run through string.Format. Any literal brace added to the query
                 // must be doubled, or Format throws.
-                sqlCommandText = string.Format(sqlCommandText, sequenceNumberExpandedAndClause, minSequenceNumberFilteringClause);
+                sqlCommandText = string.Format(sqlCommandText, sequenceNumberExpandedAndClause, minSequenceNumberFilteringClause, boundaryFilteringClause);
                 List<IDataParameter> parameterList = new List <IDataParameter>{ DataHelper.GetParameter("positionId", positionId),
                                                  DataHelper.GetParameter("date", date),
                                                  DataHelper.GetParameter("REGTYPE_TILLEGG_MOT_JOBB_PRODUKSJON", "CA"),
@@ -1064,6 +1066,8 @@ namespace Calmeria.DataAccess
                 if (minSequenceNumberFilteringClause.Length > 0)
                 {
                     parameterList.Add(DataHelper.GetParameter("minSequenceNr", minSequenceNr));
+                    parameterList.Add(DataHelper.GetParameter("date3", date));
+                    parameterList.Add(DataHelper.GetParameter("minSequenceNr1", minSequenceNr));
                 }
                 IDataParameter[] parameters = parameterList.ToArray();
                 if (transaction == null)
