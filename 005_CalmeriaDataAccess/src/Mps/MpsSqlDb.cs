@@ -339,7 +339,7 @@ namespace Calmeria.DataAccess.Mps
                 DataHelper.GetParameter("Status", DataHelper.IntMin2inull(entry.Status)),
                 DataHelper.GetParameter("Transferred", DataHelper.Bool2Int(entry.Transferred)),
                 DataHelper.GetParameter("Created", DataHelper.DateTime2dbDateTimeFormat(entry.Created)),
-                entry.NegativeSent ? DataHelper.GetParameter("NegativeSent", 0) : DataHelper.GetParameter("NegativeSent", DBNull.Value),
+                entry.NegativeSent ? DataHelper.GetParameter("NegativeSent", 1) : DataHelper.GetParameter("NegativeSent", DBNull.Value),
                 DataHelper.GetParameter("ExternalEmployeeId", DataHelper.LongMin2null(entry.ExternalEmployeeId)),
                 DataHelper.GetParameter("ExternalPositionId", DataHelper.EmptyString2Null(entry.ExternalPositionId)),
                 DataHelper.GetParameter("CorrelationId", DataHelper.EmptyString2Null(entry.CorrelationId))
