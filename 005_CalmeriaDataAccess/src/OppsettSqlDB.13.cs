@@ -434,9 +434,13 @@ namespace Calmeria.DataAccess
 		{
 			Log.TraceEntry(setupId, transaction);
 
-			// setupId must exist. Otherwise this returns null and the assignments below
-			// dereference it.
+			// When no setup has this id, null is returned.
 			AbsencePercentReportSetupCargo rCargo = GetAbsencePercentReportSetup(setupId, transaction);
+			if (rCargo == null)
+			{
+				Log.TraceExit(rCargo);
+				return null;
+			}
 			// Columns 1 to 3 are the report's category columns, 4 the categories left out and 5
 			// the work-hour categories. The five queries run in turn on the same transaction.
 			SetupCategorySelectionCargoList lhfcList = ListAbsencePercentRepCategories(setupId, 1, transaction);
