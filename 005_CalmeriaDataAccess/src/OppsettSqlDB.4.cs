@@ -640,14 +640,13 @@ namespace Calmeria.DataAccess
                 while (dr.Read())
                 {
                     var dbReader = new ApplikasjonOppsettReader(dr);
-                    // The argument order here differs from ListApplikasjonOppsett:
-                    // NrOfDaysForHistoricalEditing and SessionTimeOut appear in swapped positions.
+                    // The argument order here matches ListApplikasjonOppsett.
                     // Keep the two calls in mind together when the constructor changes.
                     var cargo = new ApplikasjonOppsettCargo(
                         dbReader.OppsettId, dbReader.Startside, dbReader.TilgangTilGodkjenning,
                         dbReader.TilgangTilKorrigering, dbReader.GangtidLeggesBarePaaInn, dbReader.GangtidInn,
                         dbReader.GangtidUt, dbReader.StartUpTimeTerminal,
-                        dbReader.NrOfDaysForHistoricalEditing, dbReader.SessionTimeOut,
+                        dbReader.SessionTimeOut, dbReader.NrOfDaysForHistoricalEditing,
                         dbReader.BrukerTillegg, dbReader.AccessToMaintenanceExtras, dbReader.Spraakkode,
                         dbReader.Navn, dbReader.BrukerId, dbReader.SistEndret, dbReader.KanBrukesAvAndre,
                         dbReader.SistEndretAv, dbReader.MaaHaStemplingFoerGodkjenning,
@@ -812,9 +811,8 @@ namespace Calmeria.DataAccess
                     oDataHelper.ExecuteScalar(transaction, CommandType.Text, sqlToExecute, oparameters);
                 }
 
-                // Reads the last parameter, Seq, and casts it to int. The cast throws if the value
-                // left there is not a boxed int.
-                var newEmployeeStatusSetupId = (int)oparameters[oparameters.Count() - 1].Value;
+                // Reads the last parameter, Seq, and converts it to int.
+                var newEmployeeStatusSetupId = Convert.ToInt32(oparameters[oparameters.Count() - 1].Value);
                 Log.TraceExit(newEmployeeStatusSetupId);
                 return newEmployeeStatusSetupId;
             }
