@@ -479,10 +479,9 @@ namespace Calmeria.DataAccess {
 
                 // The new key comes back through the last parameter, Seq, which the INSERT's
                 // trailing SELECT fills from SCOPE_IDENTITY(); Seq must stay last in the array for
-                // this index to find it. The parameter is declared Int64, so the cast to int
-                // assumes the value arrives as a boxed Int32; a boxed Int64 here throws
-                // InvalidCastException, which the DbException handler below does not catch.
-                seq = (int) parameters[parameters.Count() - 1].Value;
+                // this index to find it. The parameter is declared Int64, so the value is
+                // converted to int rather than unboxed, whatever numeric type it arrives as.
+                seq = Convert.ToInt32(parameters[parameters.Count() - 1].Value);
             }
             catch (System.Data.Common.DbException dbException) {
                 CouldNotSaveDataException couldNotSaveProgramCargoException =
