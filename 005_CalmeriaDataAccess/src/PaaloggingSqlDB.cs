@@ -549,9 +549,10 @@ namespace Calmeria.DataAccess
 					Log.TraceExit(brukerInformasjonEtterInnlogging);
 					return brukerInformasjonEtterInnlogging;
 				}
-				catch (Exception)
+				catch (Exception e)
 				{
-					return null;
+					Log.TraceCatch("Exception occurred during logon.", e);
+					throw;
 				}
 				finally
 				{
