@@ -96,7 +96,7 @@ namespace Calmeria.DataAccess.Prosjekt
 
         /// <summary>
         /// Returns -1 when no row exists for this project, employee and date, so callers can tell
-        /// "no row" apart from a stored value.
+        /// "no row" apart from a stored value. A row whose Resultat is NULL gives 0.
         /// </summary>
         public double GetPersonalProjectHourForDate(int prosjektNr, long ansattNr, DateTime dato, ITransactionHelper transaction)
         {
@@ -120,7 +120,7 @@ namespace Calmeria.DataAccess.Prosjekt
                                         helper.ExecuteScalar(CommandType.Text, sql, parameters) :
                                         helper.ExecuteScalar(transaction, CommandType.Text, sql, parameters);
 
-                retVal = retValObj == null ? -1 : Convert.ToDouble(retValObj);
+                retVal = retValObj == null ? -1 : retValObj == DBNull.Value ? 0 : Convert.ToDouble(retValObj);
             }
             catch (DbException exc)
             {
