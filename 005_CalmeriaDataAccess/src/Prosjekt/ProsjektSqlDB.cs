@@ -425,9 +425,11 @@ namespace Calmeria.DataAccess.Prosjekt
                 while (dr.Read())
                 {
                     // Results are keyed by date alone. If two positions have a result on the same
-                    // date, the second Add hits a key already present, unlike the duplicate guard
-                    // in the method below.
-                    resultListe.Add(dreader.Dato, dreader.KorrigertResultat);
+                    // date, only the first row read for that date is kept, as in the method below.
+                    if (!resultListe.ContainsKey(dreader.Dato))
+                    {
+                        resultListe.Add(dreader.Dato, dreader.KorrigertResultat);
+                    }
                 }
 
             }
