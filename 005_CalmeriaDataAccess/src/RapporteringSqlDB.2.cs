@@ -528,7 +528,7 @@ namespace Calmeria.DataAccess
             // fall inside a registered absence with the matching code.
             string sqlStatement = @"SELECT Sum(korrigert_resultat) FROM daglig_resultat WHERE ({0}) AND jobb_nr = 0 AND daglig_resultat.korrigert_resultat > 0
                     AND ({1}) AND dato BETWEEN " + DataHelper.GetParameterName("Start") + " and " + DataHelper.GetParameterName("End") + @" AND EXISTS (SELECT * FROM fravaer WHERE ansatt_nr=daglig_resultat.ansatt_nr
-                    AND fravaerskode_nr+{2}=daglig_resultat.kategori_nr AND daglig_resultat.dato BETWEEN fravaer_fra_dato AND fravaer_til_dato)";
+                    AND fravaerskode_nr+{2}=daglig_resultat.kategori_nr AND daglig_resultat.dato >= fravaer_fra_dato AND (daglig_resultat.dato <= fravaer_til_dato OR fravaer_til_dato IS NULL))";
 
             using (var helper = new SqlInPartHelper(transaction, 200, 1000, "HentDagligResultatPeriodeAnsatt"))
             {
