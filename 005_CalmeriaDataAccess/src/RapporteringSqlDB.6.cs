@@ -211,7 +211,7 @@ namespace Calmeria.DataAccess
             {
                 string inPart = inPartHelper.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "position_id");
                 //apend in part for employees list
-                sqlStr.Append(inPart);
+                sqlStr.Append("(" + inPart + ")");
                 // The department filter is added only when departments are selected. Otherwise
                 // employees from all departments in the position list are included.
                 if (cargo.SelectedDepartments != null && cargo.SelectedDepartments.Count > 0)
@@ -286,7 +286,7 @@ namespace Calmeria.DataAccess
             using (var inPartHelper = new SqlInPartHelper(transaction, callingMethodName: "ListResultsToOvertimeWithReasonReport"))
             {
                 string inPart = inPartHelper.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "position_id");
-                sqlStr.Append(inPart);
+                sqlStr.Append("(" + inPart + ")");
                 if (cargo.SelectedDepartments != null && cargo.SelectedDepartments.Count > 0)
                 {
                     sqlStr.AppendFormat(" AND employee_position.department_id IN ({0})",string.Join(",", cargo.SelectedDepartments));
