@@ -253,7 +253,8 @@ string sql = @"
             AND (employee.birth_date BETWEEN " + DataHelper.GetParameterName("Start1") + " AND " + DataHelper.GetParameterName("End1") + @" {0})
             AND ({1})
             AND ({2})
-            AND ({3})";
+            AND ({3})
+            AND employee_position.deleted = 0";
 
             using (SqlInPartHelper sipHelper = new SqlInPartHelper(transaction, 200, 1000, "ListDayWorkSchemeLengthInfoForDepartmentsOrFirmsInInterval"))
             {
