@@ -42,7 +42,7 @@ namespace Calmeria.DataAccess {
                 return new HashSet<long>(
                     DapperHelper.Query<long>($@"
                 SELECT {SqlInPartHelper.TempTableColumnName}
-                FROM trc.ansatt_dato
+                FROM ( SELECT * FROM trc.ansatt_dato WHERE dato BETWEEN {DataHelper.GetParameterName("fromDate")} AND {DataHelper.GetParameterName("toDate")} ) ansatt_dato
                 RIGHT {joinPart}
                 WHERE ( dato BETWEEN {DataHelper.GetParameterName("fromDate")} AND {DataHelper.GetParameterName("toDate")} ) OR dato is null
                 GROUP BY {SqlInPartHelper.TempTableColumnName}, ansatt_nr
