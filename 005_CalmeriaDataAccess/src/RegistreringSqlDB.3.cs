@@ -73,10 +73,17 @@ namespace Calmeria.DataAccess
                 var filterOnPositions = sqlInPartHelper.GetInPart<long>(positionPelrimex, "ansatt_nr");
 
                 // The absence filter is appended after the registration type filter and restricts
-                // all rows to the given absence codes when the list is not empty.
+                // the absence registrations (B3, B4, B5) to the given absence codes when the list is
+                // not empty; other registration types are kept.
                 string absenceFilter = absenceCodePelrimex.IsNullOrEmpty()
                     ? null
-                    : $"AND ({sqlInPartHelper.GetInPart<int>(absenceCodePelrimex, "stemp_fravaerskode")})";
+                    : $"AND (stempling_type NOT IN ({DataHelper.GetParameterName("REGTYPE_FRAVAER")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_INN")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_UT")}) OR ({sqlInPartHelper.GetInPart<int>(absenceCodePelrimex, "stemp_fravaerskode")}))";
+                if (absenceFilter != null)
+                {
+                    lstParam.Add(DataHelper.GetParameter("REGTYPE_FRAVAER", RegistrationTypes.ABSENCE));
+                    lstParam.Add(DataHelper.GetParameter("REGTYPE_FRAVAER_INN", RegistrationTypes.IN_ABSENCE));
+                    lstParam.Add(DataHelper.GetParameter("REGTYPE_FRAVAER_UT", RegistrationTypes.OUT_ABSENCE));
+                }
 
                 // When pastMidnight is true the range applies to dato, otherwise to stemplet_dato;
                 // both ends are inclusive.
