@@ -268,9 +268,9 @@ namespace Calmeria.DataAccess
         }
 
         /// <summary>
-        /// Sets job_nr and the item counts. The WHERE clause filters on registration_id only, so
-        /// every registration_jobs row of that registration receives these values. The return value
-        /// is the number of rows changed.
+        /// Sets job_nr and the item counts. A registration with several jobs has only the row of
+        /// that job updated; one with a single job has that row updated, so its job can change.
+        /// The return value is the number of rows changed.
         /// </summary>
         public int UpdateRegistrationJob(RegistrationJobCargo registrationJob, ITransactionHelper transaction)
         {
@@ -279,7 +279,8 @@ namespace Calmeria.DataAccess
             int rows;
             // Parameter names in the SQL text must match the names given to GetParameter below.
             string sql = "UPDATE registration_jobs SET job_nr = " + DataHelper.GetParameterName("JobNr") + ", items_succeeded = " + DataHelper.GetParameterName("ItemsSucceeded") + ", items_failed = " + DataHelper.GetParameterName("ItemsFailed") +
-                        " WHERE registration_id = " + DataHelper.GetParameterName("RegistrationId");
+                        " WHERE registration_id = " + DataHelper.GetParameterName("RegistrationId") + " AND (job_nr = " + DataHelper.GetParameterName("JobNr") +
+                        " OR (SELECT COUNT(*) FROM registration_jobs WHERE registration_id = " + DataHelper.GetParameterName("RegistrationId") + ") = 1)";
 
             try
             {
