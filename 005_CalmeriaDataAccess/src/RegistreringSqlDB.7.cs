@@ -480,7 +480,7 @@ namespace Calmeria.DataAccess
             FROM registration_jobs r
             INNER JOIN (
                 SELECT TOP 1 sekvensnummer, stempling_type from stemplinger
-                WHERE dato = (SELECT MAX(dato) FROM stemplinger) AND ansatt_nr = " + DataHelper.GetParameterName("positionId")
+                WHERE dato = (SELECT MAX(dato) FROM stemplinger WHERE ansatt_nr = " + DataHelper.GetParameterName("positionId1") + @") AND ansatt_nr = " + DataHelper.GetParameterName("positionId")
                 + " AND stempling_type <> " + DataHelper.GetParameterName("REGTYPE_OVERTID") +
                 " ORDER BY stemp_dato_tid DESC)" +
             @"
@@ -490,6 +490,7 @@ namespace Calmeria.DataAccess
             {
                 List<IDataParameter> paramsList = new List<IDataParameter>
                 {
+                    DataHelper.GetParameter("positionId1", positionId),
                     DataHelper.GetParameter("positionId", positionId),
                     DataHelper.GetParameter("REGTYPE_OVERTID", "B6")
                 };
