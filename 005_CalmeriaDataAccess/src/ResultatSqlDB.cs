@@ -222,7 +222,7 @@ namespace Calmeria.DataAccess
             var result = new List<DagligResultatTabellCargo>();
             IDataReader reader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
-            string strSQL = @"SELECT * FROM daglig_resultat WHERE {0} AND dato BETWEEN " + DataHelper.GetParameterName("Start") + " AND " +
+            string strSQL = @"SELECT * FROM daglig_resultat WHERE ({0}) AND dato BETWEEN " + DataHelper.GetParameterName("Start") + " AND " +
                             DataHelper.GetParameterName("End") + @" AND jobb_nr=0 AND kategori_nr IN({1}) AND (korrigert_resultat>0 OR korrigert_resultat_dager>0) ORDER BY dato";
             using (SqlInPartHelper inPartHelper = new SqlInPartHelper(transaction, 200, 1000, "ListDailyResultsForTimeIntervalAndCategories"))
             {
@@ -1133,7 +1133,7 @@ namespace Calmeria.DataAccess
                     var cargo = new DagligResultatTabellCargo(dataReader.AnsattNr, dataReader.Dato, dataReader.JobbNr, dataReader.KategoriNr,
                             dataReader.DagligResultatInn, dataReader.DagligResultatResultat, dataReader.DagligResultatKorreksjon, dataReader.DagligResultatUt,
                             dataReader.DagligResultatResultatMin, dataReader.DagligResultatDager, dataReader.DagligResultatGodkjent, dataReader.DagligResultatOverfort,
-                            dataReader.KorrigertResultat, dataReader.KorrigertResultatMin, dataReader.KorrigertResultatDager, dataReader.DagligResultatInn, dataReader.DagligResultatUt, dataReader.KorrTypeNr, dataReader.DagligResultatKommerFra, dataReader.FakturaTekst, dataReader.IsLocked, dataReader.OkBy, dataReader.OkDate, dataReader.IsOk);
+                            dataReader.KorrigertResultat, dataReader.KorrigertResultatMin, dataReader.KorrigertResultatDager, dataReader.DagligResultatInnDager, dataReader.DagligResultatUtDager, dataReader.KorrTypeNr, dataReader.DagligResultatKommerFra, dataReader.FakturaTekst, dataReader.IsLocked, dataReader.OkBy, dataReader.OkDate, dataReader.IsOk);
                     // Keys start at 1 in read order.
                     result.Add(added, cargo);
                     added++;
