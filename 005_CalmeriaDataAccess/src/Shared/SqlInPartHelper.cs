@@ -221,6 +221,11 @@ namespace Calmeria.DataAccess.Shared
             }
 
             string distinctColumnType = GetColumnType<T>();
+            int existingIndex = _existingTempTables.FindIndex(t => t.TempTableName == tempTableName);
+            if (existingIndex >= 0)
+            {
+                RemoveTempTableAndName(tempTableName, existingIndex);
+            }
             CreateTempTable(distinctColumnType, tempTableName);
             InsertDataAdaptive(distinctItems, tempTableName);
             _existingTempTables.Add((tempTableName, columnName, distinctItems.Count, contentHash));
@@ -387,7 +392,7 @@ namespace Calmeria.DataAccess.Shared
         private void CreateTempTable(string columnType, string tempTableName)
         {
             // The IF OBJECT_ID guard makes creation a no-op when a table with the same name
-            // already exists, for example after a hash mismatch for the same column.
+            // already exists in the session.
             _dh.ExecuteNonQueryWrapper(CommandType.Text,
                 $@"IF OBJECT_ID(N'[tempdb].[dbo].[{tempTableName}]') IS NULL
                 CREATE TABLE [tempdb].[dbo].[{tempTableName}] (
