@@ -146,9 +146,10 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         if (!publishedShiftMap.ContainsKey(mapKey))
         {
             publishedShiftMap.Add(mapKey, publishedShift);
-            // This runs before the null check below, so OverviewData must already be set when a
-            // new key is added.
-            shiftToUse.OverviewData.PublishedShift = publishedShift;
+            // This runs before the null check below, so it only applies when OverviewData is
+            // already set.
+            if (shiftToUse.OverviewData != null)
+                shiftToUse.OverviewData.PublishedShift = publishedShift;
         }
 
         var publishEntry = publishedShiftMap[mapKey];
@@ -373,12 +374,11 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
                 queryResult.RowIdPart = $" AND ({inPart})";
             }
 
-            // When both lists are present this overwrites the row-id filter, and it repeats the
-            // condition that PositionIdPart also adds.
+            // This sets the same condition that SetPositionIdFilterParts also sets.
             if (!filters.PositionPelrimex.IsNullOrEmpty())
             {
                 var inPart = SQLHelper.ExpandInClause("row.position_id IN ({0})", filters.PositionPelrimex);
-                queryResult.RowIdPart = $" AND ({inPart})";
+                queryResult.PositionIdPart = $" AND ({inPart})";
             }
         }
 
