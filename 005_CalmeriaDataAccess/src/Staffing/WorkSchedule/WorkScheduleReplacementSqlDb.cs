@@ -511,7 +511,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
       string queryCanSeeShiftIfWorking = $@"
                     pub_shift.is_published_to_all = 1
                     AND EXISTS (
-                        SELECT skill_employee_assignment.employee_id FROM work_schedule_overview_published_shift published_shift
+                        SELECT published_shift.id FROM work_schedule_overview_published_shift published_shift
                         LEFT JOIN work_schedule_overview_published_shift_department published_shift_department ON published_shift_department.published_shift_id = published_shift.id
                         LEFT JOIN work_schedule_overview_published_shift_skill published_shift_skill ON published_shift_skill.published_shift_id = published_shift.id
                         LEFT JOIN work_schedule_overview_published_shift_listing_status published_shift_listing_status ON published_shift_listing_status.published_shift_id = published_shift.id
@@ -524,7 +524,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
                             OR pos_working.position_id IS NULL
                         )
                         AND published_shift.id = pub_shift.id
-                        GROUP BY skill_employee_assignment.employee_id HAVING COUNT(DISTINCT published_shift_skill.skill_id) = COUNT(DISTINCT skill_employee_assignment.skill_id)
+                        GROUP BY published_shift.id HAVING COUNT(DISTINCT published_shift_skill.skill_id) = COUNT(DISTINCT skill_employee_assignment.skill_id)
                     )
             ";
 
@@ -542,8 +542,8 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
     /// take. Each shift's rows are merged by the mapper.
     /// </summary>
     public List<WorkScheduleShift> ListAvailableShiftsForPosition(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper t) {
-      // Leaves out days on which this position already holds an assigned replacement shift. When
-      // recipient is NULL the comparison is unknown, so the NOT EXISTS is true.
+      // Leaves out days on which this position already holds an assigned replacement shift. The
+      // position comes from the outer query, so this holds whether or not it is a direct recipient.
       var availableShiftFilter = @"
                 NOT EXISTS (
                     SELECT *
@@ -551,7 +551,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
                     JOIN work_schedule_overview_day other_day ON other_day.overview_row_id = other_row.id
                     JOIN work_schedule_overview_shift other_shift ON other_shift.overview_day_id = other_day.id
                     JOIN work_schedule_overview_published_shift other_published_shift ON other_shift.id = other_published_shift.replacement_shift_id AND other_published_shift.status = 'Assigned'
-                    WHERE other_day.date = day.date AND other_row.position_id = recipient.position_id
+                    WHERE other_day.date = day.date AND other_row.position_id = position.position_id
                 )
             ";
 
@@ -633,9 +633,11 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
                     {skillFilter}
                     {departmentFilter}
                     {validPositionPart.Query}
-                    {openForOtherEmployees}
+                    AND (
+                        (1 = 1 {openForOtherEmployees})
+                        OR {reservedPositionsCondition}
+                    )
                 )
-                OR {reservedPositionsCondition}
             "
       };
       AddDynamicParameters(
