@@ -378,7 +378,7 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter(
                         "RegistrertDato", endretTillegg.RegistrertDato),
                     DataHelper.GetParameter(
-                        "Antall", endretTillegg.Antall),
+                        "Antall", DataHelper.DoubleMinToDBNull(endretTillegg.Antall)),
                     DataHelper.GetParameter(
                         "Merk", DataHelper.IntMin2inull(endretTillegg.Merk)),
                     DataHelper.GetParameter(
