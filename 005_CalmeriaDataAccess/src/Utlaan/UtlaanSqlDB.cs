@@ -837,7 +837,7 @@ namespace Calmeria.DataAccess.Utlaan
                 " utlaan_til_dato til_dato" +
                 ", utlaant_til_bruker_id, bruker_navn" +
                 " from utlaan u join bruker b on u.utlaant_til_bruker_id = b.bruker_id where ({0}) AND utlaan_fra_dato <= " +
-                DataHelper.GetParameterName("tilDato1") + " AND utlaan_til_dato >= " + DataHelper.GetParameterName("fraDato1") + " order by ansatt_nr, utlaan_fra_dato", ansatteIdIn);
+                DataHelper.GetParameterName("tilDato1") + " AND ((utlaan_til_dato >= " + DataHelper.GetParameterName("fraDato1") + ") OR (utlaan_til_dato IS NULL)) order by ansatt_nr, utlaan_fra_dato", ansatteIdIn);
             var parameters = new IDataParameter[]
             {
                 DataHelper.GetParameter("tilDato1", tilDato),
