@@ -330,8 +330,8 @@ namespace Calmeria.DataAccess.WintidScheduler
         }
 
         /// <summary>
-        /// Returns MAX(prog_nr) as it is stored. For example, with numbers 3, 7 and 12 it returns
-        /// 12. Nothing is locked, so two callers running at the same time can read the same value.
+        /// Returns MAX(prog_nr) plus one. For example, with numbers 3, 7 and 12 it returns
+        /// 13. Nothing is locked, so two callers running at the same time can read the same value.
         /// </summary>
         public int GetNextProgramNumber(ITransactionHelper transaction)
         {
@@ -340,7 +340,7 @@ namespace Calmeria.DataAccess.WintidScheduler
             IDataReader reader = null;
 
             int programNumber;
-            var queryString = "Select Max(prog_nr) As count From wt_prog";
+            var queryString = "Select Max(prog_nr) + 1 As count From wt_prog";
             try
             {
                 if (transaction == null)
