@@ -1263,15 +1263,14 @@ namespace Calmeria.Service.AML
                         {
                             // The overview branch maps each shift day onto a date relative to the
                             // Monday of the current week, keeping the gaps between the original
-                            // dates. previousDay is set to the day before the current one, so the
-                            // first day lands on Monday plus its own offset from itself minus
-                            // nothing, which is Monday, and a day exactly one later lands on the
-                            // next date. Example: shift dates 10th and 13th give Monday and Monday
-                            // plus 3.
+                            // dates. previousDay holds the current day's date, so the first day
+                            // gets an offset of 0 and lands on Monday, and a day exactly one
+                            // later lands on the next date. Example: shift dates 10th and 13th
+                            // give Monday and Monday plus 3.
                             var dayDifference = (int) (day.OverviewData.Date - previousDay).TotalDays;
                             startDate = startDate.AddDays(dayDifference);
                             var date = startDate;
-                            previousDay = day.OverviewData.Date.AddDays(-1);
+                            previousDay = day.OverviewData.Date;
                             return date;
                         },
                         day => day);
@@ -1289,7 +1288,7 @@ namespace Calmeria.Service.AML
                         {
                             // Template days are placed by their DayNr distance from the previous
                             // shift day. Example: DayNr 1, 2 and 5 map to Monday, Tuesday and
-                            // Friday. Unlike the overview branch, previousDayNr holds the current
+                            // Friday. Like the overview branch, previousDayNr holds the current
                             // DayNr, so the first day gets an offset of 0 from Monday.
                             var dayDifference = day.TemplateData.DayNr - previousDayNr;
                             startDate = startDate.AddDays(dayDifference);
