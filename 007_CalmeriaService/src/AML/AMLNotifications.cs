@@ -286,6 +286,7 @@ namespace Calmeria.Service.AML
 				// triggers a warning.
 				var lowerLimit = currentTime.AddMinutes(warningMinutes);
 				var toNotifyDictionary = FilterByPresenceAndAlreadySentNotifications(currentTime, t, lowerLimit);
+				var sentToday = ListNotificationsSentOnDate(currentTime.Date, t);
 
 				var toNotifyList = toNotifyDictionary.Values;
 
@@ -294,7 +295,7 @@ namespace Calmeria.Service.AML
 					// When rest time is not the first violation only a working-hour warning is
 					// added, even if a rest-time limit is also inside the window. When rest time
 					// comes first, a working-hour warning is added too if that limit also lies
-					// within the window.
+					// within the window and none was sent today.
 					if (!result.IsRestingTimeViolationFirst)
 					{
 						toReturn.Add(CreateWorkhourNotification(result, warningMinutes));
@@ -302,7 +303,8 @@ namespace Calmeria.Service.AML
 					else
 					{
 						toReturn.Add(CreateRestingTimeNotification(result, warningMinutes));
-						if (result.WorkingHoursLimitHit != PublicConstants.DATETIME_MINVALUE_FOR_WINTID() && result.WorkingHoursLimitHit <= lowerLimit)
+						if (result.WorkingHoursLimitHit != PublicConstants.DATETIME_MINVALUE_FOR_WINTID() && result.WorkingHoursLimitHit <= lowerLimit
+							&& !sentToday.Any(x => x.EmployeeId == result.StateOfCurrentDay.EmployeeId && x.ViolationType != AMLViolationType.RestingTime))
 						{
 							toReturn.Add(CreateWorkhourNotification(result, warningMinutes));
 						}
@@ -385,7 +387,7 @@ namespace Calmeria.Service.AML
 				if (toNotifyDictionary.TryGetValue(employeeNotifications.Key, out var employeeResult))
 				{
 					//Remove if both notifications have been sent
-					if (employeeNotifications.Count() == 2)
+					if (employeeNotifications.Count() >= 2)
 					{
 						toNotifyDictionary.Remove(employeeNotifications.Key);
 						continue;
@@ -393,8 +395,8 @@ namespace Calmeria.Service.AML
 
 					// With exactly one logged entry, the employee is dropped only when the
 					// earliest coming violation is of the same kind as the one already sent. If
-					// the other kind is earlier, the employee stays and both kinds may be built
-					// again by ListNotificationsToSend.
+					// the other kind is earlier, the employee stays and ListNotificationsToSend
+					// adds only the kind not yet sent.
 					var notification = employeeNotifications.First();
 					switch (notification.ViolationType)
 					{
