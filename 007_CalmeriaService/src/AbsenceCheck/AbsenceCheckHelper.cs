@@ -671,7 +671,7 @@ namespace Calmeria.Service.AbsenceCheck
         internal static int GetAbsenceCodeFromWtSystemAndConvertToCategory(List<WtSystemCargo> wtSystemValuesList,
             wtSystemNokkelEnum key)
         {
-            var wtSystemValuesHash = wtSystemValuesList.ToDictionary(x => x.Key, y => y.Value);
+            var wtSystemValuesHash = wtSystemValuesList.GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Value);
             var absenceCategory = 0;
 
             if (wtSystemValuesHash.TryGetValue(key.ToString(), out var value) && int.TryParse(value, out var result))
