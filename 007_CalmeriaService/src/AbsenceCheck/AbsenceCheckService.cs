@@ -1357,9 +1357,8 @@ namespace Calmeria.Service.AbsenceCheck
                     {
                         var scheduledWorkDayInformation = deviationCalendarMap.Find(x => x.Dato == iterator && x.AnsattNr == absence.AnsattNr);
                         // scheduledWorkDayInformation is null when no calendar row matches the
-                        // date and position. Reading MSkjemaNr from it then throws, and the catch
-                        // block logs and rethrows.
-                        var scheduledWorkShema = calculationSchemas.Find(x => x.SkjemaNr == scheduledWorkDayInformation.MSkjemaNr);
+                        // date and position. Such a date adds no hours.
+                        var scheduledWorkShema = scheduledWorkDayInformation == null ? null : calculationSchemas.Find(x => x.SkjemaNr == scheduledWorkDayInformation.MSkjemaNr);
 
                         if (scheduledWorkShema != null)
                         {
@@ -1628,6 +1627,10 @@ namespace Calmeria.Service.AbsenceCheck
                 foreach (var schema in deviationCalendarMap.Where(x => x.Dato.Date >= fromDate.Date && x.Dato.Date <= toDate.Date))
                 {
                     var calcSchema = calculationSchemas.Find(s => s.SkjemaNr == schema.MSkjemaNr);
+                    if (calcSchema == null)
+                    {
+                        continue;
+                    }
 
                     // Check if the scheme use default hours on vacation and grab them from the holiday section of the calcSchema cargo
                     if (calcSchema.UseFixedValueForVacation)

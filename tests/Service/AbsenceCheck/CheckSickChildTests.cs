@@ -4,7 +4,9 @@ using System.Linq;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Fravaer;
 using Calmeria.Service.AbsenceCheck;
+using SupportLibrary.SupportLib;
 using Xunit;
 
 namespace Backend.Tests.Service.AbsenceCheck
@@ -50,6 +52,19 @@ namespace Backend.Tests.Service.AbsenceCheck
             Assert.Equal(AbsenceCheckReturnValue.Denied, Check(27, AbsenceCheckTypeEnum.CheckVacation));
             Assert.Equal(AbsenceCheckReturnValue.Passed, Check(3, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
             Assert.Equal(AbsenceCheckReturnValue.Denied, Check(7, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
+        }
+
+        [Fact]
+        public void PlannedVacationHoursSkipADayWithoutACalendarRow()
+        {
+            // Calendar rows with a 7.5-hour schema on 1 and 3 July; 2 July has none.
+            var schema = new BeregningsskjemaCargo { SkjemaNr = 5, UseFixedValueForVacation = true, NumberOfHours = new DateTime(1900, 1, 1, 7, 30, 0) };
+            var calendar = new[] { 1, 3 }.Select(d => new AnsattAvvikKalenderCargo(7, new DateTime(2024, 7, d), 5, 5, default)).ToList();
+            var plan = new List<FravaersPlanCargo> { new FravaersPlanCargo { AnsattNr = 7, FraDato = new DateTime(2024, 7, 1), TilDato = new DateTime(2024, 7, 3) } };
+
+            var hours = new AbsenceCheckService().PlannedVacationHoursForEmployee(plan, new DateTimeInterval(new DateTime(2024, 5, 1), new DateTime(2025, 4, 30)), calendar, new List<BeregningsskjemaCargo> { schema });
+
+            Assert.Equal(15, hours, 3);
         }
     }
 }
