@@ -212,20 +212,21 @@ namespace Calmeria.Service.AbsenceCheck
                     if (dateWhenLimitHits.HasValue)
                     {
                         // If no absence's from/to range contains the date found, firstAbsence is
-                        // null and the constructor call below dereferences it.
+                        // null and no warning is created.
                         var firstAbsence = absenceList.FirstOrDefault(x =>
                             x.AbsenceFromDate <= dateWhenLimitHits.Value &&
                             x.AbsenceToDate >= dateWhenLimitHits.Value);
 
-                        outputCargo = new AbsenceWarningOutputCargo(
-                            firstAbsence.EmployeeId,
-                            firstAbsence.ExternalEmployeeId,
-                            firstAbsence.AbsenceCode,
-                            firstAbsence.AbsenceFromDate,
-                            AbsenceCheckHelper.EmployeeFullName(firstAbsence.EmployeeFirstName, firstAbsence.EmployeeLastName),
-                            string.Format(WinTid.WinTid_AbsenceWarning_SickChildTooManyDays, totalAccumulated, maxDays),
-                            dateWhenLimitHits.Value,
-                            0);
+                        if (firstAbsence != null)
+                            outputCargo = new AbsenceWarningOutputCargo(
+                                firstAbsence.EmployeeId,
+                                firstAbsence.ExternalEmployeeId,
+                                firstAbsence.AbsenceCode,
+                                firstAbsence.AbsenceFromDate,
+                                AbsenceCheckHelper.EmployeeFullName(firstAbsence.EmployeeFirstName, firstAbsence.EmployeeLastName),
+                                string.Format(WinTid.WinTid_AbsenceWarning_SickChildTooManyDays, totalAccumulated, maxDays),
+                                dateWhenLimitHits.Value,
+                                0);
                     }
                 }
             }
@@ -268,8 +269,10 @@ namespace Calmeria.Service.AbsenceCheck
 
                     }
                     // Once an absence has gone over the limit, its SumFravTid is not added. Later
-                    // absences keep adding to the day-by-day total, and each one that goes over
-                    // again replaces returnCargo, so the last crossing found is the one returned.
+                    // absences keep adding to the day-by-day total until a day goes over, and the
+                    // first crossing found is the one returned.
+                    if (returnCargo != null)
+                        break;
                     continue;
                 }
 

@@ -6,6 +6,7 @@ using Calmeria.Cargo.AbsenceCheck;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Fravaer;
 using Calmeria.Service.AbsenceCheck;
+using SupportLibrary.Helpers;
 using SupportLibrary.SupportLib;
 using Xunit;
 
@@ -52,6 +53,27 @@ namespace Backend.Tests.Service.AbsenceCheck
             Assert.Equal(AbsenceCheckReturnValue.Denied, Check(27, AbsenceCheckTypeEnum.CheckVacation));
             Assert.Equal(AbsenceCheckReturnValue.Passed, Check(3, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
             Assert.Equal(AbsenceCheckReturnValue.Denied, Check(7, AbsenceCheckTypeEnum.CheckVacationWithoutPay));
+        }
+
+        [Fact]
+        public void TheSickChildHourWarningIsDatedOnTheFirstDayOverTheLimit()
+        {
+            // A limit of 10 hours: 7.5 hours on 8 and 9 January pass it on the 9th; 15 January comes after.
+            var check = new Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> { [EgenmeldingsTypeEnum.Standard] = new AbsenceCheckCargo { SickChildCheckType = (int)SyktBarnTypeEnum.SyktBarnITimer, SickChildMaxHours = 10 } };
+            var codes = new List<WtSystemCargo> { new WtSystemCargo("barn_syk_kode", "10", null, 0) };
+            AbsenceWarningDataCargo Absence(int from, int to) => new AbsenceWarningDataCargo { EmployeeId = 1, PositionId = 7, AbsenceCode = 10, AbsenceFromDate = new DateTime(2024, 1, from), AbsenceToDate = new DateTime(2024, 1, to), SumFravTid = 7.5 * (to - from + 1) };
+            var results = new[] { 8, 9, 15 }.Select(d => new DagligResultatTabellCargo { AnsattNr = 7, Dato = new DateTime(2024, 1, d), KorrigertResultat = 7.5 }).ToList();
+            try
+            {
+                TimeProvider.SetCurrentDateTime(new DateTime(2024, 5, 2));
+                var warnings = new WarningSickChild(check, codes, new List<AbsenceWarningDataCargo> { Absence(8, 9), Absence(15, 15) }, results, new List<int>()).GenerateWarningOutputList();
+
+                Assert.Equal(new DateTime(2024, 1, 9), Assert.Single(warnings).ErrorDate);
+            }
+            finally
+            {
+                TimeProvider.CurrentTime = new TimeProvider.CurrentTimeProvider();
+            }
         }
 
         [Fact]
