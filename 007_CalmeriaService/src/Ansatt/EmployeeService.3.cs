@@ -237,6 +237,7 @@ namespace Calmeria.Service.Ansatt
 				// original state it compares against cannot change under a concurrent save. An
 				// unknown EmployeeId makes originalEmployee null, and this line then fails.
 				AcquireEmployeeLockByExternalId(originalEmployee.ExternalEmployeeId, t);
+				originalEmployee = GetEmployee(positionCargo.EmployeeId, t, false);
 
 				var eph = new EmployeePositionHelper(originalEmployee, positionCargo, lastChangedBy, shrinkOptions);
 				
@@ -321,6 +322,7 @@ namespace Calmeria.Service.Ansatt
 
 		private void TranslateEphActionsToEpsh(EmployeePositionHelper employeePositionHelper, List<EmployeePositionCargoWithRelations> positions, PersonCargoNew personFromDb)
 		{
+			var addedPositionCount = 0;
 			foreach (var action in employeePositionHelper.Actions)
 			{
 				// The dispatch goes by the type's simple name, so renaming an action class sends
@@ -374,10 +376,9 @@ namespace Calmeria.Service.Ansatt
 						newPosition.EndDate = addAction.EndDate;
 
 						newPosition.SanitizeAsNewPosition();
-						// The new id's suffix is the employee's current position count. Positions
-						// added earlier in this loop go only into the local list, so two
-						// AddNewPosition actions in one call get the same count.
-						newPosition.ExternalPositionId = EmployeePositionCargo.AutogenerateExternalPositionId(personFromDb.ExternalEmployeeId.ToString(), personFromDb.Employee.AllPositions.Count);
+						// The new id's suffix is the employee's current position count plus the
+						// positions added earlier in this loop, which go only into the local list.
+						newPosition.ExternalPositionId = EmployeePositionCargo.AutogenerateExternalPositionId(personFromDb.ExternalEmployeeId.ToString(), personFromDb.Employee.AllPositions.Count + addedPositionCount++);
 
 						positions.Add(newPosition);
 						break;
