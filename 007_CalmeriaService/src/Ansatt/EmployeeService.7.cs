@@ -336,13 +336,14 @@ namespace Calmeria.Service.Ansatt
                 bool wtHRActive = _grunndataService.GetWtSystemValue(wtSystemNokkelEnum.pos_copy_result_from_all_chains, t)?.Value == "1";
 
 
+                int generatedPositionCount = newOrUpdatedEmployee.AllPositions.Count;
                 foreach (var position in newpositionsList)
                 {
                     if (position.IsNew && string.IsNullOrEmpty(position.ExternalPositionId))
                     {
-                        // The generated id uses the employee's current position count, so it is
-                        // taken before any new positions are saved.
-                        position.ExternalPositionId = EmployeePositionCargo.AutogenerateExternalPositionId(newOrUpdatedEmployee.ExternalEmployeeId.ToString(), newOrUpdatedEmployee.AllPositions.Count);
+                        // The generated id starts from the employee's current position count, taken
+                        // before any new positions are saved, and rises by one per generated id.
+                        position.ExternalPositionId = EmployeePositionCargo.AutogenerateExternalPositionId(newOrUpdatedEmployee.ExternalEmployeeId.ToString(), generatedPositionCount++);
                         log.Add($"Generated ExternalPositionId ({position.ExternalPositionId}) for new or updated position that is currently missing it.");
                     }
                 }
