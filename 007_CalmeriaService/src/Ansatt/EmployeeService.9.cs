@@ -151,9 +151,9 @@ namespace Calmeria.Service.Ansatt
                 var hasCorrelationAlignmentEnabled =
                     _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.PensjonsordningKorrelasjon, t) == "1";
                 // The caller's correlation id is used only when the system value is exactly "1"
-                // and the id is non-null. An empty string still passes this test. In every other
+                // and the id is neither null nor empty. In every other
                 // case the reserved "__default" is used.
-                var correlationIdToUse = hasCorrelationAlignmentEnabled && correlationId != null
+                var correlationIdToUse = hasCorrelationAlignmentEnabled && !string.IsNullOrEmpty(correlationId)
                                              ? correlationId
                                              : "__default";
 
