@@ -26,7 +26,7 @@ namespace Calmeria.Service.ApiKey
 		private const int MaxCacheEntries = 100;
 
 		// Static caches to share across the application
-		private static readonly CacheService<ApiKeyCargo> ApiKeyCache = new CacheService<ApiKeyCargo>(MaxCacheEntries);
+		private static readonly CacheService<(ApiKeyCargo Key, DateTime Loaded)> ApiKeyCache = new CacheService<(ApiKeyCargo Key, DateTime Loaded)>(MaxCacheEntries);
 		private static readonly CacheService<List<string>> RoleCache = new CacheService<List<string>>(MaxCacheEntries);
 		private static readonly CacheService<Regex> RegexCache = new CacheService<Regex>(MaxCacheEntries);
 		/// <summary>
@@ -46,12 +46,14 @@ namespace Calmeria.Service.ApiKey
 		{
 			bool fromCache = false;
 
-			// Try to get from cache first
-			var apiKey = ApiKeyCache.Get(utf8BearerToken);
+			// Try to get from cache first. The cache's expiry slides on every read, so a key
+			// loaded longer ago than _cacheExpiration is read again from the database.
+			var cached = ApiKeyCache.Get(utf8BearerToken);
+			var apiKey = cached.Key;
 
 			// Keys not found are never cached, so an unknown token reaches the database on every
 			// request.
-			if (apiKey != null)
+			if (apiKey != null && DateTime.Now - cached.Loaded < _cacheExpiration)
 			{
 				fromCache = true;
 			}
@@ -63,11 +65,11 @@ namespace Calmeria.Service.ApiKey
 			}
 
 			// Store in cache if found
-			if (apiKey != null)
+			if (apiKey != null && !fromCache)
 			{
-				// A key read from the cache is stored again, which renews its expiry on every hit;
-				// a key used steadily never reloads and its success is not logged again.
-				ApiKeyCache.Set(utf8BearerToken, apiKey, _cacheExpiration);
+				// Only a key read from the database is stored, with the time it was read, so a
+				// cached key reloads once that is _cacheExpiration ago.
+				ApiKeyCache.Set(utf8BearerToken, (apiKey, DateTime.Now), _cacheExpiration);
 			}
 
 			return (apiKey, fromCache);
