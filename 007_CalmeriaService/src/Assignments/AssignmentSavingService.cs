@@ -420,7 +420,7 @@ namespace Calmeria.Service.Assignments
                 .ToList();
 
             return (unionPositionPelrimexWithPositionPelrimexToAlsoRemove,
-                allOriginalPositionPelrimexMinusPositionPelrimexRemovedFromRecalculatedAssignments);
+                positionPelrimexDeletedToReturn);
         }
 
         /// <summary>
