@@ -667,15 +667,20 @@ namespace Calmeria.Service.Assignments
                 var itemName = GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum.UserAssignedPositions, departmentId);
                 // Each department filter has its own item in the user's cache entry, because the
                 // department id is part of the item name.
-                if (!cachedResults.AssignmentCargoResults.TryGetValue(itemName, out EmployeeAssignmentCargoDictionaryList assignments))
+                EmployeeAssignmentCargoDictionaryList assignments;
+                bool found;
+                lock (cachedResults.AssignmentCargoResults)
+                { found = cachedResults.AssignmentCargoResults.TryGetValue(itemName, out assignments); }
+                if (!found)
                 {
                     // This is called without the transaction parameter, so it opens and finalizes
                     // its own transaction.
                     assignments = ListUserAssignedPositions(userId, departmentId);
 
-                    // Dictionary.Add throws if two callers fill the same item for the same user at
-                    // the same moment. The inner dictionaries have no lock.
-                    cachedResults.AssignmentCargoResults.Add(itemName, assignments);
+                    // The inner dictionaries are not thread safe, so they are only read and
+                    // written under a lock.
+                    lock (cachedResults.AssignmentCargoResults)
+                    { cachedResults.AssignmentCargoResults[itemName] = assignments; }
                 }
 
                 Log.TraceExit(assignments);
@@ -764,11 +769,16 @@ namespace Calmeria.Service.Assignments
                 // No department id is passed, so the mini-cargo items differ only by query type.
                 var itemName = GetCalculatedAssignmentsItemNameFromOptions(MemoryCacheTypeEnum.UserAssignedPositionsAsMiniCargos, queryType : queryType);
 
-                if (!cachedResults.AssignmentCargoMiniResults.TryGetValue(itemName, out Dictionary<long, EmployeeAssignmentCargoMini> assignments))
+                Dictionary<long, EmployeeAssignmentCargoMini> assignments;
+                bool found;
+                lock (cachedResults.AssignmentCargoMiniResults)
+                { found = cachedResults.AssignmentCargoMiniResults.TryGetValue(itemName, out assignments); }
+                if (!found)
                 {
                     assignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, queryType);
 
-                    cachedResults.AssignmentCargoMiniResults.Add(itemName, assignments);
+                    lock (cachedResults.AssignmentCargoMiniResults)
+                    { cachedResults.AssignmentCargoMiniResults[itemName] = assignments; }
                 }
 
                 Log.TraceExit(assignments);
