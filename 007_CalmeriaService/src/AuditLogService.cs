@@ -1906,7 +1906,7 @@ namespace Calmeria.Service
 
             foreach (var item in data)
             {
-                if (!existingSuffixes.Add(item.Suffix))
+                if (item != null && !existingSuffixes.Add(item.Suffix))
                 {
                     return true;
                 }
