@@ -62,10 +62,10 @@ namespace Calmeria.Service
                         }
 
                         // Only the Days component counts, so partial days are ignored. For
-                        // example, FraDato 1st and TilDato 17th gives 16, which passes when
+                        // example, FraDato 1st and today the 17th gives 16, which passes when
                         // EmployerPeriod is 16. This check runs only when TilDato is empty, so the
-                        // span is whatever IsWintidEmpty treats as empty minus FraDato.
-                        TimeSpan reportingPeriodLength = nyCargo.TilDato - nyCargo.FraDato;
+                        // span is measured from FraDato up to today.
+                        TimeSpan reportingPeriodLength = DateTime.Today - nyCargo.FraDato;
                         if (absenceCheckCargo != null && reportingPeriodLength.Days > absenceCheckCargo.EmployerPeriod)
                         {
                             throw new AwaitingSickExceeds16DaysException(
@@ -211,12 +211,25 @@ namespace Calmeria.Service
             }
             else
             {
-                adl = registreringService.ListAnsattDato(nyCargo.AnsattNr, nyCargo.FraDato, nyCargo.TilDato, transaksjonsObj);
-                if (adl.Count > 0 && CheckIfDaysInTheListAreApproved(adl))
+                try
                 {
-                    throw new PeriodContainsApprovedDaysException(
-                        "Det er godkjente dager i perioden som forsøkes slettes, ansattnr: " +
-                        nyCargo.AnsattNr + " fradato: " + nyCargo.FraDato + " tildato " + nyCargo.TilDato);
+                    adl = registreringService.ListAnsattDato(nyCargo.AnsattNr, nyCargo.FraDato, nyCargo.TilDato, transaksjonsObj);
+                    if (adl.Count > 0 && CheckIfDaysInTheListAreApproved(adl))
+                    {
+                        throw new PeriodContainsApprovedDaysException(
+                            "Det er godkjente dager i perioden som forsøkes slettes, ansattnr: " +
+                            nyCargo.AnsattNr + " fradato: " + nyCargo.FraDato + " tildato " + nyCargo.TilDato);
+                    }
+                }
+                catch (Exception)
+                {
+                    if (transaction == null) transaksjonsObj.Abort();
+
+                    throw;
+                }
+                finally
+                {
+                    if (transaction == null) transaksjonsObj.FinalizeTransaction();
                 }
             }
             // Returns null unless the Norwegian absence check ran and let the save go ahead.
