@@ -25,9 +25,13 @@ namespace Calmeria.Service
 
             Log.Debug(string.Format("Deleting existing absence registrations and INN registrations for position {0} between {1} to {2}", positionId, fromDate, toDate));
             // An empty code list deletes nothing, but any locally opened transaction is still
-            // finalized by the finally block.
+            // finalized before returning.
             if (absenceCodesToDelete.Count == 0)
             {
+                if (transaction == null)
+                {
+                    transactionObject.FinalizeTransaction();
+                }
                 return;
             }
 
