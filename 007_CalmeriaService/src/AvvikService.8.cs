@@ -51,14 +51,12 @@ namespace Calmeria.Service
                 // by one even when there are many. A group of one is also returned as is.
                 if (group.Key != Guid.Empty && absences.Count > 1) // Only edit the TilDato if there are more than one avvik
                 {
-                    // The copy takes its fields from the first entry in the group's own order,
-                    // which need not be the earliest FraDato, because the ordered list is not used
-                    // here.
-                    AnsattAvvikCargo copiedAnsattAvvik = group.First().Value.Copy();
-                    // The end date likewise comes from the last entry in the group's own order,
-                    // not the latest TilDato. For example, entries 1–3 and 4–6 that come in that
-                    // order merge into 1–6.
-                    copiedAnsattAvvik.TilDato = group.Last().Value.TilDato; // Take the TilDato from the last object
+                    // The copy takes its fields from the entry with the earliest FraDato, taken
+                    // from the ordered list.
+                    AnsattAvvikCargo copiedAnsattAvvik = absences.First().Value.Copy();
+                    // The end date comes from the last entry in the ordered list. For example,
+                    // entries 1–3 and 4–6 merge into 1–6.
+                    copiedAnsattAvvik.TilDato = absences.Last().Value.TilDato; // Take the TilDato from the last object
                     // The merged entry spans several stored rows, so it is marked read only and
                     // cannot be saved back as one absence.
                     copiedAnsattAvvik.IsReadOnly = true;
