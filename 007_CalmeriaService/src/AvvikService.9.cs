@@ -81,13 +81,12 @@ namespace Calmeria.Service
             var positionsList = firstEmployee.Value.AllPositions.Select(pos => pos.PositionId)
                 .ToList();
                 
-            // Existing treatment days are combined with the start dates of every leave being
-            // created. The created leaves are not filtered by code, so any created leave in the
-            // week counts toward the limit.
+            // Existing treatment days are combined with the start dates of the treatment days being
+            // created. Only created leaves with the treatment day code count toward the limit.
             List<DateTime> dateList = helper.SickLeaveMapForAllPositions.FindAll(dev => dev.AvvikNr == treatmentDayCode
                  && positionsList.Contains(dev.AnsattNr))
                 .Select(sickLeave => sickLeave.FraDato)
-                .Concat(absencesToCreate.Select(added => added.FraDato)).ToList();
+                .Concat(absencesToCreate.Where(added => added.AvvikNr == treatmentDayCode).Select(added => added.FraDato)).ToList();
                 
             // The week runs from the previous Sunday through the next Saturday, found from the
             // leave's start date. More than one date in that range fails. Because the edited leave
