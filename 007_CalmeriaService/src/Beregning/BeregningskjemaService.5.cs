@@ -166,6 +166,7 @@ namespace Calmeria.Service.Beregning
 				// start.
 				var existingStaticCargo = staticCargoes.Find(c => tmpCargo.StartTimeAdjustedForDay >= c.FraKlokkeJustertForDato &&
 																				tmpCargo.StartTimeAdjustedForDay < c.TilKlokkeJustertForDato);
+				if (existingStaticCargo == null) continue;
 				switch (CompareOverlap(gantTimeCargo, existingStaticCargo))
 				{
 					// When the absence covers the whole zone, the zone is only flagged as absence
