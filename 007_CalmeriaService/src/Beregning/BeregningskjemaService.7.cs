@@ -703,7 +703,7 @@ namespace Calmeria.Service.Beregning
 
         /// <summary>
         /// Type 101 marks an end of working hours. It counts as the next end when it lies later
-        /// than the start, either later in the day or on a later day number. Comparing day numbers
+        /// than the start, either later in the day on the same day number or on a later day number. Comparing day numbers
         /// is needed because an earlier time of day on a later day is still later.
         /// </summary>
         private bool IsNextWorkingHoursEndThatsLaterThanTheStart(
@@ -713,8 +713,9 @@ namespace Calmeria.Service.Beregning
             // The day test alone is enough when the day is later. An equal day needs a later time
             // of day.
             return timeCargo.TimeTypeNr == 101
-                   && (timeCargo.CalculationTimeFromTime > workHoursStartCargo.CalculationTimeFromTime
-                       || timeCargo.CalculationTimeDayNumber > workHoursStartCargo.CalculationTimeDayNumber);
+                   && (timeCargo.CalculationTimeDayNumber > workHoursStartCargo.CalculationTimeDayNumber
+                       || (timeCargo.CalculationTimeDayNumber == workHoursStartCargo.CalculationTimeDayNumber
+                           && timeCargo.CalculationTimeFromTime > workHoursStartCargo.CalculationTimeFromTime));
         }
 
         #endregion
