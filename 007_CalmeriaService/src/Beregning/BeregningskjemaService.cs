@@ -716,6 +716,10 @@ namespace Calmeria.Service.Beregning
             var ARB_TID_SLUTT = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
             foreach (var pair in beregningsskjemaListe)
             {
+                FRAVAER_SONE_START = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+                FRAVAER_SONE_SLUTT = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+                ARB_TID_START = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+                ARB_TID_SLUTT = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
                 var cargo = pair.Value;
                 var skjemaNr = cargo.SkjemaNr;
                 var skjemaNavn = cargo.SkjemaNavn;
