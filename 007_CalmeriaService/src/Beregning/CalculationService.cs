@@ -67,9 +67,11 @@ namespace Calmeria.Service.Beregning
                         .Where(x => x.CorrelationId == position.CorrelationId)
                         .Select(x => x.PositionId)
                         .ToList();
-                // The multi-position overload is used even for a chain of one, so this path never
-                // uses the single-position lookup that GetStartDateForCalculation uses.
-                dateToReturn = GetStartDateAndStartingPositionIdForCalculationOfChain(positionsInChain, employee, requestedCalculationDate, earliestTimeDataDate, t).Item1;
+                // A position without a correlation ID uses the single-position lookup, since the
+                // chain lookups would match every other uncorrelated position.
+                dateToReturn = string.IsNullOrEmpty(position.CorrelationId)
+                    ? GetStartDateForCalculation(positionId, requestedCalculationDate, null, earliestTimeDataDate, t)
+                    : GetStartDateAndStartingPositionIdForCalculationOfChain(positionsInChain, employee, requestedCalculationDate, earliestTimeDataDate, t).Item1;
             }
             catch (Exception x)
             {
