@@ -53,7 +53,7 @@ namespace Calmeria.Service.Beregning
             Process.StandardInput.WriteLine(workOrder.GetCommand());
             // A setting of zero waits without limit. Otherwise the output handler must see the end
             // marker within the limit and set the signal.
-            if (_settings.TimeToWaitForCommandToExecuteInMs == 0 ? !_executionCompleteSignal.WaitOne() : !_executionCompleteSignal.WaitOne(_settings.TimeToWaitForCommandToExecuteInMs))
+            if ((_settings.TimeToWaitForCommandToExecuteInMs == 0 ? !_executionCompleteSignal.WaitOne() : !_executionCompleteSignal.WaitOne(_settings.TimeToWaitForCommandToExecuteInMs)) || _isExiting)
             {
                 // An exit during the wait ends the call with no result and no exception. The flag
                 // is cleared so the next command's wait is judged on its own.
@@ -81,15 +81,13 @@ namespace Calmeria.Service.Beregning
             // replaces it) before completion listeners run.
             _isReady = true;
             RaiseReady();
-            RaiseFinished();
+            RaiseFinished(workOrder);
         }
 
         public IAsyncResult BeginExecuteCommand(WorkOrder workOrder, AsyncCallback callback, object state)
         {
             // Async calls run one at a time. The signal starts set so the first caller passes, and
             // each later caller blocks until EndExecuteCommand sets it again.
-            _executeCommandDelegate = ExecuteCommand;
-
             if (_asyncExecuteSignal == null)
             {
                 lock (this)
@@ -102,6 +100,7 @@ namespace Calmeria.Service.Beregning
             }
 
             _asyncExecuteSignal.WaitOne();
+            _executeCommandDelegate = ExecuteCommand;
             return _executeCommandDelegate.BeginInvoke(workOrder, callback, state);
         }
 
@@ -200,8 +199,9 @@ namespace Calmeria.Service.Beregning
             }
 
             // Set before Exited is raised, so further output is ignored and a waiting
-            // ExecuteCommand returns quietly after its timeout.
+            // ExecuteCommand returns quietly at once.
             _isExiting = true;
+            _executionCompleteSignal.Set();
             RaiseExited();
         }
 
@@ -261,12 +261,12 @@ namespace Calmeria.Service.Beregning
             }
         }
 
-        private void RaiseFinished()
+        private void RaiseFinished(WorkOrder workOrder)
         {
             if (Finished != null)
             {
                 Log.TraceEntry("Finished raised.");
-                Finished(this, new WorkOrderFinishedArgs(_currentWorkOrder));
+                Finished(this, new WorkOrderFinishedArgs(workOrder));
             }
         }
 
