@@ -116,7 +116,6 @@ namespace Calmeria.Service.Beregning
 
         public IAsyncResult BeginExecuteCommand(WorkOrder workOrder, AsyncCallback callback, object state)
         {
-            _executeCommandDelegate = ExecuteCommand;
             if (_asyncExecuteSignal == null)
             {
                 lock (this)
@@ -128,6 +127,7 @@ namespace Calmeria.Service.Beregning
                 }
             }
             _asyncExecuteSignal.WaitOne();
+            _executeCommandDelegate = ExecuteCommand;
             return _executeCommandDelegate.BeginInvoke(workOrder, callback, state);
         }
 
