@@ -683,9 +683,15 @@ namespace Calmeria.Service.Contingency
                     .Select(x => new EmployeeIdWithPriority {EmployeeId = x.EmployeeId, Priority = x.Priority})
                     .ToList()
             };
+            var newCargo = new ContingencyRoleSaveModel
+            {
+                FirmId = saveModel.FirmId,
+                Role = saveModel.Role,
+                EmployeePelrimexWithPriority = saveModel.EmployeePelrimexWithPriority ?? new List<EmployeeIdWithPriority>()
+            };
             // Union removes duplicates, so an employee present in both the old and new lists is
             // fetched once. This keeps ToDictionary from failing on a repeated key.
-            var allEmployeePelrimex = saveModel.EmployeePelrimexWithPriority.Select(x => x.EmployeeId)
+            var allEmployeePelrimex = newCargo.EmployeePelrimexWithPriority.Select(x => x.EmployeeId)
                 .Union(originalCargo.EmployeePelrimexWithPriority.Select(x => x.EmployeeId));
             var employeeDict =
                 _employeeService.ListEmployeeMiniCargos(allEmployeePelrimex, t).ToDictionary(x => x.EmployeeId, x => x);
@@ -693,9 +699,9 @@ namespace Calmeria.Service.Contingency
             // Using the list counts as the top priority assumes priorities run from 1 up to the
             // count with no gaps. A priority numbered above the count is never compared, so it
             // never reaches the audit entry.
-            var maxPriority = Math.Max(saveModel.EmployeePelrimexWithPriority.Count,
+            var maxPriority = Math.Max(newCargo.EmployeePelrimexWithPriority.Count,
                 originalCargo.EmployeePelrimexWithPriority.Count);
-            var employeeChanges = GetRolesEmployeeDataForAuditLog(maxPriority, originalCargo, saveModel, employeeDict);
+            var employeeChanges = GetRolesEmployeeDataForAuditLog(maxPriority, originalCargo, newCargo, employeeDict);
 
             var data = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
             {
