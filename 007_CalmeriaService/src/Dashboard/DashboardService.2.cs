@@ -164,14 +164,14 @@ namespace Calmeria.Service.Dashboard
         /// </summary>
         private void ValidateSetupId(int setupId, bool canBeNew)
         {
-            if (canBeNew && setupId <= 0)
+            if (canBeNew && setupId > 0)
             {
                 throw new DashboardValidationException(
                     DashboardValidationError.ID_TRYING_TO_EDIT_BUT_NOT_UPDATE,
                     setupId);
             }
 
-            if (!canBeNew && setupId > 0)
+            if (!canBeNew && setupId <= 0)
             {
                 throw new DashboardValidationException(
                     DashboardValidationError.SETUP_PELRIMEX_NOT_EQUAL,
