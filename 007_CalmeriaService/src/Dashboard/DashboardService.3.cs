@@ -363,11 +363,11 @@ namespace Calmeria.Service.Dashboard
             oldList = oldList.Where(item => unchangedPelrimex.All(id => id != item.WidgetId)).ToList();
             newList = newList.Where(item => unchangedPelrimex.All(id => id != item.WidgetId)).ToList();
 
-            // A new widget counts as added only when every remaining old widget reports no audit
+            // A new widget counts as added only when every remaining old widget reports audit
             // differences against it. If no old widgets remain, every new widget counts as added.
-            var addedList = newList.Where(item => oldList.All(f => f.ListAuditLogDataChanges(item).Count() == 0)).ToList();
+            var addedList = newList.Where(item => oldList.All(f => f.ListAuditLogDataChanges(item).Count() != 0)).ToList();
             // The same rule applies in reverse for deleted widgets.
-            var deletedList = oldList.Where(item => newList.All(f => f.ListAuditLogDataChanges(item).Count() == 0)).ToList();
+            var deletedList = oldList.Where(item => newList.All(f => f.ListAuditLogDataChanges(item).Count() != 0)).ToList();
 
             var changedList = GetChangedItems(newList, unchangedList, oldList);
 
