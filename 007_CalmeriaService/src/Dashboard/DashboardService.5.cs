@@ -450,7 +450,7 @@ public partial class DashboardService : AbstractService
             _widgetSqlDb.SaveWidgetSettings(existingWidgets, t);
 
             // And save their custom settings
-            var customSettingsForExisting = existingWidgets.SelectMany(x => x.CustomSettings).ToList();
+            var customSettingsForExisting = existingWidgets.SelectMany(x => x.CustomSettings ?? Enumerable.Empty<WidgetCustomSettings>()).ToList();
             if (customSettingsForExisting.Count > 0)
             {
                 manager.SaveWidgetCustomSettings(customSettingsForExisting, t);
@@ -469,7 +469,7 @@ public partial class DashboardService : AbstractService
             _widgetSqlDb.SaveWidgetSettings(newWidgetList, t);
 
             // And save their custom settings
-            var customSettingsForNew = newWidgetList.SelectMany(x => x.CustomSettings).ToList();
+            var customSettingsForNew = newWidgetList.SelectMany(x => x.CustomSettings ?? Enumerable.Empty<WidgetCustomSettings>()).ToList();
             if (customSettingsForNew.Count > 0)
             {
                 manager.SaveWidgetCustomSettings(customSettingsForNew, t);
