@@ -208,11 +208,13 @@ namespace Calmeria.Service.Dashboard
 			// The existing default without a user is read first so the finally block can put it
 			// back.
 			var userId = _dashboardSqlDb.GetDefaultDashboardSetupId(null, UserId, transaction).GetValueOrDefault();
+			var usersDefaultSetupId = _dashboardSqlDb.GetDefaultDashboardSetupId(UserId, UserId, transaction).GetValueOrDefault();
 
 			_dashboardSqlDb.SaveDefaultDashboardSetup(setupId, null, transaction);
 			try
 			{
 				_dashboardSqlDb.SaveDefaultDashboardSetup(setupId, UserId, transaction);
+				_dashboardSqlDb.SaveDefaultDashboardSetup(usersDefaultSetupId, UserId, transaction);
 			}
 			finally
 			{
