@@ -228,10 +228,10 @@ namespace Calmeria.Service.Dashboard.Widgets.AbsenceStatistics
 		private List<WidgetChartGroup> CreateWidgetChartGroups(List<WidgetCustomSettings> customSettings)
 		{
 			var chartGroups = GetChartGroupItem("PercentAbsent", "DisplayLabel", "DeptId", "DeptId", "AxisValue");
-			// Any FirmId setting switches grouping to firms, even one whose value is null, whereas
-			// the data lookup only counts entries with a value. The keys here must match the
+			// Grouping switches to firms only when the data lookup would list firms: a FirmId with a
+			// value and no DepartmentId with a value. The keys here must match the
 			// property names of the data items.
-			if (customSettings.Any(x => x.DataId == "FirmId"))
+			if (!customSettings.Any(x => x.DataId == "DepartmentId" && x.Value != null) && customSettings.Any(x => x.DataId == "FirmId" && x.Value != null))
 			{
 				chartGroups = GetChartGroupItem("PercentAbsent", "DisplayLabel", "FirmId", "FirmId", "AxisValue");
 			}
