@@ -156,9 +156,9 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
             string axisDomain = "AxisValue";
 
             // This uses the same "FirmId" DataId test as ListData, so the grouping domains agree
-            // with the item type ListData returns. Any "FirmId" setting counts here, even one with
-            // a null Value.
-            var isFirmData = customSettings.Any(x => x.DataId == "FirmId");
+            // with the item type ListData returns. A "FirmId" setting counts here only when its
+            // Value is non-null.
+            var isFirmData = customSettings.Any(x => x.DataId == "FirmId" && x.Value != null);
             if (isFirmData)
             {
                 idDomain = "FirmId";
