@@ -264,12 +264,13 @@ namespace Calmeria.Service.Dashboard.Widgets.EmployeeHeadcount
             }
 
             // EndDate is nullable; employees without one can never be counted as resigned.
-            if (showResigned && employeeInfo.EndDate != null && DateTimeHelper.DateIntervalsHaveOverlapExclusive(start, end, employeeInfo.EndDate.Value, employeeInfo.EndDate.Value.EndOfDay()))
+            bool resignedInMonth = employeeInfo.EndDate != null && DateTimeHelper.DateIntervalsHaveOverlapExclusive(start, end, employeeInfo.EndDate.Value, employeeInfo.EndDate.Value.EndOfDay());
+            if (showResigned && resignedInMonth)
             {
                 isResigned = true;
             }
             // Employee has no end date or has one that crosses the monthly interval
-            if (showTotal && !isResigned && DateTimeHelper.DateIntervalsHaveOverlapInclusive(new SupportLib.DateTimeInterval(employeeInfo.StartDate, employeeInfo.EndDate ?? DateTime.MaxValue, false), new SupportLib.DateTimeInterval(start, end, false)))
+            if (showTotal && !resignedInMonth && DateTimeHelper.DateIntervalsHaveOverlapInclusive(new SupportLib.DateTimeInterval(employeeInfo.StartDate, employeeInfo.EndDate ?? DateTime.MaxValue, false), new SupportLib.DateTimeInterval(start, end, false)))
             {
                 isTotalInMonth = true;
             }
