@@ -515,6 +515,7 @@ namespace Calmeria.Service.DataCollection
             var terminals = new Dictionary<string, TerminalCargo>();
 
             var streamInfo = ReadStream(streamName);
+            if (streamInfo == null) return terminals;
             // Only the first Stream element of the ReadStream answer is examined.
             var sections = streamInfo.Stream[0].Section;
             foreach (var section in sections)
@@ -582,7 +583,7 @@ namespace Calmeria.Service.DataCollection
                     var terminalInfo = ReadTerminal(streamName, Int16.Parse(section.GID), Int16.Parse(section.DIDfrom));
                     // The helper returns no terminal for an adapter with nothing logged on, so
                     // such adapters add nothing.
-                    if (terminalInfo.Terminal == null || terminalInfo.Terminal[0].GID == null)
+                    if (terminalInfo?.Terminal == null || terminalInfo.Terminal[0].GID == null)
                     {
                         Log.Debug("Terminalinfo for the terminal was null (or the GID was null). Possibly a network adapter with no terminals, or terminal not logged on to yet. ignoring.");
                         continue;
