@@ -397,7 +397,7 @@ namespace Calmeria.DataAccess
                 // parameter, so the new id is read back from the last parameter rather than from
                 // the ExecuteScalar result. Seq must stay last in the array for this index to find
                 // it.
-                int setupId = (int) param[param.Count() - 1].Value;
+                int setupId = Convert.ToInt32(param[param.Count() - 1].Value);
                 Log.TraceExit(setupId);
                 return setupId;
             }
@@ -453,7 +453,7 @@ namespace Calmeria.DataAccess
                 }
                 // The new message id comes back through the Seq output parameter, which must
                 // remain the last element of the parameter array.
-                int setupId = (int) param[param.Count() - 1].Value;
+                int setupId = Convert.ToInt32(param[param.Count() - 1].Value);
                 Log.TraceExit(setupId);
                 return setupId;
             }
@@ -515,7 +515,7 @@ namespace Calmeria.DataAccess
                 }
                 // The new type id is read from the Seq output parameter filled by
                 // SCOPE_IDENTITY(); keep Seq as the last parameter.
-                int setupId = (int) param[param.Count() - 1].Value;
+                int setupId = Convert.ToInt32(param[param.Count() - 1].Value);
                 Log.TraceExit(setupId);
                 return setupId;
                 }
