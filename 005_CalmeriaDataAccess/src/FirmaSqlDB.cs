@@ -199,7 +199,7 @@ namespace Calmeria.DataAccess
             // {0} is replaced by the generated IN condition. DISTINCT collapses a firm that holds
             // several of the positions down to one row, and rows marked deleted in
             // employee_position are ignored.
-            const string sqlString = @"SELECT DISTINCT f.* FROM firma f join employee_position ep on f.firma_nr = ep.company_id WHERE {0} AND ep.deleted = 0";
+            const string sqlString = @"SELECT DISTINCT f.* FROM firma f join employee_position ep on f.firma_nr = ep.company_id WHERE ({0}) AND ep.deleted = 0";
 
             // An empty position list would produce an empty IN clause, which is invalid SQL. In
             // that case no query runs and an empty list is returned.
