@@ -477,6 +477,7 @@ namespace Calmeria.Service
             // empty, text) are ignored rather than treated as errors.
             List<int> departmentPelrimex = relevantLogs
                 .SelectMany(log => log.Data[AuditLogDataKey.DepartmentId])
+                .Where(data => data != null)
                 .SelectMany(data => new[] { data.BeforeData, data.AfterData })
                 .Where(value => int.TryParse(value, out _))
                 .Select(int.Parse)
@@ -503,6 +504,7 @@ namespace Calmeria.Service
             foreach (var log in relevantLogs)
             {
                 var departmentAlphaData = log.Data[AuditLogDataKey.DepartmentId]
+                    .Where(data => data != null)
                     .Select(data => new AuditLogCargoData(
                         GetDepartmentAlphaValue(data.BeforeData, departmentAlphaMap),
                         GetDepartmentAlphaValue(data.AfterData, departmentAlphaMap),
