@@ -631,15 +631,15 @@ namespace Calmeria.Service.Beregning
                 // row are skipped.
                 if (timeCargo.TimeTypeNr == 100)
                 {
-                    // The end is the first type 101 row that has either a later time or a higher
-                    // day number. Because of the OR, a 101 row on an earlier day with a later
-                    // clock time also matches.
+                    // The end is the first type 101 row that has either a higher day number, or
+                    // the same day number and a later time.
                     var findtimeCargo =
                         calculationTimesList.Find(
                             c => c.TimeTypeNr == 101
                                 && (
-                                    c.CalculationTimeFromTime > timeCargo.CalculationTimeFromTime
-                                    || c.CalculationTimeDayNumber > timeCargo.CalculationTimeDayNumber
+                                    c.CalculationTimeDayNumber > timeCargo.CalculationTimeDayNumber
+                                    || (c.CalculationTimeDayNumber == timeCargo.CalculationTimeDayNumber
+                                        && c.CalculationTimeFromTime > timeCargo.CalculationTimeFromTime)
                                 )
                         );
                     // If no later 101 exists, an issue is recorded and any 101 row is used
