@@ -131,7 +131,7 @@ namespace Calmeria.Service.Dashboard
             Dictionary<AuditLogDataKey, List<AuditLogCargoData>> allCustomSettingsAuditData = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>();
 
             // Group by DataId to handle multiple items per DataId
-            foreach (IGrouping<string, WidgetCustomSettings> group in widget.CustomSettings.GroupBy(x => x.DataId))
+            foreach (IGrouping<string, WidgetCustomSettings> group in (widget.CustomSettings ?? Enumerable.Empty<WidgetCustomSettings>()).GroupBy(x => x.DataId))
             {
                 AuditLogDataKey auditDataKey = WidgetDataKeys.GetAuditDataKeyForCustomSettingDataId(group.Key);
                 List<string> newValues = group.Select(x => x.Value).ToList();
