@@ -55,6 +55,8 @@ namespace Calculator
 
                 var countsInHours = false;
                 var categoryCountsInDays = _globalData.KategoriListe[category].KategoriDager;
+                if (categoryCountsInDays == int.MinValue)
+                    categoryCountsInDays = 0;
                 if (categoryCountsInDays == 0)
                 {
                     countsInHours = true;
@@ -313,6 +315,8 @@ namespace Calculator
                     var jobNumber = result.JobbNr;
                     var category = result.KategoriNr;
                     var categoryCountsInDays = _globalData.KategoriListe[category].KategoriDager;
+                    if (categoryCountsInDays == int.MinValue)
+                        categoryCountsInDays = 0;
                     if (category == _vacationCategory || category == _vacationWithoutPayCategory)
                     {
                         categoryCountsInDays = _positionData.Employee.VacationCountedInDays ? 1 : 0;
