@@ -102,14 +102,14 @@ public class MultipleBcommRabbitMqManager : ITerminalManager, IBCommManager, IDi
             Log.Debug("Stream " + streamName + " is so short we assume it is only the number. Prepending BCLAN and using " + streamToStart + ".");
         }
 
-        // The lookup uses the name as it was passed in, not the prefixed one.
-        var serverUuid = GetBCommServerUuidFromStream(streamName);
+        // The lookup uses the prefixed name, as stored in the stream lists.
+        var serverUuid = GetBCommServerUuidFromStream(streamToStart);
         if(Guid.Empty == serverUuid)
         {
             Log.Info("Specified stream " + streamName + " is not found in the stream list, ignoring StartStream command. This might just mean that we have not yet gotten updated streams from BCOMM");
             return;
         }
-        _rabbitMqService.BasicPublish(BcommQueueType.BComm, RabbitMqBcommMessageHelper.StartStream(streamToStart), GetBCommServerUuidFromStream(streamName));
+        _rabbitMqService.BasicPublish(BcommQueueType.BComm, RabbitMqBcommMessageHelper.StartStream(streamToStart), serverUuid);
 
         Log.TraceExit();
     }
@@ -122,7 +122,13 @@ public class MultipleBcommRabbitMqManager : ITerminalManager, IBCommManager, IDi
         {
             streamToPrint = "BCLAN" + streamName;
         }
-        _rabbitMqService.BasicPublish(BcommQueueType.BComm, RabbitMqBcommMessageHelper.StopStream(streamToPrint), GetBCommServerUuidFromStream(streamName));
+        var serverUuid = GetBCommServerUuidFromStream(streamToPrint);
+        if(Guid.Empty == serverUuid)
+        {
+            Log.Info("Specified stream " + streamName + " is not found in the stream list, ignoring StopStream command. This might just mean that we have not yet gotten updated streams from BCOMM");
+            return;
+        }
+        _rabbitMqService.BasicPublish(BcommQueueType.BComm, RabbitMqBcommMessageHelper.StopStream(streamToPrint), serverUuid);
 
         Log.TraceExit();
     }
