@@ -77,6 +77,8 @@ namespace Calmeria.Service.EmailNotifier
                     // nearest the start date, so the manager lookup follows the department the
                     // sickness was registered on.
                     var ansattPositionCargo = employeeService.GetEmployee(sickleaveIncidentInfo.AnsattNr, false).AllPositions.Where(x => x.DepartmentId == sickleaveIncidentInfo.AvdelingNr).GetPositionNearestToDate(sickleaveIncidentInfo.StartDato);
+                    if (ansattPositionCargo == null)
+                        continue;
 
                     // Only deadlines with no HandtertAv value are considered; once someone has
                     // handled a deadline, the manager is not reminded about it again.
@@ -364,7 +366,11 @@ namespace Calmeria.Service.EmailNotifier
                         // An employee without a usable address is escalated by moving their group
                         // into the manager-level list. For that reason this list must stay mutable
                         // and be processed after this loop.
-                        missingManagerApprovals.Add(missingEmployeeManagerApproval);
+                        var existingApproval = missingManagerApprovals.FirstOrDefault(p => p.PositionId == missingEmployeeManagerApproval.PositionId);
+                        if (existingApproval != null)
+                            existingApproval.Dates.AddRange(missingEmployeeManagerApproval.Dates);
+                        else
+                            missingManagerApprovals.Add(missingEmployeeManagerApproval);
                     }
 
                     foreach (var email in emails)
@@ -424,9 +430,9 @@ namespace Calmeria.Service.EmailNotifier
                     foreach (var positionId in managerEmployeeDict.Value)
                     {
                         var employeeDetails = employeeProvider.GetEmployeeByPositionId(positionId);
-                        // Only the first group per position is used. An employee escalated from
-                        // the employee level who also has manager-level days appears twice, so
-                        // only one of the two date lists is shown.
+                        // Only the first group per position is used. Dates of an employee escalated
+                        // from the employee level are merged into any existing group for that
+                        // position, so one group holds all of them.
                         var missingApproval =
                             (from p in missingManagerApprovals where p.PositionId == positionId select p).
                                 FirstOrDefault
