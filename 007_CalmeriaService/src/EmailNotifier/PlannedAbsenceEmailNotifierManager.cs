@@ -793,9 +793,11 @@ namespace Calmeria.Service.EmailNotifier
             calendarEvent.Uid = absenceCargo.GroupingGuid.ToString();
             if (!wholeRecurrence)
             {
-                // The instance is picked out by its date alone. This matches the all-day start
-                // that GetAbsenceEventStartEndForCalendar gives, not a timed start.
-                calendarEvent.RecurrenceId = new CalDateTime(absenceCargo.FraDato.Date);
+                // The instance is picked out by the same start that GetAbsenceEventStartEndForCalendar
+                // gives: the date alone for all-day absences, and the UTC date and time otherwise.
+                calendarEvent.RecurrenceId = new CalDateTime(absenceCargo.IsAllDayAbsence
+                    ? absenceCargo.FraDato.Date
+                    : absenceCargo.FraDato.Date.Add(absenceCargo.FraKl.TimeOfDay).ToUniversalTime());
             }
         }
     }
