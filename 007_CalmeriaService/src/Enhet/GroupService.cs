@@ -745,8 +745,11 @@ namespace Calmeria.Service.Enhet
             // 3} has no gap, so the result is 4, and {2, 3} returns 1.
             foreach (var groupId in subGroupPelrimex.OrderBy(x => x))
             {
-                // A zero in the list also advances the counter, in the same way as a match does.
-                if (groupId == nextGroupId || groupId == 0)
+                // Numbers below the counter, such as -1 or a zero, are skipped.
+                if (groupId < nextGroupId)
+                    continue;
+
+                if (groupId == nextGroupId)
                 {
                     nextGroupId++;
                 }
