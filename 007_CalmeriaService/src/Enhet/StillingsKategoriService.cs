@@ -135,11 +135,14 @@ namespace Calmeria.Service.Enhet
                 }
                 else
                 {
-                    // For an existing category only the name is checked against the stored list;
-                    // the number is taken as given.
-                    if (CheckIfPositionCategoryNameExist(cargo.Navn, listofSthatareadded))
+                    // For an existing category only the name is checked against the other stored
+                    // categories; the number is taken as given.
+                    foreach (var annen in listofSthatareadded)
                     {
-                        throw new ConstraintException("Error: stillingskategori =" + cargo.Navn + "  already exist." + " stillingskategori =" + cargo.StillingskategoriNr + " not saved.");
+                        if (annen.StillingskategoriNr != cargo.StillingskategoriNr && annen.Navn.ToUpper() == cargo.Navn.ToUpper())
+                        {
+                            throw new ConstraintException("Error: stillingskategori =" + cargo.Navn + "  already exist." + " stillingskategori =" + cargo.StillingskategoriNr + " not saved.");
+                        }
                     }
                     stillingsKategoriSqlDB.UpdateStillingsKategori(cargo, tmpTransaction);
                    
