@@ -116,14 +116,21 @@ namespace Calmeria.Service.ExternalProjectsIntegration
             Log.TraceEntry(new object[] { categoryId, useInCalculation, transaction });
 
             // Delete followed by insert means the category ends up with one properties row. When
-            // no transaction is passed in, a local one is created and finalized here. Because
-            // there is no catch and abort, an exception between the delete and the insert still
-            // reaches FinalizeTransaction.
+            // no transaction is passed in, a local one is created and finalized here. An
+            // exception between the delete and the insert aborts the local transaction before
+            // it reaches FinalizeTransaction.
             ITransactionHelper localTransaction = DataHelper.GetTransactionObject(transaction);
             try
             {
                 DeleteProjectCategoryProperties(categoryId, localTransaction);
                 InsertProjectCategoryProperties(categoryId, useInCalculation, descriptionRequired, localTransaction);
+            }
+            catch (Exception e)
+            {
+                Log.TraceCatch(e);
+                if (transaction == null) // if created local transaction, abort transaction
+                    localTransaction.Abort();
+                throw;
             }
             finally
             {
@@ -598,13 +605,20 @@ namespace Calmeria.Service.ExternalProjectsIntegration
         {
             Log.TraceEntry(new object[] { projectId, activityRequired, transaction });
 
-            // Same delete-then-insert replacement as for category properties, with a finally but
-            // no abort on failure.
+            // Same delete-then-insert replacement as for category properties, with an abort on
+            // failure and a finally.
             ITransactionHelper localTransaction = DataHelper.GetTransactionObject(transaction);
             try
             {
                 DeleteProjectProperties(projectId, localTransaction);
                 InsertProjectProperties(projectId, activityRequired, localTransaction);
+            }
+            catch (Exception e)
+            {
+                Log.TraceCatch(e);
+                if (transaction == null) // if created local transaction, abort transaction
+                    localTransaction.Abort();
+                throw;
             }
             finally
             {
