@@ -390,6 +390,10 @@ namespace Calmeria.Service.Fravaer
                         ansattPlanlagtFravaerList[0].FromDate < startDate)
                     {
                         startDate = ansattPlanlagtFravaerList[0].FromDate;
+                        calculationSchemeList =
+                            _resultService.ListCalculationSchemesForPosition(positionsList,
+                                                                             new DateTimeInterval(startDate, endDate, false),
+                                                                             transactionObject);
                     }
 
                     // This must be read after the start adjustment above, or the days of an
@@ -570,12 +574,12 @@ namespace Calmeria.Service.Fravaer
                                        ITransactionHelper transaction)
         {
             Log.TraceEntry(employee, initialStartDate, transaction);
-            ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
             // Only start dates before today trigger a calculation. For today or a later date, the
             // method returns without reading or writing anything and without using the
             // transaction.
             if (initialStartDate < TimeProvider.CurrentTime.Today())
             {
+                ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
                 try
                 {
                     List<long> positionsList = employee.AllPositionPelrimex;
@@ -621,9 +625,9 @@ namespace Calmeria.Service.Fravaer
                     var calculationStartDate = GetCalculationStartDate(positionsList, initialStartDate, allSickCodes,
                                                                        allVacationCodes, transactionObject);
                     var endDate = TimeProvider.CurrentTime.Today().AddDays(-1);
-                    // The holidays are read for the calculation start before it may move back to
-                    // an earlier planned absence. The scheduler path receives them from its caller
-                    // instead.
+                    // The holidays are read for the calculation start, and read again if it moves
+                    // back to an earlier planned absence. The scheduler path receives them from its
+                    // caller instead.
                     var holidaysInPeriod =
                         _baseDataService.GetHolidaysForPeriod(
                             new DateTimeInterval(calculationStartDate, endDate, false), transactionObject);
@@ -641,6 +645,14 @@ namespace Calmeria.Service.Fravaer
                     if (ansattPlanlagtFravaerList.Any() && ansattPlanlagtFravaerList[0].FromDate < calculationStartDate)
                     {
                         calculationStartDate = ansattPlanlagtFravaerList[0].FromDate;
+                        holidaysInPeriod =
+                            _baseDataService.GetHolidaysForPeriod(
+                                new DateTimeInterval(calculationStartDate, endDate, false), transactionObject);
+                        calculationSchemeList =
+                            _resultService.ListCalculationSchemesForPosition(positionsList,
+                                                                             new DateTimeInterval(calculationStartDate,
+                                                                                                  endDate, false),
+                                                                             transactionObject);
                     }
 
                     List<DagligResultatTabellCargo> dailyResultList = _resultService.ListDagligResultat(positionsList,
