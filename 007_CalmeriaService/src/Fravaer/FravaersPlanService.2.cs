@@ -197,7 +197,13 @@ namespace Calmeria.Service.Fravaer
             // to the date, not only the given position id.
             List<long> positionList = employeeCargo.GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
 
-            return new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction);
+            var plans = new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction);
+            if (!approvalStatus.HasValue)
+                return plans;
+            var filtered = new FravaersPlanListe();
+            foreach (var plan in plans.List.Where(x => x.ApprovalStatus == approvalStatus.Value))
+                filtered.Add(filtered.Count + 1, plan);
+            return filtered;
         }
         
         public List<FravaersPlanCargo> ListAbsencePlansForEmployeeWithApprovalRemoved(int employeeId, DateTime date)
