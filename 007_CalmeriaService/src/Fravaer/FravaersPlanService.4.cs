@@ -191,12 +191,12 @@ namespace Calmeria.Service.Fravaer
 
                 if (moveFromStart)
                 {
-                    // Absences still running on or after point are split: a copy ending at point
+                    // Absences that span point are split: a copy ending at point
                     // is saved on the new position, then the original is cut to start the day
                     // after. Example: 1–10 March with point 5 March gives 1–5 March on the new
                     // position and 6–10 March on the old. An absence ending exactly on point
                     // leaves the original with a start after its end.
-                    foreach (var unikId in absenceRecords.Values.Where(a => a.TilDato >= point))
+                    foreach (var unikId in absenceRecords.Values.Where(a => a.TilDato >= point && a.FraDato <= point))
                     {
                         //creates the new record for the new position
                         var newFravaersPlanCargo = new FravaersPlanCargo
@@ -232,12 +232,12 @@ namespace Calmeria.Service.Fravaer
 
                 else
                 {
-                    // Mirror of the branch above: absences starting on or before point are split,
+                    // Mirror of the branch above: absences that span point are split,
                     // the copy starting at point goes to the new position and the original is cut
                     // to end the day before. Example: 1–10 March with point 5 March gives 1–4
                     // March on the old position and 5–10 March on the new. An absence starting
                     // exactly on point leaves the original ending before its start.
-                    foreach (var unikId in absenceRecords.Values.Where(a => a.FraDato <= point))
+                    foreach (var unikId in absenceRecords.Values.Where(a => a.FraDato <= point && a.TilDato >= point))
                     {
                         // Unlike the moveFromStart branch, Godkjent is copied here as well.
                         var newFravaersPlanCargo = new FravaersPlanCargo
@@ -375,9 +375,9 @@ namespace Calmeria.Service.Fravaer
         }
         /// <summary>
         /// Same split rule as the move method but the far side is deleted instead of moved. With
-        /// deleteFromStart, absences ending before point are deleted and those ending on or after
+        /// deleteFromStart, absences ending before point are deleted and those spanning
         /// it are cut to start the day after point; otherwise absences starting after point are
-        /// deleted and the rest are cut to end the day before point.
+        /// deleted and those spanning it are cut to end the day before point.
         /// </summary>
         internal void EndAndDeletePlannedAbsenceOnOrAfterDate(long positionId, DateTime point, bool deleteFromStart, ITransactionHelper transaction)
         {
@@ -390,7 +390,7 @@ namespace Calmeria.Service.Fravaer
 
                 if (deleteFromStart)
                 {
-                    foreach (var unikId in absenceRecords.Values.Where(a => a.TilDato >= point))
+                    foreach (var unikId in absenceRecords.Values.Where(a => a.TilDato >= point && a.FraDato <= point))
                     {
                         _fravaersPlanSqlDb.UpdatePositionIdAndDatesOnAbsence(unikId.UnikId, unikId.AnsattNr, point.AddDays(1), unikId.TilDato, helper);
                     }
@@ -405,7 +405,7 @@ namespace Calmeria.Service.Fravaer
                 }
                 else
                 {
-                    foreach (var unikId in absenceRecords.Values.Where(a => a.FraDato <= point))
+                    foreach (var unikId in absenceRecords.Values.Where(a => a.FraDato <= point && a.TilDato >= point))
                     {
                         _fravaersPlanSqlDb.UpdatePositionIdAndDatesOnAbsence(unikId.UnikId, unikId.AnsattNr, unikId.FraDato, point.AddDays(-1), helper);
                     }
