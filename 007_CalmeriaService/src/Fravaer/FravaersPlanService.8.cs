@@ -709,7 +709,10 @@ namespace Calmeria.Service.Fravaer
                 .Where(x => x.FravaerskodeId == absenceSaveHelper.PendingSickCode))
             {
                 // if the same day overlaps with the new plan, and the difference in days is lower than the MaxDays
-                if ((absence.TilDato - absencePlan.TilDato).Days <= pendingSickMaxDays)
+                var dateDif = absencePlan.FraDato < absence.FraDato
+                    ? absence.FraDato - absencePlan.TilDato
+                    : absencePlan.FraDato - absence.TilDato;
+                if (dateDif.Days <= pendingSickMaxDays)
                 {
                     throw new WinTidValidationException()
                               {
