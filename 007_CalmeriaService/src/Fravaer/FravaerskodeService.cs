@@ -625,8 +625,8 @@ namespace Calmeria.Service.Fravaer
             try
             {
                 // Duplicate pelrimex are looked up once. Any stops at the first externally managed
-                // code. An id with no code gives null here and throws.
-                var result = absenceCodes.Distinct().Any(code => GetAbsenceCodeCargoById(code, t).ManagedExternally);
+                // code. An id with no code gives null here and counts as not externally managed.
+                var result = absenceCodes.Distinct().Any(code => GetAbsenceCodeCargoById(code, t)?.ManagedExternally == true);
 
                 #region Logging
 
