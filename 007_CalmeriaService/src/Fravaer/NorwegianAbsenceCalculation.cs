@@ -701,7 +701,7 @@ namespace Calmeria.Service.Fravaer
       var fravar = new BeregnetFravaerCargo();
       DagligResultatTabellCargo lastResult = null;
       var noOfDaysBetweenAbsences = 1;
-      var dailyResults = NotPlannedOrSickLeaveAbsenceResults.OrderBy(x => x.AnsattNr).ThenBy(x => x.Dato);
+      var dailyResults = NotPlannedOrSickLeaveAbsenceResults.OrderBy(x => x.AnsattNr).ThenBy(x => x.KategoriNr).ThenBy(x => x.Dato);
       foreach (var dailyResult in dailyResults)
       {
         if (lastResult != null)
