@@ -296,12 +296,14 @@ namespace Calmeria.Service
                     // so this only works if the rows come ordered by department. For departments
                     // 10, 10, 20: at i=1 the next row is 20, so department 10 gets its subtotal
                     // and the counters reset. At i=2 there is no next row and currentDepartmentNo
-                    // stays 20, so no row is written here and the closing subtotal below covers
+                    // is set to 20, so no row is written here and the closing subtotal below covers
                     // department 20.
                     if (Sortering == SorteringTypeEnum.Avdeling) // Sortert pr avdeling
                     {
                         if (i < _resultsListe.Count - 1)
                             currentDepartmentNo = _resultsListe[i + 1].DepartmentNo;
+                        else
+                            currentDepartmentNo = cargo.DepartmentNo;
 
                         if (currentDepartmentNo != cargo.DepartmentNo)
                         {
