@@ -22,7 +22,7 @@ namespace Calmeria.Service.Grunndata
             // remembered position becomes its length.
             if (StringEmpty(textInserted))
             {
-                lastIncsertedPosition = textInserted.Length;
+                lastIncsertedPosition = textInserted == null ? 0 : textInserted.Length;
                 return textInserted;
             }
 
