@@ -1216,6 +1216,10 @@ namespace Calmeria.Service.Grunndata
             {
                 Log.TraceCatch("Error ocurred while creating month " +
                     month, ex);
+                if (transaction == null)
+                {
+                    trToUseForDao.Abort();
+                }
                 throw;
             }
             finally
