@@ -712,14 +712,15 @@ namespace Calmeria.Service.Grunndata
             var transactionHelper = DataHelper.GetTransactionObject(transaction);
 
             GeneriskIdOgCargoListe<int, ApplikasjonCargo> returnvalue;
+            var curr = System.Threading.Thread.CurrentThread.CurrentUICulture;
 
             try
             {
                 // A null or unknown language code makes the CultureInfo constructor throw. The
                 // catch below then aborts an owned transaction before rethrowing.
                 var culture = new System.Globalization.CultureInfo(spraakKode);
-                // The thread's UI culture stays set to spraakKode after this method returns,
-                // because nothing here restores it.
+                // The thread's UI culture is set to spraakKode until the finally block restores
+                // it.
                 System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
                 returnvalue = GrunndataSqlDb.ListModuls(transactionHelper);
                 foreach (var applikasjonCargo in returnvalue)
@@ -766,6 +767,7 @@ namespace Calmeria.Service.Grunndata
             }
             finally
             {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = curr;
                 if (transaction == null)
                 {
                     transactionHelper.FinalizeTransaction();
