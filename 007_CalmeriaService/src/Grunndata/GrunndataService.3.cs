@@ -920,9 +920,9 @@ namespace Calmeria.Service.Grunndata
 
                 DeleteCategory(categoryNr, th);
 
-                // The audit entry is written after the deletes and is given the caller's
-                // transaction as passed in.
-                SaveAbsenceCodeAuditLogChanges(c, null, transaction);
+                // The audit entry is written after the deletes and runs in the same
+                // transaction as the deletes.
+                SaveAbsenceCodeAuditLogChanges(c, null, th);
                 Log.TraceExit(retVal);
                 return retVal;
             }
