@@ -547,8 +547,8 @@ namespace Calmeria.Service.Grunndata
                         absenceService.SaveAbsenceCode(assembleCodeCargo.AbsenceTomorrowCode, t);
                     }
 
-                    // The outer transaction argument is passed on here, not t.
-                    SaveAbsenceCodeAuditLogChanges(null, assembleCodeCargo, transaction);
+                    // The same transaction t is passed on here.
+                    SaveAbsenceCodeAuditLogChanges(null, assembleCodeCargo, t);
                 }
 
                 else //Update existing codes --Handle update change request
@@ -641,7 +641,7 @@ namespace Calmeria.Service.Grunndata
                         absenceService.DeleteAbsenceTomorrowCodeForAbsenceCode(assembleCodeCargo.AbsenceCode.KategoriNr, t);
                     }
 
-                    SaveAbsenceCodeAuditLogChanges(originAssembleCodeCargo, assembleCodeCargo, transaction);
+                    SaveAbsenceCodeAuditLogChanges(originAssembleCodeCargo, assembleCodeCargo, t);
                 }
             });
         }
