@@ -421,16 +421,17 @@ namespace Calmeria.Service.Grunndata
 				}
 
 				var curYearStr = year.ToString();
+				m += month - 1;
 				var result = CreateMonthlyPeriodDates(periodSettingCargo.FromDate,
 					periodSettingCargo.ToDate);
 				if (result.Count > 0)
 				{
 					foreach (var dates in result)
 					{
-						// m counts naming months, starting at 2 when names use the next month.
+						// m counts naming months, starting at the StartPeriod month, or the month
+						// after it when names use the next month.
 						// When it reaches 13 the year rolls over and numbering restarts at month
-						// 1, independent of how many months the StartPeriod month had already
-						// used.
+						// 1.
 						if (m == 13)
 						{
 							m = 1;
