@@ -133,13 +133,14 @@ namespace Calmeria.Service.Grunndata
             {
                 Log.TraceCatch(e);
                 
-                // The exception is logged and not rethrown, so on failure the caller gets an empty
-                // list, not an error.
+                // The exception is logged and rethrown, so on failure the caller gets an error,
+                // not an empty list.
                 if (transaction == null)
                 {
                     t.Abort();
                 }
 
+                throw;
             }
             finally
             {
