@@ -132,9 +132,9 @@ namespace Calmeria.Service.Integration
 
             try
             {
-                // ASCII encoding replaces every non-ASCII character with '?', so the bytes match
-                // the stored text only for plain ASCII content.
-                retval = new ASCIIEncoding().GetBytes(boeCargo.KopiFil);
+                // UTF-8 encoding keeps every character of the stored text, and plain ASCII content
+                // gives the same bytes as before.
+                retval = new UTF8Encoding(false).GetBytes(boeCargo.KopiFil);
             }
             catch (Exception e)
             {
