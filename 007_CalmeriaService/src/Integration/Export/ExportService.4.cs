@@ -510,7 +510,7 @@ namespace Calmeria.Service.Integration.Export
                 // nor cut.
                 if (length == int.MinValue)
                 {
-                    length = word.Length;
+                    length = isNegative ? word.Length + 1 : word.Length;
                 }
 
                 if (word.Length < length)
@@ -528,11 +528,11 @@ namespace Calmeria.Service.Integration.Export
                     // pads on the right. Only the first character of the fill string is used.
                     formattedWord = adjustment == 0 ? word.PadLeft(padLength, specialchar[0]) : word.PadRight(padLength, specialchar[0]);
                 }
-                else if (word.Length > length)
+                else if (word.Length > (isNegative ? length - 1 : length))
                 {
                     // Cutting keeps the leftmost characters. This branch runs before the sign is
-                    // restored, so it does not count the sign.
-                    formattedWord = word.Substring(0, length);
+                    // restored, so for a negative value one place is kept for the sign.
+                    formattedWord = word.Substring(0, isNegative ? Math.Max(length - 1, 0) : length);
                 }
                 else
                 {
