@@ -66,7 +66,7 @@ namespace Calmeria.Service.Integration.Export
                         // row is saved only if schedule data was actually added to it.
                         if (tempCausalId != row.AnsattNr)
                         {
-                            if (!firstWeekFlag)
+                            if (!firstWeekFlag || rowInserted)
                             {
                                 if (rowInserted)
                                 {
@@ -87,11 +87,11 @@ namespace Calmeria.Service.Integration.Export
                                 currentDate = DateTime.Parse(schematimeExportList[schematimeIndex].Date, _cultureInfo.DateTimeFormat);
 
                             var isEmployeeActive = IsEmployeeStillActiveOnDate(currentDate, row);
-                            // An employee who is inactive on the start date gets no row. The next
-                            // schedule loop still runs with the previous index values.
-                            if (!isEmployeeActive) continue;
+                            // An employee who is inactive on the start date gets no row. The
+                            // schedule loop is skipped for this employee's further rows.
+                            if (!isEmployeeActive) { schematimeIndex = -1; continue; }
 
-                            periodEndDate = mec.Fromdate.AddDays(7 - DatoHelper.GetDayNumberOfWeek(currentDate));
+                            periodEndDate = currentDate.AddDays(7 - DatoHelper.GetDayNumberOfWeek(currentDate));
 
                             periodEndDate = ComputeRowEndDate(currentDate, periodEndDate, mec, row, ref bTodateEncountered);
 
@@ -154,6 +154,7 @@ namespace Calmeria.Service.Integration.Export
                                     break;
                                 }
                             }
+                            if (weekTimeData.Length > 0) schematimeRow.Workhours = weekTimeData;
                         }
                     }
 
