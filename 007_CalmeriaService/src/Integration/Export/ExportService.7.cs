@@ -66,7 +66,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 case JsonNodeTypeEnum.Object:
                 case JsonNodeTypeEnum.Array:
-                    CreateJsonGenericFieldString(cargo, node, stringBuilder, setup, rowIndex);
+                    CreateJsonGenericFieldString(cargo, node, stringBuilder, setup, rowIndex, mec);
                     break;
                 default:
                     var formattedValue = this.GetFormattedJsonValue(setup, nodeCargo, cargo, mec, rowIndex, false);
@@ -89,7 +89,7 @@ namespace Calmeria.Service.Integration.Export
         /// FieldValue is empty gets no name in front of the bracket. That is the form needed for an
         /// element inside an array.
         /// </summary>
-        private void CreateJsonGenericFieldString(IExportCargo cargo, JsonFormatNode node, StringBuilder stringBuilder, ExportSetupCargo setup, int rowIndex)
+        private void CreateJsonGenericFieldString(IExportCargo cargo, JsonFormatNode node, StringBuilder stringBuilder, ExportSetupCargo setup, int rowIndex, ManualExportCargo mec)
         {
             var genericFieldValue = node.JsonFormat.FieldValue;
             var indentation = new string('\t', node.Level+2);
@@ -115,13 +115,13 @@ namespace Calmeria.Service.Integration.Export
             bool hasChildren = false;
 
             // Each child gets node.Level extra tabs before its own Level + 2 indentation. Children
-            // are passed a null ManualExportCargo, so user-input fields inside a nested node
-            // always come out as an empty string.
+            // are passed the same ManualExportCargo, so user-input fields inside a nested node
+            // are read from it as well.
             foreach (var child in node)
             {
                 hasChildren = true;
                 stringBuilder.Append(new string('\t', node.Level));
-                AppendFieldToStringBuilder(cargo, child, stringBuilder, setup, rowIndex, null);
+                AppendFieldToStringBuilder(cargo, child, stringBuilder, setup, rowIndex, mec);
             }
 
             // When there are no children, nothing is removed. Otherwise the comma after the
