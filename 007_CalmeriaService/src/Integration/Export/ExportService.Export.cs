@@ -691,17 +691,20 @@ namespace Calmeria.Service.Integration.Export
 					fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
 					break;
 				case 1://Append to existing, or create new file
-					// OpenOrCreate keeps the existing content, and the Seek to the end in the
-					// writer is what makes this mode append. Without that Seek, the new text would
-					// overwrite the file from its start.
+					// OpenOrCreate keeps the existing content, and the Seek to the end before the
+					// writer is created is what makes this mode append. Without that Seek, the new
+					// text would overwrite the file from its start.
 					fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
 					break;
 				case 2:// Fail (error) if file exists, only create new
-					// When the file already exists nothing is written and no exception is raised,
-					// so the call fails silently.
+					// When the file already exists nothing is written and an IOException is raised.
 					if (!File.Exists(filePath))
 					{
 						fileStream = new FileStream(filePath, FileMode.CreateNew, FileAccess.Write);
+					}
+					else
+					{
+						throw new IOException("Export file already exists: " + filePath);
 					}
 					break;
 				default:
@@ -711,10 +714,10 @@ namespace Calmeria.Service.Integration.Export
 
 			if (fileStream != null)
 			{
-				var sw = this.CreateStreamWriter(fileStream, esc);
 				// Seeking to the end has no effect for Create and CreateNew, because those files
 				// start empty.
-				sw.BaseStream.Seek(0, SeekOrigin.End);
+				fileStream.Seek(0, SeekOrigin.End);
+				var sw = this.CreateStreamWriter(fileStream, esc);
 				sw.Write(sb);
 				sw.Flush();
 				sw.Close();
