@@ -22,6 +22,7 @@ namespace Calmeria.Service.Integration.Export
         private readonly IRestService _restService;
 
         private RestClient _restClient;
+        private object _restClientSettings;
 
         /// <summary>
         /// Takes the concrete RestService but stores it through the IRestService interface.
@@ -40,8 +41,8 @@ namespace Calmeria.Service.Integration.Export
             ApiConfigurationCargo configuration = exportSetup.ApiConfiguration;
 
 
-            // The client is built once from the first configuration seen; later calls reuse it
-            // even if a different setup is passed.
+            // The client is reused while the configuration stays the same and rebuilt when a
+            // setup with different connection settings is passed.
             EnsureRestClientIsInitialized(configuration);
 
             // An empty resource posts to the configured base URL itself.
@@ -73,12 +74,14 @@ namespace Calmeria.Service.Integration.Export
 
         private void EnsureRestClientIsInitialized(ApiConfigurationCargo configuration)
         {
-            if (_restClient == null)
+            object settings = Tuple.Create(configuration.AuthType, configuration.Url, configuration.UserId, configuration.Password, configuration.ApiKey);
+            if (_restClient == null || !Equals(_restClientSettings, settings))
             {
                 // Any auth type other than BASIC falls through to API-key authentication.
                 _restClient = configuration.AuthType == ApiAuthType.Http 
                     ? _restService.GetClientHttpBasicAuthentication(configuration.Url, configuration.UserId, configuration.Password)
                     : _restService.GetClientApiKeyAuthentication(configuration.Url, configuration.ApiKey);
+                _restClientSettings = settings;
             }
         }
 
