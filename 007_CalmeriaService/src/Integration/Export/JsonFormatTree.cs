@@ -50,8 +50,7 @@ public class JsonFormatTree : IEnumerable<JsonFormatNode>, IEnumerableTree
 
 
     /// <summary>
-    /// Tree walk that yields each top node, then each direct child followed by whatever that child
-    /// enumerates.
+    /// Tree walk that yields each top node, then each of its descendants depth first.
     /// </summary>
     IEnumerator IEnumerableTree.GetEnumerator()
     {
@@ -61,14 +60,9 @@ public class JsonFormatTree : IEnumerable<JsonFormatNode>, IEnumerableTree
         foreach (var node in nodes)
         {
             yield return node;
-            foreach (var childNode in node.Children)
+            foreach (var item in Descendants(node))
             {
-                yield return childNode;
-
-                foreach (var item in childNode)
-                {
-                    yield return item;
-                }
+                yield return item;
             }
         }
     }
@@ -88,6 +82,19 @@ public class JsonFormatTree : IEnumerable<JsonFormatNode>, IEnumerableTree
     IEnumerator IEnumerable.GetEnumerator()
     {
         return GetEnumerator();
+    }
+
+    private static IEnumerable<JsonFormatNode> Descendants(JsonFormatNode node)
+    {
+        foreach (var child in node.Children)
+        {
+            yield return child;
+
+            foreach (var descendant in Descendants(child))
+            {
+                yield return descendant;
+            }
+        }
     }
 
     private readonly Dictionary<int, JsonFormatNode> _nodeDictionary;
