@@ -221,13 +221,13 @@ namespace Calmeria.Service.Integration.Helpers
 
                     // The times are rebuilt on the accounting date, keeping only hour, minute and
                     // second; a 23:10 time on a row counted as the next day moves to that next
-                    // day. A time still at MinValue becomes midnight of that date, not MinValue.
+                    // day. A time still at MinValue stays MinValue.
                     HistoricAbsenceCargo newHistoric = new HistoricAbsenceCargo(employeeId, absenceResultCargo.Dato_regnes_som)
                     {
                         AbsenceCode = fravaersKode,
                         AbsenceResult = resultat,
-                        InRegistration = new DateTime(date.Year, date.Month, date.Day, inRegistration.Hour, inRegistration.Minute, inRegistration.Second),
-                        OutRegistration = new DateTime(date.Year, date.Month, date.Day, outRegistration.Hour, outRegistration.Minute, outRegistration.Second)
+                        InRegistration = (inRegistration == DateTime.MinValue) ? DateTime.MinValue : new DateTime(date.Year, date.Month, date.Day, inRegistration.Hour, inRegistration.Minute, inRegistration.Second),
+                        OutRegistration = (outRegistration == DateTime.MinValue) ? DateTime.MinValue : new DateTime(date.Year, date.Month, date.Day, outRegistration.Hour, outRegistration.Minute, outRegistration.Second)
                     };
                     resultList.Add(newHistoric);
                 }
