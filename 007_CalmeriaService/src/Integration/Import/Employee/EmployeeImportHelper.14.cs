@@ -69,13 +69,13 @@ namespace Calmeria.Service.Integration.Import.Employee
             // These are entries that start before the new cost center and are still open on its
             // start date. For example, an entry running from 1 January with no end date overlaps a
             // new one from 1 March, so its end date is cut back to 28 February.
-            var earlierToEnd = position.AnsattKostnadsStedList
+            var earlierToEnd = mainCostCenters
                 .Where(x => x.KstedFraDato < newCostCenter.KstedFraDato && x.GetKstedTilDato() >= newCostCenter.KstedFraDato && !x.Equals(newCostCenter))
                 .ToList();
 
             // Entries starting on or after the new start date are replaced outright rather than
             // shortened.
-            var toRemove = position.AnsattKostnadsStedList
+            var toRemove = mainCostCenters
                 .Where(x => x.KstedFraDato >= newCostCenter.KstedFraDato && !x.Equals(newCostCenter))
                 .ToList();
 
