@@ -122,7 +122,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
             });
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.EmployeeCode, (output, inputVal) => {
-                SetupPfieldFilter(output, Database.Stored_Procedures.EmployeePosition.Pfield.BasicWage, inputVal as string);
+                SetupPfieldFilter(output, Database.Stored_Procedures.EmployeePosition.Pfield.EmployeeCode, inputVal as string);
             });
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.FWL, (output, inputVal) => {
@@ -390,7 +390,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.ManagerPrimaryPhoneType, (output, inputVal) => {
                 dynamic ent = (dynamic)output;
-                ent.PrimaryPhone = inputVal is string inpStr ? IdOrTextOrNo(_supportData, inpStr, _supportData.ContactInformationTypes) : inputVal is int i ? IdOrTextOrNo(_supportData, inputVal, _supportData.ContactInformationTypes) : 0;
+                ent.PrimaryPhoneType = inputVal is string inpStr ? IdOrTextOrNo(_supportData, inpStr, _supportData.ContactInformationTypes) : inputVal is int i ? IdOrTextOrNo(_supportData, inputVal, _supportData.ContactInformationTypes) : 0;
             });
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.ManagerSecondaryPhone, (output, inputVal) => {
