@@ -607,6 +607,8 @@ namespace Calmeria.Service.Integration.Import.Employee
                 _personService.SavePersonSnapshot(person, positions, ImportType, false, t);
             });
 
+            employeeId = person.EmployeeId;
+
             //Update the map used for correct reporting of what was actually done during import
             UpdateExistingDataAndHandledMap(employeeId, person);
 
