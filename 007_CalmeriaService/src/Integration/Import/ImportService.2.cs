@@ -26,6 +26,7 @@ namespace Calmeria.Service.Integration.Import
             var isValid = true;
             var xmlDoc = new XmlDocument();
             int saveCount = 0, skippedItems = 0;
+            var allRecordsValid = true;
 
             try
             {
@@ -43,6 +44,8 @@ namespace Calmeria.Service.Integration.Import
 
                     foreach (XmlNode node in pfieldElements)
                     {
+                        allRecordsValid &= isValid;
+                        isValid = true;
                         PfeltCargo temp = new PfeltCargo();
                         string pfeltName = string.Empty;
                         // These flags record whether the file supplied a value, so an update can
@@ -190,6 +193,8 @@ namespace Calmeria.Service.Integration.Import
                             // A failure inside one record is logged here, and the loop then moves
                             // on to the next record.
                             Logingformat(string.Empty, " Error occured while Pfield Unit Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
+                            isValid = false;
+                            skippedItems++;
                             this.Log.TraceCatch(ex);
                             Log.Error(ex);
                         }
@@ -240,6 +245,7 @@ namespace Calmeria.Service.Integration.Import
                     // The total passed is saved plus skipped records, for example 8 saved and 2
                     // skipped gives 10.
                     Logingformat(skippedItems + saveCount, saveCount, skippedItems);
+                    isValid &= allRecordsValid;
                 }
             }
             catch (Exception ex)
@@ -247,6 +253,7 @@ namespace Calmeria.Service.Integration.Import
                 // A load or header failure lands here, and the method then returns the current
                 // isValid value.
                 Logingformat(string.Empty, "Error occured while Pfield Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
+                isValid = false;
                 this.Log.TraceCatch(ex);
                 Log.Error(ex);
             }
