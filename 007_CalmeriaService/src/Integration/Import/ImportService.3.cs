@@ -766,6 +766,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 Logingformat("", " Error occured while Job Import ");
                 Log.TraceCatch(ex);
+                isTransactionSuccessfull = false;
             }
             Log.TraceExit(isTransactionSuccessfull);
             return isTransactionSuccessfull;
