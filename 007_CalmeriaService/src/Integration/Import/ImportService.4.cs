@@ -35,7 +35,8 @@ namespace Calmeria.Service.Integration.Import
         private bool ParseIndata(FileInfo file, string userDoingImport)
         {
             // Reads the stamp file line by line and saves one registration per accepted line.
-            // Returns false when the last line with 36 fields was rejected, and true otherwise.
+            // Returns false when the last line with 36 fields was rejected or the file could not be
+            // opened or read, and true otherwise.
             Log.TraceEntry(file);
             string filepath = string.Empty;
             filepath = file.FullName;
@@ -990,6 +991,7 @@ namespace Calmeria.Service.Integration.Import
                              TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.Error("Exception: " + ex.Message);
                 Log.TraceCatch(ex);
+                importSuccess = false;
             }
             Log.TraceExit(importSuccess);
             return importSuccess;
