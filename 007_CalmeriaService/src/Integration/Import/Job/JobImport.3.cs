@@ -213,7 +213,7 @@ namespace Calmeria.Service.Integration.Import.Job
             if (js.IsNew && string.IsNullOrEmpty(js.Navn))
             {
                 // Only runs for a new job with no name given in the input.
-                Cargo.JobbCargo.CreateJobNameBasedOnPfields(_jobNameTemplate, _supportData.GetCurrentPfieldArray());
+                js.Navn = Cargo.JobbCargo.CreateJobNameBasedOnPfields(_jobNameTemplate, _supportData.GetCurrentPfieldArray());
             }
 
             _supportData.UpdateNortavelWorkCenter();
