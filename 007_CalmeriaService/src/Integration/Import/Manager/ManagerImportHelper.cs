@@ -112,10 +112,10 @@ namespace Calmeria.Service.Integration.Import.Manager
                 { "ApplicationSetupId", (dynamic input, PersonCargoNew person) => person.Bruker.ApplikasjonsOppsettId = input.ApplicationSetupId },
                 { "Usergroup", (dynamic input, PersonCargoNew person) =>
                 {
-                    // int.Parse throws FormatException on non-numeric text and
-                    // ArgumentNullException on null, which stops this setter before the list is
-                    // touched.
-                    int groupId = int.Parse(input.Usergroup);
+                    // The converter has already parsed the value to an int; a value that cannot
+                    // be converted to int throws RuntimeBinderException, which stops this setter
+                    // before the list is touched.
+                    int groupId = input.Usergroup;
                     // Adds the group only when no existing entry has it as its Second value, so
                     // importing the same group twice leaves one entry. On an empty list All
                     // returns true, so the first group is always added.
