@@ -17,9 +17,12 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
             // leaves it off.
             var organizationUnitLockingIsActive = !string.IsNullOrEmpty(organizationUnitLockingIsActiveData) && organizationUnitLockingIsActiveData == "1";
 
-            // ToDictionary throws if two employees share an external id or one has none (null
-            // key), so one bad employee record stops the whole import.
-            var externalIdToEmployeeIdMapping = new EmployeeService().ListEmployees().ToDictionary(x => x.ExternalEmployeeId, x => x.EmployeeId);
+            // Employees without an external id are skipped, and when several employees share an
+            // external id the first one is used, so one bad employee record does not stop the import.
+            var externalIdToEmployeeIdMapping = new EmployeeService().ListEmployees()
+                .Where(x => x.ExternalEmployeeId != long.MinValue)
+                .GroupBy(x => x.ExternalEmployeeId)
+                .ToDictionary(g => g.Key, g => g.First().EmployeeId);
 
             return new OrganizationUnitImportSupportData(organizationUnitLockingIsActive, externalIdToEmployeeIdMapping);
         }
