@@ -116,7 +116,7 @@ namespace Calmeria.Service.JobbImport
 			// When start is not before end, the zone is treated as running from stop to start.
 			// Example: start 22:00 and end 06:00 on the same day offsets gives a window from 06:00
 			// to 22:00 on those dates.
-			if (fravaerssone.FravaerSoneStart < fravaerssone.FravaerSoneSlutt)
+			if (dayFravaerBeginSoneStart < dayFravaerBeginSoneStop)
 			{
 				if (dayFravaerBeginSoneStart <= stemplingstidspunkt && stemplingstidspunkt <= dayFravaerBeginSoneStop)
 					isInDayFravaerssone = true;
