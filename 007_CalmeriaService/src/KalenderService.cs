@@ -1913,22 +1913,20 @@ namespace Calmeria.Service
                                     BeregningsskjemaCargo bs;
                                     if (CheckIfDayIsInSummerSpan(calenderCargo, date))
                                     {
-                                        // Indexes the sorted cycle by cycleDay - 1. This assumes
-                                        // exactly one entry per cycle day, stored in day order. If
-                                        // a day has several time entries, the index lands on the
-                                        // wrong day. If the list is shorter than cycleDay, it
-                                        // throws ArgumentOutOfRangeException.
-                                        var kalSCargo = calenderSummerCycle[cycleDay - 1];
-                                        bs = beregningService.HentBeregningsskjema(kalSCargo.SkjemaNr, t);
+                                        // Takes the first entry of the sorted cycle whose
+                                        // CycleDayNumber equals cycleDay. When the day has no
+                                        // entry, no scheme decides and the holiday is not applied.
+                                        var kalSCargo = calenderSummerCycle.FirstOrDefault(x => x.CycleDayNumber == cycleDay);
+                                        bs = kalSCargo == null ? null : beregningService.HentBeregningsskjema(kalSCargo.SkjemaNr, t);
                                     }
                                     else
                                     {
-                                        var kalSCargo = calenderCycle[cycleDay - 1];
-                                        bs = beregningService.HentBeregningsskjema(kalSCargo.SkjemaNr, t);
+                                        var kalSCargo = calenderCycle.FirstOrDefault(x => x.CycleDayNumber == cycleDay);
+                                        bs = kalSCargo == null ? null : beregningService.HentBeregningsskjema(kalSCargo.SkjemaNr, t);
                                     }
 
                                     //Weighted time is a requirement for the holiday to take effect
-                                    if (bs.SkalByttes)
+                                    if (bs != null && bs.SkalByttes)
                                     {
                                         //Create public holiday CalendarData
                                         kalenderDataCargo = new KalenderDataCargo
