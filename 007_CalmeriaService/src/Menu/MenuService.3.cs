@@ -429,8 +429,10 @@ namespace Calmeria.Service.Menu
                 }
             }
 
-            // Reaching this with null options throws when internet checks are off or when the
-            // options are missing.
+            // Missing options give an empty employee menu.
+            if (applicationOptions == null)
+                return new int[] { };
+
             return applicationOptions.MenyListe.Keys.Where(menuId => 
             {
                 // The health registration page is shown only when the position has a project setup
