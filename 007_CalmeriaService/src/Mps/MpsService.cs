@@ -507,6 +507,9 @@ namespace Calmeria.Service.Mps
                             fileName = AppendTimeStampToFileName(fileName);
                             WriteExportToFile(fileName, false, resultFromExportFormatBAAN30);
                             break;
+                        default:
+                            throw new WinTidApplicationException("wt_system.mps_format is set to " + exportFormat +
+                                                                 " which is not a supported MPS export format. Please check the configured value.");
                     }
 
                     Log.Debug("Marking MP entries as transferred");
