@@ -176,20 +176,22 @@ namespace Calmeria.Service.Notification
                 // already been removed from the queue
                 var pushedMessages = messages.Where(x => x.ShouldBePushed).ToList();
 
-                // Pelrimex are queued inside the transaction callback, so the worker may pick one up
-                // before the transaction commits; ProcessMessage then treats a missing row as "not
-                // found" and drops it.
-                foreach (var msg in pushedMessages)
+                // Pelrimex are queued only once the transaction (the caller's, if given) has
+                // committed, so the worker finds the rows.
+                t.AddTaskToRunInBackgroundWhenTransactionCompletes(() =>
                 {
-                    MessageQueue.Add(msg.NotificationId);
-                }
+                    foreach (var msg in pushedMessages)
+                    {
+                        MessageQueue.Add(msg.NotificationId);
+                    }
 
-                if (Log.IsDebugEnabled)
-                {
-                    // Queue count can be lower than the number just added because the worker may
-                    // already have consumed some of them.
-                    Log.Debug($"{pushedMessages.Count()} new notifications added to queue. Queue currently contains {MessageQueue.Count} notifications.");
-                }
+                    if (Log.IsDebugEnabled)
+                    {
+                        // Queue count can be lower than the number just added because the worker may
+                        // already have consumed some of them.
+                        Log.Debug($"{pushedMessages.Count()} new notifications added to queue. Queue currently contains {MessageQueue.Count} notifications.");
+                    }
+                });
             });
 
         /// <summary>
