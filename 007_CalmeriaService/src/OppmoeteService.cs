@@ -531,10 +531,12 @@ namespace Calmeria.Service
                 case "FE":
                 case "FD":
                 case "FB":
+                case "CB":
                 case "FG":
                 case "FH":
                 case "FC":
                 case "FA":
+                case "CA":
                 case "KS":
                     // Absence and similar types pull a code from before and then from after; the
                     // second call overwrites the first whenever the forward list holds a match.
