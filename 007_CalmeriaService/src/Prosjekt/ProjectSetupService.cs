@@ -163,7 +163,7 @@ namespace Calmeria.Service.Prosjekt
                     // The lock check applies only to existing rows. The exception is raised inside
                     // the try, so a transaction owned by this method is aborted and nothing from
                     // this call is kept.
-                    if (dagligResultatTabellCargo.IsLocked)
+                    if (resultat.IsLocked)
                     {
                         throw new CouldNotSaveDataException("Cannot update locked allocation");
                     }
