@@ -527,6 +527,8 @@ public class ProsjektService : AbstractService
         ITransactionHelper transaction)
     {
         ITransactionHelper tr = DataHelper.GetTransactionObject(transaction);
+        try
+        {
 
         // A default project takes display order 1 after all other defaults are cleared. A zero or
         // negative order is treated as no order and leaves existing orders untouched.
@@ -562,8 +564,6 @@ public class ProsjektService : AbstractService
                 }
             }
         }
-        try
-        {
             new ProsjektSqlDB().UpdateProject(ansattNr, jobbNr, defaultProject, displayOrder, tr);
         }
         catch (Exception e)
@@ -961,6 +961,11 @@ public class ProsjektService : AbstractService
     {
         OppsettService oppsettService = new OppsettService();
         EmployeePositionCargo employeePosition = new EmployeeService().GetEmployeePositionCargo(positionId, t);
+        // A position without a project setup (int.MinValue) has no automatic export to look up.
+        if (employeePosition.ProjectSetupId == int.MinValue)
+        {
+            return;
+        }
         ProsjektOppsettCargo val = (ProsjektOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, employeePosition.ProjectSetupId, t);
         // Export runs only when the project setup enables automatic export on save.
         if (!val.AutomaticAllocExportOnSave)
