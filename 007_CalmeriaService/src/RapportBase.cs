@@ -636,9 +636,13 @@ namespace Calmeria.Service
 							rowNode.AppendChild(columnNode);
 							columnNode = resultaterTilGodkjenning.CreateNode(XmlNodeType.Element, "Columns", "");
 							rapportNode = resultaterTilGodkjenning.CreateElement("verdi");
-							// Indexing this dictionary throws if the department number has no
-							// name, unlike the final total, which checks ContainsKey first.
-							rapportNode.InnerXml = WinTid.MinTid_AkkumulerteResultater_Totalt + " " + WebUtility.HtmlEncode(avdelingListeMedNavn[prevAvdeling]);
+							// The department name is only added when the department number has
+							// a name, as in the final total.
+							rapportNode.InnerXml = WinTid.MinTid_AkkumulerteResultater_Totalt;
+							if (avdelingListeMedNavn.ContainsKey(prevAvdeling))
+							{
+								rapportNode.InnerXml = rapportNode.InnerXml + " " + WebUtility.HtmlEncode(avdelingListeMedNavn[prevAvdeling]);
+							}
 							columnNode.AppendChild(rapportNode);
 							rowNode.AppendChild(columnNode);
 
