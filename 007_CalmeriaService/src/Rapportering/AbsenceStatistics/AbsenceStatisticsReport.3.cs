@@ -85,16 +85,12 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     // combined period.
                     if (absencePeriod.Start < interval.Start)
                     {
-                        foreach (var absenceBeforeReportingPeriod in nonSickCodesForEmployees.Where(x =>
-                            x.FravaerFraDato < interval.Start))
-                        {
-                            sumBeforeReportingPeriod += AdjustSumHours(positionsInGroup,
-                                new DateTimeInterval(absenceBeforeReportingPeriod.FravaerFraDato,
-                                    interval.Start.AddDays(-1)), new List<int>
-                                {
-                                    currentAbsenceCode
-                                }, transaction);
-                        }
+                        sumBeforeReportingPeriod = AdjustSumHours(positionsInGroup,
+                            new DateTimeInterval(absencePeriod.Start,
+                                interval.Start.AddDays(-1)), new List<int>
+                            {
+                                currentAbsenceCode
+                            }, transaction);
                     }
 
                     if (absencePeriod.End > interval.End)
@@ -231,20 +227,21 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             {
                 var currentSickAbsenceStart = sickStartDates[i - 1];
                 // Treatment-day rows are left out when finding the spell end, so they cannot
-                // stretch it. Max throws if nothing matches, so every start date needs at least
-                // one non-treatment row before the next start.
+                // stretch it. If nothing matches, the end is null and only treatment-day rows
+                // are kept for this spell.
                 var currentAbsenceEnd = _totaltSickAbsenceForEmployee.Where(absence => absence.FravaerskodeNr != _treatmentDaysCode
                                                                                        && (absence.FravaerFraDato > currentSickAbsenceStart ||
                                                                                            (absence.IsInitialSickAbsence &&
                                                                                             absence.FravaerFraDato == currentSickAbsenceStart))
                                                                                        && absence.FravaerFraDato < sickStartDates[i])
-                    .Max(x => x.FravaerTilDato);
+                    .Max(x => (DateTime?) x.FravaerTilDato);
                 // Treatment-day rows are kept whatever their end date, as long as they begin in
                 // this spell. Other rows are kept only if they end no later than the spell end.
                 var currentSickAbsence = _totaltSickAbsenceForEmployee.Where(absence =>
                         (absence.FravaerFraDato > currentSickAbsenceStart ||
                          (absence.IsInitialSickAbsence && absence.FravaerFraDato == currentSickAbsenceStart))
-                        && (absence.FravaerskodeNr == _treatmentDaysCode || absence.FravaerTilDato <= currentAbsenceEnd))
+                        && ((absence.FravaerskodeNr == _treatmentDaysCode && absence.FravaerFraDato < sickStartDates[i])
+                            || absence.FravaerTilDato <= currentAbsenceEnd))
                     .ToList();
                 absences.Add(currentSickAbsence);
             }
