@@ -234,11 +234,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
         private int NumberOfMonths(DateTimeInterval interval)
         {
-            // The year difference is multiplied by EmployerPeriodTreatmentDays and the month
+            // The year difference is multiplied by 12 and the month
             // difference is added. A partial last month is dropped by the day check below. For
             // example, from the 15th of one month to the 10th of the month two later gives 2 - 1 =
             // 1.
-            int numberOfFullMonths = ((interval.End.Year - interval.Start.Year) * EmployerPeriodTreatmentDays);
+            int numberOfFullMonths = ((interval.End.Year - interval.Start.Year) * 12);
             numberOfFullMonths += interval.End.Month - interval.Start.Month;
 
             // trekker fra 1 fordi startdag er høyere enn sluttdag
