@@ -31,9 +31,9 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 var frc = ReportCargo as FravaersStatistikkCargo;
 
                 // Firm names are lowercased and trimmed so result groupings match regardless of
-                // case or padding. Two firms whose names normalise to the same key make
-                // ToDictionary throw.
-                var firmNameIdMap = frc.FirmList.KeyValueDictionary.ToDictionary(x => x.Value.ToLowerInvariant().Trim(), x => x.Key);
+                // case or padding. Where two firms' names normalise to the same key, the first
+                // firm is used.
+                var firmNameIdMap = frc.FirmList.KeyValueDictionary.GroupBy(x => x.Value.ToLowerInvariant().Trim()).ToDictionary(g => g.Key, g => g.First().Key);
 
                 var result = new List<AbsenceStatisticsFirmResult>();
 
