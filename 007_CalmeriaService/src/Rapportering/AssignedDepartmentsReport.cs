@@ -118,6 +118,15 @@ namespace Calmeria.Service.Rapportering
                 xmlColumns.AppendChild(xmlElElHeader);
                 xmlRow.AppendChild(xmlColumns);
 
+                // Heading cell for the assignment method column.
+                xmlColumns = xmlResult.CreateNode(XmlNodeType.Element,
+                                                       "Columns",
+                                                       "");
+                xmlElElHeader = xmlResult.CreateElement("verdi");
+                xmlElElHeader.InnerText = string.Empty;
+                xmlColumns.AppendChild(xmlElElHeader);
+                xmlRow.AppendChild(xmlColumns);
+
                 xmlColumns = xmlResult.CreateNode(XmlNodeType.Element,
                                                        "Columns",
                                                        "");
