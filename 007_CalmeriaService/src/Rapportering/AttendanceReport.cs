@@ -185,8 +185,8 @@ namespace Calmeria.Service.Rapportering
 
                 allCategories = grunnDataService.ListKategorierAlle(t);
                 allWageGroups = GrunndataService.ListLonnsgruppeCargoListe(t);
-                // ToDictionary throws if EmployeeList holds two entries with the same PositionId.
-                positionsMap = reportCargo.EmployeeList.Values.ToDictionary(x => x.PositionId, x => x);
+                // When EmployeeList holds several entries with the same PositionId, the first one is kept.
+                positionsMap = reportCargo.EmployeeList.Values.GroupBy(x => x.PositionId).ToDictionary(g => g.Key, g => g.First());
             }
         }
 
@@ -364,6 +364,7 @@ namespace Calmeria.Service.Rapportering
                             // slots. If the wage group does not already hold it in any slot, it is
                             // written into slot 4 of this LonnsgruppeCargo, replacing whatever
                             // category slot 4 had.
+                            ferieToFourth = false;
                             if (lCargo.KategoriSaldo1 == _ferieKategori ||
                                 lCargo.KategoriSaldo2 == _ferieKategori ||
                                 lCargo.KategoriSaldo3 == _ferieKategori ||
