@@ -73,6 +73,7 @@ namespace Calmeria.Service.Rapportering
 
             var rows = new List<EmployeeSickChildRuleOverviewReportRowCargo>();
 
+            if (rapportCargo.EmployeeList != null)
             foreach (var selected in rapportCargo.EmployeeList.Values)
             {
                 // Selected entries with no loaded employee are dropped from the report.
