@@ -298,6 +298,7 @@ namespace Calmeria.Service.Rapportering
 	            if (isSameEmployee)
 	            {
 	                ferieRad[holidayDuePlanned] = 0;
+	                ferieRad[holidayPlanned] = 0;
 	            }
 	            else
 	            {
@@ -612,13 +613,17 @@ namespace Calmeria.Service.Rapportering
                         ferieRad[VacatonDaysThisYear] = 0;
                     }
 
-                    var vacationThisYear = Convert.ToDouble(feriRad[VacatonDaysThisYear]);
+                    var vacationThisYear = Convert.ToDouble(ferieRad[VacatonDaysThisYear]);
 
                     AddVacationBalanceCurrentYear(ferieRad, vacationBalance, isSameEmployee, previousVacationYearStartDate,
                         vacationCountDaysOrHours, vacationThisYear, UsedVacationDays, VacationDaysRemaining, VacatonDaysThisYear);
 
                     if (includeUnpaid)
                     {
+                        ferieRad[UnpaidVacationBalance] = feriRad[UnpaidVacationBalance];
+                        ferieRad[UnpaidVacationAllowance] = feriRad[UnpaidVacationAllowance];
+                        ferieRad[UnpaidRemaining] = feriRad[UnpaidRemaining];
+
                         // As for the paid column, the unpaid allowance must be non-null before it
                         // is cast inside AddVacationBalanceCurrentYear.
                         if (ferieRad.IsNull(UnpaidVacationAllowance))
@@ -626,7 +631,7 @@ namespace Calmeria.Service.Rapportering
                             ferieRad[UnpaidVacationAllowance] = 0;
                         }
 
-                        var vacationThisYearUnpaid = Convert.ToDouble(feriRad[UnpaidVacationAllowance]);
+                        var vacationThisYearUnpaid = Convert.ToDouble(ferieRad[UnpaidVacationAllowance]);
 
                         AddVacationBalanceCurrentYear(ferieRad, vacationBalanceUnpaid, isSameEmployee,
                             previousVacationYearStartDate,
@@ -696,10 +701,6 @@ namespace Calmeria.Service.Rapportering
 
                     if (includeUnpaid)
                     {
-                        ferieRad[UnpaidVacationBalance] = feriRad[UnpaidVacationBalance];
-                        ferieRad[UnpaidVacationAllowance] = feriRad[UnpaidVacationAllowance];
-                        ferieRad[UnpaidRemaining] = feriRad[UnpaidRemaining];
-
                         if (_plannedHolidayListUnpaid != null)
                         {
                             AddPlannedVacation(_plannedHolidayListUnpaid, employee, ferieRad, positionId, vacationCountDaysOrHours,
