@@ -656,7 +656,7 @@ namespace Calmeria.Service.Rapportering
                                 CostCenterReportDisplayCargo rdCargo = new CostCenterReportDisplayCargo();
 
                                 DateTimeInterval datoer = new DateTimeInterval(_resultList[rowNo].Dato, _resultList[rowNo].Dato, false);
-                                SumCategoryGroup(ksrCargo, _headerCategoryList.SortedListOnIDOfKategoriCargos(), datoer, rdCargo, rowNo, nextLevelIndex);
+                                SumCategoryGroup(ksrCargo, _headerCategoryList.SortedListOnIDOfKategoriCargos(), datoer, rdCargo, rowNo, nextLevelIndex - 1);
 
                                 rdCargo.Dato = _resultList[rowNo].Dato;
                                 rdCargo.DatoNavn = GetWeekDayName(_resultList[rowNo].Dato);
@@ -871,7 +871,7 @@ namespace Calmeria.Service.Rapportering
                             if (regPairListCargo[i].StempParInntid != PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
                             {
                                 int an = i;
-                                while (an < regPairListCargo.Count - 2 && regPairListCargo[an].StempParUttid == PublicConstants.DATETIME_MINVALUE_FOR_WINTID() && an < stCount)
+                                while (an < regPairListCargo.Count - 1 && regPairListCargo[an].StempParUttid == PublicConstants.DATETIME_MINVALUE_FOR_WINTID() && an < stCount)
                                 {
                                     an++;
                                 }
