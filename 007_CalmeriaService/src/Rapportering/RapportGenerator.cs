@@ -187,7 +187,7 @@ namespace Calmeria.Service.Rapportering
                         Process.Start("excel.exe", "\"" + tempFile + "\"");
                         break;
                     default:
-                        Process.Start("iexplore.exe", tempFile);
+                        Process.Start("iexplore.exe", "\"" + tempFile + "\"");
                         break;
                 }
             }
