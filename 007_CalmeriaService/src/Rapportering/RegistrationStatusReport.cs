@@ -254,7 +254,7 @@ namespace Calmeria.Service.Rapportering
                         colNode = LagKolonne(doc, registration.EmployeeName, false);
                         rowNode.AppendChild(colNode);
 
-                        var plannedAbsence = new FravaersPlanCargo();
+                        FravaersPlanCargo plannedAbsence = null;
 
                         if (registration.Out)
                         {
@@ -376,8 +376,8 @@ namespace Calmeria.Service.Rapportering
                                 rowNode.AppendChild(colNode);
                             }
 
-                            if (!ShowOut)
-                                continue;
+                            if (ShowOut)
+                            {
 
                             colNode = LagKolonne(doc, string.Empty, false);
                             rowNode.AppendChild(colNode);
@@ -416,6 +416,7 @@ namespace Calmeria.Service.Rapportering
                             }
                             summarySumAbsent++;
                             sumAbsent++;
+                            }
                         }
 
                         if (!registration.IsDepartmentSummary) 
