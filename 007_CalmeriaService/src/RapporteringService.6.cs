@@ -292,7 +292,7 @@ namespace Calmeria.Service {
                                     else {
                                         rownode = xmldoc.CreateNode(XmlNodeType.Element, "Row", "");
                                         tablenode.AppendChild(rownode);
-                                        for (Int32 j = 1; j < i + 3; j++) {
+                                        for (Int32 j = 1; j < i + 5; j++) {
                                             colnode = xmldoc.CreateNode(XmlNodeType.Element, "Columns", "");
                                             el = xmldoc.CreateElement("verdi");
                                             colnode.AppendChild(el);
