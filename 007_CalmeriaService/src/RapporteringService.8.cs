@@ -512,7 +512,7 @@ namespace Calmeria.Service
                         // and takes KorrigertResultatDager. GenerateOvertimeDescTotalRow uses the
                         // same rule.
                         var corrRes = kategoriDager == 0 ? calc.KorrigertResultat : calc.KorrigertResultatDager;
-                        string formattedDato = dato.ToString("yyyy-MM-dd HH:mm:ss");
+                        string formattedDato = dato.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                         // The filter string writes the date as 'yyyy-MM-dd HH:mm:ss' so that
                         // DataTable.Select can compare it with the dato column. For example, 5
                         // March 2024 at midnight becomes '2024-03-05 00:00:00'. The other keys are
