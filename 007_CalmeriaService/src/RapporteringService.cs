@@ -68,7 +68,7 @@ namespace Calmeria.Service {
         {
             RapportBase rapport = null;
             // Only the report types listed here are handled; any other RapportType leaves rapport
-            // null, and the call below then fails inside the try, giving a null result. Each cast
+            // null, and the call below then fails inside the try and that exception is rethrown. Each cast
             // assumes the cargo's runtime type matches its RapportType; a mismatch throws
             // InvalidCastException before any transaction is opened, so that exception reaches the
             // caller.
@@ -164,8 +164,8 @@ namespace Calmeria.Service {
             try
             {
                 // Any exception from building the report, including the null reference thrown when
-                // the report type matched no case above, is swallowed here, so callers get null
-                // instead of an exception, as the summary warns.
+                // the report type matched no case above, is rethrown to the caller after the
+                // transaction is aborted.
                 return rapport.HentRapport(transaction);
             }
             catch (Exception)
@@ -173,6 +173,7 @@ namespace Calmeria.Service {
                 // The transaction is always created by this method, so it is aborted here before
                 // FinalizeTransaction runs in the finally block.
                 transaction.Abort();
+                throw;
             }
             finally
             {
