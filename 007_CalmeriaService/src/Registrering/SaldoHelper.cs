@@ -30,7 +30,7 @@ namespace Calmeria.Service.Registrering
 		List<OnlineReplyCargo> _onlineReplyCargoes;
 		readonly ITaskHandler _taskhandler;
 
-		public SaldoHelper(ITaskHandler taskhandler)
+		public SaldoHelper(ITaskHandler taskhandler) : this()
 		{
 			_taskhandler = taskhandler;
 		}
