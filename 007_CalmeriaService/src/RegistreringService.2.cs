@@ -491,7 +491,7 @@ namespace Calmeria.Service
         {
             RegistreringCargo lastRegistrationCargo = GetLastJobRegisteredForEmployee(ansattNr, time, transaction);
             // Only a registration from the same calendar day counts. An earlier day gives null.
-            if (lastRegistrationCargo.Dato.Date == time.Date)
+            if (lastRegistrationCargo != null && lastRegistrationCargo.Dato.Date == time.Date)
             {
                 return lastRegistrationCargo;
             }
