@@ -263,7 +263,7 @@ namespace Calmeria.Service
                     var rgc = GetRcAutoChangeJobb(cargo, tidSomSkalLagres, tid, registreringsMedium, GetLastJobbNumber(cargo, pc, t));
                     HandleJobRegistrations(rgc, pc, t);
                     long rgcRegId = _registreringSqlDb.LagreRegistrering(rgc, t);
-                    HandleJobRegistrationSaving(cargo, rgcRegId, t);
+                    HandleJobRegistrationSaving(rgc, rgcRegId, t);
                 }
                 catch (RegistrationException e)
                 {
