@@ -752,7 +752,7 @@ namespace Calmeria.Service
 
 				// Looks at registrations from one day before the stamp up to the stamp.
 				returnDateTime = BeregnGangtidDersomForsteInnstempling(ListRegistreringerFraOgMedDatoTilOgMedDato(
-                    rc.PositionId, registreringDatoOgTid.AddDays(-1), registreringDatoOgTid, t), dognUtvidelse, tidDognUtvidelse, aoc.GangtidInn);
+                    rc.PositionId, registreringDatoOgTid.AddDays(-1), registreringDatoOgTid, t), dognUtvidelse, tidDognUtvidelse, aoc.GangtidInn, registreringDatoOgTid);
 
 			}
 			else
@@ -764,12 +764,11 @@ namespace Calmeria.Service
 
 		private static DateTime BeregnGangtidDersomForsteInnstempling(IEnumerable<KeyValuePair<int, RegistreringCargo>> rListe,
 		                                                              int dognUtvidelse,
-		                                                              DateTime tidDognUtvidelse, int gangtid)
+		                                                              DateTime tidDognUtvidelse, int gangtid, DateTime stempDatoOgTid)
 		{
-            // The day boundary and the returned time both come from the current clock, not from
-            // the stamp. The result is DateTime.Now, with travel minutes added when this is the
-            // first in-stamp.
-            var dateTimeNow = DataHelper.DateTime2dbDateTimeFormat(DateTime.Now);
+            // The day boundary and the returned time both come from the stamp time. The result is
+            // the stamp time, with travel minutes added when this is the first in-stamp.
+            var dateTimeNow = DataHelper.DateTime2dbDateTimeFormat(stempDatoOgTid);
 			DateTime returnElement;
 			var forsteRegistrering = true;
 			// With extension 1, the day began at the boundary time yesterday. Any B1 at or after
@@ -808,7 +807,7 @@ namespace Calmeria.Service
 			// added.
 			if (!forsteRegistrering)
 			{
-                return DataHelper.DateTime2dbDateTimeFormat(DateTime.Now);
+                return dateTimeNow;
 			}
 
             returnElement = DataHelper.DateTime2dbDateTimeFormat(dateTimeNow).AddMinutes(gangtid);
