@@ -323,7 +323,8 @@ namespace Calmeria.Service
             List<RegistreringCargo> returnValue;
             try
             {
-                returnValue =  _registreringSqlDb.ListRegistrationsForPositionFromDate(positionId, fromDate, t);
+                returnValue =  _registreringSqlDb.ListRegistrationsForPositionFromDate(positionId, fromDate, t)
+                    .Where(x => x.Dato.Date <= toDate.Date).ToList();
             }
             catch (Exception ex)
             {
