@@ -234,6 +234,7 @@ namespace Calmeria.Service
                 List<AnsattDatoCargo> ansattDatoCargos = _registreringSqlDb.ListAnsattDatoCargosForPositionOnDatesInList(sourcePositionId, datesInList, transactionToBeUsed);
 
                 List<AnsattDatoCargo> ansattDatoCargosThatHaveToBeLockedAgainOnNewPosition=new List<AnsattDatoCargo>();
+                List<Action> restoreGodkjentActions = new List<Action>();
 
                 // Every affected day record is re-keyed to the destination position. An approved
                 // day (Godkjent not 0) is remembered and saved first as unapproved. The
@@ -247,9 +248,11 @@ namespace Calmeria.Service
                     if (ansattDatoCargo.Godkjent != 0)
                     {
                         ansattDatoCargosThatHaveToBeLockedAgainOnNewPosition.Add(ansattDatoCargo);
-                        // The value stored in the lock-again list is the original Godkjent, read
-                        // before this reset. The same object is then saved a second time at the
-                        // end with that value.
+                        // The original Godkjent is captured before this reset and put back on the
+                        // same object before it is saved a second time at the end.
+                        var originalGodkjent = ansattDatoCargo.Godkjent;
+                        AnsattDatoCargo cargoToRestore = ansattDatoCargo;
+                        restoreGodkjentActions.Add(() => cargoToRestore.Godkjent = originalGodkjent);
                         ansattDatoCargo.Godkjent = 0;
                     }
                     LagreAnsattDato(ansattDatoCargo, transactionToBeUsed);
@@ -281,6 +284,7 @@ namespace Calmeria.Service
 
                 // This runs last, so approval is restored only once every registration and job
                 // exists on the destination position.
+                restoreGodkjentActions.ForEach(restore => restore());
                 foreach (AnsattDatoCargo ansattDatoCargoThatHaveToBeLockedAgainOnNewPosition in ansattDatoCargosThatHaveToBeLockedAgainOnNewPosition)
                 {
                     LagreAnsattDato(ansattDatoCargoThatHaveToBeLockedAgainOnNewPosition, transactionToBeUsed);
