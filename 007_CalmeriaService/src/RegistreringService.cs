@@ -795,8 +795,7 @@ namespace Calmeria.Service
             if (positionCargo.CanFinishJob)
             {
                 var t = DataHelper.GetTransactionObject(transaction);
-                // This try has no catch, so on failure the transaction is finalized without an
-                // explicit Abort.
+                // On failure an owned transaction is aborted before it is finalized.
                 try
                 {
                     var jobbService = new JobbService();
@@ -835,6 +834,13 @@ namespace Calmeria.Service
                             ByttJobb(cargo, t);
                             break;
                     }
+                }
+                catch (Exception ex)
+                {
+                    Log.TraceCatch(ex);
+                    if (transaction == null)
+                        t.Abort();
+                    throw;
                 }
                 finally
                 {
