@@ -350,7 +350,7 @@ namespace Calmeria.Service
                 // When the neighbouring bucket is empty, the candidates are written into it in
                 // reverse time order under keys 1, 2, and so on. This changes the map passed in,
                 // which is why SetRegistrationBarListInCargo works on a deep copy.
-                var regListToUseForPreviousOrNext = getFromTime ? registrationsMapForRequestedDay : registrationsMapForNextDay;
+                var regListToUseForPreviousOrNext = getFromTime ? registrationsMapForPrevDay : registrationsMapForRequestedDay;
                 if (regListToUseForPreviousOrNext.Count == 0 && relevantRegistrationsToUse.Count > 0)
                 {
                     setRegistrationsInRev = true;
@@ -1856,15 +1856,14 @@ namespace Calmeria.Service
                 string selectedPfieldValues = filterList.First(x => x.Key == currentPFieldName).Value;
 
                 // In filtered mode, a picked value is kept only if the manager's setting allows
-                // it. Contains is a substring test on the comma-separated setting, so "1" also
-                // matches "10".
+                // it. The comma-separated setting is split, so only whole values match.
                 if (showBySelectedFilters && selectedPfieldValues.Length > 0)
                 {
                     if (selectedValuesNrList != null && selectedValuesNrList.Length > 0 && selectedValuesNrList.Length > 0)
                     {
                         foreach (var valueToCheck in selectedValuesNrList)
                         {
-                            if (selectedPfieldValues.Contains(valueToCheck) || selectedPfieldValues == "*")
+                            if (selectedPfieldValues.Split(',').Contains(valueToCheck) || selectedPfieldValues == "*")
                             {
                                 fieldValuesToUse.Add(valueToCheck);
                             }
@@ -2176,7 +2175,7 @@ namespace Calmeria.Service
             List<long> allPositionPelrimexNotLoanedOut = pelrimexOfAssignedPositions.Concat(pelrimexOfLoanedInList).Distinct().ToList();
 
             List<long> pelrimexOfLoanedOutPositions = _utlaanService.ListPelrimexOfLoanedOutPositions(null, brukerInfo.Bruker.BrukerId, date,
-                null, t).Except(allPositionPelrimexNotLoanedOut).Distinct().ToList();
+                null, t).Except(pelrimexOfLoanedInList).Distinct().ToList();
 
             List<long> allUserAssignedPositionsAsPosIdList = allPositionPelrimexNotLoanedOut.Except(pelrimexOfLoanedOutPositions).ToList();
             List<long> positionPelrimexToGetOverviewsFor = allUserAssignedPositionsAsPosIdList;
