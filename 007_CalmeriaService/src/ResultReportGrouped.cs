@@ -26,7 +26,7 @@ namespace Calmeria.Service
 
         private KategoriListe _kategoriListe;
         private RelationCargoList<AvdelingCargo> _avdelingerListe;
-        private static ResultatRapportOppsettCargo _oppsettCargo;
+        private ResultatRapportOppsettCargo _oppsettCargo;
         private bool _avdelingNrAlfa;
 
         private List<ResultReportsGroupResultsCargo> _resultList;
