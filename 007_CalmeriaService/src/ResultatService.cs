@@ -102,6 +102,7 @@ namespace Calmeria.Service
             var ok = 0;
             var lo = 0;
             var okOgLo = 0;
+            var okAndLoBoth = 0;
             var status = "";
             var count = periodeListe.Count;
 
@@ -112,11 +113,11 @@ namespace Calmeria.Service
                     case 1:
                         ok++; break;
                     case 2:
-                        ok++; lo++; break;
+                        ok++; lo++; okAndLoBoth++; break;
                     case 4:
                         lo++; break;
                     case 3:
-                        ok++; lo++; okOgLo++; break;
+                        ok++; lo++; okOgLo++; okAndLoBoth++; break;
                     case 7:
                         ok++; okOgLo++; break;
                     case 5:
@@ -155,7 +156,7 @@ namespace Calmeria.Service
                 {
                     status += WinTid.WinTidBM_Generell_PeriodeGodkjentLeder;
                 }
-                else if ((ok + lo) == count)
+                else if ((ok + lo - okAndLoBoth) == count)
                 {
                     status += WinTid.WinTidBM_Generell_PeriodeGodkjentAnsatt;
                 }
@@ -587,9 +588,14 @@ namespace Calmeria.Service
                 // An unknown period number surfaces as DataNotFoundException to the caller.
                 periodecargo = grunndataSqlDb.HentPeriode(periodeNr, cmp);
             }
-            catch (DataNotFoundException ex)
+            catch (Exception ex)
             {
                 Log.TraceCatch(ex);
+                if (transaction == null)
+                {
+                    cmp.Abort();
+                    cmp.FinalizeTransaction();
+                }
                 throw;
             }
 
@@ -2243,7 +2249,7 @@ namespace Calmeria.Service
                     //Hvis dagen vi har fra pcargo ligger etter datoen får å finne
                     //akkumulert result siste hele året må vi ta et år tilbake
                     var monthFirst = pcargo.TilDato.Month >= oppsettcargo.TotalRegnesFraDato.Month;
-                    var dayIsLater = pcargo.TilDato.Day >= oppsettcargo.TotalRegnesFraDato.Day;
+                    var dayIsLater = pcargo.TilDato.Month > oppsettcargo.TotalRegnesFraDato.Month || pcargo.TilDato.Day >= oppsettcargo.TotalRegnesFraDato.Day;
                     if (monthFirst && dayIsLater)
                     {
                         fromDate = new DateTime(pcargo.TilDato.Year, oppsettcargo.TotalRegnesFraDato.Month, oppsettcargo.TotalRegnesFraDato.Day);
