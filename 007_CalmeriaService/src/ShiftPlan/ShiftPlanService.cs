@@ -2023,7 +2023,17 @@ namespace Calmeria.Service.ShiftPlan
                     else
                     {
                         //The item is not new or updated, insert it.
-                        previousDates.Add(cargo.StartDate, cargo.EndDate);
+                        if (!previousDates.ContainsKey(cargo.StartDate))
+                        {
+                            previousDates.Add(cargo.StartDate, cargo.EndDate);
+                        }
+                        else if (!dateExceptionAdded)
+                        {
+                            errCount++;
+                            dateExceptionAdded = true;
+                            sb.AppendLine(string.Format("Message: {0}", "The shiftplan list cannot contain elements that overlap with other elements dates"));
+                            exceptions.Add(new ValidationException(WinTid.Validation_ShiftPlan_OverlappingDatesNotAllowed));
+                        }
                     }
                 }
             }
