@@ -174,7 +174,10 @@ namespace Calmeria.Service.ShiftService
                 // counts, so additional or substitution shifts never set isWorkDay here.
                 if (!isWorkDay && alreadyAssignedToInitial != null)
                 {
-                    isWorkDay = _beregningskjemaService.HentBeregningsskjema(alreadyAssignedToInitial.OriginalMskjema, trans).IsWorkingSchema;
+                    var initialShiftCalculationSchema = _beregningskjemaService.HentBeregningsskjema(alreadyAssignedToInitial.OriginalMskjema, trans);
+                    isWorkDay = initialShiftCalculationSchema.IsWorkingSchema;
+                    if (originalCalculationSchema == null)
+                        originalCalculationSchema = initialShiftCalculationSchema;
                 }
 
                 // This check uses shift.Type after it may have been changed above. An additional
@@ -237,9 +240,9 @@ namespace Calmeria.Service.ShiftService
                         }
                     }
 
-                    // This branch runs only when isWorkDay is true. originalCalculationSchema can
-                    // still be null here when the work day came from alreadyAssignedToInitial, and
-                    // then this access throws.
+                    // This branch runs only when isWorkDay is true. When the position had no
+                    // calculation schema, originalCalculationSchema holds the schema of
+                    // alreadyAssignedToInitial.
                     if (DatoHelper.GetHoursAndMinutesAsDouble(originalCalculationSchema.DognUtvidelse) < maxDayExtensionRequired)
                     {
                         throw new ValidationException("Cant assign an additional shift since its end time is larger than current days calculation schema day extension")
