@@ -93,7 +93,11 @@ namespace Calmeria.Service.ShiftService {
             var isWorkingSchema = ansattCalculationSchemaCargo?.IsWorkingSchema ?? false;
 
             if (!isWorkingSchema && overlappedShift != null) {
-                isWorkingSchema = this._beregningskjemaService.HentBeregningsskjema(overlappedShift.OriginalMskjema, t).IsWorkingSchema;
+                var overlappedCalculationSchemaCargo = this._beregningskjemaService.HentBeregningsskjema(overlappedShift.OriginalMskjema, t);
+                isWorkingSchema = overlappedCalculationSchemaCargo.IsWorkingSchema;
+                if (ansattCalculationSchemaCargo == null) {
+                    ansattCalculationSchemaCargo = overlappedCalculationSchemaCargo;
+                }
             }
 
             // Additional shifts are only allowed on days the position is working.
@@ -147,8 +151,8 @@ namespace Calmeria.Service.ShiftService {
 
                 // The additional shift may reach past midnight only as far as the position's own
                 // calculation schema day extension allows. Reaching here means isWorkingSchema is
-                // true, but when it came from the overlapped shift, ansattCalculationSchemaCargo
-                // may still be null.
+                // true; when it came from the overlapped shift and no own schema was found,
+                // ansattCalculationSchemaCargo holds the overlapped shift's schema.
                 if (DatoHelper.GetHoursAndMinutesAsDouble(ansattCalculationSchemaCargo.DognUtvidelse) < additionalShiftExtensionFromTime) {
                     var assignAdditionalDueToDayExtension = new SupportLibrary.Exceptions.ValidationException("Cant assign an additional shift since its end time is larger than current days calculation schema day extension");
                     assignAdditionalDueToDayExtension.ResourceName = "WinTid_ShiftPlan_CantAssignAdditionalDueToExtension";
