@@ -945,10 +945,12 @@ namespace Calmeria.Service
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
             // With no check points defined, no incident is created and the method returns before
             // the try block. Any transaction opened by GetTransactionObject for a null caller
-            // transaction is then not finalised here.
+            // transaction is finalised before returning.
             if (SickLeaveCheckPoints(t).Count == 0)
             {
                 Log.Debug("No deadlines defined in sykefravaer_sjekkpunkter. Incident not created.");
+                if (transaction == null)
+                    t.FinalizeTransaction();
                 return;
             }
 
@@ -1887,10 +1889,8 @@ namespace Calmeria.Service
                         // existed. A note follows its deadline by being re-added with WarningId
                         // set to the new id.
                         int newFristerId = _sickLeaveSqlDb.NewSyketilfelleFrist(deadline, transaction);
-                        // Only the first note whose WarningId matches is carried over. Other notes
-                        // attached to the same deadline are deleted above and not re-added.
-                        AnsattLoggCargo ansattLoggCargo = ansattLoggCargos.Find(e => e.WarningId == deadline.SyketilfelleFristerId);
-                        if (ansattLoggCargo != null)
+                        // Every note whose WarningId matches is carried over.
+                        foreach (AnsattLoggCargo ansattLoggCargo in ansattLoggCargos.FindAll(e => e.WarningId == deadline.SyketilfelleFristerId))
                         {
                             ansattLoggCargo.WarningId = newFristerId;
                             ansattLoggService.AddAnsattLogg(ansattLoggCargo, transaction);
@@ -2464,9 +2464,9 @@ namespace Calmeria.Service
 
                 // Hent første dag med gjeldende egenmelding
                 RegistreringCargo newestRegistration = korreksjonService.HentNesteGjeldendeEgenmeldingIForholdtilDato(positionsIdList, startDate, t);
-                // A null result leaves the egenmelding date at the maximum value. The egenmelding
-                // search has no end date, so an egenmelding after endDate can still be chosen.
-                if (newestRegistration != null)
+                // A null result, or an egenmelding after endDate, leaves the egenmelding date at
+                // the maximum value.
+                if (newestRegistration != null && newestRegistration.Dato <= endDate)
                     egenmeldingDate = newestRegistration.Dato;
 
                 // Check dates and find the oldest one.
