@@ -642,10 +642,11 @@ namespace Calmeria.Service.Sikkerhet
 
         private void ValidateUserEnteredCodeAgainstLatestUsedCodes(long? positionId, string userId, string keyCode, ITransactionHelper t)
         {
-            // The reuse look-back matches the 300-second drift tolerance above. A code still valid
-            // there can never be accepted twice.
+            // The reuse look-back covers the whole acceptance span of the 300-second drift
+            // tolerance above, applied either way, plus one 30-second code step. A code still
+            // valid there can never be accepted twice.
             var now = DateTime.Now;
-            var startDate = now.AddSeconds(-300);
+            var startDate = now.AddSeconds(-(2 * 300 + 30));
             List<long> positionList;
             string username;
             if (positionId.HasValue)
