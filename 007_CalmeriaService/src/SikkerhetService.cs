@@ -242,10 +242,11 @@ namespace Calmeria.Service
                 if (transaction == null)
                 {
                     t.FinalizeTransaction();
-                    if (incrementFailedLoginCountMethod != null)
-                    {
-                        incrementFailedLoginCountMethod(username, null);
-                    }
+                }
+
+                if (incrementFailedLoginCountMethod != null)
+                {
+                    incrementFailedLoginCountMethod(username, null);
                 }
             }
 
@@ -461,7 +462,7 @@ namespace Calmeria.Service
                 isAdmincheck,
                 isLegacyGoodDataForEmployeeEncrypted);
 
-            if (isPasswordHashed)
+            if (isPasswordHashed && valid)
             {
                 ReHashPasswordIfIterationCountDifferent(passwordToTry, bi, transaction);
             }
@@ -489,7 +490,7 @@ namespace Calmeria.Service
                         },
                     };
 
-                if (bi.IsAnsatt)
+                if (bi.IsAnsatt && !bi.IsBruker)
                 {
                     EndrePassord(bi.EmployeeId, bi.Passord, password, false, true, transaction, supressAuditLog: true);
 
@@ -970,17 +971,13 @@ namespace Calmeria.Service
             catch (Exception e)
             {
                 if (transaction == null)
+                {
                     t.Abort();
+                    t.FinalizeTransaction();
+                }
 
                 Log.TraceCatch("Error trying to retrieve passsordinfo employee_id: " + employeeId, e);
                 throw new CouldNotFetchDataException("Error retrieving passordinfo", e);
-            }
-            finally
-            {
-                if (transaction == null)
-                {
-                    t.FinalizeTransaction();
-                }
             }
 
             try
