@@ -105,10 +105,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
                 t => {
                     foreach (var summaryGrouping in targets.GroupBy(x => x.SummaryId)) {
                         this.ValidateUserHasAccessToSummary(summaryGrouping.Key, t);
-                        // Every group gets the dates of all targets, not just its own, so each
-                        // summary loses its custom targets on any date being saved for any summary
-                        // in the list.
-                        var allDaysWithTargets = targets.Select(x => x.Date).ToList();
+                        // Each group gets only its own dates, so a summary loses its custom
+                        // targets only on the dates being saved for that summary.
+                        var allDaysWithTargets = summaryGrouping.Select(x => x.Date).ToList();
                         this._sqlDb.DeleteCustomTargetsOnDates(allDaysWithTargets, summaryGrouping.Key, t);
                     }
                     // Runs after all the deletes, so the new rows replace the old ones on those
