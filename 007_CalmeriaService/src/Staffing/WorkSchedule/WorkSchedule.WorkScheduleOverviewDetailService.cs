@@ -309,9 +309,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     currentAbsence = null;
                 }
             }
-            // A B5 still open after the loop runs to the end of the day. The displayed ToTime is
-            // the end of normal work hours, or 23:59:59 when no scheme is known, but ToDateTime is
-            // the time of the last registration.
+            // A B5 still open after the loop runs to the end of the day. The displayed ToTime and
+            // ToDateTime are the end of normal work hours, or 23:59:59 when no scheme is known.
             if (currentAbsence == null)
                 return overviewAbsences;
             var lastRegistration = orderedRegistrations.LastOrDefault();
@@ -320,7 +319,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             DateTime workHoursEnd = normalWorkHours.HasValue
                 ? normalWorkHours.Value.End
                 : new DateTime(date.Year, date.Month, date.Day, 23, 59, 59);
-            currentAbsence.ToDateTime = lastRegistration.DateTime;
+            currentAbsence.ToDateTime = workHoursEnd;
             currentAbsence.ToTime = workHoursEnd.ToShortTimeString();
             currentAbsence.Name = absenceCodeList?[lastRegistration.RegistrationAbsenceCode]?.FravaerskodeNavn;
             currentAbsence.AbsenceCodeId = lastRegistration.RegistrationAbsenceCode;
