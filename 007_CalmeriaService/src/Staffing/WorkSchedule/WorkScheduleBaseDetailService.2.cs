@@ -18,6 +18,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 {
     public partial class WorkScheduleBaseDetailService
     {
+        private static string FormatTimeOfDay(TimeSpan time, string timeFormat)
+        {
+            // A full day or more cannot be a time of day, so it is shown as 24:00.
+            return time.TotalHours >= 24 ? "24:00" : DateTime.MinValue.Add(time).ToString(timeFormat, CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// Builds the cell text for one day. Absence schemes list their category periods.
         /// All-day-off schemes show category names. Other schemes show shift or split times
@@ -47,8 +53,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     string allDayOffCategories = string.Empty;
 
-                    // This lists every known day-off category, not only the ones on this scheme.
-                    foreach (WorkHourCategory weekdayCategory in Calculator.Helpers.CalculatorHelper.AllDayOffWorkHours)
+                    // This lists the day-off categories on this scheme.
+                    foreach (WorkHourCategory weekdayCategory in workHoursCategoryList)
                     {
                         allDayOffCategories += $"{weekdayCategory.Name},";
                     }
@@ -65,8 +71,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         // 22:00..24:00. Splits are joined with " \n", and the newlines are then
                         // turned into "<br />" for HTML display.
                         return string.Join(" \n", shift.Splits.OrderBy(p => p.ShiftStart).Select(split =>
-                            $"{split.ShiftStart.ToString(timeFormat, CultureInfo.InvariantCulture)}.." +
-                            $"{(split.ShiftStart.TotalMinutes > split.ShiftEnd.TotalMinutes || (split.ShiftStart.TotalMinutes == 0 && split.ShiftEnd.TotalMinutes == 0) ? "24:00" : split.ShiftEnd.ToString(timeFormat, CultureInfo.InvariantCulture))} " +
+                            $"{FormatTimeOfDay(split.ShiftStart, timeFormat)}.." +
+                            $"{(split.ShiftStart.TotalMinutes > split.ShiftEnd.TotalMinutes || (split.ShiftStart.TotalMinutes == 0 && split.ShiftEnd.TotalMinutes == 0) ? "24:00" : FormatTimeOfDay(split.ShiftEnd, timeFormat))} " +
                             $"{split.WorkHourCategory.Name}"))?.Replace("\n", "<br />");
                     }
                     else if (shift != null && shift.Splits.Count == 0)
@@ -81,7 +87,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                         // If the scheme has no categories, the time range is shown with an empty
                         // name.
-                        return $"{shift.ShiftStart.ToString(timeFormat, CultureInfo.InvariantCulture)}..{shiftEnd.ToString(timeFormat, CultureInfo.InvariantCulture)} {(workHoursCategoryList.Count() > 0 ? workHoursCategoryList.First().Name : "")}";
+                        return $"{FormatTimeOfDay(shift.ShiftStart, timeFormat)}..{FormatTimeOfDay(shiftEnd, timeFormat)} {(workHoursCategoryList.Count() > 0 ? workHoursCategoryList.First().Name : "")}";
                     }
                     else
                     {
@@ -139,7 +145,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Keeps the first row per employee id. Later rows for the same employee only
             // contribute through the position lookups below.
             var rowsWithUniqueEmployeeId = rowsToUse.Where(r => r.Employee != null)?.GroupBy(r => r.Employee.MedarbejderId).Select(r => r.FirstOrDefault()).ToList();
-            var rowsWithUnassigned = rowsToUse.Where(r => r.Employee == null)?.ToList();
+            var rowsWithUnassigned = rowsToUse.Where(r => r.Employee == null && r.Position != null)?.ToList();
             var rowsWithPositionHolderNull = rowsToUse.Where(r => r.Employee == null && r.Position == null)?.ToList();
 
 
@@ -193,6 +199,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 }
                 else
                     amlCalculator.Ansættelsessagen = null;
+
+                amlCalculator.ShiftPlans = null;
 
 
                 // Shift plans are only loaded for the two fixed-salary employment types.
@@ -590,7 +598,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                                 if (!options.Debitor.Contains(Convert.ToInt32(position.DebitorType)))
                                     positions.Remove(position);
                             }
-                            else
+                            else if (!options.Debitor.Contains(Convert.ToInt32(position.DebitorType)))
                                 positions.Remove(position);
                         }
                     }
@@ -694,9 +702,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// </summary>
         private static List<WorkScheduleGroup> FilterGroupsAndRowsByOffset(List<WorkScheduleGroup> departmentGroups, WorkScheduleFetchOptions options)
         {
-            // The keep budget starts at Skip + Take. Example: Skip 20 and Take 10 give a budget of
-            // 30.
-            int nrOfEmployeesToKeep = options.Skip + options.Take;
+            // The keep budget starts at Take. Example: Skip 20 and Take 10 give a budget of
+            // 10.
+            int nrOfEmployeesToKeep = options.Take;
 
             var returnList = new List<WorkScheduleGroup>();
 
