@@ -348,7 +348,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     var row = group.Rows[i];
                     if (row.IsUnassigned)
-                        return;
+                        continue;
 
                     PopulateRowWithOverviewData(options, usersCaches, startDate, nonStaffingDataMaps, totalDays, row, today);
                 }
@@ -393,7 +393,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         static void RemoveRowsWithoutAbsences(WorkScheduleGroup group)
         {
             var filteredRows = new List<WorkScheduleRow>();
-            for (int i = group.Rows.Count - 1; i >= 0; i--)
+            for (int i = 0; i < group.Rows.Count; i++)
             {
                 var row = group.Rows[i];
                 var hasAbsences = false;
