@@ -191,10 +191,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         // The cached branch takes the components from the row's own employments,
                         // but computes the totals and CachedEmployments from the cached
                         // employments.
-                        List<EmploymentComponent?> employmentComponents = row.Employments
+                        List<EmploymentComponent?> employmentComponents = row.Employments?
                             .Select(e => e?.EmploymentComponent)
                             .Where(c => c != null)
-                            .ToList();
+                            .ToList() ?? [];
                         (int? weeklyHours, decimal? fte, decimal? totalHours) = WorkScheduleRowCompact.CalculateEmploymentTimeFromCache(cachedEmployments, requestDate, transaction);
                         row.Position.CachedEmploymentComponents = employmentComponents;
                         row.Position.CachedEmployments = cachedEmployments?.Where(e => e != null).Cast<Employment>().ToList()
@@ -298,8 +298,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                     if (usersCaches?.SkillsPerUserIdAndDate != null && usersCaches.SkillsPerUserIdActiveAndDate != null)
                     {
-                        if (row.Position.FirstName != null &&
-                            row.Position.FirstName.Contains("tester"))
                         {
                             if (usersCaches.SkillsPerUserIdAndDate.TryGetValue(rowUserId, requestDateKey, out IEnumerable<Calmeria.Cargo.Skill> cachedSkills))
                             {
