@@ -112,7 +112,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var codePaidTime = new List<string> { "INJOB.CURRENT_SICK_LEAVE_AFTER_15", ScheduleShiftDesignAbsenceSQL.ScSaLoonSubLvl1 };
 
                 listOfResults.AddRange(from a in ansvarRows
-                                       where !codePaidTime.Contains(a.Orsak) && a.Status == 1 || a.Status == 2
+                                       where !codePaidTime.Contains(a.Orsak) && (a.Status == 1 || a.Status == 2)
                                        // Sorting out duplicates (only possible non-paid time currently)
                                        group a by a.IdPersonalInformation
                                        into groupedByIdPi
