@@ -234,11 +234,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                      var (shifts, annotatedShifts) = GetRowEvents(options, startAndStop, row.Days, workSchemeTimeFrames);
                     
-                     // Sums are computed only when IncludeAccumulatedSums is false. When it is
-                     // true, an empty list is passed on to the violation check.
+                     // Sums are computed only when IncludeAccumulatedSums is true. When it is
+                     // false, an empty list is passed on to the violation check.
                      var calculatedSums = options.IncludeAccumulatedSums
-                        ? new List<AmlAccumulatedSumsCargo>()
-                        : GetSumsByShifts(annotatedShifts, options, startAndStop, position);
+                        ? GetSumsByShifts(annotatedShifts, options, startAndStop, position)
+                        : new List<AmlAccumulatedSumsCargo>();
 
                     var violations = AmlCalculatorHelper
                         .GetViolationsFromShifts(options.IncludeViolations, shifts, options.Start,
@@ -261,8 +261,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // end, sit on the latest work-scheme plan covering them, and require shift
                     // work. The last calculation must be unset or more than one minute old, and
                     // the per-scheme "Initialize...OverviewType" setting must be on. Otherwise the
-                    // list is empty. This overwrites options.OverviewTypeViolations for each row.
-                    options.OverviewTypeViolations = annotatedShifts
+                    // list is empty. Each row's list is appended to options.OverviewTypeViolations.
+                    options.OverviewTypeViolations = [.. options.OverviewTypeViolations ?? [], .. (annotatedShifts
                                                          .Where(x => x.Stop == row.IllneesPeriodEnd)
                                                          .Where(x => x.ShiftCalendarId == workSchemeTimeFrames
                                                                          .Where(wf => wf.FromDate <= x.Start && wf.ToDate >= x.Stop)
@@ -273,7 +273,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                                                              || options.LastCalcUpdate < DateTime.Now.AddMinutes(-1))
                                                          && StaffingSettings.SettingValue("InitializeAbscence", $"Initialize{row.IllnessSchemeName}OverviewType", false, 0)
                             ? WorkScheduleHelper.GetSickLeaveViolations(sic, position, options, options.ApplicantId, sums.ValueByKey(position.PositionId).AmlTvArVersion)
-                            : [];
+                            : [])];
 
 
                     
