@@ -79,8 +79,10 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
 
         var sicknessLogsList = _sickLeaveRepository.GetLogsByPositionPelrimexAndDateInterval(positionIdList, dateInterval);
         // Keys join position id and date the same way as the lookup when days are built; duplicate
-        // keys throw.
-        var sicknessLogsHashTable = sicknessLogsList.ToDictionary(x => x.positionId + "-" + x.date);
+        // keys keep the first entry.
+        var sicknessLogsHashTable = sicknessLogsList
+            .GroupBy(x => x.positionId + "-" + x.date)
+            .ToDictionary(g => g.Key, g => g.First());
 
         var department = departmentGroups[0];
         // Rows are sorted by position name before loading so the order does not depend on the
@@ -190,7 +192,7 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
                 foreach (var item in dayWorkGroup.Items ?? [])
                 {
                     var days = item is WorkScheduleGroupItem itemWithDays ? itemWithDays.Days : [];
-                    if (days is null)
+                    if (days is null || days.Length == 0)
                     {
                         item.Colspan = 1;
                         continue;
@@ -549,7 +551,7 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
         DateTime today)
     {
         var day = GetDayWithNonStaffingData(
-            new WorkScheduleDay(),
+            new WorkScheduleDay { Date = currentDate },
             (long)row.PositionId!,
             nonStaffingDataMaps,
             usersCaches,
@@ -791,9 +793,9 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
         var absenceIntervals = filteredAbsences.GroupAdjoining((a, b) => a.Start == b.Start && a.End == b.End && a.SegmentSpan == b.SegmentSpan);
 
         // Drops merged absences already covered by an open absence inside a shared interval, so
-        // the same period is not shown twice. When there is no open absence data the comparison is
-        // null, not false, so nothing from the merged list is added.
-        absences.AddRange(mergedData.Where(x => nonStaffingDataMaps.OpenAbsence?.Any(oa => absenceIntervals.Any(f => f.ContainsInterval(DateTimeInterval.CreateFromBoundaries(x.ItemDate, x.EndDate)) && f.ContainsInterval(oa.DateInterval))) == false));
+        // the same period is not shown twice. When there is no open absence data every merged
+        // absence is kept.
+        absences.AddRange(mergedData.Where(x => nonStaffingDataMaps.OpenAbsence?.Any(oa => absenceIntervals.Any(f => f.ContainsInterval(DateTimeInterval.CreateFromBoundaries(x.ItemDate, x.EndDate)) && f.ContainsInterval(oa.DateInterval))) != true));
 
         foreach (var absence in absences.ToList())
         {
@@ -1084,8 +1086,8 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
                     r.RegistreringTypeKey)
         )?.DatoInterval?.Segment;
 
-        // Only the minutes part of the two spans is compared, not their total length; with no
+        // The total length of the two spans is compared; with no
         // registration and no normal hours both sides are null and the result is true.
-        return absenceDuration?.Minutes == normalWorkHours?.Segment.Minutes;
+        return absenceDuration?.TotalMinutes == normalWorkHours?.Segment.TotalMinutes;
     }
 }
