@@ -27,10 +27,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <returns></returns>
         private static RegistreringCargo GetFullDayAbsenceRegistration(IOrderedEnumerable<RegistreringCargo> orderedRegistrations)
         {
-            // SingleOrDefault returns null when no registration matches and throws when more than
-            // one matches. A full-day absence is a registration with an absence code and none of
+            // Returns null unless exactly one registration matches. A full-day absence is a
+            // registration with an absence code and none of
             // the on-call, break, go-home or free start/stop times set.
-            return orderedRegistrations.Where(
+            var matches = orderedRegistrations.Where(
                 registration =>
                     registration.Registeringstype == (int)RegistreringsTypeKodeKonstanter.Fraevaer &&
                     !String.IsNullOrWhiteSpace(registration.FravaerskodeKode) &&
@@ -39,7 +39,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     registration.Hjemgang == null &&
                     registration.Fristart == null &&
                     registration.Fristopp == null)
-                .SingleOrDefault();
+                .Take(2).ToList();
+            return matches.Count == 1 ? matches[0] : null;
         }
 
         /// <summary>
@@ -236,7 +237,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         public OverviewAbsence ConvertPlannedAbsenceToOverviewAbsence(FravaersPlanCargo plannedAbsence,
             string absenceName)
         {
-            // Both ends use the same full-day rounding, so a full-day plan always spans whole
+            // Both ends are rounded outward to whole days, so a full-day plan always spans whole
             // local days, from midnight to midnight.
             var plannedAbsenceToTime = GetSanitizedPlannedAbsenceToDateTime(plannedAbsence);
             var plannedAbsenceFromTime = GetSanitizedPlannedAbsenceFromDateTime(plannedAbsence);
@@ -269,12 +270,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var plannedAbsenceFromTime = plannedAbsence.FraTid.ToLocalTime();
             if (plannedAbsence.IsAllDayAbsence)
             {
-                 // For a full-day plan, a start with a time part is moved to the next midnight, so
-                 // the day it falls in is not counted. Example: 2024-03-04 14:00 becomes
-                 // 2024-03-05 00:00, while 2024-03-04 00:00 stays as it is.
+                 // For a full-day plan, a start with a time part is moved back to midnight of the
+                 // same day, so the day it falls in is counted. Example: 2024-03-04 14:00 becomes
+                 // 2024-03-04 00:00, while 2024-03-04 00:00 stays as it is.
                  plannedAbsenceFromTime = plannedAbsence.FraTid.ToLocalTime().TimeOfDay == TimeSpan.Zero
                     ? plannedAbsence.FraTid.ToLocalTime()
-                    : plannedAbsence.FraTid.ToLocalTime().AddDays(1);
+                    : plannedAbsence.FraTid.ToLocalTime().Date;
                  plannedAbsenceFromTime = new DateTime(plannedAbsenceFromTime.Year, plannedAbsenceFromTime.Month, plannedAbsenceFromTime.Day,
                      0, 0, 0);
             }
@@ -292,7 +293,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var plannedAbsenceToTime = plannedAbsence.TilTid.ToLocalTime();
             if (plannedAbsence.IsAllDayAbsence)
             {
-                // The end is rounded the same way as the start: a full-day end with a time part
+                // The end is rounded outward like the start: a full-day end with a time part
                 // moves to the next midnight, so the day it falls in is counted. Example:
                 // 2024-03-08 10:00 becomes 2024-03-09 00:00.
                 plannedAbsenceToTime = plannedAbsence.TilTid.ToLocalTime().TimeOfDay == TimeSpan.Zero
