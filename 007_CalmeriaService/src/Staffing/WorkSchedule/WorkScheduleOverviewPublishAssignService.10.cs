@@ -148,7 +148,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var publishedShiftCreate =
                     WorkScheduleOverviewPublishedShift.FromUnassignedShift(shiftWithDate.Shift, shiftWithDate.Date);
                 // Skills stays null when the shift type has no Skills list, and
-                // AddPublishedShiftsWithDependencies then throws on its Count check.
+                // AddPublishedShiftsWithDependencies then adds no skill rows for it.
                 publishedShiftCreate.Skills = shiftSkillPelrimex;
                 publishedShiftCreate.Departments = shiftDepartments;
 
@@ -204,7 +204,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // shift's new Id set on the object.
             _workScheduleOverviewSqlDb.AddPublishedShifts(shifts, t);
 
-            // Departments, Skills, EmployeeListingStatuses and Recipients must be non-null,
+            // Departments, EmployeeListingStatuses and Recipients must be non-null,
             // because each is read without a null check.
             var departments = shifts.Where(x => x.Departments.Count > 0).SelectMany(
                 publishedShift =>
@@ -218,7 +218,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 _workScheduleOverviewSqlDb.AddPublishedShiftDepartments(departments, t);
             }
 
-            var skills = shifts.Where(x => x.Skills.Count > 0).SelectMany(
+            var skills = shifts.Where(x => x.Skills?.Count > 0).SelectMany(
                 publishedShift =>
                     publishedShift.Skills.Select(skillId =>
                         new PublishedShiftSkill(skillId, publishedShift.Id))).ToList();
