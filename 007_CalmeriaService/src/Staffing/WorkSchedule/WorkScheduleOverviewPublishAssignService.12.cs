@@ -24,7 +24,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			
 			// Only rows where some day holds the original published shift are searched for its
 			// replacement entries.
-			foreach ( var assignedRow in overview.Rows.Where( row => row.Days.Any( day => day.Shifts.Any( shift =>
+			foreach ( var assignedRow in overview.Rows.Where( row => row.Days.Any( day => day.Shifts != null && day.Shifts.Any( shift =>
 			{
 				if ( !shift.IsOriginalShift )
 				{
@@ -34,7 +34,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				return shift.OverviewData?.PublishedShift?.Id == publishedShiftId;
 			} ) ) ) )
 			{
-				foreach ( var replacedDay in assignedRow.Days.Where( day => day.Shifts.Any( shift =>
+				foreach ( var replacedDay in assignedRow.Days.Where( day => day.Shifts != null && day.Shifts.Any( shift =>
 				{
 					if ( shift.IsReplacementShift )
 					{
@@ -73,7 +73,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 			// A row is kept only while at least one day still has a shift, including rows emptied
 			// by the removals above.
-			overview.Rows.RemoveAll( row => !row.Days.Any( day => day.Shifts.Any() ) );
+			overview.Rows.RemoveAll( row => !row.Days.Any( day => day.Shifts != null && day.Shifts.Any() ) );
 			return overview;
 		}
 	}
