@@ -409,7 +409,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                             ? d.Value.endDate == null || d.Value.endDate <= interval.ToDate.Value.Date
                             : d.Value.endDate.HasValue)
                         .ToDictionary(kv => kv.Key, kv =>
-                            new Tuple<DateTime, DateTime>(kv.Value.startDate.Value.Date, kv.Value.endDate.Value.Date)),
+                            new Tuple<DateTime, DateTime>(kv.Value.startDate?.Date ?? DateTime.MinValue,
+                                kv.Value.endDate?.Date ?? DateTime.MaxValue)),
                     PositionId = positionId,
                     AssignmentAllowed = true
                 };
@@ -428,9 +429,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     foreach (var dayKey in dayRow.Shifts.Select(s => new DateTime(s.Date.Year, s.Date.Month, s.Date.Day))
                                  .Distinct().ToList())
                     {
-                        // The shifts are chosen by position only, across the whole version row,
-                        // not by dayKey.
-                        var shifts = dayRow.Shifts.Where(s => s.PositionId == positionId).ToList();
+                        // The shifts are chosen by position and by dayKey within the version row.
+                        var shifts = dayRow.Shifts.Where(s => s.PositionId == positionId && s.Date.Date == dayKey).ToList();
 
                         //Remove possible conflict. This in case where we wish to change an authorised or ongoing shift that has been assigned with hours recorded. 
                         foreach (var shift in shifts.Where(s => s.RecordedPresenceTypeId.HasValue))
