@@ -122,6 +122,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var newRow = existingRow ??
                 new WorkScheduleRow
                 {
+                    PositionId = positionId,
                     Days = new List<WorkScheduleDay>()
                 };
 
@@ -201,7 +202,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Times from the placement are used only when the shift has no start. The end is
             // overwritten together with the start. Breaks are replaced only when the placement has
             // some.
-            if (shiftToAlter.Start is null)
+            if (shiftToAlter.Start is null && positionPlacement is not null)
             {
                 shiftToAlter.Start = positionPlacement.Start;
                 shiftToAlter.End = positionPlacement.End;
@@ -294,16 +295,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // several rows throw.
                 var currentEmployeeRow = GetWorkScheduleOverview(ignoreDeadline: false, hydrateOccupancy: false, singleDateTimeForFilter, t).Single();
 
-                // We used to create a new shift when the user clicks publish. This causes the clone to have the published shift comment as well.
-                // Therefor we must remove it before creating a new draft.
-                if (currentEmployeeRow.EmployeeId != null)
-                {
-                    // This clears the comment only for rows with an employee, so the fresh draft
-                    // does not inherit the published comment. The shift object is shared with the
-                    // notification entry, so the notification also gets a null comment.
-                    shiftWithDate.Shift.Comment = null;
-                }
-
                 var currentPositionName = currentEmployeeRow.PositionName ?? (currentEmployeeRow.PositionId is not null ?
                                                                             GetPosition(currentEmployeeRow.PositionId.ToInt(), null).Name : null);
 
@@ -324,10 +315,23 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
                 // Clearing ShiftId and PublishedShiftId detaches the draft copy from the published
-                // shift. The PublishedShiftForNotification added above holds this same object, so
-                // it now sees these nulls too.
-                shiftWithDate.Shift.ShiftId = null!;
-                shiftWithDate.Shift.PublishedShiftId = null;
+                // shift. The PublishedShiftForNotification added above keeps the published values.
+                var draftShift = newAssignedRow.Days.SelectMany(day => day.Shifts)
+                                                    .FirstOrDefault(s => s.ShiftId == shiftWithDate.Shift.ShiftId);
+                if (draftShift != null)
+                {
+                    // We used to create a new shift when the user clicks publish. This causes the clone to have the published shift comment as well.
+                    // Therefor we must remove it before creating a new draft.
+                    // This clears the comment only for rows with an employee, so the fresh draft
+                    // does not inherit the published comment.
+                    if (currentEmployeeRow.EmployeeId != null)
+                    {
+                        draftShift.Comment = null;
+                    }
+
+                    draftShift.ShiftId = null!;
+                    draftShift.PublishedShiftId = null;
+                }
 
                 var shiftType = shiftWithDate.Shift.Type?.ShiftType;
                 if (shiftType.HasValue)
@@ -407,7 +411,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         PositionPelrimex = new List<long> { positionId },
                     }).Any();
 
-                    if (positionHasManagerr == false)
+                    if (positionHasManagerr == false && departmentManagers.Any(dm => dm.PositionId == positionId) == false)
                     {
                         departmentManagers.Add(new DepartmentManagerCargo
                         {
