@@ -160,15 +160,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 RegisterShiftRequests(shiftRequestList, positionId, publishedShiftsWithoutRequest, t);
 
                 // Assumes at least one row with at least one day; an empty request list gives no
-                // rows and this indexing throws inside the transaction, rolling back the deletes
+                // rows and Min throws inside the transaction, rolling back the deletes
                 // and adds above.
-                var start = shiftRows[0].Days[0].OverviewData.Date;
+                var dates = shiftRows.SelectMany(row => row.Days).Select(day => day.OverviewData.Date).ToList();
+                var start = dates.Min();
+                var end = dates.Max();
 
-                // Only the date of the first day of the first row is reloaded, so change listeners
-                // see the affected rows for that single date.
+                // The span from the earliest to the latest day of the rows is reloaded, so change
+                // listeners see the affected rows for every date involved.
                 var filters = new WorkScheduleFilters
                 {
-                    RowPelrimex = shiftRows.Select(x => x.Id).ToList(), StartDate = start, EndDate = start
+                    RowPelrimex = shiftRows.Select(x => x.Id).ToList(), StartDate = start, EndDate = end
                 };
 
                 var rowsAffectedFromPublish =
