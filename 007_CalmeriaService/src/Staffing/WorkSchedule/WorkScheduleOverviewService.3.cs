@@ -201,10 +201,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
       {
          _auditLog ??= ReturnOrCreateInstanceFrom(t, i => new AuditLogRepository(i));
          _reportRepository ??= ReturnOrCreateInstanceFrom(t, i => new ReportRepository(i));
-         // The check is on EventsCreated, but the loops read OverviewEventsCreated and
-         // OverviewEventsChanged; an empty EventsCreated therefore also skips logging of changed
-         // entries.
-         if (schemeInfo.EventsCreated == null || schemeInfo.EventsCreated.Count == 0)
+         // Logging is skipped only when there are neither created nor changed entries.
+         if ((schemeInfo.EventsCreated == null || schemeInfo.EventsCreated.Count == 0) &&
+             (schemeInfo.OverviewEventsChanged == null || !schemeInfo.OverviewEventsChanged.Any()))
             return;
 
          foreach (var change in schemeInfo.OverviewEventsCreated)
