@@ -287,7 +287,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         // When no change exists for the date, for example a deleted day, both pelrimex
                         // become null.
                         day.OverviewData.SchemeId = change?.SchemeId;
-                        day.OverviewData.ProductionSchemeId = change?.SchemeId;
+                        day.OverviewData.ProductionSchemeId = change?.ProductionSchemeId;
                     }
                 });
             });
