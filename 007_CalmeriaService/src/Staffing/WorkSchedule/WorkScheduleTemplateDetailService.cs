@@ -86,8 +86,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // keeps only day 9. Rows left with no days are dropped by the Where that
                     // follows.
                     row.Days = row.Days.Where(day =>
-                        day.TemplateData.DayNr >= options.Filters.DayStartNr &&
-                        day.TemplateData.DayNr <= options.Filters.DayEndNr).ToList();
+                        (!options.Filters.DayStartNr.HasValue || day.TemplateData.DayNr >= options.Filters.DayStartNr.Value) &&
+                        (!options.Filters.DayEndNr.HasValue || day.TemplateData.DayNr <= options.Filters.DayEndNr.Value)).ToList();
                     return row;
                 }).Where(x => x.Days.Count > 0).ToList();
 
