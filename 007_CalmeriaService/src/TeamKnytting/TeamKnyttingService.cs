@@ -771,9 +771,9 @@ namespace Calmeria.Service.TeamKnytting
                 {
                     sortertListe.Add(tk);
                 }
-                // Ordering by process, then date, then start time places possible conflicts next
-                // to each other. Only neighbouring pairs are checked below, so this ordering is
-                // what makes that check enough.
+                // Ordering by process, then date, then start time lets each assignment be checked
+                // below against the earlier one on the same process that ends latest, which is
+                // enough to find every overlap.
                 sortertListe.Sort((tc1, tc2) =>
                 {
                     if (tc1.ProssesNr != tc2.ProssesNr)
@@ -798,10 +798,10 @@ namespace Calmeria.Service.TeamKnytting
                 {
                     if (forrige != null)
                     {
-                        // Only adjacent pairs within the same process are tested. Both members of
-                        // a failing pair are recorded under their TeamKnyttingId. The ContainsKey
-                        // guards let one assignment that clashes with both neighbours be added
-                        // only once.
+                        // Each assignment is tested against the earlier one on the same process
+                        // that ends latest. Both members of a failing pair are recorded under their
+                        // TeamKnyttingId. The ContainsKey guards let one assignment that clashes
+                        // more than once be added only once.
                         if (forrige.ProssesNr == tc.ProssesNr && !tc.ValiderMotForrige(forrige)) // Hvis teamknyttingene har samme prosess så sjekker vi mot hverandre, og henter ut alle overlappene.
                         {
                             // New incoming assignments have not been stored yet, so their
@@ -817,7 +817,10 @@ namespace Calmeria.Service.TeamKnytting
                             }
                         }
                     }
-                    forrige = tc;
+                    if (forrige == null || forrige.ProssesNr != tc.ProssesNr || SkiftSlutt(tc) > SkiftSlutt(forrige))
+                    {
+                        forrige = tc;
+                    }
                 }
             }
             catch (Exception ex)
@@ -915,6 +918,11 @@ namespace Calmeria.Service.TeamKnytting
                 }
             }
             _log.TraceExit();
+        }
+
+        private static DateTime SkiftSlutt(TeamKnyttingCargo tk)
+        {
+            return tk.Dato.AddDays(tk.SkiftTilDag).AddHours(tk.SkiftTilKl.Hour).AddMinutes(tk.SkiftTilKl.Minute).AddSeconds(tk.SkiftTilKl.Second);
         }
         #endregion Private methods
 
