@@ -294,10 +294,10 @@ namespace Calmeria.Service
                 {
                     employeeList = new List<long> { avvikCargo.AnsattNr };
                     // A deviation running past endDate is cut at endDate. Its start is raised to
-                    // today, because planned hours are only asked for from today on.
+                    // startDate, so only planned hours inside the range are counted.
                     if (avvikCargo.TilDato > endDate)
                     {
-                        DateTime fromDate = avvikCargo.FraDato <= DateTime.Today ? DateTime.Today : avvikCargo.FraDato;
+                        DateTime fromDate = avvikCargo.FraDato <= startDate ? startDate : avvikCargo.FraDato;
                         avvikEffectTotal += calcService.GetFuturePlannedHoursTotal(employeeList, fromDate, endDate, transactionHelper) * avvikCargo.AvvikVerdi / 100d;
                     }
                     else if (avvikCargo.FraDato > startDate)
@@ -319,11 +319,12 @@ namespace Calmeria.Service
                 {
                     employeeList = new List<long> { fravaerspcargo.AnsattNr };
                     // A planned absence counts its full planned hours, with no percentage. One
-                    // that runs past endDate is counted from startDate, not from its own start,
-                    // which differs from the deviation case above.
+                    // that runs past endDate is counted from the later of its own start and
+                    // startDate, as in the deviation case above.
                     if (fravaerspcargo.TilDato > endDate)
                     {
-                        leaveEffectTotal += calcService.GetFuturePlannedHoursTotal(employeeList, startDate, endDate, transactionHelper);
+                        DateTime fromDate = fravaerspcargo.FraDato <= startDate ? startDate : fravaerspcargo.FraDato;
+                        leaveEffectTotal += calcService.GetFuturePlannedHoursTotal(employeeList, fromDate, endDate, transactionHelper);
                     }
                     else if (fravaerspcargo.FraDato > startDate)
                     {
