@@ -121,7 +121,7 @@ namespace SupportLibrary.ApplikasjonsInnstillinger
         /// <summary>
         /// First (and usually only) rabbitmq server in the env.config file.
         /// </summary>
-        public Guid RabbitMqServerUuid => !string.IsNullOrEmpty(_rabbitmqserveruuid) ? Guid.Parse(_rabbitmqserveruuid) : Guid.Empty;
+        public Guid RabbitMqServerUuid => RabbitMqServerUuids.FirstOrDefault();
 
         /// <summary>
         /// All rabbitmq servers in the env.config file.
