@@ -52,10 +52,8 @@ namespace SupportLibrary.Configuration
 
 			if (existingConfigPath != null)
 			{
-				// Replace is case-sensitive, so a path ending in "Web.config" is left unchanged
-				// and the app config itself is opened.
-				existingConfigPath = existingConfigPath.Replace("web.config", "developer.config");
-				existingConfigPath = existingConfigPath.Replace("app.config", "developer.config");
+				// The developer config sits in the same folder as the app config, whatever that file is named.
+				existingConfigPath = Path.Combine(Path.GetDirectoryName(existingConfigPath), "developer.config");
 			}
 			else
 			{
