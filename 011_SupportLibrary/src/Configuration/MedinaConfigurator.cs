@@ -387,13 +387,20 @@ namespace SupportLibrary.Configuration
 
             /// <summary>
             /// Deletion also lands here. Configure then finds no file, only logs it, and still
-            /// throws if log4net is unconfigured, because log4netRequired defaults to true.
+            /// throws if log4net is unconfigured, because log4netRequired defaults to true; the handler logs that and goes on.
             /// </summary>
             private void ConfigureAndWatchHandler_OnChanged(object source, FileSystemEventArgs e)
             {
                 // this is necessary because changes are often detected before the writer has closed the file
                 Thread.Sleep(500);
-                MedinaConfigurator.Configure(m_configFile);
+                try
+                {
+                    MedinaConfigurator.Configure(m_configFile);
+                }
+                catch (Exception ex)
+                {
+                    LogLog.Error(null, "MedinaConfigurator: failed to reload config from file [" + m_configFile + "]", ex);
+                }
             }
 
             private void ConfigureAndWatchHandler_OnRenamed(object source, RenamedEventArgs e)
