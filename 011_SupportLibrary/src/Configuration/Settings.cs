@@ -199,6 +199,7 @@ namespace SupportLibrary.Configuration
             {
                 AbsencePlanContinuousOnly = AbsencePlanContinuousOnly,
                 CheckInternetAccess = CheckInternetAccess,
+                BaseUrl = BaseUrl,
                 DisableSignalR = DisableSignalR,
                 DisableValidation = DisableValidation,
                 ExperimentalPages = ExperimentalPages,
