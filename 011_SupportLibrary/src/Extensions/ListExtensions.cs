@@ -38,12 +38,15 @@ namespace SupportLibrary.Extensions
             var deletedRecords = new List<T>();
             var addedRecords = new List<T>();
 
-            // Only the both-empty case is short-circuited; if just one list is null, the queries
-            // below will throw.
+            // Only the both-empty case is short-circuited; if just one list is null, it is
+            // treated as empty below.
             if (originalList.IsNullOrEmpty() && updatedList.IsNullOrEmpty())
             {
                 return (deletedRecords, addedRecords);
             }
+
+            originalList = originalList ?? new List<T>();
+            updatedList = updatedList ?? new List<T>();
 
             deletedRecords = originalList
                 .Where(x => !updatedList.Any(y => areSame(x, y)))
