@@ -123,7 +123,7 @@ namespace SupportLibrary.Extensions
                     // setter or that have indexers.
                     var dateValue = (DateTime?)property.GetValue(obj, null);
 
-                    if (dateValue != null)
+                    if (dateValue != null && property.CanWrite)
                     {
                         DateTime? dateValueWithKindUtc = DateTime.SpecifyKind(dateValue.Value, DateTimeKind.Utc);
                         // Setting null first appears to be there for DateTime? properties; for a
