@@ -121,7 +121,7 @@ public static class CargoIntervalSplitter
             new TimeRange(itemStarts, itemEnds, false)
         };
         TimePeriodCollection needlesCollectionToRemove = new(intervals
-            .Select(x => new TimeRange(x.Start, x.End.Date.AddDays(1), false)));
+            .Select(x => new TimeRange(x.Start, x.End.Date == DateTime.MaxValue.Date ? DateTime.MaxValue : x.End.Date.AddDays(1), false)));
 
         return new TimePeriodSubtractor<TimeRange>()
             .SubtractPeriods(allPeriodsInHaystack, needlesCollectionToRemove)
