@@ -77,11 +77,11 @@ namespace SupportLibrary.Logging
     }
 
     public static ITraceLog Exists( string name ) {
-      return LogManager.Exists( Init(Assembly.GetCallingAssembly()), name ) as ITraceLog;
+      return (LogManager.Exists( Init(Assembly.GetCallingAssembly()), name ) as LoggerWrapperImpl)?.Logger as ITraceLog;
     }
 
     public static ITraceLog[ ] GetCurrentLoggers( ) {
-      return LogManager.GetCurrentLoggers( Init(Assembly.GetCallingAssembly()) ) as ITraceLog[ ];
+      return Array.ConvertAll<ILog, ITraceLog>( LogManager.GetCurrentLoggers( Init(Assembly.GetCallingAssembly()) ), l => ((LoggerWrapperImpl) l).Logger as ITraceLog );
     }
 
     public static ITraceLog GetLogger( string name ) {
