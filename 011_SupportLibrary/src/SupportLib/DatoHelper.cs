@@ -318,8 +318,12 @@ namespace SupportLibrary.SupportLib
         public static DateTime GetNextDateThatMatchesWeekDay(DayOfWeek weekDay, DateTime date, int interval)
         {
             var nextDateMatchingRequest = date;
-            // Never ends if interval is a multiple of 7, including 0, and the start day does not
+            // Throws if interval is a multiple of 7, including 0, and the start day does not
             // already match.
+            if (interval % 7 == 0 && nextDateMatchingRequest.DayOfWeek != weekDay)
+            {
+                throw new ArgumentException("No date with the wanted weekday can be reached with this interval.", "interval");
+            }
             while (nextDateMatchingRequest.DayOfWeek != weekDay)
             {
                 nextDateMatchingRequest = nextDateMatchingRequest.AddDays(interval);
@@ -404,9 +408,9 @@ namespace SupportLibrary.SupportLib
         public static DateTime GetNextBirthday(DateTime birthday, DateTime currentDate)
         {
             // AddYears moves 29 Feb to 28 Feb in years that are not leap years. The comparison
-            // uses times too, so a birthday earlier the same day counts as passed.
+            // uses dates only, so a birthday on the same day has not passed.
             var nextBirthday = birthday.AddYears(currentDate.Year - birthday.Year);
-            if (nextBirthday < currentDate)
+            if (nextBirthday.Date < currentDate.Date)
             {
                 nextBirthday = nextBirthday.AddYears(1);
             }
