@@ -75,5 +75,43 @@ namespace Backend.Tests.Service.Fravaer
             Assert.Equal(4, calculated.UpdatedEmployeeCargo.VacationTaken);
             Assert.Equal(21, calculated.UpdatedEmployeeCargo.VacationRemaining);
         }
+
+        [Fact]
+        public void TwoAbsenceCodesOnTheSameDaysGiveOneAbsenceEach()
+        {
+            // Half a day of code 20 and half a day of code 21 on each day, Monday to Wednesday.
+            var results = new List<DagligResultatTabellCargo>();
+            for (var date = new DateTime(2024, 6, 3); date <= new DateTime(2024, 6, 5); date = date.AddDays(1))
+            {
+                results.Add(Day(date, 1020, 3.75, 0.5));
+                results.Add(Day(date, 1021, 3.75, 0.5));
+            }
+            var settings = new List<WtSystemCargo>
+            {
+                new WtSystemCargo(wtSystemNokkelEnum.ferie_kode, VacationCode.ToString()),
+                new WtSystemCargo(wtSystemNokkelEnum.ferie_aar_start, "101")
+            };
+            var agreement = new Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo>
+            {
+                { EgenmeldingsTypeEnum.Standard, new AbsenceCheckCargo { EmployerPeriod = 16 } }
+            };
+            var employee = new EmployeeCargo { VacationCountedInDays = true, VacationAllowanceCurrent = 25 };
+
+            var calculated = new NorwegianAbsenceCalculation(new List<AnsattPlanlagtFravaerCargo>(), results,
+                new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(), settings, agreement, new RelationCargoList<HolidaysCargo>(),
+                new Dictionary<long, GeneriskIdOgVerdiListe<DateTime, double>>(), employee,
+                new List<VacationHoursBalanceCargo>(), new List<VacationHoursBalanceCargo>(),
+                new List<DagligResultatTabellCargo>(), new List<int>(), new List<int>(),
+                new DateTime(2024, 6, 30)).CalculateAbsence();
+
+            var absences = calculated.CalculatedResultsList.OrderBy(x => x.FravaerskodeNr).ToList();
+            Assert.Equal(new[] { 20, 21 }, absences.Select(x => x.FravaerskodeNr));
+            Assert.All(absences, x =>
+            {
+                Assert.Equal(new DateTime(2024, 6, 3), x.FravaerFraDato);
+                Assert.Equal(new DateTime(2024, 6, 5), x.FravaerTilDato);
+                Assert.Equal(1.5, x.AntallFravDager);
+            });
+        }
     }
 }
