@@ -572,13 +572,13 @@ namespace Calmeria.Service.Grunndata
             Log.TraceEntry(transaction);
             KategoriListe kategoriListe;
             var t = DataHelper.GetTransactionObject(transaction);
+            var curr = Thread.CurrentThread.CurrentUICulture;
             try
             {
                 // Throws CultureNotFoundException for an unknown code, and a null code throws
                 // ArgumentNullException; either aborts an owned transaction and rethrows.
                 var c = new CultureInfo(spraakKode);
-                // Sets the UI culture of the calling thread, and it stays set after this method
-                // returns, so later resource lookups on this thread use it too.
+                // Sets the UI culture of the calling thread until the finally block restores it.
                 Thread.CurrentThread.CurrentUICulture = c;
 
                 kategoriListe = GrunndataSqlDb.ListKategorierAlle(t);
@@ -604,6 +604,7 @@ namespace Calmeria.Service.Grunndata
             }
             finally
             {
+                Thread.CurrentThread.CurrentUICulture = curr;
                 if (transaction == null)
                     t.FinalizeTransaction();
             }
