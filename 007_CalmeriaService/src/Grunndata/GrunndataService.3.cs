@@ -35,11 +35,12 @@ namespace Calmeria.Service.Grunndata
         {
             Log.TraceEntry(transaction);
             var th = DataHelper.GetTransactionObject(transaction);
+            var curr = Thread.CurrentThread.CurrentUICulture;
             try
             {
                 // Sets the UI culture on the current thread, so the localized names looked up
                 // below follow the requested language. An unknown culture name throws here, before
-                // any data is read. The culture stays set on the thread after the call returns.
+                // any data is read. The finally block restores the thread's culture.
                 var ci = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = ci;
 
@@ -287,6 +288,7 @@ namespace Calmeria.Service.Grunndata
             }
             finally
             {
+                Thread.CurrentThread.CurrentUICulture = curr;
                 if (transaction == null)
                     th.FinalizeTransaction();
             }
