@@ -530,13 +530,14 @@ namespace Calmeria.Service.Grunndata {
             Log.TraceEntry(new object[] { transaction });
             ITransactionHelper trans = DataHelper.GetTransactionObject(transaction);
             GeneriskIdOgCargoListe<int, MinMaksCargo> ret;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 // An unknown language code makes the CultureInfo constructor throw. Here that is
                 // logged and rethrown.
                 CultureInfo culture = new CultureInfo(spraakKode);
                 // Setting the thread's UI culture makes the WinTid resource lookups below return
-                // text in the requested language. The setting stays on the thread after the method
-                // returns.
+                // text in the requested language. The finally block restores the thread's
+                // culture.
                 Thread.CurrentThread.CurrentUICulture = culture;
                 ret = GrunndataSqlDb.ListMinMaks(trans);
                 Dictionary<int, MinMaksCargo> minMaksListe = new Dictionary<int, MinMaksCargo>();
@@ -558,6 +559,7 @@ namespace Calmeria.Service.Grunndata {
                 }
                 throw;
             } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
                 if (transaction == null) {
                     trans.FinalizeTransaction();
                 }
@@ -647,6 +649,7 @@ namespace Calmeria.Service.Grunndata {
         /// </summary>
         public GeneriskIdOgVerdiListe<int, string> ListOppdateringsmetodeKostnadsted(string spraakKode) {
             GeneriskIdOgVerdiListe<int, string> ret = null;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -659,6 +662,8 @@ namespace Calmeria.Service.Grunndata {
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
+            } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(ret);
             return ret;
@@ -669,6 +674,7 @@ namespace Calmeria.Service.Grunndata {
         /// </summary>
         public GeneriskIdOgVerdiListe<int, string> ListOppdateringsmetodeProduksjon(string spraakKode) {
             GeneriskIdOgVerdiListe<int, string> ret = null;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -679,6 +685,8 @@ namespace Calmeria.Service.Grunndata {
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
+            } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(ret);
             return ret;
@@ -690,6 +698,7 @@ namespace Calmeria.Service.Grunndata {
         /// </summary>
         public GeneriskIdOgVerdiListe<int, string> ListOppdateringsmetodeTillegg(string spraakKode) {
             GeneriskIdOgVerdiListe<int, string> ret = null;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -699,6 +708,8 @@ namespace Calmeria.Service.Grunndata {
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
+            } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(ret);
             return ret;
@@ -709,6 +720,7 @@ namespace Calmeria.Service.Grunndata {
         /// </summary>
         public GeneriskIdOgVerdiListe<int, string> ListOppdateringsmetodeSum(string spraakKode) {
             GeneriskIdOgVerdiListe<int, string> ret = null;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -718,6 +730,8 @@ namespace Calmeria.Service.Grunndata {
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av oppdateringsmetode", ex);
+            } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(ret);
             return ret;
@@ -729,6 +743,7 @@ namespace Calmeria.Service.Grunndata {
         /// </summary>
         public GeneriskIdOgVerdiListe<int, string> ListResultatOverOppmote(string spraakKode) {
             GeneriskIdOgVerdiListe<int, string> ret = null;
+            CultureInfo curr = Thread.CurrentThread.CurrentUICulture;
             try {
                 CultureInfo culture = new CultureInfo(spraakKode);
                 Thread.CurrentThread.CurrentUICulture = culture;
@@ -738,6 +753,8 @@ namespace Calmeria.Service.Grunndata {
                 });
             } catch (Exception ex) {
                 Log.TraceCatch("En feil oppsto ved henting av resultat over oppmøte", ex);
+            } finally {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(ret);
             return ret;
