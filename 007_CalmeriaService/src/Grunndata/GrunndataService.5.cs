@@ -24,6 +24,7 @@ namespace Calmeria.Service.Grunndata
         public GeneriskIdOgVerdiListe<int, string> ListCategoryTypes(string spraakKode)
         {
             GeneriskIdOgVerdiListe<int, string> retval = null;
+            var curr = Thread.CurrentThread.CurrentUICulture;
 
             try
             {
@@ -32,8 +33,7 @@ namespace Calmeria.Service.Grunndata
                 // raised.
                 var culture = new CultureInfo(spraakKode);
                 // The resource strings below are read in the UI culture of the current thread.
-                // This line changes that culture for the rest of the thread's work, and it is not
-                // restored afterwards.
+                // This line changes that culture until the finally block restores it.
                 Thread.CurrentThread.CurrentUICulture = culture;
                 // The keys are the enum members' hash codes, which for an int-based enum equal
                 // their numeric values.
@@ -50,6 +50,10 @@ namespace Calmeria.Service.Grunndata
                 // Errors are swallowed here, unlike in the other methods, so callers have to
                 // handle a null result.
                 Log.TraceCatch("En feil oppsto ved henting av kategori typer", ex);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = curr;
             }
             Log.TraceExit(retval);
             return retval;
