@@ -202,12 +202,13 @@ namespace Calmeria.Service.Integration.Import.Employee
             EmployeeImportCalendarListSetting wageGroupMatchSettings = grunndataService.GetEmployeeImportWagegroupSetting(transaction);
             EmployeeImportCalendarListSetting costCenterMatchSettings = grunndataService.GetEmployeeImportCostCenterSetting(transaction);
 
-            // This maps each external employee id to the internal employee id. ToDictionary throws
-            // if two employees share the same external id, so that id must be unique across all
-            // listed employees for the import to start.
+            // This maps each external employee id to the internal employee id. Employees without
+            // an external id are skipped, and when several share one the first is used.
             Dictionary<long, int> synkrentIdAndEmployeeId = new EmployeeService()
                 .ListEmployees(transaction)
-                .ToDictionary(x => x.ExternalEmployeeId, x => x.EmployeeId);
+                .Where(x => x.ExternalEmployeeId != long.MinValue)
+                .GroupBy(x => x.ExternalEmployeeId)
+                .ToDictionary(g => g.Key, g => g.First().EmployeeId);
 
             // The constructor takes these values by position, so the argument order must match its
             // parameter order exactly.
