@@ -22,10 +22,12 @@ namespace Calmeria.Service.Integration.Import.Job
             var pfeltMomssatser = jobService.ListPfelt( PfeltTypeEnum.pfelt3 ).ToDictionary( x => x.Value.Nr, x => x.Value );
             var pfeltInnleiePrisTyper = jobService.ListPfelt( PfeltTypeEnum.pfelt4 ).ToDictionary( x => x.Value.Nr, x => x.Value );
             var pfeltUtleieKostnadstyper = jobService.ListPfelt( PfeltTypeEnum.pfelt5 ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            // Maps external employee numbers to internal pelrimex; a duplicate or null external id
-            // makes ToDictionary throw and stops the whole support load.
+            // Maps external employee numbers to internal pelrimex; employees without an external id
+            // are skipped, and when several share one the first is used.
             var employees = employeeService.ListEmployees()
-                .ToDictionary( x => x.ExternalEmployeeId, x => x.EmployeeId );
+                .Where( x => x.ExternalEmployeeId != long.MinValue )
+                .GroupBy( x => x.ExternalEmployeeId )
+                .ToDictionary( g => g.Key, g => g.First().EmployeeId );
             // Constructor order matters: contract, line, VAT, hire-in price, rental cost types,
             // then employees.
             var support = new JobImportSupportData( pfeltKontraktstyper, pfeltKontraktlinjestyper, pfeltMomssatser, pfeltInnleiePrisTyper, pfeltUtleieKostnadstyper, employees );
