@@ -263,6 +263,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 Logingformat("", " Error occured while Organization Unit Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
+                isValid = false;
             }
             Log.TraceExit(isValid);
             return isValid;
@@ -663,6 +664,7 @@ namespace Calmeria.Service.Integration.Import
             {
                 Logingformat("", " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                 Log.TraceCatch(ex);
+                isValid = false;
             }
             Log.TraceExit(isValid);
             return isValid;
