@@ -12,6 +12,7 @@ using Calmeria.Cargo.Person;
 using Calmeria.Service.Integration.Import;
 using Calmeria.Service.Integration.Import.Employee;
 using SupportLibrary.Exceptions;
+using SupportLibrary.SupportLib;
 using Xunit;
 
 namespace Backend.Tests.Service.Integration
@@ -137,6 +138,29 @@ namespace Backend.Tests.Service.Integration
 
             Assert.Equal(2, fix(EmployeeImportCalendarListSetting.Overwrite).AnsattKalenderList.Single().Second);
             Assert.Equal(1, fix(EmployeeImportCalendarListSetting.Ignore).AnsattKalenderList.Single().Second);
+        }
+
+        [Fact]
+        public void ANewMainCostCenterLeavesASecondaryCostCenterAlone()
+        {
+            var open = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+            Func<EmployeeImportCalendarListSetting, EmployeePositionCargoWithRelations> fix = setting =>
+            {
+                var position = new EmployeePositionCargoWithRelations(17, new DateTime(2026, 1, 1)) { IsNew = false };
+                position.AnsattKostnadsStedList.Add(new AnsattKstedCargo(17, 200, new DateTime(2026, 1, 1), open, 1));
+                position.AnsattKostnadsStedList.Add(new AnsattKstedCargo { KstedNr = 100, KstedFraDato = new DateTime(2026, 3, 1), KstedTilDato = open, KstedType = 0 });
+                var supportData = new EmployeeImportSupportData(null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                    false, false, false, false, false, false, null, setting, setting, setting, null);
+                EmployeeImportHelper.FixDatesOnEmployeeCalendarWageGroupAndFixedOverTime(new EmployeeCargo(), position, supportData);
+                return position;
+            };
+
+            foreach (var setting in new[] { EmployeeImportCalendarListSetting.Default, EmployeeImportCalendarListSetting.Overwrite })
+            {
+                var position = fix(setting);
+                Assert.Equal(2, position.AnsattKostnadsStedList.Count);
+                Assert.Equal(open, position.AnsattKostnadsStedList.Single(x => x.KstedType == 1).KstedTilDato);
+            }
         }
 
         [Fact]
