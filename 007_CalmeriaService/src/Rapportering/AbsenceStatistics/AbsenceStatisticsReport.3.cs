@@ -95,16 +95,12 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
 
                     if (absencePeriod.End > interval.End)
                     {
-                        foreach (var absenceAfterReportingPeriod in nonSickCodesForEmployees.Where(x =>
-                            x.FravaerTilDato > interval.End))
-                        {
-                            sumAfterReportingPeriod += AdjustSumHours(positionsInGroup,
-                                new DateTimeInterval(interval.End.AddDays(1),
-                                    absenceAfterReportingPeriod.FravaerTilDato), new List<int>
-                                {
-                                    currentAbsenceCode
-                                }, transaction);
-                        }
+                        sumAfterReportingPeriod = AdjustSumHours(positionsInGroup,
+                            new DateTimeInterval(interval.End.AddDays(1),
+                                absencePeriod.End), new List<int>
+                            {
+                                currentAbsenceCode
+                            }, transaction);
                     }
 
                     // This leaves the in-period hours. For example, 40 total hours minus 8 before
