@@ -81,7 +81,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 var frc = ReportCargo as FravaersStatistikkCargo;
 
                 // Department names are matched back to their ids as the firm names are above.
-                var departmentNameIdMap = frc.AvdelingListe.KeyValueDictionary.ToDictionary(x => x.Value.ToLowerInvariant().Trim(), x => x.Key);
+                var departmentNameIdMap = frc.AvdelingListe.KeyValueDictionary.GroupBy(x => x.Value.ToLowerInvariant().Trim()).ToDictionary(g => g.Key, g => g.First().Key);
 
                 var result = new List<AbsenceStatisticsDepartmentResult>();
                 var dataMap = GenerateDataMap(userId, selectedDepartments, start, end, t);
