@@ -407,7 +407,14 @@ namespace SupportLibrary.Configuration
             {
                 // this is necessary because changes are often detected before the writer has closed the file
                 Thread.Sleep(500);
-                MedinaConfigurator.Configure(m_configFile);
+                try
+                {
+                    MedinaConfigurator.Configure(m_configFile);
+                }
+                catch (Exception ex)
+                {
+                    LogLog.Error(null, "MedinaConfigurator: failed to reload config from file [" + m_configFile + "]", ex);
+                }
             }
 
             #endregion Private Instance Methods
