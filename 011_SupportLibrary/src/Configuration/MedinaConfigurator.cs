@@ -387,7 +387,8 @@ namespace SupportLibrary.Configuration
 
             /// <summary>
             /// Deletion also lands here. Configure then finds no file, only logs it, and still
-            /// throws if log4net is unconfigured, because log4netRequired defaults to true; the handler logs that and goes on.
+            /// throws if log4net is unconfigured, because log4netRequired defaults to true; the
+            /// handler logs that and goes on.
             /// </summary>
             private void ConfigureAndWatchHandler_OnChanged(object source, FileSystemEventArgs e)
             {
@@ -405,16 +406,8 @@ namespace SupportLibrary.Configuration
 
             private void ConfigureAndWatchHandler_OnRenamed(object source, RenamedEventArgs e)
             {
-                // this is necessary because changes are often detected before the writer has closed the file
-                Thread.Sleep(500);
-                try
-                {
-                    MedinaConfigurator.Configure(m_configFile);
-                }
-                catch (Exception ex)
-                {
-                    LogLog.Error(null, "MedinaConfigurator: failed to reload config from file [" + m_configFile + "]", ex);
-                }
+                // A rename is reloaded in the same way as a change.
+                ConfigureAndWatchHandler_OnChanged(source, e);
             }
 
             #endregion Private Instance Methods
