@@ -181,7 +181,6 @@ namespace Calmeria.Service {
                 // transaction opened above is finalized exactly once.
                 transaction.FinalizeTransaction();
             }
-            return null;
         }
         /// <summary>
         /// Henter rapport fra et sett med parametere
