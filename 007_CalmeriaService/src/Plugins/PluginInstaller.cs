@@ -47,27 +47,27 @@ namespace Calmeria.Service.Plugins
             // An assembly is ignored when any one of these prefixes matches its full name.
             var filters = new List<Func<Assembly, bool>>
                 {
-                    AssemblyStartsWith1,
-                    AssemblyStartsWith2,
-                    AssemblyStartsWith3,
-                    AssemblyStartsWith4,
-                    AssemblyStartsWith5,
-                    AssemblyStartsWith6,
-                    AssemblyStartsWith7,
-                    AssemblyStartsWith8
+                    IsMicrosoftAssembly,
+                    IsSystemNamespaceAssembly,
+                    IsSystemAssembly,
+                    IsExtUnitTestAssembly,
+                    IsMscorlib,
+                    IsVsTestAssembly,
+                    IsCodeRushAssembly,
+                    IsIbexAssembly
                 };
             return filters.Any(f => f(assembly));
 
-            bool AssemblyStartsWith1(Assembly asm) => AssemblyStartsWith(asm, "Microsoft.");
-            bool AssemblyStartsWith2(Assembly asm) => AssemblyStartsWith(asm, "System.");
+            bool IsMicrosoftAssembly(Assembly asm) => AssemblyStartsWith(asm, "Microsoft.");
+            bool IsSystemNamespaceAssembly(Assembly asm) => AssemblyStartsWith(asm, "System.");
             // The comma matches only the assembly named exactly "System", which the "System."
             // prefix does not catch.
-            bool AssemblyStartsWith3(Assembly asm) => AssemblyStartsWith(asm, "System,");
-            bool AssemblyStartsWith4(Assembly asm) => AssemblyStartsWith(asm, "CR_ExtUnitTest");
-            bool AssemblyStartsWith5(Assembly asm) => AssemblyStartsWith(asm, "mscorlib,");
-            bool AssemblyStartsWith6(Assembly asm) => AssemblyStartsWith(asm, "CR_VSTest");
-            bool AssemblyStartsWith7(Assembly asm) => AssemblyStartsWith(asm, "DevExpress.CodeRush");
-            bool AssemblyStartsWith8(Assembly asm) => AssemblyStartsWith(asm, "ibex11");
+            bool IsSystemAssembly(Assembly asm) => AssemblyStartsWith(asm, "System,");
+            bool IsExtUnitTestAssembly(Assembly asm) => AssemblyStartsWith(asm, "CR_ExtUnitTest");
+            bool IsMscorlib(Assembly asm) => AssemblyStartsWith(asm, "mscorlib,");
+            bool IsVsTestAssembly(Assembly asm) => AssemblyStartsWith(asm, "CR_VSTest");
+            bool IsCodeRushAssembly(Assembly asm) => AssemblyStartsWith(asm, "DevExpress.CodeRush");
+            bool IsIbexAssembly(Assembly asm) => AssemblyStartsWith(asm, "ibex11");
         }
 
         private bool AssemblyStartsWith(Assembly assembly, string name)
