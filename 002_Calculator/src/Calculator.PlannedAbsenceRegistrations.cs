@@ -201,7 +201,7 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
         /// We also need to check if there is a partly sick leave defect with a future absence code set (if real sick leave is registered inside the defect).
         /// 2) IF THE surrounding methods got the last used absence code from the previous day, and we are using a planned absence code, lastUsedAbsenceCodeId is 
         /// zeroed out, to prevent the absence zones to be forced outside of the planned absence and extra registrations created.
-        /// (RETTIGHETACORE-532) yesterdayPlannedAbsenceCodeId - This is used in ArtificialRegistrationCreator and the value is assigned to FraFravKode
+        /// yesterdayPlannedAbsenceCodeId - This is used in ArtificialRegistrationCreator and the value is assigned to FraFravKode
         /// </summary>
         private void AdjustLastUsedAbsenceCodeFromPreviousDay(ref int lastUsedAbsenceCodeId, out int yesterdayPlannedAbsenceCodeId)
         {
@@ -642,7 +642,7 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
         #region Helper methods
 
         /// <summary>
-        /// (RETTIGHETACORE-774) Checks if last registration on the previous day was an OUT,
+        /// Checks if last registration on the previous day was an OUT,
         /// which is indicated with the last absencecode being 2 instead of 0.
         /// </summary>
         /// <returns></returns>
@@ -659,7 +659,7 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
         }
 
         /// <summary>
-        /// (RETTIGHETACORE-1623) Checks if the day has any part-day planned absences (not all-day absences)
+        /// Checks if the day has any part-day planned absences (not all-day absences)
         /// that occur after the given time. This is used to prevent CalculateEndDate from using PlannedAbsenceEnd
         /// as the granted time when the last registration is followed by another part-day planned absence.
         /// </summary>
