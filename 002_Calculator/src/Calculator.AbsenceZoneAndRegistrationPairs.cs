@@ -171,30 +171,29 @@ namespace Calculator
 				{
 					GetValuesFromYesterday();
 				}
-				// Despite the name, this holds today's stored record for the calculation date.
 				KeyValuePair<DateTime, AnsattDatoCargo> todaysData = _positionData.AnsattDatoListe.FirstOrDefault(x => x.Value.Dato == BerDato);
-				AnsattDatoCargo yesterdaysData = todaysData.Value;
-				if (yesterdaysData != null)
+				AnsattDatoCargo todaysValues = todaysData.Value;
+				if (todaysValues != null)
 				{
 					Log.Debug(String.Format("Ansatt_dato found for PositionId: {0} on date: {1}.", PositionId, BerDato));
 					// An approved date is not fully recalculated; its stored daily results are
 					// copied into the output instead.
-					if (yesterdaysData.Godkjent > 0)
+					if (todaysValues.Godkjent > 0)
 					{
-						Log.Debug(String.Format("Calculation date {0} is approved. Approval level: {1}. PositionId {2}", BerDato, yesterdaysData.Godkjent, PositionId));
+						Log.Debug(String.Format("Calculation date {0} is approved. Approval level: {1}. PositionId {2}", BerDato, todaysValues.Godkjent, PositionId));
 						this._completelyCalculateThisDate = false;
 
-						KeyValuePair<DateTime, List<DagligResultatTabellCargo>> yesterdaysResultaterForAnsatt = _positionData.DagligResultatListe.FirstOrDefault(x => x.Key == BerDato);
+						KeyValuePair<DateTime, List<DagligResultatTabellCargo>> todaysResultaterForAnsatt = _positionData.DagligResultatListe.FirstOrDefault(x => x.Key == BerDato);
 						// FirstOrDefault returns a default pair when none is found, so the key is
 						// compared to tell a real match from the default.
-						if (yesterdaysResultaterForAnsatt.Key == BerDato)
+						if (todaysResultaterForAnsatt.Key == BerDato)
 						{
-							_results.DagligResultat.AddRange(yesterdaysResultaterForAnsatt.Value);
+							_results.DagligResultat.AddRange(todaysResultaterForAnsatt.Value);
 						}
 					}
 					else
 					{
-						_results.AnsattDatoListe.Add(yesterdaysData);
+						_results.AnsattDatoListe.Add(todaysValues);
 					}
 				}
 				else
@@ -261,16 +260,16 @@ namespace Calculator
 		/// <returns>True if the register is to be considered to be within the absence zone</returns>
 		private bool uof_erIFravaerSonen(DateTime timePoint)
 		{
-			bool isInReportingPeriod = false;
+			bool isInAbsenceZone = false;
 			GetAbsenceZone(false, out DateTime zoneStart, out DateTime zoneEnd);
 			// Both bounds are exclusive; a time exactly at the zone start or end counts as
 			// outside.
 			if (timePoint > zoneStart && timePoint < zoneEnd)
 			{
-				isInReportingPeriod = true;
+				isInAbsenceZone = true;
 			}
 
-			return isInReportingPeriod;
+			return isInAbsenceZone;
 		}
 
 		private CalculationStaticCargo HentFravsoneStart(bool prod)
