@@ -555,7 +555,7 @@ namespace Calculator
 
             if (resultInMinForSumCategory > 0)
             {
-                CreateAttendanceResult(99, resultInMinForSumCategory,
+                CreateAttendanceResult(CalculatorConstants.Category99_SumOvertime, resultInMinForSumCategory,
                     oppdatMonst, oppdatKsted, kstedNr, oppdatProd, jobbNr);
             }
         }
@@ -576,7 +576,7 @@ namespace Calculator
 
             if (resultInMinForSumCategory > 0)
             {
-                CreateAttendanceResult(98, resultInMinForSumCategory,
+                CreateAttendanceResult(CalculatorConstants.Category98_SumTime, resultInMinForSumCategory,
                     oppdatMonst, oppdatKsted, kstedNr, oppdatProd, jobbNr);
             }
         }
@@ -598,7 +598,7 @@ namespace Calculator
 
             if (resultInMinForSumCategory > 0)
             {
-                CreateAttendanceResult(96, resultInMinForSumCategory,
+                CreateAttendanceResult(CalculatorConstants.Category96_SumOvertimeReal, resultInMinForSumCategory,
                     oppdatMonst, oppdatKsted, kstedNr, oppdatProd, jobbNr);
             }
         }
@@ -620,7 +620,7 @@ namespace Calculator
 
             if (resultInMinForSumCategory > 0)
             {
-                CreateAttendanceResult(95, resultInMinForSumCategory,
+                CreateAttendanceResult(CalculatorConstants.Category95_SumTimeReal, resultInMinForSumCategory,
                     oppdatMonst, oppdatKsted, kstedNr, oppdatProd, jobbNr);
             }
         }

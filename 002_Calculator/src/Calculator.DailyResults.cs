@@ -924,19 +924,19 @@ namespace Calculator
                         CreateDailyResultEntry(0, fastKat, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                         if (otKodeCargo.OppdatSumOt == 1)
                         {
-                            CreateDailyResultEntry(0, 99, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                            CreateDailyResultEntry(0, CalculatorConstants.Category99_SumOvertime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                         }
                         if (otKodeCargo.OppdatSumTid == 1)
                         {
-                            CreateDailyResultEntry(0, 98, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                            CreateDailyResultEntry(0, CalculatorConstants.Category98_SumTime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                         }
                         if (otKodeCargo.OppdatSumOtReell == 1)
                         {
-                            CreateDailyResultEntry(0, 96, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                            CreateDailyResultEntry(0, CalculatorConstants.Category96_SumOvertimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                         }
                         if (otKodeCargo.OppdatSumTidReell == 1)
                         {
-                            CreateDailyResultEntry(0, 95, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                            CreateDailyResultEntry(0, CalculatorConstants.Category95_SumTimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                         }
                     }
 
@@ -953,19 +953,19 @@ namespace Calculator
                             CreateDailyResultEntry(stemplingsKoststed, fastKat, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             if (otKodeCargo.OppdatSumOt == 1)
                             {
-                                CreateDailyResultEntry(stemplingsKoststed, 99, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(stemplingsKoststed, CalculatorConstants.Category99_SumOvertime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumTid == 1)
                             {
-                                CreateDailyResultEntry(stemplingsKoststed, 98, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(stemplingsKoststed, CalculatorConstants.Category98_SumTime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumOtReell == 1)
                             {
-                                CreateDailyResultEntry(stemplingsKoststed, 96, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(stemplingsKoststed, CalculatorConstants.Category96_SumOvertimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumTidReell == 1)
                             {
-                                CreateDailyResultEntry(stemplingsKoststed, 95, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(stemplingsKoststed, CalculatorConstants.Category95_SumTimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                         }
                     }
@@ -981,19 +981,19 @@ namespace Calculator
                             CreateDailyResultEntry(produksjonsStemplingsKoststed, fastKat, otAvtalt/60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             if (otKodeCargo.OppdatSumOt == 1)
                             {
-                                CreateDailyResultEntry(produksjonsStemplingsKoststed, 99, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(produksjonsStemplingsKoststed, CalculatorConstants.Category99_SumOvertime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumTid == 1)
                             {
-                                CreateDailyResultEntry(produksjonsStemplingsKoststed, 98, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(produksjonsStemplingsKoststed, CalculatorConstants.Category98_SumTime, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumOtReell == 1)
                             {
-                                CreateDailyResultEntry(produksjonsStemplingsKoststed, 96, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(produksjonsStemplingsKoststed, CalculatorConstants.Category96_SumOvertimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                             if (otKodeCargo.OppdatSumTidReell == 1)
                             {
-                                CreateDailyResultEntry(produksjonsStemplingsKoststed, 95, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
+                                CreateDailyResultEntry(produksjonsStemplingsKoststed, CalculatorConstants.Category95_SumTimeReal, otAvtalt / 60d, otAvtalt, false, 0, 0, false, false, int.MinValue, _results);
                             }
                         }
                     }
