@@ -43,7 +43,7 @@ namespace Calculator
 
 						// Schema time for category 67 is added only when the date has no category
 						// 67 result yet, so recalculation does not duplicate it.
-						if (!this._positionData.DagligResultatListe.ContainsKey(date) || this._positionData.DagligResultatListe[date].TrueForAll(x => x.KategoriNr != 67))
+						if (!this._positionData.DagligResultatListe.ContainsKey(date) || this._positionData.DagligResultatListe[date].TrueForAll(x => x.KategoriNr != CalculatorConstants.Category67_SchemeTime))
 						{
 							this.LeggTilSkjematidKat67(this._musteringSchemeNumber,results);
 						}

@@ -616,7 +616,7 @@ namespace Calculator
 				{
 					// When only treatment days apply, the employer period is fixed at 12 days, and
 					// day 12 closes it.
-					employerPeriod = 12;
+					employerPeriod = CalculatorConstants.TreatmentDayPeriod;
 				}
 
 				if (_sickDayNumber <= employerPeriod && !_employerPeriodeEnded)
@@ -625,20 +625,20 @@ namespace Calculator
 					{
 						// 70 selects help categories inside the employer period, and 71 selects
 						// those outside it.
-						CreateEntiresForHelpCategoriesInStempParTemp(70);
+						CreateEntiresForHelpCategoriesInStempParTemp(CalculatorConstants.Category70_InsideEmployerPeriod);
 					}
 				}
 				else
 				{
 					if(_usesHelpCategoryForOutsideEmployerPeriod)
 					{
-						CreateEntiresForHelpCategoriesInStempParTemp(71);
+						CreateEntiresForHelpCategoriesInStempParTemp(CalculatorConstants.Category71_OutsideEmployerPeriod);
 					}
 				}
 
 				if (tempKategoriNr == _treatmentDaysCode && _onlyTreatmentDays)
 				{
-					if (_sickDayNumber == 12)
+					if (_sickDayNumber == CalculatorConstants.TreatmentDayPeriod)
 					{
 						_employerPeriodeEnded = true;
 					}

@@ -130,7 +130,7 @@ namespace Calculator
             // fields describe the same length.
             var workTimeInMinutes = (int)_globalData.BeregningsskjemaListe[mskjemaNr].CalculationForm.SkjemaArbLengde.TimeOfDay.TotalMinutes;
             var workTimeInHours = _globalData.BeregningsskjemaListe[mskjemaNr].CalculationForm.SkjemaArbLengde.TimeOfDay.TotalHours;
-            CreateDailyResultEntry(0, 67, workTimeInHours, workTimeInMinutes, false, 0.0, 0, false, false, int.MinValue, results);
+            CreateDailyResultEntry(0, CalculatorConstants.Category67_SchemeTime, workTimeInHours, workTimeInMinutes, false, 0.0, 0, false, false, int.MinValue, results);
         }
 
         /// <summary>
