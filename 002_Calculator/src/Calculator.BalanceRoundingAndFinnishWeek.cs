@@ -525,22 +525,22 @@ namespace Calculator
 
             // 150 minutes is the weekly cap for additional time, category 11. Example: 100 used
             // this week leaves 50 for today.
-            if (_additionalThisWeek < 150)
+            if (_additionalThisWeek < CalculatorConstants.AdditionalTimeLimit)
             {
                 otResultRows = HentOtRader(musteringOrProductionCalculation);
-                if (150 - _additionalThisWeek >= otResultNotHandled)
+                if (CalculatorConstants.AdditionalTimeLimit - _additionalThisWeek >= otResultNotHandled)
                 {
                     thisDayAdditional = otResultNotHandled;
                     foreach (var row in otResultRows)
                     {
-                        row.KategoriNr = 11;
+                        row.KategoriNr = CalculatorConstants.Category11_FinlandAdditionalTime;
                     }
                 }
                 else
                 {
-                    thisDayAdditional = 150 - _additionalThisWeek;
+                    thisDayAdditional = CalculatorConstants.AdditionalTimeLimit - _additionalThisWeek;
                     var otResultAmount = thisDayAdditional;
-                    handleOtCategory(11, otResultAmount, false, otResultRows);
+                    handleOtCategory(CalculatorConstants.Category11_FinlandAdditionalTime, otResultAmount, false, otResultRows);
                 }
             }
 
@@ -558,12 +558,12 @@ namespace Calculator
             int num;
             if (saturday)
             {
-                num = 480 - thisDayAdditional;
+                num = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional;
             }
             else
             {
                 lordagAdditional = uof_finnWeeklyLordag();
-                num = 480 - thisDayAdditional - lordagAdditional;
+                num = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional - lordagAdditional;
             }
 
             int tempHandled;
@@ -580,7 +580,7 @@ namespace Calculator
             // 12 to 15 rows can still be given out.
             otResultRows = HentOtRader(musteringOrProductionCalculation).Where(x => x.KategoriNr == 1 || (x.KategoriNr > 11 && x.KategoriNr < 16)).ToList();
 
-            handleOtCategory(21, tempHandled, false, otResultRows);
+            handleOtCategory(CalculatorConstants.Category21_Weekly50, tempHandled, false, otResultRows);
 
             if (!saturday)
             {
@@ -600,9 +600,9 @@ namespace Calculator
             var tempHandled = 0;
             if (saturday || !weekly100)
             {
-                if (otResultNotHandled >= 120)
+                if (otResultNotHandled >= CalculatorConstants.DailyOt50Limit)
                 {
-                    tempHandled = 120;
+                    tempHandled = CalculatorConstants.DailyOt50Limit;
                 }
                 else
                 {
@@ -610,7 +610,7 @@ namespace Calculator
                 }
 
                 otResultRows = HentOtRader(musteringOrProductionCalculation).Where(x => x.KategoriNr == 1 || (x.KategoriNr > 11 && x.KategoriNr < 16)).ToList();
-                handleOtCategory(12, tempHandled, false, otResultRows);
+                handleOtCategory(CalculatorConstants.Category12_FinlandDaily50, tempHandled, false, otResultRows);
                 otResultNotHandled -= tempHandled;
             }
 
@@ -631,7 +631,7 @@ namespace Calculator
                 otResultRows = HentOtRader(musteringOrProductionCalculation).Where(x => x.KategoriNr == 1 || (x.KategoriNr > 12 && x.KategoriNr < 16)).ToList();
             }
 
-            handleOtCategory(13, tempHandled, false, otResultRows);
+            handleOtCategory(CalculatorConstants.Category13_FinlandDaily100, tempHandled, false, otResultRows);
         }
 
         /// <summary>
@@ -641,9 +641,9 @@ namespace Calculator
         private int handleSundayWeekly100(int musteringOrProductionCalculation, int weeklyTotal, int sundayWeekly, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows, ref bool weekly100)
         {
             var tempHandled = 0;
-            if (weeklyTotal == 480)
+            if (weeklyTotal == CalculatorConstants.WeeklyOt50Limit)
             {
-                var result = 480 - sundayWeekly;
+                var result = CalculatorConstants.WeeklyOt50Limit - sundayWeekly;
                 if (otResultNotHandled >= result)
                 {
                     tempHandled = result;
@@ -654,7 +654,7 @@ namespace Calculator
                 }
 
                 otResultRows = HentOtRader(musteringOrProductionCalculation).Where(x => x.KategoriNr == 1 || (x.KategoriNr > 11 && x.KategoriNr < 16)).ToList();
-                handleOtCategory(22, tempHandled, false, otResultRows);
+                handleOtCategory(CalculatorConstants.Category22_Weekly100, tempHandled, false, otResultRows);
                 otResultNotHandled -= tempHandled;
                 weekly100 = true;
             }
@@ -668,8 +668,8 @@ namespace Calculator
         private int uof_finnWeeklyLordag()
         {
             var lordag = BerDato.AddDays(-1);
-            var kategoriNr = 21;
-            var kategoriAvspas = 25;
+            var kategoriNr = CalculatorConstants.Category21_Weekly50;
+            var kategoriAvspas = CalculatorConstants.Category25_Weekly50FreeTime;
 
             var sumAdditional = (from d in _positionData.DagligResultatListe where d.Key == lordag select d.Value.Where(row => (row.KategoriNr == kategoriNr || row.KategoriNr == kategoriAvspas) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
 
@@ -802,7 +802,7 @@ namespace Calculator
             var monday = BerDato.AddDays(numberOfDaysSinceLastMonday);
             var yesterday = BerDato.AddDays(-1);
             var sumAdditional =
-                (from d in _positionData.DagligResultatListe where d.Key >= monday && d.Key <= yesterday select d.Value.Where(row => row.KategoriNr == 20 && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
+                (from d in _positionData.DagligResultatListe where d.Key >= monday && d.Key <= yesterday select d.Value.Where(row => row.KategoriNr == CalculatorConstants.Category20_ExtraTime && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
             return sumAdditional;
         }
 
@@ -832,7 +832,7 @@ namespace Calculator
 
             var sum = (from d in _positionData.DagligResultatListe
                     where d.Key >= monday && d.Key <= yesterday
-                    select d.Value.Where(row => (row.KategoriNr == 11 || row.KategoriNr == 5) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin))
+                    select d.Value.Where(row => (row.KategoriNr == CalculatorConstants.Category11_FinlandAdditionalTime || row.KategoriNr == CalculatorConstants.Category5_FinlandAdditionalTimeTimeOff) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin))
                 .Sum();
             return sum;
         }
