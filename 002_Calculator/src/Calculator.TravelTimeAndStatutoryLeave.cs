@@ -16,19 +16,19 @@ namespace Calculator
             DagligResultatTabellCargo dailyResultRow = this._results.DagligResultat.Find((DagligResultatTabellCargo x) => x.JobbNr == jobId && x.KategoriNr == category);
             // The category day type defaults to 2 when the category is unknown. Only type 0 is
             // recorded in hours and minutes, and every other value is recorded in days.
-            int num = 2;
+            int categoryDayType = 2;
             KeyValuePair<int, KategoriCargo> keyValuePair = this._globalData.KategoriListe.FirstOrDefault((KeyValuePair<int, KategoriCargo> x) => x.Key == category);
             if (keyValuePair.Value != null)
             {
-                num = keyValuePair.Value.KategoriDager;
+                categoryDayType = keyValuePair.Value.KategoriDager;
             }
             if (dailyResultRow == null)
             {
-                this.CreateNewExtraResult(result, category, jobId, totalResult, num);
+                this.CreateNewExtraResult(result, category, jobId, totalResult, categoryDayType);
             }
             else
             {
-                Calculator.UpdateExistingExtraResult(result, totalResult, dailyResultRow, num);
+                Calculator.UpdateExistingExtraResult(result, totalResult, dailyResultRow, categoryDayType);
             }
         }
 
@@ -84,9 +84,9 @@ namespace Calculator
             // whole travel span is credited by coverage alone.
             if (absenceZoneEnd != DateTime.MinValue)
             {
-                double num = this.CalculateResultBeforeAbsenceZone(travelStartTime, travelEndTime, absenceZoneStart);
-                double num2 = this.CalculateResultAfterAbsenceZone(travelStartTime, travelEndTime, absenceZoneEnd);
-                result = num + num2;
+                double resultBeforeAbsenceZone = this.CalculateResultBeforeAbsenceZone(travelStartTime, travelEndTime, absenceZoneStart);
+                double resultAfterAbsenceZone = this.CalculateResultAfterAbsenceZone(travelStartTime, travelEndTime, absenceZoneEnd);
+                result = resultBeforeAbsenceZone + resultAfterAbsenceZone;
                 // Normal-hour compensation happens only when this call is not the category that is
                 // also being updated. This keeps the same travel from being offset twice.
                 if (!isTheCategoryToAlsoUpdate)
@@ -104,8 +104,8 @@ namespace Calculator
 
         private double TravelTimeResultOnDayWithoutAbsenceZone(DateTime travelStartTime, DateTime travelEndTime)
         {
-            int num = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, travelEndTime);
-            return (double)num / 60.0;
+            int uncoveredMinutes = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, travelEndTime);
+            return (double)uncoveredMinutes / 60.0;
         }
 
 
@@ -115,43 +115,43 @@ namespace Calculator
             {
                 return 0.0;
             }
-            int num;
+            int minutes;
             if (this._noRegistrationsAndNoAbsence)
             {
                 // With no registrations and no absence, all travel before the zone counts, capped
                 // at the zone start. Example: travel 06:00 to 09:00 with the zone starting at
                 // 08:00 gives 120 minutes, which is 2.0 hours.
-                num = ((travelEndTime >= absenceZoneStart) ? ((int)absenceZoneStart.Subtract(travelStartTime).TotalMinutes) : ((int)travelEndTime.Subtract(travelStartTime).TotalMinutes));
+                minutes = ((travelEndTime >= absenceZoneStart) ? ((int)absenceZoneStart.Subtract(travelStartTime).TotalMinutes) : ((int)travelEndTime.Subtract(travelStartTime).TotalMinutes));
             }
             else
             {
                 DateTime intervalEnd = (travelEndTime < absenceZoneStart) ? travelEndTime : absenceZoneStart;
-                num = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, intervalEnd);
+                minutes = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, intervalEnd);
             }
-            return (double)num / 60.0;
+            return (double)minutes / 60.0;
         }
 
 
         private int FindTimeNotCoveredByRegsitrationsForInterval(DateTime intervalStart, DateTime intervalEnd)
         {
-            int num = 0;
+            int uncoveredMinutes = 0;
             List<BerStemplingerRad> allRegistrationsThatAffectTraveltimeResults = this.GetAllRegistrationsThatAffectTraveltimeResults();
             // The total is in whole minutes because the cast truncates. An end before the start
             // gives a negative value.
-            int num2 = (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
+            int intervalMinutes = (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
             if (allRegistrationsThatAffectTraveltimeResults.Count == 0)
             {
-                return num2;
+                return intervalMinutes;
             }
             // If the last relevant registration is at or before the interval start, nothing inside
             // the interval is covered, so the whole interval counts. Example: 08:00 to 09:30 with
             // the last registration at 07:45 gives 90 minutes.
             if (allRegistrationsThatAffectTraveltimeResults[allRegistrationsThatAffectTraveltimeResults.Count - 1].StemplingsData.RegistrationDateAndTime <= intervalStart)
             {
-                return num2;
+                return intervalMinutes;
             }
-            bool flag = false;
-            bool flag2 = false;
+            bool uncoveredStretchOpen = false;
+            bool intervalEndReached = false;
             for (int i = 0; i < allRegistrationsThatAffectTraveltimeResults.Count; i++)
             {
                 BerStemplingerRad berStemplingerRad = allRegistrationsThatAffectTraveltimeResults[i];
@@ -164,29 +164,29 @@ namespace Calculator
                         {
                             // This adds the uncovered stretch from the current start up to this
                             // B1/B4. Example: start 14:00 with a B1 at 14:20 adds 20 minutes.
-                            num += (int)registrationDateAndTime.Subtract(intervalStart).TotalMinutes;
+                            uncoveredMinutes += (int)registrationDateAndTime.Subtract(intervalStart).TotalMinutes;
                             // If the next registration is at or after the interval end, nothing
                             // further can be uncovered, so the total is returned early.
                             if (i < allRegistrationsThatAffectTraveltimeResults.Count - 1 && allRegistrationsThatAffectTraveltimeResults[i + 1].StemplingsData.RegistrationDateAndTime >= intervalEnd)
                             {
-                                return num;
+                                return uncoveredMinutes;
                             }
                             // A B1/B4 exactly on the interval end is flagged so that a later B1/B4
                             // past the end does not add the full interval a second time.
                             if (registrationDateAndTime == intervalEnd)
                             {
-                                flag2 = true;
+                                intervalEndReached = true;
                             }
                         }
-                        else if (!flag2)
+                        else if (!intervalEndReached)
                         {
                             // This is the first B1/B4 after the interval end with none inside it.
                             // It adds the span from the current start to the end and sets the flag
                             // so this happens only once.
-                            num += (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
-                            flag2 = true;
+                            uncoveredMinutes += (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
+                            intervalEndReached = true;
                         }
-                        flag = false;
+                        uncoveredStretchOpen = false;
                     }
                     else if (registrationDateAndTime <= intervalEnd)
                     {
@@ -195,17 +195,17 @@ namespace Calculator
                         // is then counted again from there until the next B1/B4 or the interval
                         // end.
                         intervalStart = registrationDateAndTime.AddSeconds((double)(-(double)registrationDateAndTime.Second));
-                        flag = true;
+                        uncoveredStretchOpen = true;
                     }
                 }
             }
             // The last registration seen was not B1/B4, so the time from it to the interval end is
             // still uncovered.
-            if (flag)
+            if (uncoveredStretchOpen)
             {
-                num += (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
+                uncoveredMinutes += (int)intervalEnd.Subtract(intervalStart).TotalMinutes;
             }
-            return num;
+            return uncoveredMinutes;
         }
 
 
@@ -233,19 +233,19 @@ namespace Calculator
             {
                 return 0.0;
             }
-            int num;
+            int minutes;
             if (this._noRegistrationsAndNoAbsence)
             {
                 // This mirrors the before-zone case. Travel from 15:00 to 18:00 with the zone
                 // ending at 16:00 gives 120 minutes, which is 2.0 hours.
-                num = ((travelStartTime <= absenceZoneEnd) ? ((int)travelEndTime.Subtract(absenceZoneEnd).TotalMinutes) : ((int)travelEndTime.Subtract(travelStartTime).TotalMinutes));
+                minutes = ((travelStartTime <= absenceZoneEnd) ? ((int)travelEndTime.Subtract(absenceZoneEnd).TotalMinutes) : ((int)travelEndTime.Subtract(travelStartTime).TotalMinutes));
             }
             else
             {
                 DateTime intervalStart = (travelStartTime > absenceZoneEnd) ? travelStartTime : absenceZoneEnd;
-                num = this.FindTimeNotCoveredByRegsitrationsForInterval(intervalStart, travelEndTime);
+                minutes = this.FindTimeNotCoveredByRegsitrationsForInterval(intervalStart, travelEndTime);
             }
-            return (double)num / 60.0;
+            return (double)minutes / 60.0;
         }
 
 
@@ -271,10 +271,10 @@ namespace Calculator
                 this.CompensateNormalHoursWhenNoRegistrations(compensationStartTime, compensationEndTime, jobId);
                 return;
             }
-            bool flag;
-            if (Calculator.AllRegistrationsAreBeforeStart(allRegistrationsThatAffectTraveltimeResults, compensationStartTime, out flag))
+            bool lastRegistrationIsOnStartTime;
+            if (Calculator.AllRegistrationsAreBeforeStart(allRegistrationsThatAffectTraveltimeResults, compensationStartTime, out lastRegistrationIsOnStartTime))
             {
-                if (flag)
+                if (lastRegistrationIsOnStartTime)
                 {
                     // The last registration is exactly on the start time. Adding one second places
                     // the synthetic B1 strictly after it so ordering stays unambiguous.
@@ -306,7 +306,7 @@ namespace Calculator
         /// </summary>
         private bool AddCompensatingRegistrations(DateTime absenceZoneStart, List<BerStemplingerRad> registrations, ref DateTime compensationStartTime, DateTime compensationEndTime)
         {
-            var flag2 = true;
+            var trailingStretchOpen = true;
             foreach (var berStemplingerRad in registrations)
             {
                 var registrationDateAndTime = berStemplingerRad.StemplingsData.RegistrationDateAndTime;
@@ -325,19 +325,19 @@ namespace Calculator
                                 _lastUsedAbsenceCode, 1, false);
                         }
 
-                        flag2 = false;
+                        trailingStretchOpen = false;
                     }
                 }
                 else if (registrationDateAndTime >= compensationStartTime &&
                     registrationDateAndTime <= compensationEndTime)
                 {
                     compensationStartTime = registrationDateAndTime.AddSeconds(1.0);
-                    flag2 = true;
+                    trailingStretchOpen = true;
                 }
             }
 
 
-            return flag2;
+            return trailingStretchOpen;
         }
 
 
@@ -346,10 +346,10 @@ namespace Calculator
             int breakLenght = GetBreakLenght();
             // The break length is subtracted from the window. A result of zero or less produces no
             // normal-hours entry.
-            int num = (int)compensationEndTime.Subtract(compensationStartTime).TotalMinutes - breakLenght;
-            if (num > 0)
+            int minutes = (int)compensationEndTime.Subtract(compensationStartTime).TotalMinutes - breakLenght;
+            if (minutes > 0)
             {
-                this.CreateDailyResultEntry(jobId, 1, (double)num / 60.0, num, false, 0.0, 0, false, false, int.MinValue, this._results);
+                this.CreateDailyResultEntry(jobId, 1, (double)minutes / 60.0, minutes, false, 0.0, 0, false, false, int.MinValue, this._results);
             }
         }
 
@@ -382,31 +382,31 @@ namespace Calculator
             {
                 return false;
             }
-            DateTime registrationDateAndTime = registrations[0].StemplingsData.RegistrationDateAndTime;
-            string registrationType = registrations[0].StemplingsData.RegistrationType;
-            if (registrationDateAndTime > absenzeZoneStart && registrationType != "B4")
+            DateTime firstRegistrationTime = registrations[0].StemplingsData.RegistrationDateAndTime;
+            string firstRegistrationType = registrations[0].StemplingsData.RegistrationType;
+            if (firstRegistrationTime > absenzeZoneStart && firstRegistrationType != "B4")
             {
                 return false;
             }
-            DateTime registrationDateAndTime2 = registrations[registrations.Count - 1].StemplingsData.RegistrationDateAndTime;
-            string registrationType2 = registrations[registrations.Count - 1].StemplingsData.RegistrationType;
-            if (registrationDateAndTime2 < absenceZoneEnd && registrationType2 != "B5")
+            DateTime lastRegistrationTime = registrations[registrations.Count - 1].StemplingsData.RegistrationDateAndTime;
+            string lastRegistrationType = registrations[registrations.Count - 1].StemplingsData.RegistrationType;
+            if (lastRegistrationTime < absenceZoneEnd && lastRegistrationType != "B5")
             {
                 return false;
             }
-            DateTime time = registrationDateAndTime;
+            DateTime lastOutTime = firstRegistrationTime;
             for (int i = 1; i < registrations.Count; i++)
             {
-                DateTime registrationDateAndTime3 = registrations[i].StemplingsData.RegistrationDateAndTime;
+                DateTime registrationTime = registrations[i].StemplingsData.RegistrationDateAndTime;
                 if (!Calculator.IsInOrInFromAbsenceRegistration(registrations[i]))
                 {
-                    if (registrationDateAndTime3 >= absenceZoneEnd)
+                    if (registrationTime >= absenceZoneEnd)
                     {
                         return true;
                     }
-                    time = registrationDateAndTime3;
+                    lastOutTime = registrationTime;
                 }
-                else if (!(registrations[i].StemplingsData.RegistrationType == "B4") && registrationDateAndTime3 > time)
+                else if (!(registrations[i].StemplingsData.RegistrationType == "B4") && registrationTime > lastOutTime)
                 {
                     return false;
                 }
@@ -432,28 +432,28 @@ namespace Calculator
             Log.Debug(string.Format("PositionId: {0} on date: {1}. Overtime code of type After Work Hours End found", this.PositionId, this.BerDato));
             int berFrvNr = this._calculationSchemeContentMusteringScheme.CalculationForm.BerFrvNr;
             AbsenceCalculationCargo absenceCalculationCargo = this._globalData.BerFravaerListe[berFrvNr];
-            List<CalculationRoundingCargo> source;
-            List<CalculationStaticCargo> source3;
+            List<CalculationRoundingCargo> roundingRows;
+            List<CalculationStaticCargo> staticRows;
             BerBeregningCargoList berBeregningCargoList;
             // Under this wage-group rule with no absence restriction, reclassification needs a B6
             // registration after the absence zone end whose overtime code has OtKode9 equal to 1.
             if (this._wageGroup.OvertidForEtter == 1 && absenceCalculationCargo.AbsenceRestrictions < 1)
             {
-                DateTime dateTime;
-                DateTime dateTime2;
-                this.GetAbsenceZone(prodberegning, out dateTime, out dateTime2);
-                var flag = false;
+                DateTime absenceZoneStart;
+                DateTime absenceZoneEnd;
+                this.GetAbsenceZone(prodberegning, out absenceZoneStart, out absenceZoneEnd);
+                var overtimeRegistrationFound = false;
                 var berStemplingerRad = this._registrationsWithOvertimeAndAbsenceInfo.Find(delegate(BerStemplingerRad x)
                 {
-                    var result = x.StemplingsData.RegistrationDateAndTime > dateTime2 &&
+                    var result = x.StemplingsData.RegistrationDateAndTime > absenceZoneEnd &&
                            x.StemplingsData.RegistrationType == "B6";
                     return result;
                 });
                 if (berStemplingerRad != null && berStemplingerRad.OtKodeInfo.OtKode9 == 1)
                 {
-                    flag = true;
+                    overtimeRegistrationFound = true;
                 }
-                if (!flag)
+                if (!overtimeRegistrationFound)
                 {
                     return;
                 }
@@ -461,20 +461,20 @@ namespace Calculator
 
             if (prodberegning)
             {
-                source = this._calculationRoundingListProd;
-                source3 = this._calculationStaticListProd;
+                roundingRows = this._calculationRoundingListProd;
+                staticRows = this._calculationStaticListProd;
                 berBeregningCargoList = this._productionSchemeCustomizedByRegistrations;
             }
             else
             {
-                source = this._calculationRoundingList;
-                source3 = this._calculationStaticList;
+                roundingRows = this._calculationRoundingList;
+                staticRows = this._calculationStaticList;
                 berBeregningCargoList = this._musteringSchemeCustomizedByRegistrations;
             }
             var startTime = DateTime.MinValue;
             // The first rounding row of type 'O' gives the start time to look for. Without one
             // nothing is reclassified.
-            var calculationRoundingCargo = (from x in source
+            var calculationRoundingCargo = (from x in roundingRows
                                             where x.TypeTid == 'O'
                                             select x).FirstOrDefault<CalculationRoundingCargo>();
             if (calculationRoundingCargo != null)
@@ -487,100 +487,100 @@ namespace Calculator
             }
 
             var endTime = DateTime.MinValue;
-            var num = 0;
-            var startTime2 = DateTime.MinValue;
-            var endTime2 = DateTime.MinValue;
-            var num2 = 0;
-            var num3 = 0;
+            var timeTypeTwoRowsBefore = 0;
+            var previousRowStart = DateTime.MinValue;
+            var previousRowEnd = DateTime.MinValue;
+            var matchedTimeType = 0;
+            var followingOvertimeTimeType = 0;
             // The loop stops one short of the last row and finds the static row that starts at
             // that time. It takes its time type, the time type two rows earlier and the previous
             // row's span. Then it scans forward for the first time type above 10 and up to 15,
             // whose start becomes the end of the range.
-            for (var i = 0; i < source3.Count - 1; i++)
+            for (var i = 0; i < staticRows.Count - 1; i++)
             {
-                if (source3[i].FraKlokke != startTime) continue;
-                endTime = source3[i].TilKlokke;
-                num2 = source3[i].BerTidsTypeNr;
+                if (staticRows[i].FraKlokke != startTime) continue;
+                endTime = staticRows[i].TilKlokke;
+                matchedTimeType = staticRows[i].BerTidsTypeNr;
                 if (i < 2)
                 {
-                    num = 0;
+                    timeTypeTwoRowsBefore = 0;
                 }
                 else
                 {
-                    num = source3[i - 2].BerTidsTypeNr;
+                    timeTypeTwoRowsBefore = staticRows[i - 2].BerTidsTypeNr;
                 }
 
                 if (i >= 1)
                 {
-                    startTime2 = source3[i - 1].FraKlokke;
-                    endTime2 = source3[i - 1].TilKlokke;
+                    previousRowStart = staticRows[i - 1].FraKlokke;
+                    previousRowEnd = staticRows[i - 1].TilKlokke;
                 }
 
-                for (var j = i + 1; j < source3.Count; j++)
+                for (var j = i + 1; j < staticRows.Count; j++)
                 {
-                    if (source3[j].BerTidsTypeNr <= 10 || source3[j].BerTidsTypeNr > 15) continue;
-                    num3 = source3[j].BerTidsTypeNr;
-                    endTime = source3[j].FraKlokke;
+                    if (staticRows[j].BerTidsTypeNr <= 10 || staticRows[j].BerTidsTypeNr > 15) continue;
+                    followingOvertimeTimeType = staticRows[j].BerTidsTypeNr;
+                    endTime = staticRows[j].FraKlokke;
                     break;
                 }
 
                 break;
             }
 
-            var num4 = int.MinValue;
-            var startTime3 = DateTime.MinValue;
-            var endTime3 = DateTime.MinValue;
-            var flag2 = false;
+            var newTimeType = int.MinValue;
+            var rangeStart = DateTime.MinValue;
+            var rangeEnd = DateTime.MinValue;
+            var useRuleZoneNormOverTil = false;
             // This runs only when the matched row is normal time, type 1 or 20, and a type from 11
             // to 15 follows. Types 13 to 15 are kept as they are, and 11 or 12 both map to 11.
-            if (num2 == 1 || num2 == 20)
+            if (matchedTimeType == 1 || matchedTimeType == 20)
             {
-                if (num3 > 10 && num3 <= 15)
+                if (followingOvertimeTimeType > 10 && followingOvertimeTimeType <= 15)
                 {
-                    startTime3 = startTime;
-                    endTime3 = endTime;
+                    rangeStart = startTime;
+                    rangeEnd = endTime;
                     // When overtime rule zones exist, each zone is moved to its own NormOverTil
                     // instead of the single computed type.
                     if (this._otRuleZoneList?.Count > 0)
                     {
-                        flag2 = true;
+                        useRuleZoneNormOverTil = true;
                     }
 
-                    if (num3 > 12)
+                    if (followingOvertimeTimeType > 12)
                     {
-                        num4 = num3;
+                        newTimeType = followingOvertimeTimeType;
                     }
                     else
                     {
-                        num4 = 11;
+                        newTimeType = 11;
                     }
 
-                    if (num3 == 0)
+                    if (followingOvertimeTimeType == 0)
                     {
                         return;
                     }
                 }
             }
 
-            if (num == 1 && num > 10 && num <= 15)
+            if (timeTypeTwoRowsBefore == 1 && timeTypeTwoRowsBefore > 10 && timeTypeTwoRowsBefore <= 15)
             {
-                if (startTime2 == DateTime.MinValue || endTime2 == DateTime.MinValue)
+                if (previousRowStart == DateTime.MinValue || previousRowEnd == DateTime.MinValue)
                 {
                     return;
                 }
 
-                startTime3 = startTime2;
-                endTime3 = endTime2;
-                num4 = 1;
+                rangeStart = previousRowStart;
+                rangeEnd = previousRowEnd;
+                newTimeType = 1;
             }
 
-            if (num4 == int.MinValue)
+            if (newTimeType == int.MinValue)
             {
                 return;
             }
 
-            var fraMinutter = (int)startTime3.TimeOfDay.TotalMinutes;
-            var tilMinutter = (int)endTime3.TimeOfDay.TotalMinutes;
+            var fraMinutter = (int)rangeStart.TimeOfDay.TotalMinutes;
+            var tilMinutter = (int)rangeEnd.TimeOfDay.TotalMinutes;
             // A range ending at midnight reads as 0 minutes, so it is treated as 1440 to keep the
             // whole day.
             if (tilMinutter == 0)
@@ -590,25 +590,25 @@ namespace Calculator
 
             // Only zones lying fully inside the range are reclassified. Both the time type and the
             // category are overwritten.
-            var enumerable = from x in berBeregningCargoList
+            var zonesInRange = from x in berBeregningCargoList
                              where x.FraMinutter >= fraMinutter && x.TilMinutter <= tilMinutter
                              select x;
-            if (!enumerable.Any<BerBeregningCargo>())
+            if (!zonesInRange.Any<BerBeregningCargo>())
             {
                 return;
             }
 
-            foreach (var berBeregningCargo in enumerable)
+            foreach (var berBeregningCargo in zonesInRange)
             {
-                if (flag2)
+                if (useRuleZoneNormOverTil)
                 {
                     berBeregningCargo.BerTidsTypeNr = berBeregningCargo.NormOverTil;
                     berBeregningCargo.KategoriNr = berBeregningCargo.NormOverTil;
                 }
                 else
                 {
-                    berBeregningCargo.BerTidsTypeNr = num4;
-                    berBeregningCargo.KategoriNr = num4;
+                    berBeregningCargo.BerTidsTypeNr = newTimeType;
+                    berBeregningCargo.KategoriNr = newTimeType;
                 }
             }
         }
@@ -627,20 +627,20 @@ namespace Calculator
            
             // The working time length is stored as a time of day, so its minutes are the standard
             // day. Example: 07:30 gives 450 minutes.
-            var num = (int)this._calculationSchemeContentMusteringScheme.WorkingTimeLength.TimeOfDay.TotalMinutes;
-            HandleHourlyWageRule(num);
-            int num2 = 0;
-            double num3 = 0.0;
+            var workingTimeLength = (int)this._calculationSchemeContentMusteringScheme.WorkingTimeLength.TimeOfDay.TotalMinutes;
+            HandleHourlyWageRule(workingTimeLength);
+            int totalLeaveMinutes = 0;
+            double totalLeavePercentage = 0.0;
             var count = this._statutoryLeaveList.Count;
             for (var i = 0; i < count; i++)
             {
                 var avvikNr = this._statutoryLeaveList[i].AvvikNr;
-                HandleTemporaryFlex(num, avvikNr);
+                HandleTemporaryFlex(workingTimeLength, avvikNr);
                 // Each leave entry receives its percentage of the standard day, with truncation.
                 // Example: 450 minutes at 50 percent gives 225.
-                int resultForAbsenceCode = (int)(num * this._statutoryLeaveList[i].AvvikVerdi / 100.0);
-                num2 += resultForAbsenceCode;
-                num3 += this._statutoryLeaveList[i].AvvikVerdi;
+                int resultForAbsenceCode = (int)(workingTimeLength * this._statutoryLeaveList[i].AvvikVerdi / 100.0);
+                totalLeaveMinutes += resultForAbsenceCode;
+                totalLeavePercentage += this._statutoryLeaveList[i].AvvikVerdi;
                 // Fixed-absence categories are the absence code plus 1000.
                 var categoryId = this._statutoryLeaveList[i].AvvikNr + 1000;
                 CreateCostCenterResults(resultForAbsenceCode, categoryId);
@@ -651,15 +651,15 @@ namespace Calculator
                 // zones without and with a registration code, then break zones, then normal-time
                 // zones. Whatever remains goes to the overtime zones. Each step passes on the
                 // minutes it could not place.
-                var num4 = this.FindAvailableTime(listOfZones);
-                if (num4 > 0)
+                var availableCoreTime = this.FindAvailableTime(listOfZones);
+                if (availableCoreTime > 0)
                 {
                     BerBeregningCargo berBeregningCargo =
                         (from x in this._musteringSchemeCustomizedByRegistrations
                             where x.Kjernetid == 1 && x.StempKode == 0
                             select x).FirstOrDefault<BerBeregningCargo>();
                     resultForAbsenceCode = this.CreateFixedAbsenceResult(berBeregningCargo, categoryId,
-                        resultForAbsenceCode, num4, true, false);
+                        resultForAbsenceCode, availableCoreTime, true, false);
                 }
 
                 resultForAbsenceCode =
@@ -672,12 +672,12 @@ namespace Calculator
             }
 
             // When the leave percentages total 100 or more, the flex basis is set to -1.
-            if (num3 >= 100.0)
+            if (totalLeavePercentage >= 100.0)
             {
                 this._flexBasis = -1;
             }
             // The total leave minutes are later removed from automatic normal time.
-            HandleStatutoryLeaveForAutomaticInInScheme(num2);
+            HandleStatutoryLeaveForAutomaticInInScheme(totalLeaveMinutes);
         }
 
 
@@ -762,10 +762,10 @@ namespace Calculator
 
         private int CreateZoneResult(List<BerBeregningCargo> listOfSelectedZones, int categoryId, int result, bool otZone = false)
         {
-            int num = this.FindAvailableTime(listOfSelectedZones);
-            if (num > 0 && listOfSelectedZones.Any<BerBeregningCargo>())
+            int availableTime = this.FindAvailableTime(listOfSelectedZones);
+            if (availableTime > 0 && listOfSelectedZones.Any<BerBeregningCargo>())
             {
-                result = this.CreateFixedAbsenceResult(listOfSelectedZones[0], categoryId, result, num, true, otZone);
+                result = this.CreateFixedAbsenceResult(listOfSelectedZones[0], categoryId, result, availableTime, true, otZone);
             }
             return result;
         }
@@ -783,8 +783,8 @@ namespace Calculator
                                       select x).ToList<PelrimexStempParTempRad>().Find((PelrimexStempParTempRad x) => x.KategoriNr > 1000 && x.KategoriNr < 2000);
             }
             int count = this._statutoryLeaveList.Count;
-            int num = (int)this._calculationSchemeContentMusteringScheme.WorkingTimeLength.TimeOfDay.TotalMinutes;
-            if (pelrimexStempParTempRad == null && num == 0)
+            int workingTimeLength = (int)this._calculationSchemeContentMusteringScheme.WorkingTimeLength.TimeOfDay.TotalMinutes;
+            if (pelrimexStempParTempRad == null && workingTimeLength == 0)
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -807,16 +807,16 @@ namespace Calculator
             {
                 return;
             }
-            bool flag = false;
+            bool automaticInUsed = false;
             if (this._dayIsWithoutRegistrations)
             {
-                flag = true;
+                automaticInUsed = true;
             }
             else if (this._registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == 10)
             {
-                flag = true;
+                automaticInUsed = true;
             }
-            if (!flag)
+            if (!automaticInUsed)
             {
                 return;
             }
@@ -834,16 +834,16 @@ namespace Calculator
                 while (enumerator.MoveNext())
                 {
                     PelrimexStempParTempRad pelrimexStempParTempRad = enumerator.Current;
-                    int num = pelrimexStempParTempRad.ResultatMin;
+                    int rowMinutes = pelrimexStempParTempRad.ResultatMin;
                     // Leave minutes are taken from normal-time rows in order. Each row is emptied
                     // until the remainder fits inside one row, which is then reduced and converted
                     // to hours. Example: rows of 200 and 250 with 300 leave minutes become 0 and
                     // 150.
-                    if (num <= totRes)
+                    if (rowMinutes <= totRes)
                     {
                         pelrimexStempParTempRad.ResultatMin = 0;
                         pelrimexStempParTempRad.Resultat = 0.0;
-                        totRes -= num;
+                        totRes -= rowMinutes;
                     }
                     else
                     {
@@ -906,16 +906,16 @@ namespace Calculator
 
         private double GetTotalPercentageForFixedSickLeaves()
         {
-            double num = 0.0;
+            double totalPercentage = 0.0;
             foreach (AnsattAvvikCargo ansattAvvikCargo in this._statutoryLeaveList)
             {
                 int avvikNr = ansattAvvikCargo.AvvikNr;
                 if (IsSickleaveCode(avvikNr))
                 {
-                    num += (double)ansattAvvikCargo.AvvikVerdi;
+                    totalPercentage += (double)ansattAvvikCargo.AvvikVerdi;
                 }
             }
-            return num;
+            return totalPercentage;
         }
 
 
