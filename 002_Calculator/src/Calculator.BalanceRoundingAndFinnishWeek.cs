@@ -539,8 +539,7 @@ namespace Calculator
                 else
                 {
                     thisDayAdditional = CalculatorConstants.AdditionalTimeLimit - _additionalThisWeek;
-                    var otResultAmount = thisDayAdditional;
-                    handleOtCategory(CalculatorConstants.Category11_FinlandAdditionalTime, otResultAmount, false, otResultRows);
+                    handleOtCategory(CalculatorConstants.Category11_FinlandAdditionalTime, thisDayAdditional, false, otResultRows);
                 }
             }
 
@@ -671,9 +670,7 @@ namespace Calculator
             var kategoriNr = CalculatorConstants.Category21_Weekly50;
             var kategoriAvspas = CalculatorConstants.Category25_Weekly50FreeTime;
 
-            var sumAdditional = (from d in _positionData.DagligResultatListe where d.Key == lordag select d.Value.Where(row => (row.KategoriNr == kategoriNr || row.KategoriNr == kategoriAvspas) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
-
-            return sumAdditional;
+            return (from d in _positionData.DagligResultatListe where d.Key == lordag select d.Value.Where(row => (row.KategoriNr == kategoriNr || row.KategoriNr == kategoriAvspas) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
         }
 
         /// <summary>
@@ -801,9 +798,8 @@ namespace Calculator
 
             var monday = BerDato.AddDays(numberOfDaysSinceLastMonday);
             var yesterday = BerDato.AddDays(-1);
-            var sumAdditional =
+            return
                 (from d in _positionData.DagligResultatListe where d.Key >= monday && d.Key <= yesterday select d.Value.Where(row => row.KategoriNr == CalculatorConstants.Category20_ExtraTime && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin)).Sum();
-            return sumAdditional;
         }
 
         /// <summary>
@@ -830,11 +826,10 @@ namespace Calculator
             var monday = BerDato.AddDays(numberOfDaysSinceLastMonday);
             var yesterday = BerDato.AddDays(-1);
 
-            var sum = (from d in _positionData.DagligResultatListe
+            return (from d in _positionData.DagligResultatListe
                     where d.Key >= monday && d.Key <= yesterday
                     select d.Value.Where(row => (row.KategoriNr == CalculatorConstants.Category11_FinlandAdditionalTime || row.KategoriNr == CalculatorConstants.Category5_FinlandAdditionalTimeTimeOff) && row.JobbNr == 0).Sum(r => r.DagligResultatResultatMin))
                 .Sum();
-            return sum;
         }
     }
 }

@@ -500,8 +500,7 @@ namespace Calculator
             }
 
             int divided = totalOvertime / splitByAmount;
-            int rest2 = totalOvertime - (divided * splitByAmount);
-            return rest2;
+            return totalOvertime - (divided * splitByAmount);
         }
 
         /// <summary>

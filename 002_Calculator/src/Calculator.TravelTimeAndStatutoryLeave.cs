@@ -63,10 +63,9 @@ namespace Calculator
             {
                 dagligResultatTabellCargo = new DagligResultatTabellCargo(this.PositionId, this.BerDato, jobId, category, 0.0, result, 0.0, 0.0, totalResult, 0.0, 0, 0, result, totalResult, 0.0, 0.0, 0.0) { IsNew = true };
             }
-            DagligResultatTabellCargo dagligResultatTabellCargo2 = dagligResultatTabellCargo;
-            dagligResultatTabellCargo2.KategoriDager = categoryDayType;
-            dagligResultatTabellCargo2.AvrundIkkeMultiplisert = totalResult;
-            this._results.DagligResultat.Add(dagligResultatTabellCargo2);
+            dagligResultatTabellCargo.KategoriDager = categoryDayType;
+            dagligResultatTabellCargo.AvrundIkkeMultiplisert = totalResult;
+            this._results.DagligResultat.Add(dagligResultatTabellCargo);
         }
 
 
@@ -445,9 +444,8 @@ namespace Calculator
                 var overtimeRegistrationFound = false;
                 var berStemplingerRad = this._registrationsWithOvertimeAndAbsenceInfo.Find(delegate(BerStemplingerRad x)
                 {
-                    var result = x.StemplingsData.RegistrationDateAndTime > absenceZoneEnd &&
+                    return x.StemplingsData.RegistrationDateAndTime > absenceZoneEnd &&
                            x.StemplingsData.RegistrationType == "B6";
-                    return result;
                 });
                 if (berStemplingerRad != null && berStemplingerRad.OtKodeInfo.OtKode9 == 1)
                 {
