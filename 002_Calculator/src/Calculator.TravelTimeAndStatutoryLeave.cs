@@ -104,7 +104,7 @@ namespace Calculator
         private double TravelTimeResultOnDayWithoutAbsenceZone(DateTime travelStartTime, DateTime travelEndTime)
         {
             int uncoveredMinutes = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, travelEndTime);
-            return (double)uncoveredMinutes / 60.0;
+            return uncoveredMinutes / 60.0;
         }
 
 
@@ -127,7 +127,7 @@ namespace Calculator
                 DateTime intervalEnd = (travelEndTime < absenceZoneStart) ? travelEndTime : absenceZoneStart;
                 minutes = this.FindTimeNotCoveredByRegsitrationsForInterval(travelStartTime, intervalEnd);
             }
-            return (double)minutes / 60.0;
+            return minutes / 60.0;
         }
 
 
@@ -193,7 +193,7 @@ namespace Calculator
                         // to that time, with seconds truncated to the whole minute. Uncovered time
                         // is then counted again from there until the next B1/B4 or the interval
                         // end.
-                        intervalStart = registrationDateAndTime.AddSeconds((double)(-(double)registrationDateAndTime.Second));
+                        intervalStart = registrationDateAndTime.AddSeconds(-registrationDateAndTime.Second);
                         uncoveredStretchOpen = true;
                     }
                 }
@@ -244,7 +244,7 @@ namespace Calculator
                 DateTime intervalStart = (travelStartTime > absenceZoneEnd) ? travelStartTime : absenceZoneEnd;
                 minutes = this.FindTimeNotCoveredByRegsitrationsForInterval(intervalStart, travelEndTime);
             }
-            return (double)minutes / 60.0;
+            return minutes / 60.0;
         }
 
 
@@ -348,7 +348,7 @@ namespace Calculator
             int minutes = (int)compensationEndTime.Subtract(compensationStartTime).TotalMinutes - breakLenght;
             if (minutes > 0)
             {
-                this.CreateDailyResultEntry(jobId, 1, (double)minutes / 60.0, minutes, false, 0.0, 0, false, false, int.MinValue, this._results);
+                this.CreateDailyResultEntry(jobId, 1, minutes / 60.0, minutes, false, 0.0, 0, false, false, int.MinValue, this._results);
             }
         }
 
@@ -773,11 +773,11 @@ namespace Calculator
         {
             // The day counts as a day off when there is no normal-time row, no fixed-absence row
             // for job 0, and the standard day length is zero.
-            PelrimexStempParTempRad pelrimexStempParTempRad = this._temporaryResultsList.GetAllRowsOrderedByZone().Find((PelrimexStempParTempRad x) => (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == (long)0);
+            PelrimexStempParTempRad pelrimexStempParTempRad = this._temporaryResultsList.GetAllRowsOrderedByZone().Find((PelrimexStempParTempRad x) => (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0);
             if (pelrimexStempParTempRad == null)
             {
                 pelrimexStempParTempRad = (from x in this._temporaryResultsList.GetAllRowsOrderedByZone()
-                                      where x.KategoriNr > 1000 && x.KategoriNr < 2000 && x.JobbNr == (long)0
+                                      where x.KategoriNr > 1000 && x.KategoriNr < 2000 && x.JobbNr == 0
                                       select x).ToList<PelrimexStempParTempRad>().Find((PelrimexStempParTempRad x) => x.KategoriNr > 1000 && x.KategoriNr < 2000);
             }
             int count = this._statutoryLeaveList.Count;
@@ -826,7 +826,7 @@ namespace Calculator
                 return;
             }
             using (List<PelrimexStempParTempRad>.Enumerator enumerator = (from x in this._temporaryResultsList
-                                                                     where (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == (long)0
+                                                                     where (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0
                                                                      select x).ToList<PelrimexStempParTempRad>().GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -846,7 +846,7 @@ namespace Calculator
                     else
                     {
                         pelrimexStempParTempRad.ResultatMin = pelrimexStempParTempRad.ResultatMin - totRes;
-                        pelrimexStempParTempRad.Resultat = (double)pelrimexStempParTempRad.ResultatMin / 60.0;
+                        pelrimexStempParTempRad.Resultat = pelrimexStempParTempRad.ResultatMin / 60.0;
                         break;
                     }
                 }
@@ -864,12 +864,12 @@ namespace Calculator
                     // Cost-center results are stored under the negated cost center id used as the
                     // job id, which keeps them apart from real job numbers.
                     long jobId = costCenterIdForCostCenterType.Value * -1L;
-                    this.CreateDailyResultEntry(jobId, categoryId, (double)resultInMinutes / 60.0, resultInMinutes, false, 0.0, 0, false, false, int.MinValue, this._results);
+                    this.CreateDailyResultEntry(jobId, categoryId, resultInMinutes / 60.0, resultInMinutes, false, 0.0, 0, false, false, int.MinValue, this._results);
                     var kategoriNr = categoryId - 1000;
                     // First throws if no absence code matches the category minus 1000.
                     if (this._globalData.FravaerskodeListe.Values.First((FravaerskodeCargo x) => x.FravaerskodeNr == kategoriNr).OppdaterNormaltid == 1)
                     {
-                        this.CreateDailyResultEntry(jobId, 1, (double)resultInMinutes / 60.0, resultInMinutes, false, 0.0, 0, false, false, int.MinValue, this._results);
+                        this.CreateDailyResultEntry(jobId, 1, resultInMinutes / 60.0, resultInMinutes, false, 0.0, 0, false, false, int.MinValue, this._results);
                     }
                 }
             }
@@ -910,7 +910,7 @@ namespace Calculator
                 int avvikNr = ansattAvvikCargo.AvvikNr;
                 if (IsSickleaveCode(avvikNr))
                 {
-                    totalPercentage += (double)ansattAvvikCargo.AvvikVerdi;
+                    totalPercentage += ansattAvvikCargo.AvvikVerdi;
                 }
             }
             return totalPercentage;
