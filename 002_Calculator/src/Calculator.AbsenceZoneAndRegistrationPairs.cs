@@ -129,7 +129,7 @@ namespace Calculator
 				}
 
 				//att start for enkeltstempling
-				if (stemplingerRad.StemplingsData.Flagg == 5 || stemplingerRad.StemplingsData.Flagg == 6)
+				if (stemplingerRad.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart || stemplingerRad.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
 				{
 					return false;
 				}

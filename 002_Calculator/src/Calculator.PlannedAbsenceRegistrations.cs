@@ -337,10 +337,10 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
             {
                 // Planned start markers carry Flagg 5 (B1, B5) and planned end markers Flagg 6
                 // (B4, B2), matching the flags given by AddRegistration for part-day absences.
-                var csftmp = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => (x.StemplingsData.RegistrationType == "B1" && x.StemplingsData.Flagg == 5) || 
-                    (x.StemplingsData.RegistrationType == "B5" && x.StemplingsData.Flagg == 5) || 
-                    (x.StemplingsData.RegistrationType == "B4" && x.StemplingsData.Flagg == 6) || 
-                    (x.StemplingsData.RegistrationType == "B2" && x.StemplingsData.Flagg == 6));
+                var csftmp = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => (x.StemplingsData.RegistrationType == "B1" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart) || 
+                    (x.StemplingsData.RegistrationType == "B5" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart) || 
+                    (x.StemplingsData.RegistrationType == "B4" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd) || 
+                    (x.StemplingsData.RegistrationType == "B2" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd));
 
                 // On an all-day planned absence the planned markers are kept, since removing them
                 // would leave the day without any absence registrations.
@@ -599,7 +599,7 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
                 {
                     // Planned markers are skipped so that only real registrations decide whether
                     // the day overlaps the absence zone.
-                    if (stemplinger.StemplingsData.Flagg == 5 || stemplinger.StemplingsData.Flagg == 6)
+                    if (stemplinger.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart || stemplinger.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
                     {
                         planStemplingerInnlagt = true;
                         continue;

@@ -252,7 +252,7 @@ namespace Calculator
                     List<BerStemplingerRad> registrationsInLastPreviousDay = _registrationsWithOvertimeAndAbsenceInfo.Where(x => x.StemplingsData.RegistrationDate == BerDato.AddDays(-1)).ToList();
                     if (registrationsInLastPreviousDay.Any())   //ta bort noll-dagsförlängning!
                     {
-                        if ((registrationsInLastPreviousDay[0].StemplingsData.RegistrationType == "B1") || ((registrationsInLastPreviousDay[0].StemplingsData.RegistrationType == "B4") && (registrationsInLastPreviousDay[0].StemplingsData.Flagg != 6)))         //noll-förlängning, inte godkänd av osynlig godkännare.
+                        if ((registrationsInLastPreviousDay[0].StemplingsData.RegistrationType == "B1") || ((registrationsInLastPreviousDay[0].StemplingsData.RegistrationType == "B4") && (registrationsInLastPreviousDay[0].StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)))         //noll-förlängning, inte godkänd av osynlig godkännare.
                         {
                             if (!uof_erIFravaerSonen(registrationsInLastPreviousDay[0].StemplingsData.RegistrationDateAndTime))
                             {

@@ -274,7 +274,7 @@ public partial class Calculator
             {
                 // Flagg 5 and 6 registrations are skipped here and in RoundOffRegistration. They
                 // are not rounded.
-                if (regInfo.StemplingsData.Flagg != 5 && regInfo.StemplingsData.Flagg != 6)
+                if (regInfo.StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceStart && regInfo.StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
                 {
                     var stempTid = regInfo.StemplingsData.RegistrationTimeCountedAs;
                     // Interval bounds are inclusive at both ends. If intervals overlap, the first
@@ -317,7 +317,7 @@ public partial class Calculator
 
             foreach (var x in _registrationsWithOvertimeAndAbsenceInfo)
             {
-                if (x.StemplingsData.Flagg != 5 && x.StemplingsData.Flagg != 6)
+                if (x.StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceStart && x.StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
                 {
                     var regTime = x.StemplingsData.RegistrationTimeCountedAs;
 
@@ -643,7 +643,7 @@ public partial class Calculator
                             {
                                 // In the mustering pass, temporary all-day registrations (Flagg
                                 // 5/6) on an all-day planned absence do not widen the zone.
-                                if (!((lFlagg == 5 || lFlagg == 6) && _isAllDayPlannedAbsence))
+                                if (!((lFlagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart || lFlagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd) && _isAllDayPlannedAbsence))
                                 {
                                     uof_SettFravaerSone(j, lTestTil, berBeregning);
                                 }
@@ -723,8 +723,8 @@ public partial class Calculator
         // The pattern is exactly four registrations, with the first at Flagg 5 and the last at
         // Flagg 6.
         if (_registrationsWithOvertimeAndAbsenceInfo.Count == 4
-            && _registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == 5
-            && _registrationsWithOvertimeAndAbsenceInfo[3].StemplingsData.Flagg == 6)
+            && _registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart
+            && _registrationsWithOvertimeAndAbsenceInfo[3].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
         {
             return true;
         }

@@ -39,7 +39,7 @@ namespace Calculator
                 {
                     // Only flags 5 and 6 mark an all-day absence. A B5 in the second position with
                     // any other flag falls through to the vacation check below.
-                    if (_registrationsWithOvertimeAndAbsenceInfo[1].StemplingsData.Flagg == 5 || _registrationsWithOvertimeAndAbsenceInfo[1].StemplingsData.Flagg == 6)
+                    if (_registrationsWithOvertimeAndAbsenceInfo[1].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart || _registrationsWithOvertimeAndAbsenceInfo[1].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
                     {
                         absenceCode = _registrationsWithOvertimeAndAbsenceInfo[1].StemplingsData.RegistrationAbsenceCode;
                         return true;
@@ -48,7 +48,7 @@ namespace Calculator
 
                 if (_registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.RegistrationType == "B4")
                 {
-                    if (_registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == 5 || _registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == 6)
+                    if (_registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart || _registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd)
                     {
                         absenceCode = _registrationsWithOvertimeAndAbsenceInfo[0].StemplingsData.RegistrationAbsenceCode;
                         return true;

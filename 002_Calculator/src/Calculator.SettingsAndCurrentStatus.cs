@@ -472,7 +472,7 @@ namespace Calculator
             // lastInTime.
             var firstInRegistration =
                 _registrationsWithOvertimeAndAbsenceInfo.Find(x =>
-                    x.StemplingsData.IsInTypeOfRegistration && x.StemplingsData.Flagg != 5);
+                    x.StemplingsData.IsInTypeOfRegistration && x.StemplingsData.Flagg != CalculatorConstants.RegistrationFlagPlannedAbsenceStart);
             if (firstInRegistration != null)
             {
                 lastInTime =
