@@ -380,21 +380,21 @@ namespace Calculator
 		/// <summary>
 		/// Finds the start and end of the core time in the attendance schema.
 		/// </summary>
-		/// <param name="time1"></param>
-		/// <param name="time2"></param>
-		private void uof_HentKtidSone(out DateTime time1, out DateTime time2)
+		/// <param name="coreTimeStart"></param>
+		/// <param name="coreTimeEnd"></param>
+		private void uof_HentKtidSone(out DateTime coreTimeStart, out DateTime coreTimeEnd)
 		{
-			time1 = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-			time2 = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+			coreTimeStart = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+			coreTimeEnd = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 			List<BerBeregningCargo> list = this._musteringSchemeCustomizedByRegistrations.GetAllRows();
 			BerBeregningCargo firstCoreTime = list.Find(x => x.Kjernetid == 1);
 			if (firstCoreTime != null)
 			{
-				time1 = firstCoreTime.FraKlokke;
-				BerBeregningCargo secondCoreTime = list.Where(x => x.Kjernetid == 1).LastOrDefault();
-				if (secondCoreTime != null)
+				coreTimeStart = firstCoreTime.FraKlokke;
+				BerBeregningCargo lastCoreTime = list.Where(x => x.Kjernetid == 1).LastOrDefault();
+				if (lastCoreTime != null)
 				{
-					time2 = secondCoreTime.TilKlokke;
+					coreTimeEnd = lastCoreTime.TilKlokke;
 				}
 			}
 		}

@@ -554,21 +554,21 @@ namespace Calculator
         private int fillWeekly50(int musteringOrProductionCalculation, bool saturday, int thisDayAdditional, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows, ref int weeklyTotal, ref int sundayWeekly)
         {
             var lordagAdditional = 0;
-            int num;
+            int weekly50Available;
             if (saturday)
             {
-                num = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional;
+                weekly50Available = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional;
             }
             else
             {
                 lordagAdditional = uof_finnWeeklyLordag();
-                num = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional - lordagAdditional;
+                weekly50Available = CalculatorConstants.WeeklyOt50Limit - thisDayAdditional - lordagAdditional;
             }
 
             int tempHandled;
-            if (otResultNotHandled >= num)
+            if (otResultNotHandled >= weekly50Available)
             {
-                tempHandled = num;
+                tempHandled = weekly50Available;
             }
             else
             {

@@ -337,16 +337,16 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
             {
                 // Planned start markers carry Flagg 5 (B1, B5) and planned end markers Flagg 6
                 // (B4, B2), matching the flags given by AddRegistration for part-day absences.
-                var csftmp = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => (x.StemplingsData.RegistrationType == "B1" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart) || 
+                var plannedAbsenceMarkers = _registrationsWithOvertimeAndAbsenceInfo.FindAll(x => (x.StemplingsData.RegistrationType == "B1" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart) || 
                     (x.StemplingsData.RegistrationType == "B5" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceStart) || 
                     (x.StemplingsData.RegistrationType == "B4" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd) || 
                     (x.StemplingsData.RegistrationType == "B2" && x.StemplingsData.Flagg == CalculatorConstants.RegistrationFlagPlannedAbsenceEnd));
 
                 // On an all-day planned absence the planned markers are kept, since removing them
                 // would leave the day without any absence registrations.
-                if (csftmp.Any() && !_isAllDayPlannedAbsence) // Hinder lag id on entire day if plannedabsence
+                if (plannedAbsenceMarkers.Any() && !_isAllDayPlannedAbsence) // Hinder lag id on entire day if plannedabsence
                 {
-                    foreach (BerStemplingerRad bst in csftmp)
+                    foreach (BerStemplingerRad bst in plannedAbsenceMarkers)
                     {
                         _registrationsWithOvertimeAndAbsenceInfo.Remove(bst);
                     }

@@ -553,9 +553,9 @@ namespace Calculator
 
 			if (_completelyCalculateThisDate)
 			{
-				var aqc = _temporaryResultsList.GetAllRowsOrderedByZone();
+				var temporaryResultRows = _temporaryResultsList.GetAllRowsOrderedByZone();
 
-				if (aqc.Count < 1)
+				if (temporaryResultRows.Count < 1)
 				{
 					if (_schemeHasFlexitimeZones)
 					{
@@ -573,12 +573,12 @@ namespace Calculator
 
 				bool existTidstype = false;
 
-				if (aqc.Find(x => x.TilleggsType > 0) != null)
+				if (temporaryResultRows.Find(x => x.TilleggsType > 0) != null)
 				{
 					existTillleggstype = true;
 				}
 
-				if (aqc.Find(x => (x.BerTidsTypeNr >= 11 && x.BerTidsTypeNr <= 14) || x.BerTidsTypeNr == 25) != null)
+				if (temporaryResultRows.Find(x => (x.BerTidsTypeNr >= 11 && x.BerTidsTypeNr <= 14) || x.BerTidsTypeNr == 25) != null)
 				{
 					existTidstype = true;
 				}
