@@ -157,7 +157,7 @@ namespace Calmeria.DataAccess
             IDataReader dr = null;
             // BETWEEN includes both ends, so clockings dated exactly on fraDato or tilDato are
             // deleted.
-            string storedProcedureName = "DELETE FROM adgang_stemplinger WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt") + " " +
+            string sql = "DELETE FROM adgang_stemplinger WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt") + " " +
                                          "AND dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato");
 
             IDataParameter[] sqlParams = new[]
@@ -175,8 +175,8 @@ namespace Calmeria.DataAccess
                 // ExecuteReader is used for a DELETE; the reader holds no rows and is only closed
                 // in the finally block.
                 dr = (transaction != null)
-                         ? dataHelper.ExecuteReader(transaction, CommandType.Text, storedProcedureName, sqlParams)
-                         : dataHelper.ExecuteReader(CommandType.Text, storedProcedureName, sqlParams);
+                         ? dataHelper.ExecuteReader(transaction, CommandType.Text, sql, sqlParams)
+                         : dataHelper.ExecuteReader(CommandType.Text, sql, sqlParams);
             }
             finally
             {
@@ -203,15 +203,15 @@ namespace Calmeria.DataAccess
                     SupportLibrary.Data.DataHelper.GetParameter("tilDato", DataHelper.EmptyDateTime2Null(tilDato))
                  };
 
-            string storedProcedureName = "DELETE FROM adgang_stemplinger WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
+            string sql = "DELETE FROM adgang_stemplinger WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
                                          "AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato");
             if (transaction == null)
             {
-                dataHelper.ExecuteNonQuery(CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(CommandType.Text, sql, sqlParams);
             }
             else
             {
-                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, sql, sqlParams);
             }
             Log.TraceExit();
         }
@@ -226,7 +226,7 @@ namespace Calmeria.DataAccess
             // with no end date are kept, as are ones that start before fraDato or end after
             // tilDato. For example, with a range from the 1st to the 31st, a deviation from the
             // 5th to the 10th goes, while one from the 28th to the 2nd of the next month stays.
-            string storedProcedureName = "DELETE FROM ansatt_avvik WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt") + " " +
+            string sql = "DELETE FROM ansatt_avvik WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("BigInt") + " " +
                                          "AND (avvik_fradato >=" + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND avvik_tildato<=" + SupportLibrary.Data.DataHelper.GetParameterName("tilDato") + ") AND avvik_tildato IS NOT NULL";
 
             IDataParameter[] sqlParams = new[]
@@ -239,8 +239,8 @@ namespace Calmeria.DataAccess
             try
                 {
                     dr = (transaction != null)
-                         ? dataHelper.ExecuteReader(transaction, CommandType.Text, storedProcedureName, sqlParams)
-                         : dataHelper.ExecuteReader(CommandType.Text, storedProcedureName, sqlParams);
+                         ? dataHelper.ExecuteReader(transaction, CommandType.Text, sql, sqlParams)
+                         : dataHelper.ExecuteReader(CommandType.Text, sql, sqlParams);
                 }
                 finally
                 {
@@ -258,7 +258,7 @@ namespace Calmeria.DataAccess
             IDataReader dr = null;
             // Removes every deviation of the employee, including open-ended ones, with no date
             // limit.
-            string storedProcedureName = "DELETE FROM ansatt_avvik WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("ansattNr");
+            string sql = "DELETE FROM ansatt_avvik WHERE ansatt_nr = " + SupportLibrary.Data.DataHelper.GetParameterName("ansattNr");
 
             IDataParameter[] sqlParams = new[]
                 {
@@ -267,8 +267,8 @@ namespace Calmeria.DataAccess
             try
             {
                 dr = (transaction != null)
-                     ? dataHelper.ExecuteReader(transaction, CommandType.Text, storedProcedureName, sqlParams)
-                     : dataHelper.ExecuteReader(CommandType.Text, storedProcedureName, sqlParams);
+                     ? dataHelper.ExecuteReader(transaction, CommandType.Text, sql, sqlParams)
+                     : dataHelper.ExecuteReader(CommandType.Text, sql, sqlParams);
             }
             finally
             {
@@ -285,7 +285,7 @@ namespace Calmeria.DataAccess
             var dataHelper = SupportLibrary.Data.DataHelper.GetDataHelperObject();
             IDataReader dr = null;
             // Removes every planned absence of the employee, with no date limit.
-            string storedProcedureName = "DELETE FROM planlagt_fravaer WHERE ansatt_nr=" + SupportLibrary.Data.DataHelper.GetParameterName("ansattNr");
+            string sql = "DELETE FROM planlagt_fravaer WHERE ansatt_nr=" + SupportLibrary.Data.DataHelper.GetParameterName("ansattNr");
 
             IDataParameter[] sqlParams = new[]
                 {
@@ -294,8 +294,8 @@ namespace Calmeria.DataAccess
             try
             {
                  dr = (transaction != null)
-                        ? dataHelper.ExecuteReader(transaction, CommandType.Text, storedProcedureName, sqlParams)
-                        : dataHelper.ExecuteReader(CommandType.Text, storedProcedureName, sqlParams);
+                        ? dataHelper.ExecuteReader(transaction, CommandType.Text, sql, sqlParams)
+                        : dataHelper.ExecuteReader(CommandType.Text, sql, sqlParams);
             }
             finally
             {
@@ -344,14 +344,14 @@ namespace Calmeria.DataAccess
             // Same rule as the per-employee deviation delete, but for all employees. Empty bounds
             // are widened to the 1900 minimum and the maximum date, so empty input here deletes
             // every closed deviation.
-            string storedProcedureName = "DELETE FROM ansatt_avvik WHERE (avvik_fradato >=" + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND avvik_tildato<=" + SupportLibrary.Data.DataHelper.GetParameterName("tilDato") + ") AND avvik_tildato IS NOT NULL";
+            string sql = "DELETE FROM ansatt_avvik WHERE (avvik_fradato >=" + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " AND avvik_tildato<=" + SupportLibrary.Data.DataHelper.GetParameterName("tilDato") + ") AND avvik_tildato IS NOT NULL";
             if (transaction == null)
             {
-                dataHelper.ExecuteNonQuery(CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(CommandType.Text, sql, sqlParams);
             }
             else
             {
-                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, sql, sqlParams);
             }
 
             Log.TraceExit();
@@ -455,15 +455,15 @@ namespace Calmeria.DataAccess
 
             // Deletes the deviation calendar for all employees. Empty bounds are widened to the
             // minimum and maximum dates, so passing both empty clears the whole table.
-            string storedProcedureName = "DELETE FROM ansatt_avvik_kalender WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
+            string sql = "DELETE FROM ansatt_avvik_kalender WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
                                          "AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato");
             if (transaction == null)
             {
-                dataHelper.ExecuteNonQuery(CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(CommandType.Text, sql, sqlParams);
             }
             else
             {
-                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, sql, sqlParams);
             }
             
             Log.TraceExit();
@@ -565,14 +565,14 @@ namespace Calmeria.DataAccess
                     SupportLibrary.Data.DataHelper.GetParameter("tilDato", DataHelper.EmptyDateTime2DateMax(tilDato))
                 };
 
-            string storedProcedureName = "DELETE FROM ansatt_avvik_kalender_history WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
+            string sql = "DELETE FROM ansatt_avvik_kalender_history WHERE dato BETWEEN " + SupportLibrary.Data.DataHelper.GetParameterName("fraDato") + " " +
                                          "AND " + SupportLibrary.Data.DataHelper.GetParameterName("tilDato");
             if (positionId != null)
             {
                 // The position id is appended into the SQL text rather than bound as a parameter.
                 // It is a long, so the text is always a plain number, and a null positionId leaves
                 // the delete covering every employee in the range.
-                storedProcedureName += " AND ansatt_nr = " + positionId;
+                sql += " AND ansatt_nr = " + positionId;
             }
 
             if (comingFromToCheck != null)
@@ -580,17 +580,17 @@ namespace Calmeria.DataAccess
                 // Only appended when a value is given. The enum is written as its integer value,
                 // so this filter matches whatever integer the enum member carries at the time of
                 // the call.
-                storedProcedureName += $" AND coming_from = {(int)comingFromToCheck}";
+                sql += $" AND coming_from = {(int)comingFromToCheck}";
             }
 
 
             if (transaction == null)
             {
-                dataHelper.ExecuteNonQuery(CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(CommandType.Text, sql, sqlParams);
             }
             else
             {
-                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, storedProcedureName, sqlParams);
+                dataHelper.ExecuteNonQuery(transaction, CommandType.Text, sql, sqlParams);
             }
             Log.TraceExit();
         }
