@@ -379,19 +379,18 @@ namespace Calmeria.DataAccess
                 };
             sqlParams[0].Value = ansattNr;
 
-            string sqlDelete = query;
             if (alsoCheckComingFrom)
             {
                 // The coming_from filter is added only when alsoCheckComingFrom is true. Without
                 // it, every calendar row for the employee in the range is deleted, whatever
                 // comingFromToCheck holds.
-                sqlDelete += $" AND coming_from = {(int)comingFromToCheck}";
+                query += $" AND coming_from = {(int)comingFromToCheck}";
             }
             try
             {
                  dr = (transaction != null)
-                       ? dataHelper.ExecuteReader(transaction, CommandType.Text, sqlDelete, sqlParams)
-                       : dataHelper.ExecuteReader(CommandType.Text, sqlDelete, sqlParams);
+                       ? dataHelper.ExecuteReader(transaction, CommandType.Text, query, sqlParams)
+                       : dataHelper.ExecuteReader(CommandType.Text, query, sqlParams);
 
             }
             finally

@@ -18,8 +18,7 @@ namespace Calmeria.Cargo.Employee
             // starting on or before the date; otherwise the earliest starting after it. Returns
             // null only when the sequence is empty. The sequence is enumerated up to three times,
             // so a lazily built source is re-evaluated each time.
-            var position = positions.GetPositionAtDate(date) ?? positions.OrderBy(x => x.StartDate).TakeWhile(x => x.StartDate <= date).Select(x => x).LastOrDefault() ?? positions.OrderBy(x => x.StartDate).SkipWhile(x => x.StartDate <= date).Select(x => x).FirstOrDefault();
-            return position;
+            return positions.GetPositionAtDate(date) ?? positions.OrderBy(x => x.StartDate).TakeWhile(x => x.StartDate <= date).Select(x => x).LastOrDefault() ?? positions.OrderBy(x => x.StartDate).SkipWhile(x => x.StartDate <= date).Select(x => x).FirstOrDefault();
         }
 
         public static EmployeePositionCargo GetPositionAtDate(this IEnumerable<EmployeePositionCargo> positions,
