@@ -629,7 +629,7 @@ namespace Calmeria.Service.Jobb
                 // Only the exact text "1" counts as allowed. Any other stored value, including
                 // "0", an empty string or " 1", gives false. The 1 is formatted with the invariant
                 // culture so the comparison text does not depend on the thread's culture.
-                result = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.opprette_nye_jobber, transactionHelper) == 1.ToString(CultureInfo.InvariantCulture);
+                result = new GrunndataService().HentWTSystemVerdi(wtSystemNokkelEnum.opprette_nye_jobber, transactionHelper) == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -811,7 +811,7 @@ namespace Calmeria.Service.Jobb
                 var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transactionHelper);
                 // The user filter applies only when the stored value is exactly "1"; a missing
                 // value (null) or any other text turns it off.
-                bool lookForPfeltByUserName = (usePfieldUserFilter != null) && (usePfieldUserFilter == 1.ToString(CultureInfo.InvariantCulture));
+                bool lookForPfeltByUserName = (usePfieldUserFilter != null) && (usePfieldUserFilter == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture));
                 // Picking out the position's filter for the requested type is left to
                 // ListPfeltForPositionInternal, which reads it for the position itself.
                 result = ListPfeltForPositionInternal(type, searchStrings, positionId, projectOptionsNr, transactionHelper , previousSelectedPfields , take );
@@ -878,7 +878,7 @@ namespace Calmeria.Service.Jobb
                 var usePfieldUserFilter = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transactionHelper);
                 // Same rule as the pfield search: only a stored "1" turns on the lookup by user
                 // name.
-                bool lookForPfeltByUserName = (usePfieldUserFilter!=null) && (usePfieldUserFilter == 1.ToString(CultureInfo.InvariantCulture));
+                bool lookForPfeltByUserName = (usePfieldUserFilter!=null) && (usePfieldUserFilter == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture));
                 // The boolean is passed into the excludeFinished position of
                 // ListJobberMedNavnOgPfelter, so the user filter setting is what decides that
                 // argument.

@@ -381,7 +381,7 @@ namespace Calmeria.Service.Jobb
       var positionPfeltOppsett = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transaction);
       // The setting counts as on only when it equals "1" as an invariant-culture string. A null or
       // any other value means off.
-      var stillingpaverkerPfeltOppsett = positionPfeltOppsett != null && positionPfeltOppsett == 1.ToString(CultureInfo.InvariantCulture);
+      var stillingpaverkerPfeltOppsett = positionPfeltOppsett != null && positionPfeltOppsett == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture);
 
       // Position pelrimex are not passed on, so this result does not depend on positionPelrimex. The pfield
       // filter argument is null here, unlike in the managing-user search.
@@ -450,7 +450,7 @@ namespace Calmeria.Service.Jobb
       // Settings.FullTextSearchEnabled is passed on separately.
       var stillingsPaverker = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.skjul_ferdig_jobb, transaction);
       var fullText = false;
-      if (stillingsPaverker != null && stillingsPaverker == 1.ToString(CultureInfo.InvariantCulture)) 
+      if (stillingsPaverker != null && stillingsPaverker == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture)) 
         fullText = true;
 
       return _jobbSqlDb.GetFilteredJobsList(searchStrings, jobNavnSearch, jobNrSearch, pfelt1NavnSearch, pfelt1NrSearch,
