@@ -220,8 +220,8 @@ namespace Calmeria.DataAccess
             parameter[2] = DataHelper.GetParameter("End", dateTimeConverted.End);
 
             object returnObject = (transaction == null) ?
-               returnObject = dataHelper.ExecuteScalar(CommandType.Text, commandString.ToString(), parameter) :
-				returnObject = dataHelper.ExecuteScalar(transaction, CommandType.Text, commandString.ToString(), parameter);
+               dataHelper.ExecuteScalar(CommandType.Text, commandString.ToString(), parameter) :
+				dataHelper.ExecuteScalar(transaction, CommandType.Text, commandString.ToString(), parameter);
 
             _log.TraceExit(returnObject);
 			// A returned value equal to Double.MinValue is reported as 0. This way a sum that
