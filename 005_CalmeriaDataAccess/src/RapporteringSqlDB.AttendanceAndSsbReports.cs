@@ -80,8 +80,7 @@ namespace Calmeria.DataAccess
 
                     // The result is wrapped only after all rows are read. If a row fails to map,
                     // the exception propagates and no partial list is returned.
-                    cargo = new RelationCargoList<DagligResultatTabellCargo>(list);
-                    return cargo;
+                    return new RelationCargoList<DagligResultatTabellCargo>(list);
 
                 }
                 finally
