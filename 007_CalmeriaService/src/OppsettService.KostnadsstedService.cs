@@ -639,7 +639,7 @@ namespace Calmeria.Service
 
             var transactionObject = DataHelper.GetTransactionObject(transaction);
 
-            long constCenterId;
+            long costCenterId;
             try
             {
                 if (cargo.IsNew)
@@ -654,13 +654,13 @@ namespace Calmeria.Service
                     // The cost centre row is inserted first because its new id is needed to number
                     // the matching job. If SaveJob then fails, the exception aborts a locally
                     // owned transaction, so neither the cost centre nor the job is kept.
-                    constCenterId = _kostnadsstedSqlDb.NewCostCenter(setupId, cargo, transactionObject);
+                    costCenterId = _kostnadsstedSqlDb.NewCostCenter(setupId, cargo, transactionObject);
 
                     JobbCargo jobbCargo = new JobbCargo();
                     // A cost centre's job number is the cost centre id negated, so cost centre 42
                     // gets job -42. DeleteCostCenter and CheckCostCenterJobInUse rely on this same
                     // mapping to find the job again.
-                    jobbCargo.Nr = constCenterId * -1; // Negativ + kostnadsted-nr 
+                    jobbCargo.Nr = costCenterId * -1; // Negativ + kostnadsted-nr 
                     jobbCargo.Navn = cargo.CostCenterName;
                     Jobb.JobbService jobbService = new Jobb.JobbService();
                     // The job is saved inside this same transaction object, so it commits or rolls
@@ -671,7 +671,7 @@ namespace Calmeria.Service
                 {
                     // Eksisterende kostnadsted
                     // Update data in cost center
-                    constCenterId = _kostnadsstedSqlDb.UpdateCostCenter(setupId, cargo, transactionObject);
+                    costCenterId = _kostnadsstedSqlDb.UpdateCostCenter(setupId, cargo, transactionObject);
                 }
             }
             catch (Exception ex)
@@ -691,8 +691,8 @@ namespace Calmeria.Service
                     transactionObject.FinalizeTransaction();
                 }
             }
-            Log.TraceExit(constCenterId);
-            return constCenterId;
+            Log.TraceExit(costCenterId);
+            return costCenterId;
         }
 
         public void SaveCostCenterValues(long costCenterId, RelationCargoList<CostCenterValuesCargo> cargoList)
