@@ -258,7 +258,7 @@ namespace Calmeria.DataAccess
 
             // COUNT(*) never returns NULL, so the result is false exactly when no user is linked
             // to the series.
-            bool inUse = Convert.ToInt32((object)transaction == null ? dataHelper.ExecuteScalar(CommandType.Text,
+            bool inUse = Convert.ToInt32(transaction == null ? dataHelper.ExecuteScalar(CommandType.Text,
                                                sqlCommand, @params) :
                                          dataHelper.ExecuteScalar(transaction, CommandType.Text,
                                                sqlCommand, @params)) != 0;
@@ -360,7 +360,7 @@ namespace Calmeria.DataAccess
                         };
                 // The affected-row count is only logged. Updating an id that does not exist is not
                 // reported as an error.
-                result  = (object)transaction == null ? dataHelper.ExecuteNonQuery(System.Data.CommandType.Text, sqlCommand, @params) : dataHelper.ExecuteNonQuery(transaction, System.Data.CommandType.Text, sqlCommand, @params);
+                result  = transaction == null ? dataHelper.ExecuteNonQuery(System.Data.CommandType.Text, sqlCommand, @params) : dataHelper.ExecuteNonQuery(transaction, System.Data.CommandType.Text, sqlCommand, @params);
             }
             catch (Exception e)
             {
@@ -394,7 +394,7 @@ namespace Calmeria.DataAccess
                             DataHelper.GetParameter("schemaSeriesId", schemaSeriesId)
                         };
                 // Returns the number of rows deleted, which is 0 when the id does not exist.
-                result  = (object)transaction == null ? dataHelper.ExecuteNonQuery(System.Data.CommandType.Text, sqlCommand, @params) : dataHelper.ExecuteNonQuery(transaction, System.Data.CommandType.Text, sqlCommand, @params);
+                result  = transaction == null ? dataHelper.ExecuteNonQuery(System.Data.CommandType.Text, sqlCommand, @params) : dataHelper.ExecuteNonQuery(transaction, System.Data.CommandType.Text, sqlCommand, @params);
             }
             catch (Exception e)
             {
@@ -511,7 +511,7 @@ namespace Calmeria.DataAccess
 
             // The result is true when the user has at least one series link, whatever that series'
             // range is.
-            bool result = Convert.ToInt32((object)transaction == null ? dataHelper.ExecuteScalar(CommandType.Text,
+            bool result = Convert.ToInt32(transaction == null ? dataHelper.ExecuteScalar(CommandType.Text,
                                                sqlCommand, @params) :
                                          dataHelper.ExecuteScalar(transaction, CommandType.Text,
                                                sqlCommand, @params)) != 0;

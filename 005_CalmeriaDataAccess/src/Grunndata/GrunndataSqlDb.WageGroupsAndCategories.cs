@@ -54,7 +54,7 @@ namespace Calmeria.DataAccess.Grunndata
                 DataHelper.GetParameter("KategoriSaldo3", DataHelper.IntMin2inull(cargo.KategoriSaldo3)),
                 DataHelper.GetParameter("KategoriSaldo4", DataHelper.IntMin2inull(cargo.KategoriSaldo4)),
                 DataHelper.GetParameter("SaldoVisning", DataHelper.IntMin2inull(cargo.SaldoVisning)),
-                DataHelper.GetParameter("LonnsgruppeFravUtvidet", DataHelper.IntMin2inull((int)cargo.LonnsgruppeFravUtvidet)),
+                DataHelper.GetParameter("LonnsgruppeFravUtvidet", DataHelper.IntMin2inull(cargo.LonnsgruppeFravUtvidet)),
                 DataHelper.GetParameter("OvertidForEtter", DataHelper.IntMin2inull(cargo.OvertidForEtter)),
                 DataHelper.GetParameter("SykeavtaleNr", DataHelper.IntMin2inull(cargo.SykeavtaleNr)),
                 DataHelper.GetParameter("OtRegeloppsettNr", DataHelper.IntMin2inull(cargo.OtRegeloppsettNr)),
