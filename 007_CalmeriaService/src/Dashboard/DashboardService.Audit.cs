@@ -239,8 +239,7 @@ public partial class DashboardService : AbstractService
         {
             return (auditLogEntries, setupData);
         }
-        (List<AuditLogCargo> auditLogEntries2, List<AuditLogCargoData> setupData2) = PopulateAuditEntriesFromWidgetList(deletedWidgets, setup, targetIdentity);
-        return (auditLogEntries2, setupData2);
+        return PopulateAuditEntriesFromWidgetList(deletedWidgets, setup, targetIdentity);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

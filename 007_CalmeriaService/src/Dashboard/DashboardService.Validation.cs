@@ -319,9 +319,8 @@ public partial class DashboardService : AbstractService
 
         // long.MinValue is passed through unchanged to the menu lookup; the access right alone
         // decides the result.
-        var userHasAccess = menuService.ListAccessibleMenuItems(userCargo, long.MinValue, t).
+        return menuService.ListAccessibleMenuItems(userCargo, long.MinValue, t).
             AvailableFunctions.Contains(TilgangsRettigheter.Dashboard);
-        return userHasAccess;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

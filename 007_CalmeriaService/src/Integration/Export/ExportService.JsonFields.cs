@@ -132,11 +132,10 @@ namespace Calmeria.Service.Integration.Export
             }
 
 
-            var indentation2 = new string('\t', node.Level+2);
             // The comma after the closing bracket is removed by the parent node in the same way as
             // for a plain field. At the top level, the caller of AppendFieldToStringBuilder has to
             // remove it.
-            stringBuilder.Append(indentation2 + objectIndicatorClosed + ",");
+            stringBuilder.Append(indentation + objectIndicatorClosed + ",");
             
         }
 

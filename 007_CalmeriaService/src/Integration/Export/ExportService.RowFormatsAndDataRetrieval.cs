@@ -441,8 +441,7 @@ namespace Calmeria.Service.Integration.Export
                         // The caller's positionIdList is replaced through the ref parameter with
                         // the selection for this setup.
                         positionIdList = RetrieveEmployeeIdForSelection(esc, mec, th);
-                        List<SchematimeExportCargo> list2 = RetrieveSchemalist(mec.Fromdate, mec.Todate, positionIdList, th);
-                        result = list2;
+                        result = RetrieveSchemalist(mec.Fromdate, mec.Todate, positionIdList, th);
                         break;
                     case ExportTypeEnum.S:
                         List<SweedishSchemaExportCargo> schemaTimeList = new List<SweedishSchemaExportCargo>();
