@@ -6,7 +6,7 @@ using Calmeria.Service.Dashboard.Widgets;
 namespace Calmeria.Service.Dashboard
 {
     /// <summary>
-    /// Saving, deleting and choosing a dashboard setup (moved from DashboardService.4).
+    /// Saving, deleting and choosing a dashboard setup.
     /// </summary>
     public partial class DashboardService : AbstractService
     {
