@@ -104,12 +104,12 @@ public partial class DashboardService : AbstractService
     private (List<AuditLogCargo>, Dictionary<AuditLogDataKey, List<AuditLogCargoData>>) ListAlteredWidgetChangesAuditData(DashboardSetup setup,
         DashboardSetup originalSetup, AuditIdentity targetIdentity)
     {
-        (List<AuditLogCargo> auditLogEntries, List<AuditLogCargoData> addedSetupData) = GetAuditLogsForAddedWidgets(setup, originalSetup, targetIdentity);
-        (List<AuditLogCargo> auditLogEntries2, List<AuditLogCargoData> deletedSetupData) = ListAuditLogsForDeletedWidgets(setup, originalSetup, targetIdentity);
-        (List<AuditLogCargo> auditLogEntries3, List<AuditLogCargoData> changedSetupData) = ListAuditLogsForChangedWidgets(setup, originalSetup, targetIdentity);
+        (List<AuditLogCargo> addedAuditLogEntries, List<AuditLogCargoData> addedSetupData) = GetAuditLogsForAddedWidgets(setup, originalSetup, targetIdentity);
+        (List<AuditLogCargo> deletedAuditLogEntries, List<AuditLogCargoData> deletedSetupData) = ListAuditLogsForDeletedWidgets(setup, originalSetup, targetIdentity);
+        (List<AuditLogCargo> changedAuditLogEntries, List<AuditLogCargoData> changedSetupData) = ListAuditLogsForChangedWidgets(setup, originalSetup, targetIdentity);
 
         // The order is added, then deleted, then updated, and it is kept in the saved entries.
-        List<AuditLogCargo> allAuditLogEntries = auditLogEntries.Concat(auditLogEntries2).Concat(auditLogEntries3).ToList();
+        List<AuditLogCargo> allAuditLogEntries = addedAuditLogEntries.Concat(deletedAuditLogEntries).Concat(changedAuditLogEntries).ToList();
         // Only non-empty groups produce a key, so a setup with no widget changes adds nothing
         // here.
         Dictionary<AuditLogDataKey, List<AuditLogCargoData>> widgetSetupData = CombineWidgetSetupDataChanges(addedSetupData, deletedSetupData, changedSetupData);

@@ -131,48 +131,48 @@ public partial class DashboardService : AbstractService
     {
         var internalSystemUser = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationServer);
 
-        var (currentSetupLogData, oldSetupLogData) =
+        var (setupIdLogData, setupNameLogData) =
             GetAuditLogCargoDataForSetupIdAndName(currentSetup, previousSetupId, t);
 
         var cargo = AuditLogCargo.CreateNewEntry(_identity, internalSystemUser, AuditEventType.DashboardSetupAssignmentChanged);
 
-        // currentSetupLogData pairs the previous and new default setup pelrimex, oldSetupLogData
+        // setupIdLogData pairs the previous and new default setup pelrimex, setupNameLogData
         // their names.
-        cargo.AddData(AuditLogDataKey.DefaultDashboardSetup, currentSetupLogData);
-        cargo.AddData(AuditLogDataKey.SetupName, oldSetupLogData);
+        cargo.AddData(AuditLogDataKey.DefaultDashboardSetup, setupIdLogData);
+        cargo.AddData(AuditLogDataKey.SetupName, setupNameLogData);
 
         _auditLogService.SaveNewLogEntry(cargo, t);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private (AuditLogCargoData currentSetupLogData, AuditLogCargoData oldSetupLogData) GetAuditLogCargoDataForSetupIdAndName
+    private (AuditLogCargoData setupIdLogData, AuditLogCargoData setupNameLogData) GetAuditLogCargoDataForSetupIdAndName
         (int? currentSetupId, int? previousSetupId, ITransactionHelper t)
     {
-        // Three cases are derived from which pelrimex are present. When both are null, bothCleared is
+        // Three cases are derived from which pelrimex are present. When both are null, switchingDefault is
         // also true, and the Value reads below then throw InvalidOperationException, so callers
         // must pass at least one id.
         bool clearingPreviousSetupAsDefault = !currentSetupId.HasValue && previousSetupId.HasValue;
         bool setNewSetupAsDefault = currentSetupId.HasValue && !previousSetupId.HasValue;
-        // bothCleared is true whenever both pelrimex have values (switching from one default to
+        // switchingDefault is true whenever both pelrimex have values (switching from one default to
         // another), so both setups are looked up. Example: current 7, previous 3 gives pelrimex ("3",
         // "7") and names (name of 3, name of 7).
-        bool bothCleared = !clearingPreviousSetupAsDefault && !setNewSetupAsDefault;
+        bool switchingDefault = !clearingPreviousSetupAsDefault && !setNewSetupAsDefault;
 
-        bool needCurrentSetupInfo = clearingPreviousSetupAsDefault || bothCleared;
-        string currentSetupId2 = "";
-        string currentSetupName = "";
+        bool needOldSetupInfo = clearingPreviousSetupAsDefault || switchingDefault;
+        string oldSetupId = "";
+        string oldSetupName = "";
 
-        if (needCurrentSetupInfo)
+        if (needOldSetupInfo)
         {
             // GetDashboardSetup returns null for a missing setup, so a previous default that has
             // since been deleted makes SetupName throw here; the setup must still exist when the
             // log is written.
             var setupInfo = GetDashboardSetup(previousSetupId.Value, t);
-            currentSetupId2 = previousSetupId.Value.ToString();
-            currentSetupName = setupInfo.SetupName;
+            oldSetupId = previousSetupId.Value.ToString();
+            oldSetupName = setupInfo.SetupName;
         }
 
-        bool needNewSetupInfo = setNewSetupAsDefault || bothCleared;
+        bool needNewSetupInfo = setNewSetupAsDefault || switchingDefault;
         string newSetupId = "";
         string newSetupName = "";
         if (needNewSetupInfo)
@@ -184,9 +184,9 @@ public partial class DashboardService : AbstractService
 
         // Each cargo pairs the previous value with the new one; an empty string stands for no
         // default on that side.
-        var currentSetupLogData = new AuditLogCargoData(currentSetupId2, newSetupId);
-        var oldSetupLogData = new AuditLogCargoData(currentSetupName, newSetupName);
-        return (currentSetupLogData, oldSetupLogData);
+        var setupIdLogData = new AuditLogCargoData(oldSetupId, newSetupId);
+        var setupNameLogData = new AuditLogCargoData(oldSetupName, newSetupName);
+        return (setupIdLogData, setupNameLogData);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
