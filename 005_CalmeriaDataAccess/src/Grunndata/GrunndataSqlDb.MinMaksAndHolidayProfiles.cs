@@ -138,7 +138,7 @@ namespace Calmeria.DataAccess.Grunndata
 
 			// Like the break rule delete, this does not check beregningsskjema;
 			// CheckIfMinMaksIsInUse is the separate check for that.
-			string sqlStatement1 = "Delete from min_maks where min_maks_nr=" +
+			string sqlStatement = "Delete from min_maks where min_maks_nr=" +
 					DataHelper.GetParameterName("minMaksNr");
 
 			try
@@ -150,11 +150,11 @@ namespace Calmeria.DataAccess.Grunndata
 
 				if (transaction == null)
 				{
-					resultReader = dh.ExecuteReader(CommandType.Text,sqlStatement1,parameters);
+					resultReader = dh.ExecuteReader(CommandType.Text,sqlStatement,parameters);
 				}
 				else
 				{
-					resultReader = dh.ExecuteReader(transaction,CommandType.Text,sqlStatement1,parameters);
+					resultReader = dh.ExecuteReader(transaction,CommandType.Text,sqlStatement,parameters);
 				}
 
 				// The return value is the number of deleted rows; 0 means the number did not

@@ -23,7 +23,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(cargo, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
 
             // Parameters are bound by name, so the order of the SET clauses does not need to match
@@ -63,9 +63,9 @@ namespace Calmeria.DataAccess.Grunndata
                 // the connection is released even when the statement throws. No rows are read, and
                 // no check is made that a row matched.
                 if (transaction == null)
-                    dataReader = e.ExecuteReader(CommandType.Text, sql, parameters);
+                    dataReader = dh.ExecuteReader(CommandType.Text, sql, parameters);
                 else
-                    dataReader = e.ExecuteReader(transaction, CommandType.Text, sql, parameters);
+                    dataReader = dh.ExecuteReader(transaction, CommandType.Text, sql, parameters);
             }
             finally
             {
@@ -82,7 +82,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(delerNr, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[1];
             parameters[0] = DataHelper.GetParameter("delerNr", delerNr);
@@ -95,9 +95,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -107,7 +107,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
 
             // Allowance categories are numbered from 4000 upward, so only rows above 3999 count.
@@ -119,9 +119,9 @@ namespace Calmeria.DataAccess.Grunndata
             try
             {
                 if (transaction == null)
-                    dataReader = e.ExecuteReader(CommandType.Text, sql);
+                    dataReader = dh.ExecuteReader(CommandType.Text, sql);
                 else
-                    dataReader = e.ExecuteReader(transaction, CommandType.Text, sql);
+                    dataReader = dh.ExecuteReader(transaction, CommandType.Text, sql);
 
                 // The aggregate always returns exactly one row, even when nothing matches, so the
                 // Read result is not checked.
@@ -147,7 +147,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             var regList = new Dictionary<string, DelerCargo>();
 
@@ -155,9 +155,9 @@ namespace Calmeria.DataAccess.Grunndata
             try
             {
                 if (transaction == null)
-                    dataReader = e.ExecuteReader(CommandType.Text, sql);
+                    dataReader = dh.ExecuteReader(CommandType.Text, sql);
                 else
-                    dataReader = e.ExecuteReader(transaction, CommandType.Text, sql);
+                    dataReader = dh.ExecuteReader(transaction, CommandType.Text, sql);
 
                 var reader = new DelerReader(dataReader);
 
@@ -197,7 +197,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(delerNr, name, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[2];
             parameters[0] = DataHelper.GetParameter("name", name);
@@ -211,9 +211,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -262,7 +262,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(overtimeNr, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[1];
             parameters[0] = DataHelper.GetParameter("overtimeNr", overtimeNr);
@@ -274,9 +274,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -286,7 +286,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(overtimeNr, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[2];
             parameters[0] = DataHelper.GetParameter("overtimeNr", overtimeNr);
@@ -300,9 +300,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -312,7 +312,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(overtimeNr, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[1];
             parameters[0] = DataHelper.GetParameter("overtimeNr", overtimeNr);
@@ -322,9 +322,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -335,7 +335,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(categoryNr, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[1];
             parameters[0] = DataHelper.GetParameter("categoryNr", categoryNr);
@@ -345,9 +345,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -359,7 +359,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(overtimeNr, name, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
 
             IDataParameter[] parameters = new IDataParameter[2];
             parameters[0] = DataHelper.GetParameter("name", name);
@@ -372,9 +372,9 @@ namespace Calmeria.DataAccess.Grunndata
 
             bool exist;
             if (transaction == null)
-                exist = Convert.ToInt32(e.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(CommandType.Text, sql, parameters)) != 0;
             else
-                exist = Convert.ToInt32(e.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
+                exist = Convert.ToInt32(dh.ExecuteScalar(transaction, CommandType.Text, sql, parameters)) != 0;
 
             Log.TraceExit(exist);
             return exist;
@@ -386,7 +386,7 @@ namespace Calmeria.DataAccess.Grunndata
         {
             Log.TraceEntry(cargo, transaction);
 
-            IDataHelper e = DataHelper.GetDataHelperObject();
+            IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
 
             string sql = "UPDATE overtidskode SET overtidskode_navn=" + DataHelper.GetParameterName("OvertidskodeNavn") + ",ot_regn_min=" + DataHelper.GetParameterName("OtRegnMin") + @",
@@ -458,9 +458,9 @@ namespace Calmeria.DataAccess.Grunndata
                 // The statement runs inside the caller's transaction when one is given, and on its
                 // own connection otherwise. The same choice is made by every method in this class.
                 if (transaction == null)
-                    dataReader = e.ExecuteReader(CommandType.Text, sql, parameters);
+                    dataReader = dh.ExecuteReader(CommandType.Text, sql, parameters);
                 else
-                    dataReader = e.ExecuteReader(transaction, CommandType.Text, sql, parameters);
+                    dataReader = dh.ExecuteReader(transaction, CommandType.Text, sql, parameters);
             }
             finally
             {
