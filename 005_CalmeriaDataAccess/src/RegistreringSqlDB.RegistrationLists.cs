@@ -177,16 +177,16 @@ namespace Calmeria.DataAccess {
                 reader = transaction == null ? helper.ExecuteReader(CommandType.Text, replace, parameters) : helper.ExecuteReader(transaction, CommandType.Text, replace, parameters);
 
                 while (reader.Read()) {
-                    var reader2 = new AnsattDatoJobbReader(reader);
+                    var ansattDatoJobbReader = new AnsattDatoJobbReader(reader);
 
-                    var ansattDatoJobb = new AnsattDatoJobbCargo(reader2.AnsattNr, reader2.Dato, reader2.JobbNr, reader2.Avsluttet, reader2.Godkjent, reader2.JobbKommerFra);
+                    var ansattDatoJobb = new AnsattDatoJobbCargo(ansattDatoJobbReader.AnsattNr, ansattDatoJobbReader.Dato, ansattDatoJobbReader.JobbNr, ansattDatoJobbReader.Avsluttet, ansattDatoJobbReader.Godkjent, ansattDatoJobbReader.JobbKommerFra);
 
                     // Rows are grouped per employee in the order the database returns them. The
                     // query has no ORDER BY, so the order inside each list is not fixed.
-                    if (!ansattDatoJobbList.ContainsKey(reader2.AnsattNr)) {
-                        ansattDatoJobbList.Add(reader2.AnsattNr, new List<AnsattDatoJobbCargo>());
+                    if (!ansattDatoJobbList.ContainsKey(ansattDatoJobbReader.AnsattNr)) {
+                        ansattDatoJobbList.Add(ansattDatoJobbReader.AnsattNr, new List<AnsattDatoJobbCargo>());
                     }
-                    ansattDatoJobbList[reader2.AnsattNr].Add(ansattDatoJobb);
+                    ansattDatoJobbList[ansattDatoJobbReader.AnsattNr].Add(ansattDatoJobb);
 
                 }
                 Log.TraceExit(ansattDatoJobbList);

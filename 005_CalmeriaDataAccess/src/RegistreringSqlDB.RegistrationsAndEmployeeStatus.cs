@@ -97,10 +97,10 @@ namespace Calmeria.DataAccess
                 {
                     // The expanded IN clause brings its own parameters, which must be added to the
                     // same list as the date parameters so that every name in the query is bound.
-                    QueryWithParameters query0 =
+                    QueryWithParameters registrationTypeQuery =
                         SQLHelper.ExpandInClauseAndParameterList("stempling_type IN ({0})", registrationTypes);
-                    registrationTypeFilter = " AND (" + query0.Query + ")";
-                    lstParam.AddRange(query0.Parameters.Select(x => x).ToList());
+                    registrationTypeFilter = " AND (" + registrationTypeQuery.Query + ")";
+                    lstParam.AddRange(registrationTypeQuery.Parameters.Select(x => x).ToList());
                 }
 
                 string totalquery = string.Format(query,
