@@ -210,8 +210,8 @@ namespace Calmeria.Service.Integration.Export
             int index = originalHours.IndexOf(",", 0, originalHoursLength, StringComparison.Ordinal);
             string fhour = Convert.ToInt32(originalHours.Substring(0, index)).ToString().PadLeft(2, '0');
 
-            double v = Convert.ToDouble(originalHours.Substring(index + 1));
-            double fmin = (v / 60) * 100;
+            double minutes = Convert.ToDouble(originalHours.Substring(index + 1));
+            double fmin = (minutes / 60) * 100;
             // Away-from-zero rounding sends half hundredths upward. The result is a whole number
             // from 0 to 100 when minutes are 0–60.
             fmin = Math.Round(fmin, MidpointRounding.AwayFromZero);

@@ -452,12 +452,12 @@ namespace Calmeria.Service.Integration.Export
                         // and an empty list is returned.
                         if (positionIdList.Count > 0)
                         {
-                            List<SchematimeExportCargo> list3 = RetrieveSchemalist(mec.Fromdate, mec.Todate, positionIdList, th);
+                            List<SchematimeExportCargo> schematimeExportList = RetrieveSchemalist(mec.Fromdate, mec.Todate, positionIdList, th);
                             SweedishSchemaExportService sweedishSchemaExportService = new SweedishSchemaExportService();
                             List<SweedishSchemaEmployeeDataCargo> employeeList = sweedishSchemaExportService.ListSweedishSchemaEmployeeDataCargo(positionIdList, mec.Fromdate, mec.Todate, th);
                             // Records are generated first and formatted afterwards. The formatting
                             // step works on the generated list.
-                            schemaTimeList = GenerateSwedishSchemaRecords(esc, mec, list3, employeeList);
+                            schemaTimeList = GenerateSwedishSchemaRecords(esc, mec, schematimeExportList, employeeList);
                             schemaTimeList = FormatSweedishExportCargoList(esc, schemaTimeList);
                         }
                         result = schemaTimeList;
