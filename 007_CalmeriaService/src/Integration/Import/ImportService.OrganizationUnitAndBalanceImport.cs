@@ -622,7 +622,7 @@ namespace Calmeria.Service.Integration.Import
                                 // yesterday was 7.5 gives a difference of about 0, so nothing is
                                 // saved. The record is still counted as failed in the summary,
                                 // because recordsReadSuccessfully is not incremented.
-                                if (Math.Abs((double) balanceDifference - 0) > 0.00001)
+                                if (Math.Abs(balanceDifference - 0) > 0.00001)
                                 {
                                     // insert or update the balance registration in the resultcorrection table
                                     if (UpdateImportedBalance(recordNumber, posisjonsId, importDate, categoryId, priorDayBalance, balanceAmount, corrType))

@@ -72,7 +72,7 @@ namespace Calmeria.Service.Integration.Import
                     {
                         case KodeTypeEnum.Fravaerskode:
                             //A code that is code must outside the range of 7 - 12 (working and break codes)
-                            if (!_absenceCodeList.ContainsKey(Convert.ToInt32(stemplingsKode))) stemplingsKode = SupportLibrary.Constants.CONVERSION_CODE_ERROR;
+                            if (!_absenceCodeList.ContainsKey(stemplingsKode)) stemplingsKode = SupportLibrary.Constants.CONVERSION_CODE_ERROR;
                             break;
                         case KodeTypeEnum.Overtidskode:
                             if (!_overTimeCodeList.ContainsKey(stemplingsKode)) stemplingsKode = SupportLibrary.Constants.CONVERSION_CODE_ERROR;
