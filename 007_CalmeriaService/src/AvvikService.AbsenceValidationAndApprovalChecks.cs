@@ -374,8 +374,7 @@ namespace Calmeria.Service
             try
             {
                 var absenceCodes = sickLeaveService.ListAbsenceCodesForSickLeaveIncidents(transactionObject);
-                var newest = this._avvikSqlDb.FindDateOfNewestSykemeldingInPeriod(positionsIdList, absenceCodes, fromDate, toDate, transactionObject);
-                return newest;
+                return this._avvikSqlDb.FindDateOfNewestSykemeldingInPeriod(positionsIdList, absenceCodes, fromDate, toDate, transactionObject);
             }
             catch (Exception)
             {
@@ -405,8 +404,7 @@ namespace Calmeria.Service
             try
             {
                 var absenceCodes = sickLeaveService.ListAbsenceCodesForSickLeaveIncidents(transactionObject);
-                var oldest = this._avvikSqlDb.FindDateOfOldestSykemeldingInPeriod(positionsIdList, absenceCodes, fromDate, toDate, transactionObject);
-                return oldest;
+                return this._avvikSqlDb.FindDateOfOldestSykemeldingInPeriod(positionsIdList, absenceCodes, fromDate, toDate, transactionObject);
             }
             catch (Exception)
             {
@@ -594,13 +592,7 @@ namespace Calmeria.Service
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal AnsattAvvikCargo GetSickOrLeaveOfAbsenceOnDate(long positionId, DateTime date, ITransactionHelper transaction)
         {
-            AnsattAvvikCargo absence;
-            return DataHelper.TransactionWrapper(transaction, t =>
-            {
-                absence = this._avvikSqlDb.GetSickOrLeaveOfAbsenceOnDate(positionId, date, t);
-
-                return absence;
-            });
+            return DataHelper.TransactionWrapper(transaction, t => this._avvikSqlDb.GetSickOrLeaveOfAbsenceOnDate(positionId, date, t));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -308,8 +308,7 @@ namespace Calmeria.Service
 			var dtObject = transaction.GetTransactionObject();
 			try
 			{
-				var ansattAvvikListe = _avvikSqlDb.ListAvvikForAnsatteBetweenDates(startDate, endDate, dtObject);
-				return ansattAvvikListe;
+				return _avvikSqlDb.ListAvvikForAnsatteBetweenDates(startDate, endDate, dtObject);
 			}
 			catch (Exception)
 			{
@@ -467,8 +466,7 @@ namespace Calmeria.Service
 			var dtObject = transaction.GetTransactionObject();
 			try
 			{
-				var ansattAvvikListe = _avvikSqlDb.ListAvvikForAnsattBetweenDates(startDate, endDate, positionId, dtObject);
-				return ansattAvvikListe;
+				return _avvikSqlDb.ListAvvikForAnsattBetweenDates(startDate, endDate, positionId, dtObject);
 			}
 			catch (Exception)
 			{
