@@ -33,7 +33,7 @@ namespace Calmeria.Service
             }
 
             // Both 0 and 100 are valid percentages.
-            if (sickLeave.AvvikVerdi < 0 || sickLeave.AvvikVerdi > 100)
+            if (sickLeave.AvvikVerdi < 0 || sickLeave.AvvikVerdi > C100Prosent)
             {
                 throw new WinTidApplicationException("Percentage value must be between 0 and 100") { ResourceName = "Wintid_AbsenceRules_PercentLegalValues" };
             }

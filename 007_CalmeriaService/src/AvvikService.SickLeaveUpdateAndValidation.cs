@@ -457,7 +457,7 @@ namespace Calmeria.Service
             // 100 is skipped.
             if (editedCargo.AvvikVerdi > int.MinValue)
             {
-                if (editedCargo.AvvikVerdi < 0 || editedCargo.AvvikVerdi > 100)
+                if (editedCargo.AvvikVerdi < 0 || editedCargo.AvvikVerdi > C100Prosent)
                 {
                     var validationException =
                         new WinTidApplicationException("Percentage value must be between 0 and 100");
@@ -496,7 +496,7 @@ namespace Calmeria.Service
                 
                 if (editedCargo.AvvikNr == treatmentDayCode)
                 {
-                    if (editedCargo.AvvikVerdi < 100)
+                    if (editedCargo.AvvikVerdi < C100Prosent)
                     {
                         throw new TreatmentDayNotWholeDayException("Tried to add treatment day as a part time absence");
                     }
