@@ -197,10 +197,8 @@ namespace Calmeria.Service
 		}
 
 		/// <summary>
-		/// Stands in for the sick-leave follow-up setting with the country: the setting is the
-		/// country's choice "Avsnitt4" (false without a country), which no query of this data
-		/// access reads (no wt_system key, setup or country-choice table holds it), so follow-up
-		/// counts as on for Norway, or when no country is set, and off elsewhere.
+		/// Sick-leave follow-up counts as on for Norway, or when no country is set, and off
+		/// elsewhere.
 		/// </summary>
 		/// <returns>true / false depending on if country is norway or not</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -198,9 +198,7 @@ namespace Calmeria.Service.Integration.Import
             Log.TraceEntry(registeringCargo, stemplingType, stemplingCode, time1);
             // The same cargo instance is changed in place and also returned.
             registeringCargo.RegistrationType = stemplingType;
-            // se SMART-2323 (typekonvertering)
             registeringCargo.StempKode = stemplingCode;
-            // se SMART-2323
             registeringCargo.RegistrationDateAndTime = time1;
             Log.TraceExit(registeringCargo);
             return registeringCargo;
