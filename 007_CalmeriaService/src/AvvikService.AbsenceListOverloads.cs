@@ -30,7 +30,7 @@ namespace  Calmeria.Service
 
         /// <summary>
         /// Takes employee numbers, while the public overload above takes position pelrimex, although
-        /// both go to the same Execute method.
+        /// both go to ListAvvikByPositionAndAbsenceCodeCore.
         /// </summary>
         [Log]
         internal List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> ansattNrListe, List<int> absenceCode, ITransactionHelper transaction)

@@ -164,7 +164,7 @@ namespace Calmeria.Service
 					transactionObject.FinalizeTransaction();
 			}
 
-			// Same acceptance rule as ValidateNoExistingSickleaveOverlaps: new incidents allow no
+			// Same acceptance rule as CheckSickLeaveCargoOverlap: new incidents allow no
 			// overlap, and edits allow at most one, with identical dates.
 			if (aacList.Count > 0)
 			{

@@ -330,7 +330,7 @@ namespace Calmeria.Service
                     case AbsenceDateType.Recurrence:
                         potentialSickLeavesStandard = selectedDates.Select(x => new DateTimeInterval(x, x)).ToList();
                         // Only per-date entries are split into one-day sick leaves that later
-                        // share a grouping guid. This lets MergeGroupedAbsences show them as one
+                        // share a grouping guid. This lets GroupAbsences show them as one
                         // entry.
                         isSplittableOnAbsencetypeToDateRange = true;
                         break;

@@ -20,8 +20,7 @@ namespace Calmeria.Service.Integration.Import.Job
     public partial class JobImport : ImportBase<JobImportEntry>
     {
         /// <summary>
-        /// Not read or written by the code shown here; any use of it belongs to the rest of the
-        /// partial class or the base.
+        /// Jobs queued by InternalPersist, written to the database in InternalFinishImport.
         /// </summary>
         private readonly List<JobbCargo> _newOrUpdatedJobs = new List<JobbCargo>();
 
