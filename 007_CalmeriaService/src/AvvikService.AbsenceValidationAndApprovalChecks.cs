@@ -28,7 +28,7 @@ namespace Calmeria.Service
             var fravaersSjekkService = new FravaersSjekkService();
             ReturCargoFravaerSjekk fs = null;
             AbsenceCheckCargo absenceCheckCargo = null;
-            bool these30DaysHasStarted = false, isEgenmelding = false;
+            bool wholePeriodChecked = false, isEgenmelding = false;
             var grunndataService = new GrunndataService();
 
             if (!sletteOperasjon)
@@ -158,12 +158,12 @@ namespace Calmeria.Service
                             // A changed absence code has already checked the whole period from
                             // FraDato to the effective end. The flag lets the value check below
                             // skip repeating the same query.
-                            these30DaysHasStarted = true;
+                            wholePeriodChecked = true;
                         }
 
                         // AvvikVerdi is compared with a tolerance rather than ==, so
                         // floating-point noise does not count as a change in value.
-                        if (Math.Abs(nyCargo.AvvikVerdi - gmlCargo.AvvikVerdi) > 0.00001 && !these30DaysHasStarted)
+                        if (Math.Abs(nyCargo.AvvikVerdi - gmlCargo.AvvikVerdi) > 0.00001 && !wholePeriodChecked)
                         {
                             adl = registreringService.ListAnsattDato(nyCargo.AnsattNr, nyCargo.FraDato, temporaryToDate, transaksjonsObj);
                             if (adl.Count > 0 && CheckIfDaysInTheListAreApproved(adl))

@@ -138,7 +138,7 @@ namespace Calmeria.Service
             // leaves.
             var allPositionPelrimex = allEmployees.Values.First().AllPositions.Select(pos => pos.PositionId).ToList();
 
-            long aemployeeId = allUniquePositionPelrimex.First();
+            long firstPositionId = allUniquePositionPelrimex.First();
             List<AnsattAvvikCargo> allavviksQuery = _avvikSqlDb.ListAvvikByPositionIdList(allPositionPelrimex, t);
             // SickLeaveMap keeps the stored absences of the requested positions only.
             // SickLeaveMapForAllPositions holds those of all the employee's positions.
@@ -156,7 +156,7 @@ namespace Calmeria.Service
                 SickLeaveMapForAllPositions = allavviksQuery,
                 SickLeaveMap = sickleaveMap,
                 AbsenceCheckCargo = _fravaersSjekkService.HentFravaersSjekk(FravaerKonstanter.CONST_STANDARD_EGENMELDING, t),
-                RegistrationsList = _registreringService.ListRegistrationsForPositionBetweenDates(aemployeeId, minFromDate, maxToDate, t)
+                RegistrationsList = _registreringService.ListRegistrationsForPositionBetweenDates(firstPositionId, minFromDate, maxToDate, t)
             };
 
             // This runs after the initializer because it reads saveHelper.LandCargo from the
@@ -453,8 +453,8 @@ namespace Calmeria.Service
         {
             // Creates and deletes have no updated state, so each absence is wrapped as the
             // original with Updated set to null.
-            var absences1 = absences.Select(x => new PositionSickLeaveUpdateModel { Original = x, Updated = null }).ToList();
-            this.SaveAuditLogEntriesForAbsences(absences1, saveResult, typeOfChange, t);
+            var updateModels = absences.Select(x => new PositionSickLeaveUpdateModel { Original = x, Updated = null }).ToList();
+            this.SaveAuditLogEntriesForAbsences(updateModels, saveResult, typeOfChange, t);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -352,11 +352,10 @@ namespace Calmeria.Service
             {
                 var editedHasTilDato = !editedTilDato.IsWintidEmpty();
                 var originalHasTilDato = !originalTilDato.IsWintidEmpty();
-                // The name says expansion, but this is true when the edited end date is earlier
-                // than the original, so shortening from 20 to 15 re-marks from day 15.
-                var hasGivenTilDatoExpansion = editedTilDato < originalTilDato;
+                // Shortening the end date from 20 to 15 re-marks from day 15.
+                var isTilDatoShortened = editedTilDato < originalTilDato;
 
-                if (editedHasTilDato && hasGivenTilDatoExpansion)
+                if (editedHasTilDato && isTilDatoShortened)
                 {
                     return editedTilDato;
                 }
@@ -533,12 +532,11 @@ namespace Calmeria.Service
                         {
                             var registreringAnsattDatoListe = new AnsattDatoListe(helper.AnsattDatoMap);
                             var maxDate = DateTimeHelper.MaxOfDates(editedEndDate, origEndDate, false);
-                            // The name says from-date, but this tests whether the original end
-                            // equals the original start. Only then can a new end date be rejected
-                            // for crossing approved days.
-                            var originalFromDateIsEqualToStartDate = origEndDate == originalCargo.FraDato;
+                            // Only when the original end equals the original start can a new end
+                            // date be rejected for crossing approved days.
+                            var originalEndDateIsEqualToStartDate = origEndDate == originalCargo.FraDato;
                             
-                            if (CheckIfDaysInTheListAreApproved(registreringAnsattDatoListe) && originalFromDateIsEqualToStartDate && CheckIfNewToDateInterferesApprovals(registreringAnsattDatoListe.Values, maxDate))
+                            if (CheckIfDaysInTheListAreApproved(registreringAnsattDatoListe) && originalEndDateIsEqualToStartDate && CheckIfNewToDateInterferesApprovals(registreringAnsattDatoListe.Values, maxDate))
                             {
                                 throw new PeriodContainsApprovedDaysException($"New ToDate must be after approved days, employee no: {registreringAnsattDatoListe[1].AnsattNr} date: {maxDate}");
                             }
