@@ -34,14 +34,13 @@ namespace Calmeria.Service.Integration.Import
         /// <summary>
         /// Imports departments from one XML file. The header is checked first, then each
         /// OrganizationUnit element is validated and saved on its own. Returns false if the header
-        /// is rejected or any record fails. Note that here errorInFile means "header is
-        /// acceptable", despite its name.
+        /// is rejected or any record fails.
         /// </summary>
         private bool ParseOrganizationUnitXml(FileInfo file)
         {
             Log.TraceEntry(file);
             string fileName = file.FullName;
-            bool errorInFile = true;
+            bool headerIsValid = true;
             string departmentIdType = string.Empty;
             int departmentId = 0;
             bool isValid = true;
@@ -65,7 +64,7 @@ namespace Calmeria.Service.Integration.Import
                         {
                             case "Type":
 
-                                errorInFile = ValidateHeaderType(headerData.InnerText, "Organizational Unit Import", fileName);
+                                headerIsValid = ValidateHeaderType(headerData.InnerText, "Organizational Unit Import", fileName);
                                 break;
 
                             case "DepartmentIdType":
@@ -81,13 +80,13 @@ namespace Calmeria.Service.Integration.Import
                                 else
                                 {
                                     Logingformat("", "The file - " + fileName + " contains invalid Department Type -" + headerData.InnerText + " specification.", TraceLogManager.LoggingLevelsEnum.ERROR, false);
-                                    errorInFile = false;
+                                    headerIsValid = false;
                                 }
                                 break;
                         }
-                        // Stops at the first rejected header element. Once errorInFile is false,
+                        // Stops at the first rejected header element. Once headerIsValid is false,
                         // no records are read and the method returns false.
-                        if (!errorInFile)
+                        if (!headerIsValid)
                         {
                             isValid = false;
                             break;
@@ -95,7 +94,7 @@ namespace Calmeria.Service.Integration.Import
                     }
                 }
 
-                if (errorInFile)
+                if (headerIsValid)
                 {
                     XmlNodeList orgUnitList = xmlDoc.GetElementsByTagName("OrganizationUnit");
                     foreach (XmlNode orgUnitData in orgUnitList)
@@ -299,7 +298,7 @@ namespace Calmeria.Service.Integration.Import
             // amended first, and the value stored as a correction is the one whose difference from
             // the prior day's balance is non-zero.
             string fileName = file.FullName;
-            bool errorInFile = true;
+            bool headerIsValid = true;
             bool recordIsValid = false;
             bool isValid = true;
             int recordNumber = 0;
@@ -327,10 +326,10 @@ namespace Calmeria.Service.Integration.Import
                         switch (headerData.Name)
                         {
                             case "Type":
-                                errorInFile = ValidateHeaderType(headerData.InnerText, "Balance Import", fileName);
+                                headerIsValid = ValidateHeaderType(headerData.InnerText, "Balance Import", fileName);
                                 break;
                         }
-                        if (!errorInFile)
+                        if (!headerIsValid)
                         {
                             isValid = false;
                             break;
@@ -338,7 +337,7 @@ namespace Calmeria.Service.Integration.Import
                     }
                 }
 
-                if (errorInFile)
+                if (headerIsValid)
                 {
                     XmlNodeList correctionlist = xmlDoc.GetElementsByTagName("ResultCorrection");
                     foreach (XmlNode dataPair in correctionlist)
@@ -656,7 +655,7 @@ namespace Calmeria.Service.Integration.Import
                     }
                     // recordIsValid holds only the last record's outcome. An earlier failed record
                     // does not make the return value false if the final record is valid.
-                    isValid = errorInFile & recordIsValid;
+                    isValid = headerIsValid & recordIsValid;
                     Logingformat(recordNumber, recordsReadSuccessfully, recordNumber - recordsReadSuccessfully);
                 }
             }

@@ -146,12 +146,10 @@ namespace Calmeria.Service.Integration.Import
                                         if (!string.IsNullOrEmpty(childNode.InnerText))
                                         {
                                             isActiveToDateAvailable = true;
-                                            // The variable name is shared with the from-date
-                                            // branch, but here it holds the to date.
-                                            Pair<DateTime?, bool> resultInfoAktivtFraDato =
+                                            Pair<DateTime?, bool> resultInfoAktivtTilDato =
                                             ConvertStringToCultureInfoDateFormatNullable(childNode.InnerText);
-                                            temp.AktivtTilDato = resultInfoAktivtFraDato.First;
-                                            if (!resultInfoAktivtFraDato.Second)
+                                            temp.AktivtTilDato = resultInfoAktivtTilDato.First;
+                                            if (!resultInfoAktivtTilDato.Second)
                                             {
                                                 isValid = false;
                                                 Logingformat(string.Empty, "The record with pfield ID - " + temp.Nr + " contains invalid Active to date - " + childNode.InnerText + ".", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
