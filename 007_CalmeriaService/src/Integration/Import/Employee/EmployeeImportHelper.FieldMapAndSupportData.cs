@@ -204,7 +204,7 @@ namespace Calmeria.Service.Integration.Import.Employee
 
             // This maps each external employee id to the internal employee id. Employees without
             // an external id are skipped, and when several share one the first is used.
-            Dictionary<long, int> synkrentIdAndEmployeeId = new EmployeeService()
+            Dictionary<long, int> externalEmployeeIdAndEmployeeId = new EmployeeService()
                 .ListEmployees(transaction)
                 .Where(x => x.ExternalEmployeeId != long.MinValue)
                 .GroupBy(x => x.ExternalEmployeeId)
@@ -215,7 +215,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             return new EmployeeImportSupportData(calenders, companies, fixedOvertimeValues, costCenters, wageGroups, departments, wages,
                                                     projects1, projects2, projects3, projects4, projects5, applications, projectSetups, departmentStructure,
                                                     positionCategoryList, isManualCostAllocation, considerEmploymentDate, sickChildAllowPayment,
-                                                    isOpenPosition, isSickChildLegalRightsPerYear, allowHourRecordingOutsideSalariedPeriod, synkrentIdAndEmployeeId, calendarMatchSettings, wageGroupMatchSettings,
+                                                    isOpenPosition, isSickChildLegalRightsPerYear, allowHourRecordingOutsideSalariedPeriod, externalEmployeeIdAndEmployeeId, calendarMatchSettings, wageGroupMatchSettings,
                                                     costCenterMatchSettings, snapshotCutoffDate);
         }
 
