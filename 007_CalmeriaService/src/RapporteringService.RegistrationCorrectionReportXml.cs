@@ -258,12 +258,12 @@ namespace Calmeria.Service
                         int korr_type = int.Parse(xmlKorreksjon["korr_type"].InnerText);
                         switch (korr_type)
                         {
-                            case 0: xmlElement.InnerText = WinTid.Korrigeringstype_IngenKorreksjon; break;
-                            case 1: xmlElement.InnerText = WinTid.Korrigeringstype_NyRegistrering; break;
-                            case 2: xmlElement.InnerText = WinTid.Korrigeringstype_EndretRegistrering; break;
-                            case 3: xmlElement.InnerText = WinTid.Korrigeringstype_Slett; break;
-                            case 4: xmlElement.InnerText = WinTid.Korrigeringstype_EndretMSkjema; break;
-                            case 5: xmlElement.InnerText = WinTid.Korrigeringstype_EndretPskjema; break;
+                            case (int)KorrigeringsTypeEnum.IngenKorreksjon: xmlElement.InnerText = WinTid.Korrigeringstype_IngenKorreksjon; break;
+                            case (int)KorrigeringsTypeEnum.NyRegistrering: xmlElement.InnerText = WinTid.Korrigeringstype_NyRegistrering; break;
+                            case (int)KorrigeringsTypeEnum.EndretRegistrering: xmlElement.InnerText = WinTid.Korrigeringstype_EndretRegistrering; break;
+                            case (int)KorrigeringsTypeEnum.SlettetRegistrering: xmlElement.InnerText = WinTid.Korrigeringstype_Slett; break;
+                            case (int)KorrigeringsTypeEnum.EndretMonstringSkjema: xmlElement.InnerText = WinTid.Korrigeringstype_EndretMSkjema; break;
+                            case (int)KorrigeringsTypeEnum.EndretProdSkjema: xmlElement.InnerText = WinTid.Korrigeringstype_EndretPskjema; break;
                         }
                         xmlNode.AppendChild(xmlElement);
                         xmlRow.AppendChild(xmlNode);
@@ -280,9 +280,9 @@ namespace Calmeria.Service
                             // and the description from HentRegTypeBeskrivelse.
                             switch (korr_type)
                             {
-                                case 4: // m-skjema, 
+                                case (int)KorrigeringsTypeEnum.EndretMonstringSkjema: // m-skjema, 
                                     riktigverdi = "M-skjema " + xmlKorreksjon["gm_stemp_skift_nr"].InnerXml; break;
-                                case 5: // p-skjema 
+                                case (int)KorrigeringsTypeEnum.EndretProdSkjema: // p-skjema 
                                     riktigverdi = "P-skjema " + xmlKorreksjon["gm_stemp_skift_nr"].InnerXml; break;
                                 default: // standard registrring  - andre alle
                                     // Lookup keys are upper case, so the stored type is
@@ -363,9 +363,9 @@ namespace Calmeria.Service
                         {
                             switch (korr_type)
                             {
-                                case 4: // m-skjema, 
+                                case (int)KorrigeringsTypeEnum.EndretMonstringSkjema: // m-skjema, 
                                     feilverdi = "M-skjema " + xmlKorreksjon["ny_stemp_skift_nr"].InnerXml; break;
-                                case 5: // p-skjema 
+                                case (int)KorrigeringsTypeEnum.EndretProdSkjema: // p-skjema 
                                     feilverdi = "P-skjema " + xmlKorreksjon["ny_stemp_skift_nr"].InnerXml; break;
                                 default: // standard registrring  - andre alle
                                     // The new type must also be a key of the registration type

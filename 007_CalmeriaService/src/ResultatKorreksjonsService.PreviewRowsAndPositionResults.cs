@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using SupportLibrary.Data;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Grunndata;
+using Calmeria.Cargo.Resultat.ResultsCorrection;
 using Calmeria.DataAccess.Resultat;
 
 namespace Calmeria.Service;
@@ -25,7 +26,7 @@ public partial class ResultatKorreksjonsService : AbstractService
 
 
                 // 3=Opptjent, som blir utregnet fra Forventet ved endring av dagsverk.
-                if (cargo.KorreksjonsTypeNr == 3)
+                if (cargo.KorreksjonsTypeNr == (int)CorrectionTypeNrEnum.SetTotalToValue)
                 {
                     if (displayMode == VisningsModusEnum.Hours)
                     {
@@ -106,7 +107,7 @@ public partial class ResultatKorreksjonsService : AbstractService
                 };
 
                 // 3=Opptjent, som blir utregnet fra Forventet ved endring av dagsverk.
-                if (cargo.KorreksjonsTypeNr == 3)
+                if (cargo.KorreksjonsTypeNr == (int)CorrectionTypeNrEnum.SetTotalToValue)
                 {
                     result.DagligResultatKorreksjon = cargo.Korreksjonsverdi - previousCorrectionValue;
                     result.DagligResultatUt = cargo.Korreksjonsverdi - previousCorrectionValue;

@@ -191,23 +191,23 @@ namespace Calmeria.Service.Grunndata
                         // numbers not listed keep their stored name.
                         switch (moduleNumber)
                         {
-                            case 1:
+                            case (int)Moduls.Alle:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Alle.ToString(), Resources.WinTid.Alle);
                                 break;
-                            case 6:
-                            case 7:
-                            case 8:
+                            case (int)Moduls.Dashboard:
+                            case (int)Moduls.Management:
+                            case (int)Moduls.Configuration:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Dashboard.ToString(), Resources.WinTid.WinTid_Dashboard);
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Configuration.ToString(), Resources.WinTid.ProgramOppsett);
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Management.ToString(), Resources.WinTid.WinTid_Leder);
                                 break;
-                            case 5:
+                            case (int)Moduls.Web:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Web.ToString(), Resources.WinTid.WinTid_MinTid);
                                 break;
-                            case 2:
+                            case (int)Moduls.Wintid:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.Wintid.ToString(), Resources.WinTid.ModulWinTid);
                                 break;
-                            case 3:
+                            case (int)Moduls.WtKonfig:
                                 cargo.Navn = cargo.Navn.Replace(Moduls.WtKonfig.ToString(), Resources.WinTid.WtKonfig);
                                 break;
                         }
@@ -215,7 +215,7 @@ namespace Calmeria.Service.Grunndata
                         var functionBaseName = Resources.WinTid.FunctionName;
                         // Type 1 functions are self-defined reports; their display name is built
                         // from the stored name rather than from a resource.
-                        if (cargo.FunksjonType == 1)
+                        if (cargo.FunksjonType == (int)FunksjonType.Reports)
                         {
                             cargo.DisplayNavn = string.Format(Resources.WinTid.FunctionName_SelfDefinedReports, cargo.Navn);
                         }
@@ -229,7 +229,7 @@ namespace Calmeria.Service.Grunndata
                                 Resources.WinTid.ResourceManager.GetString(resourceKey);
                             // This function number gets a combined display name instead of its own
                             // resource entry.
-                            if (cargo.FunksjonNr == 10051)
+                            if (cargo.FunksjonNr == (int)TilgangsRettigheter.SelfDefinedReports)
                             {
                                 resource = Resources.WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters() +
                                            " - " + Resources.WinTid.SelfDefinedReports;

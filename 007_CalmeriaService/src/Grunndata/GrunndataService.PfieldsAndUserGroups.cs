@@ -729,25 +729,25 @@ namespace Calmeria.Service.Grunndata
                     // database.
                     switch (applikasjonCargo.ApplikasjonNr)//Dette må vi gjøre lokalt på grunn av kulturhåndtering for tråder som bruker tjenesten.
                     {
-                        case 1:
+                        case (int)Moduls.Alle:
                             applikasjonCargo.Navn = WinTid.Alle;
                             break;
-                        case 8:
+                        case (int)Moduls.Configuration:
                             applikasjonCargo.Navn = WinTid.ProgramOppsett;
                             break;
-                        case 6:
+                        case (int)Moduls.Dashboard:
                             applikasjonCargo.Navn = WinTid.WinTid_Dashboard;
                             break;
-                        case 7:
+                        case (int)Moduls.Management:
                             applikasjonCargo.Navn = WinTid.WinTid_Leder;
                             break;
-                        case 5:
+                        case (int)Moduls.Web:
                             applikasjonCargo.Navn = WinTid.WinTid_MinTid;
                             break;
-                        case 2:
+                        case (int)Moduls.Wintid:
                             applikasjonCargo.Navn = WinTid.ModulWinTid;
                             break;
-                        case 3:
+                        case (int)Moduls.WtKonfig:
                             applikasjonCargo.Navn = WinTid.WtKonfig;
                             break;
                     }
