@@ -168,9 +168,6 @@ namespace Calmeria.Service
 
             try
             {
-                // nyCargo is the same object as cargo, not a copy, so setting Liste below also
-                // changes cargo, which is passed to the second query.
-                var nyCargo = cargo;
                 XmlDocumentSerializable summeringsrapport;
                 // cargo.Liste must hold a KategoriListe on entry; each key becomes an id with its
                 // invariant-culture string.
@@ -179,9 +176,9 @@ namespace Calmeria.Service
                     kategoriListe.Add(kategori.Key, kategori.Key.ToString(CultureInfo.InvariantCulture));
                 }
 
-                nyCargo.Liste = kategoriListe;
+                cargo.Liste = kategoriListe;
 
-                overtimeWithReasonRapport = _reportSqlDb.ListResultsToOvertimeWithReasonReport(nyCargo, transactionHandled);
+                overtimeWithReasonRapport = _reportSqlDb.ListResultsToOvertimeWithReasonReport(cargo, transactionHandled);
                 // The summary query runs on the same cargo, so it also receives the converted
                 // category list.
                 summeringsrapport = _reportSqlDb.ListOvertidMedBegrunnelseRapport(cargo, transactionHandled);

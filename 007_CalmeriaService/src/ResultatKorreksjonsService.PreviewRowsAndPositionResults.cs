@@ -193,7 +193,7 @@ public partial class ResultatKorreksjonsService : AbstractService
             // Order decides precedence: vacation and leave codes win over the sick-child codes,
             // and only categories matching none of them fall back to the category list's
             // KategoriDager.
-            var result = (
+            return (
                 // Feriekode eller omsorgspengekode
                 category == vacationCode || category == leaveCode
                     ? vacationCountedInDays
@@ -206,7 +206,6 @@ public partial class ResultatKorreksjonsService : AbstractService
                         : categoryList[category].KategoriDager == 0
                             ? VisningsModusEnum.Hours
                             : VisningsModusEnum.Days);
-            return result;
         }
         catch (Exception)
         {

@@ -818,8 +818,7 @@ namespace Calmeria.Service.Grunndata
             try
             {
                 var sqlDb = new GrunndataSqlDb();
-                var retVal = ListAbsenceCode(th);
-                return retVal;
+                return ListAbsenceCode(th);
             }
             catch (Exception ex)
             {

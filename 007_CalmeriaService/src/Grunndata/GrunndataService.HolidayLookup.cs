@@ -60,8 +60,7 @@ namespace Calmeria.Service.Grunndata
         internal DateTime? GetSnapshotCutoffDate(ITransactionHelper transaction)
         {
             var yearCalendarSnapshotRepository = new YearCalendarSnapshotRepository();
-            var cutoffDate = yearCalendarSnapshotRepository.GetCutoffDate(transaction);
-            return cutoffDate;
+            return yearCalendarSnapshotRepository.GetCutoffDate(transaction);
         }
 
         public string GetCountryFromWtSystem()

@@ -186,8 +186,7 @@ namespace Calmeria.Service.ShiftService {
                 }
             }
 
-            var skjemaModel = new ShiftSchemaModel(fromTime, toTime, schemaCargo.IsWorkingSchema, schemaCargo.DognUtvidelse.GetHoursAndMinutesAsDouble(), zoneExtension, schemaCargo.SkjemaNr, schemaCargo.SkjemaNavn);
-            return skjemaModel;
+            return new ShiftSchemaModel(fromTime, toTime, schemaCargo.IsWorkingSchema, schemaCargo.DognUtvidelse.GetHoursAndMinutesAsDouble(), zoneExtension, schemaCargo.SkjemaNr, schemaCargo.SkjemaNavn);
         }
         
         
