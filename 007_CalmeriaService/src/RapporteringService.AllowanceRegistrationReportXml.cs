@@ -69,7 +69,7 @@ namespace Calmeria.Service
                 // not a key here fails with an exception and aborts the whole report.
                 _departmentList = enhetService.ListEnhet(EnhetsTypeEnum.Avdeling, transaction);
 
-                var temp = cargo.AnsattListe;
+                var ansatte = cargo.AnsattListe;
                 var employeeService = new EmployeeService();
 
                 // Maps each position id to the external employee number shown in the third column.
@@ -84,15 +84,15 @@ namespace Calmeria.Service
                 switch (cargo.SorteringType)
                 {
                     case SorteringTypeEnum.Ansatt:
-                        temp.SortByLastNameFirstName();
+                        ansatte.SortByLastNameFirstName();
                         break;
 
                     case SorteringTypeEnum.Avdeling:
-                        temp.SortByDepartmentNameThenLastNameFirstName(_departmentList);
+                        ansatte.SortByDepartmentNameThenLastNameFirstName(_departmentList);
                         break;
 
                     case SorteringTypeEnum.ExternalEmployeeId:
-                        temp.SortByExternalEmployeeIdPositionId();
+                        ansatte.SortByExternalEmployeeIdPositionId();
                         break;
                 }
 

@@ -76,10 +76,10 @@ namespace Calmeria.Service
                 EmployeeAssignmentCargoDictionaryList attributeList = cargo.AnsattListe;
 
                 // External employee id (id from customers employee database)
-                var es2 = new EmployeeService();
+                var employeeService = new EmployeeService();
                 // External employee numbers are fetched for every employee in one call before any
                 // rows are built. They are read by PositionId for each row below.
-                var employeePositionIdExternalEmployeeIsDictionary = es2.MapEmployeePositionIdToExternalEmployeeId(attributeList.Select(e => e.Value.PositionId).ToList(), transaction); //extra is employee id from external system for instance PAGA, Kon2000, etc.
+                var employeePositionIdExternalEmployeeIsDictionary = employeeService.MapEmployeePositionIdToExternalEmployeeId(attributeList.Select(e => e.Value.PositionId).ToList(), transaction); //extra is employee id from external system for instance PAGA, Kon2000, etc.
 
                 #region Sorting and return format
                 // For sort types not listed here, employees keep the order of cargo.AnsattListe.

@@ -180,7 +180,7 @@ public partial class ResultatKorreksjonsService : AbstractService
     {
         // With a null transaction a new one is obtained here and finished in the finally block; a
         // caller's transaction is never aborted or finalized here, which stays the caller's job.
-        var cloned = DataHelper.GetTransactionObject(transaction);
+        var transactionObject = DataHelper.GetTransactionObject(transaction);
         try
         {
             // Nullable addition: an empty or unparsable code gives null, and an int category never
@@ -202,7 +202,7 @@ public partial class ResultatKorreksjonsService : AbstractService
                     // Barn sykedager eller barnepass sykedager
                     : category == sickChildCode || category == sickChildCaretakerCode
                         ? new FravaerService().GetSickChildCountedInHoursOrDays(employeeId, firmNr,
-                            cloned, employeeCargo)
+                            transactionObject, employeeCargo)
                         : categoryList[category].KategoriDager == 0
                             ? VisningsModusEnum.Hours
                             : VisningsModusEnum.Days);
@@ -210,12 +210,12 @@ public partial class ResultatKorreksjonsService : AbstractService
         catch (Exception)
         {
             // Only the transaction created here is aborted; the exception is rethrown either way.
-            if (transaction is null) cloned.Abort();
+            if (transaction is null) transactionObject.Abort();
             throw;
         }
         finally
         {
-            if (transaction is null) cloned.FinalizeTransaction();
+            if (transaction is null) transactionObject.FinalizeTransaction();
         }
     }
 
@@ -239,7 +239,7 @@ public partial class ResultatKorreksjonsService : AbstractService
     {
         // Both copies share one transaction, so when it is created here a failure in the second
         // also aborts the first.
-        var cloned = SupportLibrary.Data.DataHelper.GetTransactionObject(transaction);
+        var transactionObject = SupportLibrary.Data.DataHelper.GetTransactionObject(transaction);
         try
         {
             // Categories with KategoriDager 0 are copied as hours and those above zero as days; a
@@ -255,21 +255,21 @@ public partial class ResultatKorreksjonsService : AbstractService
             // empty category set.
             if (menedKategoryList.Any())
                 _resultatKorreksjonSqlDb.CopyOutResultsToNewPosition(oldpositionId, newPositionId, transitionDate,
-                    menedKategoryList, countInDays, cloned);
+                    menedKategoryList, countInDays, transactionObject);
 
             const bool moveInDays = true;
             if (dagerKategoryList.Any())
                 _resultatKorreksjonSqlDb.CopyOutResultsToNewPosition(oldpositionId, newPositionId, transitionDate,
-                    dagerKategoryList, moveInDays, cloned);
+                    dagerKategoryList, moveInDays, transactionObject);
         }
         catch (Exception)
         {
-            if (transaction is null) cloned.Abort();
+            if (transaction is null) transactionObject.Abort();
             throw;
         }
         finally
         {
-            if (transaction is null) cloned.FinalizeTransaction();
+            if (transaction is null) transactionObject.FinalizeTransaction();
         }
     }
     
@@ -304,21 +304,21 @@ public partial class ResultatKorreksjonsService : AbstractService
     {
         // The sequence is materialized once before the database call.
         var positionPelrimex = positionIdList.ToList();
-        var cloned = DataHelper.GetTransactionObject(transaction);
+        var transactionObject = DataHelper.GetTransactionObject(transaction);
         try
         {
-            _resultatKorreksjonSqlDb.DeleteInResultsFromPositions(positionPelrimex, cloned);
+            _resultatKorreksjonSqlDb.DeleteInResultsFromPositions(positionPelrimex, transactionObject);
         }
         catch (Exception e)
         {
             // Only this operation logs the exception before rethrowing.
             Log.TraceCatch(e);
-            if (transaction is null) cloned.Abort();
+            if (transaction is null) transactionObject.Abort();
             throw;
         }
         finally
         {
-            if (transaction is null) cloned.FinalizeTransaction();
+            if (transaction is null) transactionObject.FinalizeTransaction();
         }
     }
 
@@ -348,21 +348,21 @@ public partial class ResultatKorreksjonsService : AbstractService
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal List<ResultatkorreksjonCargo> ListInResultOnPositions(List<long> positionIdList, ITransactionHelper transaction)
     {
-        var cloned = DataHelper.GetTransactionObject(transaction);
+        var transactionObject = DataHelper.GetTransactionObject(transaction);
         try
         {
             // The result is returned before finally runs; a transaction made here is finalized
             // after the list is read.
-            return _resultatKorreksjonSqlDb.ListInResultOnPositions(positionIdList, cloned);
+            return _resultatKorreksjonSqlDb.ListInResultOnPositions(positionIdList, transactionObject);
         }
         catch (Exception)
         {
-            if (transaction is null) cloned.Abort();
+            if (transaction is null) transactionObject.Abort();
             throw;
         }
         finally
         {
-            if (transaction is null) cloned.FinalizeTransaction();
+            if (transaction is null) transactionObject.FinalizeTransaction();
         }
     }
 }

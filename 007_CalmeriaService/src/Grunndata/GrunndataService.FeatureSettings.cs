@@ -38,7 +38,7 @@ namespace Calmeria.Service.Grunndata
             // Example: DagNr 3 at 08:00 becomes FraKlokke plus two days, which sorts after any bar
             // on days 1 and 2.
             DateTime gantStartTime = gantCargo.FraKlokke.AddDays(gantCargo.DagNr-1);
-            int bertintyp = gantCargo.BerTidsTypeNr;
+            int berTidsTypeNr = gantCargo.BerTidsTypeNr;
             OtRuleZoneCargo previousGant = null;
             OtRuleZoneCargo nextGant = null;
             bool returncheck = true;
@@ -76,12 +76,12 @@ namespace Calmeria.Service.Grunndata
             // The new bar may not share its BerTidsTypeNr with its nearest neighbour on either
             // side; two adjacent bars of the same type are refused. The reference check skips the
             // new bar itself when it is already in the list.
-            if (previousGant?.BerTidsTypeNr == bertintyp && previousGant != gantCargo)
+            if (previousGant?.BerTidsTypeNr == berTidsTypeNr && previousGant != gantCargo)
             {
                 returncheck = false;
             }
 
-            if (nextGant?.BerTidsTypeNr == bertintyp && nextGant != gantCargo)
+            if (nextGant?.BerTidsTypeNr == berTidsTypeNr && nextGant != gantCargo)
             {
                 returncheck = false;
             }
