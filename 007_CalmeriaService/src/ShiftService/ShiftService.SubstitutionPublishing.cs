@@ -293,7 +293,7 @@ namespace Calmeria.Service.ShiftService
                             }
                         }
 
-                        var shift = new ShiftCargo(modelData.DepartmentId, date.Start.Date, mShiftNumber, mShiftNumber, int.MinValue, date.Start, date.End, managersUsername, Convert.ToInt64(modelData.PositionId), ShiftTypeEnum.PrimaryShift);
+                        var shift = new ShiftCargo(modelData.DepartmentId, date.Start.Date, mShiftNumber, mShiftNumber, int.MinValue, date.Start, date.End, managersUsername, modelData.PositionId, ShiftTypeEnum.PrimaryShift);
 
                         // The SMS list is matched to this date by exact start time, and the first
                         // entry with notifications is taken; with no match the shift is published
