@@ -353,7 +353,7 @@ namespace Calmeria.Service.Fravaer
 			// When no transaction is passed in, this method owns the one it gets here, so only
 			// that case is aborted on failure and finalized at the end. A transaction passed in is
 			// left for the caller to finish.
-			var t = (ITransactionHelper) SupportLibrary.Data.DataHelper.GetTransactionObject( transaction );
+			var t = SupportLibrary.Data.DataHelper.GetTransactionObject( transaction );
 
 			try
 			{
@@ -631,7 +631,7 @@ namespace Calmeria.Service.Fravaer
 
 			Log.TraceEntry( new object[] { absence, transaction, absenceSaveHelper, selectedDates } );
 
-			var t = (ITransactionHelper) SupportLibrary.Data.DataHelper.GetTransactionObject( transaction );
+			var t = SupportLibrary.Data.DataHelper.GetTransactionObject( transaction );
 
 			try
 			{

@@ -366,7 +366,7 @@ namespace Calmeria.Service.Reminders
 
             var notifDatesHash = new HashSet<DateTime>();
             // The loop is inclusive over 101 days from the first notification day.
-            for (var i = startingDateForNotif;i <= startingDateForNotif.AddDays((double)100); i = i.AddDays(1))
+            for (var i = startingDateForNotif;i <= startingDateForNotif.AddDays(100); i = i.AddDays(1))
             {
                 var diffFromStart = (i - startingDateForNotif).Days;
                 // Example: with NrOfDays 7, offsets 0, 7, …, 98 match, which gives 15 dates.

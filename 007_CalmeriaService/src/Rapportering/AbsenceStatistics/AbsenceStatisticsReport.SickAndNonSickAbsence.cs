@@ -78,7 +78,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     double sumBeforeReportingPeriod = 0;
                     double sumAfterReportingPeriod = 0;
 
-                    var nonSickAbsenceDays = (double) nonSickCodesForEmployees.Where(x =>
+                    var nonSickAbsenceDays = nonSickCodesForEmployees.Where(x =>
                         x.FravaerFraDato >= absencePeriod.Start && x.FravaerTilDato <= absencePeriod.End).Sum(x => x.SumFravTid);
                     // Hours outside the report period are worked out again and subtracted, so only
                     // in-period hours are placed. The duration passed on is still the whole
