@@ -241,11 +241,10 @@ namespace Calmeria.Service
                         AddAnsattDatoJobb(cargo, t);
                         return;
                     }
-                    RegistrationException registrationException2 = new RegistrationException("Changing a job of finished status is not allowed")
+                    throw new RegistrationException("Changing a job of finished status is not allowed")
                     {
                         ResourceName = "WinTid_Generell_ChangingJobOfFinishedNotAllowed"
                     };
-                    throw registrationException2;
                 case JobbStatusEnum.TotaltFerdige:
                 case JobbStatusEnum.Utgaatt:
                     throw new RegistrationException(

@@ -144,13 +144,11 @@ namespace Calmeria.Service
                 // the ordinary day listing.
                 if (ansattBeregningSkjema?.MSkjemaCargo?.DognUtvidelseMinus == 1)
                 {
-                    var returnValue = ListRegistreringerNegativDognUtvidelse(ansattNr, theDate, ansattBeregningSkjema, t);
-                    return returnValue;
+                    return ListRegistreringerNegativDognUtvidelse(ansattNr, theDate, ansattBeregningSkjema, t);
                 }
                 // includePastMidnight is only honoured on this path; the negative-extension path
                 // ignores it.
-                var returnValue2 = ListRegistreringer(ansattNr, theDate, includePastMidnight, t);
-                return returnValue2;
+                return ListRegistreringer(ansattNr, theDate, includePastMidnight, t);
             });
           
         }

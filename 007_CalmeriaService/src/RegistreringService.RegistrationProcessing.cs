@@ -810,8 +810,7 @@ namespace Calmeria.Service
                 return dateTimeNow;
 			}
 
-            returnElement = DataHelper.DateTime2dbDateTimeFormat(dateTimeNow).AddMinutes(gangtid);
-			return returnElement;
+            return DataHelper.DateTime2dbDateTimeFormat(dateTimeNow).AddMinutes(gangtid);
 		}
 
 		/// <summary>

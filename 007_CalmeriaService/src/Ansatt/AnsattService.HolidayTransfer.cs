@@ -166,8 +166,7 @@ namespace Calmeria.Service.Ansatt
                 allVacationBalances = _ansattSqlDb.ListEmployeeVacationBalance(employeePelrimex, holidayTransferInterval.End, t);
             }
             
-            var allVacationBalancesMap = CreateHolidayTransferCargoDictionaryWithBestPositionData(allVacationBalances);
-            return allVacationBalancesMap;
+            return CreateHolidayTransferCargoDictionaryWithBestPositionData(allVacationBalances);
         }
         
         public Dictionary<int, EmployeeHolidayTransferCargo> CreateHolidayTransferCargoDictionaryWithBestPositionData(IEnumerable<HolidayTransferVacationBalanceCargo> balances)

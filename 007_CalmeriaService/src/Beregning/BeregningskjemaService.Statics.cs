@@ -161,11 +161,10 @@ namespace Calmeria.Service.Beregning
 		{
 			foreach (var gantTimeCargo in secondRowGantList)
 			{
-				var tmpCargo = gantTimeCargo;
 				// This takes the first zone whose half-open range [from, to) contains the absence
 				// start.
-				var existingStaticCargo = staticCargoes.Find(c => tmpCargo.StartTimeAdjustedForDay >= c.FraKlokkeJustertForDato &&
-																				tmpCargo.StartTimeAdjustedForDay < c.TilKlokkeJustertForDato);
+				var existingStaticCargo = staticCargoes.Find(c => gantTimeCargo.StartTimeAdjustedForDay >= c.FraKlokkeJustertForDato &&
+																				gantTimeCargo.StartTimeAdjustedForDay < c.TilKlokkeJustertForDato);
 				if (existingStaticCargo == null) continue;
 				switch (CompareOverlap(gantTimeCargo, existingStaticCargo))
 				{

@@ -66,8 +66,7 @@ namespace Calmeria.Service.Reminders
             var positionMap = _registreringService.ListAnsattDatoCargosInDateIntervalForPositionsOrAll(positions, dates.Start, dates.End,t);
             // Only the approval status for each position and date is kept. The rest of each day's
             // data is dropped.
-            var calculatedDays = positionMap.ToDictionary(x =>x.Key, x =>x.Value.ToDictionary(y =>y.Key, y => y.Value.ApprovalStatus));
-            return calculatedDays;
+            return positionMap.ToDictionary(x =>x.Key, x =>x.Value.ToDictionary(y =>y.Key, y => y.Value.ApprovalStatus));
         }
 
         private void ExtendDataHolderMappingForBrukerList(EmailingGlobalDataHolder dataHolder,
@@ -245,8 +244,7 @@ namespace Calmeria.Service.Reminders
                 }
                 return new List<long>();
             }
-            var positionPelrimex = _assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBruker(managerId,t);
-            return positionPelrimex;
+            return _assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBruker(managerId,t);
         }
 
         private List<DeadlineReminderData> ListFilteredDeadlineRemindersToSend(List<long> positionPelrimex, DeadlineType deadlineType,
@@ -340,8 +338,7 @@ namespace Calmeria.Service.Reminders
                 {
                     //bruk mid interval til å regne ut dette
                     var interval = DateTimeHelper.DateTimeInBetween(x.Start,x.End);
-                    var diff = Math.Abs((dateInRelationTo - interval).Days);
-                    return diff;
+                    return Math.Abs((dateInRelationTo - interval).Days);
                 }).First();
             }
             if (previous)
