@@ -415,15 +415,15 @@ public class ProsjektService : AbstractService
         GrunndataService grunndataService = new GrunndataService();
         switch (categoryId)
         {
-            case 98:
-                return grunndataService.ListSumKategorier(98, transaction).ContainsKey(1);
-            case 99:
-                return grunndataService.ListSumKategorier(99, transaction).ContainsKey(1);
-            case 96:
-                return grunndataService.ListSumKategorier(96, transaction).ContainsKey(1);
-            case 95:
-                return grunndataService.ListSumKategorier(95, transaction).ContainsKey(1);
-            case 1:
+            case CategorySumHours:
+                return grunndataService.ListSumKategorier(CategorySumHours, transaction).ContainsKey(Normaltid);
+            case CategorySumOvertime:
+                return grunndataService.ListSumKategorier(CategorySumOvertime, transaction).ContainsKey(Normaltid);
+            case CategorySumOvertimeActual:
+                return grunndataService.ListSumKategorier(CategorySumOvertimeActual, transaction).ContainsKey(Normaltid);
+            case CategorySumHoursActual:
+                return grunndataService.ListSumKategorier(CategorySumHoursActual, transaction).ContainsKey(Normaltid);
+            case Normaltid:
                 return true;
             default:
                 return false;
@@ -805,7 +805,7 @@ public class ProsjektService : AbstractService
                 if (currentResult.KategoriNr == int.MinValue)
                 {
                     // A missing category defaults to 98.
-                    currentResult.KategoriNr = 98;
+                    currentResult.KategoriNr = CategorySumHours;
                 }
                 // Old results and job rows for a date are deleted once, on the first result seen
                 // for that date, and only when deleteOldResultsOnInsert is set.
@@ -1052,7 +1052,7 @@ public class ProsjektService : AbstractService
             {
                 // The basis for allocation is category 98, the same default category used when
                 // saving.
-                dodListe = ListHoursToAllocateBy(positionPelrimex, dates, 98, t);
+                dodListe = ListHoursToAllocateBy(positionPelrimex, dates, CategorySumHours, t);
                 drtListe = _jobResultsService.ListProjectResults(positionPelrimex, dates.Start, dates.End, true, t);
                 cargo = SumAllocationStatisticsValues(drtListe, dodListe);
             }
@@ -1230,7 +1230,7 @@ public class ProsjektService : AbstractService
     {
         if (projectInfo.IsDefault)
         {
-            projectInfo.DisplayOrder = 1;
+            projectInfo.DisplayOrder = DisplayOrderForDefaultProject;
         }
     }
 

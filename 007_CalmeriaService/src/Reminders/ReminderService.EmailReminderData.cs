@@ -109,7 +109,7 @@ namespace Calmeria.Service.Reminders
                 // first group older than 30 days is still kept. Example: diffs 5, 40, 60 keep 5
                 // and 40 and stop at 60, so the group that was active when the window opened is
                 // included.
-                if (daysDiff.HasValue && daysDiff.Value > 30)
+                if (daysDiff.HasValue && daysDiff.Value > NumberOfDaysToLookInPastForWageGroupChanges)
                 {
                     break;
                 }
@@ -180,7 +180,7 @@ namespace Calmeria.Service.Reminders
                 }
 
                 var endDate = today;
-                var startingDate = today.AddDays(-30);
+                var startingDate = today.AddDays(-NumberOfDaysToLookInPastForWageGroupChanges);
                 // Both ends are inclusive, so the walk covers 31 days, today-30 through today.
                 while (startingDate <= endDate)
                 {
@@ -298,7 +298,7 @@ namespace Calmeria.Service.Reminders
             DateTimeInterval currentPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current,today,periodData);
             DateTimeInterval nextPeriodInterval = CalculatePeriodInterval(periodType,PeriodSettingEnum.Current, today, periodData);
             DateTimeInterval prevPeriodInterval = CalculatePeriodInterval(periodType, PeriodSettingEnum.Previous, nextPeriodInterval.Start, periodData);
-            var interval30DaysReal = today.AddDays(30);
+            var interval30DaysReal = today.AddDays(MaxNrOfDaysBetweenReminderAndDeadline);
             // The end is the later of the current period's end and today+30, so the window always
             // reaches at least 30 days ahead.
             var endOfNextPeriod = currentPeriodInterval.End > interval30DaysReal ? currentPeriodInterval.End : interval30DaysReal;
@@ -363,7 +363,7 @@ namespace Calmeria.Service.Reminders
 
             var notifDatesHash = new HashSet<DateTime>();
             // The loop is inclusive over 101 days from the first notification day.
-            for (var i = startingDateForNotif;i <= startingDateForNotif.AddDays(100); i = i.AddDays(1))
+            for (var i = startingDateForNotif;i <= startingDateForNotif.AddDays(MaxNrOfDaysRemindersCanExist); i = i.AddDays(1))
             {
                 var diffFromStart = (i - startingDateForNotif).Days;
                 // Example: with NrOfDays 7, offsets 0, 7, …, 98 match, which gives 15 dates.

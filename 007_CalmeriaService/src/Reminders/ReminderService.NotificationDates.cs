@@ -77,7 +77,7 @@ namespace Calmeria.Service.Reminders
                     else
                     {
                         // Stops 100 days after the deadline
-                        for (DateTime dt = deadlineDate.AddDays(notif.NrOfDays), c = deadlineDate.AddDays(100); dt <= c; dt = dt.AddDays(1))
+                        for (DateTime dt = deadlineDate.AddDays(notif.NrOfDays), c = deadlineDate.AddDays(MaxNrOfDaysRemindersCanExist); dt <= c; dt = dt.AddDays(1))
                         {
                             datesNotifShouldAppearOn.Add(dt);
                         }

@@ -56,7 +56,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, everybody, 0, 99, t);
                         }
                     }
-                    if (group == 100)
+                    if (group == FullTime)
                     {
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, everybody, 100, 100, t);
                         if (fetchNotIncludedCategories)
@@ -68,7 +68,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 case FravaerStatistsikkGrupperingEnum.Alder:
                     // Age groups 1 to 4 map to the four precomputed age intervals. Any other value
                     // leaves resultList null.
-                    if (group == 1)
+                    if (group == AgeGroup1)
                     {
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval1 , 0, 100, t);
                         if (fetchNotIncludedCategories)
@@ -76,7 +76,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval1, 0, 100, t);
                         }
                     }
-                    if (group == 2)
+                    if (group == AgeGroup2)
                     {
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval2, 0, 100, t);
                         if (fetchNotIncludedCategories)
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval2, 0, 100, t);
                         }
                     }
-                    if (group == 3)
+                    if (group == AgeGroup3)
                     {
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval3, 0, 100, t);
                         if (fetchNotIncludedCategories)
@@ -92,7 +92,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval3, 0, 100, t);
                         }
                     }
-                    if (group == 4)
+                    if (group == AgeGroup4)
                     {
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval4, 0, 100, t);
                         if (fetchNotIncludedCategories)
@@ -283,29 +283,29 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 0, 99, transaction);
                     }
 
-                    if (group == 100)
+                    if (group == FullTime)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 100, 100, transaction);
                     }
 
                     break;
                 case FravaerStatistsikkGrupperingEnum.Alder:
-                    if (group == 1)
+                    if (group == AgeGroup1)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval1, 0, 100, transaction);
                     }
 
-                    if (group == 2)
+                    if (group == AgeGroup2)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval2, 0, 100, transaction);
                     }
 
-                    if (group == 3)
+                    if (group == AgeGroup3)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval3, 0, 100, transaction);
                     }
 
-                    if (group == 4)
+                    if (group == AgeGroup4)
                     {
                         itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval4, 0, 100, transaction);
                     }
@@ -350,29 +350,29 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 0, 99, transaction);
                             }
 
-                            if (group == 100)
+                            if (group == FullTime)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, everybody, 100, 100, transaction);
                             }
 
                             break;
                         case FravaerStatistsikkGrupperingEnum.Alder:
-                            if (group == 1)
+                            if (group == AgeGroup1)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval1, 0, 100, transaction);
                             }
 
-                            if (group == 2)
+                            if (group == AgeGroup2)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval2, 0, 100, transaction);
                             }
 
-                            if (group == 3)
+                            if (group == AgeGroup3)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval3, 0, 100, transaction);
                             }
 
-                            if (group == 4)
+                            if (group == AgeGroup4)
                             {
                                 itemsAtTheEndOfMonth = _sqlDb.HentAntallAnsatteILoepetAvMaanedenKjonnGruppeAlder(gender, currentDate, startDate, reportCargo.BrukerId, reportCargo.AvdelingListe, reportCargo.PositionCategoryListFiltered, _ageInterval4, 0, 100, transaction);
                             }
