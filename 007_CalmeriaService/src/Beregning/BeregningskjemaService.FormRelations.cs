@@ -298,8 +298,8 @@ namespace Calmeria.Service.Beregning {
 
 						cargo.AbsenceHandling = AbsenceHandlingEnum.AbsenceLimitsByNormaltime;
 
-						var foo = absenceCalculationCargoes.Find(cargo1 => cargo1.AbsenceNr == oldValue);
-						if (foo?.AbsenceRestrictions == 1) {
+						var absenceCalculation = absenceCalculationCargoes.Find(cargo1 => cargo1.AbsenceNr == oldValue);
+						if (absenceCalculation?.AbsenceRestrictions == 1) {
 							cargo.AbsenceHandling = AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit;
 						}
 						break;

@@ -819,10 +819,10 @@ public class ProsjektService : AbstractService
                 // A result that does not exist yet counts as unapproved.
                 try
                 {
-                    DagligResultatTabellCargo val = new ResultatKorreksjonsService().HentDagligResultat(currentResult.AnsattNr, currentResult.Dato, currentResult.JobbNr, currentResult.KategoriNr, tr);
-                    if (val != null)
+                    DagligResultatTabellCargo storedResult = new ResultatKorreksjonsService().HentDagligResultat(currentResult.AnsattNr, currentResult.Dato, currentResult.JobbNr, currentResult.KategoriNr, tr);
+                    if (storedResult != null)
                     {
-                        resultStatus = val.ApprovalLevel;
+                        resultStatus = storedResult.ApprovalLevel;
                     }
                 }
                 catch (DataNotFoundException)
@@ -889,31 +889,31 @@ public class ProsjektService : AbstractService
         Calmeria.Service.Jobb.JobbService jobService = new Calmeria.Service.Jobb.JobbService();
         List<JobbCargo> projects = jobService.ListJobsByJobNrs(projectPelrimex, transaction);
         
-        IEnumerable<PfeltCargo> list = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt1Nr))
+        IEnumerable<PfeltCargo> pfelt1List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt1Nr))
                                        select new PfeltCargo
                                        {
                                            Type = PfeltTypeEnum.pfelt1,
                                            Nr = y.Pfelt1Nr
                                        };
-        IEnumerable<PfeltCargo> list2 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt2Nr))
+        IEnumerable<PfeltCargo> pfelt2List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt2Nr))
                                         select new PfeltCargo
                                         {
                                             Type = PfeltTypeEnum.pfelt2,
                                             Nr = y.Pfelt2Nr
                                         };
-        IEnumerable<PfeltCargo> list3 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt3Nr))
+        IEnumerable<PfeltCargo> pfelt3List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt3Nr))
                                         select new PfeltCargo
                                         {
                                             Type = PfeltTypeEnum.pfelt3,
                                             Nr = y.Pfelt3Nr
                                         };
-        IEnumerable<PfeltCargo> list4 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt4Nr))
+        IEnumerable<PfeltCargo> pfelt4List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt4Nr))
                                         select new PfeltCargo
                                         {
                                             Type = PfeltTypeEnum.pfelt4,
                                             Nr = y.Pfelt4Nr
                                         };
-        IEnumerable<PfeltCargo> list5 = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt5Nr))
+        IEnumerable<PfeltCargo> pfelt5List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt5Nr))
                                         select new PfeltCargo
                                         {
                                             Type = PfeltTypeEnum.pfelt5,
@@ -922,7 +922,7 @@ public class ProsjektService : AbstractService
 
         // Field lookups are combined across all five field slots, so a field number is fetched
         // once per type.
-        IEnumerable<PfeltCargo> pfeltListe = jobService.HentPfeltListe(list.Union(list2).Union(list3).Union(list4).Union(list5), transaction);
+        IEnumerable<PfeltCargo> pfeltListe = jobService.HentPfeltListe(pfelt1List.Union(pfelt2List).Union(pfelt3List).Union(pfelt4List).Union(pfelt5List), transaction);
         Dictionary<long, JobbCargo> jobbListe = projects.ToDictionary((JobbCargo x) => x.Nr, (JobbCargo x) => x);
         
         ThrowPfeltInactivatedOnProjectExceptionIfanyPfeltAreInactive(prosjektDatoListe, jobbListe, pfeltListe);
@@ -966,9 +966,9 @@ public class ProsjektService : AbstractService
         {
             return;
         }
-        ProsjektOppsettCargo val = (ProsjektOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, employeePosition.ProjectSetupId, t);
+        ProsjektOppsettCargo projectSetup = (ProsjektOppsettCargo)oppsettService.HentOppsett(oppsettCargoTypeEnum.Prosjekt, employeePosition.ProjectSetupId, t);
         // Export runs only when the project setup enables automatic export on save.
-        if (!val.AutomaticAllocExportOnSave)
+        if (!projectSetup.AutomaticAllocExportOnSave)
         {
             return;
         }
@@ -1119,16 +1119,16 @@ public class ProsjektService : AbstractService
                 // Day rows are re-saved under the new position once per result, so a date with
                 // several results is saved several times.
                 AnsattDatoListe ansattDatoListe = regService.ListAnsattDato(oldPositionId, currentResult.Dato, currentResult.Dato, tr);
-                foreach (KeyValuePair<int, AnsattDatoCargo> item2 in ansattDatoListe)
+                foreach (KeyValuePair<int, AnsattDatoCargo> ansattDatoEntry in ansattDatoListe)
                 {
-                    AnsattDatoCargo ansattDatoCargo = item2.Value;
+                    AnsattDatoCargo ansattDatoCargo = ansattDatoEntry.Value;
                     ansattDatoCargo.AnsattNr = newPositionId;
                     regService.LagreAnsattDato(ansattDatoCargo, tr);
                 }
                 AnsattDatoJobbListe ansattDatoJobbListe = regService.ListAnsattDatoJobb(oldPositionId, currentResult.JobbNr, currentResult.Dato, currentResult.Dato, tr);
-                foreach (KeyValuePair<int, AnsattDatoJobbCargo> item3 in ansattDatoJobbListe)
+                foreach (KeyValuePair<int, AnsattDatoJobbCargo> ansattDatoJobbEntry in ansattDatoJobbListe)
                 {
-                    AnsattDatoJobbCargo ansattDatoJobbCargo = item3.Value;
+                    AnsattDatoJobbCargo ansattDatoJobbCargo = ansattDatoJobbEntry.Value;
                     ansattDatoJobbCargo.AnsattNr = newPositionId;
                     // IsNew makes the copies insert new rows instead of updating the old
                     // position's rows.
