@@ -718,7 +718,6 @@ namespace Calmeria.DataAccess
           //friTektListen kan h'ndtere flere id'er med komma separert
           if (friTekstList.ContainsKey(key) && !friTekstList[key].Equals("*"))
           {
-            //HSP-21548
             if (lastOneAnd)
               secondFromPartOfSql.Append(" AND ");
             secondFromPartOfSql.Append($" (jobb.{key}_nr IS NULL OR ");

@@ -585,7 +585,7 @@ namespace Calmeria.DataAccess {
         //CPD-OFF
         /// <summary>
         /// Brukes til dogn-utvidelse. tar med dag før og dag etter i datospennet, igjen for å finne ferier og slikt. registrerer sikkert av natta på tirsdag. de 6-7 siste timene på mandag må høre til mandag, de tre siste timene
-        /// man if å høre til søndag, tre første timen på tirsdag må også inn her, for å finne slutt/start på ferie. se BRU-10910
+        /// man if å høre til søndag, tre første timen på tirsdag må også inn her, for å finne slutt/start på ferie.
         /// </summary>
         public RegistreringsListe ListRegistreringerMedDognUtvidelse(
             long positionId,

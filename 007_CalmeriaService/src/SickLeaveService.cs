@@ -2825,7 +2825,7 @@ namespace Calmeria.Service
 
             try
             {
-                // SYK-3683 When registrating negative 100% sickness leave, the incident cannot be modified
+                // When registrating negative 100% sickness leave, the incident cannot be modified
                 ModifyIncicentDeadlines(incidentDeadlineCargo, t);
 
                 if (endIncident)

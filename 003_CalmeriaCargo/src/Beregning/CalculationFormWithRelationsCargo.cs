@@ -454,7 +454,7 @@ namespace Calmeria.Cargo.Beregning
 
             // A form made of a single type-0 entry is treated as having no schedule: it returns
             // just that entry, with no gap fillers.
-            if (relationCargoList.Count == 1 && relationCargoList[0].TimeType.BerTidsTyperNr == 0) //WT-11228 fix for off scheme
+            if (relationCargoList.Count == 1 && relationCargoList[0].TimeType.BerTidsTyperNr == 0) // off scheme
             {
                 CalculationGantTimeCargo calculationGantTimeCargo = relationCargoList[0];
                 CalculationTimesCargo calculationTimesCargo = CreateCalculationTimesCargoForIngebBeregning(calculationFormId, calculationGantTimeCargo);

@@ -132,7 +132,7 @@ namespace Calmeria.Cargo.Grunndata
         }
 
         /// <summary>
-        /// TIA-4317 Om denne settes til true, er det tillatt å bryte ArbeidsMiljölovens regler.
+        /// Om denne settes til true, er det tillatt å bryte ArbeidsMiljölovens regler.
         /// Brukes først og fremst til riggdager.
         /// </summary>
         public bool ExemptFromWeaRestViolation { get; set; }

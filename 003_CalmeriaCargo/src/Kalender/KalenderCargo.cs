@@ -278,7 +278,7 @@ namespace Calmeria.Cargo.Kalender
         {
             // Returns the name rather than the number, so a combobox bound to these items shows
             // readable text.
-            get { return _kalenderNavn; /* retur kalendernavn, og ikke nr ved bruk med combobox som DataSource, ref bugg WIN-1653  */}
+            get { return _kalenderNavn; /* retur kalendernavn, og ikke nr ved bruk med combobox som DataSource  */}
         }
         #endregion
     }

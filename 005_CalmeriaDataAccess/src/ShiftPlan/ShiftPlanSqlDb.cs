@@ -282,7 +282,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
 
         /// <summary>
-        /// Ticket #184878 - Skiftplan knytningen til Avtalesettet
+        /// Skiftplan knytningen til Avtalesettet
         /// Henter et rad med shiftplan basert på aml_setup_id
         /// </summary>
         /// <param name="amlSetupId"></param>
@@ -909,7 +909,7 @@ namespace Calmeria.DataAccess.ShiftPlan
 
 
         /// <summary>
-        /// TFS #115292 - B1532 -Tilgjengelighet
+        /// Tilgjengelighet
         /// Henter en hash over hvem som er tilgjengelig på hvilke dager for det gitte tidsrommet
         /// </summary>
         public Dictionary<string, Availability> GetEmployeeAvailabilityInTimeRange(
@@ -924,7 +924,7 @@ namespace Calmeria.DataAccess.ShiftPlan
             // The fragment begins with AND and is appended to each query that follows.
             if (departmentPelrimex.Count > 0)
             {
-                // #184536 - Skiftplan Hent avdelingene for hver enkelt ansatt og kun du ha mulighet til å se avdelinger du har rettigheter til
+                // Skiftplan Hent avdelingene for hver enkelt ansatt og kun du ha mulighet til å se avdelinger du har rettigheter til
                 filterDepartments = " AND " + SQLHelper.ExpandInClause(" ep.department_id IN ({0})", departmentPelrimex);
             }
 

@@ -555,7 +555,7 @@ namespace Calmeria.Service.AbsenceCheck
                     // discarded and the work-day gap stays 0.
                     if (latestPreviousVacation.FravaerTilDato > latestLeave.FravaerTilDato)
                     {
-                        // Subtract the number of work days between the absence and the vacation, we need to count vacation as N/A as well, because there's overlap between these functions finding vacation and selfdeclared sick : LSYS-3021
+                        // Subtract the number of work days between the absence and the vacation, we need to count vacation as N/A as well, because there's overlap between these functions finding vacation and selfdeclared sick
                         numberOfWorkDaysBetweenLeaveAndVacation = AbsenceCheckHelper.WorkDays(positionsIdList, new DateTimeInterval(latestLeave.FravaerTilDato.AddDays(1), latestPreviousVacation.FravaerFraDato.AddDays(-1)), transaction).Count;
                     }
                     else
@@ -1307,7 +1307,7 @@ namespace Calmeria.Service.AbsenceCheck
                     {
                         retVal += calcSchema.NumberOfDays;
                     }
-                    else if (calcSchema.IsWorkingSchema)        /// Check i the calendar scheme is a workingSchema used in attends, ref ticket nr: WINT-2738.
+                    else if (calcSchema.IsWorkingSchema)        /// Check i the calendar scheme is a workingSchema used in attends.
                     {
                         retVal++;
                     }
@@ -1454,7 +1454,7 @@ namespace Calmeria.Service.AbsenceCheck
                 {
                     retVal = calcSchema.NumberOfDays;
                 }
-                else if (calcSchema.IsWorkingSchema)        /// Check i the calendar scheme is a workingSchema used in attends, ref ticket nr: WINT-2738.
+                else if (calcSchema.IsWorkingSchema)        /// Check i the calendar scheme is a workingSchema used in attends.
                 {
                     retVal = 1;
                 }

@@ -29,12 +29,12 @@ namespace Calmeria.Service.Fravaer
     /// </summary>
     public class AbsenceCalculationService : AbstractService
     {
-        /*SYNC-12048 Added constants for vacation and vacation without pay*/
+        /*Constants for vacation and vacation without pay*/
         private const string VacationKey = "ferie_kode";
         private const string VacationWithoutPay = "vacation_without_pay";
         private const string ExpectantSickKey = "avventende_syk_kode";
         private const string VacationYearStart = "ferie_aar_start";
-        /*SYNC-12048 Added constants for treatment days */
+        /*Constants for treatment days */
         private const string TreatmentDaysKey = "TreatmentDaysCode";
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof (AbsenceCalculationService));
         /// <summary>
@@ -115,7 +115,7 @@ namespace Calmeria.Service.Fravaer
         {
             List<int> allSickCodes = AbsenceCheckHelper.GetAllSickLeaveCodes(wtSystemCargoList, sickLeaveCodes);
             int treatmentDaysCode = AbsenceCheckHelper.GetTreatmentDaysCode(wtSystemCargoList);
-            /*SYNC-12048 Added the absence code for treatment days as a sick code to be used in absence calculation*/
+            /*The absence code for treatment days as a sick code, used in absence calculation*/
             if (treatmentDaysCode != -1)
             {
                 allSickCodes.Add(treatmentDaysCode);
@@ -583,13 +583,13 @@ namespace Calmeria.Service.Fravaer
                 try
                 {
                     List<long> positionsList = employee.AllPositionPelrimex;
-                    /*SYNC-14628 Adding check settings to all AbsenceCalculation*/
+                    /*Check settings for all AbsenceCalculation*/
                     Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> absenceCheckCargoList =
                         AbsenceCheckHelper.GetAbsenceCheckSettingCargos(transactionObject);
 
                     List<WtSystemCargo> wtSystemCargoList = GetAbsenceCodeMappings(transactionObject);
                     List<int> vacationCodes = AbsenceCheckHelper.GetVacationCodes(wtSystemCargoList);
-                    /*SYNC-14628 Adding vacation without pay*/
+                    /*Vacation without pay*/
                     List<int> vacationWithoutPayCodes =AbsenceCheckHelper.GetVacationWithoutPayCodes(wtSystemCargoList);
                     // Planned absences with either vacation code can widen the start date, so both
                     // code lists are merged.
@@ -603,7 +603,7 @@ namespace Calmeria.Service.Fravaer
                                                                                           wtSystemNokkelEnum.
                                                                                               vacation_without_pay);
 
-                    /*SYNC-14628 Added for vacation calculation points*/
+                    /*For vacation calculation points*/
                     List<DagligResultatTabellCargo> vacationsListCurrentVacationYear =
                         GetVacationResultsFromStartOfVacationYear(wtSystemCargoList, positionsList, transactionObject);
 

@@ -169,7 +169,7 @@ namespace Calmeria.Service.Fravaer
                 originalAbsence,
                 absenceSaveHelper);
 
-            /* WTA-437 Overlapping absence plan */
+            /* Overlapping absence plan */
             if (!absenceSaveHelper.OverrideRules)
             {
                 // The original absence is passed in so the check can tell the plan being edited
@@ -185,7 +185,7 @@ namespace Calmeria.Service.Fravaer
                 }
             }
 
-            /* WTA-437 -> Remove absent registrations */
+            /* Remove absent registrations */
             if (absence.TilDato.Date <= DateTime.Today ||
                 absence.FraDato.Date <= DateTime.Today)
             {
@@ -620,7 +620,7 @@ namespace Calmeria.Service.Fravaer
                     var affectedAbsencePeriod = absenceSaveHelper.GetActivePositionsAnsattDatoMap().Where(x =>
                         x.Dato.Date >= absence.FraDato.Date && x.Dato.Date <= highestToDate);
 
-                    /* New toDate interferes with any already approved date (FM-2086) */
+                    /* New toDate interferes with any already approved date */
                     var overlapsApprovedDay = AvvikService.CheckIfNewToDateInterferesApprovals(affectedAbsencePeriod, absence.TilDato);
                     // When the new end date does not interfere with approvals, the method ends
                     // here without checking the whole period.

@@ -541,7 +541,7 @@ namespace Calmeria.Service.Rapportering
             }, false);
             // The day-name header appears only when details are shown. A blank keeps the later
             // columns aligned.
-            if (_reportCargo.VisDetaljer) // As per NIM-6596
+            if (_reportCargo.VisDetaljer)
                 CreateColumnsFromValueList(doc, rowNode, new List<string>
                 {
                     WinTid.Datonavn

@@ -1074,7 +1074,7 @@ namespace SupportLibrary.Data
 					value1 = tall.ToString().Substring(0, index);
 					value2 = tall.ToString().Substring(index + 1);
 
-					// bugfix #2163: siden 'tall' parameteren her er representert i minutter og vi trenger å presentere den i timer, må vi ta først å 
+					// siden 'tall' parameteren her er representert i minutter og vi trenger å presentere den i timer, må vi ta først å 
 					// gjøre om fra minutter til timer (dividere med 60), før vi kan gjøre resten av beregningen
 					double value2AsDouble = Math.Round(double.Parse("0" + CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator + value2) * 60d / 100d, 2);
 					// The same hundredths-to-minutes rescale as in ConvertDoubleToTimeString.
@@ -1142,7 +1142,7 @@ namespace SupportLibrary.Data
 					hh = value.ToString().Substring(0, index).PadLeft(2, '0');
 					mm = value.ToString().Substring(index + 1);
 
-					// bugfix #2163: siden 'tall' parameteren her er representert i minutter og vi trenger å presentere den i timer, må vi ta først å 
+					// siden 'tall' parameteren her er representert i minutter og vi trenger å presentere den i timer, må vi ta først å 
 					// gjøre om fra minutter til timer (dividere med 60), før vi kan gjøre resten av beregningen
 					double mmAsDouble = Math.Round(double.Parse("0" + CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator + mm) * 60d / 100d, 2);
 					// Rescales the fractional hundredths to minutes before padding. Example: 7.5

@@ -11,12 +11,12 @@ namespace Calmeria.Cargo.Widgets.EmployeeHeadcount
     public class EmployeeWorkIntervalInfo
     {
         /// <summary>
-        /// The date of first employment. The time part is "something random" (see BAS-12632).
+        /// The date of first employment. The time part is "something random".
         /// </summary>
         public DateTime StartDate { get; set; }
 
         /// <summary>
-		/// The date of last employment. The time part is "something random" (see BAS-12632). 
+		/// The date of last employment. The time part is "something random". 
         /// E.g. could be 2013-01-01 00:00:00 for an employment from 1 Jan + 11 months.
         /// Can also be null if the employement does not have an end date as of now.
         /// </summary>
