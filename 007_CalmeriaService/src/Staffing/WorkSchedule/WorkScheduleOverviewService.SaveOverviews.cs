@@ -23,13 +23,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		public static readonly string ErrorDayAlreadyContainsShiftScheme = "Cant change the days scheme if its set by a shift type";
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date) => this.GetJobOnShiftForPositionOnDate(positionId, date, (ITransactionHelper) null);
+		public long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date) => this.GetJobOnShiftForPositionOnDate(positionId, date, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper<long?>(transaction, (Func<ITransactionHelper, long?>) (t => this._workScheduleOverviewSqlDb.GetJobOnShiftForPositionOnDate(positionId, date.Date, t)));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void SetShiftNotToBeReplacedStatus(long shiftId) => this.SetShiftNotToBeReplacedStatus(shiftId, (ITransactionHelper) null);
+		public void SetShiftNotToBeReplacedStatus(long shiftId) => this.SetShiftNotToBeReplacedStatus(shiftId, null);
 
 		/// <summary>
 		/// The old status is removed before the not-to-be-replaced status is inserted, so a shift
@@ -43,7 +43,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void RemoveShiftStatus(long shiftId) => this.RemoveShiftStatus(shiftId, (ITransactionHelper) null);
+		public void RemoveShiftStatus(long shiftId) => this.RemoveShiftStatus(shiftId, null);
 
 		/// <summary>
 		/// Clearing the status is reported to listeners as None.
@@ -70,7 +70,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// The filter holds one shift id, so the first row, day and shift are the matching
 			// ones. A missing shift in any of these ends up as null.
 			WorkScheduleShift shift = listOfScheduleRows?.FirstOrDefault()?.Days?.FirstOrDefault()?.Shifts?.FirstOrDefault();
-			if ((object)shift == null)
+			if (shift == null)
 				throw new ValidationException("Can't change status for a shift that doesn't exist");
 			shift.OverviewData.Status = newStatus;
 			var result = new WorkScheduleOverviewRowsChangeResult(listOfScheduleRows);
@@ -78,7 +78,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviews(rows, filters, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviews(rows, filters, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rowsToSave, WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t => {
@@ -88,7 +88,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListener(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rows, filters, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListener(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rows, filters, null);
 
 		/// <summary>
 		/// Each day with shifts that carries a published shift gets its ReplacementShiftId set to
@@ -101,7 +101,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			unassignedRowsToSave.ForEach((Action<WorkScheduleRow>) (row => {
 				row.Days.Where<WorkScheduleDay>((Func<WorkScheduleDay, bool>) (day => day.Shifts.Any<WorkScheduleShift>())).ForEach((Action<WorkScheduleDay>) (day => {
 					WorkScheduleOverviewPublishedShift publishedShift = day.Shifts[0].OverviewData.PublishedShift;
-					if ((object)publishedShift == null)
+					if (publishedShift == null)
 						return;
 					publishedShift.ReplacementShiftId = day.Shifts[0].Id;
 					publishedShifts.Add(publishedShift);
@@ -192,7 +192,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						// from the DeletedDays entry with the same date, so that entry must exist
 						// and must have a ShiftTypeId, or this throws.
 						OverviewDayChange overviewDayChange = schemeInfo.PositionInfoMap[posId].DeletedDays.Find((Predicate<OverviewDayChange>) (x => x.Date == day.OverviewData.Date));
-						this._shiftNotificationService.NotifyEmployeeOfRemovedShift(row.PositionId.Value, (long) overviewDayChange.ShiftTypeId.Value, day.OverviewData.Date, t);
+						this._shiftNotificationService.NotifyEmployeeOfRemovedShift(row.PositionId.Value, overviewDayChange.ShiftTypeId.Value, day.OverviewData.Date, t);
 					}
 					else
 					{
@@ -223,7 +223,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviews(List<WorkScheduleRow> rows) => this.SaveSchemeChangesForOverviews(rows, (ITransactionHelper) null);
+		public WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviews(List<WorkScheduleRow> rows) => this.SaveSchemeChangesForOverviews(rows, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal WorkScheduleOverviewRowsChangeResult SaveSchemeChangesForOverviews(List<WorkScheduleRow> rowsToSave, ITransactionHelper transaction)
@@ -241,7 +241,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				OverviewDeviationSchemeInfo schemeInfo = new OverviewDeviationSchemeInfo();
 				// Only scheme changes from the rows are recorded. Shifts and days are not saved
 				// through this path.
-				schemeInfo.OnSchemesChanged((IEnumerable<WorkScheduleRow>) rowsToSave);
+				schemeInfo.OnSchemesChanged(rowsToSave);
 				this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.ChangeCalculationSchemes, t);
 				this.LogSchedulingAuditEvents(schemeInfo, t);
 				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = new WorkScheduleOverviewRowsChangeResult(rowsToSave);
@@ -252,7 +252,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void DeleteWorkScheduleOverviewDataForPosition(long positionId) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, (List<DateTimeInterval>) null, (ITransactionHelper) null);
+		public void DeleteWorkScheduleOverviewDataForPosition(long positionId) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, null, null);
 
 		/// <summary>
 		/// The days, shifts and published data are deleted first, in their own wrapper, and the
@@ -261,12 +261,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, ITransactionHelper transaction)
 		{
-			this.DeleteWorkScheduleOverviewDataForPosition(positionId, (List<DateTimeInterval>) null, transaction);
+			this.DeleteWorkScheduleOverviewDataForPosition(positionId, null, transaction);
 			DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeleteOverviewRowsForPosition(positionId, t)));
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, intervals, (ITransactionHelper) null);
+		public void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeleteWorkScheduleOverviewDataForPosition(positionId, intervals, null);
 
 		/// <summary>
 		/// Published shifts and their relations are deleted before recipients, shifts and days, so
@@ -283,13 +283,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		}));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, (ITransactionHelper) null);
+		public void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t)));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals) => this.ChangePositionForWorkScheduleOverviewData(oldPositionId, newPositionId, intervals, (ITransactionHelper) null);
+		public void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals) => this.ChangePositionForWorkScheduleOverviewData(oldPositionId, newPositionId, intervals, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
