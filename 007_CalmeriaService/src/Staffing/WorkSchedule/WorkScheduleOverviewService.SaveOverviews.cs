@@ -26,7 +26,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		public long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date) => this.GetJobOnShiftForPositionOnDate(positionId, date, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper<long?>(transaction, (Func<ITransactionHelper, long?>) (t => this._workScheduleOverviewSqlDb.GetJobOnShiftForPositionOnDate(positionId, date.Date, t)));
+		internal long? GetJobOnShiftForPositionOnDate(long positionId, DateTime date, ITransactionHelper transaction) => DataHelper.TransactionWrapper<long?>(transaction, t => this._workScheduleOverviewSqlDb.GetJobOnShiftForPositionOnDate(positionId, date.Date, t));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void SetShiftNotToBeReplacedStatus(long shiftId) => this.SetShiftNotToBeReplacedStatus(shiftId, null);
@@ -36,11 +36,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// never holds two statuses.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal void SetShiftNotToBeReplacedStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
+		internal void SetShiftNotToBeReplacedStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => {
 			this._workScheduleOverviewSqlDb.RemoveShiftStatus(shiftId, t);
 			this._workScheduleOverviewSqlDb.InsertShiftNotToBeReplacedStatus(shiftId, t);
 			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.WontBeReplaced, t);
-		}));
+		});
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void RemoveShiftStatus(long shiftId) => this.RemoveShiftStatus(shiftId, null);
@@ -49,10 +49,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// Clearing the status is reported to listeners as None.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal void RemoveShiftStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => {
+		internal void RemoveShiftStatus(long shiftId, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => {
 			this._workScheduleOverviewSqlDb.RemoveShiftStatus(shiftId, t);
 			this.CallChangeListenerForShiftStatus(shiftId, OverviewShiftStatus.None, t);
-		}));
+		});
 
 		/// <summary>
 		/// A shift's status is changed without changing its row, so the row is loaded again, the
@@ -81,11 +81,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviews(rows, filters, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rowsToSave, WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t => {
+		internal WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviews(List<WorkScheduleRow> rowsToSave, WorkScheduleFilters filters, ITransactionHelper transaction) => DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, t => {
 			WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rowsToSave, filters, t);
 			this.CallChangeListenerAndSaveDataMonitor(scheduleOverviewRowsChangeResult, t);
 			return scheduleOverviewRowsChangeResult;
-		}));
+		});
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public WorkScheduleOverviewRowsChangeResult SaveWorkScheduleOverviewsWithOutCallingChangeListener(List<WorkScheduleRow> rows, WorkScheduleFilters filters) => this.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rows, filters, null);
@@ -98,15 +98,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		private void UpdateFlattenedRows(List<WorkScheduleRow> unassignedRowsToSave, ITransactionHelper t)
 		{
 			List<WorkScheduleOverviewPublishedShift> publishedShifts = new List<WorkScheduleOverviewPublishedShift>();
-			unassignedRowsToSave.ForEach((Action<WorkScheduleRow>) (row => {
-				row.Days.Where<WorkScheduleDay>((Func<WorkScheduleDay, bool>) (day => day.Shifts.Any<WorkScheduleShift>())).ForEach((Action<WorkScheduleDay>) (day => {
+			unassignedRowsToSave.ForEach(row => {
+				row.Days.Where<WorkScheduleDay>(day => day.Shifts.Any<WorkScheduleShift>()).ForEach(day => {
 					WorkScheduleOverviewPublishedShift publishedShift = day.Shifts[0].OverviewData.PublishedShift;
 					if (publishedShift == null)
 						return;
 					publishedShift.ReplacementShiftId = day.Shifts[0].Id;
 					publishedShifts.Add(publishedShift);
-				}));
-			}));
+				});
+			});
 			// Nothing is written when no day carried a published shift.
 			if (!publishedShifts.Any<WorkScheduleOverviewPublishedShift>())
 				return;
@@ -130,7 +130,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// instead of throwing.
 			rowsToSave = rowsToSave ?? new List<WorkScheduleRow>();
 			SanitizePelrimexOfRows(rowsToSave);
-			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t =>
+			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, t =>
 			{
 				this.ValidatePositionsAssignedAndActiveForRows(rowsToSave, t);
 				this.ValidateRowsDontContainApprovedDays(rowsToSave, t);
@@ -152,7 +152,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					this.LogSchedulingAuditEvents(schemeInfo, t);
 				this.HandleNotificationsForShiftChangesIfNecessary(filters, rowsToSave, schemeInfo, t);
 				return scheduleOverviewRowsChangeResult;
-			}));
+			});
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -160,7 +160,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		{
 			// Unassigned rows are saved and flattened before existing rows are updated, so the
 			// published shifts point at saved shift pelrimex.
-			List<WorkScheduleRow> unassignedRowsToSave = rowsToSave.Where<WorkScheduleRow>((Func<WorkScheduleRow, bool>) (x => x.IsUnassigned)).ToList<WorkScheduleRow>();
+			List<WorkScheduleRow> unassignedRowsToSave = rowsToSave.Where<WorkScheduleRow>(x => x.IsUnassigned).ToList<WorkScheduleRow>();
 			this.AddNewRowsWithDaysShiftsAndTasks(unassignedRowsToSave, schemeInfo, t);
 			this.UpdateFlattenedRows(unassignedRowsToSave, t);
 		}
@@ -168,7 +168,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private void SaveNewEmployeeRowChanges(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
-			List<WorkScheduleRow> list = rowsToSave.Where<WorkScheduleRow>((Func<WorkScheduleRow, bool>) (x => !x.IsUnassigned)).ToList<WorkScheduleRow>();
+			List<WorkScheduleRow> list = rowsToSave.Where<WorkScheduleRow>(x => !x.IsUnassigned).ToList<WorkScheduleRow>();
 			this.AddNewRowsWithDaysShiftsAndTasks(list, schemeInfo, t);
 		}
 
@@ -178,20 +178,20 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// A null filter or an unset flag means no employee is notified.
 			if (!(filters?.NotifyEmployeesOfChangedShifts).GetValueOrDefault())
 				return;
-			rowsToSave.ForEach((Action<WorkScheduleRow>) (row => {
+			rowsToSave.ForEach(row => {
 				// Rows without a position, such as unassigned rows, have no employee to notify.
 				long? positionId = row.PositionId;
 				if (!positionId.HasValue)
 					return;
 				long posId = positionId.Value;
-				row.Days.ForEach((Action<WorkScheduleDay>) (day =>
+				row.Days.ForEach(day =>
 				{
 					if (day.Shifts.IsNullOrEmpty<WorkScheduleShift>())
 					{
 						// A day with no shifts is treated as a removed shift. Its shift type comes
 						// from the DeletedDays entry with the same date, so that entry must exist
 						// and must have a ShiftTypeId, or this throws.
-						OverviewDayChange overviewDayChange = schemeInfo.PositionInfoMap[posId].DeletedDays.Find((Predicate<OverviewDayChange>) (x => x.Date == day.OverviewData.Date));
+						OverviewDayChange overviewDayChange = schemeInfo.PositionInfoMap[posId].DeletedDays.Find(x => x.Date == day.OverviewData.Date);
 						this._shiftNotificationService.NotifyEmployeeOfRemovedShift(row.PositionId.Value, overviewDayChange.ShiftTypeId.Value, day.OverviewData.Date, t);
 					}
 					else
@@ -199,8 +199,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						long id = day.Shifts[0].Id;
 						this._shiftNotificationService.NotifyEmployeeOfChangedShift(posId, id, t);
 					}
-				}));
-			}));
+				});
+			});
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -232,7 +232,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// running validation.
 			if (rowsToSave.IsNullOrEmpty<WorkScheduleRow>())
 				return new WorkScheduleOverviewRowsChangeResult(new List<WorkScheduleRow>());
-			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, (Func<ITransactionHelper, WorkScheduleOverviewRowsChangeResult>) (t =>
+			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, t =>
 			{
 				ValidateRowsToSaveSchemesFor(rowsToSave);
 				this.ValidatePositionsAssignedAndActiveForRows(rowsToSave, t);
@@ -248,7 +248,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				// Listeners are told the change is of type Scheme.
 				this.CallChangeListenerAndSaveDataMonitor(scheduleOverviewRowsChangeResult, t, WinTidDataType.DayScheme);
 				return scheduleOverviewRowsChangeResult;
-			}));
+			});
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -262,7 +262,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, ITransactionHelper transaction)
 		{
 			this.DeleteWorkScheduleOverviewDataForPosition(positionId, null, transaction);
-			DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeleteOverviewRowsForPosition(positionId, t)));
+			DataHelper.TransactionWrapper(transaction, t => this._workScheduleOverviewSqlDb.DeleteOverviewRowsForPosition(positionId, t));
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -274,25 +274,25 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		/// position-wide overloads pass.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
+		internal void DeleteWorkScheduleOverviewDataForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
 		{
 			this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t);
 			this._workScheduleOverviewSqlDb.DeletePublishedShiftRecipientsForPosition(positionId, intervals, t);
 			this._workScheduleOverviewSqlDb.DeleteOverviewShiftsForPosition(positionId, intervals, t);
 			this._workScheduleOverviewSqlDb.DeleteOverviewDaysForPosition(positionId, intervals, t);
-		}));
+		});
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals) => this.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t => this._workScheduleOverviewSqlDb.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t)));
+		internal void DeletePublishedShiftsWithRelationsForPosition(long positionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t => this._workScheduleOverviewSqlDb.DeletePublishedShiftsWithRelationsForPosition(positionId, intervals, t));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals) => this.ChangePositionForWorkScheduleOverviewData(oldPositionId, newPositionId, intervals, null);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		internal void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, (Action<ITransactionHelper>) (t =>
+		internal void ChangePositionForWorkScheduleOverviewData(long oldPositionId, long newPositionId, List<DateTimeInterval> intervals, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
 		{
 			WorkScheduleOverviewSqlDb.ChangePositionIdForPublishedShiftRecipients(oldPositionId, newPositionId, intervals, t);
 			List<WorkScheduleRow> rows = this.ListWorkScheduleOverviews(new WorkScheduleFilters() {
@@ -324,6 +324,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			WorkScheduleOverviewSqlDb.ChangeRowIdForOverviewDays(oldRowId, newRowId, intervals, t);
 			WorkScheduleOverviewRowsChangeResult result = new WorkScheduleOverviewRowsChangeResult(rows);
 			this.CallChangeListenerAndSaveDataMonitor(result, t);
-		}));
+		});
 	}
 }
