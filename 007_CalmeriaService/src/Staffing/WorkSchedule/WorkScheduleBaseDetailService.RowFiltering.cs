@@ -115,8 +115,7 @@ public partial class WorkScheduleBaseDetailService
 
         // ToDictionary throws if two rows share a PositionId, so at most one row per position is
         // allowed.
-        var usableRowsBy = usableRows.ToDictionary(x => x.PositionId.Value, x => x);
-        return usableRowsBy;
+        return usableRows.ToDictionary(x => x.PositionId.Value, x => x);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -162,8 +162,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                 // The registration query runs from today up to rightMargin, so when endDate is
                 // before today the lower bound is after the upper bound.
-                DateTime todayExcl = today;
-                Dictionary<long, RegistreringsListe> registrationLists = _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionIdList, absenceCodePelrimex, todayExcl, rightMargin,
+                Dictionary<long, RegistreringsListe> registrationLists = _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionIdList, absenceCodePelrimex, today, rightMargin,
                     new List<string> { "B3", "B4", "B5" },
                     true, t);
                 var registrations = registrationLists == null

@@ -24,11 +24,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 			// Validation only needs position and dates, so each position becomes a minimal
 			// unassigned row whose days carry nothing but the date.
-			foreach (IGrouping<long, ShiftToSaveAndPublish> item in shiftsToPublish.GroupBy(delegate(ShiftToSaveAndPublish x)
-			{
-				long positionId = x.PositionId;
-				return positionId;
-			}))
+			foreach (IGrouping<long, ShiftToSaveAndPublish> item in shiftsToPublish.GroupBy(x => x.PositionId))
 			{
 				WorkScheduleRow workScheduleRow = new WorkScheduleRow
 				{
@@ -54,11 +50,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		{
 			List<WorkScheduleRow> list = new List<WorkScheduleRow>();
 
-			foreach (IGrouping<long, WorkScheduleRow> item in rows.GroupBy(delegate(WorkScheduleRow x)
-			{
-				long id = x.Id;
-				return id;
-			}))
+			foreach (IGrouping<long, WorkScheduleRow> item in rows.GroupBy(x => x.Id))
 			{
 				WorkScheduleRow workScheduleRow = item.First();
 				// The first row of each group is reused and its Days are overwritten with the

@@ -251,8 +251,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private ShiftTypeCargo? GetShiftTypeCargo(int shiftTypeId, ITransactionHelper t)
         {
-            var shiftType = _shiftTypesService.GetShiftTypesCargo(shiftTypeId, t);
-            return shiftType;
+            return _shiftTypesService.GetShiftTypesCargo(shiftTypeId, t);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
