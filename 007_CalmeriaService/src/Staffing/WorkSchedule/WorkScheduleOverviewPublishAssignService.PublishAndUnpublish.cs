@@ -130,10 +130,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 			foreach (ShiftToSaveAndPublish entry in shiftsToSave)
 			{
-				WorkScheduleRow value;
-				if (!existingRows.TryGetValue(entry.PositionId, out value))
+				WorkScheduleRow row;
+				if (!existingRows.TryGetValue(entry.PositionId, out row))
 				{
-					value = new WorkScheduleRow
+					row = new WorkScheduleRow
 					{
 						PositionId = entry.PositionId,
 						Type = WorkScheduleRowType.Unassigned,
@@ -141,23 +141,23 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					};
 					// Adding the new row to existingRows makes later entries for the same position
 					// reuse it, so one position never yields two unassigned rows.
-					existingRows.Add(value.PositionId.Value, value);
+					existingRows.Add(row.PositionId.Value, row);
 				}
 				// For a row created just above, Id is still its default value until the save
 				// assigns one.
-				entry.Day.RowId = value.Id;
+				entry.Day.RowId = row.Id;
 				// Any day already on the row for this date is replaced. If the input repeats a
 				// position and date, the last entry wins.
-				WorkScheduleDay workScheduleDay = value.Days.Find((WorkScheduleDay x) => x.OverviewData.Date == entry.Day.OverviewData.Date);
+				WorkScheduleDay workScheduleDay = row.Days.Find((WorkScheduleDay x) => x.OverviewData.Date == entry.Day.OverviewData.Date);
 				if (workScheduleDay != null)
 				{
-					value.Days.Remove(workScheduleDay);
+					row.Days.Remove(workScheduleDay);
 				}
-				value.Days.Add(entry.Day);
+				row.Days.Add(entry.Day);
 				// A row is queued for saving once, even when several entries target it.
-				if (!dictionary.ContainsKey(value.PositionId.Value))
+				if (!dictionary.ContainsKey(row.PositionId.Value))
 				{
-					dictionary.Add(value.PositionId.Value, value);
+					dictionary.Add(row.PositionId.Value, row);
 				}
 			}
 
@@ -202,8 +202,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				workScheduleDay.ValidateShiftCanBePublishedOnDay();
 				workScheduleShift.ValidateShiftCanBePublished();
 				ValidateRowDoesntContainApprovedDays(workScheduleRow, t);
-				List<ReplacementModel> list = ListValidReplacements(workScheduleDay.OverviewData.Date, publishOptions, t);
-				List<long> selectedPositionPelrimex = list.Select((ReplacementModel rep) => rep.PositionId).ToList();
+				List<ReplacementModel> validReplacements = ListValidReplacements(workScheduleDay.OverviewData.Date, publishOptions, t);
+				List<long> selectedPositionPelrimex = validReplacements.Select((ReplacementModel rep) => rep.PositionId).ToList();
 				List<NotificationModel> employeesToNotify = _shiftNotificationService.ListEmployeesToNotifyOfPublishedShift(new NotificationListingOptions
 				{
 					ShiftId = publishOptions.ShiftId,
@@ -229,34 +229,34 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					DateTime date = workScheduleDay.OverviewData.Date;
 					// The new published-shift id is read from the save result, which is why the
 					// audit step runs after the save.
-					long value = workScheduleOverviewRowsChangeResult.Rows[0].Days[0].Shifts[0].OverviewData.PublishedShift.Id;
+					long publishedShiftId = workScheduleOverviewRowsChangeResult.Rows[0].Days[0].Shifts[0].OverviewData.PublishedShift.Id;
 					ShiftTypeCargo shiftTypeCargo = GetShiftTypeCargo(workScheduleShift.ShiftTypeId, t);
-					string text = shiftTypeCargo?.Name ?? workScheduleShift.ShiftTypeId.ToString();
+					string shiftTypeName = shiftTypeCargo?.Name ?? workScheduleShift.ShiftTypeId.ToString();
 					string locationName = GetLocationName(shiftTypeCargo, t);
 					// Records whether specific positions were chosen or everyone matching the
 					// filters was targeted.
-					string text2 = (publishOptions.SelectedPositionPelrimex?.Count > 0) ? "Selection" : "EveryoneMatching";
-					Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData = BuildPublishAuditData(publishOptions.ShiftId, value, date, workScheduleShift.ShiftTypeId, text, !string.IsNullOrEmpty(publishOptions.CustomNotificationContent), text2, locationName);
-					List<AuditLogCargo> list2 = new List<AuditLogCargo>();
+					string publishRecipientMode = (publishOptions.SelectedPositionPelrimex?.Count > 0) ? "Selection" : "EveryoneMatching";
+					Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData = BuildPublishAuditData(publishOptions.ShiftId, publishedShiftId, date, workScheduleShift.ShiftTypeId, shiftTypeName, !string.IsNullOrEmpty(publishOptions.CustomNotificationContent), publishRecipientMode, locationName);
+					List<AuditLogCargo> auditLogEntries = new List<AuditLogCargo>();
 
 					// With no valid replacements, a single entry is still written under the system
 					// identity, so a publish is always audited unless skipAuditLog is set.
-					if (list?.Count > 0)
+					if (validReplacements?.Count > 0)
 					{
-						foreach (ReplacementModel item in list)
+						foreach (ReplacementModel item in validReplacements)
 						{
 							// An EmployeeId of zero or less is logged as no employee.
 							AuditIdentity auditIdentity = AuditIdentity.FromPosition(item.PositionId, (item.EmployeeId > 0) ? item.EmployeeId : ((int?)null));
-							list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
+							auditLogEntries.Add(AuditLogService.CreateAuditLogEntry(auditIdentity, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 						}
 					}
 					else
 					{
 						AuditIdentity auditIdentity2 = AuditIdentity.InternalSystemIdentity(InternalSystemEnum.WinTidIntegrationService);
-						list2.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
+						auditLogEntries.Add(AuditLogService.CreateAuditLogEntry(auditIdentity2, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 					}
 
-					_auditLogService.SaveNewLogEntriesInList(list2, t);
+					_auditLogService.SaveNewLogEntriesInList(auditLogEntries, t);
 				}
 
 				CallChangeListenerAndSaveDataMonitor(workScheduleOverviewRowsChangeResult, t, WinTidDataType.StaffingShift);
@@ -295,27 +295,27 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			return DataHelper.TransactionWrapper(transaction, delegate(ITransactionHelper t)
 			{
 				(WorkScheduleRow, WorkScheduleRow) rowsAffectedByPublishedShiftIdWithValidation = GetRowsAffectedByPublishedShiftIdWithValidation(publishedShiftId, t);
-				var (workScheduleRow, workScheduleRow2) = rowsAffectedByPublishedShiftIdWithValidation;
+				var (workScheduleRow, originalShiftRow) = rowsAffectedByPublishedShiftIdWithValidation;
 				WorkScheduleShift workScheduleShift = workScheduleRow.Days[0].Shifts[0];
 				workScheduleShift.ValidateShiftCanBeUnpublished();
-				ValidateRowDoesntContainApprovedDays(workScheduleRow2, t);
+				ValidateRowDoesntContainApprovedDays(originalShiftRow, t);
 				DateTime date = workScheduleRow.Days[0].OverviewData.Date;
 				int shiftTypeId = workScheduleShift.ShiftTypeId;
 				// The audit log refers to the original shift when there is one, otherwise to the
 				// published shift itself.
-				long value = workScheduleShift.OverviewData.PublishedShift.OriginalShiftId ?? workScheduleShift.Id;
+				long workScheduleShiftId = workScheduleShift.OverviewData.PublishedShift.OriginalShiftId ?? workScheduleShift.Id;
 				ShiftTypeCargo shiftTypeCargo = GetShiftTypeCargo(shiftTypeId, t);
-				string text = shiftTypeCargo?.Name ?? shiftTypeId.ToString();
+				string shiftTypeName = shiftTypeCargo?.Name ?? shiftTypeId.ToString();
 				// The published shift and its relations are deleted first. Clearing the reference
 				// on the second row keeps the following save from writing it back.
 				_workScheduleOverviewSqlDb.DeletePublishedShiftWithRelations(workScheduleShift.OverviewData.PublishedShift.Id, t);
-				if (workScheduleRow2 != null)
+				if (originalShiftRow != null)
 				{
-					workScheduleRow2.Days[0].Shifts[0].OverviewData.PublishedShift = null;
+					originalShiftRow.Days[0].Shifts[0].OverviewData.PublishedShift = null;
 				}
 				// A single result covers both affected rows, and the change listener and data
 				// monitor receive that result.
-				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = DeleteShiftFromRowAndSaveAffectedRows(workScheduleRow, workScheduleRow2, null, t);
+				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = DeleteShiftFromRowAndSaveAffectedRows(workScheduleRow, originalShiftRow, null, t);
 				Dictionary<AuditLogDataKey, List<AuditLogCargoData>> argsDict = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
 				{
 					{
@@ -329,7 +329,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						AuditLogDataKey.WorkScheduleShiftId,
 						new List<AuditLogCargoData>
 						{
-							new AuditLogCargoData(value.ToString())
+							new AuditLogCargoData(workScheduleShiftId.ToString())
 						}
 					},
 					{
@@ -350,7 +350,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						AuditLogDataKey.ShiftTypeName,
 						new List<AuditLogCargoData>
 						{
-							new AuditLogCargoData(text)
+							new AuditLogCargoData(shiftTypeName)
 						}
 					}
 				};

@@ -168,8 +168,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private void SaveNewEmployeeRowChanges(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
-			List<WorkScheduleRow> list = rowsToSave.Where<WorkScheduleRow>(x => !x.IsUnassigned).ToList<WorkScheduleRow>();
-			this.AddNewRowsWithDaysShiftsAndTasks(list, schemeInfo, t);
+			List<WorkScheduleRow> employeeRowsToSave = rowsToSave.Where<WorkScheduleRow>(x => !x.IsUnassigned).ToList<WorkScheduleRow>();
+			this.AddNewRowsWithDaysShiftsAndTasks(employeeRowsToSave, schemeInfo, t);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
