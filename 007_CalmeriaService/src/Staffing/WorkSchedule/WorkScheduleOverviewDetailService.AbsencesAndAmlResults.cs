@@ -90,7 +90,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // none.
             var cachedDay = GetWorkScheduleDayFromCache(positionId, date, t);
             return cachedDay is null ?
-                      _uService.ListSchemesForPositions(new List<long> { positionId }, date, date, t)
+                      _utlaanService.ListSchemesForPositions(new List<long> { positionId }, date, date, t)
                               .Find(x => x.AnsattNr == positionId)?.MSkjemaNr :
                   cachedDay.OverviewData.SchemeId;
         }

@@ -25,7 +25,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             private readonly ShiftService.ShiftService _shiftService = new ShiftService.ShiftService();
             private readonly AvvikService _absenceService = new AvvikService();
             private readonly FravaerskodeService _absenceCodeService = new FravaerskodeService();
-            private readonly UtlaanService _uService = new UtlaanService();
+            private readonly UtlaanService _utlaanService = new UtlaanService();
             private readonly RegistreringService _registrationService = new RegistreringService();
             private readonly ResultatService _resultsService = new ResultatService();
 
@@ -63,16 +63,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     _reserveDates = _shiftService.ListShiftReserveDatesForPositionsInListOrAll(positionIdList, startDate, endDate, t).ToDictionary(x => x.Key, x => x.Value.GroupBy(y => y.Date).ToDictionary(y => y.Key, y => y.First()));
                     // Schemes are keyed by AnsattNr and then by Dato; where one employee has
                     // several rows for a date, only the first is kept.
-                    _empCalculationSchemes = _uService.ListSchemesForPositions(positionIdList, startDate, endDate, t).GroupBy(x => x.AnsattNr).ToDictionary(x => x.Key, x => x.GroupBy(y => y.Dato).ToDictionary(y => y.Key, y => y.First()));
+                    _empCalculationSchemes = _utlaanService.ListSchemesForPositions(positionIdList, startDate, endDate, t).GroupBy(x => x.AnsattNr).ToDictionary(x => x.Key, x => x.GroupBy(y => y.Dato).ToDictionary(y => y.Key, y => y.First()));
                 }
 
                 // Results are grouped by position, then by date with the first entry kept, so each
                 // position and day maps to a single ResultInfo.
-                foreach (var r in _resultsService.ListResultsInfoInPeriod(positionIdList, startDate, endDate, false, t).GroupBy(x => x.PositionId))
+                foreach (var positionResults in _resultsService.ListResultsInfoInPeriod(positionIdList, startDate, endDate, false, t).GroupBy(x => x.PositionId))
                 {
-                    var d = r.GroupBy(x => x.Date).ToDictionary(x => x.Key, x => x.First());
+                    var resultsByDate = positionResults.GroupBy(x => x.Date).ToDictionary(x => x.Key, x => x.First());
                     // Add throws on a repeated key, which GroupBy on PositionId rules out here.
-                    _positionDateResultMap.Add(r.Key, d);
+                    _positionDateResultMap.Add(positionResults.Key, resultsByDate);
                 }
             }
         }

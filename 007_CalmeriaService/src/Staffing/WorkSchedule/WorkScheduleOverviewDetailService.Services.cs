@@ -29,7 +29,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private readonly BrukerService _brukerService = new BrukerService();
         private readonly RegistreringService _registrationService = new RegistreringService();
         private readonly ResultatService _resultatService = new ResultatService();
-        private readonly UtlaanService _uService = new UtlaanService();
+        private readonly UtlaanService _utlaanService = new UtlaanService();
         private readonly WorkScheduleOverviewService _workScheduleOverviewService = new WorkScheduleOverviewService(OverviewServiceChangeListener, null);
         private readonly AMLService _amlService = new AMLService();
 
