@@ -82,10 +82,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				// too.
 				for (int d = 0; d < allDeletions.Count; d++)
 				{
-					var dd = allDeletions[d];
-					if (dd.Change.ShiftTypeId.HasValue &&
-					    dd.Change.Date == deletion.Change.Date &&
-					    dd.Change.ShiftTypeId.Value == deletion.Change.ShiftTypeId.Value)
+					var otherDeletion = allDeletions[d];
+					if (otherDeletion.Change.ShiftTypeId.HasValue &&
+					    otherDeletion.Change.Date == deletion.Change.Date &&
+					    otherDeletion.Change.ShiftTypeId.Value == deletion.Change.ShiftTypeId.Value)
 						deletionCount++;
 				}
 
