@@ -29,8 +29,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var today = TimeProvider.CurrentTime.Today();
             // The bounded window runs from 45 days before today to 90 days after. Example: today 1
             // Mar gives 15 Jan to 30 May.
-            var cachedFromDate = today.AddDays(-45);
-            var cachedToDate = today.AddDays(90);
+            var cachedFromDate = today.AddDays(-BoundedCacheBackwardDays);
+            var cachedToDate = today.AddDays(BoundedCacheForwardDays);
             // Null filters load all rows when the bounded cache is off, and the cached dates stay
             // null to match.
             var filters = useBoundedOverviewCache
