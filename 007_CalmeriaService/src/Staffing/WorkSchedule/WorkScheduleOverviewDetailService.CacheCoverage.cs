@@ -140,13 +140,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // Missing ranges are recomputed under the lock because another caller may have
                 // widened the window while this one was preloading; if nothing is missing now, the
                 // preload is dropped.
-                var missingRanges2 = ListMissingCacheRanges(requestedFromDate, requestedToDate, usersCaches.CachedFromDate, usersCaches.CachedToDate);
-                if (missingRanges2.Count == 0)
+                var stillMissingRanges = ListMissingCacheRanges(requestedFromDate, requestedToDate, usersCaches.CachedFromDate, usersCaches.CachedToDate);
+                if (stillMissingRanges.Count == 0)
                     return;
                 var mergedRows = usersCaches.AllRows.ToList();
                 var rowPerDayTouchTracker = new HashSet<WorkScheduleRow>(mergedRows);
                 var rangesMerged = new List<(DateTime FromDate, DateTime ToDate)>();
-                foreach (var missingRange in missingRanges2)
+                foreach (var missingRange in stillMissingRanges)
                 {
                     List<WorkScheduleRow> rowsForRange = null;
                     if (!cacheMutationChanged)
