@@ -481,7 +481,7 @@ namespace Calculator
 				_results.StemplingsParResultater.Add(newRslt);
 			}
 			
-			List<PelrimexStempParTempRad> list = this._temporaryResultsList.GetAllRowsOrderedByZone();
+			List<IdsStempParTempRad> list = this._temporaryResultsList.GetAllRowsOrderedByZone();
 			// Rows merge only when every zone and type attribute matches; any difference creates a
 			// separate temporary row.
 			int rowIndex = list.FindIndex(x => x.JobbNr == jobbNr 
@@ -511,7 +511,7 @@ namespace Calculator
 					baseResultMinutes = antMinutter;
 				}
 
-				_temporaryResultsList.Add(new PelrimexStempParTempRad(jobbNr, kategoriNr, antMinutter / 60.0, antMinutter,
+				_temporaryResultsList.Add(new IdsStempParTempRad(jobbNr, kategoriNr, antMinutter / 60.0, antMinutter,
 					berTidsType, tilleggsType, fravSoneType, fleksSone, soneNr, fleksGrunnlag, mertidSone, normOverTil,
 					pauseSone, tilleggDagType, 0, baseResultMinutes, null));
 			}

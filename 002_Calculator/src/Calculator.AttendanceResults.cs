@@ -294,7 +294,7 @@ namespace Calculator
                     {
                         var prevUsedJobId = FindPreviousUsedJobId(attendanceStart);
 
-                        // Pelrimex of zero or below are treated as missing, the same as null.
+                        // Ids of zero or below are treated as missing, the same as null.
                         if (!prevUsedJobId.HasValue || prevUsedJobId.Value <= 0)
                         {
                             return false;
@@ -348,7 +348,7 @@ namespace Calculator
 
         /// <summary>
         /// Picks the cost center for booking. The id comes back negated, because
-        /// CreateAttendanceResult books a cost center only when kstedNr &lt; 0 and negative pelrimex
+        /// CreateAttendanceResult books a cost center only when kstedNr &lt; 0 and negative ids
         /// keep cost center entries apart from job entries.
         /// </summary>
         private bool AttendanceCostCenterFound(OvertidsKodeCargo overtimeCode, out long costCenterId)

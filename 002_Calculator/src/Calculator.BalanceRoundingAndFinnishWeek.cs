@@ -412,7 +412,7 @@ namespace Calculator
         /// 100 (not on Saturday), daily overtime 50 up to 120 minutes, then daily overtime 100 for
         /// the rest. Each step takes only what the one before left.
         /// </summary>
-        private void uof_finskUkesberegning(int musteringOrProductionCalculation, List<PelrimexStempParTempRad> otResultRows)
+        private void uof_finskUkesberegning(int musteringOrProductionCalculation, List<IdsStempParTempRad> otResultRows)
         {
             var secondaryWorkPercentageDay = false;
             // Saturday is handled apart: weekly 50 does not subtract the day before, weekly 100 is
@@ -474,7 +474,7 @@ namespace Calculator
             }
         }
 
-        private int fillMertid(int musteringOrProductionCalculation, double workingPercentage, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows)
+        private int fillMertid(int musteringOrProductionCalculation, double workingPercentage, int otResultNotHandled, List<IdsStempParTempRad> otResultRows)
         {
             if (musteringOrProductionCalculation == 0)
             {
@@ -514,7 +514,7 @@ namespace Calculator
             return otResultNotHandled;
         }
 
-        private int fillCategoryAdditionalTime(int musteringOrProductionCalculation, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows)
+        private int fillCategoryAdditionalTime(int musteringOrProductionCalculation, int otResultNotHandled, List<IdsStempParTempRad> otResultRows)
         {
             var thisDayAdditional = 0;
 
@@ -551,7 +551,7 @@ namespace Calculator
         /// days other than Saturday, minus the weekly minutes stored for the day before. The result
         /// feeds the weekly 100 check.
         /// </summary>
-        private int fillWeekly50(int musteringOrProductionCalculation, bool saturday, int thisDayAdditional, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows, ref int weeklyTotal, ref int sundayWeekly)
+        private int fillWeekly50(int musteringOrProductionCalculation, bool saturday, int thisDayAdditional, int otResultNotHandled, List<IdsStempParTempRad> otResultRows, ref int weeklyTotal, ref int sundayWeekly)
         {
             var lordagAdditional = 0;
             int weekly50Available;
@@ -594,7 +594,7 @@ namespace Calculator
             return otResultNotHandled;
         }
 
-        private int fillDailyOvertime50(int musteringOrProductionCalculation, bool weekly100, bool saturday, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows)
+        private int fillDailyOvertime50(int musteringOrProductionCalculation, bool weekly100, bool saturday, int otResultNotHandled, List<IdsStempParTempRad> otResultRows)
         {
             var tempHandled = 0;
             if (saturday || !weekly100)
@@ -616,7 +616,7 @@ namespace Calculator
             return otResultNotHandled;
         }
 
-        private void fillDailyOvertime100(int musteringOrProductionCalculation, bool weekly100, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows)
+        private void fillDailyOvertime100(int musteringOrProductionCalculation, bool weekly100, int otResultNotHandled, List<IdsStempParTempRad> otResultRows)
         {
             var tempHandled = otResultNotHandled;
             if (weekly100)
@@ -637,7 +637,7 @@ namespace Calculator
         /// Weekly 100 (category 22) takes up to 480 minus today's weekly 50. When it runs,
         /// weekly100 makes daily 50 be skipped on days other than Saturday.
         /// </summary>
-        private int handleSundayWeekly100(int musteringOrProductionCalculation, int weeklyTotal, int sundayWeekly, int otResultNotHandled, List<PelrimexStempParTempRad> otResultRows, ref bool weekly100)
+        private int handleSundayWeekly100(int musteringOrProductionCalculation, int weeklyTotal, int sundayWeekly, int otResultNotHandled, List<IdsStempParTempRad> otResultRows, ref bool weekly100)
         {
             var tempHandled = 0;
             if (weeklyTotal == CalculatorConstants.WeeklyOt50Limit)
@@ -679,7 +679,7 @@ namespace Calculator
         /// split goes to category 14. Example: rows of 60 and 90 minutes with 100 for the category
         /// give the first row fully, then 40 minutes split out of the second.
         /// </summary>
-        private void handleOtCategory(int category, int resultForCategory, bool merTid, List<PelrimexStempParTempRad> otResultRows)
+        private void handleOtCategory(int category, int resultForCategory, bool merTid, List<IdsStempParTempRad> otResultRows)
         {
             // Rekkefolge order value set on rows given this category; categories not listed get 0.
             var showSeparate = 0;
@@ -745,7 +745,7 @@ namespace Calculator
                         {
                             if (existingResult.ResultatMin > resultForCategory)
                             {
-                                _temporaryResultsList.Add(new PelrimexStempParTempRad(jobbNr, 14, (double)(existingResult.ResultatMin - resultForCategory) / 60, existingResult.ResultatMin - resultForCategory, berTidsTypeNr, 0, 0, 0,
+                                _temporaryResultsList.Add(new IdsStempParTempRad(jobbNr, 14, (double)(existingResult.ResultatMin - resultForCategory) / 60, existingResult.ResultatMin - resultForCategory, berTidsTypeNr, 0, 0, 0,
                                     zoneNmber,
                                     0, 0, 0, 0, 0, showSeparate, existingResult.ResultatMin - resultForCategory, null));
                             }
@@ -772,7 +772,7 @@ namespace Calculator
                         otResultRows[i].ResultatMin -= resultForCategory;
                         otResultRows[i].Resultat = otResultRows[i].ResultatMin / 60.0;
                         otResultRows[i].IkkeMultiplisert -= resultForCategory;
-                        _temporaryResultsList.Add(new PelrimexStempParTempRad(jobbNr, category, (double)resultForCategory / 60, resultForCategory, berTidsTypeNr, 0, 0, 0, zoneNmber, 0, 0, 0, 0, 0, showSeparate,
+                        _temporaryResultsList.Add(new IdsStempParTempRad(jobbNr, category, (double)resultForCategory / 60, resultForCategory, berTidsTypeNr, 0, 0, 0, zoneNmber, 0, 0, 0, 0, 0, showSeparate,
                             0, null));
                     }
 

@@ -51,7 +51,7 @@ namespace Calculator
 
 	public static class CalculatorConstants
 	{
-		// Overtime Category PelriMex
+		// Overtime Category IDs
 		public const int Category1_NormalTime = 1;
 		public const int Category2_Flex = 2;
 		public const int Category3_MissedOvertime = 3;

@@ -629,7 +629,7 @@ namespace Calculator
         /**
 	     * Divide resultatlines into overtimeresult count as flex time
 	     */
-        private void ue_deltid_mertid(int monstprod, List<PelrimexStempParTempRad> raderStempParTemp, OvertidsKodeCargo otKode, int soneNr)
+        private void ue_deltid_mertid(int monstprod, List<IdsStempParTempRad> raderStempParTemp, OvertidsKodeCargo otKode, int soneNr)
         {
             bool useOtRuleZoned = false;
             // A zone rule with calculation type 25 switches to zone-based handling. Otherwise
@@ -647,7 +647,7 @@ namespace Calculator
             else
             {
 
-                List<PelrimexStempParTempRad> overTimeZoneRowsHaveFlexAbsenceZone = null;
+                List<IdsStempParTempRad> overTimeZoneRowsHaveFlexAbsenceZone = null;
                 switch (monstprod)
                 {
                     case 0:
@@ -693,7 +693,7 @@ namespace Calculator
                             overTimeZoneRowsHaveFlexAbsenceZone[s].Resultat = overTimeZoneRowsHaveFlexAbsenceZone[s].ResultatMin / 60d;
                             overTimeZoneRowsHaveFlexAbsenceZone[s].IkkeMultiplisert -= otTimer;
 
-                            _temporaryResultsList.Add(new PelrimexStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
+                            _temporaryResultsList.Add(new IdsStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
                                 otTimer / 60d, otTimer, 20, 0, 0, 0, soneNr2, 0, 0, 0, 0, 0, 0, otTimer, null));
                             return;
                         }
@@ -704,7 +704,7 @@ namespace Calculator
                         overTimeZoneRowsHaveFlexAbsenceZone[s].IkkeMultiplisert -= otRes;
 
                         // generer ny linje med kategori 3
-                        _temporaryResultsList.Add(new PelrimexStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
+                        _temporaryResultsList.Add(new IdsStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
                             otRes / 60d, otRes, 20, 0, 0, 0, soneNr2, 0, 0, 0, 0, 0, 0, otRes, null));
                         otTimer -= otRes;
                         if (otTimer <= 0)
@@ -746,9 +746,9 @@ namespace Calculator
             }// mert-/deltid
         }
 
-        private void ue_deltid_mertid_soner(int monstprod, List<PelrimexStempParTempRad> raderStempParTemp, OvertidsKodeCargo otKode, int soneNr)
+        private void ue_deltid_mertid_soner(int monstprod, List<IdsStempParTempRad> raderStempParTemp, OvertidsKodeCargo otKode, int soneNr)
         {
-            List<PelrimexStempParTempRad> overTimeZoneRowsHaveFlexAbsenceZone = raderStempParTemp;
+            List<IdsStempParTempRad> overTimeZoneRowsHaveFlexAbsenceZone = raderStempParTemp;
 
             // soneNr selects rows by absence zone: -1 keeps zone -1, 0 drops zone 1, 2 keeps zone
             // 2. Any other value keeps all rows.
@@ -765,7 +765,7 @@ namespace Calculator
                     break;
             }
 
-            List<PelrimexStempParTempRad> deltidsraderBefore = null;
+            List<IdsStempParTempRad> deltidsraderBefore = null;
 
             // overtid før eller etter.-ikke kritisk for mert-/deltid
             switch (monstprod)
@@ -869,7 +869,7 @@ namespace Calculator
             }
 
             // overtid i sone. kan være utenfor zonevind.
-            List<PelrimexStempParTempRad> otRaderMertTidEteller = null;
+            List<IdsStempParTempRad> otRaderMertTidEteller = null;
             switch (monstprod)
             {
                 case 0:

@@ -65,7 +65,7 @@ namespace Calculator
                     // Rows are ordered by job and then category. A reduction reads the last
                     // matching row, so that row can already hold a result reduced earlier in this
                     // pass.
-                    foreach (PelrimexStempParTempRad row in _temporaryResultsList.OrderBy(x => x.JobbNr).ThenBy(x => x.KategoriNr))
+                    foreach (IdsStempParTempRad row in _temporaryResultsList.OrderBy(x => x.JobbNr).ThenBy(x => x.KategoriNr))
                     {
                         if (row.TilleggsType <= 0)
                         {
@@ -131,7 +131,7 @@ namespace Calculator
                                     //Reduser tillegg med type gitt i register reduks
                                     int reduceCategory = reducedExtra.Reduksjonskategori;
                                     const int reduceCategoryFlex = 2;
-                                    PelrimexStempParTempRad tempRow = null;
+                                    IdsStempParTempRad tempRow = null;
                                     // Flex reductions look up the last row for the same job and
                                     // zone. Work-time reductions look up the last row for the same
                                     // job in any zone, and that row can be the current row itself.
@@ -220,9 +220,9 @@ namespace Calculator
             bool multipliserte = false;
             int soneNr;
             double factor = 0;
-            PelrimexStempParTempRad newRow = null;
+            IdsStempParTempRad newRow = null;
             //Sette overtidskoder. 
-            List<PelrimexStempParTempRad> tempList = _temporaryResultsList.GetAllRowsOrderedByZone();
+            List<IdsStempParTempRad> tempList = _temporaryResultsList.GetAllRowsOrderedByZone();
             int count = tempList.Count;
             //Behandle overtidsrader:
             if (count < 1)
@@ -299,7 +299,7 @@ namespace Calculator
                                     // When no target row exists, the current row is copied with
                                     // its results zeroed. It is added to the list only after the
                                     // minutes below have been accumulated.
-                                    PelrimexStempParTempRad tempRow = tempList[rad].Copy();
+                                    IdsStempParTempRad tempRow = tempList[rad].Copy();
                                     tempRow.KategoriNr = overTilKat;
                                     tempRow.BerTidsTypeNr = 0;
                                     tempRow.ResultatMin = 0;
@@ -502,7 +502,7 @@ namespace Calculator
             if (bVakt == false)
             {
                 result = 0;
-                foreach (PelrimexStempParTempRad x in tempList)
+                foreach (IdsStempParTempRad x in tempList)
                 {
                     tilleggsType = x.TilleggsType;
                     if (tilleggsType > 69 && tilleggsType < 80)
@@ -521,7 +521,7 @@ namespace Calculator
             // Rows are ordered by job, category and zone, so the forward scans from rowNr only
             // reach rows after this one. The first row of each job/category run is the one that
             // caps the rest.
-            List<PelrimexStempParTempRad> rowlist = _temporaryResultsList.GetAllRowsOrderedByJobCategoryZone();
+            List<IdsStempParTempRad> rowlist = _temporaryResultsList.GetAllRowsOrderedByJobCategoryZone();
             if (rowlist.Count < 1)
             {
                 return;
@@ -530,7 +530,7 @@ namespace Calculator
             {
                 // If any of the overtime codes has OtVakt = true then set standby = true;
                 bool standby = false;
-                foreach (PelrimexStempParTempRad row in rowlist)
+                foreach (IdsStempParTempRad row in rowlist)
                 {
                     OvertidsKodeCargo overTimeCode = row.OtKodeRad;
                     if (overTimeCode != null)
@@ -547,7 +547,7 @@ namespace Calculator
                 // Ensure this variable starts out at a value never used in categories
                 int bkCategory = int.MinValue;
                 long bkJobNumber = long.MinValue;
-                foreach (PelrimexStempParTempRad row in rowlist)
+                foreach (IdsStempParTempRad row in rowlist)
                 {
                     var extraNumber = row.TilleggsType;
                     var jobNumber = row.JobbNr;
@@ -836,7 +836,7 @@ namespace Calculator
             {
                 var zone = fravaersSone.SoneNr;
                 //Search for the row in the temporary results for absence and this zone nr
-                PelrimexStempParTempRad row = tempListOrderedByZone.FirstOrDefault(x => x.JobbNr == 0 && x.SoneNr == zone);
+                IdsStempParTempRad row = tempListOrderedByZone.FirstOrDefault(x => x.JobbNr == 0 && x.SoneNr == zone);
                 if (row != null)
                 {
                     var category = row.KategoriNr;

@@ -365,10 +365,10 @@ namespace Calculator
         }
 
 
-        private IEnumerable<PelrimexStempParTempRad> HentFleksRader(int monstprod)
+        private IEnumerable<IdsStempParTempRad> HentFleksRader(int monstprod)
         {
             var bresListe = _temporaryResultsList.GetAllRowsOrderedByZone();
-            IEnumerable<PelrimexStempParTempRad> bresLor = null;
+            IEnumerable<IdsStempParTempRad> bresLor = null;
 
             switch (monstprod)
             {

@@ -727,7 +727,7 @@ namespace Calculator
                             {
                                 _flexBeforeWorkingHours = false;
                             }
-                            List<PelrimexStempParTempRad> alleStempParTempRaderFOT = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == -1 || x.FravSone == 1);
+                            List<IdsStempParTempRad> alleStempParTempRaderFOT = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == -1 || x.FravSone == 1);
 
                             ue_deltid_mertid(monstprod, alleStempParTempRaderFOT, otKodeForOtFoerForbruk, -1);
                             _flexBeforeWorkingHours = false;
@@ -739,7 +739,7 @@ namespace Calculator
                             {
                                 _flexAfterWorkingHours = false;
                             }
-                            List<PelrimexStempParTempRad> alleStempParTempRaderETTERKV = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == 2 || x.FravSone == 1);
+                            List<IdsStempParTempRad> alleStempParTempRaderETTERKV = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == 2 || x.FravSone == 1);
 
                             ue_deltid_mertid(monstprod, alleStempParTempRaderETTERKV, otKodeEtterForbruk, 2);
                             _flexAfterWorkingHours = false;
@@ -773,7 +773,7 @@ namespace Calculator
             bool bSkalKalkMaks = false;
             bool bSkalKalkMin = false;
 
-            List<PelrimexStempParTempRad> alleStempParTempRader = this.HentRaderSone(monstprod, sone).ToList();
+            List<IdsStempParTempRad> alleStempParTempRader = this.HentRaderSone(monstprod, sone).ToList();
             if (alleStempParTempRader.Count > 0)
             {
                 if (otkode != null)
@@ -844,7 +844,7 @@ namespace Calculator
                             {
                                 if (otkode.OvertidskodeNr != -1 && sone == -1 && !bBruktDeltidIstempplassen)
                                 {
-                                    PelrimexStempParTempRad stempRad = alleStempParTempRader.Find(x => x.KategoriNr == 1);
+                                    IdsStempParTempRad stempRad = alleStempParTempRader.Find(x => x.KategoriNr == 1);
                                     if (stempRad != null)
                                     {
                                         var minutesInStartPass = stempRad.ResultatMin;
@@ -863,7 +863,7 @@ namespace Calculator
                     {
                         if (otkode.OvertidskodeNr != -1 && sone == -1 && !bBruktDeltidIstempplassen)
                         {
-                            PelrimexStempParTempRad stempRad = alleStempParTempRader.Find(x => x.KategoriNr == 1);
+                            IdsStempParTempRad stempRad = alleStempParTempRader.Find(x => x.KategoriNr == 1);
                             if (stempRad != null)
                             {
                                 var minutesInStartPass = stempRad.ResultatMin;
@@ -896,7 +896,7 @@ namespace Calculator
                                 _flexAfterWorkingHours = false;
                             }
                         }
-                        List<PelrimexStempParTempRad> alleStPaTempRaderSOne = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == sone || x.FravSone == 1);
+                        List<IdsStempParTempRad> alleStPaTempRaderSOne = this._temporaryResultsList.GetAllRowsOrderedByZone().FindAll(x => x.FravSone == sone || x.FravSone == 1);
 
                         // This uses _lastUsedOvertimeCode, not otkode, so it depends on the value
                         // set earlier in ue_ot_minmaks_adskilt.
@@ -914,7 +914,7 @@ namespace Calculator
                         // of 0.75 hours.
                         if (iMinOtTimer > 0)
                         {
-                            List<PelrimexStempParTempRad> stemppar = this.HentRaderSone(monstprod, sone).ToList();
+                            List<IdsStempParTempRad> stemppar = this.HentRaderSone(monstprod, sone).ToList();
                             int totMinOt = stemppar.Sum(x => x.ResultatMin);
                             if (iMinOtTimer > totMinOt)
                             {
@@ -922,7 +922,7 @@ namespace Calculator
                                 // limit still lands in this branch only when rows exist, because
                                 // the zone was checked as non-empty above.
                                 long arbeidsplassNr = stemppar.First().JobbNr;
-                                PelrimexStempParTempRad newR = stemppar.First().Copy();
+                                IdsStempParTempRad newR = stemppar.First().Copy();
                                 newR.KategoriNr = iMinOtOverType;
                                 newR.Resultat = totMinOt / 60.0;
                                 newR.ResultatMin = totMinOt;
@@ -955,7 +955,7 @@ namespace Calculator
             {
                 overtiKategori = CalculatorConstants.Category1_NormalTime;
             }
-            List<PelrimexStempParTempRad> alleStemppar = this._temporaryResultsList.GetAllRowsForJobType(monstprod);
+            List<IdsStempParTempRad> alleStemppar = this._temporaryResultsList.GetAllRowsForJobType(monstprod);
             switch (overtiKategori)
             {
                 case CalculatorConstants.Category1_NormalTime:
@@ -982,7 +982,7 @@ namespace Calculator
                         totMinOt = totMinMaksOt - ot_maks;
 
 
-                        List<PelrimexStempParTempRad> alleStempParTempRaderSOne = alleStemppar.FindAll(x => x.FravSone == sone);
+                        List<IdsStempParTempRad> alleStempParTempRaderSOne = alleStemppar.FindAll(x => x.FravSone == sone);
 
                         // Flex is cleared both when there is excess, and when there is a shortfall
                         // without a minimum-hours requirement.
@@ -1012,7 +1012,7 @@ namespace Calculator
 
                         if (totMinOt > 0)
                         {
-                            List<PelrimexStempParTempRad> alleStempParTempRaderKat1 = alleStempParTempRaderSOne.FindAll(x => x.KategoriNr == CalculatorConstants.Category1_NormalTime);
+                            List<IdsStempParTempRad> alleStempParTempRaderKat1 = alleStempParTempRaderSOne.FindAll(x => x.KategoriNr == CalculatorConstants.Category1_NormalTime);
                             //Flytt på sonen først
                             int normaltidIKategori = 0;
                             int ot_mot_kat_rad = 0;
@@ -1062,12 +1062,12 @@ namespace Calculator
                             // hours.
                             if (totMinOt > 0)
                             {
-                                List<PelrimexStempParTempRad> HELEPERIODEN = alleStemppar.FindAll(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
+                                List<IdsStempParTempRad> HELEPERIODEN = alleStemppar.FindAll(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
 
 
                                 if (HELEPERIODEN.Any())
                                 {
-                                    PelrimexStempParTempRad firstNormalTime = null;
+                                    IdsStempParTempRad firstNormalTime = null;
 
                                     if (sone == -1)
                                     {
@@ -1116,7 +1116,7 @@ namespace Calculator
             {
                 if (ot_maks > 0)
                 {
-                    List<PelrimexStempParTempRad> alleStpaTempRaderSoneKat = alleStemppar.FindAll(x => x.FravSone == sone && x.KategoriNr == kategori);
+                    List<IdsStempParTempRad> alleStpaTempRaderSoneKat = alleStemppar.FindAll(x => x.FravSone == sone && x.KategoriNr == kategori);
                     if (alleStpaTempRaderSoneKat.Any())
                     {
                         totMinMaksOt = 0;
@@ -1140,13 +1140,13 @@ namespace Calculator
         /// Normal-time minutes in the zone plus zone 1, with JukseNorm added to each row. Returns 0
         /// when no rows match.
         /// </summary>
-        private int FinnNormaltidIsonen(List<PelrimexStempParTempRad> alleStempParTempRader, int sone)
+        private int FinnNormaltidIsonen(List<IdsStempParTempRad> alleStempParTempRader, int sone)
         {
             int NormaltidenIIsoneMinutter = 0;
-            IEnumerable<PelrimexStempParTempRad> NormaltidenIIsone = alleStempParTempRader.Where(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
+            IEnumerable<IdsStempParTempRad> NormaltidenIIsone = alleStempParTempRader.Where(x => (x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == CalculatorConstants.Category1_NormalTime);
             if (NormaltidenIIsone != null)
             {
-                foreach (PelrimexStempParTempRad rad in NormaltidenIIsone)
+                foreach (IdsStempParTempRad rad in NormaltidenIIsone)
                 {
                     NormaltidenIIsoneMinutter = NormaltidenIIsoneMinutter + rad.ResultatMin + rad.JukseNorm;
                 }

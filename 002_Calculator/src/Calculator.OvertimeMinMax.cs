@@ -47,7 +47,7 @@ namespace Calculator {
                 }
             }
 
-            List<PelrimexStempParTempRad> otRaderForStemplingsAvvik;
+            List<IdsStempParTempRad> otRaderForStemplingsAvvik;
 
             if (_lastUsedOvertimeCode != null) {
                 egendefinertPause = false;
@@ -218,10 +218,10 @@ namespace Calculator {
         /// Returns normal time (category 1) and overtime categories 11 to 15 for the job range
         /// selected by monstprod. Any other monstprod returns null.
         /// </summary>
-        private List<PelrimexStempParTempRad> HentOtRader(int monstprod) {
+        private List<IdsStempParTempRad> HentOtRader(int monstprod) {
             var temporaryResultsOrderedBySone = _temporaryResultsList.GetAllRowsOrderedByZone();
 
-            List<PelrimexStempParTempRad> otRaderForStemplingsAvvik = null;
+            List<IdsStempParTempRad> otRaderForStemplingsAvvik = null;
 
             switch (monstprod) {
                 case 0:
@@ -299,8 +299,8 @@ namespace Calculator {
             var soneNr = 0;
             long nyJobbNr = 0;
             var nyRekkefolge = 0;
-            PelrimexStempParTempRad radForReduksjon = null;
-            PelrimexStempParTempRad eksisterendeOTRad = null;
+            IdsStempParTempRad radForReduksjon = null;
+            IdsStempParTempRad eksisterendeOTRad = null;
 
             // Each pass moves up to ekstraOT minutes from the next higher category that still has
             // a row into aktuellKatNr, so a shortfall below the minimum is covered from higher
@@ -368,7 +368,7 @@ namespace Calculator {
                         }
                     }
 
-                    _temporaryResultsList.Add(new PelrimexStempParTempRad(nyJobbNr, aktuellKatNr, katEgentid / 60d, katEgentid, tempBerTidsType, 0, 0, 0, soneNr, 0, 0, 0, 0, 0, nyRekkefolge, katEgentid, null));
+                    _temporaryResultsList.Add(new IdsStempParTempRad(nyJobbNr, aktuellKatNr, katEgentid / 60d, katEgentid, tempBerTidsType, 0, 0, 0, soneNr, 0, 0, 0, 0, 0, nyRekkefolge, katEgentid, null));
                 }
             }
         }
@@ -711,8 +711,8 @@ namespace Calculator {
             hu_ot_grunnlag_maks = 0;
 
             var hu_ot_red_min = 0;
-            PelrimexStempParTempRad gammelRad = null;
-            PelrimexStempParTempRad nyRadPelrimexStempParTempRad = null;
+            IdsStempParTempRad gammelRad = null;
+            IdsStempParTempRad nyRadIdsStempParTempRad = null;
             var antallRader = otRaderForStemplingsAvvik.Count();
 
             // Rows are walked in zone order. Minutes are summed until the sum passes the maximum,
@@ -729,11 +729,11 @@ namespace Calculator {
                     // is relabelled as the target category in place.
                     if (hu_ot_red) {
                         //Dersom vi skal flytte overtid mellom berTidsTyper
-                        nyRadPelrimexStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr && x.JobbNr == otRaderForStemplingsAvvik[rad].JobbNr);
+                        nyRadIdsStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr && x.JobbNr == otRaderForStemplingsAvvik[rad].JobbNr);
 
-                        if (nyRadPelrimexStempParTempRad != null) {
-                            nyRadPelrimexStempParTempRad.ResultatMin += otRaderForStemplingsAvvik[rad].ResultatMin;
-                            nyRadPelrimexStempParTempRad.Resultat = nyRadPelrimexStempParTempRad.ResultatMin / 60.0;
+                        if (nyRadIdsStempParTempRad != null) {
+                            nyRadIdsStempParTempRad.ResultatMin += otRaderForStemplingsAvvik[rad].ResultatMin;
+                            nyRadIdsStempParTempRad.Resultat = nyRadIdsStempParTempRad.ResultatMin / 60.0;
                             otRaderForStemplingsAvvik[rad].ResultatMin = 0;
                             otRaderForStemplingsAvvik[rad].Resultat = 0;
                         } else {
@@ -751,13 +751,13 @@ namespace Calculator {
                             //Finner OT-raden slik at vi kan flytte arbeidstid til korrekt rad
                             if (monstprod == 0) {
                                 //I tilfellet monster
-                                nyRadPelrimexStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr);
+                                nyRadIdsStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr);
                             } else {
                                 //I tilfellet prod
-                                nyRadPelrimexStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr && x.JobbNr == otRaderForStemplingsAvvik[rad].JobbNr);
+                                nyRadIdsStempParTempRad = otRaderForStemplingsAvvik.FirstOrDefault(x => x.KategoriNr == overTilKategori && x.SoneNr == soneNr && x.JobbNr == otRaderForStemplingsAvvik[rad].JobbNr);
                             }
 
-                            if (nyRadPelrimexStempParTempRad == null) {
+                            if (nyRadIdsStempParTempRad == null) {
                                 gammelRad = otRaderForStemplingsAvvik[rad].Copy();
                                 gammelRad.KategoriNr = overTilKategori;
                                 gammelRad.BerTidsTypeNr = overTilKategori;
@@ -768,9 +768,9 @@ namespace Calculator {
                                 _temporaryResultsList.Add(gammelRad);
                             } else {
                                 //endre rad
-                                nyRadPelrimexStempParTempRad.ResultatMin += hu_ot_red_min;
-                                nyRadPelrimexStempParTempRad.Resultat = nyRadPelrimexStempParTempRad.ResultatMin / 60.0;
-                                nyRadPelrimexStempParTempRad.IkkeMultiplisert += hu_ot_red_min;
+                                nyRadIdsStempParTempRad.ResultatMin += hu_ot_red_min;
+                                nyRadIdsStempParTempRad.Resultat = nyRadIdsStempParTempRad.ResultatMin / 60.0;
+                                nyRadIdsStempParTempRad.IkkeMultiplisert += hu_ot_red_min;
                             }
 
                             otRaderForStemplingsAvvik[rad].ResultatMin = otRaderForStemplingsAvvik[rad].ResultatMin - hu_ot_red_min;

@@ -33,7 +33,7 @@ namespace Calculator
             // Category 10 is handled exactly like normal time (1).
             if (kategori == 10)
                 kategori = 1;
-            List<PelrimexStempParTempRad> rows = this._temporaryResultsList.GetAllRowsForJobType(monstprod);
+            List<IdsStempParTempRad> rows = this._temporaryResultsList.GetAllRowsForJobType(monstprod);
             switch (kategori)
             {
                 case akt_alm: //Almindelig lønart (1)
@@ -52,7 +52,7 @@ namespace Calculator
                         // time.
                         avregn = minLon - avregn; //avvik mellom min norm tid? og beregna normaltid i sone
                         // Only categories below 15 are candidates to give or receive minutes.
-                        List<PelrimexStempParTempRad> raderISonen = rows.FindAll(x => x.FravSone == sone && x.KategoriNr < 15);
+                        List<IdsStempParTempRad> raderISonen = rows.FindAll(x => x.FravSone == sone && x.KategoriNr < 15);
                         // For zone -1, rows with higher zone numbers are visited first, so they
                         // are drained before lower ones.
                         if (sone == -1)
@@ -66,7 +66,7 @@ namespace Calculator
                                 // Every non-normal row in the zone gives minutes to the normal row
                                 // with the same SoneNr. If that normal row is absent, a copy of
                                 // the giving row is added as the normal row.
-                                foreach (PelrimexStempParTempRad rad in raderISonen)
+                                foreach (IdsStempParTempRad rad in raderISonen)
                                 {
                                     if (rad.KategoriNr != akt_alm)
                                     {
@@ -137,10 +137,10 @@ namespace Calculator
                             if (antall_soner > 0)
                             {
                                 int resMin = 0;
-                                List<PelrimexStempParTempRad> normaltidrader = raderISonen.FindAll(x => x.KategoriNr == akt_alm);
+                                List<IdsStempParTempRad> normaltidrader = raderISonen.FindAll(x => x.KategoriNr == akt_alm);
                                 if (normaltidrader.Any())
                                 {
-                                    foreach (PelrimexStempParTempRad normtidrad in normaltidrader)
+                                    foreach (IdsStempParTempRad normtidrad in normaltidrader)
                                     {
                                         // The target category is the row's own NormOverTil when
                                         // set, otherwise the caller's normOverTil.
@@ -167,7 +167,7 @@ namespace Calculator
                                     // target category chosen.
                                     if (avregn > 0 && normaltidrader.Any())
                                     {
-                                        PelrimexStempParTempRad normtidrad = rows.FirstOrDefault(x => ((x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == akt_alm));
+                                        IdsStempParTempRad normtidrad = rows.FirstOrDefault(x => ((x.FravSone == sone || x.FravSone == 1) && x.KategoriNr == akt_alm));
                                         if (normtidrad != null)
                                             this.uof_FlyttResultat(sone, normtidrad, avregn, resMin, raderISonen, otkode);
                                     }
@@ -216,7 +216,7 @@ namespace Calculator
                     if (avregn > 0)
                     {
                         var raderISonen = rows.FindAll(x => x.FravSone == sone);
-                        PelrimexStempParTempRad hoyereOTrad = rows.FirstOrDefault(x => x.FravSone == sone && x.KategoriNr == kategori + 1); 
+                        IdsStempParTempRad hoyereOTrad = rows.FirstOrDefault(x => x.FravSone == sone && x.KategoriNr == kategori + 1); 
                         if (hoyereOTrad != null)
                         {
                             avregn_soner = hoyereOTrad.ResultatMin; 
@@ -283,7 +283,7 @@ namespace Calculator
         /// creating that row if missing. resKat 0 means the target category comes from the
         /// mustering scheme instead.
         /// </summary>
-        private void uof_FlyttResultat(int sone, PelrimexStempParTempRad fraRad, int resMin, int resKat, List<PelrimexStempParTempRad> raderISonen,OvertidsKodeCargo otkode)
+        private void uof_FlyttResultat(int sone, IdsStempParTempRad fraRad, int resMin, int resKat, List<IdsStempParTempRad> raderISonen,OvertidsKodeCargo otkode)
         {
 
             // Tar en tidsresultatrad og "flytter" den som om den egentlig hadde stått i den andre kategorien.
@@ -319,7 +319,7 @@ namespace Calculator
             }
             if (resKategori > 0)
             {                   
-                PelrimexStempParTempRad otrad = raderISonen.FirstOrDefault(x => x.KategoriNr == resKategori && x.JobbNr == jobbNr && x.SoneNr == soneNr);
+                IdsStempParTempRad otrad = raderISonen.FirstOrDefault(x => x.KategoriNr == resKategori && x.JobbNr == jobbNr && x.SoneNr == soneNr);
                 if (otrad != null)
                 {
                     otrad.ResultatMin += resMin;
@@ -329,7 +329,7 @@ namespace Calculator
                 {
                     // The new row carries the source row's order (Rekkefolge) and the given
                     // overtime code, so it sorts alongside the row it came from.
-                    this._temporaryResultsList.Add(new PelrimexStempParTempRad(jobbNr, resKategori, resMin / 60.0000, resMin, resKategori, 0, sone, 0, soneNr, 0, 0, 0, 0, 0, rekkefolge, resMin, otkode ));
+                    this._temporaryResultsList.Add(new IdsStempParTempRad(jobbNr, resKategori, resMin / 60.0000, resMin, resKategori, 0, sone, 0, soneNr, 0, 0, 0, 0, 0, rekkefolge, resMin, otkode ));
                 }
             }
         }
@@ -379,10 +379,10 @@ namespace Calculator
         /// monstprod 0 selects rows with job 0, 1 positive jobs, -1 negative jobs. Any other value
         /// returns null. The result is evaluated lazily over the list fetched here.
         /// </summary>
-        private IEnumerable<PelrimexStempParTempRad> HentRaderSone(int monstprod, int sone)
+        private IEnumerable<IdsStempParTempRad> HentRaderSone(int monstprod, int sone)
         {
-            List<PelrimexStempParTempRad> rows = this._temporaryResultsList.GetAllRowsOrderedByZone();
-            IEnumerable<PelrimexStempParTempRad> result = null;
+            List<IdsStempParTempRad> rows = this._temporaryResultsList.GetAllRowsOrderedByZone();
+            IEnumerable<IdsStempParTempRad> result = null;
             switch (monstprod)
             {
                 case 0:
@@ -406,7 +406,7 @@ namespace Calculator
         private void ue_ot_min_for_ot(int monstprod)
         {
 
-            List<PelrimexStempParTempRad> hoyereOTrader = this.HentOtRader(monstprod).Where(x => x.KategoriNr != 1).ToList();
+            List<IdsStempParTempRad> hoyereOTrader = this.HentOtRader(monstprod).Where(x => x.KategoriNr != 1).ToList();
             int regnMin = _lastUsedOvertimeCode.OtRegnMin; ;
             // -1 on the last overtime code means no own rule, so the mustering scheme's MinMaks
             // number is used.
@@ -421,7 +421,7 @@ namespace Calculator
                 if (akt_otgrense > 0)
                 {
                     int sumOTMin = 0;
-                    foreach(PelrimexStempParTempRad rad in hoyereOTrader)
+                    foreach(IdsStempParTempRad rad in hoyereOTrader)
                     {
                         sumOTMin += rad.ResultatMin;
                     }

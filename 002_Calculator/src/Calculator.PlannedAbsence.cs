@@ -220,7 +220,7 @@ namespace Calculator
         }
 
         /// <summary>
-        /// The pelrimex stored in the vacation category fields are offset by 1000 from absence code pelrimex,
+        /// The ids stored in the vacation category fields are offset by 1000 from absence code ids,
         /// so 1000 is subtracted before comparing. This only ever sets _statutoryLeave to false; it
         /// never turns it back on.
         /// </summary>

@@ -329,9 +329,9 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
 
         #endregion
 
-        #region LagPelrimexBerStemplingerProd
+        #region LagIdsBerStemplingerProd
 
-        private void LagPelrimexBerStemplingerProd()
+        private void LagIdsBerStemplingerProd()
         {
             if (!_dayIsWithoutRegistrations)
             {
@@ -390,7 +390,7 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
                 plannedAbsenceEntryInfo.PlannedAbsenceEndDateTime = plannedAbsence.TilDato.ReplaceTime(plannedAbsence.TilKl);
                 plannedAbsenceEntryInfo.UniqueId = plannedAbsence.UnikId;
                 // The planned absence found here sets this field as a side effect, and
-                // LagPelrimexBerStemplingerProd reads it later. When no plan is found, the field is
+                // LagIdsBerStemplingerProd reads it later. When no plan is found, the field is
                 // left unchanged.
                 _isAllDayPlannedAbsence = plannedAbsence.IsAllDayAbsence;
             }

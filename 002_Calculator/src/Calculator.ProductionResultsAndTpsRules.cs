@@ -667,7 +667,7 @@ namespace Calculator
 
 			FravaerskodeCargo skoftKategori = _globalData.FravaerskodeListe[skoftKode];
 
-			List<PelrimexStempParTempRad> raderPelrimexStempParTemp = _temporaryResultsList.GetAllRowsOrderedByZone();
+			List<IdsStempParTempRad> raderIdsStempParTemp = _temporaryResultsList.GetAllRowsOrderedByZone();
 
 			bool recalculationForFulltimeSickTemporaryFlex = false;
 
@@ -684,7 +684,7 @@ namespace Calculator
 					trekkKode = skoftKategori.TrekkKategoriNr;
 				}
 
-				foreach (PelrimexStempParTempRad raderStrt in _temporaryResultsList)
+				foreach (IdsStempParTempRad raderStrt in _temporaryResultsList)
 				{
 					if (raderStrt.KategoriNr == skoftKode + 1000)
 					{
@@ -693,9 +693,9 @@ namespace Calculator
 
 						if (existTrekkFraKategori)
 						{
-							List<PelrimexStempParTempRad> jobb = _temporaryResultsList.Where(x => x.JobbNr == 0 && x.KategoriNr == trekkKode ).ToList();
+							List<IdsStempParTempRad> jobb = _temporaryResultsList.Where(x => x.JobbNr == 0 && x.KategoriNr == trekkKode ).ToList();
 
-							foreach (PelrimexStempParTempRad raderTrekk in jobb)
+							foreach (IdsStempParTempRad raderTrekk in jobb)
 							{
 								raderTrekk.Resultat = 0;
 								raderTrekk.ResultatMin = 0;
@@ -709,9 +709,9 @@ namespace Calculator
 
 			if (!recalculationForFulltimeSickTemporaryFlex)
 			{
-				List<PelrimexStempParTempRad> raderStrt = null;
-				List<PelrimexStempParTempRad> raderKs = null;
-				List<PelrimexStempParTempRad> raderOrd = null;
+				List<IdsStempParTempRad> raderStrt = null;
+				List<IdsStempParTempRad> raderKs = null;
+				List<IdsStempParTempRad> raderOrd = null;
 
 				int partlySickCategoryCode = 0;
 				int countedProductiveNormalTime = 0;
@@ -738,7 +738,7 @@ namespace Calculator
 				{
 					if (raderStrt != null)
 					{
-						foreach (PelrimexStempParTempRad row in raderPelrimexStempParTemp)
+						foreach (IdsStempParTempRad row in raderIdsStempParTemp)
 						{
 							if (row.KategoriNr == 1)
 							{
@@ -771,7 +771,7 @@ namespace Calculator
 
 						if (countedProductiveNormalTime >= _workingTimeLength)
 						{
-							foreach (PelrimexStempParTempRad row in raderStrt)
+							foreach (IdsStempParTempRad row in raderStrt)
 							{
 								FravaerskodeCargo breakCategory = null;
 
@@ -804,7 +804,7 @@ namespace Calculator
 									// Minutes cleared from the absence are moved onto its
 									// deduction category row when that row exists. Resultat is
 									// kept in hours, equal to ResultatMin divided by 60.
-									PelrimexStempParTempRad rad = _temporaryResultsList.FirstOrDefault(x => x.JobbNr == 0 && x.KategoriNr == trekkKode);
+									IdsStempParTempRad rad = _temporaryResultsList.FirstOrDefault(x => x.JobbNr == 0 && x.KategoriNr == trekkKode);
 
 									if (rad != null)
 									{
@@ -816,7 +816,7 @@ namespace Calculator
 
 							if (_usesCostCenter)
 							{
-								foreach (PelrimexStempParTempRad row in raderKs)
+								foreach (IdsStempParTempRad row in raderKs)
 								{
 									row.Resultat = 0;
 									row.ResultatMin = 0;
@@ -825,7 +825,7 @@ namespace Calculator
 
 							if (_usesProduction)
 							{
-								foreach (PelrimexStempParTempRad row in raderOrd)
+								foreach (IdsStempParTempRad row in raderOrd)
 								{
 									row.Resultat = 0;
 									row.ResultatMin = 0;
@@ -836,7 +836,7 @@ namespace Calculator
 						{
 							int countedAbsence = 0;
 
-							foreach (PelrimexStempParTempRad row in raderStrt)
+							foreach (IdsStempParTempRad row in raderStrt)
 							{
 								if (row.KategoriNr == (skoftKode + 1000) ||
 								   row.KategoriNr == (partlySickCategoryCode + 1000))
@@ -859,7 +859,7 @@ namespace Calculator
 								int howManyMinutesToRemove = (countedProductiveNormalTime + countedAbsence) - _workingTimeLength;
 								int howManyMinutesAreRevomedTemp = 0;
 
-								foreach (PelrimexStempParTempRad row in raderStrt)
+								foreach (IdsStempParTempRad row in raderStrt)
 								{
 									FravaerskodeCargo breakCategory = null;
 
@@ -900,7 +900,7 @@ namespace Calculator
 
 									if (existTrekkFraKategori)
 									{
-										PelrimexStempParTempRad rad = _temporaryResultsList.FirstOrDefault(x => x.JobbNr == 0 && x.KategoriNr == trekkKode);
+										IdsStempParTempRad rad = _temporaryResultsList.FirstOrDefault(x => x.JobbNr == 0 && x.KategoriNr == trekkKode);
 
 										if (rad != null)
 										{
@@ -916,7 +916,7 @@ namespace Calculator
 									// recomputed here because the loop above has used it up.
 									howManyMinutesToRemove = (countedProductiveNormalTime + countedAbsence) - _workingTimeLength;
 
-									foreach (PelrimexStempParTempRad row in raderKs)
+									foreach (IdsStempParTempRad row in raderKs)
 									{
 										if (row.ResultatMin >= howManyMinutesToRemove)
 										{
@@ -937,7 +937,7 @@ namespace Calculator
 								{
 									howManyMinutesToRemove = (countedProductiveNormalTime + countedAbsence) - _workingTimeLength;
 									
-									foreach (PelrimexStempParTempRad row in raderOrd)
+									foreach (IdsStempParTempRad row in raderOrd)
 									{
 										if (row.ResultatMin >= howManyMinutesToRemove)
 										{
@@ -973,7 +973,7 @@ namespace Calculator
 		{
 			var raderiStrt = _temporaryResultsList.Where(x => x.KategoriNr == skoftKategori && (x.ResultatMin < 0 || x.Resultat < 0));
 			
-			foreach (PelrimexStempParTempRad row in raderiStrt)
+			foreach (IdsStempParTempRad row in raderiStrt)
 			{
 				row.Resultat = 0;
 				row.ResultatMin = 0;

@@ -951,7 +951,7 @@ namespace Calculator {
 
                 if(result > 0) {
                     
-                    List<PelrimexStempParTempRad> tempResultsJobTypeRelevant = GetSortedRowsForJobType(musteringCostCenterOrProduction);
+                    List<IdsStempParTempRad> tempResultsJobTypeRelevant = GetSortedRowsForJobType(musteringCostCenterOrProduction);
 					
                     //skal dele opp i de ulike overtidstypene (overtid 30%, overtid 15% etc.)
                     for(int res = 0 , maxRows = tempResultsJobTypeRelevant.Count; res < maxRows; res++){

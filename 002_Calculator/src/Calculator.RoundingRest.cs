@@ -15,7 +15,7 @@ namespace Calculator
         private const int HolidayExtraDaysCategory = 25;
 
         private int SubtractRestFromOvertimeToTimeOffExtra(int rest, int rowResult,
-            PelrimexStempParTempRad currentRow, DagligResultatTabellCargo rowFoundForCategory, long jobId,
+            IdsStempParTempRad currentRow, DagligResultatTabellCargo rowFoundForCategory, long jobId,
             int transferToCategory, double factor)
         {
             // A zero result on this row falls back to NullstiltRes so a row whose multiplied value
@@ -356,9 +356,9 @@ namespace Calculator
         /// the latest rows first. JobbNr 0 is attendance, above 0 is cost centre and below 0 is
         /// production. Any other selector returns null.
         /// </summary>
-        private List<PelrimexStempParTempRad> GetSortedRowsForJobType(int musteringCostCenterOrProduction)
+        private List<IdsStempParTempRad> GetSortedRowsForJobType(int musteringCostCenterOrProduction)
         {
-            List<PelrimexStempParTempRad> sortedList = null;
+            List<IdsStempParTempRad> sortedList = null;
             switch (musteringCostCenterOrProduction)
             {
                 case 0: // mustering/missing
@@ -423,7 +423,7 @@ namespace Calculator
             {
                 int sumDone = 0;
                 // Only do for job 0
-                foreach (PelrimexStempParTempRad currentRow in _temporaryResultsList)
+                foreach (IdsStempParTempRad currentRow in _temporaryResultsList)
                 {
                     if (currentRow.JobbNr == 0 && currentRow.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff &&
                         currentRow.Faktor == factorOnOt4)
@@ -525,7 +525,7 @@ namespace Calculator
 
             int transferToCategory = roundingOffCargo.MertidOvertil;
 
-            foreach (PelrimexStempParTempRad currentRow in
+            foreach (IdsStempParTempRad currentRow in
                 GetExtraHoursRowForJobType(musteringCostCenterOrProduction, extraHoursCategory))
             {
                 int rowResult = currentRow.ResultatMin;
@@ -564,10 +564,10 @@ namespace Calculator
             }
         }
 
-        IEnumerable<PelrimexStempParTempRad> GetExtraHoursRowForJobType(int musteringCostCenterOrProduction, int extraHoursCategory)
+        IEnumerable<IdsStempParTempRad> GetExtraHoursRowForJobType(int musteringCostCenterOrProduction, int extraHoursCategory)
         {
-            List<PelrimexStempParTempRad> dayResults = _temporaryResultsList.GetAllRowsOrderedByZone();
-            IEnumerable<PelrimexStempParTempRad> extraList = null;
+            List<IdsStempParTempRad> dayResults = _temporaryResultsList.GetAllRowsOrderedByZone();
+            IEnumerable<IdsStempParTempRad> extraList = null;
             switch (musteringCostCenterOrProduction)
             {
                 case 0: // mustering/missing
@@ -779,7 +779,7 @@ namespace Calculator
                         x.JobbNr == 0 && x.KategoriNr == CalculatorConstants.Category4_OvertimeForTimeOff);
             }
 
-            List<PelrimexStempParTempRad> avrundList = _temporaryResultsList.GetAllRowsForJobType(monstprod)
+            List<IdsStempParTempRad> avrundList = _temporaryResultsList.GetAllRowsForJobType(monstprod)
                 .OrderByDescending(x => x.SoneNr)
                 .ThenByDescending(x => x.Rekkefolge)
                 .ThenByDescending(x => x.KategoriNr).ToList();
@@ -794,7 +794,7 @@ namespace Calculator
                     .ThenBy(x => x.KategoriNr).ToList();
             }
 
-            foreach (PelrimexStempParTempRad item in avrundList)
+            foreach (IdsStempParTempRad item in avrundList)
             {
                 int kategoriNr = item.KategoriNr;
                 int dagligResultatResultat = item.ResultatMin;

@@ -48,7 +48,7 @@ namespace Calculator
 
             if (availableTime >= resultInMinutes)
             {
-                _temporaryResultsList.Add(new PelrimexStempParTempRad(0, categoryId,
+                _temporaryResultsList.Add(new IdsStempParTempRad(0, categoryId,
                     resultInMinutes / 60d, resultInMinutes, bertidstypeno, 0, 0, 0, zoneno, flexMinutes, 0, 0, 0, 0
                     , tileggertidstypeno, 0));
 
@@ -65,7 +65,7 @@ namespace Calculator
             }
             else
             {
-                _temporaryResultsList.Add(new PelrimexStempParTempRad(0, categoryId,
+                _temporaryResultsList.Add(new IdsStempParTempRad(0, categoryId,
                     availableTime / 60d, availableTime, bertidstypeno, 0, 0, 0, zoneno, flexMinutes, 0, 0, 0, 0,
                     tileggertidstypeno, 0));
 
@@ -107,7 +107,7 @@ namespace Calculator
             }
             else
             {
-                _temporaryResultsList.Add(new PelrimexStempParTempRad(0, kategoriNr,
+                _temporaryResultsList.Add(new IdsStempParTempRad(0, kategoriNr,
                     resMinutter / 60.0,
                     resMinutter, bertidsTypeNr, 0, 0, 0, soneNr, 0, 0, 0, 0, 0, 0, 0));
             }

@@ -773,16 +773,16 @@ namespace Calculator
         {
             // The day counts as a day off when there is no normal-time row, no fixed-absence row
             // for job 0, and the standard day length is zero.
-            PelrimexStempParTempRad pelrimexStempParTempRad = this._temporaryResultsList.GetAllRowsOrderedByZone().Find((PelrimexStempParTempRad x) => (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0);
-            if (pelrimexStempParTempRad == null)
+            IdsStempParTempRad idsStempParTempRad = this._temporaryResultsList.GetAllRowsOrderedByZone().Find((IdsStempParTempRad x) => (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0);
+            if (idsStempParTempRad == null)
             {
-                pelrimexStempParTempRad = (from x in this._temporaryResultsList.GetAllRowsOrderedByZone()
+                idsStempParTempRad = (from x in this._temporaryResultsList.GetAllRowsOrderedByZone()
                                       where x.KategoriNr > 1000 && x.KategoriNr < 2000 && x.JobbNr == 0
-                                      select x).ToList<PelrimexStempParTempRad>().Find((PelrimexStempParTempRad x) => x.KategoriNr > 1000 && x.KategoriNr < 2000);
+                                      select x).ToList<IdsStempParTempRad>().Find((IdsStempParTempRad x) => x.KategoriNr > 1000 && x.KategoriNr < 2000);
             }
             int count = this._statutoryLeaveList.Count;
             int workingTimeLength = (int)this._calculationSchemeContentMusteringScheme.WorkingTimeLength.TimeOfDay.TotalMinutes;
-            if (pelrimexStempParTempRad == null && workingTimeLength == 0)
+            if (idsStempParTempRad == null && workingTimeLength == 0)
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -825,28 +825,28 @@ namespace Calculator
             {
                 return;
             }
-            using (List<PelrimexStempParTempRad>.Enumerator enumerator = (from x in this._temporaryResultsList
+            using (List<IdsStempParTempRad>.Enumerator enumerator = (from x in this._temporaryResultsList
                                                                      where (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0
-                                                                     select x).ToList<PelrimexStempParTempRad>().GetEnumerator())
+                                                                     select x).ToList<IdsStempParTempRad>().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    PelrimexStempParTempRad pelrimexStempParTempRad = enumerator.Current;
-                    int rowMinutes = pelrimexStempParTempRad.ResultatMin;
+                    IdsStempParTempRad idsStempParTempRad = enumerator.Current;
+                    int rowMinutes = idsStempParTempRad.ResultatMin;
                     // Leave minutes are taken from normal-time rows in order. Each row is emptied
                     // until the remainder fits inside one row, which is then reduced and converted
                     // to hours. Example: rows of 200 and 250 with 300 leave minutes become 0 and
                     // 150.
                     if (rowMinutes <= totRes)
                     {
-                        pelrimexStempParTempRad.ResultatMin = 0;
-                        pelrimexStempParTempRad.Resultat = 0.0;
+                        idsStempParTempRad.ResultatMin = 0;
+                        idsStempParTempRad.Resultat = 0.0;
                         totRes -= rowMinutes;
                     }
                     else
                     {
-                        pelrimexStempParTempRad.ResultatMin = pelrimexStempParTempRad.ResultatMin - totRes;
-                        pelrimexStempParTempRad.Resultat = pelrimexStempParTempRad.ResultatMin / 60.0;
+                        idsStempParTempRad.ResultatMin = idsStempParTempRad.ResultatMin - totRes;
+                        idsStempParTempRad.Resultat = idsStempParTempRad.ResultatMin / 60.0;
                         break;
                     }
                 }

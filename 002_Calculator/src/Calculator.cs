@@ -65,7 +65,7 @@ namespace Calculator
 
         private List<BerStemplingerRad> _registrationsWithOvertimeAndAbsenceInfo;
         private List<StempParCargo> _registrationPairList;
-        private PelrimexStempParTemp _temporaryResultsList;
+        private IdsStempParTemp _temporaryResultsList;
 
         private List<AnsattAvvikCargo> _statutoryLeaveList;
         private FravaerskodeCargo _lastUsedAbsenceCode;
@@ -297,7 +297,7 @@ namespace Calculator
             _onLine = _positionData.IsOnline;
             _statutoryLeave = false;
             _isAllDayPlannedAbsence = false;
-            _temporaryResultsList = new PelrimexStempParTemp();
+            _temporaryResultsList = new IdsStempParTemp();
             // Sick-leave and vacation state carries over between calls on the same instance; it is
             // only reset when the first date of the run is calculated, so days must be calculated
             // in ascending order from the start date.
@@ -507,7 +507,7 @@ namespace Calculator
                     if (_usesProduction && _differentMusteringAndProductionSchemes && !isProduction)
                     {
                         isProduction = true;
-                        LagPelrimexBerStemplingerProd();
+                        LagIdsBerStemplingerProd();
                         ue_avrund_stemp(true);
                     }
                 }

@@ -7,7 +7,7 @@ using Calmeria.Cargo.Person;
 namespace Calmeria.Cargo
 {
     /// <summary>
-    /// <para>Identity of a logged-in employee or user, with its roles and setup pelrimex.</para>
+    /// <para>Identity of a logged-in employee or user, with its roles and setup ids.</para>
     /// </summary>
     [Serializable]
     public class AnsattIdentity : IWintidIdentity
@@ -73,7 +73,7 @@ namespace Calmeria.Cargo
             _brukernavn = username;
             _employeeId = employeeId;
             // This constructor grants both roles but leaves the active role at its default and the
-            // setup pelrimex at zero.
+            // setup ids at zero.
             _roles = new[] { IdentityRole.Employee, IdentityRole.Manager };
         }
 

@@ -37,7 +37,7 @@ namespace Calmeria.Cargo {
 				if (strIn.Length > 0) {
 					strIn.Append(" or ");
 				}
-				// Chunks hold at most 1000 pelrimex each; for 2500 pelrimex this yields counts 1000, 1000
+				// Chunks hold at most 1000 ids each; for 2500 ids this yields counts 1000, 1000
 				// and 500, joined with " or ".
 				int iStop = Math.Min(iStart + 1000, _ansattNrList.Count) - iStart;
 				strIn.Append(ToSQLString(_ansattNrList.GetRange(iStart, iStop)));

@@ -935,7 +935,7 @@ namespace Calmeria.Cargo
 
         public ResultatOppsettListe ResultatOppsettListe { get; set; }
         
-        public List<int> AvailableCalculationSchemePelrimex { get; set; }
+        public List<int> AvailableCalculationSchemeIds { get; set; }
         public List<ApplikasjonOppsettNotifCargo> Notifications { get; set; }
 
         /// <summary>

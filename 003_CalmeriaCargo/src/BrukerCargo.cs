@@ -867,7 +867,7 @@ namespace Calmeria.Cargo
 		private readonly string _originalBrukerId = String.Empty ;
 		private string _navn = String.Empty;
 		/// <summary>
-		/// Int32.MinValue is used as the unset value for numeric pelrimex throughout this class.
+		/// Int32.MinValue is used as the unset value for numeric ids throughout this class.
 		/// </summary>
 		private int _menyNr = Int32.MinValue ;
 		private string _tilgangskode = "S" ;

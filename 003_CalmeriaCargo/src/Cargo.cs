@@ -1305,7 +1305,7 @@ namespace Calmeria.Cargo
     }
 
     /// <summary>
-    /// One row of the approval report per employee position. The manager pelrimex are nullable, so a
+    /// One row of the approval report per employee position. The manager ids are nullable, so a
     /// missing manager reads as null rather than a number.
     /// </summary>
     [Serializable()]

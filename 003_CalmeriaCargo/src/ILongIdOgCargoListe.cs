@@ -3,7 +3,7 @@ using System.Collections;
 namespace Calmeria.Cargo
 {
     /// <summary>
-    /// Same contract as IIdOgCargoListe but keyed by long pelrimex.
+    /// Same contract as IIdOgCargoListe but keyed by long ids.
     /// </summary>
     public interface ILongIdOgCargoListe : IEnumerable
     {

@@ -16,7 +16,7 @@ namespace Calmeria.Cargo
     public class ProsjektOppsettCargo : IOppsett
     {
         /// <summary>
-        /// Separates category pelrimex in ProjectNameConstruction, for example "3;7;12".
+        /// Separates category ids in ProjectNameConstruction, for example "3;7;12".
         /// </summary>
         public const string ConstructionSequenceSeparator = ";";
 
@@ -117,7 +117,7 @@ namespace Calmeria.Cargo
 
 			AllowedToGenerateProjects = allowedToGenerateProjects;
 			HideInactivePfields = hideInactivePfields;
-			// A null here makes GetSequencePelrimex throw.
+			// A null here makes GetSequenceIds throw.
 			ProjectNameConstruction = projectNameConstruction;
 			SelectedCategories = selectedCategories ?? new SelectedCategoryAbstractList(new List<SelectedCategoryForSetup>());
 		}
@@ -444,27 +444,27 @@ namespace Calmeria.Cargo
 		public bool HideInactivePfields { get; set; }
 		public string ProjectNameConstruction { get; set; }
 		/// <summary>
-		/// Turns the stored sequence into pelrimex, skipping empty and non-numeric parts. For example,
+		/// Turns the stored sequence into ids, skipping empty and non-numeric parts. For example,
 		/// "3;;x;12" gives [3, 12], and an empty string gives an empty list.
 		/// </summary>
-		public List<int> GetSequencePelrimex()
+		public List<int> GetSequenceIds()
 		{
 			string[] parts = ProjectNameConstruction.Split(new[] { ProsjektOppsettCargo.ConstructionSequenceSeparator }, StringSplitOptions.RemoveEmptyEntries);
-			List<int> pelrimex = new List<int>(parts.Length);
+			List<int> ids = new List<int>(parts.Length);
 			for (int i = 0; i < parts.Length; i++)
 			{
 				string part = parts[i];
 				int id;
 				if (Int32.TryParse(part, out id))
 				{
-					pelrimex.Add(id);
+					ids.Add(id);
 				}
 			}
-			return pelrimex;
+			return ids;
 		}
 		public SelectedCategoryAbstractList SelectedCategories { get; set; }
 	    /// <summary>
-	    /// Does the reverse of GetSequencePelrimex, so [3, 12] becomes "3;12". An empty list gives an
+	    /// Does the reverse of GetSequenceIds, so [3, 12] becomes "3;12". An empty list gives an
 	    /// empty string.
 	    /// </summary>
 	    public string GetSequenceString(IList<int> idSequence)

@@ -28,7 +28,7 @@ namespace Calmeria.Cargo
         {
             // Rows are copied rather than reused, so the audit object does not share row instances
             // with the source plan.
-            var sanitizedShiftPlanRows = SanitizeSchemePelrimex(cargo.ShiftPlanRows);
+            var sanitizedShiftPlanRows = SanitizeSchemeIds(cargo.ShiftPlanRows);
 
             return new ShiftplanCargoAuditable
             {
@@ -48,10 +48,10 @@ namespace Calmeria.Cargo
             };
         }
 
-        public static List<CycleDay> SanitizeSchemePelrimex(List<CycleDay> shiftplanRows)
+        public static List<CycleDay> SanitizeSchemeIds(List<CycleDay> shiftplanRows)
         {
-            // Throws if the list is null. int.MinValue scheme pelrimex become -999; only the two scheme
-            // pelrimex and DayNr are carried over.
+            // Throws if the list is null. int.MinValue scheme ids become -999; only the two scheme
+            // ids and DayNr are carried over.
             return shiftplanRows.Select(x =>
                     new CycleDay
                     {

@@ -52,8 +52,8 @@ namespace Calmeria.DataAccess
                 return new Dictionary<DateTime, Dictionary<int, AmlAccumulatedSumsCargo>>();
             }
 
-            // Above 1000 pelrimex the id IN list is dropped ("1=1"), all rows for the dates are read,
-            // and the rows are then filtered in memory. For example, 1500 pelrimex gives one query by
+            // Above 1000 ids the id IN list is dropped ("1=1"), all rows for the dates are read,
+            // and the rows are then filtered in memory. For example, 1500 ids gives one query by
             // date only, and the hash set keeps the 1500 wanted employees.
             var isLargeList = employeeIdList.Count > 1000;
             var sqlExpandedInClauseDates = SQLHelper.ExpandInClause("calculated_date IN ({0})", dateList);
@@ -119,10 +119,10 @@ namespace Calmeria.DataAccess
         /// </summary>
         public Dictionary<int, AmlAccumulatedSumsCargo> GetLatestCalculatedAmlResultsForEmployees(List<int> employeeIdList, ITransactionHelper transaction)
         {
-            string selectPelrimexInList = string.Empty;
+            string selectIdsInList = string.Empty;
             if (!employeeIdList.IsNullOrEmpty())
             {
-                selectPelrimexInList = "AND (" + SQLHelper.ExpandInClause("employee_id IN ({0})", employeeIdList) + ")";
+                selectIdsInList = "AND (" + SQLHelper.ExpandInClause("employee_id IN ({0})", employeeIdList) + ")";
             }
             var weaSumsSelectList = ConstructWeaSumsSelectList();
             // The correlated subquery finds the maximum date per employee over all positions. If
@@ -130,7 +130,7 @@ namespace Calmeria.DataAccess
             // EmployeeId.
             var amlAccSums = DapperHelper.Query<AmlAccumulatedSumsCargo>($@"SELECT {weaSumsSelectList} FROM aml_accumulated_sums a WHERE
                                   calculated_date=(SELECT Max(calculated_date) FROM aml_accumulated_sums aas
-                                  WHERE aas.employee_id=a.employee_id) {selectPelrimexInList}", transaction).AsList();
+                                  WHERE aas.employee_id=a.employee_id) {selectIdsInList}", transaction).AsList();
             return amlAccSums.ToDictionary(x => x.EmployeeId, x => x);
         }
 
@@ -235,14 +235,14 @@ namespace Calmeria.DataAccess
         /// Returns, per employee, the setups that matter on the date for the given positions. The
         /// list may hold more than one setup per employee.
         /// </summary>
-        public Dictionary<int, List<Cargo.AML.EmployeeAMLSetupCargo>> GetCurrentAmlSetupsForEmployees(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        public Dictionary<int, List<Cargo.AML.EmployeeAMLSetupCargo>> GetCurrentAmlSetupsForEmployees(List<long> positionIds, DateTime date, ITransactionHelper transaction)
         {
             var results = new List<Cargo.AML.EmployeeAMLSetupCargo>();
-            // Splits the position pelrimex into IN parts of up to 1000 pelrimex each, with up to 200 parts,
+            // Splits the position ids into IN parts of up to 1000 ids each, with up to 200 parts,
             // so large lists stay inside the parameter limits.
             using (var sqlINPartHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "GetCurrentAmlSetupsForEmployees"))
             {
-                var inExpression = sqlINPartHelper.GetInPart(positionPelrimex, "ep.position_id");
+                var inExpression = sqlINPartHelper.GetInPart(positionIds, "ep.position_id");
 
                 // get setups where from date is before date and to date is null, or the date is between from and to date
                 // latest from-date first
@@ -270,12 +270,12 @@ namespace Calmeria.DataAccess
         /// Returns all setup assignments per employee with the earliest from_date first. A null or
         /// empty list reads every employee.
         /// </summary>
-        public Dictionary<int, List<Cargo.AML.EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper transaction)
+        public Dictionary<int, List<Cargo.AML.EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeeIds(List<int> employeeIds, ITransactionHelper transaction)
         {
             var employeeSqlExpression = string.Empty;
-            if (!employeePelrimex.IsNullOrEmpty())
+            if (!employeeIds.IsNullOrEmpty())
             {
-                string employeeExpandedInClause = SQLHelper.ExpandInClause("employee_id IN ({0})", employeePelrimex);
+                string employeeExpandedInClause = SQLHelper.ExpandInClause("employee_id IN ({0})", employeeIds);
                 employeeSqlExpression = $"WHERE ({employeeExpandedInClause})";
             }
 
@@ -338,15 +338,15 @@ namespace Calmeria.DataAccess
         /// that employee's first calculated day. Positions with no calculated day give a NULL lower
         /// bound and so drop out. A null or empty list reads all employees.
         /// </summary>
-        public Dictionary<int, DateTime> FindFirstDayNotAmlCalculatedForEachEmployeeInList(List<int> employeePelrimex, ITransactionHelper transaction)
+        public Dictionary<int, DateTime> FindFirstDayNotAmlCalculatedForEachEmployeeInList(List<int> employeeIds, ITransactionHelper transaction)
         {
             var employeeInClause = "";
-            if(!employeePelrimex.IsNullOrEmpty())
+            if(!employeeIds.IsNullOrEmpty())
             {
                 // The filter ends in AND because it is placed into the join condition, just before
                 // the flag test.
-                var employeePelrimexInClause = SQLHelper.ExpandInClause("ep.employee_id IN ({0})", employeePelrimex);
-                employeeInClause = $"({employeePelrimexInClause}) AND";
+                var employeeIdsInClause = SQLHelper.ExpandInClause("ep.employee_id IN ({0})", employeeIds);
+                employeeInClause = $"({employeeIdsInClause}) AND";
             }
         
             // The tuple is filled by column order: employee id first, then the minimum date.

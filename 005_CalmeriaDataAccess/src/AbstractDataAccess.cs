@@ -130,24 +130,24 @@ namespace Calmeria.DataAccess
         /// <param name="t">Transaksjonsobject som utføres med mindre den er NULL. I tilfelle den er null, utføres metoden uten å bruke en transaksjon. Se eksempler i metodene som bruker denne for å sette opp nødvendig transaksjonsobject.</param>
         protected static void BatchInsert<ItemType, IdType>(BatchInsertOptions<ItemType, IdType> options, ITransactionHelper t) where IdType : struct
         {
-            BatchInsertAndSetItemPelrimex(options, t);
+            BatchInsertAndSetItemIds(options, t);
         }
 
         /// <summary>
         /// Builds INSERT ... OUTPUT inserted.Id SELECT * FROM (VALUES ...) SUB(columns). The {0}
         /// placeholder is filled in later with the row tuples of each batch.
         /// </summary>
-        protected static void BatchInsertAndSetItemPelrimex<ItemType, IdType>(BatchInsertOptions<ItemType, IdType> options, ITransactionHelper t) where IdType : struct
+        protected static void BatchInsertAndSetItemIds<ItemType, IdType>(BatchInsertOptions<ItemType, IdType> options, ITransactionHelper t) where IdType : struct
         {
             string combinedProperties = options.GetCombinedProperties();
            
-            // The OUTPUT clause is added only when IdProperty is set. Without it no pelrimex come back,
+            // The OUTPUT clause is added only when IdProperty is set. Without it no ids come back,
             // so OnNewId is never called.
             string query = "\r\n                INSERT INTO " + options.TableName + " (" + combinedProperties + ")\r\n                " +
                            (options.IdProperty != null ? ("OUTPUT inserted." + options.IdProperty) : "") +
                            "\r\n                SELECT * FROM (VALUES {0}) SUB(" + combinedProperties + ")\r\n            ";
 
-            BatchInsertItemsAndSetPelrimex<ItemType, IdType>(query, options, t);
+            BatchInsertItemsAndSetIds<ItemType, IdType>(query, options, t);
         }
 
         protected static void BatchUpdate<T>(BatchUpdateOptions<T> options, ITransactionHelper t)
@@ -179,9 +179,9 @@ namespace Calmeria.DataAccess
 
         /// <summary>
         /// indexer counts across all batches, so the n-th id returned maps to Items[n]. This relies
-        /// on the pelrimex coming back in the same order as the rows were inserted.
+        /// on the ids coming back in the same order as the rows were inserted.
         /// </summary>
-        private static void BatchInsertItemsAndSetPelrimex<ItemType, IdType>(string baseQuery, BatchInsertOptions<ItemType, IdType> options, ITransactionHelper t) where IdType : struct
+        private static void BatchInsertItemsAndSetIds<ItemType, IdType>(string baseQuery, BatchInsertOptions<ItemType, IdType> options, ITransactionHelper t) where IdType : struct
         {
             int indexer = 0;
             foreach (var batch in options.Items.Batch(options.BatchSize))
@@ -282,7 +282,7 @@ namespace Calmeria.DataAccess
         
         private static void SetNewIdToItem<ItemType, IdType>(BatchInsertOptions<ItemType, IdType> options, int index, IdType newId) where IdType : struct
         {
-            // Without a callback the returned pelrimex are discarded.
+            // Without a callback the returned ids are discarded.
             if (options.OnNewId == null)
             {
                 return;

@@ -134,7 +134,7 @@ namespace Calmeria.DataAccess
                 LongIdOgNavnReader reader = new LongIdOgNavnReader(dr);
                 while (dr.Read())
                 {
-                    // Dictionary.Add throws on a repeated ansatt_nr, so duplicate pelrimex in the
+                    // Dictionary.Add throws on a repeated ansatt_nr, so duplicate ids in the
                     // result abort the whole listing.
                     liste.Add(reader.Id, reader.Navn);
                 }

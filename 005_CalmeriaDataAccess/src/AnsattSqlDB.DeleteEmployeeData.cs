@@ -600,7 +600,7 @@ namespace Calmeria.DataAccess
         /// employee with several positions appears several times in a row.
         /// </summary>
         public IEnumerable<HolidayTransferVacationBalanceCargo> ListEmployeeVacationBalance(
-             IEnumerable<int> employeePelrimex
+             IEnumerable<int> employeeIds
             ,DateTime date 
             ,ITransactionHelper transaction
         )
@@ -640,7 +640,7 @@ namespace Calmeria.DataAccess
                 
                 // A null or empty id list means no filter: "1=1" keeps the WHERE valid and returns
                 // every employee started by the date, not an empty result.
-                string employeesInPart = (employeePelrimex != null && employeePelrimex.Any()) ? caseInPartHelper.GetInPart(employeePelrimex, "ep.employee_id") : "1=1";
+                string employeesInPart = (employeeIds != null && employeeIds.Any()) ? caseInPartHelper.GetInPart(employeeIds, "ep.employee_id") : "1=1";
 
                 data = DapperHelper.Query<HolidayTransferVacationBalanceCargo>(
                     string.Format(sql, employeesInPart),

@@ -34,13 +34,13 @@ namespace Calmeria.DataAccess
             AnsattAvvikCargo retVal = null;
             IDataReader reader = null;
 
-            // The pelrimex are joined into the SQL text rather than bound as parameters; they are
+            // The ids are joined into the SQL text rather than bound as parameters; they are
             // longs, so each item renders as digits only. An empty list yields "IN()", which the
             // database rejects as a syntax error.
-            String positionPelrimex = String.Join(",", Array.ConvertAll(positionsIdList.ToArray(), Convert.ToString));
+            String positionIds = String.Join(",", Array.ConvertAll(positionsIdList.ToArray(), Convert.ToString));
             sqlString = String.Format("SELECT * FROM ansatt_avvik " +
                     "WHERE ansatt_nr IN({0}) " +
-                    "AND avvik_fradato=" + DataHelper.GetParameterName("startDato"), positionPelrimex);
+                    "AND avvik_fradato=" + DataHelper.GetParameterName("startDato"), positionIds);
             
             IDataParameter[] sqlParameters = {
                                          DataHelper.GetParameter("startDato", startDato),
@@ -501,7 +501,7 @@ namespace Calmeria.DataAccess
             catch (Exception e)
             {
                 // The list is concatenated as an object, so the log shows its type name rather
-                // than the pelrimex. The original exception is rethrown unchanged.
+                // than the ids. The original exception is rethrown unchanged.
                 Log.TraceCatch("Failure setting logginn_passord to null for ansatt nrs in list " + ansattNrList, e);
                 throw;
             }

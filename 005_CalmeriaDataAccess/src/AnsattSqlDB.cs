@@ -560,9 +560,9 @@ namespace Calmeria.DataAccess
         /// filter get no key at all, so callers must use TryGetValue or ContainsKey instead of
         /// indexing.
         /// </summary>
-        public Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPositionsInList(List<long> positionPelrimex, ITransactionHelper transaction)
+        public Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPositionsInList(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
 
             var resultDict = new Dictionary<long, List<PfieldFilterModel>>();
             IDataReader reader = null;
@@ -578,10 +578,10 @@ namespace Calmeria.DataAccess
                     string inClause;
                     string sqlToRun;
 
-                    // The pelrimex are expanded into the IN condition through SQLHelper, with 1000 as
-                    // the limit passed to it. The pelrimex are put into the SQL text, so this query
+                    // The ids are expanded into the IN condition through SQLHelper, with 1000 as
+                    // the limit passed to it. The ids are put into the SQL text, so this query
                     // takes no parameters.
-                    inClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionPelrimex, 1000);
+                    inClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionIds, 1000);
                     sqlToRun = string.Format(sql, inClause);
                     // LEN(pfield_filter) > 0 drops empty strings. SQL Server's LEN ignores
                     // trailing spaces, so whitespace-only filters are dropped too.
@@ -595,7 +595,7 @@ namespace Calmeria.DataAccess
                 catch (Exception e)
                 {
                     // Query failures are traced and then rethrown unchanged, not wrapped.
-                    Log.TraceCatch("Error retrieving pfield filters for positionPelrimex in list", e);
+                    Log.TraceCatch("Error retrieving pfield filters for positionIds in list", e);
                     throw;
                 }
 

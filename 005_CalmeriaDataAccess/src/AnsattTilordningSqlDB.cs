@@ -413,11 +413,11 @@ namespace Calmeria.DataAccess
         /// </summary>
         public void UpdateEmployeeDeviationCalendarOnDates(
             AnsattAvvikKalenderCargo cargo,
-            List<long> positionPelrimex,
+            List<long> positionIds,
             List<DateTime> dates,
             ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { cargo, dates, positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { cargo, dates, positionIds, transaction });
 
             var sql = "UPDATE ansatt_avvik_kalender SET mskjema = " + DataHelper.GetParameterName("MSkjemaNr") +
                          ", pskjema = " + DataHelper.GetParameterName("PSkjemaNr") +
@@ -428,7 +428,7 @@ namespace Calmeria.DataAccess
             {
                 // Both lists are expanded into literal IN clauses; only the schemes and
                 // coming_from are bound as parameters.
-                string positionsSQL = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionPelrimex);
+                string positionsSQL = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionIds);
                 string datesSQL = SQLHelper.ExpandInClause("dato IN ({0})", dates);
 
                 IDataHelper dbHelper = DataHelper.GetDataHelperObject();
@@ -1046,7 +1046,7 @@ namespace Calmeria.DataAccess
 
         /// <inheritdoc/>
         [Log]
-        public Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionPelrimex, DateTime date,
+        public Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionIds, DateTime date,
                                                                         ITransactionHelper t)
         {
             IDataHelper dbHelper = DataHelper.GetDataHelperObject();
@@ -1059,9 +1059,9 @@ namespace Calmeria.DataAccess
             {
                 var positionsSQL = "";
                 // An empty or null list produces no filter rather than an invalid empty IN clause.
-                if (!positionPelrimex.IsNullOrEmpty())
+                if (!positionIds.IsNullOrEmpty())
                 {
-                    var psfilter = parameterHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                    var psfilter = parameterHelper.GetInPart(positionIds, "ansatt_nr");
                     positionsSQL = $"AND ({psfilter})";
                 }
                 // The correlated subquery picks, for each position, the latest wage group row
@@ -1544,11 +1544,11 @@ namespace Calmeria.DataAccess
         /// </summary>
         /// <param name="mScheme">Det nye beregningsskjemaet til mSkjema.</param>
         /// <param name="pScheme">Det nye beregningsskjemaet til pSkjema.</param>
-        /// <param name="positionPelrimex">Stilling som endres skjemaene til.</param>
+        /// <param name="positionIds">Stilling som endres skjemaene til.</param>
         /// <param name="dates">Datoene som endres.</param>
         /// <param name="transaction">Transactionen</param>
         [Log]
-        public void UpdateAnsattDatoSchemesForPositionOnDatesAndSetDaysUncalculated(int mScheme, int pScheme, List<long> positionPelrimex, List<DateTime> dates,
+        public void UpdateAnsattDatoSchemesForPositionOnDatesAndSetDaysUncalculated(int mScheme, int pScheme, List<long> positionIds, List<DateTime> dates,
             ITransactionHelper transaction)
         {
             // pScheme is converted to a nullable value before it is bound, so the column can
@@ -1558,7 +1558,7 @@ namespace Calmeria.DataAccess
             {
                 // Both filters are combined with AND, so only days that match one of the positions
                 // and one of the dates are updated.
-                var positionsSQL = parameterHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                var positionsSQL = parameterHelper.GetInPart(positionIds, "ansatt_nr");
                 var datesSQL = parameterHelper.GetInPart(dates, "dato");
                 // The new schemes go into mskjema/pskjema, and the previous values are copied into
                 // the correction columns. In a single UPDATE, SET reads the pre-update row, so the

@@ -126,7 +126,7 @@ namespace Calmeria.DataAccess
 		public string Email { get { return DataHelper.Null2EmptyString(dataReader[(indexArray[(int)AnsattViewReaderEnum.epostadresse])]); } }
 
 		/// <summary>
-		/// The pfelt pelrimex are read as strings, not ints, even though the column names end in _nr.
+		/// The pfelt ids are read as strings, not ints, even though the column names end in _nr.
 		/// </summary>
 		public string PField1Id { get { return DataHelper.Null2EmptyString(dataReader[(indexArray[(int)AnsattViewReaderEnum.pfelt1_nr])]); } }
 		public string PField2Id { get { return DataHelper.Null2EmptyString(dataReader[(indexArray[(int)AnsattViewReaderEnum.pfelt2_nr])]); } }

@@ -135,13 +135,13 @@ namespace Calmeria.DataAccess
             t.Connection.Execute(sql, new { positionId, jobNr, startDate, endDate, notApprovedStatus, approvedByEmployee }, t.Transaction);
         }
 
-        public void UpdateDateResultsAsTransferredForTransferTypeInIntervalForPositions(List<long> positionPelrimex,
+        public void UpdateDateResultsAsTransferredForTransferTypeInIntervalForPositions(List<long> positionIds,
                                                                                          DateTime fromDate, DateTime toDate,
                                                                                          List<ApprovalStatusEnum> approvalStatuses,
                                                                                          TypeOfTransferToMark typeOfTransferToMark,
                                                                                          ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, fromDate, toDate, approvalStatuses, typeOfTransferToMark, transaction });
+            Log.TraceEntry(new object[] { positionIds, fromDate, toDate, approvalStatuses, typeOfTransferToMark, transaction });
 
             IDataHelper db = DataHelper.GetDataHelperObject();
 
@@ -158,9 +158,9 @@ namespace Calmeria.DataAccess
                     overfortColumnName = "prod_overfort"; break;
             }
 
-            string posStr = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionPelrimex);
+            string posStr = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionIds);
             // Statuses are sent as their integer values because the column holds numbers. An empty
-            // positionPelrimex or approvalStatuses list gives an empty IN unless ExpandInClause handles
+            // positionIds or approvalStatuses list gives an empty IN unless ExpandInClause handles
             // that case.
             string approvalStatusStr = SQLHelper.ExpandInClause("ansatt_dato_godkjent IN ({0})", approvalStatuses.Select(x => (int)x));
 
@@ -354,7 +354,7 @@ namespace Calmeria.DataAccess
                         DataHelper.GetParameter("approvingUserId", DataHelper.EmptyString2Null(approvingUserId)),
                         DataHelper.GetParameter("Now", DataHelper.EmptyDateTime2Null(DateTime.Now))
                     };
-                var unikPelrimex = new List<string>();
+                var unikIds = new List<string>();
                 // One numbered parameter per absence, for example unikId_0 and unikId_1 for two
                 // absences. An empty list gives "in()", which is invalid SQL. Many absences can go
                 // past the server's parameter limit, since nothing splits the list as
@@ -362,10 +362,10 @@ namespace Calmeria.DataAccess
                 for (int i = 0; i < plannedAbsences.Count; i++)
                 {
                     var unikIdParameterName = string.Format("unikId_{0}", i);
-                    unikPelrimex.Add(DataHelper.GetParameterName(unikIdParameterName));
+                    unikIds.Add(DataHelper.GetParameterName(unikIdParameterName));
                     newParams.Add(DataHelper.GetParameter(unikIdParameterName, plannedAbsences[i].UnikId));
                 }
-                var sqlpart = string.Join(",", unikPelrimex);
+                var sqlpart = string.Join(",", unikIds);
                 var sql = string.Format(sqlTemplate, sqlpart);
                 IDataHelper db = DataHelper.GetDataHelperObject();
 

@@ -122,7 +122,7 @@ namespace Calmeria.DataAccess
             // not be valid SQL. A null array throws here instead.
             if (externalIdList.Length > 0)
             {
-                // The helper builds one placeholder per id and a matching parameter list. The pelrimex
+                // The helper builds one placeholder per id and a matching parameter list. The ids
                 // are therefore sent as parameters, not as SQL text.
                 QueryWithParameters query = SQLHelper.ExpandInClauseAndParameterList("external_id in ({0})", externalIdList);
                 string finalSql = string.Format(sql, query.Query);
@@ -162,15 +162,15 @@ namespace Calmeria.DataAccess
         /// <summary>
         /// Returns every deviation for the given positions, with no date filter and no ordering.
         /// </summary>
-        public List<AnsattAvvikCargo> ListAvvikByPositionIdList(List<long> positionPelrimex, ITransactionHelper transaction)
+        public List<AnsattAvvikCargo> ListAvvikByPositionIdList(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { positionIds, transaction });
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             List<AnsattAvvikCargo> result = new List<AnsattAvvikCargo>();
-            // The position pelrimex are written into the SQL text by the helper, so no parameters are
+            // The position ids are written into the SQL text by the helper, so no parameters are
             // passed to the reader.
-            string sql = $"SELECT * FROM ansatt_avvik WHERE ({SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionPelrimex)}) ";
+            string sql = $"SELECT * FROM ansatt_avvik WHERE ({SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionIds)}) ";
             try
             {
                 reader = transaction == null
@@ -201,7 +201,7 @@ namespace Calmeria.DataAccess
         /// period. Logging comes from the attribute, not from explicit trace calls.
         /// </summary>
         [Log]
-        public List<AnsattAvvikCargo> ListDeviationsByPositionAndAbsenceCode(List<long> positionPelrimex, List<int> absenceCodesList, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
+        public List<AnsattAvvikCargo> ListDeviationsByPositionAndAbsenceCode(List<long> positionIds, List<int> absenceCodesList, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
         {
             // The period filter is applied only when both dates are given. If either date is null,
             // rows from every period are returned. The four branches match rows that lie inside
@@ -224,7 +224,7 @@ namespace Calmeria.DataAccess
             {
                 // The position filter is always added. What an empty position list produces
                 // depends on the helper.
-                string positionIdClause = $"and ({sqlInPartHelper.GetInPart(positionPelrimex, "ansatt_nr")})";
+                string positionIdClause = $"and ({sqlInPartHelper.GetInPart(positionIds, "ansatt_nr")})";
                 // A null or empty code list adds no code filter, so all absence codes are
                 // returned.
                 string absenceCodeClause = !absenceCodesList.IsNullOrEmpty() ? $"and ({sqlInPartHelper.GetInPart(absenceCodesList, "avviks_nr")})" : null;
@@ -650,16 +650,16 @@ namespace Calmeria.DataAccess
         /// Returns deviations of any type for the given positions that are active on the date. Both
         /// ends are inclusive, and a NULL end date counts as open.
         /// </summary>
-        public List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        public List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionIds, DateTime date, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, date, transaction });
+            Log.TraceEntry(new object[] { positionIds, date, transaction });
             List<AnsattAvvikCargo> dataList = new List<AnsattAvvikCargo>();
             AnsattAvvikCargo aaCargo;
             IDataReader reader = null;
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 
-            // The position pelrimex are written into the SQL text by the helper.
-            string liste = SQLHelper.ExpandInClause("ansatt_nr IN({0})", positionPelrimex);
+            // The position ids are written into the SQL text by the helper.
+            string liste = SQLHelper.ExpandInClause("ansatt_nr IN({0})", positionIds);
 
             string query = string.Format(@"SELECT * FROM ansatt_avvik WHERE avvik_fradato <= " + DataHelper.GetParameterName("date") +
                     " AND (avvik_tildato >= " + DataHelper.GetParameterName("date1") + " OR avvik_tildato IS NULL) AND ({0})", liste);
@@ -718,7 +718,7 @@ namespace Calmeria.DataAccess
             Log.TraceEntry(new object[]{positionsIdList, sickleaveCodes, fromDate, toDate, transaction});
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             object value;
-            // The position pelrimex and codes are joined as plain numbers into the SQL text. Example:
+            // The position ids and codes are joined as plain numbers into the SQL text. Example:
             // [12, 34] becomes "12,34". An empty list gives "IN()", which the database rejects.
             string positions = string.Join(",", Array.ConvertAll(positionsIdList.ToArray(), Convert.ToString));
             string sickLeaveCodesAsString = string.Join(",", Array.ConvertAll(sickleaveCodes.ToArray(), Convert.ToString));
@@ -975,11 +975,11 @@ namespace Calmeria.DataAccess
             string query = "SELECT * FROM ansatt_avvik_kalender WHERE ({0}) AND ({1})";
             try
             {
-                // The position pelrimex and dates are written into the SQL text by the helper, so no
+                // The position ids and dates are written into the SQL text by the helper, so no
                 // parameters are passed.
-                string clausePartPositionPelrimex = SQLHelper.ExpandInClause("ansatt_nr IN ({0})",positionList);
+                string clausePartPositionIds = SQLHelper.ExpandInClause("ansatt_nr IN ({0})",positionList);
                 string clausePartDateList = SQLHelper.ExpandInClause("dato IN ({0})",dateList);
-                string orgQuery = String.Format(query, clausePartPositionPelrimex, clausePartDateList);
+                string orgQuery = String.Format(query, clausePartPositionIds, clausePartDateList);
 
                 if (transaction == null)
                 {

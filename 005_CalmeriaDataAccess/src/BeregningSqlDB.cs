@@ -166,8 +166,8 @@ namespace Calmeria.DataAccess
             }
             else
             {
-                string positionPelrimexExpanded = SQLHelper.ExpandInClause("position_id IN ({0})", positionsList);
-                string additionalWhereClause = " AND (" + positionPelrimexExpanded + ")";
+                string positionIdsExpanded = SQLHelper.ExpandInClause("position_id IN ({0})", positionsList);
+                string additionalWhereClause = " AND (" + positionIdsExpanded + ")";
                 selectSql = baseQuery + (additionalWhereClause);
             }
             

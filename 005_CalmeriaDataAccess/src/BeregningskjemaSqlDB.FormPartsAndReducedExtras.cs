@@ -450,7 +450,7 @@ namespace Calmeria.DataAccess
                 while (reader.Read())
                 {
                     var cargo = new ReducedExtraCargo(map.ReduserTilleggId,map.SkjemaNr, map.BerTillNavn, map.Reduksjonskategori);
-                    // Dictionary.Add throws on a duplicate reduser_tillegg_id. Pelrimex are expected to
+                    // Dictionary.Add throws on a duplicate reduser_tillegg_id. Ids are expected to
                     // be unique as the table's identity key.
                     reducedExtraMap.Add(cargo.ReduserTilleggId, cargo);
 
@@ -678,7 +678,7 @@ namespace Calmeria.DataAccess
 
         /// <summary>
         /// Returns allowance definitions keyed by CalculationExtrasID, optionally limited to the
-        /// given pelrimex.
+        /// given ids.
         /// </summary>
         public GeneriskIdOgCargoListe<int, CalculationExtrasCargo> ListCalculationExtraCargos(
             List<int> idList, ITransactionHelper transaction)

@@ -90,7 +90,7 @@ namespace Calmeria.DataAccess {
             }
 
             string schemeIdFilter = SQLHelper.ExpandInClause("skjema_nr IN({0})", calculationFromNrs);
-            // The PelriMex are expanded into the SQL text instead of being bound as parameters. Only
+            // The IDs are expanded into the SQL text instead of being bound as parameters. Only
             // time types 100 and 101 are read, unlike ListCalculationTimesCargo, which reads every
             // type.
             var sqlText = $"Select * from ber_tider WHERE ({schemeIdFilter}) and (ber_tids_typer_nr = 100 or ber_tids_typer_nr = 101)  order by ber_tider_dag_nr asc";
@@ -125,7 +125,7 @@ namespace Calmeria.DataAccess {
 		/// Henter beregningsskjema med arbeidstimer 
 		/// </summary>
 		[Log]
-		public List<SchemeWithCalculationTimesCargo> ListSchemesWithWorkingHoursByIdOrAll(List<int> schemePelrimex, ITransactionHelper t) {
+		public List<SchemeWithCalculationTimesCargo> ListSchemesWithWorkingHoursByIdOrAll(List<int> schemeIds, ITransactionHelper t) {
 			// This converts the work length to decimal hours, rounded to two places. For example,
 			// 07:30:00 gives 7 + 30/60 + 0 = 7.5, and 07:20:00 gives 7.33.
 			var workHoursCalculation = $@"ROUND((DATEPART(hour, {CalculationSchemeTableColumns.WorkLength}))
@@ -133,7 +133,7 @@ namespace Calmeria.DataAccess {
                     + (CAST(DATEPART(second, {CalculationSchemeTableColumns.WorkLength}) AS FLOAT) / 60 / 60), 2)";
 			// When the list is null or empty, no filter is added and every scheme is returned. The
 			// filter text starts with AND so that it can follow WHERE 1=1.
-			var schemeIdFilter = (schemePelrimex?.Count > 0) ? SQLHelper.ExpandInClause("AND bs.skjema_nr IN({0})", schemePelrimex) : null;
+			var schemeIdFilter = (schemeIds?.Count > 0) ? SQLHelper.ExpandInClause("AND bs.skjema_nr IN({0})", schemeIds) : null;
 			var sqlText = $@"SELECT bs.skjema_nr as Id, bs.skjema_navn as Name, kort_snavn as ShortName, {workHoursCalculation} as WorkHours,
                            bt.skjema_nr, bt.ber_tider_fra_klokke AS CalculationTimeFromTime, bt.ber_tider_dag_nr AS CalculationTimeDayNumber, bt.ber_tids_typer_nr AS TimeTypeNr
                     FROM beregningsskjema bs

@@ -555,9 +555,9 @@ namespace Calmeria.DataAccess
 
             // The in-part is built and the query is run inside this using block, so the helper is
             // only disposed after the scalar has been read. Keep the execution inside the block.
-            using (var ansattPelrimex = new SqlInPartHelper(transaction, 200, 1000, "GetFuturePlannedHoursTotal"))
+            using (var ansattIds = new SqlInPartHelper(transaction, 200, 1000, "GetFuturePlannedHoursTotal"))
             {
-                string inClause = ansattPelrimex.GetInPart(ansatteIdListe, "ak.ansatt_nr");
+                string inClause = ansattIds.GetInPart(ansatteIdListe, "ak.ansatt_nr");
 
                 string commandText = string.Format(hoursQuery, inClause);
                 // Each placeholder in the text needs its own parameter, so the same two dates are

@@ -288,7 +288,7 @@ namespace Calmeria.DataAccess
 		/// Used to list all the costCenter Settings which are associated to a user
 		/// </summary>
 		/// <param name="transaction">TransactionHelper instance</param>
-		/// <returns>List of the associated setup pelrimex and names</returns>
+		/// <returns>List of the associated setup ids and names</returns>
 		public GeneriskIdOgVerdiListe<int,string> ListKostnadstedOppsettForBruker(string brukerId, ITransactionHelper transaction)
 		{
 			Log.TraceEntry(new object[] {brukerId,transaction});

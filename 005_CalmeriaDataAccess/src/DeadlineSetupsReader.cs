@@ -46,7 +46,7 @@ namespace Calmeria.DataAccess
             get { return DataHelper.Null2IntMin(dataReader[indexArray[(int)DeadlineSetupReaderEnum.setup_id]]); }
         }
         /// <summary>
-        /// The nullable pelrimex keep null for empty fields, while SetupId and NrOfDays fall back to the
+        /// The nullable ids keep null for empty fields, while SetupId and NrOfDays fall back to the
         /// minimum default.
         /// </summary>
         public int? TypeId

@@ -225,9 +225,9 @@ namespace Calmeria.DataAccess
             return cargo;
         }
 
-        public List<(int departmentid, string departmentName)> ListDepartmentNamesForDepartmentPelrimex(IEnumerable<int> departmentPelrimex, ITransactionHelper transaction)
+        public List<(int departmentid, string departmentName)> ListDepartmentNamesForDepartmentIds(IEnumerable<int> departmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(departmentPelrimex);
+            Log.TraceEntry(departmentIds);
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -243,7 +243,7 @@ namespace Calmeria.DataAccess
                     query,
                     SQLHelper.ExpandInClause(
                         "avdeling_nr in ({0})",
-                        departmentPelrimex)
+                        departmentIds)
                     );
 
                 reader = transaction == null
@@ -329,7 +329,7 @@ namespace Calmeria.DataAccess
     
 
         [LogAttribute]
-        public List<DepartmentNameNrCargo> ListDepartmentNameNrAlfa(List<int> departmentPelrimex, ITransactionHelper transaction)
+        public List<DepartmentNameNrCargo> ListDepartmentNameNrAlfa(List<int> departmentIds, ITransactionHelper transaction)
         {
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -339,19 +339,19 @@ namespace Calmeria.DataAccess
 
             try
             {
-                string expDeptPelrimex = "";
+                string expDeptIds = "";
                 // With a null or empty list no filter is added, so every department with a number
                 // of zero or more is returned. The >= 0 condition comes first so the filter can
                 // always be added with AND.
-                if (!departmentPelrimex.IsNullOrEmpty())
+                if (!departmentIds.IsNullOrEmpty())
                 {
                     string queryDept = SQLHelper.ExpandInClause(
                         "avdeling_nr IN ({0})",
-                         departmentPelrimex);
+                         departmentIds);
 
-                    expDeptPelrimex = " AND (" + queryDept + ")";
+                    expDeptIds = " AND (" + queryDept + ")";
                 }
-                string queryA = query + expDeptPelrimex;
+                string queryA = query + expDeptIds;
 
                 reader = transaction == null
                     ? dataHelper.ExecuteReader(CommandType.Text, queryA)
@@ -567,7 +567,7 @@ namespace Calmeria.DataAccess
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
-            var employeePelrimex = new List<long>();
+            var employeeIds = new List<long>();
             // The IN clause is built before the empty check, but the query only runs when the list
             // has items. An empty list returns an empty result without touching the database.
             string departments = SQLHelper.ExpandInClause("avdeling_nr in ({0})", departmentList);
@@ -584,7 +584,7 @@ namespace Calmeria.DataAccess
 
                     while (reader.Read())
                     {
-                        employeePelrimex.Add(Convert.ToInt64(reader[0]));
+                        employeeIds.Add(Convert.ToInt64(reader[0]));
                     }
                 }
                 finally
@@ -594,8 +594,8 @@ namespace Calmeria.DataAccess
                 }
             }
 
-            Log.TraceExit(employeePelrimex);
-            return employeePelrimex;
+            Log.TraceExit(employeeIds);
+            return employeeIds;
         }
 
         public bool CheckIfDepartmentNrExists(int departmentNr, ITransactionHelper transaction)

@@ -205,7 +205,7 @@ namespace Calmeria.DataAccess
             // that case no query runs and an empty list is returned.
             if (positionIdList.Any())
             {
-                // The PelriMex are expanded straight into the SQL text, with 1000 passed as the chunk
+                // The IDs are expanded straight into the SQL text, with 1000 passed as the chunk
                 // size for the IN list. The values are longs, so they are numeric and not free
                 // text.
                 var iter = string.Format(sqlString, SQLHelper.ExpandInClause("ep.position_id in ({0})", positionIdList, 1000));

@@ -36,14 +36,14 @@ namespace Calmeria.DataAccess
             Log.TraceExit();
         }
 
-        public Dictionary<long, List<PositionAbsence>> ListAbsencesForPositionsInList(List<Int64> positionPelrimex, DateTime from, DateTime to, ITransactionHelper t)
+        public Dictionary<long, List<PositionAbsence>> ListAbsencesForPositionsInList(List<Int64> positionIds, DateTime from, DateTime to, ITransactionHelper t)
         {
-            // SqlInPartHelper builds the IN part for the position pelrimex. The numbers 200 and 1000
+            // SqlInPartHelper builds the IN part for the position ids. The numbers 200 and 1000
             // are passed to it unchanged. It is disposed at the end of the block, so the query
             // must run inside the using.
             using (SqlInPartHelper sqlInPartHelper = new SqlInPartHelper(t, 200, 1000))
             {
-                var positionInPart = sqlInPartHelper.GetInPart(positionPelrimex, "position_id");
+                var positionInPart = sqlInPartHelper.GetInPart(positionIds, "position_id");
 
 
                 // The overlap test is from_date <= to AND to_date >= from, so periods that touch
@@ -1186,9 +1186,9 @@ namespace Calmeria.DataAccess
         /// </summary>
         /// <param name="absenceCodes">List of filtering codes</param>
         public Dictionary<long, List<AbsenceCodeCargoSimpel>> ListHistoricalAbsenceAndSickLeaveAbsenceForPositionsInList(
-            List<long> positionPelrimex, List<int> absenceCodes, DateTimeInterval dates, ITransactionHelper transaction)
+            List<long> positionIds, List<int> absenceCodes, DateTimeInterval dates, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, absenceCodes, dates, transaction);
+            Log.TraceEntry(positionIds, absenceCodes, dates, transaction);
             Dictionary<long, List<AbsenceCodeCargoSimpel>> absencePlannedOverviewPositionDictionary =
                 new Dictionary<long, List<AbsenceCodeCargoSimpel>>();
             IDataReader reader = null;
@@ -1198,9 +1198,9 @@ namespace Calmeria.DataAccess
             // A null or empty code list adds no code filter, so every absence code is returned.
             if (!absenceCodes.IsNullOrEmpty())
                 AbsenceCriteria = " AND " + SQLHelper.ExpandInClause("fravaerskode.fravaerskode_nr IN({0})", absenceCodes);
-            // Position pelrimex are split into IN groups of 1000, and the result is wrapped in
+            // Position ids are split into IN groups of 1000, and the result is wrapped in
             // parentheses in the WHERE.
-            string positionsListCommaSeparatedEscaped = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionPelrimex, 1000);
+            string positionsListCommaSeparatedEscaped = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionIds, 1000);
 
 
             string sql = String.Format(@"
@@ -1361,7 +1361,7 @@ namespace Calmeria.DataAccess
                 IDataHelper dh = DataHelper.GetDataHelperObject();
 
                 // The using block disposes the reader even when building the cargo throws. No
-                // parameters are bound because the statement holds only inlined pelrimex.
+                // parameters are bound because the statement holds only inlined ids.
                 using (reader = (transaction == null) ? dh.ExecuteReader(CommandType.Text, sql) : dh.ExecuteReader(transaction, CommandType.Text, sql))
                 {
                     if (reader.Read())
@@ -1504,7 +1504,7 @@ namespace Calmeria.DataAccess
         {
             Log.TraceEntry(employeeIdList, transaction);
             List<SelfDeclaredSickHistoryCargo> selfDeclaredSickHistoryList = new List<SelfDeclaredSickHistoryCargo>();
-            // Employee pelrimex are split into IN groups by the helper. The statement binds no
+            // Employee ids are split into IN groups by the helper. The statement binds no
             // parameters.
             string employeeIdSql = SQLHelper.ExpandInClause("employee_id IN({0})", employeeIdList);
             string sql = string.Format(@"SELECT self_declared_sick_date, employee_id FROM self_declared_sick_history WHERE ({0})", employeeIdSql);
@@ -1607,7 +1607,7 @@ namespace Calmeria.DataAccess
             Log.TraceEntry(ansatte, fromDate, toDate, transaction);
             List<DagligResultatStemplingsCargo> dagligResultatStemplingsCargoList = new List<DagligResultatStemplingsCargo>();
             // Two separate IN clauses are built because each branch of the union filters on a
-            // different alias (d and s). Each is split into groups of 1000 pelrimex.
+            // different alias (d and s). Each is split into groups of 1000 ids.
             string logicDay = SQLHelper.ExpandInClause("d.ansatt_nr IN({0})", ansatte.AnsattNrList, 1000);
             string inCriteria = SQLHelper.ExpandInClause("s.ansatt_nr IN({0})", ansatte.AnsattNrList, 1000);
             // The UNION joins daily results in categories 1000–1999 with all registrations in the

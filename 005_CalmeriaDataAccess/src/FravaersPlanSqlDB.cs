@@ -107,23 +107,23 @@ namespace Calmeria.DataAccess
             }
         }
 
-        public FravaersPlanListe ListPlannedAbsencesByApprovalStatus(List<long> positionPelrimex, DateTime date, AbsenceApprovalStatus approvalStatus, ITransactionHelper transaction)
+        public FravaersPlanListe ListPlannedAbsencesByApprovalStatus(List<long> positionIds, DateTime date, AbsenceApprovalStatus approvalStatus, ITransactionHelper transaction)
         {
-            return ListPlannedAbsencesFromDate(positionPelrimex, date, new List<AbsenceApprovalStatus> { approvalStatus }, transaction);
+            return ListPlannedAbsencesFromDate(positionIds, date, new List<AbsenceApprovalStatus> { approvalStatus }, transaction);
         }
 
         /// <summary>
         /// When shouldExcludeDeclined is false, the status list comes back empty and no status
         /// filter is added, so every status is returned.
         /// </summary>
-        public FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionPelrimex, ITransactionHelper transaction, bool shouldExcludeDeclined)
+        public FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionIds, ITransactionHelper transaction, bool shouldExcludeDeclined)
         {
-            return ListPlannedAbsences(positionPelrimex, order: "planlagt_fravaer_fra_dato", allowedStatuses: GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined), transaction: transaction);
+            return ListPlannedAbsences(positionIds, order: "planlagt_fravaer_fra_dato", allowedStatuses: GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined), transaction: transaction);
         }
 
-        public FravaersPlanListe ListPlannedAbsencesWithAbsenceCodeOrderedByStartDate(List<long> positionPelrimex, int fravaerskodeNr, ITransactionHelper transaction)
+        public FravaersPlanListe ListPlannedAbsencesWithAbsenceCodeOrderedByStartDate(List<long> positionIds, int fravaerskodeNr, ITransactionHelper transaction)
         {
-            return ListPlannedAbsences(positionPelrimex, new List<int> { fravaerskodeNr }, order: "planlagt_fravaer_fra_dato", transaction: transaction);
+            return ListPlannedAbsences(positionIds, new List<int> { fravaerskodeNr }, order: "planlagt_fravaer_fra_dato", transaction: transaction);
         }
 
         /// <summary>
@@ -206,29 +206,29 @@ namespace Calmeria.DataAccess
         /// This matches on the end date. An open-ended plan (null end date) does not satisfy &gt;=
         /// and is therefore left out.
         /// </summary>
-        public FravaersPlanListe ListPlannedAbsencesEndingAfterDate(List<long> positionPelrimex, DateTime fromDate, List<AbsenceApprovalStatus> allowedApprovalStatuses, ITransactionHelper transaction)
+        public FravaersPlanListe ListPlannedAbsencesEndingAfterDate(List<long> positionIds, DateTime fromDate, List<AbsenceApprovalStatus> allowedApprovalStatuses, ITransactionHelper transaction)
         {
             string additionalWhereConditions = "AND planlagt_fravaer_til_dato >= " + DataHelper.GetParameterName("fromDate") + " ";
             var parameters = new DynamicParameters(new { fromDate });
-            return ListPlannedAbsences(positionPelrimex, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, allowedStatuses: allowedApprovalStatuses, transaction: transaction);
+            return ListPlannedAbsences(positionIds, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, allowedStatuses: allowedApprovalStatuses, transaction: transaction);
         }
 
         /// <summary>
         /// Same shape as ListPlannedAbsencesEndingAfterDate, but it filters on the start date. The
         /// parameter name fromDate must not clash with a name that ConstructCommonConditions adds.
         /// </summary>
-        public FravaersPlanListe ListPlannedAbsencesFromDate(List<long> positionPelrimex, DateTime fromDate, List<AbsenceApprovalStatus> allowedApprovalStatuses, ITransactionHelper transaction)
+        public FravaersPlanListe ListPlannedAbsencesFromDate(List<long> positionIds, DateTime fromDate, List<AbsenceApprovalStatus> allowedApprovalStatuses, ITransactionHelper transaction)
         {
             string additionalWhereConditions = " AND planlagt_fravaer_fra_dato >= " + DataHelper.GetParameterName("fromDate") + " ";
             var parameters = new DynamicParameters(new { fromDate });
-            return ListPlannedAbsences(positionPelrimex, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, allowedStatuses: allowedApprovalStatuses, transaction: transaction);
+            return ListPlannedAbsences(positionIds, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, allowedStatuses: allowedApprovalStatuses, transaction: transaction);
         }
 
         /// <summary>
         /// Finds currently Unapproved plans whose latest history entry, but one, was Approved,
         /// meaning approval was withdrawn in the most recent change.
         /// </summary>
-        public List<FravaersPlanCargo> ListPlannedAbsencesWithApprovalRemoved(List<long> positionPelrimex, DateTime fromDate, ITransactionHelper transaction)
+        public List<FravaersPlanCargo> ListPlannedAbsencesWithApprovalRemoved(List<long> positionIds, DateTime fromDate, ITransactionHelper transaction)
         {
             // The subquery picks the status change that has exactly one later change, which is the
             // second newest entry. If two changes share a changed_date, no row may match, or more
@@ -247,7 +247,7 @@ namespace Calmeria.DataAccess
             string additionalWhereConditionsFromDate = "AND planlagt_fravaer_fra_dato >= @fromDate";
             // Arguments are positional: no absence codes, no interval, the extra conditions with
             // their parameters, an empty order, and a status filter of only Unapproved.
-            return ListPlannedAbsences(positionPelrimex,null,null, additionalWhereConditionsApproved + " " + additionalWhereConditionsFromDate,new DynamicParameters(new { approved = AbsenceApprovalStatus.Approved, fromDate }),"", new List<AbsenceApprovalStatus>{AbsenceApprovalStatus.NotApproved},transaction).Values.ToList();
+            return ListPlannedAbsences(positionIds,null,null, additionalWhereConditionsApproved + " " + additionalWhereConditionsFromDate,new DynamicParameters(new { approved = AbsenceApprovalStatus.Approved, fromDate }),"", new List<AbsenceApprovalStatus>{AbsenceApprovalStatus.NotApproved},transaction).Values.ToList();
         }
 
         public static List<PlannedAbsenceApprovalStatusChange> ListPlannedAbsenceApprovalStatusChanges(Guid plannedAbsenceId, ITransactionHelper transaction)
@@ -351,7 +351,7 @@ namespace Calmeria.DataAccess
         {
             try
             {
-                var positionPelrimex = new List<long>
+                var positionIds = new List<long>
 				{
 					positionId
 				};
@@ -359,7 +359,7 @@ namespace Calmeria.DataAccess
                 // an open-ended plan.
                 string additionalWhereConditions = "AND planlagt_fravaer_til_dato > " + DataHelper.GetParameterName("toDate") + " ";
                 var parameters = new DynamicParameters(new { toDate });
-                return ListPlannedAbsences(positionPelrimex, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, order: "planlagt_fravaer_fra_dato", transaction: transaction);
+                return ListPlannedAbsences(positionIds, additionalConditionsString: additionalWhereConditions, additionalParamsList: parameters, order: "planlagt_fravaer_fra_dato", transaction: transaction);
             }
             catch (CouldNotFetchDataException cfd)
             {

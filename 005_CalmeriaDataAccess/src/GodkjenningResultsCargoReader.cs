@@ -102,7 +102,7 @@ namespace Calmeria.DataAccess
         }
 
         /// <summary>
-        /// Unlike the other pelrimex, the manager pelrimex stay nullable so that "no manager" is distinct
+        /// Unlike the other ids, the manager ids stay nullable so that "no manager" is distinct
         /// from any number.
         /// </summary>
         public int? PositionManagerId

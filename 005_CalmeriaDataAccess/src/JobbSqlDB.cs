@@ -3200,7 +3200,7 @@ namespace Calmeria.DataAccess
     /// <param name="transaction">Transaksjon</param>
     /// <returns>En <see cref="PfeltListe"/> med matchende datafelter</returns>
     [Log]
-    public PfeltListe ListPfields(PfeltTypeEnum type, string[] searchStrings, PfeltSearchOptionEnum searchType, int? count, string[] allowedPfieldPelrimex, PfeltNrOgVerdiListe previousSelectedPfieldsList, ITransactionHelper transaction, int counter = -1, bool hideDisabledPfields = false)
+    public PfeltListe ListPfields(PfeltTypeEnum type, string[] searchStrings, PfeltSearchOptionEnum searchType, int? count, string[] allowedPfieldIds, PfeltNrOgVerdiListe previousSelectedPfieldsList, ITransactionHelper transaction, int counter = -1, bool hideDisabledPfields = false)
     {
       IDataReader dataReader = null;
       IDataHelper dataHelper = DataHelper.GetDataHelperObject();
@@ -3248,21 +3248,21 @@ namespace Calmeria.DataAccess
       }
 
       // only for datafeltNr (for now) handle searching for ranges and "*" 
-      if (allowedPfieldPelrimex != null)
+      if (allowedPfieldIds != null)
       {
-        // A lone "*" among the allowed pelrimex removes the id restriction altogether.
-        if (allowedPfieldPelrimex.Any(x => x.Trim() == "*"))
-          allowedPfieldPelrimex = null;
+        // A lone "*" among the allowed ids removes the id restriction altogether.
+        if (allowedPfieldIds.Any(x => x.Trim() == "*"))
+          allowedPfieldIds = null;
       }
 
-      if (allowedPfieldPelrimex != null && allowedPfieldPelrimex.Length != 0)
+      if (allowedPfieldIds != null && allowedPfieldIds.Length != 0)
       {
         if (where != "")
           where = "(" + where + ") AND ";        
-        // Allowed pelrimex containing '*' become LIKE patterns, and the rest go into one IN list. The
+        // Allowed ids containing '*' become LIKE patterns, and the rest go into one IN list. The
         // two are ORed.
-        var wildcards = allowedPfieldPelrimex.Where(x => x.Contains("*")).ToArray();
-        allowedPfieldPelrimex = allowedPfieldPelrimex.Where(x => !x.Contains("*")).ToArray();
+        var wildcards = allowedPfieldIds.Where(x => x.Contains("*")).ToArray();
+        allowedPfieldIds = allowedPfieldIds.Where(x => !x.Contains("*")).ToArray();
         var wildcardClause = "";
         if (wildcards.Length != 0)
         {
@@ -3277,11 +3277,11 @@ namespace Calmeria.DataAccess
           wildcardClause = string.Join(" OR ", wildcardSelectClauses);
         }
         
-        if (allowedPfieldPelrimex.Length != 0)
+        if (allowedPfieldIds.Length != 0)
         {
           if (wildcardClause != "")
             wildcardClause += " OR ";
-          var queryAndParameters = Felles.SQLHelper.ExpandInClauseAndParameterList($"Pfelt{(int)type}_nr in ({{0}})", allowedPfieldPelrimex);
+          var queryAndParameters = Felles.SQLHelper.ExpandInClauseAndParameterList($"Pfelt{(int)type}_nr in ({{0}})", allowedPfieldIds);
           wildcardClause += queryAndParameters.Query;
           parameters.AddRange(queryAndParameters.Parameters);
         }

@@ -122,16 +122,16 @@ namespace Calmeria.DataAccess
         /// <summary>
         /// Henter akkumulerte ut kategoriresultater for alle posisjoner i perioden.
         /// </summary>
-        /// <param name="costCenterPelrimex">Ksted</param>
+        /// <param name="costCenterIds">Ksted</param>
         /// <param name="categories">Akkumulert kategorier</param>
-        public Dictionary<long, Dictionary<long, List<AkkumulertUtKategoriCargo>>> MapAccumulatedOutCategoriesForPeriod(string userId, PeriodeCargo period, IList<long> costCenterPelrimex, KategoriOppsettListe categories, ITransactionHelper transaction)
+        public Dictionary<long, Dictionary<long, List<AkkumulertUtKategoriCargo>>> MapAccumulatedOutCategoriesForPeriod(string userId, PeriodeCargo period, IList<long> costCenterIds, KategoriOppsettListe categories, ITransactionHelper transaction)
         {
             Log.TraceEntry(userId, period, categories, transaction);
 
             var returnDict = new Dictionary<long, Dictionary<long, List<AkkumulertUtKategoriCargo>>>();
             // An empty list would expand into an empty IN clause, so empty input returns an empty
             // map without querying.
-            if (categories.Count == 0 || costCenterPelrimex.Count == 0)
+            if (categories.Count == 0 || costCenterIds.Count == 0)
             {
                 return returnDict;
             }
@@ -145,7 +145,7 @@ namespace Calmeria.DataAccess
             // Each id becomes its own bound parameter inside IN. The cost-center clause again
             // negates jobb_nr, matching how cost centers are stored.
             var categoryIdClause = SQLHelper.ExpandInClause("dr.kategori_nr IN ({0})", categories.Values.Select(x => x.KategoriNr));
-            var jobClause = SQLHelper.ExpandInClause("-jobb_nr IN ({0})", costCenterPelrimex);
+            var jobClause = SQLHelper.ExpandInClause("-jobb_nr IN ({0})", costCenterIds);
             // The two clauses are joined with AND, so their placeholder order does not change the
             // result. Joining position_assignments_calc limits rows to the positions the user may
             // see, and the grouping gives one row per category, position and job.
@@ -217,14 +217,14 @@ namespace Calmeria.DataAccess
         /// <summary>
         /// Henter AnsattDatoJobb for alle posisjoner i perioden.
         /// </summary>
-        /// <param name="costCenterPelrimex">Ksted</param>
-        public Dictionary<long, Dictionary<long, List<AnsattDatoJobbCargo>>> MapAnsattDatoJobForPeriod(string userId, PeriodeCargo period, IList<long> costCenterPelrimex, ITransactionHelper transaction)
+        /// <param name="costCenterIds">Ksted</param>
+        public Dictionary<long, Dictionary<long, List<AnsattDatoJobbCargo>>> MapAnsattDatoJobForPeriod(string userId, PeriodeCargo period, IList<long> costCenterIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, period, costCenterPelrimex, transaction);
+            Log.TraceEntry(userId, period, costCenterIds, transaction);
 
             var returnDict = new Dictionary<long, Dictionary<long, List<AnsattDatoJobbCargo>>>();
             // An empty cost-center list would give an empty IN clause, so the query is skipped.
-            if (costCenterPelrimex.Count == 0)
+            if (costCenterIds.Count == 0)
             {
                 return returnDict;
             }
@@ -235,7 +235,7 @@ namespace Calmeria.DataAccess
             List<IDataParameter> paramList = new List<IDataParameter>();
             paramList.Add(DataHelper.GetUserIdParam("userId0", userId));
 
-            string jobClause = SQLHelper.ExpandInClause(" -jobb_nr IN ({0}) ", costCenterPelrimex);
+            string jobClause = SQLHelper.ExpandInClause(" -jobb_nr IN ({0}) ", costCenterIds);
             // SELECT * depends on AnsattDatoJobbReader resolving its columns by name, together
             // with the columns from the joined function.
             string sSql = String.Format(@"

@@ -85,11 +85,11 @@ public partial class OppsettSqlDB : AbstractDataAccess
 
     /// <summary>
     /// Builds the tree setup, then type, then date data, then notification, keyed by setup id. A
-    /// null or empty setupPelrimex loads every setup.
+    /// null or empty setupIds loads every setup.
     /// </summary>
-    public Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithData(List<int> setupPelrimex, ITransactionHelper transaction)
+    public Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithData(List<int> setupIds, ITransactionHelper transaction)
     {
-        Log.TraceEntry(setupPelrimex, transaction);
+        Log.TraceEntry(setupIds, transaction);
 
         IDataReader reader = null;
 
@@ -112,8 +112,8 @@ public partial class OppsettSqlDB : AbstractDataAccess
 
             // A null or empty list leaves the query unfiltered instead of producing an empty IN ()
             // clause.
-            if (!setupPelrimex.IsNullOrEmpty())
-                whereClause = $" WHERE ({SQLHelper.ExpandInClause("setups.setup_id IN ({0})", setupPelrimex)})";
+            if (!setupIds.IsNullOrEmpty())
+                whereClause = $" WHERE ({SQLHelper.ExpandInClause("setups.setup_id IN ({0})", setupIds)})";
 
             var completeQuery = string.Format(query, whereClause);
 
@@ -217,16 +217,16 @@ public partial class OppsettSqlDB : AbstractDataAccess
     }
 
     /// <summary>
-    /// Groups the custom messages by type id, not by setup id. A null or empty setupPelrimex returns the
+    /// Groups the custom messages by type id, not by setup id. A null or empty setupIds returns the
     /// messages of every setup.
     /// </summary>
-    public Dictionary<int, List<DeadlineSetupTypeMessageCargo>> ListDeadlineSetupsCustomMessages(List<int> setupPelrimex, ITransactionHelper transaction)
+    public Dictionary<int, List<DeadlineSetupTypeMessageCargo>> ListDeadlineSetupsCustomMessages(List<int> setupIds, ITransactionHelper transaction)
     {
-        Log.TraceEntry(setupPelrimex, transaction);
+        Log.TraceEntry(setupIds, transaction);
 
         IDataReader reader = null;
 
-        // The INNER JOIN leaves out types that have no messages, so those type pelrimex never appear as
+        // The INNER JOIN leaves out types that have no messages, so those type ids never appear as
         // keys.
         const string query = @"
             SELECT type.type_id, msgs.message_id, msgs.message_type, msgs.message
@@ -238,8 +238,8 @@ public partial class OppsettSqlDB : AbstractDataAccess
         {
             var whereClause = "";
 
-            if (!setupPelrimex.IsNullOrEmpty())
-                whereClause = $" WHERE ({SQLHelper.ExpandInClause("type.setup_id IN ({0})", setupPelrimex)})";
+            if (!setupIds.IsNullOrEmpty())
+                whereClause = $" WHERE ({SQLHelper.ExpandInClause("type.setup_id IN ({0})", setupIds)})";
 
             var completeQuery = string.Format(query, whereClause);
 

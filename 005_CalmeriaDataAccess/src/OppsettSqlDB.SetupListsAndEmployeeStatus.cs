@@ -200,7 +200,7 @@ namespace Calmeria.DataAccess
         /// List available AML calculation schemes for the AML setup
         /// </summary>
         [Log]
-        public List<int> ListAvailableCalculationSchemePelrimex(int setupId, ITransactionHelper transaction)
+        public List<int> ListAvailableCalculationSchemeIds(int setupId, ITransactionHelper transaction)
         {
             // Dapper binds the anonymous object's setupId property to the parameter name made by
             // GetParameterName. The property name and the name passed to GetParameterName must
@@ -583,7 +583,7 @@ namespace Calmeria.DataAccess
                         dbReader.Pfelt5NrSok, dbReader.Pfelt5NavnSok, dbReader.SistEndretAv, dbReader.AllowedToGenerateProjects,
                         dbReader.HideInactivePfields, dbReader.ProjectNameConstruction, dbReader.DefaultCategoryOnActivityAllocation,
                         dbReader.AutomaticAllocExportOnSave, null);
-                    // Keyed by cargo.OppsettId. Pelrimex in the input list with no matching row simply
+                    // Keyed by cargo.OppsettId. Ids in the input list with no matching row simply
                     // have no entry, and the dictionary may be smaller than setupIdList.
                     setupDictionary.Add(cargo.OppsettId, cargo);
                 }
@@ -683,29 +683,29 @@ namespace Calmeria.DataAccess
         /// Delete a list of employee status assignments from a given employee
         /// </summary>
         /// <remarks>Passes in parameterized queries</remarks>
-        public void DeleteEmployeeStatusAssignmentsInList(int employeeId, List<int> statusPelrimex,
+        public void DeleteEmployeeStatusAssignmentsInList(int employeeId, List<int> statusIds,
                                                                   ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeeId, statusPelrimex, transaction);
+            Log.TraceEntry(employeeId, statusIds, transaction);
 
             // The {0} placeholder is replaced with either an extra status condition or nothing.
             var sql = "DELETE FROM employee_statuses WHERE employee_id = " + DataHelper.GetParameterName("employeeId") + " {0}";
             try
             {
                 var statusQueryPart = "";
-                // With a null or empty statusPelrimex no status condition is added, so the delete
+                // With a null or empty statusIds no status condition is added, so the delete
                 // removes every status assignment of the employee.
-                if (!statusPelrimex.IsNullOrEmpty())
+                if (!statusIds.IsNullOrEmpty())
                 {
                     // The expanded IN clause is wrapped in parentheses and prefixed with AND, so
                     // it narrows the employee_id condition rather than replacing it.
-                    var statusParameterizedInClause = SQLHelper.ExpandInClause("status_id IN ({0})", statusPelrimex);
+                    var statusParameterizedInClause = SQLHelper.ExpandInClause("status_id IN ({0})", statusIds);
                     statusQueryPart = "AND (" + statusParameterizedInClause + ")";
                 }
                 var sqlFormatted = string.Format(sql, statusQueryPart);
 
                 var dataHelper = DataHelper.GetDataHelperObject();
-                // Only employeeId is passed as a parameter. The status pelrimex go in through the
+                // Only employeeId is passed as a parameter. The status ids go in through the
                 // expanded clause text.
                 var parameters = new IDataParameter[] {
                     DataHelper.GetParameter(

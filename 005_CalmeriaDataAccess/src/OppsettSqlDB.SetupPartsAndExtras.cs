@@ -70,7 +70,7 @@ namespace Calmeria.DataAccess
 
         #endregion
 
-        #region AvailableCalculationSchemePelrimex
+        #region AvailableCalculationSchemeIds
 
        
         [Log]
@@ -79,7 +79,7 @@ namespace Calmeria.DataAccess
             
             // A null list is treated as empty, so no rows are written and no exception is thrown
             // for a missing list.
-            var opt = BatchInsertOptions<int, int>.FromBase(BatchOptionsAvailableCalculationSchemePelrimex, availableCalculationSchemes ?? new List<int>());
+            var opt = BatchInsertOptions<int, int>.FromBase(BatchOptionsAvailableCalculationSchemeIds, availableCalculationSchemes ?? new List<int>());
             
             // Each item becomes one row holding the setup id and the scheme id. The parameter
             // order must match the order of the columns in BatchOptions.Properties.
@@ -90,7 +90,7 @@ namespace Calmeria.DataAccess
                                         DataHelper.GetParameter("availableCalculationSchemeId", availableCalculationSchemeId)};
             };
 
-            BatchInsertAndSetItemPelrimex(opt, transaction);
+            BatchInsertAndSetItemIds(opt, transaction);
 
             
         }
@@ -98,7 +98,7 @@ namespace Calmeria.DataAccess
         /// The getter returns a new options object on every access, so settings changed on one call
         /// never leak into the next. Rows are inserted in groups of 10.
         /// </summary>
-        private BatchOptions<int> BatchOptionsAvailableCalculationSchemePelrimex => new BatchOptions<int>
+        private BatchOptions<int> BatchOptionsAvailableCalculationSchemeIds => new BatchOptions<int>
         {
             BatchSize = 10,
             Properties = new List<string>{"oppsett_id", "available_calculation_scheme_id"},

@@ -765,7 +765,7 @@ namespace Calmeria.DataAccess
                            "AND columnNo=" + DataHelper.GetParameterName("columnNo");
             try
             {
-                // Unlike the write methods, these pelrimex are passed as they are, without
+                // Unlike the write methods, these ids are passed as they are, without
                 // IntMin2inull.
                 var sqlParameters = new[] { DataHelper.GetParameter("setupId", setupId),
                                             DataHelper.GetParameter("columnNo", columnNo)

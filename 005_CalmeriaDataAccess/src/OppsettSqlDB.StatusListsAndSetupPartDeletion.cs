@@ -20,9 +20,9 @@ namespace Calmeria.DataAccess
 {
     public partial class OppsettSqlDB : AbstractDataAccess
     {
-        public List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeePelrimex, ITransactionHelper transaction)
+        public List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { employeePelrimex, transaction });
+            Log.TraceEntry(new object[] { employeeIds, transaction });
 
             IDataReader dataReader = null;
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
@@ -36,12 +36,12 @@ namespace Calmeria.DataAccess
                 // A null or empty id list adds no WHERE clause, so the query returns the statuses
                 // of all employees, not of none. Callers that mean "no employees" must not pass an
                 // empty list.
-                if (!employeePelrimex.IsNullOrEmpty())
+                if (!employeeIds.IsNullOrEmpty())
                 {
-                    //Expand employeePelrimex into sql parameters in a IN-clause...
-                    string inClauseContent = SQLHelper.ExpandInClause("employee_id IN ({0})", employeePelrimex);
+                    //Expand employeeIds into sql parameters in a IN-clause...
+                    string inClauseContent = SQLHelper.ExpandInClause("employee_id IN ({0})", employeeIds);
                     // ExpandInClause turns each id into its own SQL parameter inside the IN list.
-                    // The pelrimex are never written into the statement text; only the template is
+                    // The ids are never written into the statement text; only the template is
                     // formatted into it.
                     filter = "WHERE ("+inClauseContent+")";
                 }
@@ -156,7 +156,7 @@ namespace Calmeria.DataAccess
         }
 
         /// <summary>
-        /// List all employee status setups from a list of Pelrimex. 
+        /// List all employee status setups from a list of Ids. 
         /// Name, id and "isUsedInEmployeeStatuses" are present.
         /// </summary>
         /// <param name="transaction">The current transaction</param>

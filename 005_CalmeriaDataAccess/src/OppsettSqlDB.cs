@@ -112,16 +112,16 @@ namespace Calmeria.DataAccess
         /// <summary>
         /// List AML setups
         /// </summary>
-        /// <param name="setupPelrimex">
+        /// <param name="setupIds">
         /// Hvis satt så hente bare oppsett det er snakk om.
         /// </param>
         /// <param name="userId">
         /// Hvis satt, Hente bare dem som tilhører brukeren, eller er public available.
         /// </param>
-        public List<AMLSetupCargo> ListAmlSetups(List<Int32> setupPelrimex, String userId,
+        public List<AMLSetupCargo> ListAmlSetups(List<Int32> setupIds, String userId,
             ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] { setupPelrimex, userId, transaction });
+            Log.TraceEntry(new Object[] { setupIds, userId, transaction });
             IDataReader dr = null;
             var dataHelper = DataHelper.GetDataHelperObject();
             
@@ -133,13 +133,13 @@ namespace Calmeria.DataAccess
                 // Param
                 List<IDataParameter> idParams = new List<IDataParameter>();
                 
-                // Set pelrimex
+                // Set ids
                 string setupIdWhere = "";
                 // A null or empty id list applies no id filter, so every setup is considered.
-                if (! setupPelrimex.IsNullOrEmpty())
+                if (! setupIds.IsNullOrEmpty())
                 {
-                    var setupPelrimexClause = SQLHelper.ExpandInClause("setup_id IN ({0})", setupPelrimex);
-                    setupIdWhere = $"AND ({setupPelrimexClause})";
+                    var setupIdsClause = SQLHelper.ExpandInClause("setup_id IN ({0})", setupIds);
+                    setupIdWhere = $"AND ({setupIdsClause})";
                 }
                 
                 // User id
@@ -564,7 +564,7 @@ namespace Calmeria.DataAccess
                 dr = (transaction == null)
                     ? dataHelper.ExecuteReader(CommandType.Text, usedSql)
                     : dataHelper.ExecuteReader(transaction, CommandType.Text, usedSql);
-                // Generated pelrimex are assigned back to the list by position, so this relies on the
+                // Generated ids are assigned back to the list by position, so this relies on the
                 // OUTPUT rows arriving in the same order as the VALUES tuples.
                 var i = 0;
                 while (dr.Read())
@@ -599,7 +599,7 @@ namespace Calmeria.DataAccess
 
 
             // One multi-row INSERT stores every notification, and OUTPUT inserted.notif_id returns
-            // the generated pelrimex. Each DataId must already exist, so the data rows have to be saved
+            // the generated ids. Each DataId must already exist, so the data rows have to be saved
             // first.
             String insertSql = @"INSERT INTO deadline_setups_notifs (data_id, nr_of_days, notif_type, starts_after_days, send_email, send_wintid_notif) OUTPUT inserted.notif_id
             SELECT * FROM (VALUES {0}) SUB(data_id, nr_of_days, notif_type, starts_after_days, send_email, send_wintid_notif)";
@@ -626,7 +626,7 @@ namespace Calmeria.DataAccess
                 dr = (transaction == null)
                     ? dataHelper.ExecuteReader(CommandType.Text, usedSql)
                     : dataHelper.ExecuteReader(transaction, CommandType.Text, usedSql);
-                // Notification pelrimex are matched to list items by row position, assuming the OUTPUT
+                // Notification ids are matched to list items by row position, assuming the OUTPUT
                 // order follows the VALUES order. As with the data rows, an empty list produces
                 // invalid SQL.
                 var i = 0;
@@ -785,7 +785,7 @@ namespace Calmeria.DataAccess
             
             var dataHelper = DataHelper.GetDataHelperObject();
             
-            // This removes every data row for the type. Notifications that point to those data pelrimex
+            // This removes every data row for the type. Notifications that point to those data ids
             // are not removed by this method.
             const String sqlDelete = @"DELETE FROM deadline_setups_data WHERE type_id = "
                                      +"{0}";
@@ -816,9 +816,9 @@ namespace Calmeria.DataAccess
             }
         }
 
-        public void DeleteDeadlineSetupsTypes(List<Int32> dataPelrimex, ITransactionHelper transaction)
+        public void DeleteDeadlineSetupsTypes(List<Int32> dataIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] {dataPelrimex, transaction});
+            Log.TraceEntry(new Object[] {dataIds, transaction});
             
             var dataHelper = DataHelper.GetDataHelperObject();
             
@@ -826,9 +826,9 @@ namespace Calmeria.DataAccess
             
             try
             {
-                // The rows are filtered on setup_id even though the parameter is named dataPelrimex, so
-                // the pelrimex passed must be setup pelrimex.
-                var inClause = SQLHelper.ExpandInClause("setup_id IN ({0})", dataPelrimex);
+                // The rows are filtered on setup_id even though the parameter is named dataIds, so
+                // the ids passed must be setup ids.
+                var inClause = SQLHelper.ExpandInClause("setup_id IN ({0})", dataIds);
                 var usedSql = string.Format(sqlDelete, inClause);
                 if (transaction == null)
                 {
@@ -847,9 +847,9 @@ namespace Calmeria.DataAccess
             }
         }
         
-        public void DeleteDeadlineSetupsTypeMsgsByTypePelrimex(List<Int32> typePelrimex, ITransactionHelper transaction)
+        public void DeleteDeadlineSetupsTypeMsgsByTypeIds(List<Int32> typeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] {typePelrimex, transaction});
+            Log.TraceEntry(new Object[] {typeIds, transaction});
             
             var dataHelper = DataHelper.GetDataHelperObject();
             
@@ -857,9 +857,9 @@ namespace Calmeria.DataAccess
             
             try
             {
-                // The pelrimex are expanded straight into the IN list with no parameters. An empty list
+                // The ids are expanded straight into the IN list with no parameters. An empty list
                 // may not yield valid SQL.
-                var inClause = SQLHelper.ExpandInClause("type_id IN ({0})", typePelrimex);
+                var inClause = SQLHelper.ExpandInClause("type_id IN ({0})", typeIds);
                 var usedSql = string.Format(sqlDelete, inClause);
                 if (transaction == null)
                 {
@@ -880,9 +880,9 @@ namespace Calmeria.DataAccess
         
         
         
-        public void DeleteDeadlineSetupsDataByDataPelrimex(List<Int32> dataPelrimex, ITransactionHelper transaction)
+        public void DeleteDeadlineSetupsDataByDataIds(List<Int32> dataIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] {dataPelrimex, transaction});
+            Log.TraceEntry(new Object[] {dataIds, transaction});
             
             var dataHelper = DataHelper.GetDataHelperObject();
             
@@ -890,9 +890,9 @@ namespace Calmeria.DataAccess
             
             try
             {
-                // The pelrimex are expanded into the IN list. Delete notifications for these data pelrimex
+                // The ids are expanded into the IN list. Delete notifications for these data ids
                 // first if they reference the data rows.
-                var inClause = SQLHelper.ExpandInClause("data_id IN ({0})", dataPelrimex);
+                var inClause = SQLHelper.ExpandInClause("data_id IN ({0})", dataIds);
                 var usedSql = string.Format(sqlDelete, inClause);
                 if (transaction == null)
                 {
@@ -914,9 +914,9 @@ namespace Calmeria.DataAccess
         
         
         
-        public void DeleteNotifsDataForDataPelrimexDeadlineSetup(List<Int32> dataPelrimex, ITransactionHelper transaction)
+        public void DeleteNotifsDataForDataIdsDeadlineSetup(List<Int32> dataIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] {dataPelrimex, transaction});
+            Log.TraceEntry(new Object[] {dataIds, transaction});
             
             var dataHelper = DataHelper.GetDataHelperObject();
             
@@ -925,7 +925,7 @@ namespace Calmeria.DataAccess
             try
             {
                 // The notifications are removed by the data_id they belong to.
-                var inClause = SQLHelper.ExpandInClause("data_id IN ({0})", dataPelrimex);
+                var inClause = SQLHelper.ExpandInClause("data_id IN ({0})", dataIds);
                 var usedSql = string.Format(sqlDelete, inClause);
                 if (transaction == null)
                 {
@@ -939,7 +939,7 @@ namespace Calmeria.DataAccess
             }
             catch (System.Exception e)
             {
-                Log.TraceCatch("Failure deleting deadline setups notifs for dataPelrimex", e);
+                Log.TraceCatch("Failure deleting deadline setups notifs for dataIds", e);
                 throw;
             }
         }

@@ -360,7 +360,7 @@ namespace Calmeria.DataAccess
             Log.TraceEntry(new object[] { employeeIdList, transaction });
 
             // {0} is filled by string formatting, not by a parameter, so the WHERE clause is built
-            // from the expanded list of pelrimex. The row keeps its existing columns: it clears all
+            // from the expanded list of ids. The row keeps its existing columns: it clears all
             // four history slots and sets Sperret, and it does not delete the row despite the
             // method name.
             const string queryString = @"
@@ -396,7 +396,7 @@ namespace Calmeria.DataAccess
             }
             catch (Exception ex)
             {
-                // List<int>.ToString() prints the type name, not the pelrimex, so this log line does
+                // List<int>.ToString() prints the type name, not the ids, so this log line does
                 // not show which employees were affected.
                 Log.TraceCatch("Failed reseting password info and setting deletion status for employeeidlist " + (employeeIdList == null ? null : employeeIdList.ToString()), ex);
                 throw;

@@ -210,7 +210,7 @@ namespace Calmeria.DataAccess
 
 
 		/// <summary>
-		/// Lists active, non-deleted positions among the given pelrimex. A position is included only if
+		/// Lists active, non-deleted positions among the given ids. A position is included only if
 		/// it has an ansatt_dato row within the report dates and appears in the user-specific
 		/// position_assignments_calc result.
 		/// </summary>

@@ -24,7 +24,7 @@ namespace Calmeria.DataAccess
         /// empty list without touching the database.
         /// </summary>
         [Log]
-        public RelationCargoList<DagligResultatTabellCargo> ResultsForCategories(List<int> categoryCodes, DateTimeInterval interval, List<long> positionsPelrimex, ITransactionHelper t)
+        public RelationCargoList<DagligResultatTabellCargo> ResultsForCategories(List<int> categoryCodes, DateTimeInterval interval, List<long> positionsIds, ITransactionHelper t)
         {
             RelationCargoList<DagligResultatTabellCargo> cargo = new RelationCargoList<DagligResultatTabellCargo>();
             // A null or empty category list ends the call here, so no query is built with an empty
@@ -44,7 +44,7 @@ namespace Calmeria.DataAccess
                     // The position list is turned into an IN clause for ansatt_nr. The summaries
                     // further down describe how it is split into several ORed IN lists when there
                     // are 1000 values or more.
-                    string posList = inPartHelper.GetInPart(positionsPelrimex, "ansatt_nr");
+                    string posList = inPartHelper.GetInPart(positionsIds, "ansatt_nr");
                     List<DagligResultatTabellCargo> list = new List<DagligResultatTabellCargo>();
                     IDataHelper dh = DataHelper.GetDataHelperObject();
                     string categories = inPartHelper.GetInPart(categoryCodes, "kategori_nr");
@@ -341,7 +341,7 @@ namespace Calmeria.DataAccess
         /// Ny håndtering av IN-setninger så SqlInPartHelper har tatt i bruk "In (values)" når det er mindre enn 1000 verdier, og andre "position_id In (...) or position_id In (...)" hvis det er flere enn 1000
         /// </summary>
         public Dictionary<DateTime, Dictionary<long, List<RegistreringCargo>>> ListAttendanceReportRegistrationsForEmployeesInDateInterval(
-            List<long> positionPelrimex,
+            List<long> positionIds,
             DateTime from,
             DateTime to,
             ITransactionHelper transaction
@@ -350,7 +350,7 @@ namespace Calmeria.DataAccess
             // Returns registrations grouped by date and then by position. Each inner list is in
             // sekvensnummer order, and only dates and positions that have rows get keys.
             _log.TraceEntry(new object[] {
-                positionPelrimex,
+                positionIds,
                 from,
                 to,
                 transaction
@@ -377,9 +377,9 @@ namespace Calmeria.DataAccess
                     string inParts = "";
                     // A null or empty position list adds no filter, so registrations for all
                     // employees in the interval are returned.
-                    if (!positionPelrimex.IsNullOrEmpty())
+                    if (!positionIds.IsNullOrEmpty())
                     {
-                        string posAnsattInList = inPartHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                        string posAnsattInList = inPartHelper.GetInPart(positionIds, "ansatt_nr");
                         inParts = "(" + posAnsattInList + ") AND";
                     }
 
@@ -472,7 +472,7 @@ namespace Calmeria.DataAccess
         /// Ny håndtering av IN-setninger så SqlInPartHelper har tatt i bruk "In (values)" når det er mindre enn 1000 verdier, og andre "position_id In (...) or position_id In (...)" hvis det er flere enn 1000
         /// </summary>
         public Dictionary<DateTime, Dictionary<long, List<DagligResultatTabellCargo>>> ListAttendanceReportDayResultsForEmployeesInDateInterval(
-            List<long> positionPelrimex,
+            List<long> positionIds,
             DateTime from,
             DateTime to,
             ITransactionHelper transaction
@@ -480,9 +480,9 @@ namespace Calmeria.DataAccess
         {
             // Returns visible-category day results with jobb_nr=0, grouped by date and then
             // position. Unlike the registrations method, the position clause is always built from
-            // positionPelrimex.
+            // positionIds.
             _log.TraceEntry(new object[] {
-                positionPelrimex,
+                positionIds,
                 from,
                 to,
                 transaction
@@ -507,7 +507,7 @@ namespace Calmeria.DataAccess
                     };
 
                     // The column name is table-qualified because the query reads from two tables.
-                    string posAnsattInList = inPartHelper.GetInPart(positionPelrimex, "daglig_resultat.ansatt_nr");
+                    string posAnsattInList = inPartHelper.GetInPart(positionIds, "daglig_resultat.ansatt_nr");
                     string query = string.Format(queryTemplate, posAnsattInList);
 
                     rdr = transaction == null ?
@@ -576,7 +576,7 @@ namespace Calmeria.DataAccess
         /// Ny håndtering av IN-setninger så SqlInPartHelper har tatt i bruk "In (values)" når det er mindre enn 1000 verdier, og andre "position_id In (...) or position_id In (...)" hvis det er flere enn 1000
         /// </summary>
         public Dictionary<DateTime, Dictionary<long, List<ResultatkorreksjonCargo>>> ListAttendanceReportCorrectionsForEmployeesInDateInterval(
-            List<long> positionPelrimex,
+            List<long> positionIds,
             DateTime from,
             DateTime to,
             ITransactionHelper transaction
@@ -586,7 +586,7 @@ namespace Calmeria.DataAccess
             // jobb_nr=0, grouped by date and then position. The listed category numbers are
             // excluded.
             _log.TraceEntry(new object[] {
-                positionPelrimex,
+                positionIds,
                 from,
                 to,
                 transaction
@@ -610,7 +610,7 @@ namespace Calmeria.DataAccess
 
                     // The table-qualified name keeps the generated clause pointing at
                     // resultat_korreksjon's column in this two-table query.
-                    string posAnsattInList = inPartHelper.GetInPart(positionPelrimex, "resultat_korreksjon.ansatt_nr");
+                    string posAnsattInList = inPartHelper.GetInPart(positionIds, "resultat_korreksjon.ansatt_nr");
                     string query = string.Format(queryTemplate, posAnsattInList);
 
                     rdr = transaction == null ?

@@ -70,7 +70,7 @@ namespace Calmeria.DataAccess
 
             using (var sqlInPartHelper = new Calmeria.DataAccess.Shared.SqlInPartHelper(transaction, 200, 1000, "ListIndataReport"))
             {
-                // The position pelrimex are turned into an IN condition by the helper, which is
+                // The position ids are turned into an IN condition by the helper, which is
                 // disposed at the end of the using block; the query must run inside that block.
                 string inPart = sqlInPartHelper.GetInPart<long>(reportCargo.EmployeeList.Values.Select(x => x.PositionId), "ansatt_nr");
                 // Appended after the optional status filter and before ORDER BY, so the WHERE

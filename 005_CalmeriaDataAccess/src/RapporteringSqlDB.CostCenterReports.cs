@@ -35,8 +35,8 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListCorrectionReason"))
             {
-                var pelrimex = part.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "fravaer.ansatt_nr");
-                sqlCommand = string.Format(sqlCommand, pelrimex);
+                var ids = part.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "fravaer.ansatt_nr");
+                sqlCommand = string.Format(sqlCommand, ids);
 
                 var helper = DataHelper.GetDataHelperObject();
                 
@@ -105,8 +105,8 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListRegistrationsReason"))
             {
-                var pelrimex = part.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "fravaer.ansatt_nr");
-                sqlCommand = string.Format(sqlCommand, pelrimex);
+                var ids = part.GetInPart(cargo.AnsattListe.Values.Select(x => x.PositionId), "fravaer.ansatt_nr");
+                sqlCommand = string.Format(sqlCommand, ids);
 
                 var helper = DataHelper.GetDataHelperObject();
                 try
@@ -164,11 +164,11 @@ namespace Calmeria.DataAccess
             IDataReader reader = null;
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListJobReportStempParCargo"))
             {
-                string pelrimex = part.GetInPart(jrCargo.EmployeeList.Values.Select(x => x.PositionId), "stemp_par.ansatt_nr");
+                string ids = part.GetInPart(jrCargo.EmployeeList.Values.Select(x => x.PositionId), "stemp_par.ansatt_nr");
 
                 orderBy = orderBy.Replace("daglig_resultat", "stemp_par");
 
-                selectCommand.Append(pelrimex);
+                selectCommand.Append(ids);
 
                 if (jrCargo.TakeAllPfields)
                 {
@@ -247,7 +247,7 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListCostCenterReportResults"))
             {
-                string pelrimex = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "ansatt.ansatt_nr");
+                string ids = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "ansatt.ansatt_nr");
 
                 var daglig_resultat_orderBy = orderBy;
                 selectCommand.Append("ansatt.external_employee_id AS ExternalEmployeeId, daglig_resultat.dato AS Dato,daglig_resultat.kategori_nr AS KategoriNr, " +
@@ -260,7 +260,7 @@ namespace Calmeria.DataAccess
               "AND (ansatt_dato.ansatt_nr=ansatt.ansatt_nr) AND (kategori.kategori_nr=daglig_resultat.kategori_nr) AND " +
               " (kategori.kategori_vis=1) AND (");
 
-                selectCommand.Append(pelrimex);
+                selectCommand.Append(ids);
 
                 int counter = 0;
                 foreach (JobbCargo j in ksrCargo.JobbCargoListe)
@@ -348,9 +348,9 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListCostCenterReportCorrection"))
             {
-                string pelrimex = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "resultat_korreksjon.ansatt_nr");
+                string ids = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "resultat_korreksjon.ansatt_nr");
 
-                selectCommand.Append(pelrimex);
+                selectCommand.Append(ids);
 
                 int counter = 0;
                 foreach (JobbCargo j in ksrCargo.JobbCargoListe)
@@ -423,9 +423,9 @@ namespace Calmeria.DataAccess
             IDataReader reader = null;
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "ListCostCenterReportStempParCargo"))
             {
-                string pelrimex = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "stemp_par.ansatt_nr");
+                string ids = part.GetInPart(ksrCargo.EmployeeList.Values.Select(x => x.PositionId), "stemp_par.ansatt_nr");
 
-                selectCommand.Append(pelrimex);
+                selectCommand.Append(ids);
 
                 int counter = 0;
                 foreach (JobbCargo j in ksrCargo.JobbCargoListe)

@@ -26,7 +26,7 @@ namespace Calmeria.DataAccess
         /// <param name="tilDato">To DateTime</param>
         /// <param name="ansattListe">EmployeeAssignmentCargoDictionaryList</param>
         /// <param name="koderListe">IdOgStrengListe</param>
-        /// <param name="selectedDepartments">List of selected department PelriMex (empty = no filtering)</param>
+        /// <param name="selectedDepartments">List of selected department IDs (empty = no filtering)</param>
         /// <param name="transaction">ITransactionHelper</param>
         /// <returns>XML document with the report data.</returns>
         public XmlDocumentSerializable ListPlanlagtFravaerRapport(
@@ -68,7 +68,7 @@ namespace Calmeria.DataAccess
                     // The join can give one row per matching employee_position row, so an employee
                     // placed in several of the selected departments can show up more than once.
                     sqlQuery.Append(" INNER JOIN employee_position empp ON (planlagt_fravaer.ansatt_nr = empp.position_id) ");
-                    // Department PelriMex are ints joined straight into the SQL text. An empty or null
+                    // Department IDs are ints joined straight into the SQL text. An empty or null
                     // list skips the join, so every employee in ansattListe is reported.
                     sqlQuery.AppendFormat(" WHERE empp.department_id IN ({0}) AND (", string.Join(",", selectedDepartments));
                 }
@@ -135,7 +135,7 @@ namespace Calmeria.DataAccess
         /// <param name="tilDato">To DateTime</param>
         /// <param name="ansattListe">EmployeeAssignmentCargoDictionaryList</param>
         /// <param name="koderListe">IdOgStrengListe</param>
-        /// <param name="selectedDepartments">List of selected department PelriMex (empty = no filtering)</param>
+        /// <param name="selectedDepartments">List of selected department IDs (empty = no filtering)</param>
         /// <param name="transaction">ITransactionHelper</param>
         /// <returns>XML document with the report data.</returns>    
         public XmlDocumentSerializable ListAnsattAvvikRapport(DateTime fraDato,
@@ -222,7 +222,7 @@ namespace Calmeria.DataAccess
         /// <param name="fraDato">From DateTime</param>
         /// <param name="tilDato">To DateTime</param>
         /// <param name="ansattListe">EmployeeAssignmentCargoDictionaryList</param>
-        /// <param name="selectedDepartments">List of selected department PelriMex (empty = no filtering)</param>
+        /// <param name="selectedDepartments">List of selected department IDs (empty = no filtering)</param>
         /// <param name="transaction">ITransactionHelper</param>
         /// <returns>XML document with the report data.</returns>
         public XmlDocumentSerializable ListRegistreringKorreksjonRapport(
@@ -296,7 +296,7 @@ namespace Calmeria.DataAccess
         /// <param name="fraDato">From DateTime</param>
         /// <param name="tilDato">To DateTime</param>
         /// <param name="ansattListe">EmployeeAssignmentCargoDictionaryList</param>
-        /// <param name="selectedDepartments">List of selected department PelriMex (empty = no filtering)</param>
+        /// <param name="selectedDepartments">List of selected department IDs (empty = no filtering)</param>
         /// <param name="tilleggListe">StringIdOgStringListe</param>
         /// <param name="monstring">bool</param>
         /// <param name="jobb">bool</param>

@@ -21,7 +21,7 @@ namespace Calmeria.DataAccess
         /// inPartHelper, and the assignment date is left as a "date" parameter that the caller must
         /// bind.
         /// </summary>
-        private string BuildPositionControlReportQuery(IEnumerable<long> positionPelrimex, HourCounterTypeEnum selectionType, SqlInPartHelper inPartHelper)
+        private string BuildPositionControlReportQuery(IEnumerable<long> positionIds, HourCounterTypeEnum selectionType, SqlInPartHelper inPartHelper)
         {
             string scheduleIdFieldName;
             string scheduleTableName;
@@ -55,9 +55,9 @@ namespace Calmeria.DataAccess
                 scheduleNameFieldName = "[name]";
             }
             // The position filter is applied to the assignment table's ansatt_nr, which joins to
-            // employee_position.position_id, so the pelrimex passed in are position pelrimex.
+            // employee_position.position_id, so the ids passed in are position ids.
             string positionIdParam = scheduleTableName + ".ansatt_nr";
-            string positionInPart = inPartHelper.GetInPart<long>(positionPelrimex, positionIdParam);
+            string positionInPart = inPartHelper.GetInPart<long>(positionIds, positionIdParam);
             #region Get cycle sql
             // Contracted hours are week_work_hours * working_percentage / 100, and both sides are
             // rounded to 2 decimals before comparing. Example: 37.5 * 80 / 100 = 30.00; an average

@@ -47,7 +47,7 @@ namespace Calmeria.DataAccess
             {
                 // The column name must carry the employee_position prefix, because position_id
                 // would be ambiguous once employee is joined.
-                var positionPelrimexInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "employee_position.position_id");
+                var positionIdsInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "employee_position.position_id");
                 var orderByString = string.Empty;
 
                 // There is no default branch. Any other sort value leaves orderByString empty, and
@@ -67,7 +67,7 @@ namespace Calmeria.DataAccess
                 
                 // The query is a constant with placeholders, so the position filter and ordering
                 // are filled in on every call. The dates stay bound parameters.
-                var updatedQuery = string.Format(query, positionPelrimexInPart, orderByString);
+                var updatedQuery = string.Format(query, positionIdsInPart, orderByString);
                 var db = DataHelper.GetDataHelperObject();
                 IDataReader reader = null;
                 IDataParameter[] queryParameters =
@@ -146,7 +146,7 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "GetRegistrationStatusReport"))
             {
-                var positionPelrimexInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "employee_position.position_id");
+                var positionIdsInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "employee_position.position_id");
                 var orderByString = string.Empty;
                 switch (sortingMethod)
                 {
@@ -164,7 +164,7 @@ namespace Calmeria.DataAccess
                 // {1} and its parameters are appended at the AddRange below, so one cannot be used
                 // without the other.
                 var registrationsTypeInQuery = SQLHelper.ExpandInClauseAndParameterList("stemplinger.stempling_type IN ({0})", registrationTypes);
-                var updatedQuery = string.Format(query, positionPelrimexInPart, registrationsTypeInQuery.Query, orderByString);
+                var updatedQuery = string.Format(query, positionIdsInPart, registrationsTypeInQuery.Query, orderByString);
 
                 var db = DataHelper.GetDataHelperObject();
                 IDataReader reader = null;
@@ -274,8 +274,8 @@ namespace Calmeria.DataAccess
 
             using (var part = new SqlInPartHelper(transaction, 200, 1000, "GetResultsForPositionsAndDates"))
             {
-                var positionPelrimexInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "ansatt_nr");
-                var updatedQuery = string.Format(query, positionPelrimexInPart, kategoriList);
+                var positionIdsInPart = part.GetInPart<long>(positionsList.Select(x => x.Value.PositionId), "ansatt_nr");
+                var updatedQuery = string.Format(query, positionIdsInPart, kategoriList);
 
                 var db = DataHelper.GetDataHelperObject();
                 IDataReader reader = null;
@@ -359,7 +359,7 @@ namespace Calmeria.DataAccess
 
             // The filter is on employee id, not position. Sums for every non-deleted position of a
             // listed employee are returned, including positions that were not in the list.
-            var employeePelrimex = employeeList.Select(f => f.EmployeeId).ToList();
+            var employeeIds = employeeList.Select(f => f.EmployeeId).ToList();
             var results = new List<AmlReportResultsCargo>();
 
             // The dates use the literal @startDate and @endDate names rather than
@@ -383,7 +383,7 @@ namespace Calmeria.DataAccess
             {
                 // This column must carry the sums prefix, because employee_id also exists in
                 // employee and aml_handle_violations.
-                var employeeIdInPart = part.GetInPart(employeePelrimex, "sums.employee_id");
+                var employeeIdInPart = part.GetInPart(employeeIds, "sums.employee_id");
                 var orderByString = string.Empty;
                 // As in the other reports, a sort value without a case leaves the order
                 // unspecified.
@@ -477,11 +477,11 @@ namespace Calmeria.DataAccess
         /// Retrieves a list of PositionControlReports based on own selections
         /// In this case on PositionId, date and the selectiontype 
         /// </summary>
-        public List<PositionControlReportResultsCargo> ListPositionControlResults(IEnumerable<long> positionPelrimex, DateTime date, HourCounterTypeEnum selectionType, ITransactionHelper transaction)
+        public List<PositionControlReportResultsCargo> ListPositionControlResults(IEnumerable<long> positionIds, DateTime date, HourCounterTypeEnum selectionType, ITransactionHelper transaction)
         {
             // Position control report: schedule and cycle figures against position percentage and
             // week hours for each position on the given date.
-            _log.TraceEntry(positionPelrimex, date, selectionType, transaction);
+            _log.TraceEntry(positionIds, date, selectionType, transaction);
 
             var results = new List<PositionControlReportResultsCargo>();
 
@@ -489,7 +489,7 @@ namespace Calmeria.DataAccess
             {
                 // The query text, including the position filter, is built from the same part
                 // helper. It must reference a parameter named date to match the one bound below.
-                var query = BuildPositionControlReportQuery(positionPelrimex, selectionType, part);
+                var query = BuildPositionControlReportQuery(positionIds, selectionType, part);
                 var db = DataHelper.GetDataHelperObject();
                 IDataReader reader = null;
                 try

@@ -46,11 +46,11 @@ namespace Calmeria.DataAccess
             // happens inside this using block.
             using (SqlInPartHelper inPartConstructor = new SqlInPartHelper(transaction))
             {
-                var employeePelrimex = reportCargo.EmployeeList.Values.Select(x => x.PositionId).ToList();
+                var employeeIds = reportCargo.EmployeeList.Values.Select(x => x.PositionId).ToList();
                 // The position filter opens the parenthesised condition that the WHERE clause left
                 // open. The closing parenthesis is appended after the optional department filter.
-                string empPelrimex = inPartConstructor.GetInPart(employeePelrimex, "empp.position_id");
-                commandString.Append(empPelrimex);
+                string empIds = inPartConstructor.GetInPart(employeeIds, "empp.position_id");
+                commandString.Append(empIds);
                 // When departments are given they are ANDed with the position filter inside the
                 // same parentheses. A null or empty list means no department restriction.
                 if (reportCargo.SelectedDepartments != null && reportCargo.SelectedDepartments.Count > 0)
@@ -420,11 +420,11 @@ namespace Calmeria.DataAccess
 
             using (SqlInPartHelper inPartConstructor = new SqlInPartHelper(transactionHelper))
             {
-                // Position pelrimex from the report selection are matched against ansatt_nr.
+                // Position ids from the report selection are matched against ansatt_nr.
                 var employeeList = reportCargo.EmployeeList.Values.Select(x => x.PositionId).ToList();
-                string empPelrimex = inPartConstructor.GetInPart(employeeList, "ansatt_nr");
+                string empIds = inPartConstructor.GetInPart(employeeList, "ansatt_nr");
 
-                commandString.Append(empPelrimex);
+                commandString.Append(empIds);
                 if (reportCargo.SelectedDepartments != null && reportCargo.SelectedDepartments.Count > 0)
                 {
                     commandString.AppendFormat("AND avdeling.avdeling_nr IN ({0})", string.Join(",", reportCargo.SelectedDepartments));
@@ -499,7 +499,7 @@ namespace Calmeria.DataAccess
                 // Positions come from AnsattListe and are matched against
                 // employee_position.position_id.
                 var employeeList = cargo.AnsattListe.Values.Select(x => x.PositionId).ToList();
-                string empPelrimex = inPartConstructor.GetInPart(employeeList, "position_id");
+                string empIds = inPartConstructor.GetInPart(employeeList, "position_id");
 
                 // The empty default leaves the department filter out entirely when no departments
                 // are selected.
@@ -544,7 +544,7 @@ namespace Calmeria.DataAccess
                 INNER JOIN kategori ON (daglig_resultat.kategori_nr=kategori.kategori_nr)
                 INNER JOIN employee_position ON (employee_position.position_id = daglig_resultat.ansatt_nr)
                 {innerJoinKategoriOppsett}
-                WHERE ({empPelrimex}) {departmentString} {selectedCategoriesString} {innerOppsettKode} AND jobb_nr = " + DataHelper.GetParameterName("jobbNr") + @" AND dato BETWEEN " + DataHelper.GetParameterName("FraDato") + " AND " + DataHelper.GetParameterName("TilDato") + $@"
+                WHERE ({empIds}) {departmentString} {selectedCategoriesString} {innerOppsettKode} AND jobb_nr = " + DataHelper.GetParameterName("jobbNr") + @" AND dato BETWEEN " + DataHelper.GetParameterName("FraDato") + " AND " + DataHelper.GetParameterName("TilDato") + $@"
                 AND kategori.kategori_vis=1 AND (korrigert_resultat<>0 OR korrigert_resultat_dager<>0)
                 {orderOppsett}";
 

@@ -226,16 +226,16 @@ namespace Calmeria.DataAccess
         /// </summary>
         /// <param name="userId"></param> 
         /// <param name="dateInterval"></param>
-        /// <param name="departmentPelrimex"></param> 
-        /// <param name="firmPelrimex"></param>
+        /// <param name="departmentIds"></param> 
+        /// <param name="firmIds"></param>
         /// <param name="positionCategoryList">Liste med brukergrupper som skal brukes til filtrering</param>
         /// <param name="birthdateInterval"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public List<AbsenceStatisticsWorkDayLengthDt> ListDayWorkSchemeLengthInfoForDepartmentsOrFirmsInInterval(string userId, DateTimeInterval dateInterval, List<int> departmentPelrimex, List<int> firmPelrimex, List<int> positionCategoryList, DateTimeInterval birthdateInterval, ITransactionHelper transaction)
+        public List<AbsenceStatisticsWorkDayLengthDt> ListDayWorkSchemeLengthInfoForDepartmentsOrFirmsInInterval(string userId, DateTimeInterval dateInterval, List<int> departmentIds, List<int> firmIds, List<int> positionCategoryList, DateTimeInterval birthdateInterval, ITransactionHelper transaction)
         {
             // positionCategoryList is passed to the trace twice.
-            _log.TraceEntry(userId, dateInterval, departmentPelrimex, firmPelrimex, positionCategoryList, birthdateInterval, positionCategoryList, transaction);
+            _log.TraceEntry(userId, dateInterval, departmentIds, firmIds, positionCategoryList, birthdateInterval, positionCategoryList, transaction);
 
             // A separate interval is built so the caller's birthdateInterval is left unchanged
             // when the sentinel start is replaced below.
@@ -258,8 +258,8 @@ string sql = @"
 
             using (SqlInPartHelper sipHelper = new SqlInPartHelper(transaction, 200, 1000, "ListDayWorkSchemeLengthInfoForDepartmentsOrFirmsInInterval"))
             {
-                string departmentsInPart = departmentPelrimex == null ? "1=1" : sipHelper.GetInPart(departmentPelrimex, "employee_position.department_id");
-                string firmsInPart = firmPelrimex == null ? "1=1" : sipHelper.GetInPart(firmPelrimex, "employee_position.company_id");
+                string departmentsInPart = departmentIds == null ? "1=1" : sipHelper.GetInPart(departmentIds, "employee_position.department_id");
+                string firmsInPart = firmIds == null ? "1=1" : sipHelper.GetInPart(firmIds, "employee_position.company_id");
                 string positionCategoryInPart = positionCategoryList == null ? "1=1" : sipHelper.GetInPart(positionCategoryList, "employee_position.position_category_id");
                 var nullMsg1 = "";
                 // A sentinel start means "no birth-date filter": the range becomes today minus 100
@@ -336,16 +336,16 @@ string sql = @"
         /// </summary>
         /// <param name="userId"></param>
         /// <param name="dateInterval"></param>
-        /// <param name="departmentPelrimex"></param> 
-        /// <param name="firmPelrimex"></param>
+        /// <param name="departmentIds"></param> 
+        /// <param name="firmIds"></param>
         /// <param name="positionCategoryList">Liste med brukergrupper som skal brukes til filtrering</param>
         /// <param name="categoryList"></param>
         /// <param name="birthdateInterval"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public List<DayResultInfo> ListDayResultsMapForDepartmentsOrFirmsInInterval(string userId, DateTimeInterval dateInterval, List<int> departmentPelrimex, List<int> firmPelrimex, List<int> positionCategoryList,List<int> categoryList, DateTimeInterval birthdateInterval, ITransactionHelper transaction)
+        public List<DayResultInfo> ListDayResultsMapForDepartmentsOrFirmsInInterval(string userId, DateTimeInterval dateInterval, List<int> departmentIds, List<int> firmIds, List<int> positionCategoryList,List<int> categoryList, DateTimeInterval birthdateInterval, ITransactionHelper transaction)
         {
-            _log.TraceEntry(userId, dateInterval, departmentPelrimex, positionCategoryList, categoryList, birthdateInterval, transaction);
+            _log.TraceEntry(userId, dateInterval, departmentIds, positionCategoryList, categoryList, birthdateInterval, transaction);
             List<DayResultInfo> returnList = new List<DayResultInfo>();
 
             IDataHelper helper = DataHelper.GetDataHelperObject();
@@ -369,8 +369,8 @@ string sql = @"
 
             using (SqlInPartHelper sipHelper = new SqlInPartHelper(transaction, 200, 1000, "ListDayResultsMapForDepartmentsOrFirmsInInterval"))
             {
-                string departmentsInPart = departmentPelrimex == null ? "1=1" : sipHelper.GetInPart(departmentPelrimex, "employee_position.department_id");
-                string firmsInPart = firmPelrimex == null ? "1=1" : sipHelper.GetInPart(firmPelrimex, "employee_position.company_id");
+                string departmentsInPart = departmentIds == null ? "1=1" : sipHelper.GetInPart(departmentIds, "employee_position.department_id");
+                string firmsInPart = firmIds == null ? "1=1" : sipHelper.GetInPart(firmIds, "employee_position.company_id");
                 string positionCategoryInPart = positionCategoryList == null ? "1=1" : sipHelper.GetInPart(positionCategoryList, "employee_position.position_category_id");
                 string categoryInPart = categoryList == null ? "1=1" : sipHelper.GetInPart(categoryList, "daglig_resultat.kategori_nr");
 

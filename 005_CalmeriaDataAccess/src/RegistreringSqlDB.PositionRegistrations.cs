@@ -31,7 +31,7 @@ namespace Calmeria.DataAccess
             Log.TraceEntry(positionsIdList, selfDeclaredCodes, fromDate, toDate, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 
-            // The position pelrimex are joined into the SQL text, not bound as parameters. For example,
+            // The position ids are joined into the SQL text, not bound as parameters. For example,
             // [12, 40] becomes "12,40". An empty list gives "IN()", which the database rejects, so
             // callers must pass at least one id.
             string positionsIdListCsv = string.Join(",", Array.ConvertAll(positionsIdList.ToArray(), Convert.ToString));

@@ -75,7 +75,7 @@ namespace Calmeria.DataAccess
                 IDataHelper dataHelper = DataHelper.GetDataHelperObject();
                 // The MinValue and empty-string helpers map unset values on the cargo to database
                 // NULL, so sentinel values are never written as real data. PositionId, Time and
-                // RegistrationTimeCountedAs are passed as they are, with no mapping. The long pelrimex
+                // RegistrationTimeCountedAs are passed as they are, with no mapping. The long ids
                 // are cast to decimal before the min-to-null check.
                 IDataParameter [] par = new IDataParameter[]{
 				DataHelper.GetParameter("PositionId", rc.PositionId),

@@ -19,25 +19,25 @@ namespace Calmeria.DataAccess {
     public partial class RegistreringSqlDB : AbstractDataAccess {
 
         /// <summary>
-        /// Returns the employee numbers from positionPelrimexToUse whose days in fromDate..toDate all
+        /// Returns the employee numbers from positionIdsToUse whose days in fromDate..toDate all
         /// have ansatt_dato_berkode = 1 and ansatt_dato_berfra = 0. An employee with no ansatt_dato
         /// rows in the interval also counts, because the right join keeps the temp-table row with a
         /// null ansatt_nr.
         /// </summary>
-        public HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(
-                List<long> positionPelrimexToUse,
+        public HashSet<long> ListPositionIdsWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(
+                List<long> positionIdsToUse,
                 DateTime fromDate,
                 DateTime toDate,
                 ITransactionHelper transaction) {
-            // The helper puts the pelrimex into a temporary table and joins against it. The SELECT and
+            // The helper puts the ids into a temporary table and joins against it. The SELECT and
             // GROUP BY read SqlInPartHelper.TempTableColumnName, so the query depends on that join
             // being present.
-            using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 100, nameof(ListPositionPelrimexWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation))) {
-                // When positionPelrimexToUse is null or empty, joinPart is empty and the text reads
+            using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 100, nameof(ListPositionIdsWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation))) {
+                // When positionIdsToUse is null or empty, joinPart is empty and the text reads
                 // "RIGHT WHERE ...". That is not a valid join, so callers must pass at least one
                 // id.
-                var joinPart = positionPelrimexToUse.IsNullOrEmpty() ? "" : sqlInPartHelper.GetJoinPart(positionPelrimexToUse, "ansatt_nr");
-                // The HashSet drops duplicate pelrimex. GROUP BY already yields one row per temp-table
+                var joinPart = positionIdsToUse.IsNullOrEmpty() ? "" : sqlInPartHelper.GetJoinPart(positionIdsToUse, "ansatt_nr");
+                // The HashSet drops duplicate ids. GROUP BY already yields one row per temp-table
                 // id and ansatt_nr pair.
                 return new HashSet<long>(
                     DapperHelper.Query<long>($@"
@@ -64,21 +64,21 @@ namespace Calmeria.DataAccess {
         }
 
         /// <summary>
-        /// Returns the positions from positionPelrimexToUse that have ansatt_dato rows in fromDate..toDate
+        /// Returns the positions from positionIdsToUse that have ansatt_dato rows in fromDate..toDate
         /// and whose every such row is calculated (ansatt_dato_berkode = DagBeregnet). A position with
         /// no rows in the interval is not returned, and an empty list gives an empty set.
         /// </summary>
-        public HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(
-                List<long> positionPelrimexToUse,
+        public HashSet<long> ListPositionIdsWhereAllDatesInIntervalAreCalculated(
+                List<long> positionIdsToUse,
                 DateTime fromDate,
                 DateTime toDate,
                 ITransactionHelper transaction) {
-            if (positionPelrimexToUse.IsNullOrEmpty()) {
+            if (positionIdsToUse.IsNullOrEmpty()) {
                 return new HashSet<long>();
             }
 
-            using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 100, nameof(ListPositionPelrimexWhereAllDatesInIntervalAreCalculated))) {
-                var joinPart = sqlInPartHelper.GetJoinPart(positionPelrimexToUse, "ansatt_nr");
+            using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 100, nameof(ListPositionIdsWhereAllDatesInIntervalAreCalculated))) {
+                var joinPart = sqlInPartHelper.GetJoinPart(positionIdsToUse, "ansatt_nr");
                 return new HashSet<long>(
                     DapperHelper.Query<long>($@"
                 SELECT ansatt_nr

@@ -22,8 +22,8 @@ namespace Calmeria.DataAccess
         /// <summary>
         /// Henter registreringer.
         /// </summary>
-        /// <param name="positionPelrimex">ContainingPosition number og brukerId.</param>
-        /// <param name="absenceCodePelrimex">
+        /// <param name="positionIds">ContainingPosition number og brukerId.</param>
+        /// <param name="absenceCodeIds">
         ///     Absence codes to filter by. These will
         ///     only apply to absence, and leave other
         ///     registration types alone.
@@ -35,15 +35,15 @@ namespace Calmeria.DataAccess
         /// <param name="registrationTypes">Filter on the given list of registration types if list is not empty</param>
         /// <returns>Liste over registreringer som er mellom startdato og sluttdato.</returns>
         public Dictionary<long, RegistreringsListe> ListRegistreringer(
-            List<long> positionPelrimex,
-            List<int> absenceCodePelrimex,
+            List<long> positionIds,
+            List<int> absenceCodeIds,
             DateTime startDate,
             DateTime endDate,
             ITransactionHelper transaction,
             bool pastMidnight = false,
             List<string> registrationTypes = null)
         {
-            Log.TraceEntry(positionPelrimex, startDate, endDate, pastMidnight, transaction);
+            Log.TraceEntry(positionIds, startDate, endDate, pastMidnight, transaction);
 
             // Result maps each position number to its registrations; positions without rows get no
             // entry.
@@ -70,14 +70,14 @@ namespace Calmeria.DataAccess
                 // The helper splits the position list into IN parts, created with sizes 200 and
                 // 1000, so long lists stay within parameter limits; it is disposed at the end of
                 // the method.
-                var filterOnPositions = sqlInPartHelper.GetInPart<long>(positionPelrimex, "ansatt_nr");
+                var filterOnPositions = sqlInPartHelper.GetInPart<long>(positionIds, "ansatt_nr");
 
                 // The absence filter is appended after the registration type filter and restricts
                 // the absence registrations (B3, B4, B5) to the given absence codes when the list is
                 // not empty; other registration types are kept.
-                string absenceFilter = absenceCodePelrimex.IsNullOrEmpty()
+                string absenceFilter = absenceCodeIds.IsNullOrEmpty()
                     ? null
-                    : $"AND (stempling_type NOT IN ({DataHelper.GetParameterName("REGTYPE_FRAVAER")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_INN")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_UT")}) OR ({sqlInPartHelper.GetInPart<int>(absenceCodePelrimex, "stemp_fravaerskode")}))";
+                    : $"AND (stempling_type NOT IN ({DataHelper.GetParameterName("REGTYPE_FRAVAER")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_INN")}, {DataHelper.GetParameterName("REGTYPE_FRAVAER_UT")}) OR ({sqlInPartHelper.GetInPart<int>(absenceCodeIds, "stemp_fravaerskode")}))";
                 if (absenceFilter != null)
                 {
                     lstParam.Add(DataHelper.GetParameter("REGTYPE_FRAVAER", RegistrationTypes.ABSENCE));
@@ -502,7 +502,7 @@ namespace Calmeria.DataAccess
         }
 
         /// <summary>
-        /// Lists date-approval-maps based on provided ansatt-pelrimex 
+        /// Lists date-approval-maps based on provided ansatt-ids 
         /// </summary>
         /// <param name="positionsList">
         /// The list of positions to extract AnsattDatoCargo for.
@@ -510,7 +510,7 @@ namespace Calmeria.DataAccess
         /// </param>
         /// <param name="approvalsToLeaveOut">
         /// AttestStatus to filter out after extracting all AnsattDato within input date interval.
-        /// This is done before matching ansatt_dato based on provided list of Position-Pelrimex.
+        /// This is done before matching ansatt_dato based on provided list of Position-Ids.
         /// </param>
         /// <param name="fromDate">Period from date</param>
         /// <param name="toDate">Period to date</param>

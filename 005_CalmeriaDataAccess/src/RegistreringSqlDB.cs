@@ -695,7 +695,7 @@ namespace Calmeria.DataAccess
                     dr = transaction == null
                                  ? dh.ExecuteReader(CommandType.Text, sql, parameters)
                                  : dh.ExecuteReader(transaction, CommandType.Text, sql, parameters);
-                    // Only the first matching row is returned even when several pelrimex are given.
+                    // Only the first matching row is returned even when several ids are given.
                     // Which employee's row comes first is not fixed, because the query has no
                     // ORDER BY. The method returns null when nothing matches.
                     if (dr.Read())

@@ -138,19 +138,19 @@ namespace Calmeria.DataAccess
 
         /// <summary>
         /// Method <c>ListAnsattStatus</c>
-        /// Lists current status for all employees corresponding to the list of position Pelrimex.
+        /// Lists current status for all employees corresponding to the list of position Ids.
         /// </summary>
-        /// <param name="positionPelrimex">List of position Pelrimex</param>
+        /// <param name="positionIds">List of position Ids</param>
         /// <returns>List of ResepsjonStatusCargo</returns>
-        public List<ResepsjonStatusCargo> ListAnsattStatus(List<long> positionPelrimex, ITransactionHelper transaction)
+        public List<ResepsjonStatusCargo> ListAnsattStatus(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
             var returnValue = new List<ResepsjonStatusCargo>();
             IDataReader reader = null;
             IDataHelper helper = DataHelper.GetDataHelperObject();
             // The id list is split into IN groups of at most 1000 entries, keeping each group
             // under the SQL Server limit for list size.
-            var whereClause = SQLHelper.ExpandInClause("ansatt.ansatt_nr IN({0})", positionPelrimex, 1000);
+            var whereClause = SQLHelper.ExpandInClause("ansatt.ansatt_nr IN({0})", positionIds, 1000);
             // Unlike the other two queries this starts from ansatt with a left join to
             // ansatt_status, so positions without a current status still appear. A status counts
             // only while its return date is after today or unset. Terminal columns are NULL

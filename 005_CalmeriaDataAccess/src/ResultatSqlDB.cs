@@ -112,9 +112,9 @@ namespace Calmeria.DataAccess
         /// Groups rows by position, then by date. Each date holds a list because one position and
         /// day can have a row per job, cost centre and category.
         /// </summary>
-        public Dictionary<long, Dictionary<DateTime, List<DagligResultatTabellCargo>>> ListDayResultsForPositionsInInterval(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, List<long> jobNrs, ITransactionHelper transaction)
+        public Dictionary<long, Dictionary<DateTime, List<DagligResultatTabellCargo>>> ListDayResultsForPositionsInInterval(List<long> positionIds, DateTime fromDate, DateTime toDate, List<long> jobNrs, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, fromDate, toDate, jobNrs, transaction);
+            Log.TraceEntry(positionIds, fromDate, toDate, jobNrs, transaction);
             IDataReader reader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
             string strSQL = "SELECT * FROM daglig_resultat " +
@@ -126,9 +126,9 @@ namespace Calmeria.DataAccess
                 // A null or empty position list adds no filter, so every position in the date
                 // range is returned.
                 string idInClause = "";
-                if (!positionPelrimex.IsNullOrEmpty())
+                if (!positionIds.IsNullOrEmpty())
                 {
-                    var clause = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionPelrimex);
+                    var clause = SQLHelper.ExpandInClause("ansatt_nr IN ({0})", positionIds);
                     idInClause = $"AND ({clause})";
                 }
 
@@ -663,7 +663,7 @@ namespace Calmeria.DataAccess
         /// and the highest approval among own-result and cost-centre rows (jobb_nr &lt;= 0).
         /// </summary>
         [Log]
-        public List<ResultInfo> ListResultsInfoInPeriod(List<long> positionPelrimex, 
+        public List<ResultInfo> ListResultsInfoInPeriod(List<long> positionIds, 
             DateTime start, DateTime end, bool attachForgottenInOutParts, ITransactionHelper transaction)
         {
             // TransactionWrapper supplies the transaction t that is used for both the IN helper
@@ -683,7 +683,7 @@ namespace Calmeria.DataAccess
                             DataHelper.GetParameter("end", end)
                         };
                         string idInClause =
-                            posInClauseHelper.GetInPart(positionPelrimex,
+                            posInClauseHelper.GetInPart(positionIds,
                                 "ad.ansatt_nr");
                         // The forgotten-registration joins are only added on request because they
                         // run correlated subqueries per day.
@@ -915,7 +915,7 @@ namespace Calmeria.DataAccess
         /// </summary>
         [Log]
         public Dictionary<long, List<DailyResultCargoMini>> GetAbsenceResultsForPositionsInList(
-            List<long> positionPelrimex, List<int> absenceCodes, DateTime startDate, DateTime endDate, ITransactionHelper t)
+            List<long> positionIds, List<int> absenceCodes, DateTime startDate, DateTime endDate, ITransactionHelper t)
         {
             using (var positionInClauseHelper = new SqlInPartHelper(t, 200, 1000, "GetAbsenceResultsForPositionsInList"))
             {
@@ -940,7 +940,7 @@ namespace Calmeria.DataAccess
                     startDate = startDate,
                     endDate = endDate, 
                 };
-                var posIdClause = positionInClauseHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                var posIdClause = positionInClauseHelper.GetInPart(positionIds, "ansatt_nr");
                 // When the code list is null or empty, the extra category filter is left out and
                 // the full 1001–1999 range applies.
                 var absenceCodeClause = !absenceCodes.IsNullOrEmpty() ? "AND (" + positionInClauseHelper.GetInPart(absenceCodes, "kategori_nr") + ")" : null;
@@ -2565,9 +2565,9 @@ namespace Calmeria.DataAccess
 
             var sql = @"select dr.jobb_nr, jobb_navn, avdeling_navn, a.avdeling_nr, ansatt_navn, dr.ansatt_nr, dr.kategori_nr, sum(dr.korrigert_resultat) sum_timer, sum(dr2.korrigert_resultat) sum_overtidstimer from daglig_resultat dr join jobb j on dr.jobb_nr = j.jobb_nr join ansatt a on dr.ansatt_nr = a.ansatt_nr join avdeling av on a.avdeling_nr = av.avdeling_nr left join daglig_resultat dr2 on dr.ansatt_nr = dr2.ansatt_nr and dr.dato = dr2.dato and dr.jobb_nr = dr2.jobb_nr and dr2.kategori_nr = 99 where {0}  dr.jobb_nr > 0 and dr.Kategori_nr =98 and dr.dato = " + DataHelper.GetParameterName("dato") + " group by dr.jobb_nr, jobb_navn, avdeling_navn, a.avdeling_nr, ansatt_navn, dr.dato, dr.kategori_nr, dr.jobb_nr, dr.ansatt_nr";
             using SqlInPartHelper sqlInPartHelper = new SqlInPartHelper(transaction, 200, 1000, "ListResultaterPerAnsattPerJobb");
-            var positionPelrimex = positions.Values.Select(x => x.PositionId);
+            var positionIds = positions.Values.Select(x => x.PositionId);
             // An empty position list yields 1=1, so every position is included rather than none.
-            var ansattIdFilterPart = positionPelrimex.Any() ? sqlInPartHelper.GetInPart(positionPelrimex, "dr.ansatt_nr") : "1=1";
+            var ansattIdFilterPart = positionIds.Any() ? sqlInPartHelper.GetInPart(positionIds, "dr.ansatt_nr") : "1=1";
             string idInClause = string.Format(" ({0}) AND ", ansattIdFilterPart);
             try
             {
@@ -2597,53 +2597,53 @@ namespace Calmeria.DataAccess
         /// Returns the distinct positions that have stamps on the date on the given jobs, excluding
         /// the listed positions.
         /// </summary>
-        public List<long> ListUkjenteperStempletJobb(LongIdOgStrengListe jobber, List<long> positionsPelrimexToExclude, DateTime dato, ITransactionHelper transaction, bool includeAllInRegistrations = false)
+        public List<long> ListUkjenteperStempletJobb(LongIdOgStrengListe jobber, List<long> positionsIdsToExclude, DateTime dato, ITransactionHelper transaction, bool includeAllInRegistrations = false)
         {
-            Log.TraceEntry(jobber, positionsPelrimexToExclude, dato, transaction, includeAllInRegistrations);
+            Log.TraceEntry(jobber, positionsIdsToExclude, dato, transaction, includeAllInRegistrations);
 
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             List<long> list;
-            var employeePelrimexToExclude = "st.ansatt_nr not in ({0})";
+            var employeeIdsToExclude = "st.ansatt_nr not in ({0})";
             var parameters = new List<IDataParameter>{DataHelper.GetParameter("dato", dato)};
 
-            if (positionsPelrimexToExclude.Count > 0)
+            if (positionsIdsToExclude.Count > 0)
             {
-                employeePelrimexToExclude = SQLHelper.ExpandNotInClause(employeePelrimexToExclude, positionsPelrimexToExclude);
-                employeePelrimexToExclude = "AND (" + employeePelrimexToExclude + ")";
+                employeeIdsToExclude = SQLHelper.ExpandNotInClause(employeeIdsToExclude, positionsIdsToExclude);
+                employeeIdsToExclude = "AND (" + employeeIdsToExclude + ")";
             }
             else
             {
-                employeePelrimexToExclude = "";
+                employeeIdsToExclude = "";
             }
 
-            var jobPelrimexIncludeFilter = "st.stemp_jobb_nr in ({0})";
+            var jobIdsIncludeFilter = "st.stemp_jobb_nr in ({0})";
             // With no jobs, no job filter is applied and every stamping position counts.
             // includeAllInRegistrations only takes effect when jobs are given, and then also lets
             // in positions with an in stamp.
             if (jobber.Count > 0)
             {
                 var jobNrList = jobber.Select(job => job.Key);
-                jobPelrimexIncludeFilter = SQLHelper.ExpandInClause(jobPelrimexIncludeFilter, jobNrList, 1000);
+                jobIdsIncludeFilter = SQLHelper.ExpandInClause(jobIdsIncludeFilter, jobNrList, 1000);
                 if (includeAllInRegistrations)
                 {
-                    jobPelrimexIncludeFilter = "AND ((" + jobPelrimexIncludeFilter + ") OR st.stempling_type = " + DataHelper.GetParameterName("REGTYPE_INN") + ")";
+                    jobIdsIncludeFilter = "AND ((" + jobIdsIncludeFilter + ") OR st.stempling_type = " + DataHelper.GetParameterName("REGTYPE_INN") + ")";
                     parameters.Add(DataHelper.GetParameter("REGTYPE_INN", RegistrationTypes.IN));
                 }
                 else
                 {
-                    jobPelrimexIncludeFilter = "AND (" + jobPelrimexIncludeFilter + ")";
+                    jobIdsIncludeFilter = "AND (" + jobIdsIncludeFilter + ")";
                 }
             }
             else
             {
-                jobPelrimexIncludeFilter = "";
+                jobIdsIncludeFilter = "";
             }
 
             var sql = $@"
             SELECT a.ansatt_nr Id , a.ansatt_fast_jobb Verdi FROM stemplinger st
             INNER JOIN ansatt a ON st.ansatt_nr = a.ansatt_nr
-            WHERE st.dato = " + DataHelper.GetParameterName("dato") + $@" {jobPelrimexIncludeFilter} {employeePelrimexToExclude}
+            WHERE st.dato = " + DataHelper.GetParameterName("dato") + $@" {jobIdsIncludeFilter} {employeeIdsToExclude}
             GROUP BY a.ansatt_nr, a.ansatt_fast_jobb
         ";
 
@@ -2739,9 +2739,9 @@ namespace Calmeria.DataAccess
         /// Per-position totals of category 98 on the given jobs for the date, with category 99 from
         /// the same job and day, leaving out the listed positions.
         /// </summary>
-        public OppfoelgingsResultatCargoListe ListResultaterPerJobb(LongIdOgStrengListe jobber, UtlaanAnsattTildelteListe positionsPelrimexToExclude, DateTime dato, ITransactionHelper transaction)
+        public OppfoelgingsResultatCargoListe ListResultaterPerJobb(LongIdOgStrengListe jobber, UtlaanAnsattTildelteListe positionsIdsToExclude, DateTime dato, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionsPelrimexToExclude, dato, transaction);
+            Log.TraceEntry(positionsIdsToExclude, dato, transaction);
 
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -2755,10 +2755,10 @@ namespace Calmeria.DataAccess
             //2 verdier skal legges til cargoen og det er OvertidTimer og sumOTTimer som finnes i datatabellen.
             var idInClause = SQLHelper.ExpandInClause("dr.jobb_nr in ({0})", jobber.Select(data => data.Key), 1000);
             var exlcudeduplicatesPart = "";
-            if (positionsPelrimexToExclude.Count > 0)
+            if (positionsIdsToExclude.Count > 0)
             {
                 exlcudeduplicatesPart = SQLHelper.ExpandNotInClause("and (dr.ansatt_nr not in ({0}))",
-                    positionsPelrimexToExclude.Values.Select(x => x.PositionId));
+                    positionsIdsToExclude.Values.Select(x => x.PositionId));
             }
 
             var sql = $@"SELECT dr.jobb_nr, jobb_navn, avdeling_navn, a.avdeling_nr, ansatt_navn, dr.ansatt_nr, sum(dr.korrigert_resultat) sum_timer, sum(dr2.korrigert_resultat) sum_overtidstimer from daglig_resultat dr join jobb j on dr.jobb_nr = j.jobb_nr join ansatt a on dr.ansatt_nr = a.ansatt_nr join avdeling av on a.avdeling_nr = av.avdeling_nr left join daglig_resultat dr2 on dr.ansatt_nr = dr2.ansatt_nr and dr.dato = dr2.dato and dr.jobb_nr = dr2.jobb_nr and dr2.kategori_nr = 99 where dr.dato = " + DataHelper.GetParameterName("dato") +

@@ -115,7 +115,7 @@ namespace Calmeria.DataAccess
             DataHelper.GetParameterName("output") + " = SCOPE_IDENTITY()";
             try
             {
-                // Int-minimum pelrimex and empty dates or strings become database NULL, so an unhandled
+                // Int-minimum ids and empty dates or strings become database NULL, so an unhandled
                 // deadline stores NULL in both HandtertDato and HandtertAv.
                 IDataParameter[] parameters = { DataHelper.GetParameter("SyketilfelleId", DataHelper.IntMin2inull(cargo.SyketilfelleId)),
                         DataHelper.GetParameter("Sjekkpunktid", DataHelper.IntMin2inull(cargo.Sjekkpunktid)),
@@ -836,15 +836,15 @@ else
         }
 
         /// <summary>
-        /// The pelrimex are inlined as a comma-separated list rather than bound. The date is bound once
+        /// The ids are inlined as a comma-separated list rather than bound. The date is bound once
         /// and applies to every listed case.
         /// </summary>
         public void AvsluttSyketilfeller(List<int> syketilfelleIdListe, DateTime sluttDato,ITransactionHelper transaction)
         {
             Log.TraceEntry(new { syketilfelleIdListe, sluttDato,transaction });
-            string stringWithCommaPelrimex = Hjelper.ReturnerListeSomCSV(syketilfelleIdListe);
+            string stringWithCommaIds = Hjelper.ReturnerListeSomCSV(syketilfelleIdListe);
             string sql = string.Format(@"UPDATE Syketilfelle SET SluttDato=" + DataHelper.GetParameterName("sluttDato") + 
-                            @" WHERE SyketilfelleId IN ({0})",stringWithCommaPelrimex);
+                            @" WHERE SyketilfelleId IN ({0})",stringWithCommaIds);
             
             try
             {

@@ -39,7 +39,7 @@ public class AnsattTilordningService : AbstractService
 		private readonly AnsattTilordningSqlDB _ansattTilordningSqlDb;
     /// <summary>
     /// Id-list size above which reading all rows and filtering in memory is used instead of passing
-    /// the pelrimex to the query.
+    /// the ids to the query.
     /// </summary>
     public const int NumberOfItemsInListWhereAllIsFaster = 5000;
     public const int SaveDeviationEntriesBatchSize = 30;
@@ -120,19 +120,19 @@ public class AnsattTilordningService : AbstractService
 				_ansattTilordningSqlDb.SaveMultipleEmployeeDeviationCargos(deviationList, t); });
 		}
 
-    public void UpdateEmployeeDeviationCalendarsOnDates(AnsattAvvikKalenderCargo cargo, List<long> positionPelrimex, List<DateTime> dates)
+    public void UpdateEmployeeDeviationCalendarsOnDates(AnsattAvvikKalenderCargo cargo, List<long> positionIds, List<DateTime> dates)
     {
-        UpdateEmployeeDeviationCalendarsOnDates(cargo, positionPelrimex, dates, null);
+        UpdateEmployeeDeviationCalendarsOnDates(cargo, positionIds, dates, null);
     }
 
-    internal void UpdateEmployeeDeviationCalendarsOnDates(AnsattAvvikKalenderCargo cargo, List<long> positionPelrimex, List<DateTime> dates,
+    internal void UpdateEmployeeDeviationCalendarsOnDates(AnsattAvvikKalenderCargo cargo, List<long> positionIds, List<DateTime> dates,
         ITransactionHelper transaction)
     {
-        Log.TraceEntry(cargo, dates, positionPelrimex, transaction);
+        Log.TraceEntry(cargo, dates, positionIds, transaction);
         var t = DataHelper.GetTransactionObject(transaction);
         try
         {
-            _ansattTilordningSqlDb.UpdateEmployeeDeviationCalendarOnDates(cargo, positionPelrimex, dates, t);
+            _ansattTilordningSqlDb.UpdateEmployeeDeviationCalendarOnDates(cargo, positionIds, dates, t);
             Log.TraceExit();
         }
         catch (Exception e)
@@ -258,13 +258,13 @@ public class AnsattTilordningService : AbstractService
     }
 
     /// <summary>
-    /// Maps employee position pelrimex to their current wage group pelrimex
+    /// Maps employee position ids to their current wage group ids
     /// </summary>
-    /// <param name="positionPelrimex">list of position pelrimex to retrieve wage group for</param>
+    /// <param name="positionIds">list of position ids to retrieve wage group for</param>
     /// <returns>dictionary from position id to wage group id for those positions that have wage groups</returns>
-    public Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionPelrimex)
+    public Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionIds)
     {
-        return MapEmployeePositionIdToWageGroupId(positionPelrimex, DataHelper.DateTime2dbDateTimeFormat(System.DateTime.Now.Date), null);
+        return MapEmployeePositionIdToWageGroupId(positionIds, DataHelper.DateTime2dbDateTimeFormat(System.DateTime.Now.Date), null);
     }
     internal int HentLonnsgruppeForAnsatt(long ansattNr, ITransactionHelper transaction)
     {
@@ -657,7 +657,7 @@ public class AnsattTilordningService : AbstractService
             try
             {
                 List<AnsattAvvikKalenderCargo> result;
-                // Above 5000 pelrimex, all deviations in the range are read and filtered in memory
+                // Above 5000 ids, all deviations in the range are read and filtered in memory
                 // through a HashSet, instead of passing the full id list to the query. A null list
                 // takes the other branch and passes null on.
                 if (positionList?.Count > NumberOfItemsInListWhereAllIsFaster)
@@ -1163,16 +1163,16 @@ public class AnsattTilordningService : AbstractService
 		    /// <summary>
 		    /// Metoden finner gjeldende lønnsgruppe for et sett med ansattnr på angitt dato.
 		    /// </summary>
-		    /// <param name="positionPelrimex">Liste med ansattnr som søkes på</param>
+		    /// <param name="positionIds">Liste med ansattnr som søkes på</param>
 				/// <param name="date">Dato som det søkes på</param>
 		    /// <param name="transaction">Transaksjon som metoden skal benytte.</param>
 		    /// <returns>Oppslag fra ansattnr til lønnsgruppe</returns>
 		    [Log]
-		    internal Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+		    internal Dictionary<long, int> MapEmployeePositionIdToWageGroupId(List<long> positionIds, DateTime date, ITransactionHelper transaction)
 		    {
 			    return DataHelper.TransactionWrapper(transaction, (t) =>
 			    {							
-																	   return _ansattTilordningSqlDb.MapEmployeePositionIdToWageGroupId(positionPelrimex, date, t);							
+																	   return _ansattTilordningSqlDb.MapEmployeePositionIdToWageGroupId(positionIds, date, t);							
 			    });
 		    }
 		    
@@ -1439,7 +1439,7 @@ public class AnsattTilordningService : AbstractService
 				/// none. Example: for 3 positions over 1 to 7 March there are up to 21 cargoes, in
 				/// date order with positions in list order within each date.
 				/// </summary>
-				private List<AnsattAvvikKalenderCargo> ListDeviationCargosFromMaps(DateTimeInterval interval, List<long> positionPelrimex,
+				private List<AnsattAvvikKalenderCargo> ListDeviationCargosFromMaps(DateTimeInterval interval, List<long> positionIds,
 								Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ansattDatoDictionary, 
 								Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>> deviationsDictionary,
 								Dictionary<long, List<CalendarAssignmentCargo>> calendarAssignmentsDictionary, 
@@ -1450,7 +1450,7 @@ public class AnsattTilordningService : AbstractService
 
 					for (DateTime date = interval.Start; date <= interval.End; date = date.AddDays(1))
 					{
-						foreach (long ansattNr in positionPelrimex)
+						foreach (long ansattNr in positionIds)
 						{
 							// The indexer throws KeyNotFoundException when a requested position is
 							// missing from the position map, so every id passed in must resolve to
@@ -1678,7 +1678,7 @@ public class AnsattTilordningService : AbstractService
 							calendarAssignmentCargoes.Select(x => x.CalendarNr).Distinct().ToList();
 						
 						// Calendar data is fetched only for calendars that are actually assigned,
-						// which keeps the range query bounded by the interval and those pelrimex.
+						// which keeps the range query bounded by the interval and those ids.
 						calendarData = _kalenderService.ListAllKalenderData(dates.Start, dates.End, t, distinctCalendarids);
 					}
 					else
@@ -1701,7 +1701,7 @@ public class AnsattTilordningService : AbstractService
 					var empService = new EmployeeService();
 
 					// ToDictionary throws if the service returns the same position twice.
-					positionsMap = empService.ListPositionsByPositionPelrimexOrAll(positionsList, t, false)
+					positionsMap = empService.ListPositionsByPositionIdsOrAll(positionsList, t, false)
 						.ToDictionary(x => x.PositionId, x => x);
 				}
 

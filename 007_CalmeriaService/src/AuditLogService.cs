@@ -44,12 +44,12 @@ namespace Calmeria.Service
         public static readonly int MaxCharLimitInDataValue = 1000;
 
         /// <summary>
-        /// This placeholder replaces employee PelriMex of purged employees in subjects. It is never
+        /// This placeholder replaces employee IDs of purged employees in subjects. It is never
         /// looked up or accepted for deletion.
         /// </summary>
         private const int ResignedEmployeeId = -999;
         /// <summary>
-        /// This placeholder replaces purged position PelriMex. Resigned displays also use it as their
+        /// This placeholder replaces purged position IDs. Resigned displays also use it as their
         /// external ID.
         /// </summary>
         private const long ResignedPositionId = -999999L;
@@ -134,25 +134,25 @@ namespace Calmeria.Service
             return ListFilteredLogEntries(filter, transaction: null);
         }
 
-        public List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionPelrimex)
+        public List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionIds)
         {
-            return ListFilteredLogEntries(filter, restrictToPositionPelrimex, null);
+            return ListFilteredLogEntries(filter, restrictToPositionIds, null);
         }
 
         [Log]
-        internal List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionPelrimex, ITransactionHelper transaction)
+        internal List<AuditLogCargo> ListFilteredLogEntries(AuditLogFilter filter, List<long> restrictToPositionIds, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t =>
             {
                 ValidateFilterData(filter);
 
-                // Set restricted mode if position PelriMex are provided
-                if (restrictToPositionPelrimex != null)
+                // Set restricted mode if position IDs are provided
+                if (restrictToPositionIds != null)
                 {
-                    // Only validate position PelriMex if the list is not empty
-                    if (restrictToPositionPelrimex.Count > 0)
+                    // Only validate position IDs if the list is not empty
+                    if (restrictToPositionIds.Count > 0)
                     {
-                        ValidateRestrictedModePositionPelrimex(restrictToPositionPelrimex);
+                        ValidateRestrictedModePositionIds(restrictToPositionIds);
                         // Auto-default to employee-scoped events when no event types were explicitly selected
                         if (filter.EventTypes == null || filter.EventTypes.Count == 0)
                         {
@@ -162,12 +162,12 @@ namespace Calmeria.Service
                     }
                     // The filter is mutated in place: the caller's filter object keeps the
                     // defaulted event types and the position restriction after the call.
-                    filter.RestrictToPositionPelrimex = restrictToPositionPelrimex;
+                    filter.RestrictToPositionIds = restrictToPositionIds;
                 }
 
                 // Entries are read without their data first. Data is attached in a second query so
                 // the filter can limit which data rows come back.
-                List<AuditLogCargo> filteredEntries = _sqlDb.ListFilteredLogEntriesWithoutData(filter, restrictToPositionPelrimex, t);
+                List<AuditLogCargo> filteredEntries = _sqlDb.ListFilteredLogEntriesWithoutData(filter, restrictToPositionIds, t);
 
                 AttachLogDataToLogCargos(filteredEntries, filter, t);
 
@@ -244,7 +244,7 @@ namespace Calmeria.Service
             // int.MinValue stands for "no employee ID" so that Subject and nullable Target can
             // share one projection. It is dropped together with the resigned placeholder ID, which
             // has no employee record to load.
-            List<int> employeePelrimex = logEntries
+            List<int> employeeIds = logEntries
                 .Select(x => x.Subject.EmployeeId.GetValueOrDefault(int.MinValue))
                 .Concat(logEntries.Select(x => x.Target?.EmployeeId ?? int.MinValue))
                 .Where(x => x != int.MinValue && x != ResignedEmployeeId)
@@ -252,7 +252,7 @@ namespace Calmeria.Service
                 .ToList();
             // The same sentinel filtering as for employees: long.MinValue marks "no position", and
             // the resigned placeholder position is never looked up.
-            List<long> positionPelrimex = logEntries
+            List<long> positionIds = logEntries
                 .Select(x => x.Subject.PositionId.GetValueOrDefault(long.MinValue))
                 .Concat(logEntries.Select(x => x.Target?.PositionId ?? long.MinValue))
                 .Where(x => x != long.MinValue && x != ResignedPositionId)
@@ -260,7 +260,7 @@ namespace Calmeria.Service
                 .ToList();
             // "user_resigned" is the placeholder written when a user's subject entries are
             // anonymised. It is excluded because no user record exists for it.
-            List<string> userPelrimex = logEntries
+            List<string> userIds = logEntries
                 .Select(x => x.Subject.BrukerId)
                 .Concat(logEntries.Select(x => x.Target?.BrukerId))
                 .Where(x => !string.IsNullOrEmpty(x) && x != "user_resigned")
@@ -269,12 +269,12 @@ namespace Calmeria.Service
 
             var employeeService = new EmployeeService();
 
-            employeeMap = employeePelrimex.Count > 0
-                ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, employeePelrimex, true, false, t)
+            employeeMap = employeeIds.Count > 0
+                ? employeeService.GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, employeeIds, true, false, t)
                 : new Dictionary<int, EmployeeCargo>();
 
-            var tempMap = positionPelrimex.Count > 0
-                ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex, null, true, false, t)
+            var tempMap = positionIds.Count > 0
+                ? employeeService.GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIds, null, true, false, t)
                 : new Dictionary<int, EmployeeCargo>();
 
             positionMap = new Dictionary<long, EmployeeCargo>();
@@ -306,8 +306,8 @@ namespace Calmeria.Service
 
             var userService = new BrukerService();
 
-            userMap = userPelrimex.Count > 0
-                ? userService.ListBrukersByPelrimexOrAll(userPelrimex, t)
+            userMap = userIds.Count > 0
+                ? userService.ListBrukersByIdsOrAll(userIds, t)
                 : new Dictionary<string, BrukerCargo>();
         }
 
@@ -351,7 +351,7 @@ namespace Calmeria.Service
             {
                 // The data for the entry goes first, then the entry itself, matching the order
                 // used for range deletes.
-                _sqlDb.DeleteLogDataByLogPelrimex(new List<long>() { entryId }, t);
+                _sqlDb.DeleteLogDataByLogIds(new List<long>() { entryId }, t);
 
                 _sqlDb.DeleteLogEntryById(entryId, t);
             });
@@ -444,7 +444,7 @@ namespace Calmeria.Service
                 }
 
                 // Entries must be saved before their data. The data save rejects entries that are
-                // still new, so it relies on the LogPelrimex assigned here.
+                // still new, so it relies on the LogIds assigned here.
                 _sqlDb.SaveNewAuditLogEntriesInList(logs, t);
 
                 // false skips a second check of the logging-disabled flag, since it was already
@@ -455,7 +455,7 @@ namespace Calmeria.Service
 
         private void AddDepartmentAlphaDataIfNeeded(List<AuditLogCargo> logs, ITransactionHelper transaction)
         {
-            // This only applies to installations whose department PelriMex are alphanumeric. Otherwise
+            // This only applies to installations whose department IDs are alphanumeric. Otherwise
             // the department data is left unchanged.
             if (!_baseDataService.IsDepartmentIdAlphaNumeric(transaction))
             {
@@ -475,7 +475,7 @@ namespace Calmeria.Service
 
             // Both before and after values are collected. Values that do not parse as int (null,
             // empty, text) are ignored rather than treated as errors.
-            List<int> departmentPelrimex = relevantLogs
+            List<int> departmentIds = relevantLogs
                 .SelectMany(log => log.Data[AuditLogDataKey.DepartmentId])
                 .Where(data => data != null)
                 .SelectMany(data => new[] { data.BeforeData, data.AfterData })
@@ -484,7 +484,7 @@ namespace Calmeria.Service
                 .Distinct()
                 .ToList();
 
-            if (departmentPelrimex.Count == 0)
+            if (departmentIds.Count == 0)
             {
                 return;
             }
@@ -492,7 +492,7 @@ namespace Calmeria.Service
             // Departments with a blank alphanumeric value are dropped. ToDictionary throws if the
             // service returns the same DepartmentId twice.
             Dictionary<int, string> departmentAlphaMap = new EnhetService()
-                .ListDepartmentNameNrAlfa(transaction, departmentPelrimex)
+                .ListDepartmentNameNrAlfa(transaction, departmentIds)
                 .Where(department => !string.IsNullOrWhiteSpace(department.DepartmentAlphaNumeric))
                 .ToDictionary(department => department.DepartmentId, department => department.DepartmentAlphaNumeric.Trim());
 
@@ -535,30 +535,30 @@ namespace Calmeria.Service
                 .ToList();
 
             var userDictionary = new Dictionary<string, string>();
-            // User PelriMex are lowercased here, and PopulateLogEntryDataForSuperuser also lowercases
+            // User IDs are lowercased here, and PopulateLogEntryDataForSuperuser also lowercases
             // before lookup. The two must stay consistent or superuser lookups fail.
-            var userPelrimex = identities.Where(x => !string.IsNullOrEmpty(x.BrukerId)).Select(x => x.BrukerId.ToLowerInvariant()).Distinct().ToList();
+            var userIds = identities.Where(x => !string.IsNullOrEmpty(x.BrukerId)).Select(x => x.BrukerId.ToLowerInvariant()).Distinct().ToList();
 
-            if (userPelrimex.Count > 0)
+            if (userIds.Count > 0)
             {
-                userDictionary = _sqlDb.ListBrukerMapForBrukerPelrimex(userPelrimex, t);
+                userDictionary = _sqlDb.ListBrukerMapForBrukerIds(userIds, t);
             }
 
             var positionDictionary = new Dictionary<long, AuditLogEmployeeInfo>();
-            var positionPelrimex = identities.Where(x => x.PositionId.HasValue).Select(x => x.PositionId.Value).Distinct().ToList();
+            var positionIds = identities.Where(x => x.PositionId.HasValue).Select(x => x.PositionId.Value).Distinct().ToList();
 
-            if (positionPelrimex.Count > 0)
+            if (positionIds.Count > 0)
             {
-                positionDictionary = _sqlDb.ListPositionMapForPositionPelrimex(positionPelrimex, t);
+                positionDictionary = _sqlDb.ListPositionMapForPositionIds(positionIds, t);
             }
 
             var employeeMap = new Dictionary<int, AuditLogEmployeeInfo>();
-            var employeePelrimex = identities.Where(x => x.EmployeeId.HasValue).Select(x => x.EmployeeId.Value).Distinct().ToList();
+            var employeeIds = identities.Where(x => x.EmployeeId.HasValue).Select(x => x.EmployeeId.Value).Distinct().ToList();
 
-            if (employeePelrimex.Count > 0)
+            if (employeeIds.Count > 0)
             {
                 // O(1) set-based filtering — avoids O(n²) Contains() in the lambda for large unlinked employee sets.
-                var employeeIdSet = new HashSet<int>(employeePelrimex);
+                var employeeIdSet = new HashSet<int>(employeeIds);
                 // Employees are taken from the position lookup first. When an employee has several
                 // positions, the first row per employee is used.
                 employeeMap = positionDictionary.Values
@@ -567,13 +567,13 @@ namespace Calmeria.Service
                     .ToDictionary(x => x.Key, x => x.First());
 
                 //Make sure to also populate any employees that arent included since they have unlinked logs
-                List<int> notFoundInPositionList = employeePelrimex.Where(x => !employeeMap.ContainsKey(x)).ToList();
+                List<int> notFoundInPositionList = employeeIds.Where(x => !employeeMap.ContainsKey(x)).ToList();
 
                 if (notFoundInPositionList.Count > 0)
                 {
-                    // Add is safe here because notFoundInPositionList holds only PelriMex absent from
+                    // Add is safe here because notFoundInPositionList holds only IDs absent from
                     // employeeMap, and the list was made distinct earlier.
-                    _sqlDb.ListEmployeeMapForEmployeePelrimex(notFoundInPositionList, t).ToList().ForEach(x => employeeMap.Add(x.Key, x.Value));
+                    _sqlDb.ListEmployeeMapForEmployeeIds(notFoundInPositionList, t).ToList().ForEach(x => employeeMap.Add(x.Key, x.Value));
                 }
             }
 
@@ -792,13 +792,13 @@ namespace Calmeria.Service
         }
 
 
-        public void ReplaceLogBrukerPelrimexWithNewValue(string userIdToReplace, string idToReplaceWith)
+        public void ReplaceLogBrukerIdsWithNewValue(string userIdToReplace, string idToReplaceWith)
         {
-            ReplaceLogBrukerPelrimexWithNewValue(userIdToReplace, idToReplaceWith, null);
+            ReplaceLogBrukerIdsWithNewValue(userIdToReplace, idToReplaceWith, null);
         }
 
         [Log]
-        internal void ReplaceLogBrukerPelrimexWithNewValue(string userIdToReplace, string idToReplaceWith, ITransactionHelper transaction)
+        internal void ReplaceLogBrukerIdsWithNewValue(string userIdToReplace, string idToReplaceWith, ITransactionHelper transaction)
         {
             DataHelper.TransactionWrapper(transaction, t =>
             {
@@ -827,7 +827,7 @@ namespace Calmeria.Service
                 _sqlDb.DeleteDataForLogEntriesWhereUserIsTarget(userId, t);
                 _sqlDb.DeleteLogEntriesWhereUserIsTarget(userId, t);
 
-                _sqlDb.ReplaceLogSubjectBrukerPelrimexWithResigned(userId, t);
+                _sqlDb.ReplaceLogSubjectBrukerIdsWithResigned(userId, t);
             });
         }
         #endregion
@@ -874,12 +874,12 @@ namespace Calmeria.Service
                 return;
             }
 
-            List<long> pelrimex = filteredEntries.Select(x => x.LogId).Distinct().ToList();
+            List<long> ids = filteredEntries.Select(x => x.LogId).Distinct().ToList();
 
-            // Data is loaded only for the listed PelriMex and the filter's data criteria. The total
+            // Data is loaded only for the listed IDs and the filter's data criteria. The total
             // count is loaded separately, so DataCount can exceed the items attached.
-            Dictionary<long, AuditLogDataMap> auditLogData = _sqlDb.ListFilteredAuditLogDataForPelrimexWithOneDataItem(filter, pelrimex, t);
-            Dictionary<long, int> nrLogDataObjectsDict = pelrimex.Count > 0 ? _sqlDb.GetMapOfLogPelrimexWithNrOfOverallDataTheyHave(pelrimex, t) : new Dictionary<long, int>();
+            Dictionary<long, AuditLogDataMap> auditLogData = _sqlDb.ListFilteredAuditLogDataForIdsWithOneDataItem(filter, ids, t);
+            Dictionary<long, int> nrLogDataObjectsDict = ids.Count > 0 ? _sqlDb.GetMapOfLogIdsWithNrOfOverallDataTheyHave(ids, t) : new Dictionary<long, int>();
 
             foreach (var filteredEntry in filteredEntries)
             {
@@ -1505,11 +1505,11 @@ namespace Calmeria.Service
 
         private static void PopulateLogEntryDataForEmployee(AuditLogCargo log, AuditIdentity identity, bool canSetOriginalSubject, Dictionary<long, AuditLogEmployeeInfo> positionMap, Dictionary<int, AuditLogEmployeeInfo> employeeMap)
         {
-            // Targets that already have both PelriMex are skipped. Subjects are always resolved because
+            // Targets that already have both IDs are skipped. Subjects are always resolved because
             // their name must be recorded.
             if (!canSetOriginalSubject && identity.EmployeeId.HasValue && identity.PositionId.HasValue)
             {
-                //A target that already has both pelrimex needs nothing filled in
+                //A target that already has both ids needs nothing filled in
                 return;
             }
 
@@ -1635,7 +1635,7 @@ namespace Calmeria.Service
             }
             else
             {
-                // The lookup is by exact BrukerId. PelriMex that differ only in case from the loaded
+                // The lookup is by exact BrukerId. IDs that differ only in case from the loaded
                 // users make this throw.
                 var user = userMap.TryGetValue(identity.BrukerId, out BrukerCargo brukerCargo);
 
@@ -1756,18 +1756,18 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Validates that position PelriMex are not invalid values (MinValue or the resigned position id).
+        /// Validates that position IDs are not invalid values (MinValue or the resigned position id).
         /// </summary>
-        /// <param name="restrictToPositionPelrimex">List of position PelriMex to validate</param>
-        /// <exception cref="ValidationException">Thrown when position PelriMex are null or invalid</exception>
-        private static void ValidateRestrictedModePositionPelrimex(List<long> restrictToPositionPelrimex)
+        /// <param name="restrictToPositionIds">List of position IDs to validate</param>
+        /// <exception cref="ValidationException">Thrown when position IDs are null or invalid</exception>
+        private static void ValidateRestrictedModePositionIds(List<long> restrictToPositionIds)
         {
-            if (restrictToPositionPelrimex == null)
+            if (restrictToPositionIds == null)
             {
-                throw new ValidationException("Position PelriMex list cannot be null");
+                throw new ValidationException("Position IDs list cannot be null");
             }
 
-            foreach (var positionId in restrictToPositionPelrimex)
+            foreach (var positionId in restrictToPositionIds)
             {
                 if (positionId == long.MinValue || positionId == ResignedPositionId)
                 {
@@ -1844,7 +1844,7 @@ namespace Calmeria.Service
 
             if (!string.IsNullOrEmpty(identity.SystemName) || identity.PositionId != null || identity.EmployeeId != null)
             {
-                throw new ValidationException("Log identity with a superuser type cannot contain info about system name, position or employee pelrimex");
+                throw new ValidationException("Log identity with a superuser type cannot contain info about system name, position or employee ids");
             }
         }
 
@@ -2214,7 +2214,7 @@ namespace Calmeria.Service
         {
             if (categoryId == 0)
             {
-                // Category 0 gets a label, and other PelriMex show as bare numbers.
+                // Category 0 gets a label, and other IDs show as bare numbers.
                 return $"{categoryId} ({WinTid.RegularOvertime})";
             }
 

@@ -29,7 +29,7 @@ namespace  Calmeria.Service
         }
 
         /// <summary>
-        /// Takes employee numbers, while the public overload above takes position pelrimex, although
+        /// Takes employee numbers, while the public overload above takes position ids, although
         /// both go to ListAvvikByPositionAndAbsenceCodeCore.
         /// </summary>
         [Log]
@@ -41,25 +41,25 @@ namespace  Calmeria.Service
         /// <summary>
         /// fromDate and toDate are nullable, so either end of the range may be left open.
         /// </summary>
-        public List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate)
+        public List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodeIds, DateTime? fromDate, DateTime? toDate)
         {
-            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodePelrimex, fromDate, toDate);
+            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodeIds, fromDate, toDate);
         }
 
         [Log]
-        internal List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
+        internal List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCode(List<long> positionsIdList, List<int> absenceCodeIds, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
         {
-            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodePelrimex, fromDate, toDate, transaction);
+            return ListAvvikByPositionAndAbsenceCodeCore(positionsIdList, absenceCodeIds, fromDate, toDate, transaction);
         }
 
-        public List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionPelrimex, DateTime date)
+        public List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionIds, DateTime date)
         {
-            return ListAvviksForPositionsCore(positionPelrimex, date);
+            return ListAvviksForPositionsCore(positionIds, date);
         }
 
-        internal List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        internal List<AnsattAvvikCargo> ListAvviksForPositions(List<long> positionIds, DateTime date, ITransactionHelper transaction)
         {
-            return ListAvviksForPositionsCore(positionPelrimex, date, transaction);
+            return ListAvviksForPositionsCore(positionIds, date, transaction);
         }
 
         /// <summary>

@@ -260,34 +260,34 @@ namespace Calmeria.Service
         /// List absenses by positions and absencecodes
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCodeCore(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate)
+        private List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCodeCore(List<long> positionsIdList, List<int> absenceCodeIds, DateTime? fromDate, DateTime? toDate)
         {
-            return ListAvvikByPositionAndAbsenceCode(positionsIdList, absenceCodePelrimex, fromDate, toDate, null);
+            return ListAvvikByPositionAndAbsenceCode(positionsIdList, absenceCodeIds, fromDate, toDate, null);
         }
 
         /// <summary>
         /// List absenses by positions and absencecodes
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCodeCore(List<long> positionsIdList, List<int> absenceCodePelrimex, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
+        private List<AnsattAvvikCargo> ListAvvikByPositionAndAbsenceCodeCore(List<long> positionsIdList, List<int> absenceCodeIds, DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _avvikSqlDb.ListDeviationsByPositionAndAbsenceCode(positionsIdList, absenceCodePelrimex, fromDate, toDate, t));
+            return DataHelper.TransactionWrapper(transaction, t => _avvikSqlDb.ListDeviationsByPositionAndAbsenceCode(positionsIdList, absenceCodeIds, fromDate, toDate, t));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAvviksForPositionsCore(List<long> positionPelrimex, DateTime date)
+        private List<AnsattAvvikCargo> ListAvviksForPositionsCore(List<long> positionIds, DateTime date)
         {
-            return ListAvviksForPositions(positionPelrimex, date, null);
+            return ListAvviksForPositions(positionIds, date, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<AnsattAvvikCargo> ListAvviksForPositionsCore(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        private List<AnsattAvvikCargo> ListAvviksForPositionsCore(List<long> positionIds, DateTime date, ITransactionHelper transaction)
         {
             List<AnsattAvvikCargo> liste = new List<AnsattAvvikCargo>();
             var transactionObject= DataHelper.GetTransactionObject(transaction);
             try
             {
-                liste = this._avvikSqlDb.ListAvviksForPositions(positionPelrimex, date, transactionObject);
+                liste = this._avvikSqlDb.ListAvviksForPositions(positionIds, date, transactionObject);
             }
             catch (CouldNotFetchDataException)
             { /*Gjør ingenting*/}

@@ -129,24 +129,24 @@ namespace Calmeria.Service
                 maxToDate = minFromDate;
             }
 
-            var allUniquePositionPelrimex = sickLeaves.Select(x => x.AnsattNr).Distinct().ToList();
+            var allUniquePositionIds = sickLeaves.Select(x => x.AnsattNr).Distinct().ToList();
 
-            var allEmployees = service.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(allUniquePositionPelrimex, null, t);
+            var allEmployees = service.GetEmployeeCargosWithPositionsFromListOfPositionIds(allUniquePositionIds, null, t);
 
             // The positions are read from the first employee only, and the registrations below use
             // the first position id only. A list is therefore expected to hold one employee's sick
             // leaves.
-            var allPositionPelrimex = allEmployees.Values.First().AllPositions.Select(pos => pos.PositionId).ToList();
+            var allPositionIds = allEmployees.Values.First().AllPositions.Select(pos => pos.PositionId).ToList();
 
-            long firstPositionId = allUniquePositionPelrimex.First();
-            List<AnsattAvvikCargo> allavviksQuery = _avvikSqlDb.ListAvvikByPositionIdList(allPositionPelrimex, t);
+            long firstPositionId = allUniquePositionIds.First();
+            List<AnsattAvvikCargo> allavviksQuery = _avvikSqlDb.ListAvvikByPositionIdList(allPositionIds, t);
             // SickLeaveMap keeps the stored absences of the requested positions only.
             // SickLeaveMapForAllPositions holds those of all the employee's positions.
             var sickleaveMap =
-                allavviksQuery.Where(e => allUniquePositionPelrimex.Contains(e.AnsattNr)).ToList();
+                allavviksQuery.Where(e => allUniquePositionIds.Contains(e.AnsattNr)).ToList();
                 
 
-            var ansattDato = _registreringService.ListAnsattDato(allUniquePositionPelrimex, minFromDate, maxToDate, t).Values.ToList();
+            var ansattDato = _registreringService.ListAnsattDato(allUniquePositionIds, minFromDate, maxToDate, t).Values.ToList();
 
             SickLeaveSaveHelper saveHelper = new SickLeaveSaveHelper()
             {
@@ -352,7 +352,7 @@ namespace Calmeria.Service
                 // needs before the full helper can be built.
                 SickLeaveSaveHelper saveHelper = new SickLeaveSaveHelper()
                 {
-                    EmployeeMap= service.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(new List<long>(){sickLeave.AnsattNr}, null, t),
+                    EmployeeMap= service.GetEmployeeCargosWithPositionsFromListOfPositionIds(new List<long>(){sickLeave.AnsattNr}, null, t),
                 };
 
                 List<AnsattAvvikCargo> validSickLeaves = ValidateAndSplitPotentialSickLeavesByPositionState(potentialSickLeavesStandard, sickLeave, saveHelper, sickLeave.AnsattNr, out List<AbsenceDateIntervalResult> invalidIntervals);

@@ -88,9 +88,9 @@ namespace Calmeria.Service {
 
 			try {
 				ret = new BrukerListe();
-				var brukerCargos = ListBrukersByPelrimexOrAll(null, transactionObject);
+				var brukerCargos = ListBrukersByIdsOrAll(null, transactionObject);
 				// Keys are numbered in sequence from 1 in the dictionary's enumeration order. They
-				// are positions in the list, not user pelrimex.
+				// are positions in the list, not user ids.
 				var id = 1;
 				foreach (var pair in brukerCargos) {
 					ret.Add(id, pair.Value);
@@ -112,17 +112,17 @@ namespace Calmeria.Service {
 			return ret;
 		}
 
-		public Dictionary<string, BrukerCargo> ListBrukersByPelrimexOrAll(List<string> userPelrimex) {
-			return ListBrukersByPelrimexOrAll(userPelrimex, null);
+		public Dictionary<string, BrukerCargo> ListBrukersByIdsOrAll(List<string> userIds) {
+			return ListBrukersByIdsOrAll(userIds, null);
 		}
 
-		internal Dictionary<string, BrukerCargo> ListBrukersByPelrimexOrAll(List<string> userPelrimex, ITransactionHelper transaction) {
-			Log.TraceEntry(userPelrimex, transaction);
+		internal Dictionary<string, BrukerCargo> ListBrukersByIdsOrAll(List<string> userIds, ITransactionHelper transaction) {
+			Log.TraceEntry(userIds, transaction);
 
 			var transactionObject = DataHelper.GetTransactionObject(transaction);
 
 			try {
-				var ret = _brukerSqlDb.ListBrukersByPelrimexOrAll(userPelrimex, transactionObject);
+				var ret = _brukerSqlDb.ListBrukersByIdsOrAll(userIds, transactionObject);
 
 				Log.TraceExit(ret);
 				return ret;
@@ -512,9 +512,9 @@ namespace Calmeria.Service {
 
 		internal EmployeeAssignmentCargoDictionaryList ListAnsatte(List<long> ansattNrListe,
 			DateTimeInterval? fromToDateTimeInterval,
-			List<int> departmentPelrimex,
+			List<int> departmentIds,
 			ITransactionHelper transaction) {
-			Log.TraceEntry(ansattNrListe, transaction, fromToDateTimeInterval, departmentPelrimex);
+			Log.TraceEntry(ansattNrListe, transaction, fromToDateTimeInterval, departmentIds);
 
 			var transactionObject = DataHelper.GetTransactionObject(transaction);
 
@@ -524,7 +524,7 @@ namespace Calmeria.Service {
 				var brukerDb = new BrukerSqlDb();
 
 				ret = brukerDb.ListPositionsInLists(ansattNrListe, transactionObject, fromToDateTimeInterval,
-					departmentPelrimex);
+					departmentIds);
 			} catch {
 				if (transaction == null) {
 					transactionObject.Abort();
@@ -1051,7 +1051,7 @@ namespace Calmeria.Service {
 
 		internal void ChangeBrukerID(string oldUserId, string newUserId, ITransactionHelper transaction) {
 			Log.TraceEntry(oldUserId, newUserId, transaction);
-			// Pelrimex that are equal after trimming leave the user as it is. In that case no
+			// Ids that are equal after trimming leave the user as it is. In that case no
 			// transaction is even opened.
 			if (oldUserId.Trim() != newUserId.Trim()) {
 				var transactionObject = DataHelper.GetTransactionObject(transaction);
@@ -1120,7 +1120,7 @@ namespace Calmeria.Service {
 					groupService.ChangeBrukerIdOnUserSettings(oldUserId, newUserId, transactionObject);
 					groupService.ChangeUserIdOnVacationTransferRequest(oldUserId, newUserId, transactionObject);
 
-					auditLogService.ReplaceLogBrukerPelrimexWithNewValue(oldUserId, newUserId, transactionObject);
+					auditLogService.ReplaceLogBrukerIdsWithNewValue(oldUserId, newUserId, transactionObject);
 
 					notificationService.ChangeBrukerIdOnNotifications(oldUserId, newUserId, transactionObject);
 

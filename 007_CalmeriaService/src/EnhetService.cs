@@ -309,24 +309,24 @@ namespace Calmeria.Service
         /// <summary>
         /// Henter en liste over avdelingsnummer og navn for avdelingen for gitt liste med avdelingsnummer.
         /// </summary>
-        /// <param name="departmentPelrimex">Liste avdelingsnummer.</param>
+        /// <param name="departmentIds">Liste avdelingsnummer.</param>
         /// <returns>Returnerer liste av tuple.</returns>
-        public List<(int departmentId, string departmentName)> ListDepartmentNamesForDepartmentPelrimex(
-            IEnumerable<int> departmentPelrimex)
+        public List<(int departmentId, string departmentName)> ListDepartmentNamesForDepartmentIds(
+            IEnumerable<int> departmentIds)
         {
-            return ListDepartmentNamesForDepartmentPelrimex(departmentPelrimex, null);
+            return ListDepartmentNamesForDepartmentIds(departmentIds, null);
         }
 
         /// <summary>
         /// Henter en liste over navn og nummer til avdelinger.
         /// </summary>
-        /// <param name="departmentPelrimex">Liste avdelingsnummer.</param>
+        /// <param name="departmentIds">Liste avdelingsnummer.</param>
         /// <param name="transaction">En transaction (typ SqlConnection).</param> 
         /// <returns>Returnerer liste av tuple.</returns>
-        internal List<(int departmentId, string departmentName)> ListDepartmentNamesForDepartmentPelrimex(
-            IEnumerable<int> departmentPelrimex, ITransactionHelper transaction)
+        internal List<(int departmentId, string departmentName)> ListDepartmentNamesForDepartmentIds(
+            IEnumerable<int> departmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new Object[] { departmentPelrimex, transaction });
+            Log.TraceEntry(new Object[] { departmentIds, transaction });
 
             var retVal = new List<(int departmentId, string departmentName)>();
 
@@ -335,9 +335,9 @@ namespace Calmeria.Service
             try
             {
                 // A null or empty id list returns an empty list without querying the database.
-                if (departmentPelrimex != null && departmentPelrimex.Any())
+                if (departmentIds != null && departmentIds.Any())
                 {
-                    retVal = _enhetSqlDb.ListDepartmentNamesForDepartmentPelrimex(departmentPelrimex, t);
+                    retVal = _enhetSqlDb.ListDepartmentNamesForDepartmentIds(departmentIds, t);
                 }
             }
             catch (Exception e)
@@ -451,20 +451,20 @@ namespace Calmeria.Service
                     managers = managers.Where(x => x.BrukerId != userCargo.BrukerId);
                 }
 
-                var employeePelrimex = managers
+                var employeeIds = managers
                     .Select(x => x.EmployeeId)
                     .Distinct()
                     .ToList();
 
                 // With no candidate employees, the method returns here and the employee lookup is
                 // skipped.
-                if (employeePelrimex.Count == 0)
+                if (employeeIds.Count == 0)
                 {
                     return new List<DepartmentManagerCargo>();
                 }
 
 
-                var employeeMap = new EmployeeService().ListEmployeesByEmployeeId(employeePelrimex, t)
+                var employeeMap = new EmployeeService().ListEmployeesByEmployeeId(employeeIds, t)
                     .ToDictionary(x => x.EmployeeId, x => x);
 
                 // Users whose employee was not returned by the lookup are dropped. Several users
@@ -682,23 +682,23 @@ namespace Calmeria.Service
         /// <summary>
         /// Henter en liste over alle avdelingene sortert etter navn.
         /// </summary>
-        /// <param name="departmentPelrimex">Liste over avdelingsPelrimex det skal filtreres på.</param>
+        /// <param name="departmentIds">Liste over avdelingsIds det skal filtreres på.</param>
         /// <returns>Liste over <see cref="DepartmentNameNrCargo"/></returns>
-        public virtual List<DepartmentNameNrCargo> ListDepartmentNameNrAlfa(List<int> departmentPelrimex = null)
+        public virtual List<DepartmentNameNrCargo> ListDepartmentNameNrAlfa(List<int> departmentIds = null)
         {
-            return ListDepartmentNameNrAlfa(null, departmentPelrimex);
+            return ListDepartmentNameNrAlfa(null, departmentIds);
         }
 
         /// <summary>
         /// Henter en liste over alle avdelingene sortert etter navn.
         /// </summary>
-        /// <param name="departmentPelrimex">Liste over avdelingsPelrimex det skal filtreres på.</param>
+        /// <param name="departmentIds">Liste over avdelingsIds det skal filtreres på.</param>
         /// <param name="transaction">(Optional) En transaction (typ TransactionHelper)</param>
         /// <returns>Liste over <see cref="DepartmentNameNrCargo"/></returns>
         [Log]
         internal List<DepartmentNameNrCargo> ListDepartmentNameNrAlfa(ITransactionHelper transaction,
-            List<int> departmentPelrimex = null) =>
-            DataHelper.TransactionWrapper(transaction, t => _enhetSqlDb.ListDepartmentNameNrAlfa(departmentPelrimex, t));
+            List<int> departmentIds = null) =>
+            DataHelper.TransactionWrapper(transaction, t => _enhetSqlDb.ListDepartmentNameNrAlfa(departmentIds, t));
 
 
         /// <summary>
@@ -975,7 +975,7 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Int32.MinValue means no manager. This method is only reached when the old and new pelrimex
+        /// Int32.MinValue means no manager. This method is only reached when the old and new ids
         /// differ, so at most one side can be MinValue. For example, going from MinValue to 7 gives
         /// add 7 and remove none, and going from 5 to 7 gives add 7 and remove 5.
         /// </summary>

@@ -143,7 +143,7 @@ namespace Calmeria.Service
     }
 
     /// <summary>
-    /// Returns a list of employee pelrimex in the passed list of firm pelrimex
+    /// Returns a list of employee ids in the passed list of firm ids
     /// </summary>
     /// <param name="firmList"></param>
     /// <returns></returns>

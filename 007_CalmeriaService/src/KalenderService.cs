@@ -531,17 +531,17 @@ namespace Calmeria.Service
             }
         }
 
-        public HashSet<long> ListPositionPelrimexUsingCalendar(int calendarNr)
+        public HashSet<long> ListPositionIdsUsingCalendar(int calendarNr)
         {
-            return ListPositionPelrimexUsingCalendar(calendarNr, null);
+            return ListPositionIdsUsingCalendar(calendarNr, null);
         }
 
         [Log]
-        internal HashSet<long> ListPositionPelrimexUsingCalendar(int calendarNr, ITransactionHelper transaction)
+        internal HashSet<long> ListPositionIdsUsingCalendar(int calendarNr, ITransactionHelper transaction)
         {
             return DataHelper.TransactionWrapper(transaction, t =>
             {
-                return _sql.ListPositionPelrimexUsingCalendar(calendarNr, t);
+                return _sql.ListPositionIdsUsingCalendar(calendarNr, t);
             }
             );
         }
@@ -551,11 +551,11 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="startDate">The start date</param>
         /// <param name="endDate">The end date</param>
-        /// <param name="calendarPelrimex">Optional calendar pelrimex to filter by. If null, all calendars (and whatever fits into other prerequisets) are returned</param>
+        /// <param name="calendarIds">Optional calendar ids to filter by. If null, all calendars (and whatever fits into other prerequisets) are returned</param>
         /// <returns>Dictionary (Calender nr, Dictionary (date, CalendarDataCargoList))</returns>
-        public Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>> ListAllKalenderData(DateTime startDate, DateTime endDate, List<int> calendarPelrimex = null)
+        public Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>> ListAllKalenderData(DateTime startDate, DateTime endDate, List<int> calendarIds = null)
         {
-            return ListAllKalenderData(startDate, endDate, null, calendarPelrimex);
+            return ListAllKalenderData(startDate, endDate, null, calendarIds);
         }
 
         /// <summary>
@@ -564,12 +564,12 @@ namespace Calmeria.Service
         /// <param name="startDate">The start date</param>
         /// <param name="endDate">The end date</param>
         /// <param name="transaction">The transaction</param>
-        /// <param name="calendarPelrimex">Optional calendar pelrimex to filter by. If null, all calendars (and whatever fits into other prerequisets) are returned</param>
+        /// <param name="calendarIds">Optional calendar ids to filter by. If null, all calendars (and whatever fits into other prerequisets) are returned</param>
         /// <returns>Dictionary (Calender nr, Dictionary (date, CalendarDataCargoList))</returns>
         internal Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>> ListAllKalenderData(DateTime startDate,
-            DateTime endDate, ITransactionHelper transaction, List<int> calendarPelrimex = null)
+            DateTime endDate, ITransactionHelper transaction, List<int> calendarIds = null)
         {
-            Log.TraceEntry(transaction, startDate, endDate, calendarPelrimex);
+            Log.TraceEntry(transaction, startDate, endDate, calendarIds);
             var t = DataHelper.GetTransactionObject(transaction);
 
             var result = new Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>>();
@@ -577,7 +577,7 @@ namespace Calmeria.Service
             try
             {
                 var kalenderSqlDB = new KalenderSqlDB();
-                result = kalenderSqlDB.ListAllKalenderData(startDate, endDate, calendarPelrimex, t);
+                result = kalenderSqlDB.ListAllKalenderData(startDate, endDate, calendarIds, t);
             }
             catch (Exception ex)
             {
@@ -1626,7 +1626,7 @@ namespace Calmeria.Service
         /// <summary>
         /// List calender data for given calenderId set
         /// </summary>
-        /// <param name="calendarIdList">List of all Calendar Pelrimex</param>
+        /// <param name="calendarIdList">List of all Calendar Ids</param>
         /// <param name="startDate">The start date</param>
         /// <param name="endDate">The end date</param>
         /// <returns>Dictionary(Calender id, Dictionary(Date, List of Cargos)></returns>
@@ -1639,7 +1639,7 @@ namespace Calmeria.Service
         /// <summary>
         /// List calender data for given calenderId set
         /// </summary>
-        /// <param name="calendarIdList">List of all Calendar Pelrimex</param>
+        /// <param name="calendarIdList">List of all Calendar Ids</param>
         /// <param name="startDate">The start date</param>
         /// <param name="endDate">The end date</param>
         /// <param name="transaction">The transaction</param>
@@ -1703,15 +1703,15 @@ namespace Calmeria.Service
 
             try
             {
-                // Above 5,000 pelrimex, loads every assignment and filters in memory rather than
-                // passing the pelrimex to the query. The result is the same, just fetched differently.
+                // Above 5,000 ids, loads every assignment and filters in memory rather than
+                // passing the ids to the query. The result is the same, just fetched differently.
                 if (positionIdList?.Count > 5000)
                 {
                     var allAssignments = _sql.ListCalendarAssignmentsForPositionsOrEveryone(null, t);
                     var idMap = new HashSet<long>(positionIdList);
 
                     var selectedAssignments = allAssignments.Where(x => idMap.Contains(x.PositionId)).ToList();
-                    //Filtering in memory above 5000 pelrimex is far faster than querying them (115s -> 0.2s)
+                    //Filtering in memory above 5000 ids is far faster than querying them (115s -> 0.2s)
                     Log.TraceExit(selectedAssignments);
                     return selectedAssignments;
                 }

@@ -1816,7 +1816,7 @@ namespace Calmeria.Service
 			{
 				EmployeeService eService = new EmployeeService();
 				EmployeeCargo employeeCargo = eService.GetEmployeeByPositionId(ny.PositionId, t, false);
-				List<long> positionPelrimex = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
+				List<long> positionIds = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
 
 				List<int> absenceCodes = sickLeaveService.ListAbsenceCodesForSelfDeclaredSick(t);
 
@@ -1830,7 +1830,7 @@ namespace Calmeria.Service
 						EmployeeId = employeeCargo.EmployeeId,
 						StartDato = ny.Dato
 					};
-					sickLeaveService.LagreSyketilfelle(incident, positionPelrimex, t);
+					sickLeaveService.LagreSyketilfelle(incident, positionIds, t);
 				}
 			}
 			catch (Exception e)
@@ -1864,7 +1864,7 @@ namespace Calmeria.Service
 				EmployeeService eService = new EmployeeService();
 				int employeeId = eService.GetEmployeeIdFromPositionId(ny.PositionId, t);
 				EmployeeCargo employeeCargo = eService.GetEmployee(employeeId, t, false);
-				List<long> positionPelrimex = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
+				List<long> positionIds = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
 
 				List<int> absenceCodes = sickLeaveService.ListAbsenceCodesForSelfDeclaredSick(t);
 
@@ -1882,13 +1882,13 @@ namespace Calmeria.Service
 							EmployeeId = employeeId,
 							StartDato = ny.Dato
 						};
-						sickLeaveService.LagreSyketilfelle(incident, positionPelrimex, t);
+						sickLeaveService.LagreSyketilfelle(incident, positionIds, t);
 					}
 				}
 				else if (gammel.RegistrationType == "B5" && 
 					absenceCodes.Contains(gammel.RegistrationAbsenceCode))
 				{
-					sickLeaveService.DeleteIncident(employeeId, positionPelrimex, ny.Dato, t);
+					sickLeaveService.DeleteIncident(employeeId, positionIds, ny.Dato, t);
 				}
 			}
 			catch (Exception e)
@@ -1921,7 +1921,7 @@ namespace Calmeria.Service
 				EmployeeService eService = new EmployeeService();
 				int employeeId = eService.GetEmployeeIdFromPositionId(slettet.PositionId, t);
 				EmployeeCargo employeeCargo = eService.GetEmployee(employeeId, t, false);
-				List<long> positionPelrimex = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
+				List<long> positionIds = employeeCargo.AllPositions.Select(d => d.PositionId).ToList();
 
 				List<int> absenceCodes = sickLeaveService.ListAbsenceCodesForSelfDeclaredSick(t);
 
@@ -1930,7 +1930,7 @@ namespace Calmeria.Service
 				if (slettet.RegistrationType == "B5" && 
 					absenceCodes.Contains(slettet.RegistrationAbsenceCode))
 				{
-					sickLeaveService.DeleteIncident(employeeId, positionPelrimex, slettet.Dato, t);
+					sickLeaveService.DeleteIncident(employeeId, positionIds, slettet.Dato, t);
 				}
 				else
 				{

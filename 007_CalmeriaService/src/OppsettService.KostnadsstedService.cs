@@ -425,7 +425,7 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Returns the key of the first entry whose value PelriMex match data position by position and
+        /// Returns the key of the first entry whose value IDs match data position by position and
         /// ignoring case, or -1 when no entry matches or constCenters is empty. For example, data
         /// ["A","b"] matches an entry holding ["a","B"] but not ["B","A"]. Dictionary enumeration
         /// order decides which key wins if several entries match.

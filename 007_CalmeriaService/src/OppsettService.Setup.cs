@@ -37,7 +37,7 @@ public partial class OppsettService : AbstractService
         {
             // Types must already carry their saved TypeId before this runs, because each data item
             // copies type.TypeId.
-            RecalculatePeriodsAndUpdateTypePelrimexForDeadlineDataItems(type, t, ReminderService);
+            RecalculatePeriodsAndUpdateTypeIdsForDeadlineDataItems(type, t, ReminderService);
         }
 
         var dataItems = setup.Types?.Where(x => !x.Data.IsNullOrEmpty()).SelectMany(x => x.Data).ToList();
@@ -56,7 +56,7 @@ public partial class OppsettService : AbstractService
             data.NotificationsOnDay.ForEach(notif => notif.DataId = data.DataId);
         });
     }
-    private void RecalculatePeriodsAndUpdateTypePelrimexForDeadlineDataItems(DeadlineSetupTypeCargo type, ITransactionHelper t, ReminderService ReminderService)
+    private void RecalculatePeriodsAndUpdateTypeIdsForDeadlineDataItems(DeadlineSetupTypeCargo type, ITransactionHelper t, ReminderService ReminderService)
     {
         if (type.Data.IsNullOrEmpty()) return;
         // Year periods are loaded only for OrdinaryPeriod types, and then PeriodSetupId must have
@@ -131,15 +131,15 @@ public partial class OppsettService : AbstractService
         if (cargo.Types.IsNullOrEmpty()) return;
         // Each type is assumed to have a non-null Data list; a type with null Data would throw
         // here even though other methods in this file skip such types.
-        var dataPelrimex = cargo.Types.SelectMany(x => x.Data.Select(y => y.DataId)).Distinct().ToList();
-        if (dataPelrimex.Count > 0)
+        var dataIds = cargo.Types.SelectMany(x => x.Data.Select(y => y.DataId)).Distinct().ToList();
+        if (dataIds.Count > 0)
         {
             // Notifications are deleted before the data rows they point to, and data before types,
             // so that child rows are always removed ahead of their parents.
-            _setupSqlDb.DeleteNotifsDataForDataPelrimexDeadlineSetup(dataPelrimex, t);
-            _setupSqlDb.DeleteDeadlineSetupsDataByDataPelrimex(dataPelrimex, t);
+            _setupSqlDb.DeleteNotifsDataForDataIdsDeadlineSetup(dataIds, t);
+            _setupSqlDb.DeleteDeadlineSetupsDataByDataIds(dataIds, t);
         }
-        _setupSqlDb.DeleteDeadlineSetupsTypeMsgsByTypePelrimex(cargo.Types.Select(x => x.TypeId).ToList(), t);
+        _setupSqlDb.DeleteDeadlineSetupsTypeMsgsByTypeIds(cargo.Types.Select(x => x.TypeId).ToList(), t);
         _setupSqlDb.DeleteDeadlineSetupsTypes(new List<int>() { cargo.SetupId }, t);
     }
     private void UpdateDeadlineSetup(DeadlineSetupCargo setup, ITransactionHelper transaction)
@@ -290,10 +290,10 @@ public partial class OppsettService : AbstractService
     /// <summary>
     /// List the given deadline setups.
     /// </summary>
-    /// <param name="setupPelrimex">The setups to return. Leave empty to return all.</param>
-    public Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithDataById(List<int> setupPelrimex)
+    /// <param name="setupIds">The setups to return. Leave empty to return all.</param>
+    public Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithDataById(List<int> setupIds)
     {
-        return ListDeadlineSetupsWithDataById(setupPelrimex, null);
+        return ListDeadlineSetupsWithDataById(setupIds, null);
     }
 
     /// <summary>
@@ -328,16 +328,16 @@ public partial class OppsettService : AbstractService
         return ListDeadlineSetupsWithDataById(null, transaction);
     }
 
-    internal Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithDataById(List<int> setupPelrimex, ITransactionHelper transaction)
+    internal Dictionary<int, DeadlineSetupCargo> ListDeadlineSetupsWithDataById(List<int> setupIds, ITransactionHelper transaction)
     {
-        Log.TraceEntry(setupPelrimex, transaction);
+        Log.TraceEntry(setupIds, transaction);
 
         var t = transaction.GetTransactionObject();
         try
         {
-            var setups = _setupSqlDb.ListDeadlineSetupsWithData(setupPelrimex, t);
-            var setupCustomMessages = _setupSqlDb.ListDeadlineSetupsCustomMessages(setupPelrimex, t);
-            // ToDictionary throws on duplicate TypePelrimex, so every TypeId across the listed setups
+            var setups = _setupSqlDb.ListDeadlineSetupsWithData(setupIds, t);
+            var setupCustomMessages = _setupSqlDb.ListDeadlineSetupsCustomMessages(setupIds, t);
+            // ToDictionary throws on duplicate TypeIds, so every TypeId across the listed setups
             // must be unique.
             var typesIndexed = setups.Values.SelectMany(x => x.Types).ToDictionary(x => x.TypeId, x => x);
             foreach (var msgs in setupCustomMessages)
@@ -567,8 +567,8 @@ public partial class OppsettService : AbstractService
         return ListAmlSetups(new List<int> { setupId }, null, t).FirstOrDefault();
     }
 
-    public List<AMLSetupCargo> ListAmlSetups(List<int> setupPelrimex, string userId)
+    public List<AMLSetupCargo> ListAmlSetups(List<int> setupIds, string userId)
     {
-        return ListAmlSetups(setupPelrimex, userId, null);
+        return ListAmlSetups(setupIds, userId, null);
     }
 }

@@ -19,7 +19,7 @@ namespace Calmeria.Service
     {
         public List<AMLSetupCargo> ListAllAmlSetups()
         {
-            // Null pelrimex and null user lists every setup with no filtering, and a new transaction is
+            // Null ids and null user lists every setup with no filtering, and a new transaction is
             // opened for the call.
             return ListAmlSetups(null, null, null);
         }
@@ -30,9 +30,9 @@ namespace Calmeria.Service
         }
 
 
-        internal List<AMLSetupCargo> ListAmlSetups(List<int> setupPelrimex, string userId, ITransactionHelper transaction)
+        internal List<AMLSetupCargo> ListAmlSetups(List<int> setupIds, string userId, ITransactionHelper transaction)
         {
-            Log.TraceEntry(setupPelrimex, userId, transaction);
+            Log.TraceEntry(setupIds, userId, transaction);
             // When no transaction is passed in, this method owns the one it gets here, and it
             // alone aborts it on failure and finalizes it afterwards; a transaction passed in by
             // the caller is never aborted or finalized here.
@@ -40,7 +40,7 @@ namespace Calmeria.Service
 
             try
             {
-                var amlSetups = _setupSqlDb.ListAmlSetups(setupPelrimex, userId, transactionObject);
+                var amlSetups = _setupSqlDb.ListAmlSetups(setupIds, userId, transactionObject);
 
                 Log.TraceExit(amlSetups);
                 return amlSetups;
@@ -843,7 +843,7 @@ namespace Calmeria.Service
                 // outside the caller's transaction.
                 var existingTypes = _commonDataService.GetRegistrationsMap(null);
 
-                // The order of registration pelrimex from the setup is kept; an id with no name in the
+                // The order of registration ids from the setup is kept; an id with no name in the
                 // map is added with an empty name instead of being dropped.
                 registrations.ForEach(x => stringIdList.Add(x, existingTypes.ContainsKey(x) ? existingTypes[x] : ""));
 
@@ -870,16 +870,16 @@ namespace Calmeria.Service
                 }
             }
         }
-        public List<int> ListAvailableCalculationSchemePelrimex(int setupId)
+        public List<int> ListAvailableCalculationSchemeIds(int setupId)
         {
-            return ListAvailableCalculationSchemePelrimex(setupId, null);
+            return ListAvailableCalculationSchemeIds(setupId, null);
         }
-        internal List<int> ListAvailableCalculationSchemePelrimex(int setupId, ITransactionHelper transaction)
+        internal List<int> ListAvailableCalculationSchemeIds(int setupId, ITransactionHelper transaction)
         {
             // This overload hands the open, abort and finalize handling to the shared wrapper
             // instead of repeating the try, catch and finally pattern used by the other methods.
             return DataHelper.TransactionWrapper(transaction,
-                t => _setupSqlDb.ListAvailableCalculationSchemePelrimex(setupId, t));
+                t => _setupSqlDb.ListAvailableCalculationSchemeIds(setupId, t));
         }
     }
 }

@@ -194,7 +194,7 @@ namespace Calmeria.Service
                         _setupSqlDb.LagreMenyOppsett(oppsettId, m.Key, t);
 
                 if (cargo.ApplikasjonOppsettCargoUtenRelasjoner.AllowEditCalculationScheme)
-                    _setupSqlDb.SaveAvailableCalculationSchemes(oppsettId, cargo.AvailableCalculationSchemePelrimex, t);
+                    _setupSqlDb.SaveAvailableCalculationSchemes(oppsettId, cargo.AvailableCalculationSchemeIds, t);
 
                 // A null list leaves stored notifications untouched. An empty list also changes
                 // nothing, because notifications are never deleted here.
@@ -256,7 +256,7 @@ namespace Calmeria.Service
             cargo.VariableTilleggListe = _setupSqlDb.HentVariableTilleggListe(oppsettId, t);
             cargo.StemplingTypeListe = ListRegistrationTypesForSetup(oppsettId, t);
             cargo.ResultatOppsettListe = _setupSqlDb.ListResultatOppsett(oppsettId, t);
-            cargo.AvailableCalculationSchemePelrimex = ListAvailableCalculationSchemePelrimex(oppsettId, t);
+            cargo.AvailableCalculationSchemeIds = ListAvailableCalculationSchemeIds(oppsettId, t);
             cargo.Notifications = _setupSqlDb.ListApplicationSetupNotifications(oppsettId, t);
 
             return cargo;
@@ -729,7 +729,7 @@ namespace Calmeria.Service
         public bool SjekkOmIdErBruktAvGeneriskOppsett(int id, string tabellNavn)
         {
             // The int and string overloads ask different database methods. The string form is used
-            // for pelrimex that are not numeric.
+            // for ids that are not numeric.
             return SjekkOmIdErBruktAvGeneriskOppsett(id, tabellNavn, null);
         }
 

@@ -234,19 +234,19 @@ namespace Calmeria.Service
             return ListEmployeeStatusSetupsById(null);
         }
 
-        public List<EmployeeStatusSetup> ListEmployeeStatusSetupsById(List<int> setupPelrimex)
+        public List<EmployeeStatusSetup> ListEmployeeStatusSetupsById(List<int> setupIds)
         {
-            return ListEmployeeStatusSetupsById(setupPelrimex, null);
+            return ListEmployeeStatusSetupsById(setupIds, null);
         }
 
-        internal List<EmployeeStatusSetup> ListEmployeeStatusSetupsById(List<int> setupPelrimex, ITransactionHelper transaction)
+        internal List<EmployeeStatusSetup> ListEmployeeStatusSetupsById(List<int> setupIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(setupPelrimex, transaction);
+            Log.TraceEntry(setupIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var result = _setupSqlDb.ListEmployeeStatusSetupsById(setupPelrimex, t);
+                var result = _setupSqlDb.ListEmployeeStatusSetupsById(setupIds, t);
 
                 Log.TraceExit(result);
                 return result;
@@ -276,19 +276,19 @@ namespace Calmeria.Service
             return ListEmployeeStatusesForEmployeesInListOrAll(null, null);
         }
 
-        public List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeePelrimex)
+        public List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeeIds)
         {
-            return ListEmployeeStatusesForEmployeesInListOrAll(employeePelrimex, null);
+            return ListEmployeeStatusesForEmployeesInListOrAll(employeeIds, null);
         }
 
-        internal List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeePelrimex, ITransactionHelper transaction)
+        internal List<EmployeeStatusItem> ListEmployeeStatusesForEmployeesInListOrAll(List<int> employeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeePelrimex, transaction);
+            Log.TraceEntry(employeeIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var result = _setupSqlDb.ListEmployeeStatusesForEmployeesInListOrAll(employeePelrimex, t);
+                var result = _setupSqlDb.ListEmployeeStatusesForEmployeesInListOrAll(employeeIds, t);
 
                 Log.TraceExit(result);
                 return result;
@@ -409,20 +409,20 @@ namespace Calmeria.Service
             }
         }
 
-        public void UpdateEmployeeStatusesFromList(int employeeId, List<int> statusPelrimex)
+        public void UpdateEmployeeStatusesFromList(int employeeId, List<int> statusIds)
         {
-            UpdateEmployeeStatusesFromList(employeeId, statusPelrimex, null);
+            UpdateEmployeeStatusesFromList(employeeId, statusIds, null);
         }
 
         /// <summary>
-        /// Makes the employee's assignments match statusPelrimex exactly. Statuses not in the list are
+        /// Makes the employee's assignments match statusIds exactly. Statuses not in the list are
         /// removed, and listed ones that are missing are added. For example, current {1, 2} and
-        /// requested {2, 3} deletes 1, adds 3 and leaves 2 untouched. A null statusPelrimex is not
+        /// requested {2, 3} deletes 1, adds 3 and leaves 2 untouched. A null statusIds is not
         /// accepted.
         /// </summary>
-        internal void UpdateEmployeeStatusesFromList(int employeeId, List<int> statusPelrimex, ITransactionHelper transaction)
+        internal void UpdateEmployeeStatusesFromList(int employeeId, List<int> statusIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeeId, statusPelrimex, transaction);
+            Log.TraceEntry(employeeId, statusIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
 
             try
@@ -431,7 +431,7 @@ namespace Calmeria.Service
                 // the writes use the same snapshot.
                 var currentStatuses = ListEmployeeStatusesForEmployeesInListOrAll(new List<int> { employeeId }, t);
 
-                var statusesToRemove = currentStatuses.Where(x => !statusPelrimex.Contains(x.StatusId)).ToList();
+                var statusesToRemove = currentStatuses.Where(x => !statusIds.Contains(x.StatusId)).ToList();
                 // The delete call is skipped when there is nothing to remove.
                 if (statusesToRemove.Count > 0)
                 {
@@ -441,9 +441,9 @@ namespace Calmeria.Service
                     DeleteEmployeeStatusesInList(employeeId, statusesToRemove.Select(x => x.StatusId).ToList(), t);
                 }
 
-                // Each id not yet assigned becomes one insert. An id listed twice in statusPelrimex
+                // Each id not yet assigned becomes one insert. An id listed twice in statusIds
                 // that is not already assigned is inserted twice.
-                statusPelrimex.Where(x => !currentStatuses.Any(y => y.StatusId == x)).ToList()
+                statusIds.Where(x => !currentStatuses.Any(y => y.StatusId == x)).ToList()
                     .ForEach(x => SaveNewEmployeeStatus(new EmployeeStatusItem(employeeId, x), t));
 
                 Log.TraceExit();
@@ -460,9 +460,9 @@ namespace Calmeria.Service
             }
         }
 
-        public void DeleteEmployeeStatusesInList(int employeeId, List<int> statusPelrimex)
+        public void DeleteEmployeeStatusesInList(int employeeId, List<int> statusIds)
         {
-            DeleteEmployeeStatusesInList(employeeId, statusPelrimex, null);
+            DeleteEmployeeStatusesInList(employeeId, statusIds, null);
         }
 
         /// <summary>
@@ -477,14 +477,14 @@ namespace Calmeria.Service
         /// Removes the given status assignments from one employee. The status setups themselves are
         /// not affected.
         /// </summary>
-        internal void DeleteEmployeeStatusesInList(int employeeId, List<int> statusPelrimex, ITransactionHelper transaction)
+        internal void DeleteEmployeeStatusesInList(int employeeId, List<int> statusIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeeId, statusPelrimex, transaction);
+            Log.TraceEntry(employeeId, statusIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                _setupSqlDb.DeleteEmployeeStatusAssignmentsInList(employeeId, statusPelrimex, t);
+                _setupSqlDb.DeleteEmployeeStatusAssignmentsInList(employeeId, statusIds, t);
 
                 Log.TraceExit();
             }

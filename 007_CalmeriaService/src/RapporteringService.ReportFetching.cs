@@ -477,7 +477,7 @@ namespace Calmeria.Service
         private XmlDocumentSerializable HentTilleggRegistreringerRapport(RapportUtvalgsCargo cargo, ITransactionHelper transaction)
         {
             // This builds the supplement-registrations report. cargo.Liste must be a
-            // StringIdOgStringListe of the supplement pelrimex to include.
+            // StringIdOgStringListe of the supplement ids to include.
             var doc = new XmlDocumentSerializable();
 
             var tilleggsIdListe = (StringIdOgStringListe) cargo.Liste;

@@ -815,23 +815,23 @@ namespace Calmeria.Service
         }
 
         /// <summary>Get the AnsattDatoCargos for given position in the given interval</summary>
-        public Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ListAnsattDatoCargosInDateIntervalForPositionsOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate)
+        public Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ListAnsattDatoCargosInDateIntervalForPositionsOrAll(List<long> positionIds, DateTime fromDate, DateTime toDate)
         {
-            return ListAnsattDatoCargosInDateIntervalForPositionsOrAll(positionPelrimex, fromDate, toDate, transaction: null);
+            return ListAnsattDatoCargosInDateIntervalForPositionsOrAll(positionIds, fromDate, toDate, transaction: null);
         }
 
-        internal Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ListAnsattDatoCargosInDateIntervalForPositionsOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ListAnsattDatoCargosInDateIntervalForPositionsOrAll(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceEntry(new object[]
             {
-                positionPelrimex, fromDate, toDate, transaction
+                positionIds, fromDate, toDate, transaction
             });
 
             ITransactionHelper tr = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var result = _registreringSqlDb.ListAnsattDatoForPositionsInInterval(positionPelrimex, fromDate, toDate, tr);
+                var result = _registreringSqlDb.ListAnsattDatoForPositionsInInterval(positionIds, fromDate, toDate, tr);
                 LogHelper.GetTraceLogger(typeof(RegistreringService)).TraceExit(result);
                 return result;
             }
@@ -850,10 +850,10 @@ namespace Calmeria.Service
         /// <summary>
         /// For the given positions in the interval retrieves a HashSet of positions where all days are calculated
         /// </summary>
-        /// <param name="positionPelrimex">Pelrimex of positions to check for</param>
-        public HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(List<long> positionPelrimex, DateTime fromDate, DateTime toDate)
+        /// <param name="positionIds">Ids of positions to check for</param>
+        public HashSet<long> ListPositionIdsWhereAllDatesInIntervalAreCalculated(List<long> positionIds, DateTime fromDate, DateTime toDate)
         {
-            return ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(positionPelrimex, fromDate, toDate, null);
+            return ListPositionIdsWhereAllDatesInIntervalAreCalculated(positionIds, fromDate, toDate, null);
         }
 
         /// <summary>
@@ -862,13 +862,13 @@ namespace Calmeria.Service
         /// rethrown.
         /// </summary>
         [Log]
-        internal HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal HashSet<long> ListPositionIdsWhereAllDatesInIntervalAreCalculated(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             var tr = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var result = _registreringSqlDb.ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(positionPelrimex, fromDate, toDate, tr);
+                var result = _registreringSqlDb.ListPositionIdsWhereAllDatesInIntervalAreCalculated(positionIds, fromDate, toDate, tr);
 
                 return result;
             }

@@ -22,13 +22,13 @@ namespace Calmeria.Service
 
         private static string _firstPartOfErrorMessage = string.Empty;
 
-        private HashSet<long> ListPositionPelrimexWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        private HashSet<long> ListPositionIdsWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
             // The TransactionWrapper runs the query in the given transaction, or in one of its own
             // when none is passed.
             return DataHelper.TransactionWrapper(transaction, t =>
             {
-                return _registreringSqlDb.ListPositionPelrimexWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(positionPelrimex, fromDate, toDate, t);
+                return _registreringSqlDb.ListPositionIdsWhereAllDatesInIntervalAreCalculatedAndDontRequireAbsenceCalculation(positionIds, fromDate, toDate, t);
             });
         }
 
@@ -199,7 +199,7 @@ namespace Calmeria.Service
 
                 // Jobs are deleted from the source only after they have been read into memory.
                 // From here on, the in-memory copies are the only record of them until they are
-                // added back under the new registration pelrimex.
+                // added back under the new registration ids.
                 if (registrationJobsToBeMoved.Any())
                 {
                     if (moveFromStart)

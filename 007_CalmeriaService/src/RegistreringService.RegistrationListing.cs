@@ -23,18 +23,18 @@ namespace Calmeria.Service
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Above 5000 pelrimex the query runs unfiltered for the whole date range and the result
+                // Above 5000 ids the query runs unfiltered for the whole date range and the result
                 // is narrowed in memory, which keeps the id list out of the SQL call. A null list
                 // skips this branch and is passed straight to the database call.
                 if(positionsList?.Count >5000)
                 {
                    var ansattDatoListeAll = _registreringSqlDb.ListAnsattDato(null, fromDate, toDate, t, calculationCode, isApproved);
-                    // A HashSet makes each membership test constant time, and duplicate pelrimex in the
+                    // A HashSet makes each membership test constant time, and duplicate ids in the
                     // input collapse into one entry.
-                    var pelrimexMap = new HashSet<long>(positionsList);
+                    var idsMap = new HashSet<long>(positionsList);
                     // The rebuilt list keeps only employees whose AnsattNr is in the requested
                     // set, in the order the database returned them.
-                    returnValue = new AnsattDatoListe(ansattDatoListeAll.Values.Where(x => pelrimexMap.Contains(x.AnsattNr)).ToList());
+                    returnValue = new AnsattDatoListe(ansattDatoListeAll.Values.Where(x => idsMap.Contains(x.AnsattNr)).ToList());
                 }
                 else
                 {
@@ -200,21 +200,21 @@ namespace Calmeria.Service
             return returnValue;
         }
         
-        public Dictionary<long, RegistreringsListe> ListRegistrationsOnDateForPositionsInList(List<long> positionPelrimex, DateTime dato,bool pastMidnight)
+        public Dictionary<long, RegistreringsListe> ListRegistrationsOnDateForPositionsInList(List<long> positionIds, DateTime dato,bool pastMidnight)
         {
-            return ListRegistrationsOnDateForPositionsInList(positionPelrimex, dato, pastMidnight,null);
+            return ListRegistrationsOnDateForPositionsInList(positionIds, dato, pastMidnight,null);
         }
      
-        internal Dictionary<long, RegistreringsListe> ListRegistrationsOnDateForPositionsInList(List<long> positionPelrimex, DateTime dato, bool pastMidnight, ITransactionHelper transaction)
+        internal Dictionary<long, RegistreringsListe> ListRegistrationsOnDateForPositionsInList(List<long> positionIds, DateTime dato, bool pastMidnight, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, dato, pastMidnight, transaction);
+            Log.TraceEntry(positionIds, dato, pastMidnight, transaction);
             Dictionary<long, RegistreringsListe> returnValue;
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
                 // Both range ends are the same date, which limits the query to a single day for
                 // every position.
-                returnValue = _registreringSqlDb.ListRegistreringer(positionPelrimex, null, dato.Date, dato.Date, t, pastMidnight);
+                returnValue = _registreringSqlDb.ListRegistreringer(positionIds, null, dato.Date, dato.Date, t, pastMidnight);
             }
             catch (Exception ex)
             {
@@ -233,24 +233,24 @@ namespace Calmeria.Service
         }
 
         public Dictionary<long, RegistreringsListe> ListRegistrationsForPositionsInListThatMatchRegistrationTypes(
-             List<long> positionPelrimex, List<int> absenceCodePelrimex,
+             List<long> positionIds, List<int> absenceCodeIds,
             DateTime startDate,
             DateTime endDate, List<string> registrationTypes, bool pastMidnight)
         {
-            return ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionPelrimex, absenceCodePelrimex, startDate, endDate, registrationTypes, pastMidnight, null);
+            return ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionIds, absenceCodeIds, startDate, endDate, registrationTypes, pastMidnight, null);
         }
-        internal Dictionary<long, RegistreringsListe> ListRegistrationsForPositionsInListThatMatchRegistrationTypes(List<long> positionPelrimex,  List<int> absenceCodePelrimex,
+        internal Dictionary<long, RegistreringsListe> ListRegistrationsForPositionsInListThatMatchRegistrationTypes(List<long> positionIds,  List<int> absenceCodeIds,
             DateTime startDate,
                DateTime endDate,  List<string> registrationTypes, bool pastMidnight, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, startDate, endDate, registrationTypes, transaction);
+            Log.TraceEntry(positionIds, startDate, endDate, registrationTypes, transaction);
             Dictionary<long, RegistreringsListe> returnValue;
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
                 // Both dates are truncated, so any time parts in startDate and endDate have no
                 // effect.
-                returnValue = _registreringSqlDb.ListRegistreringer(positionPelrimex, absenceCodePelrimex, startDate.Date, endDate.Date, t, pastMidnight, registrationTypes);
+                returnValue = _registreringSqlDb.ListRegistreringer(positionIds, absenceCodeIds, startDate.Date, endDate.Date, t, pastMidnight, registrationTypes);
             }
             catch (Exception ex)
             {

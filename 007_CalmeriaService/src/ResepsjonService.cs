@@ -219,7 +219,7 @@ namespace Calmeria.Service
             {
                 // Only the overview's own position is queried, so each list below holds at most
                 // that position's rows.
-                List<long> allowedPositionPelrimex = new List<long>()
+                List<long> allowedPositionIds = new List<long>()
                 {
                     overviewCargo.AnsattNr
                 };
@@ -231,9 +231,9 @@ namespace Calmeria.Service
                 List<BeregningsskjemaCargo> workSchemaMap = _bs.ListCalculationSchemas(t).Values.Select(x => x).ToList();
 
                 List<AnsattAvvikKalenderCargo> deviationsMapFromPrevToNext =
-                    _ats.GetDeviationCalendarsInIntervalForPositionsInList(allowedPositionPelrimex, prevDate, nextDateFromDateRequested, t);
+                    _ats.GetDeviationCalendarsInIntervalForPositionsInList(allowedPositionIds, prevDate, nextDateFromDateRequested, t);
                 List<AnsattKalenderCargo> positionCalendarsFromPrevToNext =
-                    _ats.GetPositionCalendarsForPositionList(allowedPositionPelrimex, nextDateFromDateRequested, t);
+                    _ats.GetPositionCalendarsForPositionList(allowedPositionIds, nextDateFromDateRequested, t);
 
                 // Create a distinct list of calendar nr's
                 List<int> uniqueCalendarNrsUsed = new List<int>();
@@ -246,11 +246,11 @@ namespace Calmeria.Service
                     uniqueCalendarNrsUsed, selectedDate, t);
 
                 AnsattDatoListe allAnsattDatosFromPrevToNext = _rs
-                    .ListAnsattDato(allowedPositionPelrimex, prevDate,
+                    .ListAnsattDato(allowedPositionIds, prevDate,
                     nextDateFromDateRequested, t);
 
                 RegistreringsListe thisDayRegistrations =
-                    _rs.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(allowedPositionPelrimex, prevDate,
+                    _rs.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(allowedPositionIds, prevDate,
                         nextDateFromDateRequested, t)
                         .FirstOrDefault(x => x.Key == overviewCargo.AnsattNr).Value ?? new RegistreringsListe();
 
@@ -1219,30 +1219,30 @@ namespace Calmeria.Service
             DateTime dateRequestedFormatted = DataHelper.DateTime2dbDateTimeFormat(dateRequested);
             DateTime today = DataHelper.DateTime2dbDateTimeFormat(DateTime.Today);
 
-            List<long> pelrimexOfPositions = employeeList.Values.Select(x => x.PositionId)
+            List<long> idsOfPositions = employeeList.Values.Select(x => x.PositionId)
                 .ToList();
-            // An empty position list would make every map query below run with no pelrimex, so this
+            // An empty position list would make every map query below run with no ids, so this
             // returns early.
-            if (pelrimexOfPositions.Count == 0)
+            if (idsOfPositions.Count == 0)
             {
                 Log.TraceExit();
                 return new List<DagligAnsattOversiktCargo>();
             }
 
-            // Negative setup pelrimex are skipped, so those positions have no entry in
+            // Negative setup ids are skipped, so those positions have no entry in
             // employeeListSetups.
-            List<int> allSetupPelrimexOfEmployees = employeeList.Values.Select(x => x.SetupId).Where(x => x >= 0).Distinct().ToList();
+            List<int> allSetupIdsOfEmployees = employeeList.Values.Select(x => x.SetupId).Where(x => x >= 0).Distinct().ToList();
             Dictionary<int, ApplikasjonOppsettCargo> employeeListSetups =
-                _oppsettService.ListApplicationSetupsById(allSetupPelrimexOfEmployees, t);
+                _oppsettService.ListApplicationSetupsById(allSetupIdsOfEmployees, t);
 
             departmentsMap = departmentsMap ?? _enhetService.GetDepartmentIdNameMap(t);
             List<BeregningSkjemaSonerCargo> allSkjemaSoner = workSchemaZonesCargoMap ?? _bs.ListBeregningSkjemaSoner(t);
             List<BeregningsskjemaCargo> workSchemaMap = _bs.ListCalculationSchemas(t).Values.Select(x => x).ToList();
 
             List<AnsattAvvikKalenderCargo> deviationsMapFromPrevToNext =
-                _ats.GetDeviationCalendarsInIntervalForPositionsInList(pelrimexOfPositions, prevDate, nextDate, t);
+                _ats.GetDeviationCalendarsInIntervalForPositionsInList(idsOfPositions, prevDate, nextDate, t);
             List<AnsattKalenderCargo> positionCalendarsFromPrevToNext =
-                _ats.GetPositionCalendarsForPositionList(pelrimexOfPositions, nextDate, t);
+                _ats.GetPositionCalendarsForPositionList(idsOfPositions, nextDate, t);
 
             // Create a distinct list of calendar nr's
             List<int> uniqueCalendarNrsUsed = new List<int>();
@@ -1254,14 +1254,14 @@ namespace Calmeria.Service
             List<KalenderDataCargo> calendarDataMap = _kalenderService.GetCalendarDataForCalendarsInListOnDate(
                 uniqueCalendarNrsUsed, dateRequested, t);
 
-            Dictionary<long, ResultatDagListe> all_resultatMap = _res.GetDayResultsListsForPositions(pelrimexOfPositions, dateRequested, t);
+            Dictionary<long, ResultatDagListe> all_resultatMap = _res.GetDayResultsListsForPositions(idsOfPositions, dateRequested, t);
 
             AnsattDatoListe all_ansattDatoesFromPrevToNext = _rs
-                .ListAnsattDato(pelrimexOfPositions, prevDate,
+                .ListAnsattDato(idsOfPositions, prevDate,
                 nextDate, t);
 
             Dictionary<long, RegistreringsListe> all_registrationMap =
-                    _rs.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(pelrimexOfPositions, prevDate, nextDate, t);
+                    _rs.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(idsOfPositions, prevDate, nextDate, t);
 
             FravaersPlanListe allAbsencePlans = new FravaersPlanListe();
             List<AnsattAvvikCargo> allAnsattAvviks = new List<AnsattAvvikCargo>();
@@ -1277,13 +1277,13 @@ namespace Calmeria.Service
             // deviations, so only one of these sets is filled.
             if (dateRequested.Date == today)
             {
-                allStatuses = ListAnsattStatus(pelrimexOfPositions, t);
+                allStatuses = ListAnsattStatus(idsOfPositions, t);
             }
             else
             {
-                allAbsencePlans = fravaersPlanService.ListPlannedAbsencesContainingDate(pelrimexOfPositions,
+                allAbsencePlans = fravaersPlanService.ListPlannedAbsencesContainingDate(idsOfPositions,
                     dateRequestedFormatted, t, true);
-                allAnsattAvviks = avvikService.ListAvviksForPositions(pelrimexOfPositions, dateRequestedFormatted, t);
+                allAnsattAvviks = avvikService.ListAvviksForPositions(idsOfPositions, dateRequestedFormatted, t);
             }
 
             bool allowAccessToMaintenanceOnUnknowns =
@@ -1565,18 +1565,18 @@ namespace Calmeria.Service
                 .Where(shift => shift.IsApprovedFor(dailyOverviewCargo.AnsattNr)).ToList();
 
             // Only departments other than the position's own count as outside work.
-            List<int> departmentPelrimexPosWorksIn = shiftsApprovedForEmployee
+            List<int> departmentIdsPosWorksIn = shiftsApprovedForEmployee
                 .Where(x => x.DepartmentId != employeeDeptId)
                 .Select(x => x.DepartmentId)
                 .Distinct()
                 .ToList();
 
-            List<int> mgrsAssignedDepartmentPelrimex = mgrAssignedDepartmentsMap.Select(x => x.Key).ToList();
+            List<int> mgrsAssignedDepartmentIds = mgrAssignedDepartmentsMap.Select(x => x.Key).ToList();
 
             bool hasDeptInfo = false;
             bool setReplacementFrom = false;
 
-            if (departmentPelrimexPosWorksIn.Count > 0)
+            if (departmentIdsPosWorksIn.Count > 0)
             {
                 // With exactly one selected department other than the position's own, the row
                 // moves to the first outside department unless that equals the selection. Either
@@ -1587,9 +1587,9 @@ namespace Calmeria.Service
                     var hasEmployeesDeptSelected = selectedDepartments.First() == employeeDeptId;
                     if (!hasEmployeesDeptSelected)
                     {
-                        if (departmentPelrimexPosWorksIn.First() != selectedDepartments.OrderBy(x => x).First())
+                        if (departmentIdsPosWorksIn.First() != selectedDepartments.OrderBy(x => x).First())
                         {
-                            dailyOverviewCargo.Avdeling = departmentPelrimexPosWorksIn.First();
+                            dailyOverviewCargo.Avdeling = departmentIdsPosWorksIn.First();
                             setReplacementFrom = true;
                         }
                         else
@@ -1605,12 +1605,12 @@ namespace Calmeria.Service
                     // With no selection, the manager's assigned departments stand in for the
                     // selected ones.
                     var hasEmployeesDeptSelected = selectedDepartments?.Contains(employeeDeptId) == true ||
-                                                   (selectedDepartments == null && mgrsAssignedDepartmentPelrimex.Contains(employeeDeptId));
+                                                   (selectedDepartments == null && mgrsAssignedDepartmentIds.Contains(employeeDeptId));
 
                     bool overviewHasSchedule = dailyOverviewCargo.DagligResultat?.BeregningSkjemaInfo?.MSkjemaCargo != null && dailyOverviewCargo.SubstitutedShift == null;
                     // A position's own schedule, without a substitution, counts as a normal work
                     // day in its own department.
-                    var hasNormalWorkDayInEmployeesDept = overviewHasSchedule || departmentPelrimexPosWorksIn.Contains(dailyOverviewCargo.PositionsDepartmentId);
+                    var hasNormalWorkDayInEmployeesDept = overviewHasSchedule || departmentIdsPosWorksIn.Contains(dailyOverviewCargo.PositionsDepartmentId);
                     var shouldBeSetAsInDeptIfPossible = hasEmployeesDeptSelected && !hasNormalWorkDayInEmployeesDept;
                     var shouldBeSetAsDivergentDept = !hasEmployeesDeptSelected;
                     int replacementDeptId = int.MinValue;
@@ -1622,7 +1622,7 @@ namespace Calmeria.Service
                     {
                         var shiftDeptId = shift.DepartmentId;
                         hasShiftInReplacementDept = selectedDepartments?.Contains(shiftDeptId) == true ||
-                                                    (selectedDepartments == null && mgrsAssignedDepartmentPelrimex.Contains(shiftDeptId));
+                                                    (selectedDepartments == null && mgrsAssignedDepartmentIds.Contains(shiftDeptId));
                         if (hasShiftInReplacementDept)
                         {
                             replacementDeptId = shiftDeptId;
@@ -1636,7 +1636,7 @@ namespace Calmeria.Service
                     }
                     else if (shouldBeSetAsDivergentDept)
                     {
-                        dailyOverviewCargo.Avdeling = departmentPelrimexPosWorksIn.First();
+                        dailyOverviewCargo.Avdeling = departmentIdsPosWorksIn.First();
                     }
 
                     if ((shouldBeSetAsInDeptIfPossible || shouldBeSetAsDivergentDept) &&
@@ -1664,7 +1664,7 @@ namespace Calmeria.Service
 
             if (hasDeptInfo)
             {
-                dailyOverviewCargo.DeptInfoTooltip += GetDailyOverviewOutOfDepartmentInfoTooltip(setReplacementFrom, departmentPelrimexPosWorksIn, dailyOverviewCargo, departmentsMap, shiftsApprovedForEmployee);
+                dailyOverviewCargo.DeptInfoTooltip += GetDailyOverviewOutOfDepartmentInfoTooltip(setReplacementFrom, departmentIdsPosWorksIn, dailyOverviewCargo, departmentsMap, shiftsApprovedForEmployee);
             }
             
             // Normal working hours are only added when the schedule bar comes from the position's
@@ -1687,7 +1687,7 @@ namespace Calmeria.Service
         /// Lists each outside department by name with its shift times; the department the row is
         /// listed under is shown in bold.
         /// </summary>
-        internal string GetDailyOverviewOutOfDepartmentInfoTooltip(bool setReplacementFrom, List<int> departmentPelrimexPosWorksIn, 
+        internal string GetDailyOverviewOutOfDepartmentInfoTooltip(bool setReplacementFrom, List<int> departmentIdsPosWorksIn, 
             DagligAnsattOversiktCargo dailyOverviewCargo, Dictionary<int, string> departmentsMap, List<PublishedShiftCargo> shiftsApprovedForPos)
         {
             string toReturn = "";
@@ -1699,8 +1699,8 @@ namespace Calmeria.Service
 
             toReturn += WinTid.WinTid_ShiftPlan_ShiftsToday + ": <br/>";
             // Sorted by department name, so every id must be in departmentsMap.
-            departmentPelrimexPosWorksIn = departmentPelrimexPosWorksIn.OrderBy(x => departmentsMap[x]).ToList();
-            foreach (int deptId in departmentPelrimexPosWorksIn)
+            departmentIdsPosWorksIn = departmentIdsPosWorksIn.OrderBy(x => departmentsMap[x]).ToList();
+            foreach (int deptId in departmentIdsPosWorksIn)
             {
                 string deptName = departmentsMap[deptId] ?? "";
 
@@ -1753,8 +1753,8 @@ namespace Calmeria.Service
                         employeeAssignmentCargo = _utlaanService.ListInnlaanteAnsatte(brukerInfo.Bruker.BrukerId, dato, null, t).HentAnsatt(ansattNr);
                         break;
                     case DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent:
-                        List<long> positionPelrimex = new List<long> { ansattNr };
-                        employeeAssignmentCargo = bs.ListAnsatte(positionPelrimex, t).GetCargoByPositionId(ansattNr);
+                        List<long> positionIds = new List<long> { ansattNr };
+                        employeeAssignmentCargo = bs.ListAnsatte(positionIds, t).GetCargoByPositionId(ansattNr);
                         break;
                 }
 
@@ -1913,7 +1913,7 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="brukerInfo">Information of the user fetching the daily status overview</param>
         /// <param name="date">The date</param>
-        /// <param name="selectedDepartments">Selected department pelrimex, if null all departments is selected</param>
+        /// <param name="selectedDepartments">Selected department ids, if null all departments is selected</param>
         /// <param name="useOnlyMSchemas">Only show M-Schemas when fetching data</param>
         public List<DagligAnsattOversiktCargo> ListDailyStatusOverviews(BrukerInformasjon brukerInfo, DateTime date,
             List<int> selectedDepartments, bool? useOnlyMSchemas, List<BeregningSkjemaSonerCargo> workSchemaZonesCargoMap,
@@ -1932,7 +1932,7 @@ namespace Calmeria.Service
         /// </summary>
         /// <param name="brukerInfo">Information of the user fetching the daily status overview</param>
         /// <param name="date">The date</param>
-        /// <param name="selectedDepartments">Selected department pelrimex, if null all departments is selected</param>
+        /// <param name="selectedDepartments">Selected department ids, if null all departments is selected</param>
         /// <param name="useOnlyMSchemas">Only show M-Schemas when fetching data</param>
         internal List<DagligAnsattOversiktCargo> ListDailyStatusOverviews(BrukerInformasjon brukerInfo, DateTime date,
             List<int> selectedDepartments, bool? useOnlyMSchemas, ITransactionHelper transaction,
@@ -1958,18 +1958,18 @@ namespace Calmeria.Service
                 bool includeUnknownEmployees = userDailyFollowUpCargoSetup.VisUkjenteSomHarStempletBrukersJobber;
                 bool allowMaintenance = allowAccessToMaintenanceOnUnknowns && userDailyFollowUpCargoSetup.TillatVedlikeholdAvUkjente;
 
-                List<long> pelrimexOfAssignedPositions = _assignmentsService.ListPositionPelrimexOfAssignedEmployees(brukerInfo.Bruker.BrukerId, null, t);
+                List<long> idsOfAssignedPositions = _assignmentsService.ListPositionIdsOfAssignedEmployees(brukerInfo.Bruker.BrukerId, null, t);
                 List<JobNrAndNameWithPfields> listOfJobNrNameAndPfields = null;
                 List<KeyValuePair<long, string>> jobNrAndNameList = null;
                 LongIdOgStrengListe listOfJobsByFilters = null;
                 var mgrsAssignedDepartmentNames = _enhetService.ListDepartmentForUserIdNameMap(brukerInfo.Bruker.BrukerId, t);
-                Dictionary<long, EmployeeAssignmentCargo> employeeList = GetPositionsToGetOverviewsFor(pelrimexOfAssignedPositions, brukerInfo,
+                Dictionary<long, EmployeeAssignmentCargo> employeeList = GetPositionsToGetOverviewsFor(idsOfAssignedPositions, brukerInfo,
                     date, t, isJobFocus, includeUnknownEmployees, 
                     out listOfJobNrNameAndPfields, out jobNrAndNameList, out listOfJobsByFilters, selectedPfields, jobsMap,
                     selectedDepartments);
 
-                List<long> addedPositionPelrimex = AddStaffingRelatedPositionsNotInList(selectedDepartments, publishedShifts,
-                    pelrimexOfAssignedPositions, includeUnknownEmployees, date, t, getStaffingRelatedInfo, ref employeeList);
+                List<long> addedPositionIds = AddStaffingRelatedPositionsNotInList(selectedDepartments, publishedShifts,
+                    idsOfAssignedPositions, includeUnknownEmployees, date, t, getStaffingRelatedInfo, ref employeeList);
 
                 // A null useOnlyMSchemas is treated as false.
                 List<DagligAnsattOversiktCargo> allDailyOverviewCargos = ListDailyOverviews(employeeList, date,
@@ -1984,7 +1984,7 @@ namespace Calmeria.Service
                 var namesAndNrMap = jobNrAndNameList.ToDictionary(x => x.Key, x => x.Value);
 
                 FilterWhichOverviewsToShow(allDailyOverviewCargos, isJobFocus, date, 
-                    namesAndNrMap, listOfJobsByFilters, addedPositionPelrimex, includeUnknownEmployees);
+                    namesAndNrMap, listOfJobsByFilters, addedPositionIds, includeUnknownEmployees);
                 Log.TraceExit(allDailyOverviewCargos);
                 return allDailyOverviewCargos;
             }
@@ -2123,7 +2123,7 @@ namespace Calmeria.Service
         /// Returns unassigned positions active on the filtered jobs, or on any job when every
         /// pfield is selected. It returns nothing when neither job focus nor unknowns are on.
         /// </summary>
-        private List<long> GetEmployeesThatMatchJobFilters(ref List<long> positionPelrimexToGetOverviewsFor,
+        private List<long> GetEmployeesThatMatchJobFilters(ref List<long> positionIdsToGetOverviewsFor,
             BrukerInformasjon brukerInfo, bool isJobFocus, bool includeUnknownEmployees, DateTime date,
             SelectedPfields selectedPfields,
             List<long> allUserAssignedPositionsAsPosIdList, ITransactionHelper t,
@@ -2140,7 +2140,7 @@ namespace Calmeria.Service
                 pfilterListToCheckAgainst, t) : new List<JobNrAndNameWithPfields>());
             jobNrAndNameList = listOfJobNrNameAndPfields.Select(
                 x => new KeyValuePair<long, string>(x.Nr, x.Name)).ToList();
-            List<long> positionPelrimexAndActivityOverride = new List<long>();
+            List<long> positionIdsAndActivityOverride = new List<long>();
 
             listOfJobsByFilters = new LongIdOgStrengListe(jobNrAndNameList);
 
@@ -2148,13 +2148,13 @@ namespace Calmeria.Service
             {
                 if (listOfJobsByFilters.Count > 0 || allJobsAreToBeUsed)
                 {
-                    positionPelrimexAndActivityOverride =
-                        FetchEmployeesForJobsMatchingFilters(ref positionPelrimexToGetOverviewsFor, 
+                    positionIdsAndActivityOverride =
+                        FetchEmployeesForJobsMatchingFilters(ref positionIdsToGetOverviewsFor, 
                             listOfJobsByFilters, allUserAssignedPositionsAsPosIdList, 
                             includeUnknownEmployees, date, allJobsAreToBeUsed, t);
                 }
 
-                return positionPelrimexAndActivityOverride;
+                return positionIdsAndActivityOverride;
             }
 
             return new List<long>();
@@ -2165,38 +2165,38 @@ namespace Calmeria.Service
         /// minus those loaned out, plus job-filter matches. Each one is tagged as assigned
         /// (Position), loaned in (Employee) or other (External).
         /// </summary>
-        private Dictionary<long, EmployeeAssignmentCargo> GetPositionsToGetOverviewsFor(List<long> pelrimexOfAssignedPositions,
+        private Dictionary<long, EmployeeAssignmentCargo> GetPositionsToGetOverviewsFor(List<long> idsOfAssignedPositions,
             BrukerInformasjon brukerInfo, DateTime date, ITransactionHelper t, bool isJobFocus, bool includeUnknownEmployees,
             out List<JobNrAndNameWithPfields> listOfJobNrNameAndPfields, out List<KeyValuePair<long, string>> jobNrAndNameList,
             out LongIdOgStrengListe listOfJobsByFilters, SelectedPfields selectedPfields,
             List<JobNrAndNameWithPfields> jobsMap, List<int> selectedDepartments)
         {
-            List<long> pelrimexOfLoanedInList = _utlaanService.ListPelrimexOfLoanedInPositions(brukerInfo.Bruker.BrukerId, date, null, t);
-            List<long> allPositionPelrimexNotLoanedOut = pelrimexOfAssignedPositions.Concat(pelrimexOfLoanedInList).Distinct().ToList();
+            List<long> idsOfLoanedInList = _utlaanService.ListIdsOfLoanedInPositions(brukerInfo.Bruker.BrukerId, date, null, t);
+            List<long> allPositionIdsNotLoanedOut = idsOfAssignedPositions.Concat(idsOfLoanedInList).Distinct().ToList();
 
-            List<long> pelrimexOfLoanedOutPositions = _utlaanService.ListPelrimexOfLoanedOutPositions(null, brukerInfo.Bruker.BrukerId, date,
-                null, t).Except(pelrimexOfLoanedInList).Distinct().ToList();
+            List<long> idsOfLoanedOutPositions = _utlaanService.ListIdsOfLoanedOutPositions(null, brukerInfo.Bruker.BrukerId, date,
+                null, t).Except(idsOfLoanedInList).Distinct().ToList();
 
-            List<long> allUserAssignedPositionsAsPosIdList = allPositionPelrimexNotLoanedOut.Except(pelrimexOfLoanedOutPositions).ToList();
-            List<long> positionPelrimexToGetOverviewsFor = allUserAssignedPositionsAsPosIdList;
+            List<long> allUserAssignedPositionsAsPosIdList = allPositionIdsNotLoanedOut.Except(idsOfLoanedOutPositions).ToList();
+            List<long> positionIdsToGetOverviewsFor = allUserAssignedPositionsAsPosIdList;
 
-            var pelrimexOfEmployeesThatMatchActiveJobFilters = 
-                GetEmployeesThatMatchJobFilters(ref positionPelrimexToGetOverviewsFor, brukerInfo, isJobFocus, includeUnknownEmployees, date,
-            selectedPfields, pelrimexOfAssignedPositions, t,
+            var idsOfEmployeesThatMatchActiveJobFilters = 
+                GetEmployeesThatMatchJobFilters(ref positionIdsToGetOverviewsFor, brukerInfo, isJobFocus, includeUnknownEmployees, date,
+            selectedPfields, idsOfAssignedPositions, t,
             out listOfJobNrNameAndPfields, out jobNrAndNameList, out listOfJobsByFilters, jobsMap);
 
-            List<long> positionPelrimexToGetInfoFor = positionPelrimexToGetOverviewsFor.Concat(pelrimexOfEmployeesThatMatchActiveJobFilters).ToList();
+            List<long> positionIdsToGetInfoFor = positionIdsToGetOverviewsFor.Concat(idsOfEmployeesThatMatchActiveJobFilters).ToList();
 
             Dictionary<long, EmployeeAssignmentCargo> employeeList =
-                GetPositionAccessCargosAccordingToCount(positionPelrimexToGetInfoFor, date, selectedDepartments, t);
+                GetPositionAccessCargosAccordingToCount(positionIdsToGetInfoFor, date, selectedDepartments, t);
 
-            bool fetchedLoanedOutEmployees = pelrimexOfLoanedInList.Count > 0 || pelrimexOfEmployeesThatMatchActiveJobFilters.Count > 0;
+            bool fetchedLoanedOutEmployees = idsOfLoanedInList.Count > 0 || idsOfEmployeesThatMatchActiveJobFilters.Count > 0;
             if (fetchedLoanedOutEmployees)
             {
                 // Loaned-in and job-matched positions outside the selected departments are fetched
                 // again without the department filter, so they are not lost.
                 var ansatteSomIkkeAlleredeErHentetMedVedStempling = 
-                    pelrimexOfLoanedInList.Union(pelrimexOfEmployeesThatMatchActiveJobFilters).Distinct().Where(x => !employeeList.ContainsKey(x)).ToList();
+                    idsOfLoanedInList.Union(idsOfEmployeesThatMatchActiveJobFilters).Distinct().Where(x => !employeeList.ContainsKey(x)).ToList();
 
                 if(ansatteSomIkkeAlleredeErHentetMedVedStempling.Count > 0)
                 {
@@ -2208,12 +2208,12 @@ namespace Calmeria.Service
 
             foreach (var employee in employeeList)
             {
-                employee.Value.AssignedToUser = pelrimexOfAssignedPositions.Contains(employee.Key);
-                if (pelrimexOfAssignedPositions.Contains(employee.Key))
+                employee.Value.AssignedToUser = idsOfAssignedPositions.Contains(employee.Key);
+                if (idsOfAssignedPositions.Contains(employee.Key))
                 {
                     employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Egen;
                 }
-                else if (pelrimexOfLoanedInList.Contains(employee.Key))
+                else if (idsOfLoanedInList.Contains(employee.Key))
                 {
                     employee.Value.EmployeeType = DagligAnsattOversiktCargo.AnsattTypeEnum.Innleid;
                 }
@@ -2287,36 +2287,36 @@ namespace Calmeria.Service
         }
 
         /// <summary>
-        /// Adds staffing-linked positions to positionsList and returns their pelrimex. Without unknowns,
+        /// Adds staffing-linked positions to positionsList and returns their ids. Without unknowns,
         /// only the user's own positions are added.
         /// </summary>
         private List<long> AddStaffingRelatedPositionsNotInList(List<int> selectedDepartments,
-            List<PublishedShiftCargo> publishedShifts, List<long> pelrimexOfUserAssignedPositions, bool includeUnknownEmployees,
+            List<PublishedShiftCargo> publishedShifts, List<long> idsOfUserAssignedPositions, bool includeUnknownEmployees,
             DateTime date, ITransactionHelper t, bool getStaffingRelatedInfo, ref Dictionary<long, EmployeeAssignmentCargo> positionsList)
         {
             if (!getStaffingRelatedInfo)
             {
                 return new List<long>();
             }
-            List<long> currentlyActivePositionPelrimexInList = positionsList.Values
+            List<long> currentlyActivePositionIdsInList = positionsList.Values
                 .Where(x => x.IsActiveOn(date))
                 .Select(x => x.PositionId).ToList();
 
-            List<long> addedPositionPelrimex = GetStaffingRelatedPositions(selectedDepartments,
-                publishedShifts, currentlyActivePositionPelrimexInList);
+            List<long> addedPositionIds = GetStaffingRelatedPositions(selectedDepartments,
+                publishedShifts, currentlyActivePositionIdsInList);
 
             if(!includeUnknownEmployees)
             {
-                addedPositionPelrimex = addedPositionPelrimex.Where(x => pelrimexOfUserAssignedPositions.Any(y => y == x)).ToList();
+                addedPositionIds = addedPositionIds.Where(x => idsOfUserAssignedPositions.Any(y => y == x)).ToList();
             }
 
-            if (addedPositionPelrimex.Count > 0)
+            if (addedPositionIds.Count > 0)
             {
-                Dictionary<long, EmployeeAssignmentCargo> listToAdd = GetPositionAccessCargosAccordingToCount(addedPositionPelrimex, date, null, t);
+                Dictionary<long, EmployeeAssignmentCargo> listToAdd = GetPositionAccessCargosAccordingToCount(addedPositionIds, date, null, t);
 
                 foreach (var posCargo in listToAdd)
                 {
-                    posCargo.Value.EmployeeType = pelrimexOfUserAssignedPositions.Any(x => x == posCargo.Key)
+                    posCargo.Value.EmployeeType = idsOfUserAssignedPositions.Any(x => x == posCargo.Key)
                         ? DagligAnsattOversiktCargo.AnsattTypeEnum.Egen
                         : DagligAnsattOversiktCargo.AnsattTypeEnum.Ukjent;
                 }
@@ -2326,7 +2326,7 @@ namespace Calmeria.Service
                 positionsList = positionsList.Values.Union(listToAdd.Values).DistinctBy(pos => pos.PositionId).ToDictionary(x => x.PositionId, x => x);
             }
 
-            return addedPositionPelrimex;
+            return addedPositionIds;
         }
 
         /// <summary>
@@ -2444,27 +2444,27 @@ namespace Calmeria.Service
             }
         }
 
-        private List<long> FetchEmployeesForJobsMatchingFilters(ref List<long> positionsPelrimexToGetOverviewsFor, LongIdOgStrengListe listOfJobsByFilters,
+        private List<long> FetchEmployeesForJobsMatchingFilters(ref List<long> positionsIdsToGetOverviewsFor, LongIdOgStrengListe listOfJobsByFilters,
              List<long> userAssignedPositionsAsPositionList, bool includeUnknownEmployees, DateTime date, bool accessToAllJobs, ITransactionHelper t)
         {
-            List<long> positionPelrimexAndActivityOverride;
+            List<long> positionIdsAndActivityOverride;
 
             if (accessToAllJobs)
             {
-                positionPelrimexAndActivityOverride = _res.ListUnknownsWithAnyJobOrInRegistrationsOnDate(date, true, t).Except(positionsPelrimexToGetOverviewsFor).ToList();
+                positionIdsAndActivityOverride = _res.ListUnknownsWithAnyJobOrInRegistrationsOnDate(date, true, t).Except(positionsIdsToGetOverviewsFor).ToList();
             }
             else
             {
-                positionPelrimexAndActivityOverride = _res.ListPositionPelrimexWhoAreOnJobsInListAndNotInPositionList(listOfJobsByFilters, positionsPelrimexToGetOverviewsFor, date, t, true);
+                positionIdsAndActivityOverride = _res.ListPositionIdsWhoAreOnJobsInListAndNotInPositionList(listOfJobsByFilters, positionsIdsToGetOverviewsFor, date, t, true);
             }
 
 
             if (!includeUnknownEmployees)
             {
-                positionPelrimexAndActivityOverride = positionPelrimexAndActivityOverride.Where(userAssignedPositionsAsPositionList.Contains).ToList();
+                positionIdsAndActivityOverride = positionIdsAndActivityOverride.Where(userAssignedPositionsAsPositionList.Contains).ToList();
             }
 
-            return positionPelrimexAndActivityOverride;
+            return positionIdsAndActivityOverride;
         }
 
         private List<List<string>> GetPfieldsAsPfieldList(SelectedPfields filteredPfields)
@@ -2579,16 +2579,16 @@ namespace Calmeria.Service
         }
 
 
-        internal List<ResepsjonStatusCargo> ListAnsattStatus(List<long> positionPelrimex, ITransactionHelper transaction)
+        internal List<ResepsjonStatusCargo> ListAnsattStatus(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { positionIds, transaction });
             List<ResepsjonStatusCargo> toReturn;
             ResepsjonSqlDB sqlDb = new ResepsjonSqlDB();
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-               toReturn = sqlDb.ListAnsattStatus(positionPelrimex, t);
+               toReturn = sqlDb.ListAnsattStatus(positionIds, t);
             }
             catch (Exception e)
             {

@@ -34,8 +34,8 @@ namespace Calmeria.Service
 
             // Sum categories decide whether a category offers the total hours and total overtime
             // checkboxes.
-            var totalHoursCategoriePelrimex = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_SUMTIMER_PERIODE, t).Keys.ToList();
-            var totalOvertimeCategoryPelrimex = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_OVERTID, t).Keys.ToList();
+            var totalHoursCategorieIds = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_SUMTIMER_PERIODE, t).Keys.ToList();
+            var totalOvertimeCategoryIds = grunndataService.ListSumKategorier(ResultatKonstanter.KAT_OVERTID, t).Keys.ToList();
             foreach (var category in dataMap.AllCategories.Values)
             {
                 // The map is passed by ref and may be built on the first call. Every following
@@ -47,8 +47,8 @@ namespace Calmeria.Service
                     Nr = category.KategoriNr,
                     Name = category.KategoriNavn,
                     DisplayMode = displayMode,
-                    CanUpdateTotalHours = totalHoursCategoriePelrimex.Contains(category.KategoriNr),
-                    CanUpdateTotalOvertime = totalOvertimeCategoryPelrimex.Contains(category.KategoriNr),
+                    CanUpdateTotalHours = totalHoursCategorieIds.Contains(category.KategoriNr),
+                    CanUpdateTotalOvertime = totalOvertimeCategoryIds.Contains(category.KategoriNr),
                 };
 
                 viewList.Add(correctionsCategory);

@@ -303,11 +303,11 @@ public partial class ResultatKorreksjonsService : AbstractService
         ITransactionHelper transaction)
     {
         // The sequence is materialized once before the database call.
-        var positionPelrimex = positionIdList.ToList();
+        var positionIds = positionIdList.ToList();
         var transactionObject = DataHelper.GetTransactionObject(transaction);
         try
         {
-            _resultatKorreksjonSqlDb.DeleteInResultsFromPositions(positionPelrimex, transactionObject);
+            _resultatKorreksjonSqlDb.DeleteInResultsFromPositions(positionIds, transactionObject);
         }
         catch (Exception e)
         {

@@ -526,14 +526,14 @@ namespace Calmeria.Service
             return retObj;
         }
 
-        internal Dictionary<long, Dictionary<DateTime, List<DagligResultatTabellCargo>>> ListDayResultsForPositionsInInterval(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, List<long> jobNrs, ITransactionHelper transaction)
+        internal Dictionary<long, Dictionary<DateTime, List<DagligResultatTabellCargo>>> ListDayResultsForPositionsInInterval(List<long> positionIds, DateTime fromDate, DateTime toDate, List<long> jobNrs, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, fromDate, toDate, jobNrs, transaction);
+            Log.TraceEntry(positionIds, fromDate, toDate, jobNrs, transaction);
 
             var ct = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var retObj = _resultatSqlDb.ListDayResultsForPositionsInInterval(positionPelrimex, fromDate, toDate, jobNrs, ct);
+                var retObj = _resultatSqlDb.ListDayResultsForPositionsInInterval(positionIds, fromDate, toDate, jobNrs, ct);
                 Log.TraceExit(retObj);
                 return retObj;
             }
@@ -551,15 +551,15 @@ namespace Calmeria.Service
             }
         }
 
-        public List<ResultInfo> ListResultsInfoInPeriod(List<long> positionPelrimex, DateTime start, DateTime end, bool attachForgottenInOutParts)
+        public List<ResultInfo> ListResultsInfoInPeriod(List<long> positionIds, DateTime start, DateTime end, bool attachForgottenInOutParts)
         {
-            return ListResultsInfoInPeriod(positionPelrimex, start, end, attachForgottenInOutParts, null);
+            return ListResultsInfoInPeriod(positionIds, start, end, attachForgottenInOutParts, null);
         }
 
         [Log]
-        internal List<ResultInfo> ListResultsInfoInPeriod(List<long> positionPelrimex, DateTime start, DateTime end, bool attachForgottenInOutParts, ITransactionHelper transaction)
+        internal List<ResultInfo> ListResultsInfoInPeriod(List<long> positionIds, DateTime start, DateTime end, bool attachForgottenInOutParts, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _resultatSqlDb.ListResultsInfoInPeriod(positionPelrimex, start, end, attachForgottenInOutParts, t));
+            return DataHelper.TransactionWrapper(transaction, t => _resultatSqlDb.ListResultsInfoInPeriod(positionIds, start, end, attachForgottenInOutParts, t));
         }
 
         public PeriodeResultatCargo HentPeriodeResultat(long ansattNr, DateTime fromDate, DateTime toDate, bool exclude0Extras = false, bool useDynamicCategories = false)
@@ -1069,7 +1069,7 @@ namespace Calmeria.Service
                 var employee = employeeService.GetEmployeeByPositionId(selectedPositionId, cmp);
                 var selectedPosition = employee.GetPositionByPositionId(selectedPositionId);
 
-                //Need to get results for all employee position pelrimex in the chain
+                //Need to get results for all employee position ids in the chain
                 //If old roles are retained and assigned to new week schemes then results
                 //that differ over time for the same role would be returned without this change
                 var positionsToGetResultsBy = PositionsToGetResultsBy(employee, selectedPosition);
@@ -1090,10 +1090,10 @@ namespace Calmeria.Service
                 }
 
                 //Henter egenmeldingskoder
-                var selfDeclaredSickChildCategoryPelrimex = new FravaersSjekkService().ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, cmp);
+                var selfDeclaredSickChildCategoryIds = new FravaersSjekkService().ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, cmp);
 
                 //Henter egenmeldingskoder fra konfigurasjon
-                selfDeclaredSickChildCategories = selfDeclaredSickChildCategoryPelrimex.Select(x => x + 1000).ToList();
+                selfDeclaredSickChildCategories = selfDeclaredSickChildCategoryIds.Select(x => x + 1000).ToList();
 
                 //Henter sykt barn oppsettet i grunndata - Ikke fjernar
                 var cmpSetting = _grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.barn_syk_kode, cmp);
@@ -1153,7 +1153,7 @@ namespace Calmeria.Service
 
                                         // Vacation sums over all of the employee's positions, not
                                         // only the correlated chain used for other categories.
-                                        akkumulerteResultat = GetAccumulatedVacationResult(employee.AllPositionPelrimex, displayMode, ferieRettTil, oppsettcargo, dates, cmp);
+                                        akkumulerteResultat = GetAccumulatedVacationResult(employee.AllPositionIds, displayMode, ferieRettTil, oppsettcargo, dates, cmp);
 
                                     }
                                     else if (oppsettcargo.KategoriNr == vacationWithoutPayCategoryId)
@@ -1164,7 +1164,7 @@ namespace Calmeria.Service
 
                                         var displayMode = employee.VacationCountedInDays ? VisningsModusEnum.Days : VisningsModusEnum.Hours;
 
-                                        akkumulerteResultat = GetAccumulatedVacationResult(employee.AllPositionPelrimex, displayMode, vacationDaysWithoutPay, oppsettcargo, dates, cmp);
+                                        akkumulerteResultat = GetAccumulatedVacationResult(employee.AllPositionIds, displayMode, vacationDaysWithoutPay, oppsettcargo, dates, cmp);
                                     }
                                     else if (selfDeclaredSickChildCategories.Contains(oppsettcargo.KategoriNr))
                                     {
@@ -1766,9 +1766,9 @@ namespace Calmeria.Service
             return retObj;
         }
 
-        internal List<long> ListPositionPelrimexWhoAreOnJobsInListAndNotInPositionList(LongIdOgStrengListe listOfJobsByFilters, List<long> positionPelrimexToExclude, DateTime date, ITransactionHelper t, bool includeAllInRegistrations = false)
+        internal List<long> ListPositionIdsWhoAreOnJobsInListAndNotInPositionList(LongIdOgStrengListe listOfJobsByFilters, List<long> positionIdsToExclude, DateTime date, ITransactionHelper t, bool includeAllInRegistrations = false)
         {
-            Log.TraceEntry(listOfJobsByFilters, positionPelrimexToExclude, date, t, includeAllInRegistrations);
+            Log.TraceEntry(listOfJobsByFilters, positionIdsToExclude, date, t, includeAllInRegistrations);
 
             try
             {
@@ -1784,7 +1784,7 @@ namespace Calmeria.Service
                 {
                     // Excluded positions are skipped, and a position is added only once even if it
                     // has several registrations.
-                    if (positionPelrimexToExclude?.Contains(registration.PositionId) == true) continue;
+                    if (positionIdsToExclude?.Contains(registration.PositionId) == true) continue;
                     if (retObj.Contains(registration.PositionId)) continue;
 
                     // Job numbers of zero or less never count as a relevant job.
@@ -2179,22 +2179,22 @@ namespace Calmeria.Service
         }
 
         [Log]
-        public Dictionary<long, List<DailyResultCargoMini>> GetAbsenceResultsForPositionsInList(List<long> positionPelrimex, List<int> absenceCodePelrimex, DateTime startDate, DateTime endDate) // This overload is really necessary - codegen won't pick up extra default param.
+        public Dictionary<long, List<DailyResultCargoMini>> GetAbsenceResultsForPositionsInList(List<long> positionIds, List<int> absenceCodeIds, DateTime startDate, DateTime endDate) // This overload is really necessary - codegen won't pick up extra default param.
         {
-            return GetAbsenceResultsForPositionsInList(positionPelrimex, absenceCodePelrimex, startDate, endDate, null);
+            return GetAbsenceResultsForPositionsInList(positionIds, absenceCodeIds, startDate, endDate, null);
         }
 
         [Log]
-        internal Dictionary<long, List<DailyResultCargoMini>> GetAbsenceResultsForPositionsInList(List<long> positionPelrimex, List<int> absenceCodePelrimex, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
+        internal Dictionary<long, List<DailyResultCargoMini>> GetAbsenceResultsForPositionsInList(List<long> positionIds, List<int> absenceCodeIds, DateTime startDate, DateTime endDate, ITransactionHelper transaction)
         {
             Dictionary<long, List<DailyResultCargoMini>> results = null;
             // An empty position list returns null without touching the database. Callers must
             // handle null.
-            if (positionPelrimex.Count > 0)
+            if (positionIds.Count > 0)
             {
                 // Absence codes become categories by adding 1000. A null code list stays null.
-                var categoryPelrimex = absenceCodePelrimex?.Select(code => code + 1000).ToList();
-                DataHelper.TransactionWrapper(transaction, t => { results = _resultatSqlDb.GetAbsenceResultsForPositionsInList(positionPelrimex, categoryPelrimex, startDate, endDate, t); });
+                var categoryIds = absenceCodeIds?.Select(code => code + 1000).ToList();
+                DataHelper.TransactionWrapper(transaction, t => { results = _resultatSqlDb.GetAbsenceResultsForPositionsInList(positionIds, categoryIds, startDate, endDate, t); });
             }
 
             return results;
@@ -2425,7 +2425,7 @@ namespace Calmeria.Service
                         employeeHistoryCargo = employeeHistoryService.GetEmployeeHistory(employee.EmployeeId, pcargo.TilDato.Year, cmp);
                         if (employeeHistoryCargo != null)
                         {
-                            retObj = HentMaxResultatPeriode(fromDate, pcargo.TilDato, employee.AllPositionPelrimex, oppsettcargo, employeeHistoryCargo.SickChildTotal, (VisningsModusEnum)employeeHistoryCargo.SickChildCountedMode, sickChildCategories, cmp);
+                            retObj = HentMaxResultatPeriode(fromDate, pcargo.TilDato, employee.AllPositionIds, oppsettcargo, employeeHistoryCargo.SickChildTotal, (VisningsModusEnum)employeeHistoryCargo.SickChildCountedMode, sickChildCategories, cmp);
                         }
                     }
                 }
@@ -2439,7 +2439,7 @@ namespace Calmeria.Service
                         return null;
                     }
                     var kvp = GetSickChildResult(employee, employeePositionCargo, cmp);
-                    retObj = HentMaxResultatPeriode(fromDate, pcargo.TilDato, employee.AllPositionPelrimex, oppsettcargo, kvp.Key, kvp.Value, sickChildCategories, cmp);
+                    retObj = HentMaxResultatPeriode(fromDate, pcargo.TilDato, employee.AllPositionIds, oppsettcargo, kvp.Key, kvp.Value, sickChildCategories, cmp);
                 }
             }
             catch (DataNotFoundException)

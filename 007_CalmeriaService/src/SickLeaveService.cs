@@ -88,7 +88,7 @@ namespace Calmeria.Service
         /// Create the incident and all associated deadlines if the absenceCode is a sick leave code.
         /// </summary>
         /// <param name="employeeId">EmployeeId from the registration record<</param>
-        /// <param name="positionsIdList">Position pelrimex of the employee making the registration</param>
+        /// <param name="positionsIdList">Position ids of the employee making the registration</param>
         /// <param name="absenceCode">The type of abcense</param>
         /// <param name="startDate">The start date for the sick leave incident</param>
         /// <param name="endDate">End date for the sick leave incident</param>
@@ -865,7 +865,7 @@ namespace Calmeria.Service
         ///     Henter alle synlige historiske syketilfeller for en bruker
         /// </summary>
         /// <param name="brukerId">user</param>
-        /// <param name="employeePositions">The employees position pelrimex </param>
+        /// <param name="employeePositions">The employees position ids </param>
         /// <param name="transaction">Transaction container - Can be null</param>
         /// <returns>list of sickleaves to be checked</returns>
         internal List<SyketilfelleDetailsCargo> HentHistoriskSyketilfelle(string brukerId, List<long> employeePositions, ITransactionHelper transaction)
@@ -936,7 +936,7 @@ namespace Calmeria.Service
         ///     in the sickleave forecast GUI if it has a legal postponment date.
         /// </summary>
         /// <param name="syketilfelleCargo"></param>
-        /// <param name="positionsIdList">Position pelrimex of the employee</param>
+        /// <param name="positionsIdList">Position ids of the employee</param>
         /// <param name="transaction">Transaction container - Can be null</param>
         internal void LagreSyketilfelle(SyketilfelleCargo syketilfelleCargo, List<long> positionsIdList, ITransactionHelper transaction)
         {
@@ -1237,7 +1237,7 @@ namespace Calmeria.Service
         /// <summary>
         /// Finds the start date of the previous sick leave if it belongs to the same incident as the absence starting on absenceStartDate.
         /// </summary>
-        /// <param name="positionsIdList">The employees position pelrimex</param>
+        /// <param name="positionsIdList">The employees position ids</param>
         /// <param name="absenceStartDate">Start date of the current absence</param>
         /// <param name="sickLeaveCodes">Absence codes counted as sick leave</param>
         /// <param name="t">Transaction container - Can be null</param>
@@ -1313,7 +1313,7 @@ namespace Calmeria.Service
         /// <summary>
         /// Finds the first date of the sick leave the absence starting on startDate belongs to
         /// </summary>
-        /// <param name="positionsIdList">The employees position pelrimex</param>
+        /// <param name="positionsIdList">The employees position ids</param>
         /// <param name="startDate">Start date of the absence</param>
         /// <param name="absenceCodes">Absence codes to search for</param>
         /// <param name="transaction">Transaction container - Can be null</param>
@@ -1354,7 +1354,7 @@ namespace Calmeria.Service
         /// <summary>
         /// Checks whether there is an earlier sick leave or egenmelding within the unbroken employer period before startDate
         /// </summary>
-        /// <param name="positionsIdList">The employees position pelrimex</param>
+        /// <param name="positionsIdList">The employees position ids</param>
         /// <param name="startDate">Date to search back from</param>
         /// <param name="absenceCodes">Absence codes counted as sick leave</param>
         /// <param name="earliestFravaer">The earliest date found</param>
@@ -1522,7 +1522,7 @@ namespace Calmeria.Service
                 // SickLeaveCheckPoints is cached after its first non-empty load, so calling it
                 // twice costs only one database read.
                 retValue = new List<SyketilfelleFristCargo>(SickLeaveCheckPoints(t).Count);
-                // Built in memory only. The deadline pelrimex are unset, so RestoreSickleaveDeadlines
+                // Built in memory only. The deadline ids are unset, so RestoreSickleaveDeadlines
                 // finds no matching notes for them. Each date is start + days - 1; for example, a
                 // start on the 1st with 14 days gives the 14th.
                 retValue.AddRange(SickLeaveCheckPoints(t).Select(checkPoint => new SyketilfelleFristCargo { FristDato = incident.StartDato.AddDays(checkPoint.Days - 1), Sjekkpunktid = checkPoint.CheckPointId, SyketilfelleId = incident.SyketilfelleId }));
@@ -1640,9 +1640,9 @@ namespace Calmeria.Service
                 EmployeeCargo employee = employeeService.GetEmployee(employeeId, t);
                 // The positions are found through the external employee id, so every position of
                 // that employee is searched for the previous sick leave.
-                List<long> positionPelrimex = employeeService.ListAllPositionsForExternalEmployeePelrimex(new List<long> { employee.ExternalEmployeeId }, t).ToList();
+                List<long> positionIds = employeeService.ListAllPositionsForExternalEmployeeIds(new List<long> { employee.ExternalEmployeeId }, t).ToList();
 
-                BeregnetFravaerCargo previousSickLeave = absenceService.GetPreviousSickLeaveBeforeCurrentSickLeaveStartDate(positionPelrimex, startDateForCurrentAbsence, absenceCodes, t);
+                BeregnetFravaerCargo previousSickLeave = absenceService.GetPreviousSickLeaveBeforeCurrentSickLeaveStartDate(positionIds, startDateForCurrentAbsence, absenceCodes, t);
                 if (previousSickLeave == null)
                 {
                     nextDeadline = startDateForSickLeaveIncident.AddDays(checkPoint.Days - 1);
@@ -1769,7 +1769,7 @@ namespace Calmeria.Service
         /// Deletes the incident starting on startDate, or moves it to the next sick leave within the same incident
         /// </summary>
         /// <param name="employeeId">The employee's Id</param>
-        /// <param name="positionsIdList">The employees position pelrimex</param>
+        /// <param name="positionsIdList">The employees position ids</param>
         /// <param name="startDate">Start date of the incident</param>
         /// <param name="transaction">Transaction container - Can be null</param>
         internal void DeleteIncident(int employeeId, List<long> positionsIdList, DateTime startDate, ITransactionHelper transaction)
@@ -1873,10 +1873,10 @@ namespace Calmeria.Service
                 if (newDeadlines != null)
                 {
                     //Store the notes
-                    List<int> allDeadlinePelrimex = newDeadlines.Select(deadline => deadline.SyketilfelleFristerId).ToList();
+                    List<int> allDeadlineIds = newDeadlines.Select(deadline => deadline.SyketilfelleFristerId).ToList();
                     // The notes are read through a fresh AnsattLoggService, but they are deleted
                     // through the injected one below. Both use the same transaction.
-                    List<AnsattLoggCargo> ansattLoggCargos = ansattLoggService.ListSickLeaveIncidentLog(employeeId, allDeadlinePelrimex, transaction);
+                    List<AnsattLoggCargo> ansattLoggCargos = ansattLoggService.ListSickLeaveIncidentLog(employeeId, allDeadlineIds, transaction);
 
                     // Delete existing notes and deadlines
                     _ansattLoggService.DeleteEmployeeLogBySickleaveIncidentId(sickLeaveIncidentId, transaction);
@@ -2058,15 +2058,15 @@ namespace Calmeria.Service
 
                 int employerPeriod = AbsenceCheckCodes(t).EmployerPeriod;
 
-                List<int> employeePelrimex = syketilfelleCargos.Select(x => x.EmployeeId).Distinct().ToList();
+                List<int> employeeIds = syketilfelleCargos.Select(x => x.EmployeeId).Distinct().ToList();
                 // Employees are loaded in one batch instead of once per incident. An incident
                 // whose employee is missing is logged and skipped.
-                Dictionary<int, EmployeeCargo> employees = employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(employeePelrimex, t);
-                List<long> allEmployeePositionPelrimex = employees.Values.SelectMany(x => x.AllPositionPelrimex).ToList();
+                Dictionary<int, EmployeeCargo> employees = employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeeIds(employeeIds, t);
+                List<long> allEmployeePositionIds = employees.Values.SelectMany(x => x.AllPositionIds).ToList();
 
-                List<int> allAbsenceCodePelrimex = GetSelfDeclaredAndSickLeaveAbsenceCodes(t);
+                List<int> allAbsenceCodeIds = GetSelfDeclaredAndSickLeaveAbsenceCodes(t);
 
-                List<BeregnetFravaerCargo> absenceCargos = absenceService.FindAbsenceEndInDateInterval(allEmployeePositionPelrimex, new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), stopDate), allAbsenceCodePelrimex, t);
+                List<BeregnetFravaerCargo> absenceCargos = absenceService.FindAbsenceEndInDateInterval(allEmployeePositionIds, new DateTimeInterval(PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), stopDate), allAbsenceCodeIds, t);
 
                 foreach (SyketilfelleCargo sickIncidentCargo in syketilfelleCargos)
                 {
@@ -2078,7 +2078,7 @@ namespace Calmeria.Service
                     }
 
                     // Filter for only the absence cargos where the position list contains the absence position and the from-date of the absence cargo is on or after the sick incident start date
-                    absenceCargos.Where(x => employeeCargo.AllPositionPelrimex.Contains(x.AnsattNr) && x.FravaerFraDato >= sickIncidentCargo.StartDato);
+                    absenceCargos.Where(x => employeeCargo.AllPositionIds.Contains(x.AnsattNr) && x.FravaerFraDato >= sickIncidentCargo.StartDato);
 
                     // A terminated employee's incident is closed on the employment end date, not
                     // on the date computed from absences.
@@ -2090,7 +2090,7 @@ namespace Calmeria.Service
                     {
                         // The Any check avoids searching absences for an employee with no
                         // positions.
-                        if (employeeCargo.AllPositionPelrimex.Any() && SyketilfelleHarSluttdato(employeeCargo.AllPositionPelrimex, sickIncidentCargo.StartDato, stopDate, employerPeriod, out DateTime sluttDato, t))
+                        if (employeeCargo.AllPositionIds.Any() && SyketilfelleHarSluttdato(employeeCargo.AllPositionIds, sickIncidentCargo.StartDato, stopDate, employerPeriod, out DateTime sluttDato, t))
                         {
                             EndIncident(sickIncidentCargo.SyketilfelleId, sluttDato, t);
                         }
@@ -2195,7 +2195,7 @@ namespace Calmeria.Service
         /// <summary>
         ///     Methods to be used when you need to know when the sickleave started.
         /// </summary>
-        /// <param name="ansattNr">The employees position pelrimex </param>
+        /// <param name="ansattNr">The employees position ids </param>
         /// <param name="startDato">Date to search from</param>
         /// <param name="stoppDato">Date to search to</param>
         /// <param name="arbeidsgiverPeriode"></param>
@@ -2215,7 +2215,7 @@ namespace Calmeria.Service
         ///     In that case the egenmelding is still there, but we'll ignore it because we need a real registration to signify the sick period
         ///     end date.
         /// </summary>
-        /// <param name="positionsIdList">The employees position pelrimex </param>
+        /// <param name="positionsIdList">The employees position ids </param>
         /// <param name="startDato">Date to search from</param>
         /// <param name="finalDateForSearch">Date to search to</param>
         /// <param name="employerPeriod">Length of astandard period before 'arbeidsgiverperioden'</param>
@@ -3063,7 +3063,7 @@ namespace Calmeria.Service
         ///     ansattId and must be specified in the SyketilfelleCargo for this method to work
         /// </summary>
         /// <param name="employeeId">The ID of the employee</param>
-        /// <param name="positionsIdList">The employees position pelrimex </param>
+        /// <param name="positionsIdList">The employees position ids </param>
         /// <param name="newStartDate">The new date of the sickleave</param>
         /// <param name="originalFromDate">The current startdate of the sickleave</param>
         /// <param name="absenceCode">The absence code field</param>
@@ -3330,7 +3330,7 @@ namespace Calmeria.Service
         /// Update an existing sickleave incidens with either new dates or new statuses
         /// </summary>
         /// <param name="employeeId">The ID of the employee</param>
-        /// <param name="positionsIdList">The employees position pelrimex </param>
+        /// <param name="positionsIdList">The employees position ids </param>
         /// <param name="modifiedAbsenceToDate">Date to set as the new date</param>
         /// <param name="absenceStartDate">the old start date</param>
         /// <param name="transaction">Transaction container - Can be null</param>
@@ -3372,7 +3372,7 @@ namespace Calmeria.Service
         /// Update an existing sickleave incidens with either new dates or new statuses
         /// </summary>
         /// <param name="employeeId">The ID of the employee</param>
-        /// <param name="positionsIdList">The employees position pelrimex </param>
+        /// <param name="positionsIdList">The employees position ids </param>
         /// <param name="originalAbsenceToDate">Original toDate of the absence</param>
         /// <param name="newAbsenceToDate">new toDate of the absence in question - we don't need any intervals for single dates</param>
         /// <param name="absenceStartDate">the old start date</param>

@@ -1773,7 +1773,7 @@ namespace Calmeria.Service
 
             try
             {
-                var employeeId = employeeService.GetEmployeePelrimexFromUserName(ansattLogginnNavn, t);
+                var employeeId = employeeService.GetEmployeeIdsFromUserName(ansattLogginnNavn, t);
 
                 passordInfoCargo = HentPassordInfo(employeeId, t);
 

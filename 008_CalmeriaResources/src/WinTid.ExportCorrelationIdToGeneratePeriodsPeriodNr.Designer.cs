@@ -409,9 +409,9 @@ namespace Calmeria.Resources {
             }
         }
         
-        public static string Wintid_Export_InvalidFreeTextPelrimex {
+        public static string Wintid_Export_InvalidFreeTextIds {
             get {
-                return ResourceManager.GetString("Wintid_Export_InvalidFreeTextPelrimex", resourceCulture);
+                return ResourceManager.GetString("Wintid_Export_InvalidFreeTextIds", resourceCulture);
             }
         }
         
@@ -781,9 +781,9 @@ namespace Calmeria.Resources {
             }
         }
         
-        public static string Wintid_Export_ValidFreeTextPelrimexAre {
+        public static string Wintid_Export_ValidFreeTextIdsAre {
             get {
-                return ResourceManager.GetString("Wintid_Export_ValidFreeTextPelrimexAre", resourceCulture);
+                return ResourceManager.GetString("Wintid_Export_ValidFreeTextIdsAre", resourceCulture);
             }
         }
         

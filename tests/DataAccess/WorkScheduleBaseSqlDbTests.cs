@@ -10,7 +10,7 @@ namespace Backend.Tests.DataAccess
         [Fact]
         public void RowIdsAndPositionIdsBothFilterTheRows()
         {
-            var filters = new WorkScheduleFilters { RowPelrimex = new List<long> { 3 }, PositionPelrimex = new List<long> { 7 } };
+            var filters = new WorkScheduleFilters { RowIds = new List<long> { 3 }, PositionIds = new List<long> { 7 } };
 
             string where = FiltersQuery.FromFilters(filters, null).CombinedFiltersQuery;
 

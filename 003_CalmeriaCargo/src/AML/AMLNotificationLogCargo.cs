@@ -4,7 +4,7 @@ using System;
 namespace Calmeria.Cargo.AML
 {
     /// <summary>
-    /// The defaults mark fields as not set yet: Id -1, the MinValue pelrimex, and the application's
+    /// The defaults mark fields as not set yet: Id -1, the MinValue ids, and the application's
     /// minimum date for the timestamps. Created takes local time at construction.
     /// </summary>
     public class AMLNotificationLogCargo

@@ -800,7 +800,7 @@ namespace Calmeria.Cargo.Ansatt
         /// <summary>All stillinger/permisjoner</summary>
         public List<EmployeePositionCargo> AllPositions => _allPositions;
 
-        public List<long> AllPositionPelrimex => AllPositions.Select(x => x.PositionId).ToList();
+        public List<long> AllPositionIds => AllPositions.Select(x => x.PositionId).ToList();
 
         public EmployeePositionCargo CurrentPositionInSameChainAsPosition(long positionId)
         {
@@ -867,10 +867,10 @@ namespace Calmeria.Cargo.Ansatt
         }
 
         /// <summary>
-        /// Pelrimex of the positions in the same chain as the given position that start on or before
+        /// Ids of the positions in the same chain as the given position that start on or before
         /// the date; absence plans are approved across all of them.
         /// </summary>
-        public List<long> GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(long positionId, DateTime date)
+        public List<long> GetMergedPositionIdsBetweenFirstAndLastEmploymentForApprovePlans(long positionId, DateTime date)
         {
             return ListChainedPositionsByPositionId(positionId).Where(x => x.StartDate <= date).Select(x => x.PositionId).ToList();
         }

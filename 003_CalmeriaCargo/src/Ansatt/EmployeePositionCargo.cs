@@ -697,7 +697,7 @@ namespace Calmeria.Cargo.Ansatt
 		/// </summary>
 		private const string externalPositionFormat = "{0}_{1}${2}";
 		public static string AutogenerateExternalPositionId(string prefix, int counter) {
-			// Three GUID characters allow only 4096 suffixes, so two pelrimex built from the same
+			// Three GUID characters allow only 4096 suffixes, so two ids built from the same
 			// prefix and counter can still match.
 			return String.Format(externalPositionFormat, prefix, counter, System.Guid.NewGuid().ToString().Substring(0, 3));
 		}

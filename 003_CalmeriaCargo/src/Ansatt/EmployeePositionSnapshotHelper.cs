@@ -24,11 +24,11 @@ namespace Calmeria.Cargo.Ansatt
         public List<PositionChangeAction> Actions { get; } = new List<PositionChangeAction>();
         public List<string> Log { get; } = new List<string>();
         public EmployeePositionCargoWithRelations[] Positions { get; set; }
-        public IEnumerable<string> DeletedExternalPositionPelrimex { get; }
-        public IEnumerable<string> AddedExternalPositionPelrimex { get; }
+        public IEnumerable<string> DeletedExternalPositionIds { get; }
+        public IEnumerable<string> AddedExternalPositionIds { get; }
         public string LastUpdatedBy { get; }
         public Dictionary<string, List<OrphanRange>> OrphanedDataRanges { get; } = new Dictionary<string, List<OrphanRange>>();
-        public IEnumerable<string> UpdatedExternalPositionPelrimex { get; }
+        public IEnumerable<string> UpdatedExternalPositionIds { get; }
         public EmployeeCargo OriginalEmployee { get; }
         public EmployeePositionCargoWithRelations[] UpdatedPositions { get; }
         public EmployeePositionCargoWithRelations[] DeletedPositions { get; set; }
@@ -37,7 +37,7 @@ namespace Calmeria.Cargo.Ansatt
         public Dictionary<string, List<(string positionId, TimeRange orphanedRange)>> CandidateImmovableDataDeletes { get; } = new Dictionary<string, List<(string positionId, TimeRange orphanedRange)>>();
         public bool IsLegalChange { get; private set; } = true;
         public Dictionary<string, ITimePeriodCollection> GapCandidates { get; set; }
-        public IEnumerable<long> PositionPelrimexToUpdateAccumulatedInResults { get; }
+        public IEnumerable<long> PositionIdsToUpdateAccumulatedInResults { get; }
 
         /// <summary>
         /// Runs the whole analysis. The order matters: dates are adjusted before the snapshot is
@@ -82,8 +82,8 @@ namespace Calmeria.Cargo.Ansatt
                 return;
             }
             
-            List<string> oldExternalPositionPelriMex = originalEmployee == null ? new List<string>() : originalEmployee.AllPositions.Select(_ => _.ExternalPositionId).ToList();
-            List<string> newAndUpdatedExternalPositionPelriMex = snapshotPositionList.Select(_ => _.ExternalPositionId).ToList();
+            List<string> oldExternalPositionIDs = originalEmployee == null ? new List<string>() : originalEmployee.AllPositions.Select(_ => _.ExternalPositionId).ToList();
+            List<string> newAndUpdatedExternalPositionIDs = snapshotPositionList.Select(_ => _.ExternalPositionId).ToList();
 
             // Only this import type trims the end date of a previous position so a new or changed
             // position can start in its place. This has to happen before UpdatedPositions is built
@@ -97,12 +97,12 @@ namespace Calmeria.Cargo.Ansatt
 
             UpdatedPositions = snapshotPositionList.Where(x => (x.IsNew || x.IsChanged) && !x.IsDeleted).ToArray();
 
-            DeletedExternalPositionPelrimex = ListDeletedExternalPositionPelrimexPerImportType(importType, oldExternalPositionPelriMex, newAndUpdatedExternalPositionPelriMex);
+            DeletedExternalPositionIds = ListDeletedExternalPositionIdsPerImportType(importType, oldExternalPositionIDs, newAndUpdatedExternalPositionIDs);
 
-            AddedExternalPositionPelrimex = newAndUpdatedExternalPositionPelriMex.Except(oldExternalPositionPelriMex);
+            AddedExternalPositionIds = newAndUpdatedExternalPositionIDs.Except(oldExternalPositionIDs);
 
             // This needs UpdatedPositions to be set first.
-            UpdatedExternalPositionPelrimex = ListPositionsWithUpdatedStartOrEndDate();
+            UpdatedExternalPositionIds = ListPositionsWithUpdatedStartOrEndDate();
 
             // An overlap stops the analysis before any action is generated, so Actions stays
             // empty.
@@ -125,7 +125,7 @@ namespace Calmeria.Cargo.Ansatt
             UpdateShiftplansAndAnsattTilleggOnUpdatedPositions();
             DetermineRetakenDataRanges();
             // This has to run after AddMarkPositionDeletedActions. See the note above.
-            PositionPelrimexToUpdateAccumulatedInResults = ListPositionsThatNeedAccumulatedInResultsUpdated();
+            PositionIdsToUpdateAccumulatedInResults = ListPositionsThatNeedAccumulatedInResultsUpdated();
             AddUpdateInResultActions();
             // Gap candidates feed AddSplitAbsenceActions, so they must be generated first.
             GenerateGapCandidates();
@@ -321,11 +321,11 @@ namespace Calmeria.Cargo.Ansatt
         /// Snapshot imports treat any stored id missing from the snapshot as deleted. Other import
         /// types delete only positions that are explicitly flagged as deleted.
         /// </summary>
-        private IEnumerable<string> ListDeletedExternalPositionPelrimexPerImportType(EmployeePositionImportTypeEnum importType, List<string> originalExternalPositionPelriMex, List<string> newAndUpdatedExternalPositionPelriMex)
+        private IEnumerable<string> ListDeletedExternalPositionIdsPerImportType(EmployeePositionImportTypeEnum importType, List<string> originalExternalPositionIDs, List<string> newAndUpdatedExternalPositionIDs)
         {
             if (importType == EmployeePositionImportTypeEnum.SnapshotImport || importType == EmployeePositionImportTypeEnum.SnapshotImportByFirm)
             {
-                return originalExternalPositionPelriMex.Except(newAndUpdatedExternalPositionPelriMex);
+                return originalExternalPositionIDs.Except(newAndUpdatedExternalPositionIDs);
             }
 
             var positionsToDelete = new List<string>();
@@ -366,7 +366,7 @@ namespace Calmeria.Cargo.Ansatt
         /// </summary>
         private void AddUpdateInResultActions()
         {
-            foreach (var positionId in this.PositionPelrimexToUpdateAccumulatedInResults)
+            foreach (var positionId in this.PositionIdsToUpdateAccumulatedInResults)
             {
                 this.Actions.Add(new UpdateInResultOnPosition(positionId,
                     "Accumulated in results updated due to position changes"));
@@ -403,7 +403,7 @@ namespace Calmeria.Cargo.Ansatt
 
         private void AddMarkPositionDeletedActions()
         {
-            foreach (var externalId in this.DeletedExternalPositionPelrimex)
+            foreach (var externalId in this.DeletedExternalPositionIds)
             {
                 this.Actions.Add(new MarkPositionDeleted(this.OriginalEmployee.ExternalEmployeeId, externalId, ""));
             }
@@ -449,7 +449,7 @@ namespace Calmeria.Cargo.Ansatt
         }
 
         /// <summary>
-        /// Lists the external pelrimex of updated positions whose start or sanitized end differs from
+        /// Lists the external ids of updated positions whose start or sanitized end differs from
         /// the stored position. New positions have no stored match and are skipped.
         /// </summary>
         private IEnumerable<string> ListPositionsWithUpdatedStartOrEndDate()
@@ -522,10 +522,10 @@ namespace Calmeria.Cargo.Ansatt
         private void AddOrphanedDataRangesToOrphanedData()
         {
             this.AddDeletedPositionRangesToOrphanedData();
-            foreach (var externalPositionId in UpdatedExternalPositionPelrimex)
+            foreach (var externalPositionId in UpdatedExternalPositionIds)
             {
-                // First cannot fail here: the pelrimex come from
-                // ListPositionsWithUpdatedStartOrEndDate, which only returns pelrimex found in both
+                // First cannot fail here: the ids come from
+                // ListPositionsWithUpdatedStartOrEndDate, which only returns ids found in both
                 // lists.
                 var existingPosition = OriginalEmployee.AllPositions.First(x => x.ExternalPositionId == externalPositionId);
                 var updatedPosition = UpdatedPositions.First(x => x.ExternalPositionId == externalPositionId);
@@ -817,7 +817,7 @@ namespace Calmeria.Cargo.Ansatt
         /// </summary>
         private void AddDeletedPositionRangesToOrphanedData()
         {
-            foreach (var externalPositionId in this.DeletedExternalPositionPelrimex)
+            foreach (var externalPositionId in this.DeletedExternalPositionIds)
             {
                 var position = this.OriginalEmployee.AllPositions.First(x => x.ExternalPositionId == externalPositionId);
                 if (!this.OrphanedDataRanges.ContainsKey(position.CorrelationId))
@@ -1036,8 +1036,8 @@ namespace Calmeria.Cargo.Ansatt
 
         /// <summary>
         /// Marks the change illegal and sets a translated FailReason. Each reason has its own
-        /// parameter order: the first reason takes the pelrimex, and the overlap reason takes the chain
-        /// id and then the pelrimex. Any other reason throws after logging.
+        /// parameter order: the first reason takes the ids, and the overlap reason takes the chain
+        /// id and then the ids. Any other reason throws after logging.
         /// </summary>
         private void Fail(SnapshotFailReasons reason, params object[] translationParameters)
         {

@@ -11,7 +11,7 @@ namespace Calmeria.Cargo.Ansatt
 
         private int _status;
         /// <summary>
-        /// Both pelrimex default to -1; IsNew is true while either one is still unset.
+        /// Both ids default to -1; IsNew is true while either one is still unset.
         /// </summary>
         private long _jobNr = -1;
         private long _employeeNr = -1;

@@ -4,7 +4,7 @@ namespace Calmeria.Cargo.Ansatt
 {
     /// <summary>
     /// Immutable record of one position's time range, carrying both the internal and external
-    /// position pelrimex and the correlation id it belongs to.
+    /// position ids and the correlation id it belongs to.
     /// </summary>
     public class OrphanRange
     {

@@ -538,7 +538,7 @@ namespace Calmeria.Cargo.Ansatt
 
         bool Equals(MarkPositionDeleted other)
         {
-            // Employee and position pelrimex are both needed because an external position id is
+            // Employee and position ids are both needed because an external position id is
             // compared together with its employee.
             return ExternalPositionId == other.ExternalPositionId && ExternalEmployeeId == other.ExternalEmployeeId;
         }
@@ -552,7 +552,7 @@ namespace Calmeria.Cargo.Ansatt
         public override void SetNewPositionId(long newPositionId)
         {
             // Any call throws. Passing a list that holds this action to SetNewPositionIdForActions
-            // stops at this item, and the actions after it in the list keep their -1 pelrimex.
+            // stops at this item, and the actions after it in the list keep their -1 ids.
             throw new NotImplementedException("This action doesn't use PositionId, only ExternalPositionId - so this makes no sense. Note: might need to change this to do nothing.");
         }
 
@@ -606,7 +606,7 @@ namespace Calmeria.Cargo.Ansatt
 
         bool Equals(TryMoveData other)
         {
-            // Both string pelrimex compare by value. ToExternalPositionId.Equals throws if this
+            // Both string ids compare by value. ToExternalPositionId.Equals throws if this
             // instance has a null target.
             return ExternalEmployeeId == other.ExternalEmployeeId && FromExternalPositionId == other.FromExternalPositionId && ToExternalPositionId.Equals(other.ToExternalPositionId) && Interval.Equals(other.Interval);
         }
@@ -653,7 +653,7 @@ namespace Calmeria.Cargo.Ansatt
 
         bool Equals(TryDeleteImmovableData other)
         {
-            // The string == operator compares by value and treats two null pelrimex as equal.
+            // The string == operator compares by value and treats two null ids as equal.
             return ExternalEmployeeId == other.ExternalEmployeeId && FromExternalPositionId == other.FromExternalPositionId && Interval.Equals(other.Interval);
         }
 

@@ -24,17 +24,17 @@ namespace Calmeria.Cargo.Assignments
         public int CurrentIndex { get; set; }
         public List<PositionAssignmentType> AssignmentTypeFilter { get; set; }
 
-        public List<long> PositionPelrimexWeDontWant { get; set; }
+        public List<long> PositionIdsWeDontWant { get; set; }
 
         /// <summary>
         /// Builds a new set on every read, so callers doing repeated lookups should read it once. A
         /// null list gives an empty set.
         /// </summary>
-        public HashSet<long> PositionPelrimexWeDontWantMap
+        public HashSet<long> PositionIdsWeDontWantMap
         {
             get
             {
-                return new HashSet<long>(PositionPelrimexWeDontWant?.Distinct() ?? new List<long>());
+                return new HashSet<long>(PositionIdsWeDontWant?.Distinct() ?? new List<long>());
             }
         }
 
@@ -44,7 +44,7 @@ namespace Calmeria.Cargo.Assignments
         /// <summary>
         /// These were added manually - we need to get these positions from the employeeCache before asking for assignments from those employees
         /// </summary>
-        public List<long> PositionPelrimexAdded { get; set; }
+        public List<long> PositionIdsAdded { get; set; }
 
         public bool HasAccessToSelf { get; set; }
 
@@ -60,9 +60,9 @@ namespace Calmeria.Cargo.Assignments
         /// </summary>
         public void SanitizeLists()
         {
-            PositionPelrimexWeDontWant = PositionPelrimexWeDontWant ?? new List<long>();
+            PositionIdsWeDontWant = PositionIdsWeDontWant ?? new List<long>();
             SelectedPositions = SelectedPositions ?? new List<PositionReadOnlyModel>();
-            PositionPelrimexAdded = PositionPelrimexAdded ?? new List<long>();
+            PositionIdsAdded = PositionIdsAdded ?? new List<long>();
             AssignmentTypeFilter = AssignmentTypeFilter ?? new List<PositionAssignmentType>();
             DepartmentsRemoved = DepartmentsRemoved ?? new List<int>();
             DepartmentsAdded = DepartmentsAdded ?? new List<int>();

@@ -35,7 +35,7 @@ namespace Calmeria.Cargo.Assignments
             EmployeeMap = employeeMap;
             UserAssignmentsExplicit = userAssignmentsExplicit;
             AssignmentsCaches = new Dictionary<string, ActiveUsersAssignmentCache>();
-            // ToDictionary throws if two employees list the same position id, so position pelrimex must
+            // ToDictionary throws if two employees list the same position id, so position ids must
             // be unique across all employees.
             PositionMap = EmployeeMap.Values.SelectMany(x => x.AllPositions).ToDictionary(x => x.PositionId, x => x);
             // Departments with no positions get no entry, so lookups need TryGetValue.

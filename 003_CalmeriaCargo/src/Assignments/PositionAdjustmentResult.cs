@@ -9,8 +9,8 @@ namespace Calmeria.Cargo.Assignments
         public List<PositionReadOnlyModel> PositionsAdded { get; set; }
         public List<PositionAssignmentModel> AssignmentsAdded { get; set; }
         public List<PositionAssignmentModel> AssignmentsAdjusted { get; set; }
-        public List<long> PositionPelrimexToRemoveFromUnwanted { get; set; }
-        public List<long> PositionPelrimexDeleted { get; set; }
+        public List<long> PositionIdsToRemoveFromUnwanted { get; set; }
+        public List<long> PositionIdsDeleted { get; set; }
         public List<long> PositionsToRemoveFromVisibleAssignments { get; set; }
         public List<PositionReadOnlyModel> PositionsToChangeReadOnlyOn { get; set; }
         /// <summary>
@@ -28,8 +28,8 @@ namespace Calmeria.Cargo.Assignments
             {
                 AdjustmentType = PositionAdjustmentType.AddViewNodes,
                 AssignmentsAdjusted = new List<PositionAssignmentModel>(),
-                PositionPelrimexDeleted = new List<long>(),
-                PositionPelrimexToRemoveFromUnwanted = new List<long>(),
+                PositionIdsDeleted = new List<long>(),
+                PositionIdsToRemoveFromUnwanted = new List<long>(),
                 PositionsAdded = new List<PositionReadOnlyModel>(),
                 AssignmentsAdded = new List<PositionAssignmentModel>(),
                 PositionsToRemoveFromVisibleAssignments = new List<long>(),

@@ -14,11 +14,11 @@ namespace Calmeria.Cargo.Assignments
             NrOfResults = adjustmentResult.NrOfResults;
             Assignments = adjustmentResult.AssignmentsAdjusted;
             AssignmentsAdded = assignmentsAdded;
-            PositionPelrimexDeleted = adjustmentResult.PositionPelrimexDeleted;
+            PositionIdsDeleted = adjustmentResult.PositionIdsDeleted;
             PositionsToRemoveFromVisibleAssignments = adjustmentResult.PositionsToRemoveFromVisibleAssignments;
             PositionsAdded = positionsAdded;
             PositionsToChangeReadOnlyOn = adjustmentResult.PositionsToChangeReadOnlyOn;
-            PositionPelrimexToRemoveFromUnwanted = adjustmentResult.PositionPelrimexToRemoveFromUnwanted;
+            PositionIdsToRemoveFromUnwanted = adjustmentResult.PositionIdsToRemoveFromUnwanted;
             AdjustmentType = adjustmentResult.AdjustmentType;
             // Must run last, because ShouldRemoveAllResults reads the properties assigned above.
             RemoveAllResults = ShouldRemoveAllResults(options);
@@ -27,11 +27,11 @@ namespace Calmeria.Cargo.Assignments
 
         public List<PositionAssignmentModel> Assignments { get; set; }
         public List<PositionAssignmentModel> AssignmentsAdded { get; set; }
-        public List<long> PositionPelrimexDeleted { get; set; }
+        public List<long> PositionIdsDeleted { get; set; }
         public List<long> PositionsToRemoveFromVisibleAssignments { get; set; }
         public List<PositionReadOnlyModel> PositionsAdded { get; set; }
         public List<PositionReadOnlyModel> PositionsToChangeReadOnlyOn { get; set; }
-        public List<long> PositionPelrimexToRemoveFromUnwanted { get; set; }
+        public List<long> PositionIdsToRemoveFromUnwanted { get; set; }
         public PositionAdjustmentType AdjustmentType { get; set; }
         public bool RemoveAllResults { get; private set; }
 

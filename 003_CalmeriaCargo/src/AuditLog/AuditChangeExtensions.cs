@@ -151,7 +151,7 @@ namespace Calmeria.Cargo.AuditLog
             AuditLogDataKey dataKey, IEnumerable<Dictionary<AuditLogDataKey, List<AuditLogCargoData>>> auditItems)
         {
             var auditCargoData = new List<AuditLogCargoData>();
-            // Pelrimex count only the items that produced changes, so an item with nothing to log
+            // Ids count only the items that produced changes, so an item with nothing to log
             // leaves no gap.
             var id = 0;
             foreach (var dict in auditItems)

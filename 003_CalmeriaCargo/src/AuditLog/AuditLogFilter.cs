@@ -80,7 +80,7 @@ namespace Calmeria.Cargo.AuditLog
         /// <summary>
         /// Not set by any constructor, so it stays null unless assigned directly.
         /// </summary>
-        public List<long> RestrictToPositionPelrimex { get; set; }
+        public List<long> RestrictToPositionIds { get; set; }
 
         /// <summary>
         /// True only when a data filter exists and at least one of its key, before or after strings

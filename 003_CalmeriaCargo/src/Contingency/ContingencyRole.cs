@@ -19,14 +19,14 @@ namespace Calmeria.Cargo.Contingency
     {
         public int FirmId { get; set; }
         public RoleInFirm Role { get; set; }
-        public List<EmployeeIdWithPriority> EmployeePelrimexWithPriority { get; set; }
+        public List<EmployeeIdWithPriority> EmployeeIdsWithPriority { get; set; }
 
         /// <summary>
         /// Lowest Priority comes first. OrderBy is stable, so equal priorities keep their list
-        /// order. This throws if EmployeePelrimexWithPriority is null.
+        /// order. This throws if EmployeeIdsWithPriority is null.
         /// </summary>
-        public IEnumerable<int> EmployeePelrimexInPriorityOrder =>
-            EmployeePelrimexWithPriority.OrderBy(x => x.Priority).Select(x => x.EmployeeId);
+        public IEnumerable<int> EmployeeIdsInPriorityOrder =>
+            EmployeeIdsWithPriority.OrderBy(x => x.Priority).Select(x => x.EmployeeId);
 
         public Dictionary<AuditLogDataKey, object> GetAuditData()
         {

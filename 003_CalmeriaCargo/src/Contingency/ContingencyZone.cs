@@ -17,8 +17,8 @@ namespace Calmeria.Cargo.Contingency
     }
 
     /// <summary>
-    /// The audit form of a zone. It logs external employee pelrimex and the firm name in place of
-    /// internal pelrimex.
+    /// The audit form of a zone. It logs external employee ids and the firm name in place of
+    /// internal ids.
     /// </summary>
     public class ContingencyZoneAuditable : ContingencyZone, IAuditable
     {
@@ -28,7 +28,7 @@ namespace Calmeria.Cargo.Contingency
         public string FirmName { get; set; }
 
         /// <summary>
-        /// Only the base zone fields are copied. The external pelrimex and FirmName stay null until the
+        /// Only the base zone fields are copied. The external ids and FirmName stay null until the
         /// caller sets them.
         /// </summary>
         public static ContingencyZoneAuditable FromBase(ContingencyZone zone)
@@ -53,7 +53,7 @@ namespace Calmeria.Cargo.Contingency
         }
 
         /// <summary>
-        /// Internal responsible pelrimex are left out because the audit records the external pelrimex.
+        /// Internal responsible ids are left out because the audit records the external ids.
         /// </summary>
         string[] IAuditable.ListPropertiesExcludedFromAudit()
         {

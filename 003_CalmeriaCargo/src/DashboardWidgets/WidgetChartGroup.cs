@@ -9,7 +9,7 @@ public class WidgetChartGroup
         }
 
         /// <summary>
-        /// Defaults to an unstacked bar series drawn on the axes with pelrimex "y" and "x".
+        /// Defaults to an unstacked bar series drawn on the axes with ids "y" and "x".
         /// </summary>
         public WidgetChartGroup(string groupKey, string groupLabelKey, string itemValueKey, string axisValueKey)
         {

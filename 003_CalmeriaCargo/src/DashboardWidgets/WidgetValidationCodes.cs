@@ -33,7 +33,7 @@ namespace Calmeria.Cargo.DashboardWidgets
 
         public const string WidgetNotFoundForCustomSetting = "Widget not found the custom setting should belong to";
 
-        public const string CustomSettingDuplicate = "Widget custom settings cant have duplicates for the same keys and same dataPelrimex";
+        public const string CustomSettingDuplicate = "Widget custom settings cant have duplicates for the same keys and same dataIds";
         public const string CustomSettingsInvalidValue = "Widget settings are invalid";
 
     }

@@ -9,7 +9,7 @@ namespace Calmeria.Cargo.DynamicQuery
     public class DynamicRegistrationFilters : DynamicQueryFilterBase
     {
         /// <summary>
-        /// The sort uses external pelrimex rather than internal ones, so rows sort by external employee
+        /// The sort uses external ids rather than internal ones, so rows sort by external employee
         /// and external position and then by date. This clause must name columns that exist in the
         /// registration result source.
         /// </summary>

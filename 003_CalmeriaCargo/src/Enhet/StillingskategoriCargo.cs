@@ -32,7 +32,7 @@ namespace Calmeria.Cargo.Enhet
         }
 
         /// <summary>
-        /// Unlike the group pelrimex, -1 passes here because the lower bound is inclusive.
+        /// Unlike the group ids, -1 passes here because the lower bound is inclusive.
         /// </summary>
         [RangeValidator(-1, RangeBoundaryType.Inclusive, Int32.MaxValue, RangeBoundaryType.Inclusive, MessageTemplateResourceType = typeof(WinTid), MessageTemplateResourceName = "Validation_FieldValueMustBeBetween")]
         public int StillingskategoriNr

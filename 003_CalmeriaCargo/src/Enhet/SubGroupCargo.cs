@@ -32,7 +32,7 @@ namespace Calmeria.Cargo.Enhet
         }
 
         /// <summary>
-        /// Both pelrimex must be 0 or greater. They are auto-properties, so edits to them never raise
+        /// Both ids must be 0 or greater. They are auto-properties, so edits to them never raise
         /// IsChanged.
         /// </summary>
         [RangeValidator(-1, RangeBoundaryType.Exclusive, Int32.MaxValue, RangeBoundaryType.Inclusive, MessageTemplateResourceType = typeof(WinTid), MessageTemplateResourceName = "Validation_FieldValueMustBeBetween")]

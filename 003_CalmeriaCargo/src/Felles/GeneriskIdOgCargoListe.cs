@@ -82,7 +82,7 @@ namespace Calmeria.Cargo.Felles
         }
 
         /// <summary>
-        /// Pelrimex of existing items come first, then the word "new" for each new item. Example: keys 5
+        /// Ids of existing items come first, then the word "new" for each new item. Example: keys 5
         /// and 7 plus two new items give "5,7new,new".
         /// </summary>
         public override string ToString()
@@ -333,12 +333,12 @@ namespace Calmeria.Cargo.Felles
         }
 
         /// <summary>
-        /// Returns an array with the contained pelrimex
+        /// Returns an array with the contained ids
         /// </summary>
-        /// <returns>Array of pelrimex</returns>
+        /// <returns>Array of ids</returns>
         public TKey[] IDListe()
         {
-            // Contains only pelrimex of existing items; new items have no stored key.
+            // Contains only ids of existing items; new items have no stored key.
             TKey[] retListe = new TKey[_liste.Keys.Count];
             _liste.Keys.CopyTo(retListe, 0);
             return retListe;
@@ -370,14 +370,14 @@ namespace Calmeria.Cargo.Felles
         }
 
         /// <summary>
-        /// Filter the existing list to only return a new with the specified pelrimex
+        /// Filter the existing list to only return a new with the specified ids
         /// </summary>
-        /// <param name="list">List of pelrimex to return</param>
-        /// <returns>A new dictionary with the filtered pelrimex</returns>
+        /// <param name="list">List of ids to return</param>
+        /// <returns>A new dictionary with the filtered ids</returns>
         public Dictionary<TKey, TValue> Filter(List<TKey> list)
         {
             var retList = new Dictionary<TKey, TValue>();
-            // Pelrimex not present in the collection are skipped. New items are never included.
+            // Ids not present in the collection are skipped. New items are never included.
             foreach (var i in _liste.Keys.Where(key => list.Contains(key)))
             {
                 var cargo = _liste[i];

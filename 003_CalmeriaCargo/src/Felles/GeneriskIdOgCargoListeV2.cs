@@ -314,9 +314,9 @@ namespace Calmeria.Cargo.Felles
         }
 
         /// <summary>
-        /// Returns an array with the contained pelrimex
+        /// Returns an array with the contained ids
         /// </summary>
-        /// <returns>Array of pelrimex</returns>
+        /// <returns>Array of ids</returns>
         public TKey[] IDListe()
         {
             TKey[] retListe = new TKey[_liste.Keys.Count];

@@ -8,7 +8,7 @@ using SupportLibrary.SupportLib;
 namespace Calmeria.Cargo.Felles
 {
     /// <summary>
-    /// A set of links from one main id to many other pelrimex. Every pair shares the same main id, and
+    /// A set of links from one main id to many other ids. Every pair shares the same main id, and
     /// the set tracks whether it has changed since it was built.
     /// </summary>
     [Serializable()]
@@ -17,7 +17,7 @@ namespace Calmeria.Cargo.Felles
         private TMainId _id;
         private readonly List<Pair<TMainId, TOtherId>> _list = new List<Pair<TMainId,TOtherId>>();
         /// <summary>
-        /// For int or long main pelrimex this starts at -1, for reference types at null. Other value
+        /// For int or long main ids this starts at -1, for reference types at null. Other value
         /// types keep their default.
         /// </summary>
         public RelationList()
@@ -363,7 +363,7 @@ namespace Calmeria.Cargo.Felles
                 counter++;
                 var data = GetData(pair);
                 // Unlike the overload without extra data, no first field is passed in, because
-                // every field, including the pelrimex, comes from GetData.
+                // every field, including the ids, comes from GetData.
                 AuditLogCargoDataRaw raw = new AuditLogCargoDataRaw(
                     suffixId: counter);
                 foreach (var (key, value) in data)

@@ -11,7 +11,7 @@ namespace Calmeria.Cargo.Fravaer
     {
         public DateTime FromDate { get; set; }
         public DateTime ToDate { get; set; }
-        public List<long> PositionPelrimex { get; set; }
+        public List<long> PositionIds { get; set; }
         public int AbsenceCode { get; set; }
         public List<AbsenceGanttTask> AbsenceGanttData { get; set; }
     }

@@ -67,7 +67,7 @@ namespace Calmeria.Cargo.Fravaer
         /// <summary>
         /// The id's of all the employees you can handle
         /// </summary>
-        public List<long> SelectedPositionPelrimex { get; set; }
+        public List<long> SelectedPositionIds { get; set; }
 
         /// <summary>
         /// All your positions and whether or not.

@@ -14,7 +14,7 @@ namespace Calmeria.Cargo.Grunndata
         /// <summary>
         /// Not initialised, so this list is null until a caller assigns one.
         /// </summary>
-        public List<WeekdayOvertimeRuleIdModel> WeekdayPelrimexList { get; set; }
+        public List<WeekdayOvertimeRuleIdModel> WeekdayIdsList { get; set; }
     }
 
     [Serializable()]

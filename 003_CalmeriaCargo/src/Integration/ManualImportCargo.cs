@@ -27,7 +27,7 @@ namespace Calmeria.Cargo.Integration
     }
 
     /// <summary>
-    /// Import type PelriMex run from 1 to 6 inclusive, the same as ImportTypeConfigurationCargo.
+    /// Import type IDs run from 1 to 6 inclusive, the same as ImportTypeConfigurationCargo.
     /// </summary>
     [RangeValidator(1, RangeBoundaryType.Inclusive, 6, RangeBoundaryType.Inclusive, MessageTemplateResourceType = typeof(WinTid), MessageTemplateResourceName = "Validation_FieldValueMustBeBetween")]
     public int ImportTypeID

@@ -56,7 +56,7 @@ namespace Calmeria.Cargo.Konfigurasjon
         public bool IsStaffingEmployee { get; set; }
 
         /// <summary>
-        /// String with comma-separated page PelriMex accessed from the menu.
+        /// String with comma-separated page IDs accessed from the menu.
         /// </summary>
         public string AvailableMinWinTidPages { get; set; }
 

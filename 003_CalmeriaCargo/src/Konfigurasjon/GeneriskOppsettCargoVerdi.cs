@@ -18,7 +18,7 @@ namespace Calmeria.Cargo.Konfigurasjon
         #region Private Variable
 
         /// <summary>
-        /// Key and PelriMex are readonly; only Verdi can change after construction, so only Verdi drives
+        /// Key and IDs are readonly; only Verdi can change after construction, so only Verdi drives
         /// IsChanged.
         /// </summary>
         private readonly int _verdiId;

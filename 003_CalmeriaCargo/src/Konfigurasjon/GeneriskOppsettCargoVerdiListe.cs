@@ -76,7 +76,7 @@ namespace Calmeria.Cargo.Konfigurasjon
         /// </summary>
         public void SlettAlle()
         {
-            // PelriMex are collected first because Remove changes _liste, which cannot be modified
+            // IDs are collected first because Remove changes _liste, which cannot be modified
             // while it is being enumerated.
             List<int> slettListe = new List<int>();
 
@@ -376,7 +376,7 @@ namespace Calmeria.Cargo.Konfigurasjon
 
         /// <summary>
         /// Loads descriptions keyed by value. Values with no description are removed from the list
-        /// and their VerdiPelrimex returned, so the caller can report them. Replaces any earlier
+        /// and their VerdiIds returned, so the caller can report them. Replaces any earlier
         /// descriptions.
         /// </summary>
         public List<int> OppdaterBeskrivelser(Dictionary<string, string> idOgVerdiListe)

@@ -25,10 +25,10 @@ namespace Calmeria.Cargo.Konfigurasjon
 		public TilgangsRettigheter[] AvailableFunctions { get; set; }
 
 		/// <summary>
-		/// Menu pelrimex the user holds in the current environment; a null array means no employee
+		/// Menu ids the user holds in the current environment; a null array means no employee
 		/// access to any page.
 		/// </summary>
-		public int[] AvailableMenuPelrimex { get; set; }
+		public int[] AvailableMenuIds { get; set; }
 
 		/// <summary>
 		/// Constructor for serializer
@@ -96,7 +96,7 @@ namespace Calmeria.Cargo.Konfigurasjon
 		/// <returns></returns>
 		public bool HasAllPermissions(params TilgangsRettigheter[] requiredPermissions)
 		{
-			// A null or empty requirement counts as satisfied, so a page listing no permission pelrimex
+			// A null or empty requirement counts as satisfied, so a page listing no permission ids
 			// grants manager access.
 			return requiredPermissions == null || requiredPermissions.Length == 0 || requiredPermissions.All(x => AvailableFunctions.Any(y => x == y));
 		}
@@ -161,9 +161,9 @@ namespace Calmeria.Cargo.Konfigurasjon
 
 			if ((pageProps.Accesses & PageAccesses.Employee) != 0)
 			{
-				// The page enum value is compared as an int against the user's menu pelrimex, so enum
-				// values must match the menu pelrimex.
-				return AvailableMenuPelrimex?.Any(x => x == (int)page) ?? false;
+				// The page enum value is compared as an int against the user's menu ids, so enum
+				// values must match the menu ids.
+				return AvailableMenuIds?.Any(x => x == (int)page) ?? false;
 			}
 
 			return false;
@@ -181,9 +181,9 @@ namespace Calmeria.Cargo.Konfigurasjon
 			try
 			{
 				// The page must allow manager access and then require all or any of its permission
-				// pelrimex, depending on RequiresAllPermissions.
+				// ids, depending on RequiresAllPermissions.
 				return ((pageProps.Accesses & PageAccesses.Manager) != 0)
-					&& ((pageProps.RequiresAllPermissions) ? HasAllPermissions(pageProps.PermissionPelrimex) : HasAnyPermission(pageProps.PermissionPelrimex));
+					&& ((pageProps.RequiresAllPermissions) ? HasAllPermissions(pageProps.PermissionIds) : HasAnyPermission(pageProps.PermissionIds));
 			}
 			catch (ArgumentNullException)
 			{

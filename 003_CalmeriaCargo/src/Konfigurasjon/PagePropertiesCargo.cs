@@ -21,10 +21,10 @@ namespace Calmeria.Cargo.Konfigurasjon
         /// <summary>
         /// ID-ene til TilgangsRettighetene til brukeren.
         /// </summary>
-        public TilgangsRettigheter[] PermissionPelrimex { get; set; }
+        public TilgangsRettigheter[] PermissionIds { get; set; }
 
         /// <summary>
-        /// Når sant er det nødvendig å ha samtlige tilgangsrettigheter definert i <see cref="PermissionPelrimex"/>.
+        /// Når sant er det nødvendig å ha samtlige tilgangsrettigheter definert i <see cref="PermissionIds"/>.
         /// Hvis usant trenger brukeren bare en av dem.
         /// </summary>
         public bool RequiresAllPermissions { get; set; }
@@ -41,14 +41,14 @@ namespace Calmeria.Cargo.Konfigurasjon
         /// </summary>
         /// <param name="id">Feltet <see cref="MenuId"/>.</param>
         /// <param name="accesses">Feltet <see cref="Accesses"/>.</param>
-        /// <param name="permissionPelrimex">Feltet <see cref="PermissionPelrimex"/>.</param>
+        /// <param name="permissionIds">Feltet <see cref="PermissionIds"/>.</param>
         /// <param name="requiresAllPermissions">Feltet <see cref="RequiresAllPermissions"/>.</param>
         public PagePropertiesCargo(WebHovedMenyEnum id, PageAccesses accesses,
-            TilgangsRettigheter[] permissionPelrimex = null, bool requiresAllPermissions = true)
+            TilgangsRettigheter[] permissionIds = null, bool requiresAllPermissions = true)
         {
             MenuId = id;
             Accesses = accesses;
-            PermissionPelrimex = permissionPelrimex;
+            PermissionIds = permissionIds;
             RequiresAllPermissions = requiresAllPermissions;
         }
 
@@ -80,7 +80,7 @@ namespace Calmeria.Cargo.Konfigurasjon
         public PagePropertiesCargo(WebHovedMenyEnum parentId, TilgangsRettigheter permission, string text)
             : this(parentId, text)
         {
-            PermissionPelrimex = new[] { permission };
+            PermissionIds = new[] { permission };
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Calmeria.Cargo.Konfigurasjon
     public class SetupCategorySelectionCargo
     {
         /// <summary>
-        /// -1 means not set for pelrimex and column number.
+        /// -1 means not set for ids and column number.
         /// </summary>
         private int _setupId = -1;
         private int _columnNo = -1;

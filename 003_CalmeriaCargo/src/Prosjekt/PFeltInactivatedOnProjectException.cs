@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 namespace Calmeria.Cargo.Prosjekt
 {
     /// <summary>
-    /// Raised when a project has inactivated project fields on some dates; carries the project pelrimex
+    /// Raised when a project has inactivated project fields on some dates; carries the project ids
     /// with their dates.
     /// </summary>
     [Serializable]

@@ -32,7 +32,7 @@ namespace Calmeria.Cargo.Registrering
     
     /// <summary>
     /// Keys are given in list order starting at 1, so they are positions in the list and not
-    /// database pelrimex.
+    /// database ids.
     /// </summary>
     public AnsattDatoListe(List<AnsattDatoCargo> list)
     {

@@ -11,7 +11,7 @@ namespace Calmeria.Cargo.Services
         public Dictionary<int, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>> EmployeeMap;
 
         /// <summary>
-        /// Maps a position id to the pelrimex of the deadline setups that apply to it.
+        /// Maps a position id to the ids of the deadline setups that apply to it.
         /// </summary>
         public Dictionary<long, HashSet<int>> PositionDeadlineSetupsMap;
     }

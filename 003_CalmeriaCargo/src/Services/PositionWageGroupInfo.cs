@@ -15,7 +15,7 @@ namespace Calmeria.Cargo.Services
 
     public class WageGroupInfo
     {
-        public List<int> DeadlineSetupPelrimex;
+        public List<int> DeadlineSetupIds;
         public int WageGroupId;
         public DateTime ActiveFrom;
     }

@@ -22,7 +22,7 @@ namespace Calmeria.Cargo.ShiftPlan
         }
 
         /// <summary>
-        /// Parameterless constructor for serializers; both pelrimex are 0 until they are set.
+        /// Parameterless constructor for serializers; both ids are 0 until they are set.
         /// </summary>
         public ShiftDepartmentCargo() { }
 

@@ -221,7 +221,7 @@ namespace Calmeria.Cargo.ShiftPlan
         public bool IsPublicHolidayAllowed
         {
             get { return _isPublicHolidayAllowed; }
-            // This setter and the holiday pelrimex and Finished below do not raise IsChanged, so a
+            // This setter and the holiday ids and Finished below do not raise IsChanged, so a
             // change made only through them is not caught by that flag.
             set { _isPublicHolidayAllowed = value; }
         }

@@ -22,7 +22,7 @@ namespace Calmeria.Cargo.ShiftPlan
         private List<HolidaysCargo> _holidaysMap;
 
         /// <summary>
-        /// Map of LocalDates and ShiftPelrimex for which no Requests exist.
+        /// Map of LocalDates and ShiftIds for which no Requests exist.
         /// If a ShiftId exists on day X,
         /// and said date exists as a property in this map, then
         /// no request for the shift id should be generated on said day.

@@ -54,14 +54,14 @@ namespace Calmeria.Cargo.ShiftPlan
             set;
         }
 
-        public List<long> PositionPelrimex
+        public List<long> PositionIds
         {
             get;
             set;
         }
 
         /// <summary>
-        /// Set only through IntegratePositionFiltering, so PositionPelrimex being set on its own does
+        /// Set only through IntegratePositionFiltering, so PositionIds being set on its own does
         /// not switch the filter on.
         /// </summary>
         public bool UsingPositionFilter
@@ -70,10 +70,10 @@ namespace Calmeria.Cargo.ShiftPlan
             private set;
         }
 
-        public void IntegratePositionFiltering(List<long> positionPelrimex)
+        public void IntegratePositionFiltering(List<long> positionIds)
         {
             UsingPositionFilter = true;
-            PositionPelrimex = positionPelrimex;
+            PositionIds = positionIds;
         }
 
         public DateTime FromDate
@@ -122,7 +122,7 @@ namespace Calmeria.Cargo.ShiftPlan
             return setup;
         }
 
-        public static ShiftPlanGenerationSetup AllSetupsCompleteForPositionPelrimex(List<long> positionPelrimex)
+        public static ShiftPlanGenerationSetup AllSetupsCompleteForPositionIds(List<long> positionIds)
         {
             ShiftPlanGenerationSetup setup = new ShiftPlanGenerationSetup()
             {
@@ -131,7 +131,7 @@ namespace Calmeria.Cargo.ShiftPlan
 
             };
 
-            setup.IntegratePositionFiltering(positionPelrimex);
+            setup.IntegratePositionFiltering(positionIds);
             return setup;
         }
 

@@ -854,7 +854,7 @@ namespace Calmeria.Cargo.Sikkerhet {
 
         public EmployeeAssignmentCargoDictionaryList(List<EmployeeAssignmentCargo> list) {
             // Throws if the list holds two cargos with the same PositionId; unlike Add, this path
-            // does not reject long.MinValue pelrimex.
+            // does not reject long.MinValue ids.
             _dictionary = list.ToDictionary(x => x.PositionId, x => x);
         }
 
@@ -957,7 +957,7 @@ namespace Calmeria.Cargo.Sikkerhet {
 
         public string GetIdListAsCSV() {
             var strb = new StringBuilder();
-            // Null values are skipped, so the result can hold fewer pelrimex than the dictionary has
+            // Null values are skipped, so the result can hold fewer ids than the dictionary has
             // entries.
             foreach (KeyValuePair<long, EmployeeAssignmentCargo> kvp in _dictionary) {
                 EmployeeAssignmentCargo cargo = kvp.Value;
@@ -967,7 +967,7 @@ namespace Calmeria.Cargo.Sikkerhet {
                 }
             }
             // Drops the trailing comma; for an empty dictionary the result is an empty string, and
-            // for pelrimex 5 and 7 it is "5,7".
+            // for ids 5 and 7 it is "5,7".
             if (strb.Length > 0) {
                 strb.Remove(strb.Length - 1, 1);
             }
@@ -1183,7 +1183,7 @@ namespace Calmeria.Cargo.Sikkerhet {
 
 
     /// <summary>
-    /// Exposes the two long pelrimex as strings for front ends; these properties hide the base ones
+    /// Exposes the two long ids as strings for front ends; these properties hide the base ones
     /// instead of overriding them, so code holding the base type still sees the long values.
     /// </summary>
     [Serializable]

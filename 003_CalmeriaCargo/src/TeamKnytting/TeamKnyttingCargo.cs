@@ -353,7 +353,7 @@ namespace Calmeria.Cargo.TeamKnytting
         public TeamKnyttingCargo()
         {
             _isChanged = false;
-            // Only TeamKnyttingId gets -1; SkiftId and the other pelrimex keep their MinValue defaults.
+            // Only TeamKnyttingId gets -1; SkiftId and the other ids keep their MinValue defaults.
             _teamknyttingId = -1;
         }
 

@@ -136,7 +136,7 @@ namespace Calmeria.Cargo.Utlaan
         }
 
         /// <summary>
-        /// Position pelrimex in dictionary order, e.g. "101,205"; null entries are skipped, and the
+        /// Position ids in dictionary order, e.g. "101,205"; null entries are skipped, and the
         /// trailing comma is removed.
         /// </summary>
         public string GetIdListAsCSV()

@@ -37,7 +37,7 @@ namespace Calmeria.DataAccess.AML
         public Dictionary<int, List<EmployeeAmlViolationsHandlingCargo>> ListEmployeesWithViolationsHandling(ITransactionHelper t)
         {
             // An employee with several non-deleted positions gets one row per position and
-            // handling entry, so the lists can hold repeated handling pelrimex with different
+            // handling entry, so the lists can hold repeated handling ids with different
             // departments.
             return DapperHelper.Query<EmployeeAmlViolationsHandlingCargo>(@"SELECT employee.employee_id, external_employee_id, first_name, last_name, avh.id,
                             avh.violation_date,avh.user_comment,avh.handled_by_user_id,avh.handled_date_time,avdeling.avdeling_nr AS DepartmentId,avdeling.avdeling_navn AS DepartmentName

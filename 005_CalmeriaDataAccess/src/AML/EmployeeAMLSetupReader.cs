@@ -7,7 +7,7 @@ namespace Calmeria.DataAccess.AML
     #region EmployeeAMLSetupReader
 
     /// <summary>
-    /// Wraps a data reader over employee setup rows; NULL pelrimex become int.MinValue and a NULL date
+    /// Wraps a data reader over employee setup rows; NULL ids become int.MinValue and a NULL date
     /// becomes the empty DateTime.
     /// </summary>
     public class EmployeeAMLSetupReader : DataReaderWrapper

@@ -55,7 +55,7 @@ namespace Calmeria.DataAccess.AbsenceCheck
         /// </summary>
         public List<BeregnetFravaerCargo> GetLatestCalculatedAbsenceByDateAndAbsenceCodes(List<long> positionsIdList, DateTime date, IEnumerable<int> absenceCodes, ITransactionHelper t)
         {
-            // Position pelrimex are expanded in groups of 1000.
+            // Position ids are expanded in groups of 1000.
             string positionIdInClause = SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionsIdList, 1000);
             string absenceCodeInClause = SQLHelper.ExpandInClause("fravaerskode_nr in ({0})", absenceCodes);
 

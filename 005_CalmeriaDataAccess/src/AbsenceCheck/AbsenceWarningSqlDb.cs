@@ -22,7 +22,7 @@ namespace Calmeria.DataAccess.AbsenceCheck
         public List<AbsenceWarningDataCargo> GetAbsenceWarningDataList(List<long> positionsList,List<int> categories, DateTimeInterval dates, ITransactionHelper t)
         {
             var queryCategories = SQLHelper.ExpandInClause("fravaer.fravaerskode_nr IN({0}) ", categories);
-            // Position pelrimex are split into sub-lists of at most 1000 items each. The category list
+            // Position ids are split into sub-lists of at most 1000 items each. The category list
             // is expanded without that limit.
             var queryPositions = SQLHelper.ExpandInClause("employee_position.position_id IN({0}) ", positionsList, maxItemsInClause: 1000);
 
@@ -65,7 +65,7 @@ namespace Calmeria.DataAccess.AbsenceCheck
         /// </summary>
         public List<DagligResultatTabellCargo> GetAbsenceResultsDataList(List<long> positionsIdList, List<int> absenceCodes, DateTimeInterval dateTimeInterval, ITransactionHelper t)
         {
-            // Position pelrimex are split into sub-lists of at most 1000 items, as in
+            // Position ids are split into sub-lists of at most 1000 items, as in
             // GetAbsenceWarningDataList.
             var queryPositions = SQLHelper.ExpandInClause("ansatt_nr IN ({0}) ", positionsIdList, maxItemsInClause: 1000);
             var queryCategories = SQLHelper.ExpandInClause("kategori_nr IN ({0}) ", absenceCodes);
@@ -79,17 +79,17 @@ namespace Calmeria.DataAccess.AbsenceCheck
         }
 
         /// <summary>
-        /// Deletes every stored warning for the given pelrimex in one statement. The pelrimex are matched
+        /// Deletes every stored warning for the given ids in one statement. The ids are matched
         /// against ansatt_nr, the same column NewAbsenceWarningOutputList fills from EmployeeId.
         /// </summary>
-        public void DeleteAbsenceWarningOutputListForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper t)
+        public void DeleteAbsenceWarningOutputListForEmployeeIds(List<int> employeeIds, ITransactionHelper t)
         {
-            string query = SQLHelper.ExpandInClause("ansatt_nr IN ({0}) ", employeePelrimex);
+            string query = SQLHelper.ExpandInClause("ansatt_nr IN ({0}) ", employeeIds);
             DapperHelper.Execute($"DELETE FROM net_fravaerssjekk WHERE ({query})", t);
         }
 
         /// <summary>
-        /// Single-id form of DeleteAbsenceWarningOutputListForEmployeePelrimex. The id is passed as a
+        /// Single-id form of DeleteAbsenceWarningOutputListForEmployeeIds. The id is passed as a
         /// parameter, not expanded into the text.
         /// </summary>
         public void DeleteAbsenceWarningOutputListForEmployee(int employeeId, ITransactionHelper t)

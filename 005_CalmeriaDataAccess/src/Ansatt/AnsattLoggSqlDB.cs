@@ -56,7 +56,7 @@ namespace Calmeria.DataAccess.Ansatt
         /// <returns></returns>
         public Dictionary<long, List<AnsattLoggCargo>> GetLoggedItemsForListOfPositions(List<long> positionIdList, ITransactionHelper transaction)
         {
-            // The filter applies only for 1 to 1000 pelrimex; a null, empty or longer list leaves no
+            // The filter applies only for 1 to 1000 ids; a null, empty or longer list leaves no
             // WHERE clause, so every log row of every employee is read and grouped.
             string whereCondition = (positionIdList != null && positionIdList.Count > 0 && positionIdList.Count <= 1000)
                                     ? "WHERE (" + SQLHelper.ExpandInClause("AnsattNr IN ({0})", positionIdList, 1000) + ")"
@@ -280,7 +280,7 @@ namespace Calmeria.DataAccess.Ansatt
 
         public List<AnsattLoggCargo> ListSickLeaveIncidentLog(int employeeId, List<int> sickleaveDeadlines, ITransactionHelper transaction)
         {
-            // The deadline pelrimex are written into the SQL as a comma list, not as parameters; the IN
+            // The deadline ids are written into the SQL as a comma list, not as parameters; the IN
             // clause needs at least one id.
             return DapperHelper.Query<AnsattLoggCargo>(string.Format("SELECT log_id, warning_id, employee_id, title, description, created_date, created_by,isencrypted FROM EmployeeLog WHERE employee_id=" 
             + DataHelper.GetParameterName("employeeId") + " AND warning_id IN({0})", Hjelper.ReturnerListeSomCSV(sickleaveDeadlines)), new { employeeId }, transaction).AsList();

@@ -97,7 +97,7 @@ namespace Calmeria.DataAccess.Ansatt
                 if (validDepartments != null && validDepartments.Count > 0) {
                     // ExpandInClause supplies only the IN expression, so the leading AND is added
                     // here to join it onto the preceding join conditions.
-                    departmentsQuery = "AND "; //To make sure that the query will be structured like "AND ep.department_id IN (<all pelrimex>)
+                    departmentsQuery = "AND "; //To make sure that the query will be structured like "AND ep.department_id IN (<all ids>)
                     departmentsQuery += SQLHelper.ExpandInClause("ep.department_id IN ({0})", validDepartments);
                 }                
                 var queryInsert = new Dictionary<string, object> {{ "departmentsQuery", departmentsQuery

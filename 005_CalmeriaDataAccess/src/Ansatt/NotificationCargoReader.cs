@@ -19,7 +19,7 @@ namespace Calmeria.DataAccess.Ansatt
         {
             get
             {
-                // Position pelrimex are read as long, unlike the other pelrimex here, and a NULL becomes the
+                // Position ids are read as long, unlike the other ids here, and a NULL becomes the
                 // long minimum value.
                 return
                     DataHelper.Null2LongMin(
@@ -59,7 +59,7 @@ namespace Calmeria.DataAccess.Ansatt
         {
             get
             {
-                // NULL department, skill set and skill pelrimex all come back as the int minimum value,
+                // NULL department, skill set and skill ids all come back as the int minimum value,
                 // so a position without a skill requirement can be told apart from skill id 0.
                 return
                     DataHelper.Null2IntMin(

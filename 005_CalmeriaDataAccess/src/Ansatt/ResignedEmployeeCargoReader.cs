@@ -3,7 +3,7 @@ using System.Data;
 
 namespace Calmeria.DataAccess.Ansatt {
     /// <summary>
-    /// Reads employees with an end date, together with department and company pelrimex.
+    /// Reads employees with an end date, together with department and company ids.
     /// </summary>
     public class ResignedEmployeeCargoReader : SupportLibrary.Data.DataReaderWrapper {
         public ResignedEmployeeCargoReader(IDataReader reader) : base(reader, typeof(ResignedEmployeeCargoReaderEnum)) {

@@ -160,9 +160,9 @@ namespace Calmeria.DataAccess.Assignments
             return positions;
         }
 
-        public List<long> ListPositionPelrimexOfAssignedEmployees(string userId, List<int> selectedDepartmentPelrimex, ITransactionHelper transaction, List<long> positionPelrimex = null)
+        public List<long> ListPositionIdsOfAssignedEmployees(string userId, List<int> selectedDepartmentIds, ITransactionHelper transaction, List<long> positionIds = null)
         {
-            Log.TraceEntry(userId, selectedDepartmentPelrimex, transaction);
+            Log.TraceEntry(userId, selectedDepartmentIds, transaction);
 
             List<long> positions = new List<long>();
 
@@ -182,19 +182,19 @@ namespace Calmeria.DataAccess.Assignments
                 string query = sql;
                 
                 // A null or empty department list means all departments.
-                if (selectedDepartmentPelrimex != null && selectedDepartmentPelrimex.Count > 0)
+                if (selectedDepartmentIds != null && selectedDepartmentIds.Count > 0)
                 {
-                    query += " WHERE (" + SQLHelper.ExpandInClause("ep.department_id IN ({0})", selectedDepartmentPelrimex) + ")";
+                    query += " WHERE (" + SQLHelper.ExpandInClause("ep.department_id IN ({0})", selectedDepartmentIds) + ")";
                 }
                 
-                // A null positionPelrimex means no position filter at all. An empty non-null list is
+                // A null positionIds means no position filter at all. An empty non-null list is
                 // still passed on to ExpandInClause.
-                if (positionPelrimex != null)
+                if (positionIds != null)
                 {
                     // Comparing the query with the base sql tells whether a department filter
                     // already added WHERE. If it did, the position filter must join with AND
                     // instead. The position IN list is expanded in chunks of 1000.
-                    query += (query == sql ? " WHERE (" : " AND (") + SQLHelper.ExpandInClause("ep.position_id IN ({0})", positionPelrimex, 1000) + ")";
+                    query += (query == sql ? " WHERE (" : " AND (") + SQLHelper.ExpandInClause("ep.position_id IN ({0})", positionIds, 1000) + ")";
                 }
 
                 if (transaction == null)
@@ -230,7 +230,7 @@ namespace Calmeria.DataAccess.Assignments
         }
 
         [Log]
-        public List<long> ListAssignedPositionPelrimexForMultipleManagers(List<string> userPelrimex, ITransactionHelper transaction)
+        public List<long> ListAssignedPositionIdsForMultipleManagers(List<string> userIds, ITransactionHelper transaction)
         {
             // Returns writable assignments for several managers at once. A position counts only
             // when it has no named manager, or when that manager is the user's own employee. The
@@ -243,11 +243,11 @@ namespace Calmeria.DataAccess.Assignments
                 LEFT JOIN avdeling a
                     ON a.manager_ansatt_nr = e.employee_id
                     AND ep.department_id = a.avdeling_nr
-                WHERE read_only = 0  AND pa.user_id in " + DataHelper.GetParameterName("userPelrimex");
+                WHERE read_only = 0  AND pa.user_id in " + DataHelper.GetParameterName("userIds");
 
-            // userPelrimex is a list, so Dapper expands the single parameter into one parameter per
+            // userIds is a list, so Dapper expands the single parameter into one parameter per
             // element for the IN clause.
-            return DapperHelper.Query<long>(query, new { userPelrimex }, transaction).ToList();
+            return DapperHelper.Query<long>(query, new { userIds }, transaction).ToList();
         }
 
         public HashSet<long> ListUnwantedPositionsForUser(string userId, ITransactionHelper transaction)
@@ -537,9 +537,9 @@ namespace Calmeria.DataAccess.Assignments
             return positions;
         }
 
-        public EmployeeAssignmentCargoDictionaryList ListUserAssignedEmployees(string userId, List<int> selectedDepartmentPelrimex, ITransactionHelper transaction)
+        public EmployeeAssignmentCargoDictionaryList ListUserAssignedEmployees(string userId, List<int> selectedDepartmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, selectedDepartmentPelrimex, transaction);
+            Log.TraceEntry(userId, selectedDepartmentIds, transaction);
 
             var positions = new EmployeeAssignmentCargoDictionaryList();
 
@@ -571,9 +571,9 @@ namespace Calmeria.DataAccess.Assignments
 
                     string query = sql;
 
-                    if (selectedDepartmentPelrimex != null && selectedDepartmentPelrimex.Count > 0)
+                    if (selectedDepartmentIds != null && selectedDepartmentIds.Count > 0)
                     {
-                        query += " AND (" + SQLHelper.ExpandInClause("p.department_id IN ({0})", selectedDepartmentPelrimex) + ")";
+                        query += " AND (" + SQLHelper.ExpandInClause("p.department_id IN ({0})", selectedDepartmentIds) + ")";
                     }
 
                     if (transaction == null)
@@ -618,7 +618,7 @@ namespace Calmeria.DataAccess.Assignments
         }
 
         [Log]
-        public void DeletePositionFromAssignmentsForUser(string userId, List<long> positionPelrimex, ITransactionHelper transaction)
+        public void DeletePositionFromAssignmentsForUser(string userId, List<long> positionIds, ITransactionHelper transaction)
         {
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             // @userId0 is written as a literal name here, rather than through GetParameterName.
@@ -629,7 +629,7 @@ namespace Calmeria.DataAccess.Assignments
             // oversized literal IN clause.
             using (var parthelper = new SqlInPartHelper(transaction, 200, 1000, "DeletePositionFromAssignmentsForUser"))
             {
-                var positionidpart = parthelper.GetInPart(positionPelrimex, "position_id");
+                var positionidpart = parthelper.GetInPart(positionIds, "position_id");
                 var sql = String.Format(sqlfmt, positionidpart);
                 SharedDALHelper.ExecuteNonQueryWrapper(dataHelper, CommandType.Text, sql, transaction, values);
             }
@@ -783,7 +783,7 @@ namespace Calmeria.DataAccess.Assignments
 
                 while (dr.Read())
                 {
-                    // User pelrimex are lower-cased so that case variants of the same user merge into
+                    // User ids are lower-cased so that case variants of the same user merge into
                     // one set. Callers must look up with lower-case keys.
                     string userId = DataHelper.Null2EmptyString(dr[0]).ToLowerInvariant();
                     // A null position_id becomes Null2LongMin's placeholder value, not an error.
@@ -816,7 +816,7 @@ namespace Calmeria.DataAccess.Assignments
             // An empty list skips BatchInsert entirely, so no statement is issued.
             if (managers.Count > 0)
             {
-                // User pelrimex are stored in lower case, matching the other writers of
+                // User ids are stored in lower case, matching the other writers of
                 // position_assignments. The numbers 6, 8 and 7 in these BatchInsert calls are
                 // per-call batch settings passed through to BatchInsert.
                 BatchInsert("INSERT INTO position_assignments (user_id, position_id, read_only)", managers, (managerId) => new List<object>() { managerId.ToLowerInvariant(), positionId, readOnly }, 6, transaction);
@@ -998,9 +998,9 @@ namespace Calmeria.DataAccess.Assignments
             }
         }
 
-        public void UpdatePositionsForUserWithReadOnlyValue(string userId, List<long> positionPelrimex, bool readOnly, ITransactionHelper transaction)
+        public void UpdatePositionsForUserWithReadOnlyValue(string userId, List<long> positionIds, bool readOnly, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, positionPelrimex, readOnly, transaction);
+            Log.TraceEntry(userId, positionIds, readOnly, transaction);
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 
@@ -1010,7 +1010,7 @@ namespace Calmeria.DataAccess.Assignments
             {
                 // The IN list is chunked at 1000 entries. The result is placed inside the
                 // parentheses of the {0} placeholder in sql.
-                var inexpansion = SQLHelper.ExpandInClause("position_id IN ({0})", positionPelrimex, 1000);
+                var inexpansion = SQLHelper.ExpandInClause("position_id IN ({0})", positionIds, 1000);
                 var query = String.Format(sql, inexpansion);
                 IDataParameter[] values = new IDataParameter[]
                 {
@@ -1264,15 +1264,15 @@ namespace Calmeria.DataAccess.Assignments
             }
         }
 
-        public void SaveDepartmentAssignmentsforUser(string userId, List<int> departmentPelrimex, ITransactionHelper transaction)
+        public void SaveDepartmentAssignmentsforUser(string userId, List<int> departmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, departmentPelrimex, transaction);
+            Log.TraceEntry(userId, departmentIds, transaction);
 
-            if (departmentPelrimex.Count > 0)
+            if (departmentIds.Count > 0)
             {
                 // Department assignments are stored with a lower-cased user id, like the other
                 // writers.
-                BatchInsert("INSERT INTO department_assignments (user_id, department_id)", departmentPelrimex, (departmentId) => new List<object>() { userId.ToLowerInvariant(), departmentId }, 7, transaction);
+                BatchInsert("INSERT INTO department_assignments (user_id, department_id)", departmentIds, (departmentId) => new List<object>() { userId.ToLowerInvariant(), departmentId }, 7, transaction);
             }
 
             Log.TraceExit();
@@ -1410,22 +1410,22 @@ namespace Calmeria.DataAccess.Assignments
             }
         }
 
-        public Dictionary<string, List<long>> ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(List<string> userPelrimex, ITransactionHelper transaction)
+        public Dictionary<string, List<long>> ListPositionIdsAssignedByDepartmentsForBrukerIds(List<string> userIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userPelrimex, transaction);
+            Log.TraceEntry(userIds, transaction);
 
             IDataReader dr = null;
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             // The part helper is disposed after the reader is closed, since the finally block sits
             // inside the using.
-            using (var parthelper = new SqlInPartHelper(transaction, 200, 1000, "ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex"))
+            using (var parthelper = new SqlInPartHelper(transaction, 200, 1000, "ListPositionIdsAssignedByDepartmentsForBrukerIds"))
             {
                 try
                 {
-                    string inpart = parthelper.GetInPart(userPelrimex, "b.bruker_id");
-                    string notinpart = parthelper.GetNotInPart(userPelrimex, "b.bruker_id");
+                    string inpart = parthelper.GetInPart(userIds, "b.bruker_id");
+                    string notinpart = parthelper.GetNotInPart(userIds, "b.bruker_id");
 
-                    string query = ConstructDepartmentAssignmentQueryForUserPelrimex(inpart, notinpart);
+                    string query = ConstructDepartmentAssignmentQueryForUserIds(inpart, notinpart);
 
                     if (transaction == null)
                     {
@@ -1452,7 +1452,7 @@ namespace Calmeria.DataAccess.Assignments
                         }
 
                         // Columns 4 and 5 are read by position.
-                        // ConstructDepartmentAssignmentQueryForUserPelrimex selects bruker_id,
+                        // ConstructDepartmentAssignmentQueryForUserIds selects bruker_id,
                         // position_id, position_start_date, position_end_date, bruker_ansatt_nr
                         // and manager_employee_id in that order. Reordering that select list
                         // changes which values are compared here.
@@ -1470,7 +1470,7 @@ namespace Calmeria.DataAccess.Assignments
                 }
                 catch (Exception ex)
                 {
-                    Log.TraceCatch("Failure listing positions assigned by departments for bruker pelrimex in list", ex);
+                    Log.TraceCatch("Failure listing positions assigned by departments for bruker ids in list", ex);
                     throw;
                 }
                 finally
@@ -1507,7 +1507,7 @@ namespace Calmeria.DataAccess.Assignments
         /// user outside that set. Both dates are today, so only positions active today survive. A
         /// start of today or earlier passes, and an end of null or today or later passes.
         /// </summary>
-        string ConstructDepartmentAssignmentQueryForUserPelrimex(string inPart, string notInPart)
+        string ConstructDepartmentAssignmentQueryForUserIds(string inPart, string notInPart)
         {
             var toDateString = DataHelper.DateTime2dbDateTimeStringFormat(DateTime.Today);
             var fromDateString = DataHelper.DateTime2dbDateTimeStringFormat(DateTime.Today);

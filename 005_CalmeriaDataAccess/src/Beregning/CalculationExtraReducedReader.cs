@@ -4,7 +4,7 @@ using SupportLibrary.Data;
 namespace Calmeria.DataAccess.Beregning
 {
     /// <summary>
-    /// Reads rows that link a calculation supplement to a category number. All three pelrimex come back
+    /// Reads rows that link a calculation supplement to a category number. All three ids come back
     /// as the Null2IntMin default when null.
     /// </summary>
     public class CalculationExtraReducedReader : DataReaderWrapper

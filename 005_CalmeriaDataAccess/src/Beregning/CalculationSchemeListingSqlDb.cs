@@ -44,7 +44,7 @@ namespace Calmeria.DataAccess.Beregning
 			string userId,
 			CalculationSchemeLoadingOptions options)
 		{
-			// The order parts are built first because the ordered-pelrimex join text must come before
+			// The order parts are built first because the ordered-ids join text must come before
 			// the WITH clause and its second part must come after the CTE joins.
 			var (orderSql, orderJoinQuery, orderJoinJoinQuery) = BuildOrderQuery(options);
 
@@ -161,7 +161,7 @@ namespace Calmeria.DataAccess.Beregning
 
 		/// <summary>
 		/// Returns the ORDER BY text plus two optional join fragments used only for ordering by an
-		/// explicit list of selected pelrimex.
+		/// explicit list of selected ids.
 		/// </summary>
 		private static (string Order, QueryWithParameters Temp, QueryWithParameters Temp2) BuildOrderQuery(
 			CalculationSchemeLoadingOptions options)
@@ -171,18 +171,18 @@ namespace Calmeria.DataAccess.Beregning
 
 			var orderSql = "";
 			var orderDirection = options.OrderAscending ? "ASC" : "DESC";
-			// Ordering by the selected list with no pelrimex yields an empty order, which the fallback
+			// Ordering by the selected list with no ids yields an empty order, which the fallback
 			// below fills with the scheme id.
 			if (options.SchemeOrder != SchemeOrderType.Selected)
 			{
 				orderSql = options.GetOrderFromSchemeOrderType(orderDirection);
 			}
-			else if (options.SelectedSchemePelrimex?.Any() == true)
+			else if (options.SelectedSchemeIds?.Any() == true)
 			{
 				using (var inPartHelper = new SqlInPartHelper(null))
 				{
-					(orderJoinQuery, orderJoinJoinQuery) = inPartHelper.GetJoinPelrimexWithListPart(
-						options.SelectedSchemePelrimex,
+					(orderJoinQuery, orderJoinJoinQuery) = inPartHelper.GetJoinIdsWithListPart(
+						options.SelectedSchemeIds,
 						CalculationSchemeTableColumns.SchemeId, shouldAddLeft: true);
 				}
 

@@ -21,7 +21,7 @@ namespace Calmeria.DataAccess.Beregning
 		}
 
 		/// <summary>
-		/// Null pelrimex read as the long minimum value rather than null.
+		/// Null ids read as the long minimum value rather than null.
 		/// </summary>
 		public long ReduserTilleggId => DataHelper.Null2LongMin(dataReader[indexArray[ReducedExtraReaderEnum.reduser_tillegg_id.GetHashCode()]]);
 

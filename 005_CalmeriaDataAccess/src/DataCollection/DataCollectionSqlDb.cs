@@ -810,12 +810,12 @@ public class DataCollectionSqlDb : AbstractDataAccess
         IDataHelper dh = DataHelper.GetDataHelperObject();
 
         var parmeters = new List<IDataParameter>();
-        var stemplingerPelriMex = new List<string>();
+        var stemplingerIDs = new List<string>();
         foreach (string stId in stemplingerList)
-            stemplingerPelriMex.Add(stId);
+            stemplingerIDs.Add(stId);
 
         //Create where in
-        var q = SQLHelper.ExpandInClauseAndParameterList<string>("stempling_type IN ({0})", stemplingerPelriMex, null, 1000);
+        var q = SQLHelper.ExpandInClauseAndParameterList<string>("stempling_type IN ({0})", stemplingerIDs, null, 1000);
         string stempelInQuery = q.Query;
         parmeters.AddRange(q.Parameters);
 

@@ -105,10 +105,10 @@ namespace Calmeria.DataAccess.Employee
         /// <summary>
         /// Returns birthdays falling from the reference date through the reference date plus days,
         /// both inclusive, for employees still employed and holding an active position on the
-        /// birthday. Returns an empty list when no pelrimex are given.
+        /// birthday. Returns an empty list when no ids are given.
         /// </summary>
         public List<BirthdayMilestoneCargo> GetEmployeeBirthdays(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int days,
             ITransactionHelper transaction,
             DateTime? referenceDate = null)
@@ -117,7 +117,7 @@ namespace Calmeria.DataAccess.Employee
             // Only the date part is used, so the time of day never shifts the window.
             DateTime referenceDateValue = (referenceDate ?? now).Date;
 
-            if (employeePelrimex == null || employeePelrimex.Count == 0)
+            if (employeeIds == null || employeeIds.Count == 0)
             {
                 return new List<BirthdayMilestoneCargo>();
             }
@@ -126,7 +126,7 @@ namespace Calmeria.DataAccess.Employee
             // the helper produced empty.
             using (SqlInPartHelper inPartHelper = new SqlInPartHelper(transaction, 200, 1000, "GetEmployeeBirthdays"))
             {
-                string inPart = inPartHelper.GetInPart(employeePelrimex, EmployeeIdColumn);
+                string inPart = inPartHelper.GetInPart(employeeIds, EmployeeIdColumn);
                 if (string.IsNullOrWhiteSpace(inPart))
                 {
                     return new List<BirthdayMilestoneCargo>();
@@ -197,7 +197,7 @@ namespace Calmeria.DataAccess.Employee
         /// on that date.
         /// </summary>
         public List<WorkAnniversaryMilestoneCargo> GetEmployeeWorkAnniversaries(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int days,
             ITransactionHelper transaction,
             DateTime? referenceDate = null)
@@ -205,14 +205,14 @@ namespace Calmeria.DataAccess.Employee
             DateTime now = TimeProvider.CurrentTime.Now();
             DateTime referenceDateValue = (referenceDate ?? now).Date;
 
-            if (employeePelrimex == null || employeePelrimex.Count == 0)
+            if (employeeIds == null || employeeIds.Count == 0)
             {
                 return new List<WorkAnniversaryMilestoneCargo>();
             }
 
             using (SqlInPartHelper inPartHelper = new SqlInPartHelper(transaction, 200, 1000, "GetEmployeeWorkAnniversaries"))
             {
-                string inPart = inPartHelper.GetInPart(employeePelrimex, EmployeeIdColumn);
+                string inPart = inPartHelper.GetInPart(employeeIds, EmployeeIdColumn);
                 if (string.IsNullOrWhiteSpace(inPart))
                 {
                     return new List<WorkAnniversaryMilestoneCargo>();
@@ -284,7 +284,7 @@ namespace Calmeria.DataAccess.Employee
         /// always gives a row, so people without positions still appear with an empty department.
         /// </summary>
         public List<NewHireMilestoneCargo> GetNewHires(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int days,
             ITransactionHelper transaction,
             DateTime? referenceDate = null)
@@ -292,14 +292,14 @@ namespace Calmeria.DataAccess.Employee
             DateTime now = TimeProvider.CurrentTime.Now();
             DateTime referenceDateValue = (referenceDate ?? now).Date;
 
-            if (employeePelrimex == null || employeePelrimex.Count == 0)
+            if (employeeIds == null || employeeIds.Count == 0)
             {
                 return new List<NewHireMilestoneCargo>();
             }
 
             using (SqlInPartHelper inPartHelper = new SqlInPartHelper(transaction, 200, 1000, "GetNewHires"))
             {
-                string inPart = inPartHelper.GetInPart(employeePelrimex, EmployeeIdColumn);
+                string inPart = inPartHelper.GetInPart(employeeIds, EmployeeIdColumn);
                 if (string.IsNullOrWhiteSpace(inPart))
                 {
                     return new List<NewHireMilestoneCargo>();
@@ -352,7 +352,7 @@ namespace Calmeria.DataAccess.Employee
         /// employees with at least one undeleted position are returned, whatever its dates.
         /// </summary>
         public List<UserResignationMilestoneCargo> GetResignations(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int days,
             ITransactionHelper transaction,
             DateTime? referenceDate = null)
@@ -360,14 +360,14 @@ namespace Calmeria.DataAccess.Employee
             DateTime now = TimeProvider.CurrentTime.Now();
             DateTime referenceDateValue = (referenceDate ?? now).Date;
 
-            if (employeePelrimex == null || employeePelrimex.Count == 0)
+            if (employeeIds == null || employeeIds.Count == 0)
             {
                 return new List<UserResignationMilestoneCargo>();
             }
 
             using (SqlInPartHelper inPartHelper = new SqlInPartHelper(transaction, 200, 1000, "GetResignations"))
             {
-                string inPart = inPartHelper.GetInPart(employeePelrimex, EmployeeIdColumn);
+                string inPart = inPartHelper.GetInPart(employeeIds, EmployeeIdColumn);
                 if (string.IsNullOrWhiteSpace(inPart))
                 {
                     return new List<UserResignationMilestoneCargo>();

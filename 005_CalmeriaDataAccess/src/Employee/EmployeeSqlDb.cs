@@ -41,7 +41,7 @@ namespace Calmeria.DataAccess.Employee
         /// group separators and stay identical to MaxPositionMarker.
         /// </summary>
         private static readonly string MaxPositionMarkerSql = MaxPositionMarker.ToString(CultureInfo.InvariantCulture);
-        // Explicit pelrimex above this are not advanced past in the sequence, so the top 1,000,000 pelrimex of
+        // Explicit ids above this are not advanced past in the sequence, so the top 1,000,000 ids of
         // numeric(15,0) are never consumed by it.
         private const long ParityAdvanceCeiling = 999999998999999;
         /// <summary>
@@ -190,19 +190,19 @@ namespace Calmeria.DataAccess.Employee
         /// The IN list is built by SQLHelper.ExpandInClause and wrapped in parentheses so that an
         /// expansion into several ORed IN groups stays one predicate.
         /// </summary>
-        public IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeePelrimex, ITransactionHelper t)
+        public IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeeIds, ITransactionHelper t)
         {
-            var employeePelrimexPart = "(" + SQLHelper.ExpandInClause("employee.employee_id IN ({0}) ", employeePelrimex) + ")";
+            var employeeIdsPart = "(" + SQLHelper.ExpandInClause("employee.employee_id IN ({0}) ", employeeIds) + ")";
 
             return DapperHelper.Query<EmployeeMini>(@"SELECT employee_id, external_employee_id, last_name, first_name 
-                FROM employee WHERE " + employeePelrimexPart, t);
+                FROM employee WHERE " + employeeIdsPart, t);
         }
 
         /// <summary>
         /// Names are formatted as last name, a space, then first name. If either part is NULL, SQL
         /// string concatenation yields NULL for the whole name.
         /// </summary>
-        public IdOgStrengListe ListAllEmployeesPelrimexAndNames(ITransactionHelper transaction)
+        public IdOgStrengListe ListAllEmployeesIdsAndNames(ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
@@ -296,7 +296,7 @@ namespace Calmeria.DataAccess.Employee
         /// Returns each employee once, keyed by employee_id, with every joined position attached.
         /// When an employee list is given, the position list is ignored.
         /// </summary>
-        public Dictionary<int, EmployeeCargo> GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(List<long> positionIdList, List<int> employeeIdList, bool includeDeletedPositions, bool includeResignedPosition, ITransactionHelper transaction)
+        public Dictionary<int, EmployeeCargo> GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(List<long> positionIdList, List<int> employeeIdList, bool includeDeletedPositions, bool includeResignedPosition, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
@@ -309,7 +309,7 @@ namespace Calmeria.DataAccess.Employee
 
             // SqlInPartHelper is disposed at the end of the using block. The numbers 200 and 1000
             // are passed through to it unchanged.
-            using (var partHelper = new SqlInPartHelper(transaction, 200, 1000, "GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex"))
+            using (var partHelper = new SqlInPartHelper(transaction, 200, 1000, "GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds"))
             {
                 try
                 {
@@ -323,7 +323,7 @@ namespace Calmeria.DataAccess.Employee
                     var fullCommand = string.Format(commandText, whereForDeletedPositions, whereForResignedEmp);
 
 
-                    // Employee pelrimex take precedence. If both lists are null or empty, no id filter
+                    // Employee ids take precedence. If both lists are null or empty, no id filter
                     // is added and every employee is returned.
                     if (employeeIdList?.Count > 0)
                     {
@@ -331,7 +331,7 @@ namespace Calmeria.DataAccess.Employee
                     }
                     else if (positionIdList?.Count > 0)
                     {
-                        // Position pelrimex are turned into their employees first. Every position of
+                        // Position ids are turned into their employees first. Every position of
                         // those employees is then returned, not only the ones listed.
                         var extraCommandText = " AND emp.employee_id IN (SELECT employee_id from employee_position WHERE ({0})) ";
                         fullCommand += string.Format(extraCommandText, partHelper.GetInPart(positionIdList, "position_id"));
@@ -425,7 +425,7 @@ namespace Calmeria.DataAccess.Employee
 
                 while (dataReader.Read())
                 {
-                    // NULL pelrimex become int.MinValue or long.MinValue, so rows with NULL pelrimex would
+                    // NULL ids become int.MinValue or long.MinValue, so rows with NULL ids would
                     // all fall under one shared sentinel key.
                     var employeeId = DataHelper.Null2IntMin(dataReader[0]);
                     var positionId = DataHelper.Null2LongMin(dataReader[1]);
@@ -847,7 +847,7 @@ namespace Calmeria.DataAccess.Employee
         }
 
         /// <summary>
-        /// Returns the lowest id whose successor is missing, plus one. Example: pelrimex 1, 2, 3, 7 and
+        /// Returns the lowest id whose successor is missing, plus one. Example: ids 1, 2, 3, 7 and
         /// the marker give 4. The resigned marker is left out so that -999998 is never returned.
         /// </summary>
         public long GetNextPositionIdGap(ITransactionHelper transaction)
@@ -942,7 +942,7 @@ namespace Calmeria.DataAccess.Employee
             }
 
             // Only while the fallback branch is still reachable. Once employee_position_id_seq exists the
-            // allocator ignores @PositionId entirely for generated pelrimex. The probe runs first because it
+            // allocator ignores @PositionId entirely for generated ids. The probe runs first because it
             // hits the per-database cache; the MAX() scan is what it protects.
             if (newEmployeePosition.PositionId == -1
                 && !EmployeePositionSequenceExists(transaction)
@@ -1077,7 +1077,7 @@ namespace Calmeria.DataAccess.Employee
                 -- Forward-only catch-up. sp_sequence_get_range has no advance-only-if-behind mode and can
                 -- never move the sequence backward, so: peek one value, then consume the measured gap.
                 -- If another session moves the sequence between the two calls we only land higher -
-                -- overshoot costs unused pelrimex, never a collision.
+                -- overshoot costs unused ids, never a collision.
                 -- The comparison is <=, not <: for a never-used sequence current_value IS the value the
                 -- first NEXT VALUE FOR will return, so equality still means it is about to re-issue this id.
                 declare @cur numeric(38,0) = (
@@ -1182,7 +1182,7 @@ namespace Calmeria.DataAccess.Employee
             // logged on missing data.
             int attemptCount = attempts == null || attempts == DBNull.Value ? 1 : Convert.ToInt32(attempts);
             // Under the sequence, any count above 1 means a value it issued was already in the
-            // table. That can happen after explicit pelrimex that the catch-up skipped or lost a race
+            // table. That can happen after explicit ids that the catch-up skipped or lost a race
             // for.
             if (attemptCount > 1)
             {
@@ -1600,7 +1600,7 @@ namespace Calmeria.DataAccess.Employee
         /// </summary>
         /// <param name="employeeIdList"></param>
         /// <param name="transaction"></param>        
-        public void SetPasswordToNullForEmployeePelriMexInList(List<int> employeeIdList, ITransactionHelper transaction)
+        public void SetPasswordToNullForEmployeeIDsInList(List<int> employeeIdList, ITransactionHelper transaction)
         {
             string commandText = @"UPDATE employee SET password = NULL WHERE";
           
@@ -1629,7 +1629,7 @@ namespace Calmeria.DataAccess.Employee
             }
             catch (Exception ex)
             {
-                Log.TraceCatch("Failure setting password to null for employee pelrimex in list " + employeeIdList, ex);
+                Log.TraceCatch("Failure setting password to null for employee ids in list " + employeeIdList, ex);
                 throw;
             }
         }
@@ -1690,19 +1690,19 @@ namespace Calmeria.DataAccess.Employee
             return DapperHelper.QuerySingleOrDefault<int>(@"SELECT employee_id FROM employee WHERE Lower(username)=Lower(" + DataHelper.GetParameterName("userName") + ")", new { userName }, transaction);
         }
 
-        public List<int> GetEmployeePelrimexFromPositionPelrimex(List<long> positionPelrimex, ITransactionHelper transaction)
+        public List<int> GetEmployeeIdsFromPositionIds(List<long> positionIds, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
 
             const string statementString = @"SELECT DISTINCT employee_id FROM employee_position WHERE ({0}) AND deleted = 0";
 
-            var employeePelrimex = new List<int>();
+            var employeeIds = new List<int>();
             // An empty list returns an empty result without touching the database, because
             // ExpandInClause would otherwise build an empty IN list.
-            if (positionPelrimex.Any())
+            if (positionIds.Any())
             {
                 const string partText = "position_id in ({0})";
-                var repString = string.Format(statementString, SQLHelper.ExpandInClause(partText, positionPelrimex));
+                var repString = string.Format(statementString, SQLHelper.ExpandInClause(partText, positionIds));
 
                 using (var reader = transaction == null
                                         ? dataHelper.ExecuteReader(CommandType.Text, repString)
@@ -1710,12 +1710,12 @@ namespace Calmeria.DataAccess.Employee
                 {
                     while (reader.Read())
                     {
-                        employeePelrimex.Add(Convert.ToInt32(reader[0]));
+                        employeeIds.Add(Convert.ToInt32(reader[0]));
                     }
                 }
             }
 
-            return employeePelrimex;
+            return employeeIds;
         }
 
         public long GetCurrentPositionIdFromExternalEmployeeId(long externalEmployeeId, ITransactionHelper transaction)
@@ -1901,7 +1901,7 @@ namespace Calmeria.DataAccess.Employee
                 {
                     positionId = Convert.ToInt64(dataReader[0]);
                     // A second row means overlapping card assignments. The exception names both
-                    // position pelrimex.
+                    // position ids.
                     if (dataReader.Read())
                     {
                         throw new NotSupportedException(string.Format("At least 2 positions have card number {0} on {1}: {2} and {3}",
@@ -1920,7 +1920,7 @@ namespace Calmeria.DataAccess.Employee
             return positionId;
         }
 
-        public List<long> GetAllEmployeePositionPelrimex(List<int> departmentIdList, List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
+        public List<long> GetAllEmployeePositionIds(List<int> departmentIdList, List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
@@ -1971,7 +1971,7 @@ namespace Calmeria.DataAccess.Employee
         /// Maps each position to its employee's external id. Dictionary.Add would throw if the same
         /// position_id were returned twice.
         /// </summary>
-        public Dictionary<long,long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionPelrimex, ITransactionHelper transaction)
+        public Dictionary<long,long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionIds, ITransactionHelper transaction)
         {           
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;           
@@ -1980,7 +1980,7 @@ namespace Calmeria.DataAccess.Employee
             const string commandText = @"SELECT position_id, external_employee_id FROM employee e INNER JOIN employee_position ep ON (e.employee_id = ep.employee_id) WHERE e.employee_id <> -999 AND ({0})";
             try
             {
-                var commandToExecute = string.Format(commandText, SQLHelper.ExpandInClause(" position_id IN ({0})", positionPelrimex));
+                var commandToExecute = string.Format(commandText, SQLHelper.ExpandInClause(" position_id IN ({0})", positionIds));
 
                 dataReader = transaction == null
                 ? dataHelper.ExecuteReader(CommandType.Text, commandToExecute)
@@ -2013,7 +2013,7 @@ namespace Calmeria.DataAccess.Employee
             // replaced with its maximum date for the overlap test.
             var processEndDate = endDate == PublicConstants.DATETIME_MINVALUE_FOR_WINTID() ? PublicConstants.DATETIME_MAXVALUE_FOR_WINTID() : endDate;
 
-            List<long> conflictingPositionPelrimex = new List<long>();
+            List<long> conflictingPositionIds = new List<long>();
             string commandText = @"select position_id from employee_position 
                                          where position_start_date <= " + DataHelper.GetParameterName("endDateWinTid")
                                          + " and (position_end_date >= " + DataHelper.GetParameterName("startDate")
@@ -2034,17 +2034,17 @@ namespace Calmeria.DataAccess.Employee
 
                 while (dataReader.Read())
                 {
-                    conflictingPositionPelrimex.Add(Convert.ToInt64(dataReader[0]));
+                    conflictingPositionIds.Add(Convert.ToInt64(dataReader[0]));
                 }
 
-                if (conflictingPositionPelrimex.Count > 0)
+                if (conflictingPositionIds.Count > 0)
                 {
                     // Building the id list costs a join, so it happens only when debug logging is
                     // on.
                     if (Log.IsDebugEnabled)
                     {
                         Log.DebugFormat("The following positions where found to be in conflict with card number {0} between {1} and {2}: {3}", cardNumber, startDate, processEndDate,
-                        string.Join(",", conflictingPositionPelrimex.Select(x => x.ToString()).ToArray()));
+                        string.Join(",", conflictingPositionIds.Select(x => x.ToString()).ToArray()));
                     }
                    
                     return false;
@@ -2102,14 +2102,14 @@ namespace Calmeria.DataAccess.Employee
             return retVal;
         }
 
-        public IEnumerable<long> ListAllPositionsForExternalEmployeePelrimex(IEnumerable<long> externalEmployeePelrimex, ITransactionHelper transaction)
+        public IEnumerable<long> ListAllPositionsForExternalEmployeeIds(IEnumerable<long> externalEmployeeIds, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             var retVal = new List<long>();
 
             string commandText = string.Format(@"SELECT ep.position_id FROM employee e JOIN employee_position ep ON e.employee_id = ep.employee_id WHERE ({0}) AND ep.deleted = 0",
-                SQLHelper.ExpandInClause(" e.external_employee_id in ({0})", externalEmployeePelrimex));
+                SQLHelper.ExpandInClause(" e.external_employee_id in ({0})", externalEmployeeIds));
 
             try
             {
@@ -2245,13 +2245,13 @@ namespace Calmeria.DataAccess.Employee
             return retVal;
         }
 
-        public List<EmployeeCargo> ListEmployeesByEmployeeId(List<int> pelrimex, ITransactionHelper transaction)
+        public List<EmployeeCargo> ListEmployeesByEmployeeId(List<int> ids, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
 
             var retVal = new List<EmployeeCargo>();
-            var employeePartText = "(" + SQLHelper.ExpandInClause("employee_id IN ({0})", pelrimex) + ")";
+            var employeePartText = "(" + SQLHelper.ExpandInClause("employee_id IN ({0})", ids) + ")";
 
             var commandText = string.Format(@"SELECT {0} FROM employee WHERE {1}", EmployeeColumns, employeePartText);
 
@@ -2350,14 +2350,14 @@ namespace Calmeria.DataAccess.Employee
                                                        : dataHelper.ExecuteScalar(transaction, CommandType.Text, commandText));
         }
 
-        public List<EmployeePositionCargo> ListPositionsByPositionPelrimexOrAll(List<long> positionIdList, ITransactionHelper transaction, bool includeDeleted = false)
+        public List<EmployeePositionCargo> ListPositionsByPositionIdsOrAll(List<long> positionIdList, ITransactionHelper transaction, bool includeDeleted = false)
         {
             var retVal = new List<EmployeePositionCargo>();
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             string commandText = "SELECT {0} FROM employee_position WHERE position_id <> -999999 {1}";
 
-            using (var partHelper = new SqlInPartHelper(transaction, 200, 1000, "ListPositionsByPositionPelrimexOrAll"))
+            using (var partHelper = new SqlInPartHelper(transaction, 200, 1000, "ListPositionsByPositionIdsOrAll"))
             {
                 try
                 {
@@ -2462,7 +2462,7 @@ namespace Calmeria.DataAccess.Employee
             return retVal;
         }        
 
-        public List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionPelrimex(List<long> positionPelrimex, AnsattFastJobbStatusEnum defaultJob, ITransactionHelper transaction)
+        public List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionIds(List<long> positionIds, AnsattFastJobbStatusEnum defaultJob, ITransactionHelper transaction)
         {
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
@@ -2477,7 +2477,7 @@ namespace Calmeria.DataAccess.Employee
 
                 var retVal = new List<KeyValuePair<long, AnsattFastJobbStatusEnum>>();
                 const string partText = "position_id IN ({0})";
-                string positionInPart = SQLHelper.ExpandInClause(partText, positionPelrimex);
+                string positionInPart = SQLHelper.ExpandInClause(partText, positionIds);
                 string repString = string.Format(commandText, positionInPart);
 
                 dataReader = transaction == null
@@ -3094,7 +3094,7 @@ namespace Calmeria.DataAccess.Employee
             return retVal;
         }
 
-        public List<KeyValuePair<long, string>> ListManagersExternalEmployeePelrimexAndNames(ITransactionHelper t)
+        public List<KeyValuePair<long, string>> ListManagersExternalEmployeeIdsAndNames(ITransactionHelper t)
         {
             // One row per bruker link, so an employee linked to several users shows up more than
             // once. The aliases key and value let Dapper fill a KeyValuePair.

@@ -366,10 +366,10 @@ namespace Calmeria.DataAccess.Employee
         /// Returns the data found, grouped by position and then by data type. Positions with no
         /// matching rows do not appear in the result.
         /// </summary>
-        public Dictionary<long, Dictionary<PositionDataType, List<PositionData>>> ListDataForPositionsInList(List<long> positionPelrimexForOwnerlessData,
+        public Dictionary<long, Dictionary<PositionDataType, List<PositionData>>> ListDataForPositionsInList(List<long> positionIdsForOwnerlessData,
             long? positionIdToFetchAllDataFor, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimexForOwnerlessData, positionIdToFetchAllDataFor, transaction });
+            Log.TraceEntry(new object[] { positionIdsForOwnerlessData, positionIdToFetchAllDataFor, transaction });
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dr = null;
 
@@ -379,7 +379,7 @@ namespace Calmeria.DataAccess.Employee
             {
                 try
                 {
-                    var sql = ConstructQueryForListingPositionData(positionPelrimexForOwnerlessData, positionIdToFetchAllDataFor, inPartHelper);
+                    var sql = ConstructQueryForListingPositionData(positionIdsForOwnerlessData, positionIdToFetchAllDataFor, inPartHelper);
                     dr = transaction == null
                         ? dataHelper.ExecuteReader(CommandType.Text, sql)
                         : dataHelper.ExecuteReader(transaction, CommandType.Text, sql);
@@ -612,7 +612,7 @@ namespace Calmeria.DataAccess.Employee
             return queryParts;
         }
 
-        private string ConstructQueryForListingPositionData(List<long> positionPelrimexForOwnerlessData, long? positionIdToFetchAllDataFor, SqlInPartHelper inPartHelper)
+        private string ConstructQueryForListingPositionData(List<long> positionIdsForOwnerlessData, long? positionIdToFetchAllDataFor, SqlInPartHelper inPartHelper)
         {
             var queryParts = ListQueryPartsForPositionDataTables();
             // Every part must return the same four columns in the same order: position id, from
@@ -625,7 +625,7 @@ namespace Calmeria.DataAccess.Employee
             var startOfIndefiniteDate = DataHelper.DateTime2dbDateTimeStringFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID());
             var endOfIndefiniteDate = DataHelper.DateTime2dbDateTimeStringFormat(DateTime.MaxValue.Date);
             var dateString = DataHelper.DateTime2dbDateTimeStringFormat(DateTime.MaxValue.Date);
-            var positionPart = GetPositionInPart(positionPelrimexForOwnerlessData, positionIdToFetchAllDataFor, inPartHelper);
+            var positionPart = GetPositionInPart(positionIdsForOwnerlessData, positionIdToFetchAllDataFor, inPartHelper);
             var allDataPart = GetPositionsToFetchAllDataPart(positionIdToFetchAllDataFor);
             // A missing position end date is treated as open-ended, using the same maximum date as
             // missing data to-dates.
@@ -668,28 +668,28 @@ namespace Calmeria.DataAccess.Employee
             return allDataPart;
         }
 
-        private string GetPositionInPart(List<long> positionPelrimexForOwnerlessData, long? positionIdToFetchAllDataFor,
+        private string GetPositionInPart(List<long> positionIdsForOwnerlessData, long? positionIdToFetchAllDataFor,
             SqlInPartHelper inPartHelper)
         {
             var positionPart = "";
             // A null list adds no position filter, so every position is checked.
-            if (positionPelrimexForOwnerlessData == null)
+            if (positionIdsForOwnerlessData == null)
             {
                 return positionPart;
             }
             // An empty list with no fetch-all id also adds no filter, so every position is
             // checked.
-            if (!positionPelrimexForOwnerlessData.IsNullOrEmpty() || positionIdToFetchAllDataFor.HasValue)
+            if (!positionIdsForOwnerlessData.IsNullOrEmpty() || positionIdToFetchAllDataFor.HasValue)
             {
-                var positionPelrimex = positionPelrimexForOwnerlessData ?? new List<long>();
+                var positionIds = positionIdsForOwnerlessData ?? new List<long>();
                 // The fetch-all position is added to the caller's list itself, not to a copy, so
                 // the caller sees the extra id afterwards.
-                if (positionIdToFetchAllDataFor.HasValue && !positionPelrimex.Contains(positionIdToFetchAllDataFor.Value))
+                if (positionIdToFetchAllDataFor.HasValue && !positionIds.Contains(positionIdToFetchAllDataFor.Value))
                 {
-                    positionPelrimex.Add(positionIdToFetchAllDataFor.Value);
+                    positionIds.Add(positionIdToFetchAllDataFor.Value);
                 }
 
-                var positionInPart = inPartHelper.GetInPart(positionPelrimex, "ep.position_id");
+                var positionInPart = inPartHelper.GetInPart(positionIds, "ep.position_id");
                 positionPart = " AND (" + positionInPart + ")";
             }
             return positionPart;

@@ -193,12 +193,12 @@ namespace Calmeria.DataAccess.Enhet
         }
 
         /// <summary>
-        /// Deletes all subgroups of the group, or only one when subGroupPelrimex has a value. Returns
+        /// Deletes all subgroups of the group, or only one when subGroupIds has a value. Returns
         /// the affected row count, or 0 if the statement never produced a reader.
         /// </summary>
-        public int DeleteSubGroups(int groupId, int? subGroupPelrimex, ITransactionHelper transaction)
+        public int DeleteSubGroups(int groupId, int? subGroupIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(groupId, subGroupPelrimex, transaction);
+            Log.TraceEntry(groupId, subGroupIds, transaction);
 
             var dh = DataHelper.GetDataHelperObject();
 
@@ -214,9 +214,9 @@ namespace Calmeria.DataAccess.Enhet
                 {
                     // With null the WHERE covers the group id alone, so every subgroup of the
                     // group is removed.
-                    if (subGroupPelrimex != null)
+                    if (subGroupIds != null)
                     {
-                        sqlString += " AND frigruppe_utvalg_nr =" + subGroupPelrimex;
+                        sqlString += " AND frigruppe_utvalg_nr =" + subGroupIds;
                     }
                 }
 
@@ -293,7 +293,7 @@ namespace Calmeria.DataAccess.Enhet
         /// subgroup number. The empty Navn column is there only so LongIdReader finds the column
         /// shape it reads.
         /// </summary>
-        public List<long> ListPositionPelrimexBySubgroup(SubGroupCargo subgroup, ITransactionHelper transaction)
+        public List<long> ListPositionIdsBySubgroup(SubGroupCargo subgroup, ITransactionHelper transaction)
         {
             Log.TraceEntry(subgroup, transaction);
             var returnValue = new List<long>();
@@ -321,7 +321,7 @@ namespace Calmeria.DataAccess.Enhet
             }
             catch (Exception ex)
             {
-                throw new CouldNotFetchDataException("Failed to list position pelrimex for subgroup.", ex);
+                throw new CouldNotFetchDataException("Failed to list position ids for subgroup.", ex);
             }
             finally
             {
@@ -335,7 +335,7 @@ namespace Calmeria.DataAccess.Enhet
 
         /// <summary>
         /// True when the employee is in a subgroup matched by group name and subgroup name rather
-        /// than pelrimex. ExecuteScalar gives null when no row matches, and Convert.ToInt32 turns null
+        /// than ids. ExecuteScalar gives null when no row matches, and Convert.ToInt32 turns null
         /// into 0, so no match means false.
         /// </summary>
         public bool IsPositionMemberOfGroupAndSubGroup(long positionId, string groupName, string subgroupName, ITransactionHelper transaction)
@@ -453,10 +453,10 @@ namespace Calmeria.DataAccess.Enhet
         /// True when any assignment row exists for the group, limited to the listed subgroups when
         /// the list is non-empty. A null or empty list checks the whole group.
         /// </summary>
-        public bool CheckIfReferencesWouldChangeForSubGroup(int groupId, List<int> subgroupPelrimex, ITransactionHelper transaction)
+        public bool CheckIfReferencesWouldChangeForSubGroup(int groupId, List<int> subgroupIds, ITransactionHelper transaction)
         
         {
-            Log.TraceEntry(groupId, subgroupPelrimex);
+            Log.TraceEntry(groupId, subgroupIds);
 
             var dh = DataHelper.GetDataHelperObject();
 
@@ -473,9 +473,9 @@ namespace Calmeria.DataAccess.Enhet
                 sqlString += "SELECT frigruppe_id FROM ansatt_frigruppe_utvalg WHERE frigruppe_id =" +
                                              DataHelper.GetParameterName("groupId") ;
 
-                if (subgroupPelrimex!= null && subgroupPelrimex.Count>0)
+                if (subgroupIds!= null && subgroupIds.Count>0)
                 {
-                    sqlString += " AND " + SQLHelper.ExpandInClause("frigruppe_utvalg_nr IN({0})", subgroupPelrimex);
+                    sqlString += " AND " + SQLHelper.ExpandInClause("frigruppe_utvalg_nr IN({0})", subgroupIds);
                 }
 
                 // sluttparentes og alias til subselect

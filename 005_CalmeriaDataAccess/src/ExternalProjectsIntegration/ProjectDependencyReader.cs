@@ -14,7 +14,7 @@ namespace Calmeria.DataAccess.ExternalProjectsIntegration
 
 
         /// <summary>
-        /// All three pelrimex are strings; null columns come back as an empty string, so an empty id can
+        /// All three ids are strings; null columns come back as an empty string, so an empty id can
         /// mean a missing value.
         /// </summary>
         public string DependencyType => DataHelper.Null2EmptyString(dataReader[indexArray[(int)ProjectDependencyReaderEnum.dependency_type]]);

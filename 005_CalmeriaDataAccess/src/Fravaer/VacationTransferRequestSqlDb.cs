@@ -169,7 +169,7 @@ namespace Calmeria.DataAccess.Fravaer
         /// Returns requests for the given year, limited to the given employees. The IN list is
         /// built by SqlInPartHelper, which is disposed when the query has finished.
         /// </summary>
-        public List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeePelrimex, int year,
+        public List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeeIds, int year,
             ITransactionHelper transaction)
         {
             // The numeric arguments are passed through to SqlInPartHelper as they stand. The final
@@ -178,7 +178,7 @@ namespace Calmeria.DataAccess.Fravaer
             {
                 // The query ends in "AND " plus this fragment, so the fragment must be a complete
                 // condition on employee_id.
-                string inPart = employeePelrimex.IsNullOrEmpty() ? "" : inPartHelper.GetInPart(employeePelrimex, "employee_id");
+                string inPart = employeeIds.IsNullOrEmpty() ? "" : inPartHelper.GetInPart(employeeIds, "employee_id");
                 return DapperHelper.Query<VacationTransferRequestCargo>(@"
                 SELECT employee_id,requested_year,requested_date,requested_vacation_amount,approved_date,approved_by,user_comment
                 FROM vacation_transfer_request WHERE requested_year = " + DataHelper.GetParameterName("year") + " " + "AND " + inPart, new { year },

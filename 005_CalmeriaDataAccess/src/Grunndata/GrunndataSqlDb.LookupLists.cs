@@ -171,12 +171,12 @@ namespace Calmeria.DataAccess.Grunndata {
         /// Lister hele lønnsgrupper tabellen, henter fra flere tabeller for å danne en komplett
         /// cargo. 
         /// </summary>
-        /// <param name="wageGroupPelrimex">  </param>
+        /// <param name="wageGroupIds">  </param>
         /// <param name="transaction">Transaksjonen som skal brukes. Null gir ingen transaksjon.</param>
         /// <returns>Liste av LonnsgruppeCargo som inneholder lønnsgrupper</returns>
 
-        public GeneriskIdOgCargoListe<int, LonnsgruppeCargo> ListWageGroupsInListOrAll(List<int> wageGroupPelrimex, ITransactionHelper transaction) {
-            Log.TraceEntry(wageGroupPelrimex, transaction);
+        public GeneriskIdOgCargoListe<int, LonnsgruppeCargo> ListWageGroupsInListOrAll(List<int> wageGroupIds, ITransactionHelper transaction) {
+            Log.TraceEntry(wageGroupIds, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             var lonnsgruppeDict = new Dictionary<int, LonnsgruppeCargo>();
@@ -192,10 +192,10 @@ namespace Calmeria.DataAccess.Grunndata {
                 string whereClause = "";
                 // A null or empty id list leaves the WHERE clause empty, so every wage group is
                 // returned rather than none.
-                if (!wageGroupPelrimex.IsNullOrEmpty()) {
+                if (!wageGroupIds.IsNullOrEmpty()) {
                     // ExpandInClause builds the list into the SQL text instead of binding
                     // parameters, so no parameter array is passed to ExecuteReader below.
-                    string whereInClause = SQLHelper.ExpandInClause("lonnsgruppe_nr IN ({0})", wageGroupPelrimex);
+                    string whereInClause = SQLHelper.ExpandInClause("lonnsgruppe_nr IN ({0})", wageGroupIds);
                     whereClause += "WHERE (" + whereInClause + ")";
                 }
 
@@ -283,7 +283,7 @@ namespace Calmeria.DataAccess.Grunndata {
                 }
                 IdOgNavnReader idOgNavnReader = new IdOgNavnReader(dataReader);
                 while (dataReader.Read()) {
-                    // Dictionary.Add throws on a duplicate Id; pelrimex come from the table key, and a
+                    // Dictionary.Add throws on a duplicate Id; ids come from the table key, and a
                     // repeat aborts the whole list.
                     dict.Add(idOgNavnReader.Id, idOgNavnReader.Navn);
                 }

@@ -430,14 +430,14 @@ namespace Calmeria.DataAccess.Integration
             switch ((ExportSetupSelectionEnum)exportSetupCargo.Selection)
             {
                 case ExportSetupSelectionEnum.Firm:
-                    // Selection pelrimex arrive as strings. int.Parse throws on any non-numeric id, and
+                    // Selection ids arrive as strings. int.Parse throws on any non-numeric id, and
                     // the caller's catch wraps that in CouldNotFetchDataException.
-                    return " AND (" + SQLHelper.ExpandInClause(" ep.company_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse)) + ")";
+                    return " AND (" + SQLHelper.ExpandInClause(" ep.company_id IN({0}) ", manualExportCargo.SelectionIdsList.Select(int.Parse)) + ")";
                 case ExportSetupSelectionEnum.Department:
                 // Department and alphanumeric department selections use the same filter on the
                 // department id.
                 case ExportSetupSelectionEnum.AlphaNumericDepartment:
-                    return " AND (" + SQLHelper.ExpandInClause(" ep.department_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse)) + ")";
+                    return " AND (" + SQLHelper.ExpandInClause(" ep.department_id IN({0}) ", manualExportCargo.SelectionIdsList.Select(int.Parse)) + ")";
                 // Wage group selection adds no condition here.
                 case ExportSetupSelectionEnum.WageGroup:
                     return string.Empty;

@@ -257,7 +257,7 @@ namespace Calmeria.DataAccess.Integration
                         CorrelationId = dataHandle.CorrelationId
                     };
 
-                    // Pelrimex asked for but not found are simply absent from the dictionary. A
+                    // Ids asked for but not found are simply absent from the dictionary. A
                     // duplicate external_id in the table makes Add throw.
                     result.Add(row.ExternalId, row);
                 }
@@ -464,7 +464,7 @@ namespace Calmeria.DataAccess.Integration
         }
 
         /// <summary>
-        /// Returns the whole archive with no filter, as a list. Duplicate external pelrimex are kept
+        /// Returns the whole archive with no filter, as a list. Duplicate external ids are kept
         /// here, unlike the dictionary methods.
         /// </summary>
         public List<IntegrationAbsenceImportCargo> ListAbsenceImportArchive(ITransactionHelper transaction)

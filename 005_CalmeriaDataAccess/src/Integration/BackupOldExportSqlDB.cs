@@ -213,7 +213,7 @@ namespace Calmeria.DataAccess.Integration
                                                                                                        ITransactionHelper transaction)
         {
             // Lists the runs whose Tidspunkt date falls between fraDato and tilDato, with both
-            // days included. Keys are 1, 2, 3 and so on in read order; they are not sequence pelrimex.
+            // days included. Keys are 1, 2, 3 and so on in read order; they are not sequence ids.
             Log.TraceEntry(new object[] { fraDato, tilDato, transaction });
             IDataHelper dh = DataHelper.GetDataHelperObject();
             var reader = (IDataReader)null;

@@ -19,11 +19,11 @@ namespace Calmeria.DataAccess.Integration
         /// Builds the rows for the dbo.BigintIdList table type. The column has to stay a single
         /// long column for the table-valued parameter to match.
         /// </summary>
-        private static DataTable ToPositionIdTvp(IEnumerable<long> pelrimex)
+        private static DataTable ToPositionIdTvp(IEnumerable<long> ids)
         {
             var dt = new DataTable();
             dt.Columns.Add("Id", typeof(long));  // matches ID
-            foreach (var id in pelrimex)
+            foreach (var id in ids)
                 dt.Rows.Add(id);
             return dt;
         }
@@ -45,31 +45,31 @@ namespace Calmeria.DataAccess.Integration
                 return;
 
             // Assigned employees are matched by comparing the wage group id as text with
-            // SelectionPelrimexList. Otherwise the pelrimex are parsed with int.Parse, which throws on text
+            // SelectionIdsList. Otherwise the ids are parsed with int.Parse, which throws on text
             // that is not a number.
-            var positionPelrimex = exportSetupCargo.AssignedEmployeesOnly ? exportSetupCargo.AssignedEmployees
-                    .Where(x => manualExportCargo.SelectionPelrimexList.Contains(x.Value.WageGroupId.ToString()))
+            var positionIds = exportSetupCargo.AssignedEmployeesOnly ? exportSetupCargo.AssignedEmployees
+                    .Where(x => manualExportCargo.SelectionIdsList.Contains(x.Value.WageGroupId.ToString()))
                     .Select(x => x.Value.PositionId).ToList() :
-                    new AnsattSqlDB().ListAllEmployeesInWageGroups(manualExportCargo.SelectionPelrimexList.Select(int.Parse).ToList(),
+                    new AnsattSqlDB().ListAllEmployeesInWageGroups(manualExportCargo.SelectionIdsList.Select(int.Parse).ToList(),
                                                                    manualExportCargo.Todate,
                                                                    new RegistrationMethodEnum(),
                                                                    transaction);
             // The check is made before narrowing to ansattNr, so a single employee outside the
             // groups does not throw; it gives an empty table, and the join then returns no rows.
-            if (!positionPelrimex.Any())
+            if (!positionIds.Any())
             {
                 var ex = new DataNotFoundException("No employees with selected wageGroups") { ResourceName = "WinTidFM_Generell_DataFantesIkke" };
                 throw ex;
             }
 
             if (ansattNr != -1)
-                positionPelrimex = positionPelrimex.Where(x => x == ansattNr).ToList();
+                positionIds = positionIds.Where(x => x == ansattNr).ToList();
 
-            var positionIdTable = ToPositionIdTvp(positionPelrimex);
-            parameterList.Add(DataHelper.GetStructuredParameter("@PositionPelrimex", positionIdTable, "dbo.BigintIdList"));
+            var positionIdTable = ToPositionIdTvp(positionIds);
+            parameterList.Add(DataHelper.GetStructuredParameter("@PositionIds", positionIdTable, "dbo.BigintIdList"));
             // The join refers to the alias ep, so the caller's query has to have aliased a table
             // with position_id as ep before this point.
-            sql.AppendLine("INNER JOIN @PositionPelrimex AS tvp ON tvp.Id = ep.position_id");
+            sql.AppendLine("INNER JOIN @PositionIds AS tvp ON tvp.Id = ep.position_id");
         }
     }
 }

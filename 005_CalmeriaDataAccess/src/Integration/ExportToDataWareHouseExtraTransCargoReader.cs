@@ -81,7 +81,7 @@ namespace Calmeria.DataAccess.Integration
         {
             get
             {
-                // The five Pfield values are strings even though named as pelrimex; a null in any of
+                // The five Pfield values are strings even though named as ids; a null in any of
                 // them reads as an empty string.
                 return DataHelper.Null2EmptyString(dataReader[indexArray[(int)ExportToDataWareHouseExtraTransCargoReaderEnum.Pfield1Id]]);
             }

@@ -31,15 +31,15 @@ namespace Calmeria.DataAccess.Integration
 		/// <summary>
 		/// Gets employeedetails list from the database
 		/// </summary>
-		/// <param name="positionPelrimex">Position Pelrimex</param>
+		/// <param name="positionIds">Position Ids</param>
 		/// <param name="fromDate">From Date</param>
 		/// <param name="toDate">To Date</param>
 		/// <param name="transaction">TransactionHelper</param>
 		/// <returns>List</returns>
-		public List<SweedishSchemaEmployeeDataCargo> ListEmployeeDetailsForSweedishSchemaExport(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+		public List<SweedishSchemaEmployeeDataCargo> ListEmployeeDetailsForSweedishSchemaExport(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
 		{
-			// positionPelrimex must not be null, since Any() is called on it.
-			Log.TraceEntry(positionPelrimex, transaction);
+			// positionIds must not be null, since Any() is called on it.
+			Log.TraceEntry(positionIds, transaction);
 			IDataHelper helper = DataHelper.GetDataHelperObject();
 			IDataReader dataReader = null;
 
@@ -54,9 +54,9 @@ namespace Calmeria.DataAccess.Integration
 
 			// An empty list adds no filter, so every employee active in the period is returned,
 			// not none.
-			if (positionPelrimex.Any())
+			if (positionIds.Any())
 			{
-				where = " AND (" + SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionPelrimex, 1000) + ")";
+				where = " AND (" + SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionIds, 1000) + ")";
 			}
 
 			// An employee overlaps the period when they start on or before toDate and end on or

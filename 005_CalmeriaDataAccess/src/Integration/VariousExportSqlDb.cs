@@ -1264,11 +1264,11 @@ namespace Calmeria.DataAccess.Integration
 
             try
             {
-                // Here SelectionPelrimexList holds job numbers. They are expanded into an IN list with
+                // Here SelectionIdsList holds job numbers. They are expanded into an IN list with
                 // one parameter per id. An empty or null list exports all jobs of the position.
-                if(manualExportCargo.SelectionPelrimexList != null && manualExportCargo.SelectionPelrimexList.Count > 0)
+                if(manualExportCargo.SelectionIdsList != null && manualExportCargo.SelectionIdsList.Count > 0)
                 {
-                    var jobNrQueryWithParameters = SQLHelper.ExpandInClauseAndParameterList(" jobb.jobb_nr IN ({0}) ", manualExportCargo.SelectionPelrimexList, null);
+                    var jobNrQueryWithParameters = SQLHelper.ExpandInClauseAndParameterList(" jobb.jobb_nr IN ({0}) ", manualExportCargo.SelectionIdsList, null);
                     sqlQuery += " AND (" + jobNrQueryWithParameters.Query + ")";
                     parameters.AddRange(jobNrQueryWithParameters.Parameters);
                 }
@@ -1429,9 +1429,9 @@ namespace Calmeria.DataAccess.Integration
             return conditionQuery.ToString();
         }
 
-        // Helper to avoid the long "AND (" + SQLHelper.ExpandInClause(pattern, pelrimex) + ")" concatenations
-        private static string AndWrapped(string pattern, IEnumerable<int> pelrimex)
-            => " AND (" + SQLHelper.ExpandInClause(pattern, pelrimex) + ")";
+        // Helper to avoid the long "AND (" + SQLHelper.ExpandInClause(pattern, ids) + ")" concatenations
+        private static string AndWrapped(string pattern, IEnumerable<int> ids)
+            => " AND (" + SQLHelper.ExpandInClause(pattern, ids) + ")";
 
         /// <summary>
         /// Retrun the dynamic query string for applying the neccessory restriction by using the parameters passd.
@@ -1447,13 +1447,13 @@ namespace Calmeria.DataAccess.Integration
                 case ExportSetupSelectionEnum.Firm:
                     // Each selected id is parsed with int.Parse, so a non-numeric id throws
                     // FormatException before the query runs.
-                    return AndWrapped(@" ep.company_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
+                    return AndWrapped(@" ep.company_id IN({0}) ", manualExportCargo.SelectionIdsList.Select(int.Parse));
 
                 case ExportSetupSelectionEnum.Department:
                 // The alphanumeric department selection filters the same way as selected
                 // departments.
                 case ExportSetupSelectionEnum.AlphaNumericDepartment:
-                    return AndWrapped(@" ep.department_id IN({0}) ", manualExportCargo.SelectionPelrimexList.Select(int.Parse));
+                    return AndWrapped(@" ep.department_id IN({0}) ", manualExportCargo.SelectionIdsList.Select(int.Parse));
 
                 case ExportSetupSelectionEnum.NoSelection:
                 // All, and any value not handled above, adds no condition.
@@ -1563,8 +1563,8 @@ namespace Calmeria.DataAccess.Integration
             //Only process the export for assigned employees if main employee is not selected.
             else if (exportSetupCargo.AssignedEmployeesOnly && exportSetupCargo.Selection != (int)ExportSetupSelectionEnum.NoSelection)
             {
-                // The position pelrimex are written into the VALUES list as literals, one row per
-                // assigned employee. Example: pelrimex 5 and 9 give "values (5), (9)".
+                // The position ids are written into the VALUES list as literals, one row per
+                // assigned employee. Example: ids 5 and 9 give "values (5), (9)".
                 query = " INNER JOIN (values (" + string.Join("), (", exportSetupCargo.AssignedEmployees.Values.Select(x => x.PositionId)) + @")) pl (positionId) on pl.positionId = daglig_resultat.ansatt_nr ";
             }
             Log.TraceExit(query);

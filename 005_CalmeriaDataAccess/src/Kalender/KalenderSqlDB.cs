@@ -39,7 +39,7 @@ namespace Calmeria.DataAccess.Kalender
             List<KalenderDataCargo> calendarDataList = new List<KalenderDataCargo>();
 
             // A null or empty list returns at once with an empty result, so no IN clause is ever
-            // built from zero pelrimex.
+            // built from zero ids.
             if (calendarNumberList == null || calendarNumberList.Count == 0)
             {
                 Log.TraceExit(calendarDataList);
@@ -1109,7 +1109,7 @@ namespace Calmeria.DataAccess.Kalender
             Dictionary<int, string> ret = new Dictionary<int, string>();
 
             // This uses the same range rule as ListCalenderSeriesByBruker, reduced to id and name.
-            // DISTINCT keeps overlapping series from yielding duplicate pelrimex, which would make
+            // DISTINCT keeps overlapping series from yielding duplicate ids, which would make
             // ret.Add throw.
             string currentSql = "Select distinct kalender_nr Id,kalender_navn Navn from kalender,calenderSeries cs "
                                 + "where kalender_nr >=any (select cs.fromNr from BrukerCalenderSeries bcs where bcs.calenderSeriesId = cs.calenderSeriesId and brukerid=" + DataHelper.GetParameterName("brukerId") + ") "
@@ -1473,13 +1473,13 @@ namespace Calmeria.DataAccess.Kalender
         /// </summary>
         /// <param name="startDate">date start</param>
         /// <param name="endDate">date end</param>
-        /// <param name="calendarPelrimex">calendar list</param>
+        /// <param name="calendarIds">calendar list</param>
         /// <param name="transaction">transaction object</param>
         /// <returns></returns>
         public Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>> ListAllKalenderData
-        (DateTime startDate, DateTime endDate, List<int> calendarPelrimex, ITransactionHelper transaction)
+        (DateTime startDate, DateTime endDate, List<int> calendarIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { startDate, endDate, calendarPelrimex, transaction });
+            Log.TraceEntry(new object[] { startDate, endDate, calendarIds, transaction });
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>> returnCargo = new Dictionary<int, Dictionary<DateTime, List<KalenderDataCargo>>>();
@@ -1489,16 +1489,16 @@ namespace Calmeria.DataAccess.Kalender
                                 " and " + DataHelper.GetParameterName("endDate") + " ORDER BY kalender_nr, dato, kalender_data_tid";
             try
             {
-                string calendarPelrimexString = "";
+                string calendarIdsString = "";
                 // A null or empty id list adds no filter, and data for every calendar in the date
                 // range is returned. The trailing "AND" is needed because the placeholder sits
                 // directly in front of the date condition.
-                if (!calendarPelrimex.IsNullOrEmpty())
+                if (!calendarIds.IsNullOrEmpty())
                 {
-                    string inPart = SQLHelper.ExpandInClause("kalender_nr IN ({0})", calendarPelrimex);
-                    calendarPelrimexString = "(" + inPart + ") AND";
+                    string inPart = SQLHelper.ExpandInClause("kalender_nr IN ({0})", calendarIds);
+                    calendarIdsString = "(" + inPart + ") AND";
                 }
-                string sqlWithInParts = String.Format(sql, calendarPelrimexString);
+                string sqlWithInParts = String.Format(sql, calendarIdsString);
 
                 IDataParameter[] parameters = new IDataParameter[2];
                 parameters[0] = DataHelper.GetParameter("startDate", startDate);
@@ -1619,12 +1619,12 @@ namespace Calmeria.DataAccess.Kalender
         /// <summary>
         /// Lists the CalendarAssignmentCargos for the given positions and for the special entry that says everyone
         /// </summary>
-        /// <param name="positionPelrimex">positions</param>
+        /// <param name="positionIds">positions</param>
         /// <param name="transaction">transaction</param>
         /// <returns></returns>
-        public List<CalendarAssignmentCargo> ListCalendarAssignmentsForPositionsOrEveryone(List<long> positionPelrimex, ITransactionHelper transaction)
+        public List<CalendarAssignmentCargo> ListCalendarAssignmentsForPositionsOrEveryone(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { positionIds, transaction });
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             string sqlTemplate = @"SELECT kalender_nr, ansatt_nr, ansatt_kalender_fra_dato FROM ansatt_kalender {0}";
@@ -1639,9 +1639,9 @@ namespace Calmeria.DataAccess.Kalender
                     string inPart = "";
                     // A null or empty position list adds no WHERE clause, so every ansatt_kalender
                     // row is returned, including the entry that applies to everyone.
-                    if (!positionPelrimex.IsNullOrEmpty())
+                    if (!positionIds.IsNullOrEmpty())
                     {
-                        string inExpression = inPartHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                        string inExpression = inPartHelper.GetInPart(positionIds, "ansatt_nr");
                         inPart = "WHERE (" + inExpression + ")";
                     }
 
@@ -1728,12 +1728,12 @@ namespace Calmeria.DataAccess.Kalender
         /// <param name="t">transaction</param>
         /// <returns></returns>
         [Log]
-        public HashSet<long> ListPositionPelrimexUsingCalendar(int calendarNr, ITransactionHelper t)
+        public HashSet<long> ListPositionIdsUsingCalendar(int calendarNr, ITransactionHelper t)
         {
             // Only live positions count: the join to employee_position keeps rows whose position
             // is not flagged deleted, and the join to kalender drops assignments whose calendar
             // row no longer exists. Position id -999999 is always left out of the result.
-            IEnumerable<long> positionPelrimex = Shared.DapperHelper.Query<long>(
+            IEnumerable<long> positionIds = Shared.DapperHelper.Query<long>(
 $@"SELECT DISTINCT ad.ansatt_nr FROM ansatt_kalender ad
             JOIN kalender kd ON ad.kalender_nr = kd.kalender_nr
             JOIN employee_position ep ON ep.position_id = ad.ansatt_nr
@@ -1744,7 +1744,7 @@ $@"SELECT DISTINCT ad.ansatt_nr FROM ansatt_kalender ad
 
             // The query already uses DISTINCT, so the set holds one entry per position id and
             // callers can test membership directly.
-            return new HashSet<long>(positionPelrimex);
+            return new HashSet<long>(positionIds);
         }
 
         public bool CheckIfCalendarNameIsInUse(int kalenderNr, string kalenderName, ITransactionHelper transaction)

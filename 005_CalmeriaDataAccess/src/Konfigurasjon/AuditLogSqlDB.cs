@@ -101,14 +101,14 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Create a map of audit log employee info for the given employee pelrimex
+        /// Create a map of audit log employee info for the given employee ids
         /// </summary>
-        /// <param name="employeePelrimex"></param>
+        /// <param name="employeeIds"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public Dictionary<int, AuditLogEmployeeInfo> ListEmployeeMapForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper transaction)
+        public Dictionary<int, AuditLogEmployeeInfo> ListEmployeeMapForEmployeeIds(List<int> employeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeePelrimex, transaction);
+            Log.TraceEntry(employeeIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -118,9 +118,9 @@ namespace Calmeria.DataAccess.Konfigurasjon
 
             try
             {
-                // The pelrimex are expanded straight into the IN clause. Rows whose employee_id is null
+                // The ids are expanded straight into the IN clause. Rows whose employee_id is null
                 // become int.MinValue, and a repeated id would make map.Add throw.
-                string whereIn = SQLHelper.ExpandInClause("employee_id IN ({0})", employeePelrimex);
+                string whereIn = SQLHelper.ExpandInClause("employee_id IN ({0})", employeeIds);
 
                 string finalQuery = string.Format(query, whereIn);
 
@@ -158,14 +158,14 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Create a map of audit log employee info for the given position pelrimex
+        /// Create a map of audit log employee info for the given position ids
         /// </summary>
-        /// <param name="positionPelrimex"></param>
+        /// <param name="positionIds"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public Dictionary<long, AuditLogEmployeeInfo> ListPositionMapForPositionPelrimex(List<long> positionPelrimex, ITransactionHelper transaction)
+        public Dictionary<long, AuditLogEmployeeInfo> ListPositionMapForPositionIds(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -178,7 +178,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             {
                 // One position maps to one employee. map.Add throws if employee_position returns
                 // two rows for the same position_id.
-                string whereIn = SQLHelper.ExpandInClause("ep.position_id IN ({0})", positionPelrimex);
+                string whereIn = SQLHelper.ExpandInClause("ep.position_id IN ({0})", positionIds);
 
                 string finalQuery = string.Format(query, whereIn);
 
@@ -217,14 +217,14 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Create a map of bruker for bruker pelrimex
+        /// Create a map of bruker for bruker ids
         /// </summary>
-        /// <param name="brukerPelrimex"></param>
+        /// <param name="brukerIds"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public Dictionary<string, string> ListBrukerMapForBrukerPelrimex(List<string> brukerPelrimex, ITransactionHelper transaction)
+        public Dictionary<string, string> ListBrukerMapForBrukerIds(List<string> brukerIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(brukerPelrimex, transaction);
+            Log.TraceEntry(brukerIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -233,10 +233,10 @@ namespace Calmeria.DataAccess.Konfigurasjon
 
             try
             {
-                // The pelrimex are de-duplicated and compared against LOWER(bruker_id), and the keys
-                // are lower-cased, so lookups must use lower-case pelrimex. Two stored pelrimex that differ
+                // The ids are de-duplicated and compared against LOWER(bruker_id), and the keys
+                // are lower-cased, so lookups must use lower-case ids. Two stored ids that differ
                 // only in case would make map.Add throw.
-                QueryWithParameters where = SQLHelper.ExpandInClauseAndParameterList<string>("LOWER(bruker_id) IN ({0})", brukerPelrimex.Distinct());
+                QueryWithParameters where = SQLHelper.ExpandInClauseAndParameterList<string>("LOWER(bruker_id) IN ({0})", brukerIds.Distinct());
 
                 string finalQuery = string.Format(query, where.Query);
 
@@ -270,23 +270,23 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Get a map of logPelrimex with a value of the number of entries for each given log_id
+        /// Get a map of logIds with a value of the number of entries for each given log_id
         /// </summary>
-        /// <param name="logPelrimex"></param>
+        /// <param name="logIds"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public Dictionary<long, int> GetMapOfLogPelrimexWithNrOfOverallDataTheyHave(List<long> logPelrimex, ITransactionHelper transaction)
+        public Dictionary<long, int> GetMapOfLogIdsWithNrOfOverallDataTheyHave(List<long> logIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(logPelrimex, transaction);
+            Log.TraceEntry(logIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
 
             try
             {
-                // Log pelrimex without any data rows are absent from the map rather than given a count
+                // Log ids without any data rows are absent from the map rather than given a count
                 // of zero.
-                string logIdInPart = SQLHelper.ExpandInClause("log_id IN ({0})", logPelrimex);
+                string logIdInPart = SQLHelper.ExpandInClause("log_id IN ({0})", logIds);
 
                 string query = @"SELECT log_id, COUNT(*) as data_count_all FROM audit_log_data WHERE (" + logIdInPart + ") GROUP BY log_id";
 
@@ -310,7 +310,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             }
             catch (Exception e)
             {
-                Log.TraceCatch("Failure listing audit entry data count map for log pelrimex", e);
+                Log.TraceCatch("Failure listing audit entry data count map for log ids", e);
                 throw;
             }
             finally
@@ -320,17 +320,17 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Lists data for given log_pelrimex, but only when log_id has only one data entry (no dual data items allowed). 
+        /// Lists data for given log_ids, but only when log_id has only one data entry (no dual data items allowed). 
         /// </summary>
         /// <param name="filter">Must have use of DataFilter, because if not, there is no need to use this method</param>
-        /// <param name="logPelrimex"></param>
+        /// <param name="logIds"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public Dictionary<long, AuditLogDataMap> ListFilteredAuditLogDataForPelrimexWithOneDataItem(AuditLogFilter filter, List<long> logPelrimex, ITransactionHelper transaction)
+        public Dictionary<long, AuditLogDataMap> ListFilteredAuditLogDataForIdsWithOneDataItem(AuditLogFilter filter, List<long> logIds, ITransactionHelper transaction)
         {
             // filter.DataFilter may be null. In that case both filter parts are empty, and the
             // method returns every log id whose total data count is exactly one.
-            Log.TraceEntry(filter, logPelrimex, transaction);
+            Log.TraceEntry(filter, logIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -339,7 +339,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             {
                 List<IDataParameter> whereParameters = new List<IDataParameter>();
 
-                string logIdInPart = SQLHelper.ExpandInClause("log_id IN ({0})", logPelrimex);
+                string logIdInPart = SQLHelper.ExpandInClause("log_id IN ({0})", logIds);
 
                 // The filter is built twice, once without a prefix for the subquery and once with
                 // "ald." for the outer query. Each call adds its own freshly named parameters, so
@@ -415,7 +415,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             }
             catch (Exception e)
             {
-                Log.TraceCatch("Failure listing log data for log pelrimex", e);
+                Log.TraceCatch("Failure listing log data for log ids", e);
                 throw;
             }
             finally
@@ -430,9 +430,9 @@ namespace Calmeria.DataAccess.Konfigurasjon
         /// <param name="filter"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        public List<AuditLogCargo> ListFilteredLogEntriesWithoutData(AuditLogFilter filter, List<long> restrictToPositionPelrimex, ITransactionHelper transaction)
+        public List<AuditLogCargo> ListFilteredLogEntriesWithoutData(AuditLogFilter filter, List<long> restrictToPositionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(filter, restrictToPositionPelrimex, transaction);
+            Log.TraceEntry(filter, restrictToPositionIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
 
@@ -454,12 +454,12 @@ namespace Calmeria.DataAccess.Konfigurasjon
 
                 // If we are restricting to a limited set of positions we use a different query modification
                 // to reduce the time spent since the IN-part is often very heavy
-                if (restrictToPositionPelrimex != null)
+                if (restrictToPositionIds != null)
                 {
                     // An empty list and a null list mean opposite things here. Null means no
                     // restriction, while an empty list means nothing may be shown, so an empty
                     // result is returned without touching the database.
-                    if (restrictToPositionPelrimex.Count == 0)
+                    if (restrictToPositionIds.Count == 0)
                     {
                         // Shortcut - no positions means no results
                         Log.TraceExit(new List<AuditLogCargo>());
@@ -471,8 +471,8 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     // helper with the same id list.
                     using (SqlInPartHelper partHelper = new SqlInPartHelper(transaction, 200, 1000, "ListFilteredLogEntriesWithoutData"))
                     {
-                        string inPartTarget = partHelper.GetInPart(restrictToPositionPelrimex, "al.target_position_id");
-                        string inPartEp = partHelper.GetInPart(restrictToPositionPelrimex, "ep.position_id");
+                        string inPartTarget = partHelper.GetInPart(restrictToPositionIds, "al.target_position_id");
+                        string inPartEp = partHelper.GetInPart(restrictToPositionIds, "ep.position_id");
 
                         // The clause matches an entry either on its own target position or on its
                         // target employee, through any non-deleted employee_position row holding
@@ -536,7 +536,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             try
             {
                 // A null parameter array is passed when the list is empty, matching what
-                // ListFilteredAuditLogDataForPelrimexWithOneDataItem does.
+                // ListFilteredAuditLogDataForIdsWithOneDataItem does.
                 IDataParameter[] queryParameters = parameters.Count > 0 ? parameters.ToArray() : null;
                 reader = transaction == null
                     ? dh.ExecuteReader(CommandType.Text, query, queryParameters)
@@ -596,7 +596,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             return ", " + coalesce;
         }
 
-        // Adds two external employee pelrimex, but only when needed to
+        // Adds two external employee ids, but only when needed to
         private string GetExtEmpIdPartsForOrder(AuditLogFilter filter)
         {
             // These columns line up with the ORDER BY in GetFilterOrderPart. They are selected,
@@ -1300,7 +1300,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     cargo.LogId = id;
                 },
             };
-            BatchInsertAndSetItemPelrimex(options, transaction);
+            BatchInsertAndSetItemIds(options, transaction);
         }
 
         /// <summary>
@@ -1355,7 +1355,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
         /// </summary>
         /// <param name="userIdToReplaceWithResigned"></param>
         /// <param name="transaction"></param>
-        public void ReplaceLogSubjectBrukerPelrimexWithResigned(string userIdToReplaceWithResigned, ITransactionHelper transaction)
+        public void ReplaceLogSubjectBrukerIdsWithResigned(string userIdToReplaceWithResigned, ITransactionHelper transaction)
         {
             Log.TraceEntry(userIdToReplaceWithResigned, transaction);
 
@@ -1903,20 +1903,20 @@ namespace Calmeria.DataAccess.Konfigurasjon
         }
 
         /// <summary>
-        /// Delete log data for log pelrimex where the list of pelrimex are in
+        /// Delete log data for log ids where the list of ids are in
         /// </summary>
-        /// <param name="logPelrimex">List of log pelrimex. Recursive processing (chunked with max 1000)</param>
+        /// <param name="logIds">List of log ids. Recursive processing (chunked with max 1000)</param>
         /// <param name="transaction"></param>
-        public void DeleteLogDataByLogPelrimex(List<long> logPelrimex, ITransactionHelper transaction)
+        public void DeleteLogDataByLogIds(List<long> logIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(logPelrimex, transaction);
+            Log.TraceEntry(logIds, transaction);
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
 
-            // The pelrimex are written into the SQL text by ExpandInClause rather than bound as
+            // The ids are written into the SQL text by ExpandInClause rather than bound as
             // parameters.
-            string inLogData = SQLHelper.ExpandInClause("log_id IN ({0})", logPelrimex);
+            string inLogData = SQLHelper.ExpandInClause("log_id IN ({0})", logIds);
 
             string queryTemplate = "DELETE FROM audit_log_data WHERE ({0})";
 

@@ -52,7 +52,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
         {
             get
             {
-                // Log type falls back to zero on null, unlike the pelrimex, which fall back to the int
+                // Log type falls back to zero on null, unlike the ids, which fall back to the int
                 // minimum.
                 return DataHelper.Null2intZero(dataReader[indexArray[(int)EmployeePositionLogReaderEnum.LoggType]]);
             }

@@ -272,7 +272,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 GeneriskOppsettReader row = new GeneriskOppsettReader(reader);
                 System.Collections.Generic.Dictionary<string, Cargo.Konfigurasjon.IGeneriskOppsettVerdi> oppsettVerdier = null;
                 Cargo.Konfigurasjon.AbstractGeneriskOppsettCargo oppsettCargo;
-                // Zero marks "no setup yet", which assumes real setup pelrimex are never zero.
+                // Zero marks "no setup yet", which assumes real setup ids are never zero.
                 int fjorigOppsettId = 0;
                 while (reader.Read())
                 {
@@ -932,7 +932,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                                         nokkelVerdiDict.Add(row.ID, row.Verdi);
                                     }
                                 }
-                                // The list returns the pelrimex of stored values that had no match in
+                                // The list returns the ids of stored values that had no match in
                                 // the table; those values are deleted from the database.
                                 System.Collections.Generic.List<int> feilNokkelListe = verdiListe.OppdaterBeskrivelser(nokkelVerdiDict);
                                 dataReader.Close();

@@ -79,7 +79,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     WebHovedMenyEnum menuId = (WebHovedMenyEnum)DataHelper.Null2IntMin(reader[0]);
                     int? ordering = DataHelper.Object2NullableInt(reader[1]);
 
-                    // Each returned item carries all three owner pelrimex from the request, whichever
+                    // Each returned item carries all three owner ids from the request, whichever
                     // one was actually used for the lookup.
                     FavouriteItem theItem = new FavouriteItem()
                     {
@@ -195,12 +195,12 @@ namespace Calmeria.DataAccess.Konfigurasjon
         /// <summary>
         /// Deletes the given favourites for the user.
         /// </summary>
-        /// <param name="menuPelrimexToDelete">items to delete</param>
+        /// <param name="menuIdsToDelete">items to delete</param>
         /// <param name="item">bruker som det skal slettes for</param>
         /// <param name="transaction">transaksjon</param>
-        public void DeleteUserMenuFavouriteItems(List<WebHovedMenyEnum> menuPelrimexToDelete, FavouriteItem item, ITransactionHelper transaction)
+        public void DeleteUserMenuFavouriteItems(List<WebHovedMenyEnum> menuIdsToDelete, FavouriteItem item, ITransactionHelper transaction)
         {
-            Log.TraceEntry(menuPelrimexToDelete, item, transaction);
+            Log.TraceEntry(menuIdsToDelete, item, transaction);
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -211,7 +211,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
             {
                 // Expands the IN list into one parameter per menu id; the owner parameter is added
                 // to the same parameter list afterwards.
-                QueryWithParameters inClause = SQLHelper.ExpandInClauseAndParameterList("menu_id IN ({0})", menuPelrimexToDelete);
+                QueryWithParameters inClause = SQLHelper.ExpandInClauseAndParameterList("menu_id IN ({0})", menuIdsToDelete);
 
                 string restOfStatement = null;
 

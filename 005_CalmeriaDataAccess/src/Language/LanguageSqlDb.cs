@@ -27,16 +27,16 @@ namespace Calmeria.DataAccess.Language
         /// <summary>
         /// With a null or empty list every user is returned; otherwise only the listed managers.
         /// </summary>
-        public Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerPelrimex, ITransactionHelper transaction)
+        public Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(managerPelrimex, transaction);
+            Log.TraceEntry(managerIds, transaction);
 
             IDataReader reader = null;
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
 
             try
             {
-                var queryWithParams = GetLanguageMapQueryWithParams(managerPelrimex);
+                var queryWithParams = GetLanguageMapQueryWithParams(managerIds);
                 // Without a transaction the helper runs the reader on its own connection.
                 if (transaction == null)
                 {
@@ -78,7 +78,7 @@ namespace Calmeria.DataAccess.Language
 
         }
 
-        private QueryWithParameters GetLanguageMapQueryWithParams(List<string> managerPelrimex)
+        private QueryWithParameters GetLanguageMapQueryWithParams(List<string> managerIds)
         {
 
             // The language falls back from the user setting to the application setup and then to
@@ -93,9 +93,9 @@ namespace Calmeria.DataAccess.Language
             var parameters = new List<IDataParameter> { DataHelper.GetParameter("LOCATIONCODE_English", "en-gb") };
             // The WHERE clause is appended last, after the joins, so it must stay the final part
             // of the text.
-            if (!managerPelrimex.IsNullOrEmpty())
+            if (!managerIds.IsNullOrEmpty())
             {
-                var inClause = SQLHelper.ExpandInClauseAndParameterList("b.bruker_id IN ({0})", managerPelrimex);
+                var inClause = SQLHelper.ExpandInClauseAndParameterList("b.bruker_id IN ({0})", managerIds);
                 sql = sql + " WHERE (" + inClause.Query + ")";
                 parameters.AddRange(inClause.Parameters);
             }

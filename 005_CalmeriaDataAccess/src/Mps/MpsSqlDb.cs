@@ -440,7 +440,7 @@ namespace Calmeria.DataAccess.Mps
             Log.TraceEntry(new { mpsIdList, transaction });
 
             // The placeholder is filled with a generated IN condition instead of parameters; the
-            // PelriMex are long values, not free text.
+            // IDs are long values, not free text.
             const string sql = "UPDATE mps SET mps_overfort = 1 WHERE ({0})";
 
             // An empty list runs no statement, since the expanded IN clause would be empty.
@@ -449,7 +449,7 @@ namespace Calmeria.DataAccess.Mps
             {
                 var dataHelperObject = DataHelper.GetDataHelperObject();
 
-                // The PelriMex are split into IN lists of at most 1000 items; for example, 2500 PelriMex
+                // The IDs are split into IN lists of at most 1000 items; for example, 2500 IDs
                 // give three lists of 1000, 1000 and 500.
                 var actualSql =
                     string.Format(

@@ -35,7 +35,7 @@ namespace Calmeria.DataAccess.Notification
         {
             // Each inserted message gets back its generated notification_id through SetNewId. The
             // write happens only inside the given transaction.
-            BatchInsertAndSetItemPelrimex(BatchInsertOptions<NotificationMessage, int>.FromBase(BatchOptionsNotificationMessage, messages, (setup, newId) => setup.SetNewId(newId)), transaction);
+            BatchInsertAndSetItemIds(BatchInsertOptions<NotificationMessage, int>.FromBase(BatchOptionsNotificationMessage, messages, (setup, newId) => setup.SetNewId(newId)), transaction);
         }
 
 
@@ -129,12 +129,12 @@ namespace Calmeria.DataAccess.Notification
             DapperHelper.Execute(sql, queryParameters, transaction);
         }
 
-        public void MarkNotificationsDeleted(List<int> notificationPelrimex, ITransactionHelper? transaction)
+        public void MarkNotificationsDeleted(List<int> notificationIds, ITransactionHelper? transaction)
         {
             // This is a soft delete: the row stays, and the list queries skip it unless
             // IncludeDeleted is set.
-            var sql = $"UPDATE notification_inbox set deleted = 1 where notification_id in {DataHelper.GetParameterName("notificationPelrimex")}";
-            var queryParameters = new { notificationPelrimex };
+            var sql = $"UPDATE notification_inbox set deleted = 1 where notification_id in {DataHelper.GetParameterName("notificationIds")}";
+            var queryParameters = new { notificationIds };
             DapperHelper.Execute(sql, queryParameters, transaction);
         }
 

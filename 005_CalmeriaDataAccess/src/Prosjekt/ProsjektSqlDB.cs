@@ -407,8 +407,8 @@ namespace Calmeria.DataAccess.Prosjekt
             {
                 var dbHelper = DataHelper.GetDataHelperObject();
 
-                // Position pelrimex are joined straight into the IN list, not passed as parameters. For
-                // example, pelrimex 5 and 7 give "in(5,7)". An empty list yields "in()", which the
+                // Position ids are joined straight into the IN list, not passed as parameters. For
+                // example, ids 5 and 7 give "in(5,7)". An empty list yields "in()", which the
                 // database rejects as invalid SQL.
                 string sql = string.Format(SqlOriginal, string.Join(",", positionIdList));
 

@@ -335,7 +335,7 @@ namespace Calmeria.DataAccess.Resultat
 
             var dbh = DataHelper.GetDataHelperObject();
 
-            // The position pelrimex are written into the SQL text as an IN clause. Only fromDate and
+            // The position ids are written into the SQL text as an IN clause. Only fromDate and
             // toDate are bound.
             var inClause = SQLHelper.ExpandInClause("ansatt_nr in ({0})", ansattNrList, 1000);
 
@@ -409,7 +409,7 @@ namespace Calmeria.DataAccess.Resultat
             // open past disposal.
             using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 1000, "GetAttendanceTotalHistoric"))
             {
-                // The pelrimex are placed in the SQL text as an IN part on ansatt_nr. Only the two
+                // The ids are placed in the SQL text as an IN part on ansatt_nr. Only the two
                 // dates are bound parameters.
                 var inClause = sqlInPartHelper.GetInPart(ansattNrList, "ansatt_nr");
                 var sel = string.Format(sqlBase, inClause);
@@ -1106,7 +1106,7 @@ namespace Calmeria.DataAccess.Resultat
             // in hours.
             string resultColumn = resultsInDays ? "daglig_resultat_ut_dager" : "daglig_resultat_ut";
 
-            // The category pelrimex are written into the SQL text. Every copied row must match both the
+            // The category ids are written into the SQL text. Every copied row must match both the
             // date and one of these categories.
             var categoryInClause = SQLHelper.ExpandInClause(" kategori_nr IN ({0})", categoryList);
 
@@ -1153,7 +1153,7 @@ namespace Calmeria.DataAccess.Resultat
 
         public void DeleteInResultsFromPositions(List<long> positionIdList, ITransactionHelper transaction)
         {
-            // An empty list returns early, before an IN clause with no pelrimex would be built.
+            // An empty list returns early, before an IN clause with no ids would be built.
             if (!positionIdList.Any())
             {
                 return;

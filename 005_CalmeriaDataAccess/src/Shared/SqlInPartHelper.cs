@@ -106,11 +106,11 @@ namespace Calmeria.DataAccess.Shared
             }
         }
 
-        public (QueryWithParameters? Pelrimex, QueryWithParameters JoinStatement) GetJoinPelrimexWithListPart<T>(IEnumerable<T> pelrimex, string columnName, bool shouldAddLeft = false)
+        public (QueryWithParameters? Ids, QueryWithParameters JoinStatement) GetJoinIdsWithListPart<T>(IEnumerable<T> ids, string columnName, bool shouldAddLeft = false)
         {
-            if (pelrimex == null)
+            if (ids == null)
             {
-                throw new ArgumentNullException(nameof(pelrimex));
+                throw new ArgumentNullException(nameof(ids));
             }
 
             // One VALUES list in a single INSERT accepts at most 1000 rows, so the inline branch
@@ -121,35 +121,35 @@ namespace Calmeria.DataAccess.Shared
                 throw new InvalidOperationException($"The amount of values in an INSERT statement cannot exceed {batchSizeLimit}. Please change {nameof(_inlineParameterThreshold)}");
             }
 
-            var distinctPelrimex = pelrimex.Distinct().ToList();
-            if (distinctPelrimex.Count == 0)
+            var distinctIds = ids.Distinct().ToList();
+            if (distinctIds.Count == 0)
             {
-                // Both parts are null when there are no PelriMex, so callers must check before putting
+                // Both parts are null when there are no IDs, so callers must check before putting
                 // them into SQL.
                 return (null, null);
             }
-            QueryWithParameters? declarePelrimex = null;
-            // The default join uses the table variable @Pelrimex. Its DECLARE must come before the join
+            QueryWithParameters? declareIds = null;
+            // The default join uses the table variable @Ids. Its DECLARE must come before the join
             // in the same batch.
-            var joinStatement = new QueryWithParameters { Query = $"{(shouldAddLeft ? "LEFT" : "")} JOIN @Pelrimex pelrimex ON {columnName} = pelrimex.Id" };
-            if (distinctPelrimex.Count <= _inlineParameterThreshold && typeof(T) != typeof(string)) // Parsing a lot of strings into a VALUES statement is crazy slow
+            var joinStatement = new QueryWithParameters { Query = $"{(shouldAddLeft ? "LEFT" : "")} JOIN @Ids ids ON {columnName} = ids.Id" };
+            if (distinctIds.Count <= _inlineParameterThreshold && typeof(T) != typeof(string)) // Parsing a lot of strings into a VALUES statement is crazy slow
             {
-                var pelrimexString = SQLHelper.ExpandValuesList(distinctPelrimex);
+                var idsString = SQLHelper.ExpandValuesList(distinctIds);
                 var joinTableType = GetColumnType<T>();
-                declarePelrimex = new QueryWithParameters
+                declareIds = new QueryWithParameters
                 {
-                    Query = $@" DECLARE @Pelrimex TABLE (Id {joinTableType});
-                        INSERT INTO @Pelrimex VALUES {pelrimexString};"
+                    Query = $@" DECLARE @Ids TABLE (Id {joinTableType});
+                        INSERT INTO @Ids VALUES {idsString};"
                 };
             }
             else
             {
-                var tempTableName = _tempTableNameStart + "_joinPelrimexWithListPart_" + columnName;
-                CreateTempTableAndInsertData(distinctPelrimex, tempTableName, columnName);
-                // The temp-table branch replaces the join text, and then Pelrimex stays null.
-                joinStatement.Query = $"{(shouldAddLeft ? "LEFT" : "")} JOIN [tempdb].[dbo].[{tempTableName}] pelrimex ON {columnName} = pelrimex.{TempTableColumnName}";
+                var tempTableName = _tempTableNameStart + "_joinIdsWithListPart_" + columnName;
+                CreateTempTableAndInsertData(distinctIds, tempTableName, columnName);
+                // The temp-table branch replaces the join text, and then Ids stays null.
+                joinStatement.Query = $"{(shouldAddLeft ? "LEFT" : "")} JOIN [tempdb].[dbo].[{tempTableName}] ids ON {columnName} = ids.{TempTableColumnName}";
             }
-            return (declarePelrimex, joinStatement);
+            return (declareIds, joinStatement);
         }
 
         public string GetJoinPart<T>(IEnumerable<T> data, string columnName)

@@ -19,7 +19,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         public int ShiftplanNr => Null2IntMin(dataReader[indexArray[(int) EmployeeShiftPlanReaderEnum.shiftplan_nr]]);
 
         /// <summary>
-        /// Employee number is read as long, while the other readers read employee pelrimex as int.
+        /// Employee number is read as long, while the other readers read employee ids as int.
         /// </summary>
         public long EmployeeNr => Null2LongMin(dataReader[indexArray[(int) EmployeeShiftPlanReaderEnum.ansatt_nr]]);
 

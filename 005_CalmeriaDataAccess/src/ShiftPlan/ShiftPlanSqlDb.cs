@@ -32,7 +32,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
 
         [Log]
-        public HashSet<long> ListPositionPelrimexUsingShiftPlan(int shiftPlanId, ITransactionHelper t)
+        public HashSet<long> ListPositionIdsUsingShiftPlan(int shiftPlanId, ITransactionHelper t)
         {
             const string sql =
                 @"SELECT DISTINCT ep.position_id FROM ansatt_shiftplan 
@@ -913,19 +913,19 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// Henter en hash over hvem som er tilgjengelig på hvilke dager for det gitte tidsrommet
         /// </summary>
         public Dictionary<string, Availability> GetEmployeeAvailabilityInTimeRange(
-            DateTime startTime, DateTime endTime, List<int> departmentPelrimex, ITransactionHelper transaction
+            DateTime startTime, DateTime endTime, List<int> departmentIds, ITransactionHelper transaction
             )
         {
-            Log.TraceEntry(startTime, endTime, departmentPelrimex, transaction);
+            Log.TraceEntry(startTime, endTime, departmentIds, transaction);
 
             var dataHelper = DataHelper.GetDataHelperObject();
             string filterDepartments = "";
             // With an empty department list no filter is added, so every department is included.
             // The fragment begins with AND and is appended to each query that follows.
-            if (departmentPelrimex.Count > 0)
+            if (departmentIds.Count > 0)
             {
                 // Skiftplan Hent avdelingene for hver enkelt ansatt og kun du ha mulighet til å se avdelinger du har rettigheter til
-                filterDepartments = " AND " + SQLHelper.ExpandInClause(" ep.department_id IN ({0})", departmentPelrimex);
+                filterDepartments = " AND " + SQLHelper.ExpandInClause(" ep.department_id IN ({0})", departmentIds);
             }
 
             // 1. Hent alle ansatte som er ansatt i alle koblinger i perioden
@@ -1270,17 +1270,17 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
         
         [Log]
-        public List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByPelrimex(List<int> shiftPlanPelrimex, ITransactionHelper transaction)
+        public List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByIds(List<int> shiftPlanIds, ITransactionHelper transaction)
         {
-            return ListAssignedShiftPlansByPelrimex(shiftPlanPelrimex, null, transaction);
+            return ListAssignedShiftPlansByIds(shiftPlanIds, null, transaction);
         }
 
         [Log]
-        public List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByPelrimex(List<int> shiftPlanPelrimex, List<long> positionPelrimex, ITransactionHelper transaction)
+        public List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByIds(List<int> shiftPlanIds, List<long> positionIds, ITransactionHelper transaction)
         {
             // An empty position list (as opposed to null) means "no positions", so the result is
             // empty without running a query. A null list means no filter on positions.
-            if (positionPelrimex != null && !positionPelrimex.Any())
+            if (positionIds != null && !positionIds.Any())
                 return new List<EmployeeShiftPlanCargo>();
 
             const string sql =
@@ -1293,18 +1293,18 @@ namespace Calmeria.DataAccess.ShiftPlan
             // SqlInPartHelper builds the IN fragments from the given lists. It is disposed after
             // the query, so the query must run inside this using block.
             using (var inHelper =
-                new SqlInPartHelper(transaction, 200, 1000, nameof(ListAssignedShiftPlansByPelrimex)))
+                new SqlInPartHelper(transaction, 200, 1000, nameof(ListAssignedShiftPlansByIds)))
             {
                 var whereClauses = new List<string>
                 {
                     "employee_position.deleted = 0"
                 };
-                // A null or empty shiftPlanPelrimex adds no filter, so assignments for every shift plan
+                // A null or empty shiftPlanIds adds no filter, so assignments for every shift plan
                 // are returned.
-                if (!shiftPlanPelrimex.IsNullOrEmpty())
-                    whereClauses.Add(inHelper.GetInPart(shiftPlanPelrimex, "shiftplan_nr"));
-                if (!positionPelrimex.IsNullOrEmpty())
-                    whereClauses.Add(inHelper.GetInPart(positionPelrimex, "ansatt_nr"));
+                if (!shiftPlanIds.IsNullOrEmpty())
+                    whereClauses.Add(inHelper.GetInPart(shiftPlanIds, "shiftplan_nr"));
+                if (!positionIds.IsNullOrEmpty())
+                    whereClauses.Add(inHelper.GetInPart(positionIds, "ansatt_nr"));
 
                 // "employee_position.deleted = 0" is always present, so the WHERE clause is never
                 // empty.

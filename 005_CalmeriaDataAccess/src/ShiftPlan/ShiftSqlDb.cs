@@ -130,17 +130,17 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
 
         /// <summary>
-        ///     Delete the published shifts (shift_published_shift) with the given Pelrimex.
+        ///     Delete the published shifts (shift_published_shift) with the given Ids.
         /// </summary>
-        /// <param name="shiftPelrimex">The shift pelrimex of the shifts to delete.</param>
+        /// <param name="shiftIds">The shift ids of the shifts to delete.</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
         /// <exception cref="SupportLibrary.Exceptions.DatabaseException"></exception>
-        public void DeletePublishedShiftsInList(List<Int64> shiftPelrimex, ITransactionHelper transaction)
+        public void DeletePublishedShiftsInList(List<Int64> shiftIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction);
+            Log.TraceEntry(shiftIds, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
-            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftPelrimex);
-            // This filters on the expanded IN clause alone, without bound parameters, so the pelrimex
+            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftIds);
+            // This filters on the expanded IN clause alone, without bound parameters, so the ids
             // become part of the SQL text.
             string sql = string.Format("DELETE FROM shift_published_shift WHERE ({0})", whereCondition);
 
@@ -206,16 +206,16 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
 
         /// <summary>
-        ///     Delete the shift's competences with specific list of pelrimex.
+        ///     Delete the shift's competences with specific list of ids.
         /// </summary>
-        /// <param name="shiftPelrimex">The shift pelrimex of the shifts to delete competences for.</param>
+        /// <param name="shiftIds">The shift ids of the shifts to delete competences for.</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
         /// <exception cref="SupportLibrary.Exceptions.DatabaseException"></exception>
-        public void DeleteShiftCompetencesInList(List<Int64> shiftPelrimex, ITransactionHelper transaction)
+        public void DeleteShiftCompetencesInList(List<Int64> shiftIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction);
+            Log.TraceEntry(shiftIds, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
-            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftPelrimex);
+            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftIds);
             string sql = string.Format("DELETE FROM shift_shift_competence WHERE ({0})", whereCondition);
 
             if (transaction == null)
@@ -279,16 +279,16 @@ namespace Calmeria.DataAccess.ShiftPlan
         }
 
         /// <summary>
-        ///     Delete the shift's departments with specific list of pelrimex.
+        ///     Delete the shift's departments with specific list of ids.
         /// </summary>
-        /// <param name="shiftPelrimex">The shift pelrimex of the shifts to delete department for.</param>
+        /// <param name="shiftIds">The shift ids of the shifts to delete department for.</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
         /// <exception cref="SupportLibrary.Exceptions.DatabaseException"></exception>
-        public void DeleteShiftDepartmentsInList(List<Int64> shiftPelrimex, ITransactionHelper transaction)
+        public void DeleteShiftDepartmentsInList(List<Int64> shiftIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction);
+            Log.TraceEntry(shiftIds, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
-            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftPelrimex);
+            string whereCondition = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftIds);
             string sql = string.Format("DELETE FROM shift_shift_department WHERE ({0})", whereCondition);
 
             if (transaction == null)
@@ -489,19 +489,19 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// <summary>
         ///     Deletes all shift requests for the given shifts and possibly for a specific position, if positionId has a value
         /// </summary>
-        /// <param name="shiftPelrimex">List of shift pelrimex for which to delete requests</param>
+        /// <param name="shiftIds">List of shift ids for which to delete requests</param>
         /// <param name="positionId">If has value, deletes requests for a specific employee only</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
         /// <exception cref="SupportLibrary.Exceptions.DatabaseException"></exception>
-        public void DeleteShiftRequestsInListForPosition(List<Int64> shiftPelrimex, Int64? positionId, ITransactionHelper transaction)
+        public void DeleteShiftRequestsInListForPosition(List<Int64> shiftIds, Int64? positionId, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction, positionId);
+            Log.TraceEntry(shiftIds, transaction, positionId);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             const string sqlParts = "DELETE FROM shift_shift_request WHERE ({0})";
 
             try
             {
-                string inClause = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftPelrimex);
+                string inClause = SQLHelper.ExpandInClause("shift_id IN ({0})", shiftIds);
 
                 var sql = string.Format(sqlParts, inClause);
 
@@ -519,7 +519,7 @@ namespace Calmeria.DataAccess.ShiftPlan
             }
             catch (Exception e)
             {
-                Log.TraceCatch("Failure deleting shift requests for shift pelrimex in list", e);
+                Log.TraceCatch("Failure deleting shift requests for shift ids in list", e);
                 throw;
             }
         }
@@ -536,16 +536,16 @@ namespace Calmeria.DataAccess.ShiftPlan
         ///     to date, inclusive. Allows <c>null</c>.
         ///     Must be all or nothing, the date filter only applies if both fromDate and toDate have value.
         /// </param>
-        /// <param name="positionPelrimex">List of position pelrimex for which to get shifts for. Allows <c>null</c> if not applicable.</param>
+        /// <param name="positionIds">List of position ids for which to get shifts for. Allows <c>null</c> if not applicable.</param>
         /// <param name="departmentId">Department id for which to get shifts for. Allows <c>null</c> if not applicable.</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
-        /// <param name="shiftPelrimex">Optional, default null, list of shift pelrimex to get</param>
+        /// <param name="shiftIds">Optional, default null, list of shift ids to get</param>
         /// <returns>List of published shifts for match</returns>
         /// <exception cref="SupportLibrary.Exceptions.DatabaseException"></exception>
         public List<PublishedShiftCargo> ListPublishedShiftsInInterval(DateTime? fromDate, DateTime? toDate,
-            ITransactionHelper transaction, List<long> positionPelrimex = null, int? departmentId = null, List<long> shiftPelrimex = null)
+            ITransactionHelper transaction, List<long> positionIds = null, int? departmentId = null, List<long> shiftIds = null)
         {
-            Log.TraceEntry(fromDate, toDate, positionPelrimex, departmentId, shiftPelrimex, transaction);
+            Log.TraceEntry(fromDate, toDate, positionIds, departmentId, shiftIds, transaction);
 
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -571,9 +571,9 @@ namespace Calmeria.DataAccess.ShiftPlan
 
                 string sqlLocal = sql;
 
-                if (positionPelrimex != null && positionPelrimex.Count > 0)
+                if (positionIds != null && positionIds.Count > 0)
                 {
-                    var posIdInWhereClause = SQLHelper.ExpandInClause("ssr2.position_id IN ({0})", positionPelrimex);
+                    var posIdInWhereClause = SQLHelper.ExpandInClause("ssr2.position_id IN ({0})", positionIds);
 
                     // The position filter is applied through a subquery on a second alias (ssr2)
                     // rather than on ssr. This keeps a matching shift whole: all of its requests
@@ -586,14 +586,14 @@ namespace Calmeria.DataAccess.ShiftPlan
 
                     // A shift also matches when it substitutes for one of the positions, even if
                     // that position has no request on it.
-                    var substitutionInWherecaluse = SQLHelper.ExpandInClause("sps.substitution_for IN ({0})", positionPelrimex);
+                    var substitutionInWherecaluse = SQLHelper.ExpandInClause("sps.substitution_for IN ({0})", positionIds);
 
                     sqlLocal += "AND ((" + substitutionInWherecaluse + ") OR (" + requestWhereClause + "))";
                 }
 
-                if (shiftPelrimex != null && shiftPelrimex.Count > 0)
+                if (shiftIds != null && shiftIds.Count > 0)
                 {
-                    var inWhereClause = SQLHelper.ExpandInClause("sps.shift_id IN ({0})", shiftPelrimex);
+                    var inWhereClause = SQLHelper.ExpandInClause("sps.shift_id IN ({0})", shiftIds);
                     sqlLocal += " AND (" + inWhereClause + ")";
                 }
 
@@ -729,7 +729,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// <summary>
         ///     Returns a dictionary keeping track of which positions have approved shifts on which dates.
         /// </summary>
-        /// <param name="positionPelrimex">Positions to list</param>
+        /// <param name="positionIds">Positions to list</param>
         /// <param name="fromDate">From date inclusive</param>
         /// <param name="toDate">To date inclusive</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
@@ -740,9 +740,9 @@ namespace Calmeria.DataAccess.ShiftPlan
         ///     date4: [8, 2]
         ///     }
         /// </returns>
-        public Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        public Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, fromDate, toDate, transaction);
+            Log.TraceEntry(positionIds, fromDate, toDate, transaction);
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             // Only shift_type 0 with approved requests is counted. The {0} placeholder receives
@@ -761,7 +761,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                     DataHelper.GetParameter("toDate", toDate)
                 };
 
-                var inClause = SQLHelper.ExpandInClause("ssr.position_id IN ({0})", positionPelrimex);
+                var inClause = SQLHelper.ExpandInClause("ssr.position_id IN ({0})", positionIds);
                 var posIdInSqlInClause = "AND (" + inClause + ")";
 
                 var fullSql = string.Format(sql, posIdInSqlInClause);
@@ -899,19 +899,19 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// <summary>
         ///     list shift reserve dates for positions in list (or all), and between given dates
         /// </summary>
-        /// <param name="positionPelrimex">List of position pelrimex for which to get shift reserve dates for, if parameter no supplied, or empty list in parameter, gets all shift reserve dates for interval instead</param>
+        /// <param name="positionIds">List of position ids for which to get shift reserve dates for, if parameter no supplied, or empty list in parameter, gets all shift reserve dates for interval instead</param>
         /// <param name="fromDate">From date inclusive</param>
         /// <param name="toDate">To date inclusive</param>
         /// <param name="t">Applicable ITransactionHelper object for transactions, null if not applicable</param>
         /// <returns>Dictionary of list of shift reservation dates (value) for specific positions (key)</returns>
         [Log]
-        public Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<Int64> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper t)
+        public Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<Int64> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper t)
         {
             using (var inPartHelper = new SqlInPartHelper(transaction: t, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: "ListShiftReserveDatesForPositionsInListOrAll"))
             {
                 // A null or empty position list means no position filter at all: every reserve
                 // date in the interval is returned.
-                var inPart = positionPelrimex.IsNullOrEmpty() ? null : inPartHelper.GetInPart(positionPelrimex, "position_id");
+                var inPart = positionIds.IsNullOrEmpty() ? null : inPartHelper.GetInPart(positionIds, "position_id");
                 var inPartWhere = string.IsNullOrEmpty(inPart) ? "" : "AND (" + inPart + ")";
 
                 var sql = "SELECT position_id as PositionId, reserve_date as Date, from_date as FromDate, to_date as ToDate FROM shift_reserve_date WHERE reserve_date BETWEEN " + DataHelper.GetParameterName("fromDate") + " AND " + DataHelper.GetParameterName("toDate") + " " + inPartWhere + "";
@@ -976,7 +976,7 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// </summary>
         /// <param name="date">The date to get reservations for</param>
         /// <param name="transaction">Applicable ITransactionHelper object for transactions, null if not applicable</param>
-        /// <returns>Set of the position pelrimex that are reserved on the date</returns>
+        /// <returns>Set of the position ids that are reserved on the date</returns>
         public HashSet<long> MapShiftReservePositionsForDate(DateTime date, ITransactionHelper transaction)
         {
             Log.TraceEntry(date, transaction);

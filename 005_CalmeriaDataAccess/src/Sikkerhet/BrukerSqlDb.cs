@@ -187,9 +187,9 @@ namespace Calmeria.DataAccess.Sikkerhet
             return cargo;
         }
         
-        public Dictionary<string, BrukerCargo> ListBrukersByPelrimexOrAll(List<string> userPelrimex, ITransactionHelper transaction)
+        public Dictionary<string, BrukerCargo> ListBrukersByIdsOrAll(List<string> userIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { userPelrimex, transaction });
+            Log.TraceEntry(new object[] { userIds, transaction });
             IDataReader dataReader = null;
             var dataHelperObject = DataHelper.GetDataHelperObject();
             // Excludes the fixed system accounts. Each parameter's value is the account id itself,
@@ -206,10 +206,10 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter(PublicConstants.AutomaticExportUserId, PublicConstants.AutomaticExportUserId)
                 };
                 string commandText;
-                // With no pelrimex given, every non-system user is returned.
-                if (!userPelrimex.IsNullOrEmpty())
+                // With no ids given, every non-system user is returned.
+                if (!userIds.IsNullOrEmpty())
                 {
-                    var queryWithParameters = SQLHelper.ExpandInClauseAndParameterList("bruker_id IN ({0})", userPelrimex);
+                    var queryWithParameters = SQLHelper.ExpandInClauseAndParameterList("bruker_id IN ({0})", userIds);
                     commandText = "AND (" + queryWithParameters.Query + ")";
                     dataParameterList.AddRange(queryWithParameters.Parameters);
                 }
@@ -324,7 +324,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         }
 
         [Log]
-        public EmployeeAssignmentCargoDictionaryList ListPositionsInLists(List<long> positionPelrimex, ITransactionHelper transaction, DateTimeInterval? fromToDateTimeInterval = null, List<int> departmentPelrimex = null)
+        public EmployeeAssignmentCargoDictionaryList ListPositionsInLists(List<long> positionIds, ITransactionHelper transaction, DateTimeInterval? fromToDateTimeInterval = null, List<int> departmentIds = null)
         {
             var employeeAssignmentCargoList = new EmployeeAssignmentCargoDictionaryList();
             IDataReader dataReader = null;
@@ -342,14 +342,14 @@ namespace Calmeria.DataAccess.Sikkerhet
             // the whole method.
             using (var sqlInPartHelper = new SqlInPartHelper(transaction, 200))
             {
-                if (positionPelrimex != null && positionPelrimex.Count > 0)
+                if (positionIds != null && positionIds.Count > 0)
                 {
-                    var inPart3 = sqlInPartHelper.GetInPart(positionPelrimex, "ansatt_nr");
+                    var inPart3 = sqlInPartHelper.GetInPart(positionIds, "ansatt_nr");
                     commandText = commandText + " AND (" + inPart3 + ")";
                 }
                 else
                 {
-                    // Without position pelrimex, all rows except -999999 are listed.
+                    // Without position ids, all rows except -999999 are listed.
                     commandText = commandText + " AND ansatt_nr <> -999999 ";
                 }
 
@@ -367,9 +367,9 @@ namespace Calmeria.DataAccess.Sikkerhet
                                    " AND (ansatt_til_dato IS NULL OR ansatt_til_dato >= " + DataHelper.GetParameterName("End") + ")";
                 }
 
-                if (departmentPelrimex?.Count > 0)
+                if (departmentIds?.Count > 0)
                 {
-                    var departmentIdCondition = SQLHelper.ExpandInClause("avdeling_nr IN ({0})", departmentPelrimex);
+                    var departmentIdCondition = SQLHelper.ExpandInClause("avdeling_nr IN ({0})", departmentIds);
                     // No space is added before AND, so the text before it must end in ")" or a
                     // space. Every branch above ends that way.
                     commandText = $"{commandText}AND ({departmentIdCondition})";
@@ -790,7 +790,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 var idNavnOgIntReader = new IdNavnOgIntReader(dataReader);
                 while (dataReader.Read())
                 {
-                    // Keys are lowercased, so pelrimex that differ only in case fall into one entry.
+                    // Keys are lowercased, so ids that differ only in case fall into one entry.
                     var key = idNavnOgIntReader.Id.ToLowerInvariant();
                     if (!dictionary.ContainsKey(key))
                     {
@@ -1340,8 +1340,8 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            // Both pelrimex are lowercased to match how NyBrukerBrukerGruppe stores pelrimex in this table.
-            // The other rename methods compare pelrimex as passed.
+            // Both ids are lowercased to match how NyBrukerBrukerGruppe stores ids in this table.
+            // The other rename methods compare ids as passed.
             oldUserId = oldUserId.ToLower();
             newUserId = newUserId.ToLower();
             var array = new IDataParameter[]
@@ -1491,7 +1491,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { tableName, userColumnName, oldId, newId, transaction });
             // Table and column names are concatenated into the SQL, so they must come from the
-            // fixed names in this class. Only the user pelrimex are parameters.
+            // fixed names in this class. Only the user ids are parameters.
             var commandText = "UPDATE " + tableName + " SET " + userColumnName + " = " + DataHelper.GetParameterName("userId0") + " WHERE " + userColumnName + " = " + DataHelper.GetParameterName("userId1");
             // With skipIfTableMissing, the update runs only when the table exists in the dbo
             // schema. Without it, a missing table makes the command fail.

@@ -66,14 +66,14 @@ namespace Calmeria.DataAccess.Sikkerhet
         /// <summary>
         /// Get secret key for any of the positions in the list or user id
         /// </summary>
-        /// <param name="positionPelrimex"></param>
+        /// <param name="positionIds"></param>
         /// <param name="userId"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public string GetSecretKeyForPositionsInListOrUserId(List<long> positionPelrimex, string userId, ITransactionHelper transaction)
+        public string GetSecretKeyForPositionsInListOrUserId(List<long> positionIds, string userId, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, userId, transaction });
+            Log.TraceEntry(new object[] { positionIds, userId, transaction });
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -84,9 +84,9 @@ namespace Calmeria.DataAccess.Sikkerhet
 
                 // Position part
                 var positionWhere = "";
-                if (!positionPelrimex.IsNullOrEmpty())
+                if (!positionIds.IsNullOrEmpty())
                 {
-                    var positionInClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionPelrimex);
+                    var positionInClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionIds);
                     positionWhere = $"({positionInClause})";
                 }
                 // User Id part
@@ -100,7 +100,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     parameterList.Add(DataHelper.GetUserIdParam("userId0", userId));
                 }
 
-                // When both positionPelrimex and userId are empty, the WHERE is left without a
+                // When both positionIds and userId are empty, the WHERE is left without a
                 // condition, so the statement ends in "WHERE " and the database rejects it;
                 // callers must pass at least one.
                 string finalQuery = $"{query}{positionWhere}{userIdWhere}";
@@ -584,7 +584,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         /// <summary>
         /// Returns true if any of the positions or the user has entered the same code within drift tolerance period
         /// </summary>
-        /// <param name="positionPelrimex"></param>
+        /// <param name="positionIds"></param>
         /// <param name="userId"></param>
         /// <param name="enteredCode"></param>
         /// <param name="fromDateTime"></param>
@@ -592,9 +592,9 @@ namespace Calmeria.DataAccess.Sikkerhet
         /// <param name="transaction"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public bool HasAnyPositionOrUserEnteredSameCodeWithinDriftTolerance(List<long> positionPelrimex, string userId, string enteredCode, DateTime fromDateTime, DateTime toDateTime, ITransactionHelper transaction)
+        public bool HasAnyPositionOrUserEnteredSameCodeWithinDriftTolerance(List<long> positionIds, string userId, string enteredCode, DateTime fromDateTime, DateTime toDateTime, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, userId, enteredCode, fromDateTime, toDateTime, transaction });
+            Log.TraceEntry(new object[] { positionIds, userId, enteredCode, fromDateTime, toDateTime, transaction });
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
@@ -618,9 +618,9 @@ namespace Calmeria.DataAccess.Sikkerhet
                 }
 
                 var positionWhere = "";
-                if (!positionPelrimex.IsNullOrEmpty())
+                if (!positionIds.IsNullOrEmpty())
                 {
-                    var positionInClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionPelrimex);
+                    var positionInClause = SQLHelper.ExpandInClause("position_id IN ({0})", positionIds);
                     positionWhere = $"({positionInClause})";
                 }
 
@@ -694,7 +694,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 while (reader.Read())
                 {
                     long readPositionId = DataHelper.Null2LongMin(reader[0]);
-                    // Position pelrimex come back once per matching row and may repeat, so duplicates
+                    // Position ids come back once per matching row and may repeat, so duplicates
                     // are skipped; Int64.MinValue marks a NULL position_id returned by
                     // Null2LongMin and is left out.
                     if (readPositionId != Int64.MinValue && !toReturn.Contains(readPositionId))
@@ -731,13 +731,13 @@ namespace Calmeria.DataAccess.Sikkerhet
         }
 
         /// <summary>
-        /// Lists all position pelrimex attached to user
+        /// Lists all position ids attached to user
         /// </summary>
         /// <param name="userId"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public List<long> ListPositionPelrimexAttachedToUserId(string userId, ITransactionHelper transaction)
+        public List<long> ListPositionIdsAttachedToUserId(string userId, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[] { userId, transaction });
 

@@ -29,11 +29,11 @@ namespace Calmeria.DataAccess.Staffing
         /// A null or empty id list drops the WHERE clause, so the query returns shift types from
         /// every location, not none.
         /// </summary>
-        public List<ShiftTypeCargo> ListShiftTypesByPelrimex(List<int> shiftTypePelrimex, ITransactionHelper t)
+        public List<ShiftTypeCargo> ListShiftTypesByIds(List<int> shiftTypeIds, ITransactionHelper t)
         {
             var (listShiftTypesSqlPart, listShiftTypesFromPart) = GetListShiftTypesQueryParts();
-            var idFilterClauseMain = shiftTypePelrimex.IsNullOrEmpty() ? "" : SQLHelper.ExpandInClause("st.id IN ({0})", shiftTypePelrimex);
-            var idFilterWherePartMain = !shiftTypePelrimex.IsNullOrEmpty() ? "WHERE " + idFilterClauseMain : "";
+            var idFilterClauseMain = shiftTypeIds.IsNullOrEmpty() ? "" : SQLHelper.ExpandInClause("st.id IN ({0})", shiftTypeIds);
+            var idFilterWherePartMain = !shiftTypeIds.IsNullOrEmpty() ? "WHERE " + idFilterClauseMain : "";
 
             var sql = @"SELECT " + listShiftTypesSqlPart + @" FROM shift_type st " + listShiftTypesFromPart + @" " +
                       idFilterWherePartMain;
@@ -195,7 +195,7 @@ namespace Calmeria.DataAccess.Staffing
                 DataHelper.GetParameter("shiftTypeId", shiftTypeId),
                 DataHelper.GetParameter("departmentId", departmentId)
             };
-            BatchInsertAndSetItemPelrimex(options, t);
+            BatchInsertAndSetItemIds(options, t);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Calmeria.DataAccess.Staffing
         /// <summary>
         /// Employees with no assigned skills are absent from the dictionary, not present with an
         /// empty list. A null or empty filter returns every employee. The join to skill drops
-        /// assignments whose skill row no longer exists. Skill pelrimex in each list come out in
+        /// assignments whose skill row no longer exists. Skill ids in each list come out in
         /// ascending order.
         /// </summary>
         public Dictionary<int, List<int>> ListAssignedSkillsForEmployees(List<int> employeeIdFilter, ITransactionHelper t)
@@ -38,10 +38,10 @@ namespace Calmeria.DataAccess.Staffing
         /// Inserts in batches of 8 rows. Existing assignments are not removed first; call
         /// DeleteSkillAssignmentsForEmployee before this to replace them.
         /// </summary>
-        public void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillPelrimex,
+        public void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillIds,
             ITransactionHelper transaction)
         {
-            BatchInsert("INSERT INTO skill_employee_assignment (skill_id, employee_id)", skillPelrimex,
+            BatchInsert("INSERT INTO skill_employee_assignment (skill_id, employee_id)", skillIds,
                 skillId => new List<object>
                 {
                     skillId,
@@ -131,32 +131,32 @@ namespace Calmeria.DataAccess.Staffing
         }
 
         /// <summary>
-        /// Removes skills from published shifts. With a null or empty skillPelrimex it removes every
+        /// Removes skills from published shifts. With a null or empty skillIds it removes every
         /// skill in the set, not none.
         /// </summary>
-        public void DeleteSkillUsagesFromPublishedShifts(int skillSetId, List<int> skillPelrimex, ITransactionHelper t)
+        public void DeleteSkillUsagesFromPublishedShifts(int skillSetId, List<int> skillIds, ITransactionHelper t)
         {
             var sql = @"DELETE shift_skill FROM work_schedule_overview_published_shift_skill shift_skill
                 JOIN skill ON shift_skill.skill_id = skill.id
                 WHERE skill.skill_set_id = " + DataHelper.GetParameterName(nameof(skillSetId));
-            if (skillPelrimex?.Count > 0)
+            if (skillIds?.Count > 0)
             {
-                var idClause = SQLHelper.ExpandInClause("skill.id IN ({0})", skillPelrimex);
+                var idClause = SQLHelper.ExpandInClause("skill.id IN ({0})", skillIds);
                 sql += @" AND (" + idClause + @")";
             }
             
             DapperHelper.Execute(sql, new { skillSetId }, t);
         }
         /// <summary>
-        /// As with published shifts, a null or empty skillPelrimex clears the whole set from shift
+        /// As with published shifts, a null or empty skillIds clears the whole set from shift
         /// types.
         /// </summary>
-        public void DeleteSkillUsagesFromShiftTypes(int skillSetId, List<int> skillPelrimex, ITransactionHelper t)
+        public void DeleteSkillUsagesFromShiftTypes(int skillSetId, List<int> skillIds, ITransactionHelper t)
         {
             var sql = @"DELETE FROM shift_type_skill WHERE skill_set_id = " + DataHelper.GetParameterName(nameof(skillSetId));
-            if (skillPelrimex?.Count > 0)
+            if (skillIds?.Count > 0)
             {
-                var idClause = SQLHelper.ExpandInClause("skill_id IN ({0})", skillPelrimex);
+                var idClause = SQLHelper.ExpandInClause("skill_id IN ({0})", skillIds);
                 sql += " AND (" + idClause + @")";
             }
 
@@ -165,17 +165,17 @@ namespace Calmeria.DataAccess.Staffing
         /// <summary>
         /// Usages are deleted first so no rows still point at the skills being removed. Employee
         /// assignments are not deleted here; IsAnySkillForSkillSetBeingUsedByEmployees can check
-        /// them first. A null or empty skillPelrimex deletes every skill in the set.
+        /// them first. A null or empty skillIds deletes every skill in the set.
         /// </summary>
-        public void DeleteSkillsForSkillSetId(int skillSetId, List<int> skillPelrimex, ITransactionHelper t)
+        public void DeleteSkillsForSkillSetId(int skillSetId, List<int> skillIds, ITransactionHelper t)
         {
-            DeleteSkillUsagesFromPublishedShifts(skillSetId, skillPelrimex, t);
-            DeleteSkillUsagesFromShiftTypes(skillSetId, skillPelrimex, t);
+            DeleteSkillUsagesFromPublishedShifts(skillSetId, skillIds, t);
+            DeleteSkillUsagesFromShiftTypes(skillSetId, skillIds, t);
             
             var sql = @"DELETE FROM skill WHERE skill_set_id = " + DataHelper.GetParameterName(nameof(skillSetId));
-            if (skillPelrimex?.Count > 0)
+            if (skillIds?.Count > 0)
             {
-                var idClause = SQLHelper.ExpandInClause("id IN ({0})", skillPelrimex);
+                var idClause = SQLHelper.ExpandInClause("id IN ({0})", skillIds);
                 sql += " AND (" + idClause + @")";
             }
 
@@ -183,17 +183,17 @@ namespace Calmeria.DataAccess.Staffing
         }
 
         /// <summary>
-        /// Despite the parameter name, skillSetPelrimexDeleted is matched against skill pelrimex. A null or
+        /// Despite the parameter name, skillSetIdsDeleted is matched against skill ids. A null or
         /// empty list checks every skill in the set.
         /// </summary>
-        public bool IsAnySkillForSkillSetBeingUsedByEmployees(int skillSetId, List<int> skillSetPelrimexDeleted,
+        public bool IsAnySkillForSkillSetBeingUsedByEmployees(int skillSetId, List<int> skillSetIdsDeleted,
             ITransactionHelper t)
         {
             var sql = @"SELECT COUNT(*) FROM skill s JOIN skill_employee_assignment sea ON s.id = sea.skill_id WHERE s.skill_set_id = " + DataHelper.GetParameterName(nameof(skillSetId));
             
-            if (skillSetPelrimexDeleted?.Count > 0)
+            if (skillSetIdsDeleted?.Count > 0)
             {
-                var skillIdFilterClause = SQLHelper.ExpandInClause("s.id IN ({0})", skillSetPelrimexDeleted);
+                var skillIdFilterClause = SQLHelper.ExpandInClause("s.id IN ({0})", skillSetIdsDeleted);
                 sql += " AND (" + skillIdFilterClause + @")";
             }
             
@@ -205,13 +205,13 @@ namespace Calmeria.DataAccess.Staffing
         /// Counts only published shifts linked to an overview shift through replacement_shift_id. A
         /// null or empty list checks the whole set.
         /// </summary>
-        public bool IsAnySkillForSkillSetBeingUsedByPublishedShifts(int skillSetId, List<int> skillSetPelrimexDeleted,
+        public bool IsAnySkillForSkillSetBeingUsedByPublishedShifts(int skillSetId, List<int> skillSetIdsDeleted,
             ITransactionHelper t)
         {
             var winthinClause = "";
-            if (skillSetPelrimexDeleted?.Count > 0)
+            if (skillSetIdsDeleted?.Count > 0)
             {
-                var skillIdFilterClause = SQLHelper.ExpandInClause("skill.id IN ({0})", skillSetPelrimexDeleted);
+                var skillIdFilterClause = SQLHelper.ExpandInClause("skill.id IN ({0})", skillSetIdsDeleted);
                 winthinClause = @"AND (" + skillIdFilterClause + @")";
             }
 

@@ -38,7 +38,7 @@ namespace Calmeria.DataAccess.TeamKnytting
         /// </summary>
         public int SkiftTilDag
         {
-            // SkiftTilDag is read the same way as the pelrimex, so a NULL day offset also comes back
+            // SkiftTilDag is read the same way as the ids, so a NULL day offset also comes back
             // through Null2IntMin.
             get { return DataHelper.Null2IntMin(dataReader[indexArray[(int)TeamKnyttingReaderType.SkiftTilDag]]); }
         }

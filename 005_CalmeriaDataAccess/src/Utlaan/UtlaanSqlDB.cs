@@ -471,7 +471,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <param name="transaction">Evt database transaction objektet</param>
         /// <param name="departmentId">Er satt skal data kun returneres for innlånte ansatte (som pr nå som har tilgang) som også tilhører denne avdelingen</param>
         /// <returns>Liste med aktuelle ansatte</returns>
-        public List<long> ListPelrimexOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, int? departmentId, ITransactionHelper transaction)
+        public List<long> ListIdsOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, int? departmentId, ITransactionHelper transaction)
         {
             Log.TraceEntry(brukerId, fraDato, tilDato, transaction);
 
@@ -480,7 +480,7 @@ namespace Calmeria.DataAccess.Utlaan
             var result = new List<long>();
 
             // This uses the same filters as ListInnlaanteAnsatte but returns only the distinct
-            // position pelrimex.
+            // position ids.
             var query = @"
             SELECT DISTINCT
                 a.ansatt_nr AS Id
@@ -657,17 +657,17 @@ namespace Calmeria.DataAccess.Utlaan
             JOIN ansatt ON utlaan.ansatt_nr = ansatt.ansatt_nr
             WHERE ({0}) and utlaan_fra_dato <= " + DataHelper.GetParameterName("tilDato") +
             " and ((utlaan_til_dato >= " + DataHelper.GetParameterName("fraDato") + ") OR (utlaan_til_dato IS NULL))";
-            // The helper builds the IN part, up to 200 query parts with 1000 pelrimex each, and is
+            // The helper builds the IN part, up to 200 query parts with 1000 ids each, and is
             // disposed after the reader is closed.
             using (var sqlPartsHelper = new SqlInPartHelper(transaction, batchSize: 200, inlineParameterThreshold: 1000, callingMethodName: nameof(ListUtlaanteAnsatte)))
             {
 
                 try
                 {
-                    var posPelrimex = ansatte.Values.Select(x => x.PositionId);
+                    var posIds = ansatte.Values.Select(x => x.PositionId);
                     // With no positions the filter becomes 1=1, which returns every loan
                     // overlapping the window, not an empty result.
-                    var formattedWhereClause = posPelrimex.Any() ? sqlPartsHelper.GetInPart(posPelrimex, "ansatt.ansatt_nr") : "1=1";
+                    var formattedWhereClause = posIds.Any() ? sqlPartsHelper.GetInPart(posIds, "ansatt.ansatt_nr") : "1=1";
                     var formattedQuery = string.Format(query, formattedWhereClause);
                     var parameters = new IDataParameter[]
                     {
@@ -710,14 +710,14 @@ namespace Calmeria.DataAccess.Utlaan
         /// <summary>
         /// Hent ut IDene med alle ansatte som gitt bruker pt har delegert til andre brukere på utgående basis.
         /// </summary>
-        /// <param name="pelrimexOfAssignedPositions">En liste med ansattnr som kan begrense ytelsen</param>
+        /// <param name="idsOfAssignedPositions">En liste med ansattnr som kan begrense ytelsen</param>
         /// <param name="fraDato">Fra dato</param>
         /// <param name="tilDato">Til dato</param>
         /// <param name="transaction">Evt database transaksjons objektet</param>
         /// <returns>En liste med id'ene til posisjonen som er delegert til andre brukere på perioden</returns>
-        public List<long> ListPelrimexOfLoanedOutPositions(List<long> pelrimexOfAssignedPositions, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
+        public List<long> ListIdsOfLoanedOutPositions(List<long> idsOfAssignedPositions, DateTime fraDato, DateTime tilDato, ITransactionHelper transaction)
         {
-            Log.TraceEntry(pelrimexOfAssignedPositions, fraDato, tilDato, transaction);
+            Log.TraceEntry(idsOfAssignedPositions, fraDato, tilDato, transaction);
 
             var result = new List<long>();
             var dhObj = SupportLibrary.Data.DataHelper.GetDataHelperObject();
@@ -725,8 +725,8 @@ namespace Calmeria.DataAccess.Utlaan
             var idListClause = "";
             // A null or empty id list adds no id filter, so every position with a loan in the
             // window is returned.
-            if (pelrimexOfAssignedPositions?.Count > 0)
-                idListClause = " AND (" + SQLHelper.ExpandInClause("ansatt.ansatt_nr IN ({0})", pelrimexOfAssignedPositions) + ")";
+            if (idsOfAssignedPositions?.Count > 0)
+                idListClause = " AND (" + SQLHelper.ExpandInClause("ansatt.ansatt_nr IN ({0})", idsOfAssignedPositions) + ")";
 
             var query = string.Format(@"
             SELECT DISTINCT
@@ -912,7 +912,7 @@ namespace Calmeria.DataAccess.Utlaan
         /// <summary>
         /// Hent alle godkjente eller overførte dager for de ansatte innenfor det gitte tidsrommet.
         /// </summary>
-        /// <param name="ansatteIdListe">EmployeeNr - We utilize the database PelriMex to send it back to the client</param>
+        /// <param name="ansatteIdListe">EmployeeNr - We utilize the database IDs to send it back to the client</param>
         /// <param name="fraDato">Start of period</param>
         /// <param name="tilDato">End of period</param>
         /// <param name="transaction">Transaction</param>
@@ -946,19 +946,19 @@ namespace Calmeria.DataAccess.Utlaan
         /// <returns>DB reader</returns>
         [Log]
         [GuidelineBreach(GuidelineBreachEnum.DataReaderClosedByParent, "Parent IS properly disposing of the datareader returned from here.")]
-        private (IDataReader, SqlInPartHelper) GetPositionsSchemesOnDatesReader(List<long> positionPelrimex, DateTime startDate, DateTime endDate, ITransactionHelper t)
+        private (IDataReader, SqlInPartHelper) GetPositionsSchemesOnDatesReader(List<long> positionIds, DateTime startDate, DateTime endDate, ITransactionHelper t)
         {
             // A reversed range is rejected before any temp-table or IN-part work starts.
             if (startDate > endDate)
                 throw new InvalidOperationException("The from date cant be after to date");
 
-            // An inline threshold of 0 is passed to the helper. The helper decides whether pelrimex go through an
+            // An inline threshold of 0 is passed to the helper. The helper decides whether ids go through an
             // insert-based join or a where part.
             var helper = new SqlInPartHelper(t, batchSize: 200, inlineParameterThreshold: 0, "GetPositionsSchemesOnDatesReader");
 
-            var (usingInsertQuery, usingWhereQuery) = helper.GetJoinPelrimexWithListPart(positionPelrimex, "position_id", shouldAddLeft: false);
+            var (usingInsertQuery, usingWhereQuery) = helper.GetJoinIdsWithListPart(positionIds, "position_id", shouldAddLeft: false);
             string query;
-            // When the helper returns an insert query, the pelrimex are joined through its prepared
+            // When the helper returns an insert query, the ids are joined through its prepared
             // query. Otherwise the filtered view rows are materialized into a temp table first,
             // then joined to beregningsskjema.
             if (usingInsertQuery != null)
@@ -1019,23 +1019,23 @@ namespace Calmeria.DataAccess.Utlaan
         /// <summary>
         /// Method to fetch schemas date for positions
         /// </summary>
-        /// <param name="positionPelrimex">position pelrimex</param>
+        /// <param name="positionIds">position ids</param>
         /// <param name="from">from date</param>
         /// <param name="to">to date</param>
         /// <param name="t">transaction</param>
         /// <returns> list of calender entries, position with work schedule</returns>
         [Log]
-        public List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionPelrimex, DateTime from, DateTime to, ITransactionHelper t)
+        public List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionIds, DateTime from, DateTime to, ITransactionHelper t)
         {
             // A null or empty list returns an empty list without a database call.
-            if (positionPelrimex.IsNullOrEmpty())
+            if (positionIds.IsNullOrEmpty())
                 return new List<AnsattAvvikKalenderCargo>();
             IDataReader reader = null;
             SqlInPartHelper helper = null;
             try
             {
                 var list = new List<AnsattAvvikKalenderCargo>();
-                (reader, helper) = GetPositionsSchemesOnDatesReader(positionPelrimex, from, to, t);
+                (reader, helper) = GetPositionsSchemesOnDatesReader(positionIds, from, to, t);
                 var r = new UtlaanBeregningskjemaReader(reader);
 
                 while (reader.Read())

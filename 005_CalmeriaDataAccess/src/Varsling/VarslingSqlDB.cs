@@ -104,8 +104,8 @@ namespace Calmeria.DataAccess.Varsling
         {
             Log.TraceEntry(ansatte, behandlet, transaction);
             var liste = new FravaerVarslingListe();
-            var employeePelrimex = ansatte.Values.Select(x => x.EmployeeId).Distinct().ToList();
-            if (employeePelrimex.Count == 0)
+            var employeeIds = ansatte.Values.Select(x => x.EmployeeId).Distinct().ToList();
+            if (employeeIds.Count == 0)
             {
                 Log.TraceExit(liste);
                 return liste;
@@ -114,7 +114,7 @@ namespace Calmeria.DataAccess.Varsling
             using (var inPartHelper = new SqlInPartHelper(transaction, 200, 1000, nameof(ListFravaersSjekkResultater)))
             {
                 var sql = "SELECT ansatt_nr, fravaerskode, fravaer_fradato, ansatt_navn, feiltekst, feilet_dato, behandlet FROM net_fravaerssjekk WHERE (" +
-                          inPartHelper.GetInPart(employeePelrimex, "ansatt_nr") + ")";
+                          inPartHelper.GetInPart(employeeIds, "ansatt_nr") + ")";
                 var parameters = new List<IDataParameter>();
                 if (behandlet != null)
                 {
@@ -212,15 +212,15 @@ namespace Calmeria.DataAccess.Varsling
             Func<string, string> buildSql, object parameters)
         {
             var result = new LongIdOgDatoCargoListe();
-            var positionPelrimex = ansatte.Values.Select(x => x.PositionId).Distinct().ToList();
-            if (positionPelrimex.Count == 0)
+            var positionIds = ansatte.Values.Select(x => x.PositionId).Distinct().ToList();
+            if (positionIds.Count == 0)
             {
                 return result;
             }
 
             using (var inPartHelper = new SqlInPartHelper(transaction, 200, 1000, callingMethodName))
             {
-                var sql = buildSql(inPartHelper.GetInPart(positionPelrimex, "ansatt_nr")) + " ORDER BY ansatt_nr, dato";
+                var sql = buildSql(inPartHelper.GetInPart(positionIds, "ansatt_nr")) + " ORDER BY ansatt_nr, dato";
                 foreach (var row in DapperHelper.Query<(long AnsattNr, DateTime Dato)>(sql, parameters, transaction))
                 {
                     if (!result.ContainsKey(row.AnsattNr))
@@ -245,8 +245,8 @@ namespace Calmeria.DataAccess.Varsling
             var liste = new DagligResultatTabellListe();
             var categories = kategoriNrs.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => int.Parse(x.Trim(), CultureInfo.InvariantCulture)).Distinct().ToList();
-            var positionPelrimex = positions?.Values.Select(x => x.PositionId).Distinct().ToList();
-            if (categories.Count == 0 || positionPelrimex?.Count == 0)
+            var positionIds = positions?.Values.Select(x => x.PositionId).Distinct().ToList();
+            if (categories.Count == 0 || positionIds?.Count == 0)
             {
                 Log.TraceExit(liste);
                 return liste;
@@ -256,9 +256,9 @@ namespace Calmeria.DataAccess.Varsling
             {
                 QueryWithParameters categoryClause = SQLHelper.ExpandInClauseAndParameterList("kategori_nr IN ({0})", categories);
                 var sql = "SELECT * FROM daglig_resultat WHERE dato=" + DataHelper.GetParameterName("FromDate") + " AND jobb_nr=0 AND (" + categoryClause.Query + ")";
-                if (positionPelrimex != null)
+                if (positionIds != null)
                 {
-                    sql += " AND (" + inPartHelper.GetInPart(positionPelrimex, "ansatt_nr") + ")";
+                    sql += " AND (" + inPartHelper.GetInPart(positionIds, "ansatt_nr") + ")";
                 }
                 sql += " ORDER BY kategori_nr, ansatt_nr";
                 var parameters = new List<IDataParameter>(categoryClause.Parameters) { DataHelper.GetParameter("FromDate", fromDate.Date) };
@@ -295,12 +295,12 @@ namespace Calmeria.DataAccess.Varsling
         {
             Log.TraceEntry(fraDato, tilDato, ansatte, transaction);
             var result = new Dictionary<long, int>();
-            var positionPelrimex = ansatte.Values.Select(x => x.PositionId).Distinct().ToList();
-            if (positionPelrimex.Count > 0)
+            var positionIds = ansatte.Values.Select(x => x.PositionId).Distinct().ToList();
+            if (positionIds.Count > 0)
             {
                 using (var inPartHelper = new SqlInPartHelper(transaction, 200, 1000, nameof(HentAntallKorreksjoner)))
                 {
-                    var sql = "SELECT korr_ansatt_nr, COUNT(*) FROM stempling_korreksjon WHERE (" + inPartHelper.GetInPart(positionPelrimex, "korr_ansatt_nr") + ")" +
+                    var sql = "SELECT korr_ansatt_nr, COUNT(*) FROM stempling_korreksjon WHERE (" + inPartHelper.GetInPart(positionIds, "korr_ansatt_nr") + ")" +
                               " AND korr_dato BETWEEN " + DataHelper.GetParameterName("FraDato") + " AND " + DataHelper.GetParameterName("TilDato") +
                               " GROUP BY korr_ansatt_nr";
                     foreach (var row in DapperHelper.Query<(long AnsattNr, int Antall)>(sql, new { FraDato = fraDato.Date, TilDato = tilDato.Date }, transaction))

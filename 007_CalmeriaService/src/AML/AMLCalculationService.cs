@@ -64,33 +64,33 @@ namespace Calmeria.Service.AML
         {
         }
 
-        public AMLCalculationService(List<int> employeePelrimex) : this(employeePelrimex, null, null)
+        public AMLCalculationService(List<int> employeeIds) : this(employeeIds, null, null)
         {
         }
 
-        public AMLCalculationService(List<int> employeePelrimex, DateTime? currentDate, ITaskHandler taskHandler)
-            : this(employeePelrimex, null, currentDate, taskHandler)
+        public AMLCalculationService(List<int> employeeIds, DateTime? currentDate, ITaskHandler taskHandler)
+            : this(employeeIds, null, currentDate, taskHandler)
         {
         }
 
         public AMLCalculationService(
-            List<int> employeePelrimex = null,
+            List<int> employeeIds = null,
             DateTime? currentDate = null,
             bool useLowerProcessorLoad = false,
             CalculationInfoEventHandler eventHandler = null)
-            : this(employeePelrimex, null, currentDate, null, eventHandler, useLowerProcessorLoad)
+            : this(employeeIds, null, currentDate, null, eventHandler, useLowerProcessorLoad)
         {
         }
 
         public AMLCalculationService(
-            List<int> employeePelrimex = null,
+            List<int> employeeIds = null,
             List<int> additionalSchemes = null,
             DateTime? currentDate = null,
             ITaskHandler taskWrapper = null,
             CalculationInfoEventHandler eventHandler = null,
             bool useLowerProcessorLoad = false)
         {
-            Log.TraceEntry(new object[] {employeePelrimex, additionalSchemes, currentDate, taskWrapper, eventHandler, useLowerProcessorLoad});
+            Log.TraceEntry(new object[] {employeeIds, additionalSchemes, currentDate, taskWrapper, eventHandler, useLowerProcessorLoad});
             try
             {
                 if (eventHandler != null)
@@ -108,7 +108,7 @@ namespace Calmeria.Service.AML
                 _futureEndDate = _currentDate.AddDays(NumberOfDaysIn8Weeks);
                 _additionalSchemes = additionalSchemes ?? _additionalSchemes;
 
-                InitializeMaps(employeePelrimex, null);
+                InitializeMaps(employeeIds, null);
 
                 infoEventArgs = new CalculationInfoEventArgs(WinTid.FinishedInitializingData);
                 OnInfo(infoEventArgs);
@@ -121,14 +121,14 @@ namespace Calmeria.Service.AML
             }
         }
 
-        public static AMLCalculationService ForFakeData(List<int> employeePelrimex, List<int> schemesUsed, int amlSetupId,
+        public static AMLCalculationService ForFakeData(List<int> employeeIds, List<int> schemesUsed, int amlSetupId,
             ITransactionHelper transaction)
         {
-            return new AMLCalculationService(employeePelrimex, schemesUsed, amlSetupId, transaction);
+            return new AMLCalculationService(employeeIds, schemesUsed, amlSetupId, transaction);
         }
 
         [Log]
-        private AMLCalculationService(List<int> employeePelrimex, List<int> additionalSchemes, int amlSetupId, ITransactionHelper transaction)
+        private AMLCalculationService(List<int> employeeIds, List<int> additionalSchemes, int amlSetupId, ITransactionHelper transaction)
         {
             // Fake data is loaded serially because the shared transaction cannot serve parallel
             // requests.
@@ -136,19 +136,19 @@ namespace Calmeria.Service.AML
             _currentDate = DateTime.Today;
             _futureEndDate = _currentDate.AddDays(NumberOfDaysIn8Weeks);
 
-            InitializeFakeMaps(employeePelrimex, additionalSchemes, amlSetupId, transaction);
+            InitializeFakeMaps(employeeIds, additionalSchemes, amlSetupId, transaction);
         }
 
-        internal void InitializeFakeMaps(List<int> employeePelrimex, List<int> schemePelrimex, int amlSetupId, ITransactionHelper transaction)
+        internal void InitializeFakeMaps(List<int> employeeIds, List<int> schemeIds, int amlSetupId, ITransactionHelper transaction)
         {
             var t = transaction.GetTransactionObject();
             try
             {
                 // With no employees, empty maps are set so the position list and globals can still
                 // be built.
-                if (employeePelrimex.Count > 0)
+                if (employeeIds.Count > 0)
                 {
-                    SetEmployeeMapsByIdList(employeePelrimex, t);
+                    SetEmployeeMapsByIdList(employeeIds, t);
                 }
                 else
                 {
@@ -156,9 +156,9 @@ namespace Calmeria.Service.AML
                     _employeeIdList = new List<int>();
                 }
 
-                _positionIdList = _employeeCargoMap.Values.SelectMany(x => x.AllPositionPelrimex).ToList();
+                _positionIdList = _employeeCargoMap.Values.SelectMany(x => x.AllPositionIds).ToList();
                 _earliestDateForGlobalData = DateTime.Today;
-                AmlCalculationGlobals = GetFakeCalculationGlobals(employeePelrimex, schemePelrimex, amlSetupId, t);
+                AmlCalculationGlobals = GetFakeCalculationGlobals(employeeIds, schemeIds, amlSetupId, t);
             }
             catch
             {
@@ -179,15 +179,15 @@ namespace Calmeria.Service.AML
             }
         }
 
-        internal void InitializeMaps(List<int> employeePelrimex, ITransactionHelper transaction)
+        internal void InitializeMaps(List<int> employeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] {employeePelrimex, transaction});
+            Log.TraceEntry(new object[] {employeeIds, transaction});
             var t = transaction.GetTransactionObject();
             try
             {
-                if (!employeePelrimex.IsNullOrEmpty())
+                if (!employeeIds.IsNullOrEmpty())
                 {
-                    SetEmployeeMapsByIdList(employeePelrimex, t);
+                    SetEmployeeMapsByIdList(employeeIds, t);
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace Calmeria.Service.AML
                     _employeeIdList = _employeeCargoMap.Keys.ToList();
                 }
 
-                _positionIdList = _employeeCargoMap.Values.SelectMany(x => x.AllPositionPelrimex).ToList();
+                _positionIdList = _employeeCargoMap.Values.SelectMany(x => x.AllPositionIds).ToList();
                 _earliestDateForGlobalData = _amlService.FindFirstDayNotAmlCalculated(t);
                 AmlCalculationGlobals = GetCalculationGlobals();
             }
@@ -221,23 +221,23 @@ namespace Calmeria.Service.AML
             }
         }
 
-        private void SetEmployeeMapsByIdList(List<int> employeePelrimex, ITransactionHelper t)
+        private void SetEmployeeMapsByIdList(List<int> employeeIds, ITransactionHelper t)
         {
-            // For more than 1000 pelrimex, all employees are loaded and filtered in memory rather than
-            // queried by list. _employeeIdList keeps the pelrimex given, even those with no cargo;
-            // those pelrimex fail later in GetEmployeeFromCargoMapOrThrowException.
-            if (employeePelrimex.Count > 1000)
+            // For more than 1000 ids, all employees are loaded and filtered in memory rather than
+            // queried by list. _employeeIdList keeps the ids given, even those with no cargo;
+            // those ids fail later in GetEmployeeFromCargoMapOrThrowException.
+            if (employeeIds.Count > 1000)
             {
                 var employeeCargoMap = _employeeService.ListAllEmployeeCargosWithPositions(t);
-                var employeeIdHashSet = employeePelrimex.ToHashSet();
+                var employeeIdHashSet = employeeIds.ToHashSet();
                 _employeeCargoMap = employeeCargoMap.Where(x => employeeIdHashSet.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
             }
             else
             {
-                _employeeCargoMap = _employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(employeePelrimex, t);
+                _employeeCargoMap = _employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeeIds(employeeIds, t);
             }
 
-            _employeeIdList = employeePelrimex;
+            _employeeIdList = employeeIds;
         }
 
         private void OnInfo(CalculationInfoEventArgs e)
@@ -249,9 +249,9 @@ namespace Calmeria.Service.AML
         {
             // For more than 1000 employees, null is passed so the service looks up all employees
             // instead of building a huge id list.
-            var employeePelrimex = _employeeIdList.Count <= 1000 ? _employeeIdList : null;
+            var employeeIds = _employeeIdList.Count <= 1000 ? _employeeIdList : null;
 
-            return _amlService.FindFirstDayNotAmlCalculatedForEachEmployeeInList(employeePelrimex);
+            return _amlService.FindFirstDayNotAmlCalculatedForEachEmployeeInList(employeeIds);
         }
 
         private Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>> GetFutureCalculationSchemesMap()
@@ -275,10 +275,10 @@ namespace Calmeria.Service.AML
             return futureCalculationSchemesMap;
         }
 
-        private AMLCalculationGlobals GetFakeCalculationGlobals(List<int> employeePelrimex, List<int> schemeList, int amlSetupId, ITransactionHelper t)
+        private AMLCalculationGlobals GetFakeCalculationGlobals(List<int> employeeIds, List<int> schemeList, int amlSetupId, ITransactionHelper t)
         {
             var timeDataOldest = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-            var amlNotCalculatedMap = employeePelrimex.ToDictionary(x => x, x => DateTime.Today);
+            var amlNotCalculatedMap = employeeIds.ToDictionary(x => x, x => DateTime.Today);
             Dictionary<int, AMLSetupCargo> setupDictionary = new Dictionary<int, AMLSetupCargo>();
             GeneriskIdOgCargoListe<int, CalculationFormWithRelationsCargo> 
                 calculationSchemeList = null;
@@ -342,7 +342,7 @@ namespace Calmeria.Service.AML
                     }),
                 _taskHandler.StartNew(() =>
                     {
-                        amlSetupAssignmentsMap = _amlService.ListAmlSetupAssignmentsForEmployeePelrimex(_employeeIdList);
+                        amlSetupAssignmentsMap = _amlService.ListAmlSetupAssignmentsForEmployeeIds(_employeeIdList);
                     }),
                 _taskHandler.StartNew(() =>
                     {
@@ -410,10 +410,10 @@ namespace Calmeria.Service.AML
                 absenceCodesList, calendarAssignments, shiftplanAssignments);
         }
 
-        private void PopulateAmlSetupsMap(List<int> setupPelrimex, ITransactionHelper t, out Dictionary<int, AMLSetupCargo> amlSetupList)
+        private void PopulateAmlSetupsMap(List<int> setupIds, ITransactionHelper t, out Dictionary<int, AMLSetupCargo> amlSetupList)
         {
             amlSetupList = new Dictionary<int, AMLSetupCargo>();
-            foreach (var amlSetup in _oppsettService.ListAmlSetups(setupPelrimex, null, t))
+            foreach (var amlSetup in _oppsettService.ListAmlSetups(setupIds, null, t))
             {
                 amlSetupList.Add(amlSetup.SetupId, amlSetup);
             }
@@ -445,9 +445,9 @@ namespace Calmeria.Service.AML
                 else
                 {
                     schemaList = _calculationSchemeService.ListCalculationSchemes(preProvidedSchemeList, transaction);
-                    var schemePelrimex = schemaList.Select(s => s.Key).ToList();
+                    var schemeIds = schemaList.Select(s => s.Key).ToList();
 
-                    calculationTimes = _calculationSchemeService.ListCalculationTimesCargos(schemePelrimex, transaction)
+                    calculationTimes = _calculationSchemeService.ListCalculationTimesCargos(schemeIds, transaction)
                         .GroupBy(t => t.SchemaNr)
                         .ToDictionary(t => t.Key, t => t.ToList());
                     Log.Debug($"Listing Beregningskjema times gave us {calculationTimes.Count} entries");
@@ -611,10 +611,10 @@ namespace Calmeria.Service.AML
             // date, not from the start date itself.
             var startDateFor8WeeksPeriod = AMLCalculator.WeaCalculatorHelper.GetStartOfCurrentPeriod(setupOnStartDate, startDate, 8);
             var employeeDataMap = GetEmployeeDataMaps(employeeCargo.EmployeeId, startDate, setupOnStartDate, 
-                employeeCargo.AllPositionPelrimex, startDateFor8WeeksPeriod, useFakeDataMap, calculateCurrentState, t);
+                employeeCargo.AllPositionIds, startDateFor8WeeksPeriod, useFakeDataMap, calculateCurrentState, t);
 
             var futureCalculationSchemesMap = AmlCalculationGlobals.FutureCalculationSchemesMap
-                .Where(x => employeeCargo.AllPositionPelrimex.Contains(x.Key))
+                .Where(x => employeeCargo.AllPositionIds.Contains(x.Key))
                 .ToDictionary(x => x.Key, y => y.Value);
 
             return new EmployeeData(employeeCargo, employeeDataMap.lastCalculatedSums, employeeDataMap.registrationsList, futureCalculationSchemesMap, employeeAmlSetupList, employeeDataMap.resultsList);
@@ -891,19 +891,19 @@ namespace Calmeria.Service.AML
                 var resultList = new List<ResultsOnCurrentDateFromCalculation>();
 
                 // We assume that they may have > 1 position at any time, as they may start at  another position before ending on their current one
-                var employeePositionPelrimexValidFromDate =
+                var employeePositionIdsValidFromDate =
                     employeeCargo.AllPositions.GetPositionsBetweenDates(currentTime.Date, currentTime.Date).Select(x => x.PositionId).ToList();
-                if (!employeePositionPelrimexValidFromDate.Any())
+                if (!employeePositionIdsValidFromDate.Any())
                 {
                     throw new InvalidOperationException($"Employee with id {employeeCargo.ExternalEmployeeId} has no position on the date");
                 }
 
                 if (calculationManager == null)
                 {
-                    calculationManager = new CalculationManager(employeePositionPelrimexValidFromDate.ToList(), currentTime.Date, null, false, _taskHandler);
+                    calculationManager = new CalculationManager(employeePositionIdsValidFromDate.ToList(), currentTime.Date, null, false, _taskHandler);
                 }
 
-                foreach (var positionId in employeePositionPelrimexValidFromDate)
+                foreach (var positionId in employeePositionIdsValidFromDate)
                 {
                     var position = calculationManager.CalculateCurrentStatus(positionId, currentTime);
                     if (position != null)
@@ -917,7 +917,7 @@ namespace Calmeria.Service.AML
         }
 
         [Log]
-        public Dictionary<int, AMLOnlineCalculationResult> CalculateLatestEmployeeStates(List<int> employeePelrimex,
+        public Dictionary<int, AMLOnlineCalculationResult> CalculateLatestEmployeeStates(List<int> employeeIds,
             DateTime currentTime)
         {
             var results = new ConcurrentDictionary<int, AMLOnlineCalculationResult>();
@@ -931,7 +931,7 @@ namespace Calmeria.Service.AML
 
             var calculationService = new CalculationManager(allPositions, currentTime.Date, null, false, _taskHandler);
 
-            _taskHandler.ParallelForeach(employeePelrimex, employeeId =>
+            _taskHandler.ParallelForeach(employeeIds, employeeId =>
                 {
                     try
                     {
@@ -1189,7 +1189,7 @@ namespace Calmeria.Service.AML
 
         [Log]
         public ConcurrentBag<WorkScheduleRowForAml> CalculateMultipleWorkSchemes(List<WorkScheduleRowForAml> rows,
-            Dictionary<int, int> shiftTypeSchemePelrimex, int amlSetupId)
+            Dictionary<int, int> shiftTypeSchemeIds, int amlSetupId)
         {
             if (AmlCalculationGlobals == null)
             {
@@ -1199,13 +1199,13 @@ namespace Calmeria.Service.AML
             ConcurrentBag<WorkScheduleRowForAml> completedList = new ConcurrentBag<WorkScheduleRowForAml>();
             _taskHandler.ParallelForeach(rows, row =>
             {
-                row = CalculateWorkScheduleRow(row, shiftTypeSchemePelrimex, amlSetupId);
+                row = CalculateWorkScheduleRow(row, shiftTypeSchemeIds, amlSetupId);
                 completedList.Add(row);
             });
             return completedList;
         }
 
-        private WorkScheduleRowForAml CalculateWorkScheduleRow(WorkScheduleRowForAml row, Dictionary<int, int> shiftTypeSchemePelrimex, int amlSetupId)
+        private WorkScheduleRowForAml CalculateWorkScheduleRow(WorkScheduleRowForAml row, Dictionary<int, int> shiftTypeSchemeIds, int amlSetupId)
         {
             var datesAndWorkScheduleDays = GetDatesAndWorkScheduleDays(row);
 
@@ -1216,14 +1216,14 @@ namespace Calmeria.Service.AML
 
             // Only the first shift type on a day picks the scheme. Days whose first shift type has
             // no scheme mapping are dropped and are not calculated.
-            var dateSchemePelrimex = datesAndWorkScheduleDays
-                .Where(x => shiftTypeSchemePelrimex.ContainsKey(x.Value.ShiftTypePelrimex[0]))
+            var dateSchemeIds = datesAndWorkScheduleDays
+                .Where(x => shiftTypeSchemeIds.ContainsKey(x.Value.ShiftTypeIds[0]))
                 .ToDictionary(
                 dayAndWorkScheduleDay => dayAndWorkScheduleDay.Key,
-                dayAndWorkScheduleDay => shiftTypeSchemePelrimex[dayAndWorkScheduleDay.Value.ShiftTypePelrimex[0]]);
+                dayAndWorkScheduleDay => shiftTypeSchemeIds[dayAndWorkScheduleDay.Value.ShiftTypeIds[0]]);
 
             var filteredDatesAndDaysToUse = datesAndWorkScheduleDays
-                .Where(x => dateSchemePelrimex.ContainsKey(x.Key))
+                .Where(x => dateSchemeIds.ContainsKey(x.Key))
                 .ToDictionary(x => x.Key, x => x.Value);
 
             if (filteredDatesAndDaysToUse.Count == 0)
@@ -1231,7 +1231,7 @@ namespace Calmeria.Service.AML
                 return row;
             }
 
-            var amlResults = CalculateSchemeListWithCustomAmlSetup(row.EmployeeId, row.PositionId, dateSchemePelrimex, amlSetupId, null);
+            var amlResults = CalculateSchemeListWithCustomAmlSetup(row.EmployeeId, row.PositionId, dateSchemeIds, amlSetupId, null);
             row.Days.ForEach(day => day.SetAmlInfo(amlResults, filteredDatesAndDaysToUse));
 
             // After the calculation the row keeps only days that have at least one violation, so
@@ -1252,7 +1252,7 @@ namespace Calmeria.Service.AML
             if (row.Days[0].OverviewData != null)
             {
                 var orderedWorkScheduleDaysWithShifts = row.Days
-                    .Where(day => day.ShiftTypePelrimex.Count > 0).OrderBy(day => day.OverviewData.Date);
+                    .Where(day => day.ShiftTypeIds.Count > 0).OrderBy(day => day.OverviewData.Date);
 
                 var previousDay = orderedWorkScheduleDaysWithShifts.FirstOrDefault()?.OverviewData.Date ?? default;
 
@@ -1279,7 +1279,7 @@ namespace Calmeria.Service.AML
             else
             {
                 var orderedWorkScheduleDaysWithShifts = row.Days
-                    .Where(day => day.ShiftTypePelrimex.Count > 0).OrderBy(day => day.TemplateData.DayNr);
+                    .Where(day => day.ShiftTypeIds.Count > 0).OrderBy(day => day.TemplateData.DayNr);
 
                 var previousDayNr = orderedWorkScheduleDaysWithShifts.FirstOrDefault()?.TemplateData.DayNr ?? 1;
 

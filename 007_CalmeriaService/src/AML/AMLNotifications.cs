@@ -149,7 +149,7 @@ namespace Calmeria.Service.AML
 
 		/// <summary>
 		/// Process and send a list of notifications to employees and/or managers with a warning about upcoming working and resting hour limit violations.
-		/// Send the compiled list of employee pelrimex to the calculation engine in order to evaluate. Send appropriate notifications to employees and managers. Log historical
+		/// Send the compiled list of employee ids to the calculation engine in order to evaluate. Send appropriate notifications to employees and managers. Log historical
 		/// data to DB when notifications have been sent.
 		/// </summary>
 		/// <param name="currentTime">The current time. Usually DateTime.Now</param>
@@ -341,8 +341,8 @@ namespace Calmeria.Service.AML
 				.Select(x => x.AnsattNr)
 				.ToList();
 
-			//The ListAnsattStatusPresentPositions returns position pelrimex, but the calculation requires employee pelrimex.
-			var presentEmployeesList = _employeeService.GetEmployeePelrimexFromPositionPelrimex(presentPositionsList, t);
+			//The ListAnsattStatusPresentPositions returns position ids, but the calculation requires employee ids.
+			var presentEmployeesList = _employeeService.GetEmployeeIdsFromPositionIds(presentPositionsList, t);
 
 			var amlCalculationService = new AMLCalculationService(presentEmployeesList, currentTime.Date, _taskHandler);
 

@@ -26,9 +26,9 @@ namespace Calmeria.Service.AML
 
         private readonly AMLSqlDB _amlSqlDb = new AMLSqlDB();
 
-        public Dictionary<int, DateTime> FindFirstDayNotAmlCalculatedForEachEmployeeInList(List<int> employeePelrimex)
+        public Dictionary<int, DateTime> FindFirstDayNotAmlCalculatedForEachEmployeeInList(List<int> employeeIds)
         {
-            return DataHelper.TransactionWrapper(null, t => _amlSqlDb.FindFirstDayNotAmlCalculatedForEachEmployeeInList(employeePelrimex, t));
+            return DataHelper.TransactionWrapper(null, t => _amlSqlDb.FindFirstDayNotAmlCalculatedForEachEmployeeInList(employeeIds, t));
         }
 
         internal DateTime FindFirstDayNotAmlCalculated(ITransactionHelper transaction)
@@ -36,14 +36,14 @@ namespace Calmeria.Service.AML
             return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.FindFirstDayNotAmlCalculated(t));
         }
 
-        public Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeePelrimex(List<int> employeePelrimex)
+        public Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeeIds(List<int> employeeIds)
         {
-            return ListAmlSetupAssignmentsForEmployeePelrimex(employeePelrimex, null);
+            return ListAmlSetupAssignmentsForEmployeeIds(employeeIds, null);
         }
 
-        internal Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper transaction)
+        internal Dictionary<int, List<EmployeeAMLSetupCargo>> ListAmlSetupAssignmentsForEmployeeIds(List<int> employeeIds, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.ListAmlSetupAssignmentsForEmployeePelrimex(employeePelrimex, t));
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.ListAmlSetupAssignmentsForEmployeeIds(employeeIds, t));
         }
 
         public Dictionary<int, AmlAccumulatedSumsCargo> GetLatestCalculatedAmlResultsForEmployees(List<int> employeeIdList)
@@ -95,9 +95,9 @@ namespace Calmeria.Service.AML
             return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetCurrentEmployeeAmlSetup(employeeId, date, t));
         }
 
-        internal Dictionary<int, List<EmployeeAMLSetupCargo>> GetCurrentAmlSetupsForEmployees(List<long> positionPelrimex, DateTime date, ITransactionHelper transaction)
+        internal Dictionary<int, List<EmployeeAMLSetupCargo>> GetCurrentAmlSetupsForEmployees(List<long> positionIds, DateTime date, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetCurrentAmlSetupsForEmployees(positionPelrimex, date, t));
+            return DataHelper.TransactionWrapper(transaction, t => _amlSqlDb.GetCurrentAmlSetupsForEmployees(positionIds, date, t));
         }
 
         /// <summary>

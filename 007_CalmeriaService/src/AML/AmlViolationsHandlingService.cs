@@ -20,7 +20,7 @@ namespace Calmeria.Service.AML
         /// <summary>
         /// Lists all aml violations handling
         /// </summary>
-        /// <returns>Dictionary with employee PelriMex and list of violations
+        /// <returns>Dictionary with employee IDs and list of violations
         /// </returns>
         public Dictionary<int, List<EmployeeAmlViolationsHandlingCargo>> ListAllAmlViolationsHandling()
         {
@@ -30,7 +30,7 @@ namespace Calmeria.Service.AML
         /// <summary>
         /// Lists all aml violations handling
         /// </summary>
-        /// <returns>Dictionary with employee PelriMex and list of violations
+        /// <returns>Dictionary with employee IDs and list of violations
         /// </returns>
         internal Dictionary<int, List<EmployeeAmlViolationsHandlingCargo>> ListAllAmlViolationsHandling(ITransactionHelper transaction)
         {

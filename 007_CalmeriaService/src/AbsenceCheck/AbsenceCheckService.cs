@@ -162,7 +162,7 @@ namespace Calmeria.Service.AbsenceCheck
 
                 // Employee, mappings and settings are loaded once and shared by all codes, on one
                 // transaction.
-                var employeeCargoMap = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(new List<long> { positionId }, null, dbLink);
+                var employeeCargoMap = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(new List<long> { positionId }, null, dbLink);
                 var absenceCodeMappings = AbsenceCheckHelper.GetAbsenceCodeMappings(dbLink);
                 var absenceCheckCargoList = AbsenceCheckHelper.GetAbsenceCheckSettingCargos(dbLink);
 
@@ -306,10 +306,10 @@ namespace Calmeria.Service.AbsenceCheck
 
                 var allAbsenceCodesList = _absenceCodeService.ListAbsenceCode(dbLink);
                 var selfDeclaredCodes = _fravaerSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, dbLink);
-                var calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionPelrimex, checkData, dbLink);
+                var calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionIds, checkData, dbLink);
                 var historicalSelfDeclaredSickAbsences = _absenceService.ListHistoricalSelfDeclaredAbsences(position.EmployeeId, dbLink);
-                var absenceList = ListCalculatedAbsence(employeeCargo.AllPositionPelrimex, checkData, selfDeclaredCodes, dbLink);
-                var resultsInPeriod = _resultatService.ListDagligResultat(employeeCargo.AllPositionPelrimex, checkData, dbLink);
+                var absenceList = ListCalculatedAbsence(employeeCargo.AllPositionIds, checkData, selfDeclaredCodes, dbLink);
+                var resultsInPeriod = _resultatService.ListDagligResultat(employeeCargo.AllPositionIds, checkData, dbLink);
 
                 var selfDeclaredCheck = new CheckSelfDeclared(absenceList, checkData.Start, historicalSelfDeclaredSickAbsences, resultsInPeriod, allAbsenceCodesList, calculationSchemesToTime);
                 var balance = selfDeclaredCheck.GetSelfDeclaredSickBalance(agreementTypeEnum, toDate);
@@ -668,7 +668,7 @@ namespace Calmeria.Service.AbsenceCheck
             EgenmeldingsTypeEnum agreementTypeEnum;
             List<BeregnetFravaerCargo> absenceList;
             List<DagligResultatTabellCargo> resultsInPeriod = null;
-            var absenceListOfPositionPelrimex = employeeCargo.AllPositionPelrimex;
+            var absenceListOfPositionIds = employeeCargo.AllPositionIds;
             List<SelfDeclaredSickHistoryCargo> historicalSelfDeclaredSickAbsences;
             Dictionary<long, GeneriskIdOgVerdiListe<DateTime, double>> calculationSchemesToTime;
             GeneriskIdOgCargoListe<int, FravaerskodeCargo> allAbsenceCodesList;
@@ -684,7 +684,7 @@ namespace Calmeria.Service.AbsenceCheck
 
                 // Registrations from the day before the absence date, across all of the employee's
                 // positions.
-                var registrationListForPositions = _registrationService.ListRegistrationsOnDateForPositionsInList(absenceListOfPositionPelrimex, absenceDate.AddDays(-1), false, dbLink);
+                var registrationListForPositions = _registrationService.ListRegistrationsOnDateForPositionsInList(absenceListOfPositionIds, absenceDate.AddDays(-1), false, dbLink);
                 var absenseCodesSet = new HashSet<int>(); // Creates a better performing set => better performance for the Contains in the below query
                 foreach (int i in absenceCodes)
                 {
@@ -694,7 +694,7 @@ namespace Calmeria.Service.AbsenceCheck
                 // self-declared codes are kept.
                 absenceDateMinus1RegistrationList = registrationListForPositions.SelectMany(x => x.Value.Values).Where(y => y.RegistrationType == "B5" && absenseCodesSet.Contains(y.RegistrationAbsenceCode)).ToList();
 
-                sickLeaveData = GetSickLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
+                sickLeaveData = GetSickLeaveData(absenceListOfPositionIds, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
 
                 historicalSelfDeclaredSickAbsences = _absenceService.ListHistoricalSelfDeclaredAbsences(employeeCargo.EmployeeId, dbLink);
 
@@ -702,15 +702,15 @@ namespace Calmeria.Service.AbsenceCheck
                 checkData = AbsenceCheckHelper.GetSelfDeclaredSickCheckInterval(acCargo, employeeCargo, absenceDate, checkFromDate);
 
                 // Get calculated times from resultstable for absences belonging to employee from the given date minus the number of days as maximum selfdeclared sick leaves
-                calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionPelrimex, checkData, dbLink);
+                calculationSchemesToTime = _resultatService.ListCalculationSchemesForPosition(employeeCargo.AllPositionIds, checkData, dbLink);
 
-                latestLeaveData = GetLatestLeaveData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
+                latestLeaveData = GetLatestLeaveData(absenceListOfPositionIds, absenceDate, wtSystemCargoList, absenceCheckCargoList[EgenmeldingsTypeEnum.Standard], dbLink);
 
                 // Get the planned absence and results for the employee from when a valid check period has been established
-                absenceList = ListCalculatedAbsence(absenceListOfPositionPelrimex, checkData, absenceCodes, dbLink);
+                absenceList = ListCalculatedAbsence(absenceListOfPositionIds, checkData, absenceCodes, dbLink);
                 // A null result is replaced by an empty list, so the check always receives a list.
-                resultsInPeriod = _resultatService.ListDagligResultatForskjelligFraNull(absenceListOfPositionPelrimex, checkData, dbLink) ?? new List<DagligResultatTabellCargo>();
-                treatmentDaysData = GetTreatmentDaysData(absenceListOfPositionPelrimex, absenceDate, wtSystemCargoList, dbLink);
+                resultsInPeriod = _resultatService.ListDagligResultatForskjelligFraNull(absenceListOfPositionIds, checkData, dbLink) ?? new List<DagligResultatTabellCargo>();
+                treatmentDaysData = GetTreatmentDaysData(absenceListOfPositionIds, absenceDate, wtSystemCargoList, dbLink);
             }
             catch (Exception ex)
             {
@@ -828,7 +828,7 @@ namespace Calmeria.Service.AbsenceCheck
         /// <summary>
         /// Find the newest cargo of the sorted list which latest date, beginning_date or last date in FravaerTidspunkt or registration date, is before or equal the given date.
         /// </summary>
-        /// <param name="positionsIdList">the positionPelrimex to fetch for</param>
+        /// <param name="positionsIdList">the positionIds to fetch for</param>
         /// <param name="absenceDate">the date for when the check must be done</param>
         /// <param name="acCargo">contains the number of weeks we need to get back from the given absenceDate</param>
         /// <returns>The latest leave having the longest duration, or null if none was found.</returns>
@@ -1536,16 +1536,16 @@ namespace Calmeria.Service.AbsenceCheck
 
                     // The positions are taken from the plans, so the calendar covers every
                     // position that appears in the list.
-                    var positionPelrimex = absencePlan.Select(x => x.AnsattNr).ToList();
+                    var positionIds = absencePlan.Select(x => x.AnsattNr).ToList();
                     // The absence code of the first plan is used for the whole list.
                     var absenceCodeId = absencePlan.First().FravaerskodeId;
                     var vacationMarginSetting = _basicDataService.GetWtSystemValue(wtSystemNokkelEnum.ferie_aar_start, dbLink);
 
-                    List<AnsattAvvikKalenderCargo> deviationCalendarMap = _ansattTilordningService.GetCalculationSchemesInDateInterval(positionPelrimex, remainingVacationYear, dbLink);
+                    List<AnsattAvvikKalenderCargo> deviationCalendarMap = _ansattTilordningService.GetCalculationSchemesInDateInterval(positionIds, remainingVacationYear, dbLink);
                     // Both the main and the parent schema numbers are collected. int.MinValue
                     // marks an unset number and is left out.
-                    var calculationSchemaPelrimex = deviationCalendarMap.Select(x => x.MSkjemaNr).Concat(deviationCalendarMap.Select(x => x.PSkjemaNr)).Distinct().Where(x => x != int.MinValue).ToList();
-                    List<BeregningsskjemaCargo> calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemaPelrimex, dbLink).Values.ToList();
+                    var calculationSchemaIds = deviationCalendarMap.Select(x => x.MSkjemaNr).Concat(deviationCalendarMap.Select(x => x.PSkjemaNr)).Distinct().Where(x => x != int.MinValue).ToList();
+                    List<BeregningsskjemaCargo> calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemaIds, dbLink).Values.ToList();
 
                     var absenceCodeCargo = _absenceCodeService.GetAbsenceCodeCargoById(absenceCodeId, dbLink);
 
@@ -1592,8 +1592,8 @@ namespace Calmeria.Service.AbsenceCheck
             try
             {
                 List<AnsattAvvikKalenderCargo> deviationCalendarMap = _ansattTilordningService.GetCalculationSchemesInDateInterval(new List<long> { positionId }, new DateTimeInterval(fromDate, toDate), dbLink);
-                var calculationSchemaPelrimex = deviationCalendarMap.Select(x => x.MSkjemaNr).Concat(deviationCalendarMap.Select(x => x.PSkjemaNr)).Distinct().Where(x => x != int.MinValue).ToList();
-                List<BeregningsskjemaCargo> calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemaPelrimex, dbLink).Values.ToList();
+                var calculationSchemaIds = deviationCalendarMap.Select(x => x.MSkjemaNr).Concat(deviationCalendarMap.Select(x => x.PSkjemaNr)).Distinct().Where(x => x != int.MinValue).ToList();
+                List<BeregningsskjemaCargo> calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemaIds, dbLink).Values.ToList();
                 double retVal = CountNumberOfVacationHoursForWorkingDaysInPeriodFromMaps(positionId, fromDate, toDate, deviationCalendarMap, calculationSchemas);
                 Log.TraceExit(retVal);
                 return retVal;

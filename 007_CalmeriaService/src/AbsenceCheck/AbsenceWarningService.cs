@@ -169,7 +169,7 @@ namespace Calmeria.Service.AbsenceCheck
 
             try
             {
-                var employees = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positions, null, transactionObject);
+                var employees = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(positions, null, transactionObject);
                 var absenceCodeMappings = AbsenceCheckHelper.GetAbsenceCodeMappings(transactionObject);
                 var absenceCheckSettingCargos = AbsenceCheckHelper.GetAbsenceCheckSettingCargos(transactionObject);
                 var sicknessAbsences = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, transactionObject);
@@ -207,10 +207,10 @@ namespace Calmeria.Service.AbsenceCheck
                 // on instead.
                 var sickChildAbsences = sickChildCategories.Count > 0 ? GetAbsenceResultsDataList(positions, sickChildCategories, dateInterval, transactionObject) : new List<DagligResultatTabellCargo>();
 
-                var employeePelrimex = employees.Select(x => x.Value.EmployeeId).ToList();
+                var employeeIds = employees.Select(x => x.Value.EmployeeId).ToList();
 
                 // With no employees the historical query is skipped and an empty list is used.
-                var selfDeclaredSickHistoricalAbsences = employeePelrimex.Any() ? _absenceService.ListHistoricalSelfDeclaredAbsencesForEmployees(employeePelrimex, transactionObject)
+                var selfDeclaredSickHistoricalAbsences = employeeIds.Any() ? _absenceService.ListHistoricalSelfDeclaredAbsencesForEmployees(employeeIds, transactionObject)
                     : new List<SelfDeclaredSickHistoryCargo>();
 
                 //Warning on sick leave
@@ -262,12 +262,12 @@ namespace Calmeria.Service.AbsenceCheck
                 var warningOutputList = warningSickLeaveOutputListEnumerable
                                         .Concat(warningSickChildOutputList.Concat(warningSelfDeclaredOutputList));
 
-                // The same employee pelrimex as in employeePelrimex above, gathered again from Values.
-                var employeePositionPelrimex = employees.Values.Select(x => x.EmployeeId).ToList();
+                // The same employee ids as in employeeIds above, gathered again from Values.
+                var employeePositionIds = employees.Values.Select(x => x.EmployeeId).ToList();
                 // Old warnings are deleted before the new ones are inserted, inside the same
                 // transaction, so the stored set is replaced in full; a failure aborts both steps
                 // only when this method owns the transaction.
-                DeleteAbsenceWarningOutputListForEmployeePelrimex(employeePositionPelrimex, transactionObject);
+                DeleteAbsenceWarningOutputListForEmployeeIds(employeePositionIds, transactionObject);
                 UpdateWarningOutputTable(warningOutputList, transactionObject);
 
             }
@@ -425,24 +425,24 @@ namespace Calmeria.Service.AbsenceCheck
             Log.TraceExit();
         }
 
-        public void DeleteAbsenceWarningOutputListForEmployeePelrimex(List<int> employeePelrimex)
+        public void DeleteAbsenceWarningOutputListForEmployeeIds(List<int> employeeIds)
         {
-            DeleteAbsenceWarningOutputListForEmployeePelrimex(employeePelrimex, null);
+            DeleteAbsenceWarningOutputListForEmployeeIds(employeeIds, null);
         }
 
         /// <summary>
         /// Deletes all stored warnings for the listed employees, the first half of the replace done
         /// in PerformAbsenceWarning.
         /// </summary>
-        internal void DeleteAbsenceWarningOutputListForEmployeePelrimex(List<int> employeePelrimex, ITransactionHelper transaction)
+        internal void DeleteAbsenceWarningOutputListForEmployeeIds(List<int> employeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(employeePelrimex, transaction);
+            Log.TraceEntry(employeeIds, transaction);
             var transactionObject = DataHelper.GetTransactionObject(transaction);
             var absenceWarningSqlDb = new AbsenceWarningSqlDb();
 
             try
             {
-                absenceWarningSqlDb.DeleteAbsenceWarningOutputListForEmployeePelrimex(employeePelrimex, transactionObject);
+                absenceWarningSqlDb.DeleteAbsenceWarningOutputListForEmployeeIds(employeeIds, transactionObject);
 
             }
             catch (Exception exception)

@@ -42,7 +42,7 @@ namespace Calmeria.Service.Ansatt
 
                 // Only shifts that hold a request from this exact position are kept, since the
                 // shift list may contain a shift because of another link to the position.
-                // Duplicate shift pelrimex are not removed here.
+                // Duplicate shift ids are not removed here.
                 List<long> requests = shiftService.ListPublishedShiftsInIntervalContainingPosition(from, to,
                         positionId, transactionToUse).Where(
                         x => x.Requests.Any(y => y.PositionId == positionId)).ToList().Select(x => x.ShiftId).ToList();
@@ -470,9 +470,9 @@ namespace Calmeria.Service.Ansatt
             return ListPfieldFiltersForPositionListAsStringIdList(new List<long>{positionId}, null);
         }
 
-        public StringIdOgStringListe ListPfieldFiltersForPositionListAsStringIdList(List<long> positionPelrimex)
+        public StringIdOgStringListe ListPfieldFiltersForPositionListAsStringIdList(List<long> positionIds)
         {
-            return ListPfieldFiltersForPositionListAsStringIdList(positionPelrimex, null);
+            return ListPfieldFiltersForPositionListAsStringIdList(positionIds, null);
         }
 
         internal StringIdOgStringListe ListPfieldFiltersForPositionAsStringIdList(long positionId, ITransactionHelper transaction)
@@ -485,9 +485,9 @@ namespace Calmeria.Service.Ansatt
         /// joined by commas. For example, type A with values "1" and "2,3", plus type A "2",
         /// becomes A = "1,2,3".
         /// </summary>
-        internal StringIdOgStringListe ListPfieldFiltersForPositionListAsStringIdList(List<long> positionPelrimex, ITransactionHelper transaction)
+        internal StringIdOgStringListe ListPfieldFiltersForPositionListAsStringIdList(List<long> positionIds, ITransactionHelper transaction)
         {
-            var pfieldFilterModelDict = ListPfieldFiltersForPositionsInList(positionPelrimex, transaction);
+            var pfieldFilterModelDict = ListPfieldFiltersForPositionsInList(positionIds, transaction);
 
             var filterDict = new StringIdOgStringListe();
             // Distinct compares models by reference unless PfieldFilterModel overrides equality.
@@ -530,25 +530,25 @@ namespace Calmeria.Service.Ansatt
             return cargo;
         }
 
-        public Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPosition(List<long> positionPelrimex,
+        public Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPosition(List<long> positionIds,
             ITransactionHelper transaction)
         {
-            return ListPfieldFiltersForPositionsInList(positionPelrimex, transaction);
+            return ListPfieldFiltersForPositionsInList(positionIds, transaction);
         }
 
         /// <summary>
         /// Returns filters keyed by position id. Each FilterValue loses one trailing comma, so
         /// later splits do not produce an empty last item.
         /// </summary>
-        internal Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPositionsInList(List<long> positionPelrimex,
+        internal Dictionary<long, List<PfieldFilterModel>> ListPfieldFiltersForPositionsInList(List<long> positionIds,
             ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { positionIds, transaction });
             var transactionToUse = DataHelper.GetTransactionObject(transaction);
             Dictionary<long, List<PfieldFilterModel>> result;
             try
             {
-                result = _ansattSqlDb.ListPfieldFiltersForPositionsInList(positionPelrimex, transactionToUse);
+                result = _ansattSqlDb.ListPfieldFiltersForPositionsInList(positionIds, transactionToUse);
 
                 // ToList makes a copy of the pairs, but the models inside are shared, so the edit
                 // changes the objects in the returned dictionary.

@@ -44,15 +44,15 @@ namespace Calmeria.Service.Ansatt
                     .Values.ToList();
 
                 EmployeeService es = new EmployeeService();
-                var employeesWithPositions = es.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(activeAssignedPositions.Select(x => x.EmployeeId).ToList(), t);
+                var employeesWithPositions = es.ListEmployeeCargosWithPositionsFromListOfEmployeeIds(activeAssignedPositions.Select(x => x.EmployeeId).ToList(), t);
                 
                 // Order matters: the transferable set feeds both the calculated-data check and the
                 // map, and the map needs both sets.
-                var employeePelrimexTransferrable = ListEmployeePelrimexOfEmployeesThatCanBeTransferred(holidayTransferInterval, employeesWithPositions, activeAssignedPositions);
+                var employeeIdsTransferrable = ListEmployeeIdsOfEmployeesThatCanBeTransferred(holidayTransferInterval, employeesWithPositions, activeAssignedPositions);
                 
-                var employeePelrimexCalculated = ListEmployeePelrimexWhoHaveRequiredDataCalculatedDuringTransferYear(employeePelrimexTransferrable, holidayTransferInterval, employeesWithPositions, t);
+                var employeeIdsCalculated = ListEmployeeIdsWhoHaveRequiredDataCalculatedDuringTransferYear(employeeIdsTransferrable, holidayTransferInterval, employeesWithPositions, t);
 
-                result = GenerateEmployeeVacationMap(employeePelrimexTransferrable, employeePelrimexCalculated, holidayTransferInterval, activeAssignedPositions, t);
+                result = GenerateEmployeeVacationMap(employeeIdsTransferrable, employeeIdsCalculated, holidayTransferInterval, activeAssignedPositions, t);
             }
             catch (Exception ex)
             {
@@ -76,7 +76,7 @@ namespace Calmeria.Service.Ansatt
         }
 
         private GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo> GenerateEmployeeVacationMap(
-            HashSet<int> employeePelrimexToUse, HashSet<int> employeePelrimexWithCalculatedDataWithinInterval, DateTimeInterval holidayTransferInterval, List<EmployeeAssignmentCargoMini> assignedPositions, ITransactionHelper t)
+            HashSet<int> employeeIdsToUse, HashSet<int> employeeIdsWithCalculatedDataWithinInterval, DateTimeInterval holidayTransferInterval, List<EmployeeAssignmentCargoMini> assignedPositions, ITransactionHelper t)
         {
             ResultatService resultatService = new ResultatService();
 
@@ -85,7 +85,7 @@ namespace Calmeria.Service.Ansatt
 
             // An empty id set returns before the ferie_kode lookup, so an invalid vacation
             // category does not throw when there is nothing to report.
-            if (employeePelrimexToUse.Count == 0)
+            if (employeeIdsToUse.Count == 0)
             {
                 return result;
             }
@@ -94,19 +94,19 @@ namespace Calmeria.Service.Ansatt
 
             int vacationCategoryId = GetVacationCategoryOrThrowExceptionIfInvalid(wtSystem);
 
-            var allVacationBalances = ListEmployeeVacationBalance(employeePelrimexToUse, holidayTransferInterval, t);
+            var allVacationBalances = ListEmployeeVacationBalance(employeeIdsToUse, holidayTransferInterval, t);
 
             // Only positions of the employees that can be transferred are sent to the result
             // query; this sequence is enumerated once, by ToList below.
-            var positionPelrimexInvolved = assignedPositions
-                .Where(x => employeePelrimexToUse.Contains(x.EmployeeId)).Select(x => x.PositionId);
+            var positionIdsInvolved = assignedPositions
+                .Where(x => employeeIdsToUse.Contains(x.EmployeeId)).Select(x => x.PositionId);
 
             var allVacationResults = resultatService.ListDailyCorrectedResultsForTimeIntervalAndCategories(
-                positionPelrimexInvolved.ToList(), holidayTransferInterval, new List<int> { vacationCategoryId },
+                positionIdsInvolved.ToList(), holidayTransferInterval, new List<int> { vacationCategoryId },
                 t);
 
             result = WorkUpTransferHolidayList(
-                allVacationBalances, employeePelrimexWithCalculatedDataWithinInterval, allVacationResults, assignedPositions);
+                allVacationBalances, employeeIdsWithCalculatedDataWithinInterval, allVacationResults, assignedPositions);
             
             return result;
         }
@@ -120,13 +120,13 @@ namespace Calmeria.Service.Ansatt
         /// employee id, since the others' taken vacation is not known yet.
         /// </summary>
         private static GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo> WorkUpTransferHolidayList(
-            Dictionary<int, EmployeeHolidayTransferCargo> vacationBalances, HashSet<int> employeePelrimexCalculated,
+            Dictionary<int, EmployeeHolidayTransferCargo> vacationBalances, HashSet<int> employeeIdsCalculated,
             List<DagligResultatCorrectedResult> vacationResults, List<EmployeeAssignmentCargoMini> assignedPositions)
         {
             var resultsByPosition = vacationResults.GroupBy(x => x.AnsattNr).ToDictionary(x => x.Key, x => x.ToList());
             var transferList = new Dictionary<int, EmployeeHolidayTransferCargo>();
 
-            foreach (var balance in vacationBalances.Values.Where(x => employeePelrimexCalculated.Contains(x.EmployeeId)))
+            foreach (var balance in vacationBalances.Values.Where(x => employeeIdsCalculated.Contains(x.EmployeeId)))
             {
                 var employeeResults = assignedPositions.Where(x => x.EmployeeId == balance.EmployeeId).Select(x => x.PositionId).Distinct()
                     .Where(resultsByPosition.ContainsKey).SelectMany(x => resultsByPosition[x]).ToList();
@@ -149,21 +149,21 @@ namespace Calmeria.Service.Ansatt
             return new GeneriskIdOgCargoListe<int, EmployeeHolidayTransferCargo>(transferList);
         }
 
-        private Dictionary<int, EmployeeHolidayTransferCargo> ListEmployeeVacationBalance(HashSet<int> employeePelrimex, DateTimeInterval holidayTransferInterval, ITransactionHelper t)
+        private Dictionary<int, EmployeeHolidayTransferCargo> ListEmployeeVacationBalance(HashSet<int> employeeIds, DateTimeInterval holidayTransferInterval, ITransactionHelper t)
         {
             IEnumerable<HolidayTransferVacationBalanceCargo> allVacationBalances;
-            // Above 2000 pelrimex the balances are fetched for everyone and filtered in memory, which
-            // keeps the id list out of the database call; at or below 2000 the pelrimex are passed to
+            // Above 2000 ids the balances are fetched for everyone and filtered in memory, which
+            // keeps the id list out of the database call; at or below 2000 the ids are passed to
             // the query directly. Both branches must give the same set of rows.
-            if (employeePelrimex.Count > 2000)
+            if (employeeIds.Count > 2000)
             {
                 allVacationBalances = _ansattSqlDb.ListEmployeeVacationBalance(null, holidayTransferInterval.End, t);
                 allVacationBalances = allVacationBalances
-                    .Where(x => employeePelrimex.Contains(x.EmployeeId));
+                    .Where(x => employeeIds.Contains(x.EmployeeId));
             }
             else
             {
-                allVacationBalances = _ansattSqlDb.ListEmployeeVacationBalance(employeePelrimex, holidayTransferInterval.End, t);
+                allVacationBalances = _ansattSqlDb.ListEmployeeVacationBalance(employeeIds, holidayTransferInterval.End, t);
             }
             
             return CreateHolidayTransferCargoDictionaryWithBestPositionData(allVacationBalances);
@@ -254,30 +254,30 @@ namespace Calmeria.Service.Ansatt
                 .FirstOrDefault();
         }
 
-        private HashSet<int> ListEmployeePelrimexOfEmployeesThatCanBeTransferred(DateTimeInterval transferInterval,
+        private HashSet<int> ListEmployeeIdsOfEmployeesThatCanBeTransferred(DateTimeInterval transferInterval,
             Dictionary<int, EmployeeCargo> employeeMap, List<EmployeeAssignmentCargoMini> assignedPositions)
         {
             var nextYearInterval = GetTransferIntervalForNextYear(transferInterval);
 
-            // The same employee can have several assignments, so pelrimex are de-duplicated before
+            // The same employee can have several assignments, so ids are de-duplicated before
             // checking that the employment period overlaps both this year and the next.
-            var employeePelrimexActive =
+            var employeeIdsActive =
                 assignedPositions
                     .Select(x => x.EmployeeId)
                     .Distinct()
                     .Where(x => EmployeeActiveWithinTransferIntervalAndTheFollowingYear(x, employeeMap,
                         transferInterval, nextYearInterval)).ToList();
             
-            return ListEmployeePelrimexWhoHaveAtLeastOneActivePositionDuringTransferAndTheNextYear(
-                employeePelrimexActive, employeeMap, transferInterval, nextYearInterval);
+            return ListEmployeeIdsWhoHaveAtLeastOneActivePositionDuringTransferAndTheNextYear(
+                employeeIdsActive, employeeMap, transferInterval, nextYearInterval);
         }
 
-        private HashSet<int> ListEmployeePelrimexWhoHaveAtLeastOneActivePositionDuringTransferAndTheNextYear(
-            List<int> employeePelrimexActive, Dictionary<int, EmployeeCargo> employeeMap,
+        private HashSet<int> ListEmployeeIdsWhoHaveAtLeastOneActivePositionDuringTransferAndTheNextYear(
+            List<int> employeeIdsActive, Dictionary<int, EmployeeCargo> employeeMap,
             DateTimeInterval transferInterval,
             DateTimeInterval nextYearInterval)
         {
-            return new HashSet<int>(employeePelrimexActive.Where(x =>
+            return new HashSet<int>(employeeIdsActive.Where(x =>
             {
                 // The indexer throws KeyNotFoundException if the employee is absent from the map,
                 // so the TryGetValue below can never take its false path. Every id here must come
@@ -316,14 +316,14 @@ namespace Calmeria.Service.Ansatt
             }));
         }
 
-        private HashSet<int> ListEmployeePelrimexWhoHaveRequiredDataCalculatedDuringTransferYear(
-            HashSet<int> employeePelrimexTransferrable, DateTimeInterval transferInterval,
+        private HashSet<int> ListEmployeeIdsWhoHaveRequiredDataCalculatedDuringTransferYear(
+            HashSet<int> employeeIdsTransferrable, DateTimeInterval transferInterval,
             Dictionary<int, EmployeeCargo> employeeMap,
             ITransactionHelper t)
         {
 
             var employeePositionMap = ListEmployeesWithPositionsThatAreActiveWithinTransferInterval(
-                employeePelrimexTransferrable, transferInterval,
+                employeeIdsTransferrable, transferInterval,
                 employeeMap);
 
             // Nothing to check, so the registration service is not called and an empty set is
@@ -335,14 +335,14 @@ namespace Calmeria.Service.Ansatt
 
             var registreringService = new RegistreringService();
             
-            List<long> positionPelrimex = employeePositionMap.Values
+            List<long> positionIds = employeePositionMap.Values
                 .SelectMany(x => x)
                 .Select(x => x.PositionId)
                 .Distinct()
                 .ToList();
             
-            var calculatedPositions = registreringService.ListPositionPelrimexWhereAllDatesInIntervalAreCalculated(
-                positionPelrimex, transferInterval.Start, transferInterval.End, t);
+            var calculatedPositions = registreringService.ListPositionIdsWhereAllDatesInIntervalAreCalculated(
+                positionIds, transferInterval.Start, transferInterval.End, t);
 
             // An employee counts as calculated only when every position active in the transfer
             // interval is among the fully calculated positions. Each list here is non-empty, so
@@ -352,11 +352,11 @@ namespace Calmeria.Service.Ansatt
                 .Select(x => x[0].EmployeeId).Distinct().ToHashSet();
         }
 
-        private HashSet<int> ListEmployeePelrimexWithPositionDataCalculatedOnTransferYear(
+        private HashSet<int> ListEmployeeIdsWithPositionDataCalculatedOnTransferYear(
             Dictionary<int, List<EmployeePositionCargo>> employeePositionMapActive, DateTimeInterval transferInterval,
             Dictionary<long, Dictionary<DateTime, AnsattDatoCargo>> ansattDatoMap)
         {
-            var employeePelrimexCalculated = new HashSet<int>();
+            var employeeIdsCalculated = new HashSet<int>();
 
             // The year is taken from the interval start, so a transfer interval that crosses new
             // year uses the 31 December of its first year.
@@ -369,11 +369,11 @@ namespace Calmeria.Service.Ansatt
                 if (employeePositionEntry.Value.All(pos =>
                         IsDataForPositionCalculatedForHolidayTransfer(pos, ansattDatoMap, lastDayOfTransferIntervalYear)))
                 {
-                    employeePelrimexCalculated.Add(employeePositionEntry.Key);
+                    employeeIdsCalculated.Add(employeePositionEntry.Key);
                 }
             }
 
-            return employeePelrimexCalculated;
+            return employeeIdsCalculated;
         }
 
         /// <summary>
@@ -405,11 +405,11 @@ namespace Calmeria.Service.Ansatt
             return false;
         }
 
-        private Dictionary<int, List<EmployeePositionCargo>> ListEmployeesWithPositionsThatAreActiveWithinTransferInterval(HashSet<int> employeePelrimexTransferrable, DateTimeInterval transferInterval, Dictionary<int, EmployeeCargo> employeeMap)
+        private Dictionary<int, List<EmployeePositionCargo>> ListEmployeesWithPositionsThatAreActiveWithinTransferInterval(HashSet<int> employeeIdsTransferrable, DateTimeInterval transferInterval, Dictionary<int, EmployeeCargo> employeeMap)
         {
             var result = new Dictionary<int, List<EmployeePositionCargo>>();
 
-            foreach (var employeeId in employeePelrimexTransferrable)
+            foreach (var employeeId in employeeIdsTransferrable)
             {
                 var employee = employeeMap[employeeId];
                 var positions = employee.AllPositions.Where(x =>

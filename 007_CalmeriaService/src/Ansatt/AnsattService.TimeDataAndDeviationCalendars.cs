@@ -76,7 +76,7 @@ namespace Calmeria.Service.Ansatt
             // batch when this method owns the transaction, so no partial deletion is committed.
             try
             {
-                // Only the keys are used as position pelrimex. The string values in the list are
+                // Only the keys are used as position ids. The string values in the list are
                 // ignored.
                 foreach (KeyValuePair<long, string> kv in ansattListe)
                 {

@@ -31,11 +31,11 @@ namespace Calmeria.Service.Ansatt
 		/// Birthdays and the other queries default to a 30-day window. Work anniversaries have no
 		/// default, so their callers must always give withinDays.
 		/// </summary>
-		public List<BirthdayMilestoneCargo> GetEmployeeBirthdays(List<int> employeePelrimex, int withinDays = 30)
+		public List<BirthdayMilestoneCargo> GetEmployeeBirthdays(List<int> employeeIds, int withinDays = 30)
 		{
 			// Passing null as the transaction makes TransactionWrapper open a new one for this
 			// call.
-			return GetEmployeeBirthdays(employeePelrimex, withinDays, null);
+			return GetEmployeeBirthdays(employeeIds, withinDays, null);
 		}
 
 		/// <summary>
@@ -43,56 +43,56 @@ namespace Calmeria.Service.Ansatt
 		/// existing transaction.
 		/// </summary>
 		[Log]
-		internal List<BirthdayMilestoneCargo> GetEmployeeBirthdays(List<int> employeePelrimex, int withinDays, ITransactionHelper transaction)
+		internal List<BirthdayMilestoneCargo> GetEmployeeBirthdays(List<int> employeeIds, int withinDays, ITransactionHelper transaction)
 		{
 			return DataHelper.TransactionWrapper(transaction, t =>
 			{
-				var birthdays = _milestonesDb.GetEmployeeBirthdays(employeePelrimex, withinDays, t);
+				var birthdays = _milestonesDb.GetEmployeeBirthdays(employeeIds, withinDays, t);
 				return birthdays;
 			});
 		}
 
-		public List<WorkAnniversaryMilestoneCargo> GetEmployeeWorkAnniversaries(List<int> employeePelrimex, int withinDays)
+		public List<WorkAnniversaryMilestoneCargo> GetEmployeeWorkAnniversaries(List<int> employeeIds, int withinDays)
 		{
-			return GetEmployeeWorkAnniversaries(employeePelrimex, withinDays, null);
+			return GetEmployeeWorkAnniversaries(employeeIds, withinDays, null);
 		}
 
 		[Log]
-		internal List<WorkAnniversaryMilestoneCargo> GetEmployeeWorkAnniversaries(List<int> employeePelrimex, int withinDays, ITransactionHelper t)
+		internal List<WorkAnniversaryMilestoneCargo> GetEmployeeWorkAnniversaries(List<int> employeeIds, int withinDays, ITransactionHelper t)
 		{
 			return DataHelper.TransactionWrapper(t, a =>
 			{
-				var milestones = _milestonesDb.GetEmployeeWorkAnniversaries(employeePelrimex, withinDays, a);
+				var milestones = _milestonesDb.GetEmployeeWorkAnniversaries(employeeIds, withinDays, a);
 				return milestones;
 			});
 		}
 
-		public List<NewHireMilestoneCargo> GetNewHires(List<int> employeePelrimex, int withinDays = 30)
+		public List<NewHireMilestoneCargo> GetNewHires(List<int> employeeIds, int withinDays = 30)
 		{
-			return GetNewHires(employeePelrimex, withinDays, null);
+			return GetNewHires(employeeIds, withinDays, null);
 		}
 
 		[Log]
-		internal List<NewHireMilestoneCargo> GetNewHires(List<int> employeePelrimex, int withinDays, ITransactionHelper t)
+		internal List<NewHireMilestoneCargo> GetNewHires(List<int> employeeIds, int withinDays, ITransactionHelper t)
 		{
 			return DataHelper.TransactionWrapper(t, a =>
 			{
-				var milestones = _milestonesDb.GetNewHires(employeePelrimex, withinDays, a);
+				var milestones = _milestonesDb.GetNewHires(employeeIds, withinDays, a);
 				return milestones;
 			});
 		}
 
-		public List<UserResignationMilestoneCargo> GetResignations(List<int> employeePelrimex, int withinDays = 30)
+		public List<UserResignationMilestoneCargo> GetResignations(List<int> employeeIds, int withinDays = 30)
 		{
-			return GetResignations(employeePelrimex, withinDays, null);
+			return GetResignations(employeeIds, withinDays, null);
 		}
 
 		[Log]
-		internal List<UserResignationMilestoneCargo> GetResignations(List<int> employeePelrimex, int withinDays, ITransactionHelper transaction)
+		internal List<UserResignationMilestoneCargo> GetResignations(List<int> employeeIds, int withinDays, ITransactionHelper transaction)
 		{
 			return DataHelper.TransactionWrapper(transaction, t =>
 			{
-				var milestones = _milestonesDb.GetResignations(employeePelrimex, withinDays, t);
+				var milestones = _milestonesDb.GetResignations(employeeIds, withinDays, t);
 				return milestones;
 			});
 		}

@@ -28,7 +28,7 @@ namespace Calmeria.Service.Ansatt
 			{
 				employee = _service.GetEmployeeByPositionId(positionId, _transaction, false);
 				// Every position of the employee is cached together. Dictionary.Add throws if a
-				// position id is already a key, so AllPositions must hold no duplicate pelrimex.
+				// position id is already a key, so AllPositions must hold no duplicate ids.
 				foreach (var position in employee.AllPositions)
 				{
 					_cache.Add(position.PositionId, employee);

@@ -96,53 +96,53 @@ namespace Calmeria.Service.Ansatt
             // FirstOrDefault on an empty dictionary gives a default KeyValuePair, so a miss
             // returns a null cargo rather than throwing. GetEmployee and GetEmployeeByPositionId
             // turn that null into DataNotFoundException.
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(new List<long> { positionId }, null,
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(new List<long> { positionId }, null,
                 includeDeletedPositions, includeResignedPosition: false, transaction).FirstOrDefault().Value;
         }
 
         public EmployeeCargo GetEmployeeCargoWithPositionsFromEmployeeId(int employeeId, bool includeDeletedPositions)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, new List<int> { employeeId },
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, new List<int> { employeeId },
                 includeDeletedPositions, includeResignedPosition: false, transaction: null).FirstOrDefault().Value;
         }
 
         internal EmployeeCargo GetEmployeeCargoWithPositionsFromEmployeeId(int employeeId, bool includeDeletedPositions, ITransactionHelper transaction)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, new List<int> { employeeId },
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, new List<int> { employeeId },
                 includeDeletedPositions, includeResignedPosition: false, transaction).FirstOrDefault().Value;
         }
 
-        internal Dictionary<int, EmployeeCargo> GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(List<long> positionIdList, List<int> employeeIdList, ITransactionHelper transaction)
+        internal Dictionary<int, EmployeeCargo> GetEmployeeCargosWithPositionsFromListOfPositionIds(List<long> positionIdList, List<int> employeeIdList, ITransactionHelper transaction)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionIdList, employeeIdList,
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIdList, employeeIdList,
                 includeDeletedPositions: false, includeResignedPosition: false, transaction);
         }
 
 
-        public Dictionary<int, EmployeeCargo> ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(List<int> employeeIdList)
+        public Dictionary<int, EmployeeCargo> ListEmployeeCargosWithPositionsFromListOfEmployeeIds(List<int> employeeIdList)
         {
-            return ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(employeeIdList, null);
+            return ListEmployeeCargosWithPositionsFromListOfEmployeeIds(employeeIdList, null);
         }
 
-        internal Dictionary<int, EmployeeCargo> ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(List<int> employeeIdList, ITransactionHelper transaction)
+        internal Dictionary<int, EmployeeCargo> ListEmployeeCargosWithPositionsFromListOfEmployeeIds(List<int> employeeIdList, ITransactionHelper transaction)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, employeeIdList,
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, employeeIdList,
                 includeDeletedPositions: false, includeResignedPosition: false, transaction: transaction);
         }
 
-        public Dictionary<int, EmployeeCargo> GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(List<long> positionIdList, bool includeDeletedPositions = false, bool includeResignedPositions = false)
+        public Dictionary<int, EmployeeCargo> GetEmployeeCargosWithPositionsFromListOfPositionIds(List<long> positionIdList, bool includeDeletedPositions = false, bool includeResignedPositions = false)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionIdList, null, includeDeletedPositions, includeResignedPositions, null);
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIdList, null, includeDeletedPositions, includeResignedPositions, null);
         }
 
         public Dictionary<int, EmployeeCargo> ListAllEmployeeCargosWithPositions()
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, null, false, false, null);
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, null, false, false, null);
         }
 
         internal Dictionary<int, EmployeeCargo> ListAllEmployeeCargosWithPositions(ITransactionHelper transaction)
         {
-            return GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(null, null, false, false, transaction);
+            return GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(null, null, false, false, transaction);
         }
 
         /// <summary>
@@ -150,14 +150,14 @@ namespace Calmeria.Service.Ansatt
         /// as ListAllEmployeeCargosWithPositions relies on. The result is keyed by int and holds
         /// each employee with their positions.
         /// </summary>
-        internal Dictionary<int, EmployeeCargo> GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(List<long> positionIdList, List<int> employeeIdList, bool includeDeletedPositions, bool includeResignedPosition, ITransactionHelper transaction)
+        internal Dictionary<int, EmployeeCargo> GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(List<long> positionIdList, List<int> employeeIdList, bool includeDeletedPositions, bool includeResignedPosition, ITransactionHelper transaction)
         {
             Log.TraceEntry(positionIdList, employeeIdList, includeDeletedPositions, includeResignedPosition, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var retVal = _db.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionIdList, employeeIdList, includeDeletedPositions, includeResignedPosition, t);
+                var retVal = _db.GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIdList, employeeIdList, includeDeletedPositions, includeResignedPosition, t);
 
                 Log.TraceExit(retVal);
                 return retVal;
@@ -196,10 +196,10 @@ namespace Calmeria.Service.Ansatt
                 if(positionIdList?.Count > 1000)
                 {
                     // Passing null loads every position for every key in one query, without
-                    // deleted positions. Only then is the result filtered to the requested pelrimex.
+                    // deleted positions. Only then is the result filtered to the requested ids.
                     var wholeRetVal = _db.ListPositionsWithEmploymentDatesInList(null, t, false);
 
-                    // The HashSet makes each lookup constant time. With 36000 pelrimex, a List.Contains
+                    // The HashSet makes each lookup constant time. With 36000 ids, a List.Contains
                     // would scan up to 36000 entries for each row.
                     var positionHash = new HashSet<long>(positionIdList);
                     foreach (var item in wholeRetVal)
@@ -387,18 +387,18 @@ namespace Calmeria.Service.Ansatt
                     t.FinalizeTransaction();
             }
         }
-        public Dictionary<long, long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionPelrimex)
+        public Dictionary<long, long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionIds)
         {
-            return MapEmployeePositionIdToExternalEmployeeId(positionPelrimex, null);
+            return MapEmployeePositionIdToExternalEmployeeId(positionIds, null);
         }
-        internal Dictionary<long, long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionPelrimex, ITransactionHelper transaction)
+        internal Dictionary<long, long> MapEmployeePositionIdToExternalEmployeeId(List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var retVal = _db.MapEmployeePositionIdToExternalEmployeeId(positionPelrimex, t);
+                var retVal = _db.MapEmployeePositionIdToExternalEmployeeId(positionIds, t);
                 Log.TraceExit(retVal);
                 return retVal;
             }
@@ -416,19 +416,19 @@ namespace Calmeria.Service.Ansatt
             }
         }
 
-        public IEnumerable<long> ListAllPositionsForExternalEmployeePelrimex(IEnumerable<long> externalEmployeePelrimex)
+        public IEnumerable<long> ListAllPositionsForExternalEmployeeIds(IEnumerable<long> externalEmployeeIds)
         {
-            return ListAllPositionsForExternalEmployeePelrimex(externalEmployeePelrimex, null);
+            return ListAllPositionsForExternalEmployeeIds(externalEmployeeIds, null);
         }
 
-        internal IEnumerable<long> ListAllPositionsForExternalEmployeePelrimex(IEnumerable<long> externalEmployeePelrimex, ITransactionHelper transaction)
+        internal IEnumerable<long> ListAllPositionsForExternalEmployeeIds(IEnumerable<long> externalEmployeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(externalEmployeePelrimex, transaction);
+            Log.TraceEntry(externalEmployeeIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var retVal = _db.ListAllPositionsForExternalEmployeePelrimex(externalEmployeePelrimex, t);
+                var retVal = _db.ListAllPositionsForExternalEmployeeIds(externalEmployeeIds, t);
 
                 Log.TraceExit(retVal);
                 return retVal;

@@ -32,7 +32,7 @@ namespace Calmeria.Service.Ansatt;
 
 public partial class EmployeeService : AbstractService
     {
-        internal List<EmployeePositionCargo> ListPositionsByPositionPelrimexOrAll
+        internal List<EmployeePositionCargo> ListPositionsByPositionIdsOrAll
             (List<long> positionIdList, ITransactionHelper transaction, bool includeDeleted = false)
         {
             Log.TraceEntry(positionIdList, transaction, includeDeleted);
@@ -43,14 +43,14 @@ public partial class EmployeeService : AbstractService
             {
                 var res = new List<EmployeePositionCargo>();
 
-                // For lists over 10000 pelrimex, all positions are fetched and filtered in memory
-                // instead of passing the pelrimex to the database. The HashSet keeps each lookup
+                // For lists over 10000 ids, all positions are fetched and filtered in memory
+                // instead of passing the ids to the database. The HashSet keeps each lookup
                 // constant, so filtering costs one pass over the result. The filter matches on
                 // PositionId only, which may differ from how the database applies includeDeleted
-                // or duplicate pelrimex.
+                // or duplicate ids.
                 if (positionIdList?.Count > 10000)
                 {
-                    var result = _db.ListPositionsByPositionPelrimexOrAll(null, t, includeDeleted);
+                    var result = _db.ListPositionsByPositionIdsOrAll(null, t, includeDeleted);
                     var idMap = new HashSet<long>(positionIdList);
 
                     res = result.Where(x => idMap.Contains(x.PositionId)).ToList();
@@ -59,7 +59,7 @@ public partial class EmployeeService : AbstractService
                 {
                     // A null list also takes this branch, because null?.Count > 10000 is false;
                     // the database call then receives null, as the method name suggests for "all".
-                    res = _db.ListPositionsByPositionPelrimexOrAll(positionIdList, t, includeDeleted);
+                    res = _db.ListPositionsByPositionIdsOrAll(positionIdList, t, includeDeleted);
                 }
 
                 Log.TraceExit(res);
@@ -158,25 +158,25 @@ public partial class EmployeeService : AbstractService
         }
 
         /// <summary>
-        /// Returns pairs for the given position pelrimex and default job status.
+        /// Returns pairs for the given position ids and default job status.
         /// </summary>
-        public List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionPelrimex(List<long> positionPelrimex, AnsattFastJobbStatusEnum defaultJob)
+        public List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionIds(List<long> positionIds, AnsattFastJobbStatusEnum defaultJob)
         {
-            return ListDefaultJobsForPositionPelrimex(positionPelrimex, defaultJob, null);
+            return ListDefaultJobsForPositionIds(positionIds, defaultJob, null);
         }
 
         /// <summary>
         /// See ancestor method.
         /// </summary>
-        internal List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionPelrimex(List<long> positionPelrimex, AnsattFastJobbStatusEnum defaultJob, ITransactionHelper transaction)
+        internal List<KeyValuePair<long, AnsattFastJobbStatusEnum>> ListDefaultJobsForPositionIds(List<long> positionIds, AnsattFastJobbStatusEnum defaultJob, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, defaultJob, transaction);
+            Log.TraceEntry(positionIds, defaultJob, transaction);
 
             var t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var res = _db.ListDefaultJobsForPositionPelrimex(positionPelrimex, defaultJob, t);
+                var res = _db.ListDefaultJobsForPositionIds(positionIds, defaultJob, t);
                 Log.TraceExit(res);
                 return res;
             }

@@ -116,7 +116,7 @@ namespace Calmeria.Service.Ansatt
         /// <param name="endDate">The end date of the new position</param>
         /// <param name="description">Free text description of the new position</param>
         /// <param name="isPrimaryPosition">Whether or not the position should be primary</param>
-        /// <param name="correlationId">If the given pension scheme enables correlation pelrimex, all employment with this id are affected. If empty, only this position is affected.</param>
+        /// <param name="correlationId">If the given pension scheme enables correlation ids, all employment with this id are affected. If empty, only this position is affected.</param>
         /// <param name="managerId">The manager to be set on the new position</param>
         /// <param name="validateOnly">Whether or not to run all checks without actually changing any data</param>
         /// <param name="explicitPositionId">If supplied, the new position is created with this id instead of being given one by the sql function</param>

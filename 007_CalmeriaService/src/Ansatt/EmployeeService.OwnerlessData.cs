@@ -120,9 +120,9 @@ namespace Calmeria.Service.Ansatt
         /// </summary>
         /// <param name="epsh">The already introduced snapshot containing all positions (before and after states). Also contains the list of actions to perform.</param>
         /// <param name="transaction">Encompassing transaction.</param>
-        /// <param name="deletedPositionPelrimex">List of position pelrimex that should be deleted.</param>
+        /// <param name="deletedPositionIds">List of position ids that should be deleted.</param>
         /// <exception cref="WinTidApplicationException">Thrown when the inputed position change is illegal or when an unknown action is inputed.</exception>
-        private void UpdatePositionSnapshot(EmployeePositionSnapshotHelper epsh, ITransactionHelper transaction, HashSet<long> deletedPositionPelrimex)
+        private void UpdatePositionSnapshot(EmployeePositionSnapshotHelper epsh, ITransactionHelper transaction, HashSet<long> deletedPositionIds)
         {
             Log.TraceEntry(epsh, transaction);
             // The snapshot is validated as a whole before any action runs, so an illegal change
@@ -151,10 +151,10 @@ namespace Calmeria.Service.Ansatt
                         TryMoveDataAction(transaction, action);
                         break;
                     case "MarkPositionDeleted":
-                        // Positions are only marked deleted here. Their pelrimex are collected in
-                        // deletedPositionPelrimex so the caller can act on them after all actions have
+                        // Positions are only marked deleted here. Their ids are collected in
+                        // deletedPositionIds so the caller can act on them after all actions have
                         // run.
-                        MarkPositionDeletedAction(transaction, action, deletedPositionPelrimex);
+                        MarkPositionDeletedAction(transaction, action, deletedPositionIds);
                         break;
                     case "UpdateInResultOnPosition":
                         UpdateInResultsOnPositionAction((UpdateInResultOnPosition)action, transaction, epsh.CopyInResultsFromAllChains);
@@ -176,7 +176,7 @@ namespace Calmeria.Service.Ansatt
             Log.TraceExit();
         }
 
-        private void MarkPositionDeletedAction(ITransactionHelper transaction, PositionChangeAction action, HashSet<long> deletedPositionPelrimex)
+        private void MarkPositionDeletedAction(ITransactionHelper transaction, PositionChangeAction action, HashSet<long> deletedPositionIds)
         {
             var markPositionDeleted = (MarkPositionDeleted)action;
             var positionId = GetPositionIdByExternalEmployeeIdAndExternalPositionId(markPositionDeleted.ExternalEmployeeId,
@@ -188,7 +188,7 @@ namespace Calmeria.Service.Ansatt
             if (positionId != null)
             {
                 MarkPositionDeleted((long)positionId, transaction);
-                deletedPositionPelrimex.Add((long)positionId);
+                deletedPositionIds.Add((long)positionId);
             }
         }
 
@@ -513,47 +513,47 @@ namespace Calmeria.Service.Ansatt
         }
 
         /// <summary>
-        /// Lists external employee pelrimex and names for all managers.
+        /// Lists external employee ids and names for all managers.
         /// </summary>
-        public List<KeyValuePair<long, string>> ListManagersExternalEmployeePelrimexAndNames()
+        public List<KeyValuePair<long, string>> ListManagersExternalEmployeeIdsAndNames()
         {
-            return ListManagersExternalEmployeePelrimexAndNames(null);
+            return ListManagersExternalEmployeeIdsAndNames(null);
         }
 
         /// <summary>
-        /// Lists external employee pelrimex and names for all managers.
+        /// Lists external employee ids and names for all managers.
         /// </summary>
-        internal List<KeyValuePair<long, string>> ListManagersExternalEmployeePelrimexAndNames(ITransactionHelper transaction)
+        internal List<KeyValuePair<long, string>> ListManagersExternalEmployeeIdsAndNames(ITransactionHelper transaction)
         {
             Log.TraceEntry(transaction);
             var returnList = new List<KeyValuePair<long, string>>();
-            DataHelper.TransactionWrapper(transaction, t => returnList = _db.ListManagersExternalEmployeePelrimexAndNames(t));
+            DataHelper.TransactionWrapper(transaction, t => returnList = _db.ListManagersExternalEmployeeIdsAndNames(t));
             Log.TraceExit(returnList);
             return returnList;
         }
 
-        public Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionPelrimex)
+        public Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionIds)
         {
-            return GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(positionPelrimex, null);
+            return GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(positionIds, null);
         }
 
         /// <summary>
         /// Gets all employee positions and the employee cargo connected see 
         /// to it for each position id provided.
         /// </summary>
-        /// <param name="positionPelrimex">A list of position pelrimex.</param>
+        /// <param name="positionIds">A list of position ids.</param>
         /// <param name="transaction">The transaction wrapper object.</param>
-        /// <returns>Returns a dictionary of position pelrimex and employee cargo objects.</returns>
-        internal Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionPelrimex, ITransactionHelper transaction)
+        /// <returns>Returns a dictionary of position ids and employee cargo objects.</returns>
+        internal Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionIds, ITransactionHelper transaction)
         {
             var t = DataHelper.GetTransactionObject(transaction);
 
             var returnDict = new Dictionary<long, EmployeeCargo>();
             try {
                 // Empty input skips the database call and returns an empty map. The call includes
-                // all of each employee's positions, so the result can hold position pelrimex beyond
+                // all of each employee's positions, so the result can hold position ids beyond
                 // those requested.
-                var employeeCargos = (positionPelrimex.Count > 0 ? GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, true, false, t) : new Dictionary<int, EmployeeCargo>()).Values;
+                var employeeCargos = (positionIds.Count > 0 ? GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIds.ToList(), null, true, false, t) : new Dictionary<int, EmployeeCargo>()).Values;
                 foreach (var employeeCargo in employeeCargos)
                 {
                     foreach (var positionCargo in employeeCargo.AllPositions)

@@ -208,34 +208,34 @@ namespace Calmeria.Service.Ansatt
         }
         
         /// <summary>
-        /// Gets a list of all employee position pelrimex, including all
+        /// Gets a list of all employee position ids, including all
         /// positions for all employees.
         /// </summary>
         /// <returns>
         /// A list of all employee positions.
         /// </returns>
-        public List<long> GetAllEmployeePositionPelrimex()
+        public List<long> GetAllEmployeePositionIds()
         {
-            return GetAllEmployeePositionPelrimex(null);
+            return GetAllEmployeePositionIds(null);
         }
         
-        internal List<long> GetAllEmployeePositionPelrimex(ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIds(ITransactionHelper transaction)
         {
             // Null department and company lists and registration method 0 are passed as "no
             // filter", so the result covers positions for all employees.
-            return GetAllEmployeePositionPelrimex(null, null, 0, transaction);
+            return GetAllEmployeePositionIds(null, null, 0, transaction);
         }
 
-        internal List<long> GetAllEmployeePositionPelrimex(RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIds(RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
         {
-            return GetAllEmployeePositionPelrimex(null, null, registrationMethod, transaction);
+            return GetAllEmployeePositionIds(null, null, registrationMethod, transaction);
         }
 
         /// <summary>
         /// This is the shared overload behind the department, company and registration-method
         /// variants. Each variant passes null for a filter it does not use.
         /// </summary>
-        internal List<long> GetAllEmployeePositionPelrimex(List<int> departmentIdList, List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIds(List<int> departmentIdList, List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
         {
             Log.TraceEntry(departmentIdList, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
@@ -243,7 +243,7 @@ namespace Calmeria.Service.Ansatt
             List<long> result;
             try
             {
-                result = _db.GetAllEmployeePositionPelrimex(departmentIdList, companyIdList, registrationMethod, t);
+                result = _db.GetAllEmployeePositionIds(departmentIdList, companyIdList, registrationMethod, t);
             }
             catch
             {
@@ -258,39 +258,39 @@ namespace Calmeria.Service.Ansatt
             }
 
             // The result is logged and returned after the finally block has run, so an owned
-            // transaction is already finalized by the time the pelrimex are returned.
+            // transaction is already finalized by the time the ids are returned.
             Log.TraceExit(result);
             return result;
         }
 
-        public List<long> GetAllEmployeePositionPelrimexInDepartments(List<int> departmentIdList)
+        public List<long> GetAllEmployeePositionIdsInDepartments(List<int> departmentIdList)
         {
-            return GetAllEmployeePositionPelrimexInDepartments(departmentIdList, null);
+            return GetAllEmployeePositionIdsInDepartments(departmentIdList, null);
         }
 
-        internal List<long> GetAllEmployeePositionPelrimexInDepartments(List<int> departmentIdList, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIdsInDepartments(List<int> departmentIdList, ITransactionHelper transaction)
         {
-            return GetAllEmployeePositionPelrimex(departmentIdList, null, 0, transaction);
+            return GetAllEmployeePositionIds(departmentIdList, null, 0, transaction);
         }
 
-        internal List<long> GetAllEmployeePositionPelrimexInDepartments(List<int> departmentIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIdsInDepartments(List<int> departmentIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
         {
-            return GetAllEmployeePositionPelrimex(departmentIdList, null, registrationMethod, transaction);
+            return GetAllEmployeePositionIds(departmentIdList, null, registrationMethod, transaction);
         }
 
-        public List<long> GetAllEmployeePositionPelrimexInCompanies(List<int> companyIdList)
+        public List<long> GetAllEmployeePositionIdsInCompanies(List<int> companyIdList)
         {
-            return GetAllEmployeePositionPelrimexInCompanies(companyIdList, null);
+            return GetAllEmployeePositionIdsInCompanies(companyIdList, null);
         }
 
-        internal List<long> GetAllEmployeePositionPelrimexInCompanies(List<int> companyIdList, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIdsInCompanies(List<int> companyIdList, ITransactionHelper transaction)
         {
-            return GetAllEmployeePositionPelrimex(null, companyIdList, 0, transaction);
+            return GetAllEmployeePositionIds(null, companyIdList, 0, transaction);
         }
 
-        internal List<long> GetAllEmployeePositionPelrimexInCompanies(List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
+        internal List<long> GetAllEmployeePositionIdsInCompanies(List<int> companyIdList, RegistrationMethodEnum registrationMethod, ITransactionHelper transaction)
         {
-            return GetAllEmployeePositionPelrimex(null, companyIdList, registrationMethod, transaction);
+            return GetAllEmployeePositionIds(null, companyIdList, registrationMethod, transaction);
         }
 
         /// <summary>
@@ -856,11 +856,11 @@ namespace Calmeria.Service.Ansatt
             }
         }
 
-        public List<EmployeePositionCargo> ListPositionsByPositionPelrimexOrAll(List<long> positionIdList, bool includeDeleted = false)
+        public List<EmployeePositionCargo> ListPositionsByPositionIdsOrAll(List<long> positionIdList, bool includeDeleted = false)
         {
             // The list is passed on unchanged with no transaction; whether a null list means "all"
             // depends on the overload it calls.
-            return ListPositionsByPositionPelrimexOrAll(positionIdList, null, includeDeleted);
+            return ListPositionsByPositionIdsOrAll(positionIdList, null, includeDeleted);
         }
     }
 }

@@ -501,7 +501,7 @@ namespace Calmeria.Service.Ansatt
 
                 var employeeId = (int?)null;
 
-                // Keys are stringified employee PelriMex. Each value is a comma-separated list of
+                // Keys are stringified employee IDs. Each value is a comma-separated list of
                 // emails or user names that the duplicate check splits and compares.
                 var parsedEmailsAndUsers = _db.ListEmployeesWithSimilarEmail(email, transactionObject).ToDictionary(x => x.Key.ToString(), x => x.Value);
 
@@ -883,9 +883,9 @@ namespace Calmeria.Service.Ansatt
             new AnsattTilordningService().AddOrUpdatePositionDeviationCalendarsInBatches(new List<AnsattAvvikKalenderCargo> { deviationCalendar }, transaction);
         }
 
-        public List<int> GetEmployeePelrimexFromPositionPelrimex(List<long> positions)
+        public List<int> GetEmployeeIdsFromPositionIds(List<long> positions)
         {
-            return GetEmployeePelrimexFromPositionPelrimex(positions, null);
+            return GetEmployeeIdsFromPositionIds(positions, null);
         }
 
 

@@ -280,8 +280,8 @@ namespace Calmeria.Service.Ansatt
 				var personService = new PersonService();
 				var personFromDb = personService.GetPersonNew(position.EmployeeId, t);
 				var positions = personService.LoadMissingPositionsInListFromDb(personFromDb, new List<EmployeePositionCargoWithRelations>() { position }, null, t);
-				var unassignedPositionsPelrimex = _assignmentsService.GetUnassignedPositionsForEmployee(personFromDb.Employee, userId, t);
-				var eph = new EmployeePositionHelper(personFromDb.Employee, position, userId, shrinkOption, unassignedPositionsPelrimex);
+				var unassignedPositionsIds = _assignmentsService.GetUnassignedPositionsForEmployee(personFromDb.Employee, userId, t);
+				var eph = new EmployeePositionHelper(personFromDb.Employee, position, userId, shrinkOption, unassignedPositionsIds);
 
 				ValidatePositionByEmployeePositionHelper(eph);
 
@@ -505,7 +505,7 @@ namespace Calmeria.Service.Ansatt
 			var ansattTilordningService = new AnsattTilordningService();
 			var tilleggService = new TilleggService();
 			var resultatKorreksjonsService = new ResultatKorreksjonsService();
-			// Each call uses the same old/new pelrimex, start date and direction. The period time data
+			// Each call uses the same old/new ids, start date and direction. The period time data
 			// on the old position is deleted only at the end, after every mover has read from it.
 			avvikService.EndAndMoveSickLeaveToNewPosition(oldPositionId, newPositionId, newPositionStartDate, moveFromStart, transaction);
 			fravaersPlanService.EndAndMovePlannedAbsenceToNewPosition(oldPositionId, newPositionId, newPositionStartDate, moveFromStart, transaction);

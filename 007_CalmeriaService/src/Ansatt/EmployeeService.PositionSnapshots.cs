@@ -21,7 +21,7 @@ namespace Calmeria.Service.Ansatt
 {
     public partial class EmployeeService : AbstractService
     {
-        internal List<int> GetEmployeePelrimexFromPositionPelrimex(List<long> positions, ITransactionHelper transaction)
+        internal List<int> GetEmployeeIdsFromPositionIds(List<long> positions, ITransactionHelper transaction)
         {
             Log.TraceEntry(new { positions, transaction });
             // When no transaction is passed, this method owns a new one; it aborts it on failure
@@ -31,7 +31,7 @@ namespace Calmeria.Service.Ansatt
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var result = _db.GetEmployeePelrimexFromPositionPelrimex(positions, t);
+                var result = _db.GetEmployeeIdsFromPositionIds(positions, t);
 
                 Log.TraceExit(result);
                 return result;
@@ -55,9 +55,9 @@ namespace Calmeria.Service.Ansatt
             }
         }
 
-        public int GetEmployeePelrimexFromUserName(string userName)
+        public int GetEmployeeIdsFromUserName(string userName)
         {
-            return this.GetEmployeePelrimexFromUserName(userName, null);
+            return this.GetEmployeeIdsFromUserName(userName, null);
         }
 
 
@@ -68,14 +68,14 @@ namespace Calmeria.Service.Ansatt
         /// <param name="transaction">The transaction helper to abort transaction if exception is thrown.</param>
         /// <returns></returns>
         [Log]
-        internal int GetEmployeePelrimexFromUserName(string userName, ITransactionHelper transaction)
+        internal int GetEmployeeIdsFromUserName(string userName, ITransactionHelper transaction)
         {
             return _db.GetEmployeeIdFromUserName(userName, transaction);
         }
 
 
         /// <summary>
-        /// Gets the position pelrimex for all positions that are active on a given date. Also returned are positions for employees without positions.
+        /// Gets the position ids for all positions that are active on a given date. Also returned are positions for employees without positions.
         /// </summary>
         /// <param name="activeDate">The active date.</param>
         /// <returns></returns>
@@ -84,7 +84,7 @@ namespace Calmeria.Service.Ansatt
             return ListPositionsThatAreActiveOnGivenDate(activeDate, null);
         }
         /// <summary>
-        /// Gets the position pelrimex for all positions that are active on a given date. Also returned are positions for employees without positions.
+        /// Gets the position ids for all positions that are active on a given date. Also returned are positions for employees without positions.
         /// </summary>
         /// <param name="activeDate">The active date.</param>
         /// <param name="transaction">The transaction helper to abort transaction if exception is thrown.</param>
@@ -281,8 +281,8 @@ namespace Calmeria.Service.Ansatt
             EmployeePositionImportTypeEnum importType,
             List<string> log)
         {
-            HashSet<long> deletedPositionPelrimex;
-            return SaveEmployeePositionSnapshot(employee, newAndUpdatedPositions, lastChangedBy, importType, null, log, out deletedPositionPelrimex);
+            HashSet<long> deletedPositionIds;
+            return SaveEmployeePositionSnapshot(employee, newAndUpdatedPositions, lastChangedBy, importType, null, log, out deletedPositionIds);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Calmeria.Service.Ansatt
         /// <param name="importType">How have you generated the input. I.e. what sources of your datasource should we believe if the input is contradictory to reality?</param>
         /// <param name="transaction">The transaction to abort transaction if exception is thrown.</param>
         /// <param name="log">The log.</param>
-        /// <param name="deletedPositionPelrimex">The deleted position pelrimex.</param>
+        /// <param name="deletedPositionIds">The deleted position ids.</param>
         /// <param name="stretchPositionDatesWithEmployeeDates">If you do not specify the StartDate and EndDate of the position, then tell this submethod to make position duration set to the start and/or end of the employee.</param>
         /// <param name="originalEmployee">(Optional) You can give back the EmployeeCargo that you read from the server if you are doing that anyways, as we otherwise need to re-read the data.</param>
         /// <returns>
@@ -307,13 +307,13 @@ namespace Calmeria.Service.Ansatt
             EmployeePositionImportTypeEnum importType,
             ITransactionHelper transaction, 
             List<string> log, 
-            out HashSet<long> deletedPositionPelrimex,
+            out HashSet<long> deletedPositionIds,
             bool stretchPositionDatesWithEmployeeDates = false,
             EmployeeCargo originalEmployee = null)
         {
             Log.TraceEntry(newOrUpdatedEmployee, lastChangedBy, transaction, importType);
 
-            deletedPositionPelrimex = new HashSet<long>();
+            deletedPositionIds = new HashSet<long>();
 
 
 
@@ -354,7 +354,7 @@ namespace Calmeria.Service.Ansatt
                 ValidateLegalChangeAndThrowExceptionIfNot(epsh);
 
                 // This query is deferred, so it is evaluated after the save loop, once new
-                // positions have their pelrimex assigned.
+                // positions have their ids assigned.
                 var newPositions = epsh.Positions.Where(x => x.IsNew);
                 foreach (var position in epsh.Positions)
                 {
@@ -367,10 +367,10 @@ namespace Calmeria.Service.Ansatt
                         position.PositionId = currentPositionId; //position.PositionId inneholder current position id
                     }
                     // Deleted positions are collected by id so UpdatePositionSnapshot can act on
-                    // them; -1 pelrimex are skipped because they have no row.
+                    // them; -1 ids are skipped because they have no row.
                     if (position.IsDeleted && currentPositionId != -1)
                     {
-                        deletedPositionPelrimex.Add(currentPositionId);
+                        deletedPositionIds.Add(currentPositionId);
                     }
 
                 }
@@ -381,7 +381,7 @@ namespace Calmeria.Service.Ansatt
                 {
                     if (position.PositionId != -1)
                     {
-                        deletedPositionPelrimex.Add(position.PositionId);
+                        deletedPositionIds.Add(position.PositionId);
                     }
                 }
 
@@ -391,7 +391,7 @@ namespace Calmeria.Service.Ansatt
                     epsh.Actions.Add(new UpdateInResultOnPosition(position.PositionId, ""));
                 }
 
-                this.UpdatePositionSnapshot(epsh, t, deletedPositionPelrimex);
+                this.UpdatePositionSnapshot(epsh, t, deletedPositionIds);
 
                 Log.TraceExit(employeeId);
                 return employeeId;

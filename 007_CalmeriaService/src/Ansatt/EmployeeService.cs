@@ -79,20 +79,20 @@ namespace Calmeria.Service.Ansatt
 			_menuService = menuService;
 		}
 
-		public IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeePelrimex)
+		public IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeeIds)
 		{
-			return this.ListEmployeeMiniCargos(employeePelrimex, null);
+			return this.ListEmployeeMiniCargos(employeeIds, null);
 		}
 
 		/// <summary>
 		/// An empty id list returns an empty sequence without touching the database or opening a
 		/// transaction.
 		/// </summary>
-		internal IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeePelrimex, ITransactionHelper transaction)
+		internal IEnumerable<EmployeeMini> ListEmployeeMiniCargos(IEnumerable<int> employeeIds, ITransactionHelper transaction)
 		{
-			// The pelrimex are materialised once so the sequence is not enumerated again for logging,
+			// The ids are materialised once so the sequence is not enumerated again for logging,
 			// the Any check and the query.
-			var employeeIdArray = employeePelrimex.ToArray();
+			var employeeIdArray = employeeIds.ToArray();
 			Log.TraceEntry(employeeIdArray, transaction);
 			var employees = Enumerable.Empty<EmployeeMini>();
 
@@ -262,7 +262,7 @@ namespace Calmeria.Service.Ansatt
 			try
 			{
 				var dal = new EmployeeSqlDb();
-				var dto = dal.ListAllEmployeesPelrimexAndNames(useTransaction);
+				var dto = dal.ListAllEmployeesIdsAndNames(useTransaction);
 
 				foreach (var kvp in dto)
 				{
@@ -413,7 +413,7 @@ namespace Calmeria.Service.Ansatt
 		/// The query is already filtered by employeeId, so any row means the employee is on a
 		/// staffing setup.
 		/// </summary>
-		public bool CheckIfEmployeePelrimexUserIsStaffing(int employeeId)
+		public bool CheckIfEmployeeIdsUserIsStaffing(int employeeId)
 		{
 			return this.GetEmployeePositionsWithStaffingSetups(null, null, employeeId).Any(x => x.EmployeeId == employeeId);
 		}
@@ -456,7 +456,7 @@ namespace Calmeria.Service.Ansatt
 		}
 
 		/// <summary>
-		/// Maps each manager employee id to the position pelrimex they manage. Direct position managers
+		/// Maps each manager employee id to the position ids they manage. Direct position managers
 		/// are added first, then department managers get every position in their department. Each
 		/// list holds a position only once for a given manager. An employee who is both kinds of
 		/// manager gets the two sets merged.
@@ -471,7 +471,7 @@ namespace Calmeria.Service.Ansatt
 
 			try
 			{
-				var employeePositions = employeeService.ListPositionsByPositionPelrimexOrAll(null, useTransaction);
+				var employeePositions = employeeService.ListPositionsByPositionIdsOrAll(null, useTransaction);
 
 				// Sjefs punktene
 				foreach (var position in employeePositions)
@@ -638,7 +638,7 @@ namespace Calmeria.Service.Ansatt
 					// Access is disabled before the password is nulled. If the second step fails
 					// and this method owns the transaction, both are rolled back together.
 					_sikkerhetService.ResetEmployeeListPasswordInfoAndDisableAccess(new List<int>() { employeeId }, useTransaction);
-					SetPasswordToNullForEmployeePelriMexInList(new List<int>() { employeeId }, useTransaction);
+					SetPasswordToNullForEmployeeIDsInList(new List<int>() { employeeId }, useTransaction);
 					result = true;
 				}
 				catch (Exception e)
@@ -664,19 +664,19 @@ namespace Calmeria.Service.Ansatt
 			}
 		}
 
-		public void SetPasswordToNullForEmployeePelriMexInList(List<int> employeeIdList)
+		public void SetPasswordToNullForEmployeeIDsInList(List<int> employeeIdList)
 		{
-			SetPasswordToNullForEmployeePelriMexInList(employeeIdList, null);
+			SetPasswordToNullForEmployeeIDsInList(employeeIdList, null);
 		}
 
-		internal void SetPasswordToNullForEmployeePelriMexInList(List<int> employeeIdList, ITransactionHelper transaction)
+		internal void SetPasswordToNullForEmployeeIDsInList(List<int> employeeIdList, ITransactionHelper transaction)
 		{
 			Log.TraceEntry(employeeIdList, transaction);
 			var useTransaction = DataHelper.GetTransactionObject(transaction);
 
 			try
 			{
-				_db.SetPasswordToNullForEmployeePelriMexInList(employeeIdList, useTransaction);
+				_db.SetPasswordToNullForEmployeeIDsInList(employeeIdList, useTransaction);
 			}
 			catch (Exception ex)
 			{

@@ -39,18 +39,18 @@ namespace Calmeria.Service.Ansatt
             return GetEmployeesVacationBalance(employeeId, selectedDepartments, null);
         }
 
-        internal List<VacationBalanceResult> GetEmployeesVacationBalance(List<int> employeePelrimex, List<int> selectedDepartments, ITransactionHelper transaction)
+        internal List<VacationBalanceResult> GetEmployeesVacationBalance(List<int> employeeIds, List<int> selectedDepartments, ITransactionHelper transaction)
         {
             // A null or empty list of employees or departments yields an empty list without
             // opening a transaction.
-            if (employeePelrimex.IsNullOrEmpty() || selectedDepartments.IsNullOrEmpty())
+            if (employeeIds.IsNullOrEmpty() || selectedDepartments.IsNullOrEmpty())
                 return new List<VacationBalanceResult>();
 
             // Runs inside the caller's transaction when one is passed; the public overload passes
             // null.
             return DataHelper.TransactionWrapper(transaction, t =>
             {
-                var result = _sql.ListVacationBalances(employeePelrimex, selectedDepartments, t);
+                var result = _sql.ListVacationBalances(employeeIds, selectedDepartments, t);
                 PopulatePlannedVacation(result, t);
 
                 return result;
@@ -72,9 +72,9 @@ namespace Calmeria.Service.Ansatt
             // The planned period runs from today through one year ahead, both taken from
             // TimeProvider.CurrentTime, so a clock set in tests decides the window.
             var dateInterval = new DateTimeInterval(TimeProvider.CurrentTime.Today(), TimeProvider.CurrentTime.Today().AddYears(1), false);
-            var employeePelrimex = results.Select(r => r.EmployeeId).Distinct().ToList();
+            var employeeIds = results.Select(r => r.EmployeeId).Distinct().ToList();
 
-            var employeesWithPositions = _employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(employeePelrimex, transaction);
+            var employeesWithPositions = _employeeService.ListEmployeeCargosWithPositionsFromListOfEmployeeIds(employeeIds, transaction);
 
             var employeeValidPositions = employeesWithPositions
                 .Where(kvp => kvp.Value?.AllPositions != null)
@@ -83,21 +83,21 @@ namespace Calmeria.Service.Ansatt
                     kvp => kvp.Value.AllPositions.Select(p => p.PositionId).Distinct().ToList()
                 );
 
-            var allPositionPelrimex = employeeValidPositions.Values.SelectMany(x => x).Distinct().ToList();
+            var allPositionIds = employeeValidPositions.Values.SelectMany(x => x).Distinct().ToList();
             // Returns early when none of the employees has any positions, which skips the absence
             // query entirely.
-            if(allPositionPelrimex.IsNullOrEmpty())
+            if(allPositionIds.IsNullOrEmpty())
                 return;
 
             var allPlannedVacations = _fravaersPlanService.ListValidPlannedAbsencesByAbsenceCodesAndDateInterval(
-                allPositionPelrimex,
+                allPositionIds,
                 new List<int> { weekendPlanId },
                 dateInterval,
                 transaction
             ).SortedListOnStartDateOfFravaersPlanCargos();
 
-            // Absences are grouped by AnsattNr and looked up below with position pelrimex, so the
-            // lookup keys are position pelrimex.
+            // Absences are grouped by AnsattNr and looked up below with position ids, so the
+            // lookup keys are position ids.
             var vacationsByPosition = allPlannedVacations
                 .GroupBy(a => a.AnsattNr)
                 .ToDictionary(g => g.Key, g => g.ToList());
@@ -119,7 +119,7 @@ namespace Calmeria.Service.Ansatt
 
                 // An employee with no positions, or with no AllPositions, gets 0 planned vacation
                 // rather than being left unset, and the 0 is cached for that key.
-                if (!employeeValidPositions.TryGetValue(vacation.EmployeeId, out var validPositionPelrimex) || validPositionPelrimex.IsNullOrEmpty())
+                if (!employeeValidPositions.TryGetValue(vacation.EmployeeId, out var validPositionIds) || validPositionIds.IsNullOrEmpty())
                 {
                     vacationCache[key] = 0;
                     vacation.PlannedVacation = 0;
@@ -129,7 +129,7 @@ namespace Calmeria.Service.Ansatt
                 // Absences are merged across all of the employee's positions and then reordered by
                 // FraDato, because the counting call receives a single list for the employee.
                 var empVacations = new List<FravaersPlanCargo>();
-                foreach (var pid in validPositionPelrimex)
+                foreach (var pid in validPositionIds)
                 {
                     if (vacationsByPosition.TryGetValue(pid, out var found))
                     {

@@ -117,9 +117,9 @@ namespace Calmeria.Service.Approval {
         /// This constructor builds the helper map once, for a transfer-level export. Every later
         /// approval call on this instance reuses it.
         /// </summary>
-        public ApprovalService(List<long> positionPelrimex, string userId, DateTimeInterval dates, ExportSetupApprovalLevel approvalLevel, ITransactionHelper transaction)
+        public ApprovalService(List<long> positionIds, string userId, DateTimeInterval dates, ExportSetupApprovalLevel approvalLevel, ITransactionHelper transaction)
             : this() {
-            _approvalHelperMap = GetApprovalHelperMapForExportMarkTransferred(positionPelrimex, dates, userId, approvalLevel, transaction);
+            _approvalHelperMap = GetApprovalHelperMapForExportMarkTransferred(positionIds, dates, userId, approvalLevel, transaction);
         }
 
         /// <summary>
@@ -216,15 +216,15 @@ namespace Calmeria.Service.Approval {
             return SetApprovalTransferredForPositionsInList(new List<long> { position }, fromDate, toDate, exportApprovalLevel, approversUserId, transaction);
         }
 
-        public Dictionary<long, PositionApprovalResults> SetApprovalTransferredForPositionsInList(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ExportSetupApprovalLevel exportApprovalLevel, string approversUserId) {
-            return SetApprovalTransferredForPositionsInList(positionPelrimex, fromDate, toDate, exportApprovalLevel, approversUserId, null);
+        public Dictionary<long, PositionApprovalResults> SetApprovalTransferredForPositionsInList(List<long> positionIds, DateTime fromDate, DateTime toDate, ExportSetupApprovalLevel exportApprovalLevel, string approversUserId) {
+            return SetApprovalTransferredForPositionsInList(positionIds, fromDate, toDate, exportApprovalLevel, approversUserId, null);
         }
 
-        internal Dictionary<long, PositionApprovalResults> SetApprovalTransferredForPositionsInList(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ExportSetupApprovalLevel exportApprovalLevel, string approversUserId, ITransactionHelper transaction) {
-            Log.TraceEntry(new object[]{positionPelrimex, fromDate, toDate, exportApprovalLevel, approversUserId, transaction});
+        internal Dictionary<long, PositionApprovalResults> SetApprovalTransferredForPositionsInList(List<long> positionIds, DateTime fromDate, DateTime toDate, ExportSetupApprovalLevel exportApprovalLevel, string approversUserId, ITransactionHelper transaction) {
+            Log.TraceEntry(new object[]{positionIds, fromDate, toDate, exportApprovalLevel, approversUserId, transaction});
             
             var options = GetApprovalOptionsForExportMarkTransferred(exportApprovalLevel);
-            var res = SetApprovalInIntervalForPositionsInList(positionPelrimex, new DateTimeInterval(fromDate, toDate), true, ApprovalLevelEnum.TransferSystem, approversUserId, options, transaction);
+            var res = SetApprovalInIntervalForPositionsInList(positionIds, new DateTimeInterval(fromDate, toDate), true, ApprovalLevelEnum.TransferSystem, approversUserId, options, transaction);
 
             return res;
         }
@@ -283,10 +283,10 @@ namespace Calmeria.Service.Approval {
             return identityLevel == ApprovalLevelEnum.Manager || identityLevel == ApprovalLevelEnum.TransferSystem;
         }
 
-        private BrukerCargo ValidateApprovalRequestAndReturnUserCargoForManager(List<long> positionPelrimex, DateTimeInterval dates, ApprovalLevelEnum approversIdentityLevel,
+        private BrukerCargo ValidateApprovalRequestAndReturnUserCargoForManager(List<long> positionIds, DateTimeInterval dates, ApprovalLevelEnum approversIdentityLevel,
             string approversUserId, ApprovalOptions options, ITransactionHelper t) {
 
-            if (positionPelrimex.IsNullOrEmpty()) {
+            if (positionIds.IsNullOrEmpty()) {
                 throw new ValidationException("Cant set approval for an empty positions list");
             }
 
@@ -305,7 +305,7 @@ namespace Calmeria.Service.Approval {
             if (IdentityLevelRequiresManagerInformation(approversIdentityLevel)) {
                 userCargo = ValidateUserIdForManagerAndReturnUserCargo(approversUserId, options.SkipExternalUserValidation, t);
             } else {
-                ValidateUserIdForEmployeeAndItsAccessToPositions(positionPelrimex, approversUserId, t);
+                ValidateUserIdForEmployeeAndItsAccessToPositions(positionIds, approversUserId, t);
             }
 
             return userCargo;
@@ -346,7 +346,7 @@ namespace Calmeria.Service.Approval {
         }
 
         /// <summary>
-        /// The user pelrimex accepted by SkipManagingUserAccessChecks get a synthetic user with every
+        /// The user ids accepted by SkipManagingUserAccessChecks get a synthetic user with every
         /// approval privilege when they are unknown. Any other unknown id is rejected as if no
         /// author had been set.
         /// </summary>
@@ -373,7 +373,7 @@ namespace Calmeria.Service.Approval {
             return userCargo;
         }
 
-        private void ValidateUserIdForEmployeeAndItsAccessToPositions(List<long> positionPelrimex, string userId, ITransactionHelper t) {
+        private void ValidateUserIdForEmployeeAndItsAccessToPositions(List<long> positionIds, string userId, ITransactionHelper t) {
             var employeeService = new EmployeeService();
 
             var employeeId = employeeService.GetEmployeeExternalIdByUsername(userId, t);
@@ -385,7 +385,7 @@ namespace Calmeria.Service.Approval {
 
             // An employee may only approve positions they hold themselves. A single foreign
             // position in the list rejects the whole request.
-            if (!positionPelrimex.TrueForAll(x => employee.HasPositionWithId(x))) {
+            if (!positionIds.TrueForAll(x => employee.HasPositionWithId(x))) {
                 throw new ValidationException(WinTid.ValidationFailure);
             }
         }
@@ -423,7 +423,7 @@ namespace Calmeria.Service.Approval {
             return new DateTimeInterval(start, end);
         }
 
-        internal ApprovalHelperMap GenerateApprovalHelperMap(List<long> positionPelrimex, BrukerCargo userCargo, DateTimeInterval approvalInterval,
+        internal ApprovalHelperMap GenerateApprovalHelperMap(List<long> positionIds, BrukerCargo userCargo, DateTimeInterval approvalInterval,
             ApprovalLevelEnum approversIdentityLevel, string userId, bool skipExternalUserValidation, ITransactionHelper t) {
             // Planned absences are only looked up for manager approval, with yesterday as a limit.
             // The exact meaning of that limit belongs to FravaersPlanService.
@@ -431,15 +431,15 @@ namespace Calmeria.Service.Approval {
 
             var userIsManager = IdentityLevelRequiresManagerInformation(approversIdentityLevel);
 
-            // When positionPelrimex is empty, the method name suggests that all positions are listed.
+            // When positionIds is empty, the method name suggests that all positions are listed.
             // Callers here reject an empty list earlier.
-            var positionMap = new EmployeeService().ListPositionsByPositionPelrimexOrAll(positionPelrimex, t).ToDictionary(x => x.PositionId, x => x);
+            var positionMap = new EmployeeService().ListPositionsByPositionIdsOrAll(positionIds, t).ToDictionary(x => x.PositionId, x => x);
 
-            var applicationSetupPelrimexToList = positionMap.Values.Select(x => x.SetupId).Where(x => x != int.MinValue).Distinct().ToList();
+            var applicationSetupIdsToList = positionMap.Values.Select(x => x.SetupId).Where(x => x != int.MinValue).Distinct().ToList();
             // The manager's own application setup is loaded too, because manager validations read
             // it through UserCargo.ApplikasjonsOppsettId.
-            if (userIsManager && userCargo.ApplikasjonsOppsettId != int.MinValue && !applicationSetupPelrimexToList.Contains(userCargo.ApplikasjonsOppsettId)) {
-                applicationSetupPelrimexToList.Add(userCargo.ApplikasjonsOppsettId);
+            if (userIsManager && userCargo.ApplikasjonsOppsettId != int.MinValue && !applicationSetupIdsToList.Contains(userCargo.ApplikasjonsOppsettId)) {
+                applicationSetupIdsToList.Add(userCargo.ApplikasjonsOppsettId);
             }
 
             var costCenterNrsTheUserOwns = userIsManager ? _costCenterService.ListKostnadssted(userId, t).Keys.ToList() : new List<long>();
@@ -456,28 +456,28 @@ namespace Calmeria.Service.Approval {
                 // A user with access to all positions is simply assigned every requested position.
                 // AssignedPositions stays null for employees and for skipped system users, which
                 // CanUserHandlePositionOnDate relies on by returning early.
-                assignedPositions = userCargo.HasAccessToAllPositions ? positionPelrimex.ToHashSet() : _assignmentsService.ListPositionPelrimexOfAssignedEmployees(userCargo.BrukerId, null, t, positionPelrimex).ToHashSet();
+                assignedPositions = userCargo.HasAccessToAllPositions ? positionIds.ToHashSet() : _assignmentsService.ListPositionIdsOfAssignedEmployees(userCargo.BrukerId, null, t, positionIds).ToHashSet();
             }
                         
-            var appSetupMap = applicationSetupPelrimexToList.Count > 0 ? _setupService.ListApplicationSetupsById(applicationSetupPelrimexToList, t) : new Dictionary<int, ApplikasjonOppsettCargo>();
+            var appSetupMap = applicationSetupIdsToList.Count > 0 ? _setupService.ListApplicationSetupsById(applicationSetupIdsToList, t) : new Dictionary<int, ApplikasjonOppsettCargo>();
 
-            var projectSetupPelrimex = positionMap.Values.Select(x => x.ProjectSetupId).Where(x => x != int.MinValue).Distinct().ToList();
-            var prosjektOppsettMap = projectSetupPelrimex.Count > 0 ? _setupService.ListProjectSetupsById(projectSetupPelrimex, t) : new Dictionary<int, ProsjektOppsettCargo>();
+            var projectSetupIds = positionMap.Values.Select(x => x.ProjectSetupId).Where(x => x != int.MinValue).Distinct().ToList();
+            var prosjektOppsettMap = projectSetupIds.Count > 0 ? _setupService.ListProjectSetupsById(projectSetupIds, t) : new Dictionary<int, ProsjektOppsettCargo>();
 
-            var dateRangeForPlannedAbsence = approversIdentityLevel == ApprovalLevelEnum.Manager ? new FravaersPlanService().GetAbsencePlansForPositionsInPeriod(positionPelrimex, approvalInterval, yesterday, false, t) : new List<FravaersPlanCargo>();
+            var dateRangeForPlannedAbsence = approversIdentityLevel == ApprovalLevelEnum.Manager ? new FravaersPlanService().GetAbsencePlansForPositionsInPeriod(positionIds, approvalInterval, yesterday, false, t) : new List<FravaersPlanCargo>();
 
             var dateIntervalForDailyResults = GetDateIntervalForDailyResults(dateRangeForPlannedAbsence, approvalInterval);
-            var datoResultaterDateRowMap = new ResultatService().ListDayResultsForPositionsInInterval(positionPelrimex, dateIntervalForDailyResults.Start, dateIntervalForDailyResults.End, null, t);
+            var datoResultaterDateRowMap = new ResultatService().ListDayResultsForPositionsInInterval(positionIds, dateIntervalForDailyResults.Start, dateIntervalForDailyResults.End, null, t);
 
             // Date rows are loaded one day beyond each end of the interval. The forgotten in/out
             // calculation may need the neighbouring days.
-            var datoCargoMap = _registrationService.ListAnsattDatoCargosInDateIntervalForPositionsOrAll(positionPelrimex, dateIntervalForDailyResults.Start.AddDays(-1), dateIntervalForDailyResults.End.AddDays(1), t);
+            var datoCargoMap = _registrationService.ListAnsattDatoCargosInDateIntervalForPositionsOrAll(positionIds, dateIntervalForDailyResults.Start.AddDays(-1), dateIntervalForDailyResults.End.AddDays(1), t);
 
-            var calculationSchemePelrimex = datoCargoMap.Values.SelectMany(x => x.Values.Select(y => y.MSkjema)).Where(x => x != int.MinValue).Distinct().ToList();
+            var calculationSchemeIds = datoCargoMap.Values.SelectMany(x => x.Values.Select(y => y.MSkjema)).Where(x => x != int.MinValue).Distinct().ToList();
             var skjemaService = new BeregningskjemaService();
-            var beregningsskjemaMap = calculationSchemePelrimex.Count > 0 ? skjemaService.ListCalculationSchemes(calculationSchemePelrimex, t).Values.ToDictionary(x => x.SkjemaNr, x => x) : new Dictionary<int, BeregningsskjemaCargo>();
+            var beregningsskjemaMap = calculationSchemeIds.Count > 0 ? skjemaService.ListCalculationSchemes(calculationSchemeIds, t).Values.ToDictionary(x => x.SkjemaNr, x => x) : new Dictionary<int, BeregningsskjemaCargo>();
 
-            var jobDates = _registrationService.ListAnsattDatoJobbForPositionsInInterval(positionPelrimex, approvalInterval, null, t);
+            var jobDates = _registrationService.ListAnsattDatoJobbForPositionsInInterval(positionIds, approvalInterval, null, t);
             var datoJobbCargoMap = jobDates.ToDictionary(x => x.Key, x => x.Value.GroupBy(y => y.Dato).ToDictionary(y => y.Key, y => y.ToList()));
 
             // Project approval and cost centre handling are only on when the system value exists
@@ -489,7 +489,7 @@ namespace Calmeria.Service.Approval {
             var useCostCenters = wtSystemSettings.ContainsKey(wtSystemNokkelEnum.bruke_ksted) && wtSystemSettings[wtSystemNokkelEnum.bruke_ksted].Enabled;
 
             var costCenterMap = _costCenterService.ListKostnadssted(t).ToDictionary(x => x.Key, x => x.Value);
-            var stempelInnMap = _registrationService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(positionPelrimex, approvalInterval.Start, approvalInterval.End, t, false, false);
+            var stempelInnMap = _registrationService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(positionIds, approvalInterval.Start, approvalInterval.End, t, false, false);
             var datoStempelInn = _registrationService.GetPositionDateRegistrationMapFromPositionRegistrationListMap(stempelInnMap, false);
 
             var approvalIdentityOverrideInfo = ListApprovalIdentityOverrideInfo(approversIdentityLevel, userCargo, managerIsSkipped, positionMap);
@@ -779,7 +779,7 @@ namespace Calmeria.Service.Approval {
         }
 
         private bool SkipManagingUserAccessChecks(string userId, bool skipExternalUserValidation) {
-            // Skipping requires both the option and one of these two fixed user pelrimex. The option
+            // Skipping requires both the option and one of these two fixed user ids. The option
             // alone does nothing.
             return skipExternalUserValidation && (userId == "external_project" || userId == "system_import");
         }
@@ -1065,15 +1065,15 @@ namespace Calmeria.Service.Approval {
             return res.Values.FirstOrDefault();
         }
 
-        public Dictionary<long, PositionApprovalResults> SetApprovalInIntervalForPositionsInList(List<long> positionPelrimex, DateTimeInterval dates, bool approve,
+        public Dictionary<long, PositionApprovalResults> SetApprovalInIntervalForPositionsInList(List<long> positionIds, DateTimeInterval dates, bool approve,
             ApprovalLevelEnum approversIdentityLevel, string approversUserId, ApprovalOptions options) {
-            return SetApprovalInIntervalForPositionsInList(positionPelrimex, dates, approve, approversIdentityLevel, approversUserId, options, null);
+            return SetApprovalInIntervalForPositionsInList(positionIds, dates, approve, approversIdentityLevel, approversUserId, options, null);
         }
 
-        internal Dictionary<long, PositionApprovalResults> SetApprovalInIntervalForPositionsInList(List<long> positionPelrimex, DateTimeInterval dates, bool approve, ApprovalLevelEnum approversIdentityLevel, string approversUserId,
+        internal Dictionary<long, PositionApprovalResults> SetApprovalInIntervalForPositionsInList(List<long> positionIds, DateTimeInterval dates, bool approve, ApprovalLevelEnum approversIdentityLevel, string approversUserId,
             ApprovalOptions options, ITransactionHelper transaction) {
 
-            Log.TraceEntry(new object[]{positionPelrimex, dates, approve, approversIdentityLevel, approversUserId, transaction, options});
+            Log.TraceEntry(new object[]{positionIds, dates, approve, approversIdentityLevel, approversUserId, transaction, options});
             // The transaction is aborted and finalised here only when this method created it. A
             // caller-supplied transaction is left to the caller.
             var t = DataHelper.GetTransactionObject(transaction);
@@ -1081,18 +1081,18 @@ namespace Calmeria.Service.Approval {
             try {
                 options = GetSanitizedApprovalOptions(options);
                                 
-                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionPelrimex, dates, approversIdentityLevel, approversUserId, options, t);                
+                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionIds, dates, approversIdentityLevel, approversUserId, options, t);                
                 var intervalToUse = GetSanitizedDateIntervalForApproval(dates, options);
 
                 // A helper map built in the export constructor is reused for every call on this
                 // instance, whatever positions and interval are passed later.
-                var dataMap = _approvalHelperMap ?? GenerateApprovalHelperMap(positionPelrimex, userCargo, intervalToUse, approversIdentityLevel, approversUserId, options.SkipExternalUserValidation, t);
+                var dataMap = _approvalHelperMap ?? GenerateApprovalHelperMap(positionIds, userCargo, intervalToUse, approversIdentityLevel, approversUserId, options.SkipExternalUserValidation, t);
             
                 var positionApprovalResults = new Dictionary<long, PositionApprovalResults>();
                 // Results per position are collected in positionApprovalResults while the work
                 // proceeds. Failures per day or per position end up there rather than being
                 // thrown.
-                var approvalsToSaveDictionary = ListApprovalsToSave(positionPelrimex, intervalToUse, dataMap, options, approve, positionApprovalResults);
+                var approvalsToSaveDictionary = ListApprovalsToSave(positionIds, intervalToUse, dataMap, options, approve, positionApprovalResults);
                 var approvalsToPersist = ListApprovalsForPositionsInListReadyForPersisting(approvalsToSaveDictionary, approve, positionApprovalResults, options, dataMap);
                 PersistCollectedApprovalResults(approvalsToPersist, t);
 
@@ -1100,7 +1100,7 @@ namespace Calmeria.Service.Approval {
                 // Planned absences are only approved after the day data has been written, and only
                 // for manager approvals.
                 if (isManagerApproving && approve) {
-                    PersistApprovedPlannedAbsences(positionPelrimex, approversUserId, intervalToUse, dataMap, t);
+                    PersistApprovedPlannedAbsences(positionIds, approversUserId, intervalToUse, dataMap, t);
                 }
                 
                 Log.TraceExit(positionApprovalResults);
@@ -1118,8 +1118,8 @@ namespace Calmeria.Service.Approval {
             }
         }
 
-        private void PersistApprovedPlannedAbsences(List<long> positionPelrimex, string approvingUserId, DateTimeInterval approvalInterval, ApprovalHelperMap dataMap, ITransactionHelper transaction) {            
-            var plannedAbsencesToApprove = ListPlannedAbsencesReadyForPersisting(positionPelrimex, approvalInterval, dataMap, transaction);
+        private void PersistApprovedPlannedAbsences(List<long> positionIds, string approvingUserId, DateTimeInterval approvalInterval, ApprovalHelperMap dataMap, ITransactionHelper transaction) {            
+            var plannedAbsencesToApprove = ListPlannedAbsencesReadyForPersisting(positionIds, approvalInterval, dataMap, transaction);
             if (plannedAbsencesToApprove.Any()) {
                 _approvalSqlDB.UpdatePlannedAbsencesWithApprovalLevel(plannedAbsencesToApprove, approvingUserId, AbsenceApprovalStatus.Approved, transaction);
             }
@@ -1727,7 +1727,7 @@ namespace Calmeria.Service.Approval {
             }
 
             // Throws when the project setup id is not in the map. The map is built from all
-            // project setup pelrimex of the positions, so a missing entry would only come from the
+            // project setup ids of the positions, so a missing entry would only come from the
             // setup service.
             if (dataMap.ProjectSetupMap[position.ProjectSetupId].KanGodkjenneFoerFordelt) {
                 return;
@@ -1925,9 +1925,9 @@ namespace Calmeria.Service.Approval {
             }
         }
 
-        private Dictionary<long, List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem>> ListApprovalsToSave(List<long> positionPelrimex, DateTimeInterval approvalInterval, ApprovalHelperMap dataMap, ApprovalOptions options, bool approve, Dictionary<long, PositionApprovalResults> positionApprovalResults) {
+        private Dictionary<long, List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem>> ListApprovalsToSave(List<long> positionIds, DateTimeInterval approvalInterval, ApprovalHelperMap dataMap, ApprovalOptions options, bool approve, Dictionary<long, PositionApprovalResults> positionApprovalResults) {
             var approvalsToSaveDictionary = new Dictionary<long, List<Calmeria.Cargo.Approval.ApprovalPositionSaveItem>>();
-            foreach (var positionId in positionPelrimex) {
+            foreach (var positionId in positionIds) {
                 try {
                     // Throws on a duplicate position id. The catch then records the exception on
                     // the first entry for that id.
@@ -2049,16 +2049,16 @@ namespace Calmeria.Service.Approval {
         }
 
         public void MarkDateResultAsTransferredForPositionsInInterval(ExportSetupApprovalLevel typeOfResults, TypeOfTransferToMark typeOfTransferToMark,
-            List<long> positionPelrimex, DateTime fromDate, DateTime toDate) {
-            MarkDateResultAsTransferredForPositionsInInterval(typeOfResults, typeOfTransferToMark, positionPelrimex, fromDate, toDate, null);
+            List<long> positionIds, DateTime fromDate, DateTime toDate) {
+            MarkDateResultAsTransferredForPositionsInInterval(typeOfResults, typeOfTransferToMark, positionIds, fromDate, toDate, null);
         }
 
-        internal void MarkDateResultAsTransferredForPositionsInInterval(ExportSetupApprovalLevel typeOfResults, TypeOfTransferToMark typeOfTransferToMark, List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction) {
-            Log.TraceEntry(new object[]{typeOfResults, typeOfTransferToMark, positionPelrimex, fromDate, toDate, transaction});
+        internal void MarkDateResultAsTransferredForPositionsInInterval(ExportSetupApprovalLevel typeOfResults, TypeOfTransferToMark typeOfTransferToMark, List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction) {
+            Log.TraceEntry(new object[]{typeOfResults, typeOfTransferToMark, positionIds, fromDate, toDate, transaction});
             var t = DataHelper.GetTransactionObject(transaction);
             try {
                 var approvalsToManage = ListApprovalsToManageForSetupApprovalLevel(typeOfResults);
-                _approvalSqlDB.UpdateDateResultsAsTransferredForTransferTypeInIntervalForPositions(positionPelrimex, fromDate, toDate, approvalsToManage, typeOfTransferToMark, t);
+                _approvalSqlDB.UpdateDateResultsAsTransferredForTransferTypeInIntervalForPositions(positionIds, fromDate, toDate, approvalsToManage, typeOfTransferToMark, t);
                 Log.TraceExit();
             }
             catch (Exception ex) {
@@ -2175,8 +2175,8 @@ namespace Calmeria.Service.Approval {
             }
         }
 
-        internal ApprovalHelperMap GetApprovalHelperMapForExportMarkTransferred(List<long> positionPelrimex, DateTimeInterval dates, string userId, ExportSetupApprovalLevel approvalLevel, ITransactionHelper transaction) {
-            Log.TraceEntry(new object[]{positionPelrimex, dates, userId, transaction});
+        internal ApprovalHelperMap GetApprovalHelperMapForExportMarkTransferred(List<long> positionIds, DateTimeInterval dates, string userId, ExportSetupApprovalLevel approvalLevel, ITransactionHelper transaction) {
+            Log.TraceEntry(new object[]{positionIds, dates, userId, transaction});
             var t = DataHelper.GetTransactionObject(transaction);
 
             ApprovalHelperMap res;
@@ -2184,10 +2184,10 @@ namespace Calmeria.Service.Approval {
                 var options = GetApprovalOptionsForExportMarkTransferred(approvalLevel);
                 options = GetSanitizedApprovalOptions(options);
 
-                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionPelrimex, dates, ApprovalLevelEnum.TransferSystem, userId, options, t);
+                var userCargo = ValidateApprovalRequestAndReturnUserCargoForManager(positionIds, dates, ApprovalLevelEnum.TransferSystem, userId, options, t);
                 var intervalToUse = GetSanitizedDateIntervalForApproval(dates, options);
 
-                res = GenerateApprovalHelperMap(positionPelrimex, userCargo, intervalToUse, ApprovalLevelEnum.TransferSystem, userId, options.SkipExternalUserValidation, t);
+                res = GenerateApprovalHelperMap(positionIds, userCargo, intervalToUse, ApprovalLevelEnum.TransferSystem, userId, options.SkipExternalUserValidation, t);
             }
             catch (Exception ex) {
                 Log.TraceCatch(ex);

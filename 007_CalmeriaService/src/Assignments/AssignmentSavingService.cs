@@ -30,13 +30,13 @@ namespace Calmeria.Service.Assignments
         public static readonly MemoryCache MemoryCache = new MemoryCache("AssignmentsSavingServiceCache");
 
         /// <summary>
-        /// Builds display models for position pelrimex that are on the unwanted list, using the
-        /// manager's cached data; pelrimex not found in the cache are left out.
+        /// Builds display models for position ids that are on the unwanted list, using the
+        /// manager's cached data; ids not found in the cache are left out.
         /// </summary>
         public List<PositionAssignmentModel> ListPositionModelsForUnwantedPositions(string userId,
-            List<long> positionPelrimex)
+            List<long> positionIds)
         {
-            return ListPositionModelsForUnwantedPositions(userId, positionPelrimex, null);
+            return ListPositionModelsForUnwantedPositions(userId, positionIds, null);
         }
 
         /// <summary>
@@ -44,11 +44,11 @@ namespace Calmeria.Service.Assignments
         /// finalized here; a caller-owned transaction is left for the caller to finish.
         /// </summary>
         internal List<PositionAssignmentModel> ListPositionModelsForUnwantedPositions(string userId,
-            List<long> positionPelrimex, ITransactionHelper transaction)
+            List<long> positionIds, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[]
             {
-                userId, positionPelrimex, transaction
+                userId, positionIds, transaction
             });
 
             var localTransaction = DataHelper.GetTransactionObject(transaction);
@@ -57,7 +57,7 @@ namespace Calmeria.Service.Assignments
             {
                 // Null or empty input returns an empty list before the cache is touched, so no
                 // database load happens for it.
-                if (positionPelrimex.IsNullOrEmpty())
+                if (positionIds.IsNullOrEmpty())
                 {
                     return new List<PositionAssignmentModel>();
                 }
@@ -66,7 +66,7 @@ namespace Calmeria.Service.Assignments
                 var managerCacheInstances = GetManagerCacheInstancesOrCreate(userId, false, localTransaction);
                 var positionsFromSelection =
                     ParsePositionsFromSelection(
-                        positionPelrimex.Select(x => new PositionReadOnlyModel(x, false)).ToList(), managerCacheInstances);
+                        positionIds.Select(x => new PositionReadOnlyModel(x, false)).ToList(), managerCacheInstances);
 
                 Log.TraceExit(positionsFromSelection);
                 return positionsFromSelection;
@@ -171,7 +171,7 @@ namespace Calmeria.Service.Assignments
 
             var combinedAdjustmentResult =
                 CombineAssignmentResultsWithAdjustmentResults(
-                    changesFromDeleteOrReadOnly, changesFromDepartments, options.PositionPelrimexWeDontWant,
+                    changesFromDeleteOrReadOnly, changesFromDepartments, options.PositionIdsWeDontWant,
                     managersCache, allAssignments, options, activeUsersCache);
 
             var finalAssignmentsAdded =
@@ -254,46 +254,46 @@ namespace Calmeria.Service.Assignments
 
         /// <summary>
         /// Merges the delete or read-only changes with the department changes, works out which
-        /// unwanted pelrimex must be released, and then recomputes the list with all of it applied.
+        /// unwanted ids must be released, and then recomputes the list with all of it applied.
         /// </summary>
         private PositionAdjustmentResult CombineAssignmentResultsWithAdjustmentResults(
             PositionAdjustmentResult changesFromDeletionOrReadOnly,
-            PositionAdjustmentResult changesFromDepartments, List<long> positionPelrimexWeDontWant,
+            PositionAdjustmentResult changesFromDepartments, List<long> positionIdsWeDontWant,
             ManagerCacheInstances managersCache, List<PositionAssignmentModel> allAssignments,
             AssignmentsListingOptions options, ActiveUsersAssignmentCache activeUsersCache)
         {
-            var completeSetOfPositionPelrimexDeleted = ListMapOfAllPositionPelrimexRemoved(
-                changesFromDeletionOrReadOnly.PositionPelrimexDeleted, changesFromDepartments.PositionPelrimexDeleted);
+            var completeSetOfPositionIdsDeleted = ListMapOfAllPositionIdsRemoved(
+                changesFromDeletionOrReadOnly.PositionIdsDeleted, changesFromDepartments.PositionIdsDeleted);
 
 
             var positionsToRemove = new List<long>();
             // With no deletions there is nothing to release from the unwanted list, and the lookup
             // below is skipped.
-            if (completeSetOfPositionPelrimexDeleted.Count > 0)
+            if (completeSetOfPositionIdsDeleted.Count > 0)
             {
                 var positionsToDelete = allAssignments
-                    .Where(x => completeSetOfPositionPelrimexDeleted.Contains(x.PositionId))
+                    .Where(x => completeSetOfPositionIdsDeleted.Contains(x.PositionId))
                     .ToList();
                 positionsToRemove =
-                    ListPositionPelrimexToRemoveFromUnwantedListAfterDeletion(positionsToDelete,
-                        positionPelrimexWeDontWant,
-                        managersCache, allAssignments, completeSetOfPositionPelrimexDeleted);
+                    ListPositionIdsToRemoveFromUnwantedListAfterDeletion(positionsToDelete,
+                        positionIdsWeDontWant,
+                        managersCache, allAssignments, completeSetOfPositionIdsDeleted);
             }
 
             var adjustmentType = changesFromDeletionOrReadOnly.AdjustmentType;
             // Any change from either source marks the result as an adjustment, even if the delete
             // or read-only step alone found none.
-            if (changesFromDepartments.PositionPelrimexDeleted.Count > 0 ||
+            if (changesFromDepartments.PositionIdsDeleted.Count > 0 ||
                 changesFromDepartments.PositionsAdded.Count > 0 ||
                 changesFromDeletionOrReadOnly.PositionsAdded.Count > 0
-                || changesFromDeletionOrReadOnly.PositionPelrimexDeleted.Count > 0 ||
+                || changesFromDeletionOrReadOnly.PositionIdsDeleted.Count > 0 ||
                 changesFromDepartments.PositionsToChangeReadOnlyOn.Count > 0
                 || changesFromDeletionOrReadOnly.PositionsToChangeReadOnlyOn.Count > 0)
             {
                 adjustmentType = PositionAdjustmentType.DeletedOrAdded;
             }
 
-            return GetCombinedAdjustmentResult(completeSetOfPositionPelrimexDeleted, changesFromDepartments,
+            return GetCombinedAdjustmentResult(completeSetOfPositionIdsDeleted, changesFromDepartments,
                 positionsToRemove, allAssignments, options, managersCache, activeUsersCache,
                 changesFromDeletionOrReadOnly, adjustmentType);
         }
@@ -302,11 +302,11 @@ namespace Calmeria.Service.Assignments
         /// The two id lists can overlap when a position is deleted directly and also falls in a
         /// removed department; the set keeps each id once.
         /// </summary>
-        private HashSet<long> ListMapOfAllPositionPelrimexRemoved(List<long> positionPelrimexDeletedFromAdjustment,
-            List<long> positionPelrimexDeletedbyDepartments)
+        private HashSet<long> ListMapOfAllPositionIdsRemoved(List<long> positionIdsDeletedFromAdjustment,
+            List<long> positionIdsDeletedbyDepartments)
         {
-            return new HashSet<long>(positionPelrimexDeletedFromAdjustment
-                .Concat(positionPelrimexDeletedbyDepartments)
+            return new HashSet<long>(positionIdsDeletedFromAdjustment
+                .Concat(positionIdsDeletedbyDepartments)
                 .Distinct());
         }
 
@@ -314,14 +314,14 @@ namespace Calmeria.Service.Assignments
         /// Recomputes the assignments from adjusted options and compares them with the original
         /// list to decide which rows changed in place, which are new, and which disappeared.
         /// </summary>
-        private PositionAdjustmentResult GetCombinedAdjustmentResult(HashSet<long> positionPelrimexDeleted,
+        private PositionAdjustmentResult GetCombinedAdjustmentResult(HashSet<long> positionIdsDeleted,
             PositionAdjustmentResult changesFromDepartments,
             List<long> positionsToRemoveFromUnwanted, List<PositionAssignmentModel> allAssignmentsOriginal,
             AssignmentsListingOptions options, ManagerCacheInstances managersCache,
             ActiveUsersAssignmentCache activeUsersCache, PositionAdjustmentResult changesFromDeleteOrReadOnly,
             PositionAdjustmentType adjustmentType)
         {
-            var adjustedOptions = GetAdjustedAssignmentListingOptions(positionPelrimexDeleted, changesFromDepartments,
+            var adjustedOptions = GetAdjustedAssignmentListingOptions(positionIdsDeleted, changesFromDepartments,
                 positionsToRemoveFromUnwanted, options, changesFromDeleteOrReadOnly);
             var assignmentsAfterAllChanges =
                 CalculatedPositionAssignmentsFromFromCache(adjustedOptions, managersCache, activeUsersCache);
@@ -358,9 +358,9 @@ namespace Calmeria.Service.Assignments
                         changesFromDeleteOrReadOnly.AssignmentsAdjusted);
             }
 
-            var (positionPelrimexToRemoveFromVisibleAssignments, positionPelrimexDeletedToReturn) =
-                ListPositionPelrimexDeletedExplicitlyAndFromVisibleList(allAssignmentsOriginal,
-                    assignmentsAfterAllChanges, positionPelrimexDeleted, assignmentsThatMustBeAdjustedPositionIdMap,
+            var (positionIdsToRemoveFromVisibleAssignments, positionIdsDeletedToReturn) =
+                ListPositionIdsDeletedExplicitlyAndFromVisibleList(allAssignmentsOriginal,
+                    assignmentsAfterAllChanges, positionIdsDeleted, assignmentsThatMustBeAdjustedPositionIdMap,
                     changesFromDeleteOrReadOnly.PositionsToRemoveFromVisibleAssignments);
 
             // Only explicit assignments count as added positions to persist; implicit and
@@ -372,9 +372,9 @@ namespace Calmeria.Service.Assignments
 
             return new PositionAdjustmentResult()
             {
-                PositionsToRemoveFromVisibleAssignments = positionPelrimexToRemoveFromVisibleAssignments,
+                PositionsToRemoveFromVisibleAssignments = positionIdsToRemoveFromVisibleAssignments,
                 NrOfResults = assignmentsAfterAllChanges.Count,
-                PositionPelrimexDeleted = positionPelrimexDeletedToReturn,
+                PositionIdsDeleted = positionIdsDeletedToReturn,
                 AdjustmentType = adjustmentType,
                 AssignmentsAdjusted = assignmentsAdjusted,
                 PositionsAdded = positionsAdded,
@@ -382,7 +382,7 @@ namespace Calmeria.Service.Assignments
                 PositionsToChangeReadOnlyOn =
                     changesFromDeleteOrReadOnly.PositionsToChangeReadOnlyOn.Concat(changesFromDepartments.PositionsToChangeReadOnlyOn)
                         .ToList(),
-                PositionPelrimexToRemoveFromUnwanted = positionsToRemoveFromUnwanted
+                PositionIdsToRemoveFromUnwanted = positionsToRemoveFromUnwanted
             };
         }
 
@@ -391,36 +391,36 @@ namespace Calmeria.Service.Assignments
         /// deleted. Rows that were adjusted in place are kept out of the reported deletions so they
         /// are not removed and changed in the same step.
         /// </summary>
-        private (List<long> positionPelrimexToRemoveFromVisibleAssignments, List<long> positionPelrimexDeletedToReturn)
-            ListPositionPelrimexDeletedExplicitlyAndFromVisibleList(List<PositionAssignmentModel> allAssignmentsOriginal,
-                List<PositionAssignmentModel> allRecalculatedAssignments, HashSet<long> positionPelrimexDeleted,
-                HashSet<long> assignmentsThatMustBeAdjustedPositionIdMap, List<long> positionPelrimexToAlsoRemove)
+        private (List<long> positionIdsToRemoveFromVisibleAssignments, List<long> positionIdsDeletedToReturn)
+            ListPositionIdsDeletedExplicitlyAndFromVisibleList(List<PositionAssignmentModel> allAssignmentsOriginal,
+                List<PositionAssignmentModel> allRecalculatedAssignments, HashSet<long> positionIdsDeleted,
+                HashSet<long> assignmentsThatMustBeAdjustedPositionIdMap, List<long> positionIdsToAlsoRemove)
         {
-            var recalculatedAssignmentsPositionPelrimex =
+            var recalculatedAssignmentsPositionIds =
                 new HashSet<long>(allRecalculatedAssignments.Select(x => x.PositionId));
 
-            var allOriginalPositionPelrimexMinusPositionPelrimexRemovedFromRecalculatedAssignments = allAssignmentsOriginal
-                .Where(x => !recalculatedAssignmentsPositionPelrimex.Contains(x.PositionId) ||
-                            positionPelrimexDeleted.Contains(x.PositionId) &&
+            var allOriginalPositionIdsMinusPositionIdsRemovedFromRecalculatedAssignments = allAssignmentsOriginal
+                .Where(x => !recalculatedAssignmentsPositionIds.Contains(x.PositionId) ||
+                            positionIdsDeleted.Contains(x.PositionId) &&
                             x.Type == PositionAssignmentType.ExplicitAssignment)
                 .ToList()
                 .Select(x => x.PositionId)
-                .Union(positionPelrimexDeleted)
+                .Union(positionIdsDeleted)
                 .ToList<long>();
 
-            var positionPelrimexDeletedToReturn =
-                allOriginalPositionPelrimexMinusPositionPelrimexRemovedFromRecalculatedAssignments
+            var positionIdsDeletedToReturn =
+                allOriginalPositionIdsMinusPositionIdsRemovedFromRecalculatedAssignments
                     .Where(x => !assignmentsThatMustBeAdjustedPositionIdMap.Contains(x)).ToList();
 
-            var unionPositionPelrimexWithPositionPelrimexToAlsoRemove = allAssignmentsOriginal
-                .Where(x => !recalculatedAssignmentsPositionPelrimex.Contains(x.PositionId))
+            var unionPositionIdsWithPositionIdsToAlsoRemove = allAssignmentsOriginal
+                .Where(x => !recalculatedAssignmentsPositionIds.Contains(x.PositionId))
                 .Select(x => x.PositionId)
-                .Union(positionPelrimexDeletedToReturn)
-                .Union(positionPelrimexToAlsoRemove)
+                .Union(positionIdsDeletedToReturn)
+                .Union(positionIdsToAlsoRemove)
                 .ToList();
 
-            return (unionPositionPelrimexWithPositionPelrimexToAlsoRemove,
-                positionPelrimexDeletedToReturn);
+            return (unionPositionIdsWithPositionIdsToAlsoRemove,
+                positionIdsDeletedToReturn);
         }
 
         /// <summary>
@@ -480,14 +480,14 @@ namespace Calmeria.Service.Assignments
         /// for building the result.
         /// </summary>
         private AssignmentsListingOptions GetAdjustedAssignmentListingOptions(
-            HashSet<long> positionPelrimexDeleted,
+            HashSet<long> positionIdsDeleted,
             PositionAdjustmentResult changesFromDepartments, List<long> positionsToRemoveFromUnwanted,
             AssignmentsListingOptions options, PositionAdjustmentResult changesFromDeleteOrReadOnly)
         {
             var adjustedOptions = options.DeepCopy();
-            // Released pelrimex must leave the unwanted list before recalculation, or positions freed
+            // Released ids must leave the unwanted list before recalculation, or positions freed
             // by a deletion would stay hidden.
-            adjustedOptions.PositionPelrimexWeDontWant.RemoveAll(x => positionsToRemoveFromUnwanted.Contains(x));
+            adjustedOptions.PositionIdsWeDontWant.RemoveAll(x => positionsToRemoveFromUnwanted.Contains(x));
 
             adjustedOptions.SelectedPositions = CombineListsOfPositionReadOnlyModelsAssignments(
                 adjustedOptions.SelectedPositions,
@@ -495,10 +495,10 @@ namespace Calmeria.Service.Assignments
                 changesFromDeleteOrReadOnly.PositionsAdded);
             // Deletions are applied after the merge, so a position both added and deleted in the
             // same round ends up deleted.
-            adjustedOptions.SelectedPositions.RemoveAll(x => positionPelrimexDeleted.Contains(x.PositionId));
+            adjustedOptions.SelectedPositions.RemoveAll(x => positionIdsDeleted.Contains(x.PositionId));
 
             // Only positions already in the selection get their read-only state changed; read-only
-            // changes for unknown pelrimex are ignored.
+            // changes for unknown ids are ignored.
             var mapOfAdjustedPositionReadOnlyStates = adjustedOptions.SelectedPositions.ToDictionary(x => x.PositionId,
                 x => x.ReadOnly);
 
@@ -637,12 +637,12 @@ namespace Calmeria.Service.Assignments
                 // A position that is already unwanted does not show up in the filtered list, so
                 // the only thing left to do is tell the client to hide it.
                 if (deleteOnePosition && positions.Count == 0 &&
-                    options.PositionPelrimexWeDontWantMap.Contains(options.PositionIdDeleted!.Value))
+                    options.PositionIdsWeDontWantMap.Contains(options.PositionIdDeleted!.Value))
                 {
                     adjustmentResult.PositionsToRemoveFromVisibleAssignments.Add(options.PositionIdDeleted.Value);
                 }
 
-                adjustmentResult.PositionPelrimexDeleted = positions.Select(x => x.PositionId).ToList();
+                adjustmentResult.PositionIdsDeleted = positions.Select(x => x.PositionId).ToList();
                 return adjustmentResult;
             }
 
@@ -741,49 +741,49 @@ namespace Calmeria.Service.Assignments
         /// no longer selected. If the employee still has another explicit position, nothing is
         /// released.
         /// </summary>
-        private List<long> ListPositionPelrimexToRemoveFromUnwantedListAfterDeletion(
-            List<PositionAssignmentModel> positionsToDelete, List<long> positionPelrimexWeDontWant,
+        private List<long> ListPositionIdsToRemoveFromUnwantedListAfterDeletion(
+            List<PositionAssignmentModel> positionsToDelete, List<long> positionIdsWeDontWant,
             ManagerCacheInstances managersCache, List<PositionAssignmentModel> allRemainingPositions,
-            HashSet<long> positionPelrimexDeleted)
+            HashSet<long> positionIdsDeleted)
         {
-            var positionPelrimexToRemove = new List<long>();
-            if (positionPelrimexWeDontWant.Count == 0)
+            var positionIdsToRemove = new List<long>();
+            if (positionIdsWeDontWant.Count == 0)
             {
-                return positionPelrimexToRemove;
+                return positionIdsToRemove;
             }
 
             var allDirectAssigmentsAfterDelete = allRemainingPositions
-                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !positionPelrimexDeleted.Contains(x.PositionId));
-            var remainingEmployeePelrimex = new HashSet<int>(
+                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !positionIdsDeleted.Contains(x.PositionId));
+            var remainingEmployeeIds = new HashSet<int>(
                 allDirectAssigmentsAfterDelete.Select(x => x.EmpId).Distinct());
 
             var directAssignmentsToDelete = positionsToDelete
-                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !remainingEmployeePelrimex.Contains(x.EmpId))
+                .Where(x => x.Type == PositionAssignmentType.ExplicitAssignment && !remainingEmployeeIds.Contains(x.EmpId))
                 .ToList();
 
             if (directAssignmentsToDelete.Count == 0)
             {
-                return positionPelrimexToRemove;
+                return positionIdsToRemove;
             }
 
             // Every unwanted id must be present in the cached position map, or the indexer throws
             // KeyNotFoundException.
-            var cacheEmployeeMap = positionPelrimexWeDontWant.Select(x => managersCache.PositionMap[x])
+            var cacheEmployeeMap = positionIdsWeDontWant.Select(x => managersCache.PositionMap[x])
                 .GroupBy(x => x.EmployeeId)
                 .ToDictionary(x => x.Key, x => x.Select(y => y.PositionId).ToList());
 
-            // The same employee can appear more than once here, which can add the same pelrimex more
+            // The same employee can appear more than once here, which can add the same ids more
             // than once.
             foreach (var empId in directAssignmentsToDelete
                 .Select(x => x.EmpId))
             {
                 if (cacheEmployeeMap.TryGetValue(empId, out var unWantedPositions))
                 {
-                    positionPelrimexToRemove.AddRange(unWantedPositions.Select(x => x));
+                    positionIdsToRemove.AddRange(unWantedPositions.Select(x => x));
                 }
             }
 
-            return positionPelrimexToRemove;
+            return positionIdsToRemove;
         }
 
         /// <summary>
@@ -919,7 +919,7 @@ namespace Calmeria.Service.Assignments
         /// <summary>
         /// Builds the full list for one set of options: the selected positions, the other positions
         /// of the selected employees as implicit read-only rows, and the active user's
-        /// authorizations; unwanted pelrimex are then removed and one row is kept per position.
+        /// authorizations; unwanted ids are then removed and one row is kept per position.
         /// </summary>
         private List<PositionAssignmentModel> CalculatedPositionAssignmentsFromFromCache(
             AssignmentsListingOptions options, ManagerCacheInstances cacheInstance,
@@ -931,7 +931,7 @@ namespace Calmeria.Service.Assignments
             });
 
             var positionsFromSelection = ParsePositionsFromSelection(options.SelectedPositions, cacheInstance);
-            // Only positions the manager can see are expanded; pelrimex missing from the cache were
+            // Only positions the manager can see are expanded; ids missing from the cache were
             // dropped by ParsePositionsFromSelection.
             var otherPositionsOfSelectedEmployees =
                 ListOtherNotSelectedPositionsOfSelectedEmployees(cacheInstance, positionsFromSelection);
@@ -941,7 +941,7 @@ namespace Calmeria.Service.Assignments
                 options.SelectedPositions, otherPositionsOfSelectedEmployees,
                 activeUsersCache.AssignmentsOfAuthorizedUser);
 
-            var positionsToReturn = ListPositionsListCombinedWithoutPelrimexWeDontNeed(positionsFromSelection,
+            var positionsToReturn = ListPositionsListCombinedWithoutIdsWeDontNeed(positionsFromSelection,
                 otherPositionsOfSelectedEmployees, positionsFromOtherManagersAuthorization,
                 options);
             var allPositionsWithMorePrecisePositionTypes =
@@ -977,7 +977,7 @@ namespace Calmeria.Service.Assignments
                             !options.DepartmentsRemoved.Contains(x.DeptId))
                         .Select(x => x.PositionId));
 
-                result.PositionPelrimexDeleted = positionsFromSelection.Where(x =>
+                result.PositionIdsDeleted = positionsFromSelection.Where(x =>
                         !positionsRemovedByDepartmentsMap.Contains(x.PositionId))
                     .Select(x => x.PositionId)
                     .ToList();
@@ -1037,7 +1037,7 @@ namespace Calmeria.Service.Assignments
 
         /// <summary>
         /// Only positions the manager holds explicitly and that are not on the unwanted list are
-        /// added from a department; unknown department pelrimex are skipped.
+        /// added from a department; unknown department ids are skipped.
         /// </summary>
         private List<EmployeePositionCargo> ListPositionsToAddFromDepartmentChanges(
             AssignmentsListingOptions options, ManagerCacheInstances cacheInstance)
@@ -1052,11 +1052,11 @@ namespace Calmeria.Service.Assignments
                 }
 
 
-                var positionPelrimexWeDontWant = options.PositionPelrimexWeDontWantMap;
+                var positionIdsWeDontWant = options.PositionIdsWeDontWantMap;
 
                 var positionsFromDepartmentsToAdd =
                     positions.Where(x =>
-                            !positionPelrimexWeDontWant.Contains(x.PositionId) &&
+                            !positionIdsWeDontWant.Contains(x.PositionId) &&
                             cacheInstance.UserAssignmentsExplicit.ContainsKey(x.PositionId)).ToList();
 
                 assignmentsToReturn.AddRange(positionsFromDepartmentsToAdd);
@@ -1076,7 +1076,7 @@ namespace Calmeria.Service.Assignments
         }
 
         /// <summary>
-        /// Pelrimex missing from the cached position map are logged and skipped instead of failing the
+        /// Ids missing from the cached position map are logged and skipped instead of failing the
         /// request; every other selected row becomes an explicit row with the read-only state from
         /// the selection.
         /// </summary>
@@ -1110,12 +1110,12 @@ namespace Calmeria.Service.Assignments
             }).Where(x => x != null).ToList()!;
         }
 
-        private List<PositionAssignmentModel> ListPositionsListCombinedWithoutPelrimexWeDontNeed(
+        private List<PositionAssignmentModel> ListPositionsListCombinedWithoutIdsWeDontNeed(
             List<PositionAssignmentModel> positionsFromSelection, List<PositionAssignmentModel> positionsToAddFromEmployeeAccess,
             List<PositionAssignmentModel> positionsToAddFromAuthorize
             , AssignmentsListingOptions options)
         {
-            var positionsWeDontWantMap = options.PositionPelrimexWeDontWantMap;
+            var positionsWeDontWantMap = options.PositionIdsWeDontWantMap;
             // Deep copied, because the next step changes type, read-only and disabled flags on the
             // rows and must not change the models that came from the cache.
             return positionsFromSelection
@@ -1135,7 +1135,7 @@ namespace Calmeria.Service.Assignments
             Dictionary<long, EmployeeAssignmentCargoMini> explicitAssignmentsForLoggedInUser)
         {
             var cleanedPositionList = new List<PositionAssignmentModel>();
-            var positionPelrimexAdded = new HashSet<long>(options.PositionPelrimexAdded);
+            var positionIdsAdded = new HashSet<long>(options.PositionIdsAdded);
             foreach (var groupByPosition in combinedList.GroupBy(x => x.PositionId))
             {
                 var positionWithHighestAccess =
@@ -1180,7 +1180,7 @@ namespace Calmeria.Service.Assignments
                 }
 
                 SetPositionReadOnlyIfExplicitAssignmentsDontHaveHigherAccess(positionWithHighestAccess,
-                    shouldSetReadOnlyFromSelfAccess, explicitAssignmentsForLoggedInUser, positionPelrimexAdded);
+                    shouldSetReadOnlyFromSelfAccess, explicitAssignmentsForLoggedInUser, positionIdsAdded);
 
                 positionWithHighestAccess.ReadOnlyDisabled = IsPositionAssignmentReadOnlyDisabled(
                     positionWithHighestAccess, options,
@@ -1217,7 +1217,7 @@ namespace Calmeria.Service.Assignments
         private void SetPositionReadOnlyIfExplicitAssignmentsDontHaveHigherAccess(PositionAssignmentModel positionWithHighestAccess,
             bool shouldSetReadOnlyFromSelfAccess,
             Dictionary<long, EmployeeAssignmentCargoMini> explicitAssignmentsForLoggedInUser,
-            HashSet<long> positionPelrimexAdded)
+            HashSet<long> positionIdsAdded)
         {
             if (positionWithHighestAccess.Disabled || shouldSetReadOnlyFromSelfAccess ||
                 positionWithHighestAccess.AccessElevatedFromAuth ||
@@ -1233,7 +1233,7 @@ namespace Calmeria.Service.Assignments
 
 
             //position was not explicitly added (and not in DB), but calculated in this cycle
-            if (!positionPelrimexAdded.Contains(positionWithHighestAccess.PositionId))
+            if (!positionIdsAdded.Contains(positionWithHighestAccess.PositionId))
             {
                 return;
             }
@@ -1339,7 +1339,7 @@ namespace Calmeria.Service.Assignments
             //therefore they will be removed here
             var selectedPositionMap =
                 new HashSet<long>(selectedPositions.Select(x => x.PositionId));
-            // ToDictionary throws on duplicate pelrimex, so the selection must hold each position id
+            // ToDictionary throws on duplicate ids, so the selection must hold each position id
             // once.
             var selectedFullAccessPositions = selectedPositions.Where(x => !x.ReadOnly)
                 .ToDictionary(x => x.PositionId, x => x.ReadOnly);
@@ -1369,17 +1369,17 @@ namespace Calmeria.Service.Assignments
             ManagerCacheInstances cacheInstance,
             List<PositionAssignmentModel> positionsFromSelection)
         {
-            var selectedPositionPelrimex = new HashSet<long>(positionsFromSelection.Select(x => x.PositionId));
-            if (selectedPositionPelrimex == null)
+            var selectedPositionIds = new HashSet<long>(positionsFromSelection.Select(x => x.PositionId));
+            if (selectedPositionIds == null)
             {
                 return new List<PositionAssignmentModel>();
             }
 
-            var positionPelrimexAdded = new HashSet<long>();
+            var positionIdsAdded = new HashSet<long>();
             var positionsAddedFromOtherPositionOfEmployee = new List<PositionAssignmentModel>();
 
 
-            foreach (var positionId in selectedPositionPelrimex)
+            foreach (var positionId in selectedPositionIds)
             {
                 // Every id here came from ParsePositionsFromSelection, which only returns
                 // positions found in the same map.
@@ -1394,9 +1394,9 @@ namespace Calmeria.Service.Assignments
                 }
 
                 var otherPositionsOfEmployee = ListOtherNotSelectedPositionsOfEmployee(cacheInstance, positionCargo,
-                    positionPelrimexAdded, selectedPositionPelrimex);
+                    positionIdsAdded, selectedPositionIds);
 
-                positionPelrimexAdded.UnionWith(otherPositionsOfEmployee.Select(x => x.PositionId));
+                positionIdsAdded.UnionWith(otherPositionsOfEmployee.Select(x => x.PositionId));
                 positionsAddedFromOtherPositionOfEmployee.AddRange(otherPositionsOfEmployee);
             }
 
@@ -1404,19 +1404,19 @@ namespace Calmeria.Service.Assignments
         }
 
         /// <summary>
-        /// Other positions are added as implicit and read-only; positionPelrimexAdded is updated here
+        /// Other positions are added as implicit and read-only; positionIdsAdded is updated here
         /// too, so later employees in the same loop do not add them again.
         /// </summary>
         private List<PositionAssignmentModel> ListOtherNotSelectedPositionsOfEmployee(
             ManagerCacheInstances cacheInstance,
-            EmployeePositionCargo position, HashSet<long> positionPelrimexAdded,
-            HashSet<long> selectedPositionPelrimex)
+            EmployeePositionCargo position, HashSet<long> positionIdsAdded,
+            HashSet<long> selectedPositionIds)
         {
             var positionAssignments = new List<PositionAssignmentModel>();
             var employee = cacheInstance.EmployeeMap[position.EmployeeId];
             var positionsFromEmployeeToAssign = employee.AllPositions
-                .Where(x => !selectedPositionPelrimex.Contains(x.PositionId) &&
-                            !positionPelrimexAdded.Contains(x.PositionId)).Select(x => x.PositionId)
+                .Where(x => !selectedPositionIds.Contains(x.PositionId) &&
+                            !positionIdsAdded.Contains(x.PositionId)).Select(x => x.PositionId)
                 .ToList();
             foreach (var otherPositionId in positionsFromEmployeeToAssign)
             {
@@ -1432,7 +1432,7 @@ namespace Calmeria.Service.Assignments
                         employee.FirstName, employee.LastName, departmentName, positionDescription, false,
                         otherPosition.DepartmentId, true, PositionAssignmentType.FromAccessToEmployee, false);
 
-                positionPelrimexAdded.Add(otherPositionId);
+                positionIdsAdded.Add(otherPositionId);
                 positionAssignments.Add(positionAssignment);
             }
 

@@ -26,16 +26,16 @@ namespace Calmeria.Service.Assignments
         private static readonly ITraceLog Log = LogHelper.GetTraceLogger(typeof(AssignmentsService));
 
         /// <summary>
-        /// Looks up employees by id. Pelrimex of employees not found in the database are skipped. Does not list additional employees.
+        /// Looks up employees by id. Ids of employees not found in the database are skipped. Does not list additional employees.
         /// </summary>
-        /// <param name="selectedEmployees">The employee pelrimex to query for. Does not include additional employees.</param>
-        public EmployeeAssignmentCargoDictionaryList GetPositionAssignmentDictionaryFromEmployeePelrimex(string[] selectedEmployees)
-        { return GetPositionAssignmentDictionaryFromEmployeePelrimex(selectedEmployees, null); }
+        /// <param name="selectedEmployees">The employee ids to query for. Does not include additional employees.</param>
+        public EmployeeAssignmentCargoDictionaryList GetPositionAssignmentDictionaryFromEmployeeIds(string[] selectedEmployees)
+        { return GetPositionAssignmentDictionaryFromEmployeeIds(selectedEmployees, null); }
 
 
-        internal EmployeeAssignmentCargoDictionaryList GetPositionAssignmentDictionaryFromEmployeePelrimex(string[] selectedEmployeePelrimex, ITransactionHelper transaction)
+        internal EmployeeAssignmentCargoDictionaryList GetPositionAssignmentDictionaryFromEmployeeIds(string[] selectedEmployeeIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(selectedEmployeePelrimex, transaction);
+            Log.TraceEntry(selectedEmployeeIds, transaction);
             // Every internal method follows the same pattern. A null transaction means this method
             // opens its own, aborts it on an exception and finalizes it in finally. A transaction
             // passed in is left to the caller to finish.
@@ -46,20 +46,20 @@ namespace Calmeria.Service.Assignments
             {
                 // For a null or empty input, an empty result is returned without any database
                 // call.
-                if (selectedEmployeePelrimex == null || selectedEmployeePelrimex.Length == 0)
+                if (selectedEmployeeIds == null || selectedEmployeeIds.Length == 0)
                 {
                     return result;
                 }
 
-                // Look up the alpha-numeric based pelrimex as integers before we can call list
-                var empPelrimex = selectedEmployeePelrimex.Select(x => Convert.ToInt32(x)).ToList();
+                // Look up the alpha-numeric based ids as integers before we can call list
+                var empIds = selectedEmployeeIds.Select(x => Convert.ToInt32(x)).ToList();
 
                 EmployeeService es = new EmployeeService();
 
-                var employeewithpositions = es.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex(empPelrimex, t);
+                var employeewithpositions = es.ListEmployeeCargosWithPositionsFromListOfEmployeeIds(empIds, t);
 
                 // And lookup the right ones in the dictionary to create the result with positions unioned
-                foreach (int empId in empPelrimex)
+                foreach (int empId in empIds)
                 {
                     EmployeeCargo correctEmployee;
                     if (employeewithpositions.TryGetValue(empId, out correctEmployee))
@@ -219,10 +219,10 @@ namespace Calmeria.Service.Assignments
         }
 
         /// <summary>
-        /// Replaces the user's list of unwanted position assignments with the position pelrimex passed in.
+        /// Replaces the user's list of unwanted position assignments with the position ids passed in.
         /// </summary>
         /// <param name="userId">User to replace the unwanted assignments for</param>
-        /// <param name="unwantedPositions">The position pelrimex that are replacing the users unwanted assignments</param>
+        /// <param name="unwantedPositions">The position ids that are replacing the users unwanted assignments</param>
         public void ReplaceUsersUnwantedPositionAssignments(string userId, List<long> unwantedPositions)
         { ReplaceUsersUnwantedPositionAssignments(userId, unwantedPositions, null); }
 
@@ -297,7 +297,7 @@ namespace Calmeria.Service.Assignments
 
 
         /// <summary>
-        /// Replaces the user's position assignments with the position pelrimex passed in.
+        /// Replaces the user's position assignments with the position ids passed in.
         /// </summary>
         /// <param name="userId">The user to replace the assignments for</param>
         /// <param name="assignments">The new position assignments for the user</param>
@@ -313,29 +313,29 @@ namespace Calmeria.Service.Assignments
             {
                 // get a dictionary of the explicit assignments
                 Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitAssignments);
-                HashSet<long> originalPelrimex = new HashSet<long>(originalAssignments.Keys);
+                HashSet<long> originalIds = new HashSet<long>(originalAssignments.Keys);
 
                 // update ReadOnly value to FullAccessToSelf if needed
                 SyncAssignedPositionsReadOnlyToFullAccessToSelf(userId, assignments, t);
 
                 // early abort id list and readonly values are the same
-                if (AssignmentsHaveNotChanged(originalPelrimex, originalAssignments, assignments))
+                if (AssignmentsHaveNotChanged(originalIds, originalAssignments, assignments))
                 { return; }
 
-                HashSet<long> newPositionPelrimex = new HashSet<long>(assignments.Select(x => x.PositionId));
+                HashSet<long> newPositionIds = new HashSet<long>(assignments.Select(x => x.PositionId));
 
                 // delete old assignments
-                DeleteUserAssignmentsWhereNeeded(originalPelrimex, newPositionPelrimex, userId, t);
+                DeleteUserAssignmentsWhereNeeded(originalIds, newPositionIds, userId, t);
 
                 // save new assignments
-                var positionsToCreateAssignmentsFor = assignments.Where(x => !originalPelrimex.Contains(x.PositionId)).ToList();
+                var positionsToCreateAssignmentsFor = assignments.Where(x => !originalIds.Contains(x.PositionId)).ToList();
                 if (positionsToCreateAssignmentsFor.Count > 0)
                 {
                     SavePositionAssignmentsForUser(positionsToCreateAssignmentsFor, userId, t);
                 }
 
                 // Update readonly values --------
-                UpdateUserAssignmentsReadOnlyValues(originalAssignments, assignments, newPositionPelrimex, originalPelrimex, userId, t);
+                UpdateUserAssignmentsReadOnlyValues(originalAssignments, assignments, newPositionIds, originalIds, userId, t);
 
                 // Save audit log
                 var updatedAssignments = ListAllUserAssignedPositionsAsMiniCargos(userId, t, AssignmentQueryType.ExplicitAssignments);
@@ -370,7 +370,7 @@ namespace Calmeria.Service.Assignments
                     EmployeeService employeeService = new EmployeeService();
                     var userEmployee = employeeService.GetEmployee(user.EmployeeId, t, false);
 
-                    foreach (var posId in userEmployee.AllPositionPelrimex)
+                    foreach (var posId in userEmployee.AllPositionIds)
                     {
                         // Only the first assignment with a matching PositionId is changed. If the
                         // same position appears twice, the later entries keep the value they came
@@ -395,7 +395,7 @@ namespace Calmeria.Service.Assignments
             // The final true is passed so that deleted positions are included in the map. Without
             // it, the IsDeleted check below could not tell a deleted position from a missing one.
             // ToDictionary throws if the service returns the same PositionId twice.
-            var positionCargoMap = employeeService.ListPositionsByPositionPelrimexOrAll(positionsToSaveAssignmentsOn, t, true).ToDictionary(x => x.PositionId, x => x);
+            var positionCargoMap = employeeService.ListPositionsByPositionIdsOrAll(positionsToSaveAssignmentsOn, t, true).ToDictionary(x => x.PositionId, x => x);
 
             // Validate that none are marked deleted. Also validity and exsistance
             foreach (var assignment in assignments)
@@ -413,12 +413,12 @@ namespace Calmeria.Service.Assignments
             }
         }
 
-        private bool AssignmentsHaveNotChanged(HashSet<long> originalPelrimex, Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments, List<PositionAssignment> assignments)
+        private bool AssignmentsHaveNotChanged(HashSet<long> originalIds, Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments, List<PositionAssignment> assignments)
         {
             // The ReadOnly comparison below runs only after the id lists have matched, so every
             // PositionId in assignments is also a key in originalAssignments and the indexer
             // cannot throw.
-            bool assignmentsHaveNotChanged = ListsHaveNotChanged(originalPelrimex, assignments.Select(x => x.PositionId));
+            bool assignmentsHaveNotChanged = ListsHaveNotChanged(originalIds, assignments.Select(x => x.PositionId));
             if (assignmentsHaveNotChanged)
             {
                 // Same positions, so the read only values decide
@@ -428,18 +428,18 @@ namespace Calmeria.Service.Assignments
             return assignmentsHaveNotChanged;
         }
 
-        private void DeleteUserAssignmentsWhereNeeded(HashSet<long> originalPelrimex, HashSet<long> newPositionPelrimex, string userId, ITransactionHelper t)
+        private void DeleteUserAssignmentsWhereNeeded(HashSet<long> originalIds, HashSet<long> newPositionIds, string userId, ITransactionHelper t)
         {
             // An empty new list removes all of the user's position assignments with one call,
             // without listing them one by one.
-            if (newPositionPelrimex.Count == 0)
+            if (newPositionIds.Count == 0)
             {
                 DeletePositionAssignmentsForUser(userId, t);
                 return;
             }
 
             // delete old
-            var positionsToRemoveAssignmentsFor = originalPelrimex.Where(x => !newPositionPelrimex.Contains(x)).ToList();
+            var positionsToRemoveAssignmentsFor = originalIds.Where(x => !newPositionIds.Contains(x)).ToList();
             if (positionsToRemoveAssignmentsFor.Count > 0)
             {
                 DeletePositionsFromAssignmentsForUser(userId, positionsToRemoveAssignmentsFor, t);
@@ -447,11 +447,11 @@ namespace Calmeria.Service.Assignments
         }
 
         private void UpdateUserAssignmentsReadOnlyValues(Dictionary<long, EmployeeAssignmentCargoMini> originalAssignments, List<PositionAssignment> assignments, 
-                                                        HashSet<long> newPositionPelrimex, HashSet<long> originalPelrimex, string userId, ITransactionHelper t)
+                                                        HashSet<long> newPositionIds, HashSet<long> originalIds, string userId, ITransactionHelper t)
         {
-            // These are the pelrimex present in both the old and the new list. The indexer on
+            // These are the ids present in both the old and the new list. The indexer on
             // originalAssignments below relies on that.
-            var itemsUpdated = new HashSet<long>(newPositionPelrimex.Where(x => originalPelrimex.Contains(x)));
+            var itemsUpdated = new HashSet<long>(newPositionIds.Where(x => originalIds.Contains(x)));
             var assignmentsUpdated = assignments.Where(x => itemsUpdated.Contains(x.PositionId) && originalAssignments[x.PositionId].ReadOnly != x.ReadOnly);
             // Changed rows are grouped by their new ReadOnly value, so there are at most two
             // update calls, one for true and one for false. For example, positions 5 and 9
@@ -459,8 +459,8 @@ namespace Calmeria.Service.Assignments
             // true, and one call with [7] and false.
             foreach (var group in assignmentsUpdated.GroupBy(x => x.ReadOnly))
             {
-                var posPelrimex = group.Select(x => x.PositionId).ToList();
-                _sqlDb.UpdatePositionsForUserWithReadOnlyValue(userId, posPelrimex, group.Key, t);
+                var posIds = group.Select(x => x.PositionId).ToList();
+                _sqlDb.UpdatePositionsForUserWithReadOnlyValue(userId, posIds, group.Key, t);
             }
         }
 
@@ -489,13 +489,13 @@ namespace Calmeria.Service.Assignments
             }
         }
 
-        private Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionPelrimex, ITransactionHelper t)
+        private Dictionary<long, EmployeeCargo> GetPositionEmployeeCargoMapForAuditLogFromListOfPositions(List<long> positionIds, ITransactionHelper t)
         {
             var employeeService = new EmployeeService();
 
             // includeDeletedPositions is true so that positions of deleted employees can still be named
             // in the audit entry. The service is skipped when the list is empty.
-            var employees = positionPelrimex.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionPelrimex.ToList(), null, includeDeletedPositions: true, false, t) :
+            var employees = positionIds.Count > 0 ? employeeService.GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIds.ToList(), null, includeDeletedPositions: true, false, t) :
                 new Dictionary<int, EmployeeCargo>();
 
             var map = new Dictionary<long, EmployeeCargo>();
@@ -542,7 +542,7 @@ namespace Calmeria.Service.Assignments
                 var restrictedPasswords = sikkerhetService.ListRestrictedPassordInfoCargoes(t);
 
                 List<BrukerCargo> brukereWithEmployeeLink = new List<BrukerCargo>();
-                List<int> employeePelrimex = new List<int>();
+                List<int> employeeIds = new List<int>();
                 foreach (var cargo in brukere.Values)
                 {
                     // Users listed with a restricted password are left out entirely. The BrukerId
@@ -557,7 +557,7 @@ namespace Calmeria.Service.Assignments
                     if (cargo.EmployeeId != int.MinValue)
                     {
                         brukereWithEmployeeLink.Add(cargo);
-                        employeePelrimex.Add(cargo.EmployeeId);
+                        employeeIds.Add(cargo.EmployeeId);
                     }
                     //this is the superadministrator
                     else if (string.IsNullOrEmpty(userId) || cargo.BrukerId != userId)
@@ -576,11 +576,11 @@ namespace Calmeria.Service.Assignments
                 }
 
                 List<EmployeeCargo> employees = new List<EmployeeCargo>();
-                if (!employeePelrimex.IsNullOrEmpty())
+                if (!employeeIds.IsNullOrEmpty())
                 {
                     // Employees are fetched in one call for all linked users instead of one call
                     // per user.
-                    employees = employeeService.ListEmployeesByEmployeeId(employeePelrimex, t);
+                    employees = employeeService.ListEmployeesByEmployeeId(employeeIds, t);
                 }
 
                 foreach (var bruker in brukereWithEmployeeLink)
@@ -894,10 +894,10 @@ namespace Calmeria.Service.Assignments
         }
 
         /// <summary>
-        /// Lists the users position pelrimex of unwanted assignments.
+        /// Lists the users position ids of unwanted assignments.
         /// </summary>
         /// <param name="userId">The user</param>
-        /// <returns>The position pelrimex representing the users chosen unwanted assignments</returns>
+        /// <returns>The position ids representing the users chosen unwanted assignments</returns>
         public HashSet<long> ListUnwantedPositionsForUser(string userId)
         { return ListUnwantedPositionsForUser(userId, null); }
 
@@ -1019,13 +1019,13 @@ namespace Calmeria.Service.Assignments
         }
 
         /// <summary>
-        /// Lists the pelrimex of the positions assigned to the given users
+        /// Lists the ids of the positions assigned to the given users
         /// </summary>
-        /// <param name="userPelrimex">The users</param>
-        /// <returns>The position pelrimex</returns>
+        /// <param name="userIds">The users</param>
+        /// <returns>The position ids</returns>
         [Log]
-        public List<long> ListAssignedPositionPelrimexForMultipleManagers(List<string> userPelrimex)
-        { return ListAssignedPositionPelrimexForMultipleManagers(userPelrimex, null); }
+        public List<long> ListAssignedPositionIdsForMultipleManagers(List<string> userIds)
+        { return ListAssignedPositionIdsForMultipleManagers(userIds, null); }
 
         /// <summary>
         /// The [Log] aspect traces this method, and TransactionWrapper handles the transaction, so
@@ -1033,26 +1033,26 @@ namespace Calmeria.Service.Assignments
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [Log]
-        internal List<long> ListAssignedPositionPelrimexForMultipleManagers(List<string> userPelrimex, ITransactionHelper transaction)
-        { return DataHelper.TransactionWrapper(transaction, t => _sqlDb.ListAssignedPositionPelrimexForMultipleManagers(userPelrimex, t)); }
+        internal List<long> ListAssignedPositionIdsForMultipleManagers(List<string> userIds, ITransactionHelper transaction)
+        { return DataHelper.TransactionWrapper(transaction, t => _sqlDb.ListAssignedPositionIdsForMultipleManagers(userIds, t)); }
 
-        public List<long> ListPositionPelrimexOfAssignedEmployees(string userId, List<int> selectedDepartments, List<long> positionPelrimex = null)
-        { return ListPositionPelrimexOfAssignedEmployees(userId, selectedDepartments, null, positionPelrimex); }
+        public List<long> ListPositionIdsOfAssignedEmployees(string userId, List<int> selectedDepartments, List<long> positionIds = null)
+        { return ListPositionIdsOfAssignedEmployees(userId, selectedDepartments, null, positionIds); }
 
-        internal List<long> ListPositionPelrimexOfAssignedEmployees(string userId, List<int> selectedDepartments, ITransactionHelper transaction, List<long> positionPelrimex = null)
+        internal List<long> ListPositionIdsOfAssignedEmployees(string userId, List<int> selectedDepartments, ITransactionHelper transaction, List<long> positionIds = null)
         {
             Log.TraceEntry(userId, selectedDepartments, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var assignments = _sqlDb.ListPositionPelrimexOfAssignedEmployees(userId, selectedDepartments, t, positionPelrimex);
+                var assignments = _sqlDb.ListPositionIdsOfAssignedEmployees(userId, selectedDepartments, t, positionIds);
                 Log.TraceExit(assignments);
                 return assignments;
             }
             catch (Exception e)
             {
-                Log.TraceCatch("Could not list assigned position pelrimex for user " + userId, e);
+                Log.TraceCatch("Could not list assigned position ids for user " + userId, e);
                 if (transaction == null) t.Abort();
                 throw;
             }
@@ -1066,19 +1066,19 @@ namespace Calmeria.Service.Assignments
         public void DeletePositionFromAssignmentsForUser(string userId, long positionId)
         {DeletePositionsFromAssignmentsForUser(userId, new List<long>(){positionId}, null);}
 
-        public void DeletePositionsFromAssignmentsForUser(string userId, List<long> positionPelrimex)
-        { DeletePositionsFromAssignmentsForUser(userId, positionPelrimex, null); }
+        public void DeletePositionsFromAssignmentsForUser(string userId, List<long> positionIds)
+        { DeletePositionsFromAssignmentsForUser(userId, positionIds, null); }
 
-        internal void DeletePositionsFromAssignmentsForUser(string userId, List<long> positionPelrimex, ITransactionHelper transaction)
+        internal void DeletePositionsFromAssignmentsForUser(string userId, List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, positionPelrimex, transaction);
+            Log.TraceEntry(userId, positionIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
                 // Note the singular data-layer method name: it still receives the whole list of
-                // position pelrimex.
-                _sqlDb.DeletePositionFromAssignmentsForUser(userId, positionPelrimex, t);
+                // position ids.
+                _sqlDb.DeletePositionFromAssignmentsForUser(userId, positionIds, t);
                 Log.TraceExit();
             }
             catch (Exception)
@@ -1185,11 +1185,11 @@ namespace Calmeria.Service.Assignments
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var listAssignedPositionPelrimexForUser = ListPositionPelrimexOfAssignedEmployees(userId, null, t);
+                var listAssignedPositionIdsForUser = ListPositionIdsOfAssignedEmployees(userId, null, t);
                 // The list is built for this userId, and each assigned position id is added as a
                 // (userId, positionId) pair.
                 var list = new RelationList<string, long>(userId);
-                listAssignedPositionPelrimexForUser.ForEach(x => list.Add(userId, x));
+                listAssignedPositionIdsForUser.ForEach(x => list.Add(userId, x));
 
                 Log.TraceExit(list);
                 return list;
@@ -1295,18 +1295,18 @@ namespace Calmeria.Service.Assignments
         { SavePositionAssignmentsForUser(assignments, userId, null); }
 
         /// <exception cref="ValidationException">Throws exception if any position has been marked as deleted</exception>
-        internal void SavePositionAssignmentsForUser(List<PositionAssignment> positionPelrimex, string userId, ITransactionHelper transaction)
+        internal void SavePositionAssignmentsForUser(List<PositionAssignment> positionIds, string userId, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
                 // Validation runs before the write, so one deleted or missing position rejects the
                 // whole list.
-                ValidatePositionsToSaveAsAssignmentsAreNotMarkedDeleted(positionPelrimex, t);
+                ValidatePositionsToSaveAsAssignmentsAreNotMarkedDeleted(positionIds, t);
 
-                _sqlDb.SavePositionAssignmentsForUser(positionPelrimex, userId, t);
+                _sqlDb.SavePositionAssignmentsForUser(positionIds, userId, t);
                 Log.TraceExit();
             }
             catch (Exception)
@@ -1539,12 +1539,12 @@ namespace Calmeria.Service.Assignments
             return false;
         }
 
-        public void ReplaceUsersDepartmentAssignments(string userId, List<int> departmentPelrimex)
-        { ReplaceUsersDepartmentAssignments(userId, departmentPelrimex, null); }
+        public void ReplaceUsersDepartmentAssignments(string userId, List<int> departmentIds)
+        { ReplaceUsersDepartmentAssignments(userId, departmentIds, null); }
 
-        internal void ReplaceUsersDepartmentAssignments(string userId, List<int> departmentPelrimex, ITransactionHelper transaction)
+        internal void ReplaceUsersDepartmentAssignments(string userId, List<int> departmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, departmentPelrimex, transaction);
+            Log.TraceEntry(userId, departmentIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
@@ -1552,28 +1552,28 @@ namespace Calmeria.Service.Assignments
                 // Do not use department cache here, use sql instead to avoid any invalid cache items
                 var departmentAssignments = ListUsersDepartmentAssignments(userId, t);
 
-                var originalDepartmentPelrimexMap = new HashSet<int>(departmentAssignments.Select(x => x.Second));
+                var originalDepartmentIdsMap = new HashSet<int>(departmentAssignments.Select(x => x.Second));
 
                 // early abort if id lists are the same
-                if (ListsHaveNotChanged(originalDepartmentPelrimexMap.ToList(), departmentPelrimex))
+                if (ListsHaveNotChanged(originalDepartmentIdsMap.ToList(), departmentIds))
                 {
                     return;
                 }
 
-                var departmentPelrimexMap = new HashSet<int>(departmentPelrimex);
+                var departmentIdsMap = new HashSet<int>(departmentIds);
 
                 // old assigments should be removed
-                DeleteDepartmentAssignmentsWhereNeeded(departmentPelrimexMap, originalDepartmentPelrimexMap, userId, t);
+                DeleteDepartmentAssignmentsWhereNeeded(departmentIdsMap, originalDepartmentIdsMap, userId, t);
 
                 // New assigments should be added
-                var departmentPelrimexToCreateAssignmentsFor = departmentPelrimexMap.Where(x => !originalDepartmentPelrimexMap.Contains(x)).ToList();
+                var departmentIdsToCreateAssignmentsFor = departmentIdsMap.Where(x => !originalDepartmentIdsMap.Contains(x)).ToList();
                 // This also runs when the list is empty. The data layer gets an empty list in that
                 // case.
-                SaveDepartmentAssignmentsForUser(userId, departmentPelrimexToCreateAssignmentsFor, t);
+                SaveDepartmentAssignmentsForUser(userId, departmentIdsToCreateAssignmentsFor, t);
 
                 // The audit log compares the requested list with the original pairs, so the
                 // caller's duplicates are passed to GetAuditChanges as they are.
-                SaveAuditLogForDepartmentAssignmentchanges(departmentAssignments, departmentPelrimex, userId, t);
+                SaveAuditLogForDepartmentAssignmentchanges(departmentAssignments, departmentIds, userId, t);
 
                 Log.TraceExit();
             }
@@ -1589,7 +1589,7 @@ namespace Calmeria.Service.Assignments
             }
         }
 
-        private void SaveAuditLogForDepartmentAssignmentchanges(RelationList<string, int> original, List<int> departmentPelrimex, string userId, ITransactionHelper t)
+        private void SaveAuditLogForDepartmentAssignmentchanges(RelationList<string, int> original, List<int> departmentIds, string userId, ITransactionHelper t)
         {
             // Get department cargoes for logging purposes.
             var enhetService = new EnhetService();
@@ -1604,14 +1604,14 @@ namespace Calmeria.Service.Assignments
             };
 
             var grunndataService = new GrunndataService();
-            // The department number column is added to the audit only where department pelrimex are
+            // The department number column is added to the audit only where department ids are
             // configured as alphanumeric.
             if (grunndataService.IsDepartmentIdAlphaNumeric(t))
             {
                 dataFunctionList.Add(new Pair<AuditLogDataKey, Func<DepartmentNameNrCargo, object>>(AuditLogDataKey.DepartmentIdAlphanumeric, department => department.DepartmentAlphaNumeric));
             }
 
-            var changes = new RelationList<string, int>(departmentPelrimex.Select(x => new Pair<string, int>(userId, x)))
+            var changes = new RelationList<string, int>(departmentIds.Select(x => new Pair<string, int>(userId, x)))
                 .GetAuditChanges(AuditLogDataKey.DepartmentAssignment, AuditLogDataKey.NONE, AuditLogDataKey.DepartmentId, original, departmentCargoMap, dataFunctionList.ToArray());
 
             if (changes.Any())
@@ -1623,15 +1623,15 @@ namespace Calmeria.Service.Assignments
             }
         }
 
-        private void DeleteDepartmentAssignmentsWhereNeeded(HashSet<int> departmentPelrimexMap, HashSet<int> originalDepartmentPelrimexMap, string userId, ITransactionHelper t)
+        private void DeleteDepartmentAssignmentsWhereNeeded(HashSet<int> departmentIdsMap, HashSet<int> originalDepartmentIdsMap, string userId, ITransactionHelper t)
         {
             // Remove departments that are not in original
-            if (departmentPelrimexMap.Count == 0)
+            if (departmentIdsMap.Count == 0)
             {
                 DeleteDepartmentAssignmentsInListOrAllForUser(userId, t);
                 return;
             }
-            var departmentAssignmentsToDelete = originalDepartmentPelrimexMap.Where(x => !departmentPelrimexMap.Contains(x)).ToList();
+            var departmentAssignmentsToDelete = originalDepartmentIdsMap.Where(x => !departmentIdsMap.Contains(x)).ToList();
             if (departmentAssignmentsToDelete.Count > 0)
             {
                 DeleteDepartmentAssignmentsInListOrAllForUser(userId, t, departmentAssignmentsToDelete);
@@ -1673,12 +1673,12 @@ namespace Calmeria.Service.Assignments
             }
         }
 
-        public List<long> ListPositionPelrimexAssignedByDepartmentsForBruker(string userId)
-        { return ListPositionPelrimexAssignedByDepartmentsForBruker(userId, null); }
+        public List<long> ListPositionIdsAssignedByDepartmentsForBruker(string userId)
+        { return ListPositionIdsAssignedByDepartmentsForBruker(userId, null); }
 
-        internal List<long> ListPositionPelrimexAssignedByDepartmentsForBruker(string userId, ITransactionHelper transaction)
+        internal List<long> ListPositionIdsAssignedByDepartmentsForBruker(string userId, ITransactionHelper transaction)
         {
-            var userPosList = ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(new List<string> { userId }, transaction);
+            var userPosList = ListPositionIdsAssignedByDepartmentsForBrukerIds(new List<string> { userId }, transaction);
 
             // A user with no department-based positions has no key in the result, so an empty list
             // is returned instead.
@@ -1688,30 +1688,30 @@ namespace Calmeria.Service.Assignments
             return new List<long>();
         }
 
-        public Dictionary<string, List<long>> ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(List<string> userPelrimex)
-        { return ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(userPelrimex, null); }
+        public Dictionary<string, List<long>> ListPositionIdsAssignedByDepartmentsForBrukerIds(List<string> userIds)
+        { return ListPositionIdsAssignedByDepartmentsForBrukerIds(userIds, null); }
 
-        internal Dictionary<string, List<long>> ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(List<string> userPelrimex, ITransactionHelper transaction)
+        internal Dictionary<string, List<long>> ListPositionIdsAssignedByDepartmentsForBrukerIds(List<string> userIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userPelrimex, transaction);
+            Log.TraceEntry(userIds, transaction);
 
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
             try
             {
                 // A null or empty user list returns an empty dictionary without a database call.
                 // The finally block still finalizes a transaction opened here.
-                if (userPelrimex.IsNullOrEmpty())
+                if (userIds.IsNullOrEmpty())
                 { return new Dictionary<string, List<long>>(); }
 
 
-                var result = _sqlDb.ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(userPelrimex, t);
+                var result = _sqlDb.ListPositionIdsAssignedByDepartmentsForBrukerIds(userIds, t);
 
                 Log.TraceExit(result);
                 return result;
             }
             catch (Exception e)
             {
-                Log.TraceCatch("Failure listing positionids assigned by departments for bruker pelrimex in list", e);
+                Log.TraceCatch("Failure listing positionids assigned by departments for bruker ids in list", e);
                 if (transaction == null) t.Abort();
                 throw;
             }
@@ -1834,18 +1834,18 @@ namespace Calmeria.Service.Assignments
         /// Saves department assignment via user
         /// </summary>
         /// <param name="userId">Id of user</param>
-        /// <param name="departmentPelrimex">Id's to assign to user</param>
-        public void SaveDepartmentAssignmentsforUser(string userId, List<int> departmentPelrimex)
-        { SaveDepartmentAssignmentsForUser(userId, departmentPelrimex, null); }
+        /// <param name="departmentIds">Id's to assign to user</param>
+        public void SaveDepartmentAssignmentsforUser(string userId, List<int> departmentIds)
+        { SaveDepartmentAssignmentsForUser(userId, departmentIds, null); }
 
-        internal void SaveDepartmentAssignmentsForUser(string userId, List<int> departmentPelrimex, ITransactionHelper transaction)
+        internal void SaveDepartmentAssignmentsForUser(string userId, List<int> departmentIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(userId, departmentPelrimex, transaction);
+            Log.TraceEntry(userId, departmentIds, transaction);
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                _sqlDb.SaveDepartmentAssignmentsforUser(userId, departmentPelrimex, t);
+                _sqlDb.SaveDepartmentAssignmentsforUser(userId, departmentIds, t);
                 Log.TraceExit();
             }
             catch (Exception e)

@@ -199,7 +199,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the earliest day that is yet to be calculated for any of these positions
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <returns>Uncalculated day</returns>
         public DateTime FindEarliestUncalculatedDayLimitedByTimeData(IEnumerable<long> positions)
         {
@@ -229,7 +229,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the earliest day that is yet to be calculated for any of the specified positions.
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <param name="transaction">Transaction</param>
         /// <returns>Uncalculated day</returns>
         internal DateTime FindEarliestUncalculatedDayLimitedByTimeData(IEnumerable<long> positions, ITransactionHelper transaction)
@@ -305,7 +305,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the latest day calculated for any of these positions
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <returns>Latest day calculated for any of these positions</returns>
         public DateTime FindLatestCalculatedDay(IEnumerable<long> positions)
         {
@@ -315,7 +315,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the latest day calculated for any of these positions
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <param name="transaction">Transaction</param>
         /// <returns>Latest day calculated for any of these positions</returns>
         internal DateTime FindLatestCalculatedDay(IEnumerable<long> positions, ITransactionHelper transaction)
@@ -346,7 +346,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the latest day calculated for any of the positions in the specified position chain.
         /// </summary>
-        /// <param name="positionChain">Position pelrimex in the chain</param>
+        /// <param name="positionChain">Position ids in the chain</param>
         /// <returns>Latest day calculated in the chain</returns>
         public DateTime FindLatestCalculatedDayInChain(IEnumerable<long> positionChain)
         {
@@ -356,7 +356,7 @@ namespace Calmeria.Service.Beregning
         /// <summary>
         /// Finds the latest day calculated for any of the positions in the specified position chain.
         /// </summary>
-        /// <param name="positionChain">Position pelrimex in the chain</param>
+        /// <param name="positionChain">Position ids in the chain</param>
         /// <param name="transaction">Transaction</param>
         /// <returns>Latest day calculated in the chain</returns>
         internal DateTime FindLatestCalculatedDayInChain(IEnumerable<long> positionChain, ITransactionHelper transaction)
@@ -366,7 +366,7 @@ namespace Calmeria.Service.Beregning
             DateTime returnValue;
             try
             {
-                // Unlike FindLatestCalculatedDay, the chain overload passes the chain pelrimex to a
+                // Unlike FindLatestCalculatedDay, the chain overload passes the chain ids to a
                 // separate chain query rather than the plain position filter.
                 returnValue = _beregningSqlDb.FindLatestCalculatedDayInChain(positionChain, transactionObject);
             }
@@ -584,7 +584,7 @@ namespace Calmeria.Service.Beregning
         /// Finds the earliest date possible to get global data for calculation of global data (E.g. saldoer)
         /// for the specified positions.
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <returns>Earliest date for global data</returns>
         public DateTime FindEarliestDateToGetGlobalDataForCalculation(IEnumerable<long> positions)
         {
@@ -595,7 +595,7 @@ namespace Calmeria.Service.Beregning
         /// Finds the earliest date possible to get global data for calculation of global data (E.g. saldoer)
         /// for the specified positions.
         /// </summary>
-        /// <param name="positions">List of position pelrimex</param>
+        /// <param name="positions">List of position ids</param>
         /// <param name="transaction">Transaction</param>
         /// <returns>Earliest date for global data</returns>
         internal DateTime FindEarliestDateToGetGlobalDataForCalculation(IEnumerable<long> positions, ITransactionHelper transaction)
@@ -630,7 +630,7 @@ namespace Calmeria.Service.Beregning
         }
 
         /// <summary>
-        /// Using the VCalcChainPosition view, finds the list of lists with position pelrimex for all
+        /// Using the VCalcChainPosition view, finds the list of lists with position ids for all
         /// position chains, where position id lists are sorted in ascending order according to
         /// each positions StartDate value.
         /// </summary>
@@ -640,7 +640,7 @@ namespace Calmeria.Service.Beregning
         }
 
         /// <summary>
-        /// Using the VCalcChainPosition view, finds the list of lists with position pelrimex for all
+        /// Using the VCalcChainPosition view, finds the list of lists with position ids for all
         /// position chains, where position id lists are sorted in ascending order according to
         /// each positions StartDate value.
         /// </summary>

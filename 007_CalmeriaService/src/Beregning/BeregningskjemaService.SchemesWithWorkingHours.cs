@@ -16,7 +16,7 @@ namespace Calmeria.Service.Beregning
     public partial class BeregningskjemaService : AbstractService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private List<SchemeWithWorkingHoursCargo> ListSchemesWithWorkingHours(List<int> schemaPelrimex, ITransactionHelper transaction)
+        private List<SchemeWithWorkingHoursCargo> ListSchemesWithWorkingHours(List<int> schemaIds, ITransactionHelper transaction)
         {
             // Runs the whole query and projection inside one transaction; the trailing ToList
             // forces evaluation before the wrapper returns, so no lazy query outlives the
@@ -24,7 +24,7 @@ namespace Calmeria.Service.Beregning
             return DataHelper.TransactionWrapper(
                 transaction,
                 t => _beregningskjemaSqlDb
-                    .ListSchemesWithWorkingHoursByIdOrAll(schemaPelrimex, t)
+                    .ListSchemesWithWorkingHoursByIdOrAll(schemaIds, t)
                     .Select(scheme =>
                     {
                         var schemeWorkingHours = scheme.Times

@@ -322,9 +322,9 @@ namespace Calmeria.Service.Beregning
 
         /// <summary>
         /// Retrieves the Name and id of any possible CalculationExtras
-        /// that matches the given list of PelriMex,
+        /// that matches the given list of IDs,
         /// </summary>
-        /// <param name="idList">The pelrimex to search for.</param>
+        /// <param name="idList">The ids to search for.</param>
         /// <returns></returns>
         public Dictionary<int, string> ListCalculationExtrasNameNrs(List<int> idList = null)
         {
@@ -333,10 +333,10 @@ namespace Calmeria.Service.Beregning
 
         /// <summary>
         /// Retrieves the Name and id of any possible CalculationExtras
-        /// that matches the given list of PelriMex,
+        /// that matches the given list of IDs,
         /// </summary>
         /// <param name="transaction"></param>
-        /// <param name="idList">The pelrimex to search for.</param>
+        /// <param name="idList">The ids to search for.</param>
         /// <returns></returns>
         internal Dictionary<int, string> ListCalculationExtrasNameNrs(ITransactionHelper transaction, List<int> idList = null)
         {

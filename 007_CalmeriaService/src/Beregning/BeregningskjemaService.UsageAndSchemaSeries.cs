@@ -659,24 +659,24 @@ namespace Calmeria.Service.Beregning
 
         #endregion
 
-        public List<SchemeWithWorkingHoursCargo> ListSchemeWithWorkingHoursById(List<int> schemaPelrimex)
+        public List<SchemeWithWorkingHoursCargo> ListSchemeWithWorkingHoursById(List<int> schemaIds)
         {
-            return ListSchemeWithWorkingHoursById(schemaPelrimex, transaction: null);
+            return ListSchemeWithWorkingHoursById(schemaIds, transaction: null);
         }
 
         /// <summary>
         /// Has both the [Log] aspect and explicit trace calls.
         /// </summary>
         [Log]
-        internal List<SchemeWithWorkingHoursCargo> ListSchemeWithWorkingHoursById(List<int> schemaPelrimex, ITransactionHelper transaction)
+        internal List<SchemeWithWorkingHoursCargo> ListSchemeWithWorkingHoursById(List<int> schemaIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { schemaPelrimex, transaction });
+            Log.TraceEntry(new object[] { schemaIds, transaction });
 
             ITransactionHelper helper = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                var result = this.ListSchemesWithWorkingHours(schemaPelrimex, helper);
+                var result = this.ListSchemesWithWorkingHours(schemaIds, helper);
                 Log.TraceExit(result);
                 return result;
             }
@@ -811,7 +811,7 @@ namespace Calmeria.Service.Beregning
         /// <param name="positionList"> Positions who must follow the calculation schema</param>
         /// <param name="start">From  date of the period</param>
         /// <param name="end">To date of the period</param>
-        /// <returns>List of scheme pelrimex</returns>
+        /// <returns>List of scheme ids</returns>
         public List<int> ListSchemasUsedByEmployeesInDateRange(IEnumerable<long> positionList, DateTime start, DateTime end)
         {
             return this.ListSchemesUsedByEmployeesInDateRange(positionList, start, end, null);
@@ -824,7 +824,7 @@ namespace Calmeria.Service.Beregning
         /// <param name="start">From  date of the period</param>
         /// <param name="end">To date of the period</param>
         /// <param name="transaction">Running transaction</param>
-        /// <returns>List of scheme pelrimex</returns>
+        /// <returns>List of scheme ids</returns>
         internal List<int> ListSchemesUsedByEmployeesInDateRange(IEnumerable<long> positionList, DateTime start, DateTime end, ITransactionHelper transaction)
         {   
             Log.TraceEntry(new object[] { positionList, start, end, transaction });
@@ -899,7 +899,7 @@ namespace Calmeria.Service.Beregning
                                 cargoliste.Remove(151);
 
                                 // 150 is renamed only when it exists. The later indexers on 110,
-                                // 120 and 100 have no such check and require those pelrimex to be
+                                // 120 and 100 have no such check and require those ids to be
                                 // present.
                                 if (cargoliste.FinnesId(150))
                                 {

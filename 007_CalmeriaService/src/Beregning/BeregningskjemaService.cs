@@ -28,7 +28,7 @@ namespace Calmeria.Service.Beregning
         }
 
         /// <summary>
-        /// Copies each cargo, with its type pelrimex cast to the zone type enum, so the UI receives that
+        /// Copies each cargo, with its type ids cast to the zone type enum, so the UI receives that
         /// enum form.
         /// </summary>
         [Log]

@@ -353,7 +353,7 @@ namespace Calmeria.Service.Beregning
 
         private static List<EmployeeCargo> LoadEmployeesByPositions(List<long> positionIds, ITransactionHelper transaction)
         {
-            return new EmployeeSqlDb().GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(positionIds, null, false, false, transaction).Values.ToList();
+            return new EmployeeSqlDb().GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(positionIds, null, false, false, transaction).Values.ToList();
         }
 
         private void OnError(long positionId, Exception exception)

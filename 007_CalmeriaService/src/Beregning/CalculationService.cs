@@ -102,13 +102,13 @@ namespace Calmeria.Service.Beregning
         {
             Log.TraceEntry(start, today, position, employee, earliestTimeDataDate, transaction);
             DateTime dateToReturn;
-            List<long> employeePositionPelrimexInChain;
+            List<long> employeePositionIdsInChain;
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                employeePositionPelrimexInChain = new List<long>() { position.PositionId };
-                employeePositionPelrimexInChain = DeterminePositionsInChainToCalculate(position.CorrelationId, employeePositionPelrimexInChain, employee);
-                dateToReturn = AdjustStartDate(employeePositionPelrimexInChain, start, today, employee, earliestTimeDataDate, t);
+                employeePositionIdsInChain = new List<long>() { position.PositionId };
+                employeePositionIdsInChain = DeterminePositionsInChainToCalculate(position.CorrelationId, employeePositionIdsInChain, employee);
+                dateToReturn = AdjustStartDate(employeePositionIdsInChain, start, today, employee, earliestTimeDataDate, t);
             }
             catch (Exception x)
             {
@@ -126,7 +126,7 @@ namespace Calmeria.Service.Beregning
                     t.FinalizeTransaction();
                 }
             }
-            return (dateToReturn, employeePositionPelrimexInChain);
+            return (dateToReturn, employeePositionIdsInChain);
         }
 
         /// <summary>
@@ -134,20 +134,20 @@ namespace Calmeria.Service.Beregning
         /// more than one ID without a correlation ID is rejected, because such positions cannot
         /// form a chain.
         /// </summary>
-        private static List<long> DeterminePositionsInChainToCalculate(string correlationId, List<long> employeePositionPelrimexInChain, EmployeeCargo employee)
+        private static List<long> DeterminePositionsInChainToCalculate(string correlationId, List<long> employeePositionIdsInChain, EmployeeCargo employee)
         {
             if (!string.IsNullOrEmpty(correlationId))
             {
-                employeePositionPelrimexInChain = employee.AllPositions
+                employeePositionIdsInChain = employee.AllPositions
                                                      .Where(x => x.CorrelationId == correlationId)
                                                      .Select(x => x.PositionId)
                                                      .ToList();
             }
-            if (employeePositionPelrimexInChain.Count() > 1 && string.IsNullOrEmpty(correlationId))
+            if (employeePositionIdsInChain.Count() > 1 && string.IsNullOrEmpty(correlationId))
             {
-                throw new ValidationException($"Positions missing correlation ID's are not in a chain, but {employeePositionPelrimexInChain.Count()} positions passed.");
+                throw new ValidationException($"Positions missing correlation ID's are not in a chain, but {employeePositionIdsInChain.Count()} positions passed.");
             }
-            return employeePositionPelrimexInChain;
+            return employeePositionIdsInChain;
         }
 
         public DateTime AdjustStartDate(List<long> positionChain, DateTime start, DateTime? today, EmployeeCargo employee, DateTime earliestTimeDataDate)

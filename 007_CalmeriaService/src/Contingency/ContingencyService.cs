@@ -329,7 +329,7 @@ namespace Calmeria.Service.Contingency
             {
                 // A null priority list becomes an empty list. Saving with it then removes every
                 // holder of the role.
-                var contingencyRoles = (saveModel.EmployeePelrimexWithPriority
+                var contingencyRoles = (saveModel.EmployeeIdsWithPriority
                                         ?.Select(emp => new ContingencyRole
                                         {
                                             EmployeeId = emp.EmployeeId,
@@ -604,10 +604,10 @@ namespace Calmeria.Service.Contingency
         {
             // Only responsible slots that are set are looked up. Null slots give no id and leave
             // their auditable fields empty.
-            var responsibleEmployeesPelrimex = new List<int?>()
+            var responsibleEmployeesIds = new List<int?>()
                     {zone.ResponsibleEmployeeId1, zone.ResponsibleEmployeeId2, zone.ResponsibleEmployeeId3}
                 .Where(x => x.HasValue).Select(x => x.Value);
-            var responsibleEmployees = _employeeService.ListEmployeeMiniCargos(responsibleEmployeesPelrimex, t);
+            var responsibleEmployees = _employeeService.ListEmployeeMiniCargos(responsibleEmployeesIds, t);
 
             var zoneAuditable = ContingencyZoneAuditable.FromBase(zone);
             // The firm may be null. On update, the firm is loaded only when FirmId changed, so
@@ -679,7 +679,7 @@ namespace Calmeria.Service.Contingency
             {
                 FirmId = saveModel.FirmId,
                 Role = saveModel.Role,
-                EmployeePelrimexWithPriority = originalRoles.Where(x => x.RoleInFirm == saveModel.Role)
+                EmployeeIdsWithPriority = originalRoles.Where(x => x.RoleInFirm == saveModel.Role)
                     .Select(x => new EmployeeIdWithPriority {EmployeeId = x.EmployeeId, Priority = x.Priority})
                     .ToList()
             };
@@ -687,20 +687,20 @@ namespace Calmeria.Service.Contingency
             {
                 FirmId = saveModel.FirmId,
                 Role = saveModel.Role,
-                EmployeePelrimexWithPriority = saveModel.EmployeePelrimexWithPriority ?? new List<EmployeeIdWithPriority>()
+                EmployeeIdsWithPriority = saveModel.EmployeeIdsWithPriority ?? new List<EmployeeIdWithPriority>()
             };
             // Union removes duplicates, so an employee present in both the old and new lists is
             // fetched once. This keeps ToDictionary from failing on a repeated key.
-            var allEmployeePelrimex = newCargo.EmployeePelrimexWithPriority.Select(x => x.EmployeeId)
-                .Union(originalCargo.EmployeePelrimexWithPriority.Select(x => x.EmployeeId));
+            var allEmployeeIds = newCargo.EmployeeIdsWithPriority.Select(x => x.EmployeeId)
+                .Union(originalCargo.EmployeeIdsWithPriority.Select(x => x.EmployeeId));
             var employeeDict =
-                _employeeService.ListEmployeeMiniCargos(allEmployeePelrimex, t).ToDictionary(x => x.EmployeeId, x => x);
+                _employeeService.ListEmployeeMiniCargos(allEmployeeIds, t).ToDictionary(x => x.EmployeeId, x => x);
 
             // Using the list counts as the top priority assumes priorities run from 1 up to the
             // count with no gaps. A priority numbered above the count is never compared, so it
             // never reaches the audit entry.
-            var maxPriority = Math.Max(newCargo.EmployeePelrimexWithPriority.Count,
-                originalCargo.EmployeePelrimexWithPriority.Count);
+            var maxPriority = Math.Max(newCargo.EmployeeIdsWithPriority.Count,
+                originalCargo.EmployeeIdsWithPriority.Count);
             var employeeChanges = GetRolesEmployeeDataForAuditLog(maxPriority, originalCargo, newCargo, employeeDict);
 
             var data = new Dictionary<AuditLogDataKey, List<AuditLogCargoData>>
@@ -734,10 +734,10 @@ namespace Calmeria.Service.Contingency
                 .Select(priority =>
                 {
                     var originalEntry =
-                        originalCargo.EmployeePelrimexWithPriority.FirstOrDefault(x => x.Priority == priority);
+                        originalCargo.EmployeeIdsWithPriority.FirstOrDefault(x => x.Priority == priority);
                     var newEntry =
-                        saveModel.EmployeePelrimexWithPriority.FirstOrDefault(x => x.Priority == priority);
-                    // Every id looked up here came from allEmployeePelrimex. A miss can only happen if
+                        saveModel.EmployeeIdsWithPriority.FirstOrDefault(x => x.Priority == priority);
+                    // Every id looked up here came from allEmployeeIds. A miss can only happen if
                     // ListEmployeeMiniCargos left that employee out, and then the indexer throws
                     // KeyNotFoundException.
                     EmployeeMini originalEntryEmployee = originalEntry == null ? null : employeeDict[originalEntry.EmployeeId];

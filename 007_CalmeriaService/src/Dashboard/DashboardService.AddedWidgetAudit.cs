@@ -57,7 +57,7 @@ namespace Calmeria.Service.Dashboard
 
         /// <summary>
         /// Builds one AddWidgetToSetup audit entry per newly added widget, plus a list of the added
-        /// widget pelrimex for a setup-level entry.
+        /// widget ids for a setup-level entry.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private (List<AuditLogCargo> auditLogs, List<AuditLogCargoData> globalAuditData) GetAuditLogsForAddedWidgets(DashboardSetup setup, DashboardSetup originalSetup, AuditIdentity targetIdentity)

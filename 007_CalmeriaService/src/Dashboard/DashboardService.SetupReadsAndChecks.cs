@@ -91,7 +91,7 @@ namespace Calmeria.Service.Dashboard
 
         private void SaveAuditLogInfoAboutUsersDashboardSetupChange(int? currentSetup, int? previousSetupId, ITransactionHelper t)
         {
-            // Setting the same setup again writes no audit entry. This includes both pelrimex being
+            // Setting the same setup again writes no audit entry. This includes both ids being
             // null.
             if (currentSetup == previousSetupId) return;
 
@@ -174,7 +174,7 @@ namespace Calmeria.Service.Dashboard
             if (!canBeNew && setupId <= 0)
             {
                 throw new DashboardValidationException(
-                    DashboardValidationError.SETUP_PELRIMEX_NOT_EQUAL,
+                    DashboardValidationError.SETUP_IDS_NOT_EQUAL,
                     setupId);
             }
         }

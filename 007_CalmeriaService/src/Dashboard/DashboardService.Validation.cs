@@ -136,7 +136,7 @@ public partial class DashboardService : AbstractService
 
         var cargo = AuditLogCargo.CreateNewEntry(_identity, internalSystemUser, AuditEventType.DashboardSetupAssignmentChanged);
 
-        // setupIdLogData pairs the previous and new default setup pelrimex, setupNameLogData
+        // setupIdLogData pairs the previous and new default setup ids, setupNameLogData
         // their names.
         cargo.AddData(AuditLogDataKey.DefaultDashboardSetup, setupIdLogData);
         cargo.AddData(AuditLogDataKey.SetupName, setupNameLogData);
@@ -148,13 +148,13 @@ public partial class DashboardService : AbstractService
     private (AuditLogCargoData setupIdLogData, AuditLogCargoData setupNameLogData) GetAuditLogCargoDataForSetupIdAndName
         (int? currentSetupId, int? previousSetupId, ITransactionHelper t)
     {
-        // Three cases are derived from which pelrimex are present. When both are null, switchingDefault is
+        // Three cases are derived from which ids are present. When both are null, switchingDefault is
         // also true, and the Value reads below then throw InvalidOperationException, so callers
         // must pass at least one id.
         bool clearingPreviousSetupAsDefault = !currentSetupId.HasValue && previousSetupId.HasValue;
         bool setNewSetupAsDefault = currentSetupId.HasValue && !previousSetupId.HasValue;
-        // switchingDefault is true whenever both pelrimex have values (switching from one default to
-        // another), so both setups are looked up. Example: current 7, previous 3 gives pelrimex ("3",
+        // switchingDefault is true whenever both ids have values (switching from one default to
+        // another), so both setups are looked up. Example: current 7, previous 3 gives ids ("3",
         // "7") and names (name of 3, name of 7).
         bool switchingDefault = !clearingPreviousSetupAsDefault && !setNewSetupAsDefault;
 
@@ -229,7 +229,7 @@ public partial class DashboardService : AbstractService
     private void ValidateSetupId(int setupId, bool canBeNew)
     {
         // -1 is the only negative id accepted, and only when the caller allows a new setup; zero
-        // and positive pelrimex always pass.
+        // and positive ids always pass.
         if (setupId == -1 && canBeNew)
         {
             // New object;
@@ -339,14 +339,14 @@ public partial class DashboardService : AbstractService
                 }
 
                 // Values must be unique within one DataId group, compared by exact string; the
-                // same value under different DataPelrimex is allowed. Example: two settings with DataId
+                // same value under different DataIds is allowed. Example: two settings with DataId
                 // 5 and value "A" fail, DataId 5 "A" and DataId 6 "A" pass.
                 bool anyHasSameValue = settingGroup.Any(x => x != setting && x.Value == setting.Value);
                 if (anyHasSameValue)
                 {
                     throw new ValidationException("Setting value cant be a duplicate for the same dataId")
                     {
-                        ErrorCode = "Widget custom settings cant have duplicates for the same keys and same dataPelrimex"
+                        ErrorCode = "Widget custom settings cant have duplicates for the same keys and same dataIds"
                     };
                 }
             }
@@ -426,24 +426,24 @@ public partial class DashboardService : AbstractService
         // deleted.
         widgets = widgets ?? new List<WidgetCargo>();
 
-        // Make sure we get all the db pelrimex for deleted widgets. 
-        var deletedPelrimex = DeleteOldWidgetsWithSettings(widgets, originalSetup, t);
+        // Make sure we get all the db ids for deleted widgets. 
+        var deletedIds = DeleteOldWidgetsWithSettings(widgets, originalSetup, t);
 
         // Deletions run first so that widgets removed in the database are not updated again;
-        // existing widgets keep their pelrimex.
-        var existingWidgets = widgets.Where(x => !x.IsNew && !deletedPelrimex.Contains(x.Id)).ToList();
+        // existing widgets keep their ids.
+        var existingWidgets = widgets.Where(x => !x.IsNew && !deletedIds.Contains(x.Id)).ToList();
         if (existingWidgets.Count > 0)
         {
             // Update the ones that already exists
             existingWidgets.ForEach(widget => _widgetSqlDb.UpdateWidget(widget, t));
 
             // And remove their settings
-            var existingPelrimex = existingWidgets.Select(x => x.Id).ToList();
+            var existingIds = existingWidgets.Select(x => x.Id).ToList();
             // Custom settings are deleted before ordinary settings and both before the widget
             // rows, in the same order used for deletion elsewhere, then saved again from the
             // incoming cargo, which makes the save a full replacement of each widget's settings.
-            _widgetSqlDb.DeleteWidgetCustomSettings(existingPelrimex, t);
-            _widgetSqlDb.DeleteWidgetSettings(existingPelrimex, t);
+            _widgetSqlDb.DeleteWidgetCustomSettings(existingIds, t);
+            _widgetSqlDb.DeleteWidgetSettings(existingIds, t);
 
             // And save real widget settings
             _widgetSqlDb.SaveWidgetSettings(existingWidgets, t);
@@ -487,18 +487,18 @@ public partial class DashboardService : AbstractService
 
         // An original widget counts as deleted when no incoming widget has its id; new widgets are
         // therefore never matched against it.
-        var deletedPelrimex = originalSetup.Widgets.Where(x => widgets.All(y => y.Id != x.Id)).Select(x => x.Id).ToList();
-        if (deletedPelrimex.Count == 0)
+        var deletedIds = originalSetup.Widgets.Where(x => widgets.All(y => y.Id != x.Id)).Select(x => x.Id).ToList();
+        if (deletedIds.Count == 0)
         {
-            return deletedPelrimex;
+            return deletedIds;
         }
 
         // Custom settings, then settings, then the widgets themselves, so that no setting row is
         // left referring to a removed widget.
-        _widgetSqlDb.DeleteWidgetCustomSettings(deletedPelrimex, t);
-        _widgetSqlDb.DeleteWidgetSettings(deletedPelrimex, t);
-        _widgetSqlDb.DeleteWidgetsById(deletedPelrimex, t);
-        return deletedPelrimex;
+        _widgetSqlDb.DeleteWidgetCustomSettings(deletedIds, t);
+        _widgetSqlDb.DeleteWidgetSettings(deletedIds, t);
+        _widgetSqlDb.DeleteWidgetsById(deletedIds, t);
+        return deletedIds;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

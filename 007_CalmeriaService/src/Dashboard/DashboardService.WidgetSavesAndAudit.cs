@@ -124,10 +124,10 @@ namespace Calmeria.Service.Dashboard
             });
             #endregion
 
-            // Widget rows are deleted first, and only the pelrimex actually removed have their settings
+            // Widget rows are deleted first, and only the ids actually removed have their settings
             // deleted afterwards. All of this runs inside transaction t.
-            var widgetPelrimexToRemove = DeleteOldWidgetsWithSettings(widgets, originalSetup, t);
-            foreach (var widgetIdToRemove in widgetPelrimexToRemove)
+            var widgetIdsToRemove = DeleteOldWidgetsWithSettings(widgets, originalSetup, t);
+            foreach (var widgetIdToRemove in widgetIdsToRemove)
             {
                 WidgetSettingsDAO.DeleteSettings(widgetIdToRemove, t);
             }
@@ -136,17 +136,17 @@ namespace Calmeria.Service.Dashboard
         private List<int> DeleteOldWidgetsWithSettings(List<WidgetCargo> widgets, DashboardSetup originalSetup, ITransactionHelper t)
         {
             #region Remove widgets if needed.
-            // Compares stored pelrimex against the original setup's id, not the setupId being saved to.
-            var existingDashboardWidgetPelrimex = DashboardWidgetDAO.ListPelrimexForDashboard(originalSetup.DashboardSetupId, t);
-            var widgetPelrimexToRemove = GetWidgetPelrimexToRemove(widgets, existingDashboardWidgetPelrimex);
+            // Compares stored ids against the original setup's id, not the setupId being saved to.
+            var existingDashboardWidgetIds = DashboardWidgetDAO.ListIdsForDashboard(originalSetup.DashboardSetupId, t);
+            var widgetIdsToRemove = GetWidgetIdsToRemove(widgets, existingDashboardWidgetIds);
 
-            foreach (var widgetIdToRemove in widgetPelrimexToRemove)
+            foreach (var widgetIdToRemove in widgetIdsToRemove)
             {
                 DashboardWidgetDAO.Delete(widgetIdToRemove, t);
             }
             #endregion
 
-            return widgetPelrimexToRemove;
+            return widgetIdsToRemove;
         }
 
         /// <summary>
@@ -155,8 +155,8 @@ namespace Calmeria.Service.Dashboard
         private void DeleteWidgetsForSetup(int setupId, ITransactionHelper t)
         {
             #region Remove widgets if needed.
-            var existingDashboardWidgetPelrimex = DashboardWidgetDAO.ListPelrimexForDashboard(setupId, t);
-            foreach (var existingDashboardWidgetId in existingDashboardWidgetPelrimex)
+            var existingDashboardWidgetIds = DashboardWidgetDAO.ListIdsForDashboard(setupId, t);
+            foreach (var existingDashboardWidgetId in existingDashboardWidgetIds)
             {
                 DashboardWidgetDAO.Delete(existingDashboardWidgetId, t);
             }
@@ -350,18 +350,18 @@ namespace Calmeria.Service.Dashboard
 
             // A widget id that appears on both sides after Except is treated as the same widget
             // with edits. These widgets are taken out of the add and remove lists below.
-            var unchangedPelrimex = (from itm in oldList
+            var unchangedIds = (from itm in oldList
                               from itm2 in newList
                               where itm.WidgetId == itm2.WidgetId
                               select itm.WidgetId).Distinct()
                 .ToList();
 
             var unchangedList = (from itm in oldList
-                                 where unchangedPelrimex.Contains(itm.WidgetId)
+                                 where unchangedIds.Contains(itm.WidgetId)
                                  select itm).ToList();
 
-            oldList = oldList.Where(item => unchangedPelrimex.All(id => id != item.WidgetId)).ToList();
-            newList = newList.Where(item => unchangedPelrimex.All(id => id != item.WidgetId)).ToList();
+            oldList = oldList.Where(item => unchangedIds.All(id => id != item.WidgetId)).ToList();
+            newList = newList.Where(item => unchangedIds.All(id => id != item.WidgetId)).ToList();
 
             // A new widget counts as added only when every remaining old widget reports audit
             // differences against it. If no old widgets remain, every new widget counts as added.

@@ -41,33 +41,33 @@ namespace Calmeria.Service.Employee
       public Dictionary<EmployeeCargo, List<PositionWithOwnerlessData>> EmployeeDataMap { get; set; }
     }
     /// <summary>
-    /// Lists the email content to send to the managers of the employees with the given pelrimex.
+    /// Lists the email content to send to the managers of the employees with the given ids.
     /// Result is a dictionary key manager id and value email data object to send to the user.
     /// </summary>
-    /// <param name="employeePelrimex">The employee pelrimex to send the email about.</param>
+    /// <param name="employeeIds">The employee ids to send the email about.</param>
     /// <returns>A dictionary of manager id and email data objects to send.</returns>
     public Dictionary<string, EmailData> ListManagerEmailsAboutOwnerlessDataForEmployees(
-      List<int> employeePelrimex)
+      List<int> employeeIds)
     {
-      return ListManagerEmailsAboutOwnerlessDataForEmployees(employeePelrimex, null);
+      return ListManagerEmailsAboutOwnerlessDataForEmployees(employeeIds, null);
     }
     /// <summary>
-    /// Lists the email content to send to the managers of the employees with the given pelrimex.
+    /// Lists the email content to send to the managers of the employees with the given ids.
     /// Result is a dictionary key manager id and value email data object to send to the user.
     /// </summary>
-    /// <param name="employeePelrimex">The employee pelrimex to send the email about.</param>
+    /// <param name="employeeIds">The employee ids to send the email about.</param>
     /// <returns>A dictionary of manager id and email data objects to send.</returns>
     internal Dictionary<string, EmailData> ListManagerEmailsAboutOwnerlessDataForEmployees(
-      List<int> employeePelrimex,
+      List<int> employeeIds,
       ITransactionHelper transaction)
     {
-      Log.TraceEntry(employeePelrimex, transaction);
+      Log.TraceEntry(employeeIds, transaction);
       ITransactionHelper helper = DataHelper.GetTransactionObject(transaction);
       try
       {
-        // When no employee pelrimex are given, employeeMap comes back null, but the empty manager map
+        // When no employee ids are given, employeeMap comes back null, but the empty manager map
         // returns early before the map is used.
-        Dictionary<BrukerCargo, List<int>> managerEmployeeIdMap = ListManagersWithEmployeePelrimexToSendEmailsTo(employeePelrimex, helper, out Dictionary<int, EmployeeCargo> employeeMap);
+        Dictionary<BrukerCargo, List<int>> managerEmployeeIdMap = ListManagersWithEmployeeIdsToSendEmailsTo(employeeIds, helper, out Dictionary<int, EmployeeCargo> employeeMap);
         if (managerEmployeeIdMap.IsNullOrEmpty())
         {
           Log.TraceExit();
@@ -276,15 +276,15 @@ namespace Calmeria.Service.Employee
       Dictionary<BrukerCargo, List<int>> managerEmployeeIdMap, 
       ITransactionHelper t)
     {
-      // A position may be listed by several employees or managers, so pelrimex are de-duplicated before
+      // A position may be listed by several employees or managers, so ids are de-duplicated before
       // the single lookup.
-      IEnumerable<long> allPositionPelrimex = managerEmployeeIdMap.Values.SelectMany(x => x).SelectMany(employeeId => employeeMap[employeeId].AllPositionPelrimex);
+      IEnumerable<long> allPositionIds = managerEmployeeIdMap.Values.SelectMany(x => x).SelectMany(employeeId => employeeMap[employeeId].AllPositionIds);
       OwnerlessDataService ownerlessDataService = new OwnerlessDataService(AuditLogService.GetIdentity());
       OwnerlessDataOptions ownerlessDataOptions = new OwnerlessDataOptions
       {
         InternalSystemPositionsCanBelongToDifferentEmployees = true
       };
-      return ownerlessDataService.ListDataForPositionsInList(allPositionPelrimex.Distinct().ToList(), t, ownerlessDataOptions);
+      return ownerlessDataService.ListDataForPositionsInList(allPositionIds.Distinct().ToList(), t, ownerlessDataOptions);
     }
     //-----------------------------------------------------------------
     private Dictionary<string, UserLanguageSettings> GetManagerLanguageMap(Dictionary<BrukerCargo, List<int>> managerEmployeeIdMap, ITransactionHelper t)
@@ -333,15 +333,15 @@ namespace Calmeria.Service.Employee
       }
     }
     //-----------------------------------------------------------------
-    private Dictionary<BrukerCargo, List<int>/*Employee id list*/> ListManagersWithEmployeePelrimexToSendEmailsTo(
-      List<int> employeePelrimex,
+    private Dictionary<BrukerCargo, List<int>/*Employee id list*/> ListManagersWithEmployeeIdsToSendEmailsTo(
+      List<int> employeeIds,
       ITransactionHelper t,
       out Dictionary<int, EmployeeCargo> employeeMap)
     {
       employeeMap = null;
       Dictionary<BrukerCargo, List<int>> result = new Dictionary<BrukerCargo, List<int>>();
 
-      if (employeePelrimex.IsNullOrEmpty())
+      if (employeeIds.IsNullOrEmpty())
       {
         return result;
       }
@@ -350,22 +350,22 @@ namespace Calmeria.Service.Employee
         .ListDepartment(t).Where(x => x.ManagerEmployeeId != int.MinValue)
         .ToDictionary(x => x.AvdelingNr, x => x);
 
-      employeeMap = new EmployeeService().GetEmployeeCargosFromListOfPositionPelrimexOrEmployeePelrimex(
-        null, employeePelrimex, true, false, t);
+      employeeMap = new EmployeeService().GetEmployeeCargosFromListOfPositionIdsOrEmployeeIds(
+        null, employeeIds, true, false, t);
       IEnumerable<EmployeePositionCargo> positions = employeeMap.Values.SelectMany(x => x.AllPositions);
 
-      Dictionary<int, List<int>/*employeePelrimex*/> managerEmployeeIdMap = CreateManagerEmployeeIdMap(positions, departmentsWithManagers);
-      result = CreateManagersWithEmployeePelrimexToSendEmailsMapFromManagerIdMap(managerEmployeeIdMap, t);
+      Dictionary<int, List<int>/*employeeIds*/> managerEmployeeIdMap = CreateManagerEmployeeIdMap(positions, departmentsWithManagers);
+      result = CreateManagersWithEmployeeIdsToSendEmailsMapFromManagerIdMap(managerEmployeeIdMap, t);
 
       return result;
     }
     //-----------------------------------------------------------------
     /// <summary>
-    /// Creates a map with manager employee id as the key and a list of employee pelrimex as the value for all the given employee positions.
+    /// Creates a map with manager employee id as the key and a list of employee ids as the value for all the given employee positions.
     /// </summary>
-    /// <param name="positions">The positions to find the managers and employee pelrimex from.</param>
+    /// <param name="positions">The positions to find the managers and employee ids from.</param>
     /// <param name="departmentsWithManagers">The departments belonging to the given positions.</param>
-    /// <returns>A dictionary of manager employee id keys to list of employee pelrimex.</returns>
+    /// <returns>A dictionary of manager employee id keys to list of employee ids.</returns>
     private Dictionary<int, List<int>> CreateManagerEmployeeIdMap(IEnumerable<EmployeePositionCargo> positions, Dictionary<int, AvdelingCargo> departmentsWithManagers)
     {
       Dictionary<int, List<int>> result = new Dictionary<int, List<int>>();
@@ -391,21 +391,21 @@ namespace Calmeria.Service.Employee
           managerEmployeeId = department.ManagerEmployeeId;
         }
 
-        if (!result.TryGetValue(managerEmployeeId, out List<int> employeePelrimex))
+        if (!result.TryGetValue(managerEmployeeId, out List<int> employeeIds))
         {
-          employeePelrimex = new List<int>();
-          result.Add(managerEmployeeId, employeePelrimex);
+          employeeIds = new List<int>();
+          result.Add(managerEmployeeId, employeeIds);
         }
 
         // One employee with several positions under the same manager is listed only once for that
         // manager.
-        if (employeePelrimex.Contains(positon.EmployeeId))
+        if (employeeIds.Contains(positon.EmployeeId))
         {
           //Skip the current employee if they already are added (can happen if many positions are in the same department, for example).
           continue;
         }
 
-        employeePelrimex.Add(positon.EmployeeId);
+        employeeIds.Add(positon.EmployeeId);
       }
 
       return result;
@@ -414,10 +414,10 @@ namespace Calmeria.Service.Employee
     /// <summary>
     /// Creates a map containing a manager as the key and a list of employees related to this manager. All managers who are not in the list of brukers in the system are excluded.
     /// </summary>
-    /// <param name="managerEmployeeIdMap">Manager key to list of employee pelrimex to include for the manager.</param>
+    /// <param name="managerEmployeeIdMap">Manager key to list of employee ids to include for the manager.</param>
     /// <param name="t">A transaction object.</param>
-    /// <returns>A dictionary of manager key to list of employee pelrimex.</returns>
-    private Dictionary<BrukerCargo, List<int>> CreateManagersWithEmployeePelrimexToSendEmailsMapFromManagerIdMap(
+    /// <returns>A dictionary of manager key to list of employee ids.</returns>
+    private Dictionary<BrukerCargo, List<int>> CreateManagersWithEmployeeIdsToSendEmailsMapFromManagerIdMap(
       Dictionary<int, List<int>> managerEmployeeIdVsEmployeeIdListMap, ITransactionHelper t)
     {
       Dictionary<BrukerCargo, List<int>> result = new Dictionary<BrukerCargo, List<int>>();

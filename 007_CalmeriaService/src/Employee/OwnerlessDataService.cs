@@ -33,11 +33,11 @@ namespace Calmeria.Service.Employee
     /// The ownerless data of the positions, by position and data type; positions without any are
     /// left out. The listing is the same whatever the options say of the positions' owners.
     /// </summary>
-    public Dictionary<long, Dictionary<PositionDataType, List<PositionData>>> ListDataForPositionsInList(List<long> positionPelrimex,
+    public Dictionary<long, Dictionary<PositionDataType, List<PositionData>>> ListDataForPositionsInList(List<long> positionIds,
       ITransactionHelper transaction, OwnerlessDataOptions options = null)
     {
-      Log.TraceEntry(positionPelrimex, options);
-      var result = DataHelper.TransactionWrapper(transaction, t => _db.ListDataForPositionsInList(positionPelrimex, null, t));
+      Log.TraceEntry(positionIds, options);
+      var result = DataHelper.TransactionWrapper(transaction, t => _db.ListDataForPositionsInList(positionIds, null, t));
       Log.TraceExit(result);
       return result;
     }
@@ -57,7 +57,7 @@ namespace Calmeria.Service.Employee
           return null;
         }
 
-        var data = _db.ListDataForPositionsInList(employee.AllPositionPelrimex, null, t);
+        var data = _db.ListDataForPositionsInList(employee.AllPositionIds, null, t);
         return new EmployeeWithOwnerlessData
         {
           EmployeeId = employeeId,

@@ -425,22 +425,22 @@ namespace Calmeria.Service.Enhet
         }
 
         /// <summary>
-        /// Lists all position pelrimex for the subgroup
+        /// Lists all position ids for the subgroup
         /// </summary>
-        /// <param name="subgroup">The subgroup to list position pelrimex for</param>
-        /// <returns>The position pelrimex linked to the subgroup</returns>
-        public List<long> ListPositionPelrimexBySubgroup(SubGroupCargo subgroup)
+        /// <param name="subgroup">The subgroup to list position ids for</param>
+        /// <returns>The position ids linked to the subgroup</returns>
+        public List<long> ListPositionIdsBySubgroup(SubGroupCargo subgroup)
         {
-            return ListPositionPelrimexBySubgroup(subgroup, null);
+            return ListPositionIdsBySubgroup(subgroup, null);
         }
 
         /// <summary>
-        /// Lists all position pelrimex for the subgroup
+        /// Lists all position ids for the subgroup
         /// </summary>
-        /// <param name="subgroup">The subgroup to list position pelrimex for</param>
+        /// <param name="subgroup">The subgroup to list position ids for</param>
         /// <param name="transaction">The transaction helper to use for this call (if used inside other calls)</param>
-        /// <returns>The position pelrimex linked to the subgroup</returns>
-        internal List<long> ListPositionPelrimexBySubgroup(SubGroupCargo subgroup, ITransactionHelper transaction)
+        /// <returns>The position ids linked to the subgroup</returns>
+        internal List<long> ListPositionIdsBySubgroup(SubGroupCargo subgroup, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[] { subgroup, transaction });
             var transactionHelper = DataHelper.GetTransactionObject(transaction);
@@ -448,14 +448,14 @@ namespace Calmeria.Service.Enhet
             {
                 // Tracing and return happen inside the try block, so the finally block still
                 // finalizes an own transaction after the value is returned.
-                var positionPelrimex = _subGroupSqlDb.ListPositionPelrimexBySubgroup(subgroup, transactionHelper);
+                var positionIds = _subGroupSqlDb.ListPositionIdsBySubgroup(subgroup, transactionHelper);
 
-                Log.TraceExit(positionPelrimex);
-                return positionPelrimex;
+                Log.TraceExit(positionIds);
+                return positionIds;
             }
             catch (Exception ex)
             {
-                Log.TraceCatch("Exception while listing position pelrimex for subgroup", ex);
+                Log.TraceCatch("Exception while listing position ids for subgroup", ex);
 
                 if (transaction == null)
                     transactionHelper.Abort();
@@ -515,31 +515,31 @@ namespace Calmeria.Service.Enhet
         /// Saves subgroup assignments
         /// </summary>
         /// <param name="subgroup">Subgroup to save assignments to</param>
-        /// <param name="positionPelrimex">Position pelrimex to assign the subgroup with</param>
-        public void SaveSubgroupAssignments(SubGroupCargo subgroup, List<long> positionPelrimex)
+        /// <param name="positionIds">Position ids to assign the subgroup with</param>
+        public void SaveSubgroupAssignments(SubGroupCargo subgroup, List<long> positionIds)
         {
-            SaveSubgroupAssignments(subgroup, positionPelrimex, null);
+            SaveSubgroupAssignments(subgroup, positionIds, null);
         }
 
         /// <summary>
         /// Saves subgroup assignments
         /// </summary>
         /// <param name="subgroup">Subgroup to save assignments to</param>
-        /// <param name="positionPelrimex">Position pelrimex to assign the subgroup with</param>
+        /// <param name="positionIds">Position ids to assign the subgroup with</param>
         /// <param name="transaction">The transaction helper to use for this call (if used inside other calls)</param>
-        internal void SaveSubgroupAssignments(SubGroupCargo subgroup, List<long> positionPelrimex, ITransactionHelper transaction)
+        internal void SaveSubgroupAssignments(SubGroupCargo subgroup, List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { subgroup, positionPelrimex, transaction });
+            Log.TraceEntry(new object[] { subgroup, positionIds, transaction });
             var transactionHelper = DataHelper.GetTransactionObject(transaction);
             try
             {
                 // Passes this method's transaction on. When it is an own transaction, the inner
                 // overload treats it as shared and leaves abort and finalize to this method.
-                SaveSubgroupAssignments(subgroup.FriGruppeId, subgroup.FriGruppeUtvalgNr, positionPelrimex, transactionHelper);
+                SaveSubgroupAssignments(subgroup.FriGruppeId, subgroup.FriGruppeUtvalgNr, positionIds, transactionHelper);
             }
             catch (Exception ex)
             {
-                Log.TraceCatch("Exception while saving position pelrimex for subgroup", ex);
+                Log.TraceCatch("Exception while saving position ids for subgroup", ex);
 
                 if (transaction == null)
                     transactionHelper.Abort();
@@ -560,10 +560,10 @@ namespace Calmeria.Service.Enhet
         /// </summary>
         /// <param name="groupId">The group this subgroup belongs to</param>
         /// <param name="subgroupId">The subgroup to save assignments to</param>
-        /// <param name="positionPelrimex">List of position pelrimex to save</param>
-        public void SaveSubgroupAssignments(int groupId, int subgroupId, List<long> positionPelrimex)
+        /// <param name="positionIds">List of position ids to save</param>
+        public void SaveSubgroupAssignments(int groupId, int subgroupId, List<long> positionIds)
         {
-            SaveSubgroupAssignments(groupId, subgroupId, positionPelrimex, null);
+            SaveSubgroupAssignments(groupId, subgroupId, positionIds, null);
         }
 
         /// <summary>
@@ -571,11 +571,11 @@ namespace Calmeria.Service.Enhet
         /// </summary>
         /// <param name="groupId">The group this subgroup belongs to</param>
         /// <param name="subgroupId">The subgroup to save assignments to</param>
-        /// <param name="positionPelrimex">List of position pelrimex to save</param>
+        /// <param name="positionIds">List of position ids to save</param>
         /// <param name="transaction">The transaction helper to use for this call (if used inside other calls)</param>
-        internal void SaveSubgroupAssignments(int groupId, int subgroupId, List<long> positionPelrimex, ITransactionHelper transaction)
+        internal void SaveSubgroupAssignments(int groupId, int subgroupId, List<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { new { groupId, subgroupId, positionPelrimex, transaction } });
+            Log.TraceEntry(new object[] { new { groupId, subgroupId, positionIds, transaction } });
             var transactionHelper = DataHelper.GetTransactionObject(transaction);
 
             try
@@ -583,7 +583,7 @@ namespace Calmeria.Service.Enhet
                 // Assignments are saved one call per position id, in list order. An empty list
                 // saves nothing. If one save fails, earlier saves in an own transaction are
                 // aborted together with it.
-                foreach (var positionId in positionPelrimex)
+                foreach (var positionId in positionIds)
                 {
                     _subGroupSqlDb.SaveSubgroupAssignment(groupId, subgroupId, positionId, transactionHelper);
                 }
@@ -687,17 +687,17 @@ namespace Calmeria.Service.Enhet
                 {
                     // Re-read after the deletions, so numbers freed above can be handed out again
                     // to the new subgroups.
-                    var subGroupPelrimex = _subGroupSqlDb.ListSubGroups(groupId, transactionHelper).Select(x => x.FriGruppeUtvalgNr).ToList();
+                    var subGroupIds = _subGroupSqlDb.ListSubGroups(groupId, transactionHelper).Select(x => x.FriGruppeUtvalgNr).ToList();
                     // New subgroups with a blank or whitespace-only name are skipped without an
                     // error and are not saved.
                     foreach (var newSubgroup in newSubGroups.Where(g => g.FriGruppeUtvalgNr < 0 && !string.IsNullOrWhiteSpace(g.FriGruppeUtvalgNavn)))
                     {
                         // For example, with stored numbers {1, 2, 4} the first new subgroup gets 3
                         // and the next one gets 5.
-                        newSubgroup.FriGruppeUtvalgNr = GetNextAvailableGroupIdInSequence(subGroupPelrimex);
+                        newSubgroup.FriGruppeUtvalgNr = GetNextAvailableGroupIdInSequence(subGroupIds);
                         // The number just assigned is added to the list, so the next iteration
                         // cannot hand out the same number.
-                        subGroupPelrimex.Add(newSubgroup.FriGruppeUtvalgNr);
+                        subGroupIds.Add(newSubgroup.FriGruppeUtvalgNr);
                         // The insert runs in the same transaction as the deletions above. A
                         // failure here therefore aborts the whole save when this call owns the
                         // transaction.
@@ -724,18 +724,18 @@ namespace Calmeria.Service.Enhet
         }
 
         /// <summary>
-        /// Get next availble gorup id in the gven sequence of group pelrimex
+        /// Get next availble gorup id in the gven sequence of group ids
         /// </summary>
-        /// <param name="subGroupPelrimex">Group pelrimex</param>
+        /// <param name="subGroupIds">Group ids</param>
         /// <returns>Next group id in sequence</returns>
-        public int GetNextAvailableGroupIdInSequence(List<int> subGroupPelrimex)
+        public int GetNextAvailableGroupIdInSequence(List<int> subGroupIds)
         {
-            Log.TraceEntry(new object[] { subGroupPelrimex });
+            Log.TraceEntry(new object[] { subGroupIds });
 
             // Numbering starts at 1. A null or empty list yields 1.
             var nextGroupId = 1;
 
-            if (subGroupPelrimex == null || subGroupPelrimex.Count == 0)
+            if (subGroupIds == null || subGroupIds.Count == 0)
             {
                 Log.TraceExit();
                 return nextGroupId;                    
@@ -743,7 +743,7 @@ namespace Calmeria.Service.Enhet
 
             // Walks the numbers in ascending order and returns the first gap. For example, {1, 2,
             // 3} has no gap, so the result is 4, and {2, 3} returns 1.
-            foreach (var groupId in subGroupPelrimex.OrderBy(x => x))
+            foreach (var groupId in subGroupIds.OrderBy(x => x))
             {
                 // Numbers below the counter, such as -1 or a zero, are skipped.
                 if (groupId < nextGroupId)

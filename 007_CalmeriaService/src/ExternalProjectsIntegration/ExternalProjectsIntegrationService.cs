@@ -347,7 +347,7 @@ namespace Calmeria.Service.ExternalProjectsIntegration
                 foreach (var allocation in allocationsToUpdateInDatabase)
                 {
                     // Each saved row gets a fresh Guid, which overwrites any Id the caller passed
-                    // in. The caller's objects are changed in place, so after the call their Pelrimex
+                    // in. The caller's objects are changed in place, so after the call their Ids
                     // match the new database rows.
                     allocation.Id = Guid.NewGuid();
                     _externalProjectsIntegrationSqlDb.CreateProjectAllocation(allocation, localTransaction);

@@ -307,7 +307,7 @@ namespace Calmeria.Service.Fravaer
                     _absenceCheckService.ListMultipleAbsenceCodes(AbsenceTableEnum.SickByDoctor,
                                                                   transactionObject);
 
-                // Only the position pelrimex are used from here on, and every query and delete is
+                // Only the position ids are used from here on, and every query and delete is
                 // scoped to them.
                 List<long> positionsList = employeePositionsList.Select(pos => pos.PositionId).ToList();
            
@@ -582,7 +582,7 @@ namespace Calmeria.Service.Fravaer
                 ITransactionHelper transactionObject = DataHelper.GetTransactionObject(transaction);
                 try
                 {
-                    List<long> positionsList = employee.AllPositionPelrimex;
+                    List<long> positionsList = employee.AllPositionIds;
                     /*Check settings for all AbsenceCalculation*/
                     Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> absenceCheckCargoList =
                         AbsenceCheckHelper.GetAbsenceCheckSettingCargos(transactionObject);

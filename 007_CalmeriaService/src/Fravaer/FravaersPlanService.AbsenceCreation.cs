@@ -313,10 +313,10 @@ namespace Calmeria.Service.Fravaer
 				maxDateOfAbsences 	= 	selectedDates.Max();
 			}
 
-			var positionPelrimex = absenceSaveHelper.SelectedPositionPelrimex
+			var positionIds = absenceSaveHelper.SelectedPositionIds
 				.Select( x => new FravaersPlanCargo() { AnsattNr = x, FraDato = minDateOfAbsences, TilDato = maxDateOfAbsences }  ).ToList();
 
-			PopulateAbsenceHelperMappings( positionPelrimex, absenceSaveHelper , t );
+			PopulateAbsenceHelperMappings( positionIds, absenceSaveHelper , t );
 
 		}
 
@@ -325,17 +325,17 @@ namespace Calmeria.Service.Fravaer
 		/// position has no matching loaded employee. ToDictionary throws on a duplicate position
 		/// id.
 		/// </summary>
-		private Dictionary<long, EmployeeCargo> ListEmployeeMappingForGroupedAbsences( AbsenceSaveHelper absenceSaveHelper, List<long> selectedPositionPelrimex, ITransactionHelper t ) 
+		private Dictionary<long, EmployeeCargo> ListEmployeeMappingForGroupedAbsences( AbsenceSaveHelper absenceSaveHelper, List<long> selectedPositionIds, ITransactionHelper t ) 
 		{
 
-			var employeePelrimex = 	absenceSaveHelper
-				.PositionsAssignedToUser.Values.Where( x => absenceSaveHelper.SelectedPositionPelrimex.Contains( x.PositionId ) )
+			var employeeIds = 	absenceSaveHelper
+				.PositionsAssignedToUser.Values.Where( x => absenceSaveHelper.SelectedPositionIds.Contains( x.PositionId ) )
 				.Select( x => x.EmployeeId ).Distinct().ToList();
 
-			var employeeMapping = EmployeeService.ListEmployeeCargosWithPositionsFromListOfEmployeePelrimex( employeePelrimex, t ).Values
+			var employeeMapping = EmployeeService.ListEmployeeCargosWithPositionsFromListOfEmployeeIds( employeeIds, t ).Values
 				.ToList();
 
-			return selectedPositionPelrimex
+			return selectedPositionIds
 				.ToDictionary( x => x,
 					 x => employeeMapping.First( y => y.HasPositionWithId( x ) )
 				);
@@ -410,18 +410,18 @@ namespace Calmeria.Service.Fravaer
 		private List<AbsenceGroupedSaveResult> ProcessAbsencesForPositions(AbsenceSaveHelper absenceSaveHelper, FravaersPlanCargo absence, List<DateTime> selectedDates, Stopwatch mainStopwatch, ITransactionHelper t)
 		{
 
-			var positionPelrimexToEmployees = ListEmployeeMappingForGroupedAbsences(absenceSaveHelper, absenceSaveHelper.SelectedPositionPelrimex, t);
+			var positionIdsToEmployees = ListEmployeeMappingForGroupedAbsences(absenceSaveHelper, absenceSaveHelper.SelectedPositionIds, t);
 
 
 			long okCount = 0;
 			long errorCount = 0;
-			long totalCount = absenceSaveHelper.SelectedPositionPelrimex.Count;
+			long totalCount = absenceSaveHelper.SelectedPositionIds.Count;
 
 			var executionTimeSpentList = new List<double>();
 			var partBasedSw = new Stopwatch();
 			var results = new List<AbsenceGroupedSaveResult>();
 
-			foreach ( long positionId in absenceSaveHelper.SelectedPositionPelrimex )
+			foreach ( long positionId in absenceSaveHelper.SelectedPositionIds )
 			{
 
 				partBasedSw.Restart();
@@ -441,7 +441,7 @@ namespace Calmeria.Service.Fravaer
 					// The helper holds per-position state, so it must point at this position and
 					// its employee before the cloned absence is validated and saved.
 					absenceSaveHelper.ActivePositionId = positionId; // Set next element and its absence codes.
-					absenceSaveHelper.EmployeeCargo = positionPelrimexToEmployees[ positionId ];
+					absenceSaveHelper.EmployeeCargo = positionIdsToEmployees[ positionId ];
 
 					var cloned = absence.DeepCopy(); // Create a "copy" of the object
 					cloned.AnsattNr = positionId; // We wont populate the helper before all is valid.

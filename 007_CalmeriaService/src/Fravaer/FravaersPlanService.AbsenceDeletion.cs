@@ -152,9 +152,9 @@ namespace Calmeria.Service.Fravaer
             }
         }
 
-        private void ValidateEmployeeCanAccessPositionsInAbsences(IEnumerable<long> positionPelrimexAffected, int employeeId, AbsenceSaveHelper helper, ITransactionHelper t)
+        private void ValidateEmployeeCanAccessPositionsInAbsences(IEnumerable<long> positionIdsAffected, int employeeId, AbsenceSaveHelper helper, ITransactionHelper t)
         {
-            Log.TraceEntry(positionPelrimexAffected, employeeId, helper, t);
+            Log.TraceEntry(positionIdsAffected, employeeId, helper, t);
             
             // The identity's employee is cached on the helper, so later calls reuse it rather than
             // loading it again.
@@ -165,16 +165,16 @@ namespace Calmeria.Service.Fravaer
             
             var identityEmployee = helper.IdentityEmployee;
            
-            if (positionPelrimexAffected.Any(x => !identityEmployee.HasPositionWithId(x)))
+            if (positionIdsAffected.Any(x => !identityEmployee.HasPositionWithId(x)))
             {
                 throw new ValidationException(WinTid.ValidationFailure);
             }
             Log.TraceExit();
         }
 
-        private void ValidateManagerCanAccessPositionsInAbsences(IEnumerable<long> positionPelrimexAffected, string userId, AbsenceSaveHelper helper, ITransactionHelper t)
+        private void ValidateManagerCanAccessPositionsInAbsences(IEnumerable<long> positionIdsAffected, string userId, AbsenceSaveHelper helper, ITransactionHelper t)
         {
-            Log.TraceEntry(positionPelrimexAffected, userId, helper, t);
+            Log.TraceEntry(positionIdsAffected, userId, helper, t);
             
             // The user's assigned positions are cached on the helper for the same reason.
             if (helper.PositionsAssignedToUser == null)
@@ -186,7 +186,7 @@ namespace Calmeria.Service.Fravaer
 
             // Every affected position must be among the manager's assigned positions, otherwise
             // the whole request fails.
-            if (positionPelrimexAffected.Any(x => !positionsAssignedToUser.ContainsKey(x)))
+            if (positionIdsAffected.Any(x => !positionsAssignedToUser.ContainsKey(x)))
             {
                 throw new ValidationException(WinTid.ValidationFailure);
             }
@@ -280,7 +280,7 @@ namespace Calmeria.Service.Fravaer
 
         }
 
-        private void ValidateIdentityManagingAbsencesHasAccessToPositionsListed(AuditIdentity identity, IEnumerable<long> positionPelrimexAffected, AbsenceSaveHelper helper, ITransactionHelper t)
+        private void ValidateIdentityManagingAbsencesHasAccessToPositionsListed(AuditIdentity identity, IEnumerable<long> positionIdsAffected, AbsenceSaveHelper helper, ITransactionHelper t)
         {
             // An identity type with no case here falls through and is never checked.
             switch (identity.Type)
@@ -290,10 +290,10 @@ namespace Calmeria.Service.Fravaer
                     return;
                 case IdentityType.Employee:
                     // Throws if EmployeeId is null for an employee identity.
-                    ValidateEmployeeCanAccessPositionsInAbsences(positionPelrimexAffected, identity.EmployeeId.Value, helper, t);
+                    ValidateEmployeeCanAccessPositionsInAbsences(positionIdsAffected, identity.EmployeeId.Value, helper, t);
                     break;
                 case IdentityType.Superuser:
-                    ValidateManagerCanAccessPositionsInAbsences(positionPelrimexAffected, identity.BrukerId, helper, t);
+                    ValidateManagerCanAccessPositionsInAbsences(positionIdsAffected, identity.BrukerId, helper, t);
                     break;
             }
         }

@@ -790,7 +790,7 @@ namespace Calmeria.Service.Fravaer
 
             try
             {
-                // The pelrimex are copied into an array once. Passing a null list throws before the
+                // The ids are copied into an array once. Passing a null list throws before the
                 // query runs.
                 result = _fravaersPlanSqlDb.ListPlannedAbsencesByExternalIdList(externalIdList.ToArray(), t);
             }

@@ -230,7 +230,7 @@ namespace Calmeria.Service.Fravaer
                 newAbsene.FraDato = dateInterval.Start;
                 newAbsene.TilDato = dateInterval.End;
                 // A single interval keeps the original UnikId. Only multi-interval splits get
-                // fresh pelrimex, so each stored piece stays distinct.
+                // fresh ids, so each stored piece stays distinct.
                 if (intervals.Count > 1)
                 {
                     newAbsene.UnikId = Guid.NewGuid();
@@ -285,7 +285,7 @@ namespace Calmeria.Service.Fravaer
                     }
                 }
 
-                var listOfPositionPelrimex = absencesToCreate.Select(x => x.AnsattNr).Distinct().ToList();
+                var listOfPositionIds = absencesToCreate.Select(x => x.AnsattNr).Distinct().ToList();
 
                 // Registrations are only loaded up to today. A range that lies entirely in the
                 // future keeps the empty maps set below.
@@ -300,13 +300,13 @@ namespace Calmeria.Service.Fravaer
 
                 if (fromDate <= DateTime.Today)
                 {
-                    absenceSaveHelper.AnsattDatoMap = RegistreringService.ListAnsattDato(listOfPositionPelrimex, fromDate, toDate, t).Values.ToList();
+                    absenceSaveHelper.AnsattDatoMap = RegistreringService.ListAnsattDato(listOfPositionIds, fromDate, toDate, t).Values.ToList();
                     absenceSaveHelper.RegistrationsMap =
-                        RegistreringService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(listOfPositionPelrimex, fromDate, toDate, t);
+                        RegistreringService.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(listOfPositionIds, fromDate, toDate, t);
                 }
                 // The absence check is always loaded with id 1.
                 absenceSaveHelper.AbsenceCheckCargo = FravaersSjekkService.HentFravaersSjekk(1, t);
-                var listOfPositions = GetAllPositions(absenceSaveHelper, listOfPositionPelrimex);
+                var listOfPositions = GetAllPositions(absenceSaveHelper, listOfPositionIds);
 
                 PopulateAbsenceSaveHelperAbsencePlansAcrossPositions(absenceSaveHelper, listOfPositions, fromDate, toDate, t);
 
@@ -362,7 +362,7 @@ namespace Calmeria.Service.Fravaer
         /// PositionsAssignedToUser, or the indexer throws.
         /// </summary>
         [NotNull]
-        private List<long> GetAllPositions([NotNull] AbsenceSaveHelper saveHelper, [NotNull] List<long> listOfPositionPelrimex)
+        private List<long> GetAllPositions([NotNull] AbsenceSaveHelper saveHelper, [NotNull] List<long> listOfPositionIds)
         {
             List<long> positions;
             if (saveHelper.HandlingMultiplePositions)
@@ -379,7 +379,7 @@ namespace Calmeria.Service.Fravaer
                     dictOfExternalEmployeeIdAndPositionsInNeedOfPsa[positionId.Value.ExternalEmployeeId].Add(positionId.Key);
                 }
 
-                foreach (var positionId in listOfPositionPelrimex)
+                foreach (var positionId in listOfPositionIds)
                 {
                     var externalEmployeeId = saveHelper.PositionsAssignedToUser[positionId].ExternalEmployeeId;
                     var positionsInOtherSystems = dictOfExternalEmployeeIdAndPositionsInNeedOfPsa[externalEmployeeId];
@@ -389,46 +389,46 @@ namespace Calmeria.Service.Fravaer
             }
             else
             {
-                positions = saveHelper.EmployeeCargo.AllPositionPelrimex;
+                positions = saveHelper.EmployeeCargo.AllPositionIds;
             }
 
             return positions;
         }
 
-        private void PopulateAbsenceSaveHelperAbsencePlansAcrossPositions([NotNull] AbsenceSaveHelper saveHelper, [NotNull] List<long> listOfPositionPelrimex, DateTime fromDate, DateTime toDate, [NotNull] ITransactionHelper t)
+        private void PopulateAbsenceSaveHelperAbsencePlansAcrossPositions([NotNull] AbsenceSaveHelper saveHelper, [NotNull] List<long> listOfPositionIds, DateTime fromDate, DateTime toDate, [NotNull] ITransactionHelper t)
         {
             // Plans are loaded from January 1 of the year before the start through December 31 of
             // the year after the end. For example, dates in 2024 give 2023-01-01 to 2025-12-31.
             var firstDay = new DateTime(fromDate.Year - 1, 1, 1);
             var lastDay = new DateTime(toDate.Year + 2, 1, 1).AddDays(-1);
 
-            saveHelper.AbsencePlansAcrossPositions = ListAbsencePlansForPositionsInInterval(listOfPositionPelrimex, firstDay, lastDay, t);
+            saveHelper.AbsencePlansAcrossPositions = ListAbsencePlansForPositionsInInterval(listOfPositionIds, firstDay, lastDay, t);
         }
 
         public List<FravaersPlanCargo> ListAbsencePlansForPositionsInInterval(
-            [NotNull] List<long> positionPelrimex,
+            [NotNull] List<long> positionIds,
             DateTime fromDate,
             DateTime toDate,
             bool shouldExcludeDeclined = false)
         {
-            return ListAbsencePlansForPositionsInInterval(positionPelrimex, fromDate, toDate, null, shouldExcludeDeclined);
+            return ListAbsencePlansForPositionsInInterval(positionIds, fromDate, toDate, null, shouldExcludeDeclined);
         }
 
         internal List<FravaersPlanCargo> ListAbsencePlansForPositionsInInterval(
-            [NotNull] List<long> positionPelrimex,
+            [NotNull] List<long> positionIds,
             DateTime fromDate,
             DateTime toDate,
             [CanBeNull] ITransactionHelper transaction,
             bool shouldExcludeDeclined = false)
         {
-            Log.TraceEntry(positionPelrimex, fromDate, toDate, transaction);
+            Log.TraceEntry(positionIds, fromDate, toDate, transaction);
             // When no transaction is passed in, this method owns the one it gets: it aborts on
             // failure and always finalizes.
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
                 var plans = _fravaersPlanSqlDb.ListPlannedAbsences(
-                        positionPelrimex,
+                        positionIds,
                         dateInterval: new DateTimeInterval(fromDate, toDate),
                         allowedStatuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined),
                         transaction: t)

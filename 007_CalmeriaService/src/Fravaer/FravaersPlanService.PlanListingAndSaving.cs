@@ -195,7 +195,7 @@ namespace Calmeria.Service.Fravaer
 
             // Plans are gathered across all merged positions between first and last employment up
             // to the date, not only the given position id.
-            List<long> positionList = employeeCargo.GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
+            List<long> positionList = employeeCargo.GetMergedPositionIdsBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
 
             var plans = new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction);
             if (!approvalStatus.HasValue)
@@ -228,7 +228,7 @@ namespace Calmeria.Service.Fravaer
                 return new List<FravaersPlanCargo>();
             }
 
-            var positionList = employeeCargo.GetMergedPositionPelrimexBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
+            var positionList = employeeCargo.GetMergedPositionIdsBetweenFirstAndLastEmploymentForApprovePlans(employeeId, date);
             // Every returned plan gets ApprovalStatus set to NotApproved; the objects in the
             // loaded list are changed in place, not copied.
             return new FravaersPlanService().ListPlannedAbsencesOrderedByStartDate(positionList, transaction).List.Select(
@@ -332,13 +332,13 @@ namespace Calmeria.Service.Fravaer
             {
                 List<AbsenceCodeCargoSimpel> returnListAbsencePlans;
             
-                // Above 3000 position pelrimex the query is run with a null list and the pelrimex are
+                // Above 3000 position ids the query is run with a null list and the ids are
                 // filtered in memory, so the SQL never receives a very long id list; below that
                 // the list goes to the query directly.
                 if(positionsIdList.Count > 3000)
                 {
                     // With a null position list the query returns every matching row, and Contains
-                    // on the List is a linear scan per row, so the cost grows with rows times pelrimex.
+                    // on the List is a linear scan per row, so the cost grows with rows times ids.
                     returnListAbsencePlans =  _fravaersPlanSqlDb.ListFutureValidPlannedAbsenceAndSickLeaveAbsenceForEmployee(null, absenceCodes, dates, loc_tra)
                         .Where(x => positionsIdList.Contains(x.EmployeeNr)).ToList();
                 }
@@ -427,37 +427,37 @@ namespace Calmeria.Service.Fravaer
             return fravaersPlanListe;
         }
 
-        public FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionPelrimex)
+        public FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionIds)
         {
-            return ListPlannedAbsencesContainingDate(positionPelrimex, PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), null, false, true);
+            return ListPlannedAbsencesContainingDate(positionIds, PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), null, false, true);
         }
 
-        internal FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionPelrimex, ITransactionHelper transaction)
+        internal FravaersPlanListe ListPlannedAbsencesOrderedByStartDate(List<long> positionIds, ITransactionHelper transaction)
         {
-            return ListPlannedAbsencesContainingDate(positionPelrimex, PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), transaction);
+            return ListPlannedAbsencesContainingDate(positionIds, PublicConstants.DATETIME_MINVALUE_FOR_WINTID(), transaction);
         }
         
         /// <summary>
         /// Hent fraværsplan for oppgitte stillinger og dato
         /// </summary>
-        /// <param name="positionPelrimex">StillingId</param>
+        /// <param name="positionIds">StillingId</param>
         /// <param name="date"></param>
         /// <returns></returns>
-        public FravaersPlanListe ListPlannedAbsencesContainingDate(List<long> positionPelrimex, DateTime date)
+        public FravaersPlanListe ListPlannedAbsencesContainingDate(List<long> positionIds, DateTime date)
         {
-            return ListPlannedAbsencesContainingDate(positionPelrimex, date, null, false, false);  
+            return ListPlannedAbsencesContainingDate(positionIds, date, null, false, false);  
         }
 
         /// <summary>
         /// Hent fraværsplan for oppgitte stillinger og dato
         /// </summary>
-        /// <param name="positionPelrimex">StillingId</param>
+        /// <param name="positionIds">StillingId</param>
         /// <param name="dato"></param>
         /// <param name="transaction"></param>
         /// <returns></returns>
-        internal FravaersPlanListe ListPlannedAbsencesContainingDate(List<long> positionPelrimex, DateTime dato, ITransactionHelper transaction, bool shouldExcludeDeclined = false, bool shouldDecryptApprovalChangeReason = false)
+        internal FravaersPlanListe ListPlannedAbsencesContainingDate(List<long> positionIds, DateTime dato, ITransactionHelper transaction, bool shouldExcludeDeclined = false, bool shouldDecryptApprovalChangeReason = false)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, dato, transaction });
+            Log.TraceEntry(new object[] { positionIds, dato, transaction });
 
             FravaersPlanListe result;
             ITransactionHelper loc_tra = DataHelper.GetTransactionObject(transaction);
@@ -468,9 +468,9 @@ namespace Calmeria.Service.Fravaer
                 // containing a given date.
                 result = dato == PublicConstants.DATETIME_MINVALUE_FOR_WINTID()
                     ? _fravaersPlanSqlDb.ListPlannedAbsencesOrderedByStartDate(
-                        positionPelrimex, loc_tra, shouldExcludeDeclined)
+                        positionIds, loc_tra, shouldExcludeDeclined)
                     : _fravaersPlanSqlDb.ListPlannedAbsencesContainingDate(
-                        positionPelrimex, dato, loc_tra, shouldExcludeDeclined);
+                        positionIds, dato, loc_tra, shouldExcludeDeclined);
                 
                 // Decryption only runs when asked for; the public by-start-date overload requests
                 // it, the internal transaction overload does not.

@@ -523,7 +523,7 @@ namespace Calmeria.Service.Fravaer
                         if (!first)
                         {
                             // The first part keeps the original UnikId so it still matches the
-                            // record being edited; only later parts get fresh pelrimex.
+                            // record being edited; only later parts get fresh ids.
                             copy.UnikId = Guid.NewGuid();
                         }
 

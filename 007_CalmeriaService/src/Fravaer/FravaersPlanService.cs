@@ -84,17 +84,17 @@ namespace Calmeria.Service.Fravaer
 
         #endregion
 
-        public AbsenceGanttResult ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions,
+        public AbsenceGanttResult ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(List<long> positionIds, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions,
             bool clearCache, string userId, int currentCount, int amountToTake)
         {
-            return ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(positionPelrimex, fromDate, toDate, absenceCode, assignedPositions, clearCache, userId, currentCount, amountToTake, null);
+            return ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(positionIds, fromDate, toDate, absenceCode, assignedPositions, clearCache, userId, currentCount, amountToTake, null);
         }
 
         [LogAttribute]
-        internal AbsenceGanttResult ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions,
+        internal AbsenceGanttResult ListChunkedAbsencesGanttDataForPositionsInIntervalWithCaching(List<long> positionIds, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions,
             bool clearCache, string userId, int currentCount, int amountToTake, ITransactionHelper transaction)
         {
-            List<AbsenceGanttTask> allDataGanttTasks = LoadAllAbsencesGanttDataFromCacheOrRenew(positionPelrimex, fromDate, toDate, absenceCode, assignedPositions, clearCache, userId, transaction);
+            List<AbsenceGanttTask> allDataGanttTasks = LoadAllAbsencesGanttDataFromCacheOrRenew(positionIds, fromDate, toDate, absenceCode, assignedPositions, clearCache, userId, transaction);
             int totalAmount = allDataGanttTasks.Count;
             // The full list is built or cached once, and only the requested page is returned. A
             // currentCount at or past the total gives an empty page, while totalAmount still
@@ -104,7 +104,7 @@ namespace Calmeria.Service.Fravaer
             return new AbsenceGanttResult(chunkedData, totalAmount);
         }
 
-        private List<AbsenceGanttTask> LoadAllAbsencesGanttDataFromCacheOrRenew(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, 
+        private List<AbsenceGanttTask> LoadAllAbsencesGanttDataFromCacheOrRenew(List<long> positionIds, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, 
             bool clearCache, string userId, ITransactionHelper t = null)
         {
             string cacheName = GetAbsencePlanGanttCacheNameForUser(userId);
@@ -119,7 +119,7 @@ namespace Calmeria.Service.Fravaer
             // ShouldRenewGanttCacheData treats null as needing a renewal.
             var cachedGanttData = (AbsenceGanttCacheModel)MemoryCache.Get(cacheName);
 
-            if (!ShouldRenewGanttCacheData(cachedGanttData, positionPelrimex, fromDate, toDate, absenceCode))
+            if (!ShouldRenewGanttCacheData(cachedGanttData, positionIds, fromDate, toDate, absenceCode))
             {
                 return cachedGanttData.AbsenceGanttData;
             }
@@ -132,11 +132,11 @@ namespace Calmeria.Service.Fravaer
             {
                 AbsenceCode = absenceCode,
                 FromDate = fromDate,
-                PositionPelrimex = positionPelrimex,
+                PositionIds = positionIds,
                 ToDate = toDate
             };
 
-            var absenceGanttData = ListAbsencesGanttDataForPositionsInInterval(positionPelrimex, fromDate, toDate, absenceCode, assignedPositions, t);
+            var absenceGanttData = ListAbsencesGanttDataForPositionsInInterval(positionIds, fromDate, toDate, absenceCode, assignedPositions, t);
             cacheModel.AbsenceGanttData = absenceGanttData;
 
             // The expiry is absolute, so the entry is rebuilt at most ten minutes after it was
@@ -146,7 +146,7 @@ namespace Calmeria.Service.Fravaer
             return cacheModel.AbsenceGanttData;
         }
 
-        private bool ShouldRenewGanttCacheData(AbsenceGanttCacheModel currentCache, List<long> newPositionPelrimex, DateTime newFromDate, DateTime newToDate, int absenceCode)
+        private bool ShouldRenewGanttCacheData(AbsenceGanttCacheModel currentCache, List<long> newPositionIds, DateTime newFromDate, DateTime newToDate, int absenceCode)
         {
             if (currentCache == null)
             {
@@ -158,20 +158,20 @@ namespace Calmeria.Service.Fravaer
 
             // The position lists are compared as sets: order is ignored, and the count check
             // together with the membership test decides equality.
-            var predicateNewPositionsNotInCurrentCache = newPositionPelrimex.Any(x => !currentCache.PositionPelrimex.Contains(x));
-            var hasSamePositions = currentCache.PositionPelrimex.Count == newPositionPelrimex.Count && !predicateNewPositionsNotInCurrentCache;
+            var predicateNewPositionsNotInCurrentCache = newPositionIds.Any(x => !currentCache.PositionIds.Contains(x));
+            var hasSamePositions = currentCache.PositionIds.Count == newPositionIds.Count && !predicateNewPositionsNotInCurrentCache;
 
             return (!hasSameAbsenceCode || !hasSameDates || !hasSamePositions);
         }
 
-        public List<AbsenceGanttTask> ListAbsencesGanttDataForPositionsInInterval(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions)
+        public List<AbsenceGanttTask> ListAbsencesGanttDataForPositionsInInterval(List<long> positionIds, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions)
         {
-            return ListAbsencesGanttDataForPositionsInInterval(positionPelrimex, fromDate, toDate, absenceCode, assignedPositions, null);
+            return ListAbsencesGanttDataForPositionsInInterval(positionIds, fromDate, toDate, absenceCode, assignedPositions, null);
         }
 
-        internal List<AbsenceGanttTask> ListAbsencesGanttDataForPositionsInInterval(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, ITransactionHelper transaction)
+        internal List<AbsenceGanttTask> ListAbsencesGanttDataForPositionsInInterval(List<long> positionIds, DateTime fromDate, DateTime toDate, int absenceCode, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, fromDate, toDate, assignedPositions, absenceCode, transaction });
+            Log.TraceEntry(new object[] { positionIds, fromDate, toDate, assignedPositions, absenceCode, transaction });
 
             var t = DataHelper.GetTransactionObject(transaction);
 
@@ -179,14 +179,14 @@ namespace Calmeria.Service.Fravaer
             {
                 // Positions not assigned to the user are dropped. If none remain, an empty list is
                 // returned before any data is loaded.
-                var filteredPositionPelrimex = positionPelrimex.Where(x => assignedPositions.ContainsKey(x)).ToList();
-                if (filteredPositionPelrimex.Count == 0)
+                var filteredPositionIds = positionIds.Where(x => assignedPositions.ContainsKey(x)).ToList();
+                if (filteredPositionIds.Count == 0)
                 {
                     Log.TraceExit("Listed 0 absences for 0 positions");
                     return new List<AbsenceGanttTask>();
                 }
 
-                var ganttData = ListAllAbsenceDataRelatedGanttTasks(filteredPositionPelrimex, fromDate, toDate, assignedPositions, absenceCode, t);
+                var ganttData = ListAllAbsenceDataRelatedGanttTasks(filteredPositionIds, fromDate, toDate, assignedPositions, absenceCode, t);
 
                 var timePeriodCombinedGanttData = GetTimePeriodCombinedTasks(ganttData);
                 Log.TraceExit(timePeriodCombinedGanttData);
@@ -210,13 +210,13 @@ namespace Calmeria.Service.Fravaer
             }
         }
 
-        private List<AbsenceGanttTask> ListAllAbsenceDataRelatedGanttTasks(List<long> filteredPositionPelrimex, DateTime fromDate, DateTime toDate, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, int absenceCode, ITransactionHelper t)
+        private List<AbsenceGanttTask> ListAllAbsenceDataRelatedGanttTasks(List<long> filteredPositionIds, DateTime fromDate, DateTime toDate, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, int absenceCode, ITransactionHelper t)
         {
             AbsenceSaveHelper absenceSaveHelper = new AbsenceSaveHelper
             {
                 AbsenceCodeCargo = FravaerskodeService.GetAbsenceCodeCargoById(absenceCode, t),
                 PositionsAssignedToUser = assignedPositions,
-                SelectedPositionPelrimex = filteredPositionPelrimex,
+                SelectedPositionIds = filteredPositionIds,
                 HandlingMultiplePositions = true,
                 FirstDateForRemainingVacationYear = TimeProvider.CurrentTime.Today()
             };
@@ -225,7 +225,7 @@ namespace Calmeria.Service.Fravaer
             // to each position during validation.
             FravaersPlanCargo absenceCargo = new FravaersPlanCargo
             {
-                AnsattNr = filteredPositionPelrimex.First(),
+                AnsattNr = filteredPositionIds.First(),
                 FraDato = fromDate,
                 TilDato = toDate,
                 FravaerskodeId = absenceCode,
@@ -244,7 +244,7 @@ namespace Calmeria.Service.Fravaer
 
             var ganttTasksForDaysWithRegistrations = ListGanttTasksForDaysWithRegistrations(assignedPositions, ganttTasksForAbsences, absenceSaveHelper);
 
-            var ganttTasksForPositionswithIssues = ListGanttTasksForPositionsWithIssues(filteredPositionPelrimex, fromDate, toDate, assignedPositions, ganttTasksForAbsences, ganttTasksForApprovedDays, ganttTasksForDaysWithRegistrations, absenceCargo, absenceSaveHelper, t);
+            var ganttTasksForPositionswithIssues = ListGanttTasksForPositionsWithIssues(filteredPositionIds, fromDate, toDate, assignedPositions, ganttTasksForAbsences, ganttTasksForApprovedDays, ganttTasksForDaysWithRegistrations, absenceCargo, absenceSaveHelper, t);
 
             return ganttTasksForAbsences
                 .Concat(ganttTasksForApprovedDays)
@@ -253,7 +253,7 @@ namespace Calmeria.Service.Fravaer
                 .ToList();
         }
 
-        private List<AbsenceGanttTask> ListGanttTasksForPositionsWithIssues(List<long> filteredPositionPelrimex, DateTime fromDate, DateTime toDate, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, List<AbsenceGanttTask> ganttTasksForAbsences, List<AbsenceGanttTask> ganttTasksForApprovedDays, List<AbsenceGanttTask> ganttTasksForDaysWithRegistrations, FravaersPlanCargo absenceCargo, AbsenceSaveHelper absenceSaveHelper, ITransactionHelper t)
+        private List<AbsenceGanttTask> ListGanttTasksForPositionsWithIssues(List<long> filteredPositionIds, DateTime fromDate, DateTime toDate, Dictionary<long, EmployeeAssignmentCargoMini> assignedPositions, List<AbsenceGanttTask> ganttTasksForAbsences, List<AbsenceGanttTask> ganttTasksForApprovedDays, List<AbsenceGanttTask> ganttTasksForDaysWithRegistrations, FravaersPlanCargo absenceCargo, AbsenceSaveHelper absenceSaveHelper, ITransactionHelper t)
         {
             // A position with any absence, approved day or registration task in the range is not
             // validated again, so it only gets one kind of issue marking.
@@ -264,7 +264,7 @@ namespace Calmeria.Service.Fravaer
                 .Distinct()
                 .ToList();
 
-            List<long> positionsLeftForValidation = filteredPositionPelrimex
+            List<long> positionsLeftForValidation = filteredPositionIds
                 .Where(x => !positionsAlreadyHavingIssues.Contains(x))
                 .ToList();
 
@@ -276,7 +276,7 @@ namespace Calmeria.Service.Fravaer
             // Keyed by ExternalEmployeeId, because positions are matched to employees through
             // assignedPositions[positionId].ExternalEmployeeId.
             var employeeMapping = EmployeeService
-                .GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionsLeftForValidation, null, transaction: t)
+                .GetEmployeeCargosWithPositionsFromListOfPositionIds(positionsLeftForValidation, null, transaction: t)
                 .Values
                 .ToDictionary(x => x.ExternalEmployeeId, x => x);
 
@@ -364,7 +364,7 @@ namespace Calmeria.Service.Fravaer
                 HandlingMultiplePositions = helper.HandlingMultiplePositions,
                 MappingGenerated = helper.MappingGenerated,
                 PositionsAssignedToUser = helper.PositionsAssignedToUser,
-                SelectedPositionPelrimex = helper.SelectedPositionPelrimex,
+                SelectedPositionIds = helper.SelectedPositionIds,
                 WtSystemCargoList = helper.WtSystemCargoList,
                 EmployeeCargo = employeeCargo,
                 ActivePositionId = positionId,

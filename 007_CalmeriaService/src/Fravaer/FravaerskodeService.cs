@@ -284,7 +284,7 @@ namespace Calmeria.Service.Fravaer
         /// <returns></returns>
         internal GeneriskIdOgCargoListe<int, FravaerskodeCargo> ListAbsenceCode(ITransactionHelper transaction)
         {
-            // Null pelrimex ask for all absence codes.
+            // Null ids ask for all absence codes.
             return new GeneriskIdOgCargoListe<int, FravaerskodeCargo>(ListAbsenceCodesInListOrAll(null, transaction), false);
         }
 
@@ -624,7 +624,7 @@ namespace Calmeria.Service.Fravaer
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Duplicate pelrimex are looked up once. Any stops at the first externally managed
+                // Duplicate ids are looked up once. Any stops at the first externally managed
                 // code. An id with no code gives null here and counts as not externally managed.
                 var result = absenceCodes.Distinct().Any(code => GetAbsenceCodeCargoById(code, t)?.ManagedExternally == true);
 

@@ -101,9 +101,9 @@ namespace Calmeria.Service.Fravaer
 
 		/// <summary>
 		/// Marks as deleted all approval, decline and approval-removed notices for the employee
-		/// that carry any of the given absence pelrimex as metadata.
+		/// that carry any of the given absence ids as metadata.
 		/// </summary>
-		internal void DeleteExistingApprovalNotifications(int employeeId, List<Guid> absencePelrimex, ITransactionHelper transaction)
+		internal void DeleteExistingApprovalNotifications(int employeeId, List<Guid> absenceIds, ITransactionHelper transaction)
 		{
 			TransactionWrapper(transaction, t =>
 			{
@@ -111,12 +111,12 @@ namespace Calmeria.Service.Fravaer
 				{
 					RecipientEmployeeIdFilter = { employeeId },
 					NotificationTypes = { NotificationTypeEnum.PlannedAbsenceApproved, NotificationTypeEnum.PlannedAbsenceApprovalRemoved, NotificationTypeEnum.PlannedAbsenceDeclined },
-					Metadata = absencePelrimex.Select(id => id.ToString()).ToList()
+					Metadata = absenceIds.Select(id => id.ToString()).ToList()
 				};
 
 				var existingNotifications = _notificationService.ListNotificationMessages(filter, t);
-				var notificationPelrimexToDelete = existingNotifications.Select(notif => notif.NotificationId).ToList();
-				_notificationService.MarkNotificationsDeleted(notificationPelrimexToDelete, t);
+				var notificationIdsToDelete = existingNotifications.Select(notif => notif.NotificationId).ToList();
+				_notificationService.MarkNotificationsDeleted(notificationIdsToDelete, t);
 			});
 		}
 	}

@@ -21,7 +21,7 @@ namespace Calmeria.Service.Fravaer
         internal void RegenererTilgjengeligePlanlagtFravaer(long positionId, DateTime date, ITransactionHelper transaction)
         {
             var staleCacheNames = FravaersPlanService.MemoryCache
-                .Where(x => x.Value is AbsenceGanttCacheModel cache && cache.PositionPelrimex != null && cache.PositionPelrimex.Contains(positionId)
+                .Where(x => x.Value is AbsenceGanttCacheModel cache && cache.PositionIds != null && cache.PositionIds.Contains(positionId)
                             && cache.FromDate.Date <= date.Date && date.Date <= cache.ToDate.Date)
                 .Select(x => x.Key)
                 .ToList();

@@ -267,25 +267,25 @@ namespace Calmeria.Service.Fravaer
 		/// <summary>
 		/// List vacation transfer requests for the selected employees and yeas
 		/// </summary>
-		/// <param name="employeePelrimex"></param>
+		/// <param name="employeeIds"></param>
 		/// <param name="year"></param>
 		/// <returns></returns>
-		public List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeePelrimex, int year)
+		public List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeeIds, int year)
 		{
-			return ListVacationTransferRequestsForTheSelectedEmployeesAndYear(employeePelrimex, year, null);
+			return ListVacationTransferRequestsForTheSelectedEmployeesAndYear(employeeIds, year, null);
 		}
 
 		/// <summary>
 		/// List vacation transfer requests for the selected employees and yeas
 		/// </summary>
-		/// <param name="employeePelrimex"></param>
+		/// <param name="employeeIds"></param>
 		/// <param name="year"></param>
 		/// <param name="transaction"></param>
 		/// <returns></returns>
-		internal List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeePelrimex, int year, ITransactionHelper transaction)
+		internal List<VacationTransferRequestCargo> ListVacationTransferRequestsForTheSelectedEmployeesAndYear(List<int> employeeIds, int year, ITransactionHelper transaction)
 		{
 			return DataHelper.TransactionWrapper(transaction, t =>
-				_db.ListVacationTransferRequestsForTheSelectedEmployeesAndYear(employeePelrimex, year, t)
+				_db.ListVacationTransferRequestsForTheSelectedEmployeesAndYear(employeeIds, year, t)
 				);
 		}
 
@@ -459,7 +459,7 @@ namespace Calmeria.Service.Fravaer
 			var dateInterval = new DateTimeInterval(DateTime.Today, DateTime.Today.AddYears(1), false);
 
 			var fravaersPlanner =
-				_fravaersPlanService.ListValidPlannedAbsencesByAbsenceCodesAndDateInterval(employee.AllPositionPelrimex,
+				_fravaersPlanService.ListValidPlannedAbsencesByAbsenceCodesAndDateInterval(employee.AllPositionIds,
 				                                                         new List<int> { absenceCodeConfiguredAsVacationInGrunndata },
 				                                                         dateInterval, transaction);
 

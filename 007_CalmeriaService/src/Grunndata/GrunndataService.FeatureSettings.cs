@@ -374,7 +374,7 @@ namespace Calmeria.Service.Grunndata
          * Verdiene setter vi i wtSystem og får den tilbake neste gang vi setter den, slik at denne vil øke hver gang.
          */
         /// <summary>
-        /// Increments the transaction counter to be used in export PelriMex
+        /// Increments the transaction counter to be used in export IDs
         /// </summary>
         /// <param name="count">The amount to increment the counter by</param>
         /// <param name="transaction">The instance of the database transaction.<br></br>If none is provided, one will be created.</param>

@@ -211,12 +211,12 @@ namespace Calmeria.Service.Grunndata
             {
                 // For each weekday, zones are deleted first, then the general rule, then the day
                 // type. This runs children before parents so no row is left pointing at a removed
-                // day type. A null WeekdayPelrimexList deletes no weekdays.
-                model.WeekdayPelrimexList?.ForEach(weekdayPelrimex =>
+                // day type. A null WeekdayIdsList deletes no weekdays.
+                model.WeekdayIdsList?.ForEach(weekdayIds =>
                 {
-                    DeleteOtRuleZoneByDayType(weekdayPelrimex.DayTypeId, t);
-                    DeleteOtGeneralRule(weekdayPelrimex.OtRuleGeneralId, t);
-                    DeleteOtDayType(weekdayPelrimex.DayTypeId, t);
+                    DeleteOtRuleZoneByDayType(weekdayIds.DayTypeId, t);
+                    DeleteOtGeneralRule(weekdayIds.OtRuleGeneralId, t);
+                    DeleteOtDayType(weekdayIds.DayTypeId, t);
                 });
 
                 // -1 means there is no rule row to delete. Only the weekday children listed above

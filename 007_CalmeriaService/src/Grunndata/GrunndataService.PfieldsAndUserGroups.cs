@@ -207,7 +207,7 @@ namespace Calmeria.Service.Grunndata
         }
 
         /// <summary>
-        /// The pelrimex 1, 2 and 3 are fixed keys that callers store, so they must not be renumbered.
+        /// The ids 1, 2 and 3 are fixed keys that callers store, so they must not be renumbered.
         /// Only the texts follow the UI culture.
         /// </summary>
         public List<KeyValuePair<int, string>> GetCalculationMethodList()

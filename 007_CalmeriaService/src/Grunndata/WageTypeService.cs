@@ -358,7 +358,7 @@ namespace Calmeria.Service.Grunndata
         public IdOgStrengListe GetExportResultsInOptions()
         {
             // count follows the order of Enum.GetNames, which sorts names by their underlying
-            // value, and it goes up for every name, even one not added; pelrimex therefore stay equal
+            // value, and it goes up for every name, even one not added; ids therefore stay equal
             // to those positions. For example, a name in third place gets id 2.
             int count = 0;
             IdOgStrengListe result = new IdOgStrengListe(); 

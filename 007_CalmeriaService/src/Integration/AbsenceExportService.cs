@@ -516,7 +516,7 @@ namespace Calmeria.Service.Integration
 
         private static bool IsSamePositionChain(List<AbsenceExportCargo> nonSickAbsenceData, int currentRecordIndex)
         {
-            // Rows with different position pelrimex still belong together when they share the same
+            // Rows with different position ids still belong together when they share the same
             // external employee and a non-empty correlation id. The caller must make sure a next
             // row exists.
             return (nonSickAbsenceData[currentRecordIndex].ExternalEmployeeId != long.MinValue &&

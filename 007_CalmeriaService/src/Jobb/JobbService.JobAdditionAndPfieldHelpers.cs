@@ -334,14 +334,14 @@ namespace Calmeria.Service.Jobb
 		/// single lookup instead of one per position.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private List<JobbCargo> ListFilteredJobsForPositions(List<long> positionPelrimex, string[] searchStrings, bool jobNavnSearch, bool jobNrSearch,
+		private List<JobbCargo> ListFilteredJobsForPositions(List<long> positionIds, string[] searchStrings, bool jobNavnSearch, bool jobNrSearch,
 			bool pfelt1NavnSearch, bool pfelt1NrSearch, bool pfelt2NavnSearch, bool pfelt2NrSearch,
 			bool pfelt3NavnSearch, bool pfelt3NrSearch, bool pfelt4NavnSearch, bool pfelt4NrSearch,
 			bool pfelt5NavnSearch, bool pfelt5NrSearch, bool hideInactivePfields, ITransactionHelper transaction)
 		=> transaction.TransactionWrapper(t =>
 		{
 			// get all pfield filters for the list of positions in one go
-			StringIdOgStringListe filters = _ansattService.ListPfieldFiltersForPositionListAsStringIdList(positionPelrimex, t);
+			StringIdOgStringListe filters = _ansattService.ListPfieldFiltersForPositionListAsStringIdList(positionIds, t);
 
 			// get all jobs that are allowed by the given position and pfield filters
 			return GetFilteredJobsFromPfieldFilters(filters, searchStrings, jobNavnSearch, jobNrSearch,

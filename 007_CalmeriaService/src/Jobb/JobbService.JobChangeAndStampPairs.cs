@@ -57,30 +57,30 @@ namespace Calmeria.Service.Jobb {
 		/// <summary>
 		/// Determines if job change is allowed, or modification of default job selection, for any of the given positions based on position_arbeidstid's default_jobval-field
 		/// </summary>
-		/// <param name="positionPelrimex">All positions (tilsetting/rolle) to get settings from</param>
+		/// <param name="positionIds">All positions (tilsetting/rolle) to get settings from</param>
 		/// <returns>True if job update is allowed from terminal, for all positions included</returns>
-		public bool IsJobChangeAllowedForPositionsInList(List<long> positionPelrimex) {
-			return IsJobChangeAllowedForPositionsInList(positionPelrimex, null);
+		public bool IsJobChangeAllowedForPositionsInList(List<long> positionIds) {
+			return IsJobChangeAllowedForPositionsInList(positionIds, null);
 		}
 
 		internal bool IsJobChangeAllowedForPosition(long positionId, ITransactionHelper transaction) {
 			return IsJobChangeAllowedForPositionsInList(new List<long>() { positionId }, transaction);
 		}
 
-		internal bool IsJobChangeAllowedForPositionsInList(List<long> positionPelrimex, ITransactionHelper transaction) {
-			Log.TraceEntry(positionPelrimex, transaction);
+		internal bool IsJobChangeAllowedForPositionsInList(List<long> positionIds, ITransactionHelper transaction) {
+			Log.TraceEntry(positionIds, transaction);
 			ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 			bool returnValue;
 			try {
 				// A null or empty list returns false before any query runs, so "no positions"
 				// never counts as being allowed to change job.
-				if (positionPelrimex == null || positionPelrimex.Count == 0) {
+				if (positionIds == null || positionIds.Count == 0) {
 					Log.TraceExit(false);
 					return false;
 				}
 				// The name suggests an empty id list may mean "all positions", and the guard above
 				// means this call is never reached with an empty list.
-				List<EmployeePositionCargo> positions = _employeeService.ListPositionsByPositionPelrimexOrAll(positionPelrimex, t, false);
+				List<EmployeePositionCargo> positions = _employeeService.ListPositionsByPositionIdsOrAll(positionIds, t, false);
 
 				// Only selection modes 0, 1 and 2 permit a job change; any other value on even one
 				// position makes the whole list return false. Distinct only trims repeated modes
@@ -694,9 +694,9 @@ namespace Calmeria.Service.Jobb {
 		/// <summary>
 		/// For a list of positions, retrieves in descending prio, the first encountered terminal job selection settings for any of the profiled project setups
 		/// </summary>
-		/// <param name="positionPelrimex">Employee position PelriMex</param>
-		public JobSelectionSettings GetJobSelectionSettingsForPositionsInList(IEnumerable<long> positionPelrimex) {
-			return GetJobSelectionSettingsForPositionsInList(positionPelrimex, null);
+		/// <param name="positionIds">Employee position IDs</param>
+		public JobSelectionSettings GetJobSelectionSettingsForPositionsInList(IEnumerable<long> positionIds) {
+			return GetJobSelectionSettingsForPositionsInList(positionIds, null);
 		}
 
 		#endregion

@@ -361,18 +361,18 @@ namespace Calmeria.Service.Jobb
         pfelt5NrSearch, hideInactivePfields, null);
     }
 
-    public List<JobbCargo> GetFilteredJobsForPositionsInList(List<long> positionPelrimex,
+    public List<JobbCargo> GetFilteredJobsForPositionsInList(List<long> positionIds,
       string[] searchStrings, bool jobNavnSearch, bool jobNrSearch, bool pfelt1NavnSearch, bool pfelt1NrSearch,
       bool pfelt2NavnSearch, bool pfelt2NrSearch, bool pfelt3NavnSearch, bool pfelt3NrSearch, bool pfelt4NavnSearch,
       bool pfelt4NrSearch, bool pfelt5NavnSearch, bool pfelt5NrSearch, bool hideInactivePfields)
     {
-      return GetFilteredJobsForPositionsInList(positionPelrimex, searchStrings, jobNavnSearch, jobNrSearch, pfelt1NavnSearch,
+      return GetFilteredJobsForPositionsInList(positionIds, searchStrings, jobNavnSearch, jobNrSearch, pfelt1NavnSearch,
         pfelt1NrSearch, pfelt2NavnSearch, pfelt2NrSearch, pfelt3NavnSearch, pfelt3NrSearch, pfelt4NavnSearch,
         pfelt4NrSearch, pfelt5NavnSearch, pfelt5NrSearch, hideInactivePfields, null);
     }
 
     [Log]
-    internal List<JobbCargo> GetFilteredJobsForPositionsInList(List<long> positionPelrimex,
+    internal List<JobbCargo> GetFilteredJobsForPositionsInList(List<long> positionIds,
       string[] searchStrings, bool jobNavnSearch, bool jobNrSearch, bool pfelt1NavnSearch, bool pfelt1NrSearch,
       bool pfelt2NavnSearch, bool pfelt2NrSearch, bool pfelt3NavnSearch, bool pfelt3NrSearch, bool pfelt4NavnSearch,
       bool pfelt4NrSearch, bool pfelt5NavnSearch, bool pfelt5NrSearch, bool hideInactivePfields,
@@ -383,7 +383,7 @@ namespace Calmeria.Service.Jobb
       // any other value means off.
       var stillingpaverkerPfeltOppsett = positionPfeltOppsett != null && positionPfeltOppsett == ((int)wtSystemSvar.Ja).ToString(CultureInfo.InvariantCulture);
 
-      // Position pelrimex are not passed on, so this result does not depend on positionPelrimex. The pfield
+      // Position ids are not passed on, so this result does not depend on positionIds. The pfield
       // filter argument is null here, unlike in the managing-user search.
       return _jobbSqlDb.GetFilteredJobsList(searchStrings, jobNavnSearch, jobNrSearch, pfelt1NavnSearch, pfelt1NrSearch,
         pfelt2NavnSearch, pfelt2NrSearch, pfelt3NavnSearch, pfelt3NrSearch, pfelt4NavnSearch, pfelt4NrSearch, pfelt5NavnSearch,

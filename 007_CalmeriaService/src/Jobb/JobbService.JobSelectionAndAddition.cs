@@ -18,15 +18,15 @@ namespace Calmeria.Service.Jobb
 {
     public partial class JobbService : AbstractService
     {
-        internal JobSelectionSettings GetJobSelectionSettingsForPositionsInList(IEnumerable<long> positionPelrimex, ITransactionHelper transaction)
+        internal JobSelectionSettings GetJobSelectionSettingsForPositionsInList(IEnumerable<long> positionIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, transaction);
+            Log.TraceEntry(positionIds, transaction);
             var t = transaction.GetTransactionObject();
             try
             {
                 var jobSelectionSettings = new JobSelectionSettings();
-                var positionPelrimexList = positionPelrimex.ToList();
-                var positionCargos = _employeeService.ListPositionsByPositionPelrimexOrAll(positionPelrimexList, t, false);
+                var positionIdsList = positionIds.ToList();
+                var positionCargos = _employeeService.ListPositionsByPositionIdsOrAll(positionIdsList, t, false);
                 // Project-field selection applies only when every position uses ProjectSetup; an
                 // empty list, or any mix of methods, falls through to None below.
                 var isPfieldSetup = positionCargos.Count > 0 && positionCargos.TrueForAll(x => x.JobChoiceMethod == PositionJobChoiceMethodEnum.PfieldSearch);

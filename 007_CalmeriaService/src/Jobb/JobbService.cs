@@ -109,9 +109,9 @@ namespace Calmeria.Service.Jobb
                         var exp = new NotAllowedToCreateJobException(WinTid.NoSetupForCreatingJobName) { ResourceName = "NoSetupForCreatingJobName" };
                         throw exp;
                     }
-                    // GetSequencePelrimex gives the same code list as the wt_system string below, read
+                    // GetSequenceIds gives the same code list as the wt_system string below, read
                     // the same way by the switch.
-                    opsettList = projectSetup.GetSequencePelrimex();
+                    opsettList = projectSetup.GetSequenceIds();
                 }
 
                 else
@@ -365,15 +365,15 @@ namespace Calmeria.Service.Jobb
         /// <param name="type">Type av pfelt som skal listes. PfeltTypeEnum.Prosjektgruppe, Prosjektleder osv.</param>
         /// <param name="searchString">Søkestreng som ev. pfeltet må inneholder.</param>
         /// <param name="count">Antall pfelt som skal listes. Null, false eller fraværende gir alle mulige.</param>
-        /// <param name="allowedPfieldPelrimex">List med fprosjektgruppeID'er som stillingen har tilgang til.</param>
+        /// <param name="allowedPfieldIds">List med fprosjektgruppeID'er som stillingen har tilgang til.</param>
         /// <param name="previousSelectedPfieldsList"></param>
         /// <param name="counter"></param>
         /// <returns>Returnerer en PfeltListe med alle mulige pfelt i nevnte kategori som oppfyller kriterierne.</returns>
-        public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string searchString = null, int? count = null, string[] allowedPfieldPelrimex = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
+        public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string searchString = null, int? count = null, string[] allowedPfieldIds = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
         {
             // One search string is wrapped in an array and searched on number or name, with
             // no caller transaction.
-            return ListPfelt(type, new[] { searchString }, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
+            return ListPfelt(type, new[] { searchString }, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldIds, previousSelectedPfieldsList, null, counter);
         }
 
         /// <summary>
@@ -406,13 +406,13 @@ namespace Calmeria.Service.Jobb
         /// <param name="type">Type av pfelt som skal listes. PfeltTypeEnum.Prosjektgruppe, Prosjektleder osv.</param>
         /// <param name="searchStrings">Søkestrenger som ev. pfeltet må inneholde. Kun enten prosjektgruppenr eller navn sjekkes. Søket inkluderer en OG operasjon. så samtlige søkestrenger angitt matcher på ett av feltene er påkrevd.</param>
         /// <param name="count">Antall pfelt som skal listes. Null, false eller fraværende gir alle mulige.</param>
-        /// <param name="allowedPfieldPelrimex">List med prosjektgruppeID'er som stillingen har tilgang til.</param>
+        /// <param name="allowedPfieldIds">List med prosjektgruppeID'er som stillingen har tilgang til.</param>
         /// <param name="previousSelectedPfieldsList"></param>
         /// <param name="counter"></param>
         /// <returns>Returnerer en PfeltListe med alle mulige pfelter i nevnte kategori som oppfyller kriterierne.</returns>
-        public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string[] searchStrings, int? count = null, string[] allowedPfieldPelrimex = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
+        public Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string[] searchStrings, int? count = null, string[] allowedPfieldIds = null, PfeltNrOgVerdiListe previousSelectedPfieldsList = null, int counter = -1)
         {
-            return ListPfelt(type, searchStrings, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldPelrimex, previousSelectedPfieldsList, null, counter);
+            return ListPfelt(type, searchStrings, PfeltSearchOptionEnum.nr | PfeltSearchOptionEnum.navn, count, allowedPfieldIds, previousSelectedPfieldsList, null, counter);
         }
 
         /// <summary>
@@ -1085,14 +1085,14 @@ namespace Calmeria.Service.Jobb
         /// <param name="type">Type av pfelt som skal listes. PfeltTypeEnum.Prosjektgruppe, Prosjektleder osv.</param>
         /// <param name="searchStrings">Søkestrenger som ev. pfeltet må inneholde. Kun enten prosjektgruppenr eller navn sjekkes. Søket inkluderer en OG operasjon. så samtlige søkestrenger angitt matcher på ett av feltene er påkrevd.</param>
         /// <param name="count">Antall pfelt som skal listes. Null, false eller fraværende gir alle mulige.</param>
-        /// <param name="allowedPfieldPelrimex">List med prosjektgruppeID'er som stillingen har tilgang til.</param>
+        /// <param name="allowedPfieldIds">List med prosjektgruppeID'er som stillingen har tilgang til.</param>
         /// <param name="transaction">TransactionHelper som skal brukes - kan utelates for å lage sin egen.</param>
         /// <param name="searchType">Søketype</param>
         /// <param name="previousSelectedPfieldsList"></param>
         /// <returns>Returnerer en PfeltListe med alle mulige pfelter i nevnte kategori som oppfyller kriterierne.</returns>
-        internal Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string[] searchStrings, PfeltSearchOptionEnum searchType, int? count, string[] allowedPfieldPelrimex, PfeltNrOgVerdiListe previousSelectedPfieldsList, ITransactionHelper transaction, int counter = -1, bool hideDisabledPfields = false)
+        internal Calmeria.Cargo.Jobb.PfeltListe ListPfelt(PfeltTypeEnum type, string[] searchStrings, PfeltSearchOptionEnum searchType, int? count, string[] allowedPfieldIds, PfeltNrOgVerdiListe previousSelectedPfieldsList, ITransactionHelper transaction, int counter = -1, bool hideDisabledPfields = false)
         {
-            Log.TraceEntry(type, searchStrings, searchType, count, allowedPfieldPelrimex, previousSelectedPfieldsList,transaction, counter, hideDisabledPfields);
+            Log.TraceEntry(type, searchStrings, searchType, count, allowedPfieldIds, previousSelectedPfieldsList,transaction, counter, hideDisabledPfields);
 
             var th = DataHelper.GetTransactionObject(transaction);
 
@@ -1108,7 +1108,7 @@ namespace Calmeria.Service.Jobb
             try
             {
                 var jobbDb = new JobbSqlDB();
-                retval = jobbDb.ListPfields(type, searchStrings, searchType, count, allowedPfieldPelrimex, previousSelectedPfieldsList, th, counter, hideDisabledPfields);
+                retval = jobbDb.ListPfields(type, searchStrings, searchType, count, allowedPfieldIds, previousSelectedPfieldsList, th, counter, hideDisabledPfields);
             }
             catch (Exception exp)
             {

@@ -119,7 +119,7 @@ namespace Calmeria.Service.Konfigurasjon
                     _sql.UpdateExternalLink(externalLink, t);
                     // A category change is handled as a delete of the old link followed by a
                     // create of the new one, so the processor for each category sees only its own
-                    // side. Comparing category pelrimex with != treats null and a value as different.
+                    // side. Comparing category ids with != treats null and a value as different.
                     if (previousLink.LinkCategoryId != externalLink.LinkCategoryId)
                     {
                         _processorChainOfCommand.ProcessDeleting(previousLink, t);

@@ -15,21 +15,21 @@ public class LanguageService : AbstractService
     /// Overload for callers outside a transaction; passes null so the call opens and closes its
     /// own.
     /// </summary>
-    public Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerPelrimex)
+    public Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerIds)
     {
-        return ListLanguageMapForManagersInListOrAll(managerPelrimex, null);
+        return ListLanguageMapForManagersInListOrAll(managerIds, null);
     }
 
-    internal Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerPelrimex, ITransactionHelper transaction)
+    internal Dictionary<string, UserLanguageSettings> ListLanguageMapForManagersInListOrAll(List<string> managerIds, ITransactionHelper transaction)
     {
-        Log.TraceEntry(managerPelrimex, transaction);
+        Log.TraceEntry(managerIds, transaction);
         // A null transaction makes this call own the transaction it gets here, so only then is it
         // aborted on failure and finalized on exit; a caller's transaction is left for the caller
         // to settle.
         var t = DataHelper.GetTransactionObject(transaction);
         try
         {
-            var settings = _languageSqlDb.ListLanguageMapForManagersInListOrAll(managerPelrimex, t);
+            var settings = _languageSqlDb.ListLanguageMapForManagersInListOrAll(managerIds, t);
             Log.TraceExit(settings);
             return settings;
         }

@@ -937,7 +937,7 @@ namespace Calmeria.Service.Maintenance
                 throw new UnauthorizedAccessException(WinTid.WinTid_ShiftPlan_ShiftSchemaChangeInDfu);
             }
 
-            // A manager is checked against their scheme series, an employee against the scheme pelrimex
+            // A manager is checked against their scheme series, an employee against the scheme ids
             // available in their setup.
             if (IsInManagerModeAndDoesNotHaveAccessToSchemeSeries(authUserAppSetup, userId, newSchemeNr, t)
                 || IsInEmployeeModeAndSchemeIsNotInAvailableList(authUserAppSetup, newSchemeNr, t))
@@ -993,7 +993,7 @@ namespace Calmeria.Service.Maintenance
             var appSetup = (ApplikasjonOppsettMedRelasjonerCargo)
                 _oppsettService.HentOppsett(oppsettCargoTypeEnum.Application, authUserAppSetup.OppsettId, t);
             
-            return !appSetup.AvailableCalculationSchemePelrimex.Contains(newSchemeNr);
+            return !appSetup.AvailableCalculationSchemeIds.Contains(newSchemeNr);
         }
 
         public void SaveCalculationSchemes(long positionId, int attendanceScheme, int productionScheme, 

@@ -101,10 +101,10 @@ namespace Calmeria.Service.Menu
                 };
 
                 // The grouping node has no real page behind it, so its id is cast from
-                // MenuPelrimexWithGroupingsStartFrom (10000) instead of taken from a named
-                // WebHovedMenyEnum member; it must stay distinct from real page pelrimex and from the
+                // MenuIdsWithGroupingsStartFrom (10000) instead of taken from a named
+                // WebHovedMenyEnum member; it must stay distinct from real page ids and from the
                 // report grouping at 10001.
-                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuPelrimexWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.FirstLevelParent, activities));
+                buildList.Add(new MenuBuildItem((WebHovedMenyEnum)MenuIdsWithGroupingsStartFrom, Resources.WinTid.Menu_ActivityAllocation, MenuNodeType.FirstLevelParent, activities));
             }
 
             // Results, planning, the absence overview, the yearly overview and reports are
@@ -132,11 +132,11 @@ namespace Calmeria.Service.Menu
                 new MenuBuildItem(WebHovedMenyEnum.AttendanceReport          , Resources.WinTid.AttendanceReport         , MenuNodeType.SecondLevelChild, null, WebHovedMenyEnum.Reports, new RouteValue(ReportTypeAttendance)                 , Calmeria.Cargo.TilgangsRettigheter.AttendanceReport),
             };
 
-            // Second grouping id, MenuPelrimexWithGroupingsStartFrom + 1 = 10001, kept one above the
+            // Second grouping id, MenuIdsWithGroupingsStartFrom + 1 = 10001, kept one above the
             // activity grouping so the two synthetic roots never collide even when the activity
             // root is left out. The whole reports root is gated by Ansatt_AccessToAbsenceLists, on
             // top of the separate right each child report carries.
-            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuPelrimexWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.FirstLevelParent, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
+            var reports = new MenuBuildItem((WebHovedMenyEnum)(MenuIdsWithGroupingsStartFrom + 1), WinTid.WinTid_Generell_Rapporter.StripWinFormsSpecialCharacters(), MenuNodeType.FirstLevelParent, reportChildren, null, null, Calmeria.Cargo.TilgangsRettigheter.Ansatt_AccessToAbsenceLists);
 
             parentAbsenceOverview.Add(reports);
             // Appended only after the reports root is added, so reports stay the final entry.

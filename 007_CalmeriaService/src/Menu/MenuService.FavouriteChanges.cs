@@ -50,13 +50,13 @@ namespace Calmeria.Service.Menu
 
                 // The whole request is rejected if even one item is outside the user's access, so
                 // nothing is saved in part.
-                var menusYouDontHaveAccessTo = GetMenuPelrimexYouDontHaveAccessTo(menuItems, usersMenuAccess, accessType);
+                var menusYouDontHaveAccessTo = GetMenuIdsYouDontHaveAccessTo(menuItems, usersMenuAccess, accessType);
                 if (menusYouDontHaveAccessTo.Count > 0)
                 {
                     throw new WinTidApplicationException("Not allowed to set selected items as menu favourites");
                 }
 
-                // Grouping pelrimex are recognised only by their numeric range, not by looking them up
+                // Grouping ids are recognised only by their numeric range, not by looking them up
                 // in the menu tree.
                 var expandableMenuItems = menuItems.Where(x => IsGroupedTypeMenuId(x)).ToList();
 
@@ -141,7 +141,7 @@ namespace Calmeria.Service.Menu
         /// </summary>
         public static void AddNodesFromGroupingIfNeedBe(WebHovedMenyEnum groupingId, List<FavouriteItem> existingFavourites, MenuCargo fullMenu, ref List<WebHovedMenyEnum> listToSave)
         {
-            var childrenOfId = ListMenuPelrimexThatAreChildrenOfId(groupingId, fullMenu);
+            var childrenOfId = ListMenuIdsThatAreChildrenOfId(groupingId, fullMenu);
             foreach (var listId in listToSave)
             {
                 if (childrenOfId.Contains(listId))
@@ -157,25 +157,25 @@ namespace Calmeria.Service.Menu
 
         /// <summary>
         /// Returns all descendants, not just direct children: nested groupings are followed
-        /// recursively and their children appended. The nested grouping pelrimex themselves are also in
+        /// recursively and their children appended. The nested grouping ids themselves are also in
         /// the result.
         /// </summary>
-        public static List<WebHovedMenyEnum> ListMenuPelrimexThatAreChildrenOfId(WebHovedMenyEnum id, MenuCargo fullMenu)
+        public static List<WebHovedMenyEnum> ListMenuIdsThatAreChildrenOfId(WebHovedMenyEnum id, MenuCargo fullMenu)
         {
-            var allChildPelrimexFromParent = MenuCargo.GetFlattenedMenuList(fullMenu.Menu)
+            var allChildIdsFromParent = MenuCargo.GetFlattenedMenuList(fullMenu.Menu)
                 .Where(x => x.ParentId == id).Select(x => x.Id).Distinct().ToList();
 
-            var intermediateGroupings = allChildPelrimexFromParent.Where(x => IsGroupedTypeMenuId(x)).ToList();
+            var intermediateGroupings = allChildIdsFromParent.Where(x => IsGroupedTypeMenuId(x)).ToList();
             if (intermediateGroupings.Count > 0)
             {
                 foreach (var nextId in intermediateGroupings)
                 {
-                    var childrenOfNextId = ListMenuPelrimexThatAreChildrenOfId(nextId, fullMenu);
-                    allChildPelrimexFromParent.AddRange(childrenOfNextId);
+                    var childrenOfNextId = ListMenuIdsThatAreChildrenOfId(nextId, fullMenu);
+                    allChildIdsFromParent.AddRange(childrenOfNextId);
                 }
             }
 
-            return allChildPelrimexFromParent;
+            return allChildIdsFromParent;
         }
 
         public static WebHovedMenyEnum? GetGroupingIdForId(WebHovedMenyEnum id, MenuCargo fullMenu)
@@ -196,7 +196,7 @@ namespace Calmeria.Service.Menu
             if (parentId.HasValue == false)
                 return false;
 
-            List<WebHovedMenyEnum> containedInGroup = ListMenuPelrimexThatAreChildrenOfId(parentId.Value, fullMenu);
+            List<WebHovedMenyEnum> containedInGroup = ListMenuIdsThatAreChildrenOfId(parentId.Value, fullMenu);
 
             return CheckIfIsLastNodeOfExistingGrouping(id, favourites, containedInGroup);
         }
@@ -210,7 +210,7 @@ namespace Calmeria.Service.Menu
 
         public static bool IsGroupedTypeMenuId(WebHovedMenyEnum id)
         {
-            return (int)id >= MenuPelrimexWithGroupingsStartFrom;
+            return (int)id >= MenuIdsWithGroupingsStartFrom;
         }
 
         public void DeleteMenuFavouriteItemForManager(WebHovedMenyEnum menuItem, string username, bool deleteChildren)
@@ -266,10 +266,10 @@ namespace Calmeria.Service.Menu
                 {
                     // When deleting everything, the stored favourites are used instead of the menu
                     // tree, so favourites that no longer appear in the menu are removed too.
-                    var allMenuPelrimexToDelete = deletingAll ? existingFavs : ListMenuPelrimexThatAreChildrenOfId(menuItemToDelete, fullMenu);
-                    if (allMenuPelrimexToDelete.IsNullOrEmpty() == false)
+                    var allMenuIdsToDelete = deletingAll ? existingFavs : ListMenuIdsThatAreChildrenOfId(menuItemToDelete, fullMenu);
+                    if (allMenuIdsToDelete.IsNullOrEmpty() == false)
                     {
-                        MenuSqlDB.DeleteUserMenuFavouriteItems(allMenuPelrimexToDelete, favItem, trans);
+                        MenuSqlDB.DeleteUserMenuFavouriteItems(allMenuIdsToDelete, favItem, trans);
                     }
                 }
 
@@ -345,7 +345,7 @@ namespace Calmeria.Service.Menu
         public MenuAccessCargo ListAccessibleMenuItemsExcludeEmployee(PersonCargoNew person)
         {
             // Int64.MinValue marks "no position", which skips the employee branch and leaves the
-            // employee menu pelrimex unset.
+            // employee menu ids unset.
             return ListAccessibleMenuItems(person, Int64.MinValue, null);
         }
 
@@ -372,7 +372,7 @@ namespace Calmeria.Service.Menu
                     // registration from the internet, so such a person gets only the employee
                     // menu.
                     checkInternetAccess = Settings.CheckInternetAccess && (applicationOptions?.AllowOnlyRegistrationFromInternet == true);
-                    menuAccess.AvailableMenuPelrimex = AvailableMenuPelrimexForEmployee(posCargo, applicationOptions, trans);
+                    menuAccess.AvailableMenuIds = AvailableMenuIdsForEmployee(posCargo, applicationOptions, trans);
                     
                 }
                 // A person can be both employee and manager; both access lists are filled on the
@@ -413,7 +413,7 @@ namespace Calmeria.Service.Menu
                 .ToArray();
         }
 
-        private int[] AvailableMenuPelrimexForEmployee(EmployeePositionCargo posCargo, ApplikasjonOppsettCargo applicationOptions, ITransactionHelper t)
+        private int[] AvailableMenuIdsForEmployee(EmployeePositionCargo posCargo, ApplikasjonOppsettCargo applicationOptions, ITransactionHelper t)
         {
             if (Settings.CheckInternetAccess && applicationOptions != null)
             {
@@ -457,9 +457,9 @@ namespace Calmeria.Service.Menu
             }).ToArray();
         }
 
-        public MenuCargo DeleteMenuFavouriteItemWithFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> existingFavourites, WebHovedMenyEnum menuItemToDelete, bool deleteChildren, List<OrderingInfo> ordering)
+        public MenuCargo DeleteMenuFavouriteItemWithFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> existingFavourites, WebHovedMenyEnum menuItemToDelete, bool deleteChildren, List<OrderingInfo> ordering)
         {
-            return DeleteMenuFavouriteItemWithFunctionPelrimex(managerId, functionPelrimex, existingFavourites, menuItemToDelete, deleteChildren, ordering, null);
+            return DeleteMenuFavouriteItemWithFunctionIds(managerId, functionIds, existingFavourites, menuItemToDelete, deleteChildren, ordering, null);
         }
     }
 }

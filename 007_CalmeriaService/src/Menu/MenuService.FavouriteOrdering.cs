@@ -19,9 +19,9 @@ namespace Calmeria.Service.Menu
         /// favourites. A group can take its children with it, and a group is removed too once its
         /// last favourite child goes.
         /// </summary>
-        internal MenuCargo DeleteMenuFavouriteItemWithFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> existingFavourites, WebHovedMenyEnum menuItemToDelete, bool deleteChildren, List<OrderingInfo> ordering, ITransactionHelper transaction)
+        internal MenuCargo DeleteMenuFavouriteItemWithFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> existingFavourites, WebHovedMenyEnum menuItemToDelete, bool deleteChildren, List<OrderingInfo> ordering, ITransactionHelper transaction)
         {
-            Log.TraceEntry(functionPelrimex, existingFavourites, menuItemToDelete, deleteChildren, ordering, transaction);
+            Log.TraceEntry(functionIds, existingFavourites, menuItemToDelete, deleteChildren, ordering, transaction);
             // When no transaction is passed, this method owns its own transaction. It aborts that
             // transaction on failure and always finalizes it. A passed-in transaction is left for
             // the caller to finish.
@@ -29,14 +29,14 @@ namespace Calmeria.Service.Menu
             try
             {
                 var fullMenu = GetBuiltMenuWithAllContents(managerId, false, transactionToUse);
-                var pelrimexToKeep = existingFavourites.Where(x => x != menuItemToDelete).ToList();
+                var idsToKeep = existingFavourites.Where(x => x != menuItemToDelete).ToList();
 
                 // Removing the last favourite child of a grouping also removes that grouping, so
                 // no empty group stays among the favourites.
                 if (IsLastChildNodeOfExistingMenuGrouping(menuItemToDelete, fullMenu, existingFavourites))
                 {
                     var idToAlsoDelete = GetGroupingIdForId(menuItemToDelete, fullMenu);
-                    pelrimexToKeep = pelrimexToKeep.Where(x => x != idToAlsoDelete).ToList();
+                    idsToKeep = idsToKeep.Where(x => x != idToAlsoDelete).ToList();
                 }
 
                 // With deleteChildren set, removing a group also removes its children. Favoritter
@@ -46,13 +46,13 @@ namespace Calmeria.Service.Menu
                 {
                     var deleteAllFavourites = menuItemToDelete == WebHovedMenyEnum.GroupFavourites;
                     // For Favoritter the candidate list is existingFavourites itself. Every id is
-                    // then filtered out and pelrimexToKeep ends up empty.
-                    var childrenPelrimexToDelete = deleteAllFavourites ? existingFavourites : ListMenuPelrimexThatAreChildrenOfId(menuItemToDelete, fullMenu);
+                    // then filtered out and idsToKeep ends up empty.
+                    var childrenIdsToDelete = deleteAllFavourites ? existingFavourites : ListMenuIdsThatAreChildrenOfId(menuItemToDelete, fullMenu);
 
-                    pelrimexToKeep = pelrimexToKeep.Where(x => !childrenPelrimexToDelete.Contains(x)).ToList();
+                    idsToKeep = idsToKeep.Where(x => !childrenIdsToDelete.Contains(x)).ToList();
                 }
 
-                var result = GetMenuFilteredByFunctionPelrimex(managerId, functionPelrimex, pelrimexToKeep, fullMenu, ordering, transactionToUse);
+                var result = GetMenuFilteredByFunctionIds(managerId, functionIds, idsToKeep, fullMenu, ordering, transactionToUse);
 
                 Log.TraceExit(result);
                 return result;
@@ -75,18 +75,18 @@ namespace Calmeria.Service.Menu
             }
         }
 
-        public MenuCargo GetMenuFilteredByFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> favourites, MenuCargo fullMenu, List<OrderingInfo> ordering)
+        public MenuCargo GetMenuFilteredByFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> favourites, MenuCargo fullMenu, List<OrderingInfo> ordering)
         {
-            return GetMenuFilteredByFunctionPelrimex(managerId, functionPelrimex, favourites, fullMenu, ordering, (ITransactionHelper)null);
+            return GetMenuFilteredByFunctionIds(managerId, functionIds, favourites, fullMenu, ordering, (ITransactionHelper)null);
         }
 
         /// <summary>
-        /// Builds the menu the functionPelrimex give access to, applies any saved ordering and attaches
+        /// Builds the menu the functionIds give access to, applies any saved ordering and attaches
         /// the favourites section. fullMenu may be null, in which case it is built here.
         /// </summary>
-        internal MenuCargo GetMenuFilteredByFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> favourites, MenuCargo fullMenu, List<OrderingInfo> ordering, ITransactionHelper transaction)
+        internal MenuCargo GetMenuFilteredByFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> favourites, MenuCargo fullMenu, List<OrderingInfo> ordering, ITransactionHelper transaction)
         {
-            Log.TraceEntry(functionPelrimex, transaction, favourites, fullMenu, ordering);
+            Log.TraceEntry(functionIds, transaction, favourites, fullMenu, ordering);
             ITransactionHelper transactionToUse = DataHelper.GetTransactionObject(transaction);
             try
             {
@@ -95,13 +95,13 @@ namespace Calmeria.Service.Menu
                     fullMenu = GetBuiltMenuWithAllContents(managerId, false, transactionToUse);
                 }
 
-                // Pelrimex that are not defined in TilgangsRettigheter are dropped before the cast.
-                // Duplicates are removed, so repeated pelrimex grant nothing extra.
-                var wantedFunctions = functionPelrimex.Where(x => Enum.IsDefined(typeof(TilgangsRettigheter), x)).Distinct().Select(x => (TilgangsRettigheter) x).ToList();
+                // Ids that are not defined in TilgangsRettigheter are dropped before the cast.
+                // Duplicates are removed, so repeated ids grant nothing extra.
+                var wantedFunctions = functionIds.Where(x => Enum.IsDefined(typeof(TilgangsRettigheter), x)).Distinct().Select(x => (TilgangsRettigheter) x).ToList();
 
                 var menuAccessCargo = new MenuAccessCargo(PagePropertiesMap){AvailableFunctions = wantedFunctions.ToArray()};
                 var filteredMenu = new MenuCargo(FilterMenuElementsForManager(fullMenu, menuAccessCargo));
-                // A saved order overrides the built order only for pelrimex that appear in ordering. If
+                // A saved order overrides the built order only for ids that appear in ordering. If
                 // an id appears more than once, its first entry wins.
                 if (!ordering.IsNullOrEmpty())
                 {
@@ -148,19 +148,19 @@ namespace Calmeria.Service.Menu
             }
         }
 
-        public MenuCargo AddMenuFavouritesWithFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> existingFavourites, List<WebHovedMenyEnum> favouritesToAdd, List<OrderingInfo> ordering)
+        public MenuCargo AddMenuFavouritesWithFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> existingFavourites, List<WebHovedMenyEnum> favouritesToAdd, List<OrderingInfo> ordering)
         {
-            return AddMenuFavouritesWithFunctionPelrimex(managerId, functionPelrimex, existingFavourites, favouritesToAdd, ordering, (ITransactionHelper)null);
+            return AddMenuFavouritesWithFunctionIds(managerId, functionIds, existingFavourites, favouritesToAdd, ordering, (ITransactionHelper)null);
         }
 
         /// <summary>
         /// Adds the given favourites, together with the child nodes of any grouping among them as
         /// decided by AddNodesFromGroupingIfNeedBe, and returns the rebuilt menu.
         /// </summary>
-        internal MenuCargo AddMenuFavouritesWithFunctionPelrimex(string managerId, List<int> functionPelrimex, List<WebHovedMenyEnum> existingFavourites, List<WebHovedMenyEnum> favouritesToAdd, 
+        internal MenuCargo AddMenuFavouritesWithFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> existingFavourites, List<WebHovedMenyEnum> favouritesToAdd, 
             List<OrderingInfo> ordering, ITransactionHelper transaction)
         {
-            Log.TraceEntry(functionPelrimex, existingFavourites, favouritesToAdd, ordering, transaction);
+            Log.TraceEntry(functionIds, existingFavourites, favouritesToAdd, ordering, transaction);
             ITransactionHelper transactionToUse = DataHelper.GetTransactionObject(transaction);
             try
             {
@@ -169,7 +169,7 @@ namespace Calmeria.Service.Menu
                 var groupsInFavouritesToAdd = favouritesToAdd.Where(x => IsGroupedTypeMenuId(x)).ToList();
                 if (groupsInFavouritesToAdd.Any())
                 {
-                    // Only the menu pelrimex of current favourites are needed here, so Order is left
+                    // Only the menu ids of current favourites are needed here, so Order is left
                     // unset.
                     var existingFavouriteItems = MenuCargo.GetFlattenedMenuList(fullMenu.Menu).Where(x => existingFavourites.Contains(x.Id)).Select(x => new FavouriteItem { MenuId = x.Id }).ToList();
 
@@ -187,7 +187,7 @@ namespace Calmeria.Service.Menu
                 // so an id in both lists stays in the added position.
                 var totalListOfFavourites = favouritesToAdd.Concat(existingFavourites).Distinct().ToList();
 
-                var result = GetMenuFilteredByFunctionPelrimex(managerId, functionPelrimex, totalListOfFavourites, fullMenu, ordering, transactionToUse);
+                var result = GetMenuFilteredByFunctionIds(managerId, functionIds, totalListOfFavourites, fullMenu, ordering, transactionToUse);
 
                 Log.TraceExit(result);
                 return result;

@@ -29,9 +29,9 @@ namespace Calmeria.Service.Menu
         private static readonly PersonService PersonService = new PersonService();
         private static readonly SikkerhetService SikkerhetService = new SikkerhetService();
         /// <summary>
-        /// Menu pelrimex from this value upward are taken to carry groupings.
+        /// Menu ids from this value upward are taken to carry groupings.
         /// </summary>
-        public const int MenuPelrimexWithGroupingsStartFrom = 10000;
+        public const int MenuIdsWithGroupingsStartFrom = 10000;
         public const string ReportTypeHoursPerProject = "hoursPerProject";
         public const string ReportTypeOvertimeWithDescription = "overtimeWithDescription";
         public const string ReportTypeAbsenceReport = "absenceReport";
@@ -310,7 +310,7 @@ namespace Calmeria.Service.Menu
             };
 
         /// <summary>
-        /// Only two pelrimex have translated names; every other id falls back to its enum name.
+        /// Only two ids have translated names; every other id falls back to its enum name.
         /// </summary>
         public static string GetTranslatedNameForId(WebHovedMenyEnum id)
         {
@@ -581,18 +581,18 @@ namespace Calmeria.Service.Menu
                 }
                 else
                 {
-                    // An employee's defaults come from the full built menu, flattened, minus pelrimex
+                    // An employee's defaults come from the full built menu, flattened, minus ids
                     // the employee cannot access or that cannot be favourites.
-                    var menuPelrimex = MenuCargo.GetFlattenedMenuList(GetBuiltMenuWithAllContents(
+                    var menuIds = MenuCargo.GetFlattenedMenuList(GetBuiltMenuWithAllContents(
                             null, true, t).Menu)
                         .Select(x => x.Id)
                         .ToList();
                     var itemsYouDontHaveAccessTo =
-                        GetMenuPelrimexYouDontHaveAccessTo(menuPelrimex, usersMenuAccess, PageAccesses.Employee);
-                    menuPelrimex = menuPelrimex.Where(x => !itemsYouDontHaveAccessTo.Contains(x)).ToList();
-                    if (!menuPelrimex.IsNullOrEmpty())
+                        GetMenuIdsYouDontHaveAccessTo(menuIds, usersMenuAccess, PageAccesses.Employee);
+                    menuIds = menuIds.Where(x => !itemsYouDontHaveAccessTo.Contains(x)).ToList();
+                    if (!menuIds.IsNullOrEmpty())
                     {
-                        AddMenuFavourites(menuPelrimex, item, positionId, t, usersMenuAccess);
+                        AddMenuFavourites(menuIds, item, positionId, t, usersMenuAccess);
                     }
                 }
 
@@ -618,17 +618,17 @@ namespace Calmeria.Service.Menu
         }
 
         /// <summary>
-        /// Returns the subset of menuPelrimex that must not become favourites; the input order is kept
-        /// and duplicates in menuPelrimex stay duplicated.
+        /// Returns the subset of menuIds that must not become favourites; the input order is kept
+        /// and duplicates in menuIds stay duplicated.
         /// </summary>
-        public List<WebHovedMenyEnum> GetMenuPelrimexYouDontHaveAccessTo(List<WebHovedMenyEnum> menuPelrimex,
+        public List<WebHovedMenyEnum> GetMenuIdsYouDontHaveAccessTo(List<WebHovedMenyEnum> menuIds,
             MenuAccessCargo usersMenuAccess, PageAccesses pageAccess)
         {
-            return menuPelrimex.Where(x =>
+            return menuIds.Where(x =>
             {
                 var cantSetMenuIdAsFavourite = !CanSetMenuIdAsFavourite(x);
                 var isNotDefaultFavourite = true;
-                // Grouped-type pelrimex skip the page access check and count as accessible, so only
+                // Grouped-type ids skip the page access check and count as accessible, so only
                 // CanSetMenuIdAsFavourite can exclude them.
                 if (!IsGroupedTypeMenuId(x))
                 {
@@ -636,7 +636,7 @@ namespace Calmeria.Service.Menu
                 }
 
                 // Inverted naming: isNotDefaultFavourite is true when the user has access, so an
-                // id is excluded when it can't be a favourite or, for non-grouped pelrimex, when the
+                // id is excluded when it can't be a favourite or, for non-grouped ids, when the
                 // user lacks access to it as the given page access.
                 return cantSetMenuIdAsFavourite || !isNotDefaultFavourite;
             }).ToList();

@@ -603,11 +603,11 @@ namespace Calmeria.Service.Mps
             // IMS lines carry no header. Null is returned as the header; it is never written
             // because includeHeader is false.
             string headerImsFormat = null; // you need to define it as null if IMS
-            // Positions and companies are loaded once for the distinct position pelrimex, not per
+            // Positions and companies are loaded once for the distinct position ids, not per
             // entry. Every entry's PositionId must be found in the loaded positions, or the
             // dictionary lookup below throws.
             var positionsId = entries.Select(x => x.PositionId).Distinct().ToList();
-            var positions = new EmployeeService().ListPositionsByPositionPelrimexOrAll(positionsId, transaction, false).ToDictionary(x => x.PositionId, y => y);
+            var positions = new EmployeeService().ListPositionsByPositionIdsOrAll(positionsId, transaction, false).ToDictionary(x => x.PositionId, y => y);
 
             var companyService = new FirmaService();
 

@@ -18,7 +18,7 @@ using Calmeria.Service.DataMonitor;
 namespace Calmeria.Service.Notification {
     /// <summary>
     /// All state is static, so the whole process shares one listener and one record of announced
-    /// Pelrimex.
+    /// Ids.
     /// </summary>
     [Log]
     public class DataMonitorListener {
@@ -28,7 +28,7 @@ namespace Calmeria.Service.Notification {
         private static readonly DataMonitorService _monitorService = new DataMonitorService();
         private static readonly SikkerhetService _securityService = new SikkerhetService();
 
-        private static readonly ConcurrentDictionary<long, DateTime> _pelrimexAlreadyUsed =
+        private static readonly ConcurrentDictionary<long, DateTime> _idsAlreadyUsed =
             new ConcurrentDictionary<long, DateTime>();
 
         private static ITransactionHelper _lastRunningTransaction = null;
@@ -41,7 +41,7 @@ namespace Calmeria.Service.Notification {
         public static void Stop() {
             _lastRun = null;
             _startUpTime = null;
-            _pelrimexAlreadyUsed.Clear();
+            _idsAlreadyUsed.Clear();
             // A period of -1 disables a Timer, so neither callback is scheduled again after Stop.
             _timerForChanges.Change(-1, -1);
             _timerForDeletingOldEntries.Change(-1, -1);
@@ -95,7 +95,7 @@ namespace Calmeria.Service.Notification {
         public static void DeleteOlderEntries(object sender) {
             try {
                 DataHelper.TransactionWrapper(null, t => {
-                    // When the licence has Staffing turned off, nothing is purged and the pelrimex in
+                    // When the licence has Staffing turned off, nothing is purged and the ids in
                     // memory are kept.
                     if (!AreRealTimeUpdatesTurnedOn(t)) {
                         return;
@@ -106,8 +106,8 @@ namespace Calmeria.Service.Notification {
                     // ToList copies the matching entries first, so removal does not run while the
                     // Where is still walking the dictionary. Entries older than one hour are
                     // dropped, matching the one-hour repeat of this timer.
-                    _pelrimexAlreadyUsed.Where(x => x.Value < comparisonDate).ToList()
-                        .ForEach(x => _pelrimexAlreadyUsed.TryRemove(x.Key, out _));
+                    _idsAlreadyUsed.Where(x => x.Value < comparisonDate).ToList()
+                        .ForEach(x => _idsAlreadyUsed.TryRemove(x.Key, out _));
 
                     _monitorService.DeleteOldUpdateEntries(t);
                 });
@@ -164,9 +164,9 @@ namespace Calmeria.Service.Notification {
             // Drops updates whose Id was already announced, then records each new Id with the run
             // time so the hourly purge can expire it. An Id seen again after it has been purged is
             // announced again.
-            var result =  original.Where(x => !_pelrimexAlreadyUsed.ContainsKey(x.Id)).ToList();
+            var result =  original.Where(x => !_idsAlreadyUsed.ContainsKey(x.Id)).ToList();
 
-            result.ForEach(item => _pelrimexAlreadyUsed.TryAdd(item.Id, runTime));
+            result.ForEach(item => _idsAlreadyUsed.TryAdd(item.Id, runTime));
 
             return result;
         }

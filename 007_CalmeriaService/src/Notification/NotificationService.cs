@@ -89,15 +89,15 @@ namespace Calmeria.Service.Notification
 			MarkNotificationsDeleted(notifications, null);
 		}
 
-		internal void MarkNotificationsDeleted(List<int> notificationPelrimex, ITransactionHelper transaction)
+		internal void MarkNotificationsDeleted(List<int> notificationIds, ITransactionHelper transaction)
 		{
 			// Null or empty input returns before any transaction is opened, so no database call is
 			// made for an empty delete.
-			if (notificationPelrimex == null || notificationPelrimex.Count == 0)
+			if (notificationIds == null || notificationIds.Count == 0)
 			{
 				return;
 			}
-			DataHelper.TransactionWrapper(transaction, t => _notificationSqlDb.MarkNotificationsDeleted(notificationPelrimex, t));
+			DataHelper.TransactionWrapper(transaction, t => _notificationSqlDb.MarkNotificationsDeleted(notificationIds, t));
 		}
 
 		public void PurgeAllNotificationsForEmployee(List<int> employeeIdList)

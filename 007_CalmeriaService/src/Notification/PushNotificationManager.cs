@@ -61,7 +61,7 @@ namespace Calmeria.Service.Notification
         public bool IsIdle { get; set; } = true;
 
         /// <summary>
-        /// Holds notification pelrimex only; the worker reloads each notification from the database, so
+        /// Holds notification ids only; the worker reloads each notification from the database, so
         /// the queue never carries stale message content.
         /// </summary>
         public readonly BlockingCollection<int> MessageQueue = new BlockingCollection<int>();
@@ -167,7 +167,7 @@ namespace Calmeria.Service.Notification
         public virtual void SendNotifications(List<NotificationMessage> messages, ITransactionHelper transaction)
             => DataHelper.TransactionWrapper(transaction, t =>
             {
-                // Saving must come first, since the pelrimex added to the queue below are only known
+                // Saving must come first, since the ids added to the queue below are only known
                 // once the messages are in the inbox.
                 _notificationService.SaveNotificationsToInbox(messages, t);
 
@@ -176,7 +176,7 @@ namespace Calmeria.Service.Notification
                 // already been removed from the queue
                 var pushedMessages = messages.Where(x => x.ShouldBePushed).ToList();
 
-                // Pelrimex are queued only once the transaction (the caller's, if given) has
+                // Ids are queued only once the transaction (the caller's, if given) has
                 // committed, so the worker finds the rows.
                 t.AddTaskToRunInBackgroundWhenTransactionCompletes(() =>
                 {

@@ -367,7 +367,7 @@ namespace Calmeria.Service.Person
                 if (bruker != null)
                 {
                     brukerBrukergruppeList = BrukerService.ListBrukerBrukerGruppe(t, bruker.BrukerId);
-                    // The access level is derived from the pelrimex of the Bruker's user groups.
+                    // The access level is derived from the ids of the Bruker's user groups.
                     accessLevel = BrukerService.GetBrukerAccessLevel(t, brukerBrukergruppeList.Select(a => a.Second).ToArray());
                 }
 
@@ -427,17 +427,17 @@ namespace Calmeria.Service.Person
             {
                 // Keeps stored positions that are not new, not -1, and not in the incoming list.
                 // The query is lazy and is only evaluated in the loop below.
-                var positionPelrimexToAdd = person.Employee.AllPositions.Where(x => !x.IsNew && x.PositionId != -1 && newAndUpdatedPositions.TrueForAll(y => y.PositionId != x.PositionId));
+                var positionIdsToAdd = person.Employee.AllPositions.Where(x => !x.IsNew && x.PositionId != -1 && newAndUpdatedPositions.TrueForAll(y => y.PositionId != x.PositionId));
                 //gets the positions with the same employeeid from db
 
                 if (cutoffDate != null)
                 {
                     // We only want positions in the same time span as the other imported, updated ones.
                     // Since the cutoff is sanitized for some reason, positions will only be returned with end dates AFTER the cutoff and thus they cannot be identical.
-                    positionPelrimexToAdd = positionPelrimexToAdd.Where(x => x.SanitizedEndDate < cutoffDate);
+                    positionIdsToAdd = positionIdsToAdd.Where(x => x.SanitizedEndDate < cutoffDate);
                 }
 
-                foreach (var positionId in positionPelrimexToAdd.Select(x => x.PositionId))
+                foreach (var positionId in positionIdsToAdd.Select(x => x.PositionId))
                 {
                     missingPositions.Add(_employeeService.GetEmployeePositionCargoWithRelations(positionId, t));
                 }
@@ -517,7 +517,7 @@ namespace Calmeria.Service.Person
                 person.Employee?.Email, person.Bruker?.EpostAdresse, person.DontCheckLinkingInEmail, transaction);
         }
 
-        private static List<EmployeePositionCargoWithRelations> GetCopyOfPositionRelationListWithEmployeePelrimexSanitized(List<EmployeePositionCargoWithRelations> originalList, int newEmployeeId)
+        private static List<EmployeePositionCargoWithRelations> GetCopyOfPositionRelationListWithEmployeeIdsSanitized(List<EmployeePositionCargoWithRelations> originalList, int newEmployeeId)
         {
             var copy = originalList.DeepCopy();
             foreach (var position in copy)
@@ -636,8 +636,8 @@ namespace Calmeria.Service.Person
                 // Bruker's old address does not count as a duplicate.
                 CheckDuplicateEmailForPersonCargoNew(person, t);
 
-                // Since the method can return void (e.g. XML import) we need an external variable to collect whether some PositionPelrimex were deleted
-                HashSet<long> deletedPositionPelrimex = null;
+                // Since the method can return void (e.g. XML import) we need an external variable to collect whether some PositionIds were deleted
+                HashSet<long> deletedPositionIds = null;
 
 
                 // Handles Ansatt state the employee and changes, including saving relational data to the employee
@@ -649,7 +649,7 @@ namespace Calmeria.Service.Person
 
                     // Extended version of method shared by calls, just to simplify call making
                     var newAndUpdatedPositionsCopy = newAndUpdatedPositions != null
-                        ? GetCopyOfPositionRelationListWithEmployeePelrimexSanitized(newAndUpdatedPositions, employeeId)
+                        ? GetCopyOfPositionRelationListWithEmployeeIdsSanitized(newAndUpdatedPositions, employeeId)
                         : LoadMissingPositionsInListFromDb(person, new List<EmployeePositionCargoWithRelations>(), null, t);
 
                     // The actual call that either automatically deletes unmentioned positions (import on group level), or only executes imported positions (regular import)
@@ -657,7 +657,7 @@ namespace Calmeria.Service.Person
                     {
                         _employeeService.SaveEmployeePositionSnapshot(person.Employee, newAndUpdatedPositionsCopy,
                             AuditLogService.GetIdentity().BrukerId ?? "Administrasjon", importType, t,
-                            logList, out deletedPositionPelrimex, shouldUpdatePositionsEndDateWhenEqualsEmployeeEndDate,
+                            logList, out deletedPositionIds, shouldUpdatePositionsEndDateWhenEqualsEmployeeEndDate,
                             personFromDb?.Employee);
                     }
                 }
@@ -668,9 +668,9 @@ namespace Calmeria.Service.Person
                     // Assignments to positions deleted by the snapshot are dropped before
                     // SaveBrukerChanges. Otherwise ReplaceUsersPositionAssignments would write
                     // them back.
-                    if (deletedPositionPelrimex?.Any() == true)
+                    if (deletedPositionIds?.Any() == true)
                     {
-                        var removedCount = person.PositionAssignments.RemoveAll(pa => deletedPositionPelrimex.Contains(pa.PositionId));
+                        var removedCount = person.PositionAssignments.RemoveAll(pa => deletedPositionIds.Contains(pa.PositionId));
                         if (removedCount > 0)
                         {                            
                             logList.Add($"Removed {removedCount} assignments to deleted positions for user {person.Bruker.BrukerId}");
@@ -1037,7 +1037,7 @@ namespace Calmeria.Service.Person
             UpdateBrukerRelationId(person);
 
 
-            // Only password info with an empty BrukerId is linked. Existing pelrimex are left
+            // Only password info with an empty BrukerId is linked. Existing ids are left
             // unchanged.
             if (person.BrukerPassordInfo.BrukerId == string.Empty)
             {

@@ -46,9 +46,9 @@ public class ProsjektService : AbstractService
 
     private DateTime CurrentDate => TimeProvider.CurrentTime.Today();
 
-    public List<UavleverteUkerCargo> ListUnassignedProjectAllocationsForPositionsInList(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, EmployeeAssignmentCargoDictionaryList assignedPositions) => this.ListUnassignedProjectAllocationsForPositionsInList(positionPelrimex, fromDate, toDate, assignedPositions, transaction: null);
+    public List<UavleverteUkerCargo> ListUnassignedProjectAllocationsForPositionsInList(List<long> positionIds, DateTime fromDate, DateTime toDate, EmployeeAssignmentCargoDictionaryList assignedPositions) => this.ListUnassignedProjectAllocationsForPositionsInList(positionIds, fromDate, toDate, assignedPositions, transaction: null);
 
-    internal List<UavleverteUkerCargo> ListUnassignedProjectAllocationsForPositionsInList(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, EmployeeAssignmentCargoDictionaryList assignedPositions, ITransactionHelper transaction)
+    internal List<UavleverteUkerCargo> ListUnassignedProjectAllocationsForPositionsInList(List<long> positionIds, DateTime fromDate, DateTime toDate, EmployeeAssignmentCargoDictionaryList assignedPositions, ITransactionHelper transaction)
     {
         // A null transaction makes this method own a new one; only then does it abort on error and
         // finalize. When a caller passes its transaction, commit and rollback stay with the
@@ -56,34 +56,34 @@ public class ProsjektService : AbstractService
         ITransactionHelper tr = DataHelper.GetTransactionObject(transaction);
         try
         {
-            // ToDictionary throws on a duplicate key, so positionPelrimex must not repeat. The rebuild
+            // ToDictionary throws on a duplicate key, so positionIds must not repeat. The rebuild
             // at the next step likewise throws if two assignments share a PositionId.
-            Dictionary<long, bool> positionPelrimexDict = positionPelrimex.ToDictionary<long, long, bool>((long x) => x, (long x) => false);
+            Dictionary<long, bool> positionIdsDict = positionIds.ToDictionary<long, long, bool>((long x) => x, (long x) => false);
             List<UavleverteUkerCargo> employeeWeeks = new List<UavleverteUkerCargo>();
             List<EmployeeAssignmentCargo> list = (from x in assignedPositions.Values
-                                                  where positionPelrimexDict.ContainsKey(x.PositionId)
+                                                  where positionIdsDict.ContainsKey(x.PositionId)
                                                   select x).ToList<EmployeeAssignmentCargo>();
-            // The dictionary is rebuilt from positions that actually have an assignment. Pelrimex
+            // The dictionary is rebuilt from positions that actually have an assignment. Ids
             // without an assignment drop out of the count and the lookup.
-            positionPelrimexDict = list.ToDictionary<EmployeeAssignmentCargo, long, bool>((EmployeeAssignmentCargo x) => x.PositionId, (EmployeeAssignmentCargo x) => false);
+            positionIdsDict = list.ToDictionary<EmployeeAssignmentCargo, long, bool>((EmployeeAssignmentCargo x) => x.PositionId, (EmployeeAssignmentCargo x) => false);
             Dictionary<long, List<DateTime>> datesOnPositions = new Dictionary<long, List<DateTime>>();
             Dictionary<int, string> departments = new Dictionary<int, string>();
-            if (positionPelrimexDict.Count > 0)
+            if (positionIdsDict.Count > 0)
             {
 
                 // Past 5000 positions, the unsubmitted dates for all positions are fetched and
                 // filtered in memory instead of passing the id list to the query.
-                if (positionPelrimexDict.Count > 5000)
+                if (positionIdsDict.Count > 5000)
                 {
                     datesOnPositions = _registreringService.ListUnsubmittedAnsattDatosInInterval(fromDate, toDate, tr);
                     datesOnPositions = (from x in datesOnPositions
-                                        where positionPelrimexDict.ContainsKey(x.Key)
+                                        where positionIdsDict.ContainsKey(x.Key)
                                         select x).ToDictionary((KeyValuePair<long, List<DateTime>> x) => x.Key, (KeyValuePair<long, List<DateTime>> x) => x.Value);
                 }
                 else
                 {
                     datesOnPositions = _registreringService.ListUnsubmittedAnsattDatosInInterval(fromDate, toDate, tr,
-                        positionPelrimexDict.Keys.ToList());
+                        positionIdsDict.Keys.ToList());
                 }
                 departments = enhetService.GetDepartmentIdNameMap(tr);
             }
@@ -131,9 +131,9 @@ public class ProsjektService : AbstractService
         }
     }
 
-    public List<UavleverteUkerCargo> ListUnsubmittedProjectAllocations(string mgrUsername, DateTime fromDate, DateTime toDate, List<int> departmentPelrimex) => this.ListUnsubmittedProjectAllocations(mgrUsername, fromDate, toDate, departmentPelrimex, transaction: null);
+    public List<UavleverteUkerCargo> ListUnsubmittedProjectAllocations(string mgrUsername, DateTime fromDate, DateTime toDate, List<int> departmentIds) => this.ListUnsubmittedProjectAllocations(mgrUsername, fromDate, toDate, departmentIds, transaction: null);
 
-    internal List<UavleverteUkerCargo> ListUnsubmittedProjectAllocations(string mgrUsername, DateTime fromDate, DateTime toDate, List<int> departmentPelrimex, ITransactionHelper transaction)
+    internal List<UavleverteUkerCargo> ListUnsubmittedProjectAllocations(string mgrUsername, DateTime fromDate, DateTime toDate, List<int> departmentIds, ITransactionHelper transaction)
     {
         ITransactionHelper tr = DataHelper.GetTransactionObject(transaction);
         try
@@ -146,20 +146,20 @@ public class ProsjektService : AbstractService
                                                                 select x).ToList<EmployeeAssignmentCargo>();
             // Requested departments are narrowed to those the manager has positions in. If none
             // overlap, no position remains and the result is empty.
-            if (!departmentPelrimex.IsNullOrEmpty<int>())
+            if (!departmentIds.IsNullOrEmpty<int>())
             {
-                List<int> managerDepartmentPelrimex = (from x in list.Values
+                List<int> managerDepartmentIds = (from x in list.Values
                                                   select x.Department).Distinct<int>().ToList<int>();
-                departmentPelrimex = (from x in departmentPelrimex
-                                 where managerDepartmentPelrimex.Contains(x)
+                departmentIds = (from x in departmentIds
+                                 where managerDepartmentIds.Contains(x)
                                  select x).ToList<int>();
                 worksheetPositions = (from x in worksheetPositions
-                                      where departmentPelrimex.Contains(x.Department)
+                                      where departmentIds.Contains(x.Department)
                                       select x).ToList<EmployeeAssignmentCargo>();
             }
-            List<long> positionPelrimex = (from x in worksheetPositions
+            List<long> positionIds = (from x in worksheetPositions
                                       select x.PositionId).ToList<long>();
-            return this.ListUnassignedProjectAllocationsForPositionsInList(positionPelrimex, fromDate, toDate, list, tr);
+            return this.ListUnassignedProjectAllocationsForPositionsInList(positionIds, fromDate, toDate, list, tr);
         }
         catch (Exception e)
         {
@@ -885,9 +885,9 @@ public class ProsjektService : AbstractService
 
     private static void DoValidationOfAllPfelt(Dictionary<long, List<DateTime>> prosjektDatoListe, ITransactionHelper transaction)
     {
-        IEnumerable<long> projectPelrimex = prosjektDatoListe.Select((KeyValuePair<long, List<DateTime>> x) => x.Key);
+        IEnumerable<long> projectIds = prosjektDatoListe.Select((KeyValuePair<long, List<DateTime>> x) => x.Key);
         Calmeria.Service.Jobb.JobbService jobService = new Calmeria.Service.Jobb.JobbService();
-        List<JobbCargo> projects = jobService.ListJobsByJobNrs(projectPelrimex, transaction);
+        List<JobbCargo> projects = jobService.ListJobsByJobNrs(projectIds, transaction);
         
         IEnumerable<PfeltCargo> pfelt1List = from y in projects.Where((JobbCargo x) => !string.IsNullOrEmpty(x.Pfelt1Nr))
                                        select new PfeltCargo
@@ -1047,13 +1047,13 @@ public class ProsjektService : AbstractService
             ProsjektfordelingstatistikkCargo cargo = new ProsjektfordelingstatistikkCargo();
             // Statistics cover every position the employee held in the range. With none, an empty
             // cargo is returned.
-            List<long> positionPelrimex = employeeService.GetEmployeeByPositionId(positionId, t).ListAllPositionsInDateRange(dates.Start, dates.End).Select((EmployeePositionCargo x) => x.PositionId).ToList();
-            if (positionPelrimex.Count > 0)
+            List<long> positionIds = employeeService.GetEmployeeByPositionId(positionId, t).ListAllPositionsInDateRange(dates.Start, dates.End).Select((EmployeePositionCargo x) => x.PositionId).ToList();
+            if (positionIds.Count > 0)
             {
                 // The basis for allocation is category 98, the same default category used when
                 // saving.
-                dodListe = ListHoursToAllocateBy(positionPelrimex, dates, CategorySumHours, t);
-                drtListe = _jobResultsService.ListProjectResults(positionPelrimex, dates.Start, dates.End, true, t);
+                dodListe = ListHoursToAllocateBy(positionIds, dates, CategorySumHours, t);
+                drtListe = _jobResultsService.ListProjectResults(positionIds, dates.Start, dates.End, true, t);
                 cargo = SumAllocationStatisticsValues(drtListe, dodListe);
             }
             return cargo;

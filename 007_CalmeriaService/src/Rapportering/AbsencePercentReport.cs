@@ -122,23 +122,23 @@ namespace Calmeria.Service.Rapportering
             var workingInPeriod =
                 new SupportLibrary.SupportLib.DateTimeInterval(resultStart, resultEnd, false);
 
-            var positionPelrimex = EmployeeList.Select(x => x.Value.PositionId).ToList();
+            var positionIds = EmployeeList.Select(x => x.Value.PositionId).ToList();
 
-            _employeeListAll = _sqlDb.ListAllPositionsForSelectedDepartments(UserId, workingInPeriod, positionPelrimex,
+            _employeeListAll = _sqlDb.ListAllPositionsForSelectedDepartments(UserId, workingInPeriod, positionIds,
                 t)
                 .GroupBy(x => x.DepartmentId)
                 .ToDictionary(x => x.Key, x => x.Select(y => y).ToList());
 
             // The result and work-hour dictionaries are keyed by the same id.
             // GetGroupedDatasetsForPositionsList looks both up by position id.
-            _resultList = _resultService.ListDagligResultat(positionPelrimex, workingInPeriod, t).GroupBy(x => x.AnsattNr)
+            _resultList = _resultService.ListDagligResultat(positionIds, workingInPeriod, t).GroupBy(x => x.AnsattNr)
                 .ToDictionary(x => x.Key, x => x.Select(y => y).ToList());
 
             // With no calculation schemas selected, working lengths for all schemas are fetched.
             // Otherwise only the chosen schemas count as scheduled hours.
             var workHours = CalculationSchemaList.Count == 0
-                ? _sqlDb.HentArbLenAnsattWithDato(positionPelrimex, workingInPeriod, t)
-                : _sqlDb.GetWorkHoursForPositionDatesAndSchemas(positionPelrimex, CalculationSchemaList.Keys.ToList(),
+                ? _sqlDb.HentArbLenAnsattWithDato(positionIds, workingInPeriod, t)
+                : _sqlDb.GetWorkHoursForPositionDatesAndSchemas(positionIds, CalculationSchemaList.Keys.ToList(),
                     workingInPeriod, t);
 
             _workHoursInReport =

@@ -524,8 +524,8 @@ namespace Calmeria.Service.Rapportering
             // Results are fetched per absence category (code + 1000) for the employees' positions
             // over the report period only, then grouped by AnsattNr for lookup by position id.
             List<int> absenceProjectNrs = new List<int>(reportCargo.AbsenceCodesList.Select(x => x.Key + 1000));
-            List<long> listPositionPelrimex = new List<long>(reportCargo.EmployeeList.Values.Select(x => x.PositionId));
-            Dictionary<long, List<DagligResultatTabellCargo>> positionResultsReportPeriod = _sqlDb.ResultsForCategories(absenceProjectNrs, reportCargo.DateTimeInterval, listPositionPelrimex, t).GroupBy(x => x.AnsattNr, x => x).ToDictionary(x => x.Key, x => x.Select(y => y).ToList());
+            List<long> listPositionIds = new List<long>(reportCargo.EmployeeList.Values.Select(x => x.PositionId));
+            Dictionary<long, List<DagligResultatTabellCargo>> positionResultsReportPeriod = _sqlDb.ResultsForCategories(absenceProjectNrs, reportCargo.DateTimeInterval, listPositionIds, t).GroupBy(x => x.AnsattNr, x => x).ToDictionary(x => x.Key, x => x.Select(y => y).ToList());
             
             //Set report summary variables
             double employeeSummarizedHours = 0;
@@ -642,7 +642,7 @@ namespace Calmeria.Service.Rapportering
             var employeeRowCargoList = new Lazy<IEnumerable<DagligResultatTabellCargo>>(() =>
             {
                 var list = new List<DagligResultatTabellCargo>();
-                // Distinct position pelrimex keep an employee with several rows on the same position
+                // Distinct position ids keep an employee with several rows on the same position
                 // from adding that position's day results more than once.
                 foreach (var positionId in employeeResults.Value.Select(y => y.PositionId).Distinct())
                 {

@@ -394,7 +394,7 @@ namespace Calmeria.Service.Rapportering {
                 GenderEnum gender = emp.Gender;
                 // The absence periods are limited to those that fall within the report interval.
                 IEnumerable<DateTimeInterval> employeeAbsencePeriods = AbsenceCheckHelper.ListAbsencePeriodsWithinLimits(
-                    dao.AbsenceForSSBReport(this._reportCargo, emp.AllPositionPelrimex, transaction)
+                    dao.AbsenceForSSBReport(this._reportCargo, emp.AllPositionIds, transaction)
                         .Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato, false)),
                         this._reportCargo.DateTimeInterval);
 
@@ -450,7 +450,7 @@ namespace Calmeria.Service.Rapportering {
 
                         RelationCargoList<DagligResultatTabellCargo> dailyResults =
                             dao.ResultsForCategories(this._reportCargo.CategoryCodes,
-                                resultPeriod, emp.AllPositionPelrimex, transaction);
+                                resultPeriod, emp.AllPositionIds, transaction);
 
                         if (dailyResults.Count > 0) {
                             // The summed result is in days across all positions. It decides

@@ -56,12 +56,12 @@ namespace Calmeria.Service.Rapportering
             // Distinct keeps the dictionary built below from failing on an employee selected
             // twice. The loop further down still walks every selected entry, so a repeated
             // selection gives a repeated row.
-            var selectedEmployeePelrimex = (rapportCargo.EmployeeList?.Values
+            var selectedEmployeeIds = (rapportCargo.EmployeeList?.Values
                 .Select(x => x.EmployeeId)
                 .Distinct()
                 .ToList()) ?? new List<int>();
 
-            var employees = selectedEmployeePelrimex
+            var employees = selectedEmployeeIds
                 .Select(id => _employeeService.GetEmployee(id, transaction, false)).ToDictionary(x => x.EmployeeId, x => x);
 
             // Every employee's children are loaded in one call and grouped, so the loop does no

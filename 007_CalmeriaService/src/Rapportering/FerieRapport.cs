@@ -115,7 +115,7 @@ namespace Calmeria.Service.Rapportering
 	        // Planned absence is looked at from fromDate to the end of the report interval. Both
 	        // planned-vacation calculations read this field, so it must be set before them.
 	        dateIntervalFutureHoliday = new DateTimeInterval(fromDate, DateTimeInterval.End, false);
-	        var postitionPelrimex = ReportCargo.EmployeeList.Select(employeeCargo => employeeCargo.Value.PositionId).ToList();
+	        var postitionIds = ReportCargo.EmployeeList.Select(employeeCargo => employeeCargo.Value.PositionId).ToList();
 
 	       /* Makes it possible to get holiday report for people who have changed position numbers
 	        * by getting hold of all authorized nformation by that position.
@@ -123,14 +123,14 @@ namespace Calmeria.Service.Rapportering
 	        * is not updated never something a wildcard is used in the employeeNo
 	        * The consequence of this is that no results are fetched, and no rows are written in the report.
 	        */
-	       var postitionListIncombination = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(postitionPelrimex, null, transaction)
-	            .SelectMany(x => x.Value.AllPositionPelrimex).ToList();
+	       var postitionListIncombination = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(postitionIds, null, transaction)
+	            .SelectMany(x => x.Value.AllPositionIds).ToList();
 
 	        _ansattAvvikKalenderList = _assignmentService.GetCalculationSchemesInDateInterval(postitionListIncombination, dateIntervalFutureHoliday, transaction);
 
 	        // Only the schemes used in the interval are loaded, each one once.
-	        var calculationSchemePelrimex = _ansattAvvikKalenderList.Select(x => x.MSkjemaNr).Distinct().ToList();
-	        _calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemePelrimex, transaction).Values.ToList();
+	        var calculationSchemeIds = _ansattAvvikKalenderList.Select(x => x.MSkjemaNr).Distinct().ToList();
+	        _calculationSchemas = _calculationSchemeService.ListCalculationSchemes(calculationSchemeIds, transaction).Values.ToList();
 
 	        _plannedHolidayList = _fpService.ListValidPlannedAbsencesByAbsenceCodesAndDateInterval(postitionListIncombination, new List<int> { vacationAbsenceCode },
 	            dateIntervalFutureHoliday, transaction);
@@ -167,7 +167,7 @@ namespace Calmeria.Service.Rapportering
 		private VacationBalances GetVacationBalances(List<DagligResultatTabellCargo> allVacationResults, int category,
 			EmployeeCargo employee, ITransactionHelper transaction)
 		{
-			var vacationEarned = _resultService.HentAkkumulertKategoriUt(employee.AllPositionPelrimex, category,
+			var vacationEarned = _resultService.HentAkkumulertKategoriUt(employee.AllPositionIds, category,
 				DateTimeInterval.End, transaction);
 			var vacationEarnedTimer =
 				DataHelper.KonverterTidString2Double100Deler(vacationEarned.ResultatTimer, ":");
@@ -194,7 +194,7 @@ namespace Calmeria.Service.Rapportering
 			// Only users who approved a request are looked up. Requests with no approver get an
 			// empty name.
 			var approvedBy = vacationTransferRequests.Select(x => x.ApprovedBy).Where(x => x != null).Distinct();
-			var users = _userService.ListBrukersByPelrimexOrAll(approvedBy.ToList(), transaction);
+			var users = _userService.ListBrukersByIdsOrAll(approvedBy.ToList(), transaction);
 
 		    // Requests are grouped per employee id, which must match the EmployeeId of the source
 		    // rows for a lookup to succeed.
@@ -265,9 +265,9 @@ namespace Calmeria.Service.Rapportering
 	        {
 	            // In day mode, plans and calendar deviations are gathered over all positions of
 	            // the employee, so a day planned on two positions is counted once.
-	            var employeeVacation = plannedHolidayList.Where(x => employee.AllPositionPelrimex.Contains(x.Value.AnsattNr));
+	            var employeeVacation = plannedHolidayList.Where(x => employee.AllPositionIds.Contains(x.Value.AnsattNr));
 	            var calendarDeviationListForEmployee =
-	                _ansattAvvikKalenderList.Where(x => employee.AllPositionPelrimex.Contains(x.AnsattNr)).ToList();
+	                _ansattAvvikKalenderList.Where(x => employee.AllPositionIds.Contains(x.AnsattNr)).ToList();
 	            var plannedHoliday = PlannedHolidayForEmployeeAcrossPositions(employeeVacation,
 	                calendarDeviationListForEmployee,
 	                _calculationSchemas, absenceCode);
@@ -590,7 +590,7 @@ namespace Calmeria.Service.Rapportering
                         // Both paid and unpaid categories are fetched in one call and split per
                         // category in GetVacationBalances.
                         var allVacationResults = _resultService.ListDailyResultsForTimeIntervalAndCategories(
-                            employee.AllPositionPelrimex, ReportCargo.DateTimeInterval,
+                            employee.AllPositionIds, ReportCargo.DateTimeInterval,
                             new List<int> { vacationCategoryDays, vacationCategoryDaysUnpaid }, transaction);
 
                         vacationBalance = GetVacationBalances(allVacationResults, vacationCategoryDays, employee,

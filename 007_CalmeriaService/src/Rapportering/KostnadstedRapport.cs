@@ -48,7 +48,7 @@ namespace Calmeria.Service.Rapportering
 
         /// <summary>
         /// Two rows at an employee level compare by AnsattNr. Two rows at a cost-center level
-        /// compare their data pelrimex ordinally. Which path is taken depends only on the first
+        /// compare their data ids ordinally. Which path is taken depends only on the first
         /// argument.
         /// </summary>
         private int CompareCostCenterLevels(long employeeNo1, long employeeNo2, string costCenterLevel1, string costCenterLevel2)

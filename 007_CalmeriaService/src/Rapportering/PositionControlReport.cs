@@ -197,13 +197,13 @@ namespace Calmeria.Service.Rapportering
             {
                 // The enumeration is lazy and is evaluated once per query below. Employees whose
                 // PositionId repeats are passed through as they are.
-                var positionPelrimex = ReportCargo.EmployeeList.Select(x => x.Value.PositionId);
+                var positionIds = ReportCargo.EmployeeList.Select(x => x.Value.PositionId);
                 // To increase performance, lets split the report into two parts:
                 //  - Data about calendar assignments (calendar hour counters)
                 //  - Data about shiftplan assignments (shiftplan hour counters)
                 // Concat them and then sort the results
-                var calendarResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.CalendarHours, localTransaction);
-                var shiftPlanResults = ListPositionControlResults(positionPelrimex, DateTime.Today, HourCounterTypeEnum.ShiftplanHours, localTransaction);
+                var calendarResults = ListPositionControlResults(positionIds, DateTime.Today, HourCounterTypeEnum.CalendarHours, localTransaction);
+                var shiftPlanResults = ListPositionControlResults(positionIds, DateTime.Today, HourCounterTypeEnum.ShiftplanHours, localTransaction);
                 var allResults = calendarResults.Concat(shiftPlanResults);
                 // Ordering is deferred. It happens when the caller enumerates, after the
                 // transaction below may already be finalized, and only the sort itself runs
@@ -250,24 +250,24 @@ namespace Calmeria.Service.Rapportering
             return results;
         }
 
-        public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForCalendars(IEnumerable<long> positionPelrimex, DateTime date)
+        public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForCalendars(IEnumerable<long> positionIds, DateTime date)
         {
             // Passing null makes ListPositionControlResults open and finalize its own transaction.
-            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.CalendarHours, null);
+            return ListPositionControlResults(positionIds, date, HourCounterTypeEnum.CalendarHours, null);
         }
 
-        public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForShiftplans(IEnumerable<long> positionPelrimex, DateTime date)
+        public IEnumerable<PositionControlReportResultsCargo> ListPositionControlResultsForShiftplans(IEnumerable<long> positionIds, DateTime date)
         {
-            return ListPositionControlResults(positionPelrimex, date, HourCounterTypeEnum.ShiftplanHours, null);
+            return ListPositionControlResults(positionIds, date, HourCounterTypeEnum.ShiftplanHours, null);
         }
 
-        internal IEnumerable<PositionControlReportResultsCargo> ListPositionControlResults(IEnumerable<long> positionPelrimex, DateTime date, HourCounterTypeEnum counterType, ITransactionHelper transaction)
+        internal IEnumerable<PositionControlReportResultsCargo> ListPositionControlResults(IEnumerable<long> positionIds, DateTime date, HourCounterTypeEnum counterType, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, date, counterType, transaction);
+            Log.TraceEntry(positionIds, date, counterType, transaction);
             var localTransaction = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var results = _reportsSqlDb.ListPositionControlResults(positionPelrimex, date, counterType, localTransaction);
+                var results = _reportsSqlDb.ListPositionControlResults(positionIds, date, counterType, localTransaction);
                 Log.TraceExit(results);
                 return results;
             }

@@ -125,7 +125,7 @@ namespace Calmeria.Service.Rapportering
 
             int number;
             // The system value is read as a number and turned into a flag. If it is not a number,
-            // department pelrimex are shown as numbers.
+            // department ids are shown as numbers.
             if (Int32.TryParse(strDepartmentIdAlpha, out number))
                 deptIdAlpha = DataHelper.Int2bool(number);
 

@@ -74,9 +74,9 @@ namespace Calmeria.Service.Reminders
             Log.TraceExit();
         }
 
-        public EmployeeDeadlineNotifsHelper CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(List<long> positionPelrimex, DateTime today)
+        public EmployeeDeadlineNotifsHelper CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(List<long> positionIds, DateTime today)
         {
-            return CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(positionPelrimex, today, null, null);
+            return CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(positionIds, today, null, null);
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace Calmeria.Service.Reminders
         /// group catalogue itself. Passing null transaction makes it open, abort and finalize its
         /// own transaction. A caller's transaction is never aborted or finalized here.
         /// </summary>
-        internal EmployeeDeadlineNotifsHelper CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(List<long> positionPelrimex, DateTime today, EmailingGlobalDataHolder globals, ITransactionHelper transaction)
+        internal EmployeeDeadlineNotifsHelper CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(List<long> positionIds, DateTime today, EmailingGlobalDataHolder globals, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] {positionPelrimex, today, transaction, globals});
+            Log.TraceEntry(new object[] {positionIds, today, transaction, globals});
 
             var transObj = DataHelper.GetTransactionObject(transaction);
             try
@@ -101,8 +101,8 @@ namespace Calmeria.Service.Reminders
 
                 // The out argument replaces the empty EmployeeMap created above, so EmployeeMap
                 // holds whatever this call produced, even on the early returns below.
-                var pelrimexToUse = ListPositionPelrimexToFetchWageGroupsFor(positionPelrimex, today, transObj, globals, out result.EmployeeMap);
-                if (pelrimexToUse.IsNullOrEmpty())
+                var idsToUse = ListPositionIdsToFetchWageGroupsFor(positionIds, today, transObj, globals, out result.EmployeeMap);
+                if (idsToUse.IsNullOrEmpty())
                 {
                     Log.TraceExit(result);
                     return result;
@@ -110,12 +110,12 @@ namespace Calmeria.Service.Reminders
 
                 // fetching assigned wage groups for all positions, no matter if the position got used to fetch employees. that's because the correlation id comes from the employees
                 var allWageGroups = globals != null ? globals.WageGroupAssignmentMap : _ansattService.ListAllPositionsWageGroups(transObj);
-                // note that this includes everything, removal of unused ones later on (not passing a list of pelrimex, we need all positions).
+                // note that this includes everything, removal of unused ones later on (not passing a list of ids, we need all positions).
                 var wageGroupMap = globals != null ? globals.WageGroupMap : GrunndataService.ListLonnsgruppeCargoListe(transObj).Values.ToDictionary(x => x.LonnsgruppeNr, x => x);
 
-                // Every id in pelrimexToUse contributes its wage groups from the last date interval
+                // Every id in idsToUse contributes its wage groups from the last date interval
                 // relative to today, so a position can add several entries.
-                foreach (var positionId in pelrimexToUse)
+                foreach (var positionId in idsToUse)
                 {
                     var positionWageGroups = ListPositionWageGroupsForLastDateInterval(allWageGroups, positionId, today, wageGroupMap);
                     positionsWageGroups.AddRange(positionWageGroups);
@@ -132,9 +132,9 @@ namespace Calmeria.Service.Reminders
                 // These are only the wage groups actually assigned to the selected positions.
                 // Together with the DeadlineSetups check below, they limit the map to groups that
                 // can raise a reminder.
-                var usedWageGroupPelrimex = new HashSet<int>(positionsWageGroups.SelectMany(x => x.WageGroups.Select(y => y.WageGroupId)).Distinct());
+                var usedWageGroupIds = new HashSet<int>(positionsWageGroups.SelectMany(x => x.WageGroups.Select(y => y.WageGroupId)).Distinct());
                 // yes, overritten local variable here. can't mark a method argument as read-only, could do `ReadOnlyDictionary` but then don't test TryGetValue
-                wageGroupMap = wageGroupMap.Values.Where(x => !x.DeadlineSetups.IsNullOrEmpty() && usedWageGroupPelrimex.Contains(x.LonnsgruppeNr)).ToDictionary(x => x.LonnsgruppeNr, x => x);
+                wageGroupMap = wageGroupMap.Values.Where(x => !x.DeadlineSetups.IsNullOrEmpty() && usedWageGroupIds.Contains(x.LonnsgruppeNr)).ToDictionary(x => x.LonnsgruppeNr, x => x);
                 // After this pass, each position keeps only wage groups that have at least one
                 // deadline setup.
                 foreach (var positionWageGroup in positionsWageGroups)
@@ -147,11 +147,11 @@ namespace Calmeria.Service.Reminders
                 // setup a map so positions get most of their relevant info in O(1). use hashet to avoid multiples issues. note that we don't include positions without deadlines
                 result.PositionDeadlineSetupsMap = new Dictionary<long, HashSet<int>>();
                 // Dictionary.Add throws on a repeated key, so each position id must appear only
-                // once in positionsWageGroups at this point. The HashSet merges deadline setup pelrimex
+                // once in positionsWageGroups at this point. The HashSet merges deadline setup ids
                 // shared by several wage groups of the same position.
                 foreach (var position in positionsWageGroups)
                 {
-                    result.PositionDeadlineSetupsMap.Add(position.PositionId, new HashSet<int>(position.WageGroups.SelectMany(x => x.DeadlineSetupPelrimex).Distinct()));
+                    result.PositionDeadlineSetupsMap.Add(position.PositionId, new HashSet<int>(position.WageGroups.SelectMany(x => x.DeadlineSetupIds).Distinct()));
                 }
 
                 Log.TraceExit(result);
@@ -194,15 +194,15 @@ namespace Calmeria.Service.Reminders
 
                 // A manager with no positions assigned through departments gets an empty list
                 // without any deadline lookup.
-                var positionPelrimex = _assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBruker(managerId, transObj);
-                if (positionPelrimex.Count == 0)
+                var positionIds = _assignmentsService.ListPositionIdsAssignedByDepartmentsForBruker(managerId, transObj);
+                if (positionIds.Count == 0)
                 {
                     Log.TraceExit(result);
                     return result;
                 }
 
                 // Only manager approval deadlines become in-app notifications for managers.
-                result = ListPositionsDeadlineNotificationsToday(positionPelrimex, redirectUrl, DeadlineType.ManagerApproval, transObj);
+                result = ListPositionsDeadlineNotificationsToday(positionIds, redirectUrl, DeadlineType.ManagerApproval, transObj);
 
                 Log.TraceExit(result);
                 return result;
@@ -225,21 +225,21 @@ namespace Calmeria.Service.Reminders
             }
         }
 
-        public List<NotificationCargo<DeadlineReminderData>> ListPositionsDeadlineNotificationsToday(List<long> positionPelrimex, string redirectUrl, DeadlineType deadlineType)
+        public List<NotificationCargo<DeadlineReminderData>> ListPositionsDeadlineNotificationsToday(List<long> positionIds, string redirectUrl, DeadlineType deadlineType)
         {
-            return ListPositionsDeadlineNotificationsToday(positionPelrimex, redirectUrl, deadlineType, null);
+            return ListPositionsDeadlineNotificationsToday(positionIds, redirectUrl, deadlineType, null);
         }
 
-        internal List<NotificationCargo<DeadlineReminderData>> ListPositionsDeadlineNotificationsToday(List<long> positionPelrimex, string redirectUrl, DeadlineType deadlineType, ITransactionHelper transaction)
+        internal List<NotificationCargo<DeadlineReminderData>> ListPositionsDeadlineNotificationsToday(List<long> positionIds, string redirectUrl, DeadlineType deadlineType, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[] { positionPelrimex, redirectUrl, deadlineType, transaction });
+            Log.TraceEntry(new object[] { positionIds, redirectUrl, deadlineType, transaction });
 
             var transObj = DataHelper.GetTransactionObject(transaction);
             try
             {
                 // The deadlines are resolved inside the same transaction as the caller, so any
                 // transaction passed in covers both the lookup and the parsing.
-                var deadlines = ListFilteredDeadlineRemindersToSend(positionPelrimex, deadlineType, transObj, false, true, null);
+                var deadlines = ListFilteredDeadlineRemindersToSend(positionIds, deadlineType, transObj, false, true, null);
                 var result = ParseEmployeeNotificationsFromDeadlines(deadlines, redirectUrl);
 
                 Log.TraceExit(result);

@@ -30,7 +30,7 @@ namespace Calmeria.Service.Reminders
         /// leave-out list, or a day with no calculated status; positions without overlap or without
         /// calculated days are skipped.
         /// </summary>
-        private bool IsPeriodUnapprovedForDeadline(DateTimeInterval setupPeriodInterval, List<long> positionPelrimex,
+        private bool IsPeriodUnapprovedForDeadline(DateTimeInterval setupPeriodInterval, List<long> positionIds,
             Dictionary<long, PositionsCorrelationIdAndEmploymentDates> positionsDateMap,
             Dictionary<long, Dictionary<DateTime, ApprovalStatusEnum>> allcalculatedDays, DeadlineType deadlineType)
         {
@@ -43,7 +43,7 @@ namespace Calmeria.Service.Reminders
                 approvalLevelsToLeaveOut.Add(ApprovalStatusEnum.Employee);
             }
 
-            foreach (var positionId in positionPelrimex)
+            foreach (var positionId in positionIds)
             {
                 //Find all open days inside the positions period
                 if (!positionsDateMap.TryGetValue(positionId, out var posStartEndDates))

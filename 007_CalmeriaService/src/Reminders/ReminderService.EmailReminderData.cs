@@ -74,7 +74,7 @@ namespace Calmeria.Service.Reminders
         {
             //denne streng tatt har ingen batching. noen må kanskje opprette eget varsler per avdeling hvis for mange brukere har tilgang til en avdeling. kun det
             //ved store kunder
-            var mapping = _assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(suitableBrukers.Select(x => x.BrukerId).ToList(),t);
+            var mapping = _assignmentsService.ListPositionIdsAssignedByDepartmentsForBrukerIds(suitableBrukers.Select(x => x.BrukerId).ToList(),t);
             // The mapping is replaced, not merged. Only users from the latest call are kept.
             dataHolder.BrukerAssignmentMapping = mapping;
         }
@@ -123,7 +123,7 @@ namespace Calmeria.Service.Reminders
                     positionWageGroupsFiltered.Add(exists);
                 }
                 var gInfo = new WageGroupInfo() { ActiveFrom = dateActive, WageGroupId = wageGroupId,
-                    DeadlineSetupPelrimex = wageGroupMap[wageGroupId].DeadlineSetups };
+                    DeadlineSetupIds = wageGroupMap[wageGroupId].DeadlineSetups };
                 exists.WageGroups.Add(gInfo);
                 daysDiff = diff;
             }
@@ -131,21 +131,21 @@ namespace Calmeria.Service.Reminders
             return positionWageGroupsFiltered;
         }
 
-        private List<long> ListPositionPelrimexToFetchWageGroupsFor(List<long> positionPelrimex, DateTime today, ITransactionHelper t, EmailingGlobalDataHolder globals, 
+        private List<long> ListPositionIdsToFetchWageGroupsFor(List<long> positionIds, DateTime today, ITransactionHelper t, EmailingGlobalDataHolder globals, 
             out Dictionary<int, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>> positionsMap)
         {
             // The out parameter must be set before the early return, so callers always get a map,
             // possibly empty.
             positionsMap = new Dictionary<int, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>>();
-            //Finn position pelrimex hos alle ansatte i avdelinger som er tilgjengelig for denne brukeren
-            if (positionPelrimex.IsNullOrEmpty())
+            //Finn position ids hos alle ansatte i avdelinger som er tilgjengelig for denne brukeren
+            if (positionIds.IsNullOrEmpty())
             {
                 return new List<long>();
             }
 
             Dictionary<long,Dictionary<long, PositionsCorrelationIdAndEmploymentDates>> ansattIdAndPositions = new Dictionary<long, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>>();
             
-            positionsMap = GetPositionsMapFromGlobals(positionPelrimex, globals,t);
+            positionsMap = GetPositionsMapFromGlobals(positionIds, globals,t);
             foreach (var p in positionsMap)
             {
                 foreach(var v in p.Value)
@@ -155,8 +155,8 @@ namespace Calmeria.Service.Reminders
                     ansattIdAndPositions.Add(v.Key, p.Value);
                 }
             }
-            HashSet<long> positionPelrimexToFetch = new HashSet<long>();
-            foreach (var p in positionPelrimex)
+            HashSet<long> positionIdsToFetch = new HashSet<long>();
+            foreach (var p in positionIds)
             {
                 // Every requested id must have been found in positionsMap. A missing one stops the
                 // whole run instead of being skipped quietly.
@@ -189,46 +189,46 @@ namespace Calmeria.Service.Reminders
                     // day.
                     var positionMatch = goForwardUntil30DaysFromToday.Find(x => x.Value.Interval.DateExistsInsideIntervalInclusive(startingDate));
                     //iden ble ikke funnet (ugyldig posisjon uten ansettelsesdatoer) så vi henter ikke påminnelser for denne posisjonen
-                    if(!positionMatch.Equals(default(KeyValuePair<long, PositionsCorrelationIdAndEmploymentDates>)) && !positionPelrimexToFetch.Contains(positionMatch.Key))
+                    if(!positionMatch.Equals(default(KeyValuePair<long, PositionsCorrelationIdAndEmploymentDates>)) && !positionIdsToFetch.Contains(positionMatch.Key))
                     {
-                        positionPelrimexToFetch.Add(positionMatch.Key);
+                        positionIdsToFetch.Add(positionMatch.Key);
                     }
                     startingDate = startingDate.AddDays(1);
                 }
             }
           
-            return positionPelrimexToFetch.ToList();
+            return positionIdsToFetch.ToList();
         }
 
-        private Dictionary<int, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>> GetPositionsMapFromGlobals(List<long> positionPelrimex, 
+        private Dictionary<int, Dictionary<long, PositionsCorrelationIdAndEmploymentDates>> GetPositionsMapFromGlobals(List<long> positionIds, 
             EmailingGlobalDataHolder globals, ITransactionHelper t)
         {
             if (globals != null)
             {
                 var map = globals.PositionsMap;
-                var positionPelrimexMap = new HashSet<long>(positionPelrimex.Distinct());
+                var positionIdsMap = new HashSet<long>(positionIds.Distinct());
                 // A whole employee group is kept when any of its positions was requested, so
                 // correlated positions that were not asked for come along too.
-                return map.Where(x => x.Value.Any(y => positionPelrimexMap.Contains(y.Key))).ToDictionary(x => x.Key, x => x.Value);
+                return map.Where(x => x.Value.Any(y => positionIdsMap.Contains(y.Key))).ToDictionary(x => x.Key, x => x.Value);
             }
           // Without globals, the lookup goes only to the listed positions and not to all
           // positions.
-          return _employeeService.ListPositionsWithEmploymentDatesInList(positionPelrimex, t);
+          return _employeeService.ListPositionsWithEmploymentDatesInList(positionIds, t);
         }
 
         private List<DeadlineReminderData> ListDeadlineEmailRemindersForManager(string managerId, EmailingGlobalDataHolder globals, ITransactionHelper t)
         {
             List<DeadlineReminderData> reminders = new List<DeadlineReminderData>();
-            var positionPelrimex = ListDepartmentAssignedPositionsForManagerFromGlobals(managerId, globals,t);
+            var positionIds = ListDepartmentAssignedPositionsForManagerFromGlobals(managerId, globals,t);
             // No assigned positions means nothing to compute. The empty list is returned straight
             // away.
-            if (positionPelrimex.Count == 0)
+            if (positionIds.Count == 0)
             {
                 Log.TraceExit(reminders);
                 return reminders;
             }
             reminders = ListFilteredDeadlineRemindersToSend(
-                positionPelrimex, DeadlineType.ManagerApproval, t,true,false, globals);
+                positionIds, DeadlineType.ManagerApproval, t,true,false, globals);
             return reminders;
         }
 
@@ -244,15 +244,15 @@ namespace Calmeria.Service.Reminders
                 }
                 return new List<long>();
             }
-            return _assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBruker(managerId,t);
+            return _assignmentsService.ListPositionIdsAssignedByDepartmentsForBruker(managerId,t);
         }
 
-        private List<DeadlineReminderData> ListFilteredDeadlineRemindersToSend(List<long> positionPelrimex, DeadlineType deadlineType,
+        private List<DeadlineReminderData> ListFilteredDeadlineRemindersToSend(List<long> positionIds, DeadlineType deadlineType,
             ITransactionHelper t, bool sendEmail, bool sendNotif, EmailingGlobalDataHolder globals)
         {
             var today = Now.Date;
             List<DeadlineReminderData> activeReminders = new List<DeadlineReminderData>();            
-            var deadlineAssignmentsPerPositionId = CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(positionPelrimex,
+            var deadlineAssignmentsPerPositionId = CalculateFilteredPositionsFromAssignedWageGroupsAndDeadlines(positionIds,
                 today, globals, t);
             // No position matched any deadline setup, so no setups need to be loaded.
             if (deadlineAssignmentsPerPositionId.PositionDeadlineSetupsMap.Count == 0)
@@ -260,30 +260,30 @@ namespace Calmeria.Service.Reminders
                 Log.TraceExit(activeReminders);
                 return activeReminders;
             }
-            var allDeadlineSetupPelrimex = deadlineAssignmentsPerPositionId
+            var allDeadlineSetupIds = deadlineAssignmentsPerPositionId
                 .PositionDeadlineSetupsMap.SelectMany(x => x.Value).Distinct().ToList();
 
 
             //GJENNOMGÅR DEADLINES OG FINN UT AV HVORDAN DE SKULLE SENDES TIL HVEM
             //Hent forfallsoppsettene slik at vi har alle forfallene som må hentes.
-            Dictionary<int, DeadlineSetupCargo> deadlineSetups = GetDeadlineSetupsFromGlobals(allDeadlineSetupPelrimex, globals, t);
+            Dictionary<int, DeadlineSetupCargo> deadlineSetups = GetDeadlineSetupsFromGlobals(allDeadlineSetupIds, globals, t);
             activeReminders = ListDeadlineRemindersPerSetup(deadlineType, deadlineSetups.Values.ToList(), sendEmail, sendNotif, 
                 deadlineAssignmentsPerPositionId, globals,t);
         
             return activeReminders;
         }
 
-        private Dictionary<int, DeadlineSetupCargo> GetDeadlineSetupsFromGlobals(List<int> setupPelrimex, EmailingGlobalDataHolder globals, ITransactionHelper t)
+        private Dictionary<int, DeadlineSetupCargo> GetDeadlineSetupsFromGlobals(List<int> setupIds, EmailingGlobalDataHolder globals, ITransactionHelper t)
         {
             if (globals != null)
             {
                 var map = globals.DeadlineSetups;
-                var setupPelrimexMap = new HashSet<int>(setupPelrimex);
+                var setupIdsMap = new HashSet<int>(setupIds);
                 // Only setups referenced by these positions are passed on, even though globals
                 // hold all of them.
-                return map.Where(x =>setupPelrimexMap.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
+                return map.Where(x =>setupIdsMap.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
             }
-            return _oppsettService.ListDeadlineSetupsWithDataById(setupPelrimex, t);
+            return _oppsettService.ListDeadlineSetupsWithDataById(setupIds, t);
         }
 
         private DateTimeInterval CalculateMatchingIntervalForPeriodFromToday(DateTime today, PeriodTypeEnum periodType, List<DateTimeInterval> periodData)

@@ -55,15 +55,15 @@ namespace Calmeria.Service.ShiftPlan
         private readonly BeregningskjemaService _calculationSchemeService = new BeregningskjemaService();
         private readonly CycleAMLValidator _cycleAMLValidator = new CycleAMLValidator();
 
-        public HashSet<long> ListPositionPelrimexUsingShiftPlan(int shiftPlanId)
+        public HashSet<long> ListPositionIdsUsingShiftPlan(int shiftPlanId)
         {
-            return ListPositionPelrimexUsingShiftPlan(shiftPlanId, null);
+            return ListPositionIdsUsingShiftPlan(shiftPlanId, null);
         }
 
         [Log]
-        internal HashSet<long> ListPositionPelrimexUsingShiftPlan(int shiftPlanId, ITransactionHelper transaction)
+        internal HashSet<long> ListPositionIdsUsingShiftPlan(int shiftPlanId, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListPositionPelrimexUsingShiftPlan(shiftPlanId, t));
+            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListPositionIdsUsingShiftPlan(shiftPlanId, t));
         }
 
         public void SaveShiftPlanCycleHours(int shiftPlanNr, CycleWorkHours cycleHours)
@@ -856,7 +856,7 @@ namespace Calmeria.Service.ShiftPlan
         private void UpdateEmployeeDeviationCalendarsAsGroups(ref long okCount, ref long errorCount, long totalCount, ref List<double> executionTimeSpentList, ITransactionHelper t, List<AnsattAvvikKalenderCargo> cargosToUpdate)
         {
             // Rows that share mustering scheme, production scheme and date can be written with one
-            // statement. The reference cargo supplies the values, and only the position pelrimex and
+            // statement. The reference cargo supplies the values, and only the position ids and
             // dates vary within the group.
             var cargoGroups = cargosToUpdate
                 .GroupBy(x => (x.MSkjemaNr, x.PSkjemaNr, x.Dato)).ToList();
@@ -873,10 +873,10 @@ namespace Calmeria.Service.ShiftPlan
 
                     //All goes here
                     var allDates = cargoGroup.Select(x => x.Dato).Distinct().ToList();
-                    var allPelrimex = cargoGroup.Select(x => x.AnsattNr).Distinct().ToList();
+                    var allIds = cargoGroup.Select(x => x.AnsattNr).Distinct().ToList();
 
                     //SQL that updates all cargos using the reference for schemanr and work hours, knowing who and when
-                    _ats.UpdateEmployeeDeviationCalendarsOnDates(referenceCargo, allPelrimex, allDates, t);
+                    _ats.UpdateEmployeeDeviationCalendarsOnDates(referenceCargo, allIds, allDates, t);
                     okCount += currentCargoGroupCount;
                 }
                 catch (Exception ex)
@@ -948,19 +948,19 @@ namespace Calmeria.Service.ShiftPlan
 
         private List<EmployeeShiftPlanCargo> GetFilteredShiftPlansToGenerate(ShiftPlanGenerationSetup setup, ITransactionHelper t)
         {
-            var shiftPlanPelrimex = setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.ById
+            var shiftPlanIds = setup.FilterType == ShiftPlanGenerationSetup.GenerationFilterType.ById
                                    ? new List<int> { setup.ShiftPlanId }
                                    : null;
 
-            var positionPelrimex = setup.UsingPositionFilter
-                                  ? setup.PositionPelrimex
+            var positionIds = setup.UsingPositionFilter
+                                  ? setup.PositionIds
                                   : null;
 
             //If we are using a non empty position filter, we do not have to query
-            if (setup.UsingPositionFilter && positionPelrimex.IsNullOrEmpty())
+            if (setup.UsingPositionFilter && positionIds.IsNullOrEmpty())
                 return new List<EmployeeShiftPlanCargo>();
 
-            var toReturn = ListAssignedShiftPlansByPelrimex(shiftPlanPelrimex, positionPelrimex, t);
+            var toReturn = ListAssignedShiftPlansByIds(shiftPlanIds, positionIds, t);
 
             if (setup.DurationType == ShiftPlanGenerationSetup.GenerationDurationType.Year)
             {
@@ -1088,7 +1088,7 @@ namespace Calmeria.Service.ShiftPlan
 
             if (setup.UsingPositionFilter)
             {
-                identities = identities.Where(x => setup.PositionPelrimex.Contains(x)).ToList();
+                identities = identities.Where(x => setup.PositionIds.Contains(x)).ToList();
             }
 
             //Approved shifts
@@ -1369,24 +1369,24 @@ namespace Calmeria.Service.ShiftPlan
 
         public List<EmployeeShiftPlanCargo> ListAllAssignedShiftPlans()
         {
-            return ListAssignedShiftPlansByPelrimex(null, transaction: null);
+            return ListAssignedShiftPlansByIds(null, transaction: null);
         }
 
         internal List<EmployeeShiftPlanCargo> ListAllAssignedShiftPlans(ITransactionHelper transaction)
         {
-            return ListAssignedShiftPlansByPelrimex(null, transaction: transaction);
+            return ListAssignedShiftPlansByIds(null, transaction: transaction);
         }
 
         [Log]
-        internal List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByPelrimex(List<int> shiftPlanPelrimex, ITransactionHelper transaction)
+        internal List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByIds(List<int> shiftPlanIds, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListAssignedShiftPlansByPelrimex(shiftPlanPelrimex, t));
+            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListAssignedShiftPlansByIds(shiftPlanIds, t));
         }
 
         [Log]
-        internal List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByPelrimex(List<int> shiftPlanPelrimex, List<long> positionPelrimex, ITransactionHelper transaction)
+        internal List<EmployeeShiftPlanCargo> ListAssignedShiftPlansByIds(List<int> shiftPlanIds, List<long> positionIds, ITransactionHelper transaction)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListAssignedShiftPlansByPelrimex(shiftPlanPelrimex, positionPelrimex, t));
+            return DataHelper.TransactionWrapper(transaction, t => _shiftPlanSql.ListAssignedShiftPlansByIds(shiftPlanIds, positionIds, t));
         }
 
         public GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> GetEmployeeShiftPlans(long employeeNr)
@@ -1827,7 +1827,7 @@ namespace Calmeria.Service.ShiftPlan
                 var positionIdList = new List<long> { positionId };
 
                 EmployeeService employeeService = new EmployeeService();
-                var employeeMap = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionIdList, null, transaction: t);
+                var employeeMap = employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(positionIdList, null, transaction: t);
 
                 var positionCargoMap = employeeMap.Values
                     .SelectMany(x => x.AllPositions)
@@ -2275,10 +2275,10 @@ namespace Calmeria.Service.ShiftPlan
             var exceptions = new List<ShiftPlanFailureResult>();
             try
             {
-                var positionPelrimex = shiftPlanEmployeesList.Select(x => x.AnsattNr).ToList();
+                var positionIds = shiftPlanEmployeesList.Select(x => x.AnsattNr).ToList();
 
-                var allAssignedShiftPlans = GetEmployeeShiftPlansByPositionList(positionPelrimex, t);
-                var positionPelrimexToGenerateDataFor = new List<long>();
+                var allAssignedShiftPlans = GetEmployeeShiftPlansByPositionList(positionIds, t);
+                var positionIdsToGenerateDataFor = new List<long>();
                 // Each position is saved separately. A failure is recorded and the remaining
                 // positions continue within the same transaction.
                 foreach (var grp in shiftPlanEmployeesList.GroupBy(x => x.AnsattNr))
@@ -2289,9 +2289,9 @@ namespace Calmeria.Service.ShiftPlan
                         SaveEmployeeShiftPlans(grp.Key, returnObj, t, false);
                         if (returnObj.Count > 0)
                         {
-                            if (!positionPelrimexToGenerateDataFor.Contains(grp.Key))
+                            if (!positionIdsToGenerateDataFor.Contains(grp.Key))
                             {
-                                positionPelrimexToGenerateDataFor.Add(grp.Key);
+                                positionIdsToGenerateDataFor.Add(grp.Key);
                             }
                         }
                     }
@@ -2302,10 +2302,10 @@ namespace Calmeria.Service.ShiftPlan
                 }
 
                 //Generate only for the positions that have shift plan assignments
-                if (positionPelrimexToGenerateDataFor.Count > 0)
+                if (positionIdsToGenerateDataFor.Count > 0)
                 {
                     // Generation runs once for all saved positions instead of once per position.
-                    GenerateShiftPlansData(ShiftPlanGenerationSetup.AllSetupsCompleteForPositionPelrimex(positionPelrimexToGenerateDataFor), t);
+                    GenerateShiftPlansData(ShiftPlanGenerationSetup.AllSetupsCompleteForPositionIds(positionIdsToGenerateDataFor), t);
                 }
 
                 _log.TraceExit(exceptions);
@@ -2440,19 +2440,19 @@ namespace Calmeria.Service.ShiftPlan
 
         #region Avviad taging 
 
-        public void RepopulateAnsattAvvikDependingEmployeesShiftPlans(List<long> positionPelrimex, DateTime fromDate, DateTime endDate)
+        public void RepopulateAnsattAvvikDependingEmployeesShiftPlans(List<long> positionIds, DateTime fromDate, DateTime endDate)
         {
-            RepopulateAnsattAvvikDependingEmployeesShiftPlans(positionPelrimex, fromDate, endDate, transaction: null);
+            RepopulateAnsattAvvikDependingEmployeesShiftPlans(positionIds, fromDate, endDate, transaction: null);
         }
 
-        internal void RepopulateAnsattAvvikDependingEmployeesShiftPlans(List<long> positionPelrimex, DateTime fromDate, DateTime endDate, ITransactionHelper transaction)
+        internal void RepopulateAnsattAvvikDependingEmployeesShiftPlans(List<long> positionIds, DateTime fromDate, DateTime endDate, ITransactionHelper transaction)
         {
-            _log.TraceEntry(positionPelrimex, fromDate, endDate, transaction);
+            _log.TraceEntry(positionIds, fromDate, endDate, transaction);
 
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var setup = ShiftPlanGenerationSetup.AllSetupsCompleteForPositionPelrimex(positionPelrimex);
+                var setup = ShiftPlanGenerationSetup.AllSetupsCompleteForPositionIds(positionIds);
                 setup.IntegrateDateFiltering(fromDate, endDate);
 
                 GenerateShiftPlansData(setup, t);
@@ -2496,12 +2496,12 @@ namespace Calmeria.Service.ShiftPlan
         }
 
         [Log]
-        internal Dictionary<string, Availability> GetEmployeeAvailabilityInTimeRange(DateTime startTime, DateTime endTime, List<int> departmentPelrimex, ITransactionHelper transaction)
+        internal Dictionary<string, Availability> GetEmployeeAvailabilityInTimeRange(DateTime startTime, DateTime endTime, List<int> departmentIds, ITransactionHelper transaction)
         {
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var availabilities = _shiftPlanSql.GetEmployeeAvailabilityInTimeRange(startTime, endTime, departmentPelrimex, t);
+                var availabilities = _shiftPlanSql.GetEmployeeAvailabilityInTimeRange(startTime, endTime, departmentIds, t);
 
                 var shiftService = new ShiftService.ShiftService();
                 var employeeService = new EmployeeService();
@@ -2510,9 +2510,9 @@ namespace Calmeria.Service.ShiftPlan
                 // An approved shift is expected to have an approved request. First throws
                 // otherwise, and the whole call fails because this line is outside the per-shift
                 // try.
-                var approvedShiftsPositionPelrimex = shifts.Where(x => x.IsApproved).Select(x => x.Requests.First(y => y.IsApproved).PositionId).Distinct().ToList();
+                var approvedShiftsPositionIds = shifts.Where(x => x.IsApproved).Select(x => x.Requests.First(y => y.IsApproved).PositionId).Distinct().ToList();
 
-                var empPosMap = employeeService.ListPositionsByPositionPelrimexOrAll(approvedShiftsPositionPelrimex, t, false);
+                var empPosMap = employeeService.ListPositionsByPositionIdsOrAll(approvedShiftsPositionIds, t, false);
 
                 foreach (var shift in shifts)
                 {
@@ -2520,7 +2520,7 @@ namespace Calmeria.Service.ShiftPlan
                     {
                         // Dictionary keys are dates in yyyy-MM-dd form.
                         var dateStr = shift.Date.ToString("yyyy-MM-dd");
-                        if (departmentPelrimex.Contains(shift.DepartmentId))
+                        if (departmentIds.Contains(shift.DepartmentId))
                         {
                             if (shift.IsApproved)
                             {
@@ -2571,7 +2571,7 @@ namespace Calmeria.Service.ShiftPlan
                             // Shifts outside the listed departments matter only when the worker
                             // belongs to a listed department. In that case the worker is removed
                             // from that day's planned count.
-                            if (posDeptId == int.MinValue || !departmentPelrimex.Contains(posDeptId))
+                            if (posDeptId == int.MinValue || !departmentIds.Contains(posDeptId))
                             {
                                 continue;
                             }
@@ -2594,22 +2594,22 @@ namespace Calmeria.Service.ShiftPlan
                 }
 
                 //Find the ones where people are sick or holding another position, that are not planned - recheck if they are planned
-                var notPlannedPositionPelrimex = availabilities.Values.SelectMany(x => x.Positions).Distinct().Select((x, y) => x.Key).ToList();
-                if (notPlannedPositionPelrimex.Count > 0)
+                var notPlannedPositionIds = availabilities.Values.SelectMany(x => x.Positions).Distinct().Select((x, y) => x.Key).ToList();
+                if (notPlannedPositionIds.Count > 0)
                 {
                     // Positions still not planned are checked again against shift assignments in
                     // the range, matched by date.
-                    var group = shiftService.CheckIfPositionsAreAssignedToShiftsOnDate(notPlannedPositionPelrimex, startTime, endTime, t, ShiftTypeEnum.PrimaryShift);
+                    var group = shiftService.CheckIfPositionsAreAssignedToShiftsOnDate(notPlannedPositionIds, startTime, endTime, t, ShiftTypeEnum.PrimaryShift);
 
                     foreach (var date in availabilities)
                     {
                         //checking that the shiftGroup is a valid date
-                        var posPelrimex = group.Where(x => x.Value.Date == date.Value.Date).Select(x => x.Key).ToList();
-                        if (posPelrimex.Count == 0) continue;
+                        var posIds = group.Where(x => x.Value.Date == date.Value.Date).Select(x => x.Key).ToList();
+                        if (posIds.Count == 0) continue;
 
                         foreach (var employee in date.Value.Positions.Where(x => x.Value.IsPlanned == false))
                         {
-                            if (posPelrimex.Contains(employee.Key))
+                            if (posIds.Contains(employee.Key))
                             {
                                 employee.Value.IsPlanned = true;
                             }
@@ -2706,8 +2706,8 @@ namespace Calmeria.Service.ShiftPlan
             var errorMessages = new List<ErrorResultWithCode>();
             try
             {
-                var positionPelrimex = shiftPlanEmployeesList.Select(x => x.AnsattNr).ToList();
-                var allAssignedShiftPlans = GetEmployeeShiftPlansByPositionList(positionPelrimex, t);
+                var positionIds = shiftPlanEmployeesList.Select(x => x.AnsattNr).ToList();
+                var allAssignedShiftPlans = GetEmployeeShiftPlansByPositionList(positionIds, t);
 
                 var listsOfShiftPlanAssignmentsToSave = new Dictionary<long, List<EmployeeShiftPlanCargo>>();
                 foreach (var positionGroup in shiftPlanEmployeesList.GroupBy(x => x.AnsattNr))

@@ -58,7 +58,7 @@ namespace Calmeria.Service.ShiftService
 
 			employeeSumsMap.Add(employee.EmployeeId, new Dictionary<long, Dictionary<DateTime, AmlAccumulatedSumsCargo>>());
 
-			List<long> allPositionsPelrimexForEmployee = employee.AllPositions.Select(x => x.PositionId).ToList();
+			List<long> allPositionsIdsForEmployee = employee.AllPositions.Select(x => x.PositionId).ToList();
 			List<AmlAccumulatedSumsCargo> allPositionAmlResults = preCalculatedAmlResults.Values
 				.Where(x => x.ContainsKey(employee.EmployeeId))
 				.SelectMany(x => x.Values).ToList();
@@ -72,7 +72,7 @@ namespace Calmeria.Service.ShiftService
 				latestCalculatedAmlResults = service.CalculateChangeOfWorkSchemes(employee.EmployeeId, positionId, schemeInfoForCalculatingSingleEmployeeChange, (ITransactionHelper)null);
 			}
 
-			foreach (var empPosition in allPositionsPelrimexForEmployee)
+			foreach (var empPosition in allPositionsIdsForEmployee)
 			{
 				Dictionary<DateTime, AmlAccumulatedSumsCargo> positionsAmlResultDictionary = new Dictionary<DateTime, AmlAccumulatedSumsCargo>();
 

@@ -457,7 +457,7 @@ namespace Calmeria.Service.ShiftService
             }
             catch (Exception ex)
             {
-                Log.TraceCatch("Failure checking if position Pelrimex in list have any assigned shifts in date interval", ex);
+                Log.TraceCatch("Failure checking if position Ids in list have any assigned shifts in date interval", ex);
 
                 // Abort transaction in case of error when transaction object isnt provided
                 if (transaction == null)
@@ -545,18 +545,18 @@ namespace Calmeria.Service.ShiftService
                 // OriginalMskjema is listed twice and then made distinct. If newSchemaId equals
                 // it, one schema is fetched, and the count check below compares against that
                 // reduced count.
-                var schemaPelrimex = new List<int>() { newSchemaId, shift.OriginalMskjema, shift.OriginalMskjema }.Distinct().ToList();
-                var schemas = _beregningskjemaService.ListCalculationSchemes(schemaPelrimex, trans);
+                var schemaIds = new List<int>() { newSchemaId, shift.OriginalMskjema, shift.OriginalMskjema }.Distinct().ToList();
+                var schemas = _beregningskjemaService.ListCalculationSchemes(schemaIds, trans);
 
                 // Fewer schemas than requested means an id is unknown. Building the schema models
                 // would then fail, so this stops first.
-                if (schemas.Count != schemaPelrimex.Count)
+                if (schemas.Count != schemaIds.Count)
                 {
                     throw new ValidationException("Required schemas missing or invalid")
                     { ResourceName = "WinTidFM_Generell_KlarteIkkeLagreData" };
                 }
 
-                var schemaWorkZones = _beregningskjemaService.GetWorkSchemaZonesCargosForSchemas(schemaPelrimex, trans);
+                var schemaWorkZones = _beregningskjemaService.GetWorkSchemaZonesCargosForSchemas(schemaIds, trans);
                 var originalSchemaModel = GetShiftSchemaModel(shift.Date, shift.OriginalMskjema, schemas, schemaWorkZones);
                 var newSchemaModel = GetShiftSchemaModel(shift.Date, newSchemaId, schemas, schemaWorkZones);
 

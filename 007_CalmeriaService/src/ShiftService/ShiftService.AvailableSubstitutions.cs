@@ -167,7 +167,7 @@ namespace Calmeria.Service.ShiftService
                 dateTime.AddDays(-7), dateTime.AddDays(7),
                 positionList, transaction);
 
-            var positionDictionary = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionList, null, transaction);
+            var positionDictionary = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(positionList, null, transaction);
             if (employeeSkillsMap == null)
             {
                 // Skills are looked up only when the caller passed none, and only for the
@@ -198,15 +198,15 @@ namespace Calmeria.Service.ShiftService
             // date.
             if (lastDate > dateNow)
                 lastDate = dateNow;
-            var employeePelrimex = positionDictionary.Keys.ToList();
+            var employeeIds = positionDictionary.Keys.ToList();
             // If even the window start lies in the future, there is nothing stored yet, and an
             // empty map is used.
             var acummulatedSums = firstDate <= dateNow
-                ? _amlService.GetAmlAccumulatedSumsForEmployeesInListBetweenDates(employeePelrimex, firstDate, lastDate, transaction)
+                ? _amlService.GetAmlAccumulatedSumsForEmployeesInListBetweenDates(employeeIds, firstDate, lastDate, transaction)
                 : new Dictionary<DateTime, Dictionary<int, AmlAccumulatedSumsCargo>>();
             // One calculator is shared by all positions. acummulatedPreview is passed by ref so
             // results built for one position are kept for the next.
-            var calc = new AMLCalculationService(employeePelrimex, new List<int> { selectedSchema }, dateNow, amlTaskRunner, null);
+            var calc = new AMLCalculationService(employeeIds, new List<int> { selectedSchema }, dateNow, amlTaskRunner, null);
             var acummulatedPreview = new Dictionary<int, Dictionary<long, Dictionary<DateTime, AmlAccumulatedSumsCargo>>>();
 
             // The planned work length comes from the schema whose zone was chosen above, not
@@ -238,8 +238,8 @@ namespace Calmeria.Service.ShiftService
                         ShiftId = shiftId != null ? shiftId.ToString() : "",
                         HasRequestedShift = shiftId != null && shiftInitialState.Requests.Any(x => x.PositionId == positionId),
                         Status = shiftId != null ? shiftInitialState.Requests.FirstOrDefault(x => x.PositionId == positionId)?.Status : "",
-                        Competences = employeeSkillsMap.TryGetValue(employee.EmployeeId, out var employeeSkillPelrimex)
-                            ? employeeSkillPelrimex.Select(x => new ShiftCompetenceModel { SubGroupId = x }).ToList()
+                        Competences = employeeSkillsMap.TryGetValue(employee.EmployeeId, out var employeeSkillIds)
+                            ? employeeSkillIds.Select(x => new ShiftCompetenceModel { SubGroupId = x }).ToList()
                             : new List<ShiftCompetenceModel>(),
                         IsOnReserve = reservePositionsMap.Contains(positionId),
                         NextDayWorkModel = new SubstitutionWorkDayModel(),
@@ -275,9 +275,9 @@ namespace Calmeria.Service.ShiftService
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate,
+        internal Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionIds, DateTime fromDate, DateTime toDate,
             ITransactionHelper transaction) =>
             DataHelper.TransactionWrapper(transaction, t =>
-                _shiftSqlDb.ListShiftReserveDatesForPositionsInListOrAll(positionPelrimex, fromDate, toDate, t));
+                _shiftSqlDb.ListShiftReserveDatesForPositionsInListOrAll(positionIds, fromDate, toDate, t));
     }
 }

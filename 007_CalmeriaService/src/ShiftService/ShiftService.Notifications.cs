@@ -106,7 +106,7 @@ namespace Calmeria.Service.ShiftService
 
             // Counting is done over all dates together, so a position listed on the 1st and the
             // 4th counts 2 and goes to the multi-day result.
-            var positionPelrimexToAdd = returnOneDayNotifications
+            var positionIdsToAdd = returnOneDayNotifications
                 ? dateList.GroupBy(x => x).Where(x => x.Count() == 1).Select(x => x.Key).ToList()
                 : dateList.GroupBy(x => x).Where(x => x.Count() > 1).Select(x => x.Key).ToList();
 
@@ -115,7 +115,7 @@ namespace Calmeria.Service.ShiftService
                 {
                     FromDate = dateObj.FromDate,
                     ToDate = dateObj.ToDate,
-                    ShiftNotificationCargos = dateObj.ShiftNotificationCargos.Where(x => positionPelrimexToAdd.Contains(x.PositionId)).ToList()
+                    ShiftNotificationCargos = dateObj.ShiftNotificationCargos.Where(x => positionIdsToAdd.Contains(x.PositionId)).ToList()
                 })
             );
 

@@ -360,26 +360,26 @@ namespace Calmeria.Service.ShiftService
         }
 
         /// <summary>Deletes the published shifts given and considers that there might be non-approved ones inside the list</summary>
-        /// <returns>A list of pelrimex corresponding to shifts that have been approved and therefore are not deleted</returns>
-        /// <param name="shiftPelrimex">A list of pelrimex corresponding to published shifts to be deleted</param>
-        public List<long> DeletePublishedShiftsInList(List<long> shiftPelrimex)
+        /// <returns>A list of ids corresponding to shifts that have been approved and therefore are not deleted</returns>
+        /// <param name="shiftIds">A list of ids corresponding to published shifts to be deleted</param>
+        public List<long> DeletePublishedShiftsInList(List<long> shiftIds)
         {
-            return DeletePublishedShiftsInList(shiftPelrimex, null);
+            return DeletePublishedShiftsInList(shiftIds, null);
         }
 
-        internal List<long> DeletePublishedShiftsInList(List<long> shiftPelrimex, ITransactionHelper transaction)
+        internal List<long> DeletePublishedShiftsInList(List<long> shiftIds, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction);
+            Log.TraceEntry(shiftIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                // Pelrimex with no published shift are not in this list either, so they are reported
+                // Ids with no published shift are not in this list either, so they are reported
                 // back together with the approved ones.
-                var notApprovedShiftIdList = GetPublishedShiftsByPelrimex(shiftPelrimex, t)
+                var notApprovedShiftIdList = GetPublishedShiftsByIds(shiftIds, t)
                     .Where(x => x.IsApproved == false).Select(x => x.ShiftId).ToList();
 
                 //shifts that are approved will not be deleted due to problems with the FOREIGN KEYS in the stored procedures. Shifts that cannot be deleted will be selected for reporting
-                var assignedShifts = shiftPelrimex.Where(x => !notApprovedShiftIdList.Contains(x)).ToList();
+                var assignedShifts = shiftIds.Where(x => !notApprovedShiftIdList.Contains(x)).ToList();
 
                 // With nothing deletable, no delete calls are made and only the reported list is
                 // returned.
@@ -405,42 +405,42 @@ namespace Calmeria.Service.ShiftService
             }
         }
 
-        /// <summary>This method will delete all the shift request for all the shift pelrimex. If listed PelriMex are already approved, it will still delete the content</summary>
-        /// <param name="shiftPelrimex">A list of pelrimex corresponding to published shifts to delete for all positions</param>
-        public void DeleteShiftRequestsInList(List<long> shiftPelrimex)
+        /// <summary>This method will delete all the shift request for all the shift ids. If listed IDs are already approved, it will still delete the content</summary>
+        /// <param name="shiftIds">A list of ids corresponding to published shifts to delete for all positions</param>
+        public void DeleteShiftRequestsInList(List<long> shiftIds)
         {
-            DeleteShiftRequestsInList(shiftPelrimex, null);
+            DeleteShiftRequestsInList(shiftIds, null);
         }
 
-        internal void DeleteShiftRequestsInList(List<long> shiftPelrimex, ITransactionHelper transaction)
+        internal void DeleteShiftRequestsInList(List<long> shiftIds, ITransactionHelper transaction)
         {
             // A null position deletes the requests of every position on the listed shifts.
-            DeleteShiftRequestsInListForPosition(shiftPelrimex, null, transaction);
+            DeleteShiftRequestsInListForPosition(shiftIds, null, transaction);
         }
 
         /// <summary>This method will delete all the shift requests defined in the list that matches id for determined position that you send as paramater.</summary>
-        /// <param name="shiftPelrimex">A list of pelrimex corresponding to published shifts defined in shiftrequest. Will match id that is listed in requests with corresponding position</param>
+        /// <param name="shiftIds">A list of ids corresponding to published shifts defined in shiftrequest. Will match id that is listed in requests with corresponding position</param>
         /// <param name="positionId">The id of the position id that owns the corresponding shift requests that must be deleted</param>
-        public void DeleteShiftRequestsInListForPosition(List<long> shiftPelrimex, long? positionId)
+        public void DeleteShiftRequestsInListForPosition(List<long> shiftIds, long? positionId)
         {
-            DeleteShiftRequestsInListForPosition(shiftPelrimex, positionId, null);
+            DeleteShiftRequestsInListForPosition(shiftIds, positionId, null);
         }
 
-        internal void DeleteShiftRequestsInListForPosition(List<long> shiftPelrimex, long? positionId, ITransactionHelper transaction)
+        internal void DeleteShiftRequestsInListForPosition(List<long> shiftIds, long? positionId, ITransactionHelper transaction)
         {
-            Log.TraceEntry(shiftPelrimex, transaction);
+            Log.TraceEntry(shiftIds, transaction);
             var t = DataHelper.GetTransactionObject(transaction); 
             try
             {
                 // An empty id list makes no database call.
-                if (shiftPelrimex.Count > 0)
+                if (shiftIds.Count > 0)
                 {
-                    _shiftSqlDb.DeleteShiftRequestsInListForPosition(shiftPelrimex, positionId, t);
+                    _shiftSqlDb.DeleteShiftRequestsInListForPosition(shiftIds, positionId, t);
                 }
             }
             catch (Exception ex)
             {
-                Log.TraceCatch("Failed deleting shift requests for position pelrimex in list", ex);
+                Log.TraceCatch("Failed deleting shift requests for position ids in list", ex);
                 if (transaction == null) t.Abort();
                 throw;
             }
@@ -467,8 +467,8 @@ namespace Calmeria.Service.ShiftService
                 {
                     throw new UnauthorizedAccessException(WinTid.Wintid_General_NotAllowed);
                 }
-                //Check that position is staffing by checking that one of its earliest EXISTING employee pelrimex is staffing
-                if (!_employeeService.CheckIfEmployeePelrimexUserIsStaffing(authIdentity.EmployeeId))
+                //Check that position is staffing by checking that one of its earliest EXISTING employee ids is staffing
+                if (!_employeeService.CheckIfEmployeeIdsUserIsStaffing(authIdentity.EmployeeId))
                 {
                     throw new UnauthorizedAccessException(WinTid.Wintid_General_NotAllowed);
                 }

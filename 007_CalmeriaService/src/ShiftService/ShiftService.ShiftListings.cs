@@ -49,10 +49,10 @@ namespace Calmeria.Service.ShiftService
                 // schemas and the position's calendar entries, so their zones are loaded in one
                 // call. Any number still missing is fetched one at a time by
                 // GetWorkSchemaZoneFromMap, which adds it to this map.
-                var workSchemaPelrimex = availableShifts.Select(x => x.Mskjema)
+                var workSchemaIds = availableShifts.Select(x => x.Mskjema)
                                         .Union(availableShifts.Select(x => x.OriginalMskjema))
                                         .Union(unavailabilityList.Where(x => x.MSkjemaNr != int.MinValue).Select(x => x.MSkjemaNr)).Distinct().ToList();
-                var workSchemaZoneCargoMap = _beregningskjemaService.GetWorkSchemaZonesCargosForSchemas(workSchemaPelrimex, t).ToDictionary(x => x.SkjemaNr, x => x);
+                var workSchemaZoneCargoMap = _beregningskjemaService.GetWorkSchemaZonesCargosForSchemas(workSchemaIds, t).ToDictionary(x => x.SkjemaNr, x => x);
                 var employeeAmlSetupMap = new Dictionary<DateTime, EmployeeAMLSetupCargo>();
                 var amlSetupMap = new Dictionary<DateTime, AMLSetupCargo>();
 
@@ -264,29 +264,29 @@ namespace Calmeria.Service.ShiftService
             return ListPublishedShifts(fromDate, toDate, null, null, departmentId);
         }
 
-        internal List<PublishedShiftCargo> ListPublishedShifts(DateTime fromDate, DateTime toDate, ITransactionHelper transaction, List<long> positionPelrimex = null, int? departmentId = null)
+        internal List<PublishedShiftCargo> ListPublishedShifts(DateTime fromDate, DateTime toDate, ITransactionHelper transaction, List<long> positionIds = null, int? departmentId = null)
         {
             // Times are dropped from both dates, so the interval covers whole days.
-            return ListPublishedShiftsInInterval(fromDate.Date, toDate.Date, transaction, positionPelrimex, departmentId);
+            return ListPublishedShiftsInInterval(fromDate.Date, toDate.Date, transaction, positionIds, departmentId);
         }
 
-        public Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionPelrimex, DateTime fromDate, DateTime toDate)
+        public Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionIds, DateTime fromDate, DateTime toDate)
         {
-            return ListShiftsApprovedToPositions(positionPelrimex, fromDate, toDate, null);
+            return ListShiftsApprovedToPositions(positionIds, fromDate, toDate, null);
         }
 
         /// <summary>
         /// With a null transaction a new one is opened, then aborted on failure and always
         /// finalized. The same pattern is used by the other list methods below.
         /// </summary>
-        internal Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionPelrimex, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
+        internal Dictionary<DateTime, HashSet<long>> ListShiftsApprovedToPositions(List<long> positionIds, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            Log.TraceEntry(positionPelrimex, fromDate, toDate, transaction);
+            Log.TraceEntry(positionIds, fromDate, toDate, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
             Dictionary<DateTime, HashSet<long>> result;
             try
             {
-                result = _shiftSqlDb.ListShiftsApprovedToPositions(positionPelrimex, fromDate, toDate, t);
+                result = _shiftSqlDb.ListShiftsApprovedToPositions(positionIds, fromDate, toDate, t);
             }
             catch (Exception ex)
             {
@@ -329,20 +329,20 @@ namespace Calmeria.Service.ShiftService
             return ListPublishedShiftsInInterval(fromDate.Date, toDate.Date, transaction, positionIdList);
         }
 
-        public List<PublishedShiftCargo> ListPublishedShiftsInInterval(DateTime? fromDate, DateTime? toDate, List<long> positionPelrimex = null, int? departmentId = null, List<long> shiftPelrimex = null)
+        public List<PublishedShiftCargo> ListPublishedShiftsInInterval(DateTime? fromDate, DateTime? toDate, List<long> positionIds = null, int? departmentId = null, List<long> shiftIds = null)
         {
-            return ListPublishedShiftsInInterval(fromDate, toDate, null, positionPelrimex, departmentId, shiftPelrimex);
+            return ListPublishedShiftsInInterval(fromDate, toDate, null, positionIds, departmentId, shiftIds);
         }
 
-        internal List<PublishedShiftCargo> ListPublishedShiftsInInterval(DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction, List<long> positionPelrimex = null, int? departmentId = null
-                                                                         , List<long> shiftPelrimex = null)
+        internal List<PublishedShiftCargo> ListPublishedShiftsInInterval(DateTime? fromDate, DateTime? toDate, ITransactionHelper transaction, List<long> positionIds = null, int? departmentId = null
+                                                                         , List<long> shiftIds = null)
         {
-            Log.TraceEntry(fromDate, toDate, transaction, positionPelrimex, departmentId, shiftPelrimex);
+            Log.TraceEntry(fromDate, toDate, transaction, positionIds, departmentId, shiftIds);
             var t = DataHelper.GetTransactionObject(transaction);
             List<PublishedShiftCargo> result;
             try
             {
-                result = _shiftSqlDb.ListPublishedShiftsInInterval(fromDate, toDate, t, positionPelrimex, departmentId, shiftPelrimex);
+                result = _shiftSqlDb.ListPublishedShiftsInInterval(fromDate, toDate, t, positionIds, departmentId, shiftIds);
             }
             catch (Exception ex)
             {
@@ -432,9 +432,9 @@ namespace Calmeria.Service.ShiftService
             return result;
         }
 
-        public Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionPelrimex, DateTime fromDate, DateTime toDate)
+        public Dictionary<long, List<ShiftReserve>> ListShiftReserveDatesForPositionsInListOrAll(List<long> positionIds, DateTime fromDate, DateTime toDate)
         {
-            return ListShiftReserveDatesForPositionsInListOrAll(positionPelrimex, fromDate, toDate, null);
+            return ListShiftReserveDatesForPositionsInListOrAll(positionIds, fromDate, toDate, null);
         }
     }
 }

@@ -233,7 +233,7 @@ namespace Calmeria.Service.ShiftService
                 var smsAndEmailNotificationsFilteredListOfShiftNotificationCargos =
                     GetSMSFilteredListOfShiftNotificationCargos(employeeNotificationsForDatesInList, false);
 
-                var shiftPelrimex = new List<ShiftIdDateSchemaModel>();
+                var shiftIds = new List<ShiftIdDateSchemaModel>();
                 var beregningSkjemaSonerCargos = _beregningskjemaService.ListBeregningSkjemaSoner(t);
 
                 foreach (DateTimeInterval date in modelData.DatesOnWhichToPublish)
@@ -303,7 +303,7 @@ namespace Calmeria.Service.ShiftService
                                            .FirstOrDefault(x => x.FromDate == date.Start &&
                                                                 x.ShiftNotificationCargos != null && x.ShiftNotificationCargos.Count > 0)?.ShiftNotificationCargos?.ToList() ?? new List<ShiftNotificationCargo>()).ToArray(), t);
 
-                        shiftPelrimex.Add(new ShiftIdDateSchemaModel()
+                        shiftIds.Add(new ShiftIdDateSchemaModel()
                         {
                             Date = date.Start.Date,
                             ShiftId = shiftId,
@@ -352,7 +352,7 @@ namespace Calmeria.Service.ShiftService
                         _notifier.NotifyShift(shiftNotificationCargo);
                     }
 
-                    foreach (var shift in shiftPelrimex)
+                    foreach (var shift in shiftIds)
                     {
                         // Matched on the calendar date, so a date with several intervals gives
                         // every shift that day the same position list.

@@ -381,13 +381,13 @@ namespace Calmeria.Service.ShiftService {
                             shiftId})).FirstOrDefault(x => x.ShiftId == shiftId);
         }
 
-        public List<PublishedShiftCargo> GetPublishedShiftsByPelrimex(List<long> shiftPelrimex) {
-            return this.GetPublishedShiftsByPelrimex(shiftPelrimex, null);
+        public List<PublishedShiftCargo> GetPublishedShiftsByIds(List<long> shiftIds) {
+            return this.GetPublishedShiftsByIds(shiftIds, null);
         }
 
-        internal List<PublishedShiftCargo> GetPublishedShiftsByPelrimex(List<long> shiftPelrimex, ITransactionHelper transaction) {
-            Log.TraceEntry(new object[] {shiftPelrimex, transaction});
-            return this.ListPublishedShiftsInInterval(null, null, transaction, null, null, shiftPelrimex);
+        internal List<PublishedShiftCargo> GetPublishedShiftsByIds(List<long> shiftIds, ITransactionHelper transaction) {
+            Log.TraceEntry(new object[] {shiftIds, transaction});
+            return this.ListPublishedShiftsInInterval(null, null, transaction, null, null, shiftIds);
         }
         
         /// <summary>

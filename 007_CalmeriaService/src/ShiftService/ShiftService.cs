@@ -272,7 +272,7 @@ namespace Calmeria.Service.ShiftService
 
                 if (selectedCompetences != null && selectedCompetences.Count > 0 && fromSelection.Count > 0)
                 {
-                    var employeeCargosDictionary = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(fromSelection, null, transaction);
+                    var employeeCargosDictionary = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(fromSelection, null, transaction);
                     var keyValuePairsOfPositionsAndEmployees = employeeCargosDictionary.Values.SelectMany(x => x.AllPositions.Select(y => y))
                         .ToDictionary(x => x.PositionId, x => x.EmployeeId);
 

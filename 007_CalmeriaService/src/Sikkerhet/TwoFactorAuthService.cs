@@ -593,12 +593,12 @@ namespace Calmeria.Service.Sikkerhet
         {
             // For a position, the key search covers the employee's other positions plus the linked
             // user id. For a user, it covers all of the employee's positions.
-            var allOtherPositionPelrimex = new List<long>();
+            var allOtherPositionIds = new List<long>();
             string userIdUsername = null;
             if (positionId.HasValue)
             {
                 var emp = _employeeService.GetEmployeeByPositionId(positionId.Value, t, false);
-                allOtherPositionPelrimex = emp.AllPositions.Select(x => x.PositionId).Where(x => x != positionId.Value).ToList();
+                allOtherPositionIds = emp.AllPositions.Select(x => x.PositionId).Where(x => x != positionId.Value).ToList();
                 var brukerValues = _brukerService.HentBruker(emp.EmployeeId, t);
                 if (brukerValues != null)
                 {
@@ -612,14 +612,14 @@ namespace Calmeria.Service.Sikkerhet
                 // generated key is possible.
                 if (brukerValues.EmployeeId != int.MinValue)
                 {
-                    allOtherPositionPelrimex = _employeeService.GetEmployee(brukerValues.EmployeeId, t, false).AllPositions.Select(x => x.PositionId).ToList();
+                    allOtherPositionIds = _employeeService.GetEmployee(brukerValues.EmployeeId, t, false).AllPositions.Select(x => x.PositionId).ToList();
                 }
             }
 
             // With nothing to search, the lookup is skipped and a new key is generated.
-            if (allOtherPositionPelrimex.Count > 0 || userIdUsername != null)
+            if (allOtherPositionIds.Count > 0 || userIdUsername != null)
             {
-                var otherValues = _twoFactorAuthSqlDb.GetSecretKeyForPositionsInListOrUserId(allOtherPositionPelrimex, userIdUsername, t);
+                var otherValues = _twoFactorAuthSqlDb.GetSecretKeyForPositionsInListOrUserId(allOtherPositionIds, userIdUsername, t);
                 if (otherValues != null)
                 {
                     return otherValues;
@@ -660,7 +660,7 @@ namespace Calmeria.Service.Sikkerhet
             else
             {
                 username = userId;
-                positionList = _twoFactorAuthSqlDb.ListPositionPelrimexAttachedToUserId(userId, t);
+                positionList = _twoFactorAuthSqlDb.ListPositionIdsAttachedToUserId(userId, t);
             }
 
             if (_twoFactorAuthSqlDb.HasAnyPositionOrUserEnteredSameCodeWithinDriftTolerance(positionList, username, keyCode, startDate, now, t))

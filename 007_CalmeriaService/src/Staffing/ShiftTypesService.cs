@@ -41,25 +41,25 @@ namespace Calmeria.Service.Staffing
                 });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public IEnumerable<ShiftTypeCargo> ListShiftTypesByPelrimex(List<int> shiftTypePelrimex) =>
-            ListShiftTypesByPelrimex(shiftTypePelrimex, null);
+        public IEnumerable<ShiftTypeCargo> ListShiftTypesByIds(List<int> shiftTypeIds) =>
+            ListShiftTypesByIds(shiftTypeIds, null);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal IEnumerable<ShiftTypeCargo> ListShiftTypesByPelrimex(List<int> shiftTypePelrimex, ITransactionHelper transaction) =>
+        internal IEnumerable<ShiftTypeCargo> ListShiftTypesByIds(List<int> shiftTypeIds, ITransactionHelper transaction) =>
             TransactionWrapper(transaction,
                 t =>
                 {
-                    var shifts = _shiftTypesSql.ListShiftTypesByPelrimex(shiftTypePelrimex, t);
+                    var shifts = _shiftTypesSql.ListShiftTypesByIds(shiftTypeIds, t);
                     return AddSchemesToShiftTypeCargos(shifts, t);
                 });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private List<ShiftTypeCargo> AddSchemesToShiftTypeCargos(List<ShiftTypeCargo> shiftTypes, ITransactionHelper t)
         {
-            // Only distinct, non-null scheme pelrimex are looked up, so types without a scheme are left
+            // Only distinct, non-null scheme ids are looked up, so types without a scheme are left
             // with a null Scheme.
-            var schemePelrimex = shiftTypes.Select(st => st.SchemeId).Distinct().Where(schemeId => schemeId.HasValue).Cast<int>().ToList();
-            var shiftTypeSchemes = ListShiftTypeSchemes(schemePelrimex, t);
+            var schemeIds = shiftTypes.Select(st => st.SchemeId).Distinct().Where(schemeId => schemeId.HasValue).Cast<int>().ToList();
+            var shiftTypeSchemes = ListShiftTypeSchemes(schemeIds, t);
             // Find leaves Scheme null when a referenced scheme is not returned by the lookup.
             shiftTypes.ForEach(shiftType =>
                 shiftType.Scheme = shiftTypeSchemes.Find(sts => sts.SchemeId == shiftType.SchemeId));
@@ -71,7 +71,7 @@ namespace Calmeria.Service.Staffing
             TransactionWrapper(transaction,
                 t =>
                 {
-                    var shiftTypes = _shiftTypesSql.ListShiftTypesByPelrimex(new List<int> { shiftTypeId }, t);
+                    var shiftTypes = _shiftTypesSql.ListShiftTypesByIds(new List<int> { shiftTypeId }, t);
                     // Returns the first row only when the requested id is present; an empty result
                     // gives null.
                     if (shiftTypes.Exists(x => x.Id == shiftTypeId))
@@ -152,17 +152,17 @@ namespace Calmeria.Service.Staffing
                 });
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public List<ShiftTypeSchemeCargo> ListShiftTypeSchemes(List<int> schemePelrimex) => ListShiftTypeSchemes(schemePelrimex, null);
+        public List<ShiftTypeSchemeCargo> ListShiftTypeSchemes(List<int> schemeIds) => ListShiftTypeSchemes(schemeIds, null);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal List<ShiftTypeSchemeCargo> ListShiftTypeSchemes(List<int> schemePelrimex, ITransactionHelper transaction) =>
+        internal List<ShiftTypeSchemeCargo> ListShiftTypeSchemes(List<int> schemeIds, ITransactionHelper transaction) =>
             TransactionWrapper(
             transaction,
             t =>
             {
                 var shiftTypeSchemes =
                     _beregningskjemaService
-                        .ListSchemeWithWorkingHoursById(schemePelrimex, t)
+                        .ListSchemeWithWorkingHoursById(schemeIds, t)
                         .Select(scheme =>
                         {
                             // Start time and day come from the first working-hours zone and end
@@ -403,7 +403,7 @@ namespace Calmeria.Service.Staffing
             if (isDepartmentIdAlpha)
             {
                 var eService = new EnhetService();
-                // One lookup covers both old and new department pelrimex; Find returns null for an id
+                // One lookup covers both old and new department ids; Find returns null for an id
                 // not found, and reading its code then throws.
                 var allChangedDepartments = eService.ListDepartmentNameNrAlfa(transaction, originalDepartments.Concat(modifiedDepartments).ToList());
                 originalDepartmentsOutput = originalDepartments.Select(depId => allChangedDepartments.Find(cd => cd.DepartmentId == depId).DepartmentAlphaNumeric).ToList();

@@ -21,12 +21,12 @@ namespace Calmeria.Service.Staffing
         /// <summary>
         /// Replaces the current skill assignments with the given ones for an employee.
         /// </summary>
-        public void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillPelrimex) => SaveSkillAssignmentsForEmployee(employeeId, skillPelrimex, null);
+        public void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillIds) => SaveSkillAssignmentsForEmployee(employeeId, skillIds, null);
 
         /// <summary>
         /// Replaces the current skill assignments with the given ones for an employee.
         /// </summary>
-        internal void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillPelrimex, ITransactionHelper transaction)
+        internal void SaveSkillAssignmentsForEmployee(int employeeId, List<int> skillIds, ITransactionHelper transaction)
         {
             DataHelper.TransactionWrapper(transaction, t =>
             {
@@ -34,16 +34,16 @@ namespace Calmeria.Service.Staffing
                 var original = ListSkillAssignmentsForEmployee(employeeId, t);
 
                 // All rows are deleted and then rewritten, so the save replaces the set. A null or
-                // empty skillPelrimex leaves the employee with no skills.
+                // empty skillIds leaves the employee with no skills.
                 DeleteSkillAssignmentsForEmployee(employeeId, t);
-                if (skillPelrimex?.Count > 0)
+                if (skillIds?.Count > 0)
                 {
-                    _sqlDb.SaveSkillAssignmentsForEmployee(employeeId, skillPelrimex, t);
+                    _sqlDb.SaveSkillAssignmentsForEmployee(employeeId, skillIds, t);
                 }
 
                 // This runs inside the same transaction, so an audit failure rolls back the
                 // assignment change too.
-                AuditLogSkillAssignments(original, skillPelrimex, employeeId, t);
+                AuditLogSkillAssignments(original, skillIds, employeeId, t);
             });
         }
 
@@ -94,8 +94,8 @@ namespace Calmeria.Service.Staffing
         /// <summary>
         /// Lists all Skill Assignments for the given employees or everyone.
         /// </summary>
-        /// <param name="employeePelrimex">If provided, will get skill assignments for the given employees. Otherwise for everyone. Keys are employeePelrimex.</param>
-        public Dictionary<int, List<int>> ListAssignedSkillsForEmployeesOrEveryone(List<int> employeePelrimex = null) => ListAssignedSkillsForEmployeesOrEveryone(null, employeePelrimex);
+        /// <param name="employeeIds">If provided, will get skill assignments for the given employees. Otherwise for everyone. Keys are employeeIds.</param>
+        public Dictionary<int, List<int>> ListAssignedSkillsForEmployeesOrEveryone(List<int> employeeIds = null) => ListAssignedSkillsForEmployeesOrEveryone(null, employeeIds);
 
         /// <summary>
         /// Lists all assigned skills for given employee.
@@ -107,24 +107,24 @@ namespace Calmeria.Service.Staffing
         /// <summary>
         /// Lists all Skill Assignments for the given employees or everyone.
         /// </summary>
-        internal Dictionary<int, List<int>> ListAssignedSkillsForEmployeesOrEveryone(ITransactionHelper transaction, List<int> employeePelrimex = null)
+        internal Dictionary<int, List<int>> ListAssignedSkillsForEmployeesOrEveryone(ITransactionHelper transaction, List<int> employeeIds = null)
         {
             return DataHelper.TransactionWrapper(transaction, t => 
-                _sqlDb.ListAssignedSkillsForEmployees(employeePelrimex, t)
+                _sqlDb.ListAssignedSkillsForEmployees(employeeIds, t)
             );
         }
 
         /// <summary>
         /// Lists skill sets without their associated skills.
         /// </summary>
-        public List<SkillSetCargo> ListSkillSetsWithoutSkills(List<int> skillSetPelrimex = null) => ListSkillSetsWithoutSkills(null, skillSetPelrimex);
+        public List<SkillSetCargo> ListSkillSetsWithoutSkills(List<int> skillSetIds = null) => ListSkillSetsWithoutSkills(null, skillSetIds);
 
         /// <summary>
         /// Lists skill sets without their associated skills.
         /// </summary>
-        internal List<SkillSetCargo> ListSkillSetsWithoutSkills(ITransactionHelper transaction, List<int> skillSetPelrimex = null)
+        internal List<SkillSetCargo> ListSkillSetsWithoutSkills(ITransactionHelper transaction, List<int> skillSetIds = null)
         {
-            return DataHelper.TransactionWrapper(transaction, t => _sqlDb.ListSkillSetsWithoutSkills(skillSetPelrimex, t));
+            return DataHelper.TransactionWrapper(transaction, t => _sqlDb.ListSkillSetsWithoutSkills(skillSetIds, t));
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace Calmeria.Service.Staffing
                 // 2. Save skills
                 if (cargo.Skills?.Count > 0)
                 {
-                    // Skills with IsNew are inserted and get their generated pelrimex. Existing skills
+                    // Skills with IsNew are inserted and get their generated ids. Existing skills
                     // are updated in place.
                     SaveSkills(cargo.Skills, t);
                 }
@@ -297,7 +297,7 @@ namespace Calmeria.Service.Staffing
         /// </summary>
         private void DeleteSkillsForSkillSet(SkillSetCargo cargo, bool checkForSkillsInUseBeforeDeletion, ITransactionHelper t)
         {
-            var skillPelrimexToDelete = _sqlDb
+            var skillIdsToDelete = _sqlDb
                 .ListSkills(cargo.Id, t)
                 .Where(x => !cargo.Skills.Any(y => y.Id == x.Id))
                 .Select(x => x.Id)
@@ -305,21 +305,21 @@ namespace Calmeria.Service.Staffing
 
             // If nothing is removed, the skip means a skill set whose kept skills are in use can
             // still be saved.
-            if (skillPelrimexToDelete.Count == 0) return;
+            if (skillIdsToDelete.Count == 0) return;
 
             // Only the skills about to be deleted are checked, not the whole set.
-            ValidateSkillSetIsntInUse(cargo.Id, checkForSkillsInUseBeforeDeletion, t, skillPelrimexToDelete);
+            ValidateSkillSetIsntInUse(cargo.Id, checkForSkillsInUseBeforeDeletion, t, skillIdsToDelete);
 
-            _sqlDb.DeleteSkillsForSkillSetId(cargo.Id, skillPelrimexToDelete, t);
+            _sqlDb.DeleteSkillsForSkillSetId(cargo.Id, skillIdsToDelete, t);
         }
 
         /// <summary>
         /// Checks both the given skills and skill set if they are in use. If they are in use skills or skill set will not be deleted.
         /// </summary>
-        private void ValidateSkillSetIsntInUse(int skillSetId, bool checkForSkillsInUseBeforeDeletion, ITransactionHelper t, List<int> skillPelrimexInvolved = null)
+        private void ValidateSkillSetIsntInUse(int skillSetId, bool checkForSkillsInUseBeforeDeletion, ITransactionHelper t, List<int> skillIdsInvolved = null)
         {
             // Check if any of the skills we are about to delete is assigned to employees
-            if (_sqlDb.IsAnySkillForSkillSetBeingUsedByEmployees(skillSetId, skillPelrimexInvolved, t))
+            if (_sqlDb.IsAnySkillForSkillSetBeingUsedByEmployees(skillSetId, skillIdsInvolved, t))
             {
                 throw new ValidationException(Resources.WinTid.SkillInUseCantDelete);
             }
@@ -329,7 +329,7 @@ namespace Calmeria.Service.Staffing
             // Check if any of the skills we are about to delete is included in a published shift planning
             if (_sqlDb.IsAnySkillForSkillSetBeingUsedByPublishedShifts(
                 skillSetId,
-                skillPelrimexInvolved,
+                skillIdsInvolved,
                 t))
             {
                 // ErrorCode and ResourceName let callers spot this case and handle it apart from
@@ -361,12 +361,12 @@ namespace Calmeria.Service.Staffing
         /// </summary>
         private void AuditLogSkillAssignments(List<int> original, List<int> updated, int employeeId, ITransactionHelper t)
         {
-            // The comparison is order-sensitive, so the same skill pelrimex in a different order still
+            // The comparison is order-sensitive, so the same skill ids in a different order still
             // count as a change and get logged. A null list and an empty list are treated alike,
             // so clearing an employee with no skills writes nothing.
             if ((original ?? new List<int>()).SequenceEqual(updated ?? new List<int>())) return;
 
-            // This is a bit of custom audit logging where we need to map skill pelrimex to full skill and skill set cargos,
+            // This is a bit of custom audit logging where we need to map skill ids to full skill and skill set cargos,
             // then map those to custom cargos that has only the properties we need for easier audit logging
             var skillMap = GetSkillMap(t);
             var originalSkillsAsAuditable = GetSkillAssignmentsAsAuditable(original, skillMap);
@@ -397,7 +397,7 @@ namespace Calmeria.Service.Staffing
         }
 
         /// <summary>
-        /// Gets all skills mapped to skill pelrimex as well as referencing their skill set to make it easier 
+        /// Gets all skills mapped to skill ids as well as referencing their skill set to make it easier 
         /// to extract skillset name from skill id.
         /// <para><c>Tuple.Item1</c> = <see cref="SkillSetCargo"/></para>
         /// <para><c>Tuple.Item2</c> = <see cref="SkillCargo"/></para>
@@ -424,16 +424,16 @@ namespace Calmeria.Service.Staffing
         /// <summary>
         /// Takes one "normal list" of skill assignments and converts them into a list of <see cref="SkillAssignmentAuditLogCargo"/>
         /// which can be savd to audit log as the skill assignments is save on a different object (<see cref="SkillAssignmentCargo"/>)
-        /// on a different database layer and thus crossing across layers. This method will map skill pelrimex to real skills and skill set cargos.
+        /// on a different database layer and thus crossing across layers. This method will map skill ids to real skills and skill set cargos.
         /// </summary>
-        /// <param name="skillPelrimex"></param>
+        /// <param name="skillIds"></param>
         /// <param name="skillMap"></param>
         private List<SkillAssignmentAuditLogCargo> GetSkillAssignmentsAsAuditable(
-            List<int> skillPelrimex,
+            List<int> skillIds,
             Dictionary<int, (SkillSetCargo skillSet, SkillCargo skill)> skillMap)
         {
             // A null list counts as no assignments.
-            return (skillPelrimex ?? new List<int>()).Select(x =>
+            return (skillIds ?? new List<int>()).Select(x =>
             {
                 // The indexer throws KeyNotFoundException for any assigned skill id that no skill
                 // set lists. The map is built inside the same transaction, after the new

@@ -454,20 +454,20 @@ namespace Calmeria.Service.Utlaan
 			return returVerdi;
 		}
 
-		public List<Int64> ListPelrimexOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, int? departmentId = null)
+		public List<Int64> ListIdsOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, int? departmentId = null)
 		{
-			return ListPelrimexOfLoanedInPositions(brukerId, fraDato, tilDato, departmentId, null);
+			return ListIdsOfLoanedInPositions(brukerId, fraDato, tilDato, departmentId, null);
 		}
 
-		internal List<Int64> ListPelrimexOfLoanedInPositions(string brukerId, DateTime dato, Int32? departmentId,
+		internal List<Int64> ListIdsOfLoanedInPositions(string brukerId, DateTime dato, Int32? departmentId,
 			ITransactionHelper transaction)
 		{
 			// Same whole-day range: from the start of the date to one second before the next
 			// midnight.
-			return ListPelrimexOfLoanedInPositions(brukerId, dato.Date, dato.Date.AddDays(1).AddSeconds(-1), departmentId, transaction);
+			return ListIdsOfLoanedInPositions(brukerId, dato.Date, dato.Date.AddDays(1).AddSeconds(-1), departmentId, transaction);
 		}
 
-		internal List<Int64> ListPelrimexOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, Int32? departmentId, ITransactionHelper transaction)
+		internal List<Int64> ListIdsOfLoanedInPositions(string brukerId, DateTime fraDato, DateTime tilDato, Int32? departmentId, ITransactionHelper transaction)
 		{
 			Log.TraceEntry(new object[] { brukerId, fraDato, tilDato, transaction });
 
@@ -476,7 +476,7 @@ namespace Calmeria.Service.Utlaan
 			List<Int64> returVerdi;
 			try
 			{
-				returVerdi = _utlaanSqlDb.ListPelrimexOfLoanedInPositions(brukerId, fraDato, tilDato, departmentId, trans);
+				returVerdi = _utlaanSqlDb.ListIdsOfLoanedInPositions(brukerId, fraDato, tilDato, departmentId, trans);
 			}
 			catch
 			{
@@ -666,29 +666,29 @@ namespace Calmeria.Service.Utlaan
 			return returVerdi;
 		}
 
-		public List<Int64> ListPelrimexOfLoanedOutPositions(List<Int64> pelrimexOfUserAssignedPositions, string brukerId, DateTime fraDato, DateTime tilDato, Int32? departmentId = null)
+		public List<Int64> ListIdsOfLoanedOutPositions(List<Int64> idsOfUserAssignedPositions, string brukerId, DateTime fraDato, DateTime tilDato, Int32? departmentId = null)
 		{
-			return ListPelrimexOfLoanedOutPositions(pelrimexOfUserAssignedPositions, brukerId, fraDato, tilDato, departmentId, null);
+			return ListIdsOfLoanedOutPositions(idsOfUserAssignedPositions, brukerId, fraDato, tilDato, departmentId, null);
 		}
 
-		internal List<Int64> ListPelrimexOfLoanedOutPositions(List<Int64> pelrimexOfUserAssignedPositions, string brukerId, DateTime dato, Int32? departmentId,
+		internal List<Int64> ListIdsOfLoanedOutPositions(List<Int64> idsOfUserAssignedPositions, string brukerId, DateTime dato, Int32? departmentId,
 			ITransactionHelper transaction)
 		{
 			// Whole-day range from the start of dato to 23:59:59.
-			return ListPelrimexOfLoanedOutPositions(pelrimexOfUserAssignedPositions, brukerId, dato.Date, dato.Date.AddDays(1).AddSeconds(-1), departmentId, transaction);
+			return ListIdsOfLoanedOutPositions(idsOfUserAssignedPositions, brukerId, dato.Date, dato.Date.AddDays(1).AddSeconds(-1), departmentId, transaction);
 		}
 
-		internal List<Int64> ListPelrimexOfLoanedOutPositions(List<Int64> pelrimexOfUserAssignedPositions, string brukerId, DateTime fraDato, DateTime tilDato,
+		internal List<Int64> ListIdsOfLoanedOutPositions(List<Int64> idsOfUserAssignedPositions, string brukerId, DateTime fraDato, DateTime tilDato,
 			Int32? departmentId, ITransactionHelper transaction)
 		{
-			Log.TraceEntry(new object[] { brukerId, fraDato, tilDato, transaction, pelrimexOfUserAssignedPositions });
+			Log.TraceEntry(new object[] { brukerId, fraDato, tilDato, transaction, idsOfUserAssignedPositions });
 
 			ITransactionHelper trans = SupportLibrary.Data.DataHelper.GetTransactionObject(transaction);
 
 			List<Int64> returVerdi;
 			try
 			{
-				returVerdi = _utlaanSqlDb.ListPelrimexOfLoanedOutPositions(pelrimexOfUserAssignedPositions, fraDato, tilDato, trans);
+				returVerdi = _utlaanSqlDb.ListIdsOfLoanedOutPositions(idsOfUserAssignedPositions, fraDato, tilDato, trans);
 
 			}
 			catch
@@ -755,9 +755,9 @@ namespace Calmeria.Service.Utlaan
 		}
 		
 
-		public List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionPelrimex, DateTime from, DateTime to)
+		public List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionIds, DateTime from, DateTime to)
 		{
-			return ListSchemesForPositions(positionPelrimex, from, to, null);
+			return ListSchemesForPositions(positionIds, from, to, null);
 		}
 
 		/// <summary>
@@ -765,24 +765,24 @@ namespace Calmeria.Service.Utlaan
 		/// elsewhere.
 		/// </summary>
 		[Log]
-		internal List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionPelrimex, DateTime from, DateTime to,
+		internal List<AnsattAvvikKalenderCargo> ListSchemesForPositions(List<long> positionIds, DateTime from, DateTime to,
 			ITransactionHelper transaction)
 		{
 			// TransactionWrapper takes the supplied transaction, or null, and the lambda gets the
 			// transaction to use as t.
-			return DataHelper.TransactionWrapper(transaction, t => _utlaanSqlDb.ListSchemesForPositions(positionPelrimex, from, to, t));
+			return DataHelper.TransactionWrapper(transaction, t => _utlaanSqlDb.ListSchemesForPositions(positionIds, from, to, t));
 		}
 
-		public List<PositionCalculationSchemaCargo> ListPositionCalculationSchemaDates(List<long> positionPelrimex, DateTime from, DateTime to)
+		public List<PositionCalculationSchemaCargo> ListPositionCalculationSchemaDates(List<long> positionIds, DateTime from, DateTime to)
 		{
-			return ListPositionCalculationSchemaDates(positionPelrimex, from, to, null);
+			return ListPositionCalculationSchemaDates(positionIds, from, to, null);
 		}
 
 		[Log]
-		internal List<PositionCalculationSchemaCargo> ListPositionCalculationSchemaDates(List<long> positionPelrimex, DateTime from, DateTime to,
+		internal List<PositionCalculationSchemaCargo> ListPositionCalculationSchemaDates(List<long> positionIds, DateTime from, DateTime to,
 			ITransactionHelper transaction)
 		{
-			return DataHelper.TransactionWrapper(transaction, t => _utlaanSqlDb.ListPositionCalculationSchemaDates(positionPelrimex, from, to, t));
+			return DataHelper.TransactionWrapper(transaction, t => _utlaanSqlDb.ListPositionCalculationSchemaDates(positionIds, from, to, t));
 		}
 
 		public void SlettAnsattUtlaan(Int64 ansattNr)

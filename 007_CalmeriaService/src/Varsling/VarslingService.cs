@@ -456,7 +456,7 @@ namespace Calmeria.Service.Varsling
 
 				foreach (var glemtUtInn in glemtUtInnListe)
 				{
-					// Pelrimex with no dates are skipped here, so an empty list never creates a summary
+					// Ids with no dates are skipped here, so an empty list never creates a summary
 					// entry.
 					if (glemtUtInn.Value.Count > 0)
 					{

@@ -285,10 +285,10 @@ public class ProgramRunnerService : AbstractService
 		SikkerhetService sikkerhetService = new SikkerhetService();
 		List<EmployeeCargo> list = employeeService.ListResignedEmployees(DateTime.Today);
 		List<PassordInfoCargo> list2 = sikkerhetService.ListRestrictedPassordInfoCargoes();
-		List<long> restrictedEmployeePelrimex = list2.Select((PassordInfoCargo x) => x.EmployeeId).ToList();
+		List<long> restrictedEmployeeIds = list2.Select((PassordInfoCargo x) => x.EmployeeId).ToList();
 		// An employee stays eligible for password deletion when a password is present, even if the
 		// employee is restricted.
-		List<EmployeeCargo> nonRestrictedEmployees = list.Where((EmployeeCargo x) => !string.IsNullOrEmpty(x.Password) || !restrictedEmployeePelrimex.Contains(x.EmployeeId)).ToList();
+		List<EmployeeCargo> nonRestrictedEmployees = list.Where((EmployeeCargo x) => !string.IsNullOrEmpty(x.Password) || !restrictedEmployeeIds.Contains(x.EmployeeId)).ToList();
 		int count = 0;
 		// Progress here tracks the full resigned list, while passwords are removed only for
 		// employees who have a password or are not in the restricted list.
@@ -550,7 +550,7 @@ public class ProgramRunnerService : AbstractService
 			AnsattService ansattService = new AnsattService();
 			List<long> allEmployeesId = ansattService.ListAlleAnsatte().KeyValueDictionary.Keys.ToList();
 			AbsenceWarningService absenseWarningService = new AbsenceWarningService();
-			// Employees are passed to the absence warning in batches of 100 pelrimex. Any failure stops
+			// Employees are passed to the absence warning in batches of 100 ids. Any failure stops
 			// the remaining batches, is logged as an error, and does not fail the run.
 			foreach (IEnumerable<long> item in allEmployeesId.Batch(100))
 			{
@@ -653,8 +653,8 @@ public class ProgramRunnerService : AbstractService
 							List<EmployeePositionCargo> employeeEmployeePositions = allAbsenceCalculatedPositions.Where((EmployeePositionCargo pos) => pos.EmployeeId == employee.EmployeeId).ToList();
 							if (employeeEmployeePositions.Any())
 							{
-								List<long> positionPelrimex = employeeEmployeePositions.Select((EmployeePositionCargo pos) => pos.PositionId).ToList();
-								DateTime dateTime = beregningService.FindFirstDayNotCalculated(positionPelrimex);
+								List<long> positionIds = employeeEmployeePositions.Select((EmployeePositionCargo pos) => pos.PositionId).ToList();
+								DateTime dateTime = beregningService.FindFirstDayNotCalculated(positionIds);
 								// Absence is calculated only once all earlier days are calculated.
 								// An employee whose first uncalculated day lies before today is
 								// skipped and counted. The WinTid minimum date means nothing is
@@ -803,10 +803,10 @@ public class ProgramRunnerService : AbstractService
 		}
 		if (num > 0)
 		{
-			// The log lists the external pelrimex of every listed employee, including any whose delete
+			// The log lists the external ids of every listed employee, including any whose delete
 			// failed, while num counts only the successful deletes.
-			List<long> employeeExtPelrimex = list.Select((EmployeeCargo emp) => emp.ExternalEmployeeId).ToList();
-			string text = string.Format(Resources.WinTid.WinTid_Scheduler_EmployeesDeleted, num, string.Join(", ", employeeExtPelrimex));
+			List<long> employeeExtIds = list.Select((EmployeeCargo emp) => emp.ExternalEmployeeId).ToList();
+			string text = string.Format(Resources.WinTid.WinTid_Scheduler_EmployeesDeleted, num, string.Join(", ", employeeExtIds));
 			WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
 			_wintidSchedulerService.SaveLogEntry(entryCargo);
 			WintidSchedulerLogger.Log.Info(text);

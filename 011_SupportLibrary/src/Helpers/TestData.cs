@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace SupportLibrary.Helpers
 {
     /// <summary>
-    /// Fixed reference values for tests. Counts and pelrimex here must match the seeded test database.
+    /// Fixed reference values for tests. Counts and ids here must match the seeded test database.
     /// </summary>
     public static class TestData
     {

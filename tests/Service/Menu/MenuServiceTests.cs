@@ -16,7 +16,7 @@ namespace Backend.Tests.Service.Menu
             var ids = menu.Select(x => x.Id).ToList();
 
             Assert.Equal(new[] { WebHovedMenyEnum.MyPage, WebHovedMenyEnum.Maintenance, WebHovedMenyEnum.FravaersPlan }, ids.Take(3).ToArray());
-            Assert.DoesNotContain((WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom, ids);
+            Assert.DoesNotContain((WebHovedMenyEnum)MenuService.MenuIdsWithGroupingsStartFrom, ids);
             Assert.Null(menu.Single(x => x.Id == WebHovedMenyEnum.AbsenceOverview).Controller);
         }
 
@@ -25,7 +25,7 @@ namespace Backend.Tests.Service.Menu
         {
             var menu = MenuService.BuildEmployeeMenu(hasFullAccessToAbsenceOverview: true, accessToProductionPages: true).Menu;
 
-            var activities = menu.Single(x => x.Id == (WebHovedMenyEnum)MenuService.MenuPelrimexWithGroupingsStartFrom);
+            var activities = menu.Single(x => x.Id == (WebHovedMenyEnum)MenuService.MenuIdsWithGroupingsStartFrom);
             Assert.Equal(new[] { WebHovedMenyEnum.ActivityAllocation, WebHovedMenyEnum.ActivityStatistics },
                 activities.SubMenu.Menu.Select(x => x.Id).ToArray());
             Assert.All(activities.SubMenu.Menu, x => Assert.Equal(activities.Id, x.ParentId));

@@ -23,7 +23,7 @@ namespace Calmeria.Cargo.Beregning.SchemeListing
         public bool GetById { get; set; }
         public SchemeOrderType SchemeOrder { get; set; }
         public string FilterByColumn { get; set; }
-        public int[] SelectedSchemePelrimex { get; set; }
+        public int[] SelectedSchemeIds { get; set; }
 
         public string GetOrderFromSchemeOrderType(string ascOrDesc)
         {
@@ -59,9 +59,9 @@ namespace Calmeria.Cargo.Beregning.SchemeListing
                     break;
 
                 case SchemeOrderType.Selected:
-                    // Puts schemes matched through the pelrimex alias first. The query must join that
+                    // Puts schemes matched through the ids alias first. The query must join that
                     // alias for this order to work.
-                    orderBy = @"CASE WHEN pelrimex.Id IS NOT NULL THEN 0 ELSE 1 END";
+                    orderBy = @"CASE WHEN ids.Id IS NOT NULL THEN 0 ELSE 1 END";
                     break;
 
                 default:

@@ -7,7 +7,7 @@ namespace Calmeria.Cargo.Integration.Export
     public class ApiExportDataOverviewCargoBase
     {
         /// <summary>
-        /// Combines the setup and row pelrimex; RowId alone can repeat across setups.
+        /// Combines the setup and row ids; RowId alone can repeat across setups.
         /// </summary>
         public string UniqueId => $"{SetupId}_{RowId}";
         public int SetupId { get; set; }

@@ -18,7 +18,7 @@ namespace Calmeria.Cargo.Integration.Export
         }
 
         /// <summary>
-        /// Rebuilds a stored row with all its fields, including row pelrimex, status and external error
+        /// Rebuilds a stored row with all its fields, including row ids, status and external error
         /// details, which the cargo conversion leaves unset.
         /// </summary>
         public ApiExportVariousRecord(

@@ -512,7 +512,7 @@ namespace Calmeria.Cargo.Integration.Export
         }
 
         /// <summary>
-        /// Searches all three field lists whatever the current Format is. Duplicate PelriMex are
+        /// Searches all three field lists whatever the current Format is. Duplicate IDs are
         /// harmless because Union removes them and only existence is tested.
         /// </summary>
         public bool Hasfield(int fieldId){

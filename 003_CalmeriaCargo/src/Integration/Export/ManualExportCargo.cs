@@ -48,21 +48,21 @@ public class ManualExportCargo
     {
     }
 
-    public ManualExportCargo(int exportSetupId, string exportSetUpDesc, string filepath, DateTime fromdate, DateTime todate, List<string> selectionPelrimexList, IdOgStrengListe userInput, IdOgStrengListe exportFieldsUserInput)
+    public ManualExportCargo(int exportSetupId, string exportSetUpDesc, string filepath, DateTime fromdate, DateTime todate, List<string> selectionIdsList, IdOgStrengListe userInput, IdOgStrengListe exportFieldsUserInput)
     {
         ExportSetupID = exportSetupId;
         ExportSetUpDesc = exportSetUpDesc;
         Filepath = filepath;
         Fromdate = fromdate;
         Todate = todate;
-        SelectionPelrimexList = selectionPelrimexList;
+        SelectionIdsList = selectionIdsList;
         UserInput = userInput;
         ExportFieldsUserInput = exportFieldsUserInput;
     }
 
     [ObjectValidator]
     [ProtoMember(6)]
-    public List<string> SelectionPelrimexList { get; set; }
+    public List<string> SelectionIdsList { get; set; }
 
     [ProtoMember(7)]
     public IdOgStrengListe UserInput { get; set; }

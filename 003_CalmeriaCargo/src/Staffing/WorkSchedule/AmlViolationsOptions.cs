@@ -48,8 +48,8 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
 
     public class AmlViolationFilters
     {
-        public List<int> DepartmentPelrimex { get; set; }
-        public List<int> FirmPelrimex { get; set; }
+        public List<int> DepartmentIds { get; set; }
+        public List<int> FirmIds { get; set; }
 
         /// <summary>
         /// Option for whether or not to keep AML results without any violations on them. This is most relevant for RPC:AmlOverview

@@ -11,7 +11,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
     {
         public WorkScheduleAmlInfo AmlInfo { get; set; }
 
-        public List<int> ShiftTypePelrimex { get; set; }
+        public List<int> ShiftTypeIds { get; set; }
         public DayOverviewData OverviewData { get; set; }
         public DayTemplateData TemplateData { get; set; }
 
@@ -22,7 +22,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
             OverviewData = day.OverviewData;
             TemplateData = day.TemplateData;
             // Throws if Shifts is null.
-            ShiftTypePelrimex = day.Shifts.Select(shift => shift.ShiftTypeId).ToList();
+            ShiftTypeIds = day.Shifts.Select(shift => shift.ShiftTypeId).ToList();
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
 
     public class WorkScheduleFetchSummaryOptions
     {
-        public List<int> OverriddenActiveSummaryPelrimex { get; set; } = new List<int>();
+        public List<int> OverriddenActiveSummaryIds { get; set; } = new List<int>();
         /// <summary>
         /// Left null unless the caller sets it, unlike the id list above.
         /// </summary>

@@ -15,15 +15,15 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
     [Serializable]
     public class WorkScheduleFilters
     {
-        public List<long> RowPelrimex { get; set; }
+        public List<long> RowIds { get; set; }
 
-        public List<long> ShiftPelrimex { get; set; }
+        public List<long> ShiftIds { get; set; }
 
         public bool NotifyEmployeesOfChangedShifts { get; set; }
 
-        public List<long> PublishedShiftPelrimex { get; set; }
+        public List<long> PublishedShiftIds { get; set; }
 
-        public List<long> RequestedByPositionPelrimex { get; set; }
+        public List<long> RequestedByPositionIds { get; set; }
 
         public int? DayStartNr { get; set; }
 
@@ -43,9 +43,9 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
 
         public int? LocationId { get; set; }
 
-        public List<int> ShiftTypePelrimex { get; set; }
+        public List<int> ShiftTypeIds { get; set; }
 
-        public List<int> SummaryPelrimex { get; set; }
+        public List<int> SummaryIds { get; set; }
 
         public bool OnlyShowEmployeesWithFilteredShifts { get; set; }
 
@@ -57,13 +57,13 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
 
         public bool ShowResigned { get; set; }
 
-        public List<int> AbsenceCodePelrimex { get; set; }
+        public List<int> AbsenceCodeIds { get; set; }
         
-        public List<int> SkillPelrimex { get; set; }
+        public List<int> SkillIds { get; set; }
 
-        public List<string> ManagerPelrimex { get; set; }
+        public List<string> ManagerIds { get; set; }
 
-        public List<long> PositionPelrimex { get; set; }
+        public List<long> PositionIds { get; set; }
 
         /// <summary>
         /// If any part of a text filter is contained in position name, id, description or (department name + id) then return true
@@ -71,7 +71,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         /// </summary>
         public string TextFilter { get; set; }
 
-        public List<int> DepartmentPelrimex { get; set; }
+        public List<int> DepartmentIds { get; set; }
         
         public bool HideReadOnlyRows { get; set; }
 
@@ -100,12 +100,12 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         /// </summary>
         public static WorkScheduleFilters ForRowId (long rowId)
         {
-            return ForRowPelrimex(new List<long>{ rowId });
+            return ForRowIds(new List<long>{ rowId });
         }
 
-        public static WorkScheduleFilters ForRowPelrimex (IEnumerable<long> rowPelrimex)
+        public static WorkScheduleFilters ForRowIds (IEnumerable<long> rowIds)
         {
-            return new WorkScheduleFilters{RowPelrimex = rowPelrimex.ToList()};
+            return new WorkScheduleFilters{RowIds = rowIds.ToList()};
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
             return new WorkScheduleRowStateFilterDAL(pageType, managerId, employeeId)
             {
                 GroupIdAndType = filter?.GroupIdAndType,
-                StateRowPelrimex = filter?.StateRowPelrimex
+                StateRowIds = filter?.StateRowIds
             };
         }
     }
@@ -41,7 +41,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
         /// <summary>
         /// Lists start empty so a new filter can be used without null checks.
         /// </summary>
-        public List<int> StateRowPelrimex { get; set; } = new List<int>();
+        public List<int> StateRowIds { get; set; } = new List<int>();
 
         public List<KeyValuePair<int, WorkScheduleGroupType>> GroupIdAndType { get; set; } = new List<KeyValuePair<int, WorkScheduleGroupType>>();
 

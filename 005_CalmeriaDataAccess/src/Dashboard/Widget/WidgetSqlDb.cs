@@ -14,23 +14,23 @@ namespace Calmeria.DataAccess.Dashboard.Widget
     public class WidgetSqlDb : AbstractDataAccess
     {
         /// <summary>
-        /// The id list is expanded by Dapper into an IN list; settings rows for these pelrimex are
+        /// The id list is expanded by Dapper into an IN list; settings rows for these ids are
         /// removed by separate methods.
         /// </summary>
-        public void DeleteWidgetsById(List<int> widgetPelrimex, ITransactionHelper t)
+        public void DeleteWidgetsById(List<int> widgetIds, ITransactionHelper t)
         {
-            DapperHelper.Execute("DELETE FROM dashboard_widgets WHERE widget_id IN @pelrimex", new { pelrimex = widgetPelrimex },
+            DapperHelper.Execute("DELETE FROM dashboard_widgets WHERE widget_id IN @ids", new { ids = widgetIds },
                 t);
         }
 
-        public void DeleteWidgetSettings(List<int> widgetPelrimex, ITransactionHelper t)
+        public void DeleteWidgetSettings(List<int> widgetIds, ITransactionHelper t)
         {
-            DapperHelper.Execute("DELETE FROM widget_settings WHERE widget_id IN @pelrimex", new { pelrimex = widgetPelrimex }, t);
+            DapperHelper.Execute("DELETE FROM widget_settings WHERE widget_id IN @ids", new { ids = widgetIds }, t);
         }
 
-        public void DeleteWidgetCustomSettings(List<int> widgetPelrimex, ITransactionHelper t)
+        public void DeleteWidgetCustomSettings(List<int> widgetIds, ITransactionHelper t)
         {
-            DapperHelper.Execute("DELETE FROM widget_settings_custom WHERE widget_id IN @pelrimex", new { pelrimex = widgetPelrimex },
+            DapperHelper.Execute("DELETE FROM widget_settings_custom WHERE widget_id IN @ids", new { ids = widgetIds },
                 t);
         }
 
@@ -110,7 +110,7 @@ namespace Calmeria.DataAccess.Dashboard.Widget
 
         /// <summary>
         /// Inserts in batches of four and writes each generated widget_id back onto its cargo
-        /// through SetNewId, so settings saved afterwards can refer to the new pelrimex.
+        /// through SetNewId, so settings saved afterwards can refer to the new ids.
         /// </summary>
         public void SaveWidgetsForSetup(int setupId, List<WidgetCargo> widgets, ITransactionHelper t)
         {
@@ -152,7 +152,7 @@ namespace Calmeria.DataAccess.Dashboard.Widget
             };
 
 
-            BatchInsertAndSetItemPelrimex(options, t);
+            BatchInsertAndSetItemIds(options, t);
         }
 
         public List<WidgetCustomSettings> ListWidgetCustomSettings(int widgetId, ITransactionHelper t)

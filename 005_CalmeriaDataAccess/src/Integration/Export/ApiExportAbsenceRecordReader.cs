@@ -24,7 +24,7 @@ namespace Calmeria.DataAccess.Integration.Export
         public int ExportRowId => this.dataReader[indexArray[(int)ApiExportAbsenceRecordEnum.export_row_id]].Null2IntMin();
 
         /// <summary>
-        /// Null means the row has not been tied to a sending, while non-nullable pelrimex fall back to
+        /// Null means the row has not been tied to a sending, while non-nullable ids fall back to
         /// the minimum value instead.
         /// </summary>
         public int? ExportRowSendingId => this.dataReader[indexArray[(int)ApiExportAbsenceRecordEnum.export_row_sending_id]].Object2NullableInt();

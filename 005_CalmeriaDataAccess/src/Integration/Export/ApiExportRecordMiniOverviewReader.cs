@@ -5,7 +5,7 @@ using Calmeria.Cargo;
 namespace Calmeria.DataAccess.Integration.Export
 {
     /// <summary>
-    /// Reads a slim row with only pelrimex, position and export type, for listings that need no results
+    /// Reads a slim row with only ids, position and export type, for listings that need no results
     /// or error details.
     /// </summary>
     public class ApiExportRecordMiniOverviewReader : DataReaderWrapper

@@ -330,26 +330,26 @@ namespace Calmeria.DataAccess.Integration.Export
             return isAbsenceData ? AbsenceTableName : VariousTableName;
         }
 
-        public int SetAbsenceExportsInListToAcceptedStatus(List<int> rowSendingPelrimex, ITransactionHelper transaction)
+        public int SetAbsenceExportsInListToAcceptedStatus(List<int> rowSendingIds, ITransactionHelper transaction)
         {
-            return SetApiExportTableStatusToAcceptedForPelrimexInList(rowSendingPelrimex, AbsenceTableName, transaction);
+            return SetApiExportTableStatusToAcceptedForIdsInList(rowSendingIds, AbsenceTableName, transaction);
         }
 
-        public int SetVariousExportsInListToAcceptedStatus(List<int> rowSendingPelrimex, ITransactionHelper transaction)
+        public int SetVariousExportsInListToAcceptedStatus(List<int> rowSendingIds, ITransactionHelper transaction)
         {
-            return SetApiExportTableStatusToAcceptedForPelrimexInList(rowSendingPelrimex, VariousTableName, transaction);
+            return SetApiExportTableStatusToAcceptedForIdsInList(rowSendingIds, VariousTableName, transaction);
         }
 
-        private int SetApiExportTableStatusToAcceptedForPelrimexInList(List<int> rowSendingPelrimex, string tableName, ITransactionHelper transaction)
+        private int SetApiExportTableStatusToAcceptedForIdsInList(List<int> rowSendingIds, string tableName, ITransactionHelper transaction)
         {
-            Log.TraceEntry(rowSendingPelrimex, tableName, transaction);
+            Log.TraceEntry(rowSendingIds, tableName, transaction);
 
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
 
             try
             {
                 var acceptedStatus = (int)ExportToApiRowStatusEnum.AcceptedByExternalSystem;
-                var inClause = SQLHelper.ExpandInClause("export_row_sending_id IN ({0})", rowSendingPelrimex);
+                var inClause = SQLHelper.ExpandInClause("export_row_sending_id IN ({0})", rowSendingIds);
                 // The accepted status is written into the SQL as an integer literal rather than
                 // passed as a parameter. The return value is the number of rows updated.
                 var query = $"UPDATE {tableName} SET status = {acceptedStatus} WHERE ({inClause})";
@@ -366,19 +366,19 @@ namespace Calmeria.DataAccess.Integration.Export
             }
         }
 
-        public void DismissAbsenceExportRows(IEnumerable<int> rowPelrimex, ITransactionHelper transaction)
+        public void DismissAbsenceExportRows(IEnumerable<int> rowIds, ITransactionHelper transaction)
         {
-            DismissRowsForTable(rowPelrimex, AbsenceTableName, transaction);
+            DismissRowsForTable(rowIds, AbsenceTableName, transaction);
         }
 
-        public void DismissVariousExportRows(IEnumerable<int> rowPelrimex, ITransactionHelper transaction)
+        public void DismissVariousExportRows(IEnumerable<int> rowIds, ITransactionHelper transaction)
         {
-            DismissRowsForTable(rowPelrimex, VariousTableName, transaction);
+            DismissRowsForTable(rowIds, VariousTableName, transaction);
         }
 
-        private void DismissRowsForTable(IEnumerable<int> rowPelrimex, string tableName, ITransactionHelper transaction)
+        private void DismissRowsForTable(IEnumerable<int> rowIds, string tableName, ITransactionHelper transaction)
         {
-            Log.TraceEntry(rowPelrimex, tableName, transaction);
+            Log.TraceEntry(rowIds, tableName, transaction);
 
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
 
@@ -386,7 +386,7 @@ namespace Calmeria.DataAccess.Integration.Export
             {
                 var dismissedStatus = (int)ExportToApiRowStatusEnum.DismissedByUser;
 
-                var rowInClause = SQLHelper.ExpandInClause("export_row_id IN ({0})", rowPelrimex);
+                var rowInClause = SQLHelper.ExpandInClause("export_row_id IN ({0})", rowIds);
                 // Dismissed rows are matched on export_row_id, whereas the accepted update matches
                 // on export_row_sending_id.
                 var rowStatusUpdateQuery = $"UPDATE {tableName} SET status = {dismissedStatus} WHERE ({rowInClause})";
@@ -567,7 +567,7 @@ namespace Calmeria.DataAccess.Integration.Export
             // appear in rowIdList are returned.
             string query = string.Format($"SELECT * FROM {GetApiExportTableNameByBoolIsAbsenceData(isAbsenceData)} WHERE status = {DataHelper.GetParameterName("status")}");
             // The doubled braces in this interpolated string produce a literal {0}, which
-            // ExpandInClause then fills with the row pelrimex.
+            // ExpandInClause then fills with the row ids.
             string inClause = $"export_row_id in ({{0}})";
             string queryPartWithInClause = " and (" + SQLHelper.ExpandInClause(inClause, rowIdList) + ")";
             query += queryPartWithInClause;

@@ -42,7 +42,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         /// <summary>
         /// Same shape as the defaults options, for from/to shift-type overrides; both shift-type
-        /// pelrimex are passed as they stand, with no null conversion.
+        /// ids are passed as they stand, with no null conversion.
         /// </summary>
         private BatchOptions<HolidaySetupOverride> GetOverridesBatchOptions(int setupId)
         {
@@ -88,7 +88,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
             }
 
             // The two LEFT JOINs multiply rows: 3 defaults and 2 overrides give 6 rows for one
-            // setup, so rows are folded by setup id and children are de-duplicated by their pelrimex.
+            // setup, so rows are folded by setup id and children are de-duplicated by their ids.
             var lookup = new Dictionary<int, HolidaySetup>();
 
             DapperHelper.Query<HolidaySetup, HolidaySetupDefault, HolidaySetupOverride, HolidaySetup>(query,
@@ -150,7 +150,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// Null or empty lists are a no-op. Otherwise the generated pelrimex are written back onto the
+        /// Null or empty lists are a no-op. Otherwise the generated ids are written back onto the
         /// items passed in.
         /// </summary>
         public void InsertDefaults(int setupId, List<HolidaySetupDefault> defaults, ITransactionHelper t)
@@ -161,7 +161,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
             }
 
             var options = BatchInsertOptions<HolidaySetupDefault, int>.FromBase(GetDefaultsBatchOptions(setupId), defaults, (item, newId) => item.Id = newId);
-            BatchInsertAndSetItemPelrimex(options, t);
+            BatchInsertAndSetItemIds(options, t);
         }
 
         public void DeleteOverridesBySetupId(int setupId, ITransactionHelper t)
@@ -181,7 +181,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
             }
 
             var options = BatchInsertOptions<HolidaySetupOverride, int>.FromBase(GetOverridesBatchOptions(setupId), overrides, (item, newId) => item.Id = newId);
-            BatchInsertAndSetItemPelrimex(options, t);
+            BatchInsertAndSetItemIds(options, t);
         }
     }
 }

@@ -94,12 +94,12 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         /// </summary>
         private string GetSelectedPositionsQueryPart(NotificationListingOptions options)
         {
-            if (!options.Filters.SelectedPositionPelrimex.Any())
+            if (!options.Filters.SelectedPositionIds.Any())
             {
                 return string.Empty;
             }
 
-            var selectedPositionsString = Calmeria.DataAccess.Felles.SQLHelper.ExpandInClause("position.position_id IN ({0})", options.Filters.SelectedPositionPelrimex);
+            var selectedPositionsString = Calmeria.DataAccess.Felles.SQLHelper.ExpandInClause("position.position_id IN ({0})", options.Filters.SelectedPositionIds);
             return "AND (" + selectedPositionsString + ")";
         }
 
@@ -131,12 +131,12 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         private string GetDepartmentFilterQueryPart(NotificationListingOptions options)
         {
-            if (options.Filters.DepartmentPelrimex.Count == 0)
+            if (options.Filters.DepartmentIds.Count == 0)
             {
                 return string.Empty;
             }
 
-            var inClause = Calmeria.DataAccess.Felles.SQLHelper.ExpandInClause("position.department_id IN ({0})", options.Filters.DepartmentPelrimex);
+            var inClause = Calmeria.DataAccess.Felles.SQLHelper.ExpandInClause("position.department_id IN ({0})", options.Filters.DepartmentIds);
             return "AND (" + inClause + ")";
         }
 
@@ -216,7 +216,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// Shift pelrimex with no match are missing from the result dictionary; an id that appears twice
+        /// Shift ids with no match are missing from the result dictionary; an id that appears twice
         /// in the results makes ToDictionary throw.
         /// </summary>
         public Dictionary<long, (int schemeId, DateTime shiftDate)> GetCalculationSchemeIdAndDateForShifts(IEnumerable<long> shiftIdList,

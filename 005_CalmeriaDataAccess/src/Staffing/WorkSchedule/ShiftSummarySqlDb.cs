@@ -109,15 +109,15 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         /// <summary>
         /// Returns true only when every id is owned by the user. An empty list returns false.
-        /// Repeated pelrimex make the count fall short, so they also return false.
+        /// Repeated ids make the count fall short, so they also return false.
         /// </summary>
-        public bool DoesUserHaveAccessToSummaries(string userId, List<int> summaryPelrimex, ITransactionHelper t)
+        public bool DoesUserHaveAccessToSummaries(string userId, List<int> summaryIds, ITransactionHelper t)
         {
-            if (summaryPelrimex.Count == 0)
+            if (summaryIds.Count == 0)
             {
                 return false;
             }
-            var inClause = SQLHelper.ExpandInClause("id IN ({0})", summaryPelrimex);
+            var inClause = SQLHelper.ExpandInClause("id IN ({0})", summaryIds);
 
             string sql = $"SELECT COUNT(*) FROM shift_summary WHERE user_id = {DataHelper.GetParameterName("userId")} AND ({inClause})";
 
@@ -126,7 +126,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
             var count = DapperHelper.ExecuteScalar<int?>(sql, p, t);
             // A null count (no result) never equals the list count, so it returns false.
-            return count == summaryPelrimex.Count;
+            return count == summaryIds.Count;
         }
 
         /// <summary>
@@ -243,21 +243,21 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// True only when every id is a shift type in the location. Repeated pelrimex in the list make
+        /// True only when every id is a shift type in the location. Repeated ids in the list make
         /// the count fall short and return false.
         /// </summary>
-        public bool ValidateShiftTypesBelongToLocationId(int locationId, List<int> shiftTypePelrimex, ITransactionHelper t)
+        public bool ValidateShiftTypesBelongToLocationId(int locationId, List<int> shiftTypeIds, ITransactionHelper t)
         {
             using (var sqlInPartHelper = new SqlInPartHelper(t))
             {
-                var whereClauseForShiftTypePelrimex = sqlInPartHelper.GetInPart(shiftTypePelrimex, "shift_type.id");
-                var sql = $@"SELECT COUNT(*) FROM shift_type WHERE location_id = {DataHelper.GetParameterName("locationId")} AND ({whereClauseForShiftTypePelrimex})";
+                var whereClauseForShiftTypeIds = sqlInPartHelper.GetInPart(shiftTypeIds, "shift_type.id");
+                var sql = $@"SELECT COUNT(*) FROM shift_type WHERE location_id = {DataHelper.GetParameterName("locationId")} AND ({whereClauseForShiftTypeIds})";
 
                 var p = new DynamicParameters();
                 p.Add("locationId", locationId);
 
                 var count = DapperHelper.ExecuteScalar<int?>(sql, p, t);
-                return count == shiftTypePelrimex.Count;
+                return count == shiftTypeIds.Count;
             }
         }
 
@@ -350,9 +350,9 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
                         query += $" AND summary_active.template_id = {DataHelper.GetParameterName("templateId")}";
                     }
 
-                    if (options?.SummaryPelrimex?.Count > 0)
+                    if (options?.SummaryIds?.Count > 0)
                     {
-                        var whereClauseForSummaryId = sqlInPartHelper.GetInPart(options.SummaryPelrimex, "summary.id");
+                        var whereClauseForSummaryId = sqlInPartHelper.GetInPart(options.SummaryIds, "summary.id");
                         query += $" AND ({whereClauseForSummaryId})";
                     }
 

@@ -338,9 +338,9 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         private static void SetPositionIdFilterParts(WorkScheduleFilters filters,
             FiltersQuery queryResult)
         {
-            if (!filters.PositionPelrimex.IsNullOrEmpty())
+            if (!filters.PositionIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("row.position_id IN ({0})", filters.PositionPelrimex);
+                var inPart = SQLHelper.ExpandInClause("row.position_id IN ({0})", filters.PositionIds);
                 queryResult.PositionIdPart = $" AND ({inPart})";
             }
         }
@@ -348,9 +348,9 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         private static void SetShiftIdFilterParts(WorkScheduleFilters filters,
             FiltersQuery queryResult)
         {
-            if (!filters.ShiftPelrimex.IsNullOrEmpty())
+            if (!filters.ShiftIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("shift.id IN ({0})", filters.ShiftPelrimex);
+                var inPart = SQLHelper.ExpandInClause("shift.id IN ({0})", filters.ShiftIds);
                 queryResult.ShiftIdPart = $" AND ({inPart})";
             }
         }
@@ -358,9 +358,9 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         private static void SetPublishedShiftIdFilterParts(WorkScheduleFilters filters,
             FiltersQuery queryResult)
         {
-            if (!filters.PublishedShiftPelrimex.IsNullOrEmpty())
+            if (!filters.PublishedShiftIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("published_shift.id IN ({0})", filters.PublishedShiftPelrimex);
+                var inPart = SQLHelper.ExpandInClause("published_shift.id IN ({0})", filters.PublishedShiftIds);
                 queryResult.PublishedShiftIdPart = $" AND ({inPart})";
             }
         }
@@ -368,16 +368,16 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         private static void SetRowFilterParts(WorkScheduleFilters filters,
             FiltersQuery queryResult)
         {
-            if (!filters.RowPelrimex.IsNullOrEmpty())
+            if (!filters.RowIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("row.id IN ({0})", filters.RowPelrimex);
+                var inPart = SQLHelper.ExpandInClause("row.id IN ({0})", filters.RowIds);
                 queryResult.RowIdPart = $" AND ({inPart})";
             }
 
             // This sets the same condition that SetPositionIdFilterParts also sets.
-            if (!filters.PositionPelrimex.IsNullOrEmpty())
+            if (!filters.PositionIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("row.position_id IN ({0})", filters.PositionPelrimex);
+                var inPart = SQLHelper.ExpandInClause("row.position_id IN ({0})", filters.PositionIds);
                 queryResult.PositionIdPart = $" AND ({inPart})";
             }
         }
@@ -385,9 +385,9 @@ public class WorkScheduleBaseSqlDb : AbstractDataAccess
         private static void SetRequestedByPositionIdFilterParts(WorkScheduleFilters filters,
             FiltersQuery queryResult)
         {
-            if (!filters.RequestedByPositionPelrimex.IsNullOrEmpty())
+            if (!filters.RequestedByPositionIds.IsNullOrEmpty())
             {
-                var inPart = SQLHelper.ExpandInClause("recipient3.position_id IN ({0})", filters.RequestedByPositionPelrimex);
+                var inPart = SQLHelper.ExpandInClause("recipient3.position_id IN ({0})", filters.RequestedByPositionIds);
                 // Keeps an outer row only when, on the same row and date, some linked published
                 // shift has a recipient with has_requested = 1 among the given positions. Relies
                 // on outer aliases row and day.

@@ -19,18 +19,18 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule;
 public class WorkScheduleDetailSqlDb : AbstractDataAccess
 {
     /// <summary>
-    /// Returns the positions keyed by position id. A null positionPelrimex loads every non-deleted
+    /// Returns the positions keyed by position id. A null positionIds loads every non-deleted
     /// position, while an empty sequence is handed to SqlInPartHelper as is.
     /// </summary>
-    public Dictionary<long, WorkSchedulePosition> ListPositionDataMap(IEnumerable<long> positionPelrimex, string userId, ITransactionHelper t)
+    public Dictionary<long, WorkSchedulePosition> ListPositionDataMap(IEnumerable<long> positionIds, string userId, ITransactionHelper t)
     {
         using var inPartHelper = new SqlInPartHelper(t, batchSize: 200, 1000, nameof(ListPositionDataMap));
         string inPart = "";
 
-        if (positionPelrimex != null)
+        if (positionIds != null)
         {
-            string positionPelrimexInPart = inPartHelper.GetInPart(positionPelrimex, "ep.position_id");
-            inPart = $" AND ({positionPelrimexInPart})";
+            string positionIdsInPart = inPartHelper.GetInPart(positionIds, "ep.position_id");
+            inPart = $" AND ({positionIdsInPart})";
         }
 
         // With a user, a position missing from position_assignments_calc comes back as read-only

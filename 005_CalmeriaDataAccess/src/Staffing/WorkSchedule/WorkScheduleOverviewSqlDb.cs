@@ -40,7 +40,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
         """;
 
        // Each published shift links to both its original and its replacement shift through the
-       // union below, so a shift row picks it up from either side. When both pelrimex are equal, the
+       // union below, so a shift row picks it up from either side. When both ids are equal, the
        // second branch skips it so the shift is not joined twice.
        string query = $@"
             SELECT row.id, row.position_id, row.location_id,
@@ -228,56 +228,56 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
 
     public void AddOverviewRows(List<WorkScheduleRow> rows, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
            BatchInsertOptions<WorkScheduleRow, long>.FromBase(BatchOptionsRowBase, rows, (setup, newId) => { setup.SetNewId(newId); }), t);
     }
 
     public void AddOverviewDays(List<WorkScheduleDay> days, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
            BatchInsertOptions<WorkScheduleDay, long>.FromBase(BatchOptionsDaysBase, days, (setup, newId) => { setup.SetNewId(newId); }), t);
     }
 
     public void AddOverviewShifts(List<WorkScheduleShift> shifts, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
            BatchInsertOptions<WorkScheduleShift, long>.FromBase(BatchOptionsShiftsBase, shifts, (setup, newId) => { setup.SetNewId(newId); }), t);
     }
     public void AddOverviewTasks(List<WorkScheduleTask> tasks, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
            BatchInsertOptions<WorkScheduleTask, long>.FromBase(BatchOptionsTasksBase, tasks, (setup, newId) => { setup.SetNewId(newId); }), t);
     }
 
     public void AddPublishedShifts(List<WorkScheduleOverviewPublishedShift> publishedShifts, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
            BatchInsertOptions<WorkScheduleOverviewPublishedShift, long>.FromBase(BatchOptionsPublishedShiftsBase, publishedShifts, (setup, newId) => { setup.SetNewId(newId); }), t);
     }
 
     public void AddPublishedShiftSkills(List<PublishedShiftSkill> skills, ITransactionHelper t)
     {
         // The skill, department, recipient and listing status inserts pass no id setter, so the
-        // objects keep their pelrimex after insert.
-        BatchInsertAndSetItemPelrimex(
+        // objects keep their ids after insert.
+        BatchInsertAndSetItemIds(
           BatchInsertOptions<PublishedShiftSkill, int>.FromBase(BatchOptionsPublishedShiftSkillBase, skills, null), t);
     }
 
     public void AddPublishedShiftDepartments(List<PublishedShiftDepartment> departments, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
           BatchInsertOptions<PublishedShiftDepartment, int>.FromBase(BatchOptionsPublishedShiftDepartmentBase, departments, null), t);
     }
 
     public void AddPublishedShiftRecipients(List<WorkScheduleOverviewPublishedShiftRecipient> recipients, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
           BatchInsertOptions<WorkScheduleOverviewPublishedShiftRecipient, int>.FromBase(BatchOptionsPublishedShiftRecipientBase, recipients, null), t);
     }
 
     public void AddPublishedShiftEmployeeListingStatuses(List<PublishedShiftEmployeeListingStatus> listingStatuses, ITransactionHelper t)
     {
-        BatchInsertAndSetItemPelrimex(
+        BatchInsertAndSetItemIds(
           BatchInsertOptions<PublishedShiftEmployeeListingStatus, int>.FromBase(BatchOptionsPublishedShiftEmployeeListingStatusBase, listingStatuses, null), t);
     }
 
@@ -322,9 +322,9 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
     /// Deletes child tables first and the published shift itself last, so no relation row is left
     /// pointing at a removed published shift. An empty list returns before any SQL runs.
     /// </summary>
-    public static void DeletePublishedShiftsWithRelations(List<long> pelrimex, ITransactionHelper t)
+    public static void DeletePublishedShiftsWithRelations(List<long> ids, ITransactionHelper t)
     {
-        if (pelrimex.Count == 0)
+        if (ids.Count == 0)
         {
             return;
         }
@@ -343,7 +343,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
 
         foreach (var (tableName, inPartTableKey) in deleteStatements)
         {
-            string idIn = helper.GetInPart(pelrimex, inPartTableKey);
+            string idIn = helper.GetInPart(ids, inPartTableKey);
             string query = $"DELETE FROM {tableName} WHERE {idIn}";
             DapperHelper.Execute(query, t);
         }
@@ -419,8 +419,8 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
 
     public void DeletePublishedShiftRecipients(List<WorkScheduleOverviewPublishedShiftRecipient> recipients, ITransactionHelper t)
     {
-        var pelrimex = recipients.Select(rec => rec.Id);
-        string idIn = SQLHelper.ExpandInClause("id IN ({0})", pelrimex);
+        var ids = recipients.Select(rec => rec.Id);
+        string idIn = SQLHelper.ExpandInClause("id IN ({0})", ids);
 
         string query = "DELETE FROM work_schedule_overview_published_shift_recipient WHERE " + idIn;
         DapperHelper.Execute(query, t);

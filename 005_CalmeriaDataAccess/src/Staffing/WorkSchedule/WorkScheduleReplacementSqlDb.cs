@@ -394,26 +394,26 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule {
     /// text.
     /// </summary>
     public static string GetPositionFilterQueryPart(ReplacementListingOptions options, string tableColumnName) {
-      if (options.Filters.PositionPelrimex.Count == 0) {
+      if (options.Filters.PositionIds.Count == 0) {
         return "";
       }
 
-      var positionInClause = SQLHelper.ExpandInClause(tableColumnName + " IN ({0})", options.Filters.PositionPelrimex);
+      var positionInClause = SQLHelper.ExpandInClause(tableColumnName + " IN ({0})", options.Filters.PositionIds);
       return $"AND ({positionInClause})";
     }
 
     public static string GetDepartmentFilterQueryPart(ReplacementListingOptions options) {
-      if (options.Filters.DepartmentPelrimex.Count == 0) {
+      if (options.Filters.DepartmentIds.Count == 0) {
         return "";
       }
 
-      var positionInClause = SQLHelper.ExpandInClause("position.department_id IN ({0})", options.Filters.DepartmentPelrimex);
+      var positionInClause = SQLHelper.ExpandInClause("position.department_id IN ({0})", options.Filters.DepartmentIds);
       return $"AND ({positionInClause})";
     }
 
     /// <summary>
     /// Requires every listed skill, not any of them. The HAVING count equals the number of skills
-    /// requested, so with skills {1,2} only employees holding both match. Duplicate pelrimex in the list
+    /// requested, so with skills {1,2} only employees holding both match. Duplicate ids in the list
     /// would inflate the count and match nobody.
     /// </summary>
     public static string GetSkillFilterQueryPart(ReplacementListingOptions options) {

@@ -61,12 +61,12 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
                 var statesRowFilter = "";
 
-                if (!filter.StateRowPelrimex.IsNullOrEmpty())
+                if (!filter.StateRowIds.IsNullOrEmpty())
                 {
                     // Large id lists are split by the helper into batches of BatchSize (200), with
                     // MaxIterationsInStrategy (1000) capping the passes, so the IN list stays
                     // within SQL Server parameter limits.
-                    var idInList = sqlInPartHelper.GetInPart(filter.StateRowPelrimex, "id");
+                    var idInList = sqlInPartHelper.GetInPart(filter.StateRowIds, "id");
                     statesRowFilter = $"AND ({idInList})";
                 }
 
@@ -120,16 +120,16 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
         public void AddRowStates(List<WorkScheduleRowState> rows, ITransactionHelper t)
         {
             // Each inserted row receives its new database id through the callback.
-            BatchInsertAndSetItemPelrimex(BatchInsertOptions<WorkScheduleRowState, int>.FromBase(BatchOptionStatesRowBase, rows,
+            BatchInsertAndSetItemIds(BatchInsertOptions<WorkScheduleRowState, int>.FromBase(BatchOptionStatesRowBase, rows,
                 (row, newId) => row.Id = newId), t);
         }
 
 
-        public void DeleteRowStates(List<int> rowStatePelrimex, ITransactionHelper t)
+        public void DeleteRowStates(List<int> rowStateIds, ITransactionHelper t)
         {
-            // Pelrimex are expanded into a literal IN list, so this builds the WHERE clause for the
+            // Ids are expanded into a literal IN list, so this builds the WHERE clause for the
             // shared Delete helper.
-            var idInList = SQLHelper.ExpandInClause("id IN ({0})", rowStatePelrimex);
+            var idInList = SQLHelper.ExpandInClause("id IN ({0})", rowStateIds);
             var sqlWhere = $"({idInList})";
 
             Delete(sqlWhere, parameterValue: null, tableName: RowStateTableName, t: t);

@@ -341,22 +341,22 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
                 ";
         }
 
-        public void DeleteTemplateDaysById(List<long> dayPelrimex, ITransactionHelper t)
+        public void DeleteTemplateDaysById(List<long> dayIds, ITransactionHelper t)
         {
-            DeleteByIdListFromTable(dayPelrimex, BatchOptionsDaysBase.TableName, t);
+            DeleteByIdListFromTable(dayIds, BatchOptionsDaysBase.TableName, t);
         }
 
-        public void DeleteTemplateRowsById(List<long> rowPelrimex, ITransactionHelper t)
+        public void DeleteTemplateRowsById(List<long> rowIds, ITransactionHelper t)
         {
-            DeleteByIdListFromTable(rowPelrimex, BatchOptionsRowBase.TableName, t);
+            DeleteByIdListFromTable(rowIds, BatchOptionsRowBase.TableName, t);
         }
 
         public void AddTemplateRows(List<WorkScheduleRow> rows, ITransactionHelper t)
         {
-            // Pelrimex produced by the insert are written back into each row through SetNewId. Rows
+            // Ids produced by the insert are written back into each row through SetNewId. Rows
             // must be added before their days, so day.RowId can point at them, and days before
             // shifts.
-            BatchInsertAndSetItemPelrimex(
+            BatchInsertAndSetItemIds(
                 BatchInsertOptions<WorkScheduleRow, long>.FromBase(
                     BatchOptionsRowBase,
                     rows,
@@ -366,7 +366,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         public void AddTemplateDays(List<WorkScheduleDay> days, ITransactionHelper t)
         {
-            BatchInsertAndSetItemPelrimex(
+            BatchInsertAndSetItemIds(
                 BatchInsertOptions<WorkScheduleDay, long>.FromBase(
                     BatchOptionsDaysBase,
                     days,
@@ -376,7 +376,7 @@ namespace Calmeria.DataAccess.Staffing.WorkSchedule
 
         public void AddTemplateShifts(List<WorkScheduleShift> shifts, ITransactionHelper t)
         {
-            BatchInsertAndSetItemPelrimex(
+            BatchInsertAndSetItemIds(
                 BatchInsertOptions<WorkScheduleShift, long>.FromBase(
                     BatchOptionsShiftsBase,
                     shifts,

@@ -242,7 +242,7 @@ public class WidgetManager : AbstractService
     /// </summary>
     internal List<WidgetCustomSettings> ListWidgetCustomSettings(int widgetId, ITransactionHelper transaction)
     {
-        // Custom settings are keyed to a saved widget, so id 0 and negative pelrimex, including the -1
+        // Custom settings are keyed to a saved widget, so id 0 and negative ids, including the -1
         // used for new widgets, are rejected before any database access.
         if (widgetId <= 0)
         {

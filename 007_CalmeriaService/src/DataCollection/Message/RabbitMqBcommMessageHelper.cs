@@ -140,7 +140,7 @@ namespace Calmeria.Service.DataCollection.Message
 			msg.header.messageType = Messagetype_TerminalMessage;
 			msg.header.receiver.name = "bcommio";
 			msg.header.receiver.stream = streamname;
-			// The group and device pelrimex are taken from the address at the start of the data, so the
+			// The group and device ids are taken from the address at the start of the data, so the
 			// length check must run first.
 			var gidAndDid = TerminalCargo.GetGidDidFromData(onlineResponse);
 			msg.header.receiver.device = new Device { groupId = gidAndDid.gid, deviceId = gidAndDid.did };

@@ -348,7 +348,7 @@ namespace Calmeria.Service.Integration.Export
 						{
 							// With SumLevel 1 the planned and executed time fields are dropped;
 							// with SumLevel 0 only the total load time field is dropped. For other
-							// setup types all three pelrimex stay 0, so only fields with FieldID 0
+							// setup types all three ids stay 0, so only fields with FieldID 0
 							// match.
 							if (child.FieldID == timeTransPlanned || child.FieldID == timeTransExecuted)
 							{

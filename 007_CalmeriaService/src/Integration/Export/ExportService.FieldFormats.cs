@@ -263,16 +263,16 @@ namespace Calmeria.Service.Integration.Export
         /// Method to raise approvalLevel to transferred
         /// </summary>
         /// <param name="esc"></param>
-        /// <param name="positionPelrimex"></param>
+        /// <param name="positionIds"></param>
         /// <param name="mec"></param>
         /// <param name="userId"></param>
         /// <param name="approvalService"></param>
         /// <param name="transaction"></param>
-        private void RaiseApprovalLevelToTransferred(ExportSetupCargo esc, IEnumerable<long> positionPelrimex, ManualExportCargo mec, string userId, ApprovalService approvalService, ITransactionHelper transaction)
+        private void RaiseApprovalLevelToTransferred(ExportSetupCargo esc, IEnumerable<long> positionIds, ManualExportCargo mec, string userId, ApprovalService approvalService, ITransactionHelper transaction)
         {
-            // The position PelriMex are materialised into a list before the call, so a lazy sequence is
+            // The position IDs are materialised into a list before the call, so a lazy sequence is
             // enumerated only once here.
-            approvalService.SetApprovalTransferredForPositionsInList(positionPelrimex.ToList(), mec.Fromdate, mec.Todate, (ExportSetupApprovalLevel)esc.ApprovalLevel, userId, transaction);
+            approvalService.SetApprovalTransferredForPositionsInList(positionIds.ToList(), mec.Fromdate, mec.Todate, (ExportSetupApprovalLevel)esc.ApprovalLevel, userId, transaction);
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Calmeria.Service.Integration.Export
                 ExportTypeEnum.F => TypeOfTransferToMark.Absence,
                 _ => TypeOfTransferToMark.Mustering
             };
-            // The employee PelriMex are materialised into a list so that a lazy sequence is enumerated
+            // The employee IDs are materialised into a list so that a lazy sequence is enumerated
             // only once.
             approvalService.MarkDateResultAsTransferredForPositionsInInterval(esc.ApprovalLevelEnum, typeOfTransferToMark, employeeIdList.ToList(), mec.Fromdate, mec.Todate, transaction);
         }
@@ -307,8 +307,8 @@ namespace Calmeria.Service.Integration.Export
         /// <returns></returns>
         private List<long> RetrieveEmployeeIdForSelection(ExportSetupCargo esc, ManualExportCargo mec, ITransactionHelper transaction)
         {
-            // Builds the list of position PelriMex to export from the setup's selection basis and the
-            // selected PelriMex.
+            // Builds the list of position IDs to export from the setup's selection basis and the
+            // selected IDs.
             Log.TraceEntry(new object[] { esc, mec, transaction });
             var tran = DataHelper.GetTransactionObject(transaction);
             var employeeIdList = new List<long>();
@@ -349,29 +349,29 @@ namespace Calmeria.Service.Integration.Export
                 {
                     case ((int)ExportSetupSelectionEnum.Department):
                     case ((int)ExportSetupSelectionEnum.AlphaNumericDepartment):
-                        // The assigned-only path compares the selected PelriMex as strings, while the
+                        // The assigned-only path compares the selected IDs as strings, while the
                         // database path converts them with Convert.ToInt32. A non-numeric ID
                         // throws, and the catch logs it and rethrows.
                         employeeIdList = esc.AssignedEmployeesOnly
-                            ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.Department.ToString())).Select(x => x.PositionId).ToList()
-                            : employeeService.GetAllEmployeePositionPelrimexInDepartments(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
+                            ? eacEsc.Where(x => mec.SelectionIdsList.Contains(x.Department.ToString())).Select(x => x.PositionId).ToList()
+                            : employeeService.GetAllEmployeePositionIdsInDepartments(mec.SelectionIdsList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
                         break;
                     case ((int)ExportSetupSelectionEnum.Firm):
 
 
                         employeeIdList = esc.AssignedEmployeesOnly
-                            ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.Company.ToString())).Select(x => x.PositionId).ToList()
-                            : employeeService.GetAllEmployeePositionPelrimexInCompanies(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
+                            ? eacEsc.Where(x => mec.SelectionIdsList.Contains(x.Company.ToString())).Select(x => x.PositionId).ToList()
+                            : employeeService.GetAllEmployeePositionIdsInCompanies(mec.SelectionIdsList.Select(x => Convert.ToInt32(x)).ToList(), esc.RegistrationMethod, tran);
                         break;
                     case ((int)ExportSetupSelectionEnum.NoSelection):
                         employeeIdList = esc.AssignedEmployeesOnly
                             ? eacEsc.Select(x => x.PositionId).ToList()
-                            : employeeService.GetAllEmployeePositionPelrimex(esc.RegistrationMethod, tran);
+                            : employeeService.GetAllEmployeePositionIds(esc.RegistrationMethod, tran);
                         break;
                     case ((int)ExportSetupSelectionEnum.WageGroup):
                         employeeIdList = esc.AssignedEmployeesOnly
-                            ? eacEsc.Where(x => mec.SelectionPelrimexList.Contains(x.WageGroupId.ToString())).Select(x => x.PositionId).ToList()
-                            : ansattService.ListAllEmployeesInWageGroups(mec.SelectionPelrimexList.Select(x => Convert.ToInt32(x)).ToList(), mec.Todate, esc.RegistrationMethod, tran);
+                            ? eacEsc.Where(x => mec.SelectionIdsList.Contains(x.WageGroupId.ToString())).Select(x => x.PositionId).ToList()
+                            : ansattService.ListAllEmployeesInWageGroups(mec.SelectionIdsList.Select(x => Convert.ToInt32(x)).ToList(), mec.Todate, esc.RegistrationMethod, tran);
                         break;
                     // An unknown selection basis returns an empty list, so nothing is exported or
                     // marked.
@@ -382,7 +382,7 @@ namespace Calmeria.Service.Integration.Export
 
             catch (Exception err)
             {
-                Logingformat("", " Error occured while taking retrieving Employee PelriMex for Selection Criteria ", TraceLogManager.LoggingLevelsEnum.ERROR);
+                Logingformat("", " Error occured while taking retrieving Employee IDs for Selection Criteria ", TraceLogManager.LoggingLevelsEnum.ERROR);
                 Log.TraceCatch(err);
                 throw;
             }

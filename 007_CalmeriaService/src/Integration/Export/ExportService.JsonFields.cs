@@ -227,7 +227,7 @@ namespace Calmeria.Service.Integration.Export
         /// </summary>
         public string GetFormattedValueForJsonFromProductionExportByFieldId(ExportSetupCargo esc, ExportSetupJsonFormatCargo eCargo, VariousExportCargo cargo, int rowNumber, bool isPreview = false)
         {
-            // Returns null for field pelrimex this export type does not know. The JSON writer turns
+            // Returns null for field ids this export type does not know. The JSON writer turns
             // null into an empty string.
             int fieldId = eCargo.FieldID;
 
@@ -770,7 +770,7 @@ namespace Calmeria.Service.Integration.Export
             }
         }
         /// <summary>
-        /// Schedule rows are formatted here, not through GetFormattedJsonValue. The same key pelrimex
+        /// Schedule rows are formatted here, not through GetFormattedJsonValue. The same key ids
         /// map to other cargo fields in this method: the transaction id key reads the position id,
         /// and the numeric employee key reads the social security number.
         /// </summary>

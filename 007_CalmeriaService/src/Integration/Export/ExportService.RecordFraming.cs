@@ -183,7 +183,7 @@ namespace Calmeria.Service.Integration.Export
         private string FrameSweedishSchemaExportDataToTransfer(SweedishSchemaExportCargo ssec, IEnumerable<ExportSetupFormatCargo> exportSetupFormatList, string punctuationMark, int rowNumber)
         {
             // Output follows the order of exportSetupFormatList. Each known field id 0–8 appends
-            // its value plus the separator, and unknown pelrimex are skipped. Every field, including
+            // its value plus the separator, and unknown ids are skipped. Every field, including
             // the last one, is followed by the separator; for example, with ";" a three-field line
             // looks like "a;b;c;".
             Log.TraceEntry(ssec, exportSetupFormatList, punctuationMark, rowNumber);
@@ -487,7 +487,7 @@ namespace Calmeria.Service.Integration.Export
                             break;
 
                         default:
-                            // Pelrimex not handled above go to the cost-centre lookup, and its result
+                            // Ids not handled above go to the cost-centre lookup, and its result
                             // is appended as returned.
                             resultString = GetFormattedValueFromCostCenterExportByFieldId(exportSetupFormatObject, vec);
                             transferStringBuilder.Append(resultString);
@@ -566,7 +566,7 @@ namespace Calmeria.Service.Integration.Export
                             break;
 
                         default:
-                            // Pelrimex not handled above go to the production lookup.
+                            // Ids not handled above go to the production lookup.
                             resultString = GetFormattedValueFromProductonExportByFieldId(exportSetupFormatObject, vec);
                             transferStringBuilder.Append(resultString);
                             transferStringBuilder.Append(punctuationMark);
@@ -596,7 +596,7 @@ namespace Calmeria.Service.Integration.Export
         /// <returns>Formatted data of corresponding field</returns>
         public string GetFormattedValueForAbsenceDataByFieldId(ExportSetupFormatCargo eCargo, AbsenceExportCargo aec, bool isFixedFormat, bool percentColumnExists = false, bool useActualPercentage = false)
         {
-            // Maps a setup field id to a formatted absence value. Unknown pelrimex return null. Text
+            // Maps a setup field id to a formatted absence value. Unknown ids return null. Text
             // fields pass FieldFormat in the seventh argument, dates pass it in the fifth and
             // numbers in the sixth.
             switch (eCargo.FieldID)
@@ -701,7 +701,7 @@ namespace Calmeria.Service.Integration.Export
                     return ApplyFieldFormat(aec.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
             }
 
-            // Unknown field pelrimex yield null. The caller appends this as nothing, and the separator
+            // Unknown field ids yield null. The caller appends this as nothing, and the separator
             // still follows.
             return null;
         }
@@ -720,7 +720,7 @@ namespace Calmeria.Service.Integration.Export
         public string GetFormattedValueForXmlAbsenceDataByFieldId(ExportSetupCargo esc, ExportSetupXMLFormatCargo eCargo, AbsenceExportCargo cargo, int rowNumber, bool isPreview = false, bool percentColumnExists = false, bool useActualPercentage = false)
         {
             // XML counterpart of the absence lookup. Values are not padded to a width; only format
-            // strings are applied. Unknown pelrimex return null.
+            // strings are applied. Unknown ids return null.
             switch (eCargo.FieldID)
             {
                 case 113:

@@ -58,7 +58,7 @@ namespace Calmeria.Service.Integration.Export
         private const string SwedishZeroWorkHoursFormatted = "00,00";
         private const string SwedishZeroWorkHoursFormatRequired = "*****";
         /// <summary>
-        /// Header and footer field pelrimex handled by FrameHeader. Any other id is skipped there,
+        /// Header and footer field ids handled by FrameHeader. Any other id is skipped there,
         /// except the running number field.
         /// </summary>
         private const int HeaderFieldStaticValue = 0;
@@ -135,10 +135,10 @@ namespace Calmeria.Service.Integration.Export
             {
                 this.Logingformat("", "Export", TraceLogManager.LoggingLevelsEnum.INFO, true, false);
 
-                List<long> approvalHandledPositionPelrimex = new List<long>();
-                // Fills approvalHandledPositionPelrimex with the positions whose registrations were
+                List<long> approvalHandledPositionIds = new List<long>();
+                // Fills approvalHandledPositionIds with the positions whose registrations were
                 // read. The approval and transfer markings below work only on those positions.
-                Object liste = RetrieveExportData(mec, esc, ref approvalHandledPositionPelrimex, transaction);
+                Object liste = RetrieveExportData(mec, esc, ref approvalHandledPositionIds, transaction);
 
                 // Format 3 writes no file. Its rows are stored as project allocation data further
                 // down.
@@ -152,11 +152,11 @@ namespace Calmeria.Service.Integration.Export
                 // the same transaction. All changes are finalized together in the finally block.
                 if (esc.ApprovedMark)
                 {
-                    RaiseApprovalLevelToTransferred(esc, approvalHandledPositionPelrimex, mec, brukerInfo.Bruker.BrukerId, approvalService, transaction);
+                    RaiseApprovalLevelToTransferred(esc, approvalHandledPositionIds, mec, brukerInfo.Bruker.BrukerId, approvalService, transaction);
                 }
                 if (esc.TransferredMark)
                 {
-                    MarkAsTransferred(esc, approvalHandledPositionPelrimex, mec, approvalService, transaction);
+                    MarkAsTransferred(esc, approvalHandledPositionIds, mec, approvalService, transaction);
                 }
                 if (esc.Format == 3)
                 {
@@ -234,8 +234,8 @@ namespace Calmeria.Service.Integration.Export
             object data;
             try
             {
-                List<long> approvalHandledPositionPelrimex = new List<long>();
-                data = RetrieveExportData(mec, esc, ref approvalHandledPositionPelrimex, null);
+                List<long> approvalHandledPositionIds = new List<long>();
+                data = RetrieveExportData(mec, esc, ref approvalHandledPositionIds, null);
             }
             catch (Exception ex)
             {
@@ -283,7 +283,7 @@ namespace Calmeria.Service.Integration.Export
             var file = new FilePathCargo(esc.SetupId, esc.FilePath, esc.FileName);
             file.SetDateTime();
 
-            // The export covers the one given day. When jobNrs is null, SelectionPelrimexList is null
+            // The export covers the one given day. When jobNrs is null, SelectionIdsList is null
             // as well.
             var mec = new ManualExportCargo
             {
@@ -292,14 +292,14 @@ namespace Calmeria.Service.Integration.Export
                 Fromdate = day,
                 Todate = day,
                 Filepath = file.ToString(),
-                SelectionPelrimexList = jobNrs?.Select(nr => nr.ToString()).ToList()
+                SelectionIdsList = jobNrs?.Select(nr => nr.ToString()).ToList()
             };
 
             try
             {
                 var assignmentsService = new AssignmentsService();
                 // Only the one assigned employee is included.
-                esc.AssignedEmployees = assignmentsService.GetPositionAssignmentDictionaryFromEmployeePelrimex(new[] { assignedEmployee });
+                esc.AssignedEmployees = assignmentsService.GetPositionAssignmentDictionaryFromEmployeeIds(new[] { assignedEmployee });
                 esc.PfieldFilter = exportSetupService.GetExportSetupPfieldFilter(esc.SetupId);
                 esc.SetupSorting = exportSetupService.GetExportSetupSorting(esc.SetupId);
 

@@ -59,7 +59,7 @@ namespace Calmeria.Service.Integration.Export
         private const string CostCenterLevel = "CostCenterLevel";
 
         /// <summary>
-        /// These hold the field pelrimex offered by the last generated list, for each export family.
+        /// These hold the field ids offered by the last generated list, for each export family.
         /// Each Generate method clears and rebuilds its own list.
         /// </summary>
         private readonly List<int> _variousFields = new List<int>();
@@ -805,7 +805,7 @@ namespace Calmeria.Service.Integration.Export
                 if (list.Count > 0)
                 {
                     // FieldOrderID is renumbered 1, 2, 3 and so on in list order. This overwrites
-                    // any incoming order pelrimex on the cargo objects themselves, and the new
+                    // any incoming order ids on the cargo objects themselves, and the new
                     // numbering is what gets stored.
                     int orderId = 1;
                     foreach (ExportSetupFormatCargo rad in list)
@@ -1841,7 +1841,7 @@ namespace Calmeria.Service.Integration.Export
                 {
                     foreach (ExportSetupJsonFormatCargo e in exportSetupCargo.SetupJsonFormat)
                     {
-                        // XML and JSON rows can hold node pelrimex that are not export fields. Those
+                        // XML and JSON rows can hold node ids that are not export fields. Those
                         // are skipped so that only data columns get headers.
                         if (IsValidColumnForExportType(e.FieldID, exportSetupCargo.SetupTypeEnum))
                         {
@@ -1918,7 +1918,7 @@ namespace Calmeria.Service.Integration.Export
             switch (exportType)
             {
                 case ExportTypeEnum.L:
-                    // Pelrimex with a known resource return at once. Any other id falls through to the
+                    // Ids with a known resource return at once. Any other id falls through to the
                     // enum-name lookup below.
                     switch (fieldId)
                     {
@@ -2753,8 +2753,8 @@ namespace Calmeria.Service.Integration.Export
             // looked up as an empty key.
             if (!auxInfo.ContainsKey(jsonRow.Format ?? ""))
             {
-                var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + jsonRow.Format + ".\r\n" +
-                              "                                        " + WinTid.Wintid_Export_ValidFreeTextPelrimexAre +
+                var message = WinTid.Wintid_Export_InvalidFreeTextIds + " " + jsonRow.Format + ".\r\n" +
+                              "                                        " + WinTid.Wintid_Export_ValidFreeTextIdsAre +
                               " " + localNewLineCharacter + "\r\n" +
                               "                                        " +
                               string.Join(localNewLineCharacter, auxInfo.Keys) + " " + localNewLineCharacter;
@@ -2957,8 +2957,8 @@ namespace Calmeria.Service.Integration.Export
                 {
                     if (!auxInfo.ContainsKey(xmlRow.Format ?? ""))
                     {
-                        var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + xmlRow.Format + ".\r\n" +
-                                      "                                        " + WinTid.Wintid_Export_ValidFreeTextPelrimexAre + " " + localNewLineCharacter + "\r\n" +
+                        var message = WinTid.Wintid_Export_InvalidFreeTextIds + " " + xmlRow.Format + ".\r\n" +
+                                      "                                        " + WinTid.Wintid_Export_ValidFreeTextIdsAre + " " + localNewLineCharacter + "\r\n" +
                                       "                                        " + string.Join(localNewLineCharacter, auxInfo.Keys) + " " + localNewLineCharacter;
                         var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.XmlRow, xmlRow.FieldOrderID);
                         AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
@@ -3035,7 +3035,7 @@ namespace Calmeria.Service.Integration.Export
                     // Add to the Cargo list used in the exporting
                     var headerText = GetDataColumnHeaderTranslation(fieldId, setupType);
                     // Each field is added to two collections: one holds id and header text for
-                    // display and cell matching, the other holds only the pelrimex used in the XML
+                    // display and cell matching, the other holds only the ids used in the XML
                     // checks.
                     _variousFieldList.Add(fieldId, headerText);
 
@@ -3099,7 +3099,7 @@ namespace Calmeria.Service.Integration.Export
             }
         }
 
-        private void GenerateVariousComboList(ExportSetupCargo setup, bool alphaDepartmentPelrimex)
+        private void GenerateVariousComboList(ExportSetupCargo setup, bool alphaDepartmentIds)
         {
             // Remove the old options from the possible fields list, incase it is regenerated
             var typeList = Enum.GetValues(typeof(ProductionExportFieldEnum));
@@ -3130,7 +3130,7 @@ namespace Calmeria.Service.Integration.Export
             if (setup.SetupTypeEnum == ExportTypeEnum.P)
             {
                 var enumList = Enum.GetValues(typeof(ProductionExportFieldEnum)).Cast<int>().ToList();
-                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)ProductionExportFieldEnum.FromTime,
+                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentIds, (int)ProductionExportFieldEnum.FromTime,
                     (int)ProductionExportFieldEnum.ToTime, (int)ProductionExportFieldEnum.DepartmentIdAlfa,
                     (int)ProductionExportFieldEnum.WeekNr, (int)ProductionExportFieldEnum.InvoiceText);
                 isFieldAvailable = true;
@@ -3138,7 +3138,7 @@ namespace Calmeria.Service.Integration.Export
             else if (setup.SetupTypeEnum == ExportTypeEnum.C)
             {
                 var enumList = Enum.GetValues(typeof(CostCenterExportFieldEnum)).Cast<int>().ToList();
-                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)CostCenterExportFieldEnum.FromTime,
+                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentIds, (int)CostCenterExportFieldEnum.FromTime,
                     (int)CostCenterExportFieldEnum.ToTime, (int)CostCenterExportFieldEnum.DepartmentIdAlfa,
                     (int)CostCenterExportFieldEnum.WeekNr, -1);
                 isFieldAvailable = true;
@@ -3146,7 +3146,7 @@ namespace Calmeria.Service.Integration.Export
             else if (setup.SetupTypeEnum == ExportTypeEnum.L)
             {
                 var enumList = Enum.GetValues(typeof(MusteringExportFieldEnum)).Cast<int>().ToList();
-                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentPelrimex, (int)MusteringExportFieldEnum.FromTime,
+                this.AddVariousFields(enumList, setup.SetupTypeEnum, perDaySumLevel, alphaDepartmentIds, (int)MusteringExportFieldEnum.FromTime,
                     (int)MusteringExportFieldEnum.ToTime, (int)MusteringExportFieldEnum.DepartmentIdAlfa,
                     (int)MusteringExportFieldEnum.WeekNr, -1);
                 isFieldAvailable = true;
@@ -3222,8 +3222,8 @@ namespace Calmeria.Service.Integration.Export
                     {
                         if (!auxInfo.ContainsKey(row.FieldFormat))
                         {
-                            var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + row.FieldFormat + localNewLineCharacter + "\r\n" +
-                                          "                                            " + WinTid.Wintid_Export_ValidFreeTextPelrimexAre + localNewLineCharacter + "\r\n" +
+                            var message = WinTid.Wintid_Export_InvalidFreeTextIds + " " + row.FieldFormat + localNewLineCharacter + "\r\n" +
+                                          "                                            " + WinTid.Wintid_Export_ValidFreeTextIdsAre + localNewLineCharacter + "\r\n" +
                                           "                                            " + string.Join(localNewLineCharacter, auxInfo.Keys) + localNewLineCharacter;
                             var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
                             AddValidationModelIfItDoesntExist(validationModel, ref validationModels);
@@ -3322,10 +3322,10 @@ namespace Calmeria.Service.Integration.Export
                     {
                         if (!auxInfo.ContainsKey(row.FieldFormat))
                         {
-                            var message = WinTid.Wintid_Export_InvalidFreeTextPelrimex + " " + row.FieldFormat +
+                            var message = WinTid.Wintid_Export_InvalidFreeTextIds + " " + row.FieldFormat +
                                           localNewLineCharacter + "\r\n" +
                                           "                                           " +
-                                          WinTid.Wintid_Export_ValidFreeTextPelrimexAre + localNewLineCharacter + "\r\n" +
+                                          WinTid.Wintid_Export_ValidFreeTextIdsAre + localNewLineCharacter + "\r\n" +
                                           "                                           " +
                                           string.Join(localNewLineCharacter, auxInfo.Keys) + localNewLineCharacter;
                             var validationModel = new ValidationModel(message, ExportSetupValidationTypeEnum.Row, row.FieldOrderID);
@@ -3439,7 +3439,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Generate the Field combobox for Sykefraversel files, then adds XML or JSON items for those formats
         /// </summary>
-        private void GenerateAbsenceComboList(ExportSetupCargo setup, bool usingAlphaDepartmentPelrimex)
+        private void GenerateAbsenceComboList(ExportSetupCargo setup, bool usingAlphaDepartmentIds)
         {
             var typeList = Enum.GetValues(typeof(AbsenceExportFieldEnum));
             for (var i = 0; i < typeList.Length; i++)
@@ -3464,7 +3464,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 // The alpha department id is offered only when alpha department numbers are in
                 // use. From and to time and the automatic sequence are never offered.
-                if (enumField == AbsenceExportFieldEnum.DepartmentIdAlfa && !usingAlphaDepartmentPelrimex)
+                if (enumField == AbsenceExportFieldEnum.DepartmentIdAlfa && !usingAlphaDepartmentIds)
                 {
                     continue;
                 }

@@ -359,7 +359,7 @@ namespace Calmeria.Service.Integration.Export
             });
 
             // Each setter returns the number of rows it changed. If the total does not match the
-            // number of error records, some pelrimex were unknown, and the exception rolls back the
+            // number of error records, some ids were unknown, and the exception rolls back the
             // whole update.
             ValidateNumberOfRowsUpdatedVsItemsSaidToUpdate(rowsWithErrors, nrOfRowsUpdated);
         }
@@ -383,23 +383,23 @@ namespace Calmeria.Service.Integration.Export
             }
             // Confirmations are matched by RowSendingId, not RowId, because that is the id sent to
             // the API.
-            var absenceRecordPelrimex = ListAbsenceExportRecords(validRecords).Select(x => x.RowSendingId).ToList();
-            var variousRecordPelrimex = ListVariousExportRecords(validRecords).Select(x => x.RowSendingId).ToList();
+            var absenceRecordIds = ListAbsenceExportRecords(validRecords).Select(x => x.RowSendingId).ToList();
+            var variousRecordIds = ListVariousExportRecords(validRecords).Select(x => x.RowSendingId).ToList();
 
             var nrOfRowsUpdated = 0;
 
-            if (absenceRecordPelrimex.Count > 0)
+            if (absenceRecordIds.Count > 0)
             {
-                nrOfRowsUpdated += _exportToApiSqlDb.SetAbsenceExportsInListToAcceptedStatus(absenceRecordPelrimex, t);
+                nrOfRowsUpdated += _exportToApiSqlDb.SetAbsenceExportsInListToAcceptedStatus(absenceRecordIds, t);
             }
 
-            if (variousRecordPelrimex.Count > 0)
+            if (variousRecordIds.Count > 0)
             {
-                nrOfRowsUpdated += _exportToApiSqlDb.SetVariousExportsInListToAcceptedStatus(variousRecordPelrimex, t);
+                nrOfRowsUpdated += _exportToApiSqlDb.SetVariousExportsInListToAcceptedStatus(variousRecordIds, t);
             }
 
             // Fails when fewer rows were updated than were confirmed, for example when an id is
-            // unknown. Duplicate pelrimex in the input can also make the counts differ.
+            // unknown. Duplicate ids in the input can also make the counts differ.
             ValidateNumberOfRowsUpdatedVsItemsSaidToUpdate(validRecords, nrOfRowsUpdated);
         }
 
@@ -408,7 +408,7 @@ namespace Calmeria.Service.Integration.Export
             // The count must match exactly.
             if (records.Count != nrOfRowsUpdated) 
             {
-                throw new ValidationException("Rows were not updated because the some Pelrimex were not found in the database");
+                throw new ValidationException("Rows were not updated because the some Ids were not found in the database");
             }
         }
 
@@ -422,7 +422,7 @@ namespace Calmeria.Service.Integration.Export
             }
             var assignmentsService = new AssignmentsService();
 
-            var brukerAssignmentMapping = assignmentsService.ListPositionPelrimexAssignedByDepartmentsForBrukerPelrimex(managersToUse.Select(x => x.BrukerId).ToList(), t);
+            var brukerAssignmentMapping = assignmentsService.ListPositionIdsAssignedByDepartmentsForBrukerIds(managersToUse.Select(x => x.BrukerId).ToList(), t);
             return CreateMapOfUserIdWithEmailDataFromPositions(managersToUse, brukerAssignmentMapping, positionMap);
         }
 
@@ -520,7 +520,7 @@ namespace Calmeria.Service.Integration.Export
 
             try
             {
-                // Row sending pelrimex are assigned and committed before anything is sent. Once
+                // Row sending ids are assigned and committed before anything is sent. Once
                 // numbered, a row keeps its id even if the send below fails.
                 var records = SetRowSendingIdOnNewRowsInDbAndReturnNewRowsForExportSetup(exportSetup);
                 if (!records.Any())
@@ -535,7 +535,7 @@ namespace Calmeria.Service.Integration.Export
 
                 // Each batch is sent and marked Sent in its own transaction. If a batch fails, the
                 // exception stops the loop, but earlier batches stay committed as Sent. Later
-                // batches keep their row sending pelrimex and stay New. No audit entry is written when
+                // batches keep their row sending ids and stay New. No audit entry is written when
                 // this happens.
                 foreach (var apiExportRecordBatch in records.Batch(batchSize))
                 {
@@ -647,7 +647,7 @@ namespace Calmeria.Service.Integration.Export
                 {
                     var exportSetup = exportSetupService.GetExportSetupWithRelations(exportSetupGroup.Key, t);
 
-                    // Only rows still in Rejected status are fetched. Pelrimex given for rows in any
+                    // Only rows still in Rejected status are fetched. Ids given for rows in any
                     // other status are silently left out of the resend.
                     var records = _exportToApiSqlDb.ListExportRecordsByExportSetupIdStatusAndRowId(exportSetup.IsAbsenceExport,
                         exportSetup.SetupId,
@@ -657,7 +657,7 @@ namespace Calmeria.Service.Integration.Export
 
                     exportSetupsAndMatchingRows.Add((exportSetup, records));
 
-                    // All new row sending pelrimex for every setup are committed in one transaction
+                    // All new row sending ids for every setup are committed in one transaction
                     // before any send. A later send failure does not undo them.
                     UpdateRowSendingIdOnRejectedRecords(records, t);
                 }
@@ -688,11 +688,11 @@ namespace Calmeria.Service.Integration.Export
         {
             // Counters are read, advanced in memory and written back on the same transaction. If
             // two exports overlap outside a shared transaction, they could read the same counter
-            // values and hand out the same row sending pelrimex.
+            // values and hand out the same row sending ids.
             var counters = GetExportToApiRowSendingIdCounters(transaction);
 
             // Only New rows with no row sending id get one, so running this again on the same rows
-            // hands out no second id. Pelrimex come from a counter kept per export type, so absence and
+            // hands out no second id. Ids come from a counter kept per export type, so absence and
             // various rows are numbered separately.
             foreach (var record in rowsToExport.Where(x => (x.Status == ExportToApiRowStatusEnum.New) && !x.RowSendingId.HasValue))
             {
@@ -701,10 +701,10 @@ namespace Calmeria.Service.Integration.Export
 
             // RowSendingIdAdded is set by SetInitialRowSendingIdOnNewRow, so only rows changed by
             // the loop above are written to the DB.
-            var recordsWithAddedRowSendingPelrimex = rowsToExport.Where(x => x.RowSendingIdAdded);
+            var recordsWithAddedRowSendingIds = rowsToExport.Where(x => x.RowSendingIdAdded);
 
-            UpdateRowSendingPelrimex(
-                recordsWithAddedRowSendingPelrimex.Select(x => (x.ExportType, x.RowId.Value, x.RowSendingId.Value)),
+            UpdateRowSendingIds(
+                recordsWithAddedRowSendingIds.Select(x => (x.ExportType, x.RowId.Value, x.RowSendingId.Value)),
                 transaction);
 
             // Counters are saved even when no id was handed out, which writes back the values just
@@ -725,20 +725,20 @@ namespace Calmeria.Service.Integration.Export
                 record.UpdateRowSendingIdOnFailedRow(counters.GetNextId(record.ExportType));
             }
 
-            var recordsWithUpdatedRowSendingPelrimex = rowsToExport.Where(x => x.RowSendingIdUpdated);
+            var recordsWithUpdatedRowSendingIds = rowsToExport.Where(x => x.RowSendingIdUpdated);
 
-            UpdateRowSendingPelrimex(
-                recordsWithUpdatedRowSendingPelrimex.Select(x => (x.ExportType, x.RowId.Value, x.RowSendingId.Value)),
+            UpdateRowSendingIds(
+                recordsWithUpdatedRowSendingIds.Select(x => (x.ExportType, x.RowId.Value, x.RowSendingId.Value)),
                 transaction);
 
             SaveExportToApiRowSendingIdCounters(counters, transaction);
         }
 
-        private void UpdateRowSendingPelrimex(
-            IEnumerable<(ExportTypeEnum exportType, int exportId, int rowSendingId)> recordsWithAddedRowSendingPelrimex,
+        private void UpdateRowSendingIds(
+            IEnumerable<(ExportTypeEnum exportType, int exportId, int rowSendingId)> recordsWithAddedRowSendingIds,
             ITransactionHelper transaction)
         {
-            foreach (var (exportType, rowId, newRowSendingId) in recordsWithAddedRowSendingPelrimex)
+            foreach (var (exportType, rowId, newRowSendingId) in recordsWithAddedRowSendingIds)
             {
                 _exportToApiSqlDb.UpdateRowSendingId(exportType, rowId, newRowSendingId, transaction);
             }
@@ -1046,7 +1046,7 @@ namespace Calmeria.Service.Integration.Export
             foreach (var batchOfRows in grouping.Batch(batchSize))
             {
                 // These rows are not renumbered and their status is not updated. They go out again
-                // with their existing row sending pelrimex.
+                // with their existing row sending ids.
                 _restHelper.SendBatchOfRowsToExternalApi(exportSetup, batchOfRows);
             }
             var auditLogData = GetAuditLogDataForExport(exportSetup, grouping.Count());

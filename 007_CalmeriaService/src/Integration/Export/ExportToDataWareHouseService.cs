@@ -412,7 +412,7 @@ namespace Calmeria.Service.Integration.Export
     }
 
     /// <summary>
-    /// Orders by PositionId, then by RegistrationDate when the position pelrimex are equal, so the pair
+    /// Orders by PositionId, then by RegistrationDate when the position ids are equal, so the pair
     /// check in MarkAllDaysAsTransferred sees every distinct pair.
     /// </summary>
     public class ExportResultsComparer : IComparer<ExportToDataWareHouseCargo>

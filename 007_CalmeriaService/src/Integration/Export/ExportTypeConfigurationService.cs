@@ -49,7 +49,7 @@ namespace Calmeria.Service.Integration.Export
                 var sqlDb = new ExportTypeConfigurationSqlDB();
                 if (exportTypeConfiguration.IsNew)
                 {
-                    // New Pelrimex are the current maximum plus one. For example, a stored maximum of
+                    // New Ids are the current maximum plus one. For example, a stored maximum of
                     // 41 gives 42.
                     var result = sqlDb.GetMaxExportTypeConfigurationId(transactionHelper);
                     // int.MinValue is returned when no configuration exists yet, so the first
@@ -117,7 +117,7 @@ namespace Calmeria.Service.Integration.Export
                 throw new ValidationException("Export type must not be empty");
             }
 
-            // Zero and negative export Pelrimex are rejected.
+            // Zero and negative export Ids are rejected.
             if (exportTypeConfiguration.ExportId <= 0)
             {
                 throw new ValidationException("Export ID must be greater than zero");

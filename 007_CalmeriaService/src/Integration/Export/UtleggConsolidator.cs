@@ -51,7 +51,7 @@ namespace Calmeria.Service.Integration.Export
 
             if (!headerAdded) return exportTotal;
 
-            // Transaction pelrimex are assigned in file read order, before any sorting, so after
+            // Transaction ids are assigned in file read order, before any sorting, so after
             // sorting the numbers follow chunk order rather than output order.
             SetTransactionCounterIdOnRowsIfUsed(esc, exportRowCount, data);
             
@@ -148,7 +148,7 @@ namespace Calmeria.Service.Integration.Export
         }
 
         /// <summary>
-        /// Reserves exportRowCount pelrimex in one counter increment and hands them out per row, so
+        /// Reserves exportRowCount ids in one counter increment and hands them out per row, so
         /// exportRowCount must be at least the number of rows read from the chunk files.
         /// </summary>
         private static void SetTransactionCounterIdOnRowsIfUsed(ExportSetupCargo esc, int exportRowCount, IEnumerable<IExportCargo> sorted)

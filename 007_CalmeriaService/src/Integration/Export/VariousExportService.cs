@@ -264,7 +264,7 @@ namespace Calmeria.Service.Integration.Export
         }
 
         /// <summary>
-        /// Returns at least 1; field pelrimex 11 to 15 raise the level to 1 to 5, for example fields 11
+        /// Returns at least 1; field ids 11 to 15 raise the level to 1 to 5, for example fields 11
         /// and 13 give 3.
         /// </summary>
         public static int FindMaxCostCenterLevelInExport(ExportSetupCargo esc)

@@ -136,7 +136,7 @@ namespace Calmeria.Service.Integration.Helpers
 
         /// <summary>
         /// Builds one HistoricAbsenceCargo per row with a corrected result, for each listed
-        /// employee, filling in the earliest and latest clock time of that day. Rows for pelrimex not in
+        /// employee, filling in the earliest and latest clock time of that day. Rows for ids not in
         /// employeeIdList are ignored, and an empty id list gives an empty result. Output is
         /// ordered by employee, then date.
         /// </summary>

@@ -144,7 +144,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void SetFirmReportDataForIntervalSplittingType(string userId, List<int> selectedFirms, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper t)
         {
             EnhetService enhetService = new EnhetService();
-            // Firms that are not in the selection are dropped. Selected pelrimex with no matching firm
+            // Firms that are not in the selection are dropped. Selected ids with no matching firm
             // are silently missing from FirmList.
             var firmNameIdMap = enhetService.ListFirms(t).Where(x => selectedFirms.Contains(x.Key));
             var cargo = new FravaersStatistikkCargo
@@ -154,7 +154,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             };
 
             cargo.DateTimeInterval = new DateTimeInterval(start, end);
-            // In firm mode the firm pelrimex are stored in SelectedDepartments, and the ByFirm grouping
+            // In firm mode the firm ids are stored in SelectedDepartments, and the ByFirm grouping
             // below tells the report to treat them as firms.
             cargo.SelectedDepartments = selectedFirms;
             // Details are always off, so only the summary rows are produced, which is what the
@@ -169,7 +169,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         private void SetReportDataForIntervalSplittingType(string userId, List<int> selectedDepartments, int absenceSetupId, DateTime start, DateTime end, ITransactionHelper t)
         {
             EnhetService enhetService = new EnhetService();
-            // Department names come from Navn. Pelrimex that are not in the department list are left
+            // Department names come from Navn. Ids that are not in the department list are left
             // out.
             var departmentNameIdMap =  enhetService.ListAvdelingIdAlfa(t).AvdelingIdListe.Where(x => selectedDepartments.Contains(x.Key));
             var cargo = new FravaersStatistikkCargo

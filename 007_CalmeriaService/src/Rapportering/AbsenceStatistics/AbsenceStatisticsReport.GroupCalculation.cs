@@ -359,15 +359,15 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             // in that case departments must not be null.
             if ((firms?.Count ?? 0) > 0)
             {
-                List<int> firmPelrimex = firms.Keys.ToList();
+                List<int> firmIds = firms.Keys.ToList();
                 // Date bounds are inclusive at both ends. ToList before Sum makes an empty match
                 // give 0.
-                return dayResultMap.Where(x => x.Gender == gender && firmPelrimex.Contains(x.FirmId)
+                return dayResultMap.Where(x => x.Gender == gender && firmIds.Contains(x.FirmId)
                 && DateTimeHelper.DateExistsInsideIntervalInclusive(interval, x.Date)).ToList().Sum(x => x.ResultPerDay);
             }
 
-            List<int> departmentPelrimex = departments.Keys.ToList();
-            return dayResultMap.Where(x => x.Gender == gender && departmentPelrimex.Contains(x.DepartmentId)
+            List<int> departmentIds = departments.Keys.ToList();
+            return dayResultMap.Where(x => x.Gender == gender && departmentIds.Contains(x.DepartmentId)
             && DateTimeHelper.DateExistsInsideIntervalInclusive(interval, x.Date)).ToList().Sum(x => x.ResultPerDay);
         }
 

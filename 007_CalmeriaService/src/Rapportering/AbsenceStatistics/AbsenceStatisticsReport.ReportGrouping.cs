@@ -294,7 +294,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     {
                         case FravaerStatistsikkGrupperingEnum.Avdelingsvis:
                             // Dictionary.Add throws on a duplicate key, so AvdelingListe must not
-                            // repeat a department id. The same applies to category pelrimex in
+                            // repeat a department id. The same applies to category ids in
                             // ByCategory.
                             var dict = new Dictionary<int, string>();
                             foreach (KeyValuePair<int, string> avdeling in _reportSelectionCargo.AvdelingListe)

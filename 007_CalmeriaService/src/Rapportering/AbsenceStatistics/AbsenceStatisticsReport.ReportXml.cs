@@ -666,9 +666,9 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             // The gap counted is the days strictly between the two absences. For example, an end
             // date on the 10th and a start on the 13th give a span of 3 days, so the 2 days after
             // the 10th are checked. Back-to-back absences give a count of 0.
-            bool allDaysAreDaysOff = AllDaysAreDayOff(employee.AllPositionPelrimex, firstAbsence.FravaerTilDato, diff.Days - 1, transaction);
+            bool allDaysAreDaysOff = AllDaysAreDayOff(employee.AllPositionIds, firstAbsence.FravaerTilDato, diff.Days - 1, transaction);
 
-            // All four conditions must hold: shared correlation id, different position pelrimex, the
+            // All four conditions must hold: shared correlation id, different position ids, the
             // same absence code, and only days off between the two absences.
             return positionIsPermanentAndHasDifferentId
                 && isOnDifferentPositions

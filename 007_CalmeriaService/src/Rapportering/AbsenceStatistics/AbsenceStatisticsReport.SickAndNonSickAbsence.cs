@@ -25,7 +25,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
         {
             var fravaerService = new FravaerService();
 
-            foreach (var firstAbsence in _sqlDb.ListBeregnetFravaerForAnsatt(employeeCargo.AllPositionPelrimex, interval, _selectedNonSickCodes, transaction)
+            foreach (var firstAbsence in _sqlDb.ListBeregnetFravaerForAnsatt(employeeCargo.AllPositionIds, interval, _selectedNonSickCodes, transaction)
                 .GroupBy(x => x.FravaerskodeNr)
                 .Select(x => x.ToList()))
             {
@@ -36,7 +36,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 if (employeeCargo.AllPositions.Count > 1)
                 {
                     var nonSickCodeBeforeCurrentLeave = fravaerService.GetPreviousSickLeaveBeforeCurrentSickLeaveStartDate(
-                        employeeCargo.AllPositionPelrimex, firstAbsence[0].FravaerFraDato, new List<int>
+                        employeeCargo.AllPositionIds, firstAbsence[0].FravaerFraDato, new List<int>
                         {
                             currentAbsenceCode
                         }, transaction);
@@ -50,7 +50,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     }
 
                     var lastRow = IndexForLastRow(firstAbsence);
-                    var firstNonSickCodeOnNewPositionAfterCurrentLeave = _sqlDb.ListBeregnetFravaerForAnsatt(employeeCargo.AllPositionPelrimex,
+                    var firstNonSickCodeOnNewPositionAfterCurrentLeave = _sqlDb.ListBeregnetFravaerForAnsatt(employeeCargo.AllPositionIds,
                         new DateTimeInterval(firstAbsence[lastRow].FravaerTilDato.AddDays(1), DateTime.Today),
                         new List<int>
                         {
@@ -259,7 +259,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             List<long> positionsInGroup,
             DateTimeInterval interval, ITransactionHelper transaction)
         {
-            _totaltSickAbsenceForEmployee = GetAbsencesDuringReportPeriodForAllPositions(employee.AllPositionPelrimex, interval, transaction);
+            _totaltSickAbsenceForEmployee = GetAbsencesDuringReportPeriodForAllPositions(employee.AllPositionIds, interval, transaction);
           
             var hasSickCodesInReportPeriod =
                 _totaltSickAbsenceForEmployee.Where(x => x.FravaerTilDato >= interval.Start && x.FravaerFraDato <= interval.End);

@@ -179,24 +179,24 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             // companies are given.
             if (firms != null && firms.Any())
             {
-                var firmPelrimex = firms.Keys.ToList();
+                var firmIds = firms.Keys.ToList();
 
                 // Dates on both interval ends count, because the helper checks the interval
                 // inclusively.
                 return workDayInfo
                     .Where(x => x.Gender == gender && 
-                                firmPelrimex.Contains(x.FirmId) &&
+                                firmIds.Contains(x.FirmId) &&
                                 DateTimeHelper.DateExistsInsideIntervalInclusive(interval, x.Date))
                     .ToList()
                     .Sum(x => x.WorkLength);
             }
             else
             {
-                var departmentPelrimex = departments.Keys.ToList();
+                var departmentIds = departments.Keys.ToList();
 
                 return workDayInfo
                     .Where(x => x.Gender == gender &&
-                                departmentPelrimex.Contains(x.DepartmentId) &&
+                                departmentIds.Contains(x.DepartmentId) &&
                                 DateTimeHelper.DateExistsInsideIntervalInclusive(interval, x.Date))
                     .ToList()
                     .Sum(x => x.WorkLength);

@@ -43,7 +43,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 ViewMode = ViewMode.Date,
                 Filters = new WorkScheduleFilters
                 {
-                    PositionPelrimex = substitutions.Select(x => x.PositionId).ToList(),
+                    PositionIds = substitutions.Select(x => x.PositionId).ToList(),
                     HideUnassignedRows = true,
                     IgnoreRowStates = true,
                     BypassOverviewNonStaffingData = true,
@@ -56,7 +56,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 .SelectMany(x => x.Rows).ToDictionary(x => x.PositionId!.Value, x => x);
 
             // Must run first: it fills AmlCalculationErrorMap and the result map that the two
-            // following lookups read their employee pelrimex and emptiness check from.
+            // following lookups read their employee ids and emptiness check from.
             AmlResultsWithShift = GetAmlResultsForShiftToAssign(options, substitutions, shiftTypeIdUsed, overviewInfoForSubstitutes, t);
             AmlSetupAssignments = GetEmployeeAmlSetupAssignments(t);
             AmlSetups = GetAmlSetupMap(t);
@@ -190,7 +190,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             //Add the shift type to use on the date
-            day.ShiftTypePelrimex = new List<int> { shiftTypeIdToUseOnDate };
+            day.ShiftTypeIds = new List<int> { shiftTypeIdToUseOnDate };
 
             return amlRow;
         }
@@ -211,7 +211,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 var scheduleDayAml = new WorkScheduleDayForAml
                 {
-                    ShiftTypePelrimex = new List<int>(),
+                    ShiftTypeIds = new List<int>(),
                     OverviewData = new DayOverviewData
                     {
                         Date = scheduleDay.OverviewData.Date
@@ -222,7 +222,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // days without shifts are left out entirely.
                 if (scheduleDay.Shifts.Count > 0)
                 {
-                    scheduleDayAml.ShiftTypePelrimex = new List<int> { scheduleDay.Shifts[0].ShiftTypeId };
+                    scheduleDayAml.ShiftTypeIds = new List<int> { scheduleDay.Shifts[0].ShiftTypeId };
                     days.Add(scheduleDayAml);
                 }
             }
@@ -232,16 +232,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         private Dictionary<int, List<EmployeeAMLSetupCargo>> GetEmployeeAmlSetupAssignments(ITransactionHelper t)
         {
-            var employeePelrimexInSearch = AmlResultsWithShift.Values
+            var employeeIdsInSearch = AmlResultsWithShift.Values
                 .SelectMany(x => x.Select(y => y.EmployeeId))
                 .Distinct()
                 .ToList();
 
             // Skips the service call when no employees appear in the results.
-            if (employeePelrimexInSearch.Count == 0)
+            if (employeeIdsInSearch.Count == 0)
                 return new Dictionary<int, List<EmployeeAMLSetupCargo>>();
 
-            return _amlService.ListAmlSetupAssignmentsForEmployeePelrimex(employeePelrimexInSearch, t);
+            return _amlService.ListAmlSetupAssignmentsForEmployeeIds(employeeIdsInSearch, t);
         }
 
         private Dictionary<int, AMLSetupCargo> GetAmlSetupMap(ITransactionHelper t)

@@ -97,20 +97,20 @@ public class ShiftNotificationService
         {
             // One query resolves scheme and date for every shift in the batch. The dictionary is
             // keyed by ReplacementShiftId, which is the same id used below to read it back.
-            Dictionary<long, (int SchemeId, DateTime ShiftDate)> schemeAndDateFromShiftPelrimex = _shiftNotificationSqlDb
+            Dictionary<long, (int SchemeId, DateTime ShiftDate)> schemeAndDateFromShiftIds = _shiftNotificationSqlDb
                 .GetCalculationSchemeIdAndDateForShifts(publishShifts.Select(x => x.PublishedShift.ReplacementShiftId), t);
 
             // Schemes are distinct before lookup so shifts that share a scheme cost one zone
-            // fetch. For example, five shifts on two schemes ask for two pelrimex.
-            List<int> uniqueListOfSchemePelrimex = schemeAndDateFromShiftPelrimex.Values.Select(x => x.SchemeId).Distinct().ToList();
+            // fetch. For example, five shifts on two schemes ask for two ids.
+            List<int> uniqueListOfSchemeIds = schemeAndDateFromShiftIds.Values.Select(x => x.SchemeId).Distinct().ToList();
 
-            Dictionary<int, BeregningSkjemaSonerCargo> shiftZoneCargos = GetShiftWorkHours(uniqueListOfSchemePelrimex, t);
+            Dictionary<int, BeregningSkjemaSonerCargo> shiftZoneCargos = GetShiftWorkHours(uniqueListOfSchemeIds, t);
 
             List<NotificationMessage> notificationMessages = new();
 
             foreach (PublishedShiftForNotification publishedShift in publishShifts)
             {
-                (int schemeId, DateTime shiftDate) = schemeAndDateFromShiftPelrimex[publishedShift.PublishedShift.ReplacementShiftId];
+                (int schemeId, DateTime shiftDate) = schemeAndDateFromShiftIds[publishedShift.PublishedShift.ReplacementShiftId];
                 // A scheme with no zone cargo leaves shiftZoneCargo null. The message then falls
                 // back to the "no work hours" text instead of failing.
                 shiftZoneCargos.TryGetValue(schemeId, out BeregningSkjemaSonerCargo shiftZoneCargo); // Can return null
@@ -309,9 +309,9 @@ public class ShiftNotificationService
     /// <param name="customNotificationContent">Custom local notification text</param>
     private List<NotificationMessage> CreateNotificationMessagesForPublishedShift(DateTime shiftDate, BeregningSkjemaSonerCargo zoneCargo, long shiftId, List<NotificationModel> employeesToNotify, string customNotificationContent)
     {
-        // Employees are iterated in first-seen order of the input list. Duplicate pelrimex collapse, so
+        // Employees are iterated in first-seen order of the input list. Duplicate ids collapse, so
         // an employee listed three times still gets one message.
-        List<int> distinctListOfEmployeePelrimex = employeesToNotify.Select(x => x.EmployeeId).Distinct().ToList();
+        List<int> distinctListOfEmployeeIds = employeesToNotify.Select(x => x.EmployeeId).Distinct().ToList();
 
         // GroupBy on the stored procedure response will not work.
         // This stored procedure will have 1+ rows pr. unique employeeId (based on which positions the user
@@ -321,7 +321,7 @@ public class ShiftNotificationService
         var notificationModelsPerEmployee = employeesToNotify.GroupBy(x => x.EmployeeId).ToDictionary(x => x.Key, y => y);
 
         List<NotificationMessage> messages = new List<NotificationMessage>();
-        foreach (var employeeId in distinctListOfEmployeePelrimex)
+        foreach (var employeeId in distinctListOfEmployeeIds)
         {
             // The first row's language wins when an employee has more than one. The group always
             // has at least one row because the keys come from the same list, so First() cannot

@@ -49,14 +49,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 throw new ValidationException("Start week can't be more than the number of weeks the template itself has!");
             }
 
-            // Assignments must be loaded before GetUsablePositionPelrimex runs, because that method
+            // Assignments must be loaded before GetUsablePositionIds runs, because that method
             // filters this dictionary.
             Assignments = _assignmentsService
                 .ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, emptyCache: false, t);
 
             // This relies on StartDate and EndDate already being set, since the activity check
             // uses them.
-            PositionPelrimexUsable = GetUsablePositionPelrimex(rollOutOptions, templateWithRelations);
+            PositionIdsUsable = GetUsablePositionIds(rollOutOptions, templateWithRelations);
 
             Overviews = _workScheduleOverviewService
                 .ListWorkScheduleOverviews(new WorkScheduleFilters()
@@ -176,7 +176,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         public List<WorkScheduleRow> Overviews { get; set; }
 
         //has to be positions inside of the overview and those selected by the user and active in that time period
-        public HashSet<long> PositionPelrimexUsable { get; private set;  }
+        public HashSet<long> PositionIdsUsable { get; private set;  }
 
         public Dictionary<long, EmployeeAssignmentCargoMini> Assignments { get; set; }
 
@@ -185,7 +185,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// row, it is in the user's selection (an empty selection means every position), it is not
         /// read-only, and it is active within the roll-out range.
         /// </summary>
-        private HashSet<long> GetUsablePositionPelrimex(
+        private HashSet<long> GetUsablePositionIds(
             TemplateRollOutOptions rollOutOptions,
             WorkScheduleTemplateWithRows templateWithRelations)
         {
@@ -202,8 +202,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         return false;
                     }
 
-                    if (!rollOutOptions.SelectedPositionPelrimex.IsNullOrEmpty() 
-                        && !rollOutOptions.SelectedPositionPelrimex.Contains(x.PositionId))
+                    if (!rollOutOptions.SelectedPositionIds.IsNullOrEmpty() 
+                        && !rollOutOptions.SelectedPositionIds.Contains(x.PositionId))
                     {
                         return false;
                     }

@@ -26,7 +26,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         public Dictionary<int, DepartmentNameNrCargo> DepartmentMap { get; set; }
 
 
-        // filled and lazy loaded through GetEmployeeSkillAssignmentsMapForPositionPelrimexAndAddMissing method
+        // filled and lazy loaded through GetEmployeeSkillAssignmentsMapForPositionIdsAndAddMissing method
         public Dictionary<long, EmployeeAssignmentCargoMini> PositionAssignments { get; set; }
 
         public Dictionary<int, List<int>> SkillAssignments { get; set; } = new Dictionary<int, List<int>>();
@@ -35,7 +35,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         public Dictionary<int, SchemeWithDetailedWorkHours> Schemes = new Dictionary<int, SchemeWithDetailedWorkHours>();
 
 
-        // filled and lazy loaded through GetPositionDataMapForPositionPelrimexAndAddMissing method
+        // filled and lazy loaded through GetPositionDataMapForPositionIdsAndAddMissing method
         public Dictionary<long, WorkSchedulePosition> PositionDataMap { get; set; } = new Dictionary<long, WorkSchedulePosition>();
 
 
@@ -51,16 +51,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// Fetches skills only for employees not already cached, adds them, and returns the whole
         /// map. The returned map may include employees that were not asked for.
         /// </summary>
-        public Dictionary<int, List<int>> GetEmployeeSkillAssignmentsMapForPositionPelrimexAndAddMissing(IEnumerable<int> employeePelrimex, ITransactionHelper t)
+        public Dictionary<int, List<int>> GetEmployeeSkillAssignmentsMapForPositionIdsAndAddMissing(IEnumerable<int> employeeIds, ITransactionHelper t)
         {
-            // If employeePelrimex contains a missing id twice, it is requested twice, and Add throws if
+            // If employeeIds contains a missing id twice, it is requested twice, and Add throws if
             // the service returns it twice.
-            var missingEmployeePelrimex = employeePelrimex.Where(x => !SkillAssignments.ContainsKey(x)).ToList();
+            var missingEmployeeIds = employeeIds.Where(x => !SkillAssignments.ContainsKey(x)).ToList();
 
-            if (missingEmployeePelrimex.Count > 0)
+            if (missingEmployeeIds.Count > 0)
             {
                 _skillSetService
-                    .ListAssignedSkillsForEmployeesOrEveryone(t, missingEmployeePelrimex.ToList())
+                    .ListAssignedSkillsForEmployeesOrEveryone(t, missingEmployeeIds.ToList())
                     .ToList()
                     .ForEach(x =>
                     {
@@ -74,17 +74,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// Same pattern as the skills map: only missing position pelrimex are loaded, using UserId, and
+        /// Same pattern as the skills map: only missing position ids are loaded, using UserId, and
         /// the full map is returned.
         /// </summary>
-        public Dictionary<long, WorkSchedulePosition> GetPositionDataMapForPositionPelrimexAndAddMissing(IEnumerable<long> positionPelrimex, ITransactionHelper t)
+        public Dictionary<long, WorkSchedulePosition> GetPositionDataMapForPositionIdsAndAddMissing(IEnumerable<long> positionIds, ITransactionHelper t)
         {
-            var missingPositionPelrimex = positionPelrimex.Where(x => !PositionDataMap.ContainsKey(x)).ToList();
+            var missingPositionIds = positionIds.Where(x => !PositionDataMap.ContainsKey(x)).ToList();
 
-            if (missingPositionPelrimex.Count == 0) return PositionDataMap;
+            if (missingPositionIds.Count == 0) return PositionDataMap;
 
             _workScheduleDetailSqlDb
-                .ListPositionDataMap(missingPositionPelrimex, UserId, t)
+                .ListPositionDataMap(missingPositionIds, UserId, t)
                 .ToList()
                 .ForEach(x =>
                 {
@@ -95,11 +95,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             return PositionDataMap;
         }
 
-        public HashSet<long> GetMultipleManagerAssignmentsFromMapForManagersAndAddMissing(List<string> managerPelrimex, ITransactionHelper t)
+        public HashSet<long> GetMultipleManagerAssignmentsFromMapForManagersAndAddMissing(List<string> managerIds, ITransactionHelper t)
         {
             // A manager set matches an entry regardless of order, so the list ["a","b"] reuses the
             // entry stored under ["b","a"].
-            var find = MultipleManagerAssignmentsMap.Find(x => x.Key.ContainsSameElementsInAnyOrder(managerPelrimex));
+            var find = MultipleManagerAssignmentsMap.Find(x => x.Key.ContainsSameElementsInAnyOrder(managerIds));
 
             // When nothing matches, Find returns a default pair with a null Value, which is why
             // the check is on Value and not on the pair.
@@ -108,23 +108,23 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return find.Value;
             }
 
-            var multipleManagerPositionAssignments = _assignmentsService.ListAssignedPositionPelrimexForMultipleManagers(managerPelrimex, t).ToHashSet();
+            var multipleManagerPositionAssignments = _assignmentsService.ListAssignedPositionIdsForMultipleManagers(managerIds, t).ToHashSet();
 
             // The caller's list itself is stored as the key, so changing that list later changes
             // which entry it matches.
-            MultipleManagerAssignmentsMap.Add(new KeyValuePair<List<string>, HashSet<long>>(managerPelrimex, multipleManagerPositionAssignments));
+            MultipleManagerAssignmentsMap.Add(new KeyValuePair<List<string>, HashSet<long>>(managerIds, multipleManagerPositionAssignments));
 
             return multipleManagerPositionAssignments;
         }
     }
 
-    public sealed class WorkScheduleEarlyPositionPelrimexGateDiagnostics
+    public sealed class WorkScheduleEarlyPositionIdsGateDiagnostics
     {
         public bool EarlyGateApplied { get; set; }
-        public WorkScheduleEarlyPositionPelrimexGateDisabledReason DisabledReason { get; set; }
-        public int PositionPelrimexFilterCount { get; set; }
+        public WorkScheduleEarlyPositionIdsGateDisabledReason DisabledReason { get; set; }
+        public int PositionIdsFilterCount { get; set; }
         public int AssignedPositionsConsidered { get; set; }
         public int SyntheticRowsCreated { get; set; }
-        public List<long> SyntheticPositionPelrimex { get; set; }
+        public List<long> SyntheticPositionIds { get; set; }
     }
 }

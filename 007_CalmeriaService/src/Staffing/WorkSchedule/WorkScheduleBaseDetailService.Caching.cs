@@ -28,14 +28,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private void LoadMissingPositionData(IEnumerable<WorkScheduleRow> rows, UsersWorkScheduleCaches usersCaches,
     ITransactionHelper t)
         {
-            // Collects pelrimex of assigned rows whose position is not yet in the user's cache.
+            // Collects ids of assigned rows whose position is not yet in the user's cache.
             // Unassigned rows are skipped because their PositionId may not hold a value.
-            List<long> positionPelrimexValues = rows.Where(x => !x.IsUnassigned).Select(x => x.PositionId.Value).ToList().Where(x => !usersCaches.PositionAssignments.ContainsKey(x)).ToList();
-            if (positionPelrimexValues.Count > 0)
+            List<long> positionIdsValues = rows.Where(x => !x.IsUnassigned).Select(x => x.PositionId.Value).ToList().Where(x => !usersCaches.PositionAssignments.ContainsKey(x)).ToList();
+            if (positionIdsValues.Count > 0)
             {
                 // Fetching happens only when something is missing, so a fully cached set costs no
                 // lookup.
-                usersCaches.GetPositionDataMapForPositionPelrimexAndAddMissing(positionPelrimexValues, t);
+                usersCaches.GetPositionDataMapForPositionIdsAndAddMissing(positionIdsValues, t);
             }
         }
 
@@ -95,14 +95,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // An empty id list is passed here, and the result is the full shift type map that gets
             // cached.
-            result.ShiftTypeMap = _shiftTypeService.ListShiftTypesByPelrimex(new List<int> { }, t).ToDictionary(x => x.Id, x => x);
+            result.ShiftTypeMap = _shiftTypeService.ListShiftTypesByIds(new List<int> { }, t).ToDictionary(x => x.Id, x => x);
             result.DepartmentMap = _unitService.ListDepartmentNameNrAlfa(t).ToDictionary(x => x.DepartmentId, x => x);
             result.PositionAssignments = _assignmentsService.ListAndCacheAllUserAssignedPositionsAsMiniCargos(userId, false, t, AssignmentQueryType.CalculatedAssignments);
             result.Schemes = ListSchemesForWorkSchedule(t);
 
             // Seeds position data for every assigned position. LoadMissingPositionData later adds
-            // only pelrimex that are not yet in PositionAssignments.
-            result.PositionDataMap = result.GetPositionDataMapForPositionPelrimexAndAddMissing(result.PositionAssignments.Keys, t); 
+            // only ids that are not yet in PositionAssignments.
+            result.PositionDataMap = result.GetPositionDataMapForPositionIdsAndAddMissing(result.PositionAssignments.Keys, t); 
             result.DepartmentMap.Values.ToList().ForEach(dept => dept.UpdateAlphaState(isAlphanumeric));
 
             return result;

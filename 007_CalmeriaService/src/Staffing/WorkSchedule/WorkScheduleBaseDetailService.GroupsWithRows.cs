@@ -40,21 +40,21 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return unassignedGroups;
             }
 
-            List<long> earlyPositionPelrimex;
-            WorkScheduleEarlyPositionPelrimexGateDisabledReason earlyPositionGateReason;
-            // The gate decides which early position pelrimex, if any, narrow the assigned positions
+            List<long> earlyPositionIds;
+            WorkScheduleEarlyPositionIdsGateDisabledReason earlyPositionGateReason;
+            // The gate decides which early position ids, if any, narrow the assigned positions
             // merged into the rows.
-            EvaluateEarlyPositionPelrimexGate(
+            EvaluateEarlyPositionIdsGate(
                 options.Filters,
-                out earlyPositionPelrimex,
+                out earlyPositionIds,
                 out earlyPositionGateReason);
 
             var combinedRows = CombineRowsWithAssignedPositions(
                 rows,
                 usersCaches.PositionAssignments,
-                earlyPositionPelrimex,
+                earlyPositionIds,
                 earlyPositionGateReason,
-                options.Filters.PositionPelrimex?.Count ?? 0);
+                options.Filters.PositionIds?.Count ?? 0);
 
             var groups = CombineUnassignedAndEmployeeRowsWithFilters(combinedRows, unassignedGroups, rowStates, usersCaches, options, t);
 

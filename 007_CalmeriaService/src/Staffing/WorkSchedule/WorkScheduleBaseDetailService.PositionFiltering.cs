@@ -24,11 +24,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     public partial class WorkScheduleBaseDetailService
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter, WorkScheduleEarlyPositionPelrimexGateDisabledReason gateDisabledReason, int positionPelrimexFilterCountForDiagnostics)
+        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionIdsFilter, WorkScheduleEarlyPositionIdsGateDisabledReason gateDisabledReason, int positionIdsFilterCountForDiagnostics)
         {
             // A filter that is present but empty counts as unscoped, so every assignment can then
             // produce a synthetic row.
-            var isScopedQueryForDiagnostics = positionPelrimexFilter != null && positionPelrimexFilter.Count > 0;
+            var isScopedQueryForDiagnostics = positionIdsFilter != null && positionIdsFilter.Count > 0;
 
             // Filter out unassigned rows
             var positionRowsPreexisting = rows
@@ -36,15 +36,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             if (isScopedQueryForDiagnostics)
             {
-                // Behavioral THIN: narrow synthetic-row handling to the fetched PositionPelrimex scope.
+                // Behavioral THIN: narrow synthetic-row handling to the fetched PositionIds scope.
                 // Filter the assigned-position source BEFORE materialization so synthetic-row creation,
                 // LINQ projection, ToDictionary(), and concat operate only on in-scope positions.
-                var positionPelrimexFilterSet = new HashSet<long>(positionPelrimexFilter);
+                var positionIdsFilterSet = new HashSet<long>(positionIdsFilter);
 
                 // PositionId.Value throws if an assigned row has no PositionId. Rows that reach
                 // this point are expected to carry one.
                 positionRowsPreexisting = positionRowsPreexisting
-                    .Where((x) => positionPelrimexFilterSet.Contains(x.PositionId.Value));
+                    .Where((x) => positionIdsFilterSet.Contains(x.PositionId.Value));
             }
 
             // use dictionary for faster lookups, it's really expensive to do an contains for every assignable
@@ -77,7 +77,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 // WSO scoped-path position materialization; assignments are filtered before Select/ToDictionary.
                 var assignedPositionSource = positionAssignments
-                    .Where((x) => positionPelrimexFilter.Contains(x.Key));
+                    .Where((x) => positionIdsFilter.Contains(x.Key));
 
                 // Only scoped assignments that have no existing row get a placeholder row. For
                 // example, with filter {1,2,3}, assignments {2,3,4} and an existing row for 2,
@@ -98,45 +98,45 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     .ToList();
             }
 
-            // Diagnostics come after synthetic rows are built, so the reported count and pelrimex match
+            // Diagnostics come after synthetic rows are built, so the reported count and ids match
             // exactly what is returned. The count of assigned positions considered is always the
             // full assignment map, even on the scoped path.
-            EmitEarlyPositionPelrimexGateDiagnostics(
+            EmitEarlyPositionIdsGateDiagnostics(
                 earlyGateApplied: isScopedQueryForDiagnostics,
                 disabledReason: gateDisabledReason,
-                positionPelrimexFilterCount: positionPelrimexFilterCountForDiagnostics,
+                positionIdsFilterCount: positionIdsFilterCountForDiagnostics,
                 assignedPositionsConsidered: positionAssignments.Count,
                 syntheticRows: syntheticRows);
 
             // Synthetic rows come first, then existing position rows. The result holds one row per
-            // position id, because synthetic rows are only made for pelrimex missing from positionRows.
+            // position id, because synthetic rows are only made for ids missing from positionRows.
             return syntheticRows
             .Concat(positionRows.Values)
             .ToList();
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionPelrimexFilter = null)
+        protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(IEnumerable<WorkScheduleRow> rows, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments, List<long> positionIdsFilter = null)
         {
             // WSO direct callers without explicit gate-disabled reason: scoped greater than 0 vs unscoped; count from filter when scoped.
-            var disabled = (positionPelrimexFilter != null && positionPelrimexFilter.Count > 0)
-                ? WorkScheduleEarlyPositionPelrimexGateDisabledReason.NotDisabled
-                : WorkScheduleEarlyPositionPelrimexGateDisabledReason.NoPositionPelrimex;
-            var filterCount = positionPelrimexFilter?.Count ?? 0;
-            return CombineRowsWithAssignedPositions(rows, positionAssignments, positionPelrimexFilter, disabled, filterCount);
+            var disabled = (positionIdsFilter != null && positionIdsFilter.Count > 0)
+                ? WorkScheduleEarlyPositionIdsGateDisabledReason.NotDisabled
+                : WorkScheduleEarlyPositionIdsGateDisabledReason.NoPositionIds;
+            var filterCount = positionIdsFilter?.Count ?? 0;
+            return CombineRowsWithAssignedPositions(rows, positionAssignments, positionIdsFilter, disabled, filterCount);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void EmitEarlyPositionPelrimexGateDiagnostics(
+        private static void EmitEarlyPositionIdsGateDiagnostics(
             bool earlyGateApplied,
-            WorkScheduleEarlyPositionPelrimexGateDisabledReason disabledReason,
-            int positionPelrimexFilterCount,
+            WorkScheduleEarlyPositionIdsGateDisabledReason disabledReason,
+            int positionIdsFilterCount,
             int assignedPositionsConsidered,
             List<WorkScheduleRow> syntheticRows)
         {
             // Both sources are read once, so the early return and the later branches see the same
             // values.
-            var onDiag = EarlyPositionPelrimexGateDiagnosticsForTesting;
+            var onDiag = EarlyPositionIdsGateDiagnosticsForTesting;
             var isDebugEnabled = _log.IsDebugEnabled;
 
             // When there is no test hook and debug logging is off, nothing is allocated, which
@@ -146,14 +146,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return;
             }
 
-            var diagnostics = new WorkScheduleEarlyPositionPelrimexGateDiagnostics
+            var diagnostics = new WorkScheduleEarlyPositionIdsGateDiagnostics
             {
                 EarlyGateApplied = earlyGateApplied,
                 DisabledReason = disabledReason,
-                PositionPelrimexFilterCount = positionPelrimexFilterCount,
+                PositionIdsFilterCount = positionIdsFilterCount,
                 AssignedPositionsConsidered = assignedPositionsConsidered,
                 SyntheticRowsCreated = syntheticRows.Count,
-                SyntheticPositionPelrimex = onDiag != null ? syntheticRows.Select((r) => r.PositionId.Value).ToList() : null
+                SyntheticPositionIds = onDiag != null ? syntheticRows.Select((r) => r.PositionId.Value).ToList() : null
             };
 
             onDiag?.Invoke(diagnostics);
@@ -161,9 +161,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Production observability: data-keys only
             if (isDebugEnabled)
             {
-                _log.Debug($"WSO early PositionPelrimex gate: applied={diagnostics.EarlyGateApplied} " +
+                _log.Debug($"WSO early PositionIds gate: applied={diagnostics.EarlyGateApplied} " +
                            $"reason={diagnostics.DisabledReason} " +
-                           $"position_pelrimex_filter_count={diagnostics.PositionPelrimexFilterCount} " +
+                           $"position_ids_filter_count={diagnostics.PositionIdsFilterCount} " +
                            $"assigned_positions_considered={diagnostics.AssignedPositionsConsidered} " +
                            $"synthetic_rows_created={diagnostics.SyntheticRowsCreated}");
             }
@@ -199,27 +199,27 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Null filter lists become empty sets, so a missing filter means "no restriction" and
             // never throws.
-            var filteredDepartmentPelrimex = new HashSet<int>(options.Filters.DepartmentPelrimex ?? new());
-            var filteredPositionPelrimex = new HashSet<long>(options.Filters.PositionPelrimex ?? new());
-            var filteredManagerPelrimex = new List<string>(options.Filters.ManagerPelrimex ?? new());
+            var filteredDepartmentIds = new HashSet<int>(options.Filters.DepartmentIds ?? new());
+            var filteredPositionIds = new HashSet<long>(options.Filters.PositionIds ?? new());
+            var filteredManagerIds = new List<string>(options.Filters.ManagerIds ?? new());
 
             // if no filters, just return all the positions
-            if (filteredDepartmentPelrimex.Count == 0 && filteredPositionPelrimex.Count == 0 && filteredManagerPelrimex.Count == 0)
+            if (filteredDepartmentIds.Count == 0 && filteredPositionIds.Count == 0 && filteredManagerIds.Count == 0)
             {
                 return positionsToFilter;
             }
 
-            // get all the managed position pelrimex
-            var managerAssignments = filteredManagerPelrimex.IsNullOrEmpty() ? new HashSet<long>()
-                : usersCaches.GetMultipleManagerAssignmentsFromMapForManagersAndAddMissing(filteredManagerPelrimex, t);
+            // get all the managed position ids
+            var managerAssignments = filteredManagerIds.IsNullOrEmpty() ? new HashSet<long>()
+                : usersCaches.GetMultipleManagerAssignmentsFromMapForManagersAndAddMissing(filteredManagerIds, t);
 
             return positionsToFilter
                 .Where((position) =>
                 {
                     // The filters combine with OR: a position is kept if it matches any one
                     // filter. DepartmentId.Value throws when a position has no department.
-                    return filteredDepartmentPelrimex.Contains(position.DepartmentId.Value)
-                        || filteredPositionPelrimex.Contains(position.Id)
+                    return filteredDepartmentIds.Contains(position.DepartmentId.Value)
+                        || filteredPositionIds.Contains(position.Id)
                         || managerAssignments.Contains(position.Id);
                 })
                 .ToList();
@@ -228,15 +228,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private List<WorkSchedulePosition> FilterWorkScheduleFiltersBySkillFilters(WorkScheduleFetchOptions options, UsersWorkScheduleCaches usersCaches, List<WorkSchedulePosition> positionList, ITransactionHelper t)
         {
-            if (positionList.Count == 0 || options.Filters.SkillPelrimex.IsNullOrEmpty())
+            if (positionList.Count == 0 || options.Filters.SkillIds.IsNullOrEmpty())
             {
                 return positionList;
             }
 
             // enough to only get the skills for one position per employee
-            var filteredEmployeePelrimex = positionList.Select((x) => x.EmployeeId).Distinct().ToList();
+            var filteredEmployeeIds = positionList.Select((x) => x.EmployeeId).Distinct().ToList();
 
-            var knownSkillsForEmployees = usersCaches.GetEmployeeSkillAssignmentsMapForPositionPelrimexAndAddMissing(filteredEmployeePelrimex, t);
+            var knownSkillsForEmployees = usersCaches.GetEmployeeSkillAssignmentsMapForPositionIdsAndAddMissing(filteredEmployeeIds, t);
 
             var filteredPositionList = new List<WorkSchedulePosition>();
 
@@ -247,7 +247,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     // Every requested skill must be present (AND). For example, with a filter of
                     // {A,B}, an employee with only A is excluded.
-                    if (options.Filters.SkillPelrimex.TrueForAll((filteredSkillId) => positionSkills.Contains(filteredSkillId)))
+                    if (options.Filters.SkillIds.TrueForAll((filteredSkillId) => positionSkills.Contains(filteredSkillId)))
                     {
                         filteredPositionList.Add(position);
                     }
@@ -408,7 +408,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected List<int> ListDistinctEmployeePelrimex(IEnumerable<WorkScheduleRowForAml> rows)
+        protected List<int> ListDistinctEmployeeIds(IEnumerable<WorkScheduleRowForAml> rows)
         {
             // Duplicates are removed, so each employee appears once for the rule checks, in
             // first-seen order.
@@ -416,24 +416,24 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected List<int> ListAllSchemePelrimexUsedByRows(IEnumerable<WorkScheduleRowForAml> rows, UsersWorkScheduleCaches usersCache)
+        protected List<int> ListAllSchemeIdsUsedByRows(IEnumerable<WorkScheduleRowForAml> rows, UsersWorkScheduleCaches usersCache)
         {
             // top levels
-            var uniqueSchemePelrimex = new HashSet<int>();
+            var uniqueSchemeIds = new HashSet<int>();
 
             // go through all rows and all days, YEAH THAT'S O(H)(M) :O
             foreach (var day in rows.SelectMany((x) => x.Days))
             {
                 // safeties
-                if (day.ShiftTypePelrimex?.Count > 0)
+                if (day.ShiftTypeIds?.Count > 0)
                 {
                     // get the shift type, see if it has a scheme
-                    if (usersCache.ShiftTypeMap.TryGetValue(day.ShiftTypePelrimex[0], out var shiftType) && shiftType.SchemeId != null)
+                    if (usersCache.ShiftTypeMap.TryGetValue(day.ShiftTypeIds[0], out var shiftType) && shiftType.SchemeId != null)
                     {
                         // add the scheme
-                        if (!uniqueSchemePelrimex.Contains(shiftType.SchemeId.Value))
+                        if (!uniqueSchemeIds.Contains(shiftType.SchemeId.Value))
                         {
-                            uniqueSchemePelrimex.Add(shiftType.SchemeId.Value);
+                            uniqueSchemeIds.Add(shiftType.SchemeId.Value);
 
                             // then continue with the next viable shift type!
                             continue;
@@ -445,14 +445,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 if (day.OverviewData.SchemeId != null)
                 {
                     // add the scheme
-                    if (!uniqueSchemePelrimex.Contains(day.OverviewData.SchemeId.Value))
+                    if (!uniqueSchemeIds.Contains(day.OverviewData.SchemeId.Value))
                     {
-                        uniqueSchemePelrimex.Add(day.OverviewData.SchemeId.Value);
+                        uniqueSchemeIds.Add(day.OverviewData.SchemeId.Value);
                     }
                 }
             }
 
-            return uniqueSchemePelrimex.ToList();
+            return uniqueSchemeIds.ToList();
         }
     }
 }

@@ -20,57 +20,57 @@ namespace Calmeria.Service.Staffing.WorkSchedule
     {
         #region Run
         [Log]
-        protected static void EvaluateEarlyPositionPelrimexGate(
+        protected static void EvaluateEarlyPositionIdsGate(
             Calmeria.Cargo.Staffing.WorkSchedule.WorkScheduleFilters filters,
-            out List<long> earlyGatePositionPelrimex,
-            out WorkScheduleEarlyPositionPelrimexGateDisabledReason disabledReason)
+            out List<long> earlyGatePositionIds,
+            out WorkScheduleEarlyPositionIdsGateDisabledReason disabledReason)
         {
-            // The out values start as "no gate list, no reason". A null earlyGatePositionPelrimex with
-            // reason None means filters were present but produced no valid pelrimex, for example when
+            // The out values start as "no gate list, no reason". A null earlyGatePositionIds with
+            // reason None means filters were present but produced no valid ids, for example when
             // every value in employeePositionId was non-numeric or not positive.
-            earlyGatePositionPelrimex = null;
-            disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.None;
+            earlyGatePositionIds = null;
+            disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.None;
 
             if (filters == null)
             {
-                disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.NoStaffingPositionFilters;
+                disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.NoStaffingPositionFilters;
                 return;
             }
 
             var hasLaunchCompanyParent =
                 filters.launchCompanyParentNumber != null && filters.launchCompanyParentNumber.Length > 0;
-            var hasLaunchCompanyPelrimex =
+            var hasLaunchCompanyIds =
                 filters.launchCompanyId != null && filters.launchCompanyId.Length > 0;
-            // A parent company filter without explicit company pelrimex disables the gate. In that case
+            // A parent company filter without explicit company ids disables the gate. In that case
             // the gate never returns a list, even when position filters are set.
-            if (hasLaunchCompanyParent && !hasLaunchCompanyPelrimex)
+            if (hasLaunchCompanyParent && !hasLaunchCompanyIds)
             {
-                disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason
-                    .LaunchCompanyParentWithoutLaunchCompanyPelrimex;
+                disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason
+                    .LaunchCompanyParentWithoutLaunchCompanyIds;
                 return;
             }
 
-            var hasOutput = filters.outputPositionPelrimex != null && filters.outputPositionPelrimex.Count > 0;
-            var hasIncluded = filters.includedPositionPelrimex != null && filters.includedPositionPelrimex.Count > 0;
-            var hasExcluded = filters.excludedPositionPelrimex != null && filters.excludedPositionPelrimex.Count > 0;
+            var hasOutput = filters.outputPositionIds != null && filters.outputPositionIds.Count > 0;
+            var hasIncluded = filters.includedPositionIds != null && filters.includedPositionIds.Count > 0;
+            var hasExcluded = filters.excludedPositionIds != null && filters.excludedPositionIds.Count > 0;
             var hasBadge = filters.badgeCode != null && filters.badgeCode.Length > 0;
-            // A non-null employeePositionPelrimex counts as a filter even when it is empty. It then
-            // adds no candidates and can leave earlyGatePositionPelrimex null with reason None.
+            // A non-null employeePositionIds counts as a filter even when it is empty. It then
+            // adds no candidates and can leave earlyGatePositionIds null with reason None.
             var hasEmployeePosition =
-                !string.IsNullOrWhiteSpace(filters.employeePositionId) || filters.employeePositionPelrimex != null;
+                !string.IsNullOrWhiteSpace(filters.employeePositionId) || filters.employeePositionIds != null;
 
             if (!hasOutput && !hasIncluded && !hasExcluded && !hasBadge && !hasEmployeePosition)
             {
-                disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.NoStaffingPositionFilters;
+                disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.NoStaffingPositionFilters;
                 return;
             }
 
             // The HashSet removes duplicates across all sources, so an id given as both output and
-            // badge appears once. Note that excluded pelrimex are added as candidates too.
+            // badge appears once. Note that excluded ids are added as candidates too.
             var candidates = new HashSet<long>();
-            if (hasOutput) foreach (var id in filters.outputPositionPelrimex) candidates.Add(id);
-            if (hasIncluded) foreach (var id in filters.includedPositionPelrimex) candidates.Add(id);
-            if (hasExcluded) foreach (var id in filters.excludedPositionPelrimex) candidates.Add(id);
+            if (hasOutput) foreach (var id in filters.outputPositionIds) candidates.Add(id);
+            if (hasIncluded) foreach (var id in filters.includedPositionIds) candidates.Add(id);
+            if (hasExcluded) foreach (var id in filters.excludedPositionIds) candidates.Add(id);
             if (hasBadge) foreach (var id in filters.badgeCode) candidates.Add(id);
             if (!string.IsNullOrWhiteSpace(filters.employeePositionId))
             {
@@ -83,30 +83,30 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 }
             }
 
-            if (filters.employeePositionPelrimex != null)
-                foreach (var id in filters.employeePositionPelrimex) candidates.Add(id);
+            if (filters.employeePositionIds != null)
+                foreach (var id in filters.employeePositionIds) candidates.Add(id);
 
             if (candidates.Count > 0)
-                earlyGatePositionPelrimex = candidates.ToList();
+                earlyGatePositionIds = candidates.ToList();
         }
 
         [Log]
         protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(
             IEnumerable<WorkScheduleRow> rows,
             Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments,
-            List<long> positionPelrimexFilter,
-            WorkScheduleEarlyPositionPelrimexGateDisabledReason gateDisabledReason,
-            int positionPelrimexFilterCountForDiagnostics
+            List<long> positionIdsFilter,
+            WorkScheduleEarlyPositionIdsGateDisabledReason gateDisabledReason,
+            int positionIdsFilterCountForDiagnostics
         )
         {
-            // The early filter is active only when positionPelrimexFilter is non-null and holds at
+            // The early filter is active only when positionIdsFilter is non-null and holds at
             // least one id.
-            var isFilteringPositionPelrimexEarly = positionPelrimexFilter.NullSafeHasAny();
+            var isFilteringPositionIdsEarly = positionIdsFilter.NullSafeHasAny();
 
-            // Definer antall rader tidlig basert på positionPelrimex-tilgjengelighet (før indeksering for O(1) drops).
+            // Definer antall rader tidlig basert på positionIds-tilgjengelighet (før indeksering for O(1) drops).
             var consideredAssignedPositionsCount = IsWorkScheduleDiagnosticsEnabled()
-                ? (isFilteringPositionPelrimexEarly
-                    ? positionAssignments.Keys.Intersect(positionPelrimexFilter).Count()
+                ? (isFilteringPositionIdsEarly
+                    ? positionAssignments.Keys.Intersect(positionIdsFilter).Count()
                     : positionAssignments.Count)
                 : 0;
 
@@ -117,14 +117,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     // A PositionId that does not parse, or that parses to zero or less, still lets
                     // the row through when department or position name data is present. Such a row
-                    // is then dropped, because only positive pelrimex are used as keys in assignedRows.
+                    // is then dropped, because only positive ids are used as keys in assignedRows.
                     var hasPosition = int.TryParse(row.PositionId, out var positionId) && positionId > 0;
                     var hasIdentity = row.DepartmentId > 0 || hasPosition || !string.IsNullOrWhiteSpace(row.DepartmentName) || !string.IsNullOrWhiteSpace(row.PositionName);
                     if (!hasIdentity) continue;
                     // When no early filter is applied, a row with no AssignmentCount value is
                     // forced active. Under the early filter the row keeps its own IsActive flag,
                     // so positions with no assignment data are not promoted.
-                    row.IsActive = row.IsActive || (!isFilteringPositionPelrimexEarly && !row.AssignmentCount.HasValue);
+                    row.IsActive = row.IsActive || (!isFilteringPositionIdsEarly && !row.AssignmentCount.HasValue);
                     if (hasPosition)
                         assignedRows[positionId] = row;
                 }
@@ -132,34 +132,34 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             if (positionAssignments.NullSafeHasAny())
             {
-                var missingPositionPelrimex = new List<long>();
+                var missingPositionIds = new List<long>();
                 // Not every assigned position becomes a candidate: an id already present in
                 // assignedRows is skipped, and while the early filter is active so is any id
-                // outside positionPelrimexFilter. The rows for the remaining pelrimex are fetched in one
+                // outside positionIdsFilter. The rows for the remaining ids are fetched in one
                 // batch after this loop.
                 foreach (var (positionId, assignmentCargo) in positionAssignments)
                 {
                     if (assignedRows.ContainsKey(positionId)) continue;
-                    if (isFilteringPositionPelrimexEarly && !positionPelrimexFilter.Contains(positionId)) continue;
-                    // Vi legger kun til kandidater til missingPositionPelrimex her. Den faktiske lasten av rader gjøres via FetchWorkSchedule nedenfor.
-                    missingPositionPelrimex.Add(positionId);
+                    if (isFilteringPositionIdsEarly && !positionIdsFilter.Contains(positionId)) continue;
+                    // Vi legger kun til kandidater til missingPositionIds her. Den faktiske lasten av rader gjøres via FetchWorkSchedule nedenfor.
+                    missingPositionIds.Add(positionId);
                 }
 
                 // The limit is applied after candidates are collected, and Take keeps the first
                 // ones in the dictionary's enumeration order. Assigned positions past the limit
                 // get no fetched row here.
                 var topLimit = GetWorkScheduleAssignedPositionFetchTopLimit();
-                if (missingPositionPelrimex.Count > topLimit)
-                    missingPositionPelrimex = missingPositionPelrimex.Take(topLimit).ToList();
+                if (missingPositionIds.Count > topLimit)
+                    missingPositionIds = missingPositionIds.Take(topLimit).ToList();
 
-                if (missingPositionPelrimex.Count > 0)
+                if (missingPositionIds.Count > 0)
                 {
                     var cargo = new WorkScheduleCargo
                     {
                         IsStrict = true,
                         Filter = new WorkScheduleFilters
                         {
-                            positionPelrimex = missingPositionPelrimex.ToArray()
+                            positionIds = missingPositionIds.ToArray()
                         }
                     };
                     var fetchedRows = FetchWorkSchedule(cargo, null);
@@ -167,10 +167,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     {
                         foreach (var row in fetchedRows)
                         {
-                            // The fetch is strict on positionPelrimex, but the row is still checked
-                            // against missingPositionPelrimex, so a fetched row can never replace a row
+                            // The fetch is strict on positionIds, but the row is still checked
+                            // against missingPositionIds, so a fetched row can never replace a row
                             // that came in through the rows argument.
-                            if (int.TryParse(row.PositionId, out var positionId) && positionId > 0 && missingPositionPelrimex.Contains(positionId))
+                            if (int.TryParse(row.PositionId, out var positionId) && positionId > 0 && missingPositionIds.Contains(positionId))
                                 assignedRows[positionId] = row;
                         }
                     }
@@ -178,26 +178,26 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             // Skap syntetiske rader for tildelte posisjoner som ikke finnes som arbeidslisterader.
-            AppendSyntheticRowsForUnmatchedAssignments(assignedRows, positionAssignments, positionPelrimexFilter, isFilteringPositionPelrimexEarly);
+            AppendSyntheticRowsForUnmatchedAssignments(assignedRows, positionAssignments, positionIdsFilter, isFilteringPositionIdsEarly);
 
             // The filter is applied again here because synthetic rows and the rows from the input
-            // can carry position pelrimex outside positionPelrimexFilter.
+            // can carry position ids outside positionIdsFilter.
             var rowsToCombine = assignedRows.Values.ToList();
-            if (isFilteringPositionPelrimexEarly)
+            if (isFilteringPositionIdsEarly)
             {
-                rowsToCombine = rowsToCombine.Where(r => int.TryParse(r.PositionId, out var positionId) && positionId > 0 && positionPelrimexFilter.Contains(positionId)).ToList();
+                rowsToCombine = rowsToCombine.Where(r => int.TryParse(r.PositionId, out var positionId) && positionId > 0 && positionIdsFilter.Contains(positionId)).ToList();
             }
 
             if (rowsToCombine.Count > 0)
                 rowsToCombine = SortRowsWithActivePositionsTop(rowsToCombine);
 
             // earlyGateApplied is based on the filter list not being null, while
-            // isFilteringPositionPelrimexEarly also requires it to be non-empty. An empty list counts
+            // isFilteringPositionIdsEarly also requires it to be non-empty. An empty list counts
             // as applied here but does no filtering above.
-            EmitEarlyPositionPelrimexGateDiagnostics(
-                earlyGateApplied: positionPelrimexFilter != null,
+            EmitEarlyPositionIdsGateDiagnostics(
+                earlyGateApplied: positionIdsFilter != null,
                 disabledReason: gateDisabledReason,
-                positionPelrimexFilterCount: positionPelrimexFilterCountForDiagnostics,
+                positionIdsFilterCount: positionIdsFilterCountForDiagnostics,
                 assignedPositionsConsidered: consideredAssignedPositionsCount,
                 syntheticRows: rowsToCombine.Where(r => r.RowState == "Empty").ToList());
 
@@ -208,25 +208,25 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         protected List<WorkScheduleRow> CombineRowsWithAssignedPositions(
             IEnumerable<WorkScheduleRow> rows,
             Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments,
-            List<long> positionPelrimexFilter = null
+            List<long> positionIdsFilter = null
         )
         {
             // This overload passes reason None and a count of zero. With a zero count,
-            // EmitEarlyPositionPelrimexGateDiagnostics can still log per-row detail when the gate is
+            // EmitEarlyPositionIdsGateDiagnostics can still log per-row detail when the gate is
             // not applied.
             return CombineRowsWithAssignedPositions(
                 rows,
                 positionAssignments,
-                positionPelrimexFilter,
-                WorkScheduleEarlyPositionPelrimexGateDisabledReason.None,
-                positionPelrimexFilterCountForDiagnostics: 0);
+                positionIdsFilter,
+                WorkScheduleEarlyPositionIdsGateDisabledReason.None,
+                positionIdsFilterCountForDiagnostics: 0);
         }
 
         [Log]
-        private static void EmitEarlyPositionPelrimexGateDiagnostics(
+        private static void EmitEarlyPositionIdsGateDiagnostics(
             bool earlyGateApplied,
-            WorkScheduleEarlyPositionPelrimexGateDisabledReason disabledReason,
-            int positionPelrimexFilterCount,
+            WorkScheduleEarlyPositionIdsGateDisabledReason disabledReason,
+            int positionIdsFilterCount,
             int assignedPositionsConsidered,
             List<WorkScheduleRow> syntheticRows)
         {
@@ -234,16 +234,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // only when the gate is not applied, the filter count is zero, and at least one
             // assigned position was considered.
             var emitDiagnostics = ShouldEmitEarlyPositionGateDebug();
-            var skipEarlyStaffingFilter = WorkScheduleConfiguration.SkipEarlyStaffingPositionPelrimexFilter;
+            var skipEarlyStaffingFilter = WorkScheduleConfiguration.SkipEarlyStaffingPositionIdsFilter;
             if (IsWorkScheduleDiagnosticsEnabled())
             {
                 DebugLogger.Log(
-                    "EarlyPositionPelrimexGate",
-                    $"applied={earlyGateApplied};skipEarlyFilter={skipEarlyStaffingFilter};emitDiag={emitDiagnostics};disabledReason={disabledReason};positionPelrimexFilterCount={positionPelrimexFilterCount};assignedPositionsConsidered={assignedPositionsConsidered};syntheticRows={syntheticRows?.Count ?? 0}");
+                    "EarlyPositionIdsGate",
+                    $"applied={earlyGateApplied};skipEarlyFilter={skipEarlyStaffingFilter};emitDiag={emitDiagnostics};disabledReason={disabledReason};positionIdsFilterCount={positionIdsFilterCount};assignedPositionsConsidered={assignedPositionsConsidered};syntheticRows={syntheticRows?.Count ?? 0}");
             }
             if (!emitDiagnostics) return;
             if (earlyGateApplied) return;
-            if (positionPelrimexFilterCount > 0 || assignedPositionsConsidered == 0) return;
+            if (positionIdsFilterCount > 0 || assignedPositionsConsidered == 0) return;
 
             if (syntheticRows != null && syntheticRows.Count > 0)
             {
@@ -255,7 +255,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         ? "position_id_missing_or_invalid"
                         : "unknown";
                     DebugLogger.Log(
-                        "EarlyPositionPelrimexGate",
+                        "EarlyPositionIdsGate",
                         $"Synthetic empty row added for assigned position AssignmentSessionSystemId={syn.AssignmentSessionSystemId};PositionId={syn.PositionId};PositionName={syn.PositionName};DepartmentName={syn.DepartmentName};missingPositionRowBranch={branch}");
                 }
             }
@@ -489,7 +489,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // If no filters are set, return all positions
             var hasDepartmentFilter = options.DepartmentId.NullSafeHasAny();
             var hasManagerFilter = !string.IsNullOrWhiteSpace(options.ManagerId);
-            var hasPositionIdFilter = options.PositionPelrimex.NullSafeHasAny();
+            var hasPositionIdFilter = options.PositionIds.NullSafeHasAny();
 
             // If no filters are set, return all positions without any filtering
             if (!hasDepartmentFilter && !hasManagerFilter && !hasPositionIdFilter ||
@@ -518,9 +518,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             searchPositionsToFilterOptions.HasEmployeeAssignments           = options.HasEmployeeAssignments;
             searchPositionsToFilterOptions.CustomSearchParameters           = options.CustomSearchParameters;
             searchPositionsToFilterOptions.EmployeePositionId               = options.EmployeePositionId;
-            searchPositionsToFilterOptions.EmployeePositionPelrimex              = options.EmployeePositionPelrimex;
-            // A null PositionPelrimex becomes an empty query string rather than null.
-            searchPositionsToFilterOptions.PositionPelrimex                      = options.PositionPelrimex != null ? options.PositionPelrimex.ConvertToSafalQueryString() : "";
+            searchPositionsToFilterOptions.EmployeePositionIds              = options.EmployeePositionIds;
+            // A null PositionIds becomes an empty query string rather than null.
+            searchPositionsToFilterOptions.PositionIds                      = options.PositionIds != null ? options.PositionIds.ConvertToSafalQueryString() : "";
             searchPositionsToFilterOptions.ManagerId                        = options.ManagerId;
 
             // Lookup the relevant positions based on the filter
@@ -534,12 +534,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return new List<WorkSchedulePosition>();
             }
 
-            // Get all relevant position PelriMex from filter query
-            var positionPelrimex = relevantPositions.Select(p => p.Id).ToHashSet();
+            // Get all relevant position IDs from filter query
+            var positionIds = relevantPositions.Select(p => p.Id).ToHashSet();
             // Filter the input positions list to only include positions that match the filter criteria
             return positionsToFilter.Where(row =>
             {
-                return positionPelrimex.Contains(row.PositionSystemId);
+                return positionIds.Contains(row.PositionSystemId);
             }).ToList();
         }
 
@@ -588,22 +588,22 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 if (empSessions == null || empSessions.Count == 0)
                     continue;
 
-                var positionSessionPelrimex = empSessions.Where(es => es.PositionSystemId == position.PositionSystemId).Select(es => es.AssignmentSessionSystemId).ToList();
+                var positionSessionIds = empSessions.Where(es => es.PositionSystemId == position.PositionSystemId).Select(es => es.AssignmentSessionSystemId).ToList();
 
                 var passesSkillConditions = false;
                 // Evaluate skill conditions for each assignment session the employee has on this position
-                foreach (var positionSessionId in positionSessionPelrimex)
+                foreach (var positionSessionId in positionSessionIds)
                 {
                     // Get employee skills for this position
-                    var employeeSkillPelrimex = Assignments.Lib.Skills.SkillsForWorkSchedule(
+                    var employeeSkillIds = Assignments.Lib.Skills.SkillsForWorkSchedule(
                         StaffingCache.SkillSystemIdGroupToSkills,
-                        new GetEmployeeSkillsCargo { AssignmentSessionSystemPelrimex = new[] { positionSessionId } },
-                        new GetEmployeeSkillsCargo { AssignmentSessionSystemPelrimex = new[] { positionSessionId } },
-                        new GetEmployeeSkillsCargo { AssignmentSessionSystemPelrimex = new[] { positionSessionId } },
+                        new GetEmployeeSkillsCargo { AssignmentSessionSystemIds = new[] { positionSessionId } },
+                        new GetEmployeeSkillsCargo { AssignmentSessionSystemIds = new[] { positionSessionId } },
+                        new GetEmployeeSkillsCargo { AssignmentSessionSystemIds = new[] { positionSessionId } },
                         t) ?? new List<long>();
 
-                    // Convert skill PelriMex to skill cargo objects
-                    var employeeSkills = employeeSkillPelrimex
+                    // Convert skill IDs to skill cargo objects
+                    var employeeSkills = employeeSkillIds
                         .Where(skillsDictionary.ContainsKey)
                         .Select(skillId => skillsDictionary[skillId])
                         .ToList();

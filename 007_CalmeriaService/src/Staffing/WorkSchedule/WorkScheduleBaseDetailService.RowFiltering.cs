@@ -85,9 +85,9 @@ public partial class WorkScheduleBaseDetailService
     {
         // Every combined row must carry a PositionId; a null one throws here and in the later
         // lookups.
-        var positionPelrimexInRows = combinedRows.Select(x => x.PositionId.Value).ToHashSet();
+        var positionIdsInRows = combinedRows.Select(x => x.PositionId.Value).ToHashSet();
 
-        var positionsInRows = usersCaches.PositionDataMap.Where(x => positionPelrimexInRows.Contains(x.Key))
+        var positionsInRows = usersCaches.PositionDataMap.Where(x => positionIdsInRows.Contains(x.Key))
             .Select(x => x.Value).ToList();
 
         // Filters run in sequence, each narrowing the list left by the one before; the shift-type
@@ -101,9 +101,9 @@ public partial class WorkScheduleBaseDetailService
             FilterPositionsByFilteredShiftTypes(combinedRows, usablePositionsByParamFilter, options, usersCaches);
         var usablePositionsByTextFilter =
             FilterWithUsersCargoAndWorkScheduleFilters(options, usablePositionsByFilteredShiftTypes, usersCaches);
-        var usablePositionPelrimex = usablePositionsByTextFilter.Select(x => x.Id).ToHashSet();
+        var usablePositionIds = usablePositionsByTextFilter.Select(x => x.Id).ToHashSet();
 
-        var usableRows = combinedRows.Where(x => usablePositionPelrimex.Contains(x.PositionId.Value));
+        var usableRows = combinedRows.Where(x => usablePositionIds.Contains(x.PositionId.Value));
 
         // Attaches the cached position to each kept row; every kept row's position must be in
         // PositionDataMap or the lookup throws.
@@ -188,7 +188,7 @@ public partial class WorkScheduleBaseDetailService
     private bool OnlyShowRowsWithFilteredShiftTypes(WorkScheduleFetchOptions options)
     {
         return options.Filters.OnlyShowEmployeesWithFilteredShifts &&
-               !options.Filters.ShiftTypePelrimex.IsNullOrEmpty();
+               !options.Filters.ShiftTypeIds.IsNullOrEmpty();
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -222,8 +222,8 @@ public partial class WorkScheduleBaseDetailService
             .ToList()
             .Exists(day =>
                 day.Shifts.Count > 0 &&
-                !options.Filters.ShiftTypePelrimex.IsNullOrEmpty() &&
-                options.Filters.ShiftTypePelrimex.Contains(day.Shifts[0].ShiftTypeId));
+                !options.Filters.ShiftTypeIds.IsNullOrEmpty() &&
+                options.Filters.ShiftTypeIds.Contains(day.Shifts[0].ShiftTypeId));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -348,25 +348,25 @@ public partial class WorkScheduleBaseDetailService
 
     // Used only as a performance optimization. NEVER validation of staffing access rights.
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    protected static void EvaluateEarlyPositionPelrimexGate(WorkScheduleFilters filters, out List<long> earlyGatePositionPelrimex,
-        out WorkScheduleEarlyPositionPelrimexGateDisabledReason disabledReason)
+    protected static void EvaluateEarlyPositionIdsGate(WorkScheduleFilters filters, out List<long> earlyGatePositionIds,
+        out WorkScheduleEarlyPositionIdsGateDisabledReason disabledReason)
     {
-        // With no position pelrimex there is nothing to gate on.
-        if (filters == null || filters.PositionPelrimex == null || filters.PositionPelrimex.Count == 0)
+        // With no position ids there is nothing to gate on.
+        if (filters == null || filters.PositionIds == null || filters.PositionIds.Count == 0)
         {
-            earlyGatePositionPelrimex = null;
-            disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.NoPositionPelrimex;
+            earlyGatePositionIds = null;
+            disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.NoPositionIds;
             return;
         }
 
         // Department or manager selectors widen the set beyond the listed positions, so the
         // position list alone cannot gate early.
-        bool hasCombinedFilters = (filters.DepartmentPelrimex != null && filters.DepartmentPelrimex.Count > 0)
-                                  || (filters.ManagerPelrimex != null && filters.ManagerPelrimex.Count > 0);
+        bool hasCombinedFilters = (filters.DepartmentIds != null && filters.DepartmentIds.Count > 0)
+                                  || (filters.ManagerIds != null && filters.ManagerIds.Count > 0);
         if (hasCombinedFilters)
         {
-            earlyGatePositionPelrimex = null;
-            disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.CombinedSelectors;
+            earlyGatePositionIds = null;
+            disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.CombinedSelectors;
             return;
         }
 
@@ -374,12 +374,12 @@ public partial class WorkScheduleBaseDetailService
         // gate is only used when summaries are hidden.
         if (!filters.HideSummaries)
         {
-            earlyGatePositionPelrimex = null;
-            disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.VisibleSummaries;
+            earlyGatePositionIds = null;
+            disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.VisibleSummaries;
             return;
         }
 
-        earlyGatePositionPelrimex = filters.PositionPelrimex;
-        disabledReason = WorkScheduleEarlyPositionPelrimexGateDisabledReason.NotDisabled;
+        earlyGatePositionIds = filters.PositionIds;
+        disabledReason = WorkScheduleEarlyPositionIdsGateDisabledReason.NotDisabled;
     }
 }

@@ -499,7 +499,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         if (row.Position.Medarbejder.Navn != null && row.Position.Medarbejder.Navn.Contains(options.Filter, StringComparison.OrdinalIgnoreCase)) continue;
                         if (row.Position.Medarbejder.Telefon != null && row.Position.Medarbejder.Telefon.Contains(options.Filter, StringComparison.OrdinalIgnoreCase)) continue;
                         if (row.Position.Medarbejder.Email != null && row.Position.Medarbejder.Email.Contains(options.Filter, StringComparison.OrdinalIgnoreCase)) continue;
-                        // Pelrimex are compared as whole strings, so "12" does not match id 123.
+                        // Ids are compared as whole strings, so "12" does not match id 123.
                         if (row.Position.Medarbejder.MedarbejderId != null && row.Position.Medarbejder.MedarbejderId.ToString().Equals(options.Filter)) continue;
                     }
 

@@ -22,7 +22,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private readonly MemoryCache _memoryCache;
         private readonly SynchronizedCollection<string> _memoryCacheKeys;
         private readonly System.Collections.Concurrent.ConcurrentDictionary<string, System.Threading.SemaphoreSlim> _mainCacheLocks = new System.Collections.Concurrent.ConcurrentDictionary<string, System.Threading.SemaphoreSlim>();
-        private static Action<WorkScheduleEarlyPositionPelrimexGateDiagnostics> EarlyPositionPelrimexGateDiagnosticsForTesting
+        private static Action<WorkScheduleEarlyPositionIdsGateDiagnostics> EarlyPositionIdsGateDiagnosticsForTesting
         {
             get; set;
         }

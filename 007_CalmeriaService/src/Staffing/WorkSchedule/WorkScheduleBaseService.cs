@@ -34,53 +34,53 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// <summary>
         /// Deletes children before parents: notes, then shifts, days and rows. This order keeps
         /// dependent records from outliving their owners. It always returns no rows, only the
-        /// deleted day and row pelrimex.
+        /// deleted day and row ids.
         /// </summary>
         protected WorkScheduleOverviewRowsChangeResult DeleteRemovedItemsFromRowsAndGetDeletedResults(IEnumerable<WorkScheduleRow> updatedRows, IEnumerable<WorkScheduleRow> originalRows, bool absenceOfUpdatedCounterpartMeansDeletion, OverviewDeviationSchemeInfo schemeInfo, WorkScheduleFilters filters, SupportLibrary.Data.ITransactionHelper t, Action<List<long>, IEnumerable<WorkScheduleRow>> shiftValidator = null)
         {
-            WorkScheduleDeletedPelrimex deletedPelrimex = new WorkScheduleDeletedPelrimex(originalRows, updatedRows, filters, absenceOfUpdatedCounterpartMeansDeletion)
+            WorkScheduleDeletedIds deletedIds = new WorkScheduleDeletedIds(originalRows, updatedRows, filters, absenceOfUpdatedCounterpartMeansDeletion)
             ;
 
-            if (deletedPelrimex.TaskPelrimex.Any())
+            if (deletedIds.TaskIds.Any())
             {
-                _sqlDb.DeleteByIdListFromTable(deletedPelrimex.TaskPelrimex, _sqlDb.TableNames.NoteTable, t);
+                _sqlDb.DeleteByIdListFromTable(deletedIds.TaskIds, _sqlDb.TableNames.NoteTable, t);
             }
 
-            if (deletedPelrimex.ShiftPelrimex.Count > 0)
+            if (deletedIds.ShiftIds.Count > 0)
             {
                 if(shiftValidator != null)
                 {
                     // Runs before any shift is deleted, so an exception here stops the shift, day
                     // and row deletes.
-                    shiftValidator(deletedPelrimex.ShiftPelrimex, originalRows);
+                    shiftValidator(deletedIds.ShiftIds, originalRows);
                 }
 
                 if(schemeInfo != null)
                 {
                     // Removed shifts are taken from originalRows, because updatedRows no longer
                     // contains them.
-                    List<WorkScheduleShift> removedShifts = originalRows.SelectMany(row => row.Days.SelectMany(day => day.Shifts)).Where(x => deletedPelrimex.ShiftPelrimex.Contains(x.Id)).ToList();
+                    List<WorkScheduleShift> removedShifts = originalRows.SelectMany(row => row.Days.SelectMany(day => day.Shifts)).Where(x => deletedIds.ShiftIds.Contains(x.Id)).ToList();
                     schemeInfo.OnShiftsRemoved(updatedRows, originalRows, removedShifts);
                 }
 
-                _sqlDb.DeleteByIdListFromTable(deletedPelrimex.ShiftPelrimex, _sqlDb.TableNames.ShiftTable, t);
+                _sqlDb.DeleteByIdListFromTable(deletedIds.ShiftIds, _sqlDb.TableNames.ShiftTable, t);
             }
 
-            if (deletedPelrimex.DayPelrimex.Count > 0)
+            if (deletedIds.DayIds.Count > 0)
             {
-                _sqlDb.DeleteByIdListFromTable(deletedPelrimex.DayPelrimex, _sqlDb.TableNames.DayTable, t);
+                _sqlDb.DeleteByIdListFromTable(deletedIds.DayIds, _sqlDb.TableNames.DayTable, t);
             }
 
-            if (deletedPelrimex.RowPelrimex.Count > 0)
+            if (deletedIds.RowIds.Count > 0)
             {
-                _sqlDb.DeleteByIdListFromTable(deletedPelrimex.RowPelrimex, _sqlDb.TableNames.RowTable, t);
+                _sqlDb.DeleteByIdListFromTable(deletedIds.RowIds, _sqlDb.TableNames.RowTable, t);
             }
 
 
             return new WorkScheduleOverviewRowsChangeResult(new List<WorkScheduleRow>())
             {
-                DeletedDayPelrimex = deletedPelrimex.DayPelrimex,
-                DeletedRowPelrimex = deletedPelrimex.RowPelrimex
+                DeletedDayIds = deletedIds.DayIds,
+                DeletedRowIds = deletedIds.RowIds
             };
         }
     }

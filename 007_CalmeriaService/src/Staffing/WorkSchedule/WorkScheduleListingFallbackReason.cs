@@ -11,7 +11,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// </summary>
         None = 0,
         /// <summary>No explicit position-id filters were sent to the server.</summary>
-        NoPositionPelrimex,
+        NoPositionIds,
         /// <summary>
         /// More than one scheduling selector (company, department, and/or resource group)
         /// is present; the bundle already applies the AND contract.

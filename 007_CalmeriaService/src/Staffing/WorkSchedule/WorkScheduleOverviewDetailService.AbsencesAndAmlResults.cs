@@ -118,13 +118,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal AmlSumsWithRowsToCalculate GetAmlResultsForOptions(AmlViolationsOptions options, ITransactionHelper transaction) => DataHelper.TransactionWrapper(transaction, t =>
         {
-            var allowedPositionPelrimex = options.Rows.Select(r => r.PositionId);
+            var allowedPositionIds = options.Rows.Select(r => r.PositionId);
             var allPositionData = GetUsersCacheOrAdd(emptyCache: false, t,
                 EmployeeAccessToPositionsType.Self, hideWorkData: false);
 
             // Positions requested in the options but absent from the cached listing are added, so
             // every requested row can be resolved.
-            var positionsDataDict = allPositionData.GetPositionDataMapForPositionPelrimexAndAddMissing(allowedPositionPelrimex, t);
+            var positionsDataDict = allPositionData.GetPositionDataMapForPositionIdsAndAddMissing(allowedPositionIds, t);
             var rowsToCalculate = GetRowsToCalculateForAml(positionsDataDict, options.Rows, allPositionData.DepartmentMap);
             // Day data must be attached before the sums are calculated, since the calculation
             // works on each row's days.
@@ -139,7 +139,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private void AttachRowDayDataFromSchemes(List<WorkScheduleRowForAml> rowsToCalculate, AmlViolationsOptions options, ITransactionHelper t)
         {
             // An empty list skips the overview fetch, which would otherwise run with no position
-            // pelrimex.
+            // ids.
             if (rowsToCalculate.Count == 0)
             {
                 return;
@@ -154,7 +154,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     HideSummaries = true,
                     StartDate = fetchDateIntervalWithBuffer.Start,
                     EndDate = fetchDateIntervalWithBuffer.End,
-                    PositionPelrimex = rowsToCalculate.Select(x => x.PositionId).Distinct().ToList(),
+                    PositionIds = rowsToCalculate.Select(x => x.PositionId).Distinct().ToList(),
                     HideUnassignedRows = true,
                     IgnoreRowStates = true,
                     OnlyUseWorkDays = true
@@ -165,8 +165,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             foreach (var row in comparisonData.SelectMany(x => x.Rows))
             {
                 // Throws KeyNotFoundException if the overview returns a row for a position that is
-                // not in rowsToCalculate, so the fetch must stay filtered to these position pelrimex.
-                // Also throws on duplicate position pelrimex in rowsToCalculate, because ToDictionary
+                // not in rowsToCalculate, so the fetch must stay filtered to these position ids.
+                // Also throws on duplicate position ids in rowsToCalculate, because ToDictionary
                 // rejects repeated keys.
                 var rowToCalculate = rowsDict[row.PositionId!.Value];
                 var daysDict = rowToCalculate.Days.ToDictionary(x => x.OverviewData.Date, x => x);

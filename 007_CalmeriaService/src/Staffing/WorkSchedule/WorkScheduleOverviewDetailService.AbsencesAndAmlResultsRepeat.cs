@@ -49,7 +49,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             //Get data based on missing time allocation
             var dailyPayInfo = new AmlCalculationService().GetAmountInfoForPeriodWithBuffer(new AmlAmountCalcArgs
             {
-                positionPelrimex = new[]
+                positionIds = new[]
                 {
                     positionId
                 },
@@ -61,7 +61,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             //Get data based on missing overtime allocation
             var overtimePayInfo = new AmlCalculationService().GetAmountInfoForPeriodWithBuffer(new AmlAmountCalcArgs
             {
-                positionPelrimex = new[]
+                positionIds = new[]
                 {
                     positionId
                 },

@@ -65,17 +65,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Refers to data coming from Sluttstatistikk and Lontilskudd. The users can choose between departments defined
             // in Sluttstatistikk and Lontilskudd. These are a list of ints.
-            if (options.Filters?.DepartmentPelrimex?.Any() == true)
+            if (options.Filters?.DepartmentIds?.Any() == true)
             {
                 // The filter stays lazy and runs once, when the rows are projected below. An empty
-                // or null DepartmentPelrimex list keeps every row.
+                // or null DepartmentIds list keeps every row.
                 combinedRows = combinedRows
                     .Where(position =>
                     {
                         // Throws KeyNotFoundException if a row's PositionId is null or not in
                         // PositionAssignments; every row is assumed to carry an assigned position.
                         var positionAssignment = usersCache.PositionAssignments[position.PositionId!.Value];
-                        return options.Filters.DepartmentPelrimex.Contains(positionAssignment.Department);
+                        return options.Filters.DepartmentIds.Contains(positionAssignment.Department);
                     });
             }
 
@@ -98,17 +98,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Refers to data coming from Sluttstatistikk and Lontilskudd. The users can choose between firms defined
             // in Sluttstatistikk and Lontilskudd. These are a list of ints.
-            if (options.Filters?.FirmPelrimex?.Any() == true)
+            if (options.Filters?.FirmIds?.Any() == true)
             {
                 // The filter stays lazy and runs once, when the rows are projected below. An empty
-                // or null FirmPelrimex list keeps every row.
+                // or null FirmIds list keeps every row.
                 combinedRows = combinedRows
                     .Where(position =>
                     {
                         // Throws KeyNotFoundException if a row's PositionId is null or not in
                         // PositionAssignments; every row is assumed to carry an assigned position.
                         var positionAssignment = usersCache.PositionAssignments[position.PositionId!.Value];
-                        return options.Filters.FirmPelrimex.Contains(positionAssignment.Firm);
+                        return options.Filters.FirmIds.Contains(positionAssignment.Firm);
                     });
             }
 
@@ -127,7 +127,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             UsersOverviewCaches usersCache,
             AmlViolationsOptions options, List<WorkScheduleRow> existingRows)
         {
-            var existingPositionPelrimex = existingRows
+            var existingPositionIds = existingRows
                 .Select(x => x.PositionId)
                 .ToHashSet();
 
@@ -138,7 +138,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 // A position that already has a schedule row gets no empty row, so each position
                 // appears at most once among the added rows.
-                if (existingPositionPelrimex.Contains(kvPair.Key))
+                if (existingPositionIds.Contains(kvPair.Key))
                 {
                     continue;
                 }

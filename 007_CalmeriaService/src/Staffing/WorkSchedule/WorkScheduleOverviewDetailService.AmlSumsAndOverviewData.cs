@@ -37,9 +37,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             DateTime end)
         {
             var rows = positionRowDictionary.Values.Select(x => x.Row);
-            var employeePelrimex = ListDistinctEmployeePelrimex(rows);
-            var schemePelrimex = ListAllSchemePelrimexUsedByRows(rows, usersCache);
-            var amlCalculationService = new AMLCalculationService(employeePelrimex, schemePelrimex, today, _taskHandler);
+            var employeeIds = ListDistinctEmployeeIds(rows);
+            var schemeIds = ListAllSchemeIdsUsedByRows(rows, usersCache);
+            var amlCalculationService = new AMLCalculationService(employeeIds, schemeIds, today, _taskHandler);
 
             // Errors from calculating the sum between users
             var errorsMap = new ConcurrentDictionary<long, string>();
@@ -88,13 +88,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static int? GetSchemeIdFromAmlDay(WorkScheduleDayForAml day, UsersOverviewCaches usersCache)
         {
-            var hasShiftTypes = day.ShiftTypePelrimex?.Any() == true;
+            var hasShiftTypes = day.ShiftTypeIds?.Any() == true;
             if (hasShiftTypes)
             {
                 // The first shift type decides the scheme. ShiftTypeMap is indexed directly, so a
                 // shift type id missing from the cache throws rather than falling back. In the
                 // parallel path that exception becomes the position's error.
-                var isShiftTypeIdFound = usersCache.ShiftTypeMap[day.ShiftTypePelrimex[0]].Scheme?.SchemeId;
+                var isShiftTypeIdFound = usersCache.ShiftTypeMap[day.ShiftTypeIds[0]].Scheme?.SchemeId;
                 if (isShiftTypeIdFound != null)
                     return isShiftTypeIdFound.Value;
             }
@@ -116,15 +116,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             AmlViolationsOptions options,
             ITransactionHelper t)
         {
-            var employeePelrimex = ListDistinctEmployeePelrimex(rows);
+            var employeeIds = ListDistinctEmployeeIds(rows);
             // Stored sums are read for the buffered interval, and calculated sums below use that
             // same interval.
             var interval = GetDateIntervalWithBuffer(options);
-            var storedSums = _amlService.GetAmlAccumulatedSumsForEmployeesInListBetweenDates(employeePelrimex, interval.Start, interval.End, t).Values.SelectMany(x => x.Values);
-            var positionPelrimexFromRows = rows.Select(x => x.PositionId).ToHashSet();
+            var storedSums = _amlService.GetAmlAccumulatedSumsForEmployeesInListBetweenDates(employeeIds, interval.Start, interval.End, t).Values.SelectMany(x => x.Values);
+            var positionIdsFromRows = rows.Select(x => x.PositionId).ToHashSet();
             // Stored sums of the same employees on positions not shown in these rows are
             // discarded.
-            var sumsForRowPositions = storedSums.Where(x => positionPelrimexFromRows.Contains(x.PositionId)).ToList();
+            var sumsForRowPositions = storedSums.Where(x => positionIdsFromRows.Contains(x.PositionId)).ToList();
 
             var sumsFromShiftTypes = GetAmlWithSchemeChangesFromShiftTypesOrSchemes(rows, usersCache, interval.Start, interval.End);
             return CombineStipulatedAndCalculatedSums(sumsForRowPositions, sumsFromShiftTypes);

@@ -50,7 +50,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 UserId = userId,
                 ShiftTypeMap = hasWorkDataAccess
-                    ? _shiftTypeService.ListShiftTypesByPelrimex([], t).ToDictionary(x => x.Id, x => x)
+                    ? _shiftTypeService.ListShiftTypesByIds([], t).ToDictionary(x => x.Id, x => x)
                     : new System.Collections.Generic.Dictionary<int, Calmeria.Cargo.Staffing.ShiftType.ShiftTypeCargo>(),
                 DepartmentMap = _unitService.ListDepartmentNameNrAlfa(t).ToDictionary(x => x.DepartmentId, x => x),
                 PositionAssignments = positionAssignments,
@@ -76,7 +76,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 foreach (var key in _memoryCacheKeys.ToArray())
                 {
                     // Matching is a case-insensitive substring test, so any key that contains the
-                    // name is removed, including keys of other users whose pelrimex contain it.
+                    // name is removed, including keys of other users whose ids contain it.
                     if (key.IndexOf(username, StringComparison.InvariantCultureIgnoreCase) >= 0)
                         RemoveListingMemoryCacheForUser(key);
                 }

@@ -37,8 +37,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private static bool MergeRowsIntoCacheRangeInternal(List<WorkScheduleRow> cacheRows, List<WorkScheduleRow> rowsToMerge, DateTime fromDate, DateTime toDate, HashSet<WorkScheduleRow> sourceRowsPendingClone)
         {
             var useCowMutation = sourceRowsPendingClone != null;
-            var overwrittenRowPelrimex = new HashSet<long>();
-            var ambiguousRowPelrimex = new HashSet<long>();
+            var overwrittenRowIds = new HashSet<long>();
+            var ambiguousRowIds = new HashSet<long>();
             var hasAmbiguousSemanticMatch = false;
             var cacheRowsById = new Dictionary<long, WorkScheduleRow>(cacheRows.Count);
             Dictionary<long, int> cacheRowIndexesById = useCowMutation ? new Dictionary<long, int>(cacheRows.Count) : null;
@@ -63,7 +63,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         hasAmbiguousSemanticMatch = true;
                         // All candidates for an ambiguous row are protected from the range
                         // clearing below, and the row itself is not inserted.
-                        FindSemanticMatchesForRow(cacheRows, rowToMerge).ForEach(row => ambiguousRowPelrimex.Add(row.Id));
+                        FindSemanticMatchesForRow(cacheRows, rowToMerge).ForEach(row => ambiguousRowIds.Add(row.Id));
                         continue;
                     }
 
@@ -81,7 +81,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         {
                             cacheRowIndexesById[insertedShallowRowForDayRead.Id] = cacheRows.Count - 1;
                         }
-                        overwrittenRowPelrimex.Add(insertedShallowRowForDayRead.Id);
+                        overwrittenRowIds.Add(insertedShallowRowForDayRead.Id);
                     }
 
                     continue;
@@ -108,7 +108,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     .OrderBy(day => day.OverviewData.Date)
                     .ToList();
 
-                overwrittenRowPelrimex.Add(cachedRow.Id);
+                overwrittenRowIds.Add(cachedRow.Id);
             }
 
             // Any row that got no incoming data for this range loses its days inside the range,
@@ -117,7 +117,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             for (var index = 0; index < cacheRows.Count; index++)
             {
                 var row = cacheRows[index];
-                if (overwrittenRowPelrimex.Contains(row.Id) || ambiguousRowPelrimex.Contains(row.Id))
+                if (overwrittenRowIds.Contains(row.Id) || ambiguousRowIds.Contains(row.Id))
                 {
                     continue;
                 }
@@ -297,10 +297,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // not in this set and are mutated in place.
                     var sharedSourceRows = new HashSet<WorkScheduleRow>(allRows);
 
-                    if (rowsChangeResult.DeletedRowPelrimex.Count > 0)
+                    if (rowsChangeResult.DeletedRowIds.Count > 0)
                     {
-                        var deletedRowPelrimex = rowsChangeResult.DeletedRowPelrimex.ToHashSet();
-                        allRows.RemoveAll(x => deletedRowPelrimex.Contains(x.Id));
+                        var deletedRowIds = rowsChangeResult.DeletedRowIds.ToHashSet();
+                        allRows.RemoveAll(x => deletedRowIds.Contains(x.Id));
                     }
 
                     // The index map is built after row deletion so that the indexes match the
@@ -311,19 +311,19 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         cacheRowIndexesById[allRows[index].Id] = index;
                     }
 
-                    if (rowsChangeResult.DeletedDayPelrimex.Count > 0)
+                    if (rowsChangeResult.DeletedDayIds.Count > 0)
                     {
-                        var deletedDayPelrimex = rowsChangeResult.DeletedDayPelrimex.ToHashSet();
+                        var deletedDayIds = rowsChangeResult.DeletedDayIds.ToHashSet();
 
                         for (var index = 0; index < allRows.Count; index++)
                         {
-                            if (!allRows[index].Days.Any(x => deletedDayPelrimex.Contains(x.Id)))
+                            if (!allRows[index].Days.Any(x => deletedDayIds.Contains(x.Id)))
                             {
                                 continue;
                             }
 
                             var rowToMutate = CloneRowForMutationIfNeeded(allRows, index, sharedSourceRows);
-                            rowToMutate.Days = rowToMutate.Days.Where(x => !deletedDayPelrimex.Contains(x.Id)).ToList();
+                            rowToMutate.Days = rowToMutate.Days.Where(x => !deletedDayIds.Contains(x.Id)).ToList();
                         }
                     }
 
@@ -375,25 +375,25 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private void InitializePositionDataMapForIdentity(UsersOverviewCaches usersCaches, ITransactionHelper t)
         {
-            // Position pelrimex from visible assigned rows that are not yet in PositionAssignments are
+            // Position ids from visible assigned rows that are not yet in PositionAssignments are
             // collected, then unioned with the assignment keys, so the data map covers both.
-            var positionPelrimexForCachedRows = usersCaches.RowsWithAccess
+            var positionIdsForCachedRows = usersCaches.RowsWithAccess
                 .Where(x => x.IsUnassigned == false)
                 .Select(x => x.PositionId!.Value)
                 .ToList()
                 .Where(x => !usersCaches.PositionAssignments.ContainsKey(x))
                 .ToList();
 
-            var allPositionPelrimex = usersCaches.PositionAssignments.Keys.Union(positionPelrimexForCachedRows).ToList();
+            var allPositionIds = usersCaches.PositionAssignments.Keys.Union(positionIdsForCachedRows).ToList();
 
             // With no positions there is nothing to load, and the existing PositionDataMap is left
             // as it is.
-            if (allPositionPelrimex.Count == 0)
+            if (allPositionIds.Count == 0)
             {
                 return;
             }
 
-            usersCaches.PositionDataMap = usersCaches.GetPositionDataMapForPositionPelrimexAndAddMissing(allPositionPelrimex, t);
+            usersCaches.PositionDataMap = usersCaches.GetPositionDataMapForPositionIdsAndAddMissing(allPositionIds, t);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -416,14 +416,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 switch (employeeAccessToPositionsType)
                 {
                     case EmployeeAccessToPositionsType.Self:
-                        return ListEmployeesByPelrimex([identity.PositionId!.Value], t);
+                        return ListEmployeesByIds([identity.PositionId!.Value], t);
                     case EmployeeAccessToPositionsType.FullView:
                         // A null id list is passed here for the FullView case.
-                        return ListEmployeesByPelrimex(null, t);
+                        return ListEmployeesByIds(null, t);
                     case EmployeeAccessToPositionsType.OwnDepartment:
                         var departmentId = _employeeService.GetEmployeePositionCargo(identity.PositionId!.Value, t).DepartmentId;
-                        var employeePelrimexWithUserAsResponsible = _unitService.ListAllEmployeesInDepartments([departmentId], t);
-                        return ListEmployeesByPelrimex(employeePelrimexWithUserAsResponsible, t);
+                        var employeeIdsWithUserAsResponsible = _unitService.ListAllEmployeesInDepartments([departmentId], t);
+                        return ListEmployeesByIds(employeeIdsWithUserAsResponsible, t);
                     default:
                         throw new NotImplementedException($"EmployeeAccessToPositionsType {employeeAccessToPositionsType} not implemented!");
                 }
@@ -433,12 +433,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private Dictionary<long, EmployeeAssignmentCargoMini> ListEmployeesByPelrimex(List<long> positionPelrimex, ITransactionHelper t)
+        private Dictionary<long, EmployeeAssignmentCargoMini> ListEmployeesByIds(List<long> positionIds, ITransactionHelper t)
         {
             // One entry is made per position of each employee. ToDictionary throws if the same
             // PositionId comes up twice.
             var result = _employeeService
-                .GetEmployeeCargosWithPositionsFromListOfPositionPelrimex(positionPelrimex, null, t)
+                .GetEmployeeCargosWithPositionsFromListOfPositionIds(positionIds, null, t)
                 .SelectMany(emp => emp.Value.AllPositions.Select(x => EmployeeAssignmentCargoMini.FromEmployeeAndPositionCargo(emp.Value, x)))
                 .ToDictionary(x => x.PositionId, x => x);
 

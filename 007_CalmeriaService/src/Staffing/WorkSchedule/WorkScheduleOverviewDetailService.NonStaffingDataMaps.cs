@@ -46,13 +46,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 if (positionIdList.Count == 0) return;
                 _empPlannedAbsences = BuildPlannedAbsenceMap(positionIdList, startDate, endDate, options, t);
                 // The absence code filter from the options is passed on as given; the service name
-                // suggests all codes when no pelrimex are given.
-                AbsenceCodesList = _absenceCodeService.ListAbsenceCodesInListOrAll(options.Filters.AbsenceCodePelrimex, t);
+                // suggests all codes when no ids are given.
+                AbsenceCodesList = _absenceCodeService.ListAbsenceCodesInListOrAll(options.Filters.AbsenceCodeIds, t);
                 //To avoid extra calls to db later on, get all planned holidays initialized here
                 _publicHolidays = GrunndataService.ListPlannedHolidaysCargo(startDate, endDate, t).ToDictionary(x => x.HellDato, x => x);
 
                 _sickLeaves = BuildSickLeaveMap(positionIdList, startDate, endDate, options, t);
-                (_employeeAbsenceResults, _employeeAbsenceRegistrations) = BuildAssumedAbsencesAndRegistrations(positionIdList, options.Filters.AbsenceCodePelrimex, startDate, endDate, t);
+                (_employeeAbsenceResults, _employeeAbsenceRegistrations) = BuildAssumedAbsencesAndRegistrations(positionIdList, options.Filters.AbsenceCodeIds, startDate, endDate, t);
 
                 // When work data is hidden, reserve dates and calculation schemes are never
                 // fetched and their maps stay empty.

@@ -72,7 +72,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // Each absence is expanded to every calendar day from FromDate to ToDate
                 // inclusive, with time of day dropped; e.g. the 3rd..5th adds the entry under the
                 // 3rd, 4th and 5th. Overlapping absences end up in the same day's list.
-                return _absenceService.ListAvvikByPositionAndAbsenceCode(positionIdList, options.Filters.AbsenceCodePelrimex, startDate, endDate, t).GroupBy(x => x.AnsattNr).ToDictionary(
+                return _absenceService.ListAvvikByPositionAndAbsenceCode(positionIdList, options.Filters.AbsenceCodeIds, startDate, endDate, t).GroupBy(x => x.AnsattNr).ToDictionary(
                     grouping => grouping.Key,
                     grouping =>
                     {
@@ -106,7 +106,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // AnsattNr, which the getters look up by position id.
                 return _absencePlanService.ListValidPlannedAbsencesByAbsenceCodesAndDateInterval(
                     positionIdList,
-                    options.Filters.AbsenceCodePelrimex,
+                    options.Filters.AbsenceCodeIds,
                     new DateTimeInterval(startDate, endDate, false),
                     t
                 ).Values.GroupBy(x => x.AnsattNr).ToDictionary(g => g.Key, g =>
@@ -132,7 +132,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             private (Dictionary<long, Dictionary<DateTime, List<DailyResultCargoMini>>> assumedAbsences, Dictionary<long, Dictionary<DateTime, List<RegistreringCargo>>> registrations)
-                BuildAssumedAbsencesAndRegistrations(List<long> positionIdList, List<int> absenceCodePelrimex, DateTime startDate, DateTime endDate, ITransactionHelper t)
+                BuildAssumedAbsencesAndRegistrations(List<long> positionIdList, List<int> absenceCodeIds, DateTime startDate, DateTime endDate, ITransactionHelper t)
             {
                 DateTime today = TimeProvider.CurrentTime.Today();
 
@@ -147,7 +147,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 DateTime rightMargin = endDate > today ? today : endDate;
                 // Results are fetched one day wider on each side, e.g. 1st..10th fetches the
                 // 31st..11th, so the maps may hold entries for those outer days too.
-                Dictionary<long, List<DailyResultCargoMini>> dailyResults = _resultsService.GetAbsenceResultsForPositionsInList(positionIdList, absenceCodePelrimex, startDate.AddDays(-1), rightMargin.AddDays(1), t);
+                Dictionary<long, List<DailyResultCargoMini>> dailyResults = _resultsService.GetAbsenceResultsForPositionsInList(positionIdList, absenceCodeIds, startDate.AddDays(-1), rightMargin.AddDays(1), t);
                 // A null result from the service gives a null map, which the lookups treat as
                 // "nothing recorded".
                 var assumedAbsences = dailyResults == null
@@ -162,7 +162,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                 // The registration query runs from today up to rightMargin, so when endDate is
                 // before today the lower bound is after the upper bound.
-                Dictionary<long, RegistreringsListe> registrationLists = _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionIdList, absenceCodePelrimex, today, rightMargin,
+                Dictionary<long, RegistreringsListe> registrationLists = _registrationService.ListRegistrationsForPositionsInListThatMatchRegistrationTypes(positionIdList, absenceCodeIds, today, rightMargin,
                     new List<string> { "B3", "B4", "B5" },
                     true, t);
                 var registrations = registrationLists == null

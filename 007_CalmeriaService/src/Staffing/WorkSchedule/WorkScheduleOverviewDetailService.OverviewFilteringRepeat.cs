@@ -123,7 +123,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // employment-time calculations.
             var requestDateKey = options.ScheduleDate.Date.Date;
             var requestDate = options.ScheduleDate.DateTime;
-            var requestUserScope = options.UserPelrimex;
+            var requestUserScope = options.UserIds;
 
             foreach (var groupBase in groupsBase)
             {
@@ -459,31 +459,31 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 if (optionsForPrefetch.Page == 1)
                 {
-                    var isPredictedCacheWarmed = TimeCacheMonitor.IsPreviouslyWarmedAndOverlaps(cacheKeyHashForCurrentRequest, options.ScheduleDate, options.ScheduleDateRange, options.UserPelrimex, TimelineGranularity.ShiftSummaryGroup);
+                    var isPredictedCacheWarmed = TimeCacheMonitor.IsPreviouslyWarmedAndOverlaps(cacheKeyHashForCurrentRequest, options.ScheduleDate, options.ScheduleDateRange, options.UserIds, TimelineGranularity.ShiftSummaryGroup);
                     var isAnyPreviousCacheWarmed = TimeCacheMonitor.IsAnyPreviouslyWarmed(cacheKeyHashForPrefetch);
 
                     // If nothing was ever warmed under the prefetch key, the current request is
                     // recorded as a cache miss.
                     if (isAnyPreviousCacheWarmed == false)
                     {
-                        TimeCacheMonitor.ApplyCacheResult(false, options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserPelrimex, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                        TimeCacheMonitor.ApplyCacheResult(false, options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserIds, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
                     }
                     // If the caller's request has no warmed data overlapping its date, range and
                     // users, the miss is recorded against the prefetch key as well.
                     if (isPredictedCacheWarmed == false)
                     {
-                        TimeCacheMonitor.ApplyCacheResult(false, options.ScheduleDate, cacheKeyHashForPrefetch, options.UserPelrimex, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                        TimeCacheMonitor.ApplyCacheResult(false, options.ScheduleDate, cacheKeyHashForPrefetch, options.UserIds, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
                     }
                 }
 
                 var cacheKeyForGranularity = MemoryCache.CreateCacheKeyForLoads(typeof(WorkScheduleFetchOptions), nameof(ListShiftSummaryGroups), options, LoadGranularity.ListShiftSummaryGroups);
-                bool wasCacheWarmed = TimeCacheMonitor.IsPreviouslyWarmedAndOverlaps(cacheKeyForGranularity, options.ScheduleDate, options.ScheduleDateRange, options.UserPelrimex, TimelineGranularity.ListShiftSummaryGroups);
+                bool wasCacheWarmed = TimeCacheMonitor.IsPreviouslyWarmedAndOverlaps(cacheKeyForGranularity, options.ScheduleDate, options.ScheduleDateRange, options.UserIds, TimelineGranularity.ListShiftSummaryGroups);
                 // Intent to warm is always registered for the caller's key. The granularity key is
                 // added only when no overlapping warm data exists for it.
-                TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserPelrimex, options.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserIds, options.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
                 if (wasCacheWarmed == false)
                 {
-                    TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyForGranularity, options.UserPelrimex, options.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                    TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyForGranularity, options.UserIds, options.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
                 }
 
 
@@ -495,14 +495,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // This key is built without a LoadGranularity, unlike the other keys, so it is a
                 // separate entry in the monitor.
                 var cacheKeyHashForPrefetchNextPage = MemoryCache.CreateCacheKeyForLoads(typeof(WorkScheduleFetchOptions), nameof(ListShiftSummaryGroups), optionsForPrefetchNextPage);
-                TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForPrefetchNextPage, options.UserPelrimex, optionsForPrefetchNextPage.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForPrefetchNextPage, options.UserIds, optionsForPrefetchNextPage.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
 
                 // The current request is registered for the next page number only when its key
                 // differs from the next-page key, which avoids a duplicate registration under one
                 // key.
                 if (cacheKeyHashForCurrentRequest != cacheKeyHashForPrefetchNextPage)
                 {
-                    TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserPelrimex, optionsForPrefetchNextPage.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
+                    TimeCacheMonitor.IntentToWarm(options.ScheduleDate, cacheKeyHashForCurrentRequest, options.UserIds, optionsForPrefetchNextPage.Page, pagesPerPredictedResultSet, LoadGranularity.ListShiftSummaryGroups);
                 }
             }
 
@@ -519,7 +519,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // as the original hash, and keeps the caller's SkipCacheLoad and ShouldBeUpdated
                 // flags.
                 groupsBase = LoadWorkSchedule(
-                        userPelrimex: optionsForPrefetch.UserPelrimex,
+                        userIds: optionsForPrefetch.UserIds,
                         scheduleDate: optionsForPrefetch.ScheduleDate,
                         scheduleDateRange: optionsForPrefetch.ScheduleDateRange,
                         dateViewMode: optionsForPrefetch.DateViewMode,
@@ -537,7 +537,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             else
             {
                 groupsBase = LoadWorkSchedule(
-                    userPelrimex: options.UserPelrimex,
+                    userIds: options.UserIds,
                     scheduleDate: options.ScheduleDate,
                     scheduleDateRange: options.ScheduleDateRange,
                     dateViewMode: options.DateViewMode,
@@ -634,13 +634,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 RequestStatusCategory.ReplacementRequested
             };
 
-            List<Guid> pelrimex = new List<Guid>();
+            List<Guid> ids = new List<Guid>();
             // Each status category is looked up on its own clone of the filter, so the categories
             // do not add up on one filter. A status that is not found is recorded as Guid.Empty.
-            foreach (var status in statuses) { pelrimex.Add(filter.Clone().AddCategoryId(status).FirstOrDefault()?.GetScheduleStatusIdKey() ?? Guid.Empty); }
+            foreach (var status in statuses) { ids.Add(filter.Clone().AddCategoryId(status).FirstOrDefault()?.GetScheduleStatusIdKey() ?? Guid.Empty); }
 
             // Silently return if the required conditions are not met.
-            if (pelrimex.Distinct().Count() == 0 || HasShiftTypeCategory(shift, StaffingShiftTypeSummaryGroup.CoveringShiftPeriod, StaffingShiftTypeSummaryGroup.AdHocShiftPeriod) == false)
+            if (ids.Distinct().Count() == 0 || HasShiftTypeCategory(shift, StaffingShiftTypeSummaryGroup.CoveringShiftPeriod, StaffingShiftTypeSummaryGroup.AdHocShiftPeriod) == false)
             {
                 return;
             }
@@ -717,7 +717,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             foreach (var entry in entries)
             {
-                foreach (var row in entry?.ValuePrLeavePelrimex)
+                foreach (var row in entry?.ValuePrLeaveIds)
                 {
                     FravaersPlanCargo cargo = new FravaersPlanCargo();
 

@@ -70,15 +70,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private static WorkScheduleListingFallbackReason? FindDisqualifyingShape(WorkScheduleFetchOptions options)
         {
             var filters = options.Filters;
-            // The optimized path iterates PositionPelrimex directly, so an empty or missing list always
+            // The optimized path iterates PositionIds directly, so an empty or missing list always
             // falls back to the full path.
-            if (filters.PositionPelrimex == null || filters.PositionPelrimex.Count == 0)
+            if (filters.PositionIds == null || filters.PositionIds.Count == 0)
             {
-                return WorkScheduleListingFallbackReason.NoPositionPelrimex;
+                return WorkScheduleListingFallbackReason.NoPositionIds;
             }
 
-            var combinedSelectors = (filters.DepartmentPelrimex != null && filters.DepartmentPelrimex.Count > 0)
-                                    || (filters.ManagerPelrimex != null && filters.ManagerPelrimex.Count > 0);
+            var combinedSelectors = (filters.DepartmentIds != null && filters.DepartmentIds.Count > 0)
+                                    || (filters.ManagerIds != null && filters.ManagerIds.Count > 0);
             if (combinedSelectors)
             {
                 return WorkScheduleListingFallbackReason.CombinedSelectors;
@@ -120,14 +120,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                                             || filters.NrOfDepartmentsToSkip.HasValue
                                             || filters.MaxNrOfEmployeesToTake.HasValue
                                             || filters.MinNrOfEmployeesToTake.HasValue
-                                            || (filters.SkillPelrimex != null && filters.SkillPelrimex.Count > 0)
-                                            || (filters.ShiftTypePelrimex != null && filters.ShiftTypePelrimex.Count > 0)
-                                            || (filters.RowPelrimex != null && filters.RowPelrimex.Count > 0)
-                                            || (filters.ShiftPelrimex != null && filters.ShiftPelrimex.Count > 0)
-                                            || (filters.PublishedShiftPelrimex != null && filters.PublishedShiftPelrimex.Count > 0)
-                                            || (filters.RequestedByPositionPelrimex != null && filters.RequestedByPositionPelrimex.Count > 0)
-                                            || (filters.AbsenceCodePelrimex != null && filters.AbsenceCodePelrimex.Count > 0)
-                                            || (filters.SummaryPelrimex != null && filters.SummaryPelrimex.Count > 0)
+                                            || (filters.SkillIds != null && filters.SkillIds.Count > 0)
+                                            || (filters.ShiftTypeIds != null && filters.ShiftTypeIds.Count > 0)
+                                            || (filters.RowIds != null && filters.RowIds.Count > 0)
+                                            || (filters.ShiftIds != null && filters.ShiftIds.Count > 0)
+                                            || (filters.PublishedShiftIds != null && filters.PublishedShiftIds.Count > 0)
+                                            || (filters.RequestedByPositionIds != null && filters.RequestedByPositionIds.Count > 0)
+                                            || (filters.AbsenceCodeIds != null && filters.AbsenceCodeIds.Count > 0)
+                                            || (filters.SummaryIds != null && filters.SummaryIds.Count > 0)
                                             || !string.IsNullOrEmpty(filters.TextFilter);
             // A null result means no disqualifying shape was found and the optimized path may be
             // used.
@@ -173,7 +173,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsExisting(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route)
         {
             var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
-            var rows = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments)
+            var rows = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionIds, usersCaches.PositionAssignments)
                 ? EnsureCoverageAndGetOverviewWithFilteredRowsFromCache(usersCaches, options, t)
                 : new List<WorkScheduleRow>();
             // With OnlyShowRowsWithAbsences the overview data is added
@@ -184,13 +184,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 options.Filters.OnlyShowRowsWithAbsences ? null : new Action<List<WorkScheduleGroup>>(groups => { EnrichDisplayedRowsWithOverviewData(options, groups, usersCaches, t); }));
         }
 
-        // Rows are selected from the requested PositionPelrimex in request order and the resulting
+        // Rows are selected from the requested PositionIds in request order and the resulting
         // groups are enriched with overview data.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private List<WorkScheduleGroup> ListWorkScheduleOverviewGroupsOptimized(WorkScheduleFetchOptions options, ITransactionHelper t, WorkScheduleListingRoute route, WorkScheduleListingRouteDiagnostics diagnostics)
         {
             var usersCaches = GetUsersCacheOrAdd(options.EmptyCache, t, options.EmployeeAccessToPositionsType, options.Filters.HideWorkData);
-            var hasWorkDataAccess = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionPelrimex, usersCaches.PositionAssignments);
+            var hasWorkDataAccess = CanAccessWorkData(options.Filters.HideWorkData, options.Filters.PositionIds, usersCaches.PositionAssignments);
 
             var existingRowsByPosition = new Dictionary<long, WorkScheduleRow>();
             if (hasWorkDataAccess)
@@ -206,25 +206,25 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 }
             }
 
-            var cachedPositionPelrimex = new HashSet<long>(usersCaches.PositionAssignments.Keys);
-            var orderedSelectedPositionPelrimex = new List<long>();
-            var seenPositionPelrimex = new HashSet<long>();
-            foreach (var positionId in options.Filters.PositionPelrimex)
+            var cachedPositionIds = new HashSet<long>(usersCaches.PositionAssignments.Keys);
+            var orderedSelectedPositionIds = new List<long>();
+            var seenPositionIds = new HashSet<long>();
+            foreach (var positionId in options.Filters.PositionIds)
             {
-                // Keeps the caller's order, drops pelrimex not present in the cached position
+                // Keeps the caller's order, drops ids not present in the cached position
                 // assignments, and keeps only the first occurrence of a duplicated id; for input
                 // [7, 3, 7, 9] with 9 uncached the result is [7, 3].
-                if (!cachedPositionPelrimex.Contains(positionId) || !seenPositionPelrimex.Add(positionId)) continue;
-                orderedSelectedPositionPelrimex.Add(positionId);
+                if (!cachedPositionIds.Contains(positionId) || !seenPositionIds.Add(positionId)) continue;
+                orderedSelectedPositionIds.Add(positionId);
             }
 
-            if (diagnostics != null) diagnostics.CandidatesConsidered = orderedSelectedPositionPelrimex.Count;
+            if (diagnostics != null) diagnostics.CandidatesConsidered = orderedSelectedPositionIds.Count;
             // When no StartDate is given the window is today only; a missing EndDate collapses the
             // window to the start date, so positions are checked for activity on that single day.
             var fromDate = options.Filters.StartDate ?? TimeProvider.CurrentTime.Today();
             var toDate = options.Filters.EndDate ?? fromDate;
             var materializedRows = new Dictionary<long, WorkScheduleRow>();
-            foreach (var positionId in orderedSelectedPositionPelrimex)
+            foreach (var positionId in orderedSelectedPositionIds)
             {
                 // Positions missing from PositionDataMap or not active anywhere in the requested
                 // window produce no row at all, so CandidatesAfterFilters can be lower than
@@ -288,7 +288,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         // Gateway identities always have access to work data; otherwise the selected positions
         // must all belong to the current employee.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static bool CanAccessWorkData(bool hideWorkData, List<long> positionPelrimex,
+        private static bool CanAccessWorkData(bool hideWorkData, List<long> positionIds,
             Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments)
         {
             var identity = AuditLogService.GetIdentity();
@@ -296,14 +296,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // is set.
             if (hideWorkData) return false;
             if (identity.Type == IdentityType.Gateway) return true;
-            if (positionPelrimex.IsNullOrEmpty()) return false;
+            if (positionIds.IsNullOrEmpty()) return false;
 
-            var employeesWithAccess = positionPelrimex
+            var employeesWithAccess = positionIds
                 .Where(id => positionAssignments.ContainsKey(id))
                 .Select(id => positionAssignments[id].EmployeeId)
                 .Distinct().ToList();
             // Access is granted only when every known selected position belongs to exactly one
-            // employee and that employee is the caller; unknown pelrimex are ignored, and if none are
+            // employee and that employee is the caller; unknown ids are ignored, and if none are
             // known the list is empty and access is denied.
             return employeesWithAccess.Count == 1 && identity.EmployeeId.Value == employeesWithAccess[0];
         }
@@ -315,8 +315,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // overview data added.
             if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
 
-            var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
-            PopulateRowOverviewData(groupsBase, allPositionPelrimex, options, usersCaches, transaction, removeRowsWithoutAbsences: true);
+            var allPositionIds = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
+            PopulateRowOverviewData(groupsBase, allPositionIds, options, usersCaches, transaction, removeRowsWithoutAbsences: true);
 
             // Groups left with no rows after filtering are removed so no empty department headers
             // are returned.
@@ -328,8 +328,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private void EnrichDisplayedRowsWithOverviewData(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
         {
             if (options.Filters.OnlyUnassignedRows || options.Filters.BypassOverviewNonStaffingData) return;
-            var allPositionPelrimex = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
-            PopulateRowOverviewData(groupsBase, allPositionPelrimex, options, usersCaches, transaction, removeRowsWithoutAbsences: false);
+            var allPositionIds = groupsBase.SelectMany(x => x.Rows).Where(x => x.PositionId != null).Select(x => x.PositionId.Value).ToList();
+            PopulateRowOverviewData(groupsBase, allPositionIds, options, usersCaches, transaction, removeRowsWithoutAbsences: false);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -341,9 +341,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             EnsureCacheCoverageIfNeeded(usersCaches, options, t);
             var rows = GetOverviewWithFilteredRowsFromCache(usersCaches, options);
 
-            EvaluateEarlyPositionPelrimexGate(options.Filters, out var gatedPositionPelrimex, out var gateDisabledReason);
+            EvaluateEarlyPositionIdsGate(options.Filters, out var gatedPositionIds, out var gateDisabledReason);
             // Passes the requested position count, treating a missing list as zero.
-            var groupsBase = CombineRowsWithAssignedPositions(rows, usersCaches.PositionAssignments, gatedPositionPelrimex, gateDisabledReason, options.Filters.PositionPelrimex?.Count ?? 0);
+            var groupsBase = CombineRowsWithAssignedPositions(rows, usersCaches.PositionAssignments, gatedPositionIds, gateDisabledReason, options.Filters.PositionIds?.Count ?? 0);
             return GetSummaryGroupsIfPageTypeAndIdentityRoleSupportIt(groupsBase, usersCaches, options, t);
         });
 

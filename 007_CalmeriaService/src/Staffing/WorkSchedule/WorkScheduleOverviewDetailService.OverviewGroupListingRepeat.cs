@@ -204,39 +204,39 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 int? totalRecords = diagnostics != null ? diagnostics.OptimizedCountOfAll : TotalCountOfListingRequest(t, options);
 
                 // A page size of 0 means the configured maximum, so a request of 0 still pages;
-                // e.g. a configured maximum of 50 takes the first 50 distinct work schedule pelrimex.
+                // e.g. a configured maximum of 50 takes the first 50 distinct work schedule ids.
                 int limit = options.MaximumPageSize == 0 ? EditionConfig.WorkScheduleOverviewMaximumPageSize : (int)options.MaximumPageSize;
                 // Distinct comes before Take so the limit counts work schedules, not rows; five
                 // rows for one schedule use one slot of the page.
-                HashSet<int> paginatedFilteredWorkSchedulePelrimex = workScheduleOverviewWithFilteredRowsFromCache
+                HashSet<int> paginatedFilteredWorkScheduleIds = workScheduleOverviewWithFilteredRowsFromCache
                     .Select(entry => entry.WorkScheduleId)
                     .Distinct()
                     .Take(limit)
                     .ToHashSet();
                 if (diagnostics != null)
                 {
-                    diagnostics.OptimizedPaginationTotal = paginatedFilteredWorkSchedulePelrimex.Count;
+                    diagnostics.OptimizedPaginationTotal = paginatedFilteredWorkScheduleIds.Count;
                     diagnostics.OptimizedPaginationTotalFirstPage = diagnostics.OptimizedPaginationTotal;
                     diagnostics.OptimizedFilteredRows = workScheduleOverviewWithFilteredRowsFromCache.Count;
                 }
-                List<WorkScheduleGroup> groups = BuildCompatGroupsFromCachedRows(usersOverviewCaches, options, t, workScheduleOverviewWithFilteredRowsFromCache, paginatedFilteredWorkSchedulePelrimex);
+                List<WorkScheduleGroup> groups = BuildCompatGroupsFromCachedRows(usersOverviewCaches, options, t, workScheduleOverviewWithFilteredRowsFromCache, paginatedFilteredWorkScheduleIds);
 
                 PagedEntityResult listingRequest = new PagedEntityResult(getWorkScheduleOverviewListingRequest(t: t));
                 // totalRecords is logged as `(skipped)` when the count was not computed.
                 int? entryCount = diagnostics != null ? diagnostics.OptimizedGroupCount : groups?.Count;
-                    Cargo.Log.Info($"Phase 5 optimized listing count of all O(1) — route={route}, keyset={(options.ControlQueryPlan?.UsedKeysetDrivenFetch == true ? 1 : 0)}, groupCount={FormatCounter(entryCount)}, filteredRows={workScheduleOverviewWithFilteredRowsFromCache.Count}, totalRecords={(totalRecords.HasValue ? totalRecords.ToString() : "(skipped)")}, paginationTotal={(diagnostics != null ? diagnostics.OptimizedPaginationTotal : paginatedFilteredWorkSchedulePelrimex.Count)}, firstTotal={(diagnostics != null ? diagnostics.OptimizedPaginationTotalFirstPage : paginatedFilteredWorkSchedulePelrimex.Count)}"
+                    Cargo.Log.Info($"Phase 5 optimized listing count of all O(1) — route={route}, keyset={(options.ControlQueryPlan?.UsedKeysetDrivenFetch == true ? 1 : 0)}, groupCount={FormatCounter(entryCount)}, filteredRows={workScheduleOverviewWithFilteredRowsFromCache.Count}, totalRecords={(totalRecords.HasValue ? totalRecords.ToString() : "(skipped)")}, paginationTotal={(diagnostics != null ? diagnostics.OptimizedPaginationTotal : paginatedFilteredWorkScheduleIds.Count)}, firstTotal={(diagnostics != null ? diagnostics.OptimizedPaginationTotalFirstPage : paginatedFilteredWorkScheduleIds.Count)}"
                     );
                 if (EditionConfig.WorkScheduleOverviewCachePrintWhenGroupsNotFound && (groups == null || groups.Count == 0))
                 {
-                    List<WorkScheduleOverview> allWorkSchedulePelrimex = new WorkScheduleOverviewRepository().ListWorkScheduleOverviewByListingRequest(listingRequest, t);
-                    _ = new WorkScheduleOverviewCacheHandler().PrintFromWorkScheduleOverviewAllFacts(t, allWorkSchedulePelrimex, usersOverviewCaches);
+                    List<WorkScheduleOverview> allWorkScheduleIds = new WorkScheduleOverviewRepository().ListWorkScheduleOverviewByListingRequest(listingRequest, t);
+                    _ = new WorkScheduleOverviewCacheHandler().PrintFromWorkScheduleOverviewAllFacts(t, allWorkScheduleIds, usersOverviewCaches);
                 }
                 // A page size of 0 means the configured maximum page size.
                 if (totalRecords.HasValue && totalRecords.Value > 0 &&
-                        (options.MaximumPageSize == 0 ? EditionConfig.WorkScheduleOverviewMaximumPageSize : options.MaximumPageSize) <= paginatedFilteredWorkSchedulePelrimex.Count)
+                        (options.MaximumPageSize == 0 ? EditionConfig.WorkScheduleOverviewMaximumPageSize : options.MaximumPageSize) <= paginatedFilteredWorkScheduleIds.Count)
                 {
                     // Return a next cursor being nullable if there's not more data in the result set that can be fetched given the paging details.
-                    string nextCursor = paginatedFilteredWorkSchedulePelrimex.Count != 0 ? paginatedFilteredWorkSchedulePelrimex.Last().ToCursorToken() : null;
+                    string nextCursor = paginatedFilteredWorkScheduleIds.Count != 0 ? paginatedFilteredWorkScheduleIds.Last().ToCursorToken() : null;
                     // The listener task runs outside the current transaction, so it must not
                     // depend on work that is still uncommitted here.
                     _taskHandler.StartParallelTask(() =>
@@ -278,11 +278,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             DateTime startDate = options.DateRange.Start;
             DateTime endDate = options.DateRange.End;
 
-            // Buckets from the date-range query and from GetBucketPelrimex are joined without removing
+            // Buckets from the date-range query and from GetBucketIds are joined without removing
             // duplicates, so a bucket found by both is passed on twice.
             List<WorkScheduleBucket> bucketsToProcess = [
-                .. new WorkScheduleBucketRepository().ListBucketPelrimexFromDateRange(startDate.InUtcTime(), endDate.InUtcTime(), options.PositionPelrimex.ToArray(), t),
-                .. GetBucketPelrimex(options, t)
+                .. new WorkScheduleBucketRepository().ListBucketIdsFromDateRange(startDate.InUtcTime(), endDate.InUtcTime(), options.PositionIds.ToArray(), t),
+                .. GetBucketIds(options, t)
             ];
 
             // A null result from the coverage step is treated as an empty list so the
@@ -337,17 +337,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// Determines whether work data may be shown for the given positions.
         /// </summary>
         /// <param name="hideWorkData">Whether work data is to be hidden unless an assignment is running.</param>
-        /// <param name="positionPelrimex">The position pelrimex in the listing scope.</param>
+        /// <param name="positionIds">The position ids in the listing scope.</param>
         /// <param name="positionAssignments">The assignments by position id.</param>
         /// <returns>TRUE when work data may be accessed.</returns>
-        private static bool CanAccessWorkData(bool hideWorkData, List<long> positionPelrimex, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments)
+        private static bool CanAccessWorkData(bool hideWorkData, List<long> positionIds, Dictionary<long, EmployeeAssignmentCargoMini> positionAssignments)
         {
             // When hiding is off, work data is always accessible, whatever the assignments are.
             if (hideWorkData)
             {
                 // Check if no assignments exist in the specified positions
                 Dictionary<long, EmployeeAssignmentCargoMini> assignmentsInPosition =
-                    positionAssignments.Where(pair => positionPelrimex.Contains(pair.Key))
+                    positionAssignments.Where(pair => positionIds.Contains(pair.Key))
                                        .ToDictionary(pair => pair.Key, pair => pair.Value);
 
                 // An empty position list, or positions with no assignments, deny access when

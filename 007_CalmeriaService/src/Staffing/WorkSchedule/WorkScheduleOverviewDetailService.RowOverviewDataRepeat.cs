@@ -77,7 +77,7 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
         // Both ends are included, so the first to the seventh of a month gives seven days.
         var totalDays = (int)(endDate - startDate).TotalDays + 1;
 
-        var sicknessLogsList = _sickLeaveRepository.GetLogsByPositionPelrimexAndDateInterval(positionIdList, dateInterval);
+        var sicknessLogsList = _sickLeaveRepository.GetLogsByPositionIdsAndDateInterval(positionIdList, dateInterval);
         // Keys join position id and date the same way as the lookup when days are built; duplicate
         // keys keep the first entry.
         var sicknessLogsHashTable = sicknessLogsList

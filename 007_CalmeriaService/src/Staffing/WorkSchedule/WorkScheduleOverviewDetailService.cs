@@ -25,6 +25,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         private const string CacheName = "WorkScheduleOverviewDetailServiceCache";
         private readonly ITaskHandler _taskHandler;
-        private static Action<List<long>> _listedRowPelrimexObserver;
+        private static Action<List<long>> _listedRowIdsObserver;
     }
 }

@@ -173,7 +173,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // passed for both row arguments.
                 schemeInfo?.OnShiftsAdded(rowsToSave, rowsToSave, newShifts);
                 _workScheduleOverviewSqlDb.AddOverviewShifts(newShifts, t);
-                // Runs after AddOverviewShifts so the new shift pelrimex are known. Each task then
+                // Runs after AddOverviewShifts so the new shift ids are known. Each task then
                 // points at its parent shift before AddNewTasks inserts it.
                 newShifts.ForEach(shift => shift.OverviewData?.Tasks.ForEach(task => task.ShiftId = shift.Id));
             }
@@ -197,13 +197,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         protected IEnumerable<WorkScheduleShift> ListShiftsFromRows(IEnumerable<WorkScheduleRow> rows) => rows.SelectMany(x => x.Days).SelectMany(x => x.Shifts);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected List<WorkScheduleRow> ListUpdatedRowsWithGanttRowPelrimexSet(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, ITransactionHelper t)
+        protected List<WorkScheduleRow> ListUpdatedRowsWithGanttRowIdsSet(List<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, ITransactionHelper t)
         {
-            // The caller's filters are deep-copied so that setting RowPelrimex does not change the
+            // The caller's filters are deep-copied so that setting RowIds does not change the
             // object they passed in. With no filters, a default filter limited to the updated row
-            // pelrimex is used.
+            // ids is used.
             var filter = filters != null ? filters.DeepCopy() : new WorkScheduleFilters();
-            filter.RowPelrimex = updatedRows.Select(row => row.Id).ToList();
+            filter.RowIds = updatedRows.Select(row => row.Id).ToList();
 
             var listedRows = ListWorkScheduleOverviews(filter, t);
             listedRows.ForEach(savedRow =>

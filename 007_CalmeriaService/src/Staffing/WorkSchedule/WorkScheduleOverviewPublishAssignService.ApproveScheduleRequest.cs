@@ -145,7 +145,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					ValidateReplacementWithDisposalAndSchemeChanges(assignShiftOptions.RowId.Value, t);
 
 				// hämta originalskiftet den som frigör sig borde haft innan den sökt bilden av lediga pass
-				WorkScheduleFilters workScheduleFilter = new WorkScheduleFilters { ShiftPelrimex = new() { assignShiftOptions.ShiftId } };
+				WorkScheduleFilters workScheduleFilter = new WorkScheduleFilters { ShiftIds = new() { assignShiftOptions.ShiftId } };
 				// The filter names a single shift, so the first row, day and shift are the
 				// original shift. Any one of them missing means the shift does not exist.
 				WorkScheduleRow? originalWorkScheduleRow = ListWorkScheduleOverviews(workScheduleFilter, t).FirstOrDefault();
@@ -281,7 +281,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private void ValidateReplacementWithDisposalAndSchemeChanges(long rowId, ITransactionHelper t)
         {
-            WorkScheduleRow? row = ListWorkScheduleOverviews(new WorkScheduleFilters { RowPelrimex = [rowId] }, t).FirstOrDefault();
+            WorkScheduleRow? row = ListWorkScheduleOverviews(new WorkScheduleFilters { RowIds = [rowId] }, t).FirstOrDefault();
             if (row == null || row.IsUnassigned)
                 throw new ValidationException(WinTid.YouDontHaveAccessToThePositionsRequested);
 
@@ -298,7 +298,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             WorkScheduleFilters filters = new WorkScheduleFilters
             {
-                RowPelrimex = [assignShiftOptions.RowId!.Value],
+                RowIds = [assignShiftOptions.RowId!.Value],
                 StartDate = date,
                 EndDate = date,
                 ManualSchemeOverride = assignShiftOptions.SchemeOverrideId

@@ -10,115 +10,115 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 {
     public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOverviewListService
     {
-        private static void UpdateDeletedRowPelrimexForCombinedChangeResult(
+        private static void UpdateDeletedRowIdsForCombinedChangeResult(
             WorkScheduleOverviewRowsChangeResult resultToAddFrom, WorkScheduleOverviewRowsChangeResult combinedResult)
         {
             // A null CopiedShifts makes the count null, and a null compared with > 0 is false, so
             // absent or empty sections are skipped. The combined section is only created when
             // there is something to add.
-            if (resultToAddFrom.CopiedShifts?.DeletedRowPelrimex.Count > 0)
+            if (resultToAddFrom.CopiedShifts?.DeletedRowIds.Count > 0)
             {
                 combinedResult.CopiedShifts ??= new WorkScheduleOverviewCopiedShiftsRowsResult();
-                // Except drops pelrimex already in the combined list and duplicates within the source.
+                // Except drops ids already in the combined list and duplicates within the source.
                 // Example: combined holds {1,2} and the source holds {2,3,3}, so only 3 is
                 // appended, giving {1,2,3}.
-                combinedResult.CopiedShifts.DeletedRowPelrimex.AddRange(
-                    resultToAddFrom.CopiedShifts.DeletedRowPelrimex.Except(combinedResult.CopiedShifts.DeletedRowPelrimex));
+                combinedResult.CopiedShifts.DeletedRowIds.AddRange(
+                    resultToAddFrom.CopiedShifts.DeletedRowIds.Except(combinedResult.CopiedShifts.DeletedRowIds));
             }
 
             // This follows the same rule as the copied-shifts section: skip when null or empty,
-            // create the target lazily, and append only pelrimex not already present.
-            if (resultToAddFrom.PublishTypeRows?.DeletedRowPelrimex.Count > 0)
+            // create the target lazily, and append only ids not already present.
+            if (resultToAddFrom.PublishTypeRows?.DeletedRowIds.Count > 0)
             {
                 combinedResult.PublishTypeRows ??= new WorkScheduleOverviewPublishTypeRowsResult();
-                combinedResult.PublishTypeRows.DeletedRowPelrimex.AddRange(resultToAddFrom.PublishTypeRows.DeletedRowPelrimex
-                    .Except(combinedResult.PublishTypeRows.DeletedRowPelrimex));
+                combinedResult.PublishTypeRows.DeletedRowIds.AddRange(resultToAddFrom.PublishTypeRows.DeletedRowIds
+                    .Except(combinedResult.PublishTypeRows.DeletedRowIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewPublishedRows?.DeletedRowPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewPublishedRows?.DeletedRowIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewPublishedRows ??= new WorkScheduleOverviewPublishedRowsResult();
-                combinedResult.WorkScheduleOverviewPublishedRows.DeletedRowPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewPublishedRows.DeletedRowPelrimex.Except(
-                        combinedResult.WorkScheduleOverviewPublishedRows.DeletedRowPelrimex));
+                combinedResult.WorkScheduleOverviewPublishedRows.DeletedRowIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewPublishedRows.DeletedRowIds.Except(
+                        combinedResult.WorkScheduleOverviewPublishedRows.DeletedRowIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewUnpublishedRows?.DeletedRowPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewUnpublishedRows?.DeletedRowIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewUnpublishedRows ??= new WorkScheduleOverviewUnpublishedRowsResult();
-                combinedResult.WorkScheduleOverviewUnpublishedRows.DeletedRowPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewUnpublishedRows.DeletedRowPelrimex.Except(combinedResult
-                        .WorkScheduleOverviewUnpublishedRows.DeletedRowPelrimex));
+                combinedResult.WorkScheduleOverviewUnpublishedRows.DeletedRowIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewUnpublishedRows.DeletedRowIds.Except(combinedResult
+                        .WorkScheduleOverviewUnpublishedRows.DeletedRowIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewShiftRequestRows?.DeletedRowPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewShiftRequestRows?.DeletedRowIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewShiftRequestRows ??=
                     new WorkScheduleOverviewShiftRequestRowsResult();
-                combinedResult.WorkScheduleOverviewShiftRequestRows.DeletedRowPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewShiftRequestRows.DeletedRowPelrimex.Except(combinedResult
-                        .WorkScheduleOverviewShiftRequestRows.DeletedRowPelrimex));
+                combinedResult.WorkScheduleOverviewShiftRequestRows.DeletedRowIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewShiftRequestRows.DeletedRowIds.Except(combinedResult
+                        .WorkScheduleOverviewShiftRequestRows.DeletedRowIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewNoteRows?.DeletedRowPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewNoteRows?.DeletedRowIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewNoteRows ??= new WorkScheduleOverviewNoteRowsResult();
-                combinedResult.WorkScheduleOverviewNoteRows.DeletedRowPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewNoteRows.DeletedRowPelrimex.Except(combinedResult.WorkScheduleOverviewNoteRows
-                        .DeletedRowPelrimex));
+                combinedResult.WorkScheduleOverviewNoteRows.DeletedRowIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewNoteRows.DeletedRowIds.Except(combinedResult.WorkScheduleOverviewNoteRows
+                        .DeletedRowIds));
             }
         }
 
-        private static void UpdateDeletedDayPelrimexForCombinedChangeResult(
+        private static void UpdateDeletedDayIdsForCombinedChangeResult(
             WorkScheduleOverviewRowsChangeResult resultToAddFrom, WorkScheduleOverviewRowsChangeResult combinedResult)
         {
-            // This mirrors the row-id merge but works on day pelrimex. The row-id and day-id lists of
+            // This mirrors the row-id merge but works on day ids. The row-id and day-id lists of
             // one section are merged independently of each other.
-            if (resultToAddFrom.CopiedShifts?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.CopiedShifts?.DeletedDayIds.Count > 0)
             {
                 combinedResult.CopiedShifts ??= new WorkScheduleOverviewCopiedShiftsRowsResult();
-                combinedResult.CopiedShifts.DeletedDayPelrimex.AddRange(resultToAddFrom.CopiedShifts.DeletedDayPelrimex
-                    .Except(combinedResult.CopiedShifts.DeletedDayPelrimex));
+                combinedResult.CopiedShifts.DeletedDayIds.AddRange(resultToAddFrom.CopiedShifts.DeletedDayIds
+                    .Except(combinedResult.CopiedShifts.DeletedDayIds));
             }
 
-            if (resultToAddFrom.PublishTypeRows?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.PublishTypeRows?.DeletedDayIds.Count > 0)
             {
                 combinedResult.PublishTypeRows ??= new WorkScheduleOverviewPublishTypeRowsResult();
-                combinedResult.PublishTypeRows.DeletedDayPelrimex.AddRange(resultToAddFrom.PublishTypeRows.DeletedDayPelrimex
-                    .Except(combinedResult.PublishTypeRows.DeletedDayPelrimex));
+                combinedResult.PublishTypeRows.DeletedDayIds.AddRange(resultToAddFrom.PublishTypeRows.DeletedDayIds
+                    .Except(combinedResult.PublishTypeRows.DeletedDayIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewPublishedRows?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewPublishedRows?.DeletedDayIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewPublishedRows ??= new WorkScheduleOverviewPublishedRowsResult();
-                combinedResult.WorkScheduleOverviewPublishedRows.DeletedDayPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewPublishedRows.DeletedDayPelrimex.Except(
-                        combinedResult.WorkScheduleOverviewPublishedRows.DeletedDayPelrimex));
+                combinedResult.WorkScheduleOverviewPublishedRows.DeletedDayIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewPublishedRows.DeletedDayIds.Except(
+                        combinedResult.WorkScheduleOverviewPublishedRows.DeletedDayIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewUnpublishedRows?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewUnpublishedRows?.DeletedDayIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewUnpublishedRows ??= new WorkScheduleOverviewUnpublishedRowsResult();
-                combinedResult.WorkScheduleOverviewUnpublishedRows.DeletedDayPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewUnpublishedRows.DeletedDayPelrimex.Except(combinedResult
-                        .WorkScheduleOverviewUnpublishedRows.DeletedDayPelrimex));
+                combinedResult.WorkScheduleOverviewUnpublishedRows.DeletedDayIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewUnpublishedRows.DeletedDayIds.Except(combinedResult
+                        .WorkScheduleOverviewUnpublishedRows.DeletedDayIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewShiftRequestRows?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewShiftRequestRows?.DeletedDayIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewShiftRequestRows ??=
                     new WorkScheduleOverviewShiftRequestRowsResult();
-                combinedResult.WorkScheduleOverviewShiftRequestRows.DeletedDayPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewShiftRequestRows.DeletedDayPelrimex.Except(combinedResult
-                        .WorkScheduleOverviewShiftRequestRows.DeletedDayPelrimex));
+                combinedResult.WorkScheduleOverviewShiftRequestRows.DeletedDayIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewShiftRequestRows.DeletedDayIds.Except(combinedResult
+                        .WorkScheduleOverviewShiftRequestRows.DeletedDayIds));
             }
 
-            if (resultToAddFrom.WorkScheduleOverviewNoteRows?.DeletedDayPelrimex.Count > 0)
+            if (resultToAddFrom.WorkScheduleOverviewNoteRows?.DeletedDayIds.Count > 0)
             {
                 combinedResult.WorkScheduleOverviewNoteRows ??= new WorkScheduleOverviewNoteRowsResult();
-                combinedResult.WorkScheduleOverviewNoteRows.DeletedDayPelrimex.AddRange(resultToAddFrom
-                    .WorkScheduleOverviewNoteRows.DeletedDayPelrimex.Except(combinedResult.WorkScheduleOverviewNoteRows
-                        .DeletedDayPelrimex));
+                combinedResult.WorkScheduleOverviewNoteRows.DeletedDayIds.AddRange(resultToAddFrom
+                    .WorkScheduleOverviewNoteRows.DeletedDayIds.Except(combinedResult.WorkScheduleOverviewNoteRows
+                        .DeletedDayIds));
             }
         }
 

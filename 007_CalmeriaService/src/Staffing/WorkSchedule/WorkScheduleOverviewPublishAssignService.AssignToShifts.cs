@@ -196,13 +196,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public WorkScheduleOverviewRowsChangeResult AssignToMultiplePublishedShifts(List<long> publishedShiftPelrimex, long positionIdToAssign)
+        public WorkScheduleOverviewRowsChangeResult AssignToMultiplePublishedShifts(List<long> publishedShiftIds, long positionIdToAssign)
         {
-            return AssignToMultiplePublishedShifts(publishedShiftPelrimex, positionIdToAssign, null);
+            return AssignToMultiplePublishedShifts(publishedShiftIds, positionIdToAssign, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public WorkScheduleOverviewRowsChangeResult AssignToMultiplePublishedShifts(List<long> publishedShiftPelrimex, long positionIdToAssign, ITransactionHelper transaction)
+        public WorkScheduleOverviewRowsChangeResult AssignToMultiplePublishedShifts(List<long> publishedShiftIds, long positionIdToAssign, ITransactionHelper transaction)
         {
             // The combined result is created outside the transaction delegate. If the delegate
             // runs again, it keeps the rows from earlier runs.
@@ -212,7 +212,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 // Each shift is assigned in turn inside one shared transaction. If any shift
                 // fails, all of the earlier assignments are rolled back too.
-                publishedShiftPelrimex.ForEach(publishedShiftId =>
+                publishedShiftIds.ForEach(publishedShiftId =>
                 {
                     // Notifications are always sent here. SchemeOverrideId is left unset, so each
                     // assignment uses whatever the options default to.
@@ -226,8 +226,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // Rows are merged first and deletions applied after. This way a row deleted by
                     // the same result is removed from the combined rows.
                     UpdateRowsForCombinedChangeResult(rowsChangeResult, combinedResult);
-                    UpdateDeletedRowPelrimexForCombinedChangeResult(rowsChangeResult, combinedResult);
-                    UpdateDeletedDayPelrimexForCombinedChangeResult(rowsChangeResult, combinedResult);
+                    UpdateDeletedRowIdsForCombinedChangeResult(rowsChangeResult, combinedResult);
+                    UpdateDeletedDayIdsForCombinedChangeResult(rowsChangeResult, combinedResult);
                 });
                 return combinedResult;
             });
@@ -276,7 +276,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     continue;
                 }
 
-                ThrowIfConflictingPersistedDayPelrimex(existingRow.Days[index], incomingDay);
+                ThrowIfConflictingPersistedDayIds(existingRow.Days[index], incomingDay);
                 // A matching date is replaced by the incoming day, so the most recent result wins
                 // for that date.
                 existingRow.Days[index] = incomingDay;
@@ -284,7 +284,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void ThrowIfConflictingPersistedDayPelrimex(WorkScheduleDay existingDay,
+        private static void ThrowIfConflictingPersistedDayIds(WorkScheduleDay existingDay,
             WorkScheduleDay incomingDay)
         {
             if (existingDay == null || incomingDay == null)
@@ -293,7 +293,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             // An Id of 0 or less counts as not yet saved and never conflicts. Two different saved
-            // Pelrimex on the same date throw. For example, 12 and 15 throw, while 0 and 15 do not.
+            // Ids on the same date throw. For example, 12 and 15 throw, while 0 and 15 do not.
             if (existingDay.Id > 0 && incomingDay.Id > 0 && existingDay.Id != incomingDay.Id)
             {
                 throw new ValidationException("Day already exists on row");
@@ -301,39 +301,39 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void UpdateDeletedRowPelrimexForCombinedChangeResult(WorkScheduleOverviewRowsChangeResult resultToAddFrom,
+        private static void UpdateDeletedRowIdsForCombinedChangeResult(WorkScheduleOverviewRowsChangeResult resultToAddFrom,
             WorkScheduleOverviewRowsChangeResult combinedResult)
         {
-            resultToAddFrom.DeletedRowPelrimex.ForEach(x =>
+            resultToAddFrom.DeletedRowIds.ForEach(x =>
             {
-                if (!combinedResult.DeletedRowPelrimex.Contains(x))
+                if (!combinedResult.DeletedRowIds.Contains(x))
                 {
                     // Each Id is added once, so the same row deleted by two shifts appears a
                     // single time.
-                    combinedResult.DeletedRowPelrimex.Add(x);
+                    combinedResult.DeletedRowIds.Add(x);
                 }
                 // Remove from combined rows, if it exists
                 var row = combinedResult.Rows.Find(y => y.Id == x);
                 if (row != null)
                 {
                     // Removes only the first row with that Id. This relies on the row merge above
-                    // keeping Pelrimex unique.
+                    // keeping Ids unique.
                     combinedResult.Rows.Remove(row);
                 }
             });
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void UpdateDeletedDayPelrimexForCombinedChangeResult(WorkScheduleOverviewRowsChangeResult resultToAddFrom,
+        private static void UpdateDeletedDayIdsForCombinedChangeResult(WorkScheduleOverviewRowsChangeResult resultToAddFrom,
             WorkScheduleOverviewRowsChangeResult combinedResult)
         {
-            resultToAddFrom.DeletedDayPelrimex.ForEach(x =>
+            resultToAddFrom.DeletedDayIds.ForEach(x =>
             {
                 // Each deleted day Id is added once, so duplicates from several shifts collapse
                 // into one.
-                if (!combinedResult.DeletedDayPelrimex.Contains(x))
+                if (!combinedResult.DeletedDayIds.Contains(x))
                 {
-                    combinedResult.DeletedDayPelrimex.Add(x);
+                    combinedResult.DeletedDayIds.Add(x);
                 }
             });
         }
@@ -346,7 +346,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 ShiftId = publishOptions.ShiftId,
                 Filters = new ReplacementFilters()
                 {
-                    DepartmentPelrimex = publishOptions.Departments,
+                    DepartmentIds = publishOptions.Departments,
                     MinDate = date,
                     MaxDate = date,
                     Date = date.Date,
@@ -358,7 +358,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     OnlyShowPublishedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyPublished),
                     OnlyShowRequestedEmployees = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.OnlyRequested),
                     ShowWithAmlViolations = publishOptions.HasEmployeeListingStatus(EmployeeListingStatus.BreaksAml),
-                    PositionPelrimex = publishOptions.SelectedPositionPelrimex ?? new List<long>()
+                    PositionIds = publishOptions.SelectedPositionIds ?? new List<long>()
                 },
                 AmlOptions = publishOptions.AmlViolationsOptions
             };
@@ -416,7 +416,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private (WorkScheduleRow ShiftAssignedWasAddedTo, WorkScheduleRow RowWithShiftAssigned) AssignPositionToRowAndUnpublishedShift(
             long positionId, long unpublishedRowId, long shiftId, int schemeId, ITransactionHelper t)
         {
-            var unpublishedRow = ListWorkScheduleOverviews(new WorkScheduleFilters { RowPelrimex = [unpublishedRowId] }, t)
+            var unpublishedRow = ListWorkScheduleOverviews(new WorkScheduleFilters { RowIds = [unpublishedRowId] }, t)
                 .FirstOrDefault(row => row.IsUnassigned);
             // The row's first day with a shift holds the unpublished shift.
             var day = unpublishedRow?.Days.Find(x => x.Shifts.Count > 0)
@@ -430,7 +430,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // Only that day of the unassigned row is saved, without its shift.
             unpublishedRow.Days = [day];
             day.Shifts.Clear();
-            var filters = new WorkScheduleFilters { RowPelrimex = [unpublishedRow.Id], StartDate = date, EndDate = date };
+            var filters = new WorkScheduleFilters { RowIds = [unpublishedRow.Id], StartDate = date, EndDate = date };
             _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener([unpublishedRow], filters, t, true);
             return (positionRow, unpublishedRow);
         }

@@ -29,14 +29,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             shiftsWithDates.ForEach(shift => shift.Shift.ValidateShiftCanBePublished());
 
             // Batch fetch all unique shift types to avoid N+1 queries
-            var shiftTypePelrimex = shiftsWithDates
+            var shiftTypeIds = shiftsWithDates
                 .Select(x => x.Shift.ShiftTypeId)
                 .Distinct()
                 .ToList();
             // Every shift type id must come back here, because the list step indexes this
             // dictionary directly and throws a KeyNotFoundException for a missing id, while the
             // audit step further down still falls back to the raw id.
-            var shiftTypesById = _shiftTypesService.ListShiftTypesByPelrimex(shiftTypePelrimex, t)
+            var shiftTypesById = _shiftTypesService.ListShiftTypesByIds(shiftTypeIds, t)
                 .ToDictionary(x => x.Id, x => x);
 
             var unassignedShiftsToPublishAndNotify =
@@ -138,7 +138,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             return shiftsWithDates.Select(shiftWithDate =>
             {
                 // Find skills from the existing shift type
-                var shiftSkillPelrimex = shiftTypeMap[shiftWithDate.Shift.ShiftTypeId].Skills?.Select(x => x.SkillId)
+                var shiftSkillIds = shiftTypeMap[shiftWithDate.Shift.ShiftTypeId].Skills?.Select(x => x.SkillId)
                     .ToList();
                 // The departments and skills come from the shift type and not from the user, so
                 // automatic publishing never checks the user's department access.
@@ -149,12 +149,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     WorkScheduleOverviewPublishedShift.FromUnassignedShift(shiftWithDate.Shift, shiftWithDate.Date);
                 // Skills stays null when the shift type has no Skills list, and
                 // AddPublishedShiftsWithDependencies then adds no skill rows for it.
-                publishedShiftCreate.Skills = shiftSkillPelrimex;
+                publishedShiftCreate.Skills = shiftSkillIds;
                 publishedShiftCreate.Departments = shiftDepartments;
 
                 // Base the find replacements options on publish options since the API does this last step as well
                 var publishOptions = new PublishShiftOptions(shiftWithDate.Shift.Id, shiftDepartments,
-                    shiftSkillPelrimex,
+                    shiftSkillIds,
                     null)
                 {
                     EmployeeListingStatuses = publishedShiftCreate.EmployeeListingStatuses,
@@ -177,9 +177,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         Filters = new NotificationFilters()
                         {
                             Date = shiftWithDate.Date,
-                            DepartmentPelrimex = shiftDepartments,
-                            Skills = shiftSkillPelrimex,
-                            SelectedPositionPelrimex = replacements.Select(rep => rep.PositionId).ToList()
+                            DepartmentIds = shiftDepartments,
+                            Skills = shiftSkillIds,
+                            SelectedPositionIds = replacements.Select(rep => rep.PositionId).ToList()
                         }
                     }, t);
                 // This flag is set after the recipients have been listed, so it does not affect
@@ -266,12 +266,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         private void ValidateUserHasAccessToDepartments(
-            List<int> departmentPelrimex,
+            List<int> departmentIds,
             ITransactionHelper t
         )
         {
             // An empty department list passes with no access check and no lookup.
-            if (departmentPelrimex.Count == 0)
+            if (departmentIds.Count == 0)
             {
                 return;
             }
@@ -287,7 +287,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 new HashSet<int>(
                     assignedPositionIdToMiniCargoMap.Values.Select(x => x.Department).Distinct());
 
-            if (departmentPelrimex.Exists(deptId => !assignedDepartments.Contains(deptId)))
+            if (departmentIds.Exists(deptId => !assignedDepartments.Contains(deptId)))
             {
                 throw new ValidationException(
                     "User tried to publish to a department they dont have access to")

@@ -81,7 +81,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			DateTime endDate = shiftInfoToSave.Max((ShiftToSaveAndPublish x) => x.Day.OverviewData.Date);
 			WorkScheduleFilters workScheduleFilters = new WorkScheduleFilters
 			{
-				PositionPelrimex = shiftInfoToSave.Select((ShiftToSaveAndPublish x) => x.PositionId).Distinct().ToList(),
+				PositionIds = shiftInfoToSave.Select((ShiftToSaveAndPublish x) => x.PositionId).Distinct().ToList(),
 				StartDate = startDate,
 				EndDate = endDate
 			};
@@ -114,7 +114,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					{
 						ShiftId = id,
 						CustomNotificationContent = shiftToPublish.PublishOptions.CustomNotificationContent,
-						SelectedPositionPelrimex = shiftToPublish.PublishOptions.SelectedPositionPelrimex
+						SelectedPositionIds = shiftToPublish.PublishOptions.SelectedPositionIds
 					},
 					Day = day
 				});
@@ -183,7 +183,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				ValidateUserHasAccessToDepartments(publishOptions.Departments, t);
 				WorkScheduleRow workScheduleRow = ListWorkScheduleOverviews(new WorkScheduleFilters
 				{
-					ShiftPelrimex = new List<long>
+					ShiftIds = new List<long>
 					{
 						publishOptions.ShiftId
 					}
@@ -203,19 +203,19 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				workScheduleShift.ValidateShiftCanBePublished();
 				ValidateRowDoesntContainApprovedDays(workScheduleRow, t);
 				List<ReplacementModel> validReplacements = ListValidReplacements(workScheduleDay.OverviewData.Date, publishOptions, t);
-				List<long> selectedPositionPelrimex = validReplacements.Select((ReplacementModel rep) => rep.PositionId).ToList();
+				List<long> selectedPositionIds = validReplacements.Select((ReplacementModel rep) => rep.PositionId).ToList();
 				List<NotificationModel> employeesToNotify = _shiftNotificationService.ListEmployeesToNotifyOfPublishedShift(new NotificationListingOptions
 				{
 					ShiftId = publishOptions.ShiftId,
 					Filters = new NotificationFilters
 					{
 						Date = workScheduleDay.OverviewData.Date,
-						DepartmentPelrimex = publishOptions.Departments,
-						SelectedPositionPelrimex = selectedPositionPelrimex,
+						DepartmentIds = publishOptions.Departments,
+						SelectedPositionIds = selectedPositionIds,
 						Skills = publishOptions.Skills
 					}
 				}, t);
-				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = CreateAndGetPublishedShiftForSelectedPositions(publishOptions, workScheduleRow, workScheduleShift, selectedPositionPelrimex, employeesToNotify, t);
+				WorkScheduleOverviewRowsChangeResult workScheduleOverviewRowsChangeResult = CreateAndGetPublishedShiftForSelectedPositions(publishOptions, workScheduleRow, workScheduleShift, selectedPositionIds, employeesToNotify, t);
 
 				// The status is cleared only after the published shift has been saved for the row.
 				_workScheduleOverviewService.RemoveShiftStatus(workScheduleShift.Id, t);
@@ -235,7 +235,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 					string locationName = GetLocationName(shiftTypeCargo, t);
 					// Records whether specific positions were chosen or everyone matching the
 					// filters was targeted.
-					string publishRecipientMode = (publishOptions.SelectedPositionPelrimex?.Count > 0) ? "Selection" : "EveryoneMatching";
+					string publishRecipientMode = (publishOptions.SelectedPositionIds?.Count > 0) ? "Selection" : "EveryoneMatching";
 					Dictionary<AuditLogDataKey, List<AuditLogCargoData>> logData = BuildPublishAuditData(publishOptions.ShiftId, publishedShiftId, date, workScheduleShift.ShiftTypeId, shiftTypeName, !string.IsNullOrEmpty(publishOptions.CustomNotificationContent), publishRecipientMode, locationName);
 					List<AuditLogCargo> auditLogEntries = new List<AuditLogCargo>();
 

@@ -30,8 +30,8 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
             var validShiftsForPublishing = shifts.Where(x => !x.Shift.IsReplacementShift).ToList();
             AutoPublishUnassignedShifts(validShiftsForPublishing, t);
 
-            // The result is rebuilt after publishing so that it carries the Gantt row pelrimex.
-            rowsChangeResult = new WorkScheduleOverviewRowsChangeResult(ListUpdatedRowsWithGanttRowPelrimexSet(updatedRows, filters, t));
+            // The result is rebuilt after publishing so that it carries the Gantt row ids.
+            rowsChangeResult = new WorkScheduleOverviewRowsChangeResult(ListUpdatedRowsWithGanttRowIdsSet(updatedRows, filters, t));
             CallChangeListenerAndSaveDataMonitor(rowsChangeResult, t, Cargo.DataMonitor.WinTidDataType.StaffingShift);
             return rowsChangeResult;
         });
@@ -99,8 +99,8 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
                     unassignedRowId = rowChanges.Rows.Find(x => x.IsUnassigned).Id;
                 }
 
-                combinedChanges.DeletedRowPelrimex.AddRange(rowChanges.DeletedRowPelrimex);
-                combinedChanges.DeletedDayPelrimex.AddRange(rowChanges.DeletedDayPelrimex);
+                combinedChanges.DeletedRowIds.AddRange(rowChanges.DeletedRowIds);
+                combinedChanges.DeletedDayIds.AddRange(rowChanges.DeletedDayIds);
                 combinedChanges.Rows.AddRange(rowChanges.Rows);
             }
         }

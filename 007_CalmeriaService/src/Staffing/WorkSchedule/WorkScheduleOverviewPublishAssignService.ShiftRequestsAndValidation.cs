@@ -39,7 +39,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             var filters = new WorkScheduleFilters
             {
-                ShiftPelrimex = new List<long> {assignShiftOptions.ShiftId}
+                ShiftIds = new List<long> {assignShiftOptions.ShiftId}
             };
 
             var rows = _workScheduleOverviewService.ListWorkScheduleOverviews(filters, t);
@@ -49,7 +49,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var shiftRow = rows.FirstOrDefault()
                            ?? throw new ValidationException(WinTid.WinTid_ShiftPlan_ShiftDoesNotExist);
 
-            // The shift was found through the ShiftPelrimex filter, so a day holding it is expected to
+            // The shift was found through the ShiftIds filter, so a day holding it is expected to
             // exist; if none matches, Find returns null and the Date access throws instead of
             // giving a validation message.
             var date = (shiftRow.Days.Find(day => day.Shifts.Exists(shift => shift.Id == assignShiftOptions.ShiftId))!).OverviewData.Date;
@@ -83,7 +83,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             var filters = new WorkScheduleFilters
             {
-                PositionPelrimex = new List<long> {positionId}, EndDate = date, StartDate = date
+                PositionIds = new List<long> {positionId}, EndDate = date, StartDate = date
             };
             var rows = _workScheduleOverviewService.ListWorkScheduleOverviews(filters, t)
                 .FirstOrDefault();
@@ -132,11 +132,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // returns, which is the immediate save noted above.
             DataHelper.TransactionWrapper(transaction, t =>
             {
-                // Requests are matched to shifts only by published shift id; duplicate pelrimex
+                // Requests are matched to shifts only by published shift id; duplicate ids
                 // collapse to a single shift row in the lookup.
-                var publishedShiftPelrimex = shiftRequestList.Requests.Select(shift => shift.PublishedShiftId).ToList();
+                var publishedShiftIds = shiftRequestList.Requests.Select(shift => shift.PublishedShiftId).ToList();
                 var shiftRows = _workScheduleOverviewSqlDb.ListOverviewRowsWithRelationsForUserAndFilters(
-                    new WorkScheduleFilters {PublishedShiftPelrimex = publishedShiftPelrimex}, t);
+                    new WorkScheduleFilters {PublishedShiftIds = publishedShiftIds}, t);
 
                 var publishedShifts = shiftRows.SelectMany(row => row.Days).SelectMany(day => day.Shifts)
                     .Select(shift => shift.OverviewData.PublishedShift).ToList();
@@ -170,7 +170,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // listeners see the affected rows for every date involved.
                 var filters = new WorkScheduleFilters
                 {
-                    RowPelrimex = shiftRows.Select(x => x.Id).ToList(), StartDate = start, EndDate = end
+                    RowIds = shiftRows.Select(x => x.Id).ToList(), StartDate = start, EndDate = end
                 };
 
                 var rowsAffectedFromPublish =
@@ -206,7 +206,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     var filters = new WorkScheduleFilters
                     {
-                        PositionPelrimex = new List<long> {positionId}, StartDate = interval.Start, EndDate = interval.End
+                        PositionIds = new List<long> {positionId}, StartDate = interval.Start, EndDate = interval.End
                     };
 
                     // Indexes the first row directly, so a filter returning no rows for the
@@ -225,11 +225,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                     var replacementShifts = shiftsWithAssignedPosition.Where(shift => shift.IsReplacementShift).ToList();
 
-                    var shiftTypePelrimex = replacementShifts.Select(shift => shift.ShiftTypeId).Distinct().ToList();
+                    var shiftTypeIds = replacementShifts.Select(shift => shift.ShiftTypeId).Distinct().ToList();
 
-                    // ToDictionary throws on duplicate pelrimex; the Distinct above keeps keys unique
+                    // ToDictionary throws on duplicate ids; the Distinct above keeps keys unique
                     // as long as the service returns each type once.
-                    var locatedShiftTypes = _shiftTypesService.ListShiftTypesByPelrimex(shiftTypePelrimex, tr).ToDictionary(shiftType => shiftType.Id, shiftType => shiftType.LocationId);
+                    var locatedShiftTypes = _shiftTypesService.ListShiftTypesByIds(shiftTypeIds, tr).ToDictionary(shiftType => shiftType.Id, shiftType => shiftType.LocationId);
 
                     replacementShifts.ForEach(shift =>
                     {
@@ -421,9 +421,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Keeps the unassigned row from being reported as deleted when the shift was taken
             // from it by a position.
-            if (changeResult.DeletedRowPelrimex.Contains(unassignedRow.Id))
+            if (changeResult.DeletedRowIds.Contains(unassignedRow.Id))
             {
-                changeResult.DeletedRowPelrimex.Remove(unassignedRow.Id);
+                changeResult.DeletedRowIds.Remove(unassignedRow.Id);
             }
         }
     }

@@ -47,7 +47,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     {
       StartDate = date,
       EndDate = date,
-      RowPelrimex = rowsToUpdate.Select(x => x.Id).ToList()
+      RowIds = rowsToUpdate.Select(x => x.Id).ToList()
     };
 
     return _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rowsToUpdate, filters, t, true);
@@ -105,10 +105,10 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     // that save has happened.
     _workScheduleOverviewSqlDb.SetPublishedShiftAssigned(newShiftId, publishedShiftId, t);
 
-    var rowPelrimexToUpdate = new List<WorkScheduleRow> { replacementsPositionRow, replacementRow };
+    var rowIdsToUpdate = new List<WorkScheduleRow> { replacementsPositionRow, replacementRow };
     if (originalRow != null)
     {
-      rowPelrimexToUpdate.Add(originalRow);
+      rowIdsToUpdate.Add(originalRow);
     }
 
     // An unassigned replacement row gives up its shift once that shift is assigned; an employee's
@@ -120,12 +120,12 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
 
     var filters = new WorkScheduleFilters
     {
-      RowPelrimex = rowPelrimexToUpdate.Select(x => x.Id).ToList(),
+      RowIds = rowIdsToUpdate.Select(x => x.Id).ToList(),
       StartDate = date,
       EndDate = date
     };
 
-    var saveResult = _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rowPelrimexToUpdate, filters, t, true);
+    var saveResult = _workScheduleOverviewService.SaveWorkScheduleOverviewsWithOutCallingChangeListener(rowIdsToUpdate, filters, t, true);
 
     // Get rows where replacements were requested on the positions
     var rowsWithRequestsOnReplacementPosition = GetRowsWithRequestsByPositionOnDate(positionIdToAssign, date, t);
@@ -146,7 +146,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   {
     var filters = new WorkScheduleFilters
     {
-      RequestedByPositionPelrimex = new List<long> { positionId },
+      RequestedByPositionIds = new List<long> { positionId },
       StartDate = date,
       EndDate = date
     };
@@ -154,7 +154,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   }
 
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  private WorkScheduleOverviewRowsChangeResult CreateAndGetPublishedShiftForSelectedPositions(PublishShiftOptions publishOptions, WorkScheduleRow rowOfShift, WorkScheduleShift shift, List<long> validSelectedPositionPelrimex, List<NotificationModel> positionsToNotify, ITransactionHelper t)
+  private WorkScheduleOverviewRowsChangeResult CreateAndGetPublishedShiftForSelectedPositions(PublishShiftOptions publishOptions, WorkScheduleRow rowOfShift, WorkScheduleShift shift, List<long> validSelectedPositionIds, List<NotificationModel> positionsToNotify, ITransactionHelper t)
   {
     var rowsToUpdate = new List<WorkScheduleRow> { rowOfShift };
     var date = rowOfShift.Days[0].OverviewData.Date;
@@ -184,7 +184,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     }
 
     //Add publish target
-    rowOfShiftToPublish = GetPublishedShiftRecipientRelatedData(publishOptions, validSelectedPositionPelrimex, positionsToNotify, rowOfShiftToPublish);
+    rowOfShiftToPublish = GetPublishedShiftRecipientRelatedData(publishOptions, validSelectedPositionIds, positionsToNotify, rowOfShiftToPublish);
 
     //Add filters for published audits
     rowOfShiftToPublish.Skills = publishOptions.Skills;
@@ -199,7 +199,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
     //Create filters for the overview
     var filters = new WorkScheduleFilters
     {
-      RowPelrimex = rowsToUpdate.Select(x => x.Id).ToList(),
+      RowIds = rowsToUpdate.Select(x => x.Id).ToList(),
       StartDate = date,
       EndDate = date
     };
@@ -211,16 +211,16 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   /// If no positions are selected then set the publish target as all. Otherwise publish to the selected target
   /// </summary>
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  private static WorkScheduleOverviewPublishedShift GetPublishedShiftRecipientRelatedData(PublishShiftOptions publishOptions, List<long> validSelectedPositionPelrimex, List<NotificationModel> positionsToNotify, WorkScheduleOverviewPublishedShift shiftToPublish)
+  private static WorkScheduleOverviewPublishedShift GetPublishedShiftRecipientRelatedData(PublishShiftOptions publishOptions, List<long> validSelectedPositionIds, List<NotificationModel> positionsToNotify, WorkScheduleOverviewPublishedShift shiftToPublish)
   {
-    // The choice depends on the options' selected pelrimex, not on the validated list, so a selection
+    // The choice depends on the options' selected ids, not on the validated list, so a selection
     // where no id passes validation still gives an empty recipient list and is not published to
     // all.
-    if (publishOptions.SelectedPositionPelrimex.Any())
+    if (publishOptions.SelectedPositionIds.Any())
     {
       // A selected position is flagged for notification only when it also appears in
       // positionsToNotify.
-      shiftToPublish.Recipients = validSelectedPositionPelrimex.Select(positionId => new WorkScheduleOverviewPublishedShiftRecipient(shiftToPublish.Id, positionId, positionsToNotify.Find(position => positionId == position.PositionId) != null, false)).ToList();
+      shiftToPublish.Recipients = validSelectedPositionIds.Select(positionId => new WorkScheduleOverviewPublishedShiftRecipient(shiftToPublish.Id, positionId, positionsToNotify.Find(position => positionId == position.PositionId) != null, false)).ToList();
     }
     else
     {
@@ -244,7 +244,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   {
     var filters = new WorkScheduleFilters
     {
-      PublishedShiftPelrimex = [publishedShiftId]
+      PublishedShiftIds = [publishedShiftId]
     };
 
     /**** While this should be unnecessary since the overview already filters down to the shiftRow - the provided
@@ -311,7 +311,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   {
     var filters = new WorkScheduleFilters
     {
-      RowPelrimex = [unassignedRowId],
+      RowIds = [unassignedRowId],
       StartDate = date,
       EndDate = date
     };
@@ -367,7 +367,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
   {
     var filters = new WorkScheduleFilters
     {
-      PositionPelrimex = [positionId],
+      PositionIds = [positionId],
       StartDate = date,
       EndDate = date,
       ManualSchemeOverride = schemeOverride
@@ -426,7 +426,7 @@ public partial class WorkScheduleOverviewPublishAssignService : WorkScheduleOver
       throw new ValidationException(WinTid.NotAllowedToAddSubstitutionOnADayWithExistingShift);
     }
     shiftOnDate.ShiftTypeId = shift.ShiftTypeId;
-    // The tasks are copied with new pelrimex and related to the existing shift
+    // The tasks are copied with new ids and related to the existing shift
     shiftOnDate.OverviewData.Tasks = shift.OverviewData.Tasks.Select(task =>
       {
         var orderDataTask = task.Copy();

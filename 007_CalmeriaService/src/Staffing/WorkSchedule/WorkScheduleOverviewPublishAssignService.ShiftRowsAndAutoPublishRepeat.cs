@@ -16,8 +16,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private (WorkScheduleRow employeesRow, WorkScheduleRow positionsRow) GetRowsAffectedByPublishedShiftIdWithValidation(
             long publishedShiftId, ITransactionHelper t)
         {
-            var allPublishedShiftPelrimex = new List<long> { publishedShiftId };
-            var rows = ListWorkScheduleOverview(t, wrapped: false, new WorkScheduleFilters(), allPublishedShiftPelrimex);
+            var allPublishedShiftIds = new List<long> { publishedShiftId };
+            var rows = ListWorkScheduleOverview(t, wrapped: false, new WorkScheduleFilters(), allPublishedShiftIds);
             if (rows.Count < 1)
             {
                 // Before a fixed cutoff date a missing row yields (null, null). After it, the
@@ -71,7 +71,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 RowAssignedStatus = RowAssignedStatus.UnAssigned,
                 FromDate = date,
                 ToDate = date,
-                RowIntPelrimex = (new List<int> { (int)unassignedRowId }),
+                RowIntIds = (new List<int> { (int)unassignedRowId }),
             };
 
             // The lookup is limited to the one unassigned row on this single date. It returns null
@@ -109,7 +109,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 RowAssignedStatus = RowAssignedStatus.Published,
                 FromDate = date,
                 ToDate = date,
-                RowPositionIntPelrimex = new List<int> { (int)positionId }
+                RowPositionIntIds = new List<int> { (int)positionId }
             };
 
             // A published row for the position on this date that already holds the shift is reused
@@ -146,21 +146,21 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // The override is passed as null, so rows created here never get a scheme override.
             var unpublishedRow = SaveAndGetExistingOrNewRowForPositionWithShiftOnDate(positionId, shift, date, null, t);
 
-            var employmentPelrimex = ListEmployments(t, wrapped: false, new EmploymentFilters { FromDate = date, PositionIntPelrimex = new List<int> { (int)positionId } }, new List<int> { (int)positionId })
+            var employmentIds = ListEmployments(t, wrapped: false, new EmploymentFilters { FromDate = date, PositionIntIds = new List<int> { (int)positionId } }, new List<int> { (int)positionId })
                                 .Select(e => new WorkScheduleEmployee { Id = e.EmploymentId, RowId = (long)e.EmploymentId })
                                 .ToList();
 
             // The confirmation is built before the check on purpose, so it exists to be thrown. It
             // only stops the publish when no employment for the position exists from this date.
-            var employmentPelrimexConfirmation = Confirmations.UnpublishedConfirmation(t, WorkScheduleConfirmation.TypeConfirmation.PublishShift,
+            var employmentIdsConfirmation = Confirmations.UnpublishedConfirmation(t, WorkScheduleConfirmation.TypeConfirmation.PublishShift,
                 $"Der mangler kontrakter med placeringen {positionsRow.PositionName}, men denne tildeling kan stadig publiceres, er du sikker?", 409);
             // The confirmation flow runs twice. The first call has no confirmation, so the thrown
             // exception asks the user. A repeated call with Confirmed true and CbResult false lets
             // publishing go on without contracts.
-            var employmentPelrimexConfirmedAgainstChoseDecision = t.Confirmed == true && t.CbResult == false;
-            if (employmentPelrimex.Count == 0 && employmentPelrimexConfirmedAgainstChoseDecision == false)
+            var employmentIdsConfirmedAgainstChoseDecision = t.Confirmed == true && t.CbResult == false;
+            if (employmentIds.Count == 0 && employmentIdsConfirmedAgainstChoseDecision == false)
             {
-                throw employmentPelrimexConfirmation;
+                throw employmentIdsConfirmation;
             }
 
             // Both SingleOrDefault and Single throw if more than one day or shift on the row
@@ -287,7 +287,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     FromDate = shiftWithDate.Date,
                     ToDate = shiftWithDate.Date,
-                    RowIntPelrimex = new List<int> { ((int)shiftWithDate.Shift.RowId) },
+                    RowIntIds = new List<int> { ((int)shiftWithDate.Shift.RowId) },
                     PublishedShiftConfirmations = false
                 };
 
@@ -365,7 +365,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         private void AddPublishedShiftsWithDependencies(List<WorkScheduleOverviewPublishedShift> shifts, ITransactionHelper t)
         {
-            var positionIntPelrimex = new List<int>();
+            var positionIntIds = new List<int>();
             var existingPositionPlacements = new List<PositionPlacement>();
             var weekSchemeMap = new Dictionary<long, WeekScheme>();
             var departmentManagers = new List<DepartmentManagerCargo>();
@@ -408,7 +408,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // added for them. This happens after the staffed position check.
                     var positionHasManagerr = new DepartmentManagerDataProvider().UseTransaction(t).List(new DepartmentManagerFilters
                     {
-                        PositionPelrimex = new List<long> { positionId },
+                        PositionIds = new List<long> { positionId },
                     }).Any();
 
                     if (positionHasManagerr == false && departmentManagers.Any(dm => dm.PositionId == positionId) == false)
@@ -421,12 +421,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
                     // The id is added once per shift, so the same position can appear several
                     // times.
-                    positionIntPelrimex.Add(positionId.ToInt());
+                    positionIntIds.Add(positionId.ToInt());
                 }
             }
 
             // This check runs before managers are added and before notification.
-            StaffedPositionChecker.CheckUnpublishedShiftsInternal(t, positionIntPelrimex);
+            StaffedPositionChecker.CheckUnpublishedShiftsInternal(t, positionIntIds);
 
             foreach (var departmentManager in departmentManagers)
             {
@@ -444,10 +444,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             var departments = new List<int>();
-            // A null PublishDateRanges or DepartmentPelrimex throws here, before the department check.
+            // A null PublishDateRanges or DepartmentIds throws here, before the department check.
             foreach(var option in publishOptions.PublishDateRanges)
             {
-                departments.AddRange(option.DepartmentPelrimex);
+                departments.AddRange(option.DepartmentIds);
             }
 
             // At least one department across all date ranges is required. Duplicates are allowed.
@@ -457,17 +457,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
         }
 
-        private void ValidatePublishOptionsDepartments(List<int> departmentPelrimex, ITransactionHelper t)
+        private void ValidatePublishOptionsDepartments(List<int> departmentIds, ITransactionHelper t)
         {
-            var location = ListLocations(t, false, (int)LocationFilterOptions.LocationType, (int)LocationType.Department, departmentPelrimex, onlyDepartmentPelrimex: true);
-            var locationNameAndPelrimex = location.ToDictionary(loc => (int)loc.Id, loc => loc.LocationName);
+            var location = ListLocations(t, false, (int)LocationFilterOptions.LocationType, (int)LocationType.Department, departmentIds, onlyDepartmentIds: true);
+            var locationNameAndIds = location.ToDictionary(loc => (int)loc.Id, loc => loc.LocationName);
 
             // Every id not returned as a department location is reported. The query is deferred,
             // so it runs once in Any and again in Join.
-            var notValidDepartmentPelrimex = departmentPelrimex.Where(dId => locationNameAndPelrimex.Keys.Contains(dId) == false);
-            if (notValidDepartmentPelrimex.Any())
+            var notValidDepartmentIds = departmentIds.Where(dId => locationNameAndIds.Keys.Contains(dId) == false);
+            if (notValidDepartmentIds.Any())
             {
-                throw new InvalidOperationException($"Følgende institution er ikke en gyldig institution. Id: {string.Join(", ", notValidDepartmentPelrimex)}");
+                throw new InvalidOperationException($"Følgende institution er ikke en gyldig institution. Id: {string.Join(", ", notValidDepartmentIds)}");
             }
         }
     }

@@ -128,7 +128,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// Validates whether a list of rows and their potentially combined shifts/shift pelrimex are valid as per the constraints
+        /// Validates whether a list of rows and their potentially combined shifts/shift ids are valid as per the constraints
         /// for manual grader overrides in RFO scheduling
         /// </summary>
         private static void ValidateCanSaveAndPublishRows(
@@ -144,13 +144,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
 
             // If saveAndPublish is called with a shift that is intended to replace an existing shift,
-            // Two option is passed, and as a shift cannot have two shift pelrimex in the backend, the old shift with manual grader
+            // Two option is passed, and as a shift cannot have two shift ids in the backend, the old shift with manual grader
             // is deleted when the combined shift/new shift with manual overload is saved. There's an exception for `one shift multiple rows`,
             // in which the shift on id is contained, so the shift with manual id won't ever be deleted.
             // This function checks for combinations of shifts to save and publish that would delete a manual grader override
 
             var shiftIdCombinations =
-                WorkScheduleManualGraderValidationRules.GetManualGraderShiftPelrimexPresentInPublishSavesNotContainingShifts(
+                WorkScheduleManualGraderValidationRules.GetManualGraderShiftIdsPresentInPublishSavesNotContainingShifts(
                     updatedRows,
                     newShifts);
 
@@ -161,8 +161,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 .Where(x => x.Shift?.Id != null)
                 .Join(shiftIdCombinations,
                     rowsShift => rowsShift.Shift.Id.Value,
-                    overrideShiftPelrimex => overrideShiftPelrimex.ManualGraderShiftId,
-                    (rowsShift, overrideShiftPelrimex) => new { rowsShift, overrideShiftPelrimex })
+                    overrideShiftIds => overrideShiftIds.ManualGraderShiftId,
+                    (rowsShift, overrideShiftIds) => new { rowsShift, overrideShiftIds })
                 .ToList();
 
             if (overridesThatWillBeDeleted.Count > 0)
@@ -329,13 +329,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         /// <summary>
         /// Creates (virtual) unassigned shifts for the given positions and shift.
-        /// Assign requests related to the given shift on rows that match the position pelrimex 
+        /// Assign requests related to the given shift on rows that match the position ids 
         /// and publish them (finalizing the shift)
         /// </summary>
         /// <param name="publishOptions"></param>
         /// <param name="rowOfShift"></param>
         /// <param name="shift"></param>
-        /// <param name="validSelectedPositionPelrimex"></param>
+        /// <param name="validSelectedPositionIds"></param>
         /// <param name="positionsToNotify"></param>
         /// <param name="t"></param>
         /// <returns></returns>
@@ -343,22 +343,22 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             PublishShiftOptions publishOptions,
             WorkScheduleRow rowOfShift,
             WorkScheduleShift shift,
-            List<long> validSelectedPositionPelrimex,
+            List<long> validSelectedPositionIds,
             List<NotificationModel> positionsToNotify,
             ITransactionHelper t)
         {
             var shiftedRowsByPositionId = new Dictionary<long, List<WorkScheduleRow>>();
 
             // Apply manual overrides ready for publish cleanup below
-            if (publishOptions.SchemesWithPositionPelrimex != null)
+            if (publishOptions.SchemesWithPositionIds != null)
             {
-                // Each scheme gets a manual grader for only the first of its position pelrimex. First
-                // throws if a scheme has an empty PositionPelrimex list.
-                shift.ManualGraders = publishOptions.SchemesWithPositionPelrimex.Select(x => new ManualGrader
+                // Each scheme gets a manual grader for only the first of its position ids. First
+                // throws if a scheme has an empty PositionIds list.
+                shift.ManualGraders = publishOptions.SchemesWithPositionIds.Select(x => new ManualGrader
                 {
                     SchemeId = x.SchemeId,
                     SaveOption = publishOptions.ManualOverloadSaveOption,
-                    PositionId = x.PositionPelrimex.First()
+                    PositionId = x.PositionIds.First()
                 }).ToList();
             }
 
@@ -368,9 +368,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // Handle rows replaced by published shifts
             var existingRowsUpdatedFromPublishing =
-                publishOptions.SchemesWithPositionPelrimex?.SelectMany(sp => sp.PositionPelrimex)
+                publishOptions.SchemesWithPositionIds?.SelectMany(sp => sp.PositionIds)
                     .Select(
-                        positionId => PublishShiftBasedOnPositionId(shift, validSelectedPositionPelrimex, positionId, rowOfShift, t)
+                        positionId => PublishShiftBasedOnPositionId(shift, validSelectedPositionIds, positionId, rowOfShift, t)
                         ).Where(result => result != null)  // skip update logic pertaining to current row as shift and row is explicitly modified as caller parameter
                     .ToList() ?? new List<WorkScheduleOverviewRowsChangeResult>();
             
@@ -378,7 +378,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             WorkScheduleOverviewRowsChangeResult changeResult = new WorkScheduleOverviewRowsChangeResult();
             wtWorkScheduleRowsPublishUpdateW publisher = new wtWorkScheduleRowsPublishUpdateW(publishOptions, t);
-            publisher.Publish(rowOfShift, changeResult, validSelectedPositionPelrimex);
+            publisher.Publish(rowOfShift, changeResult, validSelectedPositionIds);
 
             // Rows emptied by publishing get an unassigned row, and each one is published once per
             // selected position. With 2 such rows and 3 positions that gives 6 publish calls.
@@ -387,7 +387,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 .ToList();
             foreach (var unassignedRow in unassignedRowsToBeFilledByPublishing)
             {
-                foreach (var positionId in validSelectedPositionPelrimex)
+                foreach (var positionId in validSelectedPositionIds)
                 {
                     // The "1" passed here is a lookup argument to the localization helper. The
                     // count shown in the text comes from the string.Format call below, which
@@ -401,7 +401,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     var publishResultData = PublishShiftBasedOnPositionId(
                         unassignedRow.Shift.Id,
                         unassignedRow.PlacementInSchedule,
-                        validSelectedPositionPelrimex,
+                        validSelectedPositionIds,
                         positionId,
                         unassignedRow,
                         $"{unassignedRow.Shift.WorkSchedule.Name}, {unassignedRow.Department.Name}, {unassignedRow.Shift.Date:d} - {string.Format(shiftsCountString, 1)}",
@@ -444,26 +444,26 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             // This can only raise HasEmailRecipients from the recipient-mode value set just above,
             // never lower it.
-            changeResult.PublishedShift = GetPublishedShiftRecipientRelatedData(publishOptions, validSelectedPositionPelrimex, positionsToNotify, shiftToPublish: changeResult.PublishedShift);
+            changeResult.PublishedShift = GetPublishedShiftRecipientRelatedData(publishOptions, validSelectedPositionIds, positionsToNotify, shiftToPublish: changeResult.PublishedShift);
 
             return changeResult;
         }
 
         private static WorkScheduleOverviewPublishedShift GetPublishedShiftRecipientRelatedData(
             PublishShiftOptions publishOptions,
-            List<long> validSelectedPositionPelrimex,
+            List<long> validSelectedPositionIds,
             List<NotificationModel> positionsToNotify,
             WorkScheduleOverviewPublishedShift shiftToPublish)
         {
             bool hasNotifyPosition(bool semantic) => positionsToNotify?.Any(p => p.NotifyMethod == semantic) == true;
 
             // True only when at least one position id, from the override schemes or the selected
-            // list, has no entry in the notification list. If SchemesWithPositionPelrimex is null the
-            // whole chain is null and this returns false, even if validSelectedPositionPelrimex holds
-            // pelrimex.
-            bool hasPositionPelrimexOutsideNotificationList() => publishOptions.SchemesWithPositionPelrimex?
-                .SelectMany(sp => sp.PositionPelrimex)
-                .Union(validSelectedPositionPelrimex)
+            // list, has no entry in the notification list. If SchemesWithPositionIds is null the
+            // whole chain is null and this returns false, even if validSelectedPositionIds holds
+            // ids.
+            bool hasPositionIdsOutsideNotificationList() => publishOptions.SchemesWithPositionIds?
+                .SelectMany(sp => sp.PositionIds)
+                .Union(validSelectedPositionIds)
                 .Distinct()
                 .Any(positionId => positionsToNotify?.Any(p => p.PositionId == positionId) != true) == true;
 
@@ -472,7 +472,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // cleared, so an Email flag set from the recipient mode is kept.
             var hasEmailRecipients = hasNotifyPosition(semantic: true)
                 || hasNotifyPosition(semantic: false)
-                || hasPositionPelrimexOutsideNotificationList();
+                || hasPositionIdsOutsideNotificationList();
 
             if (hasEmailRecipients)
             {

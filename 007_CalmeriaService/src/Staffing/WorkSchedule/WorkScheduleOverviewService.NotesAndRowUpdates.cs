@@ -114,7 +114,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 var updatedRow = savedRows.Find(x => x.Id == originalRow.Id);
                 if(updatedRow == null)
                 {
-                    result.DeletedRowPelrimex.Add(originalRow.Id);
+                    result.DeletedRowIds.Add(originalRow.Id);
                     continue;
                 }
 
@@ -125,15 +125,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     var updatedDay = updatedRow.Days.Find(x => x.Id == dayToSave.Id);
                     if(updatedDay == null)
                     {
-                        result.DeletedDayPelrimex.Add(dayToSave.Id);
+                        result.DeletedDayIds.Add(dayToSave.Id);
                     }
                 }
             }
 
             // Union also removes duplicates, so an id found both here and by the earlier deletion
             // pass appears once. For example, rows {4, 7} and {7, 9} give {4, 7, 9}.
-            result.DeletedRowPelrimex = result.DeletedRowPelrimex.Union(deletionResult.DeletedRowPelrimex).ToList();
-            result.DeletedDayPelrimex = result.DeletedDayPelrimex.Union(deletionResult.DeletedDayPelrimex).ToList();
+            result.DeletedRowIds = result.DeletedRowIds.Union(deletionResult.DeletedRowIds).ToList();
+            result.DeletedDayIds = result.DeletedDayIds.Union(deletionResult.DeletedDayIds).ToList();
 
             return result;
         }
@@ -154,17 +154,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             var deletionResult = new WorkScheduleOverviewRowsChangeResult(new List<WorkScheduleRow>());
 
-            // Pelrimex of existing rows being saved are merged with the filter's row pelrimex, because rows
+            // Ids of existing rows being saved are merged with the filter's row ids, because rows
             // removed entirely appear only in the filter.
-            var rowPelrimex = rowsToSave
+            var rowIds = rowsToSave
                 .Where(x => !x.IsNew)
                 .Select(x => x.Id)
-                .Union(filters?.RowPelrimex ?? new List<long>())
+                .Union(filters?.RowIds ?? new List<long>())
                 .ToList();
 
-            //When deleting whole rows, rowsToSave is empty or missing pelrimex; rowPelrimex from the query firlters must be used to fetch the rows whose content will be compared to rowsToSave
-            if(rowPelrimex.Count == 0) return deletionResult;
-            var rowFilter = WorkScheduleFilters.ForRowPelrimex(rowPelrimex);
+            //When deleting whole rows, rowsToSave is empty or missing ids; rowIds from the query firlters must be used to fetch the rows whose content will be compared to rowsToSave
+            if(rowIds.Count == 0) return deletionResult;
+            var rowFilter = WorkScheduleFilters.ForRowIds(rowIds);
             var originalRows = ListWorkScheduleOverviews(rowFilter, t);
 
             // Shifts and tasks are updated before removed items are deleted, and both steps use
@@ -173,20 +173,20 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 UpdateExistingRowsWithDaysAndShifts(rowsToSave, originalRows, schemeInfo, t);
                 deletionResult = DeleteRemovedItemsFromRowsAndGetDeletedResults(rowsToSave, originalRows,
-                    absenceOfUpdatedCounterpartMeansDeletion, schemeInfo, filters, t, ValidateShiftPelrimexToDelete);
+                    absenceOfUpdatedCounterpartMeansDeletion, schemeInfo, filters, t, ValidateShiftIdsToDelete);
             }
 
             return deletionResult;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private void ValidateShiftPelrimexToDelete(List<long> shiftPelrimexToDelete, IEnumerable<WorkScheduleRow> originalRows)
+        private void ValidateShiftIdsToDelete(List<long> shiftIdsToDelete, IEnumerable<WorkScheduleRow> originalRows)
         {
-            // Only shifts found in the stored rows are validated; pelrimex with no match there are
+            // Only shifts found in the stored rows are validated; ids with no match there are
             // skipped.
             var shiftsToBeDeleted = originalRows
                 .SelectMany(x => x.Days.SelectMany(y => y.Shifts))
-                .Where(x => shiftPelrimexToDelete.Contains(x.Id))
+                .Where(x => shiftIdsToDelete.Contains(x.Id))
                 .ToList();
 
             ValidateUpdatedShifts(shiftsToBeDeleted);
@@ -222,7 +222,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             IEnumerable<WorkScheduleRow> originalRows)
         {
             var updatedTasks = ListTasksFromRows(updatedRows).Where(x => x.IsNew == false).ToList();
-            // ToDictionary throws on duplicate task pelrimex, so the original rows must not hold the
+            // ToDictionary throws on duplicate task ids, so the original rows must not hold the
             // same task twice.
             var originalTasksMap = ListTasksFromRows(originalRows).ToDictionary(x => x.Id, x => x);
             return updatedTasks
@@ -249,7 +249,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static void SanitizePelrimexOfRows(List<WorkScheduleRow> rowsToSave)
+        private static void SanitizeIdsOfRows(List<WorkScheduleRow> rowsToSave)
         {
             foreach(var row in rowsToSave)
             {
@@ -299,20 +299,20 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         {
             // Only days of change type ShiftType contribute shift types, and each of those must carry a
             // ShiftTypeId, since Value throws on a null one.
-            var shiftTypePelrimex = schemeInfo.PositionInfoMap.Values
+            var shiftTypeIds = schemeInfo.PositionInfoMap.Values
                 .SelectMany(x => x.UpdatedDays.Union(x.AddedDays))
                 .Where(x => x.ChangeType == DayChangeType.ShiftType)
                 .Select(x => x.ShiftTypeId.Value)
                 .Distinct()
                 .ToList();
 
-            if(shiftTypePelrimex.Count <= 0)
+            if(shiftTypeIds.Count <= 0)
             {
                 return new Dictionary<int, ShiftTypeCargo>();
             }
 
             var existingShiftTypes =
-                _shiftTypesService.ListShiftTypesByPelrimex(shiftTypePelrimex, t);
+                _shiftTypesService.ListShiftTypesByIds(shiftTypeIds, t);
 
             return existingShiftTypes.ToDictionary(x => x.Id, x => x);
         }

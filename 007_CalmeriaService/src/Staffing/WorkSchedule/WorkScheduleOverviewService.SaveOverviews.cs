@@ -63,7 +63,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		private void CallChangeListenerForShiftStatus(long shiftId, OverviewShiftStatus newStatus, ITransactionHelper t)
 		{
 			List<WorkScheduleRow> listOfScheduleRows = this.ListWorkScheduleOverviews(new WorkScheduleFilters() {
-				ShiftPelrimex = new List<long>() {
+				ShiftIds = new List<long>() {
 					shiftId
 				}
 			}, t);
@@ -129,7 +129,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// A null list counts as empty, so the validations and the save run with no rows
 			// instead of throwing.
 			rowsToSave = rowsToSave ?? new List<WorkScheduleRow>();
-			SanitizePelrimexOfRows(rowsToSave);
+			SanitizeIdsOfRows(rowsToSave);
 			return DataHelper.TransactionWrapper<WorkScheduleOverviewRowsChangeResult>(transaction, t =>
 			{
 				this.ValidatePositionsAssignedAndActiveForRows(rowsToSave, t);
@@ -141,11 +141,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				this.AttachManualSchemeOverrideInfoToChanges(schemeInfo, filters);
 				Dictionary<long, List<OverviewSchemeChange>> changeRowIdToNewSchemeChanges = this.SaveSchemeChanges(schemeInfo, ComingFromTypeEnum.WorkScheduleOverview, t);
 				this.DeleteOrphanedOverviewData(t);
-				List<WorkScheduleRow> rowsForAffectedPeriodsWithGanttRowPelrimex = this.ListUpdatedRowsWithGanttRowPelrimexSet(rowsToSave, filters, t);
-				AdjustSavedRowsOverviewDataFromSchemeChanges(rowsForAffectedPeriodsWithGanttRowPelrimex, changeRowIdToNewSchemeChanges);
+				List<WorkScheduleRow> rowsForAffectedPeriodsWithGanttRowIds = this.ListUpdatedRowsWithGanttRowIdsSet(rowsToSave, filters, t);
+				AdjustSavedRowsOverviewDataFromSchemeChanges(rowsForAffectedPeriodsWithGanttRowIds, changeRowIdToNewSchemeChanges);
 				// The result holds only rows that differ between input and the saved state, plus
 				// the rows changed by the update step.
-				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = GetAffectedRowsFromInputOutputDifferences(rowsToSave, rowsForAffectedPeriodsWithGanttRowPelrimex, changedRows);
+				WorkScheduleOverviewRowsChangeResult scheduleOverviewRowsChangeResult = GetAffectedRowsFromInputOutputDifferences(rowsToSave, rowsForAffectedPeriodsWithGanttRowIds, changedRows);
 				// Callers that write their own audit entries pass true so events are not logged
 				// twice.
 				if (!skipSchedulingAuditLog)
@@ -159,7 +159,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		private void SaveNewUnassignedRowChangesAndHandleFlattening(List<WorkScheduleRow> rowsToSave, OverviewDeviationSchemeInfo schemeInfo, ITransactionHelper t)
 		{
 			// Unassigned rows are saved and flattened before existing rows are updated, so the
-			// published shifts point at saved shift pelrimex.
+			// published shifts point at saved shift ids.
 			List<WorkScheduleRow> unassignedRowsToSave = rowsToSave.Where<WorkScheduleRow>(x => x.IsUnassigned).ToList<WorkScheduleRow>();
 			this.AddNewRowsWithDaysShiftsAndTasks(unassignedRowsToSave, schemeInfo, t);
 			this.UpdateFlattenedRows(unassignedRowsToSave, t);
@@ -296,7 +296,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 		{
 			WorkScheduleOverviewSqlDb.ChangePositionIdForPublishedShiftRecipients(oldPositionId, newPositionId, intervals, t);
 			List<WorkScheduleRow> rows = this.ListWorkScheduleOverviews(new WorkScheduleFilters() {
-				PositionPelrimex = new List<long>() {
+				PositionIds = new List<long>() {
 					oldPositionId,
 					newPositionId
 				},

@@ -29,7 +29,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 				return;
 			}
 
-			// Build Dictionaries for shift type names and employee PelriMex to avoid repeated service calls
+			// Build Dictionaries for shift type names and employee IDs to avoid repeated service calls
 			var shiftTypeNamesCache = new Dictionary<int, string>();
 			// Both caches live for a single call only, so names and employees are looked up fresh
 			// each time.
@@ -137,7 +137,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			// Create paired move audit entries for matched move transactions
 			foreach (var move in pairedMoves)
 			{
-				// Pairing required equal shift type pelrimex on both sides, so the name looked up from
+				// Pairing required equal shift type ids on both sides, so the name looked up from
 				// the deletion also applies to the addition.
 				string shiftTypeName = GetCachedShiftTypeName(move.BeforeChange.ShiftTypeId!.Value, shiftTypeNamesCache, t);
 				int? deletionEmployeeId = GetCachedEmployeeId(move.DeletionPositionId, employeePositionCache, t);

@@ -284,7 +284,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     {
                         var change = changes.Find(x => x.Date == day.OverviewData.Date); // We might not have found the scheme change - for example if the date is being deleted. 
 
-                        // When no change exists for the date, for example a deleted day, both pelrimex
+                        // When no change exists for the date, for example a deleted day, both ids
                         // become null.
                         day.OverviewData.SchemeId = change?.SchemeId;
                         day.OverviewData.ProductionSchemeId = change?.ProductionSchemeId;

@@ -116,7 +116,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                ProdDay = productionScheme,
                RegProduction = hasExistingDeviationOnDate ? null : new RegProductionCargo(),
                CommentToEmployee = string.IsNullOrWhiteSpace(dayChange.CommentToEmployee) ? null : dayChange.CommentToEmployee,
-               AssignTypes = dayChange.EmployeeAssignTypePelrimex,
+               AssignTypes = dayChange.EmployeeAssignTypeIds,
                Master = 1,
                Tool = (int)changesOriginateFrom
             });
@@ -156,7 +156,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
       private static int GetMusteringSchemeForChange(OverviewDayChange dayChange, Dictionary<int, ShiftTypeCargo> shiftTypesMap, AnsattAvvikKalenderCargo existingDeviationOnDate)
       {
          var musteringScheme = dayChange.MusteringScheme;
-         // A known shift type overrides the mustering scheme sent with the day change; unknown pelrimex
+         // A known shift type overrides the mustering scheme sent with the day change; unknown ids
          // keep the incoming value.
          if (shiftTypesMap.TryGetValue(dayChange.ShiftTypeId, out var shiftTypeCargo))
             musteringScheme = shiftTypeCargo.KalenderOrdning;

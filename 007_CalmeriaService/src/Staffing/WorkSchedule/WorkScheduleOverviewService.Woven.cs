@@ -238,15 +238,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         /// <summary>
-        /// Logging wrapper that checks the shift pelrimex to delete against the original rows. It
+        /// Logging wrapper that checks the shift ids to delete against the original rows. It
         /// reports problems only by throwing.
         /// </summary>
         [DebuggerStepThrough]
-        private void ValidateShiftPelrimexToDelete(List<long> shiftPelrimexToDelete, IEnumerable<WorkScheduleRow> originalRows)
+        private void ValidateShiftIdsToDelete(List<long> shiftIdsToDelete, IEnumerable<WorkScheduleRow> originalRows)
         {
             var __executionArgs = new MethodExecutionArgs
             {
-                Arguments = new object[] { shiftPelrimexToDelete, originalRows },
+                Arguments = new object[] { shiftIdsToDelete, originalRows },
                 Method = OnMethodBoundaryAspectCompile.MethodInfos._methodInfo_41896B8F7435D79BCE91FCF747326F20630AF59454DD0ECA67C53E53D75E032A,
                 Instance = this
             };
@@ -258,7 +258,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
             try
             {
-                ExecuteValidateShiftPelrimexToDelete(shiftPelrimexToDelete, originalRows);
+                ExecuteValidateShiftIdsToDelete(shiftIdsToDelete, originalRows);
             }
             catch (Exception ex)
             {
@@ -400,11 +400,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         /// <summary>
-        /// Logging wrapper that adjusts the pelrimex of the rows to save in place. It returns nothing,
+        /// Logging wrapper that adjusts the ids of the rows to save in place. It returns nothing,
         /// so its effects are visible only through the list passed in.
         /// </summary>
         [DebuggerStepThrough]
-        private static void SanitizePelrimexOfRows(List<WorkScheduleRow> rowsToSave)
+        private static void SanitizeIdsOfRows(List<WorkScheduleRow> rowsToSave)
         {
             // Static method, so Instance stays null in the execution arguments.
             var __executionArgs = new MethodExecutionArgs
@@ -420,7 +420,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
             try
             {
-                ExecuteSanitizePelrimexOfRows(rowsToSave);
+                ExecuteSanitizeIdsOfRows(rowsToSave);
             }
             catch (Exception ex)
             {

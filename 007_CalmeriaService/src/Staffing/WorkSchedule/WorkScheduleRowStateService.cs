@@ -40,7 +40,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return new List<WorkScheduleRowState>();
             }
 
-            var (managerId, employeeId) = GetPelrimex();
+            var (managerId, employeeId) = GetIds();
             var filterDAL = WorkScheduleRowStateFilterDAL.FromBase(filter, pageType.Value, managerId, employeeId);
 
             return DataHelper.TransactionWrapper(transaction, t => _rowStatesSqlDb.ListRowStates(filterDAL, t));
@@ -56,7 +56,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 throw new ValidationException("Nothing to save");
             }
 
-            var (managerId, employeeId) = GetPelrimex();
+            var (managerId, employeeId) = GetIds();
             var pageType = GetPageTypeFromContextOrFail();
 
             rows.ForEach(row =>
@@ -85,17 +85,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             });
         }
 
-        public void DeleteRowStates(List<int> rowStatePelrimex)
-            => DeleteRowStates(rowStatePelrimex, null);
+        public void DeleteRowStates(List<int> rowStateIds)
+            => DeleteRowStates(rowStateIds, null);
 
-        internal void DeleteRowStates(List<int> rowStatePelrimex, ITransactionHelper transaction)
+        internal void DeleteRowStates(List<int> rowStateIds, ITransactionHelper transaction)
         {
-            if (rowStatePelrimex.IsNullOrEmpty())
+            if (rowStateIds.IsNullOrEmpty())
             {
                 throw new ValidationException("Nothing to delete");
             }
 
-            DataHelper.TransactionWrapper(transaction, t => _rowStatesSqlDb.DeleteRowStates(rowStatePelrimex, t));
+            DataHelper.TransactionWrapper(transaction, t => _rowStatesSqlDb.DeleteRowStates(rowStateIds, t));
         }
 
         public void DeleteRowStatesForSummary(int summaryId)
@@ -136,7 +136,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static (string managerId, int? employeeId) GetPelrimex()
+        private static (string managerId, int? employeeId) GetIds()
         {
             var identity = AuditLogService.GetIdentity();
             var managerId = identity.BrukerId;

@@ -64,7 +64,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 {
                     Template = workScheduleTemplate,
                     Groups = workScheduleGroups,
-                    ActiveSummaryPelrimex = options.SummaryOptions?.OverriddenActiveSummaryPelrimex ?? cacheTemplate.ActiveSummaryPelrimex
+                    ActiveSummaryIds = options.SummaryOptions?.OverriddenActiveSummaryIds ?? cacheTemplate.ActiveSummaryIds
                 };
             });
         }
@@ -142,7 +142,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     GetUsersTemplateCacheOrAdd(options.TemplateOptions.TemplateId, false, t);
                 SupplementRowDataOutsideDayInterval(options, usersCache);
                 Dictionary<long, WorkSchedulePosition> positionMap =
-                    usersCache.GetPositionDataMapForPositionPelrimexAndAddMissing(options.Rows.Select(r => r.PositionId),
+                    usersCache.GetPositionDataMapForPositionIdsAndAddMissing(options.Rows.Select(r => r.PositionId),
                         t);
                 List<WorkScheduleRowForAml> rowsWithData = options.Rows.Where(x => x.Days.Count > 0).ToList();
                 List<WorkScheduleRowForAml> rowsToCalculate =
@@ -172,11 +172,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // the summaries cover the whole template.
                 AddDatabaseRows(changedRows, options.TemplateId, userCache);
 
-                EvaluateEarlyPositionPelrimexGate(options.Filters,
-                    out List<long> earlyPositionPelrimex,
-                    out WorkScheduleEarlyPositionPelrimexGateDisabledReason gateDisabledReason);
+                EvaluateEarlyPositionIdsGate(options.Filters,
+                    out List<long> earlyPositionIds,
+                    out WorkScheduleEarlyPositionIdsGateDisabledReason gateDisabledReason);
                 List<WorkScheduleRow> rows = CombineRowsWithAssignedPositions(changedRows, userCache.PositionAssignments,
-                    earlyPositionPelrimex, gateDisabledReason, options.Filters.PositionPelrimex?.Count ?? 0);
+                    earlyPositionIds, gateDisabledReason, options.Filters.PositionIds?.Count ?? 0);
                 return GetSummaryGroupsIfPageTypeAndIdentityRoleSupportIt(rows, userCache, options, t);
             });
         }
@@ -267,12 +267,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return rows;
             }
 
-            List<int> distinctEmployeePelrimex = ListDistinctEmployeePelrimex(rows);
-            List<int> distinctWorkSchemePelrimex =
+            List<int> distinctEmployeeIds = ListDistinctEmployeeIds(rows);
+            List<int> distinctWorkSchemeIds =
                 shiftTypeIdSchemeIdMap.Values.Distinct().ToList();
 
             // Only rows that produced at least one violation message are returned.
-            return AMLCalculationService.ForFakeData(distinctEmployeePelrimex, distinctWorkSchemePelrimex, amlSetupId, t)
+            return AMLCalculationService.ForFakeData(distinctEmployeeIds, distinctWorkSchemeIds, amlSetupId, t)
                 .CalculateMultipleWorkSchemes(rows, shiftTypeIdSchemeIdMap, amlSetupId).ToList()
                 .Where(x => x.GetViolationMessages().Count > 0).ToList();
         }
@@ -280,19 +280,19 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private static Dictionary<int, int> GetShiftTypeIdSchemeIdDictionary(List<WorkScheduleRowForAml> rows,
             UsersTemplateCaches usersCache)
         {
-            List<int> shiftTypePelrimex = ListDistinctShiftTypePelrimex(rows);
+            List<int> shiftTypeIds = ListDistinctShiftTypeIds(rows);
             // Null means no row uses any shift type. The caller then returns all rows unfiltered,
             // without running a calculation.
-            return shiftTypePelrimex.Count == 0
+            return shiftTypeIds.Count == 0
                 ? null
                 : usersCache.ShiftTypeMap.Values
-                    .Where(x => x.Scheme != null && shiftTypePelrimex.Contains(x.Id))
+                    .Where(x => x.Scheme != null && shiftTypeIds.Contains(x.Id))
                     .ToList()
                     .ToDictionary(shiftType => shiftType.Id, shiftType => shiftType.Scheme.SchemeId);
         }
 
-        private static List<int> ListDistinctShiftTypePelrimex(List<WorkScheduleRowForAml> rows) =>
-            rows.SelectMany(row => row.Days.SelectMany(day => day.ShiftTypePelrimex)).Distinct().ToList();
+        private static List<int> ListDistinctShiftTypeIds(List<WorkScheduleRowForAml> rows) =>
+            rows.SelectMany(row => row.Days.SelectMany(day => day.ShiftTypeIds)).Distinct().ToList();
 
         private UsersTemplateCaches GetUsersTemplateCacheOrAdd(
             long? templateId,
@@ -369,15 +369,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         private static void UpdateUsersCachePositionDataMapForUnassignedPositionsInTemplate(
             WorkScheduleTemplateWithRows template, UsersTemplateCaches usersCaches, ITransactionHelper t)
         {
-            List<long> assignedPositionPelrimexThatDoNotExistInCache = template.Rows
+            List<long> assignedPositionIdsThatDoNotExistInCache = template.Rows
                 .FindAll(x => !x.IsUnassigned)
                 .Select(x => x.PositionId.Value)
                 .ToList()
                 .FindAll(x => !usersCaches.PositionAssignments.ContainsKey(x));
 
-            if (assignedPositionPelrimexThatDoNotExistInCache.Count > 0)
+            if (assignedPositionIdsThatDoNotExistInCache.Count > 0)
             {
-                usersCaches.GetPositionDataMapForPositionPelrimexAndAddMissing(assignedPositionPelrimexThatDoNotExistInCache,
+                usersCaches.GetPositionDataMapForPositionIdsAndAddMissing(assignedPositionIdsThatDoNotExistInCache,
                     t);
             }
         }
@@ -437,7 +437,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
         public static void ClearCachesOnUpdatingTemplateOfId(long templateId)
         {
-            // Negative pelrimex, including the -1 default key, are never cleared by this method.
+            // Negative ids, including the -1 default key, are never cleared by this method.
             if (templateId < 0)
             {
                 return;

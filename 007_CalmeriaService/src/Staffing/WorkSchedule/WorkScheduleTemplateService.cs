@@ -119,9 +119,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     TemplateId = templateId
                 }, t);
 
-                // Only the pelrimex of active summaries are kept on the template; their content is not
+                // Only the ids of active summaries are kept on the template; their content is not
                 // attached.
-                template.ActiveSummaryPelrimex = summariesWithContent.Select(x => x.Id).ToList();
+                template.ActiveSummaryIds = summariesWithContent.Select(x => x.Id).ToList();
                 return template;
             });
         }
@@ -263,8 +263,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// </summary>
         private void SaveShiftSummaryTemplateInfo(WorkScheduleTemplateWithRows template, ITransactionHelper t)
         {
-            _shiftSummaryService.DeleteExistingAndSaveActiveSummariesForTemplate(template.ActiveSummaryPelrimex, template.Id, template.LocationId, t);
-            if (template.ActiveSummaryPelrimex.Count == 0)
+            _shiftSummaryService.DeleteExistingAndSaveActiveSummariesForTemplate(template.ActiveSummaryIds, template.Id, template.LocationId, t);
+            if (template.ActiveSummaryIds.Count == 0)
             {
                 return;
             }
@@ -349,10 +349,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var filteredOriginalRows
                 = FilterOriginalRowsByWhatIsAffectedBySave(originalRowsEditable, updatedRowsEditable, filtersWithoutDateRange);
             var originalRowsEnriched = updatedRowsEditable;
-            // When the user sent no editable rows and gave a filter without row pelrimex, the filtered
+            // When the user sent no editable rows and gave a filter without row ids, the filtered
             // original rows are used as the updated set, so the later delete step has nothing to
             // remove.
-            if (updatedRowsEditable.ToList().IsNullOrEmpty() && filters != null && filters.RowPelrimex.IsNullOrEmpty())
+            if (updatedRowsEditable.ToList().IsNullOrEmpty() && filters != null && filters.RowIds.IsNullOrEmpty())
             {
                 originalRowsEnriched = filteredOriginalRows;
             }
@@ -371,12 +371,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// Keeps only original rows touched by this save, either named in the filter's row pelrimex or
+        /// Keeps only original rows touched by this save, either named in the filter's row ids or
         /// present as existing rows in the update. Other rows are never deleted or changed.
         /// </summary>
         private static List<WorkScheduleRow> FilterOriginalRowsByWhatIsAffectedBySave(IEnumerable<WorkScheduleRow> originalRowsEditable, IEnumerable<WorkScheduleRow> updatedRowsEditable, WorkScheduleFilters filters)
         {
-            var updatedRowPelrimex =
+            var updatedRowIds =
                 updatedRowsEditable.Where(x => !x.IsNew)
                     .Select(x => x.Id)
                     .ToHashSet();
@@ -384,17 +384,17 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             return originalRowsEditable
                 .Where(x =>
                 {
-                    if (filters != null && !filters.RowPelrimex.IsNullOrEmpty() && filters.RowPelrimex.Contains(x.Id))
+                    if (filters != null && !filters.RowIds.IsNullOrEmpty() && filters.RowIds.Contains(x.Id))
                     {
                         return true;
                     }
-                    if (updatedRowPelrimex.Contains(x.Id))
+                    if (updatedRowIds.Contains(x.Id))
                     {
                         return true;
                     }
                     return false;
                 })
-                .ToList(); //Filter rows not part of the update if rowPelrimex were provided
+                .ToList(); //Filter rows not part of the update if rowIds were provided
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var avaliablePositionRows = GetRowsOfPositionsUserCanEdit(template.Rows, null, t).Item1;
             if (!templateIdToCopy.HasValue)
             {
-                SetNewPelrimexForRowsAndDependencies(template.Id, avaliablePositionRows);
+                SetNewIdsForRowsAndDependencies(template.Id, avaliablePositionRows);
                 return avaliablePositionRows;
             }
             return GetNewRowsCombinedWithCopiedOriginal(newTemplateId, avaliablePositionRows, templateIdToCopy, t);
@@ -418,7 +418,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// When copying, original rows whose pelrimex are not in the input are added in front of the
+        /// When copying, original rows whose ids are not in the input are added in front of the
         /// input rows. Every row, day and shift then gets a new id under the new template, so the
         /// source template stays unchanged.
         /// </summary>
@@ -429,12 +429,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var copyOriginalRows = GetRowsOfPositionsUserCanEdit(originalTemplate?.Rows, null, t).Item1;
 
             //We only want to add original rows that are excluded from the input (the user's possible modifications)
-            var updatedRowPelrimex = usableTemplateRows.Select(row => row.Id);
+            var updatedRowIds = usableTemplateRows.Select(row => row.Id);
             var extraRows =
                 new List<WorkScheduleRow>(
-                    new List<WorkScheduleRow>(copyOriginalRows.Where(originalRow => !updatedRowPelrimex.Contains(originalRow.Id)))
+                    new List<WorkScheduleRow>(copyOriginalRows.Where(originalRow => !updatedRowIds.Contains(originalRow.Id)))
                         .Concat(usableTemplateRows));
-            SetNewPelrimexForRowsAndDependencies(templateId, extraRows);
+            SetNewIdsForRowsAndDependencies(templateId, extraRows);
             return extraRows;
         }
 
@@ -442,7 +442,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         /// Gives every row, day and shift a new id and points the rows at the new template, so all
         /// of them are treated as new when inserted.
         /// </summary>
-        private static void SetNewPelrimexForRowsAndDependencies(long newTemplateId, List<WorkScheduleRow> rows)
+        private static void SetNewIdsForRowsAndDependencies(long newTemplateId, List<WorkScheduleRow> rows)
         {
             rows.ForEach(row =>
             {
@@ -529,7 +529,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // used only when the helper lists their position as usable.
             foreach (var row in shouldGenerateUnassignedRows ? templateWithRelations.Rows : templateWithRelations.Rows.Where(row => !row.IsUnassigned))
             {
-                if (row.IsUnassigned || map.PositionPelrimexUsable.Contains(row.PositionId.Value))
+                if (row.IsUnassigned || map.PositionIdsUsable.Contains(row.PositionId.Value))
                 {
                     var dataToSave = GetRollOutSaveDataForRow(row, map);
                     if (dataToSave != null)
@@ -759,7 +759,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             return (originalFiltered, updatedFiltered);
         }
 
-        private static void UpdateRowPelrimexFromSelf(List<WorkScheduleRow> rows)
+        private static void UpdateRowIdsFromSelf(List<WorkScheduleRow> rows)
         {
             rows.ForEach(x =>
             {
@@ -790,8 +790,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 if (!assignments.TryGetValue(row.PositionId.Value, out var assignment)) return false;
                 return !assignment.ReadOnly;
             }).ToList();
-            // Resets the pelrimex of the kept rows, days and shifts to their own values before saving.
-            UpdateRowPelrimexFromSelf(result);
+            // Resets the ids of the kept rows, days and shifts to their own values before saving.
+            UpdateRowIdsFromSelf(result);
             return result;
         }
         #endregion

@@ -118,7 +118,7 @@ public class EmployeeAmlWeekOverviewResult : IWidgetData
 
     /// <summary>
     /// Populates work hours and violation data from AML calculation results.
-    /// Separates current vs future calculations and maps AML setup PelriMex to appropriate hour types.
+    /// Separates current vs future calculations and maps AML setup IDs to appropriate hour types.
     /// </summary>
     /// <param name="employeeResult">The result object to populate with hours and violations</param>
     /// <param name="amlSetups">Lookup of aml setups</param>

@@ -7,10 +7,10 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Notification
     {
         public DateTime Date { get; set; }
 
-        public List<int> DepartmentPelrimex { get; set; }= new List<int>();
+        public List<int> DepartmentIds { get; set; }= new List<int>();
 
         public List<int> Skills { get; set; } = new List<int>();
 
-        public List<long> SelectedPositionPelrimex { get; set; } = new List<long>();
+        public List<long> SelectedPositionIds { get; set; } = new List<long>();
     }
 }

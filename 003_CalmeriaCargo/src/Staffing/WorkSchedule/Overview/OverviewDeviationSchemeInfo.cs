@@ -77,7 +77,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
             // The row containing a shift may appear in either list, so both are searched.
             IEnumerable<WorkScheduleRow> allRows = updatedRows.Union(originalRows);
     
-            // Keyed by shift id, so duplicate pelrimex among the original shifts make ToDictionary
+            // Keyed by shift id, so duplicate ids among the original shifts make ToDictionary
             // throw. The map is built only for updates.
             var originalSchifts = updateType == DayUpdateType.Updated ? originalRows.SelectMany(r => r.Days.SelectMany(d => d.Shifts)).ToDictionary(s => s.Id, s => s) : null;
 

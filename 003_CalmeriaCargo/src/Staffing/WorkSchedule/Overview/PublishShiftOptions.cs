@@ -8,9 +8,9 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
         {
         }
 
-        public PublishShiftOptions(long shiftId, List<int> departments, List<int> skills, List<long> positionPelrimex) : base(shiftId, departments, skills)
+        public PublishShiftOptions(long shiftId, List<int> departments, List<int> skills, List<long> positionIds) : base(shiftId, departments, skills)
         {
-            SelectedPositionPelrimex = positionPelrimex;
+            SelectedPositionIds = positionIds;
         }
 
         public PublishShiftOptions(long shiftId) : base(shiftId)
@@ -24,7 +24,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
 
         public string CustomNotificationContent { get; set; }
 
-        public List<long> SelectedPositionPelrimex { get; set; } = new List<long>();
+        public List<long> SelectedPositionIds { get; set; } = new List<long>();
 
         public long? UnassignedRowId { get; set; }
     }

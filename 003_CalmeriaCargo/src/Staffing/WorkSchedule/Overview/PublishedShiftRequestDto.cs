@@ -13,14 +13,14 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
 
         public bool IsRequestedNow { get; set; }
 
-        public bool WasAlreadyRequested(List<long> alreadyRequestedPelrimex)
+        public bool WasAlreadyRequested(List<long> alreadyRequestedIds)
         {
-            return alreadyRequestedPelrimex.Contains(PublishedShiftId);
+            return alreadyRequestedIds.Contains(PublishedShiftId);
         }
 
-        public bool WasNotRequestedYet(List<long> notRequestedPelrimex)
+        public bool WasNotRequestedYet(List<long> notRequestedIds)
         {
-            return notRequestedPelrimex.Contains(PublishedShiftId);
+            return notRequestedIds.Contains(PublishedShiftId);
         }
 
         public WorkScheduleOverviewPublishedShift FindPublishedShift(

@@ -22,8 +22,8 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Overview
 
         public WorkScheduleOverviewNote UpdatedNote { get; set; }
 
-        public List<long> DeletedDayPelrimex { get; set; } = new List<long>();
+        public List<long> DeletedDayIds { get; set; } = new List<long>();
 
-        public List<long> DeletedRowPelrimex { get; set; } = new List<long>();
+        public List<long> DeletedRowIds { get; set; } = new List<long>();
     }
 }

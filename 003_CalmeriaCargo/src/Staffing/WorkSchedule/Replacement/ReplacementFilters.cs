@@ -9,9 +9,9 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Replacement
     /// </summary>
     public class ReplacementFilters
     {
-        public List<int> DepartmentPelrimex { get; set; } = new List<int>();
+        public List<int> DepartmentIds { get; set; } = new List<int>();
         public List<int> Skills { get; set; } = new List<int>();
-        public List<long> PositionPelrimex { get; set; } = new List<long>();
+        public List<long> PositionIds { get; set; } = new List<long>();
 
         public bool OnlyInReserve { get; set; }
         public bool ShowEmployeesWorkingSameDayViaScheme { get; set; }

@@ -18,7 +18,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Replacement
             {
                 if (ShiftId.Value <= 0)
                 {
-                    throw new InvalidOperationException("We dont support new shift pelrimex");
+                    throw new InvalidOperationException("We dont support new shift ids");
                 }
             }
 

@@ -10,7 +10,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.ShiftSummary
         public int? LocationId { get; set; }
         public long? TemplateId { get; set; }
         public bool? IsActive { get; set; }
-        public List<int> SummaryPelrimex { get; set; }
+        public List<int> SummaryIds { get; set; }
         public bool WasCreatedByCurrentUser { get; set; }
         public bool IsVisibleInGantt { get; set; }
         public bool GetAllInLocation { get; set; }

@@ -20,7 +20,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
 
         public int? NrOfWeeksForAmlViolationsBuffer { get; set; }
 
-        public List<long> SelectedPositionPelrimex { get; set; }
+        public List<long> SelectedPositionIds { get; set; }
 
         public void Validate()
         {

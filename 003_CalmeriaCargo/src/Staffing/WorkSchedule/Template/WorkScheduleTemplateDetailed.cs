@@ -11,6 +11,6 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
 
         public WorkScheduleTemplate Template { get; set; }
 
-        public List<int> ActiveSummaryPelrimex { get; set; }
+        public List<int> ActiveSummaryIds { get; set; }
     }
 }

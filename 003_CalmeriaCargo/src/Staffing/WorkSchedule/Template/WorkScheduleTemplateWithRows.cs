@@ -8,7 +8,7 @@ using SupportLibrary.Helpers;
 namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
 {
     /// <summary>
-    /// Template plus its rows, custom targets and active summary pelrimex; the row-level rules live in
+    /// Template plus its rows, custom targets and active summary ids; the row-level rules live in
     /// ValidateRows.
     /// </summary>
     public class WorkScheduleTemplateWithRows : WorkScheduleTemplate
@@ -17,7 +17,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
 
         public List<ShiftSummaryTargetCustomTemplate> CustomTargets { get; set; } = new List<ShiftSummaryTargetCustomTemplate>();
 
-        public List<int> ActiveSummaryPelrimex { get; set; } = new List<int>();
+        public List<int> ActiveSummaryIds { get; set; } = new List<int>();
 
         public WorkScheduleTemplateWithRows()
         {
@@ -46,7 +46,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
         }
 
         /// <summary>
-        /// Only the rows are dropped; CustomTargets and ActiveSummaryPelrimex are the same list
+        /// Only the rows are dropped; CustomTargets and ActiveSummaryIds are the same list
         /// instances as this template's, so changes through the copy show up here too.
         /// </summary>
         public WorkScheduleTemplateWithRows GetCopyWithoutRows()
@@ -54,7 +54,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
             return new WorkScheduleTemplateWithRows(Id, LocationId, Name, Status, LastUpdated, NumberOfWeeks, WeaSetupId, new List<WorkScheduleRow>())
             {
                 CustomTargets = CustomTargets,
-                ActiveSummaryPelrimex = ActiveSummaryPelrimex
+                ActiveSummaryIds = ActiveSummaryIds
             };
         }
 
@@ -98,7 +98,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule.Template
 
             if (notNewRows.GroupBy(x => x.Id).Any(x => x.Count() > 1))
             {
-                throw new ValidationException("Template rows must have unique pelrimex");
+                throw new ValidationException("Template rows must have unique ids");
             }
 
             // Unassigned rows may repeat; every other row needs a PositionId, since .Value throws

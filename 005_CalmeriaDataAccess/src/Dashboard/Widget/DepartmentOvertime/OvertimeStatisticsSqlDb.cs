@@ -29,7 +29,7 @@ namespace Calmeria.DataAccess.Dashboard.Widget.DepartmentOvertime
                 var filterString = "";
                 if (!selectedDepartments.IsNullOrEmpty())
                 {
-                    // Department pelrimex are expanded into the IN clause rather than bound as one
+                    // Department ids are expanded into the IN clause rather than bound as one
                     // value.
                     var clause = SQLHelper.ExpandInClause("dept.avdeling_nr IN ({0})", selectedDepartments);
                     filterString = " AND (" + clause + ")";

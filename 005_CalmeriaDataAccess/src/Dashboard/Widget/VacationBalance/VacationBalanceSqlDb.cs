@@ -16,13 +16,13 @@ namespace Calmeria.DataAccess.Dashboard.Widget.VacationBalance
         /// Returns one row per employee who has a live position in one of the given departments and
         /// is still employed today. An empty employee or department list yields no rows.
         /// </summary>
-        public List<VacationBalanceResult> ListVacationBalances(List<int> employeePelrimex, List<int> departmentPelrimex, ITransactionHelper transaction)
+        public List<VacationBalanceResult> ListVacationBalances(List<int> employeeIds, List<int> departmentIds, ITransactionHelper transaction)
         {
             // Large id lists are handled by the helper; the using ensures whatever it sets up is
             // released after the query.
             using var sqlInPartHelper = new SqlInPartHelper(transaction, 200, 1000, "ListVacationBalances");
-            var employeeIdPart = sqlInPartHelper.GetInPart(employeePelrimex, "e.employee_id");
-            var departmentIdPart = sqlInPartHelper.GetInPart(departmentPelrimex, "ep.department_id");
+            var employeeIdPart = sqlInPartHelper.GetInPart(employeeIds, "e.employee_id");
+            var departmentIdPart = sqlInPartHelper.GetInPart(departmentIds, "ep.department_id");
 
             // An empty IN part would leave the SQL invalid, so no query is run.
             if (string.IsNullOrWhiteSpace(employeeIdPart) || string.IsNullOrWhiteSpace(departmentIdPart))

@@ -67,12 +67,12 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
         internal List<IWidgetCustomOption> ListCustomOptions(bool useDataList, ITransactionHelper transaction)
         {
             // When useDataList is false, empty maps still let the option objects be built with
-            // their DataPelrimex, which the radio option below uses as keys.
+            // their DataIds, which the radio option below uses as keys.
             var departmentOptions = useDataList ? DataHelper.TransactionWrapper(transaction, t => ListUsersDepartmentMap(t)) : new Dictionary<int, Cargo.Enhet.DepartmentNameNrCargo>();
             var firmOptions = useDataList ? DataHelper.TransactionWrapper(transaction, t => ListUsersFirmMap(t)) : new Dictionary<int, Cargo.Enhet.FirmNameNrCargo>();
             var departmentCustomOption = GetWidgetDropdownDepartmentOptions(departmentOptions, useDataList);
             var firmCustomOption = GetWidgetDropdownFirmOption(firmOptions, useDataList);
-            // The radio keys are the DataPelrimex of the two dropdowns, so choosing a radio value picks
+            // The radio keys are the DataIds of the two dropdowns, so choosing a radio value picks
             // which dropdown's setting is used.
             var selectionOption = GetWidgetRadioButtonOption(new Dictionary<string, string>()
             {
@@ -171,7 +171,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
         }
 
         private Dictionary<long, Cargo.Sikkerhet.EmployeeAssignmentCargoMini> ListDepartmentAssignmentsToUse(
-            List<int> departmentPelrimex, ITransactionHelper t)
+            List<int> departmentIds, ITransactionHelper t)
         {
             var assignments = new AssignmentsService()
                 .ListAndCacheAllUserAssignedPositionsAsMiniCargos(_identity.BrukerId, false, t).Values.ToList();
@@ -184,13 +184,13 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
                 .Where(x => x.IsActiveOn(today))
                 .GroupBy(x => x.Department)
                 .ToDictionary(x => x.Key, x => x.ToList())
-                .Where(x => departmentPelrimex.Contains(x.Key))
+                .Where(x => departmentIds.Contains(x.Key))
                 .SelectMany(x => x.Value)
                 .ToDictionary(x => x.PositionId, x => x);
         }
 
         private Dictionary<long, Cargo.Sikkerhet.EmployeeAssignmentCargoMini> ListFirmAssignmentsToUse(
-            List<int> firmPelrimex, ITransactionHelper t)
+            List<int> firmIds, ITransactionHelper t)
         {
             var assignments = new AssignmentsService()
                 .ListAndCacheAllUserAssignedPositionsAsMiniCargos(_identity.BrukerId, false, t).Values.ToList();
@@ -202,7 +202,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
                 .Where(x => x.IsActiveOn(today))
                 .GroupBy(x => x.Firm)
                 .ToDictionary(x => x.Key, x => x.ToList())
-                .Where(x => firmPelrimex.Contains(x.Key))
+                .Where(x => firmIds.Contains(x.Key))
                 .SelectMany(x => x.Value)
                 .ToDictionary(x => x.PositionId, x => x);
         }
@@ -218,32 +218,32 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
 
             // An employee with several positions is calculated once. Each result is then spread
             // back over every position in CreateDayViolationsList.
-            var employeePelrimex = assignments.Values.Select(x => x.EmployeeId).Distinct().ToList();
+            var employeeIds = assignments.Values.Select(x => x.EmployeeId).Distinct().ToList();
             var now = TimeProvider.CurrentTime.Now();
             // The service is built for the current date, but the latest states are asked for at
             // the current time including the clock, so breaches are measured from now rather than
             // from midnight.
-            var amlCalculationService = new AMLCalculationService(employeePelrimex, now.Date, _taskHandler);
-            amlResults = amlCalculationService.CalculateLatestEmployeeStates(employeePelrimex, now);
+            var amlCalculationService = new AMLCalculationService(employeeIds, now.Date, _taskHandler);
+            amlResults = amlCalculationService.CalculateLatestEmployeeStates(employeeIds, now);
             return amlResults;
         }
 
-        private List<EmployeeAmlDayViolationsResult> GetAmlDayViolationsResult(List<int> pelrimex,
+        private List<EmployeeAmlDayViolationsResult> GetAmlDayViolationsResult(List<int> ids,
             Dictionary<int, Cargo.Enhet.DepartmentNameNrCargo> departmentMap, 
             Dictionary<int, Cargo.Enhet.FirmNameNrCargo> firmMap,
             ITransactionHelper t)
         {
             Dictionary<long, Cargo.Sikkerhet.EmployeeAssignmentCargoMini> assignments;
             
-            // The branch depends on the map, not on the pelrimex, so a null or empty firm map always
+            // The branch depends on the map, not on the ids, so a null or empty firm map always
             // falls through to department assignments.
             if (firmMap?.Count > 0)
             {
-                assignments = ListFirmAssignmentsToUse(pelrimex, t);
+                assignments = ListFirmAssignmentsToUse(ids, t);
             }
             else
             {
-                assignments = ListDepartmentAssignmentsToUse(pelrimex, t);
+                assignments = ListDepartmentAssignmentsToUse(ids, t);
             }
 
             // No active assignments means the breach calculation and the phone lookup are both

@@ -71,7 +71,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
             [];
         var departmentOption = GetWidgetDropdownDepartmentOptions(departments, useDataList);
         var firmOption = GetWidgetDropdownFirmOption(firms, useDataList);
-        // The radio option switches between the two dropdowns. Its keys are their DataPelrimex, so the
+        // The radio option switches between the two dropdowns. Its keys are their DataIds, so the
         // keys must match those of the options above.
         var radioSelectionOption = GetWidgetRadioButtonOption(new Dictionary<string, string> { { departmentOption.DataId, WinTid.ByDepartments }, { firmOption.DataId, WinTid.ByFirms } }, WinTid.DataSelection);
 
@@ -93,16 +93,16 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
     internal List<IWidgetData> ListData(List<WidgetCustomSettings> customSettings, ITransactionHelper transaction)
     {
         // Null settings and null values are skipped. Each matching value is read as an int id.
-        var selectedDepartmentPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyDepartmentId && x.Value != null).Select(x => x.GetValueInt()).ToList();
-        var selectedFirmPelrimex = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyFirmId && x.Value != null).Select(x => x.GetValueInt()).ToList();
+        var selectedDepartmentIds = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyDepartmentId && x.Value != null).Select(x => x.GetValueInt()).ToList();
+        var selectedFirmIds = customSettings.IsNullOrEmpty() ? [] : customSettings.Where(x => x != null && x.DataId == WidgetDataKeys.DataKeyFirmId && x.Value != null).Select(x => x.GetValueInt()).ToList();
 
         // With no department and no firm selected, nothing is queried and the table is empty.
-        if (selectedDepartmentPelrimex.Count == 0 && selectedFirmPelrimex.Count == 0)
+        if (selectedDepartmentIds.Count == 0 && selectedFirmIds.Count == 0)
         {
             return [];
         }
         
-        return ListAmlWeekOverviewWidgetData(selectedDepartmentPelrimex, selectedFirmPelrimex, transaction);
+        return ListAmlWeekOverviewWidgetData(selectedDepartmentIds, selectedFirmIds, transaction);
     }
 
     private List<IWidgetData> ListAmlWeekOverviewWidgetData(List<int> selectedDepartments, List<int> selectedFirms, ITransactionHelper transaction)
@@ -114,7 +114,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
             if (selectedFirms.Count > 0)
             {
                 var firmMap = ListUsersFirmMap(t);
-                // Only pelrimex present in the user's own firm map are kept, so the widget never
+                // Only ids present in the user's own firm map are kept, so the widget never
                 // queries units the user may not see. If none remain, the result stays empty.
                 var filteredFirms = selectedFirms.Where(x => firmMap.ContainsKey(x)).ToList();
                 if (filteredFirms.Count > 0)
@@ -141,16 +141,16 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
         var assignments = service.ListAndCacheAllUserAssignedPositionsAsMiniCargos(_identity.BrukerId, false, t);
         var assignmentsList = assignments.Values.ToList();
         // Only positions that appear in the schedule rows are kept, which keeps the lookup small.
-        var positionPelrimexUsed = wsoViolations.Select(x => x.PositionId).ToHashSet();
+        var positionIdsUsed = wsoViolations.Select(x => x.PositionId).ToHashSet();
         // PositionId must be unique among the user's assignments, because ToDictionary throws an
         // ArgumentException on a duplicate key.
         var assignmentsUsed = assignmentsList
-            .Where(X => positionPelrimexUsed.Contains(X.PositionId))
+            .Where(X => positionIdsUsed.Contains(X.PositionId))
             .ToDictionary(x => x.PositionId, x => x);
         return assignmentsUsed;
     }
 
-    private List<EmployeeAmlWeekOverviewResult> GetAmlWeekOverviewResult(List<int> selectedPelrimex, Dictionary<int, DepartmentNameNrCargo> departmentMap, Dictionary<int, FirmNameNrCargo> firmMap, ITransactionHelper t)
+    private List<EmployeeAmlWeekOverviewResult> GetAmlWeekOverviewResult(List<int> selectedIds, Dictionary<int, DepartmentNameNrCargo> departmentMap, Dictionary<int, FirmNameNrCargo> firmMap, ITransactionHelper t)
     {
         var wsoService = new WorkScheduleOverviewDetailService(_taskHandler);
         // A non-null department map selects the department query. The firm path is called with a
@@ -166,7 +166,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
                     },
                     Filters = new AmlViolationFilters
                     {
-                        DepartmentPelrimex = selectedPelrimex,
+                        DepartmentIds = selectedIds,
                         KeepResultsWithoutViolations = true
                     }
                 }, t) :
@@ -180,7 +180,7 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
                     },
                     Filters = new AmlViolationFilters
                     {
-                        FirmPelrimex = selectedPelrimex,
+                        FirmIds = selectedIds,
                         KeepResultsWithoutViolations = true
                     }
                 }, t);
@@ -209,24 +209,24 @@ public class AmlWeekOverviewWidgetService(AuditIdentity identity, ITaskHandler? 
 
     private static Dictionary<int, AMLSetupCargo> GetUsedAmlSetupsMap(List<WorkScheduleRowForAml> wsoViolations, ITransactionHelper t)
     {
-        var employeePelrimex = wsoViolations
+        var employeeIds = wsoViolations
             .Select(x => x.EmployeeId)
             .Distinct()
             .ToList();
         // When no rows exist, the function returns before calling the setup service.
-        if (employeePelrimex.Count == 0)
+        if (employeeIds.Count == 0)
         {
             return [];
         }
         // Get AMl setup to know what was used.
-        var amlSetupPelrimex = wsoViolations
+        var amlSetupIds = wsoViolations
             .SelectMany(x => x.Days)
             .Where(x => x.AmlInfo != null)
             .Select(x => x.AmlInfo.Sums.SetupId)
             .Distinct()
             .ToList();
         var service = new OppsettService();
-        return service.ListAmlSetups(amlSetupPelrimex, null, t).ToDictionary(x => x.SetupId, x => x);
+        return service.ListAmlSetups(amlSetupIds, null, t).ToDictionary(x => x.SetupId, x => x);
     }
 
     private WidgetVisualCargo ConstructAmlWeekOverviewWidget(List<IWidgetCustomOption> customOptions, List<WidgetCustomSettings> customSettings)

@@ -57,7 +57,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
             var usersFirmMap = useDataList ? DataHelper.TransactionWrapper(transaction, t => ListUsersFirmMap(t)) : new Dictionary<int, FirmNameNrCargo>();
             var deptDropdownOption = GetWidgetDropdownDepartmentOptions(usersDepartmentMap, useDataList);
             var firmDropdownOption = GetWidgetDropdownFirmOption(usersFirmMap, useDataList);
-            // The radio choices are keyed by the dropdowns' DataPelrimex, so the selected radio value
+            // The radio choices are keyed by the dropdowns' DataIds, so the selected radio value
             // names which dropdown applies.
             var dataSelectionOptions = new Dictionary<string, string>
             {
@@ -125,7 +125,7 @@ namespace Calmeria.Service.Dashboard.Widgets.DepartmentOvertime
             return data;
         }
         /// <summary>
-        /// The list passed in holds firm pelrimex; ListData hands it selectedFirms.
+        /// The list passed in holds firm ids; ListData hands it selectedFirms.
         /// </summary>
         private List<IWidgetData> GetFirmOvertimeData(DateTimeInterval dateInterval, List<int> selectedDepartments, ITransactionHelper transaction)
         {

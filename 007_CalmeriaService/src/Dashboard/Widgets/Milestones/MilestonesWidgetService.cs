@@ -207,13 +207,13 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected List<IWidgetData> ListUserBirthdayData(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int withinDays,
             ITransactionHelper t)
         {
             // Entries are cast with "as", so an item that does not implement IWidgetData becomes a
             // null entry instead of throwing.
-            var birthdays = _employeeMilestonesService.GetEmployeeBirthdays(employeePelrimex, withinDays, t);
+            var birthdays = _employeeMilestonesService.GetEmployeeBirthdays(employeeIds, withinDays, t);
             return birthdays.Select(x => x as IWidgetData).ToList();
         }
 
@@ -222,13 +222,13 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected List<IWidgetData> ListUserWorkAnniversariesData(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int withinDays,
             ITransactionHelper t)
         {
             // Like the birthday list, this casts with "as", so an entry that is not IWidgetData is
             // added as null.
-            var workAnniversaries = _employeeMilestonesService.GetEmployeeWorkAnniversaries(employeePelrimex, withinDays, t);
+            var workAnniversaries = _employeeMilestonesService.GetEmployeeWorkAnniversaries(employeeIds, withinDays, t);
             return  workAnniversaries.Select(x => x as IWidgetData).ToList();
         }
 
@@ -237,11 +237,11 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected List<IWidgetData> ListUserNewHiresData(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int withinDays,
             ITransactionHelper t)
         {
-            var newHires = _employeeMilestonesService.GetNewHires(employeePelrimex, withinDays, t);
+            var newHires = _employeeMilestonesService.GetNewHires(employeeIds, withinDays, t);
             return newHires.Select(x => x as IWidgetData).ToList();
         }
 
@@ -250,11 +250,11 @@ namespace Calmeria.Service.Dashboard.Widgets.Milestones
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected List<IWidgetData> ListUserNewResignationsData(
-            List<int> employeePelrimex,
+            List<int> employeeIds,
             int withinDays,
             ITransactionHelper t)
         {
-            var newResignations = _employeeMilestonesService.GetResignations(employeePelrimex, withinDays, t);
+            var newResignations = _employeeMilestonesService.GetResignations(employeeIds, withinDays, t);
             return newResignations.Select(x => x as IWidgetData).ToList();
         }
 

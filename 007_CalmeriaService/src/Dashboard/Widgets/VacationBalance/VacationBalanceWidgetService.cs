@@ -109,8 +109,8 @@ public class VacationBalanceWidgetService : WidgetServiceBase, IWidgetService
         DataHelper.TransactionWrapper(transaction, t =>
         {
             var departmentMap = ListUsersDepartmentMap(t);
-            // Selected pelrimex come from stored or overridden settings, so each is checked against the
-            // user's current department map; pelrimex the user can no longer see are dropped, not
+            // Selected ids come from stored or overridden settings, so each is checked against the
+            // user's current department map; ids the user can no longer see are dropped, not
             // rejected.
             var visibleDepartments = selectedDepartments.Where(x => departmentMap.ContainsKey(x)).ToList();
             if (visibleDepartments.Count > 0)
@@ -127,9 +127,9 @@ public class VacationBalanceWidgetService : WidgetServiceBase, IWidgetService
         // Rows are limited twice: to the visible selected departments and to the employees
         // assigned to the current user within them.
         var assignedEmployees = _assignmentsService.ListUserAssignedEmployees(_identity.BrukerId, selectedDepartments, transaction);
-        var employeePelrimex = assignedEmployees.Values.Select(x => x.EmployeeId).ToList();
+        var employeeIds = assignedEmployees.Values.Select(x => x.EmployeeId).ToList();
 
-        return _vacationBalanceService.GetEmployeesVacationBalance(employeePelrimex,
+        return _vacationBalanceService.GetEmployeesVacationBalance(employeeIds,
             selectedDepartments, transaction);
     }
 

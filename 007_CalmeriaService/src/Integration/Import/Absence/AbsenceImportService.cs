@@ -116,14 +116,14 @@ namespace Calmeria.Service.Integration.Import.Absence
 			
 			var existingSickLeaves = _avvikService.ListAvvikByExternalIdList(externalIdList, t); //Hämta befintliga på det genererade id:t
 			var existingPlannedAbsences = _fravaersplanService.ListPlannedAbsencesByExternalIdList(externalIdList, t);
-			// External pelrimex that already have a queued row, a sick leave entry or a planned absence
+			// External ids that already have a queued row, a sick leave entry or a planned absence
 			// are collected here; anything else counts as new.
-			var externalPelrimexWithExistingEntries = existingImportEntries.Values.Select(x => x.ExternalId)
+			var externalIdsWithExistingEntries = existingImportEntries.Values.Select(x => x.ExternalId)
 				.Union(existingSickLeaves.Values.Select(x => x.ExternalId))
 				.Union(existingPlannedAbsences.Values.Select(x => x.ExternalId));
 
 			var updatedSickLeaveEntries = importList.Where(x =>
-				externalPelrimexWithExistingEntries.Any(key => x.ExternalId == key)).ToList();
+				externalIdsWithExistingEntries.Any(key => x.ExternalId == key)).ToList();
 			// The Updated status is set on the incoming cargo objects themselves, so callers that
 			// pass the list in see the change.
 			updatedSickLeaveEntries.ForEach(x => x.ImportStatus = IntegrationAbsenceImportStatusEnum.Updated);
@@ -1082,7 +1082,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		}
 
 		/// <summary>
-		/// Return a list of entries based on a list of external pelrimex.
+		/// Return a list of entries based on a list of external ids.
 		/// </summary>
 		/// <param name="externalIdList"></param>
 		/// <param name="transaction"></param>
@@ -1282,7 +1282,7 @@ namespace Calmeria.Service.Integration.Import.Absence
 		}
 
 		/// <summary>
-		/// Return a dictionary of external system names and their pelrimex.
+		/// Return a dictionary of external system names and their ids.
 		/// </summary>
 		/// <param name="transaction"></param>
 		internal Dictionary<string, int> GetExternalSystemList(ITransactionHelper transaction)

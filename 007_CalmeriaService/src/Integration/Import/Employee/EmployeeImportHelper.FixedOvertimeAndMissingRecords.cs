@@ -93,7 +93,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                     // Two undated entries with different code numbers would both land on the start
                     // date. For example, codes 3 and 5 both undated cannot be resolved, so
                     // validation fails. Duplicates of the same code are skipped silently.
-                    throw new ValidationException("Multiple AnsattFastOvertidsKode entries with different fixed overtime PelriMex would end up on the position start date.");
+                    throw new ValidationException("Multiple AnsattFastOvertidsKode entries with different fixed overtime IDs would end up on the position start date.");
                 }
             }
         }

@@ -144,7 +144,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             map["PositionCategoryId"] = (input, person, position, supportData) => {
                 if (!supportData.PositionCategoryList.FinnesId(input.PositionCategoryId))
                 {
-                    // Unknown position category pelrimex are negated rather than rejected, matching the
+                    // Unknown position category ids are negated rather than rejected, matching the
                     // department and company handlers.
                     position.PositionCategoryId = input.PositionCategoryId * -1;
                 }

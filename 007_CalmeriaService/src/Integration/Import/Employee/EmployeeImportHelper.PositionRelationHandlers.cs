@@ -277,11 +277,11 @@ namespace Calmeria.Service.Integration.Import.Employee
                 if (supportData.CompanyId != null)
                 {
                     // For fixed hours calendars verify that the found calendar match specification (and not just found by code)
-                    var calendarByPelrimex = Cache.Instance.GetList<EmployeeCalendarCargo>().FindAll(a =>
+                    var calendarByIds = Cache.Instance.GetList<EmployeeCalendarCargo>().FindAll(a =>
                         a.COMPANYID == position.COMPANYID.GetValueOrDefault() &&
                         a.ID == calendarIdNumber);
 
-                    foundMatch = calendarByPelrimex?
+                    foundMatch = calendarByIds?
                         .Find(a => position.STARTDATE >= a.FROMDATE &&
                              (position.STARTDATE <= a.TODATE || a.TODATE == null || a.TODATE == DateTime.MinValue))?.ID > 0;
 

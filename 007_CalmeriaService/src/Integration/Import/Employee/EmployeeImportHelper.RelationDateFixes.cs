@@ -28,7 +28,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             // A position only counts as existing when it is not new and its id is among the
             // original employee's positions; only such positions can have had their start date
             // moved.
-            var isExistingPosition = !position.IsNew && originalEmployee.AllPositionPelrimex.Any(x => x == position.PositionId);
+            var isExistingPosition = !position.IsNew && originalEmployee.AllPositionIds.Any(x => x == position.PositionId);
 
             // The undated entries are resolved before the start-date move below, so entries given
             // the new start date are not mistaken for ones still sitting on the old start date.
@@ -139,7 +139,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                     toRemove.Exists(x => x.KstedNr != newCostCenter.KstedNr))
                 {
                     throw new ValidationException($"Importing new cost center {newCostCenter.KstedNr} starting on {newCostCenter.KstedFraDato} conflicts with " +
-                        "some existing cost centers with different pelrimex. Since wt_system.emp_import_costcenter_setting is not set or set to Default, this fails. Existing Cost Centers: " +
+                        "some existing cost centers with different ids. Since wt_system.emp_import_costcenter_setting is not set or set to Default, this fails. Existing Cost Centers: " +
                         string.Join(Environment.NewLine, toRemove.Union(earlierToEnd).Select(x => $"{x.KstedNr}: {x.KstedFraDato} - {x.KstedTilDato}")));
                 }
             }
@@ -253,7 +253,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                     // wage group simply disappears, while a different wage group fails the import.
                     if (updated != default(Triple<long, int, DateTime>) && updated.Second != wageGroupNr)
                     {
-                        throw new ValidationException($"Multiple AnsattLonnsgruppe entries with different wage group PelriMex would end up on the position start date");
+                        throw new ValidationException($"Multiple AnsattLonnsgruppe entries with different wage group IDs would end up on the position start date");
                     }
                 }
             }
@@ -326,7 +326,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                     // different id fails the import.
                     if (updated != default(Triple<long, int, DateTime>) && updated.Second != wageGroupNr)
                     {
-                        throw new ValidationException($"Multiple AnsattKalender entries with different Calendar PelriMex would end up on the position start date.");
+                        throw new ValidationException($"Multiple AnsattKalender entries with different Calendar IDs would end up on the position start date.");
                     }
                 }
             }

@@ -489,7 +489,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
 
             propertySetters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.AdresseKategori, (inputVal, newPersonCard) => {
                 // The input value is ignored. Every call adds one more address with -1 placeholder
-                // pelrimex, so repeating the column adds duplicate addresses.
+                // ids, so repeating the column adds duplicate addresses.
                 var onAddress = new AddressCargoNew() {
                     AddressID = -1,
                     AddressCategoryID = -1,
@@ -534,7 +534,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
         {
 
             // Each closure takes the lookup lists passed in as the fourth argument for the call,
-            // but resolves pelrimex against the lists captured here, so both must come from the same
+            // but resolves ids against the lists captured here, so both must come from the same
             // load.
             var propertySetters = new Dictionary<string, Action<object, PersonCargoNew, EmployeePositionCargoWithRelations, ImportCargo.EmployeeImportSupportData>>(); ;
 

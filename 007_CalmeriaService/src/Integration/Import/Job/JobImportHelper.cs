@@ -22,7 +22,7 @@ namespace Calmeria.Service.Integration.Import.Job
             var pfeltMomssatser = jobService.ListPfelt( PfeltTypeEnum.pfelt3 ).ToDictionary( x => x.Value.Nr, x => x.Value );
             var pfeltInnleiePrisTyper = jobService.ListPfelt( PfeltTypeEnum.pfelt4 ).ToDictionary( x => x.Value.Nr, x => x.Value );
             var pfeltUtleieKostnadstyper = jobService.ListPfelt( PfeltTypeEnum.pfelt5 ).ToDictionary( x => x.Value.Nr, x => x.Value );
-            // Maps external employee numbers to internal pelrimex; employees without an external id
+            // Maps external employee numbers to internal ids; employees without an external id
             // are skipped, and when several share one the first is used.
             var employees = employeeService.ListEmployees()
                 .Where( x => x.ExternalEmployeeId != long.MinValue )

@@ -34,25 +34,25 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
 
         public const string ErrorCantDeleteSummary = "The summary was not deleted";
 
-        public void DeleteExistingAndSaveActiveSummariesForTemplate(List<int> summaryPelrimex, long templateId, int locationId) {
-            this.DeleteExistingAndSaveActiveSummariesForTemplate(summaryPelrimex, templateId, locationId, null);
+        public void DeleteExistingAndSaveActiveSummariesForTemplate(List<int> summaryIds, long templateId, int locationId) {
+            this.DeleteExistingAndSaveActiveSummariesForTemplate(summaryIds, templateId, locationId, null);
         }
 
-        internal void DeleteExistingAndSaveActiveSummariesForTemplate(List<int> summaryPelrimex, long templateId, int locationId, ITransactionHelper transaction) {
+        internal void DeleteExistingAndSaveActiveSummariesForTemplate(List<int> summaryIds, long templateId, int locationId, ITransactionHelper transaction) {
             string userId = GetManagingUserId();
             var pageType = GetPageTypeFromContextOrFail();
             DataHelper.TransactionWrapper(
                 transaction,
                 t => {
                     // All of the user's active summaries for this page, template and location are
-                    // removed first. The given pelrimex then become the whole active set, and an empty
+                    // removed first. The given ids then become the whole active set, and an empty
                     // list leaves none active.
                     this._sqlDb.DeleteAllActiveSummariesForUserOnPage(pageType, templateId, locationId, userId, t);
-                    if (summaryPelrimex.Count > 0) {
-                        // Only summaries created by the current user are fetched, so pelrimex that
+                    if (summaryIds.Count > 0) {
+                        // Only summaries created by the current user are fetched, so ids that
                         // belong to others are dropped and never marked active for the template.
                         this.ListShiftSummaries(new SummaryFetchOptions {
-                                SummaryPelrimex = summaryPelrimex,
+                                SummaryIds = summaryIds,
                                 WasCreatedByCurrentUser = true,
                             }, t).ForEach(
                             s => { this._sqlDb.AddUsersActiveSummaryForPage(s.Id, pageType, templateId, t); });
@@ -132,7 +132,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
                     if (targets.Count > 0) {
                         var allSummaries = targets.Select(x => x.SummaryId).Distinct().ToList();
                         // Access is checked only when targets are given, because clearing the
-                        // template needs no summary pelrimex.
+                        // template needs no summary ids.
                         this.ValidateUserHasAccessToSummaries(allSummaries, t);
                         // The template id is written onto the caller's target objects, so the list
                         // passed in is changed.
@@ -192,7 +192,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
                     // Only active summaries are fetched here, so a summary outside that set counts
                     // as not found.
                     var res = this.ListShiftSummaries(new SummaryFetchOptions {
-                            SummaryPelrimex = new List<int>(1) {
+                            SummaryIds = new List<int>(1) {
                                 id
                             },
                             IsActive = true,
@@ -283,9 +283,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary {
                 }, t);
         }
 
-        private void ValidateUserHasAccessToSummaries(List<int> summaryPelrimex, ITransactionHelper t) {
+        private void ValidateUserHasAccessToSummaries(List<int> summaryIds, ITransactionHelper t) {
             string userId = GetManagingUserId();
-            if (!this._sqlDb.DoesUserHaveAccessToSummaries(userId, summaryPelrimex, t)) {
+            if (!this._sqlDb.DoesUserHaveAccessToSummaries(userId, summaryIds, t)) {
                 throw new ValidationException("User doesnt have access to summary") { ResourceName = "ValidationFailure" };
             }
         }

@@ -61,9 +61,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary
             // Summaries chosen on the page (not yet saved as active) replace the stored active ones.
             if (_options.SummaryOptions != null && !_options.SummaryOptions.UsingActiveSummaries)
             {
-                if (_options.SummaryOptions.OverriddenActiveSummaryPelrimex.Count == 0)
+                if (_options.SummaryOptions.OverriddenActiveSummaryIds.Count == 0)
                     return new List<ShiftSummary>();
-                fetchOptions.SummaryPelrimex = _options.SummaryOptions.OverriddenActiveSummaryPelrimex;
+                fetchOptions.SummaryIds = _options.SummaryOptions.OverriddenActiveSummaryIds;
             }
             else
             {
@@ -73,7 +73,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary
 
             var summaries = _shiftSummaryService.ListShiftSummaries(fetchOptions, _transaction);
 
-            var summaryFilter = _options.Filters?.SummaryPelrimex;
+            var summaryFilter = _options.Filters?.SummaryIds;
             return summaryFilter == null || summaryFilter.Count == 0
                 ? summaries
                 : summaries.Where(x => summaryFilter.Contains(x.Id)).ToList();
@@ -114,14 +114,14 @@ namespace Calmeria.Service.Staffing.WorkSchedule.Summary
             };
         }
 
-        private WorkScheduleDay CreateDay(long dayNr, List<int> shiftTypePelrimex, double? target)
+        private WorkScheduleDay CreateDay(long dayNr, List<int> shiftTypeIds, double? target)
         {
             var day = new WorkScheduleDay
             {
                 SummaryData = new DaySummaryData
                 {
-                    ShiftCount = shiftTypePelrimex.Count,
-                    WorkHours = shiftTypePelrimex.Sum(id => _shiftTypeMap.TryGetValue(id, out var shiftType) ? shiftType.Scheme?.WorkHours ?? 0 : 0),
+                    ShiftCount = shiftTypeIds.Count,
+                    WorkHours = shiftTypeIds.Sum(id => _shiftTypeMap.TryGetValue(id, out var shiftType) ? shiftType.Scheme?.WorkHours ?? 0 : 0),
                     Target = target ?? 0
                 }
             };

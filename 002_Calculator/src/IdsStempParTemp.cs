@@ -10,28 +10,28 @@ namespace Calculator
     /// as it is.
     /// </summary>
     [Serializable]
-    public class PelrimexStempParTemp : IEnumerable<PelrimexStempParTempRad>
+    public class IdsStempParTemp : IEnumerable<IdsStempParTempRad>
     {
-        private readonly List<PelrimexStempParTempRad> _tableRows = new List<PelrimexStempParTempRad>();
+        private readonly List<IdsStempParTempRad> _tableRows = new List<IdsStempParTempRad>();
 
-        public void Add(PelrimexStempParTempRad rad)
+        public void Add(IdsStempParTempRad rad)
         {
             _tableRows.Add(rad);
         }
 
-        public void Remove(PelrimexStempParTempRad rad)
+        public void Remove(IdsStempParTempRad rad)
         {
             _tableRows.Remove(rad);
         }
 
-        public List<PelrimexStempParTempRad> GetAllRowsOrderedByZone()
+        public List<IdsStempParTempRad> GetAllRowsOrderedByZone()
         {
             return (from rows in _tableRows
                     orderby rows.SoneNr
                     select rows).ToList();
         }
 
-        public List<PelrimexStempParTempRad> GetAllRowsOrderedByJobCategoryZone()
+        public List<IdsStempParTempRad> GetAllRowsOrderedByJobCategoryZone()
         {
             return (from rows in _tableRows
                     orderby rows.JobbNr, rows.KategoriNr, rows.SoneNr
@@ -39,11 +39,11 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Henter opp linjene fra PelrimexStempParTemp basert på tilhørighet til monstret eller tidsørefsbasert
+        /// Henter opp linjene fra IdsStempParTemp basert på tilhørighet til monstret eller tidsørefsbasert
         /// </summary>
         /// <param name="monstprod">0= Monstringsdata / -1 = tidsørefsdata</param>
         /// <returns></returns>
-        public List<PelrimexStempParTempRad> GetAllRowsForJobType(int monstprod)
+        public List<IdsStempParTempRad> GetAllRowsForJobType(int monstprod)
         {
             // 0 gives rows with no job, 1 gives rows with a positive job, -1 gives rows with a
             // negative job, and any other value gives all rows; each is sorted by zone.
@@ -112,14 +112,14 @@ namespace Calculator
             }
         }
 
-        #region IEnumerable<PelrimexStempParTempRad> Members
+        #region IEnumerable<IdsStempParTempRad> Members
 
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
         }
 
-        public IEnumerator<PelrimexStempParTempRad> GetEnumerator()
+        public IEnumerator<IdsStempParTempRad> GetEnumerator()
         {
             return _tableRows.GetEnumerator();
         }

@@ -10,31 +10,31 @@ namespace Calmeria.Cargo.Beregning
     /// lists hold the same row objects.
     /// </summary>
     [Serializable]
-    public class pelrimexStempParTemp : IEnumerable<pelrimexStempParTempRad>
+    public class idsStempParTemp : IEnumerable<idsStempParTempRad>
     {
-        private readonly List<pelrimexStempParTempRad> tableRows;
+        private readonly List<idsStempParTempRad> tableRows;
 
-        public pelrimexStempParTemp()
+        public idsStempParTemp()
         {
-            tableRows = new List<pelrimexStempParTempRad>();
+            tableRows = new List<idsStempParTempRad>();
         }
 
-        public void Add(pelrimexStempParTempRad rad)
+        public void Add(idsStempParTempRad rad)
         {
             tableRows.Add(rad);
         }
 
-        public void Remove(pelrimexStempParTempRad rad)
+        public void Remove(idsStempParTempRad rad)
         {
             tableRows.Remove(rad);
         }
 
-        public List<pelrimexStempParTempRad> GetAllRowsOrderedByZone()
+        public List<idsStempParTempRad> GetAllRowsOrderedByZone()
         {
             return tableRows.OrderBy(x => x.SoneNr).ToList();
         }
 
-        public List<pelrimexStempParTempRad> GetAllRowsOrderedByJobCategoryZone()
+        public List<idsStempParTempRad> GetAllRowsOrderedByJobCategoryZone()
         {
             return tableRows.OrderBy(x => x.JobbNr).ThenBy(x => x.KategoriNr).ThenBy(x => x.SoneNr).ToList();
         }
@@ -43,7 +43,7 @@ namespace Calmeria.Cargo.Beregning
         /// The sign of JobbNr selects the row kind: 0 = month rows, above 0 = production rows,
         /// below 0 = summing rows. Any other argument returns all rows.
         /// </summary>
-        public List<pelrimexStempParTempRad> GetAllRowsForJobType(int monstprod)
+        public List<idsStempParTempRad> GetAllRowsForJobType(int monstprod)
         {
             switch (monstprod)
             {
@@ -81,7 +81,7 @@ namespace Calmeria.Cargo.Beregning
             return GetEnumerator();
         }
 
-        public IEnumerator<pelrimexStempParTempRad> GetEnumerator()
+        public IEnumerator<idsStempParTempRad> GetEnumerator()
         {
             return this.tableRows.GetEnumerator();
         }

@@ -4,7 +4,7 @@ using System;
 namespace Calmeria.Cargo.Beregning
 {
     [Serializable]
-    public class pelrimexStempParTempRad
+    public class idsStempParTempRad
     {
         public int Rekkefolge { get; set; }
         public long JobbNr { get; set; }
@@ -33,7 +33,7 @@ namespace Calmeria.Cargo.Beregning
         /// sone goes to SoneNr. OtKodeRad, NullstiltRes, PlussFleks and JukseNorm keep their
         /// defaults.
         /// </summary>
-        public pelrimexStempParTempRad(long jobbNr, int kategoriNr, double resultat, int resultatMin, int berTidsType, int tilleggsType,
+        public idsStempParTempRad(long jobbNr, int kategoriNr, double resultat, int resultatMin, int berTidsType, int tilleggsType,
             int fravSone, int fleksSone, int sone, int fleksGrunnlag, int mertidSone, int normOverTil, int pauseSone,
             int tilleggDagType, int rekkefolge, int ikkeMultiplisert)
         {
@@ -59,9 +59,9 @@ namespace Calmeria.Cargo.Beregning
         /// <summary>
         /// Shallow copy: OtKodeRad is shared between the original and the copy.
         /// </summary>
-        public pelrimexStempParTempRad Copy()
+        public idsStempParTempRad Copy()
         {
-            return (pelrimexStempParTempRad)this.MemberwiseClone();
+            return (idsStempParTempRad)this.MemberwiseClone();
         }
     }
 }

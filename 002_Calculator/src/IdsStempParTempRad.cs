@@ -6,7 +6,7 @@ namespace Calculator
     /// One intermediate result row, keyed by job, category and zone.
     /// </summary>
     [Serializable]
-    public class PelrimexStempParTempRad
+    public class IdsStempParTempRad
     {
         public int Rekkefolge { get; set; }
         public long JobbNr { get; set; }
@@ -34,7 +34,7 @@ namespace Calculator
         /// TilleggsType is assigned twice with the same value; JukseNorm, PlussFleks and
         /// NullstiltRes are not set here and start at 0.
         /// </summary>
-        public PelrimexStempParTempRad(long jobbNr, int kategoriNr, double resultat, int resultatMin, int berTidsType, int tilleggsType,
+        public IdsStempParTempRad(long jobbNr, int kategoriNr, double resultat, int resultatMin, int berTidsType, int tilleggsType,
                                     int fravSone, int fleksSone, int sone, int fleksGrunnlag, int mertidSone, int normOverTil, int pauseSone, int tilleggDagType,
                                     int rekkefolge, int ikkeMultiplisert, Calmeria.Cargo.Grunndata.OvertidsKodeCargo otKode = null)
         {
@@ -61,9 +61,9 @@ namespace Calculator
         /// <summary>
         /// Shallow copy: OtKodeRad still refers to the same object.
         /// </summary>
-        public PelrimexStempParTempRad Copy()
+        public IdsStempParTempRad Copy()
         {
-            return (PelrimexStempParTempRad)MemberwiseClone();
+            return (IdsStempParTempRad)MemberwiseClone();
         }
 
     }

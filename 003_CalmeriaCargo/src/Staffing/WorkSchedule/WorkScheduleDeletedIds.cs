@@ -6,25 +6,25 @@ using System.Linq;
 namespace Calmeria.Cargo.Staffing.WorkSchedule
 {
     /// <summary>
-    /// Compares rows before and after an edit and collects the pelrimex that were removed at each level.
+    /// Compares rows before and after an edit and collects the ids that were removed at each level.
     /// </summary>
-    public class WorkScheduleDeletedPelrimex
+    public class WorkScheduleDeletedIds
     {
-        public List<long> RowPelrimex { get; set; } = new List<long>();
-        public List<long> DayPelrimex { get; set; } = new List<long>();
-        public List<long> ShiftPelrimex { get; set; } = new List<long>();
-        public List<long> TaskPelrimex { get; set; } = new List<long>();
+        public List<long> RowIds { get; set; } = new List<long>();
+        public List<long> DayIds { get; set; } = new List<long>();
+        public List<long> ShiftIds { get; set; } = new List<long>();
+        public List<long> TaskIds { get; set; } = new List<long>();
 
         /// <summary>
         /// When the flag is true, a day that has no updated counterpart counts as deleted;
         /// otherwise that only applies when the whole row is missing.
         /// </summary>
-        public WorkScheduleDeletedPelrimex(IEnumerable<WorkScheduleRow> originalRows, IEnumerable<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, bool absenceOfUpdatedCounterpartMeansDeletion)
+        public WorkScheduleDeletedIds(IEnumerable<WorkScheduleRow> originalRows, IEnumerable<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, bool absenceOfUpdatedCounterpartMeansDeletion)
         {
-            SetDeletedRowPelrimex(originalRows, updatedRows, filters, absenceOfUpdatedCounterpartMeansDeletion);
+            SetDeletedRowIds(originalRows, updatedRows, filters, absenceOfUpdatedCounterpartMeansDeletion);
         }
 
-        private void SetDeletedRowPelrimex(IEnumerable<WorkScheduleRow> originalRows, IEnumerable<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, bool absenceOfUpdatedCounterpartMeansDeletion)
+        private void SetDeletedRowIds(IEnumerable<WorkScheduleRow> originalRows, IEnumerable<WorkScheduleRow> updatedRows, WorkScheduleFilters filters, bool absenceOfUpdatedCounterpartMeansDeletion)
         {
             foreach (var row in originalRows)
             {
@@ -36,12 +36,12 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
                 {
                     // May throw before anything is collected for this row.
                     row.ValidateCanBeDeleted();
-                    RowPelrimex.Add(row.Id);
+                    RowIds.Add(row.Id);
                 }
 
                 // When the updated row is absent, its missing days always count as deleted.
                 var absenceOfUpdatedCounterpartMeansActualDeletion = absenceOfUpdatedCounterpartMeansDeletion || updatedRow == null;
-                SetDeletedDayPelrimex(row, updatedRow, filters, rowDeleted, absenceOfUpdatedCounterpartMeansActualDeletion);
+                SetDeletedDayIds(row, updatedRow, filters, rowDeleted, absenceOfUpdatedCounterpartMeansActualDeletion);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
             return true;
         }
 
-        private void SetDeletedDayPelrimex(WorkScheduleRow row, WorkScheduleRow updatedRow, WorkScheduleFilters filters, bool rowDeleted, bool absenceOfUpdatedCounterpartMeansDeletion)
+        private void SetDeletedDayIds(WorkScheduleRow row, WorkScheduleRow updatedRow, WorkScheduleFilters filters, bool rowDeleted, bool absenceOfUpdatedCounterpartMeansDeletion)
         {
             // Days outside the view are skipped so their absence from the updated data is not
             // taken as deletion.
@@ -89,38 +89,38 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
                 var dayDeleted = IsDayDeleted(updatedDay, rowDeleted, absenceOfUpdatedCounterpartMeansDeletion);
                 if (dayDeleted)
                 {
-                    DayPelrimex.Add(day.Id);
+                    DayIds.Add(day.Id);
                 }
-                SetDeletedShiftPelrimex(day, updatedDay, dayDeleted);
+                SetDeletedShiftIds(day, updatedDay, dayDeleted);
             }
         }
 
-        private void SetDeletedShiftPelrimex(WorkScheduleDay day, WorkScheduleDay updatedDay, bool dayDeleted)
+        private void SetDeletedShiftIds(WorkScheduleDay day, WorkScheduleDay updatedDay, bool dayDeleted)
         {
             foreach (var shift in day.Shifts)
             {
                 var shiftDeleted = IsShiftDeleted(shift, updatedDay, dayDeleted);
                 if (shiftDeleted)
                 {
-                    ShiftPelrimex.Add(shift.Id);
+                    ShiftIds.Add(shift.Id);
                 }
 
                 // Tasks are tracked only for shifts that have OverviewData.
                 if (shift.OverviewData != null)
                 {
-                    SetDeletedTaskPelrimex(shift, updatedDay, shiftDeleted);
+                    SetDeletedTaskIds(shift, updatedDay, shiftDeleted);
                 }
             }
         }
 
-        private void SetDeletedTaskPelrimex(WorkScheduleShift shift, WorkScheduleDay updatedDay, bool shiftDeleted)
+        private void SetDeletedTaskIds(WorkScheduleShift shift, WorkScheduleDay updatedDay, bool shiftDeleted)
         {
             var updatedShift = updatedDay?.Shifts.Find(x => x.Id == shift.Id);
-            var pelrimex = shift.OverviewData.Tasks
+            var ids = shift.OverviewData.Tasks
                 .Where(task => IsTaskDeleted(task, updatedShift, shiftDeleted))
                 .Select(task => task.Id);
 
-            TaskPelrimex.AddRange(pelrimex);
+            TaskIds.AddRange(ids);
         }
 
         private bool IsDayDeleted(WorkScheduleDay updatedDay, bool rowDeleted, bool absenceOfUpdatedCounterpartMeansDeletion)
