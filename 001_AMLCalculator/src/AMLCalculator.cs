@@ -1044,7 +1044,7 @@ namespace AMLCalculator
 
         private double CalculateNumberOfWorkhoursBetweenDates(DateTime startDate, DateTime endDate)
         {
-            return this._employeeData.DagligResultatListe.Where(d => d.Key >= startDate && d.Key <= endDate).SelectMany(x => x.Value).Sum(y => y.NumberOfWorkhours) / (double) 60;
+            return this._employeeData.DagligResultatListe.Where(d => d.Key >= startDate && d.Key <= endDate).SelectMany(x => x.Value).Sum(y => y.NumberOfWorkhours) / 60;
         }
 
         private void Set26Or52WeeksPeriodValues(AmlAccumulatedSumsCargo sumCargo, AmlAccumulatedSumsCargo previousSums,
@@ -1411,7 +1411,7 @@ namespace AMLCalculator
                 {
                     // The result is keyed by the date of WorkStart, not by the current date, so a
                     // shift begun yesterday updates yesterday's entry.
-                    AnsattDatoResultaterCargo currentResult = new AnsattDatoResultaterCargo(resultOnDay.PositionId, resultOnDay.WorkStart.Date, (double)resultOnDay.MinutesWorked);
+                    AnsattDatoResultaterCargo currentResult = new AnsattDatoResultaterCargo(resultOnDay.PositionId, resultOnDay.WorkStart.Date, resultOnDay.MinutesWorked);
 
                     if (_employeeData.DagligResultatListe.ContainsKey(resultOnDay.WorkStart.Date))
                     {

@@ -68,7 +68,7 @@ namespace Calculator
 			if (jobTypeFilter == 0)
 			{
 				DagligResultatTabellCargo item = _results.DagligResultat.Find(x => x.JobbNr == 0
-				                                               && !((DagligResultatCorrectedResult)x).KorrigertResultat.IsEqualToWithinTolerance(0.0)
+				                                               && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                                               && x.KategoriNr == calculationCategory);
 				// Job 0 takes only the first matching row, while the other filters take every
 				// matching row.
@@ -78,7 +78,7 @@ namespace Calculator
 			{
 				list = _results.DagligResultat
 				               .Where(x => x.JobbNr < 0
-				                            && !((DagligResultatCorrectedResult)x).KorrigertResultat.IsEqualToWithinTolerance(0.0)
+				                            && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                            && x.KategoriNr == calculationCategory
 				               )
 				               .ToList();
@@ -87,7 +87,7 @@ namespace Calculator
 			{
 				list = _results.DagligResultat
 				               .Where(x => x.JobbNr > 0
-				                            && !((DagligResultatCorrectedResult)x).KorrigertResultat.IsEqualToWithinTolerance(0.0)
+				                            && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                            && x.KategoriNr == calculationCategory
 				               )
 				               .ToList();
@@ -98,7 +98,7 @@ namespace Calculator
 				// The supplement scales both hours and minutes by the percentage; minutes are
 				// truncated, so 45 minutes at 0.5 gives 22.
 				CreateDailyResultEntry(itemToProcess.JobbNr, supplementCategory,
-					( ((DagligResultatCorrectedResult)itemToProcess).KorrigertResultat * percentage ),
+					(itemToProcess.KorrigertResultat * percentage ),
 					(int)( itemToProcess.KorrigertResultatMin * percentage ),
 					false, 0.0, 0, false, true, lastParam, _results);
 			}

@@ -243,7 +243,7 @@ namespace Calculator
                 case 0: //0 = Ikke oppdater prod
                     return false;
                 case 1: //1 = Fra hovedjobb
-                    switch (((EmployeePositionCargo)_positionData.Position).DefaultJobSelection)
+                    switch (_positionData.Position.DefaultJobSelection)
                     {
                         case 2:
                             return false;
@@ -361,7 +361,7 @@ namespace Calculator
             {
                 //0=Ikke oppdater kostnadsteder
                 case 1: //1=Følg valgt regel for posisjonen
-                    switch (((EmployeePositionCargo)_positionData.Position).CostCenterType)
+                    switch (_positionData.Position.CostCenterType)
                     {
                         case 1: //1=Følg ansatte/poisjon
                             {

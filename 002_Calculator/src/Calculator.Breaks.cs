@@ -29,7 +29,7 @@ namespace Calculator {
             if (_usesCostCenter && _positionData.Position.CostCenterType == (int)KostnadsstedTypeEnum.FastKostnadsted) {
                 var pos = _positionData.Position.AnsattKostnadsStedList.FirstOrDefault(x => x.KstedType == CalculatorConstants.CostCenterTypeFixed && x.KstedFraDato <= BerDato
                     && (x.KstedTilDato >= BerDato || x.KstedTilDato == PublicConstants.DATETIME_MINVALUE_FOR_WINTID()));
-                if (pos?.KstedNr != null) { costCenterNumber = (long)pos.KstedNr; }
+                if (pos?.KstedNr != null) { costCenterNumber = pos.KstedNr; }
             }
 
             #region Result Insert Section

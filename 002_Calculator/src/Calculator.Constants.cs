@@ -45,7 +45,7 @@ namespace Calculator
 		{
 			// The cast is needed because List<T>.GetEnumerator returns the struct
 			// List<T>.Enumerator; the cast boxes it, so each enumeration allocates.
-			return (System.Collections.Generic.IEnumerator<BreakExtraResult>)tableRows.GetEnumerator();
+			return tableRows.GetEnumerator();
 		}
 	}
 

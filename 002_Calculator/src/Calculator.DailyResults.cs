@@ -90,7 +90,7 @@ namespace Calculator
                             var resultatRad = new DagligResultatTabellCargo(PositionId, BerDato, jobbNr, kategoriNr, 0,
                                 0, korreks.Korreksjonsverdi, 0, 0, 0, 0, 0, 0, 0, 0, double.MinValue, double.MinValue,
                                 korreks.KorreksjonsTypeNr, int.MinValue, string.Empty, false, 0, 0, 0, 0, 0, 0, "", null, false);
-                            ((DagligResultatCorrectedResult)resultatRad).IsNew = true;
+                            resultatRad.IsNew = true;
                             results.DagligResultat.Add(resultatRad);
                         }
                     }
@@ -192,14 +192,14 @@ namespace Calculator
                     if (_completelyCalculateThisDate)
                     {
                         if (kategoriDagerFlagg == 2)
-                            ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatDager;
+                            dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatDager;
                         else
-                            ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
+                            dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
 
                         // double.MinValue marks the corrected days as not yet set. The check after
                         // the switch then fills the value in from the corrected minutes.
                         if (kategoriDagerFlagg < 2)
-                            ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = double.MinValue;
+                            dagligResultatTabellCargo.KorrigertResultatDager = double.MinValue;
                     }
 
 
@@ -213,7 +213,7 @@ namespace Calculator
                             if (kategoriDagerFlagg == 0)
                             {
                                 dagligResultatTabellCargo.DagligResultatUt = dagligResultatTabellCargo.DagligResultatInn + dagligResultatTabellCargo.DagligResultatResultat;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
+                                dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
                                 dagligResultatTabellCargo.DagligResultatKorreksjon = 0;
                             }
                             else
@@ -221,7 +221,7 @@ namespace Calculator
                                 if (dagligResultatTabellCargo.DagligResultatInnDager == double.MinValue)
                                     dagligResultatTabellCargo.DagligResultatInnDager = 0;
                                 dagligResultatTabellCargo.DagligResultatUtDager = dagligResultatTabellCargo.DagligResultatInnDager + dagligResultatTabellCargo.DagligResultatDager;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatDager;
+                                dagligResultatTabellCargo.KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatDager;
                                 dagligResultatTabellCargo.DagligResultatKorreksjon = 0;
                             }
                             break;
@@ -229,25 +229,25 @@ namespace Calculator
                             if (kategoriDagerFlagg == 0)
                             {
                                 dagligResultatTabellCargo.DagligResultatUt = dagligResultatTabellCargo.DagligResultatInn + dagligResultatTabellCargo.DagligResultatKorreksjon;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatKorreksjon;
+                                dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatKorreksjon;
                             }
                             else
                             {
                                 dagligResultatTabellCargo.DagligResultatUtDager = dagligResultatTabellCargo.DagligResultatInnDager + dagligResultatTabellCargo.DagligResultatKorreksjon;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatKorreksjon;
+                                dagligResultatTabellCargo.KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatKorreksjon;
                             }
                             break;
                         case 2:
                             if (kategoriDagerFlagg == 0)
                             {
                                 dagligResultatTabellCargo.DagligResultatUt = dagligResultatTabellCargo.DagligResultatInn + dagligResultatTabellCargo.DagligResultatKorreksjon + dagligResultatTabellCargo.DagligResultatResultat;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatKorreksjon +
+                                dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatKorreksjon +
                                                                                         dagligResultatTabellCargo.DagligResultatResultat;
                             }
                             else
                             {
                                 dagligResultatTabellCargo.DagligResultatUtDager = dagligResultatTabellCargo.DagligResultatInnDager + dagligResultatTabellCargo.DagligResultatKorreksjon + dagligResultatTabellCargo.DagligResultatDager;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatKorreksjon +
+                                dagligResultatTabellCargo.KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatKorreksjon +
                                                                                                dagligResultatTabellCargo.DagligResultatDager;
                             }
                             break;
@@ -255,24 +255,24 @@ namespace Calculator
                             if (kategoriDagerFlagg == 0)
                             {
                                 dagligResultatTabellCargo.DagligResultatUt = dagligResultatTabellCargo.DagligResultatKorreksjon;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
+                                dagligResultatTabellCargo.KorrigertResultat = dagligResultatTabellCargo.DagligResultatResultat;
                             }
                             else
                             {
                                 dagligResultatTabellCargo.DagligResultatUtDager = dagligResultatTabellCargo.DagligResultatKorreksjon;
-                                ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatDager;
+                                dagligResultatTabellCargo.KorrigertResultatDager = dagligResultatTabellCargo.DagligResultatDager;
                             }
                             break;
                     }
                     // Corrected minutes come from corrected hours, e.g. 7.5 * 60 = 450. Flag 2
                     // rows are skipped because their corrected value is in days, not hours.
                     if (kategoriDagerFlagg < 2)
-                        dagligResultatTabellCargo.KorrigertResultatMin = System.Convert.ToInt32(((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat *
+                        dagligResultatTabellCargo.KorrigertResultatMin = System.Convert.ToInt32(dagligResultatTabellCargo.KorrigertResultat *
                                                                                           60);
                     // Corrected days still unset at this point are derived from the corrected
                     // minutes, using the same half-day and full-day limits.
-                    if (((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager == double.MinValue)
-                        ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = uof_dagligResDager((int)dagligResultatTabellCargo.KorrigertResultatMin, dagligResultatTabellCargo.KategoriNr, fravtimerDag);
+                    if (dagligResultatTabellCargo.KorrigertResultatDager == double.MinValue)
+                        dagligResultatTabellCargo.KorrigertResultatDager = uof_dagligResDager((int)dagligResultatTabellCargo.KorrigertResultatMin, dagligResultatTabellCargo.KategoriNr, fravtimerDag);
                 }
             }
 
@@ -447,7 +447,7 @@ namespace Calculator
                                     resultatMin, 0, 0, 0, 0, 0, 0, double.MinValue, double.MinValue, korrType,
                                     int.MinValue, string.Empty, false, faktor, 0, minIkkeMult, minIkkeMult, 0,
                                     kategoriDagerFlagg, "", null, false);
-                ((DagligResultatCorrectedResult)resultatRad).IsNew = true;
+                resultatRad.IsNew = true;
                 var periode = resultatRad;
 
                 // A value carried from yesterday goes into the incoming balance and not into
@@ -498,10 +498,10 @@ namespace Calculator
 
                     if (prosentvisTillegg)
                     {
-                        ((DagligResultatCorrectedResult)periode).KorrigertResultat = resultat;
+                        periode.KorrigertResultat = resultat;
                         periode.KorrigertResultatMin = resultatMin;
                         periode.DagligResultatDager = resultat;
-                        ((DagligResultatCorrectedResult)periode).KorrigertResultatDager = resultat;
+                        periode.KorrigertResultatDager = resultat;
                     }
                     // Fixed vacation overwrites the result, corrected and day values with the
                     // fixed amount and resets the incoming balances to 0.
@@ -509,10 +509,10 @@ namespace Calculator
                     {
                         periode.DagligResultatResultat = resultat;
                         periode.DagligResultatResultatMin = resultatMin;
-                        ((DagligResultatCorrectedResult)periode).KorrigertResultat = resultat;
+                        periode.KorrigertResultat = resultat;
                         periode.KorrigertResultatMin = resultatMin;
                         periode.DagligResultatDager = resultat;
-                        ((DagligResultatCorrectedResult)periode).KorrigertResultatDager = resultat;
+                        periode.KorrigertResultatDager = resultat;
                         periode.DagligResultatInn = 0;
                         periode.DagligResultatInnDager = 0;
 
@@ -606,20 +606,20 @@ namespace Calculator
 
                     if (prosentvisTillegg)
                     {
-                        ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat += resultat;
+                        dagligResultatTabellCargo.KorrigertResultat += resultat;
                         dagligResultatTabellCargo.KorrigertResultatMin += resultatMin;
                         dagligResultatTabellCargo.DagligResultatDager += resultat;
-                        ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager += resultat;
+                        dagligResultatTabellCargo.KorrigertResultatDager += resultat;
                     }
 
                     if (fixedVacationHours)
                     {
                         dagligResultatTabellCargo.DagligResultatResultat = resultat;
                         dagligResultatTabellCargo.DagligResultatResultatMin = resultatMin;
-                        ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultat = resultat;
+                        dagligResultatTabellCargo.KorrigertResultat = resultat;
                         dagligResultatTabellCargo.KorrigertResultatMin = resultatMin;
                         dagligResultatTabellCargo.DagligResultatDager = resultat;
-                        ((DagligResultatCorrectedResult)dagligResultatTabellCargo).KorrigertResultatDager = resultat;
+                        dagligResultatTabellCargo.KorrigertResultatDager = resultat;
                     }
                 }
             }

@@ -189,7 +189,7 @@ namespace Calculator
 								// minutes at 40 gives 180 minutes, leaving 270 for the fixed
 								// holiday code. Several overriding deviations each take their
 								// percentage of what is left.
-								var result2 = (int)(holidayPayResult * holidayOverrideValue / (double)100);
+								var result2 = (int)(holidayPayResult * holidayOverrideValue / 100);
 
 								HolidayAbsenceResult(avvikCargo.AvvikNr, result2, results);
 

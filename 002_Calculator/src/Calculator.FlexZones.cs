@@ -64,18 +64,18 @@ namespace Calculator
             // Core start and end are the first and last zones flagged as core time, so the code
             // takes core time to be one span in zone order.
             kjernetidStartSone = sonedata.FirstOrDefault(x => x.Kjernetid == 1);
-            if (kjernetidStartSone != (BerBeregningCargo)null)
+            if (kjernetidStartSone != null)
             {
                 kjernetidSluttSone = sonedata.LastOrDefault(x => x.Kjernetid == 1);
-                if (kjernetidSluttSone != (BerBeregningCargo)null)
+                if (kjernetidSluttSone != null)
                 {
                     fravaerStartSone = sonedata.FirstOrDefault(x => x.FravaerSone == 1);
-                    if (fravaerStartSone != (BerBeregningCargo)null)
+                    if (fravaerStartSone != null)
                     {
                         fravaerSluttSone = sonedata.LastOrDefault(x => x.FravaerSone == 1);
-                        if (fravaerSluttSone != (BerBeregningCargo)null)
+                        if (fravaerSluttSone != null)
                         {
-                            if (sonedata.FirstOrDefault(x => x.NormaltidSone == 1) != (BerBeregningCargo)null)
+                            if (sonedata.FirstOrDefault(x => x.NormaltidSone == 1) != null)
                             {
                                 normaltidSluttSone = sonedata.LastOrDefault(x => x.NormaltidSone == 1);
 
@@ -318,7 +318,7 @@ namespace Calculator
             if (!_noRegistrationsAndNoAbsence)
             {
                 var calcRounding = _calculationRoundingList.FirstOrDefault(x => x.TypeTid == 'F');
-                if (calcRounding != (CalculationRoundingCargo)null)
+                if (calcRounding != null)
                 {
                     // The rounded time's time of day is used as the flex allowance in minutes.
                     int saldoTotal = (int)calcRounding.AvrundetTid.TimeOfDay.TotalMinutes;

@@ -433,7 +433,7 @@ namespace Calculator
                         var copy = hoyereOTrader.First().Copy();
 
                         copy.KategoriNr = minMaks.MinOtTilKat;
-                        copy.Resultat = ((double)sumOTMin) / 60.0000;
+                        copy.Resultat = sumOTMin / 60.0000;
                         copy.ResultatMin = sumOTMin;
                         // Type is reset to 0 because the merged row no longer belongs to one
                         // calculation type.

@@ -657,7 +657,7 @@ namespace Calculator
                 // In those cases, do not add the artificial registrations
                 foreach (var artificialReg in ourArtificialRegistrations)
                 {
-                    if (artificialReg.StemplingsData.RegistrationType == "B1" && !registrationsToRemove.Contains(artificialReg) && !registrationsToAdjust.Any(x => (object)x.Registration == (object)artificialReg))
+                    if (artificialReg.StemplingsData.RegistrationType == "B1" && !registrationsToRemove.Contains(artificialReg) && !registrationsToAdjust.Any(x => x.Registration == artificialReg))
                     {
                         registrationsToRemove.Add(artificialReg);
                     }

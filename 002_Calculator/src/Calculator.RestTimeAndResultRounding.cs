@@ -588,7 +588,7 @@ namespace Calculator {
                     this._results.DagligResultat[dailyResTab].DagligResultatResultatMin = totalResultInMinutes;
                     this._results.DagligResultat[dailyResTab].DagligResultatResultat = totalResultInMinutes / 60.0;
                     this._results.DagligResultat[dailyResTab].KorrigertResultatMin = totalResultInMinutes;
-                    ((DagligResultatCorrectedResult)this._results.DagligResultat[dailyResTab]).KorrigertResultat = totalResultInMinutes / 60.0;
+                    this._results.DagligResultat[dailyResTab].KorrigertResultat = totalResultInMinutes / 60.0;
 					
                     // resultInMinutesForNoRoundingOvertime is set only for category 4 rounding
                     // before multiplying. The other rows store their rounded result as the

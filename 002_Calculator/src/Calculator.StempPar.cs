@@ -865,7 +865,7 @@ namespace Calculator
                 // none.
                 if (registrationType == "B1" || registrationType == "B3" || registrationType == "B4")
                 {
-                    AnsattFastJobbStatusEnum jobStatus = ((EmployeePositionCargo)_positionData.Position).DefaultJobSelectionStatus;
+                    AnsattFastJobbStatusEnum jobStatus = _positionData.Position.DefaultJobSelectionStatus;
                     if (jobStatus == AnsattFastJobbStatusEnum.FastJobb ||
                         jobStatus == AnsattFastJobbStatusEnum.ForrigeJobb)
                     {

@@ -238,7 +238,7 @@ namespace Calculator
         {
             get
             {
-                return ((EmployeePositionCargo)_positionData.Position).PositionId;
+                return _positionData.Position.PositionId;
             }
         }
 
@@ -368,7 +368,7 @@ namespace Calculator
             {
                 Log.Debug($"Complete full day calculation started for PositionId: {PositionId} on date: {BerDato}");
                 //Check if the person is using cost centers
-                var costCenterType = ((EmployeePositionCargo)_positionData.Position).CostCenterType;
+                var costCenterType = _positionData.Position.CostCenterType;
 
                 if (costCenterType > 0) // use cost center
                 {

@@ -492,7 +492,7 @@ namespace Calmeria.Cargo
 			{ 
 				_jobStatusName = string.Empty;
 
-				switch((int) _status)
+				switch(_status)
 				{	
 					// The negative values -10 and -20 name filter choices rather than a job's own
 					// state; -1 is the field's default and reads as planned.

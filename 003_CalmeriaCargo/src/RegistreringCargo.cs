@@ -1587,7 +1587,7 @@ namespace Calmeria.Cargo
 
 		public static IOutRegistration CreateUtRegistrering(long positionId, DateTime registrationDateTime, DateTime actualDateTime, string terminal, string brukerId, bool isOnlineRegistration = true)
 		{
-			var outReg = (IOutRegistration)CreateRegistrering<IOutRegistration>(RegistrationTypes.OUT, positionId, registrationDateTime, actualDateTime, terminal, brukerId, isOnlineRegistration);
+			var outReg = CreateRegistrering<IOutRegistration>(RegistrationTypes.OUT, positionId, registrationDateTime, actualDateTime, terminal, brukerId, isOnlineRegistration);
 			return outReg;
 		}
 		// *** OVERTID REGISTRATION ***

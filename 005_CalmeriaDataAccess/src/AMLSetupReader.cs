@@ -45,7 +45,7 @@ public class AMLSetupReader : DataReaderWrapper {
 	/// Unlike the Null2doubleMin columns, a NULL here stays null instead of becoming a sentinel, so
 	/// callers can tell "no limit set" from a stored value.
 	/// </summary>
-	public double? MaxHoursWeeklyTariff => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.max_hours_wk_tariff] ) ? null : (Double?) Convert.ToDouble( this.dataReader[indexArray[ ( Int32 )AMLSetupReaderEnum.max_hours_wk_tariff ]] );
+	public double? MaxHoursWeeklyTariff => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.max_hours_wk_tariff] ) ? null : Convert.ToDouble(this.dataReader[indexArray[(Int32)AMLSetupReaderEnum.max_hours_wk_tariff]]);
 
 	public double MaxHoursDaily => DataHelper.Null2doubleMin( dataReader[indexArray[(int)AMLSetupReaderEnum.max_hours_daily]] );
 	public double MaxHours8WeekAverage => DataHelper.Null2doubleMin( dataReader[indexArray[(int)AMLSetupReaderEnum.max_hours_8wk_avg]] );
@@ -56,11 +56,11 @@ public class AMLSetupReader : DataReaderWrapper {
 	/// Null is kept as null, not a sentinel, so an unset 26-week overtime limit stays
 	/// distinguishable.
 	/// </summary>
-	public double? Overtime26Weeks => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.overtime_26wk] ) ? null : (Double?) Convert.ToDouble( this.dataReader[indexArray[( Int32 )AMLSetupReaderEnum.overtime_26wk]] );
+	public double? Overtime26Weeks => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.overtime_26wk] ) ? null : Convert.ToDouble(this.dataReader[indexArray[(Int32)AMLSetupReaderEnum.overtime_26wk]]);
 	/// <summary>
 	/// Same null handling as the 26-week overtime column.
 	/// </summary>
-	public double? Overtime52Weeks => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.overtime_52wk] ) ? null : (Double?) Convert.ToDouble( this.dataReader[indexArray[( Int32 )AMLSetupReaderEnum.overtime_52wk]] );
+	public double? Overtime52Weeks => this.dataReader.IsDBNull( this.indexArray[(Int32)AMLSetupReaderEnum.overtime_52wk] ) ? null : Convert.ToDouble(this.dataReader[indexArray[(Int32)AMLSetupReaderEnum.overtime_52wk]]);
 
 
 	/// <summary>

@@ -107,11 +107,11 @@ namespace Calmeria.DataAccess
 				DataHelper.GetParameter("RegistrationReturnTime", DataHelper.EmptyDateTime2Null(rc.RegistrationReturnTime)),
 				DataHelper.GetParameter("RegistrationDate", DataHelper.EmptyDateTime2Null(rc.RegistrationDate)),
 				DataHelper.GetParameter("RegistrationTimeCountedAs", rc.RegistrationTimeCountedAs),
-				DataHelper.GetParameter("RegistrationJobId", DataHelper.DecimalMin2dcnull((decimal)rc.RegistrationJobId)),
-				DataHelper.GetParameter("RegistrationCostCenterId", DataHelper.DecimalMin2dcnull((decimal)rc.RegistrationCostCenterId)),
+				DataHelper.GetParameter("RegistrationJobId", DataHelper.DecimalMin2dcnull(rc.RegistrationJobId)),
+				DataHelper.GetParameter("RegistrationCostCenterId", DataHelper.DecimalMin2dcnull(rc.RegistrationCostCenterId)),
 				DataHelper.GetParameter("RegistrationDateAndTime", DataHelper.EmptyDateTime2Null(rc.RegistrationDateAndTime)),
 				DataHelper.GetParameter("DateCountedAs", DataHelper.EmptyDateTime2Null(rc.DateCountedAs)),
-				DataHelper.GetParameter("StempVersjon", DataHelper.DecimalMin2dcnull((decimal)rc.StempVersjon)),
+				DataHelper.GetParameter("StempVersjon", DataHelper.DecimalMin2dcnull(rc.StempVersjon)),
 				DataHelper.GetParameter("CoreTime", DataHelper.IntMin2inull(rc.CoreTime)),
 				DataHelper.GetParameter("RegistrationDateCountedAs", DataHelper.EmptyDateTime2Null(rc.RegistrationDateCountedAs)),
 				DataHelper.GetParameter("RegistrationReason", DataHelper.EmptyString2Null(rc.RegistrationReason)),
@@ -246,7 +246,7 @@ namespace Calmeria.DataAccess
                     delimiter = ",";
                     parameter.AddRange(new List<IDataParameter>() {
                         DataHelper.GetParameter($"RegistrationId{i}", registrationJobs[i].RegistrationId),
-                        DataHelper.GetParameter($"JobNr{i}", DataHelper.DecimalMin2dcnull((decimal)registrationJobs[i].JobNr)),
+                        DataHelper.GetParameter($"JobNr{i}", DataHelper.DecimalMin2dcnull(registrationJobs[i].JobNr)),
                         DataHelper.GetParameter($"ItemsSucceeded{i}", DataHelper.DoubleMinToDBNull(registrationJobs[i].ItemsSucceeded)),
                         DataHelper.GetParameter($"ItemsFailed{i}", DataHelper.DoubleMinToDBNull(registrationJobs[i].ItemsFailed))
                     });
@@ -286,7 +286,7 @@ namespace Calmeria.DataAccess
             {
                 var dataHelper = DataHelper.GetDataHelperObject();
                 var parameters = new IDataParameter[] {
-                    DataHelper.GetParameter("JobNr", DataHelper.DecimalMin2dcnull((decimal)registrationJob.JobNr)),
+                    DataHelper.GetParameter("JobNr", DataHelper.DecimalMin2dcnull(registrationJob.JobNr)),
                     DataHelper.GetParameter("ItemsSucceeded", DataHelper.DoubleMinToDBNull(registrationJob.ItemsSucceeded)),
                     DataHelper.GetParameter("ItemsFailed", DataHelper.DoubleMinToDBNull(registrationJob.ItemsFailed)),
                     DataHelper.GetParameter("RegistrationId", registrationJob.RegistrationId)

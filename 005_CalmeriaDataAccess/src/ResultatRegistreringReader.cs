@@ -46,22 +46,22 @@ namespace Calmeria.DataAccess
             // GetHashCode on an enum returns its underlying value, which is the member's ordinal
             // and is used to index indexArray. Reordering the enum is safe only together with the
             // base class mapping.
-            get { return DataHelper.Null2LongMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.ansatt_nr.GetHashCode()]]); }
+            get { return DataHelper.Null2LongMin(dataReader[indexArray[ResultatRegistreringReaderEnum.ansatt_nr.GetHashCode()]]); }
         }
 
         public DateTime Dato
         {
-            get { return DataHelper.Null2EmptyDateTime(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.dato.GetHashCode()]]); }
+            get { return DataHelper.Null2EmptyDateTime(dataReader[indexArray[ResultatRegistreringReaderEnum.dato.GetHashCode()]]); }
         }
 
         public Int64 JobbNr
         {
-            get { return DataHelper.Null2LongMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.jobb_nr.GetHashCode()]]); }
+            get { return DataHelper.Null2LongMin(dataReader[indexArray[ResultatRegistreringReaderEnum.jobb_nr.GetHashCode()]]); }
         }
 
         public Int32 KategoriNr
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.kategori_nr.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.kategori_nr.GetHashCode()]]); }
         }
 
         /// <summary>
@@ -70,77 +70,77 @@ namespace Calmeria.DataAccess
         /// </summary>
         public double Inn
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_inn.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_inn.GetHashCode()]]); }
         }
 
         public double Resultat
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_resultat.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_resultat.GetHashCode()]]); }
         }
 
         public double Korreksjon
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_korreksjon.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_korreksjon.GetHashCode()]]); }
         }
 
         public double Ut
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_ut.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_ut.GetHashCode()]]); }
         }
 
         public Int32 ResultatMin
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_resultat_min.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_resultat_min.GetHashCode()]]); }
         }
 
         public double Dager
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_dager.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_dager.GetHashCode()]]); }
         }
 
         public Int32 Godkjent
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_godkjent.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_godkjent.GetHashCode()]]); }
         }
 
         public Int32 Overfort
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_overfort.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_overfort.GetHashCode()]]); }
         }
 
         public double KorrigertResultat
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.korrigert_resultat.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.korrigert_resultat.GetHashCode()]]); }
         }
 
         public double KorrigertResultatMin
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.korrigert_resultat_min.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.korrigert_resultat_min.GetHashCode()]]); }
         }
 
         public double KorrigertResultatDager
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.korrigert_resultat_dager.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.korrigert_resultat_dager.GetHashCode()]]); }
         }
 
         public double InnDager
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_inn_dager.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_inn_dager.GetHashCode()]]); }
         }
 
         public double UtDager
         {
-            get { return DataHelper.Null2doubleMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_ut_dager.GetHashCode()]]); }
+            get { return DataHelper.Null2doubleMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_ut_dager.GetHashCode()]]); }
         }
 
         public Int32 KorreksjonTypeNr
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.korr_type_nr.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.korr_type_nr.GetHashCode()]]); }
         }
 
         public Int32 KommerFra
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int)indexArray[ResultatRegistreringReaderEnum.daglig_resultat_kommer_fra.GetHashCode()]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[ResultatRegistreringReaderEnum.daglig_resultat_kommer_fra.GetHashCode()]]); }
         }
     }
 }

@@ -1206,7 +1206,7 @@ namespace Calmeria.DataAccess
                         DataHelper.GetParameter("positionId", positionId),
                         DataHelper.GetParameter("FraDato", periodecargo.FraDato),
                         DataHelper.GetParameter("TilDato", periodecargo.TilDato),
-                        DataHelper.GetParameter("KAT_NORMALTID_VED_DELVIS_SYK", (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK),
+                        DataHelper.GetParameter("KAT_NORMALTID_VED_DELVIS_SYK", ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK),
                     };
                 StringBuilder appendString = new StringBuilder();
                 if (useDynamicCategories)
@@ -1238,17 +1238,17 @@ namespace Calmeria.DataAccess
                 {
                     appendString.Append("OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_NORMALTID") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_FLEKSITOTAL") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_IKKEOT") + " OR daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_OVERTID") + " ");
 
-                    parameters.Add(DataHelper.GetParameter("KAT_NORMALTID", (int)ResultatKonstanter.KAT_NORMALTID));
-                    parameters.Add(DataHelper.GetParameter("KAT_FLEKSITOTAL", (int)ResultatKonstanter.KAT_FLEKSITOTAL));
-                    parameters.Add(DataHelper.GetParameter("KAT_IKKEOT", (int)ResultatKonstanter.KAT_IKKEOT));
-                    parameters.Add(DataHelper.GetParameter("KAT_OVERTID", (int)ResultatKonstanter.KAT_OVERTID));
+                    parameters.Add(DataHelper.GetParameter("KAT_NORMALTID", ResultatKonstanter.KAT_NORMALTID));
+                    parameters.Add(DataHelper.GetParameter("KAT_FLEKSITOTAL", ResultatKonstanter.KAT_FLEKSITOTAL));
+                    parameters.Add(DataHelper.GetParameter("KAT_IKKEOT", ResultatKonstanter.KAT_IKKEOT));
+                    parameters.Add(DataHelper.GetParameter("KAT_OVERTID", ResultatKonstanter.KAT_OVERTID));
 
                 }
                 // The UNION's second part needs its own parameter names (positionId1, FraDato1 and
                 // so on), because each name can be bound only once.
                 parameters.AddRange(new[]
                 {
-                    DataHelper.GetParameter("KAT_OVERTID1", (int)ResultatKonstanter.KAT_OVERTID),
+                    DataHelper.GetParameter("KAT_OVERTID1", ResultatKonstanter.KAT_OVERTID),
                     DataHelper.GetParameter("tillegg", (int)KategoriTypeEnum.tillegg),
                     DataHelper.GetParameter("positionId1", positionId),
                     DataHelper.GetParameter("FraDato1", periodecargo.FraDato),
@@ -1302,8 +1302,8 @@ namespace Calmeria.DataAccess
                     {
                         // Partial sickness normal time counts as normal time in both modes. In
                         // dynamic mode, overview category 2 is treated as normal time.
-                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (dataReader2.KategoriNr == oppsett.OverviewCategory2 || dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
-                        var isUsingStaticNormalTimeCategory = (dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID || dataReader2.KategoriNr == (int)ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
+                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (dataReader2.KategoriNr == oppsett.OverviewCategory2 || dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
+                        var isUsingStaticNormalTimeCategory = (dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID || dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
 
                         if (useDynamicCategories ? isUsingDynamicNormalTimeCategory : isUsingStaticNormalTimeCategory)
                         {
@@ -1314,7 +1314,7 @@ namespace Calmeria.DataAccess
 
                             NormaltidSum = NormaltidSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : (int)ResultatKonstanter.KAT_FLEKSITOTAL))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : ResultatKonstanter.KAT_FLEKSITOTAL))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
@@ -1322,7 +1322,7 @@ namespace Calmeria.DataAccess
                             }
                             FleksSum = FleksSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : (int)ResultatKonstanter.KAT_OVERTID))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : ResultatKonstanter.KAT_OVERTID))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
@@ -1330,7 +1330,7 @@ namespace Calmeria.DataAccess
                             }
                             OvertidSum = OvertidSum + dataReader2.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : (int)ResultatKonstanter.KAT_IKKEOT))
+                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : ResultatKonstanter.KAT_IKKEOT))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {

@@ -701,7 +701,7 @@ namespace Calmeria.Service {
 				}
 			}
 
-			Log.TraceExit((object)ret);
+			Log.TraceExit(ret);
 			return ret;
 		}
 

@@ -709,7 +709,7 @@ namespace Calmeria.Service
         {
             // The cast picks the ITransactionHelper overload of GetMaxDepartmentId, since null
             // alone does not give the compiler a type to choose by.
-            return GetMaxDepartmentId((ITransactionHelper)null);
+            return GetMaxDepartmentId(null);
         }
 
         /// <summary>

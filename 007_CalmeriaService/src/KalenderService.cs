@@ -723,16 +723,16 @@ namespace Calmeria.Service
                 UsePublicHolidayInCalendar = originalCalenderData.KalMedHelligdager == 1,
                 ProfileForDayAndFlexTime = originalCalenderData.KalMedHelligdager == 1
                     ? originalCalenderData.HellProfilNr
-                    : (int?)null,
+                    : null,
                 ProfileForShiftAndPartTime = originalCalenderData.KalMedHelligdager == 1
                     ? originalCalenderData.HellProfilSkiftNr
-                    : (int?)null,
+                    : null,
                 StartDateInCycle = originalCalenderData.KalStartDato,
                 StartDateSummertime = originalCalenderData.KalSommerFomDag == int.MinValue || originalCalenderData.KalSommerFomMnd == int.MinValue
-                    ? (DateTime?)null
+                    ? null
                     : new DateTime(year, originalCalenderData.KalSommerFomMnd, originalCalenderData.KalSommerFomDag),
                 EndDateSummertime = originalCalenderData.KalSommerTomDag == int.MinValue || originalCalenderData.KalSommerTomMnd == int.MinValue
-                    ? (DateTime?)null
+                    ? null
                     : new DateTime(year, originalCalenderData.KalSommerTomMnd, originalCalenderData.KalSommerTomDag),
                 ForEmployeesWithPositionInPercent = cycleWorkHours?.PositionInPercent,
                 FullTimeWorkHoursPerWeekForEmployees = cycleWorkHours?.FullTimeWeekHours,

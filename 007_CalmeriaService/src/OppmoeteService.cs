@@ -36,7 +36,7 @@ namespace Calmeria.Service
         /// <returns></returns>
         public RegistreringCargo JusterRegistreringerPgaBrukAvOppmoeteKoder(RegistreringCargo cargo, RegistreringTypeMediumEnum registreringsMedium, KorrigeringsTypeEnum korrigeringsType)
         {
-            return JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, registreringsMedium, korrigeringsType, (ITransactionHelper)null);
+            return JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, registreringsMedium, korrigeringsType, null);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Calmeria.Service
         /// </summary>
         public RegistreringCargo JusterRegistreringerPgaBrukAvOppmoeteKoder(RegistreringCargo cargo, RegistreringCargo gammelCargo, RegistreringTypeMediumEnum registreringsMedium, KorrigeringsTypeEnum korrigeringsType)
         {
-            return JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, gammelCargo, registreringsMedium, korrigeringsType, (ITransactionHelper)null);
+            return JusterRegistreringerPgaBrukAvOppmoeteKoder(cargo, gammelCargo, registreringsMedium, korrigeringsType, null);
         }
 
         /// <summary>

@@ -233,7 +233,7 @@ namespace Calmeria.Service
                 var t = funnetKat[i];
                 kolonne = doc.CreateNode(XmlNodeType.Element, "Columns", "");
                 element = doc.CreateElement("verdi");
-                element.InnerText = t.KategoriDager == 0 ? DataHelper.ConvertDoubleToReportResult(showDetails, total[i-1]) : total[i - 1].ToString(CultureInfo.CurrentCulture as IFormatProvider);
+                element.InnerText = t.KategoriDager == 0 ? DataHelper.ConvertDoubleToReportResult(showDetails, total[i-1]) : total[i - 1].ToString(CultureInfo.CurrentCulture);
                 kolonne.AppendChild(element);
                 newRow.AppendChild(kolonne);
             }

@@ -229,10 +229,10 @@ namespace Calmeria.Service {
                                                                           // builder; any difference between them must come
                                                                           // from values carried in the cargo.
                                                                           case RapportTypeEnum.ResultatPrDatoRapport:
-                                                                              dokument = HentResultatPrDatoRapport(cargo, (ITransactionHelper)t);
+                                                                              dokument = HentResultatPrDatoRapport(cargo, t);
                                                                               break;
                                                                           case RapportTypeEnum.AvklarteDagerPrDato:
-                                                                              dokument = HentResultatPrDatoRapport(cargo, (ITransactionHelper)t);
+                                                                              dokument = HentResultatPrDatoRapport(cargo, t);
                                                                               break;
                                                                           case RapportTypeEnum.OvertidMedBegrunnelseRapport:
                                                                               dokument = HentOvertidMedBegrunnelseRapport(cargo, t);

@@ -630,7 +630,7 @@ namespace Calmeria.Service
             // returned as null.
             if (delnrListe.ContainsKey(cargo.StempDelNr))
             {
-                delerCargo = (DelerCargo) delnrListe[cargo.StempDelNr];
+                delerCargo = delnrListe[cargo.StempDelNr];
             }
             else
             {

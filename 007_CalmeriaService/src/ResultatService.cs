@@ -1420,7 +1420,7 @@ namespace Calmeria.Service
                 // With a department number, only positions in that department are kept. A position
                 // is kept if it started by the period's end or if it already has category data in
                 // the period.
-                foreach (var position in (departmentNr == null ? (IEnumerable<EmployeeAssignmentCargo>)positionAssignedToManager.Values : positionAssignedToManager.Values.Where(x => x.Department == departmentNr.Value)).Where(x => x.PositionStartDate <= period.TilDato || mappedCategories.ContainsKey(x.PositionId)))
+                foreach (var position in (departmentNr == null ? positionAssignedToManager.Values : positionAssignedToManager.Values.Where(x => x.Department == departmentNr.Value)).Where(x => x.PositionStartDate <= period.TilDato || mappedCategories.ContainsKey(x.PositionId)))
                 {
                     List<AkkumulertUtKategoriCargo> categoriesForEmployees;
                     mappedCategories.TryGetValue(position.PositionId, out categoriesForEmployees);

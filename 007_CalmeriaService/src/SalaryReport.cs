@@ -565,7 +565,7 @@ namespace Calmeria.Service
                 Log.TraceCatch(e);
                 throw;
              }
-            Log.TraceExit((object)xmlDocument);
+            Log.TraceExit(xmlDocument);
             return xmlDocument;
         }  
     }

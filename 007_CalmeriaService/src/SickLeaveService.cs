@@ -1290,7 +1290,7 @@ namespace Calmeria.Service
                             // The cast assumes every element returned by the daily result lookup
                             // is a DagligResultatCorrectedResult. Any other subtype throws
                             // InvalidCastException here.
-                            if ((absenceStartDate - ((DagligResultatCorrectedResult)workedDay).Dato).Days < employerPeriod)
+                            if ((absenceStartDate - workedDay.Dato).Days < employerPeriod)
                                 retValue = previousSickLeave.FravaerFraDato;
                         }
                         else if ((absenceStartDate - previousSickLeave.FravaerTilDato).Days < employerPeriod)

@@ -189,7 +189,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation.Validators
         {
             return CompositionType == CompositionType.Or
                 ? new OrValidator(validators, GetMessageTemplate(null))
-                : (Validator)new AndValidator(validators);
+                : new AndValidator(validators);
         }
     }
 

@@ -1033,7 +1033,7 @@ namespace Calmeria.Cargo.Ansatt
                     sweOvertimeAvailableHours: ansatt.OtDisponibleTimer,
                     sweOvertimeHoursLimit: (short)ansatt.OtDisponibelGrense,
                     sweWorkingDaysPerWeek: ansatt.ArbeidsdagerPrUke,
-                    advancedWorkHours: ansattData.AdvancedWorkHours > 0 ? ansattData.AdvancedWorkHours : (double?)null,
+                    advancedWorkHours: ansattData.AdvancedWorkHours > 0 ? ansattData.AdvancedWorkHours : null,
                     sickChildAdjustment: ansattData.SickChildAdjustment,
                     sickChildDays: ansattData.SickChildDays,
                     pushNotificationType : PushNotificationType.None,
@@ -1079,7 +1079,7 @@ namespace Calmeria.Cargo.Ansatt
                     VacationRemaining = ansatt.Feriedager,
                     VacationTaken = ansatt.FerieTatt,
                     VacationTransferYear = ansatt.FerieOverfoertAar,
-                    AdvancedWorkHours = ansattData.AdvancedWorkHours > 0 ? ansattData.AdvancedWorkHours : (double?)null,
+                    AdvancedWorkHours = ansattData.AdvancedWorkHours > 0 ? ansattData.AdvancedWorkHours : null,
                 };
             return employee;
         }

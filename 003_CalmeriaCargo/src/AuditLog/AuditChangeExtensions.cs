@@ -15,7 +15,7 @@ namespace Calmeria.Cargo.AuditLog
         /// </summary>
         public static Dictionary<AuditLogDataKey, List<AuditLogCargoData>> GetAuditChanges<T>(this List<T> original, AuditLogDataKey key, List<T> updated) where T : System.IEquatable<T>
         {
-            return GetAuditChanges((IEnumerable<T>)original, key, (IEnumerable<T>)updated);
+            return GetAuditChanges(original, key, (IEnumerable<T>)updated);
         }
         
         /// <summary>

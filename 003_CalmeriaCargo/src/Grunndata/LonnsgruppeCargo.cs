@@ -495,7 +495,7 @@ namespace Calmeria.Cargo.Grunndata
       /// </summary>
       [ValidatorComposition(CompositionType.Or, MessageTemplateResourceName = "ValidationMustBeBetween0And10", MessageTemplateResourceType = typeof(WinTid))]
       [RangeValidator(0d, RangeBoundaryType.Inclusive, 10d, RangeBoundaryType.Inclusive)]
-      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, (double)PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
+      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
       public double FactorForOt1
       {
          // An unset rate is read as double.MinValue, so the validator and the UI can tell it apart
@@ -512,7 +512,7 @@ namespace Calmeria.Cargo.Grunndata
       /// </summary>
       [ValidatorComposition(CompositionType.Or, MessageTemplateResourceName = "ValidationMustBeBetween0And10", MessageTemplateResourceType = typeof(WinTid))]
       [RangeValidator(0d, RangeBoundaryType.Inclusive, 10d, RangeBoundaryType.Inclusive)]
-      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, (double)PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
+      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
       public double FactorForOt2
       {
          get { return ProsentsatsForOt2 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt2 / 100.0 : double.MinValue; }
@@ -524,7 +524,7 @@ namespace Calmeria.Cargo.Grunndata
       /// </summary>
       [ValidatorComposition(CompositionType.Or, MessageTemplateResourceName = "ValidationMustBeBetween0And10", MessageTemplateResourceType = typeof(WinTid))]
       [RangeValidator(0d, RangeBoundaryType.Inclusive, 10d, RangeBoundaryType.Inclusive)]
-      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, (double)PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
+      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
       public double FactorForOt3
       {
          get { return ProsentsatsForOt3 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt3 / 100.0 : double.MinValue; }
@@ -537,7 +537,7 @@ namespace Calmeria.Cargo.Grunndata
       /// </summary>
       [ValidatorComposition(CompositionType.Or, MessageTemplateResourceName = "ValidationMustBeBetween0And10", MessageTemplateResourceType = typeof(WinTid))]
       [RangeValidator(0d, RangeBoundaryType.Inclusive, 10d, RangeBoundaryType.Inclusive)]
-      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, (double)PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
+      [RangeValidator(double.MinValue, RangeBoundaryType.Inclusive, PublicConstants.LONG_MINVALUE_FOR_WINTID, RangeBoundaryType.Inclusive)]
       public double FactorForOt4
       {
          get { return ProsentsatsForOt4 != PublicConstants.LONG_MINVALUE_FOR_WINTID ? ProsentsatsForOt4 / 100.0 : double.MinValue; }

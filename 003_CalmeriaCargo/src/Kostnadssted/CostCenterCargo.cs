@@ -477,7 +477,7 @@ namespace Calmeria.Cargo.Kostnadssted
             var ef = ccv.FirstOrDefault(x => costCenterLevelList.SequenceEqual(x.Value, StringComparer.OrdinalIgnoreCase)).Key;
             // When nothing matches, FirstOrDefault gives a default pair with key 0, so a cost
             // centre whose real id is 0 also comes back as null.
-            return ef == 0 ? (long?)null : ef;
+            return ef == 0 ? null : ef;
         }
     }
 }

@@ -141,7 +141,7 @@ namespace Calmeria.Cargo.Sikkerhet {
                     position.EndDate,
                     employee.BirthDate ?? PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                     position.CompanyId,
-                    (int)position.DefaultJobSelection,
+                    position.DefaultJobSelection,
                     position.Description,
                     employee.SocialSecurityNumber,
                     position.SetupId,

@@ -34,7 +34,7 @@ namespace Calmeria.Cargo.WintidScheduler
 		/// </summary>
 		public override string ToString()
 		{
-			return string.Format("{0} of {1} Employees left. {2:0.00}% complete.", NumberOfEmployeesLeft, NumberOfEmployeesTotal, (double)(NumberOfEmployeesTotal - NumberOfEmployeesLeft) / (double)NumberOfEmployeesTotal * 100.0);
+			return string.Format("{0} of {1} Employees left. {2:0.00}% complete.", NumberOfEmployeesLeft, NumberOfEmployeesTotal, (NumberOfEmployeesTotal - NumberOfEmployeesLeft) / (double)NumberOfEmployeesTotal * 100.0);
 		}
 	}
 }

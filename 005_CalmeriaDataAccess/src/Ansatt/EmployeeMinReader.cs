@@ -17,18 +17,18 @@ namespace Calmeria.DataAccess.Ansatt
         {
             // A NULL id comes back as the int minimum value rather than zero, so callers must test
             // for that value.
-            get { return DataHelper.Null2IntMin(dataReader[(int) indexArray[0]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[0]]); }
         }
 
         public string Email
         {
             // NULL contact fields become empty strings, never null.
-            get { return DataHelper.Null2EmptyString(dataReader[(int) indexArray[1]]); }
+            get { return DataHelper.Null2EmptyString(dataReader[indexArray[1]]); }
         }
 
         public string Phone
         {
-            get { return DataHelper.Null2EmptyString(dataReader[(int) indexArray[2]]); }
+            get { return DataHelper.Null2EmptyString(dataReader[indexArray[2]]); }
         }
 
         private enum EmployeeMinReaderEnum

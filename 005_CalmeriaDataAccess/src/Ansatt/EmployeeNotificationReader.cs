@@ -15,7 +15,7 @@ namespace Calmeria.DataAccess.Ansatt
 
         public int Id
         {
-            get { return DataHelper.Null2IntMin(dataReader[(int) indexArray[(int) EmployeeNotificationReaderEnum.id]]); }
+            get { return DataHelper.Null2IntMin(dataReader[indexArray[(int)EmployeeNotificationReaderEnum.id]]); }
         }
 
         public int EmployeeId
@@ -24,7 +24,7 @@ namespace Calmeria.DataAccess.Ansatt
             {
                 // NULL id columns come back as the int minimum value.
                 return
-                    DataHelper.Null2IntMin(dataReader[(int) indexArray[(int) EmployeeNotificationReaderEnum.employee_id]]);
+                    DataHelper.Null2IntMin(dataReader[indexArray[(int)EmployeeNotificationReaderEnum.employee_id]]);
             }
         }
 
@@ -35,7 +35,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // The setting is stored as an integer and converted to bool here.
                 return
                     DataHelper.Int2bool(
-                        dataReader[(int) indexArray[(int) EmployeeNotificationReaderEnum.send_workday_notifs]]);
+                        dataReader[indexArray[(int)EmployeeNotificationReaderEnum.send_workday_notifs]]);
             }
         }
 
@@ -49,7 +49,7 @@ namespace Calmeria.DataAccess.Ansatt
             {
                 return
                     DataHelper.Null2IntMin(
-                        dataReader[(int) indexArray[(int) EmployeeNotificationReaderEnum.days_for_msgs]]);
+                        dataReader[indexArray[(int)EmployeeNotificationReaderEnum.days_for_msgs]]);
             }
         }
 
@@ -60,7 +60,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // A NULL type becomes an empty string.
                 return
                     DataHelper.Null2EmptyString(
-                        dataReader[(int) indexArray[(int) EmployeeNotificationReaderEnum.notification_type]]);
+                        dataReader[indexArray[(int)EmployeeNotificationReaderEnum.notification_type]]);
             }
         }
 

@@ -284,7 +284,7 @@ namespace Calmeria.DataAccess.Ansatt
             {
                 IDataHelper dataHelper = SupportLibrary.Data.DataHelper.GetDataHelperObject();
                 IDataParameter[] parameters = new[] {
-                    SupportLibrary.Data.DataHelper.GetParameter("employeeId", (int)employeeId),
+                    SupportLibrary.Data.DataHelper.GetParameter("employeeId", employeeId),
                     SupportLibrary.Data.DataHelper.GetParameter("notificationType", notificationType)
                 };
                 if (transaction == null)

@@ -23,7 +23,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // long minimum value.
                 return
                     DataHelper.Null2LongMin(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.position_id]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.position_id]]);
             }
         }
 
@@ -33,7 +33,7 @@ namespace Calmeria.DataAccess.Ansatt
             {
                 return
                     DataHelper.Null2IntMin(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.employee_id]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.employee_id]]);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Calmeria.DataAccess.Ansatt
             get
             {
                 return
-                    DataHelper.Null2EmptyString(dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.email]]);
+                    DataHelper.Null2EmptyString(dataReader[indexArray[(int)NotificationCargoReaderEnum.email]]);
             }
         }
 
@@ -51,7 +51,7 @@ namespace Calmeria.DataAccess.Ansatt
             get
             {
                 return
-                    DataHelper.Null2EmptyString(dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.phone]]);
+                    DataHelper.Null2EmptyString(dataReader[indexArray[(int)NotificationCargoReaderEnum.phone]]);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // so a position without a skill requirement can be told apart from skill id 0.
                 return
                     DataHelper.Null2IntMin(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.department_id]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.department_id]]);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // The integer flag is converted to bool.
                 return
                     DataHelper.Int2bool(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.send_workday_notifs]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.send_workday_notifs]]);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Calmeria.DataAccess.Ansatt
             {
                 return
                     DataHelper.Null2IntMin(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.skill_set_id]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.skill_set_id]]);
             }
         }
 
@@ -93,7 +93,7 @@ namespace Calmeria.DataAccess.Ansatt
             get
             {
                 return
-                    DataHelper.Null2IntMin(dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.skill_id]]);
+                    DataHelper.Null2IntMin(dataReader[indexArray[(int)NotificationCargoReaderEnum.skill_id]]);
             }
         }
 
@@ -104,7 +104,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // A NULL day count comes back as the int minimum value.
                 return
                     DataHelper.Null2IntMin(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.days_for_msgs]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.days_for_msgs]]);
             }
         }
 
@@ -117,7 +117,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // or missing.
                 return
                     DataHelper.Null2EmptyDateTime1900(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.position_end_date]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.position_end_date]]);
             }
         }
 
@@ -128,7 +128,7 @@ namespace Calmeria.DataAccess.Ansatt
                 // A NULL start date also becomes the 1900 placeholder date.
                 return
                     DataHelper.Null2EmptyDateTime1900(
-                        dataReader[(int) indexArray[(int) NotificationCargoReaderEnum.position_start_date]]);
+                        dataReader[indexArray[(int)NotificationCargoReaderEnum.position_start_date]]);
             }
         }
 

@@ -58,7 +58,7 @@ namespace Calmeria.DataAccess.Beregning
 			{
 				// Only added when userId is non-null, since the series joins below reference this
 				// parameter.
-				dbParameters.Add("userId", ((object)DataHelper.EmptyString2Null(userId)).ToString());
+				dbParameters.Add("userId", DataHelper.EmptyString2Null(userId).ToString());
 
 				userFilterJoinPart = $@"LEFT JOIN BrukerSchemaSeries bss ON bss.BrukerId = {DataHelper.GetParameterName("userId")}
                         LEFT JOIN SchemaSeries ss ON ss.SchemaSeriesID = bss.SchemaSeriesID

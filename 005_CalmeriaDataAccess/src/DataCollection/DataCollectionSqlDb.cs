@@ -771,8 +771,8 @@ public class DataCollectionSqlDb : AbstractDataAccess
             DataHelper.GetParameter("TERMINAL_ID","XX"),
             DataHelper.GetParameter("key", key.ToString ()),
             DataHelper.GetParameter("Type",DataHelper.EmptyString2Null (block.Type)),
-            DataHelper.GetParameter("Start",DataHelper.IntMin2inull ((Int32)block.Start)),
-            DataHelper.GetParameter("Length",DataHelper.IntMin2inull ((Int32)block.Length)),
+            DataHelper.GetParameter("Start",DataHelper.IntMin2inull (block.Start)),
+            DataHelper.GetParameter("Length",DataHelper.IntMin2inull (block.Length)),
             DataHelper.GetParameter("datatype", DataHelper.EmptyString2Null (datatype)),
             DataHelper.GetParameter("FillChar",DataHelper.EmptyString2Null (block.FillChar)),
             DataHelper.GetParameter("alignment", DataHelper.EmptyString2Null (alignment))

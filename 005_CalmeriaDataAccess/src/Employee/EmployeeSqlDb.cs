@@ -2204,7 +2204,7 @@ namespace Calmeria.DataAccess.Employee
 
             // NULL and no row both give null. Dates are cut to midnight on both sides of the range
             // test.
-            return DBNull.Value == objRetVal || null == objRetVal ? null : (long?)Convert.ToInt64(objRetVal);
+            return DBNull.Value == objRetVal || null == objRetVal ? null : Convert.ToInt64(objRetVal);
         }
 
         public List<EmployeeCargo> ListEmployees(ITransactionHelper transaction)

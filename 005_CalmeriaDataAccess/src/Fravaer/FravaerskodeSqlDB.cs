@@ -312,7 +312,7 @@ namespace Calmeria.DataAccess.Fravaer
 
             IDataHelper dh = DataHelper.GetDataHelperObject();
             IDataReader dr = null;
-            FravaerskodeCargo cargo = null as FravaerskodeCargo;
+            FravaerskodeCargo cargo = null;
             // A row with fremtidig_fravaerskode NULL fails the <> 1 test and is treated as not
             // found.
             string sql = "Select * from fravaerskode where fremtidig_fravaerskode<>1 and fravaerskode_nr=" + DataHelper.GetParameterName("absenceNr");

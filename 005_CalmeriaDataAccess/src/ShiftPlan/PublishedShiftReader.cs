@@ -29,14 +29,14 @@ namespace Calmeria.DataAccess.ShiftPlan
         /// exception from Convert.ToInt64.
         /// </summary>
         public long? SubstitutionFor => dataReader[indexArray[(int)ReaderEnum.substitution_for]] == DBNull.Value
-            ? (long?)null
+            ? null
             : Convert.ToInt64(dataReader[indexArray[(int)ReaderEnum.substitution_for]]);
 
         public DateTime FromTime => Convert.ToDateTime(dataReader[indexArray[(int)ReaderEnum.fromTime]]);
         public DateTime ToTime => Convert.ToDateTime(dataReader[indexArray[(int)ReaderEnum.toTime]]);
 
         public long? PositionId => dataReader[indexArray[(int)ReaderEnum.position_id]] == DBNull.Value
-            ? (long?)null
+            ? null
             : Convert.ToInt64(dataReader[indexArray[(int)ReaderEnum.position_id]]);
 
         public DateTime Created => Null2EmptyDateTime(dataReader[indexArray[(int)ReaderEnum.created_date]]);

@@ -985,7 +985,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                 DateTime dato = (DateTime) kalenderDataReader[0];
                 int kalender_nr = Convert.ToInt32(kalenderDataReader[1]);
                 var schemaNrMuster = Convert.ToInt32(kalenderDataReader[3]);
-                int? schemaNrProd = kalenderDataReader[4] is DBNull ? (int?) null : Convert.ToInt32(kalenderDataReader[4]);
+                int? schemaNrProd = kalenderDataReader[4] is DBNull ? null : Convert.ToInt32(kalenderDataReader[4]);
                 string datoString = dato.ToString("yyyy-MM-dd");
                 if (!kalenderDataRegistreringer.ContainsKey(datoString))
                 {
@@ -1025,7 +1025,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                 string datoString = dato.ToString("yyyy-MM-dd");
                 long ansatt_nr = Convert.ToInt64(avvikReader[1]);
                 int schemaNrMuster = Convert.ToInt32(avvikReader[2]);
-                int? schemaNrProd = avvikReader[3] is DBNull ? (int?) null : Convert.ToInt32(avvikReader[3]);
+                int? schemaNrProd = avvikReader[3] is DBNull ? null : Convert.ToInt32(avvikReader[3]);
 
                 // 4.5. Sett at personen har en avvik uavhengig av om personen er del av avgrensingen eller ikke
                 if (!apparatPosisjonKalender.ContainsKey(ansatt_nr))

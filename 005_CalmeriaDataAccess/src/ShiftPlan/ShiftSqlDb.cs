@@ -33,7 +33,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                     DataHelper.GetParameter("DepartmentId", shift.DepartmentId),
                     DataHelper.GetParameter("FromTime", shift.FromTime),
                     DataHelper.GetParameter("ToTime", shift.ToTime),
-                    DataHelper.GetParameter("HasValue", shift.SubstitutionFor.HasValue ? (object)shift.SubstitutionFor.Value : DBNull.Value),
+                    DataHelper.GetParameter("HasValue", shift.SubstitutionFor.HasValue ? shift.SubstitutionFor.Value : DBNull.Value),
                     DataHelper.GetParameter("Type", DataHelper.IntMin2inull((Int32)shift.Type)),
                     DataHelper.GetParameter("OriginalMskjema", DataHelper.IntMin2inull(shift.OriginalMskjema)),
                     DataHelper.GetParameter("ShiftId", shift.ShiftId)
@@ -76,7 +76,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                     DataHelper.GetParameter("ToTime", shift.ToTime),
                     DataHelper.GetParameter("CreatedBy", DataHelper.EmptyString2Null(shift.CreatedBy)),
                     DataHelper.GetParameter("Created", DataHelper.EmptyDateTime2Null(shift.Created)),
-                    DataHelper.GetParameter("HasValue", shift.SubstitutionFor.HasValue ? (object)shift.SubstitutionFor.Value : DBNull.Value),
+                    DataHelper.GetParameter("HasValue", shift.SubstitutionFor.HasValue ? shift.SubstitutionFor.Value : DBNull.Value),
                     DataHelper.GetParameter("Type", DataHelper.IntMin2inull((Int32)shift.Type)),
                     DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output)
                 };
@@ -684,7 +684,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                     psr.ShiftId,
                     (Int64)psr.PositionId,
                     psr.Created,
-                    (String)psr.Status,
+                    psr.Status,
                     psr.SmsSent,
                     psr.ShiftRequestMskjema,
                     psr.ShiftRequestPskjema);

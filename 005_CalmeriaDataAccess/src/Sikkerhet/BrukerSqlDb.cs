@@ -479,7 +479,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             }
             catch (DbException ex)
             {
-                throw new CouldNotSaveDataException("Feil oppsto under lagring av bruker med ID=" + cargo.BrukerId, (Exception)ex);
+                throw new CouldNotSaveDataException("Feil oppsto under lagring av bruker med ID=" + cargo.BrukerId, ex);
             }
             // No row updated means the user id does not exist, and that is reported as a fetch
             // failure.
@@ -520,9 +520,9 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter("PassEvig", DataHelper.Bool2Int(bruker.PassEvig)), 
                     DataHelper.GetParameter("Vedlikehold", DataHelper.IntMin2inull(bruker.Vedlikehold)), 
                     DataHelper.GetParameter("Today", DataHelper.DateTime2dbDateTimeFormat(DateTime.Today)), 
-                    DataHelper.GetParameter("0", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours((double)DateTime.Now.Hour).AddMinutes((double)DateTime.Now.Minute))), 
+                    DataHelper.GetParameter("0", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute))), 
                     DataHelper.GetParameter("Today1", DataHelper.DateTime2dbDateTimeFormat(DateTime.Today)), 
-                    DataHelper.GetParameter("1", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours((double)DateTime.Now.Hour).AddMinutes((double)DateTime.Now.Minute))), 
+                    DataHelper.GetParameter("1", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute))), 
                     DataHelper.GetParameter("AntallAnsatte", DataHelper.IntMin2inull(bruker.AntallAnsatte)), 
                     DataHelper.GetParameter("BrukerKanGodkjenne", DataHelper.Bool2Int(bruker.BrukerKanGodkjenne)), 
                     DataHelper.GetParameter("AutoAvdTildelt", DataHelper.Bool2Int(bruker.AutoAvdTildelt)), 
@@ -605,9 +605,9 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter("PassEvig", DataHelper.Bool2Int(bruker.PassEvig)),
                     DataHelper.GetParameter("Vedlikehold", DataHelper.IntMin2inull(bruker.Vedlikehold)),
                     DataHelper.GetParameter("Date", DataHelper.EmptyDateTime2Null1900(bruker.OpprettetDato.Date)),
-                    DataHelper.GetParameter("0", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours((double)bruker.OpprettetTid.Hour).AddMinutes((double)bruker.OpprettetTid.Minute))),
+                    DataHelper.GetParameter("0", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours(bruker.OpprettetTid.Hour).AddMinutes(bruker.OpprettetTid.Minute))),
                     DataHelper.GetParameter("Today", DataHelper.DateTime2dbDateTimeFormat(DateTime.Today)),
-                    DataHelper.GetParameter("1", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours((double)DateTime.Now.Hour).AddMinutes((double)DateTime.Now.Minute))),
+                    DataHelper.GetParameter("1", DataHelper.DateTime2dbDateTimeFormat(PublicConstants.DATETIME_MINVALUE_FOR_WINTID().AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute))),
                     DataHelper.GetParameter("AntallAnsatte", DataHelper.IntMin2inull(bruker.AntallAnsatte)),
                     DataHelper.GetParameter("BrukerKanGodkjenne", DataHelper.Bool2Int(bruker.BrukerKanGodkjenne)),
                     DataHelper.GetParameter("AutoAvdTildelt", DataHelper.Bool2Int(bruker.AutoAvdTildelt)),
@@ -671,7 +671,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 dataReader?.Close();
             }
 
-            var cargo = new GeneriskIdOgVerdiListe<int, string>((IDictionary<int, string>)dictionary);
+            var cargo = new GeneriskIdOgVerdiListe<int, string>(dictionary);
             Log.TraceExit(cargo);
             return cargo;
         }
@@ -703,7 +703,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 dataReader?.Close();
             }
 
-            var cargo = new GeneriskIdOgVerdiListe<int, string>((IDictionary<int, string>)dictionary);
+            var cargo = new GeneriskIdOgVerdiListe<int, string>(dictionary);
             Log.TraceExit(cargo);
             return cargo;
         }

@@ -598,7 +598,7 @@ namespace Calmeria.Service.AML
 			// subtracting from the minimum date.
 			if (result.WorkingHoursLimitHit != PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
 			{
-				notificationTimeStamp = ((DateTime)result.WorkingHoursLimitHit).AddMinutes(-warningMinutes);
+				notificationTimeStamp = result.WorkingHoursLimitHit.AddMinutes(-warningMinutes);
 			}
 
 			return new AMLNotificationLogCargo

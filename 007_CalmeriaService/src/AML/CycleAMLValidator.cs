@@ -187,7 +187,7 @@ namespace Calmeria.Service.AML
         {
             List<CycleValidationResult> cycleValidationResults1 = this.ValidateCycleDaysForDayRestRules(orderedCycleDays, amlSetup, calculationTimesCargoes);
             List<CycleValidationResult> cycleValidationResults2 = this.ValidateCycleDaysForWeekRestRules(orderedCycleDays, amlSetup, calculationTimesCargoes);
-            return cycleValidationResults1.Concat<CycleValidationResult>((IEnumerable<CycleValidationResult>) cycleValidationResults2).ToList<CycleValidationResult>();
+            return cycleValidationResults1.Concat<CycleValidationResult>(cycleValidationResults2).ToList<CycleValidationResult>();
         }
 
         private List<CycleValidationResult> ValidateCycleDaysForWeekRestRules(List<CycleDay> cycleDays, AMLSetupCargo amlCargo, List<CalculationTimesCargo> calculationTimesCargoes)

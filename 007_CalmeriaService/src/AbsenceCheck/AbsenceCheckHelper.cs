@@ -64,7 +64,7 @@ namespace Calmeria.Service.AbsenceCheck
                     AbsenceToDate = x.End,
                     EmployeeFirstName = employee.FirstName,
                     EmployeeLastName = employee.LastName,
-                    AdEmRegel = (int)employee.SelfDeclaredRule,
+                    AdEmRegel = employee.SelfDeclaredRule,
                     AdEmRegelFraDato = employee.SelfDeclaredRuleFromDate,
                     AdEmMaks = employee.MaxSelfDeclaredLeave,
                     AdEmMaksPeriode = employee.SelfDeclaredPeriod,

@@ -479,7 +479,7 @@ namespace Calmeria.Service.AbsenceCheck
     {
       // The entry with the latest end date is taken. If several share it, Find returns the first
       // one in start-date order.
-      DateTime? maxDateForPreviousSelfDeclared = (this.AbsenceList.Any() ? this.AbsenceList.Max(x => x.FravaerTilDato) : (DateTime?)null);
+      DateTime? maxDateForPreviousSelfDeclared = (this.AbsenceList.Any() ? this.AbsenceList.Max(x => x.FravaerTilDato) : null);
       return maxDateForPreviousSelfDeclared != null ? this.AbsenceList.Find(x => x.FravaerTilDato == maxDateForPreviousSelfDeclared) : null;
     }
 

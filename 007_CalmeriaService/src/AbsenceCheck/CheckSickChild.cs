@@ -155,13 +155,13 @@ namespace Calmeria.Service.AbsenceCheck
                 // the date for the message.
                 foreach (var resultRow in ResultCargoList)
                 {
-                    totalSumSickChildUsed += ((DagligResultatCorrectedResult)resultRow).KorrigertResultat;
+                    totalSumSickChildUsed += resultRow.KorrigertResultat;
                     if (totalSumSickChildUsed > sickChildAllowed)
                     {
                         acrCargo.MessageForManager = String.Format(WinTid.WinTid_AbsenceCheck_UserSickChildAlreadyTooManyHours,
-                            SupportLibrary.Data.DataHelper.ConvertToShortDateString(((DagligResultatCorrectedResult)resultRow).Dato));
+                            SupportLibrary.Data.DataHelper.ConvertToShortDateString(resultRow.Dato));
                         acrCargo.MessageForEmployee = String.Format(WinTid.WinTid_AbsenceCheck_EmployeeSickChildAlreadyTooManyHours,
-                            SupportLibrary.Data.DataHelper.ConvertToShortDateString(((DagligResultatCorrectedResult)resultRow).Dato));
+                            SupportLibrary.Data.DataHelper.ConvertToShortDateString(resultRow.Dato));
                         acrCargo.AbsenceCheckReturn = AbsenceCheckReturnValue.Denied;
                         break;
                     }

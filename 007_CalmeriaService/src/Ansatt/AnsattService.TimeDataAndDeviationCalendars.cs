@@ -463,7 +463,7 @@ namespace Calmeria.Service.Ansatt
         {
             // Maps the start date's weekday to 1..7 with Monday as 1, because DayOfWeek puts
             // Sunday at 0. A Sunday start therefore counts as day 7 of its week, not day 0.
-            int startDayOfTheWeek = (int)(assignment.StartDate.DayOfWeek) == 0 ? 7 : (int)(assignment.StartDate.DayOfWeek);
+            int startDayOfTheWeek = assignment.StartDate.DayOfWeek == 0 ? 7 : (int)(assignment.StartDate.DayOfWeek);
             // Day number of the assignment's start date within the plan cycle. WeekNr is taken as
             // 1-based: a Wednesday start in week 2 gives 3 + 7 = 10.
             int referenceDayNumber = startDayOfTheWeek + ((assignment.WeekNr - 1) * 7);

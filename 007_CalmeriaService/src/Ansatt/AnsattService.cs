@@ -363,7 +363,7 @@ namespace Calmeria.Service.Ansatt
         {
             // The cast picks the transaction overload, since a plain null would be ambiguous
             // between the overloads.
-            return GetNextAvailableCardNumber((ITransactionHelper)null);
+            return GetNextAvailableCardNumber(null);
         }
 
         /// <summary>

@@ -496,7 +496,7 @@ namespace Calmeria.Service.Ansatt
                 // Blank or whitespace emails return no match without querying the database.
                 if (string.IsNullOrWhiteSpace(email))
                 {
-                    return (int?)null;
+                    return null;
                 }
 
                 var employeeId = (int?)null;

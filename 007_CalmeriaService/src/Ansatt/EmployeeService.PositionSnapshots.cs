@@ -493,7 +493,7 @@ namespace Calmeria.Service.Ansatt
                             // The audit diff is taken against the position found in the original
                             // employee when there is one, otherwise against the position itself,
                             // which gives no changes.
-                            dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
+                            dataChanges = position.AuditLogDataChanges(originalPosition.GetAuditData());
                             act = AuditEventType.PositionChanged;
                         }
                         else
@@ -508,7 +508,7 @@ namespace Calmeria.Service.Ansatt
                     positionId = position.PositionId;
 
 
-                    dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
+                    dataChanges = position.AuditLogDataChanges(originalPosition.GetAuditData());
                     act = AuditEventType.PositionChanged;
                 }
 
@@ -519,7 +519,7 @@ namespace Calmeria.Service.Ansatt
                 _db.SaveEmployeePosition(position, t);
                 positionId = position.PositionId;
 
-                dataChanges = position.AuditLogDataChanges((Dictionary<AuditLogDataKey, object>)originalPosition.GetAuditData());
+                dataChanges = position.AuditLogDataChanges(originalPosition.GetAuditData());
                 act = AuditEventType.PositionChanged;
             }
 

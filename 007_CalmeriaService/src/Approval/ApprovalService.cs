@@ -525,7 +525,7 @@ namespace Calmeria.Service.Approval {
         /// null.
         /// </summary>
         private int? GetAbsenteismCategoryCodeFromMap(Dictionary<wtSystemNokkelEnum, WtSystemCargo> allWtCargos) {
-            int? res = allWtCargos.ContainsKey(wtSystemNokkelEnum.skoft_kode) ? Convert.ToInt32(allWtCargos[wtSystemNokkelEnum.skoft_kode].Value) : (int?)null;
+            int? res = allWtCargos.ContainsKey(wtSystemNokkelEnum.skoft_kode) ? Convert.ToInt32(allWtCargos[wtSystemNokkelEnum.skoft_kode].Value) : null;
 
             if (res.HasValue) {
                 res += 1000;

@@ -89,7 +89,7 @@ namespace Calmeria.Service.Assignments
                                         pos.EndDate,
                                         correctEmployee.BirthDate,
                                         pos.CompanyId,
-                                        (int)pos.DefaultJobSelection,
+                                        pos.DefaultJobSelection,
                                         pos.Description,
                                         correctEmployee.SocialSecurityNumber,
                                         pos.SetupId,

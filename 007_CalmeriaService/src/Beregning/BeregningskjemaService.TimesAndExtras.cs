@@ -218,7 +218,7 @@ namespace Calmeria.Service.Beregning
 
         public List<ReducedExtraCargo> GetReducedExtraList()
         {
-            return this.GetReducedExtraList((ITransactionHelper)null);
+            return this.GetReducedExtraList(null);
         }
         internal List<ReducedExtraCargo> GetReducedExtraList(ITransactionHelper transaction)
         {

@@ -40,7 +40,7 @@ namespace Calmeria.Service.Beregning
             {
                 // Both the original type id and the current type id go through the same cast, so
                 // each must be a defined or at least a castable zone type value.
-                CalculationTimeTypesCargo cargo = new CalculationTimeTypesCargo(pair.Value.Id, pair.Value.Name, (CalculationTimesTypes)pair.Value.OriginalTypeId, (CalculationTimesTypes)pair.Value.TypeId);
+                CalculationTimeTypesCargo cargo = new CalculationTimeTypesCargo(pair.Value.Id, pair.Value.Name, pair.Value.OriginalTypeId, pair.Value.TypeId);
                 // The loop runs over a copy of the pairs, because overwriting a value changes the
                 // dictionary's version and would end an enumeration of the dictionary itself.
                 CalcTimeCargo.KeyValueDictionary[pair.Key] = cargo;

@@ -227,7 +227,7 @@ namespace Calmeria.Service.Beregning
                 return null;
             }
             var jobs = jobbDb.ListJobberMedPfelter(position.Pfield1Id, position.Pfield2Id, position.Pfield3Id, position.Pfield4Id, position.Pfield5Id, true, t);
-            return jobs.Count > 0 ? jobs.Keys.First() : (long?)null;
+            return jobs.Count > 0 ? jobs.Keys.First() : null;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Calmeria.Service.Beregning
         partial void LoadCalculationSchemes(ITransactionHelper transaction, Dictionary<int, CalculationFormWithRelationsCargo> schemes)
         {
             var schemeService = new BeregningskjemaService();
-            var forms = schemeService.PopulateRelationsOnCalculationFormList(schemeService.ListCalculationSchemes((List<int>)null, transaction), false, transaction);
+            var forms = schemeService.PopulateRelationsOnCalculationFormList(schemeService.ListCalculationSchemes(null, transaction), false, transaction);
             foreach (var scheme in schemeService.FillUpRelationsForCalculationFormList(forms.Values, transaction))
             {
                 schemes.Add(scheme.Key, scheme.Value);

@@ -85,7 +85,7 @@ namespace Calmeria.Service.Grunndata
             // it is. A repeated code would fail here in the same way it fails in the map.
             foreach (var item in this.GetRegistrationsMap())
             {
-                ((AbstractIdAndCargoDictionary<string, string>)retList).Add(item);
+                retList.Add(item);
             }
 
             Log.TraceExit(retList);

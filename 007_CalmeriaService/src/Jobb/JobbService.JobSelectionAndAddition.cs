@@ -362,7 +362,7 @@ namespace Calmeria.Service.Jobb
                 IsRequired = jobAdditionIsEnabled & requiredIsSet,
                 PfieldLevelName = jobAdditionIsEnabled ? GetPfieldLevelName(pfieldLevel, t) : null,
                 IsEnabled = jobAdditionIsEnabled,
-                DisableReason = jobAdditionIsEnabled ? null : (DisableReason?)DisableReason.DisabledFromSettings
+                DisableReason = jobAdditionIsEnabled ? null : DisableReason.DisabledFromSettings
             };
         }
     }

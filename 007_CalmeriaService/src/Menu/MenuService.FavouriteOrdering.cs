@@ -77,7 +77,7 @@ namespace Calmeria.Service.Menu
 
         public MenuCargo GetMenuFilteredByFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> favourites, MenuCargo fullMenu, List<OrderingInfo> ordering)
         {
-            return GetMenuFilteredByFunctionIds(managerId, functionIds, favourites, fullMenu, ordering, (ITransactionHelper)null);
+            return GetMenuFilteredByFunctionIds(managerId, functionIds, favourites, fullMenu, ordering, null);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Calmeria.Service.Menu
 
         public MenuCargo AddMenuFavouritesWithFunctionIds(string managerId, List<int> functionIds, List<WebHovedMenyEnum> existingFavourites, List<WebHovedMenyEnum> favouritesToAdd, List<OrderingInfo> ordering)
         {
-            return AddMenuFavouritesWithFunctionIds(managerId, functionIds, existingFavourites, favouritesToAdd, ordering, (ITransactionHelper)null);
+            return AddMenuFavouritesWithFunctionIds(managerId, functionIds, existingFavourites, favouritesToAdd, ordering, null);
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Calmeria.Service.Menu
 
         public void SaveFavouriteMenuOrderingForManager(List<FavouriteItem> orderedFlattenedMenu, string managerId)
         {
-            SaveFavouriteMenuOrderingForManager(orderedFlattenedMenu, managerId, (ITransactionHelper)null);
+            SaveFavouriteMenuOrderingForManager(orderedFlattenedMenu, managerId, null);
         }
 
         internal void SaveFavouriteMenuOrderingForManager(List<FavouriteItem> orderedFlattenedMenu, string managerId, ITransactionHelper transaction)
@@ -226,7 +226,7 @@ namespace Calmeria.Service.Menu
 
         public void SaveFavouriteMenuOrderingForEmployee(List<FavouriteItem> orderedFlattenedMenu, int employeeId)
         {
-            SaveFavouriteMenuOrderingForEmployee(orderedFlattenedMenu, employeeId, (ITransactionHelper) null);
+            SaveFavouriteMenuOrderingForEmployee(orderedFlattenedMenu, employeeId, null);
         }
 
         internal void SaveFavouriteMenuOrderingForEmployee(List<FavouriteItem> orderedFlattenedMenu, int employeeId, ITransactionHelper transaction)
@@ -240,7 +240,7 @@ namespace Calmeria.Service.Menu
 
         public void DeleteUserLastSetFavourites(FavouriteUser user)
         {
-            DeleteUserLastSetFavourites(user, (ITransactionHelper)null);
+            DeleteUserLastSetFavourites(user, null);
         }
 
         internal void DeleteUserLastSetFavourites(FavouriteUser user, ITransactionHelper transaction)
@@ -272,7 +272,7 @@ namespace Calmeria.Service.Menu
 
         public void SaveFavouriteMenuOrdering(List<FavouriteItem> menuItemsWithOrder, FavouriteItem item)
         {
-            SaveFavouriteMenuOrdering(menuItemsWithOrder, item, (ITransactionHelper)null);
+            SaveFavouriteMenuOrdering(menuItemsWithOrder, item, null);
         }
 
         /// <summary>

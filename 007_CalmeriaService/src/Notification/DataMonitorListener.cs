@@ -34,7 +34,7 @@ namespace Calmeria.Service.Notification {
         private static ITransactionHelper _lastRunningTransaction = null;
         private static DateTime? _lastRun = null;
         private static DateTime? _startUpTime = null;
-        private const double HowOftenToCheckInMsDefault = (double)3000;//default 3s
+        private const double HowOftenToCheckInMsDefault = 3000;//default 3s
         public static bool IsInTestMode = false;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -398,7 +398,7 @@ public class ProsjektService : AbstractService
                 DatoOgDoubleListe scheduleHours = (!this.IsCategoryInHoursToAllocateBy(categoryId, t) ? this.CreateListWithZero(new SupportLibrary.SupportLib.DateTimeInterval(this.CurrentDate.AddDays(1.0), dates.End, false)) : this.ListSchemeHoursForAllocation(positionId, new SupportLibrary.SupportLib.DateTimeInterval(this.CurrentDate.AddDays(1.0), dates.End, false), t));
                 // The two halves do not overlap because the scheme half starts the day after
                 // today.
-                list = new DatoOgDoubleListe((ICollection<KeyValuePair<DateTime, double>>)((IEnumerable<KeyValuePair<DateTime, double>>)originalHours).Concat<KeyValuePair<DateTime, double>>((IEnumerable<KeyValuePair<DateTime, double>>)scheduleHours).ToArray<KeyValuePair<DateTime, double>>());
+                list = new DatoOgDoubleListe(originalHours.Concat<KeyValuePair<DateTime, double>>(scheduleHours).ToArray<KeyValuePair<DateTime, double>>());
             }
             lists.Add(list);
         }

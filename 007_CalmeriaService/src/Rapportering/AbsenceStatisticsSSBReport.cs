@@ -524,7 +524,7 @@ namespace Calmeria.Service.Rapportering {
                                 // Days below the threshold add no hours at all.
                                 if (dailyResult.KorrigertResultat >= MinValueForResult) {
                                     // Employee is registered as fulltime, we should add 7.5 (regular hours per day 100 % position)
-                                    if (Math.Abs(emp.GetPositionByPositionId(dailyResult.AnsattNr).WorkingPercentage - (double)100) <
+                                    if (Math.Abs(emp.GetPositionByPositionId(dailyResult.AnsattNr).WorkingPercentage - 100) <
                                         0.00001) {
                                         switch (gender) {
                                             case GenderEnum.Male:

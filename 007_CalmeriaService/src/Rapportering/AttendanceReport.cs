@@ -1192,7 +1192,7 @@ namespace Calmeria.Service.Rapportering
         private int NumberOfPages(int nrOfCategories)
         {
             return nrOfCategories <= CategoriesPerLine
-                 ? 1 : Convert.ToInt32(Math.Ceiling((double)nrOfCategories / (double)CategoriesPerLine));
+                 ? 1 : Convert.ToInt32(Math.Ceiling(nrOfCategories / (double)CategoriesPerLine));
         }
 
         private void AddLastColumns(XmlNode row, XmlDocumentSerializable doc, AttendanceReportDisplayCargo displayCargo)

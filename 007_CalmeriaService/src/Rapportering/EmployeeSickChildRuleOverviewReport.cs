@@ -96,10 +96,10 @@ namespace Calmeria.Service.Rapportering
                     SickChildRuleType = SickChildRuleTypeText(resolvedRule),
                     UseRuleInFirm = calculatedRule
                         ? null
-                        : (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Unspecified ? firm != null : (bool?)null),
-                    CountedInDays = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedIndays,
-                    CountedInHours = calculatedRule ? (bool?)null : resolvedRule == SickChildCountedInHoursEnum.CountedInHours,
-                    CalculatedBasedOnNumberOfChildren = calculatedRule ? true : (bool?)null,
+                        : (employee.SickChildCountedInHours == SickChildCountedInHoursEnum.Unspecified ? firm != null : null),
+                    CountedInDays = calculatedRule ? null : resolvedRule == SickChildCountedInHoursEnum.CountedIndays,
+                    CountedInHours = calculatedRule ? null : resolvedRule == SickChildCountedInHoursEnum.CountedInHours,
+                    CalculatedBasedOnNumberOfChildren = calculatedRule ? true : null,
                     CalculatedMode = calculatedRule ? (employee.AdvancedWorkHours.GetValueOrDefault() > 0 ? WinTid.Hours : WinTid.Days) : null,
                     AverageHoursPerWorkDay = calculatedRule ? employee.AdvancedWorkHours : null,
                     AdvancedWorkHours = calculatedRule ? employee.AdvancedWorkHours : null,

@@ -1202,7 +1202,7 @@ namespace Calmeria.Service.ShiftPlan
             // day numbering. A Monday start in week 1 gives 1, and a Wednesday start in week 2
             // gives 3 + 7 = 10. Sunday counts as 7 rather than 0, so day numbers run 1..7 within a
             // week.
-            var weekNrAdjusting = (int)(shiftPlanAssignment.StartDate.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)shiftPlanAssignment.StartDate.DayOfWeek)  // 1-7 constant number
+            var weekNrAdjusting = (shiftPlanAssignment.StartDate.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)shiftPlanAssignment.StartDate.DayOfWeek)  // 1-7 constant number
                                         + (shiftPlanAssignment.WeekNr - 1) * 7; // 1 ->7, 2 -> 14, 3 ->21 etc
             // Whole days from the assignment start to the requested date. A start date later than
             // the date makes this negative, and the loop below does not fold negative values.

@@ -69,7 +69,7 @@ namespace Calmeria.Service.ShiftService
 			// shift's week ends today or later.
 			if (GetShiftWeekStartFromAmlSetup(shiftDate, amlSetup).AddDays(6) >= today)	// Calculate only if shift week ends in the current week or future
 			{
-				latestCalculatedAmlResults = service.CalculateChangeOfWorkSchemes(employee.EmployeeId, positionId, schemeInfoForCalculatingSingleEmployeeChange, (ITransactionHelper)null);
+				latestCalculatedAmlResults = service.CalculateChangeOfWorkSchemes(employee.EmployeeId, positionId, schemeInfoForCalculatingSingleEmployeeChange, null);
 			}
 
 			foreach (var empPosition in allPositionsIdsForEmployee)

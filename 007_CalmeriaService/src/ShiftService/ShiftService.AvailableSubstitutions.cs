@@ -229,7 +229,7 @@ namespace Calmeria.Service.ShiftService
                         EmployeeId = employee.EmployeeId,
                         PositionId = positionId.ToString(),
                         PositionDescription = employeePosition.Description,
-                        HourlyRate = employeePosition.HourlyWage > 0 ? employeePosition.HourlyWage : (double?)null,
+                        HourlyRate = employeePosition.HourlyWage > 0 ? employeePosition.HourlyWage : null,
                         ExternalEmployeeId = employee.ExternalEmployeeId.ToString(),
                         DepartmentId = employeePosition.DepartmentId,
                         DepartmentName = departmentNames.FirstOrDefault(y => y.Key == employeePosition.DepartmentId).Value?.Trim() ?? "",

@@ -115,7 +115,7 @@ namespace Calmeria.Service.ShiftService
             // given and exceeded, e.g. 9.5 against 8 warns, while 9.5 against null does not.
             var hourStateModel = new ShiftRequestHourStateModel
             {
-                Hours = currentHour == 0 ? (double?)null : currentHour,
+                Hours = currentHour == 0 ? null : currentHour,
                 Warning = currentHour > maxAllowedHour.GetValueOrDefault() && maxAllowedHour != null,
                 DateTime = dateTime
             };

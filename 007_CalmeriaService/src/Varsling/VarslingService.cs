@@ -167,7 +167,7 @@ namespace Calmeria.Service.Varsling
 				var fraverSjekkService = new FravaersSjekkService();
 				// The cast throws if FravaerFraDato is null, after the first update has run. The
 				// transaction is then aborted only when this method owns it.
-				fraverSjekkService.OppdaterBehandlet(positionId, (System.DateTime)fvc.FravaerFraDato, fvc.Fravaerskode, fvc.Behandlet, transactionHelper);
+				fraverSjekkService.OppdaterBehandlet(positionId, fvc.FravaerFraDato, fvc.Fravaerskode, fvc.Behandlet, transactionHelper);
 			}
 			catch (Exception e)
 			{

@@ -1322,7 +1322,7 @@ public class ProgramRunnerService : AbstractService
 	{
 		// A total of zero gives NaN or infinity here. The "##.##" format prints nothing for 0%, so
 		// the start of a job shows as "% complete".
-		double arg = ((double)totalNumberOfEmployees - (double)numberOfEmployeesLeft) / (double)totalNumberOfEmployees * 100.0;
+		double arg = (totalNumberOfEmployees - (double)numberOfEmployeesLeft) / totalNumberOfEmployees * 100.0;
 		string text = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} employees processed)", totalNumberOfEmployees - numberOfEmployeesLeft, totalNumberOfEmployees);
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
 		WintidSchedulerLogger.Log.Debug(text);
@@ -1330,7 +1330,7 @@ public class ProgramRunnerService : AbstractService
 
 	private void LogGenericProgramExecutionProgressUpdate(long totalNumberToProcess, long numberLeftToProcess)
 	{
-		double arg = ((double)totalNumberToProcess - (double)numberLeftToProcess) / (double)totalNumberToProcess * 100.0;
+		double arg = (totalNumberToProcess - (double)numberLeftToProcess) / totalNumberToProcess * 100.0;
 		string text = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} processed)", totalNumberToProcess - numberLeftToProcess, totalNumberToProcess);
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
 		WintidSchedulerLogger.Log.Debug(text);

@@ -47,7 +47,7 @@ namespace SupportLibrary.Data
 			// stops even when the caller passes its own transaction.
 			var tk = SupportLib.AsyncContextUsageHelper.GetCancellationTokenFromContext();
 
-			if (tk != null) (tk as CancellationToken?)?.ThrowIfCancellationRequested();
+			if (tk != null) tk?.ThrowIfCancellationRequested();
 
 			// A caller-supplied transaction always wins, so nested calls share one transaction.
 			// The order after it matters: the test override comes before the TestRunning guard, so
@@ -275,7 +275,7 @@ namespace SupportLibrary.Data
 		{
 			// -999 is treated as a second "no choice" sentinel next to int.MinValue. Both are sent
 			// as NULL.
-			return (data == int.MinValue || data == -999) ? (DBNull.Value as object) : data;
+			return (data == int.MinValue || data == -999) ? DBNull.Value : data;
 		}
 
 		/// <summary>
@@ -830,7 +830,7 @@ namespace SupportLibrary.Data
 		/// <returns></returns>
 		public static DateTime? Object2NullableDateTime(object data)
 		{
-			return (DateTime?)DataHelper.Null2NullableDateTime(data);
+			return DataHelper.Null2NullableDateTime(data);
 		}
 
 		/// <summary>
@@ -986,7 +986,7 @@ namespace SupportLibrary.Data
 		/// <returns></returns>
 		public static object DoubleMinToDBNull(double data)
 		{
-			return (data == double.MinValue) ? (DBNull.Value) : (object)data;
+			return (data == double.MinValue) ? (DBNull.Value) : data;
 		}
 
 		/// <summary>
@@ -997,7 +997,7 @@ namespace SupportLibrary.Data
 		public static object DoubleMinOr0ToDBNull(double data)
 		{
 			// Zero is treated as "no value" here and is stored as NULL.
-			return (data == double.MinValue || data == 0.0) ? (DBNull.Value) : (object)data;
+			return (data == double.MinValue || data == 0.0) ? (DBNull.Value) : data;
 		}
 
 		/// <summary>

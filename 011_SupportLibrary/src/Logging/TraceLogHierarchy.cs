@@ -23,7 +23,7 @@ namespace SupportLibrary.Logging
             public Logger CreateLogger(ILoggerRepository repository, string name)
             {
                 // A null name asks for the root logger.
-                return name == null ? (Logger)new RootLogger(Level.Debug) : new TraceLogger(name);
+                return name == null ? new RootLogger(Level.Debug) : new TraceLogger(name);
             }
         }
     }

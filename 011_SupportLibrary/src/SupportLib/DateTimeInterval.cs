@@ -41,7 +41,7 @@ namespace SupportLibrary.SupportLib
             else
             {
                 _start = dato;
-                _end = dato.AddDays((double) noOfDays);
+                _end = dato.AddDays(noOfDays);
             }
             _isOpenEnded = isOpenEnded;
         }

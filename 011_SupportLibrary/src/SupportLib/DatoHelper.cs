@@ -162,7 +162,7 @@ namespace SupportLibrary.SupportLib
             {
                 // Sunday is always treated as 6 days after the first day. For another first day,
                 // such as Sunday, Saturday (6) gives a diff of 6.
-                var diff = (int)todaysDate.DayOfWeek == 0
+                var diff = todaysDate.DayOfWeek == 0
                     ? 6
                     : (int)todaysDate.DayOfWeek - (int)firstDayOfWeek;
 
@@ -210,7 +210,7 @@ namespace SupportLibrary.SupportLib
             {
                 // A negative diff, with today before the culture's first day in numbering, moves
                 // back a further week below.
-                var dayDiff = (int)tempStartDate.DayOfWeek == 0
+                var dayDiff = tempStartDate.DayOfWeek == 0
                     ? 6
                     : (int)tempStartDate.DayOfWeek - (int)wantedFirstDayOfWeek;
 
@@ -335,7 +335,7 @@ namespace SupportLibrary.SupportLib
         public static double GetHoursAndMinutesAsDouble(DateTime time)
         {
             // Seconds are dropped: 08:45:59 gives 8.75.
-            return (double)time.Hour + ((double)time.Minute / 60.0);
+            return time.Hour + (time.Minute / 60.0);
         }
 
         public static string GetHourMinuteStringFromDouble(double input)

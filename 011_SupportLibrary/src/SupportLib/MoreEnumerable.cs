@@ -12,7 +12,7 @@ namespace SupportLibrary.SupportLib
             Func<TSource, TKey> keySelector)
         {
             // A null comparer makes HashSet use EqualityComparer<TKey>.Default.
-            return DistinctBy(source, keySelector, (IEqualityComparer<TKey>)null);
+            return DistinctBy(source, keySelector, null);
         }
 
         public static IEnumerable<TSource> DistinctBy<TSource, TKey>(

@@ -49,7 +49,7 @@ namespace Calmeria.Cargo.Staffing.WorkSchedule
             DateTime? date;
             if (OverviewData != null)
             {
-                date = !amlResults.ContainsKey(OverviewData.Date) ? (DateTime?)null : OverviewData.Date;
+                date = !amlResults.ContainsKey(OverviewData.Date) ? null : OverviewData.Date;
             }
             else
             {

@@ -626,7 +626,7 @@ public class WorkScheduleOverviewSqlDb : WorkScheduleBaseSqlDb
                 GetParametersFromObject = (cargo) => new List<IDataParameter>
                 {
                     DataHelper.GetParameter("PositionId", DataHelper.NullableLong2Null(cargo.PositionId)),
-                    DataHelper.GetParameter("LocationId", DataHelper.NullableLong2Null((long?)cargo.LocationId))
+                    DataHelper.GetParameter("LocationId", DataHelper.NullableLong2Null(cargo.LocationId))
                 },
                 IdProperty = "id",
                 TableName = "work_schedule_overview_row"

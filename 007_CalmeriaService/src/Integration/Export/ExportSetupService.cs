@@ -2224,7 +2224,7 @@ namespace Calmeria.Service.Integration.Export
                 // turns the check off.
                 if (exportTransferOption != ExportSetupTransfer.FileArea)
                 {
-                    return (false, (string)null);
+                    return (false, null);
                 }
 
                 var featureFlagService = new FeatureFlagService();
@@ -2232,7 +2232,7 @@ namespace Calmeria.Service.Integration.Export
                 // prefix is read from the system values.
                 if (!featureFlagService.IsEnabled("Export.EnforceExportPathPrefix", t))
                 {
-                    return (false, (string)null);
+                    return (false, null);
                 }
 
                 var prefix = this._grunndataService.GetWtSystemValue(wtSystemNokkelEnum.manual_export_file_path_start, t)?.Value;

@@ -182,7 +182,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             if (emplWithPostList == null || emplWithPostList.Count == 0)
                 return;
 
-            if (((RapportCargoBase)reportCargo).VisDetaljer)
+            if (reportCargo.VisDetaljer)
             {
 
                 // The header row is added before the detail rows, so the group summary that

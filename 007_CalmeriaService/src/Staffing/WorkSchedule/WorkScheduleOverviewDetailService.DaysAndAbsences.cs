@@ -246,7 +246,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 return null;
             var normalWorkHours = GetNormalWorkHoursForSchemeFromCache(schemeId, date, usersCaches);
             // Only registrations whose date part equals the requested date are kept.
-            var registrationsOnDate = ((AbstractIdAndCargoDictionary<int, RegistreringCargo>)absenceRegistrations[positionId]).Values
+            var registrationsOnDate = absenceRegistrations[positionId].Values
                 .Where(x => x.Dato.Date == date)
                 .ToList();
             return ConvertAbsenceRegistrationsToOverviewAbsences(registrationsOnDate, date, null, normalWorkHours);

@@ -131,7 +131,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                                             || !string.IsNullOrEmpty(filters.TextFilter);
             // A null result means no disqualifying shape was found and the optimized path may be
             // used.
-            return unsupportedOverviewFilter ? WorkScheduleListingFallbackReason.UnsupportedFilter : (WorkScheduleListingFallbackReason?)null;
+            return unsupportedOverviewFilter ? WorkScheduleListingFallbackReason.UnsupportedFilter : null;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -92,7 +92,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         // employee is still audited by position alone.
                         var identity = Cargo.AuditLog.AuditIdentity.FromPosition(
                             recipient.PositionId,
-                            recipient.EmployeeId > 0 ? recipient.EmployeeId : (int?)null);
+                            recipient.EmployeeId > 0 ? recipient.EmployeeId : null);
                         auditLogs.Add(AuditLogService.CreateAuditLogEntry(
                             identity,
                             AuditEventType.WorkScheduleOverviewShiftPublished,

@@ -246,7 +246,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 						foreach (ReplacementModel item in validReplacements)
 						{
 							// An EmployeeId of zero or less is logged as no employee.
-							AuditIdentity auditIdentity = AuditIdentity.FromPosition(item.PositionId, (item.EmployeeId > 0) ? item.EmployeeId : ((int?)null));
+							AuditIdentity auditIdentity = AuditIdentity.FromPosition(item.PositionId, (item.EmployeeId > 0) ? item.EmployeeId : null);
 							auditLogEntries.Add(AuditLogService.CreateAuditLogEntry(auditIdentity, AuditEventType.WorkScheduleOverviewShiftPublished, logData, date));
 						}
 					}

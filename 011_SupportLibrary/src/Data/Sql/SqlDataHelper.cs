@@ -420,7 +420,7 @@ namespace SupportLibrary.Data.Sql
         /// <returns>The number of records affected by the query</returns>
         public int ExecuteNonQuery(CommandType commandType, string commandText)
         {
-            return ExecuteNonQuery(commandType, commandText, (IDataParameter[])null);
+            return ExecuteNonQuery(commandType, commandText, null);
         }
 
         /// <summary>
@@ -653,7 +653,7 @@ namespace SupportLibrary.Data.Sql
         /// <returns>A DataSet object with the data returned in the query execution</returns>
         public DataSet ExecuteDataset(CommandType commandType, string commandText)
         {
-            return ExecuteDataset(commandType, commandText, (IDataParameter[])null);
+            return ExecuteDataset(commandType, commandText, null);
         }
 
         /// <summary>
@@ -911,7 +911,7 @@ namespace SupportLibrary.Data.Sql
         /// <returns>A data reader with the data returned in the query execution</returns>
         public IDataReader ExecuteReader(CommandType commandType, string commandText)
         {
-            return ExecuteReader(commandType, commandText, (IDataParameter[])null);
+            return ExecuteReader(commandType, commandText, null);
         }
 
         /// <summary>
@@ -1017,7 +1017,7 @@ namespace SupportLibrary.Data.Sql
         /// <returns>The result is returned as an object that the user will need to cast</returns>
         public object ExecuteScalar(CommandType commandType, string commandText)
         {
-            return ExecuteScalar(commandType, commandText, (IDataParameter[])null);
+            return ExecuteScalar(commandType, commandText, null);
         }
 
         /// <summary>

@@ -273,14 +273,14 @@ namespace Calmeria.Service.Dashboard.Widgets.AbsenceStatistics
 				{
 					new WidgetDisplayFormat(dateMonthKey, WinTid.Month, WidgetDataType.DateAndTime)
 				},
-				Options = (IWidgetOptions)new WidgetChartOptions
-				{
-					ChartType = WidgetChartType.Bar,
-					GroupingData = absenceStatisticsGroups,
-					XAxis = WidgetChartAxisOptions.ForDateLimits(widgetData.Start, widgetData.End),
-					YAxis = new WidgetChartAxisOptions(WinTid.PercentOfEmployees, null, null, false),
-					Datasets = datasets
-				},
+				Options = new WidgetChartOptions
+                {
+                    ChartType = WidgetChartType.Bar,
+                    GroupingData = absenceStatisticsGroups,
+                    XAxis = WidgetChartAxisOptions.ForDateLimits(widgetData.Start, widgetData.End),
+                    YAxis = new WidgetChartAxisOptions(WinTid.PercentOfEmployees, null, null, false),
+                    Datasets = datasets
+                },
 				CustomOptions = customOptions,
 				WidgetType = WidgetType.AbsenceStatistics
 			};

@@ -94,7 +94,7 @@ namespace Calmeria.Service.Integration.Import.Employee
             Converters.Add("Positions", (input, output) =>
             {
                 var list = new List<ExpandoObject>();
-                foreach (IDictionary<string, object> row in ((dynamic)input).Positions)
+                foreach (IDictionary<string, object> row in input.Positions)
                 {
                     var item = new ExpandoObject();
                     foreach (var key in row.Keys)
@@ -134,7 +134,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                     list.Add(item);
                 }
 
-                ((dynamic)output).Positions = list;
+                output.Positions = list;
             });
 
             foreach (var propertySetter in EmployeeImportHelper.GetEmployeePropertySetters(_supportData, GetHeader, Log))
