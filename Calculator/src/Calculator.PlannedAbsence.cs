@@ -120,10 +120,10 @@ namespace Calculator
             if (absenceZoneStartTime != DateTime.MinValue && !plannedAbsenceCalculationInfo.RegistrationsAddedForPlannedAbsence)
             {
                 //Insert in registration for start of absence day
-                var berStemplingsRadIn = AddRegistration(1, 5, "B1", absenceZoneStartTime, absenceZoneStartTime.Date, _lastUsedAbsenceCode, 0, true);
+                var berStemplingsRadIn = AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", absenceZoneStartTime, absenceZoneStartTime.Date, _lastUsedAbsenceCode, 0, true);
 
                 //Insert absence registration continuing start of absence day
-                var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, 5, "B5", absenceZoneStartTime.AddSeconds(1), absenceZoneStartTime.Date, _lastUsedAbsenceCode, 0, true);
+                var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", absenceZoneStartTime.AddSeconds(1), absenceZoneStartTime.Date, _lastUsedAbsenceCode, 0, true);
 
                 // All days get the artificial registrations, but only the first day of the absence
                 // shows the start pair in the result list. This keeps the calendar display from
@@ -151,10 +151,10 @@ namespace Calculator
                 if (absenceZoneRegistrationsAlreadyExists == null)
                 {
                     //End of absence
-                    var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, 6, "B4", absenceZoneEndTime, absenceZoneEndTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B4", absenceZoneEndTime, absenceZoneEndTime.Date, _lastUsedAbsenceCode, 0, true);
 
                     //Insert out registration for end of absence = for finishing the work day
-                    var berStemplingsRadOut = AddRegistration(0, 6, "B2", absenceZoneEndTime.AddSeconds(1), absenceZoneEndTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadOut = AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", absenceZoneEndTime.AddSeconds(1), absenceZoneEndTime.Date, _lastUsedAbsenceCode, 0, true);
 
                     // As at the start, only the last day of the absence shows the end pair in the
                     // result list.
@@ -198,17 +198,17 @@ namespace Calculator
                 {
                     Log.Debug($"PositionId: {PositionId} on date: {BerDato}. Creating part-day absence registrations from {partDayStartTime:HH:mm} to {partDayEndTime:HH:mm}");
                     //Insert in registration at start of part-day planned absence
-                    var berStemplingsRadIn = AddRegistration(1, 5, "B1", partDayStartTime, partDayStartTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadIn = AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", partDayStartTime, partDayStartTime.Date, _lastUsedAbsenceCode, 0, true);
                         
                     //Insert absence registration starting at part day planned absence start time
-                    var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, 5, "B5", partDayStartTime.AddSeconds(1), partDayStartTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadAbsence = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", partDayStartTime.AddSeconds(1), partDayStartTime.Date, _lastUsedAbsenceCode, 0, true);
                         
                     //End absence and insert out registration at end of part-day planned absence for finishing the work day
-                    var berStemplingsRadAbsenceEnd = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, 6, "B4", partDayEndTime, partDayEndTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadAbsenceEnd = AddRegistration(_lastUsedAbsenceCode.FravaerskodeNr, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B4", partDayEndTime, partDayEndTime.Date, _lastUsedAbsenceCode, 0, true);
                     // Each pair is spaced one second apart, which gives a strict order at equal
                     // minutes. For example, 10:00:00 B1 comes before 10:00:01 B5, and 12:00:00 B4
                     // comes before 12:00:01 B2.
-                    var berStemplingsRadOut = AddRegistration(0, 6, "B2", partDayEndTime.AddSeconds(1), partDayEndTime.Date, _lastUsedAbsenceCode, 0, true);
+                    var berStemplingsRadOut = AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", partDayEndTime.AddSeconds(1), partDayEndTime.Date, _lastUsedAbsenceCode, 0, true);
                         
                     // Mark that we have added registrations for this planned absence
                     plannedAbsenceCalculationInfo.RegistrationsAddedForPlannedAbsence = true;
@@ -631,7 +631,7 @@ namespace Calculator
                 
                 // The new in uses absence code entry 1, not the planned absence code. It is
                 // created with the last argument false, unlike the other artificial registrations.
-                var newIn = AddRegistration(1, 5, "B1", partDayEndTimeUpdated, partDayEndTimeUpdated.Date, _globalData.FravaerskodeListe[1], 0, false);
+                var newIn = AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", partDayEndTimeUpdated, partDayEndTimeUpdated.Date, _globalData.FravaerskodeListe[1], 0, false);
                 registrationsToAdd.Add(newIn);
 
                 Log.Debug($"PositionId: {PositionId} on date: {BerDato}. Added artificial In registration at {partDayEndTimeUpdated:HH:mm:ss} before {firstRegistrationAfterAbsence.StemplingsData.RegistrationType} registration at {firstRegistrationAfterAbsence.StemplingsData.RegistrationDateAndTime:HH:mm:ss}");

@@ -452,10 +452,10 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
                         $"PositionId: {PositionId} on date: {BerDato}. Creating artificial registrations for absence {i + 1}/{plannedAbsences.Count}: {plannedAbsenceStartDateTime:HH:mm}-{plannedAbsenceEndDateTime:HH:mm}, code {plannedAbsenceCodeId}");
 
                     // Generate an 'IN'-registration. FraFravKodeId = 1, thus, a dummy.
-                    AddRegistration(1, 5, "B1", plannedAbsenceStartDateTime.AddSeconds(timeOffsetSeconds), plannedAbsence.FraDato, fra, 0, true);
+                    AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", plannedAbsenceStartDateTime.AddSeconds(timeOffsetSeconds), plannedAbsence.FraDato, fra, 0, true);
 
                     // Generate an 'OUT'-registration
-                    AddRegistration(plannedAbsenceCodeId, 5, "B5", plannedAbsenceStartDateTime.AddSeconds(timeOffsetSeconds + 1), plannedAbsence.FraDato, fra, 0, true);
+                    AddRegistration(plannedAbsenceCodeId, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", plannedAbsenceStartDateTime.AddSeconds(timeOffsetSeconds + 1), plannedAbsence.FraDato, fra, 0, true);
 
                     // Only apply the offset if the second absence STARTS at the exact same time the first one ENDS
                     // If they start at different times, there's enough separation already and applying the offset would cause wrong AbsenceEnd times
@@ -465,10 +465,10 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
                     }
 
                     // Generate an 'IN'-registration
-                    AddRegistration(plannedAbsenceCodeId, 6, "B4", plannedAbsenceEndDateTime.AddSeconds(timeOffsetSeconds), plannedAbsence.FraDato, fra, 0, true);
+                    AddRegistration(plannedAbsenceCodeId, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B4", plannedAbsenceEndDateTime.AddSeconds(timeOffsetSeconds), plannedAbsence.FraDato, fra, 0, true);
 
                     // Generate an 'OUT'-registration. FraFravKodeId = 0, thus, a dummy.
-                    AddRegistration(0, 6, "B2", plannedAbsenceEndDateTime.AddSeconds(timeOffsetSeconds + 1), plannedAbsence.FraDato, fra, 0, true);
+                    AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", plannedAbsenceEndDateTime.AddSeconds(timeOffsetSeconds + 1), plannedAbsence.FraDato, fra, 0, true);
 
                     PlannedAbsenceCalculationInfo tempPlannedAbsence = new PlannedAbsenceCalculationInfo
                     {

@@ -288,7 +288,7 @@ namespace Calculator
                                         // is paired as work.
                                         if (stempDatoTid > calculationRoundingRow.TilTid) // If "arbeidstidenes start" is after "pausesonens sluttid"
                                         {
-                                            AddRegistration(1, 5, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, false);
+                                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, false);
                                             absenceEndsAfterBreakEnd = true;
                                         }
 
@@ -302,13 +302,13 @@ namespace Calculator
                                                 // before B2. The last argument differs by branch,
                                                 // 1/2 versus 0/1, depending on whether the break-end
                                                 // B1 was added first.
-                                                AddRegistration(absenceCode, 5, "B4", calculationRoundingRow.FraTid, BerDato, absenceInfo, 1, false);
-                                                AddRegistration(0, 6, "B2", calculationRoundingRow.FraTid.AddSeconds(1), BerDato, absenceInfo, 2, false);
+                                                AddRegistration(absenceCode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B4", calculationRoundingRow.FraTid, BerDato, absenceInfo, 1, false);
+                                                AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", calculationRoundingRow.FraTid.AddSeconds(1), BerDato, absenceInfo, 2, false);
                                             }
                                             else
                                             {
-                                                AddRegistration(absenceCode, 5, "B4", calculationRoundingRow.FraTid, BerDato, absenceInfo, 0, false);
-                                                AddRegistration(0, 6, "B2", calculationRoundingRow.FraTid.AddSeconds(1), BerDato, absenceInfo, 1, false);
+                                                AddRegistration(absenceCode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B4", calculationRoundingRow.FraTid, BerDato, absenceInfo, 0, false);
+                                                AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", calculationRoundingRow.FraTid.AddSeconds(1), BerDato, absenceInfo, 1, false);
                                             }
 
                                             // When work starts inside the break, the real first
@@ -351,8 +351,8 @@ namespace Calculator
                         {
                             // The B5 is placed one second after the B1, so sorting by time always
                             // yields B1 then B5.
-                            AddRegistration(absenceCode, 5, "B5", absenceZoneFromTime.AddSeconds(1), BerDato, absenceInfo, 0, false);
-                            AddRegistration(1, 5, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, false);
+                            AddRegistration(absenceCode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", absenceZoneFromTime.AddSeconds(1), BerDato, absenceInfo, 0, false);
+                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, false);
                         }
                     }
 
@@ -407,8 +407,8 @@ namespace Calculator
                                         {
                                             registrationsWithRegistrationTypesB1toB5AndOtCodeZero[numberOfRegistrationsOnDay - 1].StemplingsData.StempKode = 0;
                                             registrationsWithRegistrationTypesB1toB5AndOtCodeZero[numberOfRegistrationsOnDay - 1].StemplingsData.RegistrationType = "B2";
-                                            AddRegistration(1, 6, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, true);
-                                            AddRegistration(lastRegistrationStempKode, 5, "B5", absenceZoneFromTime.AddSeconds(1), BerDato, absenceInfo, 0, true);
+                                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, true);
+                                            AddRegistration(lastRegistrationStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", absenceZoneFromTime.AddSeconds(1), BerDato, absenceInfo, 0, true);
                                         }
 
                                         // When work ends before the break, the break is cut out
@@ -416,9 +416,9 @@ namespace Calculator
                                         // resumes one second after the break end.
                                         if (stempDatoTid < calculationRoundingRow.FraTid)
                                         {
-                                            AddRegistration(0, 6, "B2", calculationRoundingRow.FraTid, BerDato, absenceInfo, 0, true);
-                                            AddRegistration(1, 6, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, true);
-                                            AddRegistration(lastRegistrationStempKode, 5, "B5", calculationRoundingRow.TilTid.AddSeconds(1), BerDato, absenceInfo, 0, true);
+                                            AddRegistration(0, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", calculationRoundingRow.FraTid, BerDato, absenceInfo, 0, true);
+                                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, true);
+                                            AddRegistration(lastRegistrationStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", calculationRoundingRow.TilTid.AddSeconds(1), BerDato, absenceInfo, 0, true);
                                         }
 
                                         // When work ends inside the break, the last registration
@@ -428,8 +428,8 @@ namespace Calculator
                                         {
                                             registrationsWithRegistrationTypesB1toB5AndOtCodeZero[numberOfRegistrationsOnDay - 1].StemplingsData.StempKode = 0;
                                             registrationsWithRegistrationTypesB1toB5AndOtCodeZero[numberOfRegistrationsOnDay - 1].StemplingsData.RegistrationType = "B2";
-                                            AddRegistration(1, 6, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, true);
-                                            AddRegistration(lastRegistrationStempKode, 5, "B5", calculationRoundingRow.TilTid.AddSeconds(1), BerDato, absenceInfo, 0, true);
+                                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B1", calculationRoundingRow.TilTid, BerDato, absenceInfo, 0, true);
+                                            AddRegistration(lastRegistrationStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B5", calculationRoundingRow.TilTid.AddSeconds(1), BerDato, absenceInfo, 0, true);
                                         }
                                     }
                                 }
@@ -445,8 +445,8 @@ namespace Calculator
                         // that zone end.
                         if (absenceZoneToTime != DateTime.MinValue && stempDatoTid < absenceZoneToTime)
                         {
-                            AddRegistration(lastRegistrationStempKode, 6, "B4", absenceZoneToTime, BerDato, absenceInfo, 0, true);
-                            AddRegistration(lastRegistrationStempKode, 6, "B2", absenceZoneToTime.AddSeconds(1), BerDato, absenceInfo, 0, true);
+                            AddRegistration(lastRegistrationStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B4", absenceZoneToTime, BerDato, absenceInfo, 0, true);
+                            AddRegistration(lastRegistrationStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", absenceZoneToTime.AddSeconds(1), BerDato, absenceInfo, 0, true);
                         }
                     }
                 }
@@ -821,7 +821,7 @@ namespace Calculator
                         // first registration is later than that zone start.
                         if (firstRegistrationInDay.StemplingsData.RegistrationTimeCountedAs > absenceZoneFromTime)
                         {
-                            AddRegistration(1, 5, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, false);
+                            AddRegistration(1, CalculatorConstants.RegistrationFlagPlannedAbsenceStart, "B1", absenceZoneFromTime, BerDato, absenceInfo, 0, false);
                         }
                     }
 
@@ -834,7 +834,7 @@ namespace Calculator
                         {
                             // A day ending in absence is closed with a B2 at the production zone
                             // end, using the last registration's own absence info.
-                            AddRegistration(lastStempKode, 6, "B2", absenceZoneToTime, BerDato, lastRegistration.FravKodeInfo, 0, true);
+                            AddRegistration(lastStempKode, CalculatorConstants.RegistrationFlagPlannedAbsenceEnd, "B2", absenceZoneToTime, BerDato, lastRegistration.FravKodeInfo, 0, true);
                         }
                     }
 

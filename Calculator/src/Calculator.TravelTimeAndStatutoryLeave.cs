@@ -281,8 +281,8 @@ namespace Calculator
                 }
                 // This adds a B1/B2 pair around the window. The B1 uses absence code 1 and the B2
                 // reuses the last used absence code.
-                this.AddRegistration(1, 0, "B1", compensationStartTime, absenceZoneStart, this._globalData.FravaerskodeListe[1], 0, false);
-                this.AddRegistration(0, 0, "B2", compensationEndTime, absenceZoneStart, this._lastUsedAbsenceCode, 1, false);
+                this.AddRegistration(1, CalculatorConstants.RegistrationFlagNoFlag, "B1", compensationStartTime, absenceZoneStart, this._globalData.FravaerskodeListe[1], 0, false);
+                this.AddRegistration(0, CalculatorConstants.RegistrationFlagNoFlag, "B2", compensationEndTime, absenceZoneStart, this._lastUsedAbsenceCode, 1, false);
                 return;
             }
             // The method returns false when a B1/B4 inside the window ended the open span, and
@@ -292,8 +292,8 @@ namespace Calculator
             {
                 return;
             }
-            this.AddRegistration(1, 0, "B1", compensationStartTime, absenceZoneStart, this._globalData.FravaerskodeListe[1], 0, false);
-            this.AddRegistration(0, 0, "B2", compensationEndTime, absenceZoneStart, this._lastUsedAbsenceCode, 1, false);
+            this.AddRegistration(1, CalculatorConstants.RegistrationFlagNoFlag, "B1", compensationStartTime, absenceZoneStart, this._globalData.FravaerskodeListe[1], 0, false);
+            this.AddRegistration(0, CalculatorConstants.RegistrationFlagNoFlag, "B2", compensationEndTime, absenceZoneStart, this._lastUsedAbsenceCode, 1, false);
         }
 
 
@@ -318,9 +318,9 @@ namespace Calculator
                         // a B1 produces one.
                         if (berStemplingerRad.StemplingsData.RegistrationType == "B1")
                         {
-                            AddRegistration(1, 0, "B1", compensationStartTime, absenceZoneStart,
+                            AddRegistration(1, CalculatorConstants.RegistrationFlagNoFlag, "B1", compensationStartTime, absenceZoneStart,
                                 _globalData.FravaerskodeListe[1], 0, false);
-                            AddRegistration(0, 0, "B2", registrationDateAndTime, absenceZoneStart,
+                            AddRegistration(0, CalculatorConstants.RegistrationFlagNoFlag, "B2", registrationDateAndTime, absenceZoneStart,
                                 _lastUsedAbsenceCode, 1, false);
                         }
 
