@@ -19,65 +19,65 @@ namespace Calmeria.Service.Integration.Export
       // production). Check the matching setup before reusing a number.
       switch (eCargo.FieldID)
       {
-        case 113:
+        case (int)MusteringExportFieldEnum.EmployeePositionId:
           return ApplyFieldFormat(cargo.PositionIdString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 1:
+        case (int)MusteringExportFieldEnum.EmployeeWageNumber:
           return ApplyFieldFormat(cargo.EmployeeWageNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 2:
+        case (int)MusteringExportFieldEnum.FirmId:
           return ApplyFieldFormat(cargo.FirmId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 3:
+        case (int)MusteringExportFieldEnum.DepartmentId:
           return ApplyFieldFormat(cargo.DepartmentId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 4:
+        case (int)MusteringExportFieldEnum.DepartmentIdAlfa:
           return ApplyFieldFormat(cargo.DepartmentAlfaId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 5:
+        case (int)MusteringExportFieldEnum.Date:
           // An empty field format is replaced with the application's date format, and the
           // replacement is written back into eCargo. Later calls with the same setup object see
           // the filled-in format rather than an empty one.
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.DateString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 6:
+        case (int)MusteringExportFieldEnum.StartDatePeriod:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.StartDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 7:
+        case (int)MusteringExportFieldEnum.EndDatePeriod:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.EndDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 8:
+        case (int)MusteringExportFieldEnum.WageType:
           return ApplyFieldFormat(cargo.WageType, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 9:
+        case (int)MusteringExportFieldEnum.Result:
           // When the result is exported as a count, the numeric format is passed as an empty
           // string so the count is not shaped by the format the setup uses for other results.
           return ApplyFieldFormat(cargo.Result, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.FieldFormat, null, null);
-        case 11:
+        case (int)MusteringExportFieldEnum.JobCategoryId:
           return ApplyFieldFormat(cargo.JobCategoryId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 101:
+        case (int)MusteringExportFieldEnum.EmployeePersonNumber:
           // The person number is passed with no format at all, so only length, alignment and fill
           // character affect it.
           return ApplyFieldFormat(cargo.EmployeePersonNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 106:
+        case (int)MusteringExportFieldEnum.FreeText:
           // For free text the field format is not applied as a format; it is handed to
           // GetFritekst, and the returned text is only padded.
           return ApplyFieldFormat(cargo.GetFritekst(eCargo.FieldFormat), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 112:
+        case (int)MusteringExportFieldEnum.AutomaticSequenceNumber:
           // _lopenummer is an instance field, not part of the row cargo, so every row formatted by
           // this service instance gets the value it holds at call time.
           return ApplyFieldFormat(_lopenummer, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 0:
+        case (int)MusteringExportFieldEnum.ExternalEmployeeId:
           return ApplyFieldFormat(cargo.ExternalEmployeeId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 114:
+        case (int)MusteringExportFieldEnum.WeekNr:
           return ApplyFieldFormat(cargo.WeekNr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 115:
+        case (int)MusteringExportFieldEnum.CurrentDate:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           // DateTime.Today.ToString() renders the date with the current culture before
           // ApplyFieldFormat reformats it with the date format, so the result depends on that
           // culture being able to read its own output back.
           return ApplyFieldFormat(DateTime.Today.ToString(), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 118:
+        case (int)MusteringExportFieldEnum.EmployeeDateOfBirth:
           return ApplyFieldFormat(cargo.EmployeeDateOfBirth, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 119:
+        case (int)MusteringExportFieldEnum.CountryCode:
           return ApplyFieldFormat(cargo.CountryCode, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 120:
+        case (int)MusteringExportFieldEnum.ExternalPositionId:
           return ApplyFieldFormat(cargo.ExternalPositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 121:
+        case (int)MusteringExportFieldEnum.CorrelationId:
           return ApplyFieldFormat(cargo.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
       }
 
@@ -95,23 +95,23 @@ namespace Calmeria.Service.Integration.Export
       // fill. Codes 111, 105 and 10 exist only in the XML methods.
       switch (eCargo.FieldID)
       {
-        case 111:
+        case (int)MusteringExportFieldEnum.RowNumber:
           // The row number comes from the caller, not the cargo, so numbering follows the order
           // the caller writes rows.
           return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture), null, null, null);
-        case 105:
+        case (int)MusteringExportFieldEnum.TransactionCounter:
           return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), null, null, null);
-        case 113:
+        case (int)MusteringExportFieldEnum.EmployeePositionId:
           return ApplyRowFieldFormat(cargo.PositionIdString, null, null, eCargo.Format);
-        case 1:
+        case (int)MusteringExportFieldEnum.EmployeeWageNumber:
           return ApplyRowFieldFormat(cargo.EmployeeWageNumber, null, null, eCargo.Format);
-        case 2:
+        case (int)MusteringExportFieldEnum.FirmId:
           return ApplyRowFieldFormat(cargo.FirmId, null, null, eCargo.Format);
-        case 3:
+        case (int)MusteringExportFieldEnum.DepartmentId:
           return ApplyRowFieldFormat(cargo.DepartmentId, null, null, eCargo.Format);
-        case 4:
+        case (int)MusteringExportFieldEnum.DepartmentIdAlfa:
           return ApplyRowFieldFormat(cargo.DepartmentAlfaId, null, null, eCargo.Format);
-        case 5:
+        case (int)MusteringExportFieldEnum.Date:
           // Outside preview, the single-date field is emitted only when SumLevel is 1, and the
           // period start and end fields only when SumLevel is 0. Null here means the element is
           // left out, so each sum level shows only the dates that apply to it. Preview always
@@ -122,52 +122,52 @@ namespace Calmeria.Service.Integration.Export
           // later rows reuse it without another settings lookup.
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.DateString, eCargo.Format, null, null);
-        case 6:
+        case (int)MusteringExportFieldEnum.StartDatePeriod:
           if (!isPreview && esc.SumLevel != 0)
             return null;
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.StartDatePeriod, eCargo.Format, null, null);
 
-        case 7:
+        case (int)MusteringExportFieldEnum.EndDatePeriod:
           if (!isPreview && esc.SumLevel != 0)
             return null;
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.EndDatePeriod, eCargo.Format, null, null);
 
-        case 8:
+        case (int)MusteringExportFieldEnum.WageType:
           return ApplyRowFieldFormat(cargo.WageType, null, null, eCargo.Format);
-        case 9:
+        case (int)MusteringExportFieldEnum.Result:
           return ApplyRowFieldFormat(cargo.Result, null, cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.Format, null);
-        case 11:
+        case (int)MusteringExportFieldEnum.JobCategoryId:
           return ApplyRowFieldFormat(cargo.JobCategoryId, null, null, eCargo.Format);
-        case 10:
+        case (int)MusteringExportFieldEnum.FixedValue:
           // Code 10 returns the configured constant unchanged; no formatting applies.
           return eCargo.FieldValue;
-        case 101:
+        case (int)MusteringExportFieldEnum.EmployeePersonNumber:
           // The person number goes through ApplyFieldFormat rather than ApplyRowFieldFormat. It
           // uses int.MinValue as the length, 0 as the adjustment and "0" as the fill character,
           // which fixes its handling regardless of the setup.
           return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0", null, null, null, null);
-        case 106:
+        case (int)MusteringExportFieldEnum.FreeText:
           // eCargo.Format is used twice here: as the argument to GetFritekst and again as the text
           // format of the result.
           return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), null, null, eCargo.Format);
-        case 112:
+        case (int)MusteringExportFieldEnum.AutomaticSequenceNumber:
           return ApplyRowFieldFormat(_lopenummer, null, null, null);
-        case 0:
+        case (int)MusteringExportFieldEnum.ExternalEmployeeId:
           return ApplyRowFieldFormat(cargo.ExternalEmployeeId, null, null, eCargo.Format);
-        case 114:
+        case (int)MusteringExportFieldEnum.WeekNr:
           return ApplyRowFieldFormat(cargo.WeekNr, null, null, eCargo.Format);
-        case 115:
+        case (int)MusteringExportFieldEnum.CurrentDate:
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format, null, null);
-        case 118:
+        case (int)MusteringExportFieldEnum.EmployeeDateOfBirth:
           return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format, null, null);
-        case 119:
+        case (int)MusteringExportFieldEnum.CountryCode:
           return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format, null, null);
-        case 120:
+        case (int)MusteringExportFieldEnum.ExternalPositionId:
           return ApplyRowFieldFormat(cargo.ExternalPositionId, null, null, eCargo.Format);
-        case 121:
+        case (int)MusteringExportFieldEnum.CorrelationId:
           return ApplyRowFieldFormat(cargo.CorrelationId, null, null, eCargo.Format);
       }
 
