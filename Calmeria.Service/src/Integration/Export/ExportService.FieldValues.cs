@@ -181,78 +181,78 @@ namespace Calmeria.Service.Integration.Export
     {
       switch (eCargo.FieldID)
       {
-        case 113:
+        case (int)ProductionExportFieldEnum.EmployeePositionId:
           return ApplyFieldFormat(cargo.PositionIdString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 1:
+        case (int)ProductionExportFieldEnum.EmployeeWageNumber:
           return ApplyFieldFormat(cargo.EmployeeWageNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 2:
+        case (int)ProductionExportFieldEnum.FirmId:
           return ApplyFieldFormat(cargo.FirmId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 3:
+        case (int)ProductionExportFieldEnum.DepartmentId:
           return ApplyFieldFormat(cargo.DepartmentId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 4:
+        case (int)ProductionExportFieldEnum.DepartmentIdAlfa:
           return ApplyFieldFormat(cargo.DepartmentAlfaId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 5:
+        case (int)ProductionExportFieldEnum.Date:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.DateString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 6:
+        case (int)ProductionExportFieldEnum.StartDatePeriod:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.StartDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 7:
+        case (int)ProductionExportFieldEnum.EndDatePeriod:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.EndDatePeriod, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 9:
+        case (int)ProductionExportFieldEnum.Result:
           // Unlike mustering, the result format is always applied, since production has no count
           // option here.
           return ApplyFieldFormat(cargo.Result, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null, null);
-        case 17:
+        case (int)ProductionExportFieldEnum.JobCategoryId:
           return ApplyFieldFormat(cargo.JobCategoryId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 8:
+        case (int)ProductionExportFieldEnum.WageType:
           return ApplyFieldFormat(cargo.WageType, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 11:
+        case (int)ProductionExportFieldEnum.JobNumber:
           return ApplyFieldFormat(cargo.JobbNr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 12:
+        case (int)ProductionExportFieldEnum.Pfield1:
           // Only the production fields 12–16 pass DisplayFilter; every other field passes null for
           // it.
           return ApplyFieldFormat(cargo.PField1, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, eCargo.DisplayFilter);
-        case 13:
+        case (int)ProductionExportFieldEnum.Pfield2:
           return ApplyFieldFormat(cargo.PField2, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, eCargo.DisplayFilter);
-        case 14:
+        case (int)ProductionExportFieldEnum.Pfield3:
           return ApplyFieldFormat(cargo.PField3, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, eCargo.DisplayFilter);
-        case 15:
+        case (int)ProductionExportFieldEnum.Pfield4:
           return ApplyFieldFormat(cargo.PField4, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, eCargo.DisplayFilter);
-        case 16:
+        case (int)ProductionExportFieldEnum.Pfield5:
           return ApplyFieldFormat(cargo.PField5, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, eCargo.DisplayFilter);
-        case 101:
+        case (int)ProductionExportFieldEnum.EmployeePersonNumber:
           return ApplyFieldFormat(cargo.EmployeePersonNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 103:
+        case (int)ProductionExportFieldEnum.InvoiceText:
           return ApplyFieldFormat(cargo.InvoiceText, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 106:
+        case (int)ProductionExportFieldEnum.FreeText:
           return ApplyFieldFormat(cargo.GetFritekst(eCargo.FieldFormat), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 105:
+        case (int)ProductionExportFieldEnum.TransactionCounter:
           // The transaction id uses the current culture, so its text can change with the culture
           // the export runs under.
           return ApplyFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 107:
+        case (int)ProductionExportFieldEnum.NumberOfItemsProduced:
           return ApplyFieldFormat(cargo.NumberOfItemsProduced, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null, null);
-        case 108:
+        case (int)ProductionExportFieldEnum.NumberOfDefectsProduced:
           return ApplyFieldFormat(cargo.NumberOfDefectsProduced, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null, null);
-        case 0:
+        case (int)ProductionExportFieldEnum.ExternalEmployeeId:
           return ApplyFieldFormat(cargo.ExternalEmployeeId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 114:
+        case (int)ProductionExportFieldEnum.WeekNr:
           // The week number ignores the field format in production, while mustering applies it.
           return ApplyFieldFormat(cargo.WeekNr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 115:
+        case (int)ProductionExportFieldEnum.CurrentDate:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(DateTime.Today.ToString(), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 116:
+        case (int)ProductionExportFieldEnum.JobStatus:
           return ApplyFieldFormat(cargo.JobStatus, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 118:
+        case (int)ProductionExportFieldEnum.EmployeeDateOfBirth:
           return ApplyFieldFormat(cargo.EmployeeDateOfBirth, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 119:
+        case (int)ProductionExportFieldEnum.CountryCode:
           return ApplyFieldFormat(cargo.CountryCode, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 120:
+        case (int)ProductionExportFieldEnum.ExternalPositionId:
           return ApplyFieldFormat(cargo.ExternalPositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 121:
+        case (int)ProductionExportFieldEnum.CorrelationId:
           return ApplyFieldFormat(cargo.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
       }
 
@@ -266,77 +266,77 @@ namespace Calmeria.Service.Integration.Export
     {
       switch (eCargo.FieldID)
       {
-        case 111:
+        case (int)ProductionExportFieldEnum.RowNumber:
           return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture), null, null, null);
-        case 105:
+        case (int)ProductionExportFieldEnum.TransactionCounter:
           return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), null, null, eCargo.Format);
-        case 103:
+        case (int)ProductionExportFieldEnum.InvoiceText:
           return ApplyRowFieldFormat(cargo.InvoiceText, null, null, eCargo.Format);
-        case 113:
+        case (int)ProductionExportFieldEnum.EmployeePositionId:
           return ApplyRowFieldFormat(cargo.PositionIdString, null, null, eCargo.Format);
-        case 1:
+        case (int)ProductionExportFieldEnum.EmployeeWageNumber:
           return ApplyRowFieldFormat(cargo.EmployeeWageNumber, null, null, eCargo.Format);
-        case 2:
+        case (int)ProductionExportFieldEnum.FirmId:
           return ApplyRowFieldFormat(cargo.FirmId, null, null, eCargo.Format);
-        case 3:
+        case (int)ProductionExportFieldEnum.DepartmentId:
           return ApplyRowFieldFormat(cargo.DepartmentId, null, null, eCargo.Format);
-        case 4:
+        case (int)ProductionExportFieldEnum.DepartmentIdAlfa:
           return ApplyRowFieldFormat(cargo.DepartmentAlfaId, null, null, eCargo.Format);
-        case 5:
+        case (int)ProductionExportFieldEnum.Date:
           if (!isPreview && esc.SumLevel != 1)
             return null;
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.DateString, eCargo.Format, null, null);
-        case 6:
+        case (int)ProductionExportFieldEnum.StartDatePeriod:
           if (!isPreview && esc.SumLevel != 0)
             return null;
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.StartDatePeriod, eCargo.Format, null, null);
-        case 7:
+        case (int)ProductionExportFieldEnum.EndDatePeriod:
           if (!isPreview && esc.SumLevel != 0)
             return null;
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.EndDatePeriod, eCargo.Format, null, null);
-        case 8:
+        case (int)ProductionExportFieldEnum.WageType:
           return ApplyRowFieldFormat(cargo.WageType, null, null, eCargo.Format);
-        case 9:
+        case (int)ProductionExportFieldEnum.Result:
           // Production XML applies the result format without the count exception that mustering
           // XML has.
           return ApplyRowFieldFormat(cargo.Result, null, eCargo.Format, null);
-        case 10:
+        case (int)ProductionExportFieldEnum.FixedValue:
           return eCargo.FieldValue;
-        case 11:
+        case (int)ProductionExportFieldEnum.JobNumber:
           return ApplyRowFieldFormat(cargo.JobbNr, null, null, eCargo.Format);
-        case 12:
+        case (int)ProductionExportFieldEnum.Pfield1:
           return ApplyRowFieldFormat(cargo.PField1, null, null, eCargo.Format);
-        case 13:
+        case (int)ProductionExportFieldEnum.Pfield2:
           return ApplyRowFieldFormat(cargo.PField2, null, null, eCargo.Format);
-        case 14:
+        case (int)ProductionExportFieldEnum.Pfield3:
           return ApplyRowFieldFormat(cargo.PField3, null, null, eCargo.Format);
-        case 15:
+        case (int)ProductionExportFieldEnum.Pfield4:
           return ApplyRowFieldFormat(cargo.PField4, null, null, eCargo.Format);
-        case 16:
+        case (int)ProductionExportFieldEnum.Pfield5:
           return ApplyRowFieldFormat(cargo.PField5, null, null, eCargo.Format);
-        case 17:
+        case (int)ProductionExportFieldEnum.JobCategoryId:
           return ApplyRowFieldFormat(cargo.JobCategoryId, null, null, eCargo.Format);
-        case 101:
+        case (int)ProductionExportFieldEnum.EmployeePersonNumber:
           return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0", null, null, null, null);
-        case 106:
+        case (int)ProductionExportFieldEnum.FreeText:
           return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), null, null, eCargo.Format);
-        case 0:
+        case (int)ProductionExportFieldEnum.ExternalEmployeeId:
           return ApplyRowFieldFormat(cargo.ExternalEmployeeId, null, null, eCargo.Format);
-        case 114:
+        case (int)ProductionExportFieldEnum.WeekNr:
           return ApplyRowFieldFormat(cargo.WeekNr, null, null, eCargo.Format);
-        case 115:
+        case (int)ProductionExportFieldEnum.CurrentDate:
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format, null, null);
-        case 118:
+        case (int)ProductionExportFieldEnum.EmployeeDateOfBirth:
           return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format, null, null);
-        case 119:
+        case (int)ProductionExportFieldEnum.CountryCode:
           return ApplyRowFieldFormat(cargo.CountryCode, eCargo.Format, null, null);
-        case 120:
+        case (int)ProductionExportFieldEnum.ExternalPositionId:
           return ApplyRowFieldFormat(cargo.ExternalPositionId, null, null, eCargo.Format);
-        case 121:
+        case (int)ProductionExportFieldEnum.CorrelationId:
           return ApplyRowFieldFormat(cargo.CorrelationId, null, null, eCargo.Format);
       }
 

@@ -533,7 +533,7 @@ namespace Calmeria.Service.Integration.Export
                     string resultString;
                     switch (exportSetupFormatObject.FieldID)
                     {
-                        case 10:
+                        case (int)ProductionExportFieldEnum.FixedValue:
                             string formatValue = exportSetupFormatObject.FieldFormat;
                             if (isFixedFormat)
                             {
@@ -543,7 +543,7 @@ namespace Calmeria.Service.Integration.Export
                             transferStringBuilder.Append(formatValue);
                             transferStringBuilder.Append(punctuationMark);
                             break;
-                        case 102:
+                        case (int)ProductionExportFieldEnum.UserInput:
                             var userInput = GetExportUserInputValuebyFieldKey(mec, field);
                             if (isFixedFormat)
                             {
@@ -554,12 +554,12 @@ namespace Calmeria.Service.Integration.Export
                             transferStringBuilder.Append(punctuationMark);
                             field++;
                             break;
-                        case 111:
+                        case (int)ProductionExportFieldEnum.RowNumber:
                             resultString = ApplyFieldFormat(rowNumber.ToString(CultureInfo.InvariantCulture), exportSetupFormatObject.FixedLength, exportSetupFormatObject.Adjustment, exportSetupFormatObject.FillCharacter, null, null, null, null);
                             transferStringBuilder.Append(resultString);
                             transferStringBuilder.Append(punctuationMark);
                             break;
-                        case 112:
+                        case (int)ProductionExportFieldEnum.AutomaticSequenceNumber:
                             resultString = ApplyFieldFormat(_lopenummer, exportSetupFormatObject.FixedLength, exportSetupFormatObject.Adjustment, exportSetupFormatObject.FillCharacter, null, null, null, null);
                             transferStringBuilder.Append(resultString);
                             transferStringBuilder.Append(punctuationMark);
