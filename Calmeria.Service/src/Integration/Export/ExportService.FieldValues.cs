@@ -351,45 +351,45 @@ namespace Calmeria.Service.Integration.Export
     {
       switch (eCargo.FieldID)
       {
-        case 105:
+        case (int)SchemaTimeExportFieldEnum.EmployeePositionId:
           // The position id is passed as a date-format argument here, unlike the position fields
           // in the other methods.
           return ApplyFieldFormat(cargo.PositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 116:
+        case (int)SchemaTimeExportFieldEnum.EmployeeWageNumber:
           return ApplyFieldFormat(cargo.EmployeeWageNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 1:
+        case (int)SchemaTimeExportFieldEnum.Date:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(cargo.Date, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 2:
+        case (int)SchemaTimeExportFieldEnum.WorkHours:
           return ApplyFieldFormat(cargo.Workhours, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null, null);
-        case 103:
+        case (int)SchemaTimeExportFieldEnum.FromTime:
           return ApplyFieldFormat(cargo.FromTime, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 104:
+        case (int)SchemaTimeExportFieldEnum.ToTime:
           return ApplyFieldFormat(cargo.ToTime, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 0:
+        case (int)SchemaTimeExportFieldEnum.ExternalEmployeeId:
           return ApplyFieldFormat(cargo.ExternalEmployeeId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 101:
+        case (int)SchemaTimeExportFieldEnum.EmployeePersonNumber:
           return ApplyFieldFormat(cargo.EmployeeSocialSecurityNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 3:
+        case (int)SchemaTimeExportFieldEnum.FixedValue:
           // For code 3 the field format holds the literal text. It is padded only when the export
           // is fixed-width; otherwise it is returned as configured, even if null.
           var text = eCargo.FieldFormat;
           if (isFixedFormat)
             text = ApplyFieldFormat(eCargo.FieldFormat, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
           return text;
-        case 106:
+        case (int)SchemaTimeExportFieldEnum.RowNumber:
           // The fixed-width row number uses the invariant culture, while the XML schedule row
           // number uses the current culture. Digits can differ between the two if the culture
           // changes.
           return ApplyFieldFormat(rowNumber.ToString(CultureInfo.InvariantCulture), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-        case 115:
+        case (int)SchemaTimeExportFieldEnum.CurrentDate:
           if (eCargo.FieldFormat.IsNullOrEmpty()) eCargo.FieldFormat = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyFieldFormat(DateTime.Today.ToString(), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-        case 117:
+        case (int)SchemaTimeExportFieldEnum.ExportName:
           return ApplyFieldFormat(cargo.ExportName, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 120:
+        case (int)SchemaTimeExportFieldEnum.ExternalPositionId:
           return ApplyFieldFormat(cargo.ExternalPositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-        case 121:
+        case (int)SchemaTimeExportFieldEnum.CorrelationId:
           return ApplyFieldFormat(cargo.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
       }
 
@@ -400,38 +400,38 @@ namespace Calmeria.Service.Integration.Export
     {
       switch (eCargo.FieldID)
       {
-        case 105:
+        case (int)SchemaTimeExportFieldEnum.EmployeePositionId:
           return ApplyRowFieldFormat(cargo.PositionId, null, null, eCargo.Format);
-        case 116:
+        case (int)SchemaTimeExportFieldEnum.EmployeeWageNumber:
           return ApplyRowFieldFormat(cargo.EmployeeWageNumber, null, null, eCargo.Format);
-        case 1:
+        case (int)SchemaTimeExportFieldEnum.Date:
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(cargo.Date, eCargo.Format, null, null);
-        case 2:
+        case (int)SchemaTimeExportFieldEnum.WorkHours:
           // Work hours go in the number-format slot, so eCargo.Format is read as a numeric format
           // here.
           return ApplyRowFieldFormat(cargo.Workhours, null, eCargo.Format, null);
-        case 103:
+        case (int)SchemaTimeExportFieldEnum.FromTime:
           // From and to times are emitted unformatted in XML and fixed-width alike.
           return ApplyRowFieldFormat(cargo.FromTime, null, null, null);
-        case 104:
+        case (int)SchemaTimeExportFieldEnum.ToTime:
           return ApplyRowFieldFormat(cargo.ToTime, null, null, null);
-        case 0:
+        case (int)SchemaTimeExportFieldEnum.ExternalEmployeeId:
           return ApplyRowFieldFormat(cargo.ExternalEmployeeId, null, null, eCargo.Format);
-        case 101:
+        case (int)SchemaTimeExportFieldEnum.EmployeePersonNumber:
           return ApplyRowFieldFormat(cargo.EmployeeSocialSecurityNumber, null, null, eCargo.Format);
-        case 3:
+        case (int)SchemaTimeExportFieldEnum.FixedValue:
           // Code 3 returns the configured constant in XML, while fixed-width uses the field format
           // text.
           return eCargo.FieldValue;
-        case 106:
+        case (int)SchemaTimeExportFieldEnum.RowNumber:
           return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture), null, null, null);
-        case 115:
+        case (int)SchemaTimeExportFieldEnum.CurrentDate:
           if (eCargo.Format.IsNullOrEmpty()) eCargo.Format = SupportLibrary.ApplikasjonsInnstillinger.WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
           return ApplyRowFieldFormat(DateTime.Today.ToString(), eCargo.Format, null, null);
-        case 120:
+        case (int)SchemaTimeExportFieldEnum.ExternalPositionId:
           return ApplyRowFieldFormat(cargo.ExternalPositionId, null, null, eCargo.Format);
-        case 121:
+        case (int)SchemaTimeExportFieldEnum.CorrelationId:
           return ApplyRowFieldFormat(cargo.CorrelationId, null, null, eCargo.Format);
       }
 
