@@ -287,7 +287,7 @@ namespace Calmeria.Service.Integration.Export
                     string resultString;
                     switch (exportSetupFormatObject.FieldID)
                     {
-                        case 102:
+                        case (int)AbsenceExportFieldEnum.UserInput:
                             // User input is padded only in fixed-width mode. In delimited mode it
                             // is written exactly as entered.
                             string userInput = GetExportUserInputValuebyFieldKey(mec, field);
@@ -302,7 +302,7 @@ namespace Calmeria.Service.Integration.Export
                             // them do not shift the user-input keys.
                             field++;
                             break;
-                        case 111:
+                        case (int)AbsenceExportFieldEnum.RowNumber:
                             // The row number is padded even when isFixedFormat is false, unlike
                             // user input.
                             resultString = ApplyFieldFormat(rowNumber.ToString(CultureInfo.InvariantCulture), exportSetupFormatObject.FixedLength, exportSetupFormatObject.Adjustment, exportSetupFormatObject.FillCharacter, null, null, null, null);
@@ -601,17 +601,17 @@ namespace Calmeria.Service.Integration.Export
             // numbers in the sixth.
             switch (eCargo.FieldID)
             {
-                case 113:
+                case (int)AbsenceExportFieldEnum.EmployeePositionId:
                     return ApplyFieldFormat(aec.PositionIdString, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 1:
+                case (int)AbsenceExportFieldEnum.EmployeeWageNumber:
                     return ApplyFieldFormat(aec.EmployeeWageNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 2:
+                case (int)AbsenceExportFieldEnum.FirmId:
                     return ApplyFieldFormat(aec.FirmId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 3:
+                case (int)AbsenceExportFieldEnum.DepartmentId:
                     return ApplyFieldFormat(aec.DepartmentId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 4:
+                case (int)AbsenceExportFieldEnum.DepartmentIdAlfa:
                     return ApplyFieldFormat(aec.DepartmentAlfaId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 5:
+                case (int)AbsenceExportFieldEnum.StartDate:
                     // An empty date format is replaced by the application default, and the
                     // replacement is written back into eCargo. Later lines and callers therefore
                     // see the default as if it had been configured.
@@ -621,16 +621,16 @@ namespace Calmeria.Service.Integration.Export
                     }
 
                     return ApplyFieldFormat(aec.StartDatestr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-                case 6:
+                case (int)AbsenceExportFieldEnum.EndDate:
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
                     }
 
                     return ApplyFieldFormat(aec.EndDatestr, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-                case 7:
+                case (int)AbsenceExportFieldEnum.WageType:
                     return ApplyFieldFormat(aec.Lonnart, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 8:
+                case (int)AbsenceExportFieldEnum.ResultInHour:
                     // When percent output is active, a full (100) or missing (double.MinValue)
                     // percentage leaves the hours field blank but still padded. This keeps
                     // fixed-width columns aligned.
@@ -645,30 +645,30 @@ namespace Calmeria.Service.Integration.Export
                     // of the configured one.
                     return ApplyFieldFormat(aec.ResultInHours, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, aec.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.FieldFormat, null, null);
 
-                case 9:
+                case (int)AbsenceExportFieldEnum.NumberOfCalendarDays:
                     return ApplyFieldFormat(aec.CalendarDays, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 10:
+                case (int)AbsenceExportFieldEnum.ResultInWorkingDay:
                     // Unlike the other fields, a blank days result is written as zero.
                     return ApplyFieldFormatReplaceBlankWithZero(aec.ResultInDays, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 11:
+                case (int)AbsenceExportFieldEnum.Percentage:
                     // A missing percentage becomes 100 unless the field format is PercentFormatb,
                     // in which case it is left for the formatter to blank.
                     double percentage = SetPercentageToBlankOr100BasedOnfieldFormat(eCargo.FieldFormat, aec.Percentage);
                     return ApplyFieldFormat(percentage, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, eCargo.FieldFormat, null, null);
-                case 13:
+                case (int)AbsenceExportFieldEnum.JobCategoryId:
                     return ApplyFieldFormat(aec.JobCategoryId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 101:
+                case (int)AbsenceExportFieldEnum.EmployeePersonNumber:
                     // The person number ignores the configured field format and is only padded.
                     return ApplyFieldFormat(aec.EmployeePersonNumber, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-                case 106:
+                case (int)AbsenceExportFieldEnum.FreeText:
                     return ApplyFieldFormat(aec.GetFritekst(eCargo.FieldFormat), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-                case 105:
+                case (int)AbsenceExportFieldEnum.TransactionCounter:
                     // The transaction id uses the current culture here as well, so its digits
                     // follow the server's regional settings.
                     return ApplyFieldFormat(aec.TransactionId.ToString(CultureInfo.CurrentCulture), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, null, null);
-                case 0:
+                case (int)AbsenceExportFieldEnum.ExternalEmployeeId:
                     return ApplyFieldFormat(aec.ExternalEmployeeId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 12:
+                case (int)AbsenceExportFieldEnum.FixedValue:
                     var fieldValue = eCargo.FieldFormat;
                     // Field 12 is a constant taken from FieldFormat. It is padded only in
                     // fixed-width mode, and the other fields are padded regardless of mode.
@@ -678,7 +678,7 @@ namespace Calmeria.Service.Integration.Export
                     }
 
                     return fieldValue;
-                case 115:
+                case (int)AbsenceExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -688,16 +688,16 @@ namespace Calmeria.Service.Integration.Export
                     // before it is formatted. The parser used in ApplyFieldFormat must therefore
                     // read that same culture.
                     return ApplyFieldFormat(DateTime.Today.ToString(), eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-                case 118:
+                case (int)AbsenceExportFieldEnum.EmployeeDateOfBirth:
                     if (string.IsNullOrEmpty(eCargo.FieldFormat))
                     {
                         eCargo.FieldFormat = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
                     }
 
                     return ApplyFieldFormat(aec.EmployeeDateOfBirth, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, eCargo.FieldFormat, null, null, null);
-                case 120:
+                case (int)AbsenceExportFieldEnum.ExternalPositionId:
                     return ApplyFieldFormat(aec.ExternalPositionId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
-                case 121:
+                case (int)AbsenceExportFieldEnum.CorrelationId:
                     return ApplyFieldFormat(aec.CorrelationId, eCargo.FixedLength, eCargo.Adjustment, eCargo.FillCharacter, null, null, eCargo.FieldFormat, null);
             }
 
@@ -723,17 +723,17 @@ namespace Calmeria.Service.Integration.Export
             // strings are applied. Unknown ids return null.
             switch (eCargo.FieldID)
             {
-                case 113:
+                case (int)AbsenceExportFieldEnum.EmployeePositionId:
                     return ApplyRowFieldFormat(cargo.PositionIdString, null, null, eCargo.Format);
-                case 1:
+                case (int)AbsenceExportFieldEnum.EmployeeWageNumber:
                     return ApplyRowFieldFormat(cargo.EmployeeWageNumber, null, null, eCargo.Format);
-                case 2:
+                case (int)AbsenceExportFieldEnum.FirmId:
                     return ApplyRowFieldFormat(cargo.FirmId, null, null, eCargo.Format);
-                case 3:
+                case (int)AbsenceExportFieldEnum.DepartmentId:
                     return ApplyRowFieldFormat(cargo.DepartmentId, null, null, eCargo.Format);
-                case 4:
+                case (int)AbsenceExportFieldEnum.DepartmentIdAlfa:
                     return ApplyRowFieldFormat(cargo.DepartmentAlfaId, null, null, eCargo.Format);
-                case 5:
+                case (int)AbsenceExportFieldEnum.StartDate:
                     // In a real (non-preview) yearly-period export that has a sum level, the start
                     // and end dates are omitted because rows are summed per month. Preview still
                     // shows the dates.
@@ -750,7 +750,7 @@ namespace Calmeria.Service.Integration.Export
                     }
 
                     return ApplyRowFieldFormat(cargo.StartDatestr, eCargo.Format, null, null);
-                case 6:
+                case (int)AbsenceExportFieldEnum.EndDate:
                     if (!isPreview && esc.ExportTransferOptionEnum == ExportSetupTransfer.YearlyPeriod && esc.SumLevel != 0)
                     {
                         return null; // sumnivå for eksport av tmlartkode pr maaned innenfor perioden
@@ -762,9 +762,9 @@ namespace Calmeria.Service.Integration.Export
                     }
 
                     return ApplyRowFieldFormat(cargo.EndDatestr, eCargo.Format, null, null);
-                case 7:
+                case (int)AbsenceExportFieldEnum.WageType:
                     return ApplyRowFieldFormat(cargo.Lonnart, null, null, eCargo.Format);
-                case 8:
+                case (int)AbsenceExportFieldEnum.ResultInHour:
                     // A full or missing percentage leaves the hours value empty when percent
                     // output is active, as in the fixed-width lookup.
                     if ((useActualPercentage || percentColumnExists) &&
@@ -776,11 +776,11 @@ namespace Calmeria.Service.Integration.Export
 
                     return ApplyRowFieldFormat(cargo.ResultInHours, null, cargo.ExportResultOption == ExportResultIn.Days ? string.Empty : eCargo.Format, null);
 
-                case 9:
+                case (int)AbsenceExportFieldEnum.NumberOfCalendarDays:
                     return ApplyRowFieldFormat(cargo.CalendarDays, null, null, eCargo.Format);
-                case 10:
+                case (int)AbsenceExportFieldEnum.ResultInWorkingDay:
                     return ApplyRowFieldFormatResultInDaysReplaceBlankWithZero(cargo.ResultInDays, null, null, eCargo.Format);
-                case 11:
+                case (int)AbsenceExportFieldEnum.Percentage:
                     // Unlike the fixed-width path, a missing percentage always becomes 100 here;
                     // PercentFormatb is not checked.
                     double percentage = cargo.Percentage;
@@ -789,26 +789,26 @@ namespace Calmeria.Service.Integration.Export
                         percentage = 100;
                     }
                     return ApplyRowFieldFormat(percentage, null, eCargo.Format, null);
-                case 111:
+                case (int)AbsenceExportFieldEnum.RowNumber:
                     // The XML row number uses the current culture, while the line builders use the
                     // invariant culture.
                     return ApplyRowFieldFormat(rowNumber.ToString(CultureInfo.CurrentCulture), null, null, null);
-                case 13:
+                case (int)AbsenceExportFieldEnum.JobCategoryId:
                     return ApplyRowFieldFormat(cargo.JobCategoryId, null, null, eCargo.Format);
-                case 12:
+                case (int)AbsenceExportFieldEnum.FixedValue:
                     // Field 12 returns the configured constant FieldValue without any formatting.
                     return eCargo.FieldValue;
-                case 101:
+                case (int)AbsenceExportFieldEnum.EmployeePersonNumber:
                     // int.MinValue as the length is used as a "no fixed length" argument. The fill
                     // and adjustment then have no width to pad to.
                     return ApplyFieldFormat(cargo.EmployeePersonNumber, int.MinValue, 0, "0", null, null, null, null);
-                case 105:
+                case (int)AbsenceExportFieldEnum.TransactionCounter:
                     return ApplyRowFieldFormat(cargo.TransactionId.ToString(CultureInfo.CurrentCulture), null, null, eCargo.Format);
-                case 106:
+                case (int)AbsenceExportFieldEnum.FreeText:
                     return ApplyRowFieldFormat(cargo.GetFritekst(eCargo.Format), null, null, eCargo.Format);
-                case 0:
+                case (int)AbsenceExportFieldEnum.ExternalEmployeeId:
                     return ApplyRowFieldFormat(cargo.ExternalEmployeeId, null, null, eCargo.Format);
-                case 115:
+                case (int)AbsenceExportFieldEnum.CurrentDate:
                     if (string.IsNullOrEmpty(eCargo.Format))
                     {
                         eCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
@@ -817,13 +817,13 @@ namespace Calmeria.Service.Integration.Export
                     // Passes today's date as a DateTime rather than as text, so no culture
                     // round-trip takes place here.
                     return ApplyRowFieldFormat(DateTime.Today, eCargo.Format, null, null);
-                case 118:
+                case (int)AbsenceExportFieldEnum.EmployeeDateOfBirth:
                     // No default date format is filled in for the birth date. An empty format is
                     // passed as given, in both the date and text argument slots.
                     return ApplyRowFieldFormat(cargo.EmployeeDateOfBirth, eCargo.Format, null, eCargo.Format);
-                case 120:
+                case (int)AbsenceExportFieldEnum.ExternalPositionId:
                     return ApplyRowFieldFormat(cargo.ExternalPositionId, null, null, eCargo.Format);
-                case 121:
+                case (int)AbsenceExportFieldEnum.CorrelationId:
                     return ApplyRowFieldFormat(cargo.CorrelationId, null, null, eCargo.Format);
             }
 
