@@ -450,7 +450,7 @@ namespace Calmeria.Service.Integration.Export
                     string resultString;
                     switch (exportSetupFormatObject.FieldID)
                     {
-                        case 10:
+                        case (int)CostCenterExportFieldEnum.FixedValue:
                             string formatValue = exportSetupFormatObject.FieldFormat;
                             if (isFixedFormat)
                             {
@@ -462,7 +462,7 @@ namespace Calmeria.Service.Integration.Export
                             transferStringBuilder.Append(formatValue);
                             transferStringBuilder.Append(punctuationMark);
                             break;
-                        case 102:
+                        case (int)CostCenterExportFieldEnum.UserInput:
                             var userInput = GetExportUserInputValuebyFieldKey(mec, field);
                             if (isFixedFormat)
                             {
@@ -473,12 +473,12 @@ namespace Calmeria.Service.Integration.Export
                             transferStringBuilder.Append(punctuationMark);
                             field++;
                             break;
-                        case 111:
+                        case (int)CostCenterExportFieldEnum.RowNumber:
                             resultString = ApplyFieldFormat(rowNumber.ToString(CultureInfo.InvariantCulture), exportSetupFormatObject.FixedLength, exportSetupFormatObject.Adjustment, exportSetupFormatObject.FillCharacter, null, null, null, null);
                             transferStringBuilder.Append(resultString);
                             transferStringBuilder.Append(punctuationMark);
                             break;
-                        case 112:
+                        case (int)CostCenterExportFieldEnum.AutomaticSequenceNumber:
                             // The sequence value is shared by all lines in the pass and always
                             // padded.
                             resultString = ApplyFieldFormat(_lopenummer, exportSetupFormatObject.FixedLength, exportSetupFormatObject.Adjustment, exportSetupFormatObject.FillCharacter, null, null, null, null);
