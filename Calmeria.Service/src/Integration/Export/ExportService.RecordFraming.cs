@@ -142,14 +142,14 @@ namespace Calmeria.Service.Integration.Export
                     int fieldId = esfc.FieldID;
                     switch (fieldId)
                     {
-                        case 0:
+                        case (int)SweedishSchemaExportFieldEnum.FirmID:
                             foreach (SweedishSchemaExportCargo ssec1 in sweedishSchemaExportList)
                             {
                                 ssec1.FirmID = ApplyFieldFormat(ssec1.FirmID, esfc.FixedLength, esfc.Adjustment, esfc.FillCharacter, esfc.FieldFormat, null, null, null);
                             }
 
                             break;
-                        case 3:
+                        case (int)SweedishSchemaExportFieldEnum.EmployeeID:
                             foreach (SweedishSchemaExportCargo ssec2 in sweedishSchemaExportList)
                             {
                                 // EmployeeID always pads with a space, ignoring the configured
