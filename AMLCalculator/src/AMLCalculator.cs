@@ -1390,8 +1390,8 @@ namespace AMLCalculator
                         }
                         else
                         {
-                            InOutTimesCargo cargo = new InOutTimesCargo(fromReg, fromTime, toReg, toTime);
-                            _inOutTimes.Add(currentDate, cargo);
+                            InOutTimesCargo dayInOutTimes = new InOutTimesCargo(fromReg, fromTime, toReg, toTime);
+                            _inOutTimes.Add(currentDate, dayInOutTimes);
                         }
                     }
 
