@@ -64,19 +64,19 @@ namespace Calculator
 		/// </summary>
 		private void ProcessSupplementForJobType(int jobTypeFilter, int calculationCategory, double percentage, int supplementCategory, int lastParam)
 		{
-			List<DagligResultatTabellCargo> list;
+			List<DagligResultatTabellCargo> rowsToProcess;
 			if (jobTypeFilter == 0)
 			{
-				DagligResultatTabellCargo item = _results.DagligResultat.Find(x => x.JobbNr == 0
+				DagligResultatTabellCargo jobZeroRow = _results.DagligResultat.Find(x => x.JobbNr == 0
 				                                               && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                                               && x.KategoriNr == calculationCategory);
 				// Job 0 takes only the first matching row, while the other filters take every
 				// matching row.
-				list = item == null ? new List<DagligResultatTabellCargo>() : new List<DagligResultatTabellCargo> {item} ;
+				rowsToProcess = jobZeroRow == null ? new List<DagligResultatTabellCargo>() : new List<DagligResultatTabellCargo> {jobZeroRow} ;
 			}
 			else if (jobTypeFilter < 0)
 			{
-				list = _results.DagligResultat
+				rowsToProcess = _results.DagligResultat
 				               .Where(x => x.JobbNr < 0
 				                            && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                            && x.KategoriNr == calculationCategory
@@ -85,7 +85,7 @@ namespace Calculator
 			}
 			else
 			{
-				list = _results.DagligResultat
+				rowsToProcess = _results.DagligResultat
 				               .Where(x => x.JobbNr > 0
 				                            && !x.KorrigertResultat.IsEqualToWithinTolerance(0.0)
 				                            && x.KategoriNr == calculationCategory
@@ -93,7 +93,7 @@ namespace Calculator
 				               .ToList();
 			}
 
-			foreach (DagligResultatTabellCargo itemToProcess in list)
+			foreach (DagligResultatTabellCargo itemToProcess in rowsToProcess)
 			{
 				// The supplement scales both hours and minutes by the percentage; minutes are
 				// truncated, so 45 minutes at 0.5 gives 22.
@@ -357,19 +357,19 @@ namespace Calculator
 			absenceZoneStart = 0;
 			absenceZoneEnd = 0;
 
-			BerBeregningCargoList list = this._musteringSchemeCustomizedByRegistrations;
+			BerBeregningCargoList schemeRows = this._musteringSchemeCustomizedByRegistrations;
 			
 			if (productionCalculation)
 			{
-				list = this._productionSchemeCustomizedByRegistrations;
+				schemeRows = this._productionSchemeCustomizedByRegistrations;
 			}
 
 			// With no absence-zone row both values stay 0.
-			BerBeregningCargo absenceZoneFirst = list.FirstOrDefault(x => x.FravaerSone == 1);
+			BerBeregningCargo absenceZoneFirst = schemeRows.FirstOrDefault(x => x.FravaerSone == 1);
 			if (absenceZoneFirst != null)
 			{
 				absenceZoneStart = absenceZoneFirst.FraMinutter;
-				BerBeregningCargo absenceZoneLast = list.Where(x => x.FravaerSone == 1).LastOrDefault();
+				BerBeregningCargo absenceZoneLast = schemeRows.Where(x => x.FravaerSone == 1).LastOrDefault();
 				if (absenceZoneLast != null)
 				{
 					absenceZoneEnd = absenceZoneLast.TilMinutter;
@@ -386,12 +386,12 @@ namespace Calculator
 		{
 			coreTimeStart = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
 			coreTimeEnd = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-			List<BerBeregningCargo> list = this._musteringSchemeCustomizedByRegistrations.GetAllRows();
-			BerBeregningCargo firstCoreTime = list.Find(x => x.Kjernetid == 1);
+			List<BerBeregningCargo> schemeRows = this._musteringSchemeCustomizedByRegistrations.GetAllRows();
+			BerBeregningCargo firstCoreTime = schemeRows.Find(x => x.Kjernetid == 1);
 			if (firstCoreTime != null)
 			{
 				coreTimeStart = firstCoreTime.FraKlokke;
-				BerBeregningCargo lastCoreTime = list.Where(x => x.Kjernetid == 1).LastOrDefault();
+				BerBeregningCargo lastCoreTime = schemeRows.Where(x => x.Kjernetid == 1).LastOrDefault();
 				if (lastCoreTime != null)
 				{
 					coreTimeEnd = lastCoreTime.TilKlokke;
@@ -481,10 +481,10 @@ namespace Calculator
 				_results.StemplingsParResultater.Add(newRslt);
 			}
 			
-			List<IdsStempParTempRad> list = this._temporaryResultsList.GetAllRowsOrderedByZone();
+			List<IdsStempParTempRad> temporaryRows = this._temporaryResultsList.GetAllRowsOrderedByZone();
 			// Rows merge only when every zone and type attribute matches; any difference creates a
 			// separate temporary row.
-			int rowIndex = list.FindIndex(x => x.JobbNr == jobbNr 
+			int rowIndex = temporaryRows.FindIndex(x => x.JobbNr == jobbNr 
 			                               && x.KategoriNr == kategoriNr 
 			                               && x.BerTidsTypeNr == berTidsType 
 			                               && x.TilleggsType == tilleggsType  
@@ -497,9 +497,9 @@ namespace Calculator
 			
 			if (rowIndex > -1)
 			{
-				list[rowIndex].ResultatMin += antMinutter;
-				list[rowIndex].Resultat = list[rowIndex].ResultatMin / 60.0;
-				list[rowIndex].FleksGrunnlag += fleksGrunnlag;
+				temporaryRows[rowIndex].ResultatMin += antMinutter;
+				temporaryRows[rowIndex].Resultat = temporaryRows[rowIndex].ResultatMin / 60.0;
+				temporaryRows[rowIndex].FleksGrunnlag += fleksGrunnlag;
 				
 			}
 			else

@@ -888,8 +888,8 @@ namespace Calculator
                     return minAfterRounding;
                 }
 
-                int oppm1 = resMin / resultRestLimit;
-                int resRest = resMin - oppm1 * resultRestLimit;
+                int wholeRestLimits = resMin / resultRestLimit;
+                int resRest = resMin - wholeRestLimits * resultRestLimit;
 
                 if (resRest <= 0)
                 {

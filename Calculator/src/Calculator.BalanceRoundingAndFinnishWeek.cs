@@ -310,10 +310,10 @@ namespace Calculator
 
             if (_positionData.ResultatKorreksjonListe.TryGetValue(dayBeforePositionStart, out var balances))
             {
-                foreach (var result in balances)
+                foreach (var balance in balances)
                 {
-                    var jobNumber = result.JobbNr;
-                    var category = result.KategoriNr;
+                    var jobNumber = balance.JobbNr;
+                    var category = balance.KategoriNr;
                     var categoryCountsInDays = _globalData.KategoriListe[category].KategoriDager;
                     if (categoryCountsInDays == int.MinValue)
                         categoryCountsInDays = 0;
@@ -331,15 +331,15 @@ namespace Calculator
 
                     if (yesterdayResult == null)
                     {
-                        var cargo = new DagligResultatTabellCargo(PositionId, dayBeforePositionStart, jobNumber, category, 0, 0, result.Korreksjonsverdi, 0, 0, 0, 0, 0, 0, 0,
-                            0, double.MinValue, double.MinValue, result.KorreksjonsTypeNr, int.MinValue, string.Empty, false, 0, 0, 0, 0, 0, 0, "", null, false);
+                        var newResult = new DagligResultatTabellCargo(PositionId, dayBeforePositionStart, jobNumber, category, 0, 0, balance.Korreksjonsverdi, 0, 0, 0, 0, 0, 0, 0,
+                            0, double.MinValue, double.MinValue, balance.KorreksjonsTypeNr, int.MinValue, string.Empty, false, 0, 0, 0, 0, 0, 0, "", null, false);
                         if (categoryCountsInDays == 0)
                         {
-                            cargo.DagligResultatUt = result.Korreksjonsverdi;
+                            newResult.DagligResultatUt = balance.Korreksjonsverdi;
                         }
                         else
                         {
-                            cargo.DagligResultatUtDager = result.Korreksjonsverdi;
+                            newResult.DagligResultatUtDager = balance.Korreksjonsverdi;
                         }
 
                         if (daylyResultsYesterday == null)
@@ -347,17 +347,17 @@ namespace Calculator
                             daylyResultsYesterday = new List<DagligResultatTabellCargo>();
                         }
 
-                        daylyResultsYesterday.Add(cargo);
+                        daylyResultsYesterday.Add(newResult);
                         continue;
                     }
 
                     if (categoryCountsInDays == 0)
                     {
-                        yesterdayResult.DagligResultatUt = result.Korreksjonsverdi;
+                        yesterdayResult.DagligResultatUt = balance.Korreksjonsverdi;
                     }
                     else
                     {
-                        yesterdayResult.DagligResultatUtDager = result.Korreksjonsverdi;
+                        yesterdayResult.DagligResultatUtDager = balance.Korreksjonsverdi;
                     }
                 }
             }
@@ -642,10 +642,10 @@ namespace Calculator
             var tempHandled = 0;
             if (weeklyTotal == CalculatorConstants.WeeklyOt50Limit)
             {
-                var result = CalculatorConstants.WeeklyOt50Limit - sundayWeekly;
-                if (otResultNotHandled >= result)
+                var remainingLimit = CalculatorConstants.WeeklyOt50Limit - sundayWeekly;
+                if (otResultNotHandled >= remainingLimit)
                 {
-                    tempHandled = result;
+                    tempHandled = remainingLimit;
                 }
                 else
                 {

@@ -317,10 +317,10 @@ namespace Calculator
         /// running total goes above the limit. Example: Tid values 120, 0, 180 with a limit of 240
         /// return the third row, because the total reaches 300 there.
         /// </summary>
-        private BerBeregningCargo FindFirstRowAfterMinimumLimitToWorkWithAvailableTimeForBreakResult(BerBeregningCargoList list, int minimumLimitToWork)
+        private BerBeregningCargo FindFirstRowAfterMinimumLimitToWorkWithAvailableTimeForBreakResult(BerBeregningCargoList schemeRows, int minimumLimitToWork)
         {
             int timeWorked = 0;
-            foreach (BerBeregningCargo row in list)
+            foreach (BerBeregningCargo row in schemeRows)
             {
                 timeWorked += row.Tid;
                 // Strictly greater, so a total exactly equal to the limit does not select the row.
@@ -483,11 +483,11 @@ namespace Calculator
             BerBeregningCargoList currentScheme = _musteringSchemeCustomizedByRegistrations;
             List<CalculationRoundingCargo> tmpCalculationRounding = _calculationRoundingList;
             // 1 turns core time on, 0 turns it off.
-            int value = 0;//Kjernetid er av
+            int coreTimeValue = 0;//Kjernetid er av
 
             if (avPaa)
             {
-                value = 1;
+                coreTimeValue = 1;
             }
 
             if (prodberegning)
@@ -498,7 +498,7 @@ namespace Calculator
 
             var PusenInne = tmpCalculationRounding.Where(x => x.TypeTid == 'P');
 
-            List<BerBeregningCargo> list = currentScheme.GetAllRows();
+            List<BerBeregningCargo> schemeRows = currentScheme.GetAllRows();
 
             if (PusenInne.Any())
             {
@@ -510,9 +510,9 @@ namespace Calculator
                     int tilTidDagNr = CalculationRoundingCargo.TiltidDagnr;
                     // Rows are matched on day numbers and on starting before the 'P' line ends.
                     // Rows that start before the line's start time are marked as well.
-                    foreach (BerBeregningCargo rad in list.Where(l => l.FraKlokke <= tilTid && l.StartDag == dagNr && l.SluttDag == tilTidDagNr))
+                    foreach (BerBeregningCargo rad in schemeRows.Where(l => l.FraKlokke <= tilTid && l.StartDag == dagNr && l.SluttDag == tilTidDagNr))
                     {
-                        rad.Kjernetid = value;
+                        rad.Kjernetid = coreTimeValue;
                     }
                 }
             }

@@ -145,8 +145,8 @@ namespace Calculator {
                                                 var availableTime = FindAvailableTime(raderForPausesonen);
                                                 if (availableTime < pauselengde) {
                                                     _breakDrawnFromCoreTime = pauselengde - availableTime;
-                                                    var cargo = _musteringSchemeCustomizedByRegistrations.GetAllRows().FindAll(x => x.Kjernetid == 1);
-                                                    var availableCoreTime = FindAvailableTime(cargo);
+                                                    var coreTimeRows = _musteringSchemeCustomizedByRegistrations.GetAllRows().FindAll(x => x.Kjernetid == 1);
+                                                    var availableCoreTime = FindAvailableTime(coreTimeRows);
                                                     if (availableCoreTime < _breakDrawnFromCoreTime) {
                                                         _breakDrawnFromCoreTime = availableCoreTime;
                                                     }
@@ -543,15 +543,15 @@ namespace Calculator {
                             if (possibleBreakRegistrations[i + 1].StemplingsData.RegistrationType == "B4"
                                 && possibleBreakRegistrations[i + 1].StemplingsData.RegistrationAbsenceCode == breakCode) { absenceRegistrations = true; }
                         }
-                        var cargo = theScheme.GetAllRows();
+                        var schemeRows = theScheme.GetAllRows();
                         var stempBer = theScheme.FirstOrDefault(x => x.FraMinutter == possibleBreakRegistrations[i + 1].AntallMinutterEtter00);
-                        var posSetToBreak = cargo.IndexOf(stempBer);
-                        indexNextFraStempCode = cargo.IndexOf(stempBerFra);
+                        var posSetToBreak = schemeRows.IndexOf(stempBer);
+                        indexNextFraStempCode = schemeRows.IndexOf(stempBerFra);
                         // If the matching scheme row lies before the start row, marking extends
                         // only one row past the start row.
                         if (posSetToBreak < indexNextFraStempCode) { posSetToBreak = indexNextFraStempCode + 1; }
-                        foreach (var b in cargo) {
-                            if (cargo.IndexOf(b) >= indexNextFraStempCode && cargo.IndexOf(b) <= posSetToBreak) { b.PauseStemplet = 1; }
+                        foreach (var schemeRow in schemeRows) {
+                            if (schemeRows.IndexOf(schemeRow) >= indexNextFraStempCode && schemeRows.IndexOf(schemeRow) <= posSetToBreak) { schemeRow.PauseStemplet = 1; }
                         }
 
                         //This is to prevent a break being marked as comming after the breakzone when the breakzone has no flexitime zone periods
