@@ -684,7 +684,7 @@ namespace Calculator
                     {
                         var otJobb = overTimeZoneRowsHaveFlexAbsenceZone[s].JobbNr;
                         var otRes = overTimeZoneRowsHaveFlexAbsenceZone[s].ResultatMin;
-                        var soneNr2 = overTimeZoneRowsHaveFlexAbsenceZone[s].SoneNr;
+                        var rowSoneNr = overTimeZoneRowsHaveFlexAbsenceZone[s].SoneNr;
 
                         // overtiden er større enn total overtid for stemplingen,og vi kan fjerne hele linja
                         if (otRes >= otTimer)
@@ -694,7 +694,7 @@ namespace Calculator
                             overTimeZoneRowsHaveFlexAbsenceZone[s].IkkeMultiplisert -= otTimer;
 
                             _temporaryResultsList.Add(new IdsStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
-                                otTimer / 60d, otTimer, 20, 0, 0, 0, soneNr2, 0, 0, 0, 0, 0, 0, otTimer, null));
+                                otTimer / 60d, otTimer, 20, 0, 0, 0, rowSoneNr, 0, 0, 0, 0, 0, 0, otTimer, null));
                             return;
                         }
 
@@ -705,7 +705,7 @@ namespace Calculator
 
                         // generer ny linje med kategori 3
                         _temporaryResultsList.Add(new IdsStempParTempRad(otJobb, _lastUsedOvertimeCode.OtDeltid,
-                            otRes / 60d, otRes, 20, 0, 0, 0, soneNr2, 0, 0, 0, 0, 0, 0, otRes, null));
+                            otRes / 60d, otRes, 20, 0, 0, 0, rowSoneNr, 0, 0, 0, 0, 0, 0, otRes, null));
                         otTimer -= otRes;
                         if (otTimer <= 0)
                             break;
@@ -791,11 +791,11 @@ namespace Calculator
                     // mert. bare monst.
                     if (monstprod == 0)
                     {
-                        var soneNr2 = aps.SoneNr;
+                        var rowSoneNr = aps.SoneNr;
                         aps.KategoriNr = 1;
 
                         // ser om vi fant eksisterende zone for mert.
-                        var sonSuppl = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == 2 && x.JobbNr == 0 && x.SoneNr == soneNr2);
+                        var sonSuppl = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == 2 && x.JobbNr == 0 && x.SoneNr == rowSoneNr);
                         // A category 2 row already present for the zone is increased, so each zone
                         // keeps a single extra-hours row.
                         if (sonSuppl != null)
@@ -843,10 +843,10 @@ namespace Calculator
 
                         foreach (var apt in tidsraderFlexZoneFind)
                         {
-                            var soneNr2 = apt.SoneNr;
+                            var rowSoneNr = apt.SoneNr;
 
                             // ser om vi fant eksisterende zone for mert.
-                            var sonSuppl = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == 2 && x.JobbNr == 0 && x.SoneNr == soneNr2);
+                            var sonSuppl = _temporaryResultsList.FirstOrDefault(x => x.KategoriNr == 2 && x.JobbNr == 0 && x.SoneNr == rowSoneNr);
                             if (sonSuppl != null)
                             {
                                 // inkrementerer eksisterende mert.

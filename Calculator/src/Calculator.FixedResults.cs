@@ -189,11 +189,11 @@ namespace Calculator
 								// minutes at 40 gives 180 minutes, leaving 270 for the fixed
 								// holiday code. Several overriding deviations each take their
 								// percentage of what is left.
-								var result2 = (int)(holidayPayResult * holidayOverrideValue / 100);
+								var overrideResult = (int)(holidayPayResult * holidayOverrideValue / 100);
 
-								HolidayAbsenceResult(avvikCargo.AvvikNr, result2, results);
+								HolidayAbsenceResult(avvikCargo.AvvikNr, overrideResult, results);
 
-								holidayPayResult -= result2;
+								holidayPayResult -= overrideResult;
 							}
 						}
 					}
@@ -404,18 +404,18 @@ namespace Calculator
 							// can still produce the sums.
 							if (resultRow.KategoriNr != 98 || resultRow.DagligResultatResultatMin <= 0)
 							{
-								var val = uof_sumKategori(98, jobNumber);
-								if (val > 0)
+								var categorySum = uof_sumKategori(98, jobNumber);
+								if (categorySum > 0)
 								{
-									CreateDailyResultEntry(jobNumber, 98, (val / (double)60), val, false, 0,0,false,false,int.MinValue, _results);
+									CreateDailyResultEntry(jobNumber, 98, (categorySum / (double)60), categorySum, false, 0,0,false,false,int.MinValue, _results);
 								}
 
 								if (resultRow.KategoriNr != 95 || resultRow.DagligResultatResultatMin <= 0)
 								{
-									val = uof_sumKategori(95, jobNumber);
-									if (val > 0)
+									categorySum = uof_sumKategori(95, jobNumber);
+									if (categorySum > 0)
 									{
-										CreateDailyResultEntry(jobNumber, 95, (val / (double)60), val, false, 0,0,false,false,int.MinValue, _results);
+										CreateDailyResultEntry(jobNumber, 95, (categorySum / (double)60), categorySum, false, 0,0,false,false,int.MinValue, _results);
 									}
 
 									lastJobNumber = jobNumber;
@@ -452,19 +452,19 @@ namespace Calculator
 						// never summed from itself.
 						if (lastJobNumber != jobNumber && theRow.KategoriNr != 99)
 						{
-							var val = uof_sumKategori(99, jobNumber);
+							var categorySum = uof_sumKategori(99, jobNumber);
 
-							if (val > 0)
+							if (categorySum > 0)
 							{
-								CreateDailyResultEntry(jobNumber, 99, (val / (double)60), val, false, 0,0,false,false,int.MinValue, _results);
+								CreateDailyResultEntry(jobNumber, 99, (categorySum / (double)60), categorySum, false, 0,0,false,false,int.MinValue, _results);
 							}
 
 							if (theRow.KategoriNr != 96)
 							{
-								val = uof_sumKategori(96, jobNumber);
-								if (val > 0)
+								categorySum = uof_sumKategori(96, jobNumber);
+								if (categorySum > 0)
 								{
-									CreateDailyResultEntry(jobNumber, 96, (val / (double)60), val, false, 0,0,false,false,int.MinValue, _results);
+									CreateDailyResultEntry(jobNumber, 96, (categorySum / (double)60), categorySum, false, 0,0,false,false,int.MinValue, _results);
 								}
 								lastJobNumber = jobNumber;
 							}
@@ -492,7 +492,7 @@ namespace Calculator
 				//Summer de eguenskaper som angir
 				foreach (var rad in _globalData.SumKategoriList[kategoriNr])
 				{
-					var val = 0;
+					var lineMinutes = 0;
 
 					var radKategoriNr = rad.KategoriNr;
 
@@ -507,35 +507,35 @@ namespace Calculator
 						{
 							if (resultLine.ReellTid > 0)
 							{
-								val = resultLine.ReellTid;
+								lineMinutes = resultLine.ReellTid;
 							}
 							else
 							{
-								val = resultLine.DagligResultatResultatMin;
+								lineMinutes = resultLine.DagligResultatResultatMin;
 							}
 						}
 						else
 						{
 							if (resultLine.AvrundIkkeMultiplisert > 0)
 							{
-								val = resultLine.AvrundIkkeMultiplisert;
+								lineMinutes = resultLine.AvrundIkkeMultiplisert;
 							}
 							else
 							{
-								val = resultLine.DagligResultatResultatMin;
+								lineMinutes = resultLine.DagligResultatResultatMin;
 							}
 						}
 						// Only positive values count, and Trekk 1 subtracts them instead of adding
 						// them.
-						if (val > 0)
+						if (lineMinutes > 0)
 						{
 							if (rad.Trekk == 1)
 							{
-								sumKategori -= val;
+								sumKategori -= lineMinutes;
 							}
 							else
 							{
-								sumKategori += val;
+								sumKategori += lineMinutes;
 							}
 						}
 					}

@@ -87,7 +87,7 @@ namespace Calculator
                                         sumSonerForDeFoerFlekssoner = sumSonerForDeFoerFlekssoner + bcr.SoneLengde;                                   
                                     }
 
-                                    int sum1 = 0;
+                                    int sumFleksGrunnlag = 0;
 
                                     foreach (var bresSoner in allRowsForJobType0.Where(x => x.SoneNr < kjernetidStartSone.SoneNr && x.FleksSoneLor == 1))
                                     {
@@ -95,28 +95,28 @@ namespace Calculator
 
                                         // Once the running total has already reached the pre-core
                                         // span, every later row's full minutes count as plus flex.
-                                        if (sum1 >= sumSonerForDeFoerFlekssoner)
+                                        if (sumFleksGrunnlag >= sumSonerForDeFoerFlekssoner)
                                         {
                                             bresSoner.PlussFleks = resMin;
-                                            sum1 = sum1 + resMin;                                        
+                                            sumFleksGrunnlag = sumFleksGrunnlag + resMin;                                        
                                         }
                                         else
                                         {
                                             // Sum the zone minutes one row at a time; only the row
                                             // where the running total first reaches the pre-core
                                             // span gets the surplus as plus flex. Example: span
-                                            // 60, rows 40 and 30 give sum1 70 and PlussFleks 10 on
+                                            // 60, rows 40 and 30 give sumFleksGrunnlag 70 and PlussFleks 10 on
                                             // the second row.
-                                            sum1 = sum1 + resMin;
-                                            if (sum1 >= sumSonerForDeFoerFlekssoner)
+                                            sumFleksGrunnlag = sumFleksGrunnlag + resMin;
+                                            if (sumFleksGrunnlag >= sumSonerForDeFoerFlekssoner)
                                             {
-                                                bresSoner.PlussFleks = sum1 - sumSonerForDeFoerFlekssoner;                                            
+                                                bresSoner.PlussFleks = sumFleksGrunnlag - sumSonerForDeFoerFlekssoner;                                            
                                             }
                                         }
                                     }
                                     // Net pre-core balance: negative when less was worked than the
                                     // zone length before core time, positive when more.
-                                    m = sum1 - sumSonerForDeFoerFlekssoner;
+                                    m = sumFleksGrunnlag - sumSonerForDeFoerFlekssoner;
                                 }
 
                                 if (_flexAfterWorkingHours)
@@ -132,7 +132,7 @@ namespace Calculator
                                     // surplus.
                                     sumSonerForDeEtterFlekssoner -= _breakAfterCoreTime;
 
-                                    int sum1 = 0;
+                                    int sumFleksGrunnlag = 0;
 
                                     foreach (var bresSoner in allRowsForJobType0.Where(x => x.SoneNr > kjernetidSluttSone.SoneNr && x.FleksSoneLor == 1))
                                     {
@@ -140,17 +140,17 @@ namespace Calculator
 
                                         // Once the running total has already reached the expected
                                         // span, every later row's full minutes count as plus flex.
-                                        if (sum1 >= sumSonerForDeEtterFlekssoner)
+                                        if (sumFleksGrunnlag >= sumSonerForDeEtterFlekssoner)
                                         {
                                             bresSoner.PlussFleks = resMin;
-                                            sum1 = sum1 + resMin;
+                                            sumFleksGrunnlag = sumFleksGrunnlag + resMin;
                                         }
                                         else
                                         {
-                                            sum1 = sum1 + resMin;
-                                            if (sum1 >= sumSonerForDeEtterFlekssoner)
+                                            sumFleksGrunnlag = sumFleksGrunnlag + resMin;
+                                            if (sumFleksGrunnlag >= sumSonerForDeEtterFlekssoner)
                                             {
-                                                bresSoner.PlussFleks = sum1 - sumSonerForDeEtterFlekssoner;
+                                                bresSoner.PlussFleks = sumFleksGrunnlag - sumSonerForDeEtterFlekssoner;
                                             }
                                         }
                                     }
@@ -160,19 +160,19 @@ namespace Calculator
                                     // only a deficit is.
                                     if (_noMinimumOvertimeRuleAfterWorkingHours && _extraHoursCategoryUsedAfterWorkingHours > 2)
                                     {
-                                        if (sum1 - sumSonerForDeEtterFlekssoner < 0)
+                                        if (sumFleksGrunnlag - sumSonerForDeEtterFlekssoner < 0)
                                         {
-                                            m = m + sum1 - sumSonerForDeEtterFlekssoner;
+                                            m = m + sumFleksGrunnlag - sumSonerForDeEtterFlekssoner;
                                         }
                                     }
                                     else
                                     {
-                                        m = m + sum1 - sumSonerForDeEtterFlekssoner;
+                                        m = m + sumFleksGrunnlag - sumSonerForDeEtterFlekssoner;
                                     }                                    
                                 }
 
 
-                                int sum3 = 0;
+                                int sumFravaerUtenGrense = 0;
                                 foreach (var bresSoner in allRowsForJobType0.Where(x => x.FleksSoneLor == 1))
                                 {
                                     // Result categories for absence are numbered from 1000, so
@@ -180,18 +180,18 @@ namespace Calculator
                                     var katNr = bresSoner.KategoriNr - 1000;
                                     if (_globalData.FravaerskodeListe[katNr].OppdaterFleksUtenGrense == 1)
                                     {
-                                        sum3 = sum3 + bresSoner.ResultatMin;
+                                        sumFravaerUtenGrense = sumFravaerUtenGrense + bresSoner.ResultatMin;
                                     }
                                 }
 
                                 // Absence that updates flex without a limit moves the balance
-                                // toward zero and never past it. Example: m -90 and sum3 120 give
+                                // toward zero and never past it. Example: m -90 and sumFravaerUtenGrense 120 give
                                 // 0, not +30.
-                                if (sum3 > 0)
+                                if (sumFravaerUtenGrense > 0)
                                 {
                                     if (m < 0)
                                     {
-                                        m = m + sum3;
+                                        m = m + sumFravaerUtenGrense;
                                         if (m > 0)
                                         {
                                             m = 0;
@@ -199,7 +199,7 @@ namespace Calculator
                                     }
                                     else if (m > 0)
                                     {
-                                        m = m - sum3;
+                                        m = m - sumFravaerUtenGrense;
                                         if (m < 0)
                                         {
                                             m = 0;
@@ -343,14 +343,14 @@ namespace Calculator
                                 bres.Resultat = bres.ResultatMin / 60d;
                                 bres.IkkeMultiplisert = bres.IkkeMultiplisert - saldoTotal;
 
-                                var bres2 = bres.Copy();
-                                bres2.KategoriNr = 1;
-                                bres2.BerTidsTypeNr = 1;
-                                bres2.ResultatMin = saldoTotal;
-                                bres2.Resultat = bres2.ResultatMin / 60d;
-                                bres2.IkkeMultiplisert = saldoTotal;
+                                var splitOffRow = bres.Copy();
+                                splitOffRow.KategoriNr = 1;
+                                splitOffRow.BerTidsTypeNr = 1;
+                                splitOffRow.ResultatMin = saldoTotal;
+                                splitOffRow.Resultat = splitOffRow.ResultatMin / 60d;
+                                splitOffRow.IkkeMultiplisert = saldoTotal;
 
-                                _temporaryResultsList.Add(bres2);
+                                _temporaryResultsList.Add(splitOffRow);
 
                                 // The allowance is used up after the split, so later rows stay
                                 // unchanged.

@@ -105,12 +105,12 @@ namespace Calculator
 
                     case '{':
 
-                        var endPosition2 = 0;
-                        endPosition2 = inString.IndexOf("}");
-                        var stringPart2 = inString.Substring(firstCharacterPosition + 1, endPosition2 - firstCharacterPosition - 1);
-                        var sumResults2 = FindInnresultForExpression(stringPart2);
-                        inString = inString.Remove(firstCharacterPosition, endPosition2 - firstCharacterPosition + 1);
-                        tempString += sumResults2;
+                        var closingBracePosition = 0;
+                        closingBracePosition = inString.IndexOf("}");
+                        var braceExpression = inString.Substring(firstCharacterPosition + 1, closingBracePosition - firstCharacterPosition - 1);
+                        var innResultSum = FindInnresultForExpression(braceExpression);
+                        inString = inString.Remove(firstCharacterPosition, closingBracePosition - firstCharacterPosition + 1);
+                        tempString += innResultSum;
                         break;
 
                     default:
