@@ -370,10 +370,10 @@ namespace Calculator
 
             for (int i = 0; i < extrasList.Count; i++)
             {
-                var item = extrasList[i];
-                if (item.SkTidssoneNr > zoneToSplit)
+                var extra = extrasList[i];
+                if (extra.SkTidssoneNr > zoneToSplit)
                 {
-                    item.SkTidssoneNr++;
+                    extra.SkTidssoneNr++;
                 }
             }
 
@@ -707,15 +707,15 @@ namespace Calculator
             if (!hasManualExtrasRegistered)
                 return;
 
-            foreach (var cargo in _positionData.TilleggListe[BerDato])
+            foreach (var manualExtra in _positionData.TilleggListe[BerDato])
             {
-                var part = _globalData.DelerListe.Values.FirstOrDefault(x => x.DelNr == cargo.DelNr);
+                var part = _globalData.DelerListe.Values.FirstOrDefault(x => x.DelNr == manualExtra.DelNr);
                 if (part != null)
                 {
                     // Each part books its quantity twice: once on its assigned category and once
                     // on its update category. A category of 0 or less is skipped.
-                    CreateManualExtraResult(cargo.Antall, part.DelTildeltKategori, cargo.JobbNr, cargo.FraDato, cargo.TilDato, part.TypeReisetid, false);
-                    CreateManualExtraResult(cargo.Antall, part.OppdaterKategori, cargo.JobbNr, cargo.FraDato, cargo.TilDato, part.TypeReisetid, true);
+                    CreateManualExtraResult(manualExtra.Antall, part.DelTildeltKategori, manualExtra.JobbNr, manualExtra.FraDato, manualExtra.TilDato, part.TypeReisetid, false);
+                    CreateManualExtraResult(manualExtra.Antall, part.OppdaterKategori, manualExtra.JobbNr, manualExtra.FraDato, manualExtra.TilDato, part.TypeReisetid, true);
                 }
             }
         }

@@ -259,63 +259,63 @@ private void HandleOutToInSequence(BerStemplingerRad firstRegistration, BerStemp
             // one. A registration whose code is not in the list makes the lookup below throw
             // KeyNotFoundException.
             Dictionary<int, FravaerskodeCargo> absenceDictionary = new Dictionary<int, FravaerskodeCargo>();
-            foreach (FravaerskodeCargo cargo in _globalData.FravaerskodeListe)
+            foreach (FravaerskodeCargo absenceCode in _globalData.FravaerskodeListe)
             {
-                absenceDictionary[cargo.FravaerskodeNr] = cargo;
+                absenceDictionary[absenceCode.FravaerskodeNr] = absenceCode;
             }
 
             Dictionary<int, OvertidsKodeCargo> overtimeDictionary = new Dictionary<int, OvertidsKodeCargo>();
-            foreach (OvertidsKodeCargo cargo in _globalData.OvertidskodeListe.Values)
+            foreach (OvertidsKodeCargo overtimeCode in _globalData.OvertidskodeListe.Values)
             {
                 // Negative type codes are changed to 0 in the shared global list, so this change
                 // also affects every later use of that list.
-                if (cargo.TypeKode < 0)
+                if (overtimeCode.TypeKode < 0)
                 {
-                    cargo.TypeKode = 0; // Allocated default values
+                    overtimeCode.TypeKode = 0; // Allocated default values
                 }
-                overtimeDictionary[cargo.OvertidskodeNr] = cargo;
+                overtimeDictionary[overtimeCode.OvertidskodeNr] = overtimeCode;
             }
 
             if (!_dayIsWithoutRegistrations)
             {
-                foreach (RegistreringCargo cargo in _registrations)
+                foreach (RegistreringCargo registration in _registrations)
                 {
                     // These types are forced to absence code 1, so they never pick up a leftover
                     // absence code from the registration row.
-                    if (cargo.RegistrationType == "B1" ||
-                        cargo.RegistrationType == "FE" ||
-                        cargo.RegistrationType == "FD" ||
-                        cargo.RegistrationType == "FB" ||
-                        cargo.RegistrationType == "KS" ||
-                        cargo.RegistrationType == "B6")
+                    if (registration.RegistrationType == "B1" ||
+                        registration.RegistrationType == "FE" ||
+                        registration.RegistrationType == "FD" ||
+                        registration.RegistrationType == "FB" ||
+                        registration.RegistrationType == "KS" ||
+                        registration.RegistrationType == "B6")
                     {
-                        cargo.RegistrationAbsenceCode = 1; // If In-registration is written directly to Absence-table, these registrations are
+                        registration.RegistrationAbsenceCode = 1; // If In-registration is written directly to Absence-table, these registrations are
                         // given (flag == 0), thus hit in registrations, use faulty absence-code otherwise.
                         // Did not use this before, created a lot of problems overall.
                     }
 
-                    if (cargo.RegistrationType == "B2")
+                    if (registration.RegistrationType == "B2")
                     {
                         // 0 == absence
-                        if (cargo.RegistrationAbsenceCode < 0)
+                        if (registration.RegistrationAbsenceCode < 0)
                         {
-                            cargo.RegistrationAbsenceCode = 0;
+                            registration.RegistrationAbsenceCode = 0;
                         }
                     }
 
                     // -999 is changed to -1, the overtime code that AddRegistration also uses to
                     // mean "no overtime", so the dictionary lookup below finds an entry.
-                    if (cargo.RegistrationOvertimeCode == -999)
+                    if (registration.RegistrationOvertimeCode == -999)
                     {
-                        cargo.RegistrationOvertimeCode = -1;
+                        registration.RegistrationOvertimeCode = -1;
                     }
 
-                    cargo.RegistrationTimeCountedAs = cargo.RegistrationDateAndTime; // Set preset time
+                    registration.RegistrationTimeCountedAs = registration.RegistrationDateAndTime; // Set preset time
                     BerStemplingerRad bST = new BerStemplingerRad
                     {
-                        StemplingsData = cargo,
-                        FravKodeInfo = absenceDictionary[cargo.RegistrationAbsenceCode],
-                        OtKodeInfo = overtimeDictionary[cargo.RegistrationOvertimeCode]
+                        StemplingsData = registration,
+                        FravKodeInfo = absenceDictionary[registration.RegistrationAbsenceCode],
+                        OtKodeInfo = overtimeDictionary[registration.RegistrationOvertimeCode]
                     };
 
                     _registrationsWithOvertimeAndAbsenceInfo.Add(bST);

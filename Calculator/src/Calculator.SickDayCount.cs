@@ -937,9 +937,9 @@ namespace Calculator
                         {
                             if (costCenterToUseForFixedAbsenceExtras > 0)
                             {
-                                var tempResultRow2 = tempResultRowCopy.Copy();
-                                tempResultRow2.JobbNr = costCenterToUseForFixedAbsenceExtras.Value * -1;
-                                _temporaryResultsList.Add(tempResultRow2);
+                                var costCenterCopy = tempResultRowCopy.Copy();
+                                costCenterCopy.JobbNr = costCenterToUseForFixedAbsenceExtras.Value * -1;
+                                _temporaryResultsList.Add(costCenterCopy);
                             }
                         }
                     }

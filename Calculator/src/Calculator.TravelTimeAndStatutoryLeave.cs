@@ -698,10 +698,10 @@ namespace Calculator
         {
             if (result > 0)
             {
-                List<BerBeregningCargo> list = (from x in this._musteringSchemeCustomizedByRegistrations
+                List<BerBeregningCargo> overtimeZones = (from x in this._musteringSchemeCustomizedByRegistrations
                                                 where x.FravaerSone == 0 && x.BerTidsTypeNr != 1 && x.BerTidsTypeNr != 20
                                                 select x).ToList<BerBeregningCargo>();
-                this.CreateZoneResult(list, categoryId, result, true);
+                this.CreateZoneResult(overtimeZones, categoryId, result, true);
             }
         }
 
@@ -825,13 +825,13 @@ namespace Calculator
             {
                 return;
             }
-            using (List<IdsStempParTempRad>.Enumerator enumerator = (from x in this._temporaryResultsList
+            using (List<IdsStempParTempRad>.Enumerator normalTimeRowEnumerator = (from x in this._temporaryResultsList
                                                                      where (x.KategoriNr == 1 || x.KategoriNr == 20) && x.JobbNr == 0
                                                                      select x).ToList<IdsStempParTempRad>().GetEnumerator())
             {
-                while (enumerator.MoveNext())
+                while (normalTimeRowEnumerator.MoveNext())
                 {
-                    IdsStempParTempRad idsStempParTempRad = enumerator.Current;
+                    IdsStempParTempRad idsStempParTempRad = normalTimeRowEnumerator.Current;
                     int rowMinutes = idsStempParTempRad.ResultatMin;
                     // Leave minutes are taken from normal-time rows in order. Each row is emptied
                     // until the remainder fits inside one row, which is then reduced and converted
