@@ -829,8 +829,8 @@ namespace Calmeria.Cargo
 
 		public System.Collections.Generic.Dictionary<AuditLogDataKey, object> GetAuditData()
 		{
-			var dictionary = AuditableExtensions.GetProperties(this);
-			return dictionary;
+			var auditData = AuditableExtensions.GetProperties(this);
+			return auditData;
 		}
 
 		/// <summary>

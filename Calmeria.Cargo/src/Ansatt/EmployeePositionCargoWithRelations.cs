@@ -220,17 +220,17 @@ namespace Calmeria.Cargo.Ansatt
 
             // Only whether any date repeats matters; the counts are not read afterwards. One
             // result covers the whole list, however many dates repeat.
-            Dictionary<DateTime, int> dictionary = new Dictionary<DateTime, int>();
-            foreach (var triple in _ansattKalenderList.Select(triple => triple.Third))
+            Dictionary<DateTime, int> countPerDate = new Dictionary<DateTime, int>();
+            foreach (var date in _ansattKalenderList.Select(triple => triple.Third))
             {
-                if (dictionary.ContainsKey(triple))
+                if (countPerDate.ContainsKey(date))
                 {
-                    dictionary[triple] += 1;
+                    countPerDate[date] += 1;
                     duplicates = true;
                 }
                 else
                 {
-                    dictionary.Add(triple, 1);
+                    countPerDate.Add(date, 1);
                 }
             }
 
@@ -253,17 +253,17 @@ namespace Calmeria.Cargo.Ansatt
 
             // Two wage group entries may not start on the same date; the same duplicate check as
             // for calendars.
-            Dictionary<DateTime, int> dictionary = new Dictionary<DateTime, int>();
-            foreach (var triple in _ansattLonnsgruppeList.Select(triple => triple.Third))
+            Dictionary<DateTime, int> countPerDate = new Dictionary<DateTime, int>();
+            foreach (var date in _ansattLonnsgruppeList.Select(triple => triple.Third))
             {
-                if (dictionary.ContainsKey(triple))
+                if (countPerDate.ContainsKey(date))
                 {
-                    dictionary[triple] += 1;
+                    countPerDate[date] += 1;
                     duplicates = true;
                 }
                 else
                 {
-                    dictionary.Add(triple, 1);
+                    countPerDate.Add(date, 1);
                 }
             }
 
@@ -281,18 +281,18 @@ namespace Calmeria.Cargo.Ansatt
         {
             bool duplicates = false;
 
-            Dictionary<DateTime, int> dictionary = new Dictionary<DateTime, int>();
+            Dictionary<DateTime, int> countPerDate = new Dictionary<DateTime, int>();
             // Fixed overtime codes are checked for duplicates on their from date only.
             foreach (var date in _ansattFastOvertidsKodeList.Select(kode => kode.OvertidsKodeFraDato))
             {
-                if (dictionary.ContainsKey(date))
+                if (countPerDate.ContainsKey(date))
                 {
-                    dictionary[date] += 1;
+                    countPerDate[date] += 1;
                     duplicates = true;
                 }
                 else
                 {
-                    dictionary.Add(date, 1);
+                    countPerDate.Add(date, 1);
                 }
             }
 
