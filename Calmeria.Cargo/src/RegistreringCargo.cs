@@ -1807,11 +1807,11 @@ namespace Calmeria.Cargo
 			// The registration built by CreateJobbRegistrering is cast to the
 			// extra-in-job-production interface. This cast works only because this class
 			// implements that interface too.
-			var registration1 = CreateJobbRegistrering(RegistrationTypes.EXTRA_IN_JOB_PRODUCTION, positionId, registrationDateTime, terminal, brukerId, jobbNr, isOnlineRegistration);
-			IExtraInJobProductionRegistration registration = (IExtraInJobProductionRegistration)registration1;
+			var jobRegistration = CreateJobbRegistrering(RegistrationTypes.EXTRA_IN_JOB_PRODUCTION, positionId, registrationDateTime, terminal, brukerId, jobbNr, isOnlineRegistration);
+			IExtraInJobProductionRegistration registration = (IExtraInJobProductionRegistration)jobRegistration;
 			registration.ExtraQuantity = delAntall;
 			registration.ExtraId = delNr;
-			return (IExtraInJobProductionRegistration)registration1;
+			return (IExtraInJobProductionRegistration)jobRegistration;
 		}
 
 		#endregion

@@ -1347,7 +1347,7 @@ namespace Calmeria.Cargo.Beregning
                     case ZoneComparisonEnum.StartsAfterEndsOn:
                         calculationStaticCargoToSplitZone.TilKlokkeJustertForDato = gantCargo.StartTimeAdjustedForDay;
                         calculationStaticCargoToSplitZone.FravaerSone = 0;
-                        CalculationStaticCargo staticToSplit2 = new CalculationStaticCargo
+                        CalculationStaticCargo absentPartAtEnd = new CalculationStaticCargo
                         {
                             SkjemaNr = calculationStaticCargoToSplitZone.SkjemaNr,
                             FraKlokkeJustertForDato = calculationStaticCargoToSplitZone.TilKlokkeJustertForDato,
@@ -1357,30 +1357,30 @@ namespace Calmeria.Cargo.Beregning
                             FravaerSone = 1,
                             FleksSoneLor = calculationStaticCargoToSplitZone.FleksSoneLor
                         };
-                        staticCargoes.Insert(staticCargoes.IndexOf(calculationStaticCargoToSplitZone) + 1, staticToSplit2);
+                        staticCargoes.Insert(staticCargoes.IndexOf(calculationStaticCargoToSplitZone) + 1, absentPartAtEnd);
 
                         break;
 
                     case ZoneComparisonEnum.StartsAfterEndsBefore:
                         // The static is split into three parts: before the entry (not absent), the
                         // entry itself (absent), and after it (not absent).
-                        CalculationStaticCargo afterSplit1 = calculationStaticCargoToSplitZone.Copy();
-                        CalculationStaticCargo afterSplit2 = calculationStaticCargoToSplitZone.Copy();
+                        CalculationStaticCargo absentMiddlePart = calculationStaticCargoToSplitZone.Copy();
+                        CalculationStaticCargo partAfterEntry = calculationStaticCargoToSplitZone.Copy();
 
                         newTilKlokkeJustertForDato = calculationStaticCargoToSplitZone.TilKlokkeJustertForDato;
                         calculationStaticCargoToSplitZone.TilKlokkeJustertForDato = gantCargo.StartTimeAdjustedForDay;
                         calculationStaticCargoToSplitZone.FravaerSone = 0;
 
-                        afterSplit1.FraKlokkeJustertForDato = gantCargo.StartTimeAdjustedForDay;
-                        afterSplit1.TilKlokkeJustertForDato = gantCargo.EndTimeAdjustedForDay;
-                        afterSplit1.FravaerSone = 1;
+                        absentMiddlePart.FraKlokkeJustertForDato = gantCargo.StartTimeAdjustedForDay;
+                        absentMiddlePart.TilKlokkeJustertForDato = gantCargo.EndTimeAdjustedForDay;
+                        absentMiddlePart.FravaerSone = 1;
 
-                        afterSplit2.FraKlokkeJustertForDato = gantCargo.EndTimeAdjustedForDay;
-                        afterSplit2.TilKlokkeJustertForDato = newTilKlokkeJustertForDato;
-                        afterSplit2.FravaerSone = 0;
+                        partAfterEntry.FraKlokkeJustertForDato = gantCargo.EndTimeAdjustedForDay;
+                        partAfterEntry.TilKlokkeJustertForDato = newTilKlokkeJustertForDato;
+                        partAfterEntry.FravaerSone = 0;
 
-                        staticCargoes.Insert(staticCargoes.IndexOf(calculationStaticCargoToSplitZone) + 1, afterSplit1);
-                        staticCargoes.Insert(staticCargoes.IndexOf(afterSplit1) + 1, afterSplit2);
+                        staticCargoes.Insert(staticCargoes.IndexOf(calculationStaticCargoToSplitZone) + 1, absentMiddlePart);
+                        staticCargoes.Insert(staticCargoes.IndexOf(absentMiddlePart) + 1, partAfterEntry);
                         break;
                 }
             }
@@ -1609,17 +1609,17 @@ namespace Calmeria.Cargo.Beregning
                 {
                     if (toTime.AddDays(toDay - 1) < staticCargo.TilKlokke.AddDays(szd))
                     {
-                        CalculationStaticCargo returnZone2 = staticCargo.Copy();
-                        returnZone2.StartDag = staticCargo.StartDag;
+                        CalculationStaticCargo returnZoneBeforeToTime = staticCargo.Copy();
+                        returnZoneBeforeToTime.StartDag = staticCargo.StartDag;
                         staticCargo.FraKlokke = toTime;
                         staticCargo.StartDag = toDay - 1;
                         staticCargo.DagNummer = toDay - 1;
 
-                        returnZone2.TilKlokke = toTime;
-                        returnZone2.SluttDag = toDay - 1;
-                        returnZone2.DagNummer = returnZone2.StartDag;
+                        returnZoneBeforeToTime.TilKlokke = toTime;
+                        returnZoneBeforeToTime.SluttDag = toDay - 1;
+                        returnZoneBeforeToTime.DagNummer = returnZoneBeforeToTime.StartDag;
 
-                        retur.Add(returnZone2);
+                        retur.Add(returnZoneBeforeToTime);
                     }
                 }
 

@@ -261,8 +261,8 @@ namespace Calmeria.Cargo.Konfigurasjon
 				}
 				else if (_verdier[d.Key].ErListe)
 				{
-					GeneriskOppsettCargoVerdiListe liste1 = (GeneriskOppsettCargoVerdiListe)_verdier[d.Key];
-					ret.AddRange(liste1.Slettede());
+					GeneriskOppsettCargoVerdiListe gjeldendeListe = (GeneriskOppsettCargoVerdiListe)_verdier[d.Key];
+					ret.AddRange(gjeldendeListe.Slettede());
 				}
 			}
 			return ret;
@@ -379,9 +379,9 @@ namespace Calmeria.Cargo.Konfigurasjon
 								//
 								// legger til verdi-lister
 								//
-								GeneriskOppsettCargoVerdiListe verdier2 = new GeneriskOppsettCargoVerdiListe(OppsettId, noekkel);
-								field.SetValue(this, verdier2);
-								verdier.Add(verdier2.Noekkel, verdier2);
+								GeneriskOppsettCargoVerdiListe verdiListe = new GeneriskOppsettCargoVerdiListe(OppsettId, noekkel);
+								field.SetValue(this, verdiListe);
+								verdier.Add(verdiListe.Noekkel, verdiListe);
 							}
 							else
 							{
