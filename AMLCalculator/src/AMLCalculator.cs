@@ -639,10 +639,10 @@ namespace AMLCalculator
                 {
                     // Only the Hours and Minutes parts go into the conversion, so gaps of a day or
                     // more lose their Days part.
-                    var ts = inTime.Value - currentDateTime;
-                    var t = DataHelper.KonverterTidString2Double100Deler($"{ts.Hours}:{ts.Minutes:00}");
+                    var restGap = inTime.Value - currentDateTime;
+                    var restHours = DataHelper.KonverterTidString2Double100Deler($"{restGap.Hours}:{restGap.Minutes:00}");
 
-                    if (t < setup.RestBetweenDays)
+                    if (restHours < setup.RestBetweenDays)
                     {
                         firstWorkhoursViolationDateTime = tomorrow;
                         firstViolationType = AMLViolationType.RestingTime;
@@ -1693,15 +1693,15 @@ namespace AMLCalculator
                 numberOfHoursBeforeLimitHits += setup.PauseHours;
             }
 
-            var tmpDateAndTime = currentDateAndTime.TimeOfDay;
-            tmpDateAndTime = tmpDateAndTime + TimeSpan.FromHours(numberOfHoursBeforeLimitHits);
+            var timeOfDayAtLimit = currentDateAndTime.TimeOfDay;
+            timeOfDayAtLimit = timeOfDayAtLimit + TimeSpan.FromHours(numberOfHoursBeforeLimitHits);
 
             DateTime datetimeRemainingHours = currentDateAndTime.Date;
             // Days are carried over, so a limit beyond midnight gives a time on a later date.
             // Seconds are dropped.
-            datetimeRemainingHours = datetimeRemainingHours.AddDays(tmpDateAndTime.Days);
-            datetimeRemainingHours = datetimeRemainingHours.AddHours(tmpDateAndTime.Hours);
-            datetimeRemainingHours = datetimeRemainingHours.AddMinutes(tmpDateAndTime.Minutes);
+            datetimeRemainingHours = datetimeRemainingHours.AddDays(timeOfDayAtLimit.Days);
+            datetimeRemainingHours = datetimeRemainingHours.AddHours(timeOfDayAtLimit.Hours);
+            datetimeRemainingHours = datetimeRemainingHours.AddMinutes(timeOfDayAtLimit.Minutes);
 
             return datetimeRemainingHours;
         }

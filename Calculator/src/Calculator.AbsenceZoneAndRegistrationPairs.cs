@@ -219,8 +219,8 @@ namespace Calculator
 
 			if (yesterdaysValues == null)
 			{
-				KeyValuePair<DateTime, AnsattDatoCargo> keyValuePair = _positionData.AnsattDatoListe.FirstOrDefault(x => x.Value.Dato == yesterdayDate);
-				yesterdaysValues = keyValuePair.Value;
+				KeyValuePair<DateTime, AnsattDatoCargo> yesterdayEntry = _positionData.AnsattDatoListe.FirstOrDefault(x => x.Value.Dato == yesterdayDate);
+				yesterdaysValues = yesterdayEntry.Value;
 			}
 
 			if (yesterdaysValues == null)

@@ -17,10 +17,10 @@ namespace Calculator
             // The category day type defaults to 2 when the category is unknown. Only type 0 is
             // recorded in hours and minutes, and every other value is recorded in days.
             int categoryDayType = 2;
-            KeyValuePair<int, KategoriCargo> keyValuePair = this._globalData.KategoriListe.FirstOrDefault((KeyValuePair<int, KategoriCargo> x) => x.Key == category);
-            if (keyValuePair.Value != null)
+            KeyValuePair<int, KategoriCargo> categoryEntry = this._globalData.KategoriListe.FirstOrDefault(x => x.Key == category);
+            if (categoryEntry.Value != null)
             {
-                categoryDayType = keyValuePair.Value.KategoriDager;
+                categoryDayType = categoryEntry.Value.KategoriDager;
             }
             if (dailyResultRow == null)
             {
