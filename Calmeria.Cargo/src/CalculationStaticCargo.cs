@@ -137,9 +137,9 @@ namespace Calmeria.Cargo
             // -1, the result is 22:00 on the day before the minimum date.
             get
             {
-                TimeSpan ts = new TimeSpan(_start_dag == int.MinValue ? 0 : _start_dag, 0,0,0 );
-                DateTime tempDate = _fra_klokke;
-                return tempDate.Add(ts);
+                TimeSpan dayOffset = new TimeSpan(_start_dag == int.MinValue ? 0 : _start_dag, 0,0,0 );
+                DateTime fraKlokke = _fra_klokke;
+                return fraKlokke.Add(dayOffset);
             }
             // Works out the day offset from the date compared with the minimum date, then keeps
             // only hour and minute. Seconds are dropped. This setter never sets IsChanged, and it
@@ -195,9 +195,9 @@ namespace Calmeria.Cargo
             // Same scheme as FraKlokkeJustertForDato, using SluttDag.
             get
             {
-                TimeSpan ts = new TimeSpan(_slutt_dag == int.MinValue ? 0 : _slutt_dag, 0, 0, 0);
-                DateTime tempDate = _til_klokke;
-                return tempDate.Add(ts);
+                TimeSpan dayOffset = new TimeSpan(_slutt_dag == int.MinValue ? 0 : _slutt_dag, 0, 0, 0);
+                DateTime tilKlokke = _til_klokke;
+                return tilKlokke.Add(dayOffset);
             }
             // Unlike the Fra setter, this leaves DagNummer untouched and does not flag IsChanged.
             set

@@ -22,14 +22,14 @@ namespace Calmeria.Cargo.Grunndata
         {
             _otRuleCargo = new OtRuleCargo();
 
-            List<HolidayTypeOtRuleCargo> tempList = new List<HolidayTypeOtRuleCargo>();
+            List<HolidayTypeOtRuleCargo> holidayTypeRules = new List<HolidayTypeOtRuleCargo>();
             foreach (HellidagsTypeCargo cargo in list)
             {
                 HolidayTypeOtRuleCargo typecargo = new HolidayTypeOtRuleCargo(cargo);
-                tempList.Add(typecargo);
+                holidayTypeRules.Add(typecargo);
             }
 
-            _holidayTypeOtRuleList = new StaticCargoList<HolidayTypeOtRuleCargo>(tempList);
+            _holidayTypeOtRuleList = new StaticCargoList<HolidayTypeOtRuleCargo>(holidayTypeRules);
         }
 
         public GlobalOtRuleCargo(OtRuleCargo otRuleCargo, StaticCargoList<HolidayTypeOtRuleCargo> holidayTypeOtRuleList)

@@ -75,17 +75,17 @@ namespace Calmeria.Cargo.Rapportering
 			// are discarded, never merged.
 			GeneriskIdOgVerdiListe<int, double> summeringer = new GeneriskIdOgVerdiListe<int, double>();
 
-			foreach(KategoriCargo tmpCargo in headerCategories)
+			foreach(KategoriCargo headerCategory in headerCategories)
 			{
 				double sum = 0;
 				double corSum = 0;
 
 				// A category number that appears twice in headerCategories is counted only once;
 				// the first occurrence wins.
-				if(summeringer.FinnesId(tmpCargo.KategoriNr) == false)
+				if(summeringer.FinnesId(headerCategory.KategoriNr) == false)
 				{
-					sum += GetResultForSumCategoryGroupTotal(tmpCargo.KategoriNr, resultList);
-					corSum += GetCorrectedResultForSumCategoryGroupTotal(tmpCargo.KategoriNr, correctionsList);
+					sum += GetResultForSumCategoryGroupTotal(headerCategory.KategoriNr, resultList);
+					corSum += GetCorrectedResultForSumCategoryGroupTotal(headerCategory.KategoriNr, correctionsList);
 					// Corrections are added before the positive check, so a negative correction
 					// can cancel a result. For example, a result of 7.5 with a correction of -7.5
 					// gives 0, and the category is left out.
@@ -95,7 +95,7 @@ namespace Calmeria.Cargo.Rapportering
 					// a missing key means "not positive", not "zero".
 					if(sum > 0)
 					{
-						summeringer.Add(tmpCargo.KategoriNr, sum);
+						summeringer.Add(headerCategory.KategoriNr, sum);
 					}
 				}
 			}
@@ -132,27 +132,27 @@ namespace Calmeria.Cargo.Rapportering
 
 			if(resultList != null)
 			{
-				foreach(CostCenterReportResultsCargo tmpCargo in resultList)
+				foreach(CostCenterReportResultsCargo resultRow in resultList)
 				{
-					if(tmpCargo.KategoriNr == kategoriNr)
+					if(resultRow.KategoriNr == kategoriNr)
 					{
 						// When KategoriDager is 0 the category is summed from
 						// DagligResultatResultat; for any other value it is summed from
 						// DagligResultatDager. Only one of the two is ever used per row.
-						if(tmpCargo.KategoriDager == 0)
+						if(resultRow.KategoriDager == 0)
 						{
 							// double.MinValue marks an unset value here as well; adding it would
 							// swamp the total.
-							if(Math.Abs(tmpCargo.DagligResultatResultat - double.MinValue) > 1e-05)
+							if(Math.Abs(resultRow.DagligResultatResultat - double.MinValue) > 1e-05)
 							{
-								summa += tmpCargo.DagligResultatResultat;
+								summa += resultRow.DagligResultatResultat;
 							}
 						}
 						else
 						{
-							if(Math.Abs(tmpCargo.DagligResultatDager - double.MinValue) > 1e-05)
+							if(Math.Abs(resultRow.DagligResultatDager - double.MinValue) > 1e-05)
 							{
-								summa += tmpCargo.DagligResultatDager;
+								summa += resultRow.DagligResultatDager;
 							}
 						}
 					}
