@@ -43,7 +43,7 @@ namespace Calmeria.DataAccess
             // for the scheme. If the lowest-numbered absence zone has no row, the result is empty
             // rather than null.
             Log.TraceEntry(new object[] { skjemaNr, transaction });
-            DateTime dt;
+            DateTime fravaerSoneStart;
             IDataHelper dh = DataHelper.GetDataHelperObject();
             // Parameter names are given twice (skjemaNr and skjemaNr1) because the value appears
             // twice in the SQL, once in the outer filter and once in the subquery, and each
@@ -62,11 +62,11 @@ namespace Calmeria.DataAccess
                     // Null2EmptyDateTime turns a missing row into an empty DateTime instead of
                     // throwing. Callers therefore get that empty value, not an exception, when the
                     // scheme has no absence zone.
-                    dt = DataHelper.Null2EmptyDateTime(dh.ExecuteScalar(CommandType.Text, SQLVelgSkjema, parametre));
+                    fravaerSoneStart = DataHelper.Null2EmptyDateTime(dh.ExecuteScalar(CommandType.Text, SQLVelgSkjema, parametre));
                 }
                 else
                 {
-                    dt = DataHelper.Null2EmptyDateTime(dh.ExecuteScalar(transaction, CommandType.Text, SQLVelgSkjema, parametre));
+                    fravaerSoneStart = DataHelper.Null2EmptyDateTime(dh.ExecuteScalar(transaction, CommandType.Text, SQLVelgSkjema, parametre));
                 }
             }
             catch (Exception e)
@@ -78,8 +78,8 @@ namespace Calmeria.DataAccess
                 ex.ResourceName = "WinTidFM_Generell_KlarteIkkeViseData";
                 throw ex;
             }
-            Log.TraceExit(dt);
-            return dt;
+            Log.TraceExit(fravaerSoneStart);
+            return fravaerSoneStart;
         }
 
         /// <summary>

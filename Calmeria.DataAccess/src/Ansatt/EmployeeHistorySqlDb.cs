@@ -112,12 +112,12 @@ namespace Calmeria.DataAccess.Ansatt
                     DataHelper.GetParameter("SickChildTotal", DataHelper.DoubleMinToDBNull(cargo.SickChildTotal))
                 };
 
-                int num = transaction == null
+                int rowsAffected = transaction == null
                     ? dataHelper.ExecuteNonQuery(CommandType.Text, instertStatementText, insertParams)
                     : dataHelper.ExecuteNonQuery(transaction, CommandType.Text, instertStatementText, insertParams);
                 // Zero affected rows is treated as a failure even though no database error was
                 // raised.
-                if (num == 0)
+                if (rowsAffected == 0)
                 {
                     // This exception is not a DbException, so it passes through the catch below
                     // unwrapped and keeps its own message.

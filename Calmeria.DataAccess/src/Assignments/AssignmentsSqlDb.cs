@@ -308,7 +308,7 @@ namespace Calmeria.DataAccess.Assignments
 
             try
             {
-                string qry1 = @"
+                string assignedPositionsQuery = @"
                     SELECT
                         e.employee_id, e.external_employee_id, p.position_id, p.company_id, p.department_id, e.first_name, e.last_name, p.position_start_date,
                         p.position_end_date, e.employee_start_date, e.employee_end_date, p.description, e.email, p.deleted, pac.read_only,
@@ -316,7 +316,7 @@ namespace Calmeria.DataAccess.Assignments
                     FROM employee e
                     JOIN employee_position p ON e.employee_id = p.employee_id
                     JOIN position_assignments_calc(" + DataHelper.GetParameterName("userId0") + ") pac ON pac.position_id = p.position_id";
-                string qry2 = @"
+                string deletedPositionsQuery = @"
                     SELECT
                         e.employee_id, e.external_employee_id, p.position_id, p.company_id, p.department_id, e.first_name, e.last_name, p.position_start_date,
                         p.position_end_date, e.employee_start_date, e.employee_end_date, p.description, e.email, p.deleted, 0 as read_only,
@@ -333,7 +333,7 @@ namespace Calmeria.DataAccess.Assignments
                 // and always reports them as writable (read_only 0). A position from both halves
                 // with different read_only values still yields two rows; ReadAssignmentsFromDb
                 // merges these.
-                string query = qry1 + " UNION " + qry2;
+                string query = assignedPositionsQuery + " UNION " + deletedPositionsQuery;
                 // The function is called twice in one statement, so each call gets its own
                 // parameter name bound to the same user id.
                 List<IDataParameter> values = new List<IDataParameter> { DataHelper.GetUserIdParam("userId0", userId), DataHelper.GetUserIdParam("userId1", userId) };

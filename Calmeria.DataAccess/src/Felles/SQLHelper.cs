@@ -87,7 +87,7 @@ namespace Calmeria.DataAccess.Felles
         {
             // Invariant culture keeps digits free of culture-specific group separators, so the
             // literals stay valid SQL.
-            return ExpandClause(inClause, list, en => en.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV);
+            return ExpandClause(inClause, list, number => number.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Calmeria.DataAccess.Felles
         /// <returns>Den nye OR-utleder som dekker til alle element </returns>
         public static string ExpandInClause(string inClause, IEnumerable<long> list, int maxItemsInClause = MaxInClauseDefault)
         {
-            return ExpandClause(inClause, list, en => en.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, maxItemsInClause : maxItemsInClause);
+            return ExpandClause(inClause, list, number => number.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, maxItemsInClause : maxItemsInClause);
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Calmeria.DataAccess.Felles
         {
             // Groups are joined with AND. Every chunk must exclude the value, so "x NOT IN (a) AND
             // x NOT IN (b)" matches the whole exclusion list.
-            return ExpandClause(notInClause, list, enumerable => enumerable.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, "AND");
+            return ExpandClause(notInClause, list, number => number.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, "AND");
         }
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace Calmeria.DataAccess.Felles
         /// <returns>Den nye OR-utleder som dekker til alle element </returns>
         public static string ExpandNotInClause(string notInClause, IEnumerable<long> list)
         {
-            return ExpandClause(notInClause, list, enumerable => enumerable.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, "AND");
+            return ExpandClause(notInClause, list, number => number.ToString(CultureInfo.InvariantCulture), Hjelper.ReturnerListeSomCSV, "AND");
         }
 
         /// <summary>
@@ -304,11 +304,11 @@ namespace Calmeria.DataAccess.Felles
             {
                 // Strings are sent as parameters, never as literals, so only this parameterised
                 // NOT IN variant accepts them.
-                string str = param.Item;
+                string elementValue = param.Item;
                 int i = param.Index;
 
                 // Add parameter
-                parameters.Add(DataHelper.GetParameter($"element{i}", str));
+                parameters.Add(DataHelper.GetParameter($"element{i}", elementValue));
             }
 
             // Add query and parameterlist to QueryDbStruct.

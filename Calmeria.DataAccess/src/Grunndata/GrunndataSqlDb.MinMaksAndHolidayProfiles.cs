@@ -470,7 +470,7 @@ namespace Calmeria.DataAccess.Grunndata
 				}
 
                 KalHellidagsprofilReader result = new KalHellidagsprofilReader(resultReader);
-                var dictionary = new Dictionary<int, List<KalHellidagsprofilCargo>>();
+                var rowsPerProfile = new Dictionary<int, List<KalHellidagsprofilCargo>>();
                 while (resultReader.Read())
                 {
                     var cargo =
@@ -478,14 +478,14 @@ namespace Calmeria.DataAccess.Grunndata
                     // Rows are grouped by profile number; a profile with no rows in kal_hell has
                     // no key at all, so callers must check for a missing key rather than expect an
                     // empty list.
-                    if (!dictionary.ContainsKey(cargo.HellProfilNr))
-                        dictionary.Add(cargo.HellProfilNr, new List<KalHellidagsprofilCargo>());
+                    if (!rowsPerProfile.ContainsKey(cargo.HellProfilNr))
+                        rowsPerProfile.Add(cargo.HellProfilNr, new List<KalHellidagsprofilCargo>());
 
-                    dictionary[cargo.HellProfilNr].Add(cargo);
+                    rowsPerProfile[cargo.HellProfilNr].Add(cargo);
                 }
 				
-                Log.TraceExit(dictionary);
-				return dictionary;
+                Log.TraceExit(rowsPerProfile);
+				return rowsPerProfile;
             }
 			finally
 			{
@@ -517,21 +517,21 @@ namespace Calmeria.DataAccess.Grunndata
 				}
 
 				KalHellidagsprofilSkiftReader result = new KalHellidagsprofilSkiftReader(resultReader);
-				var dictionary = new Dictionary<int, List<KalHellidagsprofilSkiftCargo>>();
+				var rowsPerProfile = new Dictionary<int, List<KalHellidagsprofilSkiftCargo>>();
                 while (resultReader.Read())
                 {
                     var cargo =
                         new KalHellidagsprofilSkiftCargo(result.HellProfilSkiftNr, result.HellTyperType, result.FraSkjemaNr, result.TilSkjemaNr);
                     // Grouped by shift profile number; profiles with no rows in kal_hell_skift are
                     // absent from the dictionary.
-                    if (!dictionary.ContainsKey(cargo.HellProfilSkiftNr))
-                        dictionary.Add(cargo.HellProfilSkiftNr, new List<KalHellidagsprofilSkiftCargo>());
+                    if (!rowsPerProfile.ContainsKey(cargo.HellProfilSkiftNr))
+                        rowsPerProfile.Add(cargo.HellProfilSkiftNr, new List<KalHellidagsprofilSkiftCargo>());
 
-                    dictionary[cargo.HellProfilSkiftNr].Add(cargo);
+                    rowsPerProfile[cargo.HellProfilSkiftNr].Add(cargo);
                 }
 				
-                Log.TraceExit(dictionary);
-				return dictionary;
+                Log.TraceExit(rowsPerProfile);
+				return rowsPerProfile;
             }
 			finally
 			{
