@@ -36,7 +36,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { userId, transaction });
             var cargo = (BrukerCargo)null;
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             IDataReader dataReader = null;
             var dataHelperObject = DataHelper.GetDataHelperObject();
             // Only the column is lowercased. The parameter is compared exactly as GetUserIdParam
@@ -46,11 +46,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 try
                 {
-                    array = new IDataParameter[]
+                    parameters = new IDataParameter[]
                     {
                         DataHelper.GetUserIdParam("userId0", userId)
                     };
-                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 }
                 catch (Exception ex)
                 {
@@ -227,7 +227,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 {
                     throw new CouldNotFetchDataException("Failure listing users", ex);
                 }
-                var dictionary = new Dictionary<string, BrukerCargo>();
+                var brukereById = new Dictionary<string, BrukerCargo>();
                 // The reader wrapper is built once and reads whichever row is current, so it must
                 // be created after ExecuteReader and used only inside the loop.
                 var brukerReader = new BrukerReader(dataReader);
@@ -274,10 +274,10 @@ namespace Calmeria.DataAccess.Sikkerhet
                                                 brukerReader.OverrideActivityAllocation,
                                                 brukerReader.CanSeeEmployeeInReports);
                     // Add throws if two rows share a bruker_id.
-                    dictionary.Add(cargo.BrukerId, cargo);
+                    brukereById.Add(cargo.BrukerId, cargo);
                 }
-                Log.TraceExit(dictionary);
-                return dictionary;
+                Log.TraceExit(brukereById);
+                return brukereById;
             }
             finally
             {
@@ -289,7 +289,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { sluttetFor, transaction });
             var result = new List<long>();
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             IDataReader dataReader = null;
             var dataHelperObject = DataHelper.GetDataHelperObject();
             // DISTINCT gives one id per employee even when the employee has several rows, and the
@@ -299,11 +299,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 try
                 {
-                    array = new IDataParameter[]
+                    parameters = new IDataParameter[]
                     {
                         DataHelper.GetParameter("sluttetFor", DataHelper.DateTime2dbDateTimeFormat(sluttetFor))
                     };
-                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 }
                 catch (Exception ex)
                 {
@@ -344,8 +344,8 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 if (positionIds != null && positionIds.Count > 0)
                 {
-                    var inPart3 = sqlInPartHelper.GetInPart(positionIds, "ansatt_nr");
-                    commandText = commandText + " AND (" + inPart3 + ")";
+                    var inPart = sqlInPartHelper.GetInPart(positionIds, "ansatt_nr");
+                    commandText = commandText + " AND (" + inPart + ")";
                 }
                 else
                 {
@@ -353,10 +353,10 @@ namespace Calmeria.DataAccess.Sikkerhet
                     commandText = commandText + " AND ansatt_nr <> -999999 ";
                 }
 
-                var array = new IDataParameter[0];
+                var parameters = new IDataParameter[0];
                 if (fromToDateTimeInterval != null)
                 {
-                    array = new IDataParameter[]
+                    parameters = new IDataParameter[]
                             {
                                 DataHelper.GetParameter("Start", DataHelper.DateTime2dbDateTimeFormat(fromToDateTimeInterval.Value.Start)),
                                 DataHelper.GetParameter("End", DataHelper.DateTime2dbDateTimeFormat(fromToDateTimeInterval.Value.End))
@@ -377,7 +377,7 @@ namespace Calmeria.DataAccess.Sikkerhet
 
                 try
                 {
-                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                    dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                     var assignmentCargoReader = new EmployeeAssignmentCargoReader(dataReader);
                     while (dataReader.Read())
                     {
@@ -437,7 +437,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { cargo, transaction });
             var dataParameterList = new IDataParameter[0];
-            var num = 0;
+            var rowsUpdated = 0;
             var commandText = "Update bruker set DagligOppfoelgingsOppsettId=" + 
                               DataHelper.GetParameterName("DagligOppfoelgingOppsettId") + 
                               ", OppfolgingsOppsettId=" + 
@@ -475,7 +475,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter("KanDefinereOppsett", DataHelper.Bool2Int(cargo.KanDefinereOppsett)), 
                     DataHelper.GetParameter("OverrideActivityAllocationRequirementForApproval",DataHelper.Bool2Int(cargo.OverrideActivityAllocationRequirementForApproval)),
                     DataHelper.GetUserIdParam("userId0", cargo.BrukerId) };
-                num = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, dataParameterList) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, dataParameterList);
+                rowsUpdated = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, dataParameterList) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, dataParameterList);
             }
             catch (DbException ex)
             {
@@ -483,7 +483,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             }
             // No row updated means the user id does not exist, and that is reported as a fetch
             // failure.
-            if (num == 0)
+            if (rowsUpdated == 0)
             {
                 throw new CouldNotFetchDataException("Feil oppsto under henting av bruker med ID=" + cargo.BrukerId + " Ingen bruker ble oppdatert");
             }
@@ -493,7 +493,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         public BrukerCargo NyBruker(BrukerCargo bruker, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[] { bruker, transaction });
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             var commandText = @"INSERT INTO bruker (bruker_id, bruker_navn, meny_nr, tilgangskode, bruker_beskrivelse, pass_skal_endres, pass_kan_ikke_endres, pass_evig,vedlikehold, opprettet_dato, opprettet_tid, sist_endret_dato, sist_endret_tid, antall_ansatte,bruker_kan_godkjenne,
@@ -509,7 +509,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     " + DataHelper.GetParameterName("Dummy1") + "," + DataHelper.GetParameterName("Dummy2") + "," + DataHelper.GetParameterName("EpostAdresse") + "," + DataHelper.GetParameterName("OverrideActivityAllocationRequirementForApproval") + "," + DataHelper.GetParameterName("CanSeeEmployeeInReports") + ")";
             try
             {
-                array = new IDataParameter[] {
+                parameters = new IDataParameter[] {
                     DataHelper.GetUserIdParam("userId0", bruker.BrukerId), 
                     DataHelper.GetParameter("Navn", DataHelper.EmptyString2Null(bruker.Navn)), 
                     DataHelper.GetParameter("MenyNr", DataHelper.IntMin2inull(bruker.MenyNr)), 
@@ -553,7 +553,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 };
                 // The INSERT runs through ExecuteReader and the reader is closed in finally. The
                 // IsNew and IsChanged flags are cleared only if the insert did not throw.
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 bruker.IsNew = false;
                 bruker.IsChanged = false;
             }
@@ -570,18 +570,18 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
             var commandText = "Delete from bruker where bruker_id = " + DataHelper.GetParameterName("userId0");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -589,13 +589,13 @@ namespace Calmeria.DataAccess.Sikkerhet
         public BrukerCargo UpdateBruker(BrukerCargo bruker, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[] { bruker, transaction });
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
             var commandText = @"UPDATE bruker set bruker_navn = " + DataHelper.GetParameterName("Navn") + ", meny_nr = " + DataHelper.GetParameterName("MenyNr") + ", tilgangskode = " + DataHelper.GetParameterName("Tilgangskode") + ", bruker_beskrivelse = " + DataHelper.GetParameterName("BrukerBeskrivelse") + ", pass_skal_endres = " + DataHelper.GetParameterName("PassSkalEndres") + ", pass_kan_ikke_endres = " + DataHelper.GetParameterName("PassKanIkkeEndres") + ", pass_evig = " + DataHelper.GetParameterName("PassEvig") + ", vedlikehold = " + DataHelper.GetParameterName("Vedlikehold") + ",  opprettet_dato = " + DataHelper.GetParameterName("Date") + ",  opprettet_tid = " + DataHelper.GetParameterName("0") + ",  sist_endret_dato = " + DataHelper.GetParameterName("Today") + ",  sist_endret_tid = " + DataHelper.GetParameterName("1") + ",  antall_ansatte = " + DataHelper.GetParameterName("AntallAnsatte") + ", bruker_kan_godkjenne = " + DataHelper.GetParameterName("BrukerKanGodkjenne") + ",  auto_avd_tildeling = " + DataHelper.GetParameterName("AutoAvdTildelt") + ",  bruker_ansatt_nr = " + DataHelper.GetParameterName("EmployeeId") + ",  spraak_kode = " + DataHelper.GetParameterName("SpraakKode") + ",  kanslettes = " + DataHelper.GetParameterName("KanSlettes") + ",  rettighetpersonaldata = " + DataHelper.GetParameterName("Rettighetpersonaldata") + ",  godkjenn_ksted = " + DataHelper.GetParameterName("GodkjennKsted") + ", godkjenn_prosjekt = " + DataHelper.GetParameterName("GodkjennProskjet") + ",  avgodkjenn_overfoerte = " + DataHelper.GetParameterName("AvgodkjennOverfoerte") + ",  oppfolgingsOppsettId = " + DataHelper.GetParameterName("OppfolgingsOppsettId") + ",  GodkjenningsOppsettId = " + DataHelper.GetParameterName("GodkjenningsOppsettId") + ",  ApplikasjonsOppsettId = " + DataHelper.GetParameterName("ApplikasjonsOppsettId") + ",  FullmaktBrukerId = " + DataHelper.GetParameterName("FullmaktBrukerId") + ", FullmaktAktiv = " + DataHelper.GetParameterName("FullmaktAktiv") + ", full_access_to_self = " + DataHelper.GetParameterName("FullAccessToSelf") + ",  FullmaktFraDato = " + DataHelper.GetParameterName("FullmaktFraDato") + ",  KanDefinereOppsett = " + DataHelper.GetParameterName("KanDefinereOppsett") + ",  DagligOppfoelgingsOppsettId = " + DataHelper.GetParameterName("DagligOppfoelgingOppsettId") + ",  SkiftOppsettId = " + DataHelper.GetParameterName("SkiftOppsettId") + ",  ProsessOppsettId = " + DataHelper.GetParameterName("ProssesOppsettId") + ", TeamOppsettId = " + DataHelper.GetParameterName("TeamOppsettId") + ", dummy_1 = " + DataHelper.GetParameterName("Dummy1") + ", dummy_2 = " + DataHelper.GetParameterName("Dummy2") + ", epostadresse=" + DataHelper.GetParameterName("EpostAdresse") + ", OverrideActivityAllocation=" + DataHelper.GetParameterName("OverrideActivityAllocationRequirementForApproval") + ", can_see_employee_in_reports = " + DataHelper.GetParameterName("CanSeeEmployeeInReports") + " WHERE bruker_id = " + DataHelper.GetParameterName("userId0");
             try
             {
-                array = new IDataParameter[] {
+                parameters = new IDataParameter[] {
                     DataHelper.GetParameter("Navn", DataHelper.EmptyString2Null(bruker.Navn)),
                     DataHelper.GetParameter("MenyNr", DataHelper.IntMin2inull(bruker.MenyNr)),
                     DataHelper.GetParameter("Tilgangskode", DataHelper.EmptyString2Null(bruker.Tilgangskode)),
@@ -637,7 +637,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter("CanSeeEmployeeInReports", DataHelper.Bool2Int(bruker.CanSeeEmployeeInReports)),
                     DataHelper.GetUserIdParam("userId0", bruker.BrukerId)
                 };
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
             }
             finally
             {
@@ -654,7 +654,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var dictionary = new Dictionary<int, string>();
+            var namesById = new Dictionary<int, string>();
             var commandText = "Select brukergruppe_nr Id,navn Navn from brukergruppe";
 
             try
@@ -663,7 +663,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 var idOgNavnReader = new IdOgNavnReader(dataReader);
                 while (dataReader.Read())
                 {
-                    dictionary.Add(idOgNavnReader.Id, idOgNavnReader.Navn);
+                    namesById.Add(idOgNavnReader.Id, idOgNavnReader.Navn);
                 }
             }
             finally
@@ -671,7 +671,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 dataReader?.Close();
             }
 
-            var cargo = new GeneriskIdOgVerdiListe<int, string>(dictionary);
+            var cargo = new GeneriskIdOgVerdiListe<int, string>(namesById);
             Log.TraceExit(cargo);
             return cargo;
         }
@@ -681,9 +681,9 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var dictionary = new Dictionary<int, string>();
-            var array = new IDataParameter[1];
-            array[0] = DataHelper.GetParameter("accessLevel", DataHelper.NullableInt2Null(accessLevel));
+            var namesById = new Dictionary<int, string>();
+            var parameters = new IDataParameter[1];
+            parameters[0] = DataHelper.GetParameter("accessLevel", DataHelper.NullableInt2Null(accessLevel));
             // Returns groups at or above the given level, plus groups with no level. When
             // accessLevel is null the comparison is never true, so only groups with no level are
             // returned.
@@ -691,11 +691,11 @@ namespace Calmeria.DataAccess.Sikkerhet
 
             try
             {
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 var idOgNavnReader = new IdOgNavnReader(dataReader);
                 while (dataReader.Read())
                 {
-                    dictionary.Add(idOgNavnReader.Id, idOgNavnReader.Navn);
+                    namesById.Add(idOgNavnReader.Id, idOgNavnReader.Navn);
                 }
             }
             finally
@@ -703,7 +703,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 dataReader?.Close();
             }
 
-            var cargo = new GeneriskIdOgVerdiListe<int, string>(dictionary);
+            var cargo = new GeneriskIdOgVerdiListe<int, string>(namesById);
             Log.TraceExit(cargo);
             return cargo;
         }
@@ -719,23 +719,23 @@ namespace Calmeria.DataAccess.Sikkerhet
             try
             {
                 var commandTextWithWhereClause = commandText;
-                var array = new IDataParameter[0];
+                var parameters = new IDataParameter[0];
                 if (!string.IsNullOrEmpty(userId))
                 {
                     commandTextWithWhereClause = commandTextWithWhereClause + " WHERE bruker_id = " + DataHelper.GetParameterName("userId0");
-                    array = new IDataParameter[]
+                    parameters = new IDataParameter[]
                     {
                         DataHelper.GetUserIdParam("userId0", userId)
                     };
                 }
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandTextWithWhereClause, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandTextWithWhereClause, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandTextWithWhereClause, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandTextWithWhereClause, parameters);
                 var idNavnOgIntReader = new IdNavnOgIntReader(dataReader);
-                var list = new List<Pair<string, int>>();
+                var userGroupPairs = new List<Pair<string, int>>();
                 while (dataReader.Read())
                 {
-                    list.Add(new Pair<string, int>(idNavnOgIntReader.Id, idNavnOgIntReader.Verdi));
+                    userGroupPairs.Add(new Pair<string, int>(idNavnOgIntReader.Id, idNavnOgIntReader.Verdi));
                 }
-                cargo = new RelationList<string, int>(list);
+                cargo = new RelationList<string, int>(userGroupPairs);
             }
             finally
             {
@@ -784,7 +784,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "SELECT bruker_id Id, brukergruppe_nr Verdi FROM brukerbrukergruppe";
             try
             {
-                var dictionary = new Dictionary<string, List<int>>();
+                var menuAccessByUserId = new Dictionary<string, List<int>>();
                 var commandTextWithWhereClause = commandText;
                 dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandTextWithWhereClause) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandTextWithWhereClause);
                 var idNavnOgIntReader = new IdNavnOgIntReader(dataReader);
@@ -792,14 +792,14 @@ namespace Calmeria.DataAccess.Sikkerhet
                 {
                     // Keys are lowercased, so ids that differ only in case fall into one entry.
                     var key = idNavnOgIntReader.Id.ToLowerInvariant();
-                    if (!dictionary.ContainsKey(key))
+                    if (!menuAccessByUserId.ContainsKey(key))
                     {
-                        dictionary.Add(key, new List<int>());
+                        menuAccessByUserId.Add(key, new List<int>());
                     }
-                    dictionary[key].Add(idNavnOgIntReader.Verdi);
+                    menuAccessByUserId[key].Add(idNavnOgIntReader.Verdi);
                 }
-                Log.TraceExit(dictionary);
-                return dictionary;
+                Log.TraceExit(menuAccessByUserId);
+                return menuAccessByUserId;
             }
             finally
             {
@@ -810,7 +810,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         public RelationList<string, long> ListBrukerKsted(string userId, ITransactionHelper transaction)
         {
             Log.TraceEntry(new object[] { userId, transaction });
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
@@ -820,15 +820,15 @@ namespace Calmeria.DataAccess.Sikkerhet
             RelationList<string, long> cargo;
             try
             {
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 var idNavnOgLongReader = new IdNavnOgLongReader(dataReader);
-                var list = new List<Pair<string, long>>();
+                var costCenterPairs = new List<Pair<string, long>>();
                 while (dataReader.Read())
                 {
                     // The id in each pair is the userId argument, not the column value.
-                    list.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
+                    costCenterPairs.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
                 }
-                cargo = new RelationList<string, long>(list);
+                cargo = new RelationList<string, long>(costCenterPairs);
             }
             finally
             {
@@ -843,7 +843,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
@@ -851,14 +851,14 @@ namespace Calmeria.DataAccess.Sikkerhet
             RelationList<string, int> cargo;
             try
             {
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
                 var idNavnOgIntReader = new IdNavnOgIntReader(dataReader);
-                var list = new List<Pair<string, int>>();
+                var costCenterSetupPairs = new List<Pair<string, int>>();
                 while (dataReader.Read())
                 {
-                    list.Add(new Pair<string, int>(userId, idNavnOgIntReader.Verdi));
+                    costCenterSetupPairs.Add(new Pair<string, int>(userId, idNavnOgIntReader.Verdi));
                 }
-                cargo = new RelationList<string, int>(list);
+                cargo = new RelationList<string, int>(costCenterSetupPairs);
             }
             finally
             {
@@ -873,13 +873,13 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, kstedNr, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             var result = 0;
             var commandText = "INSERT INTO bruker_ksted(bruker_id,ksted_nr) VALUES(" + DataHelper.GetParameterName("userId0") + "," + DataHelper.GetParameterName("kstedNr") + ")";
             try
             {
-                array = new IDataParameter[] { DataHelper.GetUserIdParam("userId0", userId), DataHelper.GetParameter("kstedNr", kstedNr) };
-                result = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                parameters = new IDataParameter[] { DataHelper.GetUserIdParam("userId0", userId), DataHelper.GetParameter("kstedNr", kstedNr) };
+                result = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             finally
             {
@@ -894,14 +894,14 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
             var commandText = "Delete from bruker_ksted where bruker_id =" + DataHelper.GetParameterName("userId0");
             try
             {
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
             }
             finally
             {
@@ -961,7 +961,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, brukergruppeNr, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var array = new IDataParameter[0];
+            var parameters = new IDataParameter[0];
             var result = 0;
             // Group memberships are always stored with a lowercased user id. ListAllUserMenuAccess
             // also lowercases keys when reading.
@@ -969,12 +969,12 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "INSERT INTO brukerbrukergruppe(bruker_id,brukergruppe_nr) VALUES(" + DataHelper.GetParameterName("userId0") + "," + DataHelper.GetParameterName("brukergruppeNr") + ")";
             try
             {
-                array = new IDataParameter[]
+                parameters = new IDataParameter[]
                 {
                     DataHelper.GetUserIdParam("userId0", userId),
                     DataHelper.GetParameter("brukergruppeNr", brukergruppeNr)
                 };
-                result = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                result = transaction == null ? dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             finally
             {
@@ -989,14 +989,14 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
             var commandText = "Delete from brukerbrukergruppe where bruker_id =" + DataHelper.GetParameterName("userId0");
             try
             {
-                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, array) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, array);
+                dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, parameters) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, parameters);
             }
             finally
             {
@@ -1010,16 +1010,16 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
             // LIKE is used, so % and _ in userId act as wildcards. The match ignores case on both
             // sides.
             var commandText = "SELECT COUNT(*) FROM bruker where lower(bruker_id) like lower(" + DataHelper.GetParameterName("userId0") + ") ";
-            var flag = (transaction == null ? Convert.ToInt32(dataHelperObject.ExecuteScalar(CommandType.Text, commandText, array)) : Convert.ToInt32(dataHelperObject.ExecuteScalar(transaction, CommandType.Text, commandText, array))) != 0;
-            Log.TraceExit(flag);
-            return flag;
+            var isInUse = (transaction == null ? Convert.ToInt32(dataHelperObject.ExecuteScalar(CommandType.Text, commandText, parameters)) : Convert.ToInt32(dataHelperObject.ExecuteScalar(transaction, CommandType.Text, commandText, parameters))) != 0;
+            Log.TraceExit(isInUse);
+            return isInUse;
         }
 
         [Log]
@@ -1048,7 +1048,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1056,11 +1056,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "UPDATE exportsetup SET brukerID=" + DataHelper.GetParameterName("userId0") + " WHERE brukerID=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1069,7 +1069,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUsername, newUsername, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUsername),
                 DataHelper.GetUserIdParam("userId1", oldUsername)
@@ -1077,11 +1077,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "UPDATE user_favourites_menu SET manager_id = " + DataHelper.GetParameterName("userId0") + " WHERE manager_id = " + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1090,7 +1090,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUsername, newUsername, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUsername),
                 DataHelper.GetUserIdParam("userId1", oldUsername)
@@ -1098,11 +1098,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "UPDATE menu_fav_created SET manager_id = " + DataHelper.GetParameterName("userId0") + " WHERE manager_id = " + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1111,7 +1111,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1119,11 +1119,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update sys_rapp_valg set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1132,7 +1132,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1140,11 +1140,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update stempling_korreksjon set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1153,7 +1153,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1161,11 +1161,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update wt_bruker_system set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1298,7 +1298,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1306,11 +1306,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update logg set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1319,7 +1319,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1327,11 +1327,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update resultat_korreksjon set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1344,7 +1344,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             // The other rename methods compare ids as passed.
             oldUserId = oldUserId.ToLower();
             newUserId = newUserId.ToLower();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1352,11 +1352,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update brukerbrukergruppe set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1365,7 +1365,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1373,11 +1373,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update PassordInfo set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1386,7 +1386,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1394,11 +1394,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update ProsjektOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1407,7 +1407,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1415,11 +1415,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update ApplikasjonOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1428,7 +1428,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1436,11 +1436,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update OppfolgingOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1449,7 +1449,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1457,11 +1457,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update GeneriskOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1470,7 +1470,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1478,11 +1478,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update Utlaan set utlaant_til_bruker_id=" + DataHelper.GetParameterName("userId0") + " where utlaant_til_bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1499,18 +1499,18 @@ namespace Calmeria.DataAccess.Sikkerhet
                 commandText = "IF OBJECT_ID(N'dbo." + tableName + "', N'U') IS NOT NULL " + commandText;
 
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newId),
                 DataHelper.GetUserIdParam("userId1", oldId)
             };
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1544,7 +1544,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1552,11 +1552,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update aml_setup set user_id=" + DataHelper.GetParameterName("userId0") + " where user_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1565,7 +1565,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1573,11 +1573,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update GodkjenningOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1586,7 +1586,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1596,11 +1596,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update bruker set FullmaktBrukerId=" + DataHelper.GetParameterName("userId0") + " where FullmaktBrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1609,7 +1609,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1617,11 +1617,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update bruker_ks_oppsett set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1630,7 +1630,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1638,11 +1638,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update bruker_ksted set bruker_id=" + DataHelper.GetParameterName("userId0") + " where bruker_id=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1651,7 +1651,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1659,11 +1659,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update BrukerCalenderSeries set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1672,7 +1672,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1680,11 +1680,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update FravaerOppsett set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1693,7 +1693,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1701,11 +1701,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update BrukerSchemaseries set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1752,7 +1752,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "SELECT pfeltid, pfilter FROM brukerpfeltoppsett WHERE bruker_id = " + DataHelper.GetParameterName("userId0") + " and pfilter is not null";
 
             GeneriskIdOgVerdiListe<string, string> cargo;
-            var dictionary = new Dictionary<string, string>();
+            var filterByPfeltId = new Dictionary<string, string>();
             try
             {
                 var @params = new IDataParameter[]
@@ -1766,14 +1766,14 @@ namespace Calmeria.DataAccess.Sikkerhet
                 {
                     // Add throws if the user has two rows with the same pfeltid. An empty filter
                     // is kept here, unlike the obsolete method.
-                    dictionary.Add(brukerPfeltOppsettReader.Pfeltid, brukerPfeltOppsettReader.Pfilter);
+                    filterByPfeltId.Add(brukerPfeltOppsettReader.Pfeltid, brukerPfeltOppsettReader.Pfilter);
                 }
             }
             finally
             {
                 dataReader?.Close();
             }
-            cargo = new GeneriskIdOgVerdiListe<string, string>(dictionary);
+            cargo = new GeneriskIdOgVerdiListe<string, string>(filterByPfeltId);
             Log.TraceExit(cargo);
             return cargo;
         }
@@ -1782,18 +1782,18 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", userId)
             };
             var commandText = "DELETE FROM brukerpfeltoppsett where bruker_id = " + DataHelper.GetParameterName("userId0");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1802,7 +1802,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { userId, pfeltId, pfilter, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetParameter("pfeltId", pfeltId),
                 DataHelper.GetUserIdParam("userId0", userId),
@@ -1811,11 +1811,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "INSERT INTO brukerpfeltoppsett (pfeltid, bruker_id, pfilter) VALUES (" + DataHelper.GetParameterName("pfeltId") + "," + DataHelper.GetParameterName("userId0") + "," + DataHelper.GetParameterName("pfilter") + ")";
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1824,7 +1824,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1832,11 +1832,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "UPDATE brukerpfeltoppsett set bruker_id = " + DataHelper.GetParameterName("userId0") + " where bruker_id = " + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -1845,7 +1845,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -1855,11 +1855,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "update ansatt set logginn_brukernavn = " + DataHelper.GetParameterName("userId0") + " where employee_id in (select bruker_ansatt_nr from bruker where bruker_id = " + DataHelper.GetParameterName("userId1") + ")";
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -2013,12 +2013,12 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, @params) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, @params);
                 var idNavnOgLongReader = new IdNavnOgLongReader(dataReader);
-                var list = new List<Pair<string, long>>();
+                var schemaSeriesPairs = new List<Pair<string, long>>();
                 while (dataReader.Read())
                 {
-                    list.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
+                    schemaSeriesPairs.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
                 }
-                cargo = new RelationList<string, long>(list);
+                cargo = new RelationList<string, long>(schemaSeriesPairs);
             }
             finally
             {
@@ -2043,12 +2043,12 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, @params) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, @params);
                 var idNavnOgLongReader = new IdNavnOgLongReader(dataReader);
-                var list = new List<Pair<string, long>>();
+                var calenderSeriesPairs = new List<Pair<string, long>>();
                 while (dataReader.Read())
                 {
-                    list.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
+                    calenderSeriesPairs.Add(new Pair<string, long>(userId, idNavnOgLongReader.Verdi));
                 }
-                cargo = new RelationList<string, long>(list);
+                cargo = new RelationList<string, long>(calenderSeriesPairs);
             }
             finally
             {
@@ -2063,7 +2063,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var list = new List<CalenderSeriesCargo>();
+            var calenderSeries = new List<CalenderSeriesCargo>();
             // Series are ordered by FromNr, then ToNr.
             var commandText = "select * from calenderSeries where calenderSeriesID in (select calenderSeriesID from brukerCalenderSeries where brukerid =" + DataHelper.GetParameterName("userId0") + ") Order by FromNr,ToNr";
             try
@@ -2076,7 +2076,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 var calenderSeriesReader = new CalenderSeriesReader(dataReader);
                 while (dataReader.Read())
                 {
-                    list.Add(new CalenderSeriesCargo(calenderSeriesReader.CalenderSeriesID, calenderSeriesReader.Description, calenderSeriesReader.FromNr, calenderSeriesReader.ToNr));
+                    calenderSeries.Add(new CalenderSeriesCargo(calenderSeriesReader.CalenderSeriesID, calenderSeriesReader.Description, calenderSeriesReader.FromNr, calenderSeriesReader.ToNr));
                 }
             }
             catch (Exception e)
@@ -2087,8 +2087,8 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 dataReader?.Close();
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(calenderSeries);
+            return calenderSeries;
         }
 
         public List<SchemaSeriesCargo> GetSchemaSeriesbySeriesId(string userId, ITransactionHelper transaction)
@@ -2096,7 +2096,7 @@ namespace Calmeria.DataAccess.Sikkerhet
             Log.TraceEntry(new object[] { userId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
             IDataReader dataReader = null;
-            var list = new List<SchemaSeriesCargo>();
+            var schemaSeries = new List<SchemaSeriesCargo>();
             var commandText = " select * from schemaSeries where schemaSeriesID in (select schemaSeriesID from brukerschemaSeries where brukerid =" + DataHelper.GetParameterName("userId0") + ") Order by FromNr,ToNr ";
             try
             {
@@ -2108,7 +2108,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                 var schemaSeriesReader = new SchemaSeriesReader(dataReader);
                 while (dataReader.Read())
                 {
-                    list.Add(new SchemaSeriesCargo(schemaSeriesReader.SchemaSeriesID, schemaSeriesReader.Description, schemaSeriesReader.FromNr, schemaSeriesReader.ToNr));
+                    schemaSeries.Add(new SchemaSeriesCargo(schemaSeriesReader.SchemaSeriesID, schemaSeriesReader.Description, schemaSeriesReader.FromNr, schemaSeriesReader.ToNr));
                 }
             }
             catch (Exception e)
@@ -2119,8 +2119,8 @@ namespace Calmeria.DataAccess.Sikkerhet
             {
                 dataReader?.Close();
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(schemaSeries);
+            return schemaSeries;
         }
 
         public RelationList<string, int> ListbrukerEksportFirma(string userId, ITransactionHelper transaction)
@@ -2140,12 +2140,12 @@ namespace Calmeria.DataAccess.Sikkerhet
                 };
                 dataReader = transaction == null ? dataHelperObject.ExecuteReader(CommandType.Text, commandText, @params) : dataHelperObject.ExecuteReader(transaction, CommandType.Text, commandText, @params);
                 var idNavnOgIntReader = new IdNavnOgIntReader(dataReader);
-                var list = new List<Pair<string, int>>();
+                var exportCompanyPairs = new List<Pair<string, int>>();
                 while (dataReader.Read())
                 {
-                    list.Add(new Pair<string, int>(userId, idNavnOgIntReader.Verdi));
+                    exportCompanyPairs.Add(new Pair<string, int>(userId, idNavnOgIntReader.Verdi));
                 }
-                cargo = new RelationList<string, int>(list);
+                cargo = new RelationList<string, int>(exportCompanyPairs);
             }
             finally
             {
@@ -2202,7 +2202,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldUserId, newUserId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newUserId),
                 DataHelper.GetUserIdParam("userId1", oldUserId)
@@ -2210,11 +2210,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "Update BrukerEksportFirma set BrukerId=" + DataHelper.GetParameterName("userId0") + " where BrukerId=" + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
@@ -2223,7 +2223,7 @@ namespace Calmeria.DataAccess.Sikkerhet
         {
             Log.TraceEntry(new object[] { oldManagerId, newManagerId, transaction });
             var dataHelperObject = DataHelper.GetDataHelperObject();
-            var array = new IDataParameter[]
+            var parameters = new IDataParameter[]
             {
                 DataHelper.GetUserIdParam("userId0", newManagerId),
                 DataHelper.GetUserIdParam("userId1", oldManagerId)
@@ -2231,11 +2231,11 @@ namespace Calmeria.DataAccess.Sikkerhet
             var commandText = "UPDATE user_settings SET manager_id = " + DataHelper.GetParameterName("userId0") + " WHERE manager_id = " + DataHelper.GetParameterName("userId1");
             if (transaction == null)
             {
-                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(CommandType.Text, commandText, parameters);
             }
             else
             {
-                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, array);
+                dataHelperObject.ExecuteNonQuery(transaction, CommandType.Text, commandText, parameters);
             }
             Log.TraceExit();
         }
