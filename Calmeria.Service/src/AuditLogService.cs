@@ -942,10 +942,10 @@ namespace Calmeria.Service
             var json = JsonConvert.DeserializeObject<Dictionary<string, string>>(currentData);
             var newJson = new Dictionary<string, string>();
 
-            foreach (var value in json)
+            foreach (var entry in json)
             {
-                string auditValue = value.Value;
-                var key = value.Key;
+                string auditValue = entry.Value;
+                var key = entry.Key;
 
                 //If the value is an int, it could be an id pointing to a string. Get that string instead of the id
                 AuditLogDataKey? auditKey = AuditableExtensions.TryParseAuditLogDataKeyFromPropertyName(key);
@@ -1158,9 +1158,9 @@ namespace Calmeria.Service
                 case AuditLogDataKey.AvrundetTid:
                     // Time values are parsed as full date-times with invariant culture, and only
                     // the clock part is shown. For example, "1900-01-01 07:30" shows as "07:30".
-                    if (DateTime.TryParse(data, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result1))
+                    if (DateTime.TryParse(data, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedTime))
                     {
-                        return result1.ToString("HH:mm");
+                        return parsedTime.ToString("HH:mm");
                     }
                     break;
                 case AuditLogDataKey.CalculationSchemeFlex:
@@ -1201,7 +1201,7 @@ namespace Calmeria.Service
 
         public static string GetAuditDataTranslationForApprovalStatus(ApprovalStatusEnum status)
         {
-            var dictionary = new Dictionary<ApprovalStatusEnum, string>()
+            var translations = new Dictionary<ApprovalStatusEnum, string>()
             {
                 { ApprovalStatusEnum.NotApproved, WinTid.NotApproved },
                 { ApprovalStatusEnum.Employee, WinTid.ApprovedByEmployee },
@@ -1215,7 +1215,7 @@ namespace Calmeria.Service
 
             // Statuses missing from this table throw NotImplementedException. The same applies to
             // the other enum tables below, so a new enum member breaks display until it is mapped.
-            if (dictionary.TryGetValue(status, out string retVar))
+            if (translations.TryGetValue(status, out string retVar))
             {
                 return retVar;
             }
@@ -1224,7 +1224,7 @@ namespace Calmeria.Service
 
         public static string GetAuditDataKeyTranslation(AuditLogDataKey dataKey)
         {
-            var dictionary = new Dictionary<AuditLogDataKey, string>()
+            var translations = new Dictionary<AuditLogDataKey, string>()
             {
                 { AuditLogDataKey.TransferredBy, WinTid.WinTid_TransferredBy },
                 { AuditLogDataKey.TransferredDate, WinTid.WinTid_TransferredTime },
@@ -1332,7 +1332,7 @@ namespace Calmeria.Service
                 { AuditLogDataKey.GangtidLeggespaaInn, WinTid.OnlyOnFirstInRegistration },
             };
 
-            if (dictionary.TryGetValue(dataKey, out string retVar))
+            if (translations.TryGetValue(dataKey, out string retVar))
             {
                 return retVar;
             }
@@ -1906,9 +1906,9 @@ namespace Calmeria.Service
         {
             var existingSuffixes = new HashSet<string>();
 
-            foreach (var item in data)
+            foreach (var dataItem in data)
             {
-                if (item != null && !existingSuffixes.Add(item.Suffix))
+                if (dataItem != null && !existingSuffixes.Add(dataItem.Suffix))
                 {
                     return true;
                 }
@@ -1928,23 +1928,23 @@ namespace Calmeria.Service
             }
         }
 
-        private static bool HasJsonData(string text)
+        private static bool HasJsonData(string data)
         {
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(data))
             {
                 return false;
             }
 
             // This quick brace check avoids parsing values that cannot be objects. JSON arrays
             // therefore never reach the parse.
-            if (!text.StartsWith("{") || !text.EndsWith("}"))
+            if (!data.StartsWith("{") || !data.EndsWith("}"))
             {
                 return false;
             }
 
             try
             {
-                var token = JToken.Parse(text);
+                var token = JToken.Parse(data);
 
                 // Empty objects "{}" are not treated as JSON and stay untranslated.
                 if (token != null && token.HasValues && (token.Type == JTokenType.Object || token.Type == JTokenType.Array))
@@ -1961,7 +1961,7 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForCalculationTimeType(CalculationTimesTypes calculationTimesType)
         {
-            var dictionary = new Dictionary<CalculationTimesTypes, string>()
+            var translations = new Dictionary<CalculationTimesTypes, string>()
             {
                 { CalculationTimesTypes.Normaltime, WinTid.WinTid_Generell_NormalTid },
                 { CalculationTimesTypes.OvertimeZone1, string.Format(WinTid.OvertimeZone, 1) },
@@ -1985,7 +1985,7 @@ namespace Calmeria.Service
                 { CalculationTimesTypes.BreakDeductionStart,  WinTid.BreakDeductionStart }
             };
 
-            if (dictionary.TryGetValue(calculationTimesType, out string retVar))
+            if (translations.TryGetValue(calculationTimesType, out string retVar))
             {
                 return retVar;
             }
@@ -1994,14 +1994,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForTypeOfWorkingHours(CalculationFormDaysEnum calculationFormDaysType)
         {
-            var dictionary = new Dictionary<CalculationFormDaysEnum, string>()
+            var translations = new Dictionary<CalculationFormDaysEnum, string>()
             {
                 { CalculationFormDaysEnum.Yesterday, WinTid.LastDay },
                 { CalculationFormDaysEnum.Today, WinTid.TodayDay },
                 { CalculationFormDaysEnum.Tomorrow, WinTid.NextDay },
             };
 
-            if (dictionary.TryGetValue(calculationFormDaysType, out string retVar))
+            if (translations.TryGetValue(calculationFormDaysType, out string retVar))
             {
                 return retVar;
             }
@@ -2010,14 +2010,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForTimeType(WorkingTimeTypeEnum workingTimeType)
         {
-            var dictionary = new Dictionary<WorkingTimeTypeEnum, string>()
+            var translations = new Dictionary<WorkingTimeTypeEnum, string>()
             {
                 { WorkingTimeTypeEnum.FlexiTimeWorkingtimeLength, WinTid.FelxTimeWorkHours },
                 { WorkingTimeTypeEnum.FlexiTimeWithZones, WinTid.FelxTimeWithSone },
                 { WorkingTimeTypeEnum.FixedWorkingtime, WinTid.RegularWorkHours }
             };
 
-            if (dictionary.TryGetValue(workingTimeType, out string retVar))
+            if (translations.TryGetValue(workingTimeType, out string retVar))
             {
                 return retVar;
             }
@@ -2026,14 +2026,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForFlexiTimeUpdateEnum(AbsenceCodeFlexitimeUpdateTypeEnum flexTimeUpdateType)
         {
-            var dictionary = new Dictionary<AbsenceCodeFlexitimeUpdateTypeEnum, string>()
+            var translations = new Dictionary<AbsenceCodeFlexitimeUpdateTypeEnum, string>()
             {
                 { AbsenceCodeFlexitimeUpdateTypeEnum.FlexPresent, WinTid.AbsenceCodeFlexPresent },
                 { AbsenceCodeFlexitimeUpdateTypeEnum.FlexNotPlussTime, WinTid.AbsenceCodeFlexNotPlussTime },
                 { AbsenceCodeFlexitimeUpdateTypeEnum.AbsenceRemovesFlexTime, WinTid.AbsenceCodeAbsenceRemovesFlexTime }
             };
 
-            if (dictionary.TryGetValue(flexTimeUpdateType, out string retVar))
+            if (translations.TryGetValue(flexTimeUpdateType, out string retVar))
             {
                 return retVar;
             }
@@ -2043,14 +2043,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForMusteringType(int musteringType)
         {
-            var dictionary = new Dictionary<int, string>()
+            var translations = new Dictionary<int, string>()
             {
                 { 0, WinTid.AttendanceResultForOnplaceCalculationSchema },
                 { 1, WinTid.AttendanceResultForOnplaceInStemp},
                 { 2, WinTid.AttendanceResultForOnplaceFixedCategory}
             };
 
-            if (dictionary.TryGetValue(musteringType, out string retVar))
+            if (translations.TryGetValue(musteringType, out string retVar))
             {
                 return retVar;
             }
@@ -2060,13 +2060,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForResultCategoryBeyondAttendanceType(int categoryType)
         {
-            var dictionary = new Dictionary<int, string>()
+            var translations = new Dictionary<int, string>()
             {
                 { 0, WinTid.BrukFastkategori },
                 { 1, WinTid.BrukSoneSkifte},
             };
 
-            if (dictionary.TryGetValue(categoryType, out string retVar))
+            if (translations.TryGetValue(categoryType, out string retVar))
             {
                 return retVar;
             }
@@ -2076,13 +2076,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationCalculationSchemeNegativeDayExtension(int extensionType)
         {
-            var dictionary = new Dictionary<int, string>()
+            var translations = new Dictionary<int, string>()
             {
                 { 0, WinTid.SchemaNextDay },
                 { 1, WinTid.SchemaLastDay},
             };
 
-            if (dictionary.TryGetValue(extensionType, out string retVar))
+            if (translations.TryGetValue(extensionType, out string retVar))
             {
                 return retVar;
             }
@@ -2092,7 +2092,7 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForRoundingTimeType(char roundingTimeType)
         {
-            var dictionary = new Dictionary<char, string>()
+            var translations = new Dictionary<char, string>()
             {
                 { 'I', WinTid.AutomaticInRegistration },
                 { 'K', WinTid.CoreTime },
@@ -2104,7 +2104,7 @@ namespace Calmeria.Service
                 { 'A', WinTid.RoundingTimeTypeBeforeAfter}
             };
 
-            if (dictionary.TryGetValue(roundingTimeType, out string retVar))
+            if (translations.TryGetValue(roundingTimeType, out string retVar))
             {
                 return retVar;
             }
@@ -2113,13 +2113,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForCalculationSchemeAbsence(AbsenceHandlingEnum absenceHandling)
         {
-            var dictionary = new Dictionary<AbsenceHandlingEnum, string>()
+            var translations = new Dictionary<AbsenceHandlingEnum, string>()
             {
                 { AbsenceHandlingEnum.AbsenceLimitsByNormaltime, WinTid.AbsenceNormalTimeStartAndEnd },
                 { AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit, WinTid.SumAbsenceAndNormalTime }
             };
 
-            if (dictionary.TryGetValue(absenceHandling, out string retVar))
+            if (translations.TryGetValue(absenceHandling, out string retVar))
             {
                 return retVar;
             }
@@ -2129,14 +2129,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForResultCategoryType(int resultCategoryType)
         {
-            var dictionary = new Dictionary<int, string>()
+            var translations = new Dictionary<int, string>()
             {
                 { 0, WinTid.AttendanceResultCalculationSchema },
                 { 1, WinTid.AttendanceResultInStemptTime},
                 { 2, WinTid.AttendanceResultFixedCategory}
             };
 
-            if (dictionary.TryGetValue(resultCategoryType, out string retVar))
+            if (translations.TryGetValue(resultCategoryType, out string retVar))
             {
                 return retVar;
             }
@@ -2146,13 +2146,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForUpdateSum(OppdateringsmetodeSum sumType)
         {
-            var dictionary = new Dictionary<OppdateringsmetodeSum, string>()
+            var translations = new Dictionary<OppdateringsmetodeSum, string>()
             {
                 { OppdateringsmetodeSum.OppdaterUtFraTilstedeTid, WinTid.OppdatertUtfraTilstedetid },
                 { OppdateringsmetodeSum.ResultatLikOppmoteresultat, WinTid.ResultatLikOppmoteresultat}
             };
 
-            if (dictionary.TryGetValue(sumType, out string retVar))
+            if (translations.TryGetValue(sumType, out string retVar))
             {
                 return retVar;
             }
@@ -2162,13 +2162,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForUpdateExtra(OppdateringsmetodeTillegg extraType)
         {
-            var dictionary = new Dictionary<OppdateringsmetodeTillegg, string>()
+            var translations = new Dictionary<OppdateringsmetodeTillegg, string>()
             {
                 { OppdateringsmetodeTillegg.TilleggresultatLikOppmoteresultat, WinTid.TilleggresultatLikOppmoteresultat },
                 { OppdateringsmetodeTillegg.TilleggsresultatLikTilstedetiden, WinTid.TilleggsresultatLikTilstedetiden}
             };
 
-            if (dictionary.TryGetValue(extraType, out string retVar))
+            if (translations.TryGetValue(extraType, out string retVar))
             {
                 return retVar;
             }
@@ -2178,14 +2178,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForUpdateProduction(OppdateringsmetodeProdukjson updateMethodProduction)
         {
-            var dictionary = new Dictionary<OppdateringsmetodeProdukjson, string>()
+            var translations = new Dictionary<OppdateringsmetodeProdukjson, string>()
             {
                 { OppdateringsmetodeProdukjson.OppdatertJobbenDagenStarterMed, WinTid.OppdatertJobbenDagenStarterMed},
                 { OppdateringsmetodeProdukjson.OppdatertSistBrukteJobb, WinTid.OppdatertSistBrukteJobb},
                 { OppdateringsmetodeProdukjson.OppdatertVaktJobb, WinTid.OppdatertVaktJobb}
             };
 
-            if (dictionary.TryGetValue(updateMethodProduction, out string retVar))
+            if (translations.TryGetValue(updateMethodProduction, out string retVar))
             {
                 return retVar;
             }
@@ -2195,14 +2195,14 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForUpdateCostCenter(OppdateringsmetodeKostnadsted updateMethodCostCenter)
         {
-            var dictionary = new Dictionary<OppdateringsmetodeKostnadsted, string>()
+            var translations = new Dictionary<OppdateringsmetodeKostnadsted, string>()
             {
                 { OppdateringsmetodeKostnadsted.OppdatertKstedDagenStarterMed, WinTid.OppdatertKstedDagenStarterMed},
                 { OppdateringsmetodeKostnadsted.OppdatertSistBrukteKsted, WinTid.OppdatertSistBrukteKsted},
                 { OppdateringsmetodeKostnadsted.OppdatertVaktKsted, WinTid.OppdatertVaktKsted}
             };
 
-            if (dictionary.TryGetValue(updateMethodCostCenter, out string retVar))
+            if (translations.TryGetValue(updateMethodCostCenter, out string retVar))
             {
                 return retVar;
             }
@@ -2224,13 +2224,13 @@ namespace Calmeria.Service
         private static string GetAuditDataTranslationForOvertimeCodeMinMax(int otCodeRule)
         {
             // -2 and -1 are special rule markers. Any other value is shown as a number.
-            var dictionary = new Dictionary<int, string>()
+            var translations = new Dictionary<int, string>()
             {
                 { -2, WinTid.NotInUse },
                 { -1, WinTid.UseSchemaRule },
             };
 
-            if (dictionary.TryGetValue(otCodeRule, out string retVar))
+            if (translations.TryGetValue(otCodeRule, out string retVar))
             {
                 return retVar;
             }
@@ -2241,13 +2241,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForOrderEnum(OrderType orderType)
         {
-            var dictionary = new Dictionary<OrderType, string>()
+            var translations = new Dictionary<OrderType, string>()
             {
                 { OrderType.Asc, WinTid.SortedAscending },
                 { OrderType.Desc, WinTid.SortedDescending },
             };
 
-            if (dictionary.TryGetValue(orderType, out string retVar))
+            if (translations.TryGetValue(orderType, out string retVar))
             {
                 return retVar;
             }
@@ -2265,13 +2265,13 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForWidgetDisplayType(WidgetDisplayType displayType)
         {
-            var dictionary = new Dictionary<WidgetDisplayType, string>
+            var translations = new Dictionary<WidgetDisplayType, string>
             {
                 { WidgetDisplayType.Table, WinTid.Table },
                 { WidgetDisplayType.Chart, WinTid.Chart }
             };
 
-            if (dictionary.TryGetValue(displayType, out string retVar))
+            if (translations.TryGetValue(displayType, out string retVar))
             {
                 return retVar;
             }
@@ -2282,7 +2282,7 @@ namespace Calmeria.Service
 
         private static string GetAuditDataTranslationForExportType(ExportTypeEnum exportType)
         {
-            var dictionary = new Dictionary<ExportTypeEnum, string>
+            var translations = new Dictionary<ExportTypeEnum, string>
             {
                 {ExportTypeEnum.F, WinTid.Absence },
                 {ExportTypeEnum.P, WinTid.Various },
@@ -2290,7 +2290,7 @@ namespace Calmeria.Service
                 {ExportTypeEnum.L, WinTid.Various }
             };
 
-            var match = dictionary.TryGetValue(exportType, out string retVar);
+            var match = translations.TryGetValue(exportType, out string retVar);
             if (match)
             {
                 return retVar;
