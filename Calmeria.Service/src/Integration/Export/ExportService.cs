@@ -186,13 +186,13 @@ namespace Calmeria.Service.Integration.Export
                             AnsattDatoCargo ansdato =   registreringservice.HentAnsattDato(posid, keydate.Date, transaction);
                             ProjectAllocationDayExportCargo mAllocationDayCargo = new ProjectAllocationDayExportCargo() { PositionId = posid, ExpInfoId = expinfoid, DayStatus = ansdato.Godkjent, ProjectAllocationDate = keydate.Date };
                             pdayexportservice.SaveProjectAllocationDayExportData(mAllocationDayCargo, transaction);
-                            foreach (var item in JobbKey)
+                            foreach (var jobKey in JobbKey)
                             {
-                                long jobbnr = Convert.ToInt64(item.JobbNr);
+                                long jobbnr = Convert.ToInt64(jobKey.JobbNr);
                                 JobbCargo jobbCargo = jobservice.HentJobb(jobbnr, transaction);
                                 // Result must convert to a double, and JobCategoryId to an int.
                                 // One allocation row is saved per job row in the group.
-                                ProjectAllocationExportCargo mAllocationhoursCargo = new ProjectAllocationExportCargo() { PositionId = posid, Date = keydate.Date, JobId = jobbnr, JobName = jobbCargo.Navn, TimeCategory = Convert.ToInt32(item.JobCategoryId), Pfield1Id = item.PField1, Pfield2Id = item.PField2, Pfield3Id = item.PField3, Pfield4Id = item.PField4, Pfield5Id = item.PField5, AllocatedHours = Convert.ToDouble(item.Result), ExpInfoId = expinfoid,Description = item.InvoiceText };
+                                ProjectAllocationExportCargo mAllocationhoursCargo = new ProjectAllocationExportCargo() { PositionId = posid, Date = keydate.Date, JobId = jobbnr, JobName = jobbCargo.Navn, TimeCategory = Convert.ToInt32(jobKey.JobCategoryId), Pfield1Id = jobKey.PField1, Pfield2Id = jobKey.PField2, Pfield3Id = jobKey.PField3, Pfield4Id = jobKey.PField4, Pfield5Id = jobKey.PField5, AllocatedHours = Convert.ToDouble(jobKey.Result), ExpInfoId = expinfoid,Description = jobKey.InvoiceText };
                                 projectalloservice.SaveAllocatedHoursExportData(mAllocationhoursCargo, transaction);
                             }
 
@@ -359,9 +359,9 @@ namespace Calmeria.Service.Integration.Export
                     switch (headerColumn.FieldID)
                     {
                         case HeaderFieldStaticValue:
-                            var val = ApplyFieldFormat(headerColumn.FieldFormat, headerColumn.FieldLength,
+                            var staticValue = ApplyFieldFormat(headerColumn.FieldFormat, headerColumn.FieldLength,
                                 headerColumn.Adjustment, headerColumn.FillCharacter, null, null, null, null);
-                            stringbuilder += val;
+                            stringbuilder += staticValue;
                             break;
                         case HeaderFieldDate:
                             {
@@ -692,8 +692,8 @@ namespace Calmeria.Service.Integration.Export
                     }
                     AddToFile(stringbuilder, filepath, esc);
 
-                    var str = Convert.ToString("Export File created with " + _transCount.ToString() + " records at " + _exportDateTime.ToString());
-                    Logingformat("", str, TraceLogManager.LoggingLevelsEnum.INFO, false, false);
+                    var logMessage = Convert.ToString("Export File created with " + _transCount.ToString() + " records at " + _exportDateTime.ToString());
+                    Logingformat("", logMessage, TraceLogManager.LoggingLevelsEnum.INFO, false, false);
 
                 }
                 else if (esc.Format == 2)
@@ -789,13 +789,13 @@ namespace Calmeria.Service.Integration.Export
                 {
                     XmlNodeList elemList = xmlDoc.GetElementsByTagName(nodeName);
                     XmlNode element = xmlDoc.CreateNode("element", exportSetupXmlFormatCargo.XmlFieldName, "");
-                    XmlText text;
+                    XmlText textNode;
                     // Only static value fields with a non-empty value get text. Other leaf fields
                     // stay empty here.
                     if (!string.IsNullOrEmpty(exportSetupXmlFormatCargo.FieldValue) && (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.FixedValue)))
                     {
-                        text = xmlDoc.CreateTextNode(exportSetupXmlFormatCargo.FieldValue);
-                        element.AppendChild(text);
+                        textNode = xmlDoc.CreateTextNode(exportSetupXmlFormatCargo.FieldValue);
+                        element.AppendChild(textNode);
                     }
                     if (exportSetupXmlFormatCargo.FieldID == Convert.ToInt32(ExportHeaderSetupFormatEnum.Date))
                     {
@@ -805,9 +805,9 @@ namespace Calmeria.Service.Integration.Export
                             // written back onto the cached node.
                             exportSetupXmlFormatCargo.Format = WebApplikasjonsInnstillinger.GetInstance().DatoFormat;
                         }
-                        var val = ApplyRowFieldFormat(DateTime.Now.ToString(), exportSetupXmlFormatCargo.Format, null, null);
-                        text = xmlDoc.CreateTextNode(val);
-                        element.AppendChild(text);
+                        var dateValue = ApplyRowFieldFormat(DateTime.Now.ToString(), exportSetupXmlFormatCargo.Format, null, null);
+                        textNode = xmlDoc.CreateTextNode(dateValue);
+                        element.AppendChild(textNode);
                     }
                     elemList[0].AppendChild(element);
                 }
