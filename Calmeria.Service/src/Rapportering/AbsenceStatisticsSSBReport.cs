@@ -265,12 +265,12 @@ namespace Calmeria.Service.Rapportering {
         /// Integers are written with the invariant culture, so counts never get culture-specific
         /// group separators.
         /// </summary>
-        private void CreateColumnInt(XmlDocumentSerializable doc, XmlNode resultNode, int num, int num13) {
+        private void CreateColumnInt(XmlDocumentSerializable doc, XmlNode resultNode, int total, int absence13) {
             XmlNode kolonne;
-            kolonne = LagKolonne(doc, num.ToString(CultureInfo.InvariantCulture), true);
+            kolonne = LagKolonne(doc, total.ToString(CultureInfo.InvariantCulture), true);
             resultNode.AppendChild(kolonne);
             if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
-                kolonne = LagKolonne(doc, num13.ToString(CultureInfo.InvariantCulture), true);
+                kolonne = LagKolonne(doc, absence13.ToString(CultureInfo.InvariantCulture), true);
                 resultNode.AppendChild(kolonne);
             }
         }
@@ -279,12 +279,12 @@ namespace Calmeria.Service.Rapportering {
         /// The format string is applied with the thread's current culture, so the decimal separator
         /// follows that culture.
         /// </summary>
-        private void CreateColumnDouble(XmlDocumentSerializable doc, XmlNode resultNode, double num, double num13) {
+        private void CreateColumnDouble(XmlDocumentSerializable doc, XmlNode resultNode, double total, double absence13) {
             XmlNode kolonne;
-            kolonne = LagKolonne(doc, num.ToString(DoubleFormat), true);
+            kolonne = LagKolonne(doc, total.ToString(DoubleFormat), true);
             resultNode.AppendChild(kolonne);
             if (_reportCargo.AbsenceType == EgenmeldingsTypeEnum.InkluderendeArbeidsliv) {
-                kolonne = LagKolonne(doc, num13.ToString(DoubleFormat), true);
+                kolonne = LagKolonne(doc, absence13.ToString(DoubleFormat), true);
                 resultNode.AppendChild(kolonne);
             }
         }
