@@ -542,13 +542,13 @@ namespace Calmeria.Service.Rapportering
                                     }
                                     // A supplement line follows the detail rows for this employee
                                     // and date, filtered on the sort levels written so far.
-                                    string text = GetTilleggEmployee(jrCargo, i, currentSortLevel);
-                                    if (!string.IsNullOrEmpty(text))
+                                    string tilleggText = GetTilleggEmployee(jrCargo, i, currentSortLevel);
+                                    if (!string.IsNullOrEmpty(tilleggText))
                                     {
                                         jrdCargo = new JobReportDisplayCargo
                                         {
                                             Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
-                                            DatoNavn = text,
+                                            DatoNavn = tilleggText,
                                             IsTillegg = true
                                         };
 
@@ -581,12 +581,12 @@ namespace Calmeria.Service.Rapportering
 
                                     _displayList.Add(jrdCargo);
 
-                                    string text = GetTilleggGroup(jrCargo, dates, i, currentSortLevel);
-                                    if (!string.IsNullOrEmpty(text))
+                                    string tilleggText = GetTilleggGroup(jrCargo, dates, i, currentSortLevel);
+                                    if (!string.IsNullOrEmpty(tilleggText))
                                     {
                                         jrdCargo = new JobReportDisplayCargo
                                         {
-                                            DatoNavn = text,
+                                            DatoNavn = tilleggText,
                                             Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                             IsTillegg = true
                                         };
@@ -601,20 +601,20 @@ namespace Calmeria.Service.Rapportering
                         // before the totals that contain them. Each uses the whole report period.
                         if (_resultList[i].IsSummary6)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield5);
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield5);
                             // A summary supplement line is only added when the employee is the
                             // sort field at this level and clock pairs are off. With clock pairs,
                             // supplements are already written per day.
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield5] == SortEmployee && !string.IsNullOrEmpty(text))
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield5] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -633,17 +633,17 @@ namespace Calmeria.Service.Rapportering
 
                         if (_resultList[i].IsSummary5)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield4);
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield4] == SortEmployee && !string.IsNullOrEmpty(text))
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield4);
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield4] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -662,17 +662,17 @@ namespace Calmeria.Service.Rapportering
 
                         if (_resultList[i].IsSummary4)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield3);
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield3] == SortEmployee && !string.IsNullOrEmpty(text))
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield3);
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield3] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -691,17 +691,17 @@ namespace Calmeria.Service.Rapportering
 
                         if (_resultList[i].IsSummary3)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield2);
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield2] == SortEmployee && !string.IsNullOrEmpty(text))
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield2);
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield2] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -720,17 +720,17 @@ namespace Calmeria.Service.Rapportering
 
                         if (_resultList[i].IsSummary2)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield1);
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield1] == SortEmployee && !string.IsNullOrEmpty(text))
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortPfield1);
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortPfield1] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -749,17 +749,17 @@ namespace Calmeria.Service.Rapportering
 
                         if (_resultList[i].IsSummary1)
                         {
-                            string text = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortEmployee);
-                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortEmployee] == SortEmployee && !string.IsNullOrEmpty(text))
+                            string tilleggText = GetTilleggGroup(jrCargo, jrCargo.DateTimeInterval, i, SortEmployee);
+                            if (jrCargo.SortingList.FinnesId(SortEmployee) && !jrCargo.SkrivStemplingspar && jrCargo.SortingList.IDListe()[SortEmployee] == SortEmployee && !string.IsNullOrEmpty(tilleggText))
                             {
-                                var tmp = new JobReportDisplayCargo
+                                var tilleggRow = new JobReportDisplayCargo
                                 {
-                                    DatoNavn = text,
+                                    DatoNavn = tilleggText,
                                     Dato = PublicConstants.DATETIME_MINVALUE_FOR_WINTID(),
                                     IsTillegg = true,
                                     IsSummary = true
                                 };
-                                _displayList.Add(tmp);
+                                _displayList.Add(tilleggRow);
                             }
 
                             jrdCargo = new JobReportDisplayCargo();
@@ -1058,32 +1058,32 @@ namespace Calmeria.Service.Rapportering
         /// </summary>
         internal static string GetWeekDayName(DateTime dato)
         {
-            string text = string.Empty;
+            string dayName = string.Empty;
             switch (dato.DayOfWeek)
             {
                 case DayOfWeek.Sunday:
-                    text = WinTid.WinTid_Generell_Son;
+                    dayName = WinTid.WinTid_Generell_Son;
                     break;
                 case DayOfWeek.Monday:
-                    text = WinTid.WinTid_Generell_Man;
+                    dayName = WinTid.WinTid_Generell_Man;
                     break;
                 case DayOfWeek.Tuesday:
-                    text = WinTid.WinTid_Generell_Tir;
+                    dayName = WinTid.WinTid_Generell_Tir;
                     break;
                 case DayOfWeek.Wednesday:
-                    text = WinTid.WinTid_Generell_Ons;
+                    dayName = WinTid.WinTid_Generell_Ons;
                     break;
                 case DayOfWeek.Thursday:
-                    text = WinTid.WinTid_Generell_Tor;
+                    dayName = WinTid.WinTid_Generell_Tor;
                     break;
                 case DayOfWeek.Friday:
-                    text = WinTid.WinTid_Generell_Fre;
+                    dayName = WinTid.WinTid_Generell_Fre;
                     break;
                 case DayOfWeek.Saturday:
-                    text = WinTid.WinTid_Generell_Lor;
+                    dayName = WinTid.WinTid_Generell_Lor;
                     break;
             }
-            return text;
+            return dayName;
         }
 
         /// <summary>
@@ -1093,7 +1093,7 @@ namespace Calmeria.Service.Rapportering
         private string GetTilleggEmployee(JobReportCargo jrCargo, int rowNo, int sortingLevel)
         {
             Log.TraceEntry(new object[] { jrCargo, rowNo, sortingLevel });
-            var text = string.Empty;
+            var tilleggText = string.Empty;
             //Eksterne søk på culture.
             var culture = new CultureInfo(jrCargo.Spraakkode);
             System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
@@ -1124,7 +1124,7 @@ namespace Calmeria.Service.Rapportering
                 {
                     // The text is empty when nothing matches. Callers then skip the supplement
                     // row.
-                    text = BuildTilleggString(tmpList);
+                    tilleggText = BuildTilleggString(tmpList);
                 }
             }
             catch (Exception e)
@@ -1133,8 +1133,8 @@ namespace Calmeria.Service.Rapportering
                 throw;
             }
 
-            Log.TraceExit(text);
-            return text;
+            Log.TraceExit(tilleggText);
+            return tilleggText;
         }
 
 
@@ -1147,7 +1147,7 @@ namespace Calmeria.Service.Rapportering
         private string GetTilleggGroup(JobReportCargo jrCargo, DateTimeInterval datoer, int rowNo, int sortingLevel)
         {
             Log.TraceEntry(new object[] { jrCargo, datoer, rowNo, sortingLevel });
-            var text = string.Empty;
+            var tilleggText = string.Empty;
             //Eksterne søk på culture.
             var culture = new CultureInfo(jrCargo.Spraakkode);
             System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
@@ -1177,7 +1177,7 @@ namespace Calmeria.Service.Rapportering
                 }
                 if (tmpList.Count > 0)
                 {
-                    text = BuildTilleggString(tmpList);
+                    tilleggText = BuildTilleggString(tmpList);
                 }
             }
             catch (Exception e)
@@ -1186,8 +1186,8 @@ namespace Calmeria.Service.Rapportering
                 throw;
             }
 
-            Log.TraceExit(text);
-            return (text);
+            Log.TraceExit(tilleggText);
+            return (tilleggText);
         }
 
         /// <summary>
@@ -1196,23 +1196,23 @@ namespace Calmeria.Service.Rapportering
         /// </summary>
         private static string BuildTilleggString(IEnumerable<JobReportTilleggCargo> cargoList)
         {
-            var text = new StringBuilder(WinTid.WinTid_Generell_Tillegg);
-            text.Append(": ");
+            var tilleggText = new StringBuilder(WinTid.WinTid_Generell_Tillegg);
+            tilleggText.Append(": ");
             foreach (JobReportTilleggCargo jrtCargo in cargoList)
             {
-                text.Append(jrtCargo.DelNr);
-                text.Append(" ");
-                text.Append(jrtCargo.DelNavn);
-                text.Append(" ");
-                text.Append(WinTid.WinTid_Generell_Antall);
-                text.Append("=");
+                tilleggText.Append(jrtCargo.DelNr);
+                tilleggText.Append(" ");
+                tilleggText.Append(jrtCargo.DelNavn);
+                tilleggText.Append(" ");
+                tilleggText.Append(WinTid.WinTid_Generell_Antall);
+                tilleggText.Append("=");
                 // Quantities use the current culture, so the decimal separator follows the report
                 // language set earlier.
-                text.Append(jrtCargo.DelerUttakAntall.ToString(CultureInfo.CurrentCulture));
-                text.Append("; ");
+                tilleggText.Append(jrtCargo.DelerUttakAntall.ToString(CultureInfo.CurrentCulture));
+                tilleggText.Append("; ");
             }
 
-            return text.ToString();
+            return tilleggText.ToString();
         }
 
         /// <summary>
@@ -1224,7 +1224,7 @@ namespace Calmeria.Service.Rapportering
             Log.TraceEntry(new object[] { jrCargo, jrdCargo, jobbNr });
 
             var dbRapport = new RapporteringSqlDB();
-            var list = new List<JobReportDisplayCargo>();
+            var stempParRows = new List<JobReportDisplayCargo>();
             try
             {
                 RelationCargoList<StempParCargo> stempParCargoList = dbRapport.ListStempPar(ansattNr, dato, jobbNr, transaction);
@@ -1306,18 +1306,18 @@ namespace Calmeria.Service.Rapportering
                                 }
                                 else
                                 {
-                                    JobReportDisplayCargo tmp = new JobReportDisplayCargo
+                                    JobReportDisplayCargo stempParRow = new JobReportDisplayCargo
                                     {
                                         MedStempPar = true,
                                         InnTid = stempParCargoList[i].StempParInntid,
                                         UtTid = stempParCargoList[j].StempParUttid,
                                         DatoNavn = string.Empty
                                     };
-                                    list.Add(tmp);
+                                    stempParRows.Add(stempParRow);
                                     if (jrCargo.MedAntallOgVrak)
                                     {
-                                        tmp.Antall = stempParCargoList[i].StempParAntall;
-                                        tmp.Vrak = stempParCargoList[i].StempParVrak;
+                                        stempParRow.Antall = stempParCargoList[i].StempParAntall;
+                                        stempParRow.Vrak = stempParCargoList[i].StempParVrak;
                                     }
                                 }
                             }
@@ -1331,8 +1331,8 @@ namespace Calmeria.Service.Rapportering
                 throw;
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(stempParRows);
+            return stempParRows;
         }
 
         /// <summary>
@@ -2459,7 +2459,7 @@ namespace Calmeria.Service.Rapportering
             Log.TraceEntry(new object[] { jrCargo });
             var jobrDoc = new XmlDocumentSerializable();
             List<KategoriCargo> cList = null;
-            var text = new StringBuilder();
+            var textBuilder = new StringBuilder();
             //Eksterne søk på culture.
             var culture = new CultureInfo(jrCargo.Spraakkode);
             Thread.CurrentThread.CurrentUICulture = culture;
@@ -2485,13 +2485,13 @@ namespace Calmeria.Service.Rapportering
             element = jobrDoc.CreateElement("kvartal");
             foreach (KeyValuePair<int, string> pair in jrCargo.SortingList)
             {
-                text.Append(pair.Value);
-                text.Append(", ");
+                textBuilder.Append(pair.Value);
+                textBuilder.Append(", ");
             }
             // Drops the trailing ", " after the last sort field name. This needs at least one sort
             // field, because an empty list would make the removal throw.
-            text.Remove(text.Length - 2, 2);
-            element.InnerText = text.ToString();
+            textBuilder.Remove(textBuilder.Length - 2, 2);
+            element.InnerText = textBuilder.ToString();
             jobrDoc.DocumentElement?.InsertBefore(element, jobrDoc.DocumentElement.FirstChild);
 
             // ************ Row 1 - Category row *************** //
@@ -2687,7 +2687,7 @@ namespace Calmeria.Service.Rapportering
                     }
                     else
                     {
-                        text.Remove(0, text.Length);
+                        textBuilder.Remove(0, textBuilder.Length);
                         // A sentinel date prints as an empty date cell. This is how follow-on and
                         // correction rows hide a repeated date.
                         if (jrdCargo.Dato == PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
@@ -2697,10 +2697,10 @@ namespace Calmeria.Service.Rapportering
                         }
                         else
                         {
-                            text.Append(DataHelper.ConvertToShortDateString(jrdCargo.Dato));
-                            text.Append(" ");
-                            text.Append(jrdCargo.DatoNavn);
-                            newChild = CreateColumn(jobrDoc, text.ToString(), false);
+                            textBuilder.Append(DataHelper.ConvertToShortDateString(jrdCargo.Dato));
+                            textBuilder.Append(" ");
+                            textBuilder.Append(jrdCargo.DatoNavn);
+                            newChild = CreateColumn(jobrDoc, textBuilder.ToString(), false);
                             rowNode.AppendChild(newChild);
                         }
                         if (jrCargo.SkrivStemplingspar && jrCargo.SortingList.FinnesId(SortEmployee))
