@@ -86,8 +86,8 @@ public class ProgramRunnerService : AbstractService
 			{
 				// The locale defaults to "norge" when the system value is missing; the value is
 				// lowercased before use.
-				string text = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.land)?.Value.ToLower() ?? "norge";
-				RunAbsenceCalculationNew(text);
+				string locale = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.land)?.Value.ToLower() ?? "norge";
+				RunAbsenceCalculationNew(locale);
 				break;
 			}
 			case "fravsjekk":
@@ -181,16 +181,16 @@ public class ProgramRunnerService : AbstractService
 			// unchanged.
 			_wintidSchedulerService.SetLastProgramRunTime(programCargo, DateTime.Now, programCargo.RunDate, programCargo.ProgramParameter1);
 		}
-		catch (DataCollectionStreamsOrSomeTerminalsNotReadyException ex2)
+		catch (DataCollectionStreamsOrSomeTerminalsNotReadyException ex)
 		{
-			Log.TraceCatch(ex2);
+			Log.TraceCatch(ex);
 			LogProgramExecutionFailure("Datacollection (Innles), one or more streams OR one or more terminals are offline - and this installation is not configured to allow calculation to proceed under these circumstances.");
 			throw;
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
-			Log.TraceCatch(ex3);
-			LogProgramExecutionFailure(ex3.ToString());
+			Log.TraceCatch(ex);
+			LogProgramExecutionFailure(ex.ToString());
 			throw;
 		}
 		Log.TraceExit();
@@ -218,9 +218,9 @@ public class ProgramRunnerService : AbstractService
 		{
 			return false;
 		}
-		Dictionary<int, StreamCargo> dictionary = dataCollectionService.ListStreams();
+		Dictionary<int, StreamCargo> streams = dataCollectionService.ListStreams();
 		Dictionary<string, TerminalCargo> terminals = dataCollectionService.ListTerminals();
-		if (StreamsAreUpAndRunning(dictionary))
+		if (StreamsAreUpAndRunning(streams))
 		{
 			if (!TerminalsIsUpAndRunning(terminals))
 			{
@@ -236,11 +236,11 @@ public class ProgramRunnerService : AbstractService
 
 	public bool TerminalsIsUpAndRunning(Dictionary<string, TerminalCargo> terminals)
 	{
-		foreach (TerminalCargo value in terminals.Values)
+		foreach (TerminalCargo terminal in terminals.Values)
 		{
 			// A terminal flagged as offline for repairs is tolerated, so only an inactive terminal
 			// that is not under repair blocks the run. An empty terminal list counts as running.
-			if (!value.Active && !value.OfflineForRepairs)
+			if (!terminal.Active && !terminal.OfflineForRepairs)
 			{
 				return false;
 			}
@@ -250,10 +250,10 @@ public class ProgramRunnerService : AbstractService
 
 	public bool StreamsAreUpAndRunning(Dictionary<int, StreamCargo> streams)
 	{
-		foreach (StreamCargo value in streams.Values)
+		foreach (StreamCargo stream in streams.Values)
 		{
 			// Every stream must be running. An empty stream list counts as running.
-			if (!value.IsRunning)
+			if (!stream.IsRunning)
 			{
 				return false;
 			}
@@ -283,17 +283,17 @@ public class ProgramRunnerService : AbstractService
 		Log.Debug("Attempting to remove email addresses and delete password data for resigned emplyoees");
 		EmployeeService employeeService = new EmployeeService();
 		SikkerhetService sikkerhetService = new SikkerhetService();
-		List<EmployeeCargo> list = employeeService.ListResignedEmployees(DateTime.Today);
-		List<PassordInfoCargo> list2 = sikkerhetService.ListRestrictedPassordInfoCargoes();
-		List<long> restrictedEmployeeIds = list2.Select((PassordInfoCargo x) => x.EmployeeId).ToList();
+		List<EmployeeCargo> resignedEmployees = employeeService.ListResignedEmployees(DateTime.Today);
+		List<PassordInfoCargo> restrictedPasswordInfos = sikkerhetService.ListRestrictedPassordInfoCargoes();
+		List<long> restrictedEmployeeIds = restrictedPasswordInfos.Select((PassordInfoCargo x) => x.EmployeeId).ToList();
 		// An employee stays eligible for password deletion when a password is present, even if the
 		// employee is restricted.
-		List<EmployeeCargo> nonRestrictedEmployees = list.Where((EmployeeCargo x) => !string.IsNullOrEmpty(x.Password) || !restrictedEmployeeIds.Contains(x.EmployeeId)).ToList();
+		List<EmployeeCargo> nonRestrictedEmployees = resignedEmployees.Where((EmployeeCargo x) => !string.IsNullOrEmpty(x.Password) || !restrictedEmployeeIds.Contains(x.EmployeeId)).ToList();
 		int count = 0;
 		// Progress here tracks the full resigned list, while passwords are removed only for
 		// employees who have a password or are not in the restricted list.
-		LogGenericProgramExecutionProgressUpdate(list.Count, list.Count);
-		foreach (EmployeeCargo employee in list)
+		LogGenericProgramExecutionProgressUpdate(resignedEmployees.Count, resignedEmployees.Count);
+		foreach (EmployeeCargo employee in resignedEmployees)
 		{
 			try
 			{
@@ -306,7 +306,7 @@ public class ProgramRunnerService : AbstractService
 					employeeService.DeleteResignedEmployeePasswords(employee.EmployeeId);
 				}
 				Log.Debug($"Email addresses and passwordinfo for employeeId {employee.EmployeeId} successfully removed.");
-				LogGenericProgramExecutionProgressUpdate(list.Count, list.Count - count);
+				LogGenericProgramExecutionProgressUpdate(resignedEmployees.Count, resignedEmployees.Count - count);
 			}
 			catch (Exception ex)
 			{
@@ -320,26 +320,26 @@ public class ProgramRunnerService : AbstractService
 	private void RunDeleteCalendar()
 	{
 		Log.TraceEntry();
-		int num = _programCargo.ProgramParameter1;
-		Log.Debug("Attempting to delete Calendardata for all calendars with AutoOpplegg, for the year " + num);
+		int year = _programCargo.ProgramParameter1;
+		Log.Debug("Attempting to delete Calendardata for all calendars with AutoOpplegg, for the year " + year);
 		KalenderService kalenderService = new KalenderService();
 		GeneriskIdOgVerdiListe<int, string> generiskIdOgVerdiListe = kalenderService.ListCalender();
 		int count = 0;
 		LogGenericProgramExecutionProgressUpdate(generiskIdOgVerdiListe.Count, generiskIdOgVerdiListe.Count);
-		foreach (int item in generiskIdOgVerdiListe.IDListe())
+		foreach (int calendarId in generiskIdOgVerdiListe.IDListe())
 		{
 			try
 			{
 				count++;
-				kalenderService.DeleteCalenderDataForYear(item, num);
-				Log.Debug(string.Format("Data for Calendar {0} deleted.", item));
+				kalenderService.DeleteCalenderDataForYear(calendarId, year);
+				Log.Debug(string.Format("Data for Calendar {0} deleted.", calendarId));
 				LogGenericProgramExecutionProgressUpdate(generiskIdOgVerdiListe.Count, generiskIdOgVerdiListe.Count - count);
 			}
 			catch (Exception ex)
 			{
-				string text = $"Error deleting calendardata for calendar {item} on year {num}. Continuing with the next calendar.";
-				Log.TraceCatch(text, ex);
-				LogProgramExecutionError(text + " " + ex);
+				string errorText = $"Error deleting calendardata for calendar {calendarId} on year {year}. Continuing with the next calendar.";
+				Log.TraceCatch(errorText, ex);
+				LogProgramExecutionError(errorText + " " + ex);
 			}
 		}
 		ProgramCargo programCargo = _programCargo;
@@ -393,9 +393,9 @@ public class ProgramRunnerService : AbstractService
 		int count = 0;
 		EmployeeService employeeService = new EmployeeService();
 		EmployeeHistoryService employeeHistoryService = new EmployeeHistoryService();
-		List<EmployeeCargo> list = employeeService.ListEmployees();
-		LogGenericProgramExecutionProgressUpdate(list.Count, list.Count);
-		foreach (EmployeeCargo employee in list)
+		List<EmployeeCargo> employees = employeeService.ListEmployees();
+		LogGenericProgramExecutionProgressUpdate(employees.Count, employees.Count);
+		foreach (EmployeeCargo employee in employees)
 		{
 			KeyValueCargo<double, VisningsModusEnum> sickChildResult = new ResultatService().GetSickChildResult(employee, null);
 			// A history row is written for every employee for the year held in ProgramParameter1.
@@ -411,7 +411,7 @@ public class ProgramRunnerService : AbstractService
 			}
 			count++;
 			Log.Debug($"Employee {employee.EmployeeId} sick child data generated.");
-			LogGenericProgramExecutionProgressUpdate(list.Count, list.Count - count);
+			LogGenericProgramExecutionProgressUpdate(employees.Count, employees.Count - count);
 		}
 		DateTime runDate = _programCargo.RunDate.AddYears(1);
 		_programCargo.RunDate = runDate;
@@ -426,53 +426,53 @@ public class ProgramRunnerService : AbstractService
 		Stopwatch stopwatch = new Stopwatch();
 		stopwatch.Start();
 		AMLCalculationService aMLCalculationService = new AMLCalculationService(calculationEndDate);
-		var (concurrentBag, concurrentBag2) = aMLCalculationService.CalculateAll();
+		var (succeeded, failed) = aMLCalculationService.CalculateAll();
 		stopwatch.Stop();
-		Log.Info($"AML Calculation completed. {concurrentBag.Count} employees calculated OK, {concurrentBag2.Count} employees failed. Calculation took {stopwatch.Elapsed}");
+		Log.Info($"AML Calculation completed. {succeeded.Count} employees calculated OK, {failed.Count} employees failed. Calculation took {stopwatch.Elapsed}");
 		Log.TraceExit();
 	}
 
 	private void RunMakeCalendar()
 	{
 		Log.TraceEntry();
-		int num = _programCargo.ProgramParameter1;
+		int year = _programCargo.ProgramParameter1;
 		KalenderService kalenderService = new KalenderService();
 		GeneriskIdOgVerdiListe<int, string> generiskIdOgVerdiListe = kalenderService.ListCalender();
 		int count = 0;
 		LogGenericProgramExecutionProgressUpdate(generiskIdOgVerdiListe.Count, generiskIdOgVerdiListe.Count);
-		foreach (int item in generiskIdOgVerdiListe.IDListe())
+		foreach (int calendarId in generiskIdOgVerdiListe.IDListe())
 		{
 			try
 			{
 				count++;
-				KalenderCargo kalender = kalenderService.GetKalender(item);
+				KalenderCargo kalender = kalenderService.GetKalender(calendarId);
 				// Calendars with auto-generation off are skipped, and no progress update is sent
 				// for them.
 				if (kalender.KalAutogenerering == 0)
 				{
-					Log.Debug($"Skipping calendar {item} since KalAutogenerering = 0.");
+					Log.Debug($"Skipping calendar {calendarId} since KalAutogenerering = 0.");
 					continue;
 				}
-				List<KalSyklusCargo> kalenderCycle = kalenderService.GetKalenderCycle(item, 0);
-				List<KalSyklusCargo> kalenderCycle2 = kalenderService.GetKalenderCycle(item, 1);
+				List<KalSyklusCargo> kalenderCycle = kalenderService.GetKalenderCycle(calendarId, 0);
+				List<KalSyklusCargo> kalenderSummerCycle = kalenderService.GetKalenderCycle(calendarId, 1);
 				DateTime dato = kalender.KalStartDato;
-				List<KalenderDataCargo> dataForKalender = kalenderService.GenerateCalenderForGivenYear(num, kalender, kalenderCycle, kalenderCycle2, ref dato);
-				Log.Debug($"Data for Calendar {item} generated.");
-				kalenderService.SaveKalendarData(dataForKalender, item, num);
-				Log.Debug($"Data for Calendar {item} saved.");
+				List<KalenderDataCargo> dataForKalender = kalenderService.GenerateCalenderForGivenYear(year, kalender, kalenderCycle, kalenderSummerCycle, ref dato);
+				Log.Debug($"Data for Calendar {calendarId} generated.");
+				kalenderService.SaveKalendarData(dataForKalender, calendarId, year);
+				Log.Debug($"Data for Calendar {calendarId} saved.");
 				LogGenericProgramExecutionProgressUpdate(generiskIdOgVerdiListe.Count, generiskIdOgVerdiListe.Count - count);
 				Log.TraceExit();
 			}
 			catch (Exception ex)
 			{
-				string text = $"Error generating/saving calendar with {item}. Continuing with the next calendar.";
-				Log.TraceCatch(text, ex);
-				LogProgramExecutionError(text + " " + ex);
+				string errorText = $"Error generating/saving calendar with {calendarId}. Continuing with the next calendar.";
+				Log.TraceCatch(errorText, ex);
+				LogProgramExecutionError(errorText + " " + ex);
 			}
 		}
 		DateTime runDate = _programCargo.RunDate.AddYears(1);
 		_programCargo.RunDate = runDate;
-		_programCargo.ProgramParameter1 = num + 1;
+		_programCargo.ProgramParameter1 = year + 1;
 	}
 
 	private void RunSummerWinterTime()
@@ -495,27 +495,27 @@ public class ProgramRunnerService : AbstractService
 	/// </summary>
 	public string GetTerminalStringSummerWinterTime(DateTime thisDate)
 	{
-		DateTime dateTime2;
-		DateTime dateTime = new DateTime(thisDate.Year, 3, 31);
+		DateTime switchDate;
+		DateTime marchDate = new DateTime(thisDate.Year, 3, 31);
 		DateTime octoberDate = new DateTime(thisDate.Year, 10, 31);
-		dateTime = GetLastSundayInMarch(dateTime);
+		marchDate = GetLastSundayInMarch(marchDate);
 		octoberDate = GetLastSundayInOctober(octoberDate);
 		// Comparisons include the switch day itself, so running on the switch Sunday still targets
 		// that day.
-		if (thisDate <= dateTime)
+		if (thisDate <= marchDate)
 		{
-			dateTime2 = dateTime;
+			switchDate = marchDate;
 		}
 		else if (thisDate <= octoberDate)
 		{
-			dateTime2 = octoberDate;
+			switchDate = octoberDate;
 		}
 		else
 		{
-			dateTime2 = new DateTime(thisDate.AddYears(1).Year, 3, 31);
-			dateTime2 = GetLastSundayInMarch(dateTime2);
+			switchDate = new DateTime(thisDate.AddYears(1).Year, 3, 31);
+			switchDate = GetLastSundayInMarch(switchDate);
 		}
-		return ">3E01" + dateTime2.ToString("MMdd") + "00";
+		return ">3E01" + switchDate.ToString("MMdd") + "00";
 	}
 
 	/// <summary>
@@ -552,9 +552,9 @@ public class ProgramRunnerService : AbstractService
 			AbsenceWarningService absenseWarningService = new AbsenceWarningService();
 			// Employees are passed to the absence warning in batches of 100 ids. Any failure stops
 			// the remaining batches, is logged as an error, and does not fail the run.
-			foreach (IEnumerable<long> item in allEmployeesId.Batch(100))
+			foreach (IEnumerable<long> employeeIdBatch in allEmployeesId.Batch(100))
 			{
-				absenseWarningService.PerformAbsenceWarning(item.ToList());
+				absenseWarningService.PerformAbsenceWarning(employeeIdBatch.ToList());
 			}
 		}
 		catch (Exception ex)
@@ -581,7 +581,7 @@ public class ProgramRunnerService : AbstractService
 			null => true, 
 			"0" => true, 
 			"1" => false, 
-			var str => throw new WinTidApplicationException("prog_termsjekk contains an illegal value: " + str), 
+			var otherValue => throw new WinTidApplicationException("prog_termsjekk contains an illegal value: " + otherValue), 
 		};
 	}
 
@@ -593,9 +593,9 @@ public class ProgramRunnerService : AbstractService
 	{
 		bool result = false;
 		DataCollectionService dataCollectionService = new DataCollectionService();
-		foreach (TerminalCargo value in dataCollectionService.ListTerminals().Values)
+		foreach (TerminalCargo terminal in dataCollectionService.ListTerminals().Values)
 		{
-			if (!(value.Address.ToUpper() == "XX"))
+			if (!(terminal.Address.ToUpper() == "XX"))
 			{
 				result = true;
 			}
@@ -621,7 +621,7 @@ public class ProgramRunnerService : AbstractService
 			BeregningService beregningService = new BeregningService();
 			int anytimeAbsenceId = 0;
 			int reducedPosAbsenceId = 0;
-			int num = 0;
+			int notCalculatedCount = 0;
 			try
 			{
 				Log.Debug("RunAbsenceCalculation - calculating all employees");
@@ -629,18 +629,18 @@ public class ProgramRunnerService : AbstractService
 				List<EmployeePositionCargo> allAbsenceCalculatedPositions = employeeService.ListAllPositions();
 				Dictionary<EgenmeldingsTypeEnum, AbsenceCheckCargo> absenceCheckSettingCargos = AbsenceCheckHelper.GetAbsenceCheckSettingCargos();
 				List<WtSystemCargo> absenceCodeMappings = AbsenceCalculationService.GetAbsenceCodeMappings();
-				WtSystemCargo wtSystemCargo = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.ferie_kode.ToString());
-				if (wtSystemCargo != null)
+				WtSystemCargo vacationCodeMapping = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.ferie_kode.ToString());
+				if (vacationCodeMapping != null)
 				{
 					// The stored id is offset by 1000 before use. For example, a stored value of 7
 					// becomes 7007 is wrong; it becomes 1007. A non-numeric value throws and
 					// aborts the whole absence run.
-					anytimeAbsenceId = int.Parse(wtSystemCargo.Value) + 1000;
+					anytimeAbsenceId = int.Parse(vacationCodeMapping.Value) + 1000;
 				}
-				WtSystemCargo wtSystemCargo2 = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.vacation_without_pay.ToString());
-				if (wtSystemCargo2 != null)
+				WtSystemCargo unpaidVacationCodeMapping = absenceCodeMappings.Find((WtSystemCargo d) => d.Key == wtSystemNokkelEnum.vacation_without_pay.ToString());
+				if (unpaidVacationCodeMapping != null)
 				{
-					reducedPosAbsenceId = int.Parse(wtSystemCargo2.Value) + 1000;
+					reducedPosAbsenceId = int.Parse(unpaidVacationCodeMapping.Value) + 1000;
 				}
 				GeneriskIdOgCargoListe<int, FravaerskodeCargo> allAbsencecodes = fravaerskodeService.ListAbsenceCode();
 				RelationCargoList<HolidaysCargo> allHolidays = grunndataService.GetAllHolidays();
@@ -654,23 +654,23 @@ public class ProgramRunnerService : AbstractService
 							if (employeeEmployeePositions.Any())
 							{
 								List<long> positionIds = employeeEmployeePositions.Select((EmployeePositionCargo pos) => pos.PositionId).ToList();
-								DateTime dateTime = beregningService.FindFirstDayNotCalculated(positionIds);
+								DateTime firstDayNotCalculated = beregningService.FindFirstDayNotCalculated(positionIds);
 								// Absence is calculated only once all earlier days are calculated.
 								// An employee whose first uncalculated day lies before today is
 								// skipped and counted. The WinTid minimum date means nothing is
 								// outstanding, so calculation goes ahead.
-								if (dateTime < DateTime.Today && dateTime != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
+								if (firstDayNotCalculated < DateTime.Today && firstDayNotCalculated != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
 								{
-									string text = DataHelper.ConvertToShortDateTimeString(dateTime);
-									string text2 = "Not all days have been successfully calculated, first date not calculated for employee " + $"{employee.ExternalEmployeeId} is {text}";
-									num++;
+									string firstDayText = DataHelper.ConvertToShortDateTimeString(firstDayNotCalculated);
+									string warning = "Not all days have been successfully calculated, first date not calculated for employee " + $"{employee.ExternalEmployeeId} is {firstDayText}";
+									notCalculatedCount++;
 									// Per-employee warnings are written only in debug mode.
 									// Otherwise one summary warning with the count is written
 									// after the loop.
 									if (Log.IsDebugEnabled)
 									{
-										WintidSchedulerLogger.Log.Debug(text2);
-										WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Warning, text2);
+										WintidSchedulerLogger.Log.Debug(warning);
+										WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Warning, warning);
 										_wintidSchedulerService.SaveLogEntry(entryCargo);
 									}
 								}
@@ -690,17 +690,17 @@ public class ProgramRunnerService : AbstractService
 				}
 				// This summary is the non-debug counterpart of the per-employee warnings above, so
 				// skipped employees are always reported in one form or the other.
-				if (num > 0 && !Log.IsDebugEnabled)
+				if (notCalculatedCount > 0 && !Log.IsDebugEnabled)
 				{
-					string text3 = $"Found {num} not calculated positions when running absence calcuation. Run scheduler in debug mode for further information";
-					WintidSchedulerLogger.Log.Info(text3);
-					WintidSchedulerLogCargo entryCargo2 = CreateSchedulerLogCargo(LogStatusEnum.Warning, text3);
-					_wintidSchedulerService.SaveLogEntry(entryCargo2);
+					string summary = $"Found {notCalculatedCount} not calculated positions when running absence calcuation. Run scheduler in debug mode for further information";
+					WintidSchedulerLogger.Log.Info(summary);
+					WintidSchedulerLogCargo summaryEntryCargo = CreateSchedulerLogCargo(LogStatusEnum.Warning, summary);
+					_wintidSchedulerService.SaveLogEntry(summaryEntryCargo);
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				Log.Debug("Could not start absence calculation", exception2);
+				Log.Debug("Could not start absence calculation", exception);
 				throw;
 			}
 		}
@@ -725,9 +725,9 @@ public class ProgramRunnerService : AbstractService
 			// yesterday.
 			CalculationManager calculationManager = new CalculationManager(employeeService.ListPositionsThatAreActiveOnGivenDate(DateTime.Today.AddDays(-2.0)), DateTime.Today.AddDays(-1.0), null, doAdvancedProcessing: false);
 			calculationManager.Error += ErrorProcessingEmployee;
-			var (concurrentBag, concurrentBag2) = calculationManager.CalculateAllChains();
+			var (succeeded, failed) = calculationManager.CalculateAllChains();
 			stopwatch.Stop();
-			Log.Info($"Calculation completed. {concurrentBag.Count} positions calculated OK, {concurrentBag2.Count} positions failed. Calculation took {stopwatch.Elapsed}");
+			Log.Info($"Calculation completed. {succeeded.Count} positions calculated OK, {failed.Count} positions failed. Calculation took {stopwatch.Elapsed}");
 		}
 		else
 		{
@@ -752,12 +752,12 @@ public class ProgramRunnerService : AbstractService
 	{
 		GrunndataService grunndataService = new GrunndataService();
 		DateTime result = endedDate;
-		string text = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ant_dager_sluttet);
-		if (text == null)
+		string daysText = grunndataService.HentWTSystemVerdi(wtSystemNokkelEnum.ant_dager_sluttet);
+		if (daysText == null)
 		{
 			return result;
 		}
-		int days = int.Parse(text);
+		int days = int.Parse(daysText);
 		return DateTime.Now.AddDays(-days);
 	}
 
@@ -782,34 +782,34 @@ public class ProgramRunnerService : AbstractService
 		{
 			endedDate = UpdateEndedDateFromWtSystem(endedDate);
 		}
-		int num = 0;
+		int deletedCount = 0;
 		EmployeeService employeeService = new EmployeeService();
-		List<EmployeeCargo> list = employeeService.ListResignedEmployees(endedDate);
-		foreach (EmployeeCargo item in list)
+		List<EmployeeCargo> resignedEmployees = employeeService.ListResignedEmployees(endedDate);
+		foreach (EmployeeCargo employee in resignedEmployees)
 		{
-			long num2 = 0L;
+			long externalEmployeeId = 0L;
 			try
 			{
-				num2 = item.ExternalEmployeeId;
-				employeeService.DeleteEmployee(item.EmployeeId);
-				num++;
+				externalEmployeeId = employee.ExternalEmployeeId;
+				employeeService.DeleteEmployee(employee.EmployeeId);
+				deletedCount++;
 			}
 			catch (Exception exception)
 			{
-				Log.TraceCatch($"Exception caught while attempting to delete employee {num2}", exception);
-				string error = $"Error while attempting to delete employee {num2}: {exception}";
-				ErrorProcessingEmployee(this, new CalculationErrorEventArgs(-1, error, num2));
+				Log.TraceCatch($"Exception caught while attempting to delete employee {externalEmployeeId}", exception);
+				string error = $"Error while attempting to delete employee {externalEmployeeId}: {exception}";
+				ErrorProcessingEmployee(this, new CalculationErrorEventArgs(-1, error, externalEmployeeId));
 			}
 		}
-		if (num > 0)
+		if (deletedCount > 0)
 		{
 			// The log lists the external ids of every listed employee, including any whose delete
-			// failed, while num counts only the successful deletes.
-			List<long> employeeExtIds = list.Select((EmployeeCargo emp) => emp.ExternalEmployeeId).ToList();
-			string text = string.Format(Resources.WinTid.WinTid_Scheduler_EmployeesDeleted, num, string.Join(", ", employeeExtIds));
-			WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
+			// failed, while deletedCount counts only the successful deletes.
+			List<long> employeeExtIds = resignedEmployees.Select((EmployeeCargo emp) => emp.ExternalEmployeeId).ToList();
+			string message = string.Format(Resources.WinTid.WinTid_Scheduler_EmployeesDeleted, deletedCount, string.Join(", ", employeeExtIds));
+			WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, message);
 			_wintidSchedulerService.SaveLogEntry(entryCargo);
-			WintidSchedulerLogger.Log.Info(text);
+			WintidSchedulerLogger.Log.Info(message);
 		}
 	}
 
@@ -834,32 +834,32 @@ public class ProgramRunnerService : AbstractService
 		if (IsParameterUsed(_programCargo.ProgramParameter6))
 		{
 			GrunndataService grunndataService = new GrunndataService();
-			WtSystemCargo wtSystemCargo = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.del_timedate_tbl);
-			WtSystemCargo wtSystemCargo2 = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.time_data_oldest);
+			WtSystemCargo deleteByTableSetting = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.del_timedate_tbl);
+			WtSystemCargo oldestTimeDataSetting = grunndataService.GetWtSystemValue(wtSystemNokkelEnum.time_data_oldest);
 			int deleteOlderThanDays = _programCargo.ProgramParameter6;
-			DateTime dateTime = DateTime.Today.AddDays(-deleteOlderThanDays);
-			if (wtSystemCargo?.Enabled ?? false)
+			DateTime cutoffDate = DateTime.Today.AddDays(-deleteOlderThanDays);
+			if (deleteByTableSetting?.Enabled ?? false)
 			{
-				RunDeleteTimeDataByTable(dateTime);
+				RunDeleteTimeDataByTable(cutoffDate);
 			}
 			else
 			{
-				RunDeleteTimeDataByEmployee(dateTime);
+				RunDeleteTimeDataByEmployee(cutoffDate);
 			}
 			// The recorded oldest-kept date is the day after the cutoff. It only moves forward, so
 			// a run with a larger ParameterDays never moves it back.
-			DateTime date = dateTime.AddDays(1.0);
+			DateTime date = cutoffDate.AddDays(1.0);
 			try
 			{
-				if (string.IsNullOrEmpty(wtSystemCargo2?.Value))
+				if (string.IsNullOrEmpty(oldestTimeDataSetting?.Value))
 				{
-					wtSystemCargo2 = new WtSystemCargo(wtSystemNokkelEnum.time_data_oldest, date.ToString("yyyy-MM-dd"));
-					grunndataService.SaveWtSystemValue(wtSystemCargo2);
+					oldestTimeDataSetting = new WtSystemCargo(wtSystemNokkelEnum.time_data_oldest, date.ToString("yyyy-MM-dd"));
+					grunndataService.SaveWtSystemValue(oldestTimeDataSetting);
 				}
-				else if (DateTime.ParseExact(wtSystemCargo2.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture) < date)
+				else if (DateTime.ParseExact(oldestTimeDataSetting.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture) < date)
 				{
-					wtSystemCargo2.Value = date.ToString("yyyy-MM-dd");
-					grunndataService.SaveWtSystemValue(wtSystemCargo2);
+					oldestTimeDataSetting.Value = date.ToString("yyyy-MM-dd");
+					grunndataService.SaveWtSystemValue(oldestTimeDataSetting);
 				}
 			}
 			catch (Exception exception)
@@ -882,25 +882,25 @@ public class ProgramRunnerService : AbstractService
 	{
 		AnsattService ansattService = new AnsattService();
 		EmployeeService employeeService = new EmployeeService();
-		List<EmployeePositionCargo> list = employeeService.ListAllPositions(includeDeleted: true);
-		int num = 0;
-		CalculationEventArgs e = new CalculationEventArgs(list.Count, list.Count);
+		List<EmployeePositionCargo> positions = employeeService.ListAllPositions(includeDeleted: true);
+		int processedCount = 0;
+		CalculationEventArgs e = new CalculationEventArgs(positions.Count, positions.Count);
 		ProgressUpdate(e);
-		foreach (EmployeePositionCargo item in list)
+		foreach (EmployeePositionCargo position in positions)
 		{
 			try
 			{
 				// Each position's data is deleted from DateTime.MinValue to the cutoff. A failure
 				// is counted and the loop moves on to the next position.
-				ansattService.SlettPeriodeTidsdataForAnsatt(item.PositionId, DateTime.MinValue, deleteToDate, deleteEmployeeData: true, null);
+				ansattService.SlettPeriodeTidsdataForAnsatt(position.PositionId, DateTime.MinValue, deleteToDate, deleteEmployeeData: true, null);
 			}
 			catch (Exception ex)
 			{
-				Log.Debug($"Error processing employee {item.PositionId}. Continuing with the next employee.", ex);
-				ErrorProcessingEmployee(this, new CalculationErrorEventArgs(-1, ex.ToString(), item.PositionId));
+				Log.Debug($"Error processing employee {position.PositionId}. Continuing with the next employee.", ex);
+				ErrorProcessingEmployee(this, new CalculationErrorEventArgs(-1, ex.ToString(), position.PositionId));
 			}
-			num++;
-			e = new CalculationEventArgs(list.Count, list.Count - num);
+			processedCount++;
+			e = new CalculationEventArgs(positions.Count, positions.Count - processedCount);
 			ProgressUpdate(e);
 		}
 		PeriodService periodService = new PeriodService();
@@ -929,8 +929,8 @@ public class ProgramRunnerService : AbstractService
 		{
 			InndataService inndataService = new InndataService();
 			int olderThanDays = _programCargo.ProgramParameter6;
-			DateTime dateTime = DateTime.Now.AddDays(-olderThanDays);
-			inndataService.DeleteIndataLessThanGivenDate(dateTime);
+			DateTime olderThan = DateTime.Now.AddDays(-olderThanDays);
+			inndataService.DeleteIndataLessThanGivenDate(olderThan);
 			return;
 		}
 		Exception ex = new Exception("ProgramParameter6 was equal to int.minvalue. It must be set.");
@@ -943,12 +943,12 @@ public class ProgramRunnerService : AbstractService
 		if (IsParameterUsed(_programCargo.ProgramParameter1))
 		{
 			GrunndataService grunndataService = new GrunndataService();
-			int num = _programCargo.ProgramParameter1;
-			DateTime fromDate = new DateTime(num, 1, 1);
-			DateTime toDate = new DateTime(num, 12, 31);
+			int year = _programCargo.ProgramParameter1;
+			DateTime fromDate = new DateTime(year, 1, 1);
+			DateTime toDate = new DateTime(year, 12, 31);
 			DateTime runDate = _programCargo.RunDate.AddYears(1);
 			grunndataService.DeleteFromPlannedHoliday(fromDate, toDate);
-			_programCargo.ProgramParameter1 = num + 1;
+			_programCargo.ProgramParameter1 = year + 1;
 			_programCargo.RunDate = runDate;
 			_programCargo.LastRun = DateTime.Now;
 			return;
@@ -993,11 +993,11 @@ public class ProgramRunnerService : AbstractService
 			// Existing planned holidays for the year are cleared before fixed and movable holidays
 			// are regenerated, so rerunning the job for the same year does not duplicate them.
 			grunndataService.DeleteFromPlannedHoliday(fromDate, toDate);
-			int num = _programCargo.ProgramParameter1 + 1;
+			int nextYear = _programCargo.ProgramParameter1 + 1;
 			DateTime runDate = _programCargo.RunDate.AddYears(1);
 			grunndataService.HolidayPlanningFixed(_programCargo.ProgramParameter1);
 			grunndataService.HolidayPlanningMoveable(_programCargo.ProgramParameter1);
-			_programCargo.ProgramParameter1 = num;
+			_programCargo.ProgramParameter1 = nextYear;
 			_programCargo.RunDate = runDate;
 			return;
 		}
@@ -1038,40 +1038,40 @@ public class ProgramRunnerService : AbstractService
 			try
 			{
 				Log.Debug($"Attempting to update TESS return date for employee No {ansattNr}");
-				bool flag = false;
-				DateTime dateTime4 = global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-				int num = 0;
+				bool returnDateFound = false;
+				DateTime returnDate = global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+				int absenceNumber = 0;
 				FravaersPlanCargo tempFravaersPlanCargo = null;
-				List<FravaersPlanCargo> list = plannedAbsenceServer.ListPlannedAbsenceWithAnsattAvvikByStartDate(ansattNr, date);
-				foreach (FravaersPlanCargo item in list)
+				List<FravaersPlanCargo> absences = plannedAbsenceServer.ListPlannedAbsenceWithAnsattAvvikByStartDate(ansattNr, date);
+				foreach (FravaersPlanCargo absence in absences)
 				{
-					num++;
+					absenceNumber++;
 					// The return date comes from the last absence in the chain, or from the first
 					// gap longer than one working-day step.
-					if (list.Count == 1 || (num == list.Count && !flag))
+					if (absences.Count == 1 || (absenceNumber == absences.Count && !returnDateFound))
 					{
-						if (item.TilDato != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
+						if (absence.TilDato != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
 						{
-							int num2 = NextAbsenceIntervalForTess(item.TilDato);
-							dateTime4 = item.TilDato.AddDays(num2);
+							int daysToNextWorkday = NextAbsenceIntervalForTess(absence.TilDato);
+							returnDate = absence.TilDato.AddDays(daysToNextWorkday);
 						}
 					}
-					else if (tempFravaersPlanCargo != null && !flag)
+					else if (tempFravaersPlanCargo != null && !returnDateFound)
 					{
-						int num3 = NextAbsenceIntervalForTess(tempFravaersPlanCargo.TilDato);
+						int daysToNextWorkday = NextAbsenceIntervalForTess(tempFravaersPlanCargo.TilDato);
 						// When the gap to the next absence is larger than the step to the next
 						// working day, the employee returns after the earlier absence. For
 						// example, an absence ending on a Friday gives a step of 3 days, so the
 						// return date is the following Monday.
-						if ((item.FraDato - tempFravaersPlanCargo.TilDato).Days > num3)
+						if ((absence.FraDato - tempFravaersPlanCargo.TilDato).Days > daysToNextWorkday)
 						{
-							dateTime4 = tempFravaersPlanCargo.TilDato.AddDays(num3);
-							flag = true;
+							returnDate = tempFravaersPlanCargo.TilDato.AddDays(daysToNextWorkday);
+							returnDateFound = true;
 						}
 					}
-					tempFravaersPlanCargo = item;
+					tempFravaersPlanCargo = absence;
 				}
-				if (dateTime4 != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
+				if (returnDate != global::SupportLibrary.SupportLib.PublicConstants.DATETIME_MINVALUE_FOR_WINTID())
 				{
 					AnsattStatusCargo ansattStatusCargo = registreringService.HentAnsattStatus(ansattNr);
 					// Employees whose current status is "B1" are left untouched.
@@ -1081,7 +1081,7 @@ public class ProgramRunnerService : AbstractService
 						ansattStatusCargo.Sendt = 0;
 						ansattStatusCargo.StempType = "B5";
 						ansattStatusCargo.StempKode = fravaersPlanCargo.FravaerskodeId;
-						ansattStatusCargo.ReturDato = dateTime4;
+						ansattStatusCargo.ReturDato = returnDate;
 						ansattStatusCargo.DatoTid = fravaersPlanCargo.FraDato;
 						registreringService.LagreAnsattStatus(ansattStatusCargo);
 						Log.Debug($"Absence status updated for employee No {ansattNr}");
@@ -1162,9 +1162,9 @@ public class ProgramRunnerService : AbstractService
 		}
 		catch (ExportToDataWareHouseException ex)
 		{
-			string text = "Eksport til datavarehus feilet";
-			Log.TraceCatch(text, ex);
-			LogProgramExecutionError(text + " " + ex);
+			string errorText = "Eksport til datavarehus feilet";
+			Log.TraceCatch(errorText, ex);
+			LogProgramExecutionError(errorText + " " + ex);
 		}
 	}
 
@@ -1203,18 +1203,18 @@ public class ProgramRunnerService : AbstractService
 	{
 		LogStatusEnum statusEnum;
 		string lastAction;
-		bool flag = false;
-		TimeSpan timeSpan = DateTime.Now - _startTime;
+		bool hasErrors = false;
+		TimeSpan runTime = DateTime.Now - _startTime;
 		if (_errorCount == 0)
 		{
-			lastAction = $"{_programCargo.DisplayName} Completed. Run time {timeSpan.Hours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00}";
+			lastAction = $"{_programCargo.DisplayName} Completed. Run time {runTime.Hours:00}:{runTime.Minutes:00}:{runTime.Seconds:00}";
 			statusEnum = LogStatusEnum.Ok;
 		}
 		else
 		{
-			lastAction = $"{_programCargo.DisplayName} Completed with {_errorCount} errors. Run time {timeSpan.Hours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00}";
+			lastAction = $"{_programCargo.DisplayName} Completed with {_errorCount} errors. Run time {runTime.Hours:00}:{runTime.Minutes:00}:{runTime.Seconds:00}";
 			statusEnum = LogStatusEnum.Warning;
-			flag = true;
+			hasErrors = true;
 		}
 		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(statusEnum, lastAction);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
@@ -1224,7 +1224,7 @@ public class ProgramRunnerService : AbstractService
 		{
 			_wintidSchedulerService.UpdateCalculationLastCompletedOnService(_programCargo.PcName, DateTime.Now);
 		}
-		if (flag)
+		if (hasErrors)
 		{
 			WintidSchedulerLogger.Log.Warn(lastAction);
 		}
@@ -1236,52 +1236,52 @@ public class ProgramRunnerService : AbstractService
 
 	private void LogProgramExecutionFailure(string errorMessage)
 	{
-		string text = _programCargo.DisplayName + " Failed. Error: " + errorMessage;
-		WintidSchedulerLogger.Log.Error(text);
+		string logText = _programCargo.DisplayName + " Failed. Error: " + errorMessage;
+		WintidSchedulerLogger.Log.Error(logText);
 		string pcLastAction;
 		// The last-action text is capped at 80 characters. Longer text is cut to 58 characters
 		// plus a 22-character suffix, which totals 80.
-		if (text.Length > 80)
+		if (logText.Length > 80)
 		{
-			string text2 = text;
-			pcLastAction = text2.Substring(0, 58) + " [See log for details]";
+			string textToCut = logText;
+			pcLastAction = textToCut.Substring(0, 58) + " [See log for details]";
 		}
 		else
 		{
-			pcLastAction = text;
+			pcLastAction = logText;
 		}
 		// Log entries are capped at 4000 characters: 3978 characters plus the 22-character suffix.
-		if (text.Length > 4000)
+		if (logText.Length > 4000)
 		{
-			string text3 = text;
-			text = text3.Substring(0, 3978) + " [See log for details]";
+			string textToCut = logText;
+			logText = textToCut.Substring(0, 3978) + " [See log for details]";
 		}
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, pcLastAction);
-		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Error, text);
+		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Error, logText);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
 	}
 
 	private void LogProgramExecutionMessage(string message)
 	{
-		string text = _programCargo.DisplayName + ": " + message;
-		WintidSchedulerLogger.Log.Info(text);
+		string logText = _programCargo.DisplayName + ": " + message;
+		WintidSchedulerLogger.Log.Info(logText);
 		string pcLastAction;
-		if (text.Length > 80)
+		if (logText.Length > 80)
 		{
-			string text2 = text;
-			pcLastAction = text2.Substring(0, 58) + " [See log for details]";
+			string textToCut = logText;
+			pcLastAction = textToCut.Substring(0, 58) + " [See log for details]";
 		}
 		else
 		{
-			pcLastAction = text;
+			pcLastAction = logText;
 		}
-		if (text.Length > 4000)
+		if (logText.Length > 4000)
 		{
-			string text3 = text;
-			text = text3.Substring(0, 3978) + " [See log for details]";
+			string textToCut = logText;
+			logText = textToCut.Substring(0, 3978) + " [See log for details]";
 		}
 		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, pcLastAction);
-		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
+		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, logText);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
 	}
 
@@ -1292,8 +1292,8 @@ public class ProgramRunnerService : AbstractService
 		Interlocked.Increment(ref _errorCount);
 		if (errorMessage.Length > 4000)
 		{
-			string text = errorMessage;
-			errorMessage = text.Substring(0, 3978) + " [See log for details]";
+			string textToCut = errorMessage;
+			errorMessage = textToCut.Substring(0, 3978) + " [See log for details]";
 		}
 		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Warning, errorMessage);
 		// A failure to store the log entry is swallowed so that error reporting never aborts the
@@ -1311,11 +1311,11 @@ public class ProgramRunnerService : AbstractService
 
 	private void LogProgramExecutionStart()
 	{
-		string text = _programCargo.DisplayName + " Started.";
-		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, text);
+		string logText = _programCargo.DisplayName + " Started.";
+		WintidSchedulerLogCargo entryCargo = CreateSchedulerLogCargo(LogStatusEnum.Ok, logText);
 		_wintidSchedulerService.SaveLogEntry(entryCargo);
-		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
-		WintidSchedulerLogger.Log.Info(text);
+		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, logText);
+		WintidSchedulerLogger.Log.Info(logText);
 	}
 
 	private void LogProgramExecutionProgressUpdate(long totalNumberOfEmployees, long numberOfEmployeesLeft)
@@ -1323,17 +1323,17 @@ public class ProgramRunnerService : AbstractService
 		// A total of zero gives NaN or infinity here. The "##.##" format prints nothing for 0%, so
 		// the start of a job shows as "% complete".
 		double arg = (totalNumberOfEmployees - (double)numberOfEmployeesLeft) / totalNumberOfEmployees * 100.0;
-		string text = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} employees processed)", totalNumberOfEmployees - numberOfEmployeesLeft, totalNumberOfEmployees);
-		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
-		WintidSchedulerLogger.Log.Debug(text);
+		string progressText = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} employees processed)", totalNumberOfEmployees - numberOfEmployeesLeft, totalNumberOfEmployees);
+		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, progressText);
+		WintidSchedulerLogger.Log.Debug(progressText);
 	}
 
 	private void LogGenericProgramExecutionProgressUpdate(long totalNumberToProcess, long numberLeftToProcess)
 	{
 		double arg = (totalNumberToProcess - (double)numberLeftToProcess) / totalNumberToProcess * 100.0;
-		string text = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} processed)", totalNumberToProcess - numberLeftToProcess, totalNumberToProcess);
-		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, text);
-		WintidSchedulerLogger.Log.Debug(text);
+		string progressText = $"{_programCargo.DisplayName} executing. {arg:##.##}% complete. " + string.Format("({0} of {1} processed)", totalNumberToProcess - numberLeftToProcess, totalNumberToProcess);
+		_wintidSchedulerService.UpdateLastActionOnService(_programCargo.PcName, progressText);
+		WintidSchedulerLogger.Log.Debug(progressText);
 	}
 
 	private WintidSchedulerLogCargo CreateSchedulerLogCargo(LogStatusEnum status, string message)
