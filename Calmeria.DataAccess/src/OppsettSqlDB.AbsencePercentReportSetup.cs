@@ -32,7 +32,7 @@ namespace Calmeria.DataAccess
 
 			// The list is keyed by SetupId, so it holds one entry per setup. The rows arrive
 			// sorted by Name.
-			var list = new AbsencePercentReportSetupList();
+			var setups = new AbsencePercentReportSetupList();
 
 			IDataReader reader = null;
 			IDataHelper helper = DataHelper.GetDataHelperObject();
@@ -50,7 +50,7 @@ namespace Calmeria.DataAccess
 					var oar = new AbsencePercentReportSetupReader(reader);
 					var a = new AbsencePercentReportSetupCargo(oar.SetupId, oar.Name, oar.ReportName, oar.HeaderColumn1, oar.HeaderColumn2,
 															   oar.HeaderColumn3, oar.HeaderColumn4, oar.UserId, oar.CanBeUsedByOthers, oar.LatestChangedDate, oar.LatestChangedBy);
-					list.Add(oar.SetupId, a);
+					setups.Add(oar.SetupId, a);
 				}
 			}
 			catch (DbException ex)
@@ -67,8 +67,8 @@ namespace Calmeria.DataAccess
 					reader.Close();
 			}
 
-			Log.TraceExit(list);
-			return list;
+			Log.TraceExit(setups);
+			return setups;
 		}
 
 		/// <summary>
@@ -94,11 +94,11 @@ namespace Calmeria.DataAccess
 			try
 			{
 
-				IDataParameter[] parms1 = new[] { DataHelper.GetParameter("setupId", setupId) };
+				IDataParameter[] parms = new[] { DataHelper.GetParameter("setupId", setupId) };
 				if (transaction == null)
-					reader = helper.ExecuteReader(CommandType.Text, sql, parms1);
+					reader = helper.ExecuteReader(CommandType.Text, sql, parms);
 				else
-					reader = helper.ExecuteReader(transaction, CommandType.Text, sql, parms1);
+					reader = helper.ExecuteReader(transaction, CommandType.Text, sql, parms);
 
 				// Only the first row is read, since the WHERE on SetupId is expected to match at
 				// most one.
@@ -142,13 +142,13 @@ namespace Calmeria.DataAccess
 			string sql = "DELETE FROM AbsencePercentReportSetup WHERE SetupId=" + DataHelper.GetParameterName("setupId");
 			try
 			{
-				var parms1 = new[] { DataHelper.GetParameter("setupId", setupId) };
+				var parms = new[] { DataHelper.GetParameter("setupId", setupId) };
 				// The affected row count is not checked, so deleting an id that does not exist
 				// finishes without error.
 				if (transaction == null)
-					helper.ExecuteNonQuery(CommandType.Text, sql, parms1);
+					helper.ExecuteNonQuery(CommandType.Text, sql, parms);
 				else
-					helper.ExecuteNonQuery(transaction, CommandType.Text, sql, parms1);
+					helper.ExecuteNonQuery(transaction, CommandType.Text, sql, parms);
 			}
 			catch (DbException ex)
 			{
@@ -240,7 +240,7 @@ namespace Calmeria.DataAccess
 			try
 			{
 				IDataHelper helper = DataHelper.GetDataHelperObject();
-                IDataParameter[] parms2 = new[]
+                IDataParameter[] parms = new[]
 											 {
 												DataHelper.GetParameter("Navn", DataHelper.EmptyString2Null(aprsCargo.Navn)),
 												DataHelper.GetParameter("BrukerId", DataHelper.EmptyString2Null(aprsCargo.BrukerId)),
@@ -257,12 +257,12 @@ namespace Calmeria.DataAccess
 				// The return value of ExecuteScalar is not used, and the new id is read from the
 				// output parameter afterwards.
 				if (transaction == null)
-					helper.ExecuteScalar(CommandType.Text, sql, parms2);
+					helper.ExecuteScalar(CommandType.Text, sql, parms);
 				else
-					helper.ExecuteScalar(transaction, CommandType.Text, sql, parms2);
+					helper.ExecuteScalar(transaction, CommandType.Text, sql, parms);
 
-                // This reads Seq by position, so Seq has to stay the last element of parms2.
-                newId = (int)parms2[parms2.Length - 1].Value;
+                // This reads Seq by position, so Seq has to stay the last element of parms.
+                newId = (int)parms[parms.Length - 1].Value;
 			}
 			catch (Exception ex)
 			{
@@ -321,11 +321,11 @@ namespace Calmeria.DataAccess
 							   + " AND ColumnNo=" + DataHelper.GetParameterName("columnNo");
 			try
 			{
-				var parms1 = new[] { DataHelper.GetParameter("setupId", setupId), DataHelper.GetParameter("columnNo", columnNo) };
+				var parms = new[] { DataHelper.GetParameter("setupId", setupId), DataHelper.GetParameter("columnNo", columnNo) };
 				if (transaction == null)
-					helper.ExecuteNonQuery(CommandType.Text, sql, parms1);
+					helper.ExecuteNonQuery(CommandType.Text, sql, parms);
 				else
-					helper.ExecuteNonQuery(transaction, CommandType.Text, sql, parms1);
+					helper.ExecuteNonQuery(transaction, CommandType.Text, sql, parms);
 			}
 			catch (Exception ex)
 			{
@@ -357,9 +357,9 @@ namespace Calmeria.DataAccess
 				+ " AND ColumnNo=" + DataHelper.GetParameterName("columnNo");
 			try
 			{
-				var parms1 = new[] { DataHelper.GetParameter("setupId", setupId), DataHelper.GetParameter("columnNo", columnNo) };
-				reader = transaction == null ? helper.ExecuteReader(CommandType.Text, sql, parms1)
-							 : helper.ExecuteReader(transaction, CommandType.Text, sql, parms1);
+				var parms = new[] { DataHelper.GetParameter("setupId", setupId), DataHelper.GetParameter("columnNo", columnNo) };
+				reader = transaction == null ? helper.ExecuteReader(CommandType.Text, sql, parms)
+							 : helper.ExecuteReader(transaction, CommandType.Text, sql, parms);
 
 				// When no row matches, the result is an empty list and not null.
 				while (reader.Read())
@@ -443,16 +443,16 @@ namespace Calmeria.DataAccess
 			}
 			// Columns 1 to 3 are the report's category columns, 4 the categories left out and 5
 			// the work-hour categories. The five queries run in turn on the same transaction.
-			SetupCategorySelectionCargoList lhfcList = ListAbsencePercentRepCategories(setupId, 1, transaction);
-			rCargo.CategoriesList1 = lhfcList;
-			SetupCategorySelectionCargoList lhfcList2 = ListAbsencePercentRepCategories(setupId, 2, transaction);
-			rCargo.CategoriesList2 = lhfcList2;
-			SetupCategorySelectionCargoList lhfcList3 = ListAbsencePercentRepCategories(setupId, 3, transaction);
-			rCargo.CategoriesList3 = lhfcList3;
-			SetupCategorySelectionCargoList lhfcList4 = ListAbsencePercentRepCategories(setupId, 4, transaction);
-			rCargo.NotIncludedList = lhfcList4;
-			SetupCategorySelectionCargoList lhfcList5 = ListAbsencePercentRepCategories(setupId, 5, transaction);
-			rCargo.WorkHoursList = lhfcList5;
+			SetupCategorySelectionCargoList categoriesList1 = ListAbsencePercentRepCategories(setupId, 1, transaction);
+			rCargo.CategoriesList1 = categoriesList1;
+			SetupCategorySelectionCargoList categoriesList2 = ListAbsencePercentRepCategories(setupId, 2, transaction);
+			rCargo.CategoriesList2 = categoriesList2;
+			SetupCategorySelectionCargoList categoriesList3 = ListAbsencePercentRepCategories(setupId, 3, transaction);
+			rCargo.CategoriesList3 = categoriesList3;
+			SetupCategorySelectionCargoList notIncludedList = ListAbsencePercentRepCategories(setupId, 4, transaction);
+			rCargo.NotIncludedList = notIncludedList;
+			SetupCategorySelectionCargoList workHoursList = ListAbsencePercentRepCategories(setupId, 5, transaction);
+			rCargo.WorkHoursList = workHoursList;
 
 			Log.TraceExit(rCargo);
 			return rCargo;
