@@ -1192,13 +1192,13 @@ namespace Calmeria.DataAccess
             // categories and everything above the overtime column. The second part adds job rows
             // above category 2000 with zeroed values, so they only feed the partial-approval check
             // below.
-            string sql1 = @"
+            string sql = @"
             SELECT dato,jobb_nr,daglig_resultat_godkjent,daglig_resultat.kategori_nr,korrigert_resultat,korrigert_resultat_dager,kategori.kategori_type,kategori_dager,kategori_vis
             FROM daglig_resultat,kategori
             WHERE ansatt_nr=" + DataHelper.GetParameterName("positionId") + " AND (dato between " + DataHelper.GetParameterName("FraDato") + " and " + DataHelper.GetParameterName("TilDato") + ") AND (daglig_resultat.kategori_nr=" + DataHelper.GetParameterName("KAT_NORMALTID_VED_DELVIS_SYK") + " {0} OR daglig_resultat.kategori_nr>" + DataHelper.GetParameterName("KAT_OVERTID1") + ") AND daglig_resultat.kategori_nr=kategori.kategori_nr AND (daglig_resultat_resultat<>0 OR daglig_resultat_korreksjon<>0 OR (daglig_resultat_dager<>0 and kategori.kategori_type=" + DataHelper.GetParameterName("tillegg") + ")) AND daglig_resultat.jobb_nr<=0\r\n            UNION\r\n            SELECT dato,jobb_nr,daglig_resultat_godkjent,daglig_resultat.kategori_nr,0,0,kategori.kategori_type,kategori_dager,kategori_vis\r\n            FROM daglig_resultat,kategori\r\n            WHERE ansatt_nr=" + DataHelper.GetParameterName("positionId1") + " AND (dato BETWEEN " + DataHelper.GetParameterName("FraDato1") + " AND " + DataHelper.GetParameterName("TilDato1") + ") AND daglig_resultat.kategori_nr=kategori.kategori_nr AND (daglig_resultat_resultat<>0 OR daglig_resultat_korreksjon<>0 OR (daglig_resultat_dager<>0 and kategori.kategori_type=" + DataHelper.GetParameterName("tillegg1") + "))\r\n            AND daglig_resultat.jobb_nr<>0 AND daglig_resultat.kategori_nr > 2000\r\n            ORDER BY dato";
             // Starts at the minimum date so the first row always opens a new day group.
             DateTime minDateForWintid = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
-            DagligResultatAkkumulertReader dataReader2;
+            DagligResultatAkkumulertReader akkumulertReader;
             try
             {
                 List<IDataParameter> parameters = new List<IDataParameter>
@@ -1256,10 +1256,10 @@ namespace Calmeria.DataAccess
                     DataHelper.GetParameter("tillegg1", (int)KategoriTypeEnum.tillegg)
                 });
 
-                sql1 = string.Format(sql1, appendString);
+                sql = string.Format(sql, appendString);
                 dataReader = (transaction == null
-                                  ? dataHelperObject.ExecuteReader(CommandType.Text, sql1, parameters.ToArray())
-                                  : dataHelperObject.ExecuteReader(transaction, CommandType.Text, sql1,
+                                  ? dataHelperObject.ExecuteReader(CommandType.Text, sql, parameters.ToArray())
+                                  : dataHelperObject.ExecuteReader(transaction, CommandType.Text, sql,
                                                                    parameters.ToArray()));
             }
             catch (Exception ex)
@@ -1270,13 +1270,13 @@ namespace Calmeria.DataAccess
 
             try
             {
-                dataReader2 = new DagligResultatAkkumulertReader(dataReader);
+                akkumulertReader = new DagligResultatAkkumulertReader(dataReader);
                 var counter = 0;
                 while (dataReader.Read())
                 {
                     // This is true whenever the row's date differs from the previous one. Rows are
                     // ordered by date, so this closes the previous day and starts a new cargo.
-                    if ((DateTime.Compare(minDateForWintid, dataReader2.Dato) > 0) || (DateTime.Compare(minDateForWintid, dataReader2.Dato) < 0))
+                    if ((DateTime.Compare(minDateForWintid, akkumulertReader.Dato) > 0) || (DateTime.Compare(minDateForWintid, akkumulertReader.Dato) < 0))
                     {
                         if (counter > 0)
                         { //Legg til et objekt i lista etter at et dato gruppering har ferdig samlet alle resultat pr kategori for den aktuelle dato
@@ -1291,99 +1291,99 @@ namespace Calmeria.DataAccess
                         }
                         counter++;
                         Fravaer = 0;
-                        dagligResultatAkkumulertCargo = new DagligResultatAkkumulertCargo { Dato = dataReader2.Dato };
+                        dagligResultatAkkumulertCargo = new DagligResultatAkkumulertCargo { Dato = akkumulertReader.Dato };
                         // The sentinel is set to the current date so the following rows of the
                         // same day are collected into the same cargo.
-                        minDateForWintid = dataReader2.Dato;
+                        minDateForWintid = akkumulertReader.Dato;
                     }
                     // Only jobb_nr 0 rows feed the day values and sums. Cost-centre and job rows
                     // only affect the partial-approval flag.
-                    if (dataReader2.JobbNr == 0)
+                    if (akkumulertReader.JobbNr == 0)
                     {
                         // Partial sickness normal time counts as normal time in both modes. In
                         // dynamic mode, overview category 2 is treated as normal time.
-                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (dataReader2.KategoriNr == oppsett.OverviewCategory2 || dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
-                        var isUsingStaticNormalTimeCategory = (dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID || dataReader2.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
+                        var isUsingDynamicNormalTimeCategory = useDynamicCategories && (akkumulertReader.KategoriNr == oppsett.OverviewCategory2 || akkumulertReader.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
+                        var isUsingStaticNormalTimeCategory = (akkumulertReader.KategoriNr == ResultatKonstanter.KAT_NORMALTID || akkumulertReader.KategoriNr == ResultatKonstanter.KAT_NORMALTID_VED_DELVIS_SYK);
 
                         if (useDynamicCategories ? isUsingDynamicNormalTimeCategory : isUsingStaticNormalTimeCategory)
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
-                                dagligResultatAkkumulertCargo.Normaltid = DataHelper.Konverter100Til60deler(dataReader2.KategoriResultat);
+                                dagligResultatAkkumulertCargo.Normaltid = DataHelper.Konverter100Til60deler(akkumulertReader.KategoriResultat);
                             }
 
-                            NormaltidSum = NormaltidSum + dataReader2.KategoriResultat;
+                            NormaltidSum = NormaltidSum + akkumulertReader.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : ResultatKonstanter.KAT_FLEKSITOTAL))
+                        else if (akkumulertReader.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory1 : ResultatKonstanter.KAT_FLEKSITOTAL))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
-                                dagligResultatAkkumulertCargo.Fleks = DataHelper.Konverter100Til60deler(dataReader2.KategoriResultat);
+                                dagligResultatAkkumulertCargo.Fleks = DataHelper.Konverter100Til60deler(akkumulertReader.KategoriResultat);
                             }
-                            FleksSum = FleksSum + dataReader2.KategoriResultat;
+                            FleksSum = FleksSum + akkumulertReader.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : ResultatKonstanter.KAT_OVERTID))
+                        else if (akkumulertReader.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory3 : ResultatKonstanter.KAT_OVERTID))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
-                                dagligResultatAkkumulertCargo.Overtid = DataHelper.Konverter100Til60deler(dataReader2.KategoriResultat);
+                                dagligResultatAkkumulertCargo.Overtid = DataHelper.Konverter100Til60deler(akkumulertReader.KategoriResultat);
                             }
-                            OvertidSum = OvertidSum + dataReader2.KategoriResultat;
+                            OvertidSum = OvertidSum + akkumulertReader.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : ResultatKonstanter.KAT_IKKEOT))
+                        else if (akkumulertReader.KategoriNr == (useDynamicCategories ? oppsett.OverviewCategory4 : ResultatKonstanter.KAT_IKKEOT))
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
-                                dagligResultatAkkumulertCargo.IkkeOT = DataHelper.Konverter100Til60deler(dataReader2.KategoriResultat);
+                                dagligResultatAkkumulertCargo.IkkeOT = DataHelper.Konverter100Til60deler(akkumulertReader.KategoriResultat);
                             }
-                            IkkeOtSum = IkkeOtSum + dataReader2.KategoriResultat;
+                            IkkeOtSum = IkkeOtSum + akkumulertReader.KategoriResultat;
                         }
 
                         // The unauthorized-absence check is separate from the chain above, so one
                         // category can count both as an overview column and as unauthorized
                         // absence.
-                        if (dataReader2.KategoriNr == unauthorizedAbsenceCategory)
+                        if (akkumulertReader.KategoriNr == unauthorizedAbsenceCategory)
                         {
                             if (dagligResultatAkkumulertCargo != null)
                             {
-                                dagligResultatAkkumulertCargo.Skoft = DataHelper.Konverter100Til60deler(dataReader2.KategoriResultat);
+                                dagligResultatAkkumulertCargo.Skoft = DataHelper.Konverter100Til60deler(akkumulertReader.KategoriResultat);
                             }
-                            SkoftSum = SkoftSum + dataReader2.KategoriResultat;
+                            SkoftSum = SkoftSum + akkumulertReader.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr >= ResultatKonstanter.KAT_TILLEGG_FAST_FRA &&
-                        dataReader2.KategoriNr <= ResultatKonstanter.KAT_TILLEGG_FAST_TIL && dataReader2.KategoriVis == 1)
+                        else if (akkumulertReader.KategoriNr >= ResultatKonstanter.KAT_TILLEGG_FAST_FRA &&
+                        akkumulertReader.KategoriNr <= ResultatKonstanter.KAT_TILLEGG_FAST_TIL && akkumulertReader.KategoriVis == 1)
                         {
                             // With exclude0Extras set, an extra marks the day only if hours or
                             // days are at least 0.01 in absolute value. For example, 0.004 hours
                             // with 0 days is ignored.
-                            if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || dataReader2.KategoriResultat <= -0.01 || dataReader2.KategoriResultat >= 0.01 || dataReader2.KategoriResultatDager <= -0.01 || dataReader2.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
+                            if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || akkumulertReader.KategoriResultat <= -0.01 || akkumulertReader.KategoriResultat >= 0.01 || akkumulertReader.KategoriResultatDager <= -0.01 || akkumulertReader.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
                         }
-                        else if (dataReader2.KategoriNr >= ResultatKonstanter.KAT_FRAVAER_FRA &&
-                        dataReader2.KategoriNr <= ResultatKonstanter.KAT_FRAVAER_TIL)
+                        else if (akkumulertReader.KategoriNr >= ResultatKonstanter.KAT_FRAVAER_FRA &&
+                        akkumulertReader.KategoriNr <= ResultatKonstanter.KAT_FRAVAER_TIL)
                         {
-                            Fravaer = Fravaer + dataReader2.KategoriResultat;
-                            FravaerSum = FravaerSum + dataReader2.KategoriResultat;
+                            Fravaer = Fravaer + akkumulertReader.KategoriResultat;
+                            FravaerSum = FravaerSum + akkumulertReader.KategoriResultat;
                         }
-                        else if (dataReader2.KategoriNr > ResultatKonstanter.KAT_FRAVAER_TIL)
+                        else if (akkumulertReader.KategoriNr > ResultatKonstanter.KAT_FRAVAER_TIL)
                         {
                             // Above the absence range, only categories of type fravaer add
                             // to absence, and only visible extra-day categories set the extras
                             // flag.
-                            if (dataReader2.KategoriType == (int)KategoriTypeEnum.fravaer)
+                            if (akkumulertReader.KategoriType == (int)KategoriTypeEnum.fravaer)
                             {
-                                Fravaer = Fravaer + dataReader2.KategoriResultat;
-                                FravaerSum = FravaerSum + dataReader2.KategoriResultat;
+                                Fravaer = Fravaer + akkumulertReader.KategoriResultat;
+                                FravaerSum = FravaerSum + akkumulertReader.KategoriResultat;
                             }
-                            else if (dataReader2.KategoriType == (int)KategoriTypeEnum.tillegg && dataReader2.KategoriVis == 1)
+                            else if (akkumulertReader.KategoriType == (int)KategoriTypeEnum.tillegg && akkumulertReader.KategoriVis == 1)
                             {
-                                if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || dataReader2.KategoriResultat <= -0.01 || dataReader2.KategoriResultat >= 0.01 || dataReader2.KategoriResultatDager <= -0.01 || dataReader2.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
+                                if (dagligResultatAkkumulertCargo != null && (!exclude0Extras || akkumulertReader.KategoriResultat <= -0.01 || akkumulertReader.KategoriResultat >= 0.01 || akkumulertReader.KategoriResultatDager <= -0.01 || akkumulertReader.KategoriResultatDager >= 0.01)) dagligResultatAkkumulertCargo.Tillegg = true;
                             }
                         }
                     }
 
                     // An approval level above 1 on any own-result or cost-centre row marks the day
                     // as a partial-approval candidate.
-                    if (dataReader2.DagligResultatGodkjent > 1 && dataReader2.JobbNr <= 0)
+                    if (akkumulertReader.DagligResultatGodkjent > 1 && akkumulertReader.JobbNr <= 0)
                     {
                         dagligResultatAkkumulertCargo.PartiallyApprovedCandidate = true;
                     }
@@ -1740,7 +1740,7 @@ namespace Calmeria.DataAccess
         /// </summary>
         public ResultatPeriodeListe HentDagligInnStemplingPeriode(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            ResultatPeriodeListe list = null;
+            ResultatPeriodeListe resultater = null;
             DagligResultatAkkumulertCargo cargo;
             IDataReader dataReader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
@@ -1779,13 +1779,13 @@ namespace Calmeria.DataAccess
             try
             {
                 var reader = new DagligStemplingReader(dataReader);
-                list = new ResultatPeriodeListe();
+                resultater = new ResultatPeriodeListe();
                 var added = 1;
 
                 while (dataReader.Read())
                 {
                     cargo = new DagligResultatAkkumulertCargo() { Dato = reader.Dato, Inn = reader.Stempling };
-                    list.Add(added, cargo);
+                    resultater.Add(added, cargo);
                     added++;
                 }
             }
@@ -1796,8 +1796,8 @@ namespace Calmeria.DataAccess
                     dataReader.Close();
                 }
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(resultater);
+            return resultater;
         }
 
         /// <summary>
@@ -1806,7 +1806,7 @@ namespace Calmeria.DataAccess
         /// </summary>
         public ResultatPeriodeListe HentDagligUtStemplingPeriode(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            ResultatPeriodeListe list = null;
+            ResultatPeriodeListe resultater = null;
             DagligResultatAkkumulertCargo cargo;
             IDataReader dataReader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
@@ -1845,13 +1845,13 @@ namespace Calmeria.DataAccess
             try
             {
                 var reader = new DagligStemplingReader(dataReader);
-                list = new ResultatPeriodeListe();
+                resultater = new ResultatPeriodeListe();
                 var added = 1;
 
                 while (dataReader.Read())
                 {
                     cargo = new DagligResultatAkkumulertCargo() { Dato = reader.Dato, Ut = reader.Stempling };
-                    list.Add(added, cargo);
+                    resultater.Add(added, cargo);
                     added++;
                 }
             }
@@ -1862,15 +1862,15 @@ namespace Calmeria.DataAccess
                     dataReader.Close();
                 }
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(resultater);
+            return resultater;
         }
         /// <summary>
         /// Marks each date that has a stamp with stemp_versjon above 0 as corrected.
         /// </summary>
         public ResultatPeriodeListe HentDagligKorrigertStatusPeriode(long positionId, DateTime fromDate, DateTime toDate, ITransactionHelper transaction)
         {
-            ResultatPeriodeListe list = null;
+            ResultatPeriodeListe resultater = null;
             DagligResultatAkkumulertCargo cargo;
             IDataReader dataReader = null;
             IDataHelper dataHelperObject = DataHelper.GetDataHelperObject();
@@ -1905,13 +1905,13 @@ namespace Calmeria.DataAccess
             try
             {
                 var reader = new DagligStemplingKorrigertReader(dataReader);
-                list = new ResultatPeriodeListe();
+                resultater = new ResultatPeriodeListe();
                 var added = 1;
 
                 while (dataReader.Read())
                 {
                     cargo = new DagligResultatAkkumulertCargo() { Dato = reader.Dato, Korrigert = true };
-                    list.Add(added, cargo);
+                    resultater.Add(added, cargo);
                     added++;
                 }
             }
@@ -1922,8 +1922,8 @@ namespace Calmeria.DataAccess
                     dataReader.Close();
                 }
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(resultater);
+            return resultater;
         }
 
         /// <summary>
@@ -2706,7 +2706,7 @@ namespace Calmeria.DataAccess
                              ? dataHelperObject.ExecuteReader(CommandType.Text, sql, parameters.ToArray())
                              : dataHelperObject.ExecuteReader(transaction, CommandType.Text, sql, parameters.ToArray());
 
-                var list = new List<MiniJobRegistrationCargo>();
+                var registrations = new List<MiniJobRegistrationCargo>();
                 while (reader.Read())
                 {
                     var dataReader = new MiniJobRegReader(reader);
@@ -2716,10 +2716,10 @@ namespace Calmeria.DataAccess
                         RegistrationJobNr = dataReader.RegistrationJobNr, 
                         RegistrationType = dataReader.RegistrationType
                     };
-                    list.Add(cargo);
+                    registrations.Add(cargo);
                 }
-                Log.TraceExit(list);
-                return list;
+                Log.TraceExit(registrations);
+                return registrations;
             }
             catch (Exception ex)
             {
