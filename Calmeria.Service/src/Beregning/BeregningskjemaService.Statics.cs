@@ -110,16 +110,16 @@ namespace Calmeria.Service.Beregning
 					// zone with FleksSoneLor 1, and a 151 sets it back to 0.
 					if (ctThird.TimeTypeNr == 150 || ctThird.TimeTypeNr == 151)
 					{
-						foreach (var ret1 in ret)
+						foreach (var staticEntry in ret)
 						{
 							// The comparisons are strict, so an entry that falls exactly on a
 							// zone's start or end splits nothing.
-							if (ctThird.CalculationTimeFromTime.AddDays(ctThird.CalculationTimeDayNumber - 1) > ret1.FraKlokke.AddDays(ret1.StartDag) && ctThird.CalculationTimeFromTime.AddDays(ctThird.CalculationTimeDayNumber - 1) < ret1.TilKlokke.AddDays(ret1.SluttDag))
+							if (ctThird.CalculationTimeFromTime.AddDays(ctThird.CalculationTimeDayNumber - 1) > staticEntry.FraKlokke.AddDays(staticEntry.StartDag) && ctThird.CalculationTimeFromTime.AddDays(ctThird.CalculationTimeDayNumber - 1) < staticEntry.TilKlokke.AddDays(staticEntry.SluttDag))
 							{
-								CalculationStaticCargo newCalculationStatic = new CalculationStaticCargo { SkjemaNr = ret1.SkjemaNr, FraKlokke = ctThird.CalculationTimeFromTime, BerTidsTypeNr = ret1.BerTidsTypeNr, DagNummer = ctThird.CalculationTimeDayNumber - 1, KaregoriNr = ret1.KaregoriNr, StartDag = ctThird.CalculationTimeDayNumber - 1, FravaerSone = ret1.FravaerSone, TilKlokke = ret1.TilKlokke, SluttDag = ret1.SluttDag, FleksSoneLor = ctThird.TimeTypeNr == 150 ? 1 : 0 };
+								CalculationStaticCargo newCalculationStatic = new CalculationStaticCargo { SkjemaNr = staticEntry.SkjemaNr, FraKlokke = ctThird.CalculationTimeFromTime, BerTidsTypeNr = staticEntry.BerTidsTypeNr, DagNummer = ctThird.CalculationTimeDayNumber - 1, KaregoriNr = staticEntry.KaregoriNr, StartDag = ctThird.CalculationTimeDayNumber - 1, FravaerSone = staticEntry.FravaerSone, TilKlokke = staticEntry.TilKlokke, SluttDag = staticEntry.SluttDag, FleksSoneLor = ctThird.TimeTypeNr == 150 ? 1 : 0 };
 								newRetList.Add(newCalculationStatic);
 							}
-							newRetList.Add(ret1);
+							newRetList.Add(staticEntry);
 						}
 						newRetList.Sort(CompareCalculationStaticsByTimeDate);
 						AdjustStaticFromToTimeAndZonesNr(newRetList, false);
@@ -135,16 +135,16 @@ namespace Calmeria.Service.Beregning
 				List<CalculationStaticCargo> newRetList = new List<CalculationStaticCargo>();
 				foreach (CalculationTimesCargo ctFourth in ctFourthRow)
 				{
-					foreach (var ret1 in ret)
+					foreach (var staticEntry in ret)
 					{
 						// The fourth row splits at every entry, whatever its type, and the new
 						// zone keeps the flex flag of the zone it splits.
-						if (ctFourth.CalculationTimeFromTime.AddDays(ctFourth.CalculationTimeDayNumber - 1) > ret1.FraKlokke.AddDays(ret1.StartDag) && ctFourth.CalculationTimeFromTime.AddDays(ctFourth.CalculationTimeDayNumber - 1) < ret1.TilKlokke.AddDays(ret1.SluttDag))
+						if (ctFourth.CalculationTimeFromTime.AddDays(ctFourth.CalculationTimeDayNumber - 1) > staticEntry.FraKlokke.AddDays(staticEntry.StartDag) && ctFourth.CalculationTimeFromTime.AddDays(ctFourth.CalculationTimeDayNumber - 1) < staticEntry.TilKlokke.AddDays(staticEntry.SluttDag))
 						{
-							CalculationStaticCargo newCalculationStatic = new CalculationStaticCargo { SkjemaNr = ret1.SkjemaNr, FraKlokke = ctFourth.CalculationTimeFromTime, BerTidsTypeNr = ret1.BerTidsTypeNr, DagNummer = ctFourth.CalculationTimeDayNumber - 1, KaregoriNr = ret1.KaregoriNr, StartDag = ctFourth.CalculationTimeDayNumber - 1, FravaerSone = ret1.FravaerSone, TilKlokke = ret1.TilKlokke, SluttDag = ret1.SluttDag, FleksSoneLor = ret1.FleksSoneLor };
+							CalculationStaticCargo newCalculationStatic = new CalculationStaticCargo { SkjemaNr = staticEntry.SkjemaNr, FraKlokke = ctFourth.CalculationTimeFromTime, BerTidsTypeNr = staticEntry.BerTidsTypeNr, DagNummer = ctFourth.CalculationTimeDayNumber - 1, KaregoriNr = staticEntry.KaregoriNr, StartDag = ctFourth.CalculationTimeDayNumber - 1, FravaerSone = staticEntry.FravaerSone, TilKlokke = staticEntry.TilKlokke, SluttDag = staticEntry.SluttDag, FleksSoneLor = staticEntry.FleksSoneLor };
 							newRetList.Add(newCalculationStatic);
 						}
-						newRetList.Add(ret1);
+						newRetList.Add(staticEntry);
 					}
 					newRetList.Sort(CompareCalculationStaticsByTimeDate);
 					AdjustStaticFromToTimeAndZonesNr(newRetList, false);
@@ -192,8 +192,8 @@ namespace Calmeria.Service.Beregning
 					case ZoneComparisonEnum.StartsAfterEndsOn:
 						existingStaticCargo.TilKlokkeJustertForDato = gantTimeCargo.StartTimeAdjustedForDay;
 						existingStaticCargo.FravaerSone = 0;
-						CalculationStaticCargo newStaticCargo2 = new CalculationStaticCargo { SkjemaNr = existingStaticCargo.SkjemaNr, FraKlokkeJustertForDato = existingStaticCargo.TilKlokkeJustertForDato, TilKlokkeJustertForDato = gantTimeCargo.EndTimeAdjustedForDay, BerTidsTypeNr = existingStaticCargo.BerTidsTypeNr, KaregoriNr = existingStaticCargo.KaregoriNr, FravaerSone = 1, FleksSoneLor = existingStaticCargo.FleksSoneLor };
-						staticCargoes.Insert(staticCargoes.IndexOf(existingStaticCargo) + 1, newStaticCargo2);
+						CalculationStaticCargo absenceStaticCargo = new CalculationStaticCargo { SkjemaNr = existingStaticCargo.SkjemaNr, FraKlokkeJustertForDato = existingStaticCargo.TilKlokkeJustertForDato, TilKlokkeJustertForDato = gantTimeCargo.EndTimeAdjustedForDay, BerTidsTypeNr = existingStaticCargo.BerTidsTypeNr, KaregoriNr = existingStaticCargo.KaregoriNr, FravaerSone = 1, FleksSoneLor = existingStaticCargo.FleksSoneLor };
+						staticCargoes.Insert(staticCargoes.IndexOf(existingStaticCargo) + 1, absenceStaticCargo);
 						break;
 					case ZoneComparisonEnum.StartsAfterEndsBefore:
 						// The zone is cut into three parts: before the absence, the absence itself
@@ -494,28 +494,28 @@ namespace Calmeria.Service.Beregning
 						// at the end time. It is added to the list before its start entry.
 						if (ctc.TimeTypeNr == 110 || ctc.TimeTypeNr == 120 || ctc.TimeTypeNr == 150 || ctc.TimeTypeNr == 100)
 						{
-							CalculationTimesCargo ctc2 = new CalculationTimesCargo { CategoryNr = categoryNr, CalculationTimesName = calcGantTimeCargo.Name };
+							CalculationTimesCargo endEntry = new CalculationTimesCargo { CategoryNr = categoryNr, CalculationTimesName = calcGantTimeCargo.Name };
 							switch (ctc.TimeTypeNr)
 							{
 								case 110:
-									ctc2.TimeTypeNr = 111;
+									endEntry.TimeTypeNr = 111;
 									break;
 								case 120:
-									ctc2.TimeTypeNr = 121;
+									endEntry.TimeTypeNr = 121;
 									break;
 								case 150:
-									ctc2.TimeTypeNr = 151;
+									endEntry.TimeTypeNr = 151;
 									break;
 								case 100:
-									ctc2.TimeTypeNr = 101;
+									endEntry.TimeTypeNr = 101;
 									break;
 							}
-							ctc2.CalculationTimeFromTime = calcGantTimeCargo.EndTime;
-							ctc2.CalculationTimeDayNumber = (int)calcGantTimeCargo.EndDay;
-							ctc2.CalculationRoundingAfter = calcGantTimeCargo.RoundingAfter;
-							ctc2.CalculationRoundingBefore = calcGantTimeCargo.RoundingBefore;
-							ctc2.SchemaNr = calculationFormId;
-							resultList.Add(ctc2);
+							endEntry.CalculationTimeFromTime = calcGantTimeCargo.EndTime;
+							endEntry.CalculationTimeDayNumber = (int)calcGantTimeCargo.EndDay;
+							endEntry.CalculationRoundingAfter = calcGantTimeCargo.RoundingAfter;
+							endEntry.CalculationRoundingBefore = calcGantTimeCargo.RoundingBefore;
+							endEntry.SchemaNr = calculationFormId;
+							resultList.Add(endEntry);
 						}
 
 						// Working types get type-0 filler entries to close a row's gaps at its end
@@ -542,17 +542,17 @@ namespace Calmeria.Service.Beregning
 							// insert dummyTime for calculation times
 							if (lastTimeInRow == null)
 							{
-								CalculationTimesCargo ctc2 = new CalculationTimesCargo { CategoryNr = 0, TimeTypeNr = 0, CalculationTimeFromTime = calcGantTimeCargo.EndTime, CalculationTimeDayNumber = (int)calcGantTimeCargo.EndDay };
-								ctc2.SchemaNr = calculationFormId;
-								resultList.Add(ctc2);
+								CalculationTimesCargo endFiller = new CalculationTimesCargo { CategoryNr = 0, TimeTypeNr = 0, CalculationTimeFromTime = calcGantTimeCargo.EndTime, CalculationTimeDayNumber = (int)calcGantTimeCargo.EndDay };
+								endFiller.SchemaNr = calculationFormId;
+								resultList.Add(endFiller);
 							}
 							// nullZoneAdded limits the start filler to one per form, even across
 							// several rows.
 							if (firstTimeInRow == null && !nullZoneAdded)
 							{
-								CalculationTimesCargo ctc2 = new CalculationTimesCargo { CategoryNr = 0, TimeTypeNr = 0, CalculationTimeFromTime = calculationStartTime, CalculationTimeDayNumber = startDay };
-								ctc2.SchemaNr = calculationFormId;
-								resultList.Add(ctc2);
+								CalculationTimesCargo startFiller = new CalculationTimesCargo { CategoryNr = 0, TimeTypeNr = 0, CalculationTimeFromTime = calculationStartTime, CalculationTimeDayNumber = startDay };
+								startFiller.SchemaNr = calculationFormId;
+								resultList.Add(startFiller);
 								nullZoneAdded = true;
 							}
 						}
