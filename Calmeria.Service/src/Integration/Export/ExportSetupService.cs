@@ -619,9 +619,9 @@ namespace Calmeria.Service.Integration.Export
 
             try
             {
-                filePaths.ForEach(item =>
+                filePaths.ForEach(filePath =>
                 {
-                    _exportSetupSqlDb.SaveExportSetupFilePaths(item.First, item.Second, transactionHelper);
+                    _exportSetupSqlDb.SaveExportSetupFilePaths(filePath.First, filePath.Second, transactionHelper);
                 });
             }
             catch (Exception e)
@@ -2110,14 +2110,14 @@ namespace Calmeria.Service.Integration.Export
 
             // Export types with no case here leave headerText empty, so the lookup uses the bare
             // "Wintid_Export_" key.
-            string text = WinTid.ResourceManager.GetString("Wintid_Export_"+ headerText);
-            if (text == null)
+            string translation = WinTid.ResourceManager.GetString("Wintid_Export_"+ headerText);
+            if (translation == null)
             {
                 // A missing resource is only logged, and null is returned. Callers that add the
                 // result to a list can then hold a null header.
                 Log.Info("Resource missing for Wintid_Export_" + headerText);
             }
-            return text;
+            return translation;
         }
 
         public List<ValidationModel> ValidateExportConfiguration(ExportSetupCargo setup,bool isDepartmentNumberAlpha, string newlineCharacter = "<br/>")
@@ -2536,8 +2536,8 @@ namespace Calmeria.Service.Integration.Export
             {
                 return false;
             }
-            int num;
-            if (!int.TryParse(target.Substring(startIndex + 1, commaIndex - startIndex - 1), out num))
+            int number;
+            if (!int.TryParse(target.Substring(startIndex + 1, commaIndex - startIndex - 1), out number))
             {
                 return false;
             }
@@ -2546,7 +2546,7 @@ namespace Calmeria.Service.Integration.Export
             {
                 return false;
             }
-            if (!int.TryParse(target.Substring(commaIndex + 1, endIndex - commaIndex - 1), out num))
+            if (!int.TryParse(target.Substring(commaIndex + 1, endIndex - commaIndex - 1), out number))
             {
                 return false;
             }
@@ -3663,10 +3663,10 @@ namespace Calmeria.Service.Integration.Export
         /// Add XML nodes to the list.
         /// This function uses the XMLRelatedNodesEnum for fetching the values from wintid
         /// </summary>
-        /// <param name="list">List to add the items to</param>
+        /// <param name="nodes">List to add the items to</param>
         /// <param name="exportType">The type of setup</param>
         /// <param name="transferOption">The transfer option of the setup</param>
-        private void AddXMLNodes(IdOgStrengListe list, ExportTypeEnum exportType, ExportSetupTransfer transferOption)
+        private void AddXMLNodes(IdOgStrengListe nodes, ExportTypeEnum exportType, ExportSetupTransfer transferOption)
         {
             foreach (var enumItemName in Enum.GetNames(typeof(XMLRelatedNodesEnum)))
             {
@@ -3675,12 +3675,12 @@ namespace Calmeria.Service.Integration.Export
                 if (enumItemName == "Generic")
                 {
                     // Important that the key is 1001, for CSV-export a case is using this: case 1001: //Node
-                    list.Add(1001, WinTid.Wintid_Export_GenericType);
+                    nodes.Add(1001, WinTid.Wintid_Export_GenericType);
                 }
                 else if (enumItemName== "Date")
                 {
                     // Important that the key is 1002, for CSV-export a case is using this: case 1002: //Node
-                    list.Add(1002, WinTid.Wintid_Export_DateType);
+                    nodes.Add(1002, WinTid.Wintid_Export_DateType);
                 }
             }
         }
@@ -3689,13 +3689,13 @@ namespace Calmeria.Service.Integration.Export
         /// Add JSON nodes to the list.
         /// This function uses the JSONRelatedNodesEnum for fetching the values from wintid
         /// </summary>
-        /// <param name="list">List to add the items to</param>
+        /// <param name="nodes">List to add the items to</param>
         /// <param name="exportType">The type of the export</param>
         /// <param name="transferOption">The transfer option of the setup</param>
-        private void AddJsonNodes(IdOgStrengListe list, ExportTypeEnum exportType, ExportSetupTransfer transferOption)
+        private void AddJsonNodes(IdOgStrengListe nodes, ExportTypeEnum exportType, ExportSetupTransfer transferOption)
         {
             // Important that the key is 1500, for CSV-export a case is using this: case 1500: //Node
-            list.Add((int)JsonRelatedNodesEnum.Generic, WinTid.JsonGeneric);
+            nodes.Add((int)JsonRelatedNodesEnum.Generic, WinTid.JsonGeneric);
         }
 
         /// <summary>
