@@ -54,7 +54,7 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(mec, esc, transaction);
             var dt = DataHelper.GetTransactionObject(transaction);
-            List<VariousExportCargo> list = null;
+            List<VariousExportCargo> rows = null;
 
             try
             {
@@ -62,24 +62,24 @@ namespace Calmeria.Service.Integration.Export
                 // following steps throw on it.
                 if (esc.SetupType == ExportTypeEnum.L.ToString()) //Mustering Export
                 {
-                    list = _db.ListMusteringVariousExportDataPerDay(mec, esc, dt);
+                    rows = _db.ListMusteringVariousExportDataPerDay(mec, esc, dt);
                 }
 
                 else if (esc.SetupType == ExportTypeEnum.C.ToString()) //Cost Center export
                 {
                     int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
-                    list = _db.ListCostCenterVariousExportDataPerDay(mec, esc, maxCostCenterLevel, dt);
+                    rows = _db.ListCostCenterVariousExportDataPerDay(mec, esc, maxCostCenterLevel, dt);
                 }
 
                 else if (esc.SetupType == ExportTypeEnum.P.ToString()) //Production Export
                 {
                     // The registration-based query is chosen by the setup flag instead of the
                     // aggregated daily data.
-                    list = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(mec, esc, dt);
+                    rows = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(mec, esc, dt);
                 }
 
-                AttachCountryCodeValues(mec, esc, list, transaction);
-                SetResultInHoursDaysOrBlank(list);
+                AttachCountryCodeValues(mec, esc, rows, transaction);
+                SetResultInHoursDaysOrBlank(rows);
             }
             catch (Exception ex)
             {
@@ -95,8 +95,8 @@ namespace Calmeria.Service.Integration.Export
                 if (transaction == null) dt.FinalizeTransaction();
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(rows);
+            return rows;
         }
 
         public List<VariousExportCargo> ListVariousExportListPerDay(long ansattNr, ManualExportCargo mec, ExportSetupCargo esc)
@@ -109,7 +109,7 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(ansattNr, mec, esc, transaction);
             var dt = DataHelper.GetTransactionObject(transaction);
-            List<VariousExportCargo> list;
+            List<VariousExportCargo> rows;
 
             // Enum.Parse throws outside the try for an unknown SetupType, so that failure is not
             // logged here and the transaction is not aborted.
@@ -119,26 +119,26 @@ namespace Calmeria.Service.Integration.Export
                 switch (exportType)
                 {
                     case ExportTypeEnum.L: //Mustering Export 
-                        list = _db.ListMusteringVariousExportDataPerDay(ansattNr, mec, esc, dt);
+                        rows = _db.ListMusteringVariousExportDataPerDay(ansattNr, mec, esc, dt);
                         break;
 
                     case ExportTypeEnum.C: //Cost Center export 
                         int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
-                        list = _db.ListCostCenterVariousExportDataPerDay(ansattNr, mec, esc, maxCostCenterLevel, dt);
+                        rows = _db.ListCostCenterVariousExportDataPerDay(ansattNr, mec, esc, maxCostCenterLevel, dt);
                         break;
 
                     case ExportTypeEnum.P: //Production Export 
                         // The registration-based call takes no employee number, so this branch
                         // returns rows that are not limited to ansattNr.
-                        list = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(ansattNr, mec, esc, dt);
+                        rows = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(ansattNr, mec, esc, dt);
                         break;
 
                     default:
                         throw new NotSupportedException("ListVariousExportListPerDay only supports exports of type L C and P, but was passed " + esc.SetupType);
                 }
 
-                AttachCountryCodeValues(mec, esc, list, transaction);
-                SetResultInHoursDaysOrBlank(list);
+                AttachCountryCodeValues(mec, esc, rows, transaction);
+                SetResultInHoursDaysOrBlank(rows);
             }
             catch (Exception ex)
             {
@@ -152,8 +152,8 @@ namespace Calmeria.Service.Integration.Export
                 if (transaction == null) dt.FinalizeTransaction();
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(rows);
+            return rows;
         }
 
         public List<VariousExportCargo> ListVariousExportListPerPeriod(ManualExportCargo mec, ExportSetupCargo esc)
@@ -165,18 +165,18 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(mec, esc, transaction);
             var dt = DataHelper.GetTransactionObject(transaction);
-            List<VariousExportCargo> list = null;
+            List<VariousExportCargo> rows = null;
             try
             {
                 if (esc.SetupType == ExportTypeEnum.L.ToString()) //Mustering Export
                 {
-                    list = _db.ListMusteringVariousExportDataPerPeriod(mec, esc, dt);
+                    rows = _db.ListMusteringVariousExportDataPerPeriod(mec, esc, dt);
                 }
 
                 else if (esc.SetupType == ExportTypeEnum.C.ToString()) //Cost Center export
                 {
                     int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
-                    list = _db.ListCostCenterVariousExportDataPerPeriod(mec, esc, maxCostCenterLevel, dt);
+                    rows = _db.ListCostCenterVariousExportDataPerPeriod(mec, esc, maxCostCenterLevel, dt);
                 }
 
                 else if (esc.SetupType == ExportTypeEnum.P.ToString()) //Production Export
@@ -184,12 +184,12 @@ namespace Calmeria.Service.Integration.Export
                     // Index 0 holds the select-list part and index 1 the extra grouping columns,
                     // both built from the setup's fields.
                     List<string> dynamicSqlStatementsAsList = IdentifyDynamicSQLPart(esc, dt);
-                    list = _db.ListProductionVariousExportDataPerPeriod(mec, esc, dynamicSqlStatementsAsList[0],
+                    rows = _db.ListProductionVariousExportDataPerPeriod(mec, esc, dynamicSqlStatementsAsList[0],
                                                                         dynamicSqlStatementsAsList[1], dt);
                 }
 
-                AttachCountryCodeValues(mec, esc, list, transaction);
-                SetResultInHoursDaysOrBlank(list);
+                AttachCountryCodeValues(mec, esc, rows, transaction);
+                SetResultInHoursDaysOrBlank(rows);
             }
             catch (Exception ex)
             {
@@ -203,8 +203,8 @@ namespace Calmeria.Service.Integration.Export
                 if (transaction == null) dt.FinalizeTransaction();
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(rows);
+            return rows;
         }
 
         public List<VariousExportCargo> ListVariousExportListPerPeriod(long ansattNr, ManualExportCargo mec, ExportSetupCargo esc)
@@ -218,7 +218,7 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(ansattNr, mec, esc, transaction);
             var dt = DataHelper.GetTransactionObject(transaction);
-            List<VariousExportCargo> list = null;
+            List<VariousExportCargo> rows = null;
 
             var exportType = (ExportTypeEnum)Enum.Parse(typeof(ExportTypeEnum), esc.SetupType);
             try
@@ -226,17 +226,17 @@ namespace Calmeria.Service.Integration.Export
                 switch (exportType)
                 {
                     case ExportTypeEnum.L: //Mustering Export 
-                        list = _db.ListMusteringVariousExportDataPerPeriod(ansattNr, mec, esc, dt);
+                        rows = _db.ListMusteringVariousExportDataPerPeriod(ansattNr, mec, esc, dt);
                         break;
 
                     case ExportTypeEnum.C: //Cost Center export 
                         int maxCostCenterLevel = FindMaxCostCenterLevelInExport(esc);
-                        list = _db.ListCostCenterVariousExportDataPerPeriod(ansattNr, mec, esc, maxCostCenterLevel, dt);
+                        rows = _db.ListCostCenterVariousExportDataPerPeriod(ansattNr, mec, esc, maxCostCenterLevel, dt);
                         break;
 
                     case ExportTypeEnum.P: //Production Export 
                         List<string> dynamicSqlStatementsAsList = IdentifyDynamicSQLPart(esc, dt);
-                        list = _db.ListProductionVariousExportDataPerPeriod(ansattNr, mec, esc, dynamicSqlStatementsAsList[0],
+                        rows = _db.ListProductionVariousExportDataPerPeriod(ansattNr, mec, esc, dynamicSqlStatementsAsList[0],
                             dynamicSqlStatementsAsList[1], dt);
                         break;
 
@@ -244,8 +244,8 @@ namespace Calmeria.Service.Integration.Export
                         throw new NotSupportedException("ListVariousExportListPerPeriod only supports Export types L, C and P but was passed " + esc.SetupType);
                 }
 
-                AttachCountryCodeValues(mec, esc, list, transaction);
-                SetResultInHoursDaysOrBlank(list);
+                AttachCountryCodeValues(mec, esc, rows, transaction);
+                SetResultInHoursDaysOrBlank(rows);
             }
             catch (Exception ex)
             {
@@ -259,8 +259,8 @@ namespace Calmeria.Service.Integration.Export
                 if (transaction == null) dt.FinalizeTransaction();
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(rows);
+            return rows;
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Field 119 switches country codes on; the same id is used for all three supported types.
         /// </summary>
-        private void AttachCountryCodeValues(ManualExportCargo mec, ExportSetupCargo esc, List<VariousExportCargo> list, ITransactionHelper transaction)
+        private void AttachCountryCodeValues(ManualExportCargo mec, ExportSetupCargo esc, List<VariousExportCargo> rows, ITransactionHelper transaction)
         {
             int? fieldId = null;
             if (esc.SetupTypeEnum == ExportTypeEnum.C) fieldId = 119;
@@ -546,7 +546,7 @@ namespace Calmeria.Service.Integration.Export
                 // empty codes are skipped.
                 List<ExportCountryCodeCargo> countyCodeWageTypeList = _db.GetCountyCodesWithWageTypes(mec, transaction);
 
-                foreach (VariousExportCargo variousExportCargo in list)
+                foreach (VariousExportCargo variousExportCargo in rows)
                 {
                     var query = countyCodeWageTypeList.Where(cs => cs.WageType.Equals(variousExportCargo.WageType) && !string.IsNullOrEmpty(cs.CountryCode));
 
@@ -567,9 +567,9 @@ namespace Calmeria.Service.Integration.Export
         /// <summary>
         /// Hours and UseCategorySetting keep the result as fetched; Days swaps in ResultInDays.
         /// </summary>
-        private static void SetResultInHoursDaysOrBlank(IEnumerable<VariousExportCargo> list)
+        private static void SetResultInHoursDaysOrBlank(IEnumerable<VariousExportCargo> rows)
         {
-            foreach (VariousExportCargo variousExportCargo in list)
+            foreach (VariousExportCargo variousExportCargo in rows)
             {
                 switch (variousExportCargo.ExportResultOption)
                 {
