@@ -242,14 +242,14 @@ namespace Calmeria.Service.Integration.Import.Employee
             RelationValueList<long, string, string> withinList = output.PfieldFilterList;
             // The pfield argument is one-based: pfield 1 maps to index 0 and pfield 5 to index 4.
             // Any value outside 1 to 5 falls outside the five seeded slots.
-            Triple<long, string, string> item = withinList[pfield - 1];
+            Triple<long, string, string> currentItem = withinList[pfield - 1];
 
             // The triple is replaced instead of edited. The item is removed and a new one is
             // inserted at the same index, so slot order stays aligned with the pfield numbers. For
             // example, setting pfield 3 to "A" leaves slot 2 as (-1, "pfelt3", "A").
-            withinList.Remove(item);
+            withinList.Remove(currentItem);
 
-            Triple<long, string, string> updatedItem = new Triple<long, string, string>(item.First, item.Second, pfieldValue);
+            Triple<long, string, string> updatedItem = new Triple<long, string, string>(currentItem.First, currentItem.Second, pfieldValue);
             withinList.Insert(pfield - 1, updatedItem);
         }
 
