@@ -224,12 +224,12 @@ namespace Calmeria.Service.Integration.Import
                                     { PfeltTypeEnum.pfelt5, pfield5No }
                                 };
 
-                                LongIdOgStrengListe result1 = jobService.ListJobberMedPfeltListe(pfeltNrOgVerdiListe, true);
+                                LongIdOgStrengListe matchingJobs = jobService.ListJobberMedPfeltListe(pfeltNrOgVerdiListe, true);
                                 // If no job matches the five classification numbers, a new
                                 // time-based key is generated. A single match reuses that job's
                                 // key and marks it as existing, so the import updates the job
                                 // instead of creating a duplicate.
-                                if (result1.Count == 0)
+                                if (matchingJobs.Count == 0)
                                 {
                                     DateTime time = DateTime.Now;
                                     // A new key is built from the local time with four trailing
@@ -252,9 +252,9 @@ namespace Calmeria.Service.Integration.Import
                                     tempSecond = localTime;
                                     tempMiSecond++;
                                 }
-                                else if (result1.Count == 1)
+                                else if (matchingJobs.Count == 1)
                                 {
-                                    keyStarter = result1.LastOrDefault().Key;
+                                    keyStarter = matchingJobs.LastOrDefault().Key;
                                     jobExist = true;
                                 }
                             }
