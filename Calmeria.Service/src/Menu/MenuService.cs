@@ -331,8 +331,8 @@ namespace Calmeria.Service.Menu
             MenuAccessCargo accessibleMenuItems = null,
             List<ExternalLinkCargo> externalLinksForUser = null)
         {
-            var item = new FavouriteItem {EmployeeId = employeeId};
-            return GetMenuForUser(item, positionId, null, accessibleMenuItems,
+            var favouritesOwner = new FavouriteItem {EmployeeId = employeeId};
+            return GetMenuForUser(favouritesOwner, positionId, null, accessibleMenuItems,
                 externalLinksForUser);
         }
 
@@ -342,8 +342,8 @@ namespace Calmeria.Service.Menu
         public MenuCargo GetManagerMenuForUsername(string managerId, MenuAccessCargo accessibleMenuItems = null,
             List<ExternalLinkCargo> externalLinksForUser = null, string versionHistoryLink = null)
         {
-            var item = new FavouriteItem {ManagerId = managerId};
-            return GetMenuForUser(item, long.MinValue, null, accessibleMenuItems,
+            var favouritesOwner = new FavouriteItem {ManagerId = managerId};
+            return GetMenuForUser(favouritesOwner, long.MinValue, null, accessibleMenuItems,
                 externalLinksForUser, versionHistoryLink);
         }
 
@@ -351,11 +351,11 @@ namespace Calmeria.Service.Menu
         /// Opens its own transaction when none is passed and then aborts on failure and finalizes
         /// it; a caller's transaction is left for the caller to end.
         /// </summary>
-        private MenuCargo GetMenuForUser(FavouriteItem item, long positionId, ITransactionHelper transaction,
+        private MenuCargo GetMenuForUser(FavouriteItem favouritesOwner, long positionId, ITransactionHelper transaction,
             MenuAccessCargo accessibleMenuItems = null, List<ExternalLinkCargo> externalLinksForUser = null,
             string versionHistoryLink = null)
         {
-            Log.TraceEntry(item, transaction, accessibleMenuItems, externalLinksForUser);
+            Log.TraceEntry(favouritesOwner, transaction, accessibleMenuItems, externalLinksForUser);
             var t = DataHelper.GetTransactionObject(transaction);
             try
             {
@@ -363,18 +363,18 @@ namespace Calmeria.Service.Menu
                 // an employee is looked up by EmployeeId, anyone else by ManagerId.
                 if (accessibleMenuItems == null)
                 {
-                    var person = item.IsEmployee
-                        ? PersonService.GetPersonNew(item.EmployeeId.Value, t)
-                        : PersonService.GetPersonNew(item.ManagerId, t);
+                    var person = favouritesOwner.IsEmployee
+                        ? PersonService.GetPersonNew(favouritesOwner.EmployeeId.Value, t)
+                        : PersonService.GetPersonNew(favouritesOwner.ManagerId, t);
                     accessibleMenuItems = ListAccessibleMenuItems(person, positionId, t);
                 }
 
                 var filteredMenu =
-                    GetFilteredMenu(item, accessibleMenuItems, externalLinksForUser, versionHistoryLink, t);
+                    GetFilteredMenu(favouritesOwner, accessibleMenuItems, externalLinksForUser, versionHistoryLink, t);
 
                 // Favourites are set after filtering so that they are placed into the menu the
                 // user can actually see.
-                SetFavouritesInMenu(item, filteredMenu, accessibleMenuItems, positionId, t);
+                SetFavouritesInMenu(favouritesOwner, filteredMenu, accessibleMenuItems, positionId, t);
 
                 Log.TraceExit(filteredMenu);
                 return filteredMenu;
@@ -398,7 +398,7 @@ namespace Calmeria.Service.Menu
             }
         }
 
-        private void SetFavouritesInMenu(FavouriteItem item, MenuCargo filteredMenu, MenuAccessCargo accessibleMenuItems,
+        private void SetFavouritesInMenu(FavouriteItem favouritesOwner, MenuCargo filteredMenu, MenuAccessCargo accessibleMenuItems,
             long positionId, ITransactionHelper t)
         {
             // Stays null when fetching fails, so SetFavouritesMenu gets null rather than an empty
@@ -407,7 +407,7 @@ namespace Calmeria.Service.Menu
             try
             {
                 userFavourites =
-                    GetUsersFavouritesAndCheckFirstTimeFavourites(item, accessibleMenuItems, positionId, t);
+                    GetUsersFavouritesAndCheckFirstTimeFavourites(favouritesOwner, accessibleMenuItems, positionId, t);
             }
             catch (Exception e)
             {
@@ -419,19 +419,19 @@ namespace Calmeria.Service.Menu
             SetFavouritesMenu(filteredMenu, userFavourites);
         }
 
-        private MenuCargo GetFilteredMenu(FavouriteItem item, MenuAccessCargo accessibleMenuItems,
+        private MenuCargo GetFilteredMenu(FavouriteItem favouritesOwner, MenuAccessCargo accessibleMenuItems,
             List<ExternalLinkCargo> externalLinksForUser, string versionHistoryLink,
             ITransactionHelper t)
         {
             // Only employees get this check; it stays false for managers.
             var hasTilgangTilKonfigurasjonssjekken = false;
-            var accessType = item.IsEmployee ? PageAccesses.Employee : PageAccesses.Manager;
-            if (item.IsManager)
+            var accessType = favouritesOwner.IsEmployee ? PageAccesses.Employee : PageAccesses.Manager;
+            if (favouritesOwner.IsManager)
             {
                 // Manager links under the "reports" category are fetched only when the caller
                 // supplied none; an empty list passed in is kept as is.
                 externalLinksForUser = externalLinksForUser ??
-                                       ExternalLinkService.ListManagerExternalLinksByCategory(item.ManagerId,
+                                       ExternalLinkService.ListManagerExternalLinksByCategory(favouritesOwner.ManagerId,
                                            "reports", t);
             }
             else
@@ -442,13 +442,13 @@ namespace Calmeria.Service.Menu
 
             var hasProductionLicense = SikkerhetService.HentLisens(t).Produksjon;
             var canUseProjectApproval = CanUseProjectApproval(t);
-            var unfilteredMenu = item.IsEmployee
+            var unfilteredMenu = favouritesOwner.IsEmployee
                 ? BuildEmployeeMenu(hasTilgangTilKonfigurasjonssjekken, hasProductionLicense)
-                : BuildManagerMenu(item.ManagerId, externalLinksForUser, hasProductionLicense, canUseProjectApproval,
+                : BuildManagerMenu(favouritesOwner.ManagerId, externalLinksForUser, hasProductionLicense, canUseProjectApproval,
                     versionHistoryLink);
             // The menu is built in full for the user kind and licence, then cut down by
             // accessibleMenuItems.
-            return new MenuCargo(item.IsEmployee
+            return new MenuCargo(favouritesOwner.IsEmployee
                 ? FilterMenuElementsForEmployee(unfilteredMenu, accessibleMenuItems)
                 : FilterMenuElementsForManager(unfilteredMenu, accessibleMenuItems));
         }
@@ -498,21 +498,21 @@ namespace Calmeria.Service.Menu
             }
         }
 
-        private List<FavouriteItem> GetUsersFavouritesAndCheckFirstTimeFavourites(FavouriteItem item,
+        private List<FavouriteItem> GetUsersFavouritesAndCheckFirstTimeFavourites(FavouriteItem favouritesOwner,
             MenuAccessCargo accessibleMenuItems, long positionId, ITransactionHelper t)
         {
             // Defaults are copied only the first time: once the user is flagged as saved, later
             // calls read the stored favourites as they are, so a user who removes every favourite
             // is not refilled.
-            if (!UserHasDefaultFavouritesSet(item.ToUser(), t))
+            if (!UserHasDefaultFavouritesSet(favouritesOwner.ToUser(), t))
             {
                 // Replacing runs before the flag is set; if replacing throws, the flag stays unset
                 // and the next menu load tries again.
-                ReplaceUsersFavouritesWithSetupDefaults(item, accessibleMenuItems, positionId, t);
-                SetUserAsDefaultFavouritesSaved(item.ToUser(), t);
+                ReplaceUsersFavouritesWithSetupDefaults(favouritesOwner, accessibleMenuItems, positionId, t);
+                SetUserAsDefaultFavouritesSaved(favouritesOwner.ToUser(), t);
             }
 
-            var userFavourites = ListUserMenuFavouriteItems(item, t);
+            var userFavourites = ListUserMenuFavouriteItems(favouritesOwner, t);
             Log.TraceExit(userFavourites);
 
             return userFavourites;
