@@ -164,12 +164,12 @@ namespace Calmeria.Service
             var returnList = new AbsencePercentReportSetupList();
             try
             {
-                var list = ListAbsencePercentReportSetup(userId, t);
-                foreach (var item in list)
+                var setups = ListAbsencePercentReportSetup(userId, t);
+                foreach (var setupEntry in setups)
                 {
                     // The summary list only supplies keys. Each setup is reloaded one by one to
                     // get its category lists, which means one extra query per setup.
-                    var setup = _setupSqlDb.GetAbsencePercentReportSetupData(item.Key, t);
+                    var setup = _setupSqlDb.GetAbsencePercentReportSetupData(setupEntry.Key, t);
                     // Entries are keyed by the reloaded setup's own id, not by the summary key.
                     returnList.Add(setup.OppsettId, setup);
                 }
@@ -200,15 +200,15 @@ namespace Calmeria.Service
         {
             Log.TraceEntry(userId, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
-            AbsencePercentReportSetupList list;
+            AbsencePercentReportSetupList setups;
             try
             {
                 // A null or empty user id returns every setup. Any other value returns only the
                 // setups for that user.
                 if (string.IsNullOrEmpty(userId))
-                    list = _setupSqlDb.ListAbsencePercentReportSetup(t);
+                    setups = _setupSqlDb.ListAbsencePercentReportSetup(t);
                 else
-                    list = _setupSqlDb.ByUserId(userId, t);
+                    setups = _setupSqlDb.ByUserId(userId, t);
             }
             catch (Exception e)
             {
@@ -228,8 +228,8 @@ namespace Calmeria.Service
                 }
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(setups);
+            return setups;
         }
 
         
@@ -288,45 +288,45 @@ namespace Calmeria.Service
                 // Save any new/changed categories
                 if (aprsCargo.CategoriesList1 != null && aprsCargo.CategoriesList1.IsChanged)
                 {
-                    foreach (var item in aprsCargo.CategoriesList1)
+                    foreach (var categoryEntry in aprsCargo.CategoriesList1)
                     {
-                        var selection = item.Value;
+                        var selection = categoryEntry.Value;
                         _setupSqlDb.SaveAbsencePercentReportCategories(
                             setupId, 1, selection.CategoryId, t);
                     }
                 }
                 if (aprsCargo.CategoriesList2 != null && aprsCargo.CategoriesList2.IsChanged)
                 {
-                    foreach (var item in aprsCargo.CategoriesList2)
+                    foreach (var categoryEntry in aprsCargo.CategoriesList2)
                     {
-                        var selection = item.Value;
+                        var selection = categoryEntry.Value;
                         _setupSqlDb.SaveAbsencePercentReportCategories(
                             setupId, 2, selection.CategoryId, t);
                     }
                 }
                 if (aprsCargo.CategoriesList3 != null && aprsCargo.CategoriesList3.IsChanged)
                 {
-                    foreach (var item in aprsCargo.CategoriesList3)
+                    foreach (var categoryEntry in aprsCargo.CategoriesList3)
                     {
-                        var selection = item.Value;
+                        var selection = categoryEntry.Value;
                         _setupSqlDb.SaveAbsencePercentReportCategories(
                             setupId, 3, selection.CategoryId, t);
                     }
                 }
                 if (aprsCargo.NotIncludedList != null && aprsCargo.NotIncludedList.IsChanged)
                 {
-                    foreach (var item in aprsCargo.NotIncludedList)
+                    foreach (var categoryEntry in aprsCargo.NotIncludedList)
                     {
-                        var selection = item.Value;
+                        var selection = categoryEntry.Value;
                         _setupSqlDb.SaveAbsencePercentReportCategories(
                             setupId, 4, selection.CategoryId, t);
                     }
                 }
                 if (aprsCargo.WorkHoursList != null && aprsCargo.WorkHoursList.IsChanged)
                 {
-                    foreach (var item in aprsCargo.WorkHoursList)
+                    foreach (var categoryEntry in aprsCargo.WorkHoursList)
                     {
-                        var selection = item.Value;
+                        var selection = categoryEntry.Value;
                         _setupSqlDb.SaveAbsencePercentReportCategories(
                             setupId, 5, selection.CategoryId, t);
                     }
