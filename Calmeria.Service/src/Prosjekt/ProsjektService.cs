@@ -60,12 +60,12 @@ public class ProsjektService : AbstractService
             // at the next step likewise throws if two assignments share a PositionId.
             Dictionary<long, bool> positionIdsDict = positionIds.ToDictionary<long, long, bool>((long x) => x, (long x) => false);
             List<UavleverteUkerCargo> employeeWeeks = new List<UavleverteUkerCargo>();
-            List<EmployeeAssignmentCargo> list = (from x in assignedPositions.Values
+            List<EmployeeAssignmentCargo> assignedPositionsInList = (from x in assignedPositions.Values
                                                   where positionIdsDict.ContainsKey(x.PositionId)
                                                   select x).ToList<EmployeeAssignmentCargo>();
             // The dictionary is rebuilt from positions that actually have an assignment. Ids
             // without an assignment drop out of the count and the lookup.
-            positionIdsDict = list.ToDictionary<EmployeeAssignmentCargo, long, bool>((EmployeeAssignmentCargo x) => x.PositionId, (EmployeeAssignmentCargo x) => false);
+            positionIdsDict = assignedPositionsInList.ToDictionary<EmployeeAssignmentCargo, long, bool>((EmployeeAssignmentCargo x) => x.PositionId, (EmployeeAssignmentCargo x) => false);
             Dictionary<long, List<DateTime>> datesOnPositions = new Dictionary<long, List<DateTime>>();
             Dictionary<int, string> departments = new Dictionary<int, string>();
             if (positionIdsDict.Count > 0)
@@ -88,7 +88,7 @@ public class ProsjektService : AbstractService
                 departments = enhetService.GetDepartmentIdNameMap(tr);
             }
             Dictionary<long, List<DateTime>> employeeMonths = new Dictionary<long, List<DateTime>>();
-            foreach (EmployeeAssignmentCargo employee in list)
+            foreach (EmployeeAssignmentCargo employee in assignedPositionsInList)
             {
                 // A position with no unsubmitted dates gets no entry and adds no weeks.
                 List<DateTime> employeeDates = datesOnPositions.ContainsKey(employee.PositionId) ? datesOnPositions[employee.PositionId] : new List<DateTime>();
@@ -140,15 +140,15 @@ public class ProsjektService : AbstractService
         {
             // ProjectSetupId >= 0 keeps only positions with a project setup. The full assignment
             // list is still passed on so that assignment details can be looked up.
-            EmployeeAssignmentCargoDictionaryList list = _assignmentsService.ListUserAssignedPositions(mgrUsername, null, tr);
-            List<EmployeeAssignmentCargo> worksheetPositions = (from x in list.Values
+            EmployeeAssignmentCargoDictionaryList assignedPositions = _assignmentsService.ListUserAssignedPositions(mgrUsername, null, tr);
+            List<EmployeeAssignmentCargo> worksheetPositions = (from x in assignedPositions.Values
                                                                 where x.ProjectSetupId >= 0
                                                                 select x).ToList<EmployeeAssignmentCargo>();
             // Requested departments are narrowed to those the manager has positions in. If none
             // overlap, no position remains and the result is empty.
             if (!departmentIds.IsNullOrEmpty<int>())
             {
-                List<int> managerDepartmentIds = (from x in list.Values
+                List<int> managerDepartmentIds = (from x in assignedPositions.Values
                                                   select x.Department).Distinct<int>().ToList<int>();
                 departmentIds = (from x in departmentIds
                                  where managerDepartmentIds.Contains(x)
@@ -159,7 +159,7 @@ public class ProsjektService : AbstractService
             }
             List<long> positionIds = (from x in worksheetPositions
                                       select x.PositionId).ToList<long>();
-            return this.ListUnassignedProjectAllocationsForPositionsInList(positionIds, fromDate, toDate, list, tr);
+            return this.ListUnassignedProjectAllocationsForPositionsInList(positionIds, fromDate, toDate, assignedPositions, tr);
         }
         catch (Exception e)
         {
@@ -375,7 +375,7 @@ public class ProsjektService : AbstractService
 
     internal List<DatoOgDoubleListe> ListHoursToAllocateBy(List<long> positionsIdList, SupportLibrary.SupportLib.DateTimeInterval dates, int categoryId, ITransactionHelper transaction) => DataHelper.TransactionWrapper<List<DatoOgDoubleListe>>(transaction, delegate (ITransactionHelper t)
     {
-        DatoOgDoubleListe list;
+        DatoOgDoubleListe hours;
         List<DatoOgDoubleListe> lists = new List<DatoOgDoubleListe>();
         foreach (long positionId in positionsIdList)
         {
@@ -386,11 +386,11 @@ public class ProsjektService : AbstractService
             // 11th–12th.
             if (dates.End <= this.CurrentDate)
             {
-                list = this.ListResultsForAllocation(positionId, dates.Start, dates.End, categoryId, t);
+                hours = this.ListResultsForAllocation(positionId, dates.Start, dates.End, categoryId, t);
             }
             else if (dates.Start > this.CurrentDate)
             {
-                list = (!this.IsCategoryInHoursToAllocateBy(categoryId, t) ? this.CreateListWithZero(dates) : this.ListSchemeHoursForAllocation(positionId, dates, t));
+                hours = (!this.IsCategoryInHoursToAllocateBy(categoryId, t) ? this.CreateListWithZero(dates) : this.ListSchemeHoursForAllocation(positionId, dates, t));
             }
             else
             {
@@ -398,9 +398,9 @@ public class ProsjektService : AbstractService
                 DatoOgDoubleListe scheduleHours = (!this.IsCategoryInHoursToAllocateBy(categoryId, t) ? this.CreateListWithZero(new SupportLibrary.SupportLib.DateTimeInterval(this.CurrentDate.AddDays(1.0), dates.End, false)) : this.ListSchemeHoursForAllocation(positionId, new SupportLibrary.SupportLib.DateTimeInterval(this.CurrentDate.AddDays(1.0), dates.End, false), t));
                 // The two halves do not overlap because the scheme half starts the day after
                 // today.
-                list = new DatoOgDoubleListe(originalHours.Concat<KeyValuePair<DateTime, double>>(scheduleHours).ToArray<KeyValuePair<DateTime, double>>());
+                hours = new DatoOgDoubleListe(originalHours.Concat<KeyValuePair<DateTime, double>>(scheduleHours).ToArray<KeyValuePair<DateTime, double>>());
             }
-            lists.Add(list);
+            lists.Add(hours);
         }
         return lists;
     });
@@ -930,30 +930,30 @@ public class ProsjektService : AbstractService
 
     private static void ThrowPfeltInactivatedOnProjectExceptionIfanyPfeltAreInactive(Dictionary<long, List<DateTime>> prosjektDatoListe, Dictionary<long, JobbCargo> jobbListe, IEnumerable<PfeltCargo> pfeltListe)
     {
-        Dictionary<long, List<DateTime>> dictionary = new Dictionary<long, List<DateTime>>();
+        Dictionary<long, List<DateTime>> inactiveDatesByJobNr = new Dictionary<long, List<DateTime>>();
         List<PfeltCargo> pfelts = pfeltListe.ToList();
-        foreach (KeyValuePair<long, List<DateTime>> item in prosjektDatoListe)
+        foreach (KeyValuePair<long, List<DateTime>> projectDates in prosjektDatoListe)
         {
             // The indexer throws if a job number had no matching job in the lookup.
-            JobbCargo jobCargo = jobbListe[item.Key];
+            JobbCargo jobCargo = jobbListe[projectDates.Key];
 
-            foreach (DateTime dato in item.Value)
+            foreach (DateTime dato in projectDates.Value)
             {
                 // A date fails when any field belonging to the job is inactive on that date. All
                 // failing dates for all jobs are collected before a single exception is thrown.
                 if (pfelts.Where((PfeltCargo x) => jobCargo.HasPfelt(x)).Any((PfeltCargo x) => !x.AktivtPaaDato(dato)))
                 {
-                    if (!dictionary.ContainsKey(jobCargo.Nr))
+                    if (!inactiveDatesByJobNr.ContainsKey(jobCargo.Nr))
                     {
-                        dictionary.Add(jobCargo.Nr, new List<DateTime>());
+                        inactiveDatesByJobNr.Add(jobCargo.Nr, new List<DateTime>());
                     }
-                    dictionary[jobCargo.Nr].Add(dato);
+                    inactiveDatesByJobNr[jobCargo.Nr].Add(dato);
                 }
             }
         }
-        if (dictionary.Count > 0)
+        if (inactiveDatesByJobNr.Count > 0)
         {
-            throw new PFeltInactivatedOnProjectException(dictionary.Select((KeyValuePair<long, List<DateTime>> x) => new ValueTuple<long, DateTime[]>(x.Key, x.Value.ToArray())).ToList());
+            throw new PFeltInactivatedOnProjectException(inactiveDatesByJobNr.Select((KeyValuePair<long, List<DateTime>> x) => new ValueTuple<long, DateTime[]>(x.Key, x.Value.ToArray())).ToList());
         }
     }
 
@@ -980,10 +980,10 @@ public class ProsjektService : AbstractService
         DateTime saveDateTime = DateTime.Now;
         try
         {
-            foreach (IGrouping<DateTime, DagligResultatTabellCargo> item in from x in results.Values
+            foreach (IGrouping<DateTime, DagligResultatTabellCargo> dateGroup in from x in results.Values
                                                                             group x by x.Dato)
             {
-                DateTime date = item.Key;
+                DateTime date = dateGroup.Key;
                 AnsattDatoCargo ansattDatoCargo = registreringService.HentAnsattDato(positionId, date.Date, t);
                 // Dates without a day row are not exported.
                 if (ansattDatoCargo == null)
@@ -1002,7 +1002,7 @@ public class ProsjektService : AbstractService
                     ProjectAllocationDate = date.Date
                 };
                 projectAllocationExportDayService.SaveProjectAllocationDayExportData(dayCargo, t);
-                foreach (DagligResultatTabellCargo res in from x in item
+                foreach (DagligResultatTabellCargo res in from x in dateGroup
                                                           where x.DagligResultatResultat != 0.0
                                                           select x)
                 {
@@ -1113,9 +1113,9 @@ public class ProsjektService : AbstractService
             {
                 return;
             }
-            foreach (KeyValuePair<int, DagligResultatTabellCargo> item in dailyResultsToUpdate)
+            foreach (KeyValuePair<int, DagligResultatTabellCargo> dailyResultEntry in dailyResultsToUpdate)
             {
-                DagligResultatTabellCargo currentResult = item.Value;
+                DagligResultatTabellCargo currentResult = dailyResultEntry.Value;
                 // Day rows are re-saved under the new position once per result, so a date with
                 // several results is saved several times.
                 AnsattDatoListe ansattDatoListe = regService.ListAnsattDato(oldPositionId, currentResult.Dato, currentResult.Dato, tr);
@@ -1195,10 +1195,10 @@ public class ProsjektService : AbstractService
         return DataHelper.TransactionWrapper<DatoOgDoubleListe>(transaction, delegate (ITransactionHelper t)
         {
             DatoOgDoubleListe datoOgDoubleListe = new DatoOgDoubleListe();
-            foreach (KeyValuePair<DateTime, BeregningsskjemaCargo> item in ats.MapCalculationSchemesToDates(ansattNr, dates, t))
+            foreach (KeyValuePair<DateTime, BeregningsskjemaCargo> schemeByDate in ats.MapCalculationSchemesToDates(ansattNr, dates, t))
             {
                 // A date without a scheme counts as the default time, which gives zero hours.
-                datoOgDoubleListe.Add(item.Key, DataHelper.KonverterTidString2Double100Deler(DataHelper.ConvertToShortTimeString(item.Value?.SkjemaArbLengde ?? default(DateTime)), ":"));
+                datoOgDoubleListe.Add(schemeByDate.Key, DataHelper.KonverterTidString2Double100Deler(DataHelper.ConvertToShortTimeString(schemeByDate.Value?.SkjemaArbLengde ?? default(DateTime)), ":"));
             }
             return datoOgDoubleListe;
         });
@@ -1241,9 +1241,9 @@ public class ProsjektService : AbstractService
         ArrayList doubleList = new ArrayList();
         ProsjektfordelingstatistikkCargo prosjektstatistikkInfo = new ProsjektfordelingstatistikkCargo();
         double sumFordelteTimer = 0.0;
-        foreach (KeyValuePair<int, DagligResultatTabellCargo> item in dailyResults)
+        foreach (KeyValuePair<int, DagligResultatTabellCargo> dailyResultEntry in dailyResults)
         {
-            DagligResultatTabellCargo currentResult = item.Value;
+            DagligResultatTabellCargo currentResult = dailyResultEntry.Value;
             if (!jobbNrList.Contains(currentResult.JobbNr))
             {
                 jobbNrList.Add(currentResult.JobbNr);
