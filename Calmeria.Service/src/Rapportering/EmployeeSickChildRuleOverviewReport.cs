@@ -353,9 +353,9 @@ namespace Calmeria.Service.Rapportering
             foreach (var value in columns)
             {
                 var col = doc.CreateElement("Columns");
-                var val = doc.CreateElement("verdi");
-                val.InnerText = value;
-                col.AppendChild(val);
+                var valueElement = doc.CreateElement("verdi");
+                valueElement.InnerText = value;
+                col.AppendChild(valueElement);
                 headerRow.AppendChild(col);
             }
 
@@ -368,9 +368,9 @@ namespace Calmeria.Service.Rapportering
                 void AddCell(string value)
                 {
                     var col = doc.CreateElement("Columns");
-                    var val = doc.CreateElement("verdi");
-                    val.InnerText = value ?? string.Empty;
-                    col.AppendChild(val);
+                    var valueElement = doc.CreateElement("verdi");
+                    valueElement.InnerText = value ?? string.Empty;
+                    col.AppendChild(valueElement);
                     xmlRow.AppendChild(col);
                 }
 
