@@ -138,7 +138,7 @@ namespace Calmeria.DataAccess.Integration
                 pfieldFilter.ExcludedPfields = new PfieldSelections();
 
                 // Create dictionary for type => PfieldSelections.
-                Dictionary<string, PfieldSelections> dictionary = new Dictionary<string, PfieldSelections>
+                Dictionary<string, PfieldSelections> selectionsByType = new Dictionary<string, PfieldSelections>
                 {
                     { "include", pfieldFilter.IncludedPfields },
                     { "exclude", pfieldFilter.ExcludedPfields }
@@ -161,10 +161,10 @@ namespace Calmeria.DataAccess.Integration
                     // case, throws KeyNotFoundException and aborts the whole read. The level list
                     // is created the first time a level appears, so several rows with the same
                     // type and level accumulate values in one list.
-                    if (!dictionary[type].TryGetValue(pfieldLevelId, out pfields))
+                    if (!selectionsByType[type].TryGetValue(pfieldLevelId, out pfields))
                     {
                         pfields = new List<string>();
-                        dictionary[type].Add(pfieldLevelId, pfields);
+                        selectionsByType[type].Add(pfieldLevelId, pfields);
                     }
 
                     // Add to list of pfields
@@ -631,13 +631,13 @@ namespace Calmeria.DataAccess.Integration
              VALUES
              (" + DataHelper.GetParameterName("exportSetupId") + ", " + DataHelper.GetParameterName("Type") + ", " + DataHelper.GetParameterName("level") + ", " + DataHelper.GetParameterName("item") + ")";
 
-            foreach (var dictionary in dictionaries)
+            foreach (var filterSet in dictionaries)
             {
                 // A null selection is skipped, so a filter with only includes or only excludes is
                 // stored as just those rows.
-                if (dictionary.Items != null)
+                if (filterSet.Items != null)
                 {
-                    foreach (KeyValuePair<string, List<string>> filter in dictionary.Items)
+                    foreach (KeyValuePair<string, List<string>> filter in filterSet.Items)
                     {
                         var level = GetLevelFromPfieldLevelId(filter.Key);
 
@@ -655,7 +655,7 @@ namespace Calmeria.DataAccess.Integration
                                 new IDataParameter[] 
                                 {
                                     DataHelper.GetParameter("exportSetupId", exportSetupId),
-                                    DataHelper.GetParameter("Type", dictionary.Type),
+                                    DataHelper.GetParameter("Type", filterSet.Type),
                                     DataHelper.GetParameter("level", level),
                                     DataHelper.GetParameter("item", value)
                                 });
