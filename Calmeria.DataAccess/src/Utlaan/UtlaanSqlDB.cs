@@ -103,47 +103,47 @@ namespace Calmeria.DataAccess.Utlaan
                     // disposed, which keeps one open reader per connection.
                     fravReader = HjelperHentPlanlagtFravaer(posIdList, fraDato, tilDato, transaction);
                     currentAnsatt = null;
-                    var fravReader2 = new UtlaanFravaerReader(fravReader);
+                    var fravaerReader = new UtlaanFravaerReader(fravReader);
                     while (fravReader.Read())
                     {
-                        if (currentAnsatt == null || currentAnsatt.AnsattNr != fravReader2.AnsattNr)
+                        if (currentAnsatt == null || currentAnsatt.AnsattNr != fravaerReader.AnsattNr)
                         {
-                            currentAnsatt = ansattListe[fravReader2.AnsattNr];
+                            currentAnsatt = ansattListe[fravaerReader.AnsattNr];
                         }
                         // Planned absence needs a from date up to tilDato and a to date from
                         // fraDato. Only periods that overlap the window are returned.
-                        currentAnsatt.FravaerListe.Add(new KalenderTekstCargo<string>(fravReader2.FraDato, fravReader2.TilDato, fravReader2.beskrivelse));
+                        currentAnsatt.FravaerListe.Add(new KalenderTekstCargo<string>(fravaerReader.FraDato, fravaerReader.TilDato, fravaerReader.beskrivelse));
                     }
                     fravReader.Dispose();
 
                     sykfReader = HjelperHentSykeFravaer(posIdList, fraDato, tilDato, transaction);
                     currentAnsatt = null;
-                    fravReader2 = new UtlaanFravaerReader(sykfReader);
+                    fravaerReader = new UtlaanFravaerReader(sykfReader);
                     while (sykfReader.Read())
                     {
-                        if (currentAnsatt == null || currentAnsatt.AnsattNr != fravReader2.AnsattNr)
+                        if (currentAnsatt == null || currentAnsatt.AnsattNr != fravaerReader.AnsattNr)
                         {
-                            currentAnsatt = ansattListe[fravReader2.AnsattNr];
+                            currentAnsatt = ansattListe[fravaerReader.AnsattNr];
                         }
                         // Sick absence with no end date (avvik_tildato null) is included as still
                         // ongoing.
-                        currentAnsatt.SykeFravaerListe.Add(new KalenderTekstCargo<string>(fravReader2.FraDato, fravReader2.TilDato, fravReader2.beskrivelse));
+                        currentAnsatt.SykeFravaerListe.Add(new KalenderTekstCargo<string>(fravaerReader.FraDato, fravaerReader.TilDato, fravaerReader.beskrivelse));
                     }
                     sykfReader.Dispose();
 
                     utlaanReader = HjelperHentUtlaan(posIdList, fraDato, tilDato, transaction);
                     currentAnsatt = null;
-                    var utlaanReader2 = new UtlaanOversiktReader(utlaanReader);
+                    var oversiktReader = new UtlaanOversiktReader(utlaanReader);
                     while (utlaanReader.Read())
                     {
-                        if (currentAnsatt == null || currentAnsatt.AnsattNr != utlaanReader2.AnsattNr)
+                        if (currentAnsatt == null || currentAnsatt.AnsattNr != oversiktReader.AnsattNr)
                         {
-                            currentAnsatt = ansattListe[utlaanReader2.AnsattNr];
+                            currentAnsatt = ansattListe[oversiktReader.AnsattNr];
                         }
                         // Each loan is wrapped in a calendar entry spanning its own from and to
                         // dates. A loan wider than the window keeps its full span.
-                        UtlaanCargo uc = new UtlaanCargo(utlaanReader2.UtlaanNr, utlaanReader2.AnsattNr, utlaanReader2.UtlaantTilBrukerID, utlaanReader2.UtlaantTilBrukerNavn, utlaanReader2.FraDato, utlaanReader2.TilDato);
-                        KalenderTekstCargo<UtlaanCargo> ut = new KalenderTekstCargo<UtlaanCargo>(utlaanReader2.FraDato, utlaanReader2.TilDato, uc);
+                        UtlaanCargo uc = new UtlaanCargo(oversiktReader.UtlaanNr, oversiktReader.AnsattNr, oversiktReader.UtlaantTilBrukerID, oversiktReader.UtlaantTilBrukerNavn, oversiktReader.FraDato, oversiktReader.TilDato);
+                        KalenderTekstCargo<UtlaanCargo> ut = new KalenderTekstCargo<UtlaanCargo>(oversiktReader.FraDato, oversiktReader.TilDato, uc);
                         currentAnsatt.UtlaanListe.Add(ut);
 
                     }
@@ -151,19 +151,19 @@ namespace Calmeria.DataAccess.Utlaan
 
                     approvalReader = HelperGetApprovDates(posIdList, fraDato, tilDato, transaction);
                     currentAnsatt = null;
-                    ManagerApprovalDaysCargoReader approvalReader2 = new ManagerApprovalDaysCargoReader(approvalReader);
+                    ManagerApprovalDaysCargoReader approvalDaysReader = new ManagerApprovalDaysCargoReader(approvalReader);
                     while (approvalReader.Read())
                     {
-                        if (currentAnsatt == null || currentAnsatt.AnsattNr != approvalReader2.AnsattNr)
+                        if (currentAnsatt == null || currentAnsatt.AnsattNr != approvalDaysReader.AnsattNr)
                         {
-                            currentAnsatt = ansattListe[approvalReader2.AnsattNr];
+                            currentAnsatt = ansattListe[approvalDaysReader.AnsattNr];
                         }
 
                         // This holds one approval row per employee and date that has at least one
                         // approved or transferred flag set.
-                        ManagerApprovalDaysCargo approvalCargo = new ManagerApprovalDaysCargo(approvalReader2.AnsattNr, approvalReader2.Date,
-                            approvalReader2.AnsattDatoApproved, approvalReader2.TransferredToSalary, approvalReader2.TransferredAbsences,
-                            approvalReader2.TransferredToProduction, approvalReader2.DagligResultatApproved, approvalReader2.DagligResultatTransferred);
+                        ManagerApprovalDaysCargo approvalCargo = new ManagerApprovalDaysCargo(approvalDaysReader.AnsattNr, approvalDaysReader.Date,
+                            approvalDaysReader.AnsattDatoApproved, approvalDaysReader.TransferredToSalary, approvalDaysReader.TransferredAbsences,
+                            approvalDaysReader.TransferredToProduction, approvalDaysReader.DagligResultatApproved, approvalDaysReader.DagligResultatTransferred);
                         currentAnsatt.ApprovedList.Add(approvalCargo);
                     }
                     approvalReader.Dispose();
@@ -1034,7 +1034,7 @@ namespace Calmeria.DataAccess.Utlaan
             SqlInPartHelper helper = null;
             try
             {
-                var list = new List<AnsattAvvikKalenderCargo>();
+                var schemes = new List<AnsattAvvikKalenderCargo>();
                 (reader, helper) = GetPositionsSchemesOnDatesReader(positionIds, from, to, t);
                 var r = new UtlaanBeregningskjemaReader(reader);
 
@@ -1043,9 +1043,9 @@ namespace Calmeria.DataAccess.Utlaan
                     // Each calendar entry is tagged with the default source (Corrections) and carries both the
                     // main and the production scheme.
                     var report = new AnsattAvvikKalenderCargo(r.AnsattNr, r.dato, r.skjemaNr, r.ProductionScheme, ComingFromTypeEnum.Corrections) { };
-                    list.Add(report);
+                    schemes.Add(report);
                 }
-                return list;
+                return schemes;
             }
             finally
             {
