@@ -326,11 +326,11 @@ namespace Calmeria.Service {
 					dbAccess.ReplaceUserInGivenTableForGivenColumns<string>(tuple.Item1, tuple.Item2, userId, employeeAndPositionIdBeUpdatedDueToResigningOfUser, transactionObject);
 				}
 
-				foreach (var keyValuePair in updateAndSetNull) {
-					dbAccess.ReplaceUserInTablesWithPositionId(keyValuePair.Item1, keyValuePair.Item2, keyValuePair.Item3, userId, employeeAndPositionIdBeUpdatedDueToResigningOfUser, transactionObject);
+				foreach (var tuple in updateAndSetNull) {
+					dbAccess.ReplaceUserInTablesWithPositionId(tuple.Item1, tuple.Item2, tuple.Item3, userId, employeeAndPositionIdBeUpdatedDueToResigningOfUser, transactionObject);
 				}
-				foreach (var keyValuePair in updateToResigned) {
-					dbAccess.ReplaceUserInTablesWithEmployeeId(keyValuePair.Item1, keyValuePair.Item2, keyValuePair.Item3, userId, employeeAndPositionIdBeUpdatedDueToResigningOfUser, transactionObject);
+				foreach (var tuple in updateToResigned) {
+					dbAccess.ReplaceUserInTablesWithEmployeeId(tuple.Item1, tuple.Item2, tuple.Item3, userId, employeeAndPositionIdBeUpdatedDueToResigningOfUser, transactionObject);
 				}
 				auditLogService.DeleteAllLogInfoForBrukerId(userId, transactionObject);
 				// The user row is removed last among the data changes. Everything above runs in
@@ -927,13 +927,13 @@ namespace Calmeria.Service {
 
 					// Group names are looked up so the audit entry records the group name as well
 					// as its number.
-					var dictionary = brukerDb.ListBrukerGruppe(transactionObject).KeyValueDictionary;
+					var groupNames = brukerDb.ListBrukerGruppe(transactionObject).KeyValueDictionary;
 					var changesInMenuGroup = liste.GetAuditChanges(
 						AuditLogDataKey.MenuAccessAssignment,
 						AuditLogDataKey.NONE,
 						AuditLogDataKey.FunctionId,
 						oldRelationList,
-						dictionary,
+						groupNames,
 						new Pair<AuditLogDataKey, Func<string, object>>(AuditLogDataKey.Name, (s) => s)
 					);
 					// A group change is logged only when the group set actually differed.
