@@ -46,7 +46,7 @@ namespace Calmeria.Service.Integration.Import
                     {
                         allRecordsValid &= isValid;
                         isValid = true;
-                        PfeltCargo temp = new PfeltCargo();
+                        PfeltCargo pfelt = new PfeltCargo();
                         string pfeltName = string.Empty;
                         // These flags record whether the file supplied a value, so an update can
                         // fall back to the stored value for each field the file omits.
@@ -70,19 +70,19 @@ namespace Calmeria.Service.Integration.Import
                                         switch (Convert.ToInt32(childNode.InnerText))
                                         {
                                             case 1:
-                                                temp.Type = PfeltTypeEnum.pfelt1;
+                                                pfelt.Type = PfeltTypeEnum.pfelt1;
                                                 break;
                                             case 2:
-                                                temp.Type = PfeltTypeEnum.pfelt2;
+                                                pfelt.Type = PfeltTypeEnum.pfelt2;
                                                 break;
                                             case 3:
-                                                temp.Type = PfeltTypeEnum.pfelt3;
+                                                pfelt.Type = PfeltTypeEnum.pfelt3;
                                                 break;
                                             case 4:
-                                                temp.Type = PfeltTypeEnum.pfelt4;
+                                                pfelt.Type = PfeltTypeEnum.pfelt4;
                                                 break;
                                             case 5:
-                                                temp.Type = PfeltTypeEnum.pfelt5;
+                                                pfelt.Type = PfeltTypeEnum.pfelt5;
                                                 break;
                                             default:
                                                 Logingformat(string.Empty, "The file - " + fullFileName + " contains invalid Pfield Type", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
@@ -96,7 +96,7 @@ namespace Calmeria.Service.Integration.Import
                                     case "PfeltId":
                                         if (!string.IsNullOrEmpty(childNode.InnerText))
                                         {
-                                            temp.Nr = childNode.InnerText;
+                                            pfelt.Nr = childNode.InnerText;
                                         }
                                         else
                                         {
@@ -124,7 +124,7 @@ namespace Calmeria.Service.Integration.Import
                                         // keeps the stored flag.
                                         if (!string.IsNullOrEmpty(childNode.InnerText))
                                         {
-                                            temp.Aktivt = DataHelper.Int2bool(childNode.InnerText);
+                                            pfelt.Aktivt = DataHelper.Int2bool(childNode.InnerText);
                                             isActiveAvailable = true;
                                         }
                                         break;
@@ -134,11 +134,11 @@ namespace Calmeria.Service.Integration.Import
                                             isActiveFromDateAvailable = true;
                                             Pair<DateTime?, bool> resultInfoAktivtFraDato =
                                             ConvertStringToCultureInfoDateFormatNullable(childNode.InnerText);
-                                            temp.AktivtFraDato = resultInfoAktivtFraDato.First;
+                                            pfelt.AktivtFraDato = resultInfoAktivtFraDato.First;
                                             if (!resultInfoAktivtFraDato.Second)
                                             {
                                                 isValid = false;
-                                                Logingformat(string.Empty, "The record with pfield ID - " + temp.Nr + " contains invalid Active from date - " + childNode.InnerText + ".", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
+                                                Logingformat(string.Empty, "The record with pfield ID - " + pfelt.Nr + " contains invalid Active from date - " + childNode.InnerText + ".", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                                             }
                                         }
                                         break;
@@ -148,11 +148,11 @@ namespace Calmeria.Service.Integration.Import
                                             isActiveToDateAvailable = true;
                                             Pair<DateTime?, bool> resultInfoAktivtTilDato =
                                             ConvertStringToCultureInfoDateFormatNullable(childNode.InnerText);
-                                            temp.AktivtTilDato = resultInfoAktivtTilDato.First;
+                                            pfelt.AktivtTilDato = resultInfoAktivtTilDato.First;
                                             if (!resultInfoAktivtTilDato.Second)
                                             {
                                                 isValid = false;
-                                                Logingformat(string.Empty, "The record with pfield ID - " + temp.Nr + " contains invalid Active to date - " + childNode.InnerText + ".", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
+                                                Logingformat(string.Empty, "The record with pfield ID - " + pfelt.Nr + " contains invalid Active to date - " + childNode.InnerText + ".", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                                             }
                                         }
                                         break;
@@ -170,19 +170,19 @@ namespace Calmeria.Service.Integration.Import
 
                             if (isValid)
                             {
-                                temp = this.CheckPFieldList(temp);
+                                pfelt = this.CheckPFieldList(pfelt);
 
-                                temp.Navn = pfeltName;
+                                pfelt.Navn = pfeltName;
 
                                 // The order of the two dates can only be checked after all
                                 // children are read, because they may appear in either order. The
                                 // check is skipped when either date is missing from the file, so a
                                 // record with only one date is not compared against the stored
                                 // other date.
-                                if (temp.AktivtTilDato != null && temp.AktivtFraDato != null && temp.AktivtTilDato < temp.AktivtFraDato)
+                                if (pfelt.AktivtTilDato != null && pfelt.AktivtFraDato != null && pfelt.AktivtTilDato < pfelt.AktivtFraDato)
                                 {
                                     isValid = false;
-                                    Logingformat(string.Empty, "The record with pfield ID - " + temp.Nr + " contains invalid Active to date " + string.Format("({0}) which is earlier than from date ", temp.AktivtTilDato) + string.Format("({0}).", temp.AktivtFraDato), TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
+                                    Logingformat(string.Empty, "The record with pfield ID - " + pfelt.Nr + " contains invalid Active to date " + string.Format("({0}) which is earlier than from date ", pfelt.AktivtTilDato) + string.Format("({0}).", pfelt.AktivtFraDato), TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                                 }
                             }
                         }
@@ -202,7 +202,7 @@ namespace Calmeria.Service.Integration.Import
                             JobbService jobbService = new JobbService();
                             // The lookup uses the type and the id. A hit means the file updates
                             // that record, and a miss means it is inserted.
-                            var currentPfeltRecord = jobbService.HentPfelt(temp.Type, temp.Nr);
+                            var currentPfeltRecord = jobbService.HentPfelt(pfelt.Type, pfelt.Nr);
 
                             if (currentPfeltRecord != null)
                             {
@@ -211,27 +211,27 @@ namespace Calmeria.Service.Integration.Import
                                 // stored data.
                                 if (!isActiveFromDateAvailable)
                                 {
-                                    temp.AktivtFraDato = currentPfeltRecord.AktivtFraDato;
+                                    pfelt.AktivtFraDato = currentPfeltRecord.AktivtFraDato;
                                 }
                                 if (!isActiveToDateAvailable)
                                 {
-                                    temp.AktivtTilDato = currentPfeltRecord.AktivtTilDato;
+                                    pfelt.AktivtTilDato = currentPfeltRecord.AktivtTilDato;
                                 }
                                 if (!isActiveAvailable)
                                 {
-                                    temp.Aktivt = currentPfeltRecord.Aktivt;
+                                    pfelt.Aktivt = currentPfeltRecord.Aktivt;
                                 }
                                 // Only the name, the active flag and the two dates are copied onto
                                 // the stored record. Every other stored field keeps its value.
-                                currentPfeltRecord.Navn = temp.Navn;
-                                currentPfeltRecord.Aktivt = temp.Aktivt;
-                                currentPfeltRecord.AktivtFraDato = temp.AktivtFraDato;
-                                currentPfeltRecord.AktivtTilDato = temp.AktivtTilDato;
+                                currentPfeltRecord.Navn = pfelt.Navn;
+                                currentPfeltRecord.Aktivt = pfelt.Aktivt;
+                                currentPfeltRecord.AktivtFraDato = pfelt.AktivtFraDato;
+                                currentPfeltRecord.AktivtTilDato = pfelt.AktivtTilDato;
                                 this.SavePfield(currentPfeltRecord);
                             }
                             else
                             {
-                                this.SavePfield(temp);
+                                this.SavePfield(pfelt);
                             }
 
                             // Inserts and updates are both counted here, including when SavePfield
@@ -290,12 +290,12 @@ namespace Calmeria.Service.Integration.Import
             return pfieldCargo;
         }
 
-        private void AssignPFieldCargoFromList(PfeltCargo assignedCargo, PfeltListe list)
+        private void AssignPFieldCargoFromList(PfeltCargo assignedCargo, PfeltListe pfeltListe)
         {
-            foreach (var obj in list)
+            foreach (var pfeltEntry in pfeltListe)
             {
                 // The search stops at the first entry with a matching number.
-                if (obj.Value.Nr == assignedCargo.Nr)
+                if (pfeltEntry.Value.Nr == assignedCargo.Nr)
                 {
                     return;
                 }
