@@ -123,9 +123,9 @@ namespace Calmeria.Service.Integration.Import.OrganizationUnit
                 else
                 {
                     // Manager must correspond with a known internal ansattnr.
-                    if (_supportData.ExternalEmployeeEmployeeIdDictionary.TryGetValue(input.ManagerEmployeeId, out int value))
+                    if (_supportData.ExternalEmployeeEmployeeIdDictionary.TryGetValue(input.ManagerEmployeeId, out int managerId))
                     {
-                        department.ManagerEmployeeId = value;
+                        department.ManagerEmployeeId = managerId;
                     }
                     else
                     {
