@@ -143,9 +143,9 @@ namespace Calmeria.Service
                                 Log.TraceCatch(ex);
                                 throw ex;
                             default:
-                                ValidationException ex2 = new ValidationException("Selected correction type does not exist." + korrigeringsType.ToString());
-                                Log.TraceCatch(ex2);
-                                throw ex2;
+                                ValidationException validationException = new ValidationException("Selected correction type does not exist." + korrigeringsType.ToString());
+                                Log.TraceCatch(validationException);
+                                throw validationException;
                         }
                         break;
                     case RegistreringTypeMediumEnum.ponstidwfKlokke:
@@ -214,8 +214,8 @@ namespace Calmeria.Service
             long sekvensnummer;
             int index;
             bool fantStempelkode;
-            RegistreringsListe registreringsListe1;
-            RegistreringsListe registreringsListe2;
+            RegistreringsListe registreringerFremover;
+            RegistreringsListe registreringerBakover;
 
             string registrationType = cargo.RegistrationType;
             switch (registrationType)
@@ -224,17 +224,17 @@ namespace Calmeria.Service
                 case "B4":
                 case "B2":
                 case "B5":
-                    registreringsListe1 = oppmoeteDal.ListRegistreringerFremoverTilOgMedInn_Ut_FravaerInnUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                    if (registreringsListe1.Count == 0)
+                    registreringerFremover = oppmoeteDal.ListRegistreringerFremoverTilOgMedInn_Ut_FravaerInnUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    if (registreringerFremover.Count == 0)
                     {
-                        registreringsListe1 = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                        registreringerFremover = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                     }
 
                     // Henter ut den registreringen som har dato- og tidsdelen litt før den som skal slett
-                    registreringsListe2 = oppmoeteDal.ListRegistreringerBakoverTilOgMedInnUt_FravaerInnUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                    if (registreringsListe2.Count == 0)
+                    registreringerBakover = oppmoeteDal.ListRegistreringerBakoverTilOgMedInnUt_FravaerInnUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    if (registreringerBakover.Count == 0)
                     {
-                        registreringsListe2 = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                        registreringerBakover = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                     }
 
                     //NOTE: En registrering kan tilhøre dagen før den som man har kommet til
@@ -244,20 +244,20 @@ namespace Calmeria.Service
                     RegistreringsListe registreringerSammeDato = new RegistreringsListe();
                     // Only entries on the same Dato as the deleted one are kept, so a night entry
                     // booked to the previous day is neither used as a source nor corrected.
-                    foreach (KeyValuePair<int, RegistreringCargo> registrering in registreringsListe2.Where(r => r.Value.Dato == cargo.Dato))
+                    foreach (KeyValuePair<int, RegistreringCargo> registrering in registreringerBakover.Where(r => r.Value.Dato == cargo.Dato))
                     {
                         registreringerSammeDato.Add(registrering);
                     }
-                    registreringsListe2 = registreringerSammeDato;
+                    registreringerBakover = registreringerSammeDato;
 
                     fantStempelkode = false;
                     forrigeStempelKode = -1;
 
                     // The forward list is walked from its last entry back to the first, so the B6
                     // entry furthest ahead in the list wins; the loop stops at the first match.
-                    for (index = registreringsListe1.Count; !fantStempelkode && index >= 1; --index)
+                    for (index = registreringerFremover.Count; !fantStempelkode && index >= 1; --index)
                     {
-                        RegistreringCargo nyCargo = registreringsListe1[index];
+                        RegistreringCargo nyCargo = registreringerFremover[index];
 
                         if (nyCargo.RegistrationType == "B6" &&
                             grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
@@ -271,15 +271,15 @@ namespace Calmeria.Service
                     {
                         // A time-off code found ahead is applied to the earlier same-day entries,
                         // not to the forward list.
-                        ScenarioC(forrigeStempelKode, registreringsListe2, transaction);
+                        ScenarioC(forrigeStempelKode, registreringerBakover, transaction);
                     }
                     else
                     {
                         // With no match ahead, the earlier same-day entries are searched, again
                         // from the last element of the list backward.
-                        for (index = registreringsListe2.Count; !fantStempelkode && index >= 1; --index)
+                        for (index = registreringerBakover.Count; !fantStempelkode && index >= 1; --index)
                         {
-                            RegistreringCargo nyCargo = registreringsListe2[index];
+                            RegistreringCargo nyCargo = registreringerBakover[index];
 
                             if (nyCargo.RegistrationType == "B6" &&
                                 grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
@@ -294,29 +294,29 @@ namespace Calmeria.Service
                             // is dropped too, so a code is not carried past the start of a new
                             // clock-in. Example: with forward entries [B2, B1, B2], only the first
                             // B2 remains.
-                            if (registreringsListe1.Count > 0)
+                            if (registreringerFremover.Count > 0)
                             {
-                                int antall = registreringsListe1.Count;
+                                int antall = registreringerFremover.Count;
                                 bool endretFoersteInn = false;
                                 for (int i = 1; i <= antall; ++i)
                                 {
-                                    RegistreringCargo nyCargo = registreringsListe1[i];
+                                    RegistreringCargo nyCargo = registreringerFremover[i];
                                     if (endretFoersteInn)
                                     {
                                         // Removal goes by key, not by position, so keys 1..antall
                                         // stay valid for the rest of the loop; ReNumerer then
                                         // closes the gaps before ScenarioC walks keys 1..Count.
-                                        registreringsListe1.Remove(i);
+                                        registreringerFremover.Remove(i);
                                     }
                                     else if (nyCargo.RegistrationType == "B1" || nyCargo.RegistrationType == "B4")
                                     {
-                                        registreringsListe1.Remove(i);
+                                        registreringerFremover.Remove(i);
                                         endretFoersteInn = true;
                                     }
                                 }
-                                registreringsListe1.ReNumerer();
+                                registreringerFremover.ReNumerer();
                             }
-                            ScenarioC(forrigeStempelKode, registreringsListe1, transaction);
+                            ScenarioC(forrigeStempelKode, registreringerFremover, transaction);
                         }
                     }
 
@@ -326,15 +326,15 @@ namespace Calmeria.Service
                     // neighbours, so deleting it needs no adjustment.
                     if (grunndataService.HentOvertidskode(cargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                     {
-                        registreringsListe1 = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                        if (registreringsListe1.Count == 0)
+                        registreringerFremover = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                        if (registreringerFremover.Count == 0)
                         {
-                            registreringsListe1 = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                            registreringerFremover = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                         }
-                        registreringsListe2 = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInn(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                        if (registreringsListe2.Count == 0)
+                        registreringerBakover = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInn(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                        if (registreringerBakover.Count == 0)
                         {
-                            registreringsListe2 = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                            registreringerBakover = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                         }
 
                         fantStempelkode = false;
@@ -342,9 +342,9 @@ namespace Calmeria.Service
                         // The entry being deleted may still be returned by the queries, so it is
                         // excluded by sequence number when a replacement code is looked for.
                         sekvensnummer = cargo.Sekvensnummer;
-                        for (index = registreringsListe1.Count; !fantStempelkode && index >= 1; --index)
+                        for (index = registreringerFremover.Count; !fantStempelkode && index >= 1; --index)
                         {
-                            RegistreringCargo nyCargo = registreringsListe1[index];
+                            RegistreringCargo nyCargo = registreringerFremover[index];
                             if (nyCargo.RegistrationType == "B6" &&
                                 nyCargo.Sekvensnummer != sekvensnummer &&
                                 grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
@@ -354,9 +354,9 @@ namespace Calmeria.Service
                             }
                         }
                         // The backward list is searched only when nothing was found ahead.
-                        for (index = registreringsListe2.Count; !fantStempelkode && index >= 1; --index)
+                        for (index = registreringerBakover.Count; !fantStempelkode && index >= 1; --index)
                         {
-                            RegistreringCargo nyCargo = registreringsListe2[index];
+                            RegistreringCargo nyCargo = registreringerBakover[index];
                             if (nyCargo.RegistrationType == "B6" &&
                                 nyCargo.Sekvensnummer != sekvensnummer &&
                                 grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
@@ -367,8 +367,8 @@ namespace Calmeria.Service
                         }
                         // If no other time-off B6 remains, forrigeStempelKode stays -1 and both
                         // lists are rewritten with -1 as their code.
-                        ScenarioC(forrigeStempelKode, registreringsListe1, transaction);
-                        ScenarioC(forrigeStempelKode, registreringsListe2, transaction);
+                        ScenarioC(forrigeStempelKode, registreringerFremover, transaction);
+                        ScenarioC(forrigeStempelKode, registreringerBakover, transaction);
                     }
 
                     break;
@@ -403,41 +403,41 @@ namespace Calmeria.Service
         {
             RegistreringService registreringsService = new RegistreringService();
 
-            RegistreringsListe registreringsListe;
-            RegistreringsListe registreringsListe2;
+            RegistreringsListe registreringerFremover;
+            RegistreringsListe registreringerBakover;
             OppmoeteSqlDB oppmoeteDal = new OppmoeteSqlDB();
             GrunndataService grunndataService = new GrunndataService();
 
             if (kalletFraOppmoteKorreksjonTypeEndretRegistrering)
             {
-                registreringsListe = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUtUntattSekvensnummer(cargo.PositionId, cargo.RegistrationDateAndTime, cargo.Sekvensnummer, transaction);
-                if (registreringsListe.Count == 0)
+                registreringerFremover = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUtUntattSekvensnummer(cargo.PositionId, cargo.RegistrationDateAndTime, cargo.Sekvensnummer, transaction);
+                if (registreringerFremover.Count == 0)
                 {
-                    registreringsListe = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    registreringerFremover = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                     // The fallback list is unfiltered, so the edited entry is removed from it by
                     // sequence number to match the filtered query.
-                    registreringsListe.RemoveCargoMedSekvensnummer(cargo.Sekvensnummer);
+                    registreringerFremover.RemoveCargoMedSekvensnummer(cargo.Sekvensnummer);
                 }
 
-                registreringsListe2 = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInnUntattSekvensnummer(cargo.PositionId, cargo.RegistrationDateAndTime, cargo.Sekvensnummer, transaction);
-                if (registreringsListe2.Count == 0)
+                registreringerBakover = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInnUntattSekvensnummer(cargo.PositionId, cargo.RegistrationDateAndTime, cargo.Sekvensnummer, transaction);
+                if (registreringerBakover.Count == 0)
                 {
-                    registreringsListe2 = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                    registreringsListe2.RemoveCargoMedSekvensnummer(cargo.Sekvensnummer);
+                    registreringerBakover = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    registreringerBakover.RemoveCargoMedSekvensnummer(cargo.Sekvensnummer);
                 }
             }
             else
             {
-                registreringsListe = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                if (registreringsListe.Count == 0)
+                registreringerFremover = oppmoeteDal.ListRegistreringerFremoverTilOgMedUt_FravaerUt(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                if (registreringerFremover.Count == 0)
                 {
-                    registreringsListe = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    registreringerFremover = registreringsService.ListRegistreringerFraDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                 }
 
-                registreringsListe2 = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInn(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
-                if (registreringsListe2.Count == 0)
+                registreringerBakover = oppmoeteDal.ListRegistreringerBakoverTilOgMedInn_FravaerInn(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                if (registreringerBakover.Count == 0)
                 {
-                    registreringsListe2 = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
+                    registreringerBakover = registreringsService.ListRegistreringerTilDato(cargo.PositionId, cargo.RegistrationDateAndTime, transaction);
                 }
             }
 
@@ -452,14 +452,14 @@ namespace Calmeria.Service
                 case "B4":
                     // A clock-in (B1 or B4) takes its code from the entries ahead; the result sits
                     // on the cargo returned at the end and is not saved here.
-                    ScenarioA(cargo, registreringsListe, transaction);
+                    ScenarioA(cargo, registreringerFremover, transaction);
                     fantStempelkode = false;
                     forrigeStempelKode = -1;
                     // Earlier entries are then set to the code of the latest B6 time-off entry
                     // before them, or to -1 when none exists.
-                    for (index = registreringsListe2.Count; !fantStempelkode && index >= 1; --index)
+                    for (index = registreringerBakover.Count; !fantStempelkode && index >= 1; --index)
                     {
-                        RegistreringCargo nyCargo = registreringsListe2[index];
+                        RegistreringCargo nyCargo = registreringerBakover[index];
                         if (nyCargo.RegistrationType == "B6" &&
                             grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
@@ -467,18 +467,18 @@ namespace Calmeria.Service
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
                         }
                     }
-                    ScenarioC(forrigeStempelKode, registreringsListe2, transaction);
+                    ScenarioC(forrigeStempelKode, registreringerBakover, transaction);
                     break;
                 case "B2":
                 case "B5":
                     // For B2 and B5 the code comes from earlier entries, and then both sides are
                     // brought into line with their own nearest B6 time-off code.
-                    ScenarioA(cargo, registreringsListe2, transaction);
+                    ScenarioA(cargo, registreringerBakover, transaction);
                     fantStempelkode = false;
                     forrigeStempelKode = -1;
-                    for (index = registreringsListe2.Count; !fantStempelkode && index >= 1; --index)
+                    for (index = registreringerBakover.Count; !fantStempelkode && index >= 1; --index)
                     {
-                        RegistreringCargo nyCargo = registreringsListe2[index];
+                        RegistreringCargo nyCargo = registreringerBakover[index];
                         if (nyCargo.RegistrationType == "B6" &&
                             grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
@@ -486,12 +486,12 @@ namespace Calmeria.Service
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
                         }
                     }
-                    ScenarioC(forrigeStempelKode, registreringsListe2, transaction);
+                    ScenarioC(forrigeStempelKode, registreringerBakover, transaction);
                     fantStempelkode = false;
                     forrigeStempelKode = -1;
-                    for (index = registreringsListe.Count; !fantStempelkode && index >= 1; --index)
+                    for (index = registreringerFremover.Count; !fantStempelkode && index >= 1; --index)
                     {
-                        RegistreringCargo nyCargo = registreringsListe[index];
+                        RegistreringCargo nyCargo = registreringerFremover[index];
                         if (nyCargo.RegistrationType == "B6" &&
                             grunndataService.HentOvertidskode(nyCargo.RegistrationOvertimeCode, transaction) == OvertidskodeTypeEnum.Oppmote.GetHashCode())
                         {
@@ -499,34 +499,34 @@ namespace Calmeria.Service
                             forrigeStempelKode = nyCargo.RegistrationOvertimeCode;
                         }
                     }
-                    ScenarioC(forrigeStempelKode, registreringsListe, transaction);
+                    ScenarioC(forrigeStempelKode, registreringerFremover, transaction);
                     break;
                 case "B6":
                     // Same cut as on delete: the forward list stops before the next B1 or B4
                     // clock-in, so the new B6 code does not run into the following period.
-                    if (registreringsListe.Count > 0)
+                    if (registreringerFremover.Count > 0)
                     {
-                        int antall = registreringsListe.Count;
+                        int antall = registreringerFremover.Count;
                         bool endretFoersteInn = false;
                         for (int i = 1; i <= antall; ++i)
                         {
-                            RegistreringCargo tempCargo = registreringsListe[i];
+                            RegistreringCargo tempCargo = registreringerFremover[i];
                             if (endretFoersteInn)
                             {
-                                registreringsListe.Remove(i);
+                                registreringerFremover.Remove(i);
                             }
                             else if (tempCargo.RegistrationType == "B1" || tempCargo.RegistrationType == "B4")
                             {
-                                registreringsListe.Remove(i);
+                                registreringerFremover.Remove(i);
                                 endretFoersteInn = true;
                             }
                         }
-                        registreringsListe.ReNumerer();
+                        registreringerFremover.ReNumerer();
                     }
                     // Earlier entries are handled first, then the trimmed forward entries;
                     // ScenarioB does nothing unless the code is of the time-off type.
-                    ScenarioB(cargo, registreringsListe2, registreringsMedium, transaction);
-                    ScenarioB(cargo, registreringsListe, registreringsMedium, transaction);
+                    ScenarioB(cargo, registreringerBakover, registreringsMedium, transaction);
+                    ScenarioB(cargo, registreringerFremover, registreringsMedium, transaction);
                     break;
                 case "FE":
                 case "FD":
@@ -540,8 +540,8 @@ namespace Calmeria.Service
                 case "KS":
                     // Absence and similar types pull a code from before and then from after; the
                     // second call overwrites the first whenever the forward list holds a match.
-                    ScenarioA(cargo, registreringsListe2, transaction);
-                    ScenarioA(cargo, registreringsListe, transaction);
+                    ScenarioA(cargo, registreringerBakover, transaction);
+                    ScenarioA(cargo, registreringerFremover, transaction);
                     break;
                 default:
                     WinTidApplicationException dbCode = new WinTidApplicationException("Valgt registreringtype finnes ikke: " + cargo.RegistrationType);
