@@ -231,32 +231,32 @@ namespace Calmeria.Service.Rapportering
                 t.AppendChild(row);
 
                 // Columns Avdeling Nr.
-                var c1 = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
+                var departmentNrColumn = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
                 innerNode = xmlSerialisert.CreateElement("verdi");
                 innerNode.InnerText = WinTid.AvdelingFormAvdelingNr;
-                c1.AppendChild(innerNode);
-                row.AppendChild(c1);
+                departmentNrColumn.AppendChild(innerNode);
+                row.AppendChild(departmentNrColumn);
 
                 // Columns group name
-                var c2 = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
+                var departmentNameColumn = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
                 innerNode = xmlSerialisert.CreateElement("verdi");
                 innerNode.InnerText = WinTid.WinTid_Generell_Avdeling;
-                c2.AppendChild(innerNode);
-                row.AppendChild(c2);
+                departmentNameColumn.AppendChild(innerNode);
+                row.AppendChild(departmentNameColumn);
 
                 // Employee ID
-                var c3 = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
+                var employeeIdColumn = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
                 innerNode = xmlSerialisert.CreateElement("verdi");
                 innerNode.InnerText = WinTid.WinTid_Generell_Ansattnr;
-                c3.AppendChild(innerNode);
-                row.AppendChild(c3);
+                employeeIdColumn.AppendChild(innerNode);
+                row.AppendChild(employeeIdColumn);
 
                 // Employee Name
-                var c4 = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
+                var employeeNameColumn = xmlSerialisert.CreateNode(XmlNodeType.Element, "Columns", "");
                 innerNode = xmlSerialisert.CreateElement("verdi");
                 innerNode.InnerText = WinTid.WinTid_Generell_Ansatt;
-                c4.AppendChild(innerNode);
-                row.AppendChild(c4);
+                employeeNameColumn.AppendChild(innerNode);
+                row.AppendChild(employeeNameColumn);
 
                 if (ShowDetails)
                 {
