@@ -2752,12 +2752,12 @@ namespace Calmeria.Service.ShiftPlan
             return errorMessages;
         }
 
-        private List<ErrorResultWithCode> ValidateAndReturnErrorsThrowOnCritical(Dictionary<long, List<EmployeeShiftPlanCargo>> listsOfShiftPlanAssignmentsToSave, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> list, bool bypassOptionalValidations, ITransactionHelper transaction)
+        private List<ErrorResultWithCode> ValidateAndReturnErrorsThrowOnCritical(Dictionary<long, List<EmployeeShiftPlanCargo>> listsOfShiftPlanAssignmentsToSave, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> allAssignedShiftPlans, bool bypassOptionalValidations, ITransactionHelper transaction)
         {
             var errorMessages = new List<ErrorResultWithCode>();
             var validationErrors = new List<ShiftPlanFailureResult>();
 
-            ValidateShiftPlanAssignmentsForAllPositions(bypassOptionalValidations, listsOfShiftPlanAssignmentsToSave, list, validationErrors, transaction);
+            ValidateShiftPlanAssignmentsForAllPositions(bypassOptionalValidations, listsOfShiftPlanAssignmentsToSave, allAssignedShiftPlans, validationErrors, transaction);
 
             if (validationErrors.Any())
             {
@@ -2767,11 +2767,11 @@ namespace Calmeria.Service.ShiftPlan
             return errorMessages;
         }
 
-        private void ValidateShiftPlanAssignmentsForAllPositions(bool bypassOptionalValidations, Dictionary<long, List<EmployeeShiftPlanCargo>> listsOfShiftPlanAssignmentsToSave, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> list, List<ShiftPlanFailureResult> validationErrors, ITransactionHelper transaction)
+        private void ValidateShiftPlanAssignmentsForAllPositions(bool bypassOptionalValidations, Dictionary<long, List<EmployeeShiftPlanCargo>> listsOfShiftPlanAssignmentsToSave, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> allAssignedShiftPlans, List<ShiftPlanFailureResult> validationErrors, ITransactionHelper transaction)
         {
             foreach (var positionAssignments in listsOfShiftPlanAssignmentsToSave)
             {
-                var changedShiftPlanMap = GetChangedPositionsShiftPlanMap(positionAssignments.Key, positionAssignments.Value, list);
+                var changedShiftPlanMap = GetChangedPositionsShiftPlanMap(positionAssignments.Key, positionAssignments.Value, allAssignedShiftPlans);
                 AddNonDuplicateErrorsToValidationErrors(ValidateShiftPlanAssignments(positionAssignments.Key, changedShiftPlanMap, bypassOptionalValidations, transaction), validationErrors);
             }
         }
@@ -2818,9 +2818,9 @@ namespace Calmeria.Service.ShiftPlan
             }
         }
 
-        private List<EmployeeShiftPlanCargo> FillInEndDatesAndReturnNewAndOriginalShiftPlanAssignments(IGrouping<long, EmployeeShiftPlanCargo> positionGroup, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> list)
+        private List<EmployeeShiftPlanCargo> FillInEndDatesAndReturnNewAndOriginalShiftPlanAssignments(IGrouping<long, EmployeeShiftPlanCargo> positionGroup, GeneriskIdOgCargoListe<int, EmployeeShiftPlanCargo> allAssignedShiftPlans)
         {
-            var changedShiftPlanMap = GetChangedPositionsShiftPlanMap(positionGroup.Key, positionGroup.ToList(), list);
+            var changedShiftPlanMap = GetChangedPositionsShiftPlanMap(positionGroup.Key, positionGroup.ToList(), allAssignedShiftPlans);
 
             var shiftPlanAssignments = new List<EmployeeShiftPlanCargo>();
             foreach (EmployeeShiftPlanCargo shiftPlanAssignment in changedShiftPlanMap)
