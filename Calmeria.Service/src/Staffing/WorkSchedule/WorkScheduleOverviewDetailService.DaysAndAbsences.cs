@@ -33,28 +33,28 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             WorkScheduleFetchOptions options,
             DateTime today)
         {
-            DateTime date1 = day.OverviewData.Date;
+            DateTime date = day.OverviewData.Date;
             if (canAccessWorkData)
             {
                 // The scheme is set on the day before the work-hour filter runs. Reserve info is
                 // fetched only for days that pass the filter.
-                AnsattAvvikKalenderCargo calculationSchemeForPositionOnDate = nonStaffingDataMaps.GetCalculationSchemeForPositionOnDate(positionId, date1);
+                AnsattAvvikKalenderCargo calculationSchemeForPositionOnDate = nonStaffingDataMaps.GetCalculationSchemeForPositionOnDate(positionId, date);
                 day.OverviewData.SchemeId = calculationSchemeForPositionOnDate?.MSkjemaNr;
                 day.OverviewData.ProductionSchemeId = calculationSchemeForPositionOnDate?.PSkjemaNr;
                 // Returning null drops the day from the overview.
                 if (!CanUseDayFromWorkHourFilter(day, usersCaches, options))
                     return null;
-                day.OverviewData.ReserveInfo = nonStaffingDataMaps.GetReserveInfoForDate(positionId, date1);
+                day.OverviewData.ReserveInfo = nonStaffingDataMaps.GetReserveInfoForDate(positionId, date);
             }
-            ResultInfo forPositionOnDate = nonStaffingDataMaps.GetDateResultForPositionOnDate(positionId, date1);
+            ResultInfo forPositionOnDate = nonStaffingDataMaps.GetDateResultForPositionOnDate(positionId, date);
             // Partial approval overrides the stored approval status and is shown as
             // PartiallySigned.
             if (forPositionOnDate != null)
                 day.OverviewData.ApprovalStatus = new ApprovalStatusEnum?(forPositionOnDate.IsPartiallyApproved ? ApprovalStatusEnum.IsPartiallyApproved : forPositionOnDate.ApprovalStatus);
             // Absences for past dates are attached only when the caller may see past dates. Today
             // and later are always attached.
-            if (date1 >= today || CanSeeAmlCalculation())
-                AttachAbsenceInfoToDay(positionId, day, date1, nonStaffingDataMaps, usersCaches, today);
+            if (date >= today || CanSeeAmlCalculation())
+                AttachAbsenceInfoToDay(positionId, day, date, nonStaffingDataMaps, usersCaches, today);
             return day;
         }
 
@@ -99,8 +99,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             IEnumerable<OverviewAbsence> absenceResults = null;
             // Computed once and reused below. It decides whether results are skipped and whether
             // planned absences are appended.
-            bool flag = plannedAbsences != null && plannedAbsences.Any();
-            if (date <= today && !flag)
+            bool hasPlannedAbsences = plannedAbsences != null && plannedAbsences.Any();
+            if (date <= today && !hasPlannedAbsences)
             {
                 bool any = absenceRegistrations != null && absenceRegistrations.Any();
                 if (!any)
@@ -113,7 +113,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 day.OverviewData.Absences = absenceRegistrations.ToList<OverviewAbsence>();
             else if (plannedAbsences != null && plannedAbsences.Any() || absenceResults != null && absenceResults.Any() || dayWithSickLeaves != null && dayWithSickLeaves.Any())
                 day.OverviewData.Absences = new List<OverviewAbsence>();
-            if (flag)
+            if (hasPlannedAbsences)
                 day.OverviewData.Absences.AddRange(plannedAbsences);
             if (absenceResults != null && absenceResults.Any())
                 day.OverviewData.Absences.AddRange(absenceResults);
@@ -141,8 +141,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // covers it: either the planned one is all-day or its from/to times match
                     // exactly. The filter is deferred, so every Any() or enumeration re-runs this
                     // check against plannedAbsences.
-                    var flag = plannedAbsences?.Any(p => p.AbsenceCodeId == absence.AbsenceCodeId && (p.IsAllDayAbsence || p.FromTime == absence.FromTime && p.ToTime == absence.ToTime)) == true;
-                    return !flag;
+                    var coveredByPlannedAbsence = plannedAbsences?.Any(p => p.AbsenceCodeId == absence.AbsenceCodeId && (p.IsAllDayAbsence || p.FromTime == absence.FromTime && p.ToTime == absence.ToTime)) == true;
+                    return !coveredByPlannedAbsence;
                 });
         }
 
@@ -174,8 +174,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     // Absence results carry the absence code offset by 1000 in CategoryNr, so 1012
                     // compares against code 12. A result is dropped when a sick leave with the
                     // same code already covers the day, so it is not shown twice.
-                    int num = result.CategoryNr - 1000;
-                    return absenceCodeId == num;
+                    int resultAbsenceCodeId = result.CategoryNr - 1000;
+                    return absenceCodeId == resultAbsenceCodeId;
                 })
                 select result, 
                 absenceCodesList);
