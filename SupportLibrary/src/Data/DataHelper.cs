@@ -326,16 +326,16 @@ namespace SupportLibrary.Data
 		/// <returns></returns>
 		public static object CharMin2Null(char data)
 		{
-			object obj;
+			object value;
 			if (data == char.MinValue)
 			{
-				obj = DBNull.Value;
+				value = DBNull.Value;
 			}
 			else
 			{
-				obj = data;
+				value = data;
 			}
-			return obj;
+			return value;
 		}
 
 		/// <summary>
@@ -948,12 +948,12 @@ namespace SupportLibrary.Data
 					? DBApplikasjonsInnstillinger.UniversalDateFormatWithMs
 					: DBApplikasjonsInnstillinger.universalDatoFormat;
 
-			var res1 = date.ToString(dbDateFormat);
+			var formattedDate = date.ToString(dbDateFormat);
 			var wintIdMin = PublicConstants.DATETIME_MINVALUE_FOR_WINTID().ToString(dbDateFormat);
 
 			// DateTime.MinValue cannot be stored in the database column, so it is replaced by the
 			// WINTID minimum. The result is quoted for inline SQL text.
-			return date == DateTime.MinValue ? $"'{wintIdMin}'" : $"'{res1}'";
+			return date == DateTime.MinValue ? $"'{wintIdMin}'" : $"'{formattedDate}'";
 		}
 		
 		public static string DateTime2dbDateTimeStringFormat(DateTime date)
@@ -1055,8 +1055,8 @@ namespace SupportLibrary.Data
 		public static string Konverter100Til60delerMedKomma(double tall)
 		{
 			bool erNegativ = false;
-			string value1 = "0";
-			string value2 = "0";
+			string wholePart = "0";
+			string fractionPart = "0";
 			// The sentinels double.MinValue and long.MinValue are left unsigned, so they fall
 			// through to "0,0" rather than becoming large positive numbers.
 			if (tall < 0 && tall != long.MinValue && tall != double.MinValue)
@@ -1071,29 +1071,29 @@ namespace SupportLibrary.Data
 				int index = tall.ToString().IndexOf(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, 0, length);
 				if (index > 0)
 				{
-					value1 = tall.ToString().Substring(0, index);
-					value2 = tall.ToString().Substring(index + 1);
+					wholePart = tall.ToString().Substring(0, index);
+					fractionPart = tall.ToString().Substring(index + 1);
 
 					// siden 'tall' parameteren her er representert i minutter og vi trenger å presentere den i timer, må vi ta først å 
 					// gjøre om fra minutter til timer (dividere med 60), før vi kan gjøre resten av beregningen
-					double value2AsDouble = Math.Round(double.Parse("0" + CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator + value2) * 60d / 100d, 2);
+					double fractionAsDouble = Math.Round(double.Parse("0" + CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator + fractionPart) * 60d / 100d, 2);
 					// The same hundredths-to-minutes rescale as in ConvertDoubleToTimeString.
-					// Example: 2.25 gives value2 "25", then 0.25 * 60 / 100 = 0.15, then "15", so
+					// Example: 2.25 gives fractionPart "25", then 0.25 * 60 / 100 = 0.15, then "15", so
 					// the result is "2,15". The output always joins the parts with a comma,
 					// whatever the culture.
-					value2 = Convert.ToInt32(Math.Round(value2AsDouble * 100.0, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
+					fractionPart = Convert.ToInt32(Math.Round(fractionAsDouble * 100.0, MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture).PadLeft(2, '0');
 				}
 				else
 				{
-					value1 = tall.ToString();
+					wholePart = tall.ToString();
 				}
 			}
 
 			if (erNegativ)
 			{
-				value1 = "-" + value1;
+				wholePart = "-" + wholePart;
 			}
-			return value1 + "," + value2;
+			return wholePart + "," + fractionPart;
 		}
 
 		public static string Konverter100Til60deler(double tall)
