@@ -68,9 +68,9 @@ namespace Calmeria.DataAccess
                     int employeeId = DataHelper.Null2IntMin(dataReader[0]);
                     int statusId = DataHelper.Null2IntMin(dataReader[1]);
 
-                    var item = new EmployeeStatusItem(employeeId, statusId);
+                    var statusItem = new EmployeeStatusItem(employeeId, statusId);
 
-                    statusList.Add(item);
+                    statusList.Add(statusItem);
                 }
 
                 Log.TraceExit(statusList);
@@ -131,9 +131,9 @@ namespace Calmeria.DataAccess
 
                     // This query does not look at usage, so every setup here is built with the
                     // in-use flag set to false.
-                    var item = new EmployeeStatusSetup(id, name, false);
+                    var statusSetup = new EmployeeStatusSetup(id, name, false);
 
-                    statusList.Add(item);
+                    statusList.Add(statusSetup);
                 }
 
                 Log.TraceExit(statusList);
