@@ -159,7 +159,7 @@ namespace Calmeria.DataAccess
                     : dataHelper.ExecuteReader(transaction, CommandType.Text, usedSql, idParams.ToArray());
                 
                 // Result
-                var list = new List<AMLSetupCargo>();
+                var setups = new List<AMLSetupCargo>();
                 while (dr.Read())
                 {
                     var reader = new AMLSetupReader(dr);
@@ -175,10 +175,10 @@ namespace Calmeria.DataAccess
                         reader.MaxHoursDaily, reader.MaxHours8WeekAverage, reader.MaxHours1Week, reader.OvertimeWeekly,
                         reader.Overtime4WeekWindow, reader.Overtime26Weeks, reader.Overtime52Weeks,
                         reader.MaxHoursWeeklyTariff, reader.AmlShiftType);
-                    list.Add(cargo);
+                    setups.Add(cargo);
                 }
-                Log.TraceExit(list);
-                return list;
+                Log.TraceExit(setups);
+                return setups;
             }
             catch (System.Exception e)
             {
