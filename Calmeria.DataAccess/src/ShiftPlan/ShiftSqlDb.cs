@@ -620,13 +620,13 @@ namespace Calmeria.DataAccess.ShiftPlan
 
                 while (reader.Read())
                 {
-                    PublishedShiftCargo temp;
+                    PublishedShiftCargo publishedShift;
 
                     // The first row seen for a shift creates its cargo. Later rows for the same
                     // shift only add child items to it.
-                    if (!publishedShifts.TryGetValue(publishedShiftReader.ShiftId, out temp))
+                    if (!publishedShifts.TryGetValue(publishedShiftReader.ShiftId, out publishedShift))
                     {
-                        temp = new PublishedShiftCargo
+                        publishedShift = new PublishedShiftCargo
                         {
                             ShiftId = publishedShiftReader.ShiftId,
                             Date = publishedShiftReader.Date,
@@ -640,7 +640,7 @@ namespace Calmeria.DataAccess.ShiftPlan
                             SubstitutionFor = publishedShiftReader.SubstitutionFor,
                             Type = (ShiftTypeEnum)Enum.ToObject(typeof(ShiftTypeEnum), publishedShiftReader.ShiftType),
                         };
-                        publishedShifts.Add(publishedShiftReader.ShiftId, temp);
+                        publishedShifts.Add(publishedShiftReader.ShiftId, publishedShift);
                     }
 
                     if (publishedShiftReader.PositionId != null)
@@ -772,14 +772,14 @@ namespace Calmeria.DataAccess.ShiftPlan
 
                 while (reader.Read())
                 {
-                    HashSet<long> temp;
+                    HashSet<long> positionIdsOnDate;
 
                     // Each date gets its set on first sight. The HashSet absorbs a position that
                     // has several approved shifts on the same day.
-                    if (!result.TryGetValue(psr.Date, out temp))
+                    if (!result.TryGetValue(psr.Date, out positionIdsOnDate))
                     {
-                        temp = new HashSet<long>();
-                        result[psr.Date] = temp;
+                        positionIdsOnDate = new HashSet<long>();
+                        result[psr.Date] = positionIdsOnDate;
                     }
 
                     result[psr.Date].Add(psr.PositionId);
@@ -918,12 +918,12 @@ namespace Calmeria.DataAccess.ShiftPlan
 
                 // Rows are grouped per position. A position with no reserve dates in the interval
                 // has no key in the result, rather than an empty list.
-                var result2 = DapperHelper.Query(sql,
+                var reservesByPosition = DapperHelper.Query(sql,
                     new {fromDate, toDate}, t)
                     .GroupBy(x => (long)x.PositionId).ToDictionary(x => x.Key, x => x.Select(y => new ShiftReserve(y.Date, y.FromDate, y.ToDate))
                     .ToList());
 
-                return result2;
+                return reservesByPosition;
             }
         }
 
