@@ -609,7 +609,7 @@ namespace Calmeria.DataAccess.Sikkerhet
                     DataHelper.GetParameter("toDateTime", toDateTime)
                 };
 
-                var query2 = query;
+                var filteredQuery = query;
                 var userIdWhere = "";
                 if (!String.IsNullOrEmpty(userId))
                 {
@@ -629,20 +629,20 @@ namespace Calmeria.DataAccess.Sikkerhet
                 // match the user's rows regardless of code or time.
                 if (userIdWhere.Length > 0 && positionWhere.Length > 0)
                 {
-                    query2 = $"{query2} AND ({userIdWhere} OR {positionWhere})";
+                    filteredQuery = $"{filteredQuery} AND ({userIdWhere} OR {positionWhere})";
                 }
                 else if (userIdWhere.Length > 0)
                 {
-                    query2 = $"{query2} AND {userIdWhere}";
+                    filteredQuery = $"{filteredQuery} AND {userIdWhere}";
                 }
                 else if (positionWhere.Length > 0)
                 {
-                    query2 = $"{query2} AND {positionWhere}";
+                    filteredQuery = $"{filteredQuery} AND {positionWhere}";
                 }
 
                 reader = (transaction == null) 
-                    ? dh.ExecuteReader(CommandType.Text, query2, parameters.ToArray()) 
-                    : dh.ExecuteReader(transaction, CommandType.Text, query2, parameters.ToArray());
+                    ? dh.ExecuteReader(CommandType.Text, filteredQuery, parameters.ToArray()) 
+                    : dh.ExecuteReader(transaction, CommandType.Text, filteredQuery, parameters.ToArray());
                 bool toReturn = false;
                 if (reader.Read())
                 {
@@ -800,17 +800,17 @@ namespace Calmeria.DataAccess.Sikkerhet
                         DataHelper.GetParameter("fromDate", fromDate),
                         DataHelper.GetParameter("toDate", toDate)
                     };
-                var query2 = query;
+                var filteredQuery = query;
                 // With no positionId, every row in the interval is deleted, whoever entered it.
                 if (positionId != null)
                 {
                     parameters.Add(DataHelper.GetParameter("positionId", (long)positionId));
-                    query2 = query2 + " AND position_id = " + DataHelper.GetParameterName("positionId");
+                    filteredQuery = filteredQuery + " AND position_id = " + DataHelper.GetParameterName("positionId");
                 }
 
                 reader = (transaction == null)
-                    ? dh.ExecuteReader(CommandType.Text, query2, parameters.ToArray())
-                    : dh.ExecuteReader(transaction, CommandType.Text, query2, parameters.ToArray());
+                    ? dh.ExecuteReader(CommandType.Text, filteredQuery, parameters.ToArray())
+                    : dh.ExecuteReader(transaction, CommandType.Text, filteredQuery, parameters.ToArray());
                 Log.TraceExit();
             }
             catch (Exception ex)
