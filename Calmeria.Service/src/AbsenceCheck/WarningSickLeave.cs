@@ -34,11 +34,11 @@ namespace Calmeria.Service.AbsenceCheck
       // Filters WarningDataList directly, unlike the sick leave list built by the helper, so it
       // keeps WarningDataList's order, which the gap check depends on.
       var expectantSickAbsences = WarningDataList.Where(awdCargo => awdCargo.AbsenceCode == expectantSickCode).ToList();
-      var result1 = SickLeaveTooSoonAfterEmployedDate(sickLeaveAbsences);
-      var result2 = ExpectantSickTooSoonAfterPreviousExpectantSick(expectantSickAbsences);
-      var result3 = ExpectantSickViolateMaximumAllowedDuration(expectantSickAbsences);
+      var tooSoonAfterEmployed = SickLeaveTooSoonAfterEmployedDate(sickLeaveAbsences);
+      var tooSoonAfterPreviousExpectantSick = ExpectantSickTooSoonAfterPreviousExpectantSick(expectantSickAbsences);
+      var overMaximumDuration = ExpectantSickViolateMaximumAllowedDuration(expectantSickAbsences);
       // Results stay grouped by check, not by employee or date.
-      return result1.Concat(result2.Concat(result3)).ToList();
+      return tooSoonAfterEmployed.Concat(tooSoonAfterPreviousExpectantSick.Concat(overMaximumDuration)).ToList();
     }
 
     IEnumerable<AbsenceWarningOutputCargo> SickLeaveTooSoonAfterEmployedDate(IEnumerable<AbsenceWarningDataCargo> sickLeaveAbsences)
