@@ -491,9 +491,9 @@ namespace Calmeria.Service
         public bool CheckIfNewToDateInterferesApprovals(IEnumerable<AnsattDatoCargo> datoCargoList, DateTime newToDate)
         {
             List<DateTime> datesWithApproval = new List<DateTime>();
-            foreach (var item in datoCargoList.Where(item => item.Godkjent != 0))
+            foreach (var datoCargo in datoCargoList.Where(x => x.Godkjent != 0))
             {
-                datesWithApproval.Add(item.Dato);
+                datesWithApproval.Add(datoCargo.Dato);
             }
 
             if (datesWithApproval.Count == 0)
