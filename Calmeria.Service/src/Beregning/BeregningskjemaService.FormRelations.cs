@@ -106,17 +106,17 @@ namespace Calmeria.Service.Beregning {
 				var absenceCalculationsCargoes = _beregningskjemaSqlDb.ListAbsenceCalculationCargoes(transactionObject);
 
 				var calculations = new Dictionary<int, CalculationFormWithRelationsCargo>();
-				foreach (var item in schemaList) {
+				foreach (var schemaEntry in schemaList) {
 
 					CalculationFormWithRelationsCargo cargo = GetCalculationFormWithRelationsById(
-						item.Value.SkjemaNr, transactionObject, checkInUse, flexTimeTypeList, absenceCalculationsCargoes,
-						item.Value, license, pSchemesInCalendarData, pSchemesInAnsattDato, pSchemesInKalHell,
+						schemaEntry.Value.SkjemaNr, transactionObject, checkInUse, flexTimeTypeList, absenceCalculationsCargoes,
+						schemaEntry.Value, license, pSchemesInCalendarData, pSchemesInAnsattDato, pSchemesInKalHell,
 						pSchemesInShift, usedInCalendarCycleList, mSchemesInAnsattDato, mSchemesInKalHell, mSchemesInShift,
                         kalHellSkiftListFra, kalHellSkiftListTil, mSchemesInAnsattAvvikKalenderAndHistory, pSchemesInAnsattAvvikKalenderAndHistory);
 
 					// The source schema is reset as well, because building the relations cargo may
 					// have flagged it as changed.
-					item.Value.IsChanged = false;
+					schemaEntry.Value.IsChanged = false;
 					calculations.Add(cargo.Nr, cargo);
 				}
 
@@ -298,7 +298,7 @@ namespace Calmeria.Service.Beregning {
 
 						cargo.AbsenceHandling = AbsenceHandlingEnum.AbsenceLimitsByNormaltime;
 
-						var absenceCalculation = absenceCalculationCargoes.Find(cargo1 => cargo1.AbsenceNr == oldValue);
+						var absenceCalculation = absenceCalculationCargoes.Find(calculation => calculation.AbsenceNr == oldValue);
 						if (absenceCalculation?.AbsenceRestrictions == 1) {
 							cargo.AbsenceHandling = AbsenceHandlingEnum.SumOfAbsenceAndNormaltimeLimit;
 						}
