@@ -42,7 +42,7 @@ namespace Calmeria.Service
         public override List<XmlDocumentSerializable> HentRapport(ITransactionHelper transaction)
         #pragma warning restore 628
         {
-            List<XmlDocumentSerializable> list = new List<XmlDocumentSerializable>();
+            List<XmlDocumentSerializable> reports = new List<XmlDocumentSerializable>();
             RapporteringSqlDB dbRapport = new RapporteringSqlDB();
 
             XmlDocumentSerializable resultDoc = new XmlDocumentSerializable();
@@ -79,10 +79,10 @@ namespace Calmeria.Service
                 throw new CouldNotFetchDataException("Error while getting approval report.", exception);
             }
             #endregion
-            list.Add(resultDoc);
+            reports.Add(resultDoc);
 
 
-            return list;
+            return reports;
         }
 
 
