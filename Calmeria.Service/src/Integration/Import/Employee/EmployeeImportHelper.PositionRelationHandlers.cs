@@ -475,14 +475,14 @@ namespace Calmeria.Service.Integration.Import.Employee
         {
             if (position.FixedOvertimeGroups != null)
             {
-                foreach (var item in position.FixedOvertimeGroups)
+                foreach (var fixedOvertimeGroup in position.FixedOvertimeGroups)
                 {
-                    if (item.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
+                    if (fixedOvertimeGroup.ShouldStartDateBeUpdatedInAccordanceWithPosition == true)
                     {
-                        item.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
+                        fixedOvertimeGroup.ShouldStartDateBeUpdatedInAccordanceWithPosition = false;
 
-                        item.FIXEDOVERTIME.STARTDATE = position.STARTDATE;
-                        item.GRUPPE.STARTDATE = position.STARTDATE;
+                        fixedOvertimeGroup.FIXEDOVERTIME.STARTDATE = position.STARTDATE;
+                        fixedOvertimeGroup.GRUPPE.STARTDATE = position.STARTDATE;
                     }
                 }
             }
@@ -519,18 +519,18 @@ namespace Calmeria.Service.Integration.Import.Employee
                 // A numeric name is handled as a category number for the department BELD. When
                 // only one without a department exists, it is moved to BELD instead of being
                 // created.
-                int value = Convert.ToInt32(position.IMPORTCATEGORYNAME);
-                var x = stillingKategoryService.Get(value, (long)position.BELD);
+                int categoryNumber = Convert.ToInt32(position.IMPORTCATEGORYNAME);
+                var x = stillingKategoryService.Get(categoryNumber, (long)position.BELD);
                 if (x == null)
                 {
-                    var xm = stillingKategoryService.Get(value, null);
+                    var xm = stillingKategoryService.Get(categoryNumber, null);
                     if (xm != null && xm.DPTID != null)
                     {
-                        stillingKategoryService.ReplaceDeptId(value, (int)xm.DPTID, (int)position.BELD, transaction);
+                        stillingKategoryService.ReplaceDeptId(categoryNumber, (int)xm.DPTID, (int)position.BELD, transaction);
                     }
                     else
                     {
-                        stillingKategoryService.Create(value, (long)position.BELD);
+                        stillingKategoryService.Create(categoryNumber, (long)position.BELD);
                     }
                 }
             }
