@@ -423,29 +423,29 @@ namespace Calmeria.Service.Integration.Import
             {
                 // Only the first Header element is read; header children with other names are
                 // ignored.
-                foreach (XmlNode item in headerList[0])
+                foreach (XmlNode headerNode in headerList[0])
                 {
-                    switch (item.Name)
+                    switch (headerNode.Name)
                     {
                         case "Date":
-                            import.Date = ConvertStringToCultureInfoDateTime(item.InnerText);
+                            import.Date = ConvertStringToCultureInfoDateTime(headerNode.InnerText);
                             break;
                         case "Sender":
-                            import.Sender = item.InnerText;
+                            import.Sender = headerNode.InnerText;
                             break;
                         case "Type":
-                            import.IsValid = ValidateHeaderType(item.InnerText, "Employee Import", fileName);
+                            import.IsValid = ValidateHeaderType(headerNode.InnerText, "Employee Import", fileName);
                             break;
                         case "DepartmentType":
                             // The department type is compared in upper case and stored that way,
                             // so "an" and "n" are accepted as "AN" and "N".
-                            if (item.InnerText.ToUpper() == "AN" || item.InnerText.ToUpper() == "N")
+                            if (headerNode.InnerText.ToUpper() == "AN" || headerNode.InnerText.ToUpper() == "N")
                             {
-                                import.DepartmentType = item.InnerText.ToUpper();
+                                import.DepartmentType = headerNode.InnerText.ToUpper();
                             }
                             else
                             {
-                                Logingformat("", "The file - " + fileName + " contains invalid Department Type - " + item.InnerText + " specification.",
+                                Logingformat("", "The file - " + fileName + " contains invalid Department Type - " + headerNode.InnerText + " specification.",
                                 TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                                 import.IsValid = false;
                             }
