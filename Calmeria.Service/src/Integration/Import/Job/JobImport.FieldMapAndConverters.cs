@@ -106,11 +106,11 @@ namespace Calmeria.Service.Integration.Import.Job
             {
                 // Trimming happens before the sentinel test, so padded input still counts as the
                 // null sentinel.
-                string val = input.ResponsibleEmployeeId?.ToString()?.Trim();
+                string responsibleEmployeeId = input.ResponsibleEmployeeId?.ToString()?.Trim();
                 // A null-sentinel value becomes int.MinValue, which keeps "clear the employee"
                 // apart from an absent or non-numeric value that Object2NullableInt turns into
                 // null.
-                if (ImportSentinelHelper.IsNullSentinel(val))
+                if (ImportSentinelHelper.IsNullSentinel(responsibleEmployeeId))
                     output.ResponsibleEmployeeId = int.MinValue;
                 else
                     output.ResponsibleEmployeeId = DataHelper.Object2NullableInt(input.ResponsibleEmployeeId);
