@@ -44,11 +44,11 @@ namespace Calmeria.Service.Integration
 			Microsoft.Practices.EnterpriseLibrary.Validation.ValidationResults validationResults = Microsoft.Practices.EnterpriseLibrary.Validation.Validation.Validate(importTypeConfiguration);
 			System.Text.StringBuilder result = new System.Text.StringBuilder();
 			int valCount = 0;
-			foreach (Microsoft.Practices.EnterpriseLibrary.Validation.ValidationResult val in validationResults)
+			foreach (Microsoft.Practices.EnterpriseLibrary.Validation.ValidationResult validationResult in validationResults)
 			{
 				// The count is reported in the exception text next to the collected details.
 				valCount++;
-				result.AppendLine(string.Format("Key: {0}, Message: {1}", val.Key, val.Message));
+				result.AppendLine(string.Format("Key: {0}, Message: {1}", validationResult.Key, validationResult.Message));
 			}
 			if (!validationResults.IsValid)
 			{
