@@ -438,10 +438,10 @@ namespace Calmeria.Service.Jobb
             Log.TraceEntry(new object[] { jobNumber, transaction });
             ITransactionHelper txo = DataHelper.GetTransactionObject(transaction);
 
-            Pair<double, double> temp;
+            Pair<double, double> countAndDisabled;
             try
             {
-                temp = new JobbSqlDB().GetCountAndDisabledShipForJob(jobNumber, txo);
+                countAndDisabled = new JobbSqlDB().GetCountAndDisabledShipForJob(jobNumber, txo);
             }
             catch (Exception exception)
             {
@@ -462,7 +462,7 @@ namespace Calmeria.Service.Jobb
                 }
             }
             Log.TraceExit();
-            return temp;
+            return countAndDisabled;
         }
         public void DeleteJobb(long jobbNr)
         {
