@@ -679,7 +679,7 @@ namespace Calmeria.Service.Jobb
         internal LongIdOgStrengListe HentJobbListeKunAktive(long positionId, ITransactionHelper transaction)
         {
             Log.TraceEntry(positionId, transaction);
-            LongIdOgStrengListe list;
+            LongIdOgStrengListe jobber;
             var grunndataService = new GrunndataService();
             var ansattService = new AnsattService();
             var th = DataHelper.GetTransactionObject(transaction);
@@ -699,13 +699,13 @@ namespace Calmeria.Service.Jobb
                 // with none sees every active job.
                 if (fieldsList.Count > 0)
                 {
-                    list = jobbDb.HentJobbListe(fieldsList, th, searchProjectsAllByStatus);
+                    jobber = jobbDb.HentJobbListe(fieldsList, th, searchProjectsAllByStatus);
                 }
                 else
                 {
                     // This passes the setting as excludeFinished, so the same flag that widens the
                     // search by progress also decides whether finished jobs are left out.
-                    list = ListJobber(JobbStatusEnum.Alle, th, searchProjectsAllByStatus);
+                    jobber = ListJobber(JobbStatusEnum.Alle, th, searchProjectsAllByStatus);
                 }
             }
             catch (Exception exp)
@@ -725,8 +725,8 @@ namespace Calmeria.Service.Jobb
                 }
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(jobber);
+            return jobber;
         }
 
         /// <summary>
