@@ -311,13 +311,13 @@ namespace Calmeria.Service
         internal ProsjektOppsettListe ListProsjektOppsett(string ansattId, ITransactionHelper transaction)
         {
             Log.TraceEntry(ansattId, transaction);
-            ProsjektOppsettListe list;
+            ProsjektOppsettListe setups;
 
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
             try
             {
-                list = _setupSqlDb.ListProsjektOppsett(ansattId, t);
+                setups = _setupSqlDb.ListProsjektOppsett(ansattId, t);
             }
             catch (Exception e)
             {
@@ -336,8 +336,8 @@ namespace Calmeria.Service
                 }
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(setups);
+            return setups;
         }
 
         #endregion
