@@ -535,8 +535,8 @@ namespace Calmeria.Service.Person
         {
             // A null position becomes an empty list rather than null, so no stored positions are
             // reloaded.
-            var list = position == null ? new List<EmployeePositionCargoWithRelations>() : new List<EmployeePositionCargoWithRelations> { position };
-            return SavePersonSnapshot(person, list, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, true, null);
+            var positions = position == null ? new List<EmployeePositionCargoWithRelations>() : new List<EmployeePositionCargoWithRelations> { position };
+            return SavePersonSnapshot(person, positions, EmployeePositionImportTypeEnum.WithoutImplicitDeletionAndSetsPreviousPositionEndDate, true, null);
         }
 
         /**Should probably only be used for testing*/
