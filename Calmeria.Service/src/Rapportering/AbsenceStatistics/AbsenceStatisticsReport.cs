@@ -211,11 +211,11 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
             {
                 _treatmentDaysCode = returnInt;
             }
-            foreach (var item in _setupCargo.KategoriOppsettListe)
+            foreach (var kategoriOppsett in _setupCargo.KategoriOppsettListe)
             {
                 // Category setup keys sit 1000 above the absence code they stand for. For example,
                 // key 1042 becomes absence code 42 in the selected list.
-                var kategoriKode = item.Key - 1000;
+                var kategoriKode = kategoriOppsett.Key - 1000;
                 _selectedAbsenceCodes.Add(kategoriKode);
             }
             _selfDeclaredSickCodes = fravaersSjekkService.ListMultipleAbsenceCodes(AbsenceTableEnum.SelfDeclared, t);
