@@ -203,13 +203,13 @@ namespace Calmeria.Service.Rapportering
 
             // The "*.xsl*" pattern matches both .xsl and .xslt, so the PDF and HTML templates are
             // copied together.
-            foreach (var item in dir.EnumerateFiles("*.xsl*"))
+            foreach (var styleSheet in dir.EnumerateFiles("*.xsl*"))
             {
-                string destinationFile = Path.Combine(reportPath, item.Name);
+                string destinationFile = Path.Combine(reportPath, styleSheet.Name);
                 // CopyTo with overwrite fails on a read-only target. The flag is cleared first so
                 // that later runs can refresh templates that were copied earlier.
                 RemoveReadOnlyAttributeIfFileExists(destinationFile);
-                item.CopyTo(destinationFile, true);
+                styleSheet.CopyTo(destinationFile, true);
             }
         }
 
