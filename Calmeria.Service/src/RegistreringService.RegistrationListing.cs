@@ -416,21 +416,21 @@ namespace Calmeria.Service
             var retList = new RegistreringsListe();
             var retIndex = 0;
             // Keys are renumbered from 0 in iteration order, so the original keys are not kept.
-            foreach (var item in registrationsListMap.Values)
+            foreach (var registration in registrationsListMap.Values)
             {
                 bool matchesDWithinDateInterval = true;
                 bool matchesSwithinDateInterval = true;
                 if (useDato)
                 {
-                    matchesDWithinDateInterval = item.Dato.Date >= fromDateTime.Date && item.Dato.Date <= toDateTime.Date;
+                    matchesDWithinDateInterval = registration.Dato.Date >= fromDateTime.Date && registration.Dato.Date <= toDateTime.Date;
                 }
                 if (useStempDatoTid)
                 {
-                    matchesSwithinDateInterval = item.RegistrationDateAndTime >= fromDateTime && item.RegistrationDateAndTime <= toDateTime;
+                    matchesSwithinDateInterval = registration.RegistrationDateAndTime >= fromDateTime && registration.RegistrationDateAndTime <= toDateTime;
                 }
                 if (matchesSwithinDateInterval && matchesDWithinDateInterval)
                 {
-                    retList.Add(retIndex, item);
+                    retList.Add(retIndex, registration);
                     retIndex++;
                 }
             }
@@ -505,17 +505,17 @@ namespace Calmeria.Service
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
             try
             {
-                var dictionary = new Dictionary<long, RegistreringsListe>();
+                var registrationsByPosition = new Dictionary<long, RegistreringsListe>();
                 // Empty or null position lists skip the database and return an empty dictionary,
                 // not null.
                 if (positionList != null && positionList.Count > 0)
                 {
-                    dictionary = _registreringSqlDb.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(positionList,
+                    registrationsByPosition = _registreringSqlDb.ListRegistrationsForPositionsInIntervalByStempDatoTidAndOrDate(positionList,
                         fromDateTime, toDateTime, t, useStempDatoTid, useOriginalParameters);
 
                 }
-                Log.TraceExit(dictionary);
-                return dictionary;
+                Log.TraceExit(registrationsByPosition);
+                return registrationsByPosition;
 
             }
             catch (Exception ex)
