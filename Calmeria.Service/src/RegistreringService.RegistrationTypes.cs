@@ -39,13 +39,13 @@ namespace Calmeria.Service
                 RegistreringSqlDB db = new RegistreringSqlDB();
                 hasChangeRegistration = db.IsThereChangeJobRegistrationOnSameTime(employeeNr, stempDateTime, sequenceNumber, t);
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                Log.TraceCatch(e1);
+                Log.TraceCatch(e);
                 // The transaction is aborted and finalized here only when this method opened it. A
                 // transaction passed in by a caller is left for that caller to end.
                 if (transaction == null) { t.Abort(); }
-                Log.TraceCatch(e1);
+                Log.TraceCatch(e);
                 throw;
             }
             finally
@@ -520,7 +520,7 @@ namespace Calmeria.Service
 
             // Single job
             List<RegistrationJobCargo> jobItems = new List<RegistrationJobCargo>();
-            var item = new RegistrationJobCargo
+            var singleJobItem = new RegistrationJobCargo
             {
                 RegistrationId = registrationId,
                 JobNr = cargo.RegistrationJobId,
@@ -530,13 +530,13 @@ namespace Calmeria.Service
 
             if (cargo.IsNew)
             {
-                jobItems.Add(item);
+                jobItems.Add(singleJobItem);
                 _registreringSqlDb.AddNewRegistrationJobs(jobItems, transaction);
             }
             else
             {
                 // RegistrationId of this object is already set
-                _registreringSqlDb.UpdateRegistrationJob(item, transaction);
+                _registreringSqlDb.UpdateRegistrationJob(singleJobItem, transaction);
             }
         }
 
