@@ -1990,7 +1990,7 @@ namespace Calmeria.Service
                 var dailyResultList = GetAbsenceResultsOnDayForPosition(ansattNr, dato, cmp);
                 // The text starts with "* " when the day has more than one absence row, to show
                 // that more exist than the one named.
-                var text = dailyResultList.Count > 1 ? new StringBuilder("* ") : new StringBuilder();
+                var descriptionText = dailyResultList.Count > 1 ? new StringBuilder("* ") : new StringBuilder();
 
                 foreach (var absenceResultCargoKv in dailyResultList)
                 {
@@ -2008,9 +2008,9 @@ namespace Calmeria.Service
 
                 // The description is passed as a format string, so braces in a category name would
                 // be read as placeholders.
-                text.AppendFormat(description);
+                descriptionText.AppendFormat(description);
 
-                retObj = text.ToString();
+                retObj = descriptionText.ToString();
 
 
 
