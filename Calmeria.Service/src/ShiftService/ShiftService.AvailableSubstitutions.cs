@@ -132,7 +132,7 @@ namespace Calmeria.Service.ShiftService
                 return model;
             }
 
-            var dateTime = fromTime.Date;
+            var fromDate = fromTime.Date;
             var reservePositionsMap = MapShiftReservePositionsForDate(fromTime.Date, transaction);
             // In reserve-only mode, a position stays if it is on call for the shift date or is
             // listed in positionsOverridingReserve. A null override list means the on-call status
@@ -164,7 +164,7 @@ namespace Calmeria.Service.ShiftService
             // Published shifts are read from 7 days before to 7 days after the shift date, so the
             // previous-day, next-day and weekly totals can see neighbouring shifts.
             var publishedShifts = ListPublishedShiftsInIntervalContainingPositionsInList(
-                dateTime.AddDays(-7), dateTime.AddDays(7),
+                fromDate.AddDays(-7), fromDate.AddDays(7),
                 positionList, transaction);
 
             var positionDictionary = _employeeService.GetEmployeeCargosWithPositionsFromListOfPositionIds(positionList, null, transaction);
@@ -176,10 +176,10 @@ namespace Calmeria.Service.ShiftService
             }
 
             var amlSetups = _oppsettService.ListAmlSetups(null, null, transaction).ToDictionary(x => x.SetupId, x => x);
-            var currentSetups = _amlService.GetCurrentAmlSetupsForEmployees(positionList, dateTime, transaction);
+            var currentSetups = _amlService.GetCurrentAmlSetupsForEmployees(positionList, fromDate, transaction);
 
             // Schema dates per position use the same ±7 day window as the published shifts.
-            var positionSchemas = _utlaanService.ListPositionCalculationSchemaDates(positionList, dateTime.AddDays(-7), dateTime.AddDays(7), transaction);
+            var positionSchemas = _utlaanService.ListPositionCalculationSchemaDates(positionList, fromDate.AddDays(-7), fromDate.AddDays(7), transaction);
 
             var department = _enhetService.ListAvdelingIdAlfa(transaction);
 
