@@ -2672,7 +2672,7 @@ namespace Calmeria.Service
                 retValue.SyketilfelleFrister = syketilfelleFristCargos.ToList();
                 retValue.Incident = incident;
 
-                List<int> syketilfelleFristerId = syketilfelleFristCargos.Select(t1 => t1.SyketilfelleFristerId).ToList();
+                List<int> syketilfelleFristerId = syketilfelleFristCargos.Select(frist => frist.SyketilfelleFristerId).ToList();
 
                 if (syketilfelleFristerId.Count > 0)
                 {
@@ -2736,7 +2736,7 @@ namespace Calmeria.Service
 
                 retValue = _sickLeaveSqlDb.HentSyketilfelleFrister(incidentId, t);
 
-                List<int> syketilfelleFristerId = retValue.SyketilfelleFrister.Select(t1 => t1.SyketilfelleFristerId).ToList();
+                List<int> syketilfelleFristerId = retValue.SyketilfelleFrister.Select(frist => frist.SyketilfelleFristerId).ToList();
 
                 // HistoryNotes is left as returned by the data layer when the incident has no
                 // deadlines.
