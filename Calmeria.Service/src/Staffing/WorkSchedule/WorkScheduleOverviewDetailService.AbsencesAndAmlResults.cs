@@ -242,7 +242,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
             foreach (var row in rowsToCalculate)
             {
-                var row2 = new WorkScheduleRowForAml {
+                var amlRow = new WorkScheduleRowForAml {
                     EmployeeId = row.EmployeeId,
                     PositionId = row.PositionId,
                     Name = row.Name,
@@ -254,16 +254,16 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                 // FIRST IS CHECK FOR ERROR, AS IT IS MOSTLY A DATA FAULT OR PERMANENT MISSING SETTING
                 if (amlResults.Errors.TryGetValue(row.PositionId, out var errorMessage))
                 {
-                    row2.ErrorMessage = errorMessage;
-                    filteredRows.Add(row2);
+                    amlRow.ErrorMessage = errorMessage;
+                    filteredRows.Add(amlRow);
                     continue;
                 }
 
-                row2.Days = ParseAmlDaysForPosition(sumsByPositionId, row, usersCache);
+                amlRow.Days = ParseAmlDaysForPosition(sumsByPositionId, row, usersCache);
 
-                if (row2.Days != null)
+                if (amlRow.Days != null)
                 {
-                    filteredRows.Add(row2);
+                    filteredRows.Add(amlRow);
                 }
             }
 
