@@ -403,12 +403,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 
 
                     }
-                    catch (Exception caught1)
+                    catch (Exception caught)
                     {
 
                         transaction.SafeRollback();
 
-                        throw caught1;
+                        throw caught;
 
 
                     }
@@ -671,10 +671,10 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     transaction.SafeCommit();
                     return result;
                 }
-                catch (Exception caught1)
+                catch (Exception caught)
                 {
                     transaction.SafeRollback();
-                    throw caught1;
+                    throw caught;
                 }
             }
         }
