@@ -213,11 +213,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
 			var scheduleOverride = filters.ManualSchemeOverride;
 			if (!scheduleOverride.HasValue)
 				return;
-			foreach (KeyValuePair<long, PositionOverviewDayChangeMap> keyValuePair in schemeInfo.PositionInfoMap)
+			foreach (KeyValuePair<long, PositionOverviewDayChangeMap> positionInfo in schemeInfo.PositionInfoMap)
 			{
-				foreach (OverviewDayChange overviewDayChange in keyValuePair.Value.UpdatedDays)
+				foreach (OverviewDayChange overviewDayChange in positionInfo.Value.UpdatedDays)
 					overviewDayChange.ManualSchemeOverride = filters.ManualSchemeOverride;
-				foreach (OverviewDayChange overviewDayChange in keyValuePair.Value.AddedDays)
+				foreach (OverviewDayChange overviewDayChange in positionInfo.Value.AddedDays)
 					overviewDayChange.ManualSchemeOverride = filters.ManualSchemeOverride;
 			}
 		}
