@@ -77,14 +77,14 @@ namespace SupportLibrary.Data.Sql
             // Removes quoted timestamps of the form 'yyyy-MM-dd hh:mm:ss.fff'. At least one
             // space-separated time part is required, so a date-only literal stays and still
             // counts.
-            string text = Regex.Replace ( originalText, @"'(([0-9]\d{3}-(0[1-9]|1[0-2])-(0[1-9]|[12]\d|3[01]))( [0-9:]*.[0-9]*)( [0-9:]*.[0-9]*)*)'", "" );
+            string cleanedText = Regex.Replace ( originalText, @"'(([0-9]\d{3}-(0[1-9]|1[0-2])-(0[1-9]|[12]\d|3[01]))( [0-9:]*.[0-9]*)( [0-9:]*.[0-9]*)*)'", "" );
             // Each remaining pattern deletes one harmless literal: empty, single space, lone
             // wildcard, and comma-space separator.
-            text = Regex.Replace ( text, @"''", "" );
-            text = Regex.Replace ( text, @"' '", "" );
-            text = Regex.Replace ( text, @"'%'", "" );
-            text = Regex.Replace ( text, @"', '", "" );
-            return text;
+            cleanedText = Regex.Replace ( cleanedText, @"''", "" );
+            cleanedText = Regex.Replace ( cleanedText, @"' '", "" );
+            cleanedText = Regex.Replace ( cleanedText, @"'%'", "" );
+            cleanedText = Regex.Replace ( cleanedText, @"', '", "" );
+            return cleanedText;
         }
     }
 }
