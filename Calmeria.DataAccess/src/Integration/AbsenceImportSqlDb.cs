@@ -449,8 +449,8 @@ namespace Calmeria.DataAccess.Integration
                 {
                     // Convert.ToInt32 throws on a DBNull value, so the column must not contain
                     // nulls.
-                    var val = Convert.ToInt32(dataReader[0]);
-                    result.Add(val);
+                    var absenceCode = Convert.ToInt32(dataReader[0]);
+                    result.Add(absenceCode);
                 }
             }
             finally
