@@ -51,13 +51,13 @@ namespace Calmeria.DataAccess.Integration
 
             // With no transaction the query runs on its own connection. With one, it joins the
             // caller's transaction and sees its uncommitted changes.
-            object obj = transaction == null ?
+            object statusValue = transaction == null ?
                             dataHelper.ExecuteScalar(System.Data.CommandType.Text, sql, parameters) :
                             dataHelper.ExecuteScalar(transaction, System.Data.CommandType.Text, sql, parameters);
 
             // A missing row for the export type gives -1, so callers can tell "no status row yet"
             // from any stored status. A stored value that int.Parse cannot read throws.
-            int status = obj == null ? -1 : int.Parse(obj.ToString());
+            int status = statusValue == null ? -1 : int.Parse(statusValue.ToString());
 
             Log.TraceExit(status);
             return status;
