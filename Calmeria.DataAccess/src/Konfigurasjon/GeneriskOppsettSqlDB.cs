@@ -263,7 +263,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 int oppsettId = 0;
                 string oppsettType = "";
                 string navn = "";
-                string brukerId1 = "";
+                string oppsettBrukerId = "";
                 bool kanBrukesAvAndre = false;
                 DateTime sistEndret = DateTime.MinValue;
                 string lastModifiedBy = "";
@@ -282,7 +282,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                     {
                         if (fjorigOppsettId != 0)
                         {
-                            oppsettCargo = LagGeneriskOppsettcargo(oppsettId, oppsettType, navn, brukerId1, kanBrukesAvAndre, sistEndret, oppsettVerdier, lastModifiedBy);
+                            oppsettCargo = LagGeneriskOppsettcargo(oppsettId, oppsettType, navn, oppsettBrukerId, kanBrukesAvAndre, sistEndret, oppsettVerdier, lastModifiedBy);
                             returnCollection.Add(oppsettCargo.OppsettId, oppsettCargo);
                         }
 
@@ -290,7 +290,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                         oppsettId = row.OppsettID;
                         navn = row.Navn;
                         oppsettType = row.OppsettType;
-                        brukerId1 = row.BrukerId;
+                        oppsettBrukerId = row.BrukerId;
                         kanBrukesAvAndre = row.KanBrukesAvAndre;
                         sistEndret = row.SistEndret;
                         oppsettVerdier = new System.Collections.Generic.Dictionary<string, Cargo.Konfigurasjon.IGeneriskOppsettVerdi>();
@@ -340,7 +340,7 @@ namespace Calmeria.DataAccess.Konfigurasjon
                 //legg den siste inn i dictionary-en om det er minst én rad i dataene.
                 if (oppsettId != 0 && !returnCollection.ContainsKey(oppsettId))
                 {
-                    oppsettCargo = LagGeneriskOppsettcargo(oppsettId, oppsettType, navn, brukerId1, kanBrukesAvAndre, sistEndret, oppsettVerdier, lastModifiedBy);
+                    oppsettCargo = LagGeneriskOppsettcargo(oppsettId, oppsettType, navn, oppsettBrukerId, kanBrukesAvAndre, sistEndret, oppsettVerdier, lastModifiedBy);
                     returnCollection.Add(oppsettCargo.OppsettId, oppsettCargo);
                 }
 
