@@ -45,7 +45,7 @@ public partial class OppsettSqlDB : AbstractDataAccess
             else
                 reader = dataHelper.ExecuteReader(transaction, CommandType.Text, query);
 
-            var list = new List<DeadlineSetupCargoMini>();
+            var setups = new List<DeadlineSetupCargoMini>();
             while (reader.Read())
             {
                 var setupId = DataHelper.Null2IntMin(reader[0]);
@@ -62,12 +62,12 @@ public partial class OppsettSqlDB : AbstractDataAccess
                 // Keeps only the first row per setup to remove the duplicates from the join. Every
                 // row of a linked setup has is_in_use 1, so the first row already carries the
                 // right flag.
-                if (list.FindIndex(x => x.SetupId == setupId) == -1)
-                    list.Add(setup);
+                if (setups.FindIndex(x => x.SetupId == setupId) == -1)
+                    setups.Add(setup);
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(setups);
+            return setups;
         }
         catch (Exception ex)
         {
