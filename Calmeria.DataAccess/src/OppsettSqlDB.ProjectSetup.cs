@@ -451,7 +451,7 @@ namespace Calmeria.DataAccess
         public AbsencePercentReportSetupList ByUserId(string userId, ITransactionHelper transaction)
         {
             Log.TraceEntry(userId, transaction);
-            var list = new AbsencePercentReportSetupList();
+            var setups = new AbsencePercentReportSetupList();
             IDataReader rdr = null;
             IDataHelper dh = DataHelper.GetDataHelperObject();
             string sql = "SELECT SetupId,Name,ReportName,HeaderColumn1,HeaderColumn2,HeaderColumn3,HeaderColumn4,UserId,CanBeUsedByOthers," +
@@ -485,7 +485,7 @@ namespace Calmeria.DataAccess
                         r.LatestChangedBy);
                     // The list is keyed by SetupId, not by a running counter as in the category
                     // lists above.
-                    list.Add(r.SetupId, cargo);
+                    setups.Add(r.SetupId, cargo);
                 }
             }
             catch (DbException ex)
@@ -498,8 +498,8 @@ namespace Calmeria.DataAccess
                 // was assigned.
                 rdr?.Close();
             }
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(setups);
+            return setups;
         }
     }
 }
