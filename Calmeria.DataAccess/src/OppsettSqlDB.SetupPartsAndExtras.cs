@@ -574,7 +574,7 @@ namespace Calmeria.DataAccess
         public Dictionary<string, DelerCargo> MapVariableExtras(int oppsettId, ITransactionHelper transaction)
         {
             Log.TraceEntry(oppsettId, transaction);
-            var dictionary = new Dictionary<string, DelerCargo>();
+            var extrasByDelNr = new Dictionary<string, DelerCargo>();
             IDataReader dataReader = null;
             IDataHelper dataHelper = DataHelper.GetDataHelperObject();
             // The rows are keyed by del_nr. Dictionary.Add throws on a duplicate key, but del_nr
@@ -601,7 +601,7 @@ namespace Calmeria.DataAccess
             {
                 while (dataReader.Read())
                 {
-                    dictionary.Add(variableExtrasReader.DelNr, new DelerCargo(variableExtrasReader.DelNr, variableExtrasReader.DelNavn, variableExtrasReader.DelTildeltKategori, variableExtrasReader.OppdaterKategori, variableExtrasReader.TypeReisetid, variableExtrasReader.ReasonTextMandatory, variableExtrasReader.UseCountryCode, variableExtrasReader.CountryCodeMandatory, variableExtrasReader.HelpText));
+                    extrasByDelNr.Add(variableExtrasReader.DelNr, new DelerCargo(variableExtrasReader.DelNr, variableExtrasReader.DelNavn, variableExtrasReader.DelTildeltKategori, variableExtrasReader.OppdaterKategori, variableExtrasReader.TypeReisetid, variableExtrasReader.ReasonTextMandatory, variableExtrasReader.UseCountryCode, variableExtrasReader.CountryCodeMandatory, variableExtrasReader.HelpText));
                 }
             }
             finally
@@ -609,8 +609,8 @@ namespace Calmeria.DataAccess
                 // The null-conditional close covers the case where the reader was never assigned.
                 dataReader?.Close();
             }
-            Log.TraceExit(dictionary);
-            return dictionary;
+            Log.TraceExit(extrasByDelNr);
+            return extrasByDelNr;
         }
 
         #endregion
