@@ -1008,9 +1008,9 @@ namespace Calmeria.Service.Ansatt
                     // All stored setups for the employee are deleted and the whole incoming list
                     // is inserted again, so the database ends up matching the list exactly. Each
                     // row is written with its own EmployeeId, not with the employeeId parameter.
-                    foreach (var item in list)
+                    foreach (var employeeAmlSetup in list)
                     {
-                        sqlDB.NewEmployeeAMLSetup(item.EmployeeId, item.AMLSetupId, item.SetupFromDate, item.SetupToDate, transactionObject);
+                        sqlDB.NewEmployeeAMLSetup(employeeAmlSetup.EmployeeId, employeeAmlSetup.AMLSetupId, employeeAmlSetup.SetupFromDate, employeeAmlSetup.SetupToDate, transactionObject);
                     }
 
                     var employee = employeeService.GetEmployee(employeeId, transactionObject);
