@@ -342,9 +342,9 @@ namespace Calmeria.Service.Ansatt
 
                 // The negative constant is cast into KategoriTypeEnum on purpose, to select the
                 // categories offered for transferring balances from an earlier position.
-                foreach (var item in _grunndataService.ListKategorier((KategoriTypeEnum) CategoriesForPreviousEmployeeTransferOptions, t))
+                foreach (var category in _grunndataService.ListKategorier((KategoriTypeEnum) CategoriesForPreviousEmployeeTransferOptions, t))
                 {
-                    mergedCategories.Add(item);
+                    mergedCategories.Add(category);
                 }
 
                 Log.TraceExit(new { categories = mergedCategories, emptyDayType });
