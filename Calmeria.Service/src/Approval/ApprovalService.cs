@@ -412,13 +412,13 @@ namespace Calmeria.Service.Approval {
         /// Otherwise absences extending past the period would have no daily results to check before
         /// they are approved.
         /// </summary>
-        private DateTimeInterval GetDateIntervalForDailyResults(List<FravaersPlanCargo> list, DateTimeInterval periodDates) {
-            if (!list.Any()) {
+        private DateTimeInterval GetDateIntervalForDailyResults(List<FravaersPlanCargo> plannedAbsences, DateTimeInterval periodDates) {
+            if (!plannedAbsences.Any()) {
                 return periodDates;
             }
 
-            var start = DateTimeHelper.MinOfDates(list.Min(x => x.FraDato), periodDates.Start);
-            var end = DateTimeHelper.MaxOfDates(list.Max(x => x.TilDato), periodDates.End);
+            var start = DateTimeHelper.MinOfDates(plannedAbsences.Min(x => x.FraDato), periodDates.Start);
+            var end = DateTimeHelper.MaxOfDates(plannedAbsences.Max(x => x.TilDato), periodDates.End);
 
             return new DateTimeInterval(start, end);
         }
