@@ -57,9 +57,9 @@ namespace Calmeria.Service.Caches
             // Trim(100) asks the cache to evict all entries it can before the explicit removal
             // loop clears what is left.
             cache.Trim(100);
-            foreach (KeyValuePair<string, object> item in cache)
+            foreach (KeyValuePair<string, object> entry in cache)
             {
-                cache.Remove(item.Key);
+                cache.Remove(entry.Key);
             }
         }
     }
