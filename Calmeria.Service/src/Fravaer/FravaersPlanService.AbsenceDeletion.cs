@@ -556,7 +556,7 @@ namespace Calmeria.Service.Fravaer
         {
             Log.TraceEntry(ansattNr, fromDate, toDate, transaction, applyOverlapVisibilityRule);
 
-            FravaersPlanListe list;
+            FravaersPlanListe plannedAbsences;
 
             var t = DataHelper.GetTransactionObject(transaction);
 
@@ -568,11 +568,11 @@ namespace Calmeria.Service.Fravaer
                     "AND fravaerskode.visible_in_absence_overlaps=1"
                     : null;
 
-                list = _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), additionalConditions,
+                plannedAbsences = _fravaersPlanSqlDb.ListPlannedAbsences(ansattNr.AnsattNrList, null, new DateTimeInterval(fromDate, toDate), additionalConditions,
                     transaction: t, allowedStatuses: FravaersPlanSqlDB.GetAllowedAbsenceApprovalStatuses(shouldExcludeDeclined));
                 // Approval change reasons may be stored encrypted and are decrypted before the
                 // list is returned.
-                DecryptApprovalChangeReasonIfNeeded(list, t);
+                DecryptApprovalChangeReasonIfNeeded(plannedAbsences, t);
             }
             catch (Exception e)
             {
@@ -591,8 +591,8 @@ namespace Calmeria.Service.Fravaer
                 }
             }
 
-            Log.TraceExit(list);
-            return list;
+            Log.TraceExit(plannedAbsences);
+            return plannedAbsences;
         }
 
         public FravaersPlanListe ListPlannedAbsencesWithoutEncryption(AnsattNrListe ansattNr, DateTime fromDate, DateTime toDate)
