@@ -655,11 +655,11 @@ namespace Calmeria.Service.Fravaer
         /// <summary>
         /// Changes the given list in place and returns that same instance.
         /// </summary>
-        private GeneriskIdOgCargoListe<int, FravaerskodeCargo> FilterOutTreatmentDayAndAwaitingSick(GeneriskIdOgCargoListe<int, FravaerskodeCargo> list, ITransactionHelper transaction)
+        private GeneriskIdOgCargoListe<int, FravaerskodeCargo> FilterOutTreatmentDayAndAwaitingSick(GeneriskIdOgCargoListe<int, FravaerskodeCargo> absenceCodes, ITransactionHelper transaction)
         {
             var treatmentDayCode = 0;
             var awaitingSick = 0;
-            var res = list;
+            var res = absenceCodes;
             
             // The codes come from system values; a missing value leaves the code at 0, so nothing
             // is removed for it.
