@@ -109,7 +109,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// SCR-3930: Re-enrich displayed rows with request-matching date/user data when caller options differ
+        /// Re-enrich displayed rows with request-matching date/user data when caller options differ
         /// from optionsForPrefetch. This keeps cache prefetch stable while returning correct request data.
         /// </summary>
         private void EnrichDisplayedRowsWithOverviewData(WorkScheduleFetchOptions options, List<WorkScheduleGroup> groupsBase, UsersOverviewCaches usersCaches, ITransactionHelper transaction)
@@ -177,7 +177,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                         row.UserIsNotAllowedToWorkWithPartitioningModules = historyActive.Value == true;
                     }
 
-                    // SCR-4267: Overview enrichment must NOT populate row.RuleProfiles.
+                    // Overview enrichment must NOT populate row.RuleProfiles.
                     // Rule-profile assignment is sourced from the Qualifications table only
                     // (refe_Qualifications.ruleProfileId). PopulateRuleProfilesOnRow reads from
                     // caches that derive data from roster.vw_employment and misrepresents which
@@ -371,9 +371,9 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// SCR-3930: Single backend entrypoint for Shift summary groups.
+        /// Single backend entrypoint for Shift summary groups.
         /// This method handles optional internal prefetch and enrichment when direct
-        /// page/position counts exceed the SCR-3931 thresholds.
+        /// page/position counts exceed the thresholds.
         /// </summary>
         public List<WorkScheduleGroup> ListShiftSummaryGroups(WorkScheduleFetchOptions options)
         {
@@ -436,7 +436,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             optionsForPrefetch.WarmCaches = true; // Always warm caches for Overview.
             optionsForPrefetch.IsDistinctLoad = false;
 
-            // SCR-3931: Decide between background prefetch vs internal enrich-only prefetch.
+            // Decide between background prefetch vs internal enrich-only prefetch.
             var (shouldTriggerBackgroundPrefetch, shouldInternalEnrichOnlyPrefetch, pagesPerPredictedResultSet) = DecidePrefetchStrategy(options);
 
             if (shouldInternalEnrichOnlyPrefetch)
@@ -647,7 +647,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         /// <summary>
-        /// SCR-4096 / SCR-4243: Overview-only variant for work-schedule-detail pages,
+        /// Overview-only variant for work-schedule-detail pages,
         /// using a single existence check against the position-scoped leave cache.
         ///
         /// Returns a <c>ValueTuple&lt;List&lt;FravaersPlanCargo&gt;, bool&gt;</c>:
@@ -692,7 +692,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             // list.
             List<FravaersPlanCargo> plannedLeaves = new List<FravaersPlanCargo>();
 
-            // Single existence check — parity with internal/public form (SCR-4243).
+            // Single existence check — parity with internal/public form.
             bool isCacheLoaded = FravaerCacheLookup.TryGetPlannedAbsencesOnDateForPositionId(
                 positionId: positionId,
                 date: date,

@@ -371,7 +371,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool UnassignedDayNeedsPublishing(WorkScheduleDay day)
         {
-            // below applies only for shifts with publishedshifts, so if the unassigned shift(s) got flattened (join-in) in the overview by the priority logic - CAP-1055
+            // below applies only for shifts with publishedshifts, so if the unassigned shift(s) got flattened (join-in) in the overview by the priority logic
             // then we dont publish that, we publish only those original unassigned shifts which are shown in the overview
             return day.Shifts[0].GotFlattenedButOriginallyExisted == false;
         }

@@ -192,7 +192,6 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             if (!schemeChanges.TryGetValue(savedRow.PosId, out var schemeChangeList))
                continue;
             savedRow.OverviewData.SchemeChanges = schemeChangeList;
-            //// MD-19107
             savedRow.SchemeChanges = schemeChangeList.Select(a => new OverviewSchemeChange { Date = a.Date, SchemeType = a.SchemeType, Scheme = a.Scheme }).ToList();
          }
       }
