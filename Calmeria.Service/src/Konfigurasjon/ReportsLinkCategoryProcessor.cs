@@ -60,12 +60,12 @@ namespace Calmeria.Service.Konfigurasjon
 
         protected override void ProcessUpdatedImpl(ExternalLinkCargo previousLink, ExternalLinkCargo updatedLink, ITransactionHelper transaction)
         {
+            ThrowIfLinkNotValid(updatedLink.Link);
+
             // The funksjon name follows the link name, so it is touched only when the name
-            // changes; a changed address with an unchanged name is not checked here.
+            // changes.
             if(updatedLink.Name != previousLink.Name)
             {
-                ThrowIfLinkNotValid(updatedLink.Link);
-
                 var funksjonNr = _sql.GetFunksjonNrForExternalLink(updatedLink.ExternalLinkId.Value, transaction);
                 _gs.UpdateFunksjon(funksjonNr,
                     GetFunksjonNameForReport(updatedLink.Name),
