@@ -18,12 +18,11 @@ namespace Calmeria.Service.Grunndata
         /// </summary>
         public string RuleText(string textInserted, int selectionStart, int selectedLenght, string currentText)
         {
-            // When the inserted text is empty, the returned value is that text itself, and the
-            // remembered position becomes its length.
+            // When the inserted text is empty, the current text is returned unchanged, and the
+            // remembered position stays where it was.
             if (StringEmpty(textInserted))
             {
-                lastIncsertedPosition = textInserted == null ? 0 : textInserted.Length;
-                return textInserted;
+                return currentText;
             }
 
             if (selectedLenght > 0)

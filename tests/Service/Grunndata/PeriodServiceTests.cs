@@ -25,5 +25,16 @@ namespace Backend.Tests.Service.Grunndata
             Assert.Equal(new[] { 202503, 202504, 202505, 202506, 202507, 202508, 202509, 202510, 202511, 202512, 202601, 202602 },
                 periods.Select(p => p.PeriodeNr).ToArray());
         }
+
+        [Fact]
+        public void InsertingAnEmptyTextKeepsTheCalculationRule()
+        {
+            var rule = new CalculationRule();
+            rule.RuleText("SUM()", 0, 0, "A");
+            rule.RuleInserted = true;
+
+            Assert.Equal("A SUM()", rule.RuleText("", 0, 0, "A SUM()"));
+            Assert.Equal("A SUM( B)", rule.RuleText("B", 0, 0, "A SUM()"));
+        }
     }
 }
