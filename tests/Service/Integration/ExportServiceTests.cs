@@ -1,3 +1,10 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Calmeria.Cargo;
+using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Integration;
+using Calmeria.Cargo.Integration.Export;
+using Calmeria.Resources;
 using Calmeria.Service.Integration.Export;
 using Xunit;
 
@@ -12,6 +19,20 @@ namespace Backend.Tests.Service.Integration
 
             Assert.Equal(3, value.Length);
             Assert.StartsWith("-", value);
+        }
+
+        [Fact]
+        public void ADelimitedFreeTextFieldWithNoFormatIsReportedNotThrown()
+        {
+            var setup = new ExportSetupCargo { Format = (int)ExportSetupFormatEnum.Separated, SetupFormat = new RelationCargoList<ExportSetupFormatCargo>() };
+            setup.SetupFormat.Add(new ExportSetupFormatCargo { FieldID = 106, FieldFormat = null });
+            var fields = new IdOgStrengListe();
+            fields.Add(106, WinTid.Wintid_Export_FreeText);
+            var args = new object[] { setup, fields, new GeneriskIdOgCargoListe<string, AuxiliaryInfoEmployeeCargo>(), new List<ValidationModel>() };
+
+            typeof(ExportSetupService).GetMethod("ValidateRows", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new ExportSetupService(), args);
+
+            Assert.Single((List<ValidationModel>)args[3]);
         }
     }
 }

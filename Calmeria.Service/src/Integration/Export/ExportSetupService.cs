@@ -3320,7 +3320,7 @@ namespace Calmeria.Service.Integration.Export
                     }
                     else if (cellContent == WinTid.Wintid_Export_FreeText)
                     {
-                        if (!auxInfo.ContainsKey(row.FieldFormat))
+                        if (!auxInfo.ContainsKey(row.FieldFormat ?? ""))
                         {
                             var message = WinTid.Wintid_Export_InvalidFreeTextIds + " " + row.FieldFormat +
                                           localNewLineCharacter + "\r\n" +
