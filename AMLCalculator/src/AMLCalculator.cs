@@ -1141,7 +1141,7 @@ namespace AMLCalculator
                 }
             }
 
-            var sumsForDaysBetween = calculatedResults.Where(r => r.Key >= weekStartDate);
+            var sumsForDaysBetween = calculatedResults.Where(r => r.Key >= weekStartDate && r.Key <= sumCargo.CalculatedDate);
 
             if (sumsForDaysBetween.Any())
             {

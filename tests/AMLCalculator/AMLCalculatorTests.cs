@@ -44,11 +44,11 @@ namespace Backend.Tests.AMLCalculator
         {
             var start = days[0].In.Date;
             var end = days[days.Length - 1].In.Date;
-            return Calculator(null, end.AddDays(30), days).CalculateDays(start, end);
+            return Calculator(null, end.AddDays(30), null, days).CalculateDays(start, end);
         }
 
-        /// <summary>A calculator over the given days, with today's results from the daily calculation.</summary>
-        private static global::AMLCalculator.AMLCalculator Calculator(List<ResultsOnCurrentDateFromCalculation> resultsToday, DateTime currentDate, params (DateTime In, DateTime Out)[] days)
+        /// <summary>A calculator over the given days, with today's results from the daily calculation and the sums stored before.</summary>
+        private static global::AMLCalculator.AMLCalculator Calculator(List<ResultsOnCurrentDateFromCalculation> resultsToday, DateTime currentDate, Dictionary<DateTime, AmlAccumulatedSumsCargo> storedSums, params (DateTime In, DateTime Out)[] days)
         {
             var setup = Setup();
             var globals = new AMLCalculationGlobals(
@@ -84,7 +84,7 @@ namespace Backend.Tests.AMLCalculator
                 };
             }
 
-            var employeeData = new EmployeeData(employee, new Dictionary<DateTime, AmlAccumulatedSumsCargo>(), registrations,
+            var employeeData = new EmployeeData(employee, storedSums ?? new Dictionary<DateTime, AmlAccumulatedSumsCargo>(), registrations,
                 new Dictionary<long, Dictionary<DateTime, AnsattAvvikKalenderCargo>>(),
                 new List<EmployeeAMLSetupCargo> { new EmployeeAMLSetupCargo(EmployeeId, setup.SetupId, Monday.AddYears(-1)) },
                 results);
@@ -136,12 +136,30 @@ namespace Backend.Tests.AMLCalculator
         }
 
         [Fact]
+        public void WeeklyRestIsCheckedOverTheWeekBeforeTheWeekStartOnly()
+        {
+            // Eight days of 08-18 leave at most 14 hours of rest before the second Monday, where 35 are required. The sum
+            // stored for the Wednesday after, with 38 hours of rest over the Tuesday off, belongs to the next week.
+            var nextMonday = Monday.AddDays(7);
+            var wednesday = nextMonday.AddDays(2);
+            var stored = new Dictionary<DateTime, AmlAccumulatedSumsCargo> { { wednesday, AmlAccumulatedSumsCargo.CreateEmpty(EmployeeId, PositionId, wednesday, 1, false) } };
+            var calculator = Calculator(null, nextMonday.AddDays(30), stored, Day(0, 8, 18), Day(1, 8, 18), Day(2, 8, 18),
+                Day(3, 8, 18), Day(4, 8, 18), Day(5, 8, 18), Day(6, 8, 18), Day(7, 8, 18), Day(9, 8, 18));
+
+            var sums = calculator.CalculateDays(Monday, nextMonday);
+
+            Assert.True(sums[nextMonday].ViolationRestWeek);
+            Assert.Equal(21, sums[nextMonday].ViolationRestWeekHours, 3);
+            Assert.Equal(0, sums[wednesday].NumberOfHoursBetweenOutAndInRegistration, 3);
+        }
+
+        [Fact]
         public void LatestStateOnTodayGivesTheWeeksOvertimeLeft()
         {
             // Monday to Thursday 07-17 and Friday 07-12: 45 hours, 5 of them overtime over the week's 40; 10 are allowed.
             var friday = Monday.AddDays(4);
             var present = new List<ResultsOnCurrentDateFromCalculation> { new ResultsOnCurrentDateFromCalculation(friday.AddHours(7), friday, 5 * 60, true, PositionId) };
-            var calculator = Calculator(present, friday, Day(0, 7, 17), Day(1, 7, 17), Day(2, 7, 17), Day(3, 7, 17), Day(4, 7, 12));
+            var calculator = Calculator(present, friday, null, Day(0, 7, 17), Day(1, 7, 17), Day(2, 7, 17), Day(3, 7, 17), Day(4, 7, 12));
 
             var state = calculator.CalculateLatestEmployeeState(friday.AddHours(12), Setup(), calculator.CalculateDays(Monday, friday));
 
