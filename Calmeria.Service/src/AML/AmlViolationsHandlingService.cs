@@ -385,9 +385,6 @@ namespace Calmeria.Service.AML
 
                 foreach (var emp in employeeIdList)
                 {
-                    // The indexer throws KeyNotFoundException when an employee has a setup id on
-                    // that date that is not among all setups, because
-                    // GetSetupsOnFirstDayForEmployees leaves such employees out.
                     var setup = setupsForEmps[emp];
                     var weaViolationsInPeriod = violationsInPeriod.Where(x => x.EmployeeId == emp).ToList();
                     var weaViolationsInRange = violationsInRange.Where(x => x.EmployeeId == emp).ToList();
@@ -480,15 +477,15 @@ namespace Calmeria.Service.AML
         {
             var regList = new Dictionary<int, AMLSetupCargo>();
 
-            // Employees with no setup row on the date get the default setup. Employees whose setup
-            // id is not among all setups are left out of the result.
+            // Employees with no setup row on the date, or whose setup id is not among all setups,
+            // get the default setup.
             var setups = ListSetupForEmployeesOnFirstDate(employeeIdList, date, transaction);
             // ToDictionary throws if two setups share a SetupId.
             var allSetups = _setupService.ListAllAmlSetups(transaction).ToDictionary(x => x.SetupId, x => x);
 
             foreach (var emp in employeeIdList)
             {
-                if (setups.ContainsKey(emp))
+                if (setups.ContainsKey(emp) && allSetups.ContainsKey(setups[emp]))
                 {
                     var setupId = setups[emp];
                     if (allSetups.ContainsKey(setupId))
