@@ -778,13 +778,13 @@ namespace Calculator
                 }
                 foreach (CalculationZoneCargo row in extras)
                 {
+                    var extraLength = zoneLength;
                     //For sonesum rader kan antall timer være bestemt. Disse timene ska trekkes fra sonetiden.
                     var limit = _calculationExtraList.First(x => x.BerTillTyperNr == row.SkTillTypeNr && x.KategoriNr == row.SkKategori).BerTillParam2;
                     if (limit > 0)
                     {
                         // For example, a limit of 1.5 h gives 90 minutes. With 60 existing minutes
-                        // and a 45-minute zone, only 30 minutes fit, yet the code sets the zone
-                        // length to the full limit of 90.
+                        // and a 45-minute zone, only the 30 minutes that fit are given.
                         var minLimit = (int)Math.Round(limit * 60, 0, MidpointRounding.AwayFromZero);
                         var existingRes = GetExistingResultForExtra(row);
                         if (existingRes >= minLimit)
@@ -793,22 +793,22 @@ namespace Calculator
                         }
                         if (zoneLength + existingRes > minLimit)
                         {
-                            // zoneLength is capped here and carries on to the next extras in the
-                            // same zone.
-                            zoneLength = minLimit;
+                            // Only this extra is capped; the next extras in the zone start from
+                            // the full zone length.
+                            extraLength = minLimit - existingRes;
                         }
                     }
                     // One job-0 entry is always written. Cost-centre and job copies are added when
                     // those features are on, and the cost centre is stored as a negative job
                     // number.
-                    CreateDailyResultEntry(0, row.SkKategori, zoneLength / 60.0, zoneLength, false, 0, 0, false, false, int.MinValue, _results);
+                    CreateDailyResultEntry(0, row.SkKategori, extraLength / 60.0, extraLength, false, 0, 0, false, false, int.MinValue, _results);
                     if (_usesCostCenter && costCenter > 0)
                     {
-                        CreateDailyResultEntry(Math.Abs(costCenter.Value) * -1, row.SkKategori, zoneLength / 60.0, zoneLength, false, 0, 0, false, false, int.MinValue, _results);
+                        CreateDailyResultEntry(Math.Abs(costCenter.Value) * -1, row.SkKategori, extraLength / 60.0, extraLength, false, 0, 0, false, false, int.MinValue, _results);
                     }
                     if (_usesProduction && job > 0 && FixedAbsenceUpdatesProduction())
                     {
-                        CreateDailyResultEntry(job.Value, row.SkKategori, zoneLength / 60.0, zoneLength, false, 0, 0, false, false, int.MinValue, _results);
+                        CreateDailyResultEntry(job.Value, row.SkKategori, extraLength / 60.0, extraLength, false, 0, 0, false, false, int.MinValue, _results);
                     }
                 }
             }

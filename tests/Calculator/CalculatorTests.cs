@@ -62,7 +62,7 @@ namespace Backend.Tests.Calculator
         private static KategoriListe Categories()
         {
             var categories = new KategoriListe();
-            foreach (var nr in new[] { 1, 2, 11, 12, SickCategory, 67 })
+            foreach (var nr in new[] { 1, 2, 11, 12, SickCategory, 67, 1002 })
             {
                 categories.Add(nr, new KategoriCargo(nr, "category " + nr, 0, true, 0, true, "K" + nr, false, ""));
             }
@@ -229,6 +229,24 @@ namespace Backend.Tests.Calculator
 
             Assert.Equal(8 * 60, Minutes(results, 1));
             Assert.Equal(90, Minutes(results, 11));
+        }
+
+        [Fact]
+        public void FixedAbsenceExtraWithALimitStopsAtTheLimit()
+        {
+            // A whole day of fixed absence on the 07-15 scheme, with an extra over the day limited to 5 hours:
+            // 240 minutes in 07-11, then only the 60 left in 11:30-15.
+            var globals = Globals();
+            globals.FravaerskodeListe[SickCode].OppdaterTillegg = 1;
+            globals.BeregningsskjemaListe[BreakSchemeNr].CalculationExtras.Add(new CalculationExtraCargo { KategoriNr = 12, BerTillTyperNr = 1, BerTillParam2 = 5,
+                BerTillFraKlokke1 = Zero.AddHours(7), BerTillTilKlokke1 = Zero.AddHours(15), BerTillAlle = 1, BerTillTirsdag = 1 });
+            var position = Position(BreakSchemeNr, new[] { Day });
+            position.AnsattAvvikListe.Add(new AnsattAvvikCargo(PositionId, SickCode, Day, Day, "A", 100, false, false, false, "", Guid.Empty, default(AbsenceDateType)));
+
+            var results = new global::Calculator.Calculator(globals, position, Day).CalculateDay(Day);
+
+            Assert.Equal(450, Minutes(results, 1002));
+            Assert.Equal(300, Minutes(results, 12));
         }
 
         [Fact]
