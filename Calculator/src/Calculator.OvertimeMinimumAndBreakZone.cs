@@ -299,15 +299,15 @@ namespace Calculator
             fraRad.IkkeMultiplisert -= resMin;
             if (resKat == 0)
             {
-                // LINQ First/Last throw when no mustering row matches the zone with a category
-                // other than 1. Zone -1 takes the last match, other zones the first.
+                // No target category results when no mustering row matches the zone with a
+                // category other than 1. Zone -1 takes the last match, other zones the first.
                 if (sone == -1)
                 {
-                    prodCargo = this._musteringSchemeCustomizedByRegistrations.Last(x => x.ForEtterFravaerSone == sone && x.KategoriNr != 1);
+                    prodCargo = this._musteringSchemeCustomizedByRegistrations.LastOrDefault(x => x.ForEtterFravaerSone == sone && x.KategoriNr != 1);
                 }
                 else
                 {
-                    prodCargo = this._musteringSchemeCustomizedByRegistrations.First(x => x.ForEtterFravaerSone == sone && x.KategoriNr != 1);
+                    prodCargo = this._musteringSchemeCustomizedByRegistrations.FirstOrDefault(x => x.ForEtterFravaerSone == sone && x.KategoriNr != 1);
                 }
                     
                 if (prodCargo != null)
