@@ -482,8 +482,9 @@ namespace Calculator
 			}
 			
 			List<IdsStempParTempRad> temporaryRows = this._temporaryResultsList.GetAllRowsOrderedByZone();
-			// Rows merge only when every zone and type attribute matches; any difference creates a
-			// separate temporary row.
+			// Rows merge only when every zone and type attribute but the break-zone mark matches
+			// (no later step reads that mark from these rows); any difference creates a separate
+			// temporary row.
 			int rowIndex = temporaryRows.FindIndex(x => x.JobbNr == jobbNr 
 			                               && x.KategoriNr == kategoriNr 
 			                               && x.BerTidsTypeNr == berTidsType 
@@ -491,6 +492,7 @@ namespace Calculator
 			                               && x.FravSone == fravSoneType 
 			                               && x.FleksSoneLor == fleksSone 
 			                               && x.SoneNr == soneNr 
+			                               && x.MertidSone == mertidSone 
 			                               && x.NormOverTil == normOverTil 
 			                               && x.TilleggDagtype == tilleggDagType
 			);

@@ -232,6 +232,28 @@ namespace Backend.Tests.Calculator
         }
 
         [Fact]
+        public void ExtraTimeZoneKeepsItsMinutesApartFromALaterZoneOfTheSameKind()
+        {
+            // Rule zones: overtime from 00:00, extra time (type 25) 16-18, category 12 from 18, type 25 in category 11 again from 20.
+            // The part-time code pays the extra time 16-18 as normal time; 20-21 stays overtime. In 08:00, out 21:00.
+            var globals = Globals();
+            globals.BeregningsskjemaListe[SchemeNr].UseOvertimeRuleset = true;
+            globals.LonnsgruppeListe[WageGroupNr].OtRegeloppsettNr = 3;
+            globals.OvertidskodeListe[-1].OtDeltid = 1;
+            globals.OtDayTypeList = new GeneriskIdOgCargoListe<long, OtDayTypeCargo>(new Dictionary<long, OtDayTypeCargo> { { 1, new OtDayTypeCargo(1, 3, -1, "day") } }, true);
+            globals.OtGeneralRuleList.Add(new OtGeneralRuleCargo(1, 1, true, true, true, true, true, true, true, -1));
+            var zones = new[] { new OtRuleZoneCargo(1, 1, Zero, 11, 11, 1), new OtRuleZoneCargo(2, 1, Zero.AddHours(16), 25, 11, 1),
+                new OtRuleZoneCargo(3, 1, Zero.AddHours(18), 11, 12, 1), new OtRuleZoneCargo(4, 1, Zero.AddHours(20), 25, 11, 1) };
+            globals.OtRuleZoneList = new GeneriskIdOgCargoListe<long, OtRuleZoneCargo>(zones.ToDictionary(x => x.OtRegelSonerId), true);
+
+            var results = new global::Calculator.Calculator(globals, Position(true, (8, 0, true), (21, 0, false)), Day).CalculateDay(Day);
+
+            Assert.Equal(600, Minutes(results, 1));
+            Assert.Equal(60, Minutes(results, 11));
+            Assert.Equal(120, Minutes(results, 12));
+        }
+
+        [Fact]
         public void FixedAbsenceExtraWithALimitStopsAtTheLimit()
         {
             // A whole day of fixed absence on the 07-15 scheme, with an extra over the day limited to 5 hours:
