@@ -1,5 +1,6 @@
 using System;
 using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Resources;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
@@ -55,6 +56,16 @@ namespace Backend.Tests.Cargo
             var lonnsgruppe = new LonnsgruppeCargo { FactorForOt1 = 1.15 };
 
             Assert.Equal(115, lonnsgruppe.ProsentsatsForOt1);
+        }
+
+        [Fact]
+        public void MovingALoadedFixedOvertimeCodeMarksItsListChanged()
+        {
+            var list = new RelationCargoList<FastOvertidsKodeCargo>(new[] { new FastOvertidsKodeCargo(5, 1, new DateTime(2024, 1, 1), 1) });
+
+            list[0].AnsattNr = 6;
+
+            Assert.True(list.IsChanged);
         }
     }
 }

@@ -52,11 +52,9 @@ namespace Calmeria.Cargo.Ansatt
             get { return _ansattNr; }
             set
             {
-                // Note that a differing value clears IsChanged here rather than setting it, unlike
-                // the other cargo classes.
                 if (_ansattNr != value)
                 {
-                    IsChanged = false;
+                    IsChanged = true;
                 }
                 _ansattNr = value;
             }
