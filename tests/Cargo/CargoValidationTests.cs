@@ -1,5 +1,7 @@
 using System;
+using Calmeria.Cargo;
 using Calmeria.Cargo.Ansatt;
+using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
 using Calmeria.Resources;
@@ -66,6 +68,14 @@ namespace Backend.Tests.Cargo
             list[0].AnsattNr = 6;
 
             Assert.True(list.IsChanged);
+        }
+
+        [Fact]
+        public void ParsedSupplementKeepsItsParam5()
+        {
+            var extra = new CalculationExtraCargo { BerTillDagnr5 = 3, BerTillParam5 = 7.5 };
+
+            Assert.Equal(7.5, CalculationExtrasCargo.ParseFromExtraCargo(extra, 1).CalculationExtraParam5);
         }
     }
 }

@@ -597,7 +597,7 @@ namespace Calmeria.Cargo.Beregning
                 CalculationExtraDayNr5 = retur.BerTillDagnr5,
                 CalculationExtraParam1 = retur.BerTillParam1,
                 CalculationExtraParam2 = retur.BerTillParam2,
-                CalculationExtraParam5 = retur.BerTillDagnr5,
+                CalculationExtraParam5 = retur.BerTillParam5,
                 ReplacedCategoryNr = retur.ErstattKategoriNr,
                 ReducedList = new GeneriskIdOgCargoListe<int, CalculationExtraReducedCargo>() { AllowAllItems = true }
             };
