@@ -40,11 +40,8 @@ namespace Calmeria.Cargo.DataCollection.BCommHelperResponses
                     XmlSerializer serializer = new XmlSerializer(type);
                     Serializers.Add(type, serializer);
                 }
+                return Serializers[type];
             }
-
-            // This read happens outside the lock while other threads may be adding to the
-            // dictionary.
-            return Serializers[type];
         }
     }
 }
