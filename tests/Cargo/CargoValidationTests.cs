@@ -4,6 +4,7 @@ using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Beregning;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Grunndata;
+using Calmeria.Cargo.Person;
 using Calmeria.Resources;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Xunit;
@@ -76,6 +77,17 @@ namespace Backend.Tests.Cargo
             var extra = new CalculationExtraCargo { BerTillDagnr5 = 3, BerTillParam5 = 7.5 };
 
             Assert.Equal(7.5, CalculationExtrasCargo.ParseFromExtraCargo(extra, 1).CalculationExtraParam5);
+        }
+
+        [Fact]
+        public void UserNameOfAPersonWithABrukerCanBeCleared()
+        {
+            var person = new PersonCargoNew(true, true) { UserName = "ola" };
+
+            person.UserName = null;
+
+            Assert.Null(person.Bruker.BrukerId);
+            Validation.Validate(person);
         }
     }
 }

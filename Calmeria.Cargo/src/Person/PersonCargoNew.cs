@@ -315,8 +315,8 @@ namespace Calmeria.Cargo.Person
             set
             {
                 // The comparison ignores surrounding whitespace, so setting the same id with extra
-                // spaces changes nothing. A null value throws on Trim.
-                if (BrukerId == null || BrukerId.Trim() != value.Trim())
+                // spaces changes nothing. A null value stays null.
+                if (BrukerId == null || BrukerId.Trim() != value?.Trim())
                 {
                     // The check comes after the comparison, so on a person without a bruker,
                     // setting an empty or whitespace-only id is silently ignored instead of
@@ -324,8 +324,8 @@ namespace Calmeria.Cargo.Person
                     if (IsBruker == false)
                         throw new NotSupportedException("Can only set the BrukerId if the Person has a valid Bruker.");
 
-                    Bruker.BrukerId = value.Trim();
-                    BrukerPassordInfo.BrukerId = value.Trim();
+                    Bruker.BrukerId = value?.Trim();
+                    BrukerPassordInfo.BrukerId = value?.Trim();
                     // Every list keyed on the bruker id is renamed along with the bruker. Lists
                     // not named here keep their old id.
                     BrukerBrukergruppeList.ID = Bruker.BrukerId;
@@ -334,7 +334,7 @@ namespace Calmeria.Cargo.Person
 
                     // Den ene må følge den andre og det er den nye brukerId derfor naturlig å kopiere over
                     if (IsAnsatt)
-                        Employee.Username = value.Trim();
+                        Employee.Username = value?.Trim();
                 }
             }
         }
@@ -696,15 +696,14 @@ namespace Calmeria.Cargo.Person
             if (IsBruker && IsAnsatt)
             {
                 // Both identity rules must hold for a combined person: the same employee id and
-                // the same login name, compared without case. The name check throws if either name
-                // is null.
+                // the same login name, compared without case.
                 if (_bruker.EmployeeId != Employee.EmployeeId)
                 {
                     // Det er brukerId som er satt av CargoManager og i Validering må vi bruke Bruker.BrukerID
                     results.AddResult(new ValidationResult(WinTid.Validation_PersonCargo_AnsattAndBrukerAnsattNrMustBeIdentical, this, "Bruker.AnsattNr, Ansatt.EmployeeId", null, null));
                 }
 
-                if (_bruker.BrukerId.ToUpper() != Employee.Username.ToUpper())
+                if (_bruker.BrukerId?.ToUpper() != Employee.Username?.ToUpper())
                 {
                     // Det er brukerId som er satt av CargoManager og i Validering må vi bruke Bruker.BrukerID
                     results.AddResult(new ValidationResult(WinTid.Validation_PersonCargo_AnsattAndBrukerBrukerNavnMustBeIdentical, this, "Bruker.BrukerId, Ansatt.LoggInnBrukernavn", null, null));
