@@ -1177,7 +1177,7 @@ namespace Calmeria.DataAccess
                                                     DataHelper.GetParameterName("NyStempReturDato") + "," + DataHelper.GetParameterName("NyStempReturTid") + "," +
                                                     DataHelper.GetParameterName("KorreksjonOpprettet") + "," +
                                                     DataHelper.GetParameterName("Aarsak") + "," + DataHelper.GetParameterName("GmVarTillegg") + "," +
-                                                    DataHelper.GetParameterName("NyVarTillegg") + "," + DataHelper.GetParameterName("GmVarTilleggAntall") + "," + DataHelper.GetParameterName("NyVarTilleggAntall") + ") ";
+                                                    DataHelper.GetParameterName("NyVarTillegg") + "," + DataHelper.GetParameterName("GmVarTilleggAntall") + "," + DataHelper.GetParameterName("NyVarTilleggAntall") + ") SELECT " + DataHelper.GetParameterName("output") + " = SCOPE_IDENTITY()";
             try
             {
                 IDataHelper helper = DataHelper.GetDataHelperObject();
@@ -1225,16 +1225,15 @@ namespace Calmeria.DataAccess
                                                                 DataHelper.GetParameter("GmVarTillegg", DataHelper.EmptyString2Null(cargo.GmVarTillegg)),
                                                                 DataHelper.GetParameter("NyVarTillegg", DataHelper.EmptyString2Null(cargo.NyVarTillegg)),
                                                                 DataHelper.GetParameter("GmVarTilleggAntall", DataHelper.DoubleMinToDBNull(cargo.GmVarTilleggAntall)),
-                                                                DataHelper.GetParameter("NyVarTilleggAntall", DataHelper.DoubleMinToDBNull(cargo.NyVarTilleggAntall))
+                                                                DataHelper.GetParameter("NyVarTilleggAntall", DataHelper.DoubleMinToDBNull(cargo.NyVarTilleggAntall)),
+                                                                DataHelper.GetParameter("output", GeneralDbType.BigInt, 8, ParameterDirection.Output)
                                 };
-                // The insert and the read of the new sequence number use the same transaction,
-                // when one is given.
+                // The insert and the SCOPE_IDENTITY() that gives the new sequence number run as
+                // one batch, in the transaction when one is given.
                 rowsAffected = transaction == null
                                        ? helper.ExecuteNonQuery(CommandType.Text, sqlCommandText, parameters)
                                        : helper.ExecuteNonQuery(transaction, CommandType.Text, sqlCommandText, parameters);
-                // The new number is taken as the highest korr_sekvensnummer in the table, read
-                // right after the insert.
-                sekvensNummer = HentSisteBrukteSekvensNummer(transaction);
+                sekvensNummer = Convert.ToInt64(parameters[parameters.Length - 1].Value);
             }
             catch (DbException ex)
             {
