@@ -231,6 +231,7 @@ namespace Calmeria.Service.Configuration
         private void DeleteSingleSetting(string settingName, string username, string domainName)
         {
             _service.DeleteSingleSetting(username, settingName, domainName);
+            _configurationCargoes?.RemoveAll(x => x.SettingName == settingName && x.UserName == username && x.DomainName == domainName);
         }
 
         private void SaveMultipleSettings(string settingName, string userName, List<string> values)
