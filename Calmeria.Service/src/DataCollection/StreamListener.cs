@@ -248,6 +248,11 @@ namespace Calmeria.Service.DataCollection
                 Log.Debug("Connection lost.");
                 this.OnStatusChanged(StreamListenerStatus.ConnectionLost);
             }
+            catch (ObjectDisposedException)
+            {
+                // StopListening closed the stream: the pending read ends here.
+                return;
+            }
 
             if (count != 0)
             {
