@@ -1,7 +1,10 @@
 using Calmeria.Cargo.AuditLog;
 using Calmeria.Cargo.DashboardWidgets;
+using Calmeria.Service.AuditLog;
 using Calmeria.Service.Dashboard;
+using Calmeria.Service.Dashboard.Widgets.AmlDayViolation;
 using SupportLibrary.Exceptions;
+using System.Linq;
 using Xunit;
 
 namespace Backend.Tests.Service.Dashboard
@@ -29,6 +32,18 @@ namespace Backend.Tests.Service.Dashboard
             var auditData = settings.GetChangesForNew();
 
             Assert.Equal("Table", auditData[AuditLogDataKey.WidgetDisplayType][0].AfterData);
+        }
+
+        [Fact]
+        public void TheAmlDayViolationWidgetShowsThePhoneColumnAsText()
+        {
+            WidgetVisualCargo widget;
+            using (AuditIdentityContext.OverrideIdentity(AuditIdentity.FromSuperUser("manager")))
+            {
+                widget = new AmlDayViolationWidgetService(null, null).GetWidget(-1, null);
+            }
+
+            Assert.Equal(WidgetDataType.String, widget.DisplayFormats.Single(x => x.Key == "Phone").DataType);
         }
     }
 }

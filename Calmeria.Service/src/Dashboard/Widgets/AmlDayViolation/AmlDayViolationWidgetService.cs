@@ -336,7 +336,7 @@ namespace Calmeria.Service.Dashboard.Widgets.AmlDayViolation
             // The phone column has sorting turned off because it holds contact actions and not a
             // sortable value.
             displayFormats.Add(new WidgetDisplayFormat(nameof(EmployeeAmlDayViolationsResult.Phone), WinTid.Actions,
-                WidgetDataType.DateAndTime)
+                WidgetDataType.String)
             {
                 DisableOrdering = true
             });
