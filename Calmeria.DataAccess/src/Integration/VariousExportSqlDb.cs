@@ -1211,8 +1211,9 @@ namespace Calmeria.DataAccess.Integration
         /// <param name="manualExportCargo"></param>
         /// <param name="exportSetupCargo"></param>
         /// <param name="transaction"></param>
+        /// <param name="ansattNr">positionId, or -1 for the first assigned employee's.</param>
         /// <returns></returns>
-        public List<VariousExportCargo> ListProductionVariousExportDataPerDayUsingRegistrations(ManualExportCargo manualExportCargo, ExportSetupCargo exportSetupCargo, ITransactionHelper transaction)
+        public List<VariousExportCargo> ListProductionVariousExportDataPerDayUsingRegistrations(ManualExportCargo manualExportCargo, ExportSetupCargo exportSetupCargo, ITransactionHelper transaction, long ansattNr = -1)
         {
             Log.TraceEntry(manualExportCargo, exportSetupCargo, transaction);
             IDataReader reader = null;
@@ -1252,14 +1253,14 @@ namespace Calmeria.DataAccess.Integration
 					    AND ste.ansatt_nr = s.ansatt_nr
 					    AND ste.dato = s.dato))";
 
-            // The position id is taken from the first assigned employee. AssignedEmployees must
-            // hold at least one entry, or First throws InvalidOperationException, which is outside
-            // the try and is not wrapped.
+            // Without ansattNr the position id is taken from the first assigned employee.
+            // AssignedEmployees must then hold at least one entry, or First throws
+            // InvalidOperationException, which is outside the try and is not wrapped.
             var parameters = new List<IDataParameter>
             {
                 DataHelper.GetParameter("Fromdate", DataHelper.DateTime2dbDateTimeFormat(manualExportCargo.Fromdate)),
                 DataHelper.GetParameter("Todate", DataHelper.DateTime2dbDateTimeFormat(manualExportCargo.Todate)),
-                DataHelper.GetParameter("PositionId", exportSetupCargo.AssignedEmployees.Values.First().PositionId.ToString())
+                DataHelper.GetParameter("PositionId", (ansattNr != -1 ? ansattNr : exportSetupCargo.AssignedEmployees.Values.First().PositionId).ToString())
             };
 
             try

@@ -128,9 +128,7 @@ namespace Calmeria.Service.Integration.Export
                         break;
 
                     case ExportTypeEnum.P: //Production Export 
-                        // The registration-based call takes no employee number, so this branch
-                        // returns rows that are not limited to ansattNr.
-                        rows = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt) : _db.ListProductionVariousExportDataPerDay(ansattNr, mec, esc, dt);
+                        rows = esc.ExportFromRegistrations ? _db.ListProductionVariousExportDataPerDayUsingRegistrations(mec, esc, dt, ansattNr) : _db.ListProductionVariousExportDataPerDay(ansattNr, mec, esc, dt);
                         break;
 
                     default:
