@@ -1357,44 +1357,5 @@ namespace Calmeria.DataAccess
             Log.TraceExit(sekvensNummer);
             return sekvensNummer;
         }
-
-        /// <summary>
-        /// Henter det siste sekvensnummeret nummeret som er brukt i korreksjonene
-        /// </summary>
-        /// <param name="transaction">Transaksjonsobjektet som denne metoden skal benytte. null om oppdateringen ikke er del av en transaksjon</param>
-        /// <returns>Returnerer det siste id-nummeret som er brukt i korreksjonene</returns>
-        private long HentSisteBrukteSekvensNummer(ITransactionHelper transaction)
-        {
-            Log.TraceEntry(new object[] { transaction });
-            object result;
-
-            IDataHelper helper = DataHelper.GetDataHelperObject();
-            string sqlCommandText = "SELECT max(korr_sekvensnummer) FROM stempling_korreksjon";
-
-            try
-            {
-                result = transaction == null
-                             ? helper.ExecuteScalar(CommandType.Text, sqlCommandText)
-                             : helper.ExecuteScalar(transaction, CommandType.Text, sqlCommandText);
-            }
-            catch (DbException ex)
-            {
-                throw new CouldNotFetchDataException("Feil oppsto under henting av en siste brukte korr_sekvensnummer", ex);
-            }
-            catch (Exception ex)
-            {
-                throw new CouldNotFetchDataException("Feil oppsto under henting av en siste brukte korr_sekvensnummer", ex);
-            }
-
-            // ExecuteScalar on max() over an empty table normally yields DBNull, not null. That
-            // value passes this check and is converted by Null2LongMin.
-            if (result == null)
-            {
-                throw new DataNotFoundException("Det fantes ikke brukte korr_sekvensnummer i databasen");
-            }
-
-            Log.TraceExit(result.ToString());
-            return DataHelper.Null2LongMin(result);
-        }
     }
 }

@@ -487,11 +487,7 @@ namespace Calmeria.Service.AML
             {
                 if (setups.ContainsKey(emp) && allSetups.ContainsKey(setups[emp]))
                 {
-                    var setupId = setups[emp];
-                    if (allSetups.ContainsKey(setupId))
-                    {
-                        regList.Add(emp, allSetups[setupId]);
-                    }
+                    regList.Add(emp, allSetups[setups[emp]]);
                 }
                 else
                 {
