@@ -164,6 +164,22 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void ACostCenterRowWhoseFirmIsUnknownIsSkipped()
+        {
+            var companies = new GeneriskIdOgCargoListe<int, FirmaCargo>(new Dictionary<int, FirmaCargo> { { 1, new FirmaCargo { IsNew = false } } });
+            var supportData = new EmployeeImportSupportData(null, companies, null, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                false, false, false, false, false, false, null, EmployeeImportCalendarListSetting.Default, EmployeeImportCalendarListSetting.Default, EmployeeImportCalendarListSetting.Default, null);
+            var position = new EmployeePositionCargoWithRelations(17, new DateTime(2026, 1, 1)) { IsNew = false, CompanyId = 1 };
+            IDictionary<string, object> input = new ExpandoObject();
+            input["CostCenterLevel"] = new List<object> { "100" };
+            input["FirmId"] = 99;
+
+            EmployeeImportHelper.GetPositionPropertySetters(supportData, () => null, null)["CostCenterLevel"](input, new PersonCargoNew(), position, supportData);
+
+            Assert.Empty(position.AnsattKostnadsStedList);
+        }
+
+        [Fact]
         public void TheDeletedFieldIsTakenByTheImportThatDeletesOnlyFlaggedPositions()
         {
             var position = new EmployeePositionCargoWithRelations(17, new DateTime(2026, 1, 1)) { IsNew = false };

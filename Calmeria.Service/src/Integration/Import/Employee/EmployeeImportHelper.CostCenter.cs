@@ -19,6 +19,12 @@ namespace Calmeria.Service.Integration.Import.Employee
             // dynamic member access.
             DateTime costCenterFromDate = ((IDictionary<string, object>)input).ContainsKey("CostCenterFromDate") ? input.CostCenterFromDate : DateTime.MinValue;
             int companyId = position.CompanyId;
+            // When FirmId is present, that company is checked and its setup read instead of the
+            // position's company.
+            if (((IDictionary<string, object>)input).ContainsKey("FirmId"))
+            {
+                companyId = input.FirmId;
+            }
             if (!supportData.CompanyList.ContainsKey(companyId))
             {
                 Log.Info($"Employee with external employee id = {person.ExternalEmployeeId} has company with id {companyId} - which is not a valid company. " +
@@ -26,12 +32,6 @@ namespace Calmeria.Service.Integration.Import.Employee
                 return;
             }
 
-            // The validity check above uses the position's company, but when FirmId is present the
-            // setup is read from that company instead.
-            if (((IDictionary<string, object>)input).ContainsKey("FirmId"))
-            {
-                companyId = input.FirmId;
-            }
             var setup = supportData.CompanyList[companyId].KstedOppsettNr;
 
             // The lookup needs both the company's cost center setup and the levels; no match means
