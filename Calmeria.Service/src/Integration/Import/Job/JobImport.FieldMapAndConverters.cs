@@ -91,6 +91,8 @@ namespace Calmeria.Service.Integration.Import.Job
             // With the invariant provider, '.' is the decimal separator: "1234.5" gives 1234.5,
             // while a comma is taken as a group separator.
             Converters.Add("JobBudget", (input, output) => { output.JobBudget = Convert.ToDouble(input.JobBudget, InvariantProvider); });
+            Converters.Add("Finished", (input, output) => { output.Finished = Convert.ToDouble(input.Finished, InvariantProvider); });
+            Converters.Add("JobProducedNumber", (input, output) => { output.JobProducedNumber = Convert.ToInt32(input.JobProducedNumber, InvariantProvider); });
             // Flags arrive as integers, and any non-zero value counts as true, so "2" and "-1"
             // both set the flag. Text such as "true" fails in Convert.ToInt16.
             Converters.Add("JobCardPrintedOut", (input, output) => { output.JobCardPrintedOut = Convert.ToInt16(input.JobCardPrintedOut, InvariantProvider) != 0; });
@@ -182,6 +184,14 @@ namespace Calmeria.Service.Integration.Import.Job
             PropertySetters.Add("JobBudget", (input, job, supportData) =>
             {
                 job.Budsjett = input.JobBudget;
+            });
+            PropertySetters.Add("Finished", (input, job, supportData) =>
+            {
+                job.Ferdig = input.Finished;
+            });
+            PropertySetters.Add("JobProducedNumber", (input, job, supportData) =>
+            {
+                job.ProdAntall = input.JobProducedNumber;
             });
             PropertySetters.Add("JobCardPrintedOut", (input, job, supportData) =>
             {
