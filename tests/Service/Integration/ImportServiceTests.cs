@@ -5,12 +5,34 @@ using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
 using Calmeria.Service.Integration.Import;
 using Calmeria.Service.Integration.Import.Job;
+using NSubstitute;
+using SupportLibrary.Data;
 using Xunit;
 
 namespace Backend.Tests.Service.Integration
 {
     public class ImportServiceTests
     {
+        /// <summary>
+        /// Runs the call with a transaction that has no database behind it standing in for the one
+        /// the service opens itself, and returns that transaction.
+        /// </summary>
+        private static ITransactionHelper WithOwnTransaction(Action call)
+        {
+            var transaction = Substitute.For<ITransactionHelper>();
+            transaction.Connection.Returns(_ => throw new NotSupportedException("no database"));
+            DataHelper.TransactionHelperForTesting = transaction;
+            try
+            {
+                Assert.ThrowsAny<Exception>(call);
+            }
+            finally
+            {
+                DataHelper.TransactionHelperForTesting = null;
+            }
+            return transaction;
+        }
+
         [Fact]
         public void AJobRowCarriesItsFinishedAndProducedNumbersOntoTheJob()
         {
@@ -25,6 +47,15 @@ namespace Backend.Tests.Service.Integration
 
             Assert.Equal(4.5, job.Ferdig);
             Assert.Equal(3, job.ProdAntall);
+        }
+
+        [Fact]
+        public void AProjectResultWhoseJobCheckFailsEndsItsOwnTransaction()
+        {
+            var transaction = WithOwnTransaction(() => new ImportService().ImportProjectResult(7, DateTime.Today.AddDays(-1), 12, 3, 1.5m));
+
+            transaction.Received().Abort();
+            transaction.Received().FinalizeTransaction();
         }
     }
 }

@@ -164,14 +164,14 @@ namespace Calmeria.Service.Integration.Import
             // which this method then owns.
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
 
-            // The job is checked before the try block, so an invalid job throws before the daily
-            // result is read or written.
-            ValidateJob(jobId, t);
-
             bool isNew = false;
 
             try
             {
+                // The job is checked first, so an invalid job throws before the daily result is
+                // read or written, and an own transaction is still aborted and finalized.
+                ValidateJob(jobId, t);
+
                 var dagligResultatListe = new DagligResultatTabellListe();
                 DagligResultatTabellCargo dagligResultatCargo = new ResultatKorreksjonSqlDb().HentDagligResultat(employeeId, date, jobId, categoryId, t);
                 if (dagligResultatCargo == null)
