@@ -273,6 +273,7 @@ namespace Calmeria.Service.Integration
                 _log.TraceCatch(e);
                 if (transaction == null)
                         transactionHelper.Abort();
+                throw;
             }
             finally
             {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
+using Calmeria.Service.Integration;
 using Calmeria.Service.Integration.Import;
 using Calmeria.Service.Integration.Import.Job;
 using NSubstitute;
@@ -56,6 +58,14 @@ namespace Backend.Tests.Service.Integration
 
             transaction.Received().Abort();
             transaction.Received().FinalizeTransaction();
+        }
+
+        [Fact]
+        public void AFailedRecurrenceSaveReachesTheCaller()
+        {
+            var transaction = WithOwnTransaction(() => new ImportTypeConfigurationService().SaveImportTypeRecurrenceConfiguration(new RelationList<int, int>(), 4));
+
+            transaction.Received().Abort();
         }
     }
 }
