@@ -260,6 +260,10 @@ namespace Calmeria.Service.Integration.Export
                 {
                     transactionHelper.Abort();
                 }
+
+                // Rethrown as in the other saves, so a caller's transaction is not committed with
+                // the old pattern deleted and the new one partly stored.
+                throw;
             }
             finally
             {
