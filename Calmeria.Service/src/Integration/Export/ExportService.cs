@@ -87,8 +87,6 @@ namespace Calmeria.Service.Integration.Export
 
         {
             Log.TraceEntry(new object[] { mec, esc, brukerInfo });
-            SupportLibrary.Data.ITransactionHelper transaction =
-                SupportLibrary.Data.DataHelper.GetTransactionObject(null);
 
             // A JSON setup that transfers to the API needs no target file, so path and file info are only
             // filled in for every other setup.
@@ -131,6 +129,8 @@ namespace Calmeria.Service.Integration.Export
                 }
             }
 
+            SupportLibrary.Data.ITransactionHelper transaction =
+                SupportLibrary.Data.DataHelper.GetTransactionObject(null);
             try
             {
                 this.Logingformat("", "Export", TraceLogManager.LoggingLevelsEnum.INFO, true, false);
