@@ -910,16 +910,16 @@ namespace Calmeria.Service.Integration.Export
         {
             Log.TraceEntry(userId, filter, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
-            // An invalid filter returns null without querying, so callers must handle null. The
-            // dictionary overload returns an empty dictionary in the same case.
-            if (filter.SearchFilterInvalid)
-            {
-                Log.TraceExit(null);
-                return null;
-            }
-
             try
             {
+                // An invalid filter returns null without querying, so callers must handle null. The
+                // dictionary overload returns an empty dictionary in the same case.
+                if (filter.SearchFilterInvalid)
+                {
+                    Log.TraceExit(null);
+                    return null;
+                }
+
                 var result = _exportToApiSqlDb.ListAllFailedTransactionsForManager(filter, userId, t);
                 Log.TraceExit(result);
                 return result;
@@ -956,14 +956,14 @@ namespace Calmeria.Service.Integration.Export
             Log.TraceEntry(userId, filter, transaction);
             var t = DataHelper.GetTransactionObject(transaction);
             var result = new Dictionary<string, ApiExportDataOverviewCargoBase>();
-            if (filter.SearchFilterInvalid)
-            {
-                Log.TraceExit(result);
-                return result;
-            }
-
             try
             {
+                if (filter.SearchFilterInvalid)
+                {
+                    Log.TraceExit(result);
+                    return result;
+                }
+
                 result = _exportToApiSqlDb.ListAllFailedTransactionsForManagerAsBaseCargoDicts(filter, userId, t);
                 Log.TraceExit(result);
                 return result;
