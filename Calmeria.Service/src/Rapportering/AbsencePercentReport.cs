@@ -23,7 +23,7 @@ namespace Calmeria.Service.Rapportering
     {
         private AbsencePercentReportSetupCargo _setupCargo;
         private GeneriskIdOgCargoListe<int, StillingskategoriCargo> _positionCategoryList;
-        private Dictionary<int, List<AbsencePercentReportEmployeesCargo>> _employeeListAll;
+        private Dictionary<int, List<AbsencePercentReportEmployeesCargo>> _employeeListAll = new Dictionary<int, List<AbsencePercentReportEmployeesCargo>>();
         private SupportLibrary.SupportLib.DateTimeInterval _soFarThisYear;
         private readonly RapporteringSqlDB _sqlDb;
         private bool _alphaNumericDepartment;
