@@ -398,21 +398,21 @@ namespace Calmeria.Service.Rapportering {
                         .Select(x => new DateTimeInterval(x.FravaerFraDato, x.FravaerTilDato, false)),
                         this._reportCargo.DateTimeInterval);
 
-                // Occurrences are counted for every employee, whichever self-declaration rule
-                // applies. The employee counts, days and hours below only include employees whose
-                // rule matches the report's absence type.
+                // Like the employee counts, days and hours below, occurrences only include
+                // employees whose rule matches the report's absence type.
+                var occurrences = selfDeclaredRule == this._reportCargo.AbsenceType ? employeeAbsencePeriods.Count() : 0;
                 switch (gender) {
                     case GenderEnum.Male:
-                        numOccurrencesMen += employeeAbsencePeriods.Count();
+                        numOccurrencesMen += occurrences;
                         break;
                     case GenderEnum.Female:
-                        numOccurrencesWomen += employeeAbsencePeriods.Count();
+                        numOccurrencesWomen += occurrences;
                         break;
                     case GenderEnum.Other:
-                        numOccurrencesOther += employeeAbsencePeriods.Count();
+                        numOccurrencesOther += occurrences;
                         break;
                     default:
-                        numOccurrencesNotSpecified += employeeAbsencePeriods.Count();
+                        numOccurrencesNotSpecified += occurrences;
                         break;
                 }
 
