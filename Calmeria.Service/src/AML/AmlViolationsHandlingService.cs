@@ -227,8 +227,7 @@ namespace Calmeria.Service.AML
 
         /// <summary>
         /// Unhandled breaches are always carried forward. Handled ones are carried forward only
-        /// when includeResolved is false. So includeResolved = true hides already-handled older
-        /// breaches instead of showing them.
+        /// when includeResolved is true.
         /// </summary>
         private void AddPastViolation26Or52WeeksOvertimeIfAny(AmlCalculationViolationsCargo latestViolation, List<AmlCalculationViolationsCargo> weaViolationsInPeriod, AMLSetupCargo setup, bool includeResolved)
         {
@@ -244,7 +243,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.Overtime26Weeks : AMLViolationTypeEnum.Overtime52Weeks);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.Overtime26Weeks : AMLViolationTypeEnum.Overtime52Weeks);
             }
@@ -262,7 +261,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.WeeksAverage26 : AMLViolationTypeEnum.WeeksAverage52);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, weeks26setup ? AMLViolationTypeEnum.WeeksAverage26 : AMLViolationTypeEnum.WeeksAverage52);
             }
@@ -279,7 +278,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Overtime4Weeks);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Overtime4Weeks);
             }
@@ -296,7 +295,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Overtime1Week);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Overtime1Week);
             }
@@ -313,7 +312,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.WorkhoursWeek);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.WorkhoursWeek);
             }
@@ -330,7 +329,7 @@ namespace Calmeria.Service.AML
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Workhours8WeeksAverage);
             }
-            else if (!includeResolved)
+            else if (includeResolved)
             {
                 AddOrUpdateViolationRow(weaViolationsInPeriod, latestViolation, AMLViolationTypeEnum.Workhours8WeeksAverage);
             }
