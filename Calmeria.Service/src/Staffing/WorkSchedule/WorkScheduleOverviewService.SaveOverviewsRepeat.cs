@@ -172,10 +172,6 @@ public partial class WorkScheduleOverviewService : WorkScheduleOverviewListServi
                       IsNotFilteredByEmployment = true
                   },
                   transaction.Transaction);
-              // This commits the transaction passed in by the caller. When it is reached through
-              // the public overload, the supervisor then calls Commit again on the same
-              // transaction.
-              transaction.Commit();
           }
           catch (Exception ex)
           {
