@@ -177,7 +177,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             var day = amlRow.Days.Find(x => x.OverviewData.Date == options.Filters.Date);
             if (day is null)
             {
-                //If there is no shift assigned to this row on the date to add, create one
+                //If this row has no day on the date to add, create one
                 day = new WorkScheduleDayForAml
                 {
                     OverviewData = new DayOverviewData
@@ -218,13 +218,13 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     }
                 };
                 
-                // Only days that have shifts are kept, and only the first shift's type is used;
-                // days without shifts are left out entirely.
+                // Every day is kept; a day with shifts carries only the first shift's type, a
+                // day without shifts goes with no shift types.
                 if (scheduleDay.Shifts.Count > 0)
                 {
                     scheduleDayAml.ShiftTypeIds = new List<int> { scheduleDay.Shifts[0].ShiftTypeId };
-                    days.Add(scheduleDayAml);
                 }
+                days.Add(scheduleDayAml);
             }
 
             return days;
