@@ -418,56 +418,68 @@ namespace Calmeria.DataAccess
             // department condition.
             StringBuilder commandString = new StringBuilder(@"SELECT ansatt.ansatt_nr Id,ansatt.ansatt_navn Navn FROM ansatt,avdeling WHERE ansatt.lonnsarttabell_nr=" + DataHelper.GetParameterName("lonnsarttabellNr") + " AND avdeling.avdeling_nr=ansatt.avdeling_nr AND (");
 
-            using (SqlInPartHelper inPartConstructor = new SqlInPartHelper(transactionHelper))
+            try
             {
-                // Position ids from the report selection are matched against ansatt_nr.
-                var employeeList = reportCargo.EmployeeList.Values.Select(x => x.PositionId).ToList();
-                string empIds = inPartConstructor.GetInPart(employeeList, "ansatt_nr");
-
-                commandString.Append(empIds);
-                if (reportCargo.SelectedDepartments != null && reportCargo.SelectedDepartments.Count > 0)
+                using (SqlInPartHelper inPartConstructor = new SqlInPartHelper(transactionHelper))
                 {
-                    commandString.AppendFormat("AND avdeling.avdeling_nr IN ({0})", string.Join(",", reportCargo.SelectedDepartments));
-                }
-                commandString.Append(")");
+                    // Position ids from the report selection are matched against ansatt_nr.
+                    var employeeList = reportCargo.EmployeeList.Values.Select(x => x.PositionId).ToList();
+                    string empIds = inPartConstructor.GetInPart(employeeList, "ansatt_nr");
 
-                string orderString = string.Empty;
-                switch (reportCargo.Sortering)
-                {
-                    case SorteringTypeEnum.Ansatt:
-                        orderString = "ORDER BY Navn";
-                        break;
-                    case SorteringTypeEnum.Avdeling:
-                        orderString = "ORDER BY avdeling.avdeling_navn, Navn";
-                        break;
-                    case SorteringTypeEnum.ExternalEmployeeId:
-                        orderString = "ORDER BY ansatt.external_employee_id, Id";
-                        break;
-                }
-                commandString.Append(orderString);
-
-                try
-                {
-                    IDataParameter[] parameters = { DataHelper.GetParameter("lonnsarttabellNr", lonnsarttabellNr) };
-
-                    reader = (transactionHelper == null) ?
-                        dataHelper.ExecuteReader(CommandType.Text, commandString.ToString(), parameters) :
-                        dataHelper.ExecuteReader(transactionHelper, CommandType.Text, commandString.ToString(), parameters);
-
-                    LongIdOgNavnReader lir = new LongIdOgNavnReader(reader);
-                    while (reader.Read())
+                    commandString.Append(empIds);
+                    if (reportCargo.SelectedDepartments != null && reportCargo.SelectedDepartments.Count > 0)
                     {
-                        // Dictionary.Add throws on a duplicate key, so the query must return each
-                        // Id only once.
-                        lonnsarttabellListe.Add(lir.Id, lir.Navn);
+                        commandString.AppendFormat("AND avdeling.avdeling_nr IN ({0})", string.Join(",", reportCargo.SelectedDepartments));
+                    }
+                    commandString.Append(")");
+
+                    string orderString = string.Empty;
+                    switch (reportCargo.Sortering)
+                    {
+                        case SorteringTypeEnum.Ansatt:
+                            orderString = "ORDER BY Navn";
+                            break;
+                        case SorteringTypeEnum.Avdeling:
+                            orderString = "ORDER BY avdeling.avdeling_navn, Navn";
+                            break;
+                        case SorteringTypeEnum.ExternalEmployeeId:
+                            orderString = "ORDER BY ansatt.external_employee_id, Id";
+                            break;
+                    }
+                    commandString.Append(orderString);
+
+                    try
+                    {
+                        IDataParameter[] parameters = { DataHelper.GetParameter("lonnsarttabellNr", lonnsarttabellNr) };
+
+                        reader = (transactionHelper == null) ?
+                            dataHelper.ExecuteReader(CommandType.Text, commandString.ToString(), parameters) :
+                            dataHelper.ExecuteReader(transactionHelper, CommandType.Text, commandString.ToString(), parameters);
+
+                        LongIdOgNavnReader lir = new LongIdOgNavnReader(reader);
+                        while (reader.Read())
+                        {
+                            // Dictionary.Add throws on a duplicate key, so the query must return each
+                            // Id only once.
+                            lonnsarttabellListe.Add(lir.Id, lir.Navn);
+                        }
+                    }
+                    finally
+                    {
+                        if (reader != null)
+                        {
+                            reader.Close();
+                        }
                     }
                 }
-                finally
+            }
+            finally
+            {
+                // A transaction obtained here is finalized only after the helper above has dropped
+                // its temp tables through it.
+                if (transaction == null)
                 {
-                    if (reader != null)
-                    {
-                        reader.Close();
-                    }
+                    transactionHelper.FinalizeTransaction();
                 }
             }
             // The dictionary is wrapped as is. No sorting is applied here beyond what the rows'
