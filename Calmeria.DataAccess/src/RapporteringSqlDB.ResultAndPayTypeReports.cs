@@ -165,10 +165,10 @@ namespace Calmeria.DataAccess
             }
             else if (metode == Cargo.BeregningsMetodeEnum.Antall)
             {
-                // Antall counts rows instead of summing them. Together with the filter added
+                // Antall counts distinct dates instead of summing. Together with the filter added
                 // further down, this gives the number of days that have a nonzero result in the
                 // chosen categories.
-                commandString = new StringBuilder("SELECT Count(*) ");
+                commandString = new StringBuilder("SELECT Count(DISTINCT dato) ");
             }
             else
             {
@@ -207,7 +207,7 @@ namespace Calmeria.DataAccess
             }
             commandString.Append(") ");
 
-            // This must come after the closing parenthesis of the IN list. It limits the Count(*)
+            // This must come after the closing parenthesis of the IN list. It limits the Count
             // to rows where either the hours or the days result is nonzero.
             if (metode == Cargo.BeregningsMetodeEnum.Antall)
             {
