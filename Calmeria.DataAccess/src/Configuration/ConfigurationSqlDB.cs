@@ -319,19 +319,20 @@ namespace Calmeria.DataAccess.Configuration
         /// <summary>
         /// Metode som lagrer en setting i databasen.
         /// </summary>
+        /// <param name="userName">Brukernavn for brukeren som skal ha setting value.</param>
         /// <param name="cargo">Cargo som inneholder informasjon om setting.</param>
         /// <param name="transaction"></param>
-        public void SaveSettingValue(Calmeria.Cargo.Configuration.Setting cargo, ITransactionHelper transaction)
+        public void SaveSettingValue(string userName, Calmeria.Cargo.Configuration.Setting cargo, ITransactionHelper transaction)
         {
-            Log.TraceEntry(new object[]{cargo, transaction});
+            Log.TraceEntry(new object[]{userName, cargo, transaction});
             var dataHelper = DataHelper.GetDataHelperObject();
             IDataReader reader = null;
             string query = "INSERT INTO setting_values (wintid_user_name, setting_name, setting_value) Values(" + DataHelper.GetParameterName("Name") + "," + DataHelper.GetParameterName("Name1") + "," + DataHelper.GetParameterName("cargo") +")";
             try
             {
-                // cargo.Name is bound to both the user name column and the setting name column.
+                // The user name goes to the user name column and cargo.Name to the setting name column.
                 var dataParams = new IDataParameter[] {
-                                              DataHelper.GetParameter("Name", cargo.Name),
+                                              DataHelper.GetParameter("Name", userName),
                                               DataHelper.GetParameter("Name1", cargo.Name),
                                               DataHelper.GetParameter("cargo", cargo.Value)
                                           };
