@@ -702,9 +702,8 @@ namespace Calmeria.DataAccess.ShiftPlan
 
             try
             {
-                // An empty position list becomes "1=1", so every assignment row is returned and
-                // not none.
-                var queryPart = positionList.Count > 0 ? SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionList) : "1=1";
+                // An empty position list becomes "1=0", so no assignment row is returned.
+                var queryPart = positionList.Count > 0 ? SQLHelper.ExpandInClause("ansatt_nr in ({0})", positionList) : "1=0";
                 var nySql = string.Format(sql, queryPart);
 
                 dataReader = transaction == null
