@@ -76,12 +76,10 @@ public class EmployeeChildrenService : AbstractService
     {
         Log.TraceEntry(employeeId, cargo, transaction);
         var t = DataHelper.GetTransactionObject(transaction);
-        // The int.MinValue sentinel returns before the try, so an owned transaction obtained above
-        // is never finalized on this path.
-        if (employeeId == int.MinValue) return;
-
         try
         {
+            // The int.MinValue sentinel saves nothing; an owned transaction is still finalized.
+            if (employeeId == int.MinValue) return;
             // Check for duplicate child names
             var seenChildNames = new HashSet<string>();
             // Names are checked before anything is deleted, so a duplicate leaves the stored
@@ -132,12 +130,10 @@ public class EmployeeChildrenService : AbstractService
     {
         Log.TraceEntry(employeeId, transaction);
         var t = DataHelper.GetTransactionObject(transaction);
-        // The int.MinValue sentinel returns without deleting, and an owned transaction from the
-        // line above is not finalized.
-        if (employeeId == int.MinValue) return;
-
         try
         {
+            // The int.MinValue sentinel deletes nothing; an owned transaction is still finalized.
+            if (employeeId == int.MinValue) return;
             _db.DeleteEmployeeChildren(employeeId, t);
             Log.TraceExit();
         }
