@@ -321,21 +321,34 @@ namespace Calmeria.Service.Grunndata
         #region Private methods
 
         /// <summary>
-        /// Unlike the other methods, this one has no try/finally, so a transaction created here
-        /// from a null argument is never aborted or finalized.
+        /// Like the other methods, a transaction created here from a null argument is aborted on
+        /// error and finalized.
         /// </summary>
         [Log]
         internal System.Nullable<int> GetUnauthorizedAbsenceCategory(ITransactionHelper transaction)
         {
             ITransactionHelper t = DataHelper.GetTransactionObject(transaction);
+            try
+            {
+                var withoutAuthorization = HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, t);
 
-            var withoutAuthorization = HentWTSystemVerdi(wtSystemNokkelEnum.skoft_kode, t);
-
-            int ret;
-            // A missing or non-numeric setting yields null rather than an exception.
-            if (Int32.TryParse(withoutAuthorization, out ret))
-                return ret;
-            else return null;
+                int ret;
+                // A missing or non-numeric setting yields null rather than an exception.
+                if (Int32.TryParse(withoutAuthorization, out ret))
+                    return ret;
+                else return null;
+            }
+            catch (Exception)
+            {
+                if (transaction == null)
+                    t.Abort();
+                throw;
+            }
+            finally
+            {
+                if (transaction == null)
+                    t.FinalizeTransaction();
+            }
         }
 
         internal string HentWTBrukerSystemVerdi(wtBrukerSystemNokkelenum nokkel, string brukerId, ITransactionHelper transaction)
