@@ -1,9 +1,8 @@
 using System;
-using System.Data;
-using System.Xml;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Service.Ansatt;
+using NSubstitute;
 using SupportLibrary.Data;
 using Xunit;
 
@@ -11,26 +10,10 @@ namespace Backend.Tests.Service.Ansatt
 {
     public class EmployeeChildrenServiceTests
     {
-        /// <summary>
-        /// A transaction with no database behind it that counts how often it is finalized.
-        /// </summary>
-        private class CountingTransaction : ITransactionHelper
-        {
-            public int Finalized;
-            public IDbConnection Connection => throw new NotSupportedException("no database");
-            public IDbTransaction Transaction => throw new NotSupportedException("no database");
-            public bool IsAborted { get; private set; }
-            public void Abort() => IsAborted = true;
-            public void FinalizeTransaction() => Finalized++;
-            public void FinalRollback() { }
-            public void AddTaskToRunInBackgroundWhenTransactionCompletes(Action action) { }
-            public void LoadConfiguration(XmlNode configurationNode) { }
-        }
-
         [Fact]
         public void SavingOrDeletingForTheEmptyEmployeeIdEndsTheTransactionItOpened()
         {
-            var transaction = new CountingTransaction();
+            var transaction = Substitute.For<ITransactionHelper>();
             DataHelper.TransactionHelperForTesting = transaction;
             try
             {
@@ -39,8 +22,8 @@ namespace Backend.Tests.Service.Ansatt
                 service.SaveEmployeeChildrens(int.MinValue, new RelationCargoList<EmployeeChildrenCargo>());
                 service.DeleteEmployeeChildren(int.MinValue);
 
-                Assert.False(transaction.IsAborted);
-                Assert.Equal(2, transaction.Finalized);
+                transaction.DidNotReceive().Abort();
+                transaction.Received(2).FinalizeTransaction();
             }
             finally
             {

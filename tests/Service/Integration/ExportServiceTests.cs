@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Reflection;
-using System.Xml;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration;
 using Calmeria.Cargo.Integration.Export;
 using Calmeria.Resources;
 using Calmeria.Service.Integration.Export;
+using NSubstitute;
 using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using Xunit;
@@ -17,29 +16,35 @@ namespace Backend.Tests.Service.Integration
 {
     public class ExportServiceTests
     {
-        private class NoDatabaseTransaction : ITransactionHelper
-        {
-            public IDbConnection Connection => throw new NotSupportedException("no database");
-            public IDbTransaction Transaction => throw new NotSupportedException("no database");
-            public bool IsAborted { get; private set; }
-            public void Abort() => IsAborted = true;
-            public void FinalizeTransaction() { }
-            public void FinalRollback() { }
-            public void AddTaskToRunInBackgroundWhenTransactionCompletes(Action action) { }
-            public void LoadConfiguration(XmlNode configurationNode) { }
-        }
-
         [Fact]
         public void AFailedSaveOfTheExportRecurrencePatternIsReportedNotSwallowed()
         {
-            var transaction = new NoDatabaseTransaction();
+            var transaction = Substitute.For<ITransactionHelper>();
+            transaction.Connection.Returns(_ => throw new NotSupportedException("no database"));
             var pattern = new RelationList<int, int>(7);
             pattern.Add(7, 3);
             DataHelper.TransactionHelperForTesting = transaction;
             try
             {
                 Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().SaveExportTypeRecurrenceConfiguration(pattern, 7));
-                Assert.True(transaction.IsAborted);
+                transaction.Received().Abort();
+            }
+            finally
+            {
+                DataHelper.TransactionHelperForTesting = null;
+            }
+        }
+
+        [Fact]
+        public void AnInvalidFailedTransactionsFilterStillEndsTheTransactionTheListingOpened()
+        {
+            var transaction = Substitute.For<ITransactionHelper>();
+            var filter = new ApiExportDataFilter { SearchBy = nameof(ApiExportDataOverviewCargo.ErrorCode), SearchFilter = "x" };
+            DataHelper.TransactionHelperForTesting = transaction;
+            try
+            {
+                Assert.Null(new ExportToApiService().ListAllFailedTransactionsForManager("leder", filter));
+                transaction.Received(1).FinalizeTransaction();
             }
             finally
             {
