@@ -53,12 +53,14 @@ public static class CargoIntervalSplitter
     /// <returns>Returns a CargoIntervalSplitResult, where usually it will be cargosToAdd.add(updatedItem) or cargosToUpdate.add(originalItem, updatedItem).</returns>
     public static CargoIntervalSplitResult<IDateIntervalSplittable<T>> SplitItemsPerIntervalsForPosition<T>(List<DateTimeInterval> intervals, List<IDateIntervalSplittable<T>> splittableItems, long targetPositionId)
     {
-        // Every interval is checked against every item, so an item overlapping two intervals is
-        // handled once for each of them.
+        // Every interval is checked against what is left of every item, so an item overlapping two
+        // intervals is handled once for each of them, and the second cuts only the pieces left
+        // outside the first.
         CargoIntervalSplitResult<IDateIntervalSplittable<T>> splitResult = new();
+        var piecesLeft = splittableItems.Select(x => (OriginalItem: x, Piece: x)).ToList();
         foreach (var dateInterval in intervals)
         {
-            foreach (var item in splittableItems)
+            foreach (var (originalItem, item) in piecesLeft.ToList())
             {
                 DateTime fromDate_extractedToVariableForDebug = item.FromDate;
                 // An open-ended item is treated as running to the last representable date so the
@@ -67,18 +69,24 @@ public static class CargoIntervalSplitter
 
                 if (DateTimeHelper.DateIntervalsHaveOverlapInclusive(dateInterval, new(fromDate_extractedToVariableForDebug, toDate_extractedToVariableForDebug)))
                 {
+                    CargoIntervalSplitResult<IDateIntervalSplittable<T>> pieceResult = new();
                     // The whole item lies inside the interval, so it is cloned onto the target
-                    // position instead of being cut. This path adds to CargosToUpdate directly,
-                    // skipping the duplicate check in AddItem.
+                    // position instead of being cut.
                     if (item.FromDate >= dateInterval.Start && toDate_extractedToVariableForDebug <= dateInterval.End) //it completely enveloped by DateInterval
                     {
                         IDateIntervalSplittable<T> updatedItem = item.GetCloneOfCargoUsingPosition(item, targetPositionId);
-                        splitResult.CargosToUpdate.Add((item, updatedItem));
+                        pieceResult.CargosToUpdate.Add((item, updatedItem));
                     }
                     else
                     {
-                        HandlePartialOverlapsForTargetPosition(dateInterval, item, fromDate_extractedToVariableForDebug, toDate_extractedToVariableForDebug, targetPositionId, splitResult);
+                        HandlePartialOverlapsForTargetPosition(dateInterval, item, fromDate_extractedToVariableForDebug, toDate_extractedToVariableForDebug, targetPositionId, pieceResult);
                     }
+                    // The cut piece gives way to its own pieces; those outside the interval are
+                    // left for the next intervals to cut.
+                    splitResult.CargosToAdd.Remove(item);
+                    piecesLeft.Remove((originalItem, item));
+                    piecesLeft.AddRange(pieceResult.CargosToAdd.Select(x => (originalItem, x)));
+                    pieceResult.CargosToUpdate.Select(x => x.UpdatedItem).Concat(pieceResult.CargosToAdd).ToList().ForEach(x => splitResult.AddItem(originalItem, x));
                 }
             }
         }
