@@ -159,14 +159,14 @@ namespace Calmeria.Cargo.Beregning
 
         /// <summary>
         /// Sets rows before the first absence row to -1 and rows after the last one to 2. Nothing
-        /// is changed when there is no absence row, or when the first row is itself an absence row.
+        /// is changed when there is no absence row.
         /// </summary>
         public void MarkAbsenceZoneBeforeAndAfter()
         {
             var firstAbsenceZoneRow = tableRows.FindIndex(i => i.FravaerSone == 1);
             var lastAbsenceZoneRow = tableRows.FindLastIndex(i => i.FravaerSone == 1);
 
-            if (firstAbsenceZoneRow > 0)
+            if (firstAbsenceZoneRow > -1)
             {
                 tableRows.ForEach(tr =>
                 {
