@@ -1,9 +1,7 @@
-using System;
 using Calmeria.Cargo.Ansatt;
 using Calmeria.Cargo.Felles;
 using Calmeria.Service.Ansatt;
 using NSubstitute;
-using SupportLibrary.Data;
 using Xunit;
 
 namespace Backend.Tests.Service.Ansatt
@@ -13,22 +11,16 @@ namespace Backend.Tests.Service.Ansatt
         [Fact]
         public void SavingOrDeletingForTheEmptyEmployeeIdEndsTheTransactionItOpened()
         {
-            var transaction = Substitute.For<ITransactionHelper>();
-            DataHelper.TransactionHelperForTesting = transaction;
-            try
-            {
-                var service = new EmployeeChildrenService();
+            var service = new EmployeeChildrenService();
 
+            var transaction = OwnTransaction.Run(() =>
+            {
                 service.SaveEmployeeChildrens(int.MinValue, new RelationCargoList<EmployeeChildrenCargo>());
                 service.DeleteEmployeeChildren(int.MinValue);
+            });
 
-                transaction.DidNotReceive().Abort();
-                transaction.Received(2).FinalizeTransaction();
-            }
-            finally
-            {
-                DataHelper.TransactionHelperForTesting = null;
-            }
+            transaction.DidNotReceive().Abort();
+            transaction.Received(2).FinalizeTransaction();
         }
     }
 }

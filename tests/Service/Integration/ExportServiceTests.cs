@@ -8,7 +8,6 @@ using Calmeria.Cargo.Integration.Export;
 using Calmeria.Resources;
 using Calmeria.Service.Integration.Export;
 using NSubstitute;
-using SupportLibrary.Data;
 using SupportLibrary.Exceptions;
 using Xunit;
 
@@ -19,37 +18,22 @@ namespace Backend.Tests.Service.Integration
         [Fact]
         public void AFailedSaveOfTheExportRecurrencePatternIsReportedNotSwallowed()
         {
-            var transaction = Substitute.For<ITransactionHelper>();
-            transaction.Connection.Returns(_ => throw new NotSupportedException("no database"));
             var pattern = new RelationList<int, int>(7);
             pattern.Add(7, 3);
-            DataHelper.TransactionHelperForTesting = transaction;
-            try
-            {
-                Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().SaveExportTypeRecurrenceConfiguration(pattern, 7));
-                transaction.Received().Abort();
-            }
-            finally
-            {
-                DataHelper.TransactionHelperForTesting = null;
-            }
+
+            var transaction = OwnTransaction.Run(() => Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().SaveExportTypeRecurrenceConfiguration(pattern, 7)));
+
+            transaction.Received().Abort();
         }
 
         [Fact]
         public void AnInvalidFailedTransactionsFilterStillEndsTheTransactionTheListingOpened()
         {
-            var transaction = Substitute.For<ITransactionHelper>();
             var filter = new ApiExportDataFilter { SearchBy = nameof(ApiExportDataOverviewCargo.ErrorCode), SearchFilter = "x" };
-            DataHelper.TransactionHelperForTesting = transaction;
-            try
-            {
-                Assert.Null(new ExportToApiService().ListAllFailedTransactionsForManager("leder", filter));
-                transaction.Received(1).FinalizeTransaction();
-            }
-            finally
-            {
-                DataHelper.TransactionHelperForTesting = null;
-            }
+
+            var transaction = OwnTransaction.Run(() => Assert.Null(new ExportToApiService().ListAllFailedTransactionsForManager("leder", filter)));
+
+            transaction.Received(1).FinalizeTransaction();
         }
 
         [Fact]

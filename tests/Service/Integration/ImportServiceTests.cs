@@ -8,33 +8,12 @@ using Calmeria.Service.Integration;
 using Calmeria.Service.Integration.Import;
 using Calmeria.Service.Integration.Import.Job;
 using NSubstitute;
-using SupportLibrary.Data;
 using Xunit;
 
 namespace Backend.Tests.Service.Integration
 {
     public class ImportServiceTests
     {
-        /// <summary>
-        /// Runs the call with a transaction that has no database behind it standing in for the one
-        /// the service opens itself, and returns that transaction.
-        /// </summary>
-        private static ITransactionHelper WithOwnTransaction(Action call)
-        {
-            var transaction = Substitute.For<ITransactionHelper>();
-            transaction.Connection.Returns(_ => throw new NotSupportedException("no database"));
-            DataHelper.TransactionHelperForTesting = transaction;
-            try
-            {
-                Assert.ThrowsAny<Exception>(call);
-            }
-            finally
-            {
-                DataHelper.TransactionHelperForTesting = null;
-            }
-            return transaction;
-        }
-
         [Fact]
         public void AJobRowCarriesItsFinishedAndProducedNumbersOntoTheJob()
         {
@@ -54,7 +33,7 @@ namespace Backend.Tests.Service.Integration
         [Fact]
         public void AProjectResultWhoseJobCheckFailsEndsItsOwnTransaction()
         {
-            var transaction = WithOwnTransaction(() => new ImportService().ImportProjectResult(7, DateTime.Today.AddDays(-1), 12, 3, 1.5m));
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportService().ImportProjectResult(7, DateTime.Today.AddDays(-1), 12, 3, 1.5m)));
 
             transaction.Received().Abort();
             transaction.Received().FinalizeTransaction();
@@ -63,7 +42,7 @@ namespace Backend.Tests.Service.Integration
         [Fact]
         public void AFailedRecurrenceSaveReachesTheCaller()
         {
-            var transaction = WithOwnTransaction(() => new ImportTypeConfigurationService().SaveImportTypeRecurrenceConfiguration(new RelationList<int, int>(), 4));
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().SaveImportTypeRecurrenceConfiguration(new RelationList<int, int>(), 4)));
 
             transaction.Received().Abort();
         }
