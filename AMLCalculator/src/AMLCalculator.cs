@@ -286,8 +286,8 @@ namespace AMLCalculator
             else
             {
                 // On the week's start day the weekly overtime resets, so only today's overtime
-                // counts.
-                overtimeBeforeLimitWeek = setup.OvertimeWeekly - overtimeToday;
+                // counts; it is already in the normal-hours left, so the whole limit remains.
+                overtimeBeforeLimitWeek = setup.OvertimeWeekly;
                 overtimeWeekLimitCurrent = overtimeToday;
             }
 

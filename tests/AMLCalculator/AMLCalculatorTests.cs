@@ -168,6 +168,21 @@ namespace Backend.Tests.AMLCalculator
         }
 
         [Fact]
+        public void LatestStateOnTheWeekStartCountsTodaysOvertimeOnceAgainstTheWeek()
+        {
+            // 13 hours on Monday, 4 of them overtime; the caller's setup allows 16 hours a day and 10 of overtime a week,
+            // so the day's 16 hours (and the pause) are reached at 23:30 before the week's overtime.
+            var present = new List<ResultsOnCurrentDateFromCalculation> { new ResultsOnCurrentDateFromCalculation(Monday.AddHours(7), Monday, 13 * 60, true, PositionId) };
+            var calculator = Calculator(present, Monday, null, Day(0, 7, 20));
+            var setup = Setup();
+            setup.MaxHoursDaily = 16;
+
+            var state = calculator.CalculateLatestEmployeeState(Monday.AddHours(20), setup, calculator.CalculateDays(Monday.AddDays(-1), Monday));
+
+            Assert.Equal(Monday.AddHours(23.5), state.WorkingHoursLimitHit);
+        }
+
+        [Fact]
         public void WeeksStartOnTheLastWeekStartDayOnOrBeforeTheYearStart()
         {
             // 1 January 2024 is a Monday; weeks that start on Tuesday begin on 26 December 2023.
