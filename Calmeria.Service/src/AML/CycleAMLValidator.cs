@@ -230,11 +230,11 @@ namespace Calmeria.Service.AML
                         var startTimeNextWeekFirstDay = calculationTimesCargoes.Where(x => x.TimeTypeNr == AbsenceZoneStart && x.SchemaNr == firstDayNextWeek.MusteringScheme).OrderBy(z => z.CalculationTimeFromTime).FirstOrDefault();
                         // When the week's last day has no start time, the rest run is extended
                         // through the following week's first start (the cycle wraps to week one),
-                        // and that run replaces max outright rather than being compared to it.
-                        max = startTimeNextWeekFirstDay == null
+                        // and that run is compared to max like any other.
+                        max = Math.Max(max, startTimeNextWeekFirstDay == null
                                   ? hourCounterBetweenDays + 24
                                   : hourCounterBetweenDays + startTimeNextWeekFirstDay.CalculationTimeFromTime.Hour
-                                          + (startTimeNextWeekFirstDay.CalculationTimeFromTime.Minute/60.0);
+                                          + (startTimeNextWeekFirstDay.CalculationTimeFromTime.Minute/60.0));
                     }
                 }
 

@@ -81,5 +81,15 @@ namespace Backend.Tests.Service.AML
             Assert.Equal(1, violation.WeekNr);
             Assert.Equal(new[] { WinTid.CycleWillBreakMaximumHoursPerWeek }, violation.ValidationIssues.ToArray());
         }
+
+        [Fact]
+        public void ListAllCycleValidationResults_KeepsTheLongRestMidweekOverAShorterOneIntoTheNextWeek()
+        {
+            // 22:00 Monday to 06:00 Thursday is 56 hours of rest; the Sunday off gives only 32 up to Monday 06:00.
+            var setup = new AMLSetupCargo { WeekStarts = DayOfWeek.Monday, RestBetweenDays = 8, RestBetweenWeeks = 35 };
+
+            Assert.Empty(Validate(setup, Late, Off, Off, Late, Late, Late, Off));
+        }
+
     }
 }
