@@ -261,9 +261,8 @@ namespace Calmeria.Service.AML
                 {
                     // A run of days off followed by work: the accumulated rest plus today's start
                     // hour, for example 24 + 24 + 7.5 = 55.5 when one day off follows a shift
-                    // ending at midnight and work starts 07:30; this assigns max without comparing
-                    // to the previous max.
-                    max = hourCounterBetweenDays + startTimeCurrent.CalculationTimeFromTime.Hour + (startTimeCurrent.CalculationTimeFromTime.Minute / 60.0);
+                    // ending at midnight and work starts 07:30; max keeps the longest run.
+                    max = Math.Max(max, hourCounterBetweenDays + startTimeCurrent.CalculationTimeFromTime.Hour + (startTimeCurrent.CalculationTimeFromTime.Minute / 60.0));
                     hourCounterBetweenDays = 0; // todays work hours already accounted for in max here
                 }
             }

@@ -91,5 +91,13 @@ namespace Backend.Tests.Service.AML
             Assert.Empty(Validate(setup, Late, Off, Off, Late, Late, Late, Off));
         }
 
+        [Fact]
+        public void ListAllCycleValidationResults_KeepsTheLongRestOverALaterShorterRunOfDaysOff()
+        {
+            // 56 hours from Monday 22:00 to Thursday 06:00; the Friday off later gives only 32.
+            var setup = new AMLSetupCargo { WeekStarts = DayOfWeek.Monday, RestBetweenDays = 8, RestBetweenWeeks = 35 };
+
+            Assert.Empty(Validate(setup, Late, Off, Off, Late, Off, Late, Late));
+        }
     }
 }
