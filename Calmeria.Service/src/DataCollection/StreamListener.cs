@@ -190,9 +190,10 @@ namespace Calmeria.Service.DataCollection
                 {
                     Log.Debug("Expecting a response. Waiting.");
 
-                    // WaitOne has no timeout, so this call blocks until an ACK/NAK line arrives.
-                    // The result stays null if that line starts with neither.
-                    if (this._receiveWait.WaitOne())
+                    // WaitOne waits at most 3000ms for an ACK/NAK line, so a peer that sends another
+                    // line first or disconnects does not hold the write lock for ever. The result
+                    // stays null if none arrives in time.
+                    if (this._receiveWait.WaitOne(3000))
                     {
                         Log.Debug("Write response received: " + this._receiveString);
 

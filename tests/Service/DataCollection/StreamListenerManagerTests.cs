@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Calmeria.Cargo.DataCollection;
 using Calmeria.Service.DataCollection;
 using Xunit;
@@ -28,6 +29,15 @@ namespace Backend.Tests.Service.DataCollection
                 text.Append(Encoding.BigEndianUnicode.GetString(buffer, 0, read));
             }
             return text.ToString();
+        }
+
+        private static int FreePort()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         [Fact]
@@ -79,5 +89,32 @@ namespace Backend.Tests.Service.DataCollection
                 Assert.Null(manager.WriteToTerminal("BCLAN01", "@A T4 Ut", false));
             }
         }
+
+        [Fact]
+        public void AWriteThatWaitsForItsAckReturnsAndTheBookingTheTerminalSendsFirstIsAcknowledged()
+        {
+            int port = FreePort();
+            var manager = new StreamListenerManager(port);
+            manager.RegistrationReceived += (s, e) => e.IsHandled = true;
+            manager.Start();
+
+            using (var client = new TcpClient("127.0.0.1", port))
+            {
+                client.ReceiveTimeout = 10000;
+                var stream = client.GetStream();
+                WriteLine(stream, "<-c wintid -s BCLAN01>");
+                Assert.Equal("<ACK>\r\n", ReadLines(stream, 1));
+
+                var write = Task.Run(() => manager.WriteToTerminal("BCLAN01", "@A T4 Hei", true));
+                Assert.Equal("@A T4 Hei\r\n", ReadLines(stream, 1));
+                // The terminal sends a booking before it answers the write.
+                WriteLine(stream, "@A B10250314073000000000012345");
+                Assert.Equal("<ACK>\r\n", ReadLines(stream, 1));
+                WriteLine(stream, "<ACK>");
+                Assert.True(write.Wait(10000));
+                manager.Stop();
+            }
+        }
+
     }
 }
