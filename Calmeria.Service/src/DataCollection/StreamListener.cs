@@ -19,6 +19,8 @@ namespace Calmeria.Service.DataCollection
 
         private readonly Stream _stream;
         private readonly byte[] _buffer;
+        // Keeps the first byte of a character that a read splits until the next read.
+        private readonly Decoder _decoder = Encoding.BigEndianUnicode.GetDecoder();
         private readonly AutoResetEvent _receiveWait = new AutoResetEvent(false);
         private string _receiveString = "";
         private readonly object _writeLock = new object();
@@ -257,7 +259,8 @@ namespace Calmeria.Service.DataCollection
 
             if (count != 0)
             {
-                string rawdata = BCommHelper.ConvertBigEndianBytesToString(this._buffer, 0, count);
+                char[] chars = new char[count];
+                string rawdata = new string(chars, 0, this._decoder.GetChars(this._buffer, 0, count, chars, 0));
                 this._string.Append(rawdata);
 
                 // Partial data is kept in _string until the received text ends with CRLF, and only

@@ -116,5 +116,24 @@ namespace Backend.Tests.Service.DataCollection
             }
         }
 
+        [Fact]
+        public void ALogOnLineThatArrivesSplitInsideACharacterIsReadWhole()
+        {
+            int port = FreePort();
+            var manager = new StreamListenerManager(port);
+            manager.Start();
+
+            using (var client = new TcpClient("127.0.0.1", port) { NoDelay = true })
+            {
+                client.ReceiveTimeout = 10000;
+                var stream = client.GetStream();
+                var bytes = Encoding.BigEndianUnicode.GetBytes("<-c wintid -s BCLAN01>\r\n");
+                stream.Write(bytes, 0, 3);
+                Thread.Sleep(200);
+                stream.Write(bytes, 3, bytes.Length - 3);
+                Assert.Equal("<ACK>\r\n", ReadLines(stream, 1));
+                manager.Stop();
+            }
+        }
     }
 }
