@@ -104,8 +104,13 @@ namespace Calmeria.Service.DataCollection
             _listener.Stop();
 
             // StopListening raises Stopped, whose handler removes the item from the list, so a
-            // copy is walked.
-            foreach (var streamListener in _streamListeners.ToArray())
+            // copy, taken under the list's lock, is walked.
+            StreamListener[] streamListeners;
+            lock (_streamListeners)
+            {
+                streamListeners = _streamListeners.ToArray();
+            }
+            foreach (var streamListener in streamListeners)
             {
                 streamListener.StopListening();
             }
@@ -133,8 +138,14 @@ namespace Calmeria.Service.DataCollection
             data = BCommHelper.ReplaceNorwegianCharacters(data);
 
             // The first stream with a matching name receives the write; a null result tells the
-            // caller no such stream is connected.
-            foreach (var streamListener in _streamListeners)
+            // caller no such stream is connected. A copy of the list is walked, so the write is
+            // made outside the list's lock.
+            StreamListener[] streamListeners;
+            lock (_streamListeners)
+            {
+                streamListeners = _streamListeners.ToArray();
+            }
+            foreach (var streamListener in streamListeners)
             {
                 if (streamListener.StreamName == streamName)
                 {
@@ -178,9 +189,12 @@ namespace Calmeria.Service.DataCollection
             // change can try to remove it before it is added.
             streamListener.StartListening();
 
-            // Accept callbacks run on pool threads while other code reads and edits this list, and
-            // no lock is taken.
-            _streamListeners.Add(streamListener);
+            // Accept callbacks run on pool threads while other code reads and edits this list, so
+            // it is used under its lock.
+            lock (_streamListeners)
+            {
+                _streamListeners.Add(streamListener);
+            }
 
             Log.Debug($"Connection established. {_streamListeners.Count} connections.");
         }
@@ -243,7 +257,10 @@ namespace Calmeria.Service.DataCollection
                     Log.Debug($"Stream {streamListener.StreamName} shut down ({e.NewStatus}). Removing it.");
                     // Both ConnectionLost and Stopped drop the stream, so it can no longer be
                     // written to until the terminal reconnects.
-                    _streamListeners.Remove(streamListener);
+                    lock (_streamListeners)
+                    {
+                        _streamListeners.Remove(streamListener);
+                    }
                     OnStreamStatusChanged(this, new StreamStatusChangedEventArgs(streamListener.StreamName, false));
                     break;
             }

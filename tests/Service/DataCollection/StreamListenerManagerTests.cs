@@ -135,5 +135,28 @@ namespace Backend.Tests.Service.DataCollection
                 manager.Stop();
             }
         }
+
+        [Fact]
+        public void AWriteToAStreamThatIsNotConnectedFindsNoneWhileTerminalsConnectAndDisconnect()
+        {
+            int port = FreePort();
+            var manager = new StreamListenerManager(port);
+            manager.Start();
+
+            var connecting = Task.Run(() =>
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                }
+            });
+            // Each write walks the list of streams while connections are added to it and removed.
+            while (!connecting.IsCompleted)
+            {
+                Assert.Null(manager.WriteToTerminal("BCLAN01", "@A T4 Hei", false));
+            }
+            connecting.Wait();
+            manager.Stop();
+        }
     }
 }
