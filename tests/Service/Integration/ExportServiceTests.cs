@@ -58,5 +58,17 @@ namespace Backend.Tests.Service.Integration
 
             Assert.Single((List<ValidationModel>)args[3]);
         }
+
+        [Fact]
+        public void TwoEntriesOfOneEmployeeNumberCloseTheirBlockAfterTheLastEntrysShifts()
+        {
+            var schema = new HogiaPersonSchemaCargo();
+            schema.Add(new HogiaAnstalldCargo { AnstallningsNummer = "12" });
+            schema.Add(new HogiaAnstalldCargo { AnstallningsNummer = "12", ArbetsPassListe = { new HogiaArbetspassCargo() } });
+
+            var text = typeof(SweedishSchemaExportService).GetMethod("CreateHogiaPersonSchema", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new SweedishSchemaExportService(), new object[] { schema });
+
+            Assert.EndsWith("PSlut" + Environment.NewLine, text.ToString());
+        }
     }
 }

@@ -344,7 +344,8 @@ public class SweedishSchemaExportService : AbstractService
 
             skrivVioFil.Append(CreateHogiaArbetsPass(hogiaAnstalldCargo.ArbetsPassListe));
 
-            if (prevCargo == null || prevCargo.AnstallningsNummer != hogiaAnstalldCargo.AnstallningsNummer)
+            // PSlut closes the block after the last entry with this employee number.
+            if (hacListe.Last(cargo => cargo.AnstallningsNummer == hogiaAnstalldCargo.AnstallningsNummer) == hogiaAnstalldCargo)
             {
                 skrivVioFil.Append("PSlut");
                 skrivVioFil.Append(Environment.NewLine);
