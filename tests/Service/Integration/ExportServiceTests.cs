@@ -60,6 +60,18 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AnApiSetupWithHttpCredentialsButNoUrlIsReported()
+        {
+            var setup = new ExportSetupCargo { Format = (int)ExportSetupFormatEnum.Json, ExportTransferOption = 1 };
+            setup.ApiConfiguration = new ApiConfigurationCargo { Url = "", AuthType = ApiAuthType.Http, UserId = "user", Password = "secret" };
+            var args = new object[] { setup, new List<ValidationModel>() };
+
+            typeof(ExportSetupService).GetMethod("ValidateApiConfigurationIfUsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new ExportSetupService(), args);
+
+            Assert.Single((List<ValidationModel>)args[1]);
+        }
+
+        [Fact]
         public void TwoEntriesOfOneEmployeeNumberCloseTheirBlockAfterTheLastEntrysShifts()
         {
             var schema = new HogiaPersonSchemaCargo();

@@ -2379,11 +2379,10 @@ namespace Calmeria.Service.Integration.Export
                     hasError = false;
                 }
 
-                // For HTTP authentication the result of the credential check replaces the flag. A
-                // bad URL is then only reported if the credentials are also invalid.
+                // For HTTP authentication the credentials must be valid as well as the URL.
                 if (setup.ApiConfiguration.AuthType == ApiAuthType.Http)
                 {
-                    hasError = this.IsApiHttpConfigurationValid(setup);
+                    hasError = hasError && this.IsApiHttpConfigurationValid(setup);
                 }
             }
 
