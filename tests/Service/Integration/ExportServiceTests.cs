@@ -27,6 +27,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedSaveOfTheLastRunIsReportedNotSwallowed()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().SaveLastRun(DateTime.Now, 7)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void AnInvalidFailedTransactionsFilterStillEndsTheTransactionTheListingOpened()
         {
             var filter = new ApiExportDataFilter { SearchBy = nameof(ApiExportDataOverviewCargo.ErrorCode), SearchFilter = "x" };

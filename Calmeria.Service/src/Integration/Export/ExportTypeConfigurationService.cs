@@ -210,6 +210,9 @@ namespace Calmeria.Service.Integration.Export
                 {
                     transactionHelper.Abort();
                 }
+
+                // Rethrown as in the other saves, so a caller does not take the last run as saved.
+                throw;
             }
             finally
             {
