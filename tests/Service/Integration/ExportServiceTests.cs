@@ -90,5 +90,13 @@ namespace Backend.Tests.Service.Integration
 
             Assert.EndsWith("PSlut" + Environment.NewLine, text.ToString());
         }
+
+        [Fact]
+        public void AFailedEmployeeLookupForTheSwedishSchemaEndsTheTransactionItOpened()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.Throws<CouldNotFetchDataException>(() => new SweedishSchemaExportService(new ManualExportCargo()).GetHogiaPersonSchemaCargo()));
+
+            transaction.Received(1).FinalizeTransaction();
+        }
     }
 }

@@ -54,14 +54,13 @@ public class SweedishSchemaExportService : AbstractService
         Log.TraceEntry(transaction);
         ITransactionHelper transObj = DataHelper.GetTransactionObject(transaction);
         HogiaPersonSchemaCargo hpsCargo = new HogiaPersonSchemaCargo();
-        // An empty id list is passed with the export period. This fetch runs before the try block,
-        // so a failure here is not followed by Abort.
-        _anstalldListe = _swedishShemaExportSqlDb.ListEmployeeDetailsForSweedishSchemaExport(new List<long>(), _manualExportCargo.Fromdate, _manualExportCargo.Todate, transObj);
         DateTime idag = DateTime.Now;
         // Uses local server time, formatted like 2024-03-05 14:07:09 and wrapped in # marks.
         hpsCargo.DatumTid = "\tDatumTid=#" + idag.ToString(DATUMTID_DATE_FORMAT) + "#";
         try
         {
+            // An empty id list is passed with the export period.
+            _anstalldListe = _swedishShemaExportSqlDb.ListEmployeeDetailsForSweedishSchemaExport(new List<long>(), _manualExportCargo.Fromdate, _manualExportCargo.Todate, transObj);
             hpsCargo.AnstalldListe = GetHogiaAnstalldListe(transObj);
         }
         catch
