@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Reflection;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
@@ -45,6 +46,14 @@ namespace Backend.Tests.Service.Integration
             var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().SaveImportTypeRecurrenceConfiguration(new RelationList<int, int>(), 4)));
 
             transaction.Received().Abort();
+        }
+
+        [Fact]
+        public void APriorDayBalanceThatCannotBeReadIsReportedNotTakenAsZero()
+        {
+            var read = typeof(ImportService).GetMethod("GetPriorDayBalance", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            OwnTransaction.Run(() => Assert.Throws<TargetInvocationException>(() => read.Invoke(new ImportService(), new object[] { 1, 7L, DateTime.Today.AddDays(-1), 3 })));
         }
     }
 }

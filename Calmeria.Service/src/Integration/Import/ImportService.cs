@@ -631,10 +631,10 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception ex)
             {
-                // Errors are only logged, and the balance read so far, normally 0, is still
-                // returned.
+                // Errors are logged and rethrown, so an unread balance is not taken as 0.
                 Logingformat("", " Error occured while Balance Import ",TraceLogManager.LoggingLevelsEnum.ERROR,false,false); // Internal Only
                 Log.TraceCatch(ex);
+                throw;
             }
             Log.TraceExit(priorDayBalance);
             return priorDayBalance;
