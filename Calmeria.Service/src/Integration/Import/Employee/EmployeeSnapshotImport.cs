@@ -65,10 +65,10 @@ namespace Calmeria.Service.Integration.Import.Employee
             EmployeeImportFilter filter = null,
             EmployeeImportSupportData supportdata = null)
         {
-            // With no filter given, the snapshot default applies. Support data is kept as passed,
-            // even if null, but later steps dereference it without a check.
+            // With no filter given, the snapshot default applies. With no support data given, it
+            // is read here, as the callers of the employee import do.
             _filter = filter ?? EmployeeImportFilter.DefaultSnapshot;
-            _supportData = supportdata;
+            _supportData = supportdata ?? EmployeeImportHelper.GetSupportData();
 
             _employeeService = employeeService;
             _personService = personService;
