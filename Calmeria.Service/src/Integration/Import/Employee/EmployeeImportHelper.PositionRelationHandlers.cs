@@ -61,9 +61,9 @@ namespace Calmeria.Service.Integration.Import.Employee
                     position.BELD = dept.ID;
 
                 // for Import kan arbeidsleder settes som aktivitetsplassen til lederen for stillingsideens enhet
-                if (input.ProductionUnitManager.Value.HasValues && input.ProductionUnitManager.Value.Element == AnsattLederEnum.AktPaRessursAnsatt && position.ANSATTBELAV.SingleOrDefault().AV != null)
+                if (input.ProductionUnitManager.Value.HasValues && input.ProductionUnitManager.Value.Element == AnsattLederEnum.AktPaRessursAnsatt && belAv.AV != null)
                 {
-                    var manager = new EnhetService().GetPositionForManagerOriginal(position.ANSATTBELAV.SingleOrDefault().AV);
+                    var manager = new EnhetService().GetPositionForManagerOriginal(belAv.AV);
                     if (manager != null)
                     {
                         input.ProductionUnitManagerEmployeeNumber.Element = manager.EMPLOYEENR;
