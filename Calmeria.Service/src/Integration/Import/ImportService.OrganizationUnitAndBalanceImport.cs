@@ -582,6 +582,7 @@ namespace Calmeria.Service.Integration.Import
                             posisjonsId = employeePositionCargo.PositionId;
                         }
 
+                        isValid &= recordIsValid;
                         if (recordIsValid)
                         {
                             if (missingPositionOnDate)
@@ -653,9 +654,8 @@ namespace Calmeria.Service.Integration.Import
                             }
                         }
                     }
-                    // recordIsValid holds only the last record's outcome. An earlier failed record
-                    // does not make the return value false if the final record is valid.
-                    isValid = headerIsValid & recordIsValid;
+                    // Any failed record makes the return value false, as does a file with no record.
+                    isValid &= headerIsValid & recordIsValid;
                     Logingformat(recordNumber, recordsReadSuccessfully, recordNumber - recordsReadSuccessfully);
                 }
             }
