@@ -645,7 +645,7 @@ namespace Calmeria.Service.Rapportering
                 .Select(man => man.PositionId).ToList();
 
             var positionsMenPartTime =
-                listOfEmployees.Where(employee => employee.Gender == GenderEnum.Male && employee.WorkingPercentage < 100)
+                listOfEmployees.Where(employee => employee.Gender == GenderEnum.Male && 100 - employee.WorkingPercentage >= 0.0001)
                     .Select(man => man.PositionId).ToList();
 
             var positionsWomenFullTime = listOfEmployees.Where(
@@ -654,7 +654,7 @@ namespace Calmeria.Service.Rapportering
                 .Select(woman => woman.PositionId).ToList();
 
             var positionsWomenPartTime = listOfEmployees
-                .Where(employee => employee.Gender == GenderEnum.Female && employee.WorkingPercentage < 100)
+                .Where(employee => employee.Gender == GenderEnum.Female && 100 - employee.WorkingPercentage >= 0.0001)
                 .Select(woman => woman.PositionId).ToList();
 
             var positionsOtherFullTime =
@@ -663,7 +663,7 @@ namespace Calmeria.Service.Rapportering
                     .Select(x => x.PositionId).ToList();
 
             var positionsOtherPartTime = listOfEmployees
-                .Where(employee => employee.Gender == GenderEnum.Other && employee.WorkingPercentage < 100)
+                .Where(employee => employee.Gender == GenderEnum.Other && 100 - employee.WorkingPercentage >= 0.0001)
                 .Select(x => x.PositionId).ToList();
 
             var positionsNotSpecifiedFullTime =
@@ -672,7 +672,7 @@ namespace Calmeria.Service.Rapportering
                     .Select(x => x.PositionId).ToList();
 
             var positionsNotSpecifiedPartTime = listOfEmployees
-                .Where(employee => employee.Gender == GenderEnum.NotSpecified && employee.WorkingPercentage < 100)
+                .Where(employee => employee.Gender == GenderEnum.NotSpecified && 100 - employee.WorkingPercentage >= 0.0001)
                 .Select(x => x.PositionId).ToList();
 
             if (positionsMenPartTime.Count > 0)

@@ -2,14 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Xsl;
 using Calmeria.Cargo;
 using Calmeria.Cargo.AML;
+using Calmeria.Cargo.Konfigurasjon;
 using Calmeria;
 using Calmeria.Cargo.Rapportering;
 using Calmeria.Cargo.Sikkerhet;
+using Calmeria.Resources;
+using Calmeria.Service;
 using Calmeria.Service.Rapportering;
 using ClosedXML.Excel;
 using SupportLibrary.SupportLib;
@@ -87,6 +92,30 @@ namespace Backend.Tests.Service.Reports
                 Assert.Contains("Nordmann, Kari", cells);
                 Assert.Contains("Verksted", cells);
             }
+        }
+
+        [Fact]
+        public void AbsencePercentReportCountsANearlyFullTimePositionOnlyAsFullTime()
+        {
+            var type = typeof(RapportBase).Assembly.GetType("Calmeria.Service.Rapportering.AbsencePercentReport");
+            var report = (RapportBase)FormatterServices.GetUninitializedObject(type);
+            var period = new DateTimeInterval(Monday, Monday);
+            report.DateTimeInterval = period;
+            void Set(string field, object value) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(report, value);
+            Set("_soFarThisYear", period);
+            Set("_setupCargo", new AbsencePercentReportSetupCargo
+            {
+                CategoriesList1 = new SetupCategorySelectionCargoList(), CategoriesList2 = new SetupCategorySelectionCargoList(), CategoriesList3 = new SetupCategorySelectionCargoList(),
+                NotIncludedList = new SetupCategorySelectionCargoList(), WorkHoursList = new SetupCategorySelectionCargoList()
+            });
+            Set("_resultList", new Dictionary<long, List<DagligResultatTabellCargo>>());
+            Set("_workHoursInReport", new Dictionary<long, List<EmployeeWorkHourCargo>> { { 47110, new List<EmployeeWorkHourCargo> { new EmployeeWorkHourCargo(1, 47110, Monday.AddHours(7.5), Monday) } } });
+            var employees = new List<AbsencePercentReportEmployeesCargo> { new AbsencePercentReportEmployeesCargo("Ola", "Nordmann", EmployeeId, 47110, 10, "10", "Verksted", 1, 99.99999, GenderEnum.Male, DateTime.MaxValue, 1234) };
+
+            var rows = (List<AbsencePercentReportResultsCargo>)type.GetMethod("GetResultsForListOfEmployeesDepartmentWorkPercentGender", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(report, new object[] { employees, new AvdelingCargo() });
+
+            Assert.Equal(7.5, rows.Single(r => r.GroupName == WinTid.TotalMen).SumWorkHours);
         }
     }
 }
