@@ -444,6 +444,7 @@ string sql = @"
         /// <param name="gender"></param>
         /// <param name="userId"></param> 
         /// <param name="avdelingList"></param>
+        /// <param name="firmList"></param>
         /// <param name="positionTypeList">Liste med brukergrupper som skal brukes til filtrering</param>
         /// <param name="kategoriListe"></param>
         /// <param name="fodselsAar"></param>
@@ -451,9 +452,9 @@ string sql = @"
         /// <param name="prosent2"></param>
         /// <param name="transaction"></param> 
         /// <returns></returns>
-        public Double RetrieveDailyResultPeriodGenderGroupAge(GenderEnum gender, string userId, DateTimeInterval datoer, GeneriskIdOgVerdiListe<int, string> avdelingList, GeneriskIdOgVerdiListe<int, string> positionTypeList, FravaerOppsettKategorierListe kategoriListe, DateTimeInterval fodselsAar, Double prosent1, Double prosent2, ITransactionHelper transaction)
+        public Double RetrieveDailyResultPeriodGenderGroupAge(GenderEnum gender, string userId, DateTimeInterval datoer, GeneriskIdOgVerdiListe<int, string> avdelingList, GeneriskIdOgVerdiListe<int, string> firmList, GeneriskIdOgVerdiListe<int, string> positionTypeList, FravaerOppsettKategorierListe kategoriListe, DateTimeInterval fodselsAar, Double prosent1, Double prosent2, ITransactionHelper transaction)
         {
-            _log.TraceEntry(gender, userId, datoer, avdelingList, positionTypeList, kategoriListe, fodselsAar, prosent1, prosent2, transaction);
+            _log.TraceEntry(gender, userId, datoer, avdelingList, firmList, positionTypeList, kategoriListe, fodselsAar, prosent1, prosent2, transaction);
             object returnObject;
 
             IDataHelper helper = DataHelper.GetDataHelperObject();
@@ -472,11 +473,13 @@ string sql = @"
             AND ({1})
             AND ({2})
             AND ({3})
+            AND ({4})
             AND employee_position.deleted = 0";
 
             using (SqlInPartHelper sipHelper = new SqlInPartHelper(transaction, 200, 1000, "RetrieveDailyResultPeriodGenderGroupAge"))
             {
                 string avdelingInPart = sipHelper.GetInPart(avdelingList.Keys, "employee_position.department_id");
+                string firmInPart = firmList == null ? "1=1" : sipHelper.GetInPart(firmList.Keys, "employee_position.company_id");
                 string positionTypeInPart = positionTypeList == null ? "1=1" : sipHelper.GetInPart(positionTypeList.Keys, "employee_position.position_category_id");
                 string kategoriInPart = sipHelper.GetInPart(kategoriListe.Keys, "daglig_resultat.kategori_nr");
 
@@ -491,8 +494,8 @@ string sql = @"
                 }
 
                 // Department and category lists are used without null checks, so both must be
-                // supplied; only positionTypeList may be null.
-                sql = string.Format(sql, nullMsg1, avdelingInPart, positionTypeInPart, kategoriInPart);
+                // supplied; only firmList and positionTypeList may be null.
+                sql = string.Format(sql, nullMsg1, avdelingInPart, positionTypeInPart, kategoriInPart, firmInPart);
 
                 try
                 {

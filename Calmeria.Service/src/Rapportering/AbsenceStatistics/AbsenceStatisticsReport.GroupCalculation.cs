@@ -330,7 +330,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                 }
                 //This fetches directly from db
                 absenceDaysAccumulated = this._sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, this._reportSelectionCargo.BrukerId,
-                    interval, departments, positionCategories,
+                    interval, departments, firms, positionCategories,
                     absenceElements, birthDateFromTo, positionPercentageMin,
                     positionPercentageMax, transaction);
             }

@@ -390,7 +390,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                                     stilling.Value,
                                     0,
                                     _reportSelectionCargo.AvdelingListe,
-                                    null,
+                                    _reportSelectionCargo.FirmList,
                                     kategoriListe,
                                     ParttimeMin,
                                     FullTime,
@@ -401,8 +401,8 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             }
                             break;
                         case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
-                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, FullTime, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
-                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
+                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkHeltid, FullTime, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, FullTime, FullTime, dateIntervalForPrevious, dateInterval, dataMap, transaction);
+                            this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, WinTid.FravaersStatistikkDeltid, 0, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, ParttimeMax, dateIntervalForPrevious, dateInterval, dataMap, transaction);
                             break;
                         case FravaerStatistsikkGrupperingEnum.Alder:
                             string gruppeHeader;
@@ -410,25 +410,25 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe1Fra, _setupCargo.Aldersgruppe1Til);
                                 _ageInterval1 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe1Fra, _setupCargo.Aldersgruppe1Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup1, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval1, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup1, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval1, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe2Fra > 0 && _setupCargo.Aldersgruppe2Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til);
                                 _ageInterval2 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe2Fra, _setupCargo.Aldersgruppe2Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup2, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval2, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup2, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval2, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe3Fra > 0 && _setupCargo.Aldersgruppe3Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til);
                                 _ageInterval3 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe3Fra, _setupCargo.Aldersgruppe3Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup3, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval3, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup3, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval3, dateInterval, dataMap, transaction);
                             }
                             if (_setupCargo.Aldersgruppe4Fra > 0 && _setupCargo.Aldersgruppe4Til > 0)
                             {
                                 gruppeHeader = CreateAgeGroupHeaderString(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til);
                                 _ageInterval4 = GetDateIntervalForAgeGroup(_setupCargo.Aldersgruppe4Fra, _setupCargo.Aldersgruppe4Til, dateInterval);
-                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup4, _reportSelectionCargo.AvdelingListe, null, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval4, dateInterval, dataMap, transaction);
+                                this.CreateSimpliedfiedReport(_reportSelectionCargo, 0, gruppeHeader, AgeGroup4, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, ParttimeMin, FullTime, _ageInterval4, dateInterval, dataMap, transaction);
                             }
                             break;
                     }

@@ -42,7 +42,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                     resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, positionCategories, everybody, 0, 100, t);
                     if (fetchNotIncludedCategories)
                     {
-                        daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, positionCategories, _setupCargo.IkkeTimeverkListe, everybody, 0, 100, t);
+                        daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, positionCategories, _setupCargo.IkkeTimeverkListe, everybody, 0, 100, t);
                     }
                     break;
                 case FravaerStatistsikkGrupperingEnum.HeltidDeltid:
@@ -53,7 +53,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, everybody, 0, 99, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, everybody, 0, 99, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, everybody, 0, 99, t);
                         }
                     }
                     if (group == FullTime)
@@ -61,7 +61,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, everybody, 100, 100, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, everybody, 100, 100, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, everybody, 100, 100, t);
                         }
                     }
                     break;
@@ -73,7 +73,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval1 , 0, 100, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval1, 0, 100, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval1, 0, 100, t);
                         }
                     }
                     if (group == AgeGroup2)
@@ -81,7 +81,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval2, 0, 100, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval2, 0, 100, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval2, 0, 100, t);
                         }
                     }
                     if (group == AgeGroup3)
@@ -89,7 +89,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval3, 0, 100, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval3, 0, 100, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval3, 0, 100, t);
                         }
                     }
                     if (group == AgeGroup4)
@@ -97,7 +97,7 @@ namespace Calmeria.Service.Rapportering.AbsenceStatistics
                         resultList = _sqlDb.HentArbLenKjonnGruppeAlder(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _ageInterval4, 0, 100, t);
                         if (fetchNotIncludedCategories)
                         {
-                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval4, 0, 100, t);
+                            daysToNotInclude = _sqlDb.RetrieveDailyResultPeriodGenderGroupAge(gender, _reportSelectionCargo.BrukerId, interval, _reportSelectionCargo.AvdelingListe, _reportSelectionCargo.FirmList, _reportSelectionCargo.PositionCategoryListFiltered, _setupCargo.IkkeTimeverkListe, _ageInterval4, 0, 100, t);
                         }
                     }
                     break;
