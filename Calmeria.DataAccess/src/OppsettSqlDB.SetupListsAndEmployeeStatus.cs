@@ -692,9 +692,9 @@ namespace Calmeria.DataAccess
             var sql = "DELETE FROM employee_statuses WHERE employee_id = " + DataHelper.GetParameterName("employeeId") + " {0}";
             try
             {
-                var statusQueryPart = "";
-                // With a null or empty statusIds no status condition is added, so the delete
-                // removes every status assignment of the employee.
+                // With a null statusIds no status condition is added, so the delete removes every
+                // status assignment of the employee; an empty list removes none.
+                var statusQueryPart = statusIds == null ? "" : "AND 1=0";
                 if (!statusIds.IsNullOrEmpty())
                 {
                     // The expanded IN clause is wrapped in parentheses and prefixed with AND, so
