@@ -3058,6 +3058,18 @@ namespace Calmeria.DataAccess
       Log.TraceExit();
     }
 
+    /// <summary>
+    /// Fjerner angitt jobb fra vakttypene som peker på den
+    /// </summary>
+    /// <param name="jobNo">jobb's nr</param>
+    /// <param name="transaction"></param>
+    [Log]
+    public void DeleteJobsFromShiftTypes(long jobNo, ITransactionHelper transaction)
+    {
+      var query = "UPDATE shift_type SET job_id=NULL WHERE job_id=" + DataHelper.GetParameterName("jobNo");
+      DapperHelper.Execute(query, new DynamicParameters(new {jobNo}), transaction);
+    }
+
 
     #endregion
 

@@ -824,6 +824,7 @@ namespace Calmeria.Service.Jobb
                 sqldb.DeleteJobsFromFravaer(jobbNr, txo);
                 sqldb.DeleteJobsFromStemplingKorreksjon(jobbNr, txo);
                 sqldb.DeleteJobsFromAnsattFordelingsvalgJobb(jobbNr, txo);
+                sqldb.DeleteJobsFromShiftTypes(jobbNr, txo);
 
                 //  And then delete the job itself:
                 sqldb.DeleteJobb(jobbNr, txo);
