@@ -280,31 +280,27 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     sums.Add(position.PositionId, calculatedSums, violations);
                     return row;
             });
-            // For a non-zero cache, calculated sums are merged with the stipulated ones per
-            // position. Violations from this pass are not carried into the merged result.
+            // For a non-zero cache, the positions skipped above are added with their stipulated
+            // sums. The calculated positions keep their sums and violations from this pass.
             return usersCache.IsZero()
                 ? sums
-                : CombineStipulatedAndCalculatedSums(sums.AmlAccumulatedSums, sumsStipulatedFromShiftTypes);
+                : CombineStipulatedAndCalculatedSums(rows, sums, sumsStipulatedFromShiftTypes);
         }
 
-        private AmlSumsAndErrorsResult CombineStipulatedAndCalculatedSums(List<AmlAccumulatedSumsCargo> sumsForRowPositions, AmlSumsAndErrorsResult sumsStipulatedFromShiftTypes)
+        private AmlSumsAndErrorsResult CombineStipulatedAndCalculatedSums(List<WorkScheduleRowForAml> rows, AmlSumsAndErrorsResult sumsForRowPositions, AmlSumsAndErrorsResult sumsStipulatedFromShiftTypes)
         {
-            var ret = new AmlSumsAndErrorsResult();
+            var ret = sumsForRowPositions;
             
-            sumsForRowPositions.ForEach(row =>
+            rows.ForEach(row =>
             {
-                // Stipulated sums win over calculated sums for the same position, and that
-                // position gets no violations. Positions without stipulated sums keep the
-                // calculated row as is.
+                // A position with stipulated sums was not calculated; it gets those sums and no
+                // violations. Positions without stipulated sums keep their calculated sums and
+                // violations as they are.
                 if (sumsStipulatedFromShiftTypes.ValueByKey(row.PositionId).AmlAccumulatedSumsCargo.Any())
                 {
                     ret.Add(row.PositionId,
                         sumsStipulatedFromShiftTypes.ValueByKey(row.PositionId).AmlAccumulatedSumsCargo,
                         new List<AmlViolationCargo>());
-                }
-                else
-                {
-                    ret.AmlAccumulatedSums.Add(row);
                 }
             });
             
