@@ -512,12 +512,12 @@ namespace Calmeria.Service.Grunndata
             Log.TraceEntry(categories, transaction);
             List<KategoriCargo> kategoriListe = new List<KategoriCargo>();
             var t = DataHelper.GetTransactionObject(transaction);
-            // Empty or null input returns an empty list before any database call, so a transaction
-            // created here is never aborted or finalized on this path.
-            if (categories == null || !categories.Any())
-                return kategoriListe;
             try
             {
+                // Empty or null input returns an empty list before any database call; an owned
+                // transaction is still finalized.
+                if (categories == null || !categories.Any())
+                    return kategoriListe;
                 kategoriListe = GrunndataSqlDb.ListCategoriesInList(categories, t);
             }
             catch (Exception ex)

@@ -17,5 +17,14 @@ namespace Backend.Tests.Service.Grunndata
             transaction.Received(1).Abort();
             transaction.Received(1).FinalizeTransaction();
         }
+
+        [Fact]
+        public void ListingNoCategoriesEndsTheTransactionItOpened()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.Empty(new GrunndataService().ListCategoriesInList(new int[0])));
+
+            transaction.DidNotReceive().Abort();
+            transaction.Received(1).FinalizeTransaction();
+        }
     }
 }
