@@ -418,9 +418,9 @@ namespace Calmeria.Service.Beregning
 				case 130:
 					return false;
 				case 140:
-					// Type 140 makes a zone only when an existing zone starts at that moment. Here
-					// the entry's day number is used without the minus one.
-					return l.Exists(c => c.FraKlokke.AddDays(c.StartDag) == ct.CalculationTimeFromTime.AddDays(ct.CalculationTimeDayNumber));
+					// Type 140 makes a zone only when an existing zone starts at that moment. The
+					// entry's day number is one-based, hence the minus one against StartDag.
+					return l.Exists(c => c.FraKlokke.AddDays(c.StartDag) == ct.CalculationTimeFromTime.AddDays(ct.CalculationTimeDayNumber - 1));
 				default:
 					return true;
 			}
