@@ -203,8 +203,8 @@ namespace Calmeria.Service.Integration
         }
 
         /// <summary>
-        /// Any failure is logged to the user log and swallowed; the caller cannot tell whether the
-        /// last run was stored.
+        /// Any failure is logged to the user log and rethrown, so the caller does not take the last
+        /// run as stored.
         /// </summary>
         internal void SaveLastRun(DateTime lastRun, int importTypeID, ITransactionHelper transaction)
         {
@@ -223,6 +223,7 @@ namespace Calmeria.Service.Integration
                 _integrationBase.Logingformat("", "Error while Saving the Last Run.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
+                throw;
             }
             finally
             {

@@ -49,6 +49,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedSaveOfTheLastRunReachesTheCaller()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().SaveLastRun(DateTime.Now, 4)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void APriorDayBalanceThatCannotBeReadIsReportedNotTakenAsZero()
         {
             var read = typeof(ImportService).GetMethod("GetPriorDayBalance", BindingFlags.NonPublic | BindingFlags.Instance);
