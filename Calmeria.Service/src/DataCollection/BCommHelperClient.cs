@@ -34,6 +34,8 @@ namespace Calmeria.Service.DataCollection
         private TcpClient _client;
         private NetworkStream _networkStream;
         private static byte[] _buffer;
+        // Keeps the first byte of a character that a read splits until the next read.
+        private readonly System.Text.Decoder _decoder = System.Text.Encoding.BigEndianUnicode.GetDecoder();
         private readonly string _clientName;
 
         /// <summary>
@@ -919,7 +921,8 @@ namespace Calmeria.Service.DataCollection
             // manager is reported as Stopped.
             if (readCount != 0)
             {
-                var stringRead = BCommHelper.ConvertBigEndianBytesToString(_buffer, 0, readCount);
+                var chars = new char[readCount];
+                var stringRead = new string(chars, 0, _decoder.GetChars(_buffer, 0, readCount, chars, 0));
                 // TCP may deliver a reply in several pieces. The pieces are collected here until
                 // together they parse as one whole XML document.
                 _tempreceiveString += stringRead;
