@@ -134,7 +134,7 @@ namespace Calmeria.Service.Integration.Import.Employee {
             });
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.Manager, (output, inputVal) => {
-                SetupPfieldFilter(output, Database.Stored_Procedures.EmployeePosition.Pfield.EmployeeManagerID, IdOrTextOrNo(supportData, inputVal, supportData.MarketAreas));
+                SetupPfieldFilter(output, Database.Stored_Procedures.EmployeePosition.Pfield.EmployeeManagerID, inputVal as string);
             });
 
             converters.Add(EmployeeImportCargo.EmployeeImportHeaderFields.PositionStatus, (output, inputVal) => {
