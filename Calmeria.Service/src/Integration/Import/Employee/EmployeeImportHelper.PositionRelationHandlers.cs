@@ -271,7 +271,7 @@ namespace Calmeria.Service.Integration.Import.Employee
                 // Should likely be done from supportData, but it is not populated at this stage
                 bool sFilterVal = supData.TakeSouthFilterValue(position.ASSIGNMENTCODE, position.COMPANYID.GetValueOrDefault());
 
-                bool nFilterVal = false;
+                bool nFilterVal = !sFilterVal;
                 // When supportData.CompanyId is set, foundMatch is worked out again from the
                 // numeric id, so the results of the two lookups above are overwritten.
                 if (supportData.CompanyId != null)
