@@ -611,10 +611,15 @@ namespace Calmeria.Service.Integration.Import.Employee
                 }
             }
 
+            // A position still without a company (its organisation number is unknown) has no
+            // company to check or find the cost-centre unit in, so its list is left as it is.
+            if (position.COMPANYID == null)
+                return;
+
             if (position.CostCenterList.Element != null)
             {
                 // A cost-centre list is cleared when the ORGID unit is not joined to the
-                // position's company. COMPANYID must be set here, or the cast throws.
+                // position's company.
                 if (!Cache.Instance.GetList<CompanyEnhetJoinWithEnhet>().Exists(a => a.COMPANYID == position.COMPANYID && a.ID == EnhetBaseService.GetByDeptnr(position.ORGID, (int)position.COMPANYID).ID))
                 {
                     position.CostCenterList.Element?.Clear();
