@@ -173,11 +173,12 @@ namespace Calmeria.Service.Staffing.WorkSchedule
         }
 
         internal WorkScheduleOverviewRowsChangeResult AssignToUnpublishedShift(AssignShiftOptions assignShiftOptions,
-            ITransactionHelper transaction)
+            ITransactionHelper transaction, bool positionRequired = true)
         {
-            // Validation may fill ShiftTypeName and throws on a missing type, date or position. It
-            // returns early when a matching manual unpublished shift is ready for approval.
-            ValidateShiftAssignment(assignShiftOptions, transaction);
+            // Validation may fill ShiftTypeName and throws on a missing type, date or (when
+            // required) position. It returns early when a matching manual unpublished shift is
+            // ready for approval.
+            ValidateShiftAssignment(assignShiftOptions, transaction, positionRequired);
             {
                 // A null date was already rejected during validation, so this adds the
                 // DateTime.MinValue case.
@@ -271,7 +272,8 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             }
         }
 
-        private void ValidateShiftAssignment(AssignShiftOptions assignShiftOptions, ITransactionHelper t)
+        private void ValidateShiftAssignment(AssignShiftOptions assignShiftOptions, ITransactionHelper t,
+            bool positionRequired = true)
         {
             // set the shift type name
             if (string.IsNullOrEmpty(assignShiftOptions.ShiftTypeName) && assignShiftOptions.ShiftTypeId.HasValue)
@@ -299,7 +301,7 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                     SerializationUtils.DateTimeToDateString(DateTime.UtcNow));
             }
 
-            if (assignShiftOptions.PositionId == null || assignShiftOptions.PositionId.Value <= 0)
+            if (positionRequired && (assignShiftOptions.PositionId == null || assignShiftOptions.PositionId.Value <= 0))
             {
                 throw new FieldValidationException(FieldValidationErrorCodes.RequiredFieldIsEmpty, "POSITION_ID");
             }
@@ -326,10 +328,11 @@ namespace Calmeria.Service.Staffing.WorkSchedule
             {
                 CurrentUserInformation = CurrentUserInformation, SupportUser = SupportUser
             };
-            // A null interval counts as false. The conflict check runs only when the position's
-            // interval at that date is the current one.
-            if (positionTimeIntervalService.GetPositionTimeIntervalAtGivenDate(t, assignShiftOptions.PositionId.Value,
-                    assignShiftOptions.Date.Value.Date)?.IsCurrentDateInterval ?? false)
+            // A null interval counts as false. The conflict check runs only when a position is given
+            // and its interval at that date is the current one.
+            if (assignShiftOptions.PositionId.HasValue &&
+                (positionTimeIntervalService.GetPositionTimeIntervalAtGivenDate(t, assignShiftOptions.PositionId.Value,
+                    assignShiftOptions.Date.Value.Date)?.IsCurrentDateInterval ?? false))
             {
                 // validate that position is not assigned to any similar shift, only do this check is the existing assignment is not ongoing
                 ValidateAnotherShiftNotAlreadyAssignedToPosition(assignShiftOptions.PositionId.Value,
@@ -481,15 +484,15 @@ namespace Calmeria.Service.Staffing.WorkSchedule
                                     !shifts.FirstOrDefault().ShiftStarterId.HasValue)
                                 {
                                     // This reuses the assign path within the same transaction. The
-                                    // options carry no PositionId, so the validation inside it
-                                    // must accept that or throw.
+                                    // options carry no PositionId, as the shift is left without the
+                                    // removed position, so the validation is told not to require one.
                                     AssignToUnpublishedShift(new AssignShiftOptions
                                     {
                                         ShiftTypeId = shifts.FirstOrDefault().ShiftTypeId.Value,
                                         LocationId = shifts.FirstOrDefault().LocationId.Value,
                                         DepartmentId = shifts.FirstOrDefault().DepartmentId.Value,
                                         Date = dayKey
-                                    }, t);
+                                    }, t, positionRequired: false);
                                 }
                             }
 
