@@ -630,6 +630,13 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
                     : Calmeria.Cargo.WorkStatus.NoWork);
             }
         }
+        else
+        {
+            // A logged sickness marks the day as sickness, due to illness.
+            day.WorkStatus = usersCaches.DueToIllnessWorkStatusLinkIdCache;
+            day.RemoveStatus();
+            day.AddStatus(Calmeria.Cargo.WorkStatus.SicknessWorkHours);
+        }
 
         day.OpenAbsence = nonStaffingDataMaps.OpenAbsence?
             .Where(x => x.DateInterval.ContainsDate(day.Date))
