@@ -189,7 +189,7 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
 
             foreach (var dayWorkGroup in row.DayWorkGroups)
             {
-                foreach (var item in dayWorkGroup.Items ?? [])
+                foreach (var item in dayWorkGroup.Items?.ToList() ?? [])
                 {
                     var days = item is WorkScheduleGroupItem itemWithDays ? itemWithDays.Days : [];
                     if (days is null || days.Length == 0)
@@ -207,9 +207,11 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
 
                     // Combine hours based on workday status groups
                     var count = 1;
-                    // Runs of equal statuses collapse into one entry with a colspan; each new run
-                    // overwrites the item, so the item keeps only the final run. For days Work,
-                    // Work, NoWork the item ends as NoWork with colspan 1 and left maximum 2.
+                    // Runs of equal statuses collapse into one entry with a colspan; each run but
+                    // the final one becomes an item of its own, put before the item, which keeps
+                    // the final run. For days Work, Work, NoWork an item Work with colspan 2 and
+                    // left maximum 0 comes before the item, which ends as NoWork with colspan 1
+                    // and left maximum 2.
                     var initialValue = days.First();
                     var initialValueIndex = 0;
 
@@ -222,10 +224,15 @@ public partial class WorkScheduleOverviewDetailService : WorkScheduleBaseDetailS
                             continue;
                         }
 
-                        item.Days = new WorkScheduleWorkHourStatus?[] { initialValue };
-                        item.Colspan = count;
-                        item.RightColspanMaximum = maximumItems - count;
-                        item.LeftColspanMaximum = initialValueIndex;
+                        dayWorkGroup.Items!.Insert(dayWorkGroup.Items.IndexOf(item), new WorkScheduleGroupItem
+                        {
+                            Text = ((WorkScheduleGroupItem) item).Text,
+                            DisplayPriority = ((WorkScheduleGroupItem) item).DisplayPriority,
+                            Days = new WorkScheduleWorkHourStatus?[] { initialValue },
+                            Colspan = count,
+                            RightColspanMaximum = maximumItems - count,
+                            LeftColspanMaximum = initialValueIndex,
+                        });
 
                         initialValueIndex = dayIndex;
                         initialValue = day;
