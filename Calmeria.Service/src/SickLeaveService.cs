@@ -3396,7 +3396,7 @@ namespace Calmeria.Service
             {
                 // is there an alrready registered sickleave incident? close it unless it's closed already
                 int syketilfelleId = HentSyketilfelleId(employeeId, absenceStartDate, transaction);
-                if (syketilfelleId != 0 && GetSickeaveIncident(syketilfelleId, transaction).Avsluttet)
+                if (syketilfelleId != 0 && !GetSickeaveIncident(syketilfelleId, transaction).Avsluttet)
                 {
                     EndIncident(syketilfelleId, newAbsenceToDate, transaction);
                 }
