@@ -35,6 +35,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedReadOfTheExportRecurrencePatternIsReportedNotReturnedAsNull()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().GetRecurrencePattern(7)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void AnInvalidFailedTransactionsFilterStillEndsTheTransactionTheListingOpened()
         {
             var filter = new ApiExportDataFilter { SearchBy = nameof(ApiExportDataOverviewCargo.ErrorCode), SearchFilter = "x" };

@@ -156,6 +156,8 @@ namespace Calmeria.Service.Integration.Export
                 {
                     transactionHelper.Abort();
                 }
+
+                throw;
             }
             finally
             {
