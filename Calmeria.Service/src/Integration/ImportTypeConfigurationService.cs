@@ -80,8 +80,8 @@ namespace Calmeria.Service.Integration
                 if (transaction == null)
                         transactionHelper.Abort();
                 _log.TraceCatch(e);
-                // Save errors are rethrown, unlike the get, list and last-run methods in this
-                // class, which log and return null or nothing.
+                // Save errors are rethrown, as in the recurrence and last-run methods, unlike the
+                // get and list methods in this class, which log and return null.
                 throw;
             }
             finally
@@ -132,7 +132,7 @@ namespace Calmeria.Service.Integration
         }
 
         /// <summary>
-        /// Returns the recurrence pairs for one import type, or null when the read fails.
+        /// Returns the recurrence pairs for one import type; a failed read is rethrown after aborting.
         /// </summary>
         internal RelationList<int, int> GetRecurrencePattern(int importTypeID, ITransactionHelper transaction)
         {
@@ -153,6 +153,7 @@ namespace Calmeria.Service.Integration
                 _integrationBase.Logingformat("", "Error while Listing Recurrence Pattern.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
+                throw;
             }
             finally
             {

@@ -57,6 +57,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedReadOfTheImportRecurrencePatternReachesTheCaller()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().GetRecurrencePattern(4)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void APriorDayBalanceThatCannotBeReadIsReportedNotTakenAsZero()
         {
             var read = typeof(ImportService).GetMethod("GetPriorDayBalance", BindingFlags.NonPublic | BindingFlags.Instance);
