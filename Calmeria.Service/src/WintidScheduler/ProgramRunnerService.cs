@@ -917,9 +917,10 @@ public class ProgramRunnerService : AbstractService
 		}
 		catch (Exception ex)
 		{
-			// Failures during table-wise deletion are only debug-logged. They neither count as run
-			// errors nor stop the wt_system date update in the caller.
+			// Failures during table-wise deletion are rethrown, so they fail the run and stop the
+			// wt_system date update in the caller.
 			Log.Debug("Error during deletion of time data", ex);
+			throw;
 		}
 	}
 

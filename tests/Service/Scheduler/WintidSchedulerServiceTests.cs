@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.WintidScheduler;
 using Calmeria.Service.WintidScheduler;
@@ -35,6 +36,14 @@ namespace Backend.Tests.Service.Scheduler
             var due = new WintidSchedulerService().GetProgramsToRun("AppServer", RunTime, programs);
 
             Assert.Equal(new[] { 1 }, due.Select(p => p.ProgramNumber).ToArray());
+        }
+
+        [Fact]
+        public void AFailedTableWiseDeletionOfTimeDataFailsTheRun()
+        {
+            var delete = typeof(ProgramRunnerService).GetMethod("RunDeleteTimeDataByTable", BindingFlags.NonPublic | BindingFlags.Static);
+
+            OwnTransaction.Run(() => Assert.Throws<TargetInvocationException>(() => delete.Invoke(null, new object[] { new DateTime(2024, 1, 1) })));
         }
     }
 }
