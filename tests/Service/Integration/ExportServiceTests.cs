@@ -43,6 +43,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedReadOfTheExportTypeIsReportedNotReturnedAsEmpty()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.Throws<CouldNotFetchDataException>(() => new ExportTypeConfigurationService().GetExportType(7)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void AnInvalidFailedTransactionsFilterStillEndsTheTransactionTheListingOpened()
         {
             var filter = new ApiExportDataFilter { SearchBy = nameof(ApiExportDataOverviewCargo.ErrorCode), SearchFilter = "x" };

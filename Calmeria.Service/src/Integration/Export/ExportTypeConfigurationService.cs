@@ -307,6 +307,8 @@ namespace Calmeria.Service.Integration.Export
                 {
                     transactionHelper.Abort();
                 }
+
+                throw;
             }
             finally
             {
