@@ -80,8 +80,7 @@ namespace Calmeria.Service.Integration
                 if (transaction == null)
                         transactionHelper.Abort();
                 _log.TraceCatch(e);
-                // Save errors are rethrown, as in the recurrence and last-run methods, unlike the
-                // get and list methods in this class, which log and return null.
+                // Save errors are rethrown, as in the other methods of this class.
                 throw;
             }
             finally
@@ -116,6 +115,7 @@ namespace Calmeria.Service.Integration
                 _log.TraceCatch(e);
                 if (transaction == null)
                     transactionHelper.Abort();
+                throw;
             }
             finally
             {
@@ -187,6 +187,7 @@ namespace Calmeria.Service.Integration
                 _integrationBase.Logingformat("", "Error while Listing Import Type Configuration.", TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 if (transaction == null)
                         transactionHelper.Abort();
+                throw;
             }
             finally
             {

@@ -65,6 +65,22 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void AFailedReadOfAnImportTypeConfigurationReachesTheCaller()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().GetImportTypeConfiguration(4)));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
+        public void AFailedListingOfTheImportTypeConfigurationsReachesTheCaller()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.ThrowsAny<Exception>(() => new ImportTypeConfigurationService().ListImportTypeConfiguration()));
+
+            transaction.Received().Abort();
+        }
+
+        [Fact]
         public void APriorDayBalanceThatCannotBeReadIsReportedNotTakenAsZero()
         {
             var read = typeof(ImportService).GetMethod("GetPriorDayBalance", BindingFlags.NonPublic | BindingFlags.Instance);
