@@ -508,7 +508,7 @@ namespace AMLCalculator
                 double allowedOtBeforeLimit = 0;
                 // dayHasResult is true only if someone is present now. Any results at all, present
                 // or not, still require today's sums further down.
-                bool dayHasResult = this._resultsTodayFromCalculation.Exists(x => x.IsPresent);
+                bool dayHasResult = this._resultsTodayFromCalculation?.Exists(x => x.IsPresent) == true;
                 AmlAccumulatedSumsCargo? stateOfCurrentDay = null;
                 
                 bool use26Weeks = amlSetup.Overtime26Weeks > 0;
@@ -517,7 +517,7 @@ namespace AMLCalculator
 
                 // With no results today, the state comes from yesterday's sums and no clock-out
                 // suggestions are computed.
-                if (_resultsTodayFromCalculation.Count == 0)
+                if (_resultsTodayFromCalculation == null || _resultsTodayFromCalculation.Count == 0)
                 {
                     var yesterday = currentDateTime.Date.Yesterday();
 

@@ -183,6 +183,20 @@ namespace Backend.Tests.AMLCalculator
         }
 
         [Fact]
+        public void LatestStateWithoutTodaysResultsComesFromYesterdaysSums()
+        {
+            // No results from the daily calculation are given: Friday's state is Thursday's sums, with nobody present.
+            var friday = Monday.AddDays(4);
+            var calculator = Calculator(null, friday, null, Day(0, 8, 16), Day(1, 8, 16), Day(2, 8, 16), Day(3, 8, 16));
+            var sums = calculator.CalculateDays(Monday, friday.AddDays(-1));
+
+            var state = calculator.CalculateLatestEmployeeState(friday.AddHours(12), Setup(), sums);
+
+            Assert.False(state.IsPresent);
+            Assert.Same(sums[friday.AddDays(-1)], state.StateOfCurrentDay);
+        }
+
+        [Fact]
         public void WeeksStartOnTheLastWeekStartDayOnOrBeforeTheYearStart()
         {
             // 1 January 2024 is a Monday; weeks that start on Tuesday begin on 26 December 2023.
