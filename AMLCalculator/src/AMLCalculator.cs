@@ -449,6 +449,10 @@ namespace AMLCalculator
                         this._employeeData.Employee.Name, daySchemeInfo.Value));
                 }
 
+                // With empty days allowed, a day whose scheme is unknown is left as it is, like a
+                // day without a position.
+                if (this._globalData.CalculationSchemeList.ContainsKey(daySchemeInfo.Value) == false) continue;
+
                 #endregion
 
                 ReplaceOrAddDateScheme(position, daySchemeInfo);

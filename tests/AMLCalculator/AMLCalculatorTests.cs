@@ -197,6 +197,16 @@ namespace Backend.Tests.AMLCalculator
         }
 
         [Fact]
+        public void UnknownSchemeOnADayThatMayBeEmptyLeavesTheDayAsItIs()
+        {
+            var calculator = Calculator(null, Monday.AddDays(30), null, Day(0, 8, 16), Day(1, 8, 16));
+
+            calculator.ReplaceFutureWorkSchemes(new Dictionary<DateTime, int> { { Monday.AddDays(1), 99 } }, PositionId, true);
+
+            Assert.Equal(8, calculator.CalculateDays(Monday, Monday.AddDays(1))[Monday.AddDays(1)].WorkhoursToday, 3);
+        }
+
+        [Fact]
         public void WeeksStartOnTheLastWeekStartDayOnOrBeforeTheYearStart()
         {
             // 1 January 2024 is a Monday; weeks that start on Tuesday begin on 26 December 2023.
