@@ -1000,7 +1000,7 @@ namespace AMLCalculator
             {
                 DateTime positionNullMin = positionNullDates.Min();
                 DateTime positionNullMax = positionNullDates.Max();
-                ((ILog)Log).Info($"There are days where no position exists in period between {positionNullMin.ToShortDateString()} and " +
+                Log.Info($"There are days where no position exists in period between {positionNullMin.ToShortDateString()} and " +
                             $"{positionNullMax.ToShortDateString()} for employee {_employeeData.Employee.ExternalEmployeeId}, {_employeeData.Employee.Name}");
             }
 

@@ -50,6 +50,11 @@ namespace Backend.Tests.AMLCalculator
         /// <summary>A calculator over the given days, with today's results from the daily calculation and the sums stored before.</summary>
         private static global::AMLCalculator.AMLCalculator Calculator(List<ResultsOnCurrentDateFromCalculation> resultsToday, DateTime currentDate, Dictionary<DateTime, AmlAccumulatedSumsCargo> storedSums, params (DateTime In, DateTime Out)[] days)
         {
+            return Calculator(resultsToday, currentDate, storedSums, Monday.AddYears(-1), days);
+        }
+
+        private static global::AMLCalculator.AMLCalculator Calculator(List<ResultsOnCurrentDateFromCalculation> resultsToday, DateTime currentDate, Dictionary<DateTime, AmlAccumulatedSumsCargo> storedSums, DateTime positionStart, params (DateTime In, DateTime Out)[] days)
+        {
             var setup = Setup();
             var globals = new AMLCalculationGlobals(
                 new Dictionary<int, AMLSetupCargo> { { setup.SetupId, setup } },
@@ -65,7 +70,7 @@ namespace Backend.Tests.AMLCalculator
                 new Dictionary<int, List<AnsattKalenderCargo>>(),
                 new Dictionary<int, List<Calmeria.Cargo.ShiftPlan.EmployeeShiftPlanCargo>>());
 
-            var position = new EmployeePositionCargo { PositionId = PositionId, EmployeeId = EmployeeId, StartDate = Monday.AddYears(-1), WorkingPercentage = 100 };
+            var position = new EmployeePositionCargo { PositionId = PositionId, EmployeeId = EmployeeId, StartDate = positionStart, WorkingPercentage = 100 };
             var employee = new EmployeeCargo { EmployeeId = EmployeeId };
             employee.AllPositions.Add(position);
 
@@ -204,6 +209,17 @@ namespace Backend.Tests.AMLCalculator
             calculator.ReplaceFutureWorkSchemes(new Dictionary<DateTime, int> { { Monday.AddDays(1), 99 } }, PositionId, true);
 
             Assert.Equal(8, calculator.CalculateDays(Monday, Monday.AddDays(1))[Monday.AddDays(1)].WorkhoursToday, 3);
+        }
+
+        [Fact]
+        public void DaysBeforeThePositionStartAreLeftOut()
+        {
+            var tuesday = Monday.AddDays(1);
+
+            var sums = Calculator(null, Monday.AddDays(30), null, tuesday, Day(1, 8, 16)).CalculateDays(Monday, tuesday);
+
+            Assert.False(sums.ContainsKey(Monday));
+            Assert.Equal(8, sums[tuesday].WorkhoursToday, 3);
         }
 
         [Fact]
