@@ -788,8 +788,9 @@ namespace AMLCalculator
             }
             else if (!sumsLastWeek.TryGetValue(startDate.Yesterday(), out previousSums))
             {
-                // currentPosition may be null here; only the empty-history branch falls back to
-                // the nearest position.
+                // With no position on the start date, the nearest position is used here as well.
+                currentPosition =
+                    currentPosition ?? _employeeData.Employee.AllPositions.GetPositionNearestToDate(startDate);
                 previousSums = AmlAccumulatedSumsCargo.CreateEmpty(_employeeData.Employee.EmployeeId,
                     currentPosition.PositionId, yesterday, firstSetup.SetupId,
                     yesterday >= _currentDateTime.Date);

@@ -223,6 +223,19 @@ namespace Backend.Tests.AMLCalculator
         }
 
         [Fact]
+        public void DaysBeforeThePositionStartWithOlderStoredSumsAreLeftOut()
+        {
+            // A sum is stored for the week before, none for the Sunday before the start.
+            var tuesday = Monday.AddDays(1);
+            var stored = new Dictionary<DateTime, AmlAccumulatedSumsCargo> { { Monday.AddDays(-5), AmlAccumulatedSumsCargo.CreateEmpty(EmployeeId, PositionId, Monday.AddDays(-5), 1, false) } };
+
+            var sums = Calculator(null, Monday.AddDays(30), stored, tuesday, Day(1, 8, 16)).CalculateDays(Monday, tuesday);
+
+            Assert.False(sums.ContainsKey(Monday));
+            Assert.Equal(8, sums[tuesday].WorkhoursToday, 3);
+        }
+
+        [Fact]
         public void WeeksStartOnTheLastWeekStartDayOnOrBeforeTheYearStart()
         {
             // 1 January 2024 is a Monday; weeks that start on Tuesday begin on 26 December 2023.
