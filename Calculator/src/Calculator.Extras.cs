@@ -573,7 +573,8 @@ namespace Calculator
                     bkCategory = category;
                     bkJobNumber = jobNumber;
 
-                    CalculationExtraCargo calculatedExtra = _calculationExtraList.FirstOrDefault(x => x.BerTillTyperNr == extraNumber);
+                    // The row's day code is -1 for an extra on all days, else the extra's day type.
+                    CalculationExtraCargo calculatedExtra = _calculationExtraList.FirstOrDefault(x => x.BerTillTyperNr == extraNumber && (x.BerTillAlle == 1 ? -1 : x.BerTillDagtype) == extraDayCode);
 
                     double parameterValues;
                     if (calculatedExtra != null)

@@ -272,6 +272,23 @@ namespace Backend.Tests.Calculator
         }
 
         [Fact]
+        public void ExtraForTheDaysTypeTakesItsOwnLimitNotThatOfAnotherDayType()
+        {
+            // Day type 2, in 08:00, out 16:00: extra 1 for day type 3 is limited to 1 hour, extra 1 for day type 2 has no limit.
+            var globals = Globals();
+            globals.AarsKalender[Day] = new YearCalendarCargo(Day, 2024, 3, 10, 2, 5, 2, "");
+            foreach (var dayType in new[] { 3, 2 })
+            {
+                globals.BeregningsskjemaListe[SchemeNr].CalculationExtras.Add(new CalculationExtraCargo { KategoriNr = 12, BerTillTyperNr = 1, BerTillDagtype = dayType,
+                    BerTillParam2 = dayType == 3 ? 1 : 0, BerTillFraKlokke1 = Zero.AddHours(8), BerTillTilKlokke1 = Zero.AddHours(16), BerTillTirsdag = 1 });
+            }
+
+            var results = new global::Calculator.Calculator(globals, Position(true, (8, 0, true), (16, 0, false)), Day).CalculateDay(Day);
+
+            Assert.Equal(8 * 60, Minutes(results, 12));
+        }
+
+        [Fact]
         public void SickDayAfterSixteenWorkingDaysStartsANewPeriodInCategory70()
         {
             // 17 days sick, 16 days at work, then sick again: a new employer period, day 1.
