@@ -781,7 +781,7 @@ namespace Calculator
                 {
                     var extraLength = zoneLength;
                     //For sonesum rader kan antall timer være bestemt. Disse timene ska trekkes fra sonetiden.
-                    var limit = _calculationExtraList.First(x => x.BerTillTyperNr == row.SkTillTypeNr && x.KategoriNr == row.SkKategori).BerTillParam2;
+                    var limit = _calculationExtraList.First(x => x.BerTillTyperNr == row.SkTillTypeNr && x.KategoriNr == row.SkKategori && (x.BerTillAlle == 1 ? -1 : x.BerTillDagtype) == row.SkDagtype).BerTillParam2;
                     if (limit > 0)
                     {
                         // For example, a limit of 1.5 h gives 90 minutes. With 60 existing minutes

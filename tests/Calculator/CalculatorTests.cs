@@ -289,6 +289,27 @@ namespace Backend.Tests.Calculator
         }
 
         [Fact]
+        public void FixedAbsenceExtraForTheDaysTypeTakesItsOwnLimit()
+        {
+            // A whole day of fixed absence on the 07-15 scheme on a day of type 2: the extra for day type 3 is limited to 1 hour,
+            // the one for day type 2 to 5 hours.
+            var globals = Globals();
+            globals.FravaerskodeListe[SickCode].OppdaterTillegg = 1;
+            globals.AarsKalender[Day] = new YearCalendarCargo(Day, 2024, 3, 10, 2, 5, 2, "");
+            foreach (var dayType in new[] { 3, 2 })
+            {
+                globals.BeregningsskjemaListe[BreakSchemeNr].CalculationExtras.Add(new CalculationExtraCargo { KategoriNr = 12, BerTillTyperNr = 1, BerTillDagtype = dayType,
+                    BerTillParam2 = dayType == 3 ? 1 : 5, BerTillFraKlokke1 = Zero.AddHours(7), BerTillTilKlokke1 = Zero.AddHours(15), BerTillTirsdag = 1 });
+            }
+            var position = Position(BreakSchemeNr, new[] { Day });
+            position.AnsattAvvikListe.Add(new AnsattAvvikCargo(PositionId, SickCode, Day, Day, "A", 100, false, false, false, "", Guid.Empty, default(AbsenceDateType)));
+
+            var results = new global::Calculator.Calculator(globals, position, Day).CalculateDay(Day);
+
+            Assert.Equal(300, Minutes(results, 12));
+        }
+
+        [Fact]
         public void SickDayAfterSixteenWorkingDaysStartsANewPeriodInCategory70()
         {
             // 17 days sick, 16 days at work, then sick again: a new employer period, day 1.
