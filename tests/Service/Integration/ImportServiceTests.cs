@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
@@ -86,6 +89,31 @@ namespace Backend.Tests.Service.Integration
             var read = typeof(ImportService).GetMethod("GetPriorDayBalance", BindingFlags.NonPublic | BindingFlags.Instance);
 
             OwnTransaction.Run(() => Assert.Throws<TargetInvocationException>(() => read.Invoke(new ImportService(), new object[] { 1, 7L, DateTime.Today.AddDays(-1), 3 })));
+        }
+
+        [Fact]
+        public void AnOrganizationUnitWithoutAUnitIdIsNotSaved()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseOrganizationUnitXml", "<Header><Type>Organizational Unit Import</Type><DepartmentIdType>N</DepartmentIdType></Header>"
+                + "<OrganizationUnit><UnitId>5</UnitId><UnitType>X</UnitType></OrganizationUnit><OrganizationUnit><UnitType>D</UnitType></OrganizationUnit>")));
+
+            transaction.DidNotReceive().FinalizeTransaction();
+        }
+
+        private static bool Parse(string method, string content, params object[] more)
+        {
+            var import = new ImportService();
+            typeof(ImportService).GetField("_departmentList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(import, new IdOgStrengListe());
+            var file = new FileInfo(Path.GetTempFileName());
+            File.WriteAllText(file.FullName, "<Import>" + content + "</Import>");
+            try
+            {
+                return (bool)typeof(ImportService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { file }.Concat(more).ToArray());
+            }
+            finally
+            {
+                file.Delete();
+            }
         }
     }
 }

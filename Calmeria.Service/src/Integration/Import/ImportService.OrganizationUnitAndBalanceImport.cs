@@ -106,6 +106,7 @@ namespace Calmeria.Service.Integration.Import
                         AvdelingCargo _avdeling = new AvdelingCargo();
                         recordNumber++;
                         bool recordIsValid = true;
+                        departmentId = 0;
                         try
                         {
                             // Children are handled in document order, and the loop stops at the
@@ -127,9 +128,9 @@ namespace Calmeria.Service.Integration.Import
 
                                     case "UnitId":
 
-                                        // departmentId is declared outside the record loop. If a
-                                        // record has no UnitId, the previous record's id carries
-                                        // over into the name-in-use check and the log messages.
+                                        // departmentId is reset for each record, so a record with
+                                        // no UnitId keeps 0 in the name-in-use check and the log
+                                        // messages, and is rejected after its children are read.
                                         if (departmentIdType == "N")
                                         {
                                             // Convert.ToInt32 throws on non-numeric text. That is
@@ -214,6 +215,13 @@ namespace Calmeria.Service.Integration.Import
                                     Logingformat("", string.Format("The record number - {0} with the Department ID - {1} is not imported due to some invalid data.", recordNumber, departmentId), TraceLogManager.LoggingLevelsEnum.ERROR, false);
                                     break;
                                 }
+                            }
+                            // A record that gave no department number or alfa key would be
+                            // saved as a department without an id.
+                            if (recordIsValid && _avdeling.AvdelingNr == 0 && string.IsNullOrEmpty(_avdeling.Alfa))
+                            {
+                                Logingformat("", string.Format("The record number - {0} contains invalid Department ID.", recordNumber), TraceLogManager.LoggingLevelsEnum.ERROR, false);
+                                recordIsValid = false;
                             }
                         }
                         catch (Exception ex)
