@@ -100,6 +100,16 @@ namespace Backend.Tests.Service.Integration
             transaction.DidNotReceive().FinalizeTransaction();
         }
 
+        [Fact]
+        public void ALowerCaseDepartmentIdTypeStillReadsTheUnitId()
+        {
+            // The department goes on to its save, which has no database here.
+            var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseOrganizationUnitXml", "<Header><Type>Organizational Unit Import</Type><DepartmentIdType>n</DepartmentIdType></Header>"
+                + "<OrganizationUnit><UnitType>D</UnitType><UnitId>5</UnitId></OrganizationUnit>")));
+
+            transaction.Received().Abort();
+        }
+
         private static bool Parse(string method, string content, params object[] more)
         {
             var import = new ImportService();

@@ -69,13 +69,11 @@ namespace Calmeria.Service.Integration.Import
 
                             case "DepartmentIdType":
 
-                                // The case-insensitive check accepts "an" or "n", but the value is
-                                // stored as written, and later comparisons are case-sensitive. A
-                                // lower-case type therefore passes here yet matches neither branch
-                                // under UnitId, which leaves departmentId unset for every record.
+                                // The check is case-insensitive, and the value is stored in upper
+                                // case, so "an" or "n" matches its branch under UnitId.
                                 if (headerData.InnerText.ToUpper() == "AN" || headerData.InnerText.ToUpper() == "N")
                                 {
-                                    departmentIdType = headerData.InnerText;
+                                    departmentIdType = headerData.InnerText.ToUpper();
                                 }
                                 else
                                 {
