@@ -110,6 +110,14 @@ namespace Backend.Tests.Service.Integration
             transaction.Received().Abort();
         }
 
+        [Fact]
+        public void ARejectedBalanceRecordDoesNotLookTheEmployeeUp()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseBalanceXml", "<Header><Type>Balance Import</Type></Header><ResultCorrection><EmployeeId></EmployeeId></ResultCorrection>", "wtweb")));
+
+            transaction.DidNotReceive().FinalizeTransaction();
+        }
+
         private static bool Parse(string method, string content, params object[] more)
         {
             var import = new ImportService();

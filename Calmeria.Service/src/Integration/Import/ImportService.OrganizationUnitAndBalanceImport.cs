@@ -364,8 +364,8 @@ namespace Calmeria.Service.Integration.Import
                                         if (!string.IsNullOrEmpty(data.InnerText))
                                         {
                                             // Convert.ToInt64 throws on non-numeric text. The
-                                            // per-record catch rejects the record, but execution
-                                            // still continues to the employee lookup below.
+                                            // per-record catch rejects the record, which then skips
+                                            // the employee lookup below.
                                             employeeId = Convert.ToInt64(data.InnerText);
                                             if (!employeeService.CheckIfExternalEmployeeIdIsInUse(employeeId))
                                             {
@@ -542,6 +542,14 @@ namespace Calmeria.Service.Integration.Import
                                         " Error occured while Balance Import ", TraceLogManager.LoggingLevelsEnum.ERROR, false);
                             recordIsValid = false;
                             Log.Error(ex.Message);
+                        }
+
+                        // A rejected record is not looked up, as an unknown or missing employee id
+                        // makes the employee lookup throw and end the whole file.
+                        if (!recordIsValid)
+                        {
+                            isValid = false;
+                            continue;
                         }
 
                         // This is done as multiple balance import lines may refer to a single employee and we are getting the employee object again and again for those lines.
