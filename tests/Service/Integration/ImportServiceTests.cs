@@ -111,6 +111,14 @@ namespace Backend.Tests.Service.Integration
         }
 
         [Fact]
+        public void ABalanceRecordWithoutAnEmployeeIdDateOrCategoryIsRejected()
+        {
+            var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseBalanceXml", "<Header><Type>Balance Import</Type></Header><ResultCorrection><Balance>5</Balance></ResultCorrection>", "wtweb")));
+
+            transaction.DidNotReceive().FinalizeTransaction();
+        }
+
+        [Fact]
         public void ARejectedBalanceRecordDoesNotLookTheEmployeeUp()
         {
             var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseBalanceXml", "<Header><Type>Balance Import</Type></Header><ResultCorrection><EmployeeId></EmployeeId></ResultCorrection>", "wtweb")));

@@ -309,9 +309,9 @@ namespace Calmeria.Service.Integration.Import
             bool isValid = true;
             int recordNumber = 0;
             int recordsReadSuccessfully = 0;
-            // employeeId, importDate, categoryId, balanceAmount and corrType are declared outside
-            // the record loop and are never reset. A record that omits a field silently reuses the
-            // previous record's value, and the first record falls back to these defaults.
+            // employeeId, importDate, categoryId, balanceAmount and corrType are reset to these
+            // defaults for each record. A record that omits the correction type gets the default
+            // one; a record that omits any of the other four is rejected.
             long employeeId = 0;
             DateTime importDate = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
             int categoryId = 0;
@@ -354,6 +354,11 @@ namespace Calmeria.Service.Integration.Import
                         string correlationId = "__default";
                         bool missingPositionOnDate = false;
                         recordIsValid = true;
+                        employeeId = 0;
+                        importDate = PublicConstants.DATETIME_MINVALUE_FOR_WINTID();
+                        categoryId = 0;
+                        balanceAmount = 0.0;
+                        corrType = KorreksjonTypeEnum.LeggTilVerdiPaaResultater;
                         try
                         {
                             foreach (XmlNode data in dataPair.ChildNodes)
@@ -533,6 +538,15 @@ namespace Calmeria.Service.Integration.Import
                                                 false);
                                     break;
                                 }
+                            }
+                            if (recordIsValid && (dataPair["EmployeeId"] == null || dataPair["Date"] == null || dataPair["CategoryNo"] == null || dataPair["Balance"] == null))
+                            {
+                                Logingformat("",
+                                             string.Format("The record number - {0} is missing an Employee ID, a balance Date, a Category ID or a balance amount.",
+                                                           recordNumber),
+                                             TraceLogManager.LoggingLevelsEnum.ERROR,
+                                             false);
+                                recordIsValid = false;
                             }
                         }
                         catch (Exception ex)
