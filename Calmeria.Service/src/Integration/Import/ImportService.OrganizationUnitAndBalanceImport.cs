@@ -632,6 +632,7 @@ namespace Calmeria.Service.Integration.Import
                                                         recordNumber, employeeId),
                                         TraceLogManager.LoggingLevelsEnum.INFO,
                                         false);
+                                    isValid = false;
                                 }
                             }
                             else
@@ -669,6 +670,7 @@ namespace Calmeria.Service.Integration.Import
                                                          recordNumber, employeeId),
                                            TraceLogManager.LoggingLevelsEnum.INFO,
                                            false);
+                                        isValid = false;
                                     }
                                 }
                                 else
@@ -682,7 +684,8 @@ namespace Calmeria.Service.Integration.Import
                             }
                         }
                     }
-                    // Any failed record makes the return value false, as does a file with no record.
+                    // Any failed record, rejected or not saved, makes the return value false, as does a
+                    // file with no record.
                     isValid &= headerIsValid & recordIsValid;
                     Logingformat(recordNumber, recordsReadSuccessfully, recordNumber - recordsReadSuccessfully);
                 }
