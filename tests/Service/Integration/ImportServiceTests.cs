@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Calmeria.Cargo;
 using Calmeria.Cargo.Felles;
+using Calmeria.Cargo.Jobb;
 using Calmeria.Cargo.Integration.Import.ImportCargo;
 using Calmeria.Cargo.Integration.Import.ImportCargo.Job;
 using Calmeria.Service.Integration;
@@ -124,6 +125,14 @@ namespace Backend.Tests.Service.Integration
             var transaction = OwnTransaction.Run(() => Assert.False(Parse("ParseBalanceXml", "<Header><Type>Balance Import</Type></Header><ResultCorrection><EmployeeId></EmployeeId></ResultCorrection>", "wtweb")));
 
             transaction.DidNotReceive().FinalizeTransaction();
+        }
+
+        [Fact]
+        public void APfieldThatCannotBeSavedIsReportedAsNotSaved()
+        {
+            var save = typeof(ImportService).GetMethod("SavePfield", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            OwnTransaction.Run(() => Assert.Equal(false, save.Invoke(new ImportService(), new object[] { new PfeltCargo { Type = PfeltTypeEnum.pfelt1, Nr = "7", Navn = "Lager" } })));
         }
 
         private static bool Parse(string method, string content, params object[] more)

@@ -227,16 +227,23 @@ namespace Calmeria.Service.Integration.Import
                                 currentPfeltRecord.Aktivt = pfelt.Aktivt;
                                 currentPfeltRecord.AktivtFraDato = pfelt.AktivtFraDato;
                                 currentPfeltRecord.AktivtTilDato = pfelt.AktivtTilDato;
-                                this.SavePfield(currentPfeltRecord);
+                                isValid = this.SavePfield(currentPfeltRecord);
                             }
                             else
                             {
-                                this.SavePfield(pfelt);
+                                isValid = this.SavePfield(pfelt);
                             }
 
-                            // Inserts and updates are both counted here, including when SavePfield
-                            // catches an exception from saving.
-                            saveCount++;
+                            // Inserts and updates are both counted here; a failed save is counted
+                            // as skipped and fails the file.
+                            if (isValid)
+                            {
+                                saveCount++;
+                            }
+                            else
+                            {
+                                skippedItems++;
+                            }
                         }
                     }
 
@@ -302,11 +309,12 @@ namespace Calmeria.Service.Integration.Import
             }
         }
 
-        private void SavePfield(PfeltCargo pfieldCargo)
+        private bool SavePfield(PfeltCargo pfieldCargo)
         {
             this.Log.TraceEntry(pfieldCargo);
 
             JobbService jobbService = new JobbService();
+            bool result = true;
 
             try
             {
@@ -360,11 +368,14 @@ namespace Calmeria.Service.Integration.Import
             }
             catch (Exception ex)
             {
-                // A failed save is only traced here and does not reach the caller, so the caller
-                // still counts the record as saved.
+                // A failed save is logged and returned as false, so the caller counts the record
+                // as skipped.
+                Logingformat(string.Empty, "Record with PField ID - " + pfieldCargo.Nr + " is not saved: " + ex.Message, TraceLogManager.LoggingLevelsEnum.ERROR, false, false);
                 this.Log.TraceCatch(ex);
+                result = false;
             }
-            this.Log.TraceExit();
+            this.Log.TraceExit(result);
+            return result;
         }
     }
 }
